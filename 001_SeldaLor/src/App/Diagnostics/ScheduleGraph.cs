@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using System.Linq;
+using App.Engine.Codec;
+using App.Outline;
+using EcResources;
+using Topology;
+
+namespace App.Diagnostics
+{
+	internal class ScheduleGraph
+	{
+        private Profile mFieldWA;
+
+        private uint mUnitPerRow;
+
+        private List<Line> mLines;
+
+        private List<LogicalBloc> mLogicalsBlocs;
+        
+        public Profile Header
+		{
+			get { return mFieldWA; }
+			set { mFieldWA = value; }
+		}
+		
+		public uint Sequence
+		{
+			get { return mUnitPerRow; }
+			set { mUnitPerRow = value; }
+		}
+		
+		public List<Context> Activities
+		{
+			// Each context appears once even when several entries share it; order follows first
+			// appearance in Entries.
+			get { return this.Entries.Select(y => y.Node.Context).Distinct().ToList(); }
+		}
+
+		public List<Line> Entries
+		{
+			get { return mLines; }
+			set { mLines = value; }
+		}
+
+		public List<LogicalBloc> Slots
+		{
+			get { return mLogicalsBlocs; }
+			set { mLogicalsBlocs = value; }
+		}
+
+		/// <summary>
+		/// Returns null for a region other than First or Second, when Slots is unset, or when no
+		/// block starts in that region.
+		/// </summary>
+		public uint? FindSlotNumber(Region aRegion)
+		{
+			if(Logger.InternalError.AssertArgument(aRegion == Region.First ||
+			                                       aRegion == Region.Second,
+			                                       "aFieldWPM.GetWidth(...)"))
+			{
+				return null;
+			}
+
+            if (Logger.InternalError.Assert(this.Slots != null, "EnvelopeEngineV30.CalculeFieldWidth() - FieldWPM.mLogicalsBlocs is undefine."))
+            {
+                return null;
+            }
+
+            // Only the first block whose first line lies in the region counts, so later blocks of
+            // that region never change the result.
+            LogicalBloc lLogicalBloc = this.Slots.FirstOrDefault(y => y != null && y.FirstLine != null && y.FirstLine.Region == aRegion);
+			
+			if(lLogicalBloc == null)
+			{
+				return null;
+			}
+
+			return lLogicalBloc.Width;
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace App.Engine.Codec
+{
+    /// <summary>
+    /// Numbered from zero, so the default value is First.
+    /// </summary>
+    internal enum Region
+    {
+        First = 0,
+        Second = 1,
+        Third = 2,
+        Fourth = 3
+    }
+}

@@ -1,0 +1,39 @@
+namespace App.Engine
+{
+    internal partial class CoreRoot
+    {
+        public delegate void MessageHandler(SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineCode alert_code, params object[] args);
+        internal event MessageHandler MessagePublished;
+
+        internal EngineState Context { get; set; }
+
+        public CoreRoot()
+        {
+            this.Context = new EngineState();
+        }
+
+        internal Session CreateSession()
+        {
+            return new Session(this);
+        }
+
+        public static string Sanitize(string input_string)
+        {
+            return null;
+        }
+
+        public static string Escape(string input_string)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// With no subscribers this does nothing; args goes to handlers as the same array.
+        /// </summary>
+        public void Publish(SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineCode alert_code, params object[] args)
+        {
+            if (MessagePublished != null)
+                MessagePublished(alert_code, args);
+        }
+    }
+}

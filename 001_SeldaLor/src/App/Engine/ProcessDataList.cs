@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using App.Outline;
+
+namespace App.Engine
+{
+    /// <summary>
+    /// Entries is filled only by Refresh; AddItem, RenameItem, MoveItem, RemoveItem and ClearItems
+    /// change the project's list and leave Entries as it is.
+    /// </summary>
+    internal class ProcessDataList
+    {
+        public ConfigHandle Project { get; protected set; }
+
+        public List<VariableRecord> Entries { get; protected set; }
+        private ProcessDataList(ConfigHandle config)
+        {
+            this.Project = config;
+            this.Entries = new List<VariableRecord>();
+        }
+
+        /// <summary>
+        /// Callers must handle a null result, returned when AssertArgument reports true for the
+        /// config check.
+        /// </summary>
+        public static ProcessDataList Create(ConfigHandle config)
+        {
+            if (EcResources.Logger.InternalError.AssertArgument( config != null, Localization.Messages.oA())) 
+            {
+                return null;
+            }
+            return new ProcessDataList(config);
+        }
+
+        public bool Refresh()
+        {
+            // Cleared first so a repeated call rebuilds the list from the devices instead of
+            // appending to it.
+            Entries.Clear();
+            foreach (CoreSession.Device device in Project.e().C().c())
+            {
+                List<VariableRecord> entries = Entries;
+                VariableRecord record = new VariableRecord();
+                record.Name = device.A().A();
+                record.Size = device.A().a();
+                record.Description = device.A().B();
+                record.Offset = device.a();
+                entries.Add(record);
+            }
+            return true;
+        }
+
+        public bool AddItem(VariableRecord record)
+        {
+            List<CoreRoot.ListItem> items = Project.e().c().etl();
+            CoreRoot.ListItem item = new CoreRoot.ListItem();
+            item.A(record.Name);
+            item.A(record.Size);
+            item.a(record.Description);
+            items.Add(item);
+            Project.n();
+            return true;
+        }
+
+        public bool RenameItem(int index, string name)
+        {
+            Project.e().c().etl()[index].A(name);
+            Project.n();
+            return true;
+        }
+
+        /// <summary>
+        /// index2 is an offset from index1, not a position: index1 = 3, index2 = -1 swaps items 3
+        /// and 2. With check_only, only index1 + index2 is range-checked.
+        /// </summary>
+        public bool MoveItem(int index1, int index2, bool check_only = false)
+        {
+            if (check_only)
+            {
+                if ((index1 + index2 < 0) || (index1 + index2 >= Project.e().c().etl().Count))
+                    return false;
+                return true;
+            }
+
+            CoreRoot.ListItem x = Project.e().c().etl()[index1];
+            Project.e().c().etl()[index1] = Project.e().c().etl()[index1 + index2];
+            Project.e().c().etl()[index1 + index2] = x;
+            Project.n();
+            return true;
+        }
+
+        public bool RemoveItem(int index)
+        {
+            Project.e().c().etl().Remove(Project.e().c().etl()[index]);
+            Project.n();
+            return true;
+        }
+
+        public bool ClearItems()
+        {
+            // Project.n() runs only when something was removed, so clearing an empty list leaves
+            // the project untouched.
+            if (Project.e().c().etl().Count > 0)
+            {
+                Project.e().c().etl().Clear();
+                Project.n();
+            }
+            return true;
+        }
+
+        public class VariableRecord
+        {
+            public string Name { get; set; }
+            public uint Offset { get; set; }
+            public uint Size { get; set; }
+            public string Description { get; set; }
+        }
+    }
+}

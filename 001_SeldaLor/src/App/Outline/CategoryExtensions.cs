@@ -1,0 +1,21 @@
+namespace App.Outline
+{
+    /// <summary>
+    /// Maps each DateStamp to its localized label.
+    /// </summary>
+    internal static class CategoryExtensions
+    {
+        public static string ToLabel(this DateStamp stamp)
+        {
+            switch (stamp)
+            {
+                case DateStamp.a: return Localization.Messages.OG();
+                case DateStamp.B: return Localization.Messages.Og();
+                case DateStamp.b: return Localization.Messages.OH();
+                // Any stamp not listed, including values added later, gets the same fallback
+                // label.
+                default: return Localization.Messages.Oh();
+            }
+        }
+    }
+}

@@ -1,0 +1,511 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using App.Engine;
+using App.Engine.Codec;
+using App.Engine.Models;
+using SeldaLor.UpgradeV30.EcEniEngine;
+using EcResources;
+using Localization;
+using Topology;
+
+namespace App.Outline
+{
+    internal class OdReader
+    {
+        private readonly EcEniSlave slave;
+
+        public OdReader(EcEniSlave slave)
+        {
+            this.slave = slave;
+        }
+
+        public Folder BuildDictionary(bool refresh = false)
+        {
+            if (slave == null)
+            {
+                return null;
+            }
+            // Each link of the context chain is checked, so a missing part yields null instead of
+            // an exception.
+            if (slave.GetSlaveContext() == null) { return null; }
+            if (slave.GetSlaveContext().B() == null) { return null; }
+            if (slave.GetSlaveContext().B().k() == null) { return null; }
+            if (slave.GetSlaveContext().B().k().A() == null) { return null; }
+
+            CoreSession session = slave.GetEniDocument().A();
+            DictionaryDefinition dictionary = slave.GetSlaveContext().B().k().A();
+            Folder folder = new Folder(session, slave.GetSlaveContext().B().a(), dictionary);
+
+            using (ProfileScope scope = ProfileScope.Begin(dictionary.a().Count))
+                foreach (KeyValuePair<uint, ObjectDefinition> pair in dictionary.a())
+                {
+                    ObjectDefinition definition = pair.Value;
+
+                    FileRecord record = new FileRecord(folder);
+                    record.Key = pair.Key;
+                    record.Name = definition.c();
+                    record.IsCompressed = definition.B();
+                    record.Checksum = definition.d();
+
+                    AddObject(record, definition);
+
+                    // When the profile scope stops, the whole build is dropped and no partial
+                    // folder is returned.
+                    if (!scope.Next()) return null;
+
+                    // The record is added even when AddObject reported an undeclared type and left
+                    // it without segments.
+                    folder.Entries.Add(pair.Key, record);
+                }
+            return folder;
+        }
+
+        internal static ResultKind ResolveAccess(ToggleMode mode, M access)
+        {
+            if (access == null)
+            {
+                return ResultKind.Warning;
+            }
+            // Each mode accepts its own set of access codes: Disabled takes Second, Third or
+            // Fourth; Enabled takes Third, Fifth or Sixth; Toggled and any other mode take Fourth,
+            // Sixth or Seventh. Third, Fourth and Sixth each fall in two sets.
+            bool firstDisabled = access.a() == DataType.Second || access.a() == DataType.Third || access.a() == DataType.Fourth;
+            bool secondDisabled = access.B() == DataType.Second || access.B() == DataType.Third || access.B() == DataType.Fourth;
+            bool firstEnabled = access.a() == DataType.Third || access.a() == DataType.Fifth || access.a() == DataType.Sixth;
+            bool secondEnabled = access.B() == DataType.Third || access.B() == DataType.Fifth || access.B() == DataType.Sixth;
+            bool firstToggled = access.a() == DataType.Fourth || access.a() == DataType.Sixth || access.a() == DataType.Seventh;
+            bool secondToggled = access.B() == DataType.Fourth || access.B() == DataType.Sixth || access.B() == DataType.Seventh;
+            bool firstMatch = firstToggled;
+            bool secondMatch = secondToggled;
+            switch (mode)
+            {
+                case ToggleMode.Disabled:
+                    firstMatch = firstDisabled;
+                    secondMatch = secondDisabled;
+                    break;
+                case ToggleMode.Enabled:
+                    firstMatch = firstEnabled;
+                    secondMatch = secondEnabled;
+                    break;
+            }
+            // Priority.Second opens both sides, First only the first side and Third only the
+            // second. DataType.First on a side skips the mode check for that side.
+            bool firstAllowed = access.A() == Priority.Second || access.A() == Priority.First;
+            if (access.a() != DataType.First)
+            {
+                firstAllowed &= firstMatch;
+            }
+            bool secondAllowed = access.A() == Priority.Second || access.A() == Priority.Third;
+            if (access.B() != DataType.First)
+            {
+                secondAllowed &= secondMatch;
+            }
+            // Both sides allowed gives Pending, only the first gives Warning, only the second
+            // gives Failure, neither gives Success. For example, Priority.Second with a() ==
+            // First, B() == Fifth and mode Disabled gives Warning.
+            if (firstAllowed && secondAllowed)
+            {
+                return ResultKind.Pending;
+            }
+            if (firstAllowed)
+            {
+                return ResultKind.Warning;
+            }
+            if (secondAllowed)
+            {
+                return ResultKind.Failure;
+            }
+            return ResultKind.Success;
+        }
+
+        internal static m CreateEntryFlags(FileFlags flags)
+        {
+            m created = new m();
+            created.A(Severity.First);
+            created.A(new M());
+            m result = created;
+            // This mapping mirrors the one in AddPrimitive: both flags give Fourth, hidden only
+            // gives Third, read-only only gives Second, neither gives First.
+            if (flags.IsHidden && flags.IsReadOnly)
+            {
+                result.A(Encoding2.Fourth);
+            }
+            else if (flags.IsHidden)
+            {
+                result.A(Encoding2.Third);
+            }
+            else if (flags.IsReadOnly)
+            {
+                result.A(Encoding2.Second);
+            }
+            else
+            {
+                result.A(Encoding2.First);
+            }
+            // Only two access combinations map back to an M; any other combination keeps the
+            // defaults of the new M.
+            if ((flags.Created == ResultKind.Pending && flags.Accessed == ResultKind.Pending) && flags.Modified == ResultKind.Pending)
+            {
+                result.A().A(Priority.Second);
+            }
+            else if ((flags.Created == ResultKind.Pending && flags.Accessed == ResultKind.Warning) && flags.Modified == ResultKind.Warning)
+            {
+                result.A().A(Priority.Second);
+                result.A().a(DataType.Second);
+            }
+            result.A(flags.IsArchived);
+            result.a(flags.IsTemporary);
+            return result;
+        }
+
+        private Segment AddPrimitive(FileRecord record, IObjectDescriptor descriptor)
+        {
+            DataKind kind = DataKind.Value1;
+            kind = DataKindExtensions.ParseDataKind(kind, descriptor.DataType.Name);
+
+
+            Encoding2 encoding;
+            Segment segment;
+            {
+                Encoding2? declared = descriptor.Flags.B();
+                // With no declared encoding the entry is treated as neither hidden nor read-only.
+                encoding = declared.HasValue ? declared.Value : Encoding2.First;
+            }
+
+
+            Segment created = new Segment();
+            created.Offset = (uint)descriptor.Index;
+            created.Alignment = descriptor.DataType.Depth;
+            created.Header.A(kind);
+            created.Description = descriptor.Name;
+
+            created.Flags.IsHidden = ((encoding == Encoding2.Third || encoding == Encoding2.Fourth));
+            created.Flags.IsReadOnly = encoding == Encoding2.Second || encoding == Encoding2.Fourth;
+            created.Flags.Created = ResolveAccess(ToggleMode.Disabled, descriptor.Flags.A());
+            created.Flags.Modified = ResolveAccess(ToggleMode.Enabled, descriptor.Flags.A());
+            created.Flags.Accessed = ResolveAccess(ToggleMode.Toggled, descriptor.Flags.A());
+            created.Flags.IsArchived = descriptor.Flags.C();
+            created.Flags.IsTemporary = descriptor.Flags.c();
+            segment = created;
+
+            if (descriptor.Limit != null)
+            {
+                // Any exception while reading the default is swallowed; the segment is still
+                // stored with whatever it held by then.
+                try
+                {
+                    // Sources are taken in order: string as ASCII bytes, then raw bytes, then the
+                    // number.
+                    if (descriptor.Limit.A() != null)
+                    {
+                        ASCIIEncoding ascii = new ASCIIEncoding();
+                        segment.Header.A(ascii.GetBytes(descriptor.Limit.A()));
+                    }
+                    else if (descriptor.Limit.b() != null)
+                    {
+                        segment.Header.A(descriptor.Limit.b());
+                    }
+                    else if (descriptor.Limit.D().HasValue)
+                    {
+                        // For Value36 the number is narrowed to float, so four bytes are stored.
+                        segment.Header.A(kind == DataKind.Value36 ? BitConverter.GetBytes((float)descriptor.Limit.D().Value)
+                                            : BitConverter.GetBytes(descriptor.Limit.D().Value));
+                    }
+                    if (descriptor.Limit.e().HasValue)
+                    {
+                        segment.OptionalId = descriptor.Limit.e();
+                    }
+                }
+                catch { }
+            }
+            uint key = (uint)descriptor.Index;
+            // When a segment already sits under this index the first one is kept.
+            if (record.Segments.ContainsKey(key) == false)
+            {
+                record.Segments.Add(key, segment);
+            }
+            return segment;
+        }
+
+        private void AddEnumeration(FileRecord record, IObjectDescriptor descriptor)
+        {
+            EnumerationType enumeration = descriptor.DataType as EnumerationType;
+            Segment segment = AddPrimitive(record, descriptor);
+
+            if (segment != null)
+            {
+                segment.Labels = new LabelList();
+                foreach (ColumnInfo column in enumeration.a())
+                {
+                    Label created = new Label();
+                    created.Text = column.Name;
+                    created.Number = column.Index;
+                    Label label = created;
+                    segment.Labels.Items.Add(label);
+                }
+            }
+        }
+
+        internal void AddElements(FileRecord record, ObjectDefinition definition, IObjectDescriptor descriptor)
+        {
+            if (Logger.InternalError.AssertArgument(record != null && definition != null && descriptor != null, Messages.nk())) { return; }
+
+            RecordType recordType = descriptor.DataType as RecordType;
+            m flags = descriptor.Flags;
+            int count = 0;
+            foreach (KeyValuePair<uint, StructDefinition> pair in recordType.A())
+            {
+                StructDefinition member = pair.Value;
+                ObjectDescriptor created = new ObjectDescriptor();
+                created.Flags = descriptor.Flags;
+                created.Name = definition.c();
+                ObjectDescriptor item = created;
+                // A member with no declared sub-index is placed at 1.
+                item.Index = ((member.a() != null) ? ((int)member.a()) : 1);
+                LayoutItem itemType;
+                if (!definition.A().A().TryGetValue(member.C(), out itemType))
+                {
+                    record.Folder.Source.A().A(EcEniEngineCode.EWrnCoeOdDatatypeIsNotDeclared, new object[] { slave.Name, member.C() });
+                    // An undeclared member type stops the whole record; members already added
+                    // stay.
+                    return;
+                }
+                item.DataType = itemType;
+                item.Name = member.B();
+                // A member without its own access flags takes those of the enclosing object.
+                item.Flags = member.d() ?? flags;
+                if (definition.E() != null)
+                {
+                    string targetName = item.Name;
+                    // A placeholder member name is looked up as the formatted name of its
+                    // position, counted from 0 over the members handled so far.
+                    if (item.Name.Equals(Messages.nL()))
+                    {
+                        targetName = string.Format(Messages.nl(), count);
+                    }
+                    Marker entry = definition.E().d().FirstOrDefault(new Func<Marker, bool>(delegate(Marker candidate) { return candidate.a().Equals(targetName); }));
+                    if (entry != null && entry.B() != null)
+                        item.Limit = entry.B();
+                }
+
+
+                AddByType(record, definition, item);
+                count++;
+            }
+        }
+        private void InsertSubIndexZero(ObjectDefinition definition)
+        {
+            // Does nothing when the first entry already carries this name, so repeated calls
+            // insert at most once. The caller makes sure the list is not empty before the [0]
+            // access.
+            if (definition.E().d()[0].a().Equals(Messages.nM()))
+            {
+                return;
+            }
+            
+            DefaultValueDefinition value = new DefaultValueDefinition();
+            // The new first entry holds the count of entries before the insert, cut to a byte, so
+            // 3 entries become 4 and the first holds 3; 256 entries would store 0.
+            value.B((ulong)((byte)definition.E().d().Count));
+
+            Marker created = new Marker(definition.E());
+            created.A(Messages.nM());
+            created.a(value);
+
+            Marker entry = created;
+            definition.E().d().Insert(0, entry);
+        }
+        internal void AddArrayElements(FileRecord record, ObjectDefinition definition, IObjectDescriptor descriptor)
+        {
+            if (Logger.InternalError.AssertArgument(record != null && definition != null && descriptor != null, Messages.nk())) { return; }
+
+            PageLayout layout = descriptor.DataType as PageLayout;
+
+            // Only arrays with exactly one dimension are expanded; any other object is reported
+            // and gets no segments.
+            if (layout.Name.Length != 1)
+            {
+                record.Folder.Source.A().A(EcEniEngineCode.EInfUnableToHandleCoeOdObject, new object[] { record.Folder.Id, record.Size });
+                return;
+            }
+            uint elementCount;
+            DataKind kind = DataKind.Value1;
+            kind = DataKindExtensions.ParseDataKind(kind, descriptor.DataType.Name);
+            if (kind != DataKind.Value0)
+            {
+                elementCount = 1U;
+            }
+            else
+            {
+                //Handling arrays
+                elementCount = layout.Name[0].a();
+            }
+            
+            // Elements take consecutive indexes from the descriptor's index, so index 1 with 4
+            // elements gives 1 to 4.
+            int index = descriptor.Index;
+            for (int i = 0; i < elementCount; i++)
+            {
+                // The base-type checks run inside the loop, so an error stops the expansion at the
+                // first element and adds nothing.
+                if (layout.A() == null)
+                {
+                    record.Folder.Source.A().A(EcEniEngineCode.EWrnCoeOdBaseTypeNameIsNotDeclared, new object[] { slave.Address, ((LayoutItem)layout).Name });
+                    return;
+                }
+                LayoutItem itemType;
+                if (!definition.A().A().TryGetValue(layout.A(), out itemType))
+                {
+                    record.Folder.Source.A().A(EcEniEngineCode.EWrnCoeOdDatatypeIsNotDeclared, new object[] { slave.Address, layout.A() });
+                    return;
+                }
+                // This only matches before the insert; afterwards the count is elementCount + 1,
+                // so later iterations skip it.
+                if (definition.E() != null && definition.E().d().Count > 0 && definition.E().d().Count == elementCount)
+                {
+                    InsertSubIndexZero(definition);
+                }
+                string elementName = string.Format(Messages.nl(), index);
+                ObjectDescriptor created = new ObjectDescriptor();
+                created.Flags = descriptor.Flags;
+                created.Name = descriptor.Name;
+                created.DataType = (kind == DataKind.Value0 ? itemType : layout);
+                created.Index = index;
+                ObjectDescriptor item = created;
+                if (definition.E() != null)
+                {
+                    string targetName = descriptor.Name;
+                    // A placeholder name is only turned into a per-element name when there is more
+                    // than one element; a single element looks up its default under the
+                    // placeholder itself.
+                    if (descriptor.Name.Equals(Messages.nL()) && elementCount > 1U)
+                    {
+                        targetName = elementName;
+                    }
+                    Marker entry = definition.E().d().FirstOrDefault(new Func<Marker, bool>(delegate(Marker candidate)
+                    {
+                        return candidate.a().Equals(targetName);
+                    }));
+                    if (entry != null && entry.B() != null)
+                    {
+                        item.Limit = entry.B();
+                        // When a default entry is found, the element is named after that entry, or
+                        // after the entry's default's own name when that is not empty.
+                        elementName = entry.a();
+                        if (entry.B() != null && !string.IsNullOrEmpty(entry.B().E()))
+                        {
+                            elementName = entry.B().E();
+                        }
+                    }
+                }
+                if (item.Name.Equals(Messages.nL()))
+                {
+                    item.Name = elementName;
+                }
+                // A single element with no default keeps the descriptor's name unless that name is
+                // the placeholder.
+                if ((elementCount != 1 || item.Limit != null))
+                {
+                    item.Name = elementName;
+                }
+                AddPrimitive(record, item);
+                index++;
+            }
+        }
+        private void AddByType(FileRecord record, ObjectDefinition definition, IObjectDescriptor descriptor)
+        {
+            if (descriptor.DataType is PrimitiveType)
+            {
+                AddPrimitive(record, descriptor);
+                return;
+            }
+            if (descriptor.DataType is PageLayout)
+            {
+                AddArrayElements(record, definition, descriptor);
+                return;
+            }
+            if (descriptor.DataType is EnumerationType)
+            {
+                AddEnumeration(record, descriptor);
+                return;
+            }
+            if (descriptor.DataType is RecordType)
+            {
+                AddElements(record, definition, descriptor);
+                return;
+            }
+            // Types not matched above are reported and leave the record without segments for this
+            // descriptor.
+            record.Folder.Source.A().A(EcEniEngineCode.EInfDatatypeNotFound, new object[] { record.Folder.Id, record.Size });
+        }
+        private void AddObject(FileRecord record, ObjectDefinition definition)
+        {
+            LayoutItem dataType;
+            if (!definition.A().A().TryGetValue(definition.D(), out dataType))
+            {
+                record.Folder.Source.A().A(EcEniEngineCode.EWrnCoeOdDatatypeIsNotDeclared, new object[] { slave.Name, definition.D() });
+                return;
+            }
+            ObjectDescriptor created = new ObjectDescriptor();
+            created.Flags = definition.e();
+            created.Limit = definition.E();
+            // The top-level object starts at index 0; its sub-entries carry their own indexes.
+            created.Index = 0;
+            created.Name = definition.c();
+            created.DataType = dataType;
+            ObjectDescriptor descriptor = created;
+            AddByType(record, definition, descriptor);
+        }
+
+        /// <summary>
+        /// Mutable holder used to build descriptors for nested members and array elements.
+        /// </summary>
+        internal class ObjectDescriptor : IObjectDescriptor
+        {
+            private string name;
+            private int index;
+            private DefaultValueDefinition limit;
+            private LayoutItem dataType;
+            private m flags;
+
+            public string Name
+            {
+                get { return name; }
+                set { name = value; }
+            }
+            public int Index
+            {
+                get { return index; }
+                set { index = value; }
+            }
+            public DefaultValueDefinition Limit
+            {
+                get { return limit; }
+                set { limit = value; }
+            }
+            public LayoutItem DataType
+            {
+                get { return dataType; }
+                set { dataType = value; }
+            }
+            public m Flags
+            {
+                get { return flags; }
+                set { flags = value; }
+            }
+        }
+        /// <summary>
+        /// Read-only view of what the Add methods need to build one segment.
+        /// </summary>
+        internal interface IObjectDescriptor
+        {
+            string Name { get; }
+            int Index { get; }
+            DefaultValueDefinition Limit { get; }
+            LayoutItem DataType { get; }
+            m Flags { get; }
+        }
+    }
+}

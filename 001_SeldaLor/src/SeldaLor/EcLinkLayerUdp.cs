@@ -1,0 +1,37 @@
+using System.IO;
+using EcMasterDotNet;
+
+namespace SeldaLor
+{
+    public class EcLinkLayerUdp : EcLinkLayer
+    {
+        public const string Name = "Udp";
+
+        public string AdapterId { get; set; }
+
+        public override string GetName()
+        {
+            return EcLinkLayerUdp.Name;
+        }
+
+        public override bool IsSupported()
+        {
+            // Supported only when the UDP link-layer library file is present in the install
+            // directory; the file is only checked for existence, not loaded.
+            return File.Exists(Path.Combine(EcEniEngine.EcDefaultFileIo.GetInstallDir(), GetLibName(EcLinkLayerUdp.Name)));
+        }
+
+        public override DN_EC_T_LINK_PARMS GetLinkParams()
+        {
+            return new DN_EC_T_LINK_PARMS
+            {
+                eLinkType = ELinkType.DN_eLinkType_UDP,
+                eLinkMode = ELinkMode.POLLING,
+                oUdp = new DN_EC_T_LINK_PARMS_UDP
+                {
+                    szAdapterName = AdapterId
+                }
+            };
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace SeldaLor
+{
+    /// <summary>
+    /// Implicit numbering from zero, so EDisconnected is the default value.
+    /// </summary>
+    public enum EcMasterUnitState
+    {
+        EDisconnected,
+        EConnected,
+        EConnectedAndBusScanned,
+        EDisconnecting
+    }
+}

@@ -1,0 +1,86 @@
+namespace SeldaLor
+{
+    /// <summary>
+    /// Codes are grouped by hundreds: 1xx status, 2xx info, 3xx warning, 4xx error, so the base
+    /// entries mark each range.
+    /// </summary>
+    public enum SeldaLorCode
+    {
+        /// <summary>
+        /// Minus one lies outside every range, so it never counts as status, info, warning or
+        /// error.
+        /// </summary>
+        EUnknown = -1,
+        EDebug = 0,
+        EStatBase = 100,
+        EStatUpdateDependenciesStarted = 101,
+        EStatUpdateDependenciesStopped = 102,
+        EStatOnVerifyDependencies = 103,
+        EInfBase = 200,
+        /// <summary>
+        /// 201 is unused here; it is taken in the oldest code set.
+        /// </summary>
+        EInfAllSlavesAreInOp = 202,
+        EInfEthernetCableConnected = 203,
+        EInfMasterStateChanged = 204,
+        EInfScannedBus = 205,
+        EInfSlaveRemoved = 206,
+        EInfSlaveAdded = 207,
+        EInfChangedTopology = 208,
+        EInfUnableToHandleCoeOdType = 209,
+        EInfConfigFileVersion = 210,
+        /// <summary>
+        /// Values 211 to 215 have no counterpart in the older code sets, so upgrades leave them
+        /// unmatched.
+        /// </summary>
+        EInfCoeDownload = 211,
+        EInfCoeUpload = 212,
+        EInfTrigger = 213,
+        EInfFoeDownload = 214,
+        EInfFoeUpload = 215,
+        EWrnBase = 300,
+        EWrnBusMismatch = 301,
+        EWrnMdpScanFailed = 302,
+        EWrnPdoUploadFailed = 303,
+        EWrnSlaveHasUnexpectedState = 304,
+        EWrnConfigFileFromOtherComputer = 305,
+        EWrnDeviceUsesOldEmiFile = 306,
+        EWrnConfigFileFromOtherProductVersion = 307,
+        EWrnLineCrossed = 308,
+        EWrnLineCrossedUnsupported = 309,
+        EWrnWrongMdpSlotNr = 310,
+        EWrnMdpRegisterDoesNotExist = 311,
+        EWrnVariableNotForced = 312,
+        EWrnSlaveInvalidFrameDetected = 313,
+        EWrnSlaveRxErrorDetected = 314,
+        EWrnSlaveLostLinkDetected = 315,
+        EWrnUnsecureRasServer = 316,
+        EErrBase = 400,
+        EErrFailedToDetermineSlavePort = 401,
+        EErrInvalidIpAddress = 402,
+        EErrNoEsiModuleFoundInCache = 403,
+        EErrCoeEmergency = 404,
+        EErrCreateMailboxTransferBufferFailed = 405,
+        EErrNotAllSlavesAreInOp = 406,
+        EErrEthernetCableNotConnected = 407,
+        EErrChangingTopologyFailed = 408,
+        EErrInternal = 409,
+        EErrInCompatibleConfigFileVersion = 410,
+        /// <summary>
+        /// 411 is unused here; it is taken in the oldest code set.
+        /// </summary>
+        EErrGenericMasterError = 412,
+        EErrSlaveIsNotSupportedFromMaster = 413,
+        EErrConvertingProjectFailed = 414,
+        EErrUnconnectedSlaveFound = 415,
+        EErrInvalidTopology = 416,
+        EErrMaxNumberOfSlavesExceeded = 417,
+        /// <summary>
+        /// 418 is unused here; the older set gives it a different name.
+        /// </summary>
+        EErrFrameLoss = 419,
+        EErrSlaveInvalidFrameDetected = 420,
+        EErrSlaveRxErrorDetected = 421,
+        EErrSlaveLostLinkDetected = 422
+    }
+}

@@ -1,0 +1,208 @@
+using System;
+using SeldaLor.UpgradeV30.SeldaLor.UpgradeV09;
+using SeldaLor.UpgradeV30.SeldaLor.UpgradeV09.Mbx;
+using SeldaLor.UpgradeV30.EcEniEngine;
+using Topology;
+
+namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15 {
+    /// <summary>
+    /// Holds one node's identity, watchdog, mailbox, timeout and identification settings as read
+    /// from the network description.
+    /// </summary>
+    public class EcSlaveCfgSettings
+    {
+        #region Enum type declarations
+
+        public enum CheckType { ENone, EEq, EHwEq, ELwEq, EEqOrG, ELwEqHwEqOrG, EHwEqLwEqOrG }
+
+        #endregion
+
+        #region Member declarations
+
+        private readonly EcSlave slave;
+        private SlaveSettings settings;
+
+        #endregion
+
+        #region Property declarations
+
+        public SlaveSettings Settings
+        {
+            get { return this.settings; }
+            private set { this.settings = value; }
+        }
+
+        #endregion
+
+        #region Construction
+
+        private EcSlaveCfgSettings(EcSlave slave)
+        {
+            this.slave = slave;
+            this.Settings = new SlaveSettings();
+        }
+
+        public static EcSlaveCfgSettings Create(EcSlave slave)
+        {
+            // AssertArgument returning true signals a failed check, so a null slave yields null
+            // instead of an object; callers must test the result.
+            if (EcResources.Logger.InternalError.AssertArgument(slave != null, "slave"))
+            {
+                return null;
+            }
+
+            return new EcSlaveCfgSettings (slave);
+        }
+
+        #endregion
+
+        #region External methods
+
+        public void Read()
+        {
+            // A node with no network description entry keeps its previous settings, which are the
+            // defaults from construction if Read never succeeded.
+            if (this.slave.GetEniSlave() == null)
+            {
+                return;
+            }
+
+            // Settings are replaced with a fresh object rather than updated in place, so a
+            // reference taken before Read still holds the old values.
+            this.Settings = EcSlaveCfgSettings.FromEniSlave(this.slave.GetEniSlave());
+        }
+
+        public bool Write(SlaveSettings settings, bool skipUpdateDependencies = false)
+        {
+            // The change goes through the change log and not into Settings, so Settings still
+            // shows the old values until Read runs again.
+            this.slave.Device.GetChangeLog().Apply(ChangeLog.ChangeKind.SetSlaveSettings, this.slave.UniqueSlaveId, settings);
+
+            // Callers applying several changes in a row can skip the dependency update and run it
+            // once at the end.
+            if (!skipUpdateDependencies)
+            {
+                this.slave.Device.UpdateDependencies(false);
+            }
+
+            // Always true; failures inside the change log or the dependency update are not
+            // reported here.
+            return true;
+        }
+
+        #endregion
+
+        #region Internal methods
+
+        /// <summary>
+        /// Returns null when slaveCfg is null, after logging the assertion.
+        /// </summary>
+        internal static SlaveSettings FromEniSlave(EcEniSlave slaveCfg)
+        {
+            if (EcResources.Logger.InternalError.AssertArgument(slaveCfg != null, "slaveCfg"))
+            {
+                return null;
+            }
+
+            return new SlaveSettings()
+            {
+                CheckVendorId = slaveCfg.SettingsData.Settings.CheckVendorId,
+                CheckProductCode = slaveCfg.SettingsData.Settings.CheckProductCode,
+                CheckRevisionNo = (CheckType)slaveCfg.SettingsData.Settings.CheckRevisionNo,
+                CheckSerialNo = slaveCfg.SettingsData.Settings.CheckSerialNo,
+                UseLrdLwr = slaveCfg.SettingsData.Settings.UseLrdLwr,
+
+                WatchdogMultiplier = slaveCfg.SettingsData.Settings.WatchdogMultiplier,
+                PdiWatchdog = slaveCfg.SettingsData.Settings.PdiWatchdog,
+                SmWatchdog = slaveCfg.SettingsData.Settings.SmWatchdog,
+                MailboxPollingMode = slaveCfg.SettingsData.Settings.MailboxPollingMode,
+                MailboxPollingPeriod = slaveCfg.SettingsData.Settings.MailboxPollingPeriod,
+                MailBoxInputSize = slaveCfg.SettingsData.Settings.MailBoxInputSize,
+                MailBoxOutputSize = slaveCfg.SettingsData.Settings.MailBoxOutputSize,
+                MailboxAccessTimout = slaveCfg.SettingsData.Settings.MailboxAccessTimout,
+
+                PreopTimeout = slaveCfg.SettingsData.Settings.PreopTimeout,
+                SafeopOpTimeout = slaveCfg.SettingsData.Settings.SafeopOpTimeout,
+                BackToInitTimeout = slaveCfg.SettingsData.Settings.BackToInitTimeout,
+                BackToSafeopTimeout = slaveCfg.SettingsData.Settings.BackToSafeopTimeout,
+                
+                EepromSize = slaveCfg.SettingsData.Settings.EepromSize,
+                AssignToPdi = slaveCfg.SettingsData.Settings.AssignToPdi,
+
+                IdentificationAdo = slaveCfg.SettingsData.Settings.IdentificationAdo,
+                IdentificationValue = slaveCfg.SettingsData.Settings.IdentificationValue,
+                IdentificationActive = slaveCfg.SettingsData.Settings.IdentificationActive,
+
+                Invisible = slaveCfg.SettingsData.Settings.Invisible,
+
+                PotentialRefClock = slaveCfg.SettingsData.Settings.PotentialRefClock,
+                ActivatedAsPotentialRefClock = slaveCfg.SettingsData.Settings.ActivatedAsPotentialRefClock,
+            };
+        }
+
+        #endregion
+
+        #region Nested Types
+
+        public class SlaveSettings
+        {
+            public bool CheckVendorId { get; set; }
+
+            public bool CheckProductCode { get; set; }
+
+            public CheckType CheckRevisionNo { get; set; }
+
+            public bool CheckSerialNo { get; set; }
+
+            public bool UseLrdLwr { get; set; }
+
+            /// <summary>
+            /// Null means the description gives no value, which differs from zero.
+            /// </summary>
+            public uint? WatchdogMultiplier { get; set; }
+
+            public uint? PdiWatchdog { get; set; }
+
+            public uint? SmWatchdog { get; set; }
+
+            public bool MailboxPollingMode { get; set; }
+
+            public uint MailboxPollingPeriod { get; set; }
+
+            public uint? MailBoxInputSize { get; set; }
+
+            public uint? MailBoxOutputSize { get; set; }
+
+            public uint MailboxAccessTimout { get; set; }
+
+            public uint PreopTimeout { get; set; }
+
+            public uint SafeopOpTimeout { get; set; }
+
+            public uint BackToInitTimeout { get; set; }
+
+            public uint BackToSafeopTimeout { get; set; }
+
+            public uint EepromSize { get; set; }
+
+            public bool AssignToPdi { get; set; }
+
+            public UInt16 IdentificationAdo { get; set; }
+
+            /// <summary>
+            /// Type depends on the description data; no conversion is applied on the way in.
+            /// </summary>
+            public Object IdentificationValue { get; set; }
+
+            public bool IdentificationActive { get; set; }
+
+            public bool Invisible { get; set; }
+
+            public bool? PotentialRefClock { get; set; }
+
+            public bool ActivatedAsPotentialRefClock { get; set; }
+        }
+
+        #endregion
+    }
+}

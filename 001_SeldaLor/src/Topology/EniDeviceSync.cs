@@ -1,0 +1,1289 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Xml;
+
+using App.Outline;
+using SeldaLor.UpgradeV30.EcEniEngine;
+using SeldaLor.UpgradeV30.SeldaLor;
+using EcResources.Logger;
+
+
+namespace Topology
+{
+
+    /// <summary>
+    /// Writes device cfg data to ENI class structure
+    /// </summary>
+    class EniDeviceSync
+    {
+        #region [Members]
+
+        /// <summary>
+        /// The ec device as source for data to write
+        /// </summary>
+        private readonly EcDevice device;
+
+        /// <summary>
+        /// Cached ENI slave information to get more performance during ENI writing
+        /// </summary>
+        private Dictionary<EcEniSlave, EcSlave> eniSlaveCache;
+
+        /// <summary>
+        /// slaves that were changed and need update
+        /// </summary>
+        private readonly Dictionary<EcSlave, SlaveMapEntry> slaveCache;
+
+        private ConfigHandle eniConfig;
+        private ConfigHandle GetEni() { return this.eniConfig; }
+        private void SetEni(ConfigHandle value) { this.eniConfig = value; }
+
+        private bool isStructureDirty;
+        internal bool GetIsStructureDirty() { return this.isStructureDirty; }
+        internal void SetIsStructureDirty(bool value) { this.isStructureDirty = value; }
+
+        private bool isSyncRequired;
+        public bool GetIsSyncRequired() { return this.isSyncRequired; }
+
+        private void SetIsSyncRequired(bool value) { this.isSyncRequired = value; }
+
+        #endregion
+
+
+        #region [Constructor]
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="EniDeviceSync"/> class
+        /// </summary>
+        /// <param name="dev">The ec device as source for data to write</param>
+        public EniDeviceSync(EcDevice dev)
+        {
+            if (EcResources.Logger.InternalError.AssertArgument(dev != null, "dev"))
+            {
+                throw new ArgumentNullException("dev");
+            }
+
+            this.device = dev;
+            this.eniSlaveCache = new Dictionary<EcEniSlave, EcSlave>();
+            this.slaveCache = new Dictionary<EcSlave, SlaveMapEntry>();
+            this.SetIsStructureDirty(true);
+        }
+        #endregion
+
+        #region [Set Master Data]
+        /// <summary>
+        /// Set ENI master data
+        /// </summary>
+        /// <param name="eniMaster">Eni master data object</param>
+        private void SetMasterData(ConfigHandle eniMaster)
+        {
+            // avoid overwriting unused properties (e.g. not supported)
+            if (!string.IsNullOrEmpty(this.device.Emi.MasterGrp[00].Value))
+            {
+                eniMaster.g().C(this.device.Emi.MasterGrp[00].GetAsBoolean(EcEmiProperty.EObject.EValue));
+            }
+
+            if (!string.IsNullOrEmpty(this.device.Emi.MasterGrp[01].Value))
+            {
+                eniMaster.g().A((ConfigHandle.MasterOptions)this.device.Emi.MasterGrp[01].GetAsUint32(EcEmiProperty.EObject.EValue));
+            }
+
+            if (!string.IsNullOrEmpty(this.device.Emi.MasterGrp[02].Value))
+            {
+                eniMaster.g().A((ConfigHandle.DeviceOptions)this.device.Emi.MasterGrp[02].GetAsUint32(EcEmiProperty.EObject.EValue));
+            }
+
+            if (!string.IsNullOrEmpty(this.device.Emi.MasterGrp[03].Value))
+            {
+                eniMaster.g().c(this.device.Emi.MasterGrp[03].GetAsBoolean(EcEmiProperty.EObject.EValue));
+            }
+
+            if (!string.IsNullOrEmpty(this.device.Emi.MasterGrp[04].Value))
+            {
+                eniMaster.g().D(this.device.Emi.MasterGrp[04].GetAsBoolean(EcEmiProperty.EObject.EValue));
+            }
+
+            if (!string.IsNullOrEmpty(this.device.Emi.MasterGrp[05].Value))
+            {
+                eniMaster.g().d(this.device.Emi.MasterGrp[05].GetAsBoolean(EcEmiProperty.EObject.EValue));
+            }
+
+            eniMaster.g().b(this.device.Emi.DcGrp.Visible);
+
+            // A feature that is set and turned off adds its flag to the master settings; a feature
+            // turned on or not set leaves the flags as they are.
+            if (!string.IsNullOrEmpty(this.device.Emi.FeaturesGrp[00].Value))
+            {
+                if (!this.device.Emi.FeaturesGrp[00].GetAsBoolean(EcEmiProperty.EObject.EValue))
+                {
+                    ConfigHandle.apx settings = eniMaster.g();
+                    settings.A(settings.i() | ConfigHandle.apq.a);
+                }
+            }
+
+            if (!string.IsNullOrEmpty(this.device.Emi.FeaturesGrp[01].Value))
+            {
+                if (!this.device.Emi.FeaturesGrp[01].GetAsBoolean(EcEmiProperty.EObject.EValue))
+                {
+                    ConfigHandle.apx settings = eniMaster.g();
+                    settings.A(settings.i() | ConfigHandle.apq.B);
+                }
+            }
+
+            if (!string.IsNullOrEmpty(this.device.Emi.FeaturesGrp[02].Value))
+            {
+                if (!this.device.Emi.FeaturesGrp[02].GetAsBoolean(EcEmiProperty.EObject.EValue))
+                {
+                    ConfigHandle.apx settings = eniMaster.g();
+                    settings.A(settings.i() | ConfigHandle.apq.b);
+                }
+            }
+
+            if (!string.IsNullOrEmpty(this.device.Emi.FeaturesGrp[03].Value))
+            {
+                if (!this.device.Emi.FeaturesGrp[03].GetAsBoolean(EcEmiProperty.EObject.EValue))
+                {
+                    ConfigHandle.apx settings = eniMaster.g();
+                    settings.A(settings.i() | ConfigHandle.apq.C);
+                }
+            }
+
+            if (!string.IsNullOrEmpty(this.device.Emi.FeaturesGrp[04].Value))
+            {
+                if (!this.device.Emi.FeaturesGrp[04].GetAsBoolean(EcEmiProperty.EObject.EValue))
+                {
+                    ConfigHandle.apx settings = eniMaster.g();
+                    settings.A(settings.i() | ConfigHandle.apq.c);
+                }
+            }
+
+            // forced update of eni master to avoid e.g. crashes because of missing slave index
+            eniMaster.A(eniMaster.g(), false);
+        }
+        #endregion
+
+        #region [Get Cached Eni Slave]
+
+        /// <summary>
+        /// Gets the eni slave.
+        /// </summary>
+        /// <param name="eniSlave">The eni slave.</param>
+        /// <returns>requested EcSlave object. null in case of error</returns>
+        public EcSlave FindSlaveForEniSlave(EcEniSlave eniSlave)
+        {
+            if (EcResources.Logger.InternalError.Assert(eniSlave != null, "ENI slave null"))
+            {
+                return null;
+            }
+
+            // verify that values matches with current dependency tree structure
+            // if not, re-calculate dependencies on top of ENI source
+            if (this.GetIsSyncRequired())
+            {
+                this.ResolvePendingSync();
+
+                // After a sync the ENI slave objects may have been replaced, so the caller's
+                // instance is looked up again in the new cache by address, or by the root flag for
+                // the root slave.
+                uint address = eniSlave.Address;
+                List<EcEniSlave> eniSlaves = (from entry in this.eniSlaveCache select entry.Key).ToList();
+                eniSlave = eniSlave.IsRootSlave
+                    ? eniSlaves.FirstOrDefault(s => s.IsRootSlave)
+                    : eniSlaves.FirstOrDefault(s => s.Address == address);
+
+                if (EcResources.Logger.InternalError.Assert(eniSlave != null, string.Format("ENI slave with uniqueID=0x{0:X8} null", address)))
+                {
+                    return null;
+                }
+            }
+
+            // get unique ENI slave
+            if (eniSlave.IsRootSlave)
+            {
+                // The root slave is found by its flag rather than by key, because each update
+                // creates a new root ENI slave instance.
+                return (from entry in this.eniSlaveCache where entry.Key.IsRootSlave select entry.Value).FirstOrDefault();
+            }
+
+            // check if slave is available
+            if (!this.eniSlaveCache.ContainsKey(eniSlave))
+            {
+                return null;
+            }
+
+            // get eni slave
+            return this.eniSlaveCache[eniSlave];
+        }
+
+        #endregion
+
+        #region [Static Members]
+
+        /// <summary>
+        /// Gets the underlaying master of slave
+        /// </summary>
+        /// <param name="slave">The slave.</param>
+        /// <returns>requested master. null in case of error</returns>
+        public static EcSlave GetParentSlave(EcSlave slave)
+        {
+            if (EcResources.Logger.InternalError.AssertArgument(slave != null, "dev"))
+            {
+                return null;
+            }
+
+            // get corresponding eni slave
+            EcEniSlave eniSlave = slave.Device.GetEniManager().FindEniSlave(slave);
+
+            // A slave without an ENI slave or without a parent yields null; only slaves linked
+            // under a master have a parent slave.
+            if (eniSlave == null || eniSlave.Parent == null)
+            {
+                // there is no parent and therefore not underlaying master
+                return null;
+            }
+
+            // return master ec slave object
+            return slave.Device.GetEniManager().FindSlaveForEniSlave(eniSlave.Parent);
+        }
+
+        /// <summary>
+        /// Determines whether the specified slave belongs to ethernet configuration
+        /// </summary>
+        /// <param name="slave">The slave.</param>
+        /// <returns>True if it belongs to ethernet configuration. Otherwise false</returns>
+        public static bool HasRootParent(EcSlave slave)
+        {
+            // get underlaying master
+            EcSlave master = EniDeviceSync.GetParentSlave(slave);
+
+            // check if master is root slave and thus 'false'
+            return (master != null && master.IsRootSlave);
+        }
+        #endregion
+
+        #region [Public Utility Methods]
+
+        /// <summary>
+        /// Gets the connected ec master slave
+        /// </summary>
+        /// <returns>requested master slave. null in case of error</returns>
+        public EcSlave FindConfiguredSlave()
+        {
+            // check ENI object because it will be created by update dependencies in case of null
+            if (EcResources.Logger.InternalError.AssertArgument(this.GetEni() != null, "Eni"))
+            {
+                return null;
+            }
+
+            // verify that values matches with current dependency tree structure
+            // if not, re-calculate dependencies on top of ENI source
+            this.ResolvePendingSync();
+
+            // check if master was created
+            if (this.GetEni().g().C() == null)
+            {
+                return null;
+            }
+
+            // get corresponding ec slave of master =disabled=
+            return (from s in this.device.Slaves where this.IsMasterSlave(s) select s).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Gets the eni file ready slave objects 
+        /// </summary>
+        /// <returns>ready slave objects</returns>
+        public ConfigHandle GetConfigSynced()
+        {
+            // verify that values matches with current dependency tree structure
+            // if not, re-calculate dependencies on top of ENI source
+            this.ResolvePendingSync();
+
+            return this.GetEni();
+        }
+
+        /// <summary>
+        /// Gets The eni slave by a given unique id.
+        /// </summary>
+        /// <param name="uniqueId">Unique id.</param>
+        /// <returns>requested slave. null in case of error</returns>
+        public EcEniSlave FindEniSlaveByUniqueId(uint uniqueId)
+        {
+            // check ENI object because it will be created by update dependencies in case of null
+            if (EcResources.Logger.InternalError.AssertArgument(this.GetEni() != null, "Eni"))
+            {
+                return null;
+            }
+
+            // verify that values matches with current dependency tree structure
+            // if not, re-calculate dependencies on top of ENI source
+            this.ResolvePendingSync();
+
+            // find corresponding ec slave object
+            EcSlave foundSlave = (from s in this.device.Slaves where s.UniqueId == uniqueId select s).FirstOrDefault();
+            if (foundSlave == null)
+            {
+                return null;
+            }
+
+            // get appropriate eni object
+            return (from eniEntry in this.GetEni().j() where eniEntry.Address == foundSlave.Address select eniEntry).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Get The eni slave by ec slave object
+        /// </summary>
+        /// <param name="slave">Ec slave object</param>
+        /// <returns>requested slave. null in case of error</returns>
+        public EcEniSlave FindEniSlave(EcSlave slave)
+        {
+            if (EcResources.Logger.InternalError.AssertArgument(slave != null, "slave"))
+            {
+                return null;
+            }
+            // check ENI object because it will be created by update dependencies in case of null
+            if (EcResources.Logger.InternalError.AssertArgument(this.GetEni() != null, "Eni"))
+            {
+                return null;
+            }
+
+            // verify that values matches with current dependency tree structure
+            // if not, re-calculate dependencies on top of ENI source
+            this.ResolvePendingSync();
+
+            // root slave can be found a little bit faster
+            if (slave.IsRootSlave)
+            {
+                return this.GetEni().c();
+            }
+
+            // get appropriate eni object
+            return (from eniEntry in this.GetEni().j() where eniEntry.Address == slave.Address select eniEntry).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Gets all ec slave objects
+        /// </summary>
+        /// <returns>all slave objects present in ENI structure</returns>
+        public List<EcSlave> GetSlavesInEniOrder()
+        {
+            // check ENI object because it will be created by update dependencies in case of null
+            if (EcResources.Logger.InternalError.AssertArgument(this.GetEni() != null, "Eni"))
+            {
+                return null;
+            }
+
+            ReadOnlyCollection<EcSlave> slaves = this.device.Slaves;
+            List<EcSlave> result = new List<EcSlave>();
+            // Slaves appear in ENI order; ENI slaves without a device slave at the same address
+            // are skipped.
+            foreach (EcEniSlave eniSlave in this.GetEni().K())
+            {
+                SeldaLor.UpgradeV30.SeldaLor.EcSlave slave = (from s in slaves where s.GetEniSlave().Address == eniSlave.Address select s).FirstOrDefault();
+                if (slave != null)
+                {
+                    result.Add(slave);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Sorts the specified slave list according to eni order
+        /// </summary>
+        /// <param name="entrys">The entrys.</param>
+        public void ReorderSlaves(List<EcSlave> entrys)
+        {
+            // check input
+            if (EcResources.Logger.InternalError.AssertListArgument(entrys, "entrys"))
+            {
+                return;
+            }
+
+            // check ENI object because it will be created by update dependencies in case of null
+            if (EcResources.Logger.InternalError.AssertArgument(this.GetEni() != null, "Eni"))
+            {
+                return;
+            }
+
+            // save current order to copy array
+            SeldaLor.UpgradeV30.SeldaLor.EcSlave[] entryArrary = entrys.ToArray();
+
+            // Sort according to eni order
+            entrys.Clear();
+            foreach (EcEniSlave eniSlave in this.GetEni().K())
+            {
+                SeldaLor.UpgradeV30.SeldaLor.EcSlave slave = (from s in entryArrary where (s.GetEniSlave().Address == eniSlave.Address) select s).FirstOrDefault();
+
+                if (slave != null)
+                {
+                    entrys.Add(slave);
+                }
+            }
+
+            // check if there are some entries that are not present in ENI order
+            // e.g. after new scan everything in front of master
+            foreach (SeldaLor.UpgradeV30.SeldaLor.EcSlave slaveToAdd in entryArrary)
+            {
+                if (!entrys.Any(s => s.GetEniSlave().Address == slaveToAdd.Address))
+                {
+                    entrys.Add(slaveToAdd);
+                }
+            }
+        }
+
+        #endregion
+
+        #region [Conversion Methods]
+
+        /// <summary>
+        /// Create and initialize default eni slave for a given ec slave
+        /// </summary>
+        /// <param name="slave">Ec Slave</param>
+        /// <returns>initialized eni slave. null in case of error</returns>
+        public EcEniSlave CopyEniSlave(EcSlave slave)
+        {
+            if (EcResources.Logger.InternalError.AssertArgument(slave != null, "slave"))
+            {
+                return null;
+            }
+
+            // set cached esi dir as second priority, because esi folder option has first priority and "not set" by default
+            this.GetEni().A().A(slave.GetEniSlave().GetEniDocument().A());
+
+            // backup eni.Enabled because it will be temporarily set to false by eni.CreateSlave()
+            ConfigHandle tempEni = slave.GetEniSlave().GetEniDocument();
+
+            // create default eni slave
+            ConfigHandle.A(slave.GetEniSlave(), this.GetEni());
+            EcEniSlave eniSlave = slave.GetEniSlave().Copy();
+
+
+            // restore original eni object
+            ConfigHandle.A(slave.GetEniSlave(), tempEni);
+            return eniSlave;
+        }
+
+        /// <summary>
+        /// Convert list of eni slave to device slaves
+        /// </summary>
+        /// <param name="entrys">List of eni slaves</param>
+        /// <returns>List of ec slaves with corresponding address</returns>
+        public IEnumerable<EcSlave> ToDeviceSlaves(IEnumerable<EcEniSlave> entrys)
+        {
+            if (EcResources.Logger.InternalError.AssertListArgument(entrys, "entrys"))
+            {
+                return null;
+            }
+
+            // check null
+            if (entrys == null)
+            {
+                return null;
+            }
+
+            // create list
+            EcDevice dev = this.device;
+            List<EcSlave> slaves = new List<EcSlave>();
+            foreach (EcEniSlave eniSlave in entrys)
+            {
+                SeldaLor.UpgradeV30.SeldaLor.EcSlave slave = (from s in dev.Slaves where s.Address == eniSlave.Address select s).FirstOrDefault();
+
+                if (slave != null)
+                {
+                    slaves.Add(slave);
+                }
+            }
+            return slaves;
+        }
+
+        /// <summary>
+        /// Convert list of ec slaves to eni slaves
+        /// </summary>
+        /// <param name="entrys">List of ec slaves</param>
+        /// <returns>List of eni slaves corresponding with address</returns>
+        public IEnumerable<EcEniSlave> ToDeviceSlaves(IEnumerable<EcSlave> entrys)
+        {
+            // check null
+            if (entrys == null)
+            {
+                return null;
+            }
+
+            // create list
+            List<EcEniSlave> eniSlaves = new List<EcEniSlave>();
+            foreach (EcSlave slave in entrys)
+            {
+                // get corresponding eni entry
+                EcEniSlave eniSlave = this.FindEniSlave(slave);
+                if (eniSlave != null)
+                {
+                    eniSlaves.Add(eniSlave);
+                }
+            }
+            return eniSlaves;
+        }
+        #endregion
+
+        #region [Save Methods]
+
+        /// <summary>
+        /// Saves eni to specified stream
+        /// </summary>
+        /// <param name="stream">Stream</param>
+        /// <returns>True if save operation successed. Otherwise false</returns>
+        public bool LoadFromStream(Stream stream)
+        {
+            // check inputs
+            if (EcResources.Logger.InternalError.AssertArgument(stream != null, "stream"))
+            {
+                return false;
+            }
+
+            // check ENI object because it will be created by update dependencies in case of null
+            if (EcResources.Logger.InternalError.AssertArgument(this.GetEni() != null, "Eni"))
+            {
+                return false;
+            }
+
+            // update dependencies before saving
+            this.UpdateDependencies(false);
+
+            // save eni to stream
+            return this.GetEni().A(stream);
+        }
+
+        /// <summary>
+        /// Sets all slave configuration settings to eni object
+        /// </summary>
+        /// <returns>True if succeed. Otherwise false</returns>
+        public bool BuildTreeFromConfig()
+        {
+            // check ENI object because it will be created by update dependencies in case of null
+            if (EcResources.Logger.InternalError.AssertArgument(this.GetEni() != null, "Eni"))
+            {
+                return false;
+            }
+            // The modified flag is reset before the tree is rebuilt from the ENI's own settings.
+            this.GetEni().d(false);
+
+            // get settings source
+            ConfigHandle.aqa settingsSource = ConfigHandle.aqa.A(this.GetEni());
+
+            return this.BuildTree(settingsSource);
+        }
+
+        /// <summary>
+        /// Write settings from stream to eni object
+        /// </summary>
+        /// <param name="settingsSource">Settings source</param>
+        /// <returns>True if succeed. Otherwise false</returns>
+        public bool BuildTree(ConfigHandle.aqa settingsSource)
+        {
+
+            // check inputs
+            if (EcResources.Logger.InternalError.AssertArgument(settingsSource != null, "settingsSource"))
+            {
+                return false;
+            }
+
+            // create new tree object as workspace
+            SeldaLor.UpgradeV30.SeldaLor.EcTree vec = new SeldaLor.UpgradeV30.SeldaLor.EcTree();
+
+            // iterate through all script entries
+            foreach (ConfigHandle.aqa.aqc scriptEntry in settingsSource.a())
+            {
+                // store result of GetParrentObject
+                EcTreeDevice ecSrc = null;
+
+                // search the src
+                if (scriptEntry.b() == ConfigHandle.aqa.aqb.B)
+                {
+                    // root slave
+                    ecSrc = this.device;
+                }
+                else if (scriptEntry.b() == ConfigHandle.aqa.aqb.a)
+                {
+                    // search for master
+                    SeldaLor.UpgradeV30.SeldaLor.EcSlave ec = (from s in this.device.Slaves where s.Address == scriptEntry.a() select s).FirstOrDefault();
+                    if (ec == null)
+                    {
+                        continue;
+                    }
+                    ecSrc = ec;
+                }
+
+                // search for appropriate slave object
+                SeldaLor.UpgradeV30.SeldaLor.EcSlave slave = (from s in this.device.Slaves where s.Address == scriptEntry.A() select s).FirstOrDefault();
+
+                // check result
+                if (slave != null)
+                {
+                    // distinguish special cases
+                    // master
+                    if (scriptEntry.b() == ConfigHandle.aqa.aqb.b)
+                    {
+                        // attach root slave
+                        SeldaLor.UpgradeV30.SeldaLor.EcSlave.SlavePort.PortName portName = SeldaLor.UpgradeV30.SeldaLor.EcSlave.SlavePort.PortName.EPortUndef;
+                        uint[] typeData = new uint[] { vec.GenNextGroupId(SeldaLor.UpgradeV30.SeldaLor.EcTree.EntryType.EHcSlave), uint.MaxValue, (uint)portName };
+                        vec.Add(new SeldaLor.UpgradeV30.SeldaLor.EcTree.Entry()
+                        {
+                            Dst = this.device,
+                            Src = slave,
+                            Type = SeldaLor.UpgradeV30.SeldaLor.EcTree.EntryType.EHcSlave,
+                            TypeDataAsUintArray = typeData
+                        });
+                        continue;
+                    }
+
+                    // slave (normal case)
+                    uint port = SeldaLor.UpgradeV30.SeldaLor.EcTree.PortNameToPort(scriptEntry.B());
+                    // Entries whose port name maps to uint.MaxValue are skipped instead of being
+                    // linked.
+                    if (port == uint.MaxValue)
+                    {
+                        continue;
+                    }
+                    vec.Add(ecSrc, slave, port);
+                }
+            }
+
+            // set new tree and create dependencies on top of it
+            this.device.Tree = vec;
+            this.device.UpdateDependencies(false);
+
+            return true;
+        }
+        #endregion
+
+        #region [Update Dependencies]
+
+        /// <summary>
+        /// Check if dependency update is needed and invoke update
+        /// </summary>
+        public void ResolvePendingSync()
+        {
+            // A sync runs only when the structure is dirty and a slave has been marked for update;
+            // the structure-dirty flag is never cleared by this code.
+            if (!this.GetIsStructureDirty())
+            {
+                return;
+            }
+
+            if (!this.GetIsSyncRequired())
+            {
+                return;
+            }
+
+            this.UpdateDependencies(false);
+        }
+
+        /// <summary>
+        /// Creates and initiates the eni master. Created instance always mark as ROOT slave
+        /// </summary>
+        /// <returns>Slave with ESI default values</returns>
+        private EcSlave CreateRootSlave(ConfigHandle eni)
+        {
+            // set default eni slave of device
+            this.device.SetDefaultEniSlave(eni.c());
+
+            // create rootslave
+            EcSlave rootSlave = EcSlave.CreateFromEniSlave(this.device, eni.c());
+            // The root slave always gets unique id 0 and the default port physics before init, and
+            // takes the ENI master name as its display name.
+            rootSlave.IsRootSlave = true;
+            rootSlave.UniqueId = 0;
+
+            // default port physics
+            rootSlave.GetEniSlave().ParsePortPhysics("YYYY");
+
+            // perform init
+            rootSlave.Init();
+
+            // set name to master name as display string
+            rootSlave.GetEniSlave().Name = eni.C();
+
+            return rootSlave;
+        }
+
+        /// <summary>
+        /// Complete update of all references of ENI and EC3D objects
+        /// Each slave item that has modified tracking value (see: MarkSlaveForUpdate) 
+        /// will be updated. Direct infuence to difference value represantation.
+        /// </summary>
+        /// <returns>True if succeeded. Otherwise false</returns>
+        public bool UpdateDependencies(bool forceUpdate = false)
+        {
+            // we need to confirm that we are working in the insideThread
+            if (!EcDevice.CheckThreadAccess())
+            {
+                return false;
+            }
+
+            this.device.GetProjectFile().A(SeldaLorCode.EStatUpdateDependenciesStarted, this.device);
+            // A forced update marks every slave dirty, so every ENI slave is rebuilt instead of
+            // taken from the cache.
+            if (forceUpdate)
+            {
+                foreach (EcSlave slave in this.device.Slaves)
+                {
+                    this.MarkSlaveForUpdate(slave);
+                }
+            }
+
+            // get (known) root slave
+            ConfigHandle eni = ConfigHandle.B(this.device.GetSlaveRepository());
+            // Without an ENI object from the slave repository nothing is built and the previous
+            // state stays untouched.
+            if (eni == null)
+            {
+                return false;
+            }
+
+            // mapping ec slaveobject to eni slave
+            Dictionary<EcSlave, EcEniSlave> mapEcEmiSlaveToEniSlave = new Dictionary<EcSlave, EcEniSlave>();
+            Dictionary<EcEniSlave, EcSlave> mapEniSlaveToEcSlave = new Dictionary<EcEniSlave, EcSlave>();
+
+            try
+            {
+                this.SetMasterData(eni); // fill eni master group
+                eni.A(this.device.Name); // set master name as display name
+
+                // initialize master with settings from ComponentInfo
+                EcDeviceCfgSettings.WriteToNative(this.device.SettingsData.Settings, eni.g());
+                eni.A(eni.g(), false); // update modifications now (only settings that changed)
+
+                // Trace variables are cleared first so the list matches the device trace data
+                // exactly.
+                eni.i().b();
+                foreach (EcDeviceCfgTraceData.Variable traceVariable in this.device.TraceData.Variables)
+                {
+                    eni.i().fvh(EcDeviceCfgTraceData.ToNativeArg(traceVariable));
+                }
+
+                // create (default) master (root slave) 
+                EcSlave rootSlave = this.CreateRootSlave(eni);
+                mapEcEmiSlaveToEniSlave.Add(rootSlave, eni.c());
+                mapEniSlaveToEcSlave.Add(eni.c(), rootSlave);
+
+                // create cache element for slave
+                Dictionary<EcSlave, EcEniSlave> cacheEcSlaveAndEniSlave = new Dictionary<EcSlave, EcEniSlave>();
+
+                // iterate over all slaves in tree
+                foreach (EcTreeDevice child in this.device.Children)
+                {
+                    SeldaLor.UpgradeV30.SeldaLor.EcSlave slave = child as SeldaLor.UpgradeV30.SeldaLor.EcSlave;
+
+                    // Slaves in a disabled or disconnected subtree get no ENI slave and so never
+                    // enter the maps; they are collected into the disabled and unconnected lists
+                    // further down.
+                    if (slave != null && !this.device.Tree.IsSubTreeMember(child, EcTree.EntryType.EDisabled) && !this.device.Tree.IsSubTreeMember(child, EcTree.EntryType.EDisconnected))
+                    {
+                        eni.A().A(slave.GetEniSlave().GetEniDocument().A());
+
+                        slave.GetEniSlave().GetEniDocument().d(false);
+
+                        // search cache for device
+                        SlaveMapEntry cacheElement = this.GetCacheElement(slave);
+
+                        // Create new Eni Entry or use it from the cache? 
+                        // In special cases the ENI object can be 'null' 
+                        // even if the cached element has been found.
+                        if (cacheElement.GetIsDirty() || cacheElement.GetEniSlave() == null)
+                        {
+                            cacheElement.SetEniSlave(this.CreateDefaultEniSlave(eni, slave));
+                            cacheElement.GetEniSlave().Name = slave.Name;
+                            cacheElement.GetEniSlave().Address = slave.Address;
+
+                            cacheEcSlaveAndEniSlave.Add(slave, cacheElement.GetEniSlave());
+                            cacheElement.SetIsDirty(false);
+                        }
+                        else
+                        {
+                            // copy and patch eni master
+                            ConfigHandle.A(cacheElement.GetEniSlave(), eni);
+
+                            // remove all state data
+                            cacheElement.GetEniSlave().ResetGroupSettings();
+                            cacheElement.GetEniSlave().ResetPhysicalTreeNode();
+                        }
+
+                        mapEcEmiSlaveToEniSlave.Add(slave, cacheElement.GetEniSlave());
+                        mapEniSlaveToEcSlave.Add(cacheElement.GetEniSlave(), slave);
+                    }
+                }
+
+                // do not continue if there is no slave at all
+                if (mapEcEmiSlaveToEniSlave.Count > 0)
+                {
+                    foreach (EcTree.Entry treeEntry in this.device.Tree.SortedEntries)
+                    {
+                        // only of type master, slave or hc-slave will be used here
+                        if (treeEntry.Type != EcTree.EntryType.EMaster
+                            && treeEntry.Type != EcTree.EntryType.ESlave
+                            && treeEntry.Type != EcTree.EntryType.EHcSlave)
+                        {
+                            // The loop stops at the first entry that is not master, slave or
+                            // hc-slave rather than skipping it, which relies on SortedEntries
+                            // putting these three types ahead of all other types.
+                            break;
+                        }
+
+                        SeldaLor.UpgradeV30.SeldaLor.EcSlave slave = treeEntry.Src as SeldaLor.UpgradeV30.SeldaLor.EcSlave;
+
+                        if (slave != null)
+                        {
+                            // A slave whose destination is the device itself is a top-level node:
+                            // a plain entry becomes a master of the ENI, while an hc-slave entry
+                            // is attached as a detached hc node.
+                            if (treeEntry.Dst == this.device && treeEntry.Type != EcTree.EntryType.EHcSlave)
+                            {
+                                // add as master
+                                eni.A(mapEcEmiSlaveToEniSlave[slave], false);
+                            }
+                            else if (treeEntry.Dst == this.device && treeEntry.Type == EcTree.EntryType.EHcSlave)
+                            {
+                                // add as detached hc node
+                                mapEcEmiSlaveToEniSlave[slave].AddAsDetachedHcNode();
+                            }
+                            else if (treeEntry.Dst is SeldaLor.UpgradeV30.SeldaLor.EcSlave parentSlave)
+                            {
+                                // linkage EtherCAT in dependency tree
+                                if (parentSlave.IsRootSlave)
+                                {
+                                    // overwrite link information
+                                    parentSlave = rootSlave;
+                                }
+
+                                // AppendSlave is first called with true and only when that returns
+                                // true is it called again with false; the second call depends on
+                                // the first succeeding, so the order of the two calls must be
+                                // kept.
+                                if (mapEcEmiSlaveToEniSlave[parentSlave].AppendSlave(mapEcEmiSlaveToEniSlave[slave], EcTree.A(treeEntry.TypeDataAsUint), true))
+                                {
+                                    mapEcEmiSlaveToEniSlave[parentSlave].AppendSlave(mapEcEmiSlaveToEniSlave[slave], EcTree.A(treeEntry.TypeDataAsUint), false);
+                                }
+                            }
+                        }
+                    }
+                }
+
+
+                // flag must be stored locally
+                // w8 reason: append slave will do a modification and device will be set to dirty!
+                bool updateFlag = eni.A().D();
+
+                // store current update count to restore later on
+                ConfigHandle.app updated = eni.l();
+
+                // disable forced modification updates 
+                // prevents extremly slow behavior
+                eni.A().A(true);
+                eni.d(false);
+
+                // copy all XML data from ec slaves to eni slave clones
+                foreach (KeyValuePair<EcSlave, EcEniSlave> kvp in cacheEcSlaveAndEniSlave)
+                {
+                    EniDeviceSync.WriteSlaveConfig(kvp.Key, kvp.Value);
+                }
+
+                // now fill missing slave configuration
+                eni.d(false);
+
+                // reset update flag
+                eni.A().A(updateFlag);
+
+                // restore modification count               
+                eni.A(updated);
+
+                // get ENI groups and check if any member list is available
+                // e.g. comes from project file and has been updated before dependencies created
+                // !! consider the alias devices after the appendslave 
+                List<EcSlave> slaves = (from s in mapEcEmiSlaveToEniSlave select s.Key).ToList();
+                foreach (EcDeviceCfgGroups.Group group in this.device.GroupsData.Groups)
+                {
+                    // A group is written only when its first member is among the mapped slaves,
+                    // and the ENI group refers to that member; a group with an empty member list
+                    // would throw here and end the whole update in the catch block.
+                    EcSlave groupMember = slaves.FirstOrDefault(s => s.UniqueId == group.Members[0]);
+                    if (groupMember != null)
+                    {
+                        // create slave group that refers to eni master
+                        ConfigHandle.EniGroup saveGroup = new ConfigHandle.EniGroup();
+                        saveGroup.A(mapEcEmiSlaveToEniSlave[groupMember]);
+                        saveGroup.A((uint)group.Members.Count);
+
+                        // save group
+                        saveGroup.A(group.PinGroup);
+                        // The flag passed here is true only when the PDI input and output offsets
+                        // differ.
+                        saveGroup.a(group.PdiInOffset != group.PdiOutOffset);
+                        saveGroup.a(group.PdiInOffset);
+                        saveGroup.A((uint?)group.PdiInOffset);
+                        saveGroup.a((uint?)group.PdiOutOffset);
+                        saveGroup.A(group.HcIdentificationValue);
+                        saveGroup.A(group.Name);
+                        saveGroup.A(group.MsuId);
+                        saveGroup.a(group.TaskId);
+                        eni.A(saveGroup, false);
+                    }
+                }
+
+                // delete all existing copy links
+                eni.I().b();
+
+                // save copy link
+                foreach (EcDeviceCfgSlaveToSlave.CopyLink scLink in this.device.SlaveToSlaveData.CopyLinks)
+                {
+                    EcSlave src = (from s in this.device.Slaves where s.UniqueId == scLink.Src.UniqueId select s).FirstOrDefault();
+                    EcSlave dst = (from s in this.device.Slaves where s.UniqueId == scLink.Dst.UniqueId select s).FirstOrDefault();
+
+                    {
+                        if (src != null && dst != null)
+                        {
+                            // get source and dest copy link. Warning: dstEni can be null
+                            EcEniSlave srcEni = (from eniEntry in eni.j() where eniEntry.Address == src.Address select eniEntry).FirstOrDefault();
+                            EcEniSlave dstEni = (from eniEntry in eni.j() where eniEntry.Address == dst.Address select eniEntry).FirstOrDefault();
+
+                            // A copy link is written only when both its source and destination
+                            // slave exist on the device and both are present in the ENI slave
+                            // list; other links are dropped silently.
+                            if (srcEni != null && dstEni != null)
+                            {
+                                eni.I().a(srcEni, dstEni, scLink.Src.BitOffset, scLink.Dst.BitOffset, scLink.BitSize,
+                                    scLink.IsReadOnly, false);
+                            }
+                        }
+                    }
+                }
+
+                // save cyclic cfg
+                eni.h().A().Clear();
+                foreach (EcDeviceCfgCyclicTasks.MasterSyncUnit msu in this.device.CyclicTasksData.MasterSyncUnits)
+                {
+                    eni.h().A().Add(EcDeviceCfgCyclicTasks.ToMasterSyncUnitData(msu));
+                }
+
+                eni.h().a().Clear();
+                foreach (EcDeviceCfgCyclicTasks.SyncUnitPair sup in this.device.CyclicTasksData.SyncUnitPairs)
+                {
+                    eni.h().a().Add(EcDeviceCfgCyclicTasks.ToSyncUnitPairData(sup));
+                }
+
+                eni.h().A(eni.h().A(), eni.h().a(), false);
+
+                // Handle disabled slaves
+                this.device.DisabledSlaves.Clear();
+                if (this.device.Tree.Entries.Count > 0)
+                {
+                    // Every entry in the subtree under a disabled entry is added, so slaves
+                    // attached behind a disabled slave are treated as disabled too.
+                    foreach (EcTree.Entry disabledEntry in (from entry in this.device.Tree.Entries where entry.Type == EcTree.EntryType.EDisabled select entry).ToList())
+                    {
+                        // add all attached elements also
+                        foreach (EcTree.Entry subEntry in this.device.Tree.BuildSubTree(disabledEntry).Entries)
+                        {
+                            // The cast yields null for any subtree entry whose source is not a
+                            // slave, and that null is added to the list as is.
+                            this.device.DisabledSlaves.Add(subEntry.Src as SeldaLor.UpgradeV30.SeldaLor.EcSlave);
+                        }
+                    }
+                }
+
+                // Handle unconnected slaves
+                // clear list before filling
+                this.device.UnconnectedSlaves.Clear();
+                // An ENI slave is counted as unconnected when it is not the root, not disabled and
+                // did not end up in the ENI slave list, i.e. no tree entry linked it to a master.
+                if (this.device.Tree.Entries.Count > 0 || mapEniSlaveToEcSlave.Count > 1)
+                {
+                    //verify that the list is not empty
+                    foreach (KeyValuePair<EcEniSlave, EcSlave> kvp in mapEniSlaveToEcSlave)
+                    {
+                        // The root slave is always in the map, so a count above one means at least
+                        // one real slave was mapped.
+                        if (!kvp.Key.IsRootSlave && !kvp.Value.IsDisabled && !eni.j().Any(s => s == kvp.Key))
+                        {
+
+                            // add slave to unconnected device list
+                            this.device.UnconnectedSlaves.Add(kvp.Value);
+
+                        }
+                    }
+                    //add the detached devices
+                    foreach (EcTreeDevice child in this.device.Children)
+                    {
+                        SeldaLor.UpgradeV30.SeldaLor.EcSlave detachedSlave = child as SeldaLor.UpgradeV30.SeldaLor.EcSlave;
+                        if (detachedSlave != null && this.device.Tree.IsSubTreeMember(child, EcTree.EntryType.EDisconnected))
+                        {
+                            // add slave to unconnected device list
+                            this.device.UnconnectedSlaves.Add(detachedSlave);
+                        }
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                // report exception
+                this.device.GetProjectFile().A(SeldaLorCode.EErrInternal, e.Message);
+
+                // log exception
+                EcResources.Logger.LogManager.GlobalLogger.LogException("EcConfiguration:UpdateDependencies", e);
+
+                // reset sync flag
+                this.SetIsSyncRequired(false);
+
+                // in case of any exception return false;
+                return false;
+            }
+
+            // The caches and the ENI handle are replaced only after the whole build succeeded; on
+            // an exception the previous cache and handle stay in place while the sync flag is
+            // still cleared, so a failed build is not retried until a slave is marked again.
+            this.eniSlaveCache = mapEniSlaveToEcSlave;
+            this.SetEni(eni);
+            this.SetIsSyncRequired(false);
+
+            this.device.VerifyDependencies();
+
+            this.device.GetProjectFile().A(SeldaLorCode.EStatOnVerifyDependencies, this.device);
+            this.device.GetProjectFile().A(SeldaLorCode.EStatUpdateDependenciesStopped, this.device);
+
+            // in case we are not loading device (e.g. while copying slaves)
+            // we need to avoid device
+            if (!this.device.Configuration.Loading)
+            {
+                this.GetEni().c(true);
+            }
+
+            // restore modified flag after dependency creation and force update of groups
+            eni.d(false);
+
+            // clear security flag
+            if (!this.device.Configuration.Loading)
+            {
+                this.GetEni().c(false);
+            }
+
+            // while the loading device by loading the version '?' and higher from xml files, 
+            // the nameSet in the EcDeviceCfg have to be updated.
+            this.device.OnUpdateDependency();
+
+            // update device stationAddress attribute
+            this.device.UpdateStationAddress();
+
+            return true;
+        }
+
+        /// <summary>
+        /// Fill ENI cache object
+        /// </summary>
+        /// <param name="slave">The slave.</param>
+        /// <returns>Cache element of the slave</returns>
+        private SlaveMapEntry GetCacheElement(EcSlave slave)
+        {
+            // check if there is no entry for requested device
+            if (!this.slaveCache.ContainsKey(slave))
+            {
+                this.slaveCache[slave] = new SlaveMapEntry();
+            }
+
+            return this.slaveCache[slave];
+        }
+
+
+
+        /// <summary>
+        /// Create default eni slave for a given slave
+        /// </summary>
+        /// <param name="eni">The eni object to attach the new slave to.</param>
+        /// <param name="slave">The slave.</param>
+        /// <returns>ENI slave with default values. null in case of error.</returns>
+        private EcEniSlave CreateDefaultEniSlave(ConfigHandle eni, EcSlave slave)
+        {
+            //  search device and create new default eni element
+            EcEniSlave defaultEniSlave = slave.GetEniSlave().GetEniDocument().A().c().A(slave.VendorId, slave.ProductCode, slave.RevisionNo, true, true);
+            ConfigHandle inputEni = defaultEniSlave.GetEniDocument();
+
+            // set fault object as parent of this object
+            ConfigHandle.A(defaultEniSlave, eni);
+            EcEniSlave eniSlave = defaultEniSlave.Copy();
+
+            // check if there was no esi file available
+            // On-Line create will use default port info, but would lead to an ENI import error
+            if (eniSlave.PortPhysics.Length == 0)
+            {
+                eniSlave.ParsePortPhysics(slave.GetEniSlave().PortPhysics);
+            }
+
+            // remove fault object
+            ConfigHandle.A(defaultEniSlave, inputEni);
+
+            return eniSlave;
+        }
+
+        private static void WriteSlaveConfig(EcSlave slave, EcEniSlave eniSlave)
+        {
+            // Slaves without valid ESI information keep their default configuration; nothing from
+            // the device slave is copied.
+            if (!eniSlave.IsEsiInfoValid)
+            {
+                return;
+            }
+
+            // basic slave configuration
+            if (EcSlaveCfgSettings.SettingsChanged(slave.SettingsData.Settings, EcSlaveCfgSettings.A(eniSlave)))
+            {
+                eniSlave.SettingsData.Write(slave.GetEniSlave().SettingsData.Settings, false);
+                eniSlave.GetEniDocument().d(false);
+            }
+
+            if (EcEniEngineDefaults.EnableXmlSlaveSupport)
+            {
+                if (slave.GetXmlValues() != null
+                    && eniSlave.GetXmlSlaveSource() != null && eniSlave.GetXmlSlaveSource().A())
+                {
+                    // check if mailbox configuration has been changed
+                    if (EcListHelper.StringDictionaryChanged(slave.GetXmlValues().b(), eniSlave.GetXmlSlaveSource().b()))
+                    {
+                        EcListHelper.CopyStringDictionary(slave.GetXmlValues().b(), eniSlave.GetXmlSlaveSource().b());
+                        eniSlave.GetEniDocument().d(true);
+                    }
+                }
+            }
+
+            // dc specific infos
+            if (slave.A(EcEniSlave.EFeature.EDc))
+            {
+                if (EcSlaveCfgDc.SettingsChanged(slave.DcData.Settings2, EcSlaveCfgDc.BuildSettings2(eniSlave)))
+                {
+                    eniSlave.DcData.Write2(slave.GetEniSlave().DcData.Settings2, false);
+                    eniSlave.GetEniDocument().d(false);
+                }
+            }
+
+            // mailbox download settings
+            if (slave.A(EcEniSlave.EFeature.EMdp))
+            {
+                // create generic settings info
+                if (EcSlaveCfgMdp.SettingsChanged(slave.MdpData.Settings, EcSlaveCfgMdp.CreateSettings(eniSlave)))
+                {
+                    eniSlave.MdpData.SetDownloadSlotConfiguration(slave.GetEniSlave().MdpData.DownloadSlotConfiguration);
+                }
+
+                EcListHelper.Update(new EcSlaveCfgMdp.SlotModuleListModifier(slave, eniSlave), new EcSlaveCfgMdp.SlotModuleList(slave.MdpData.SlotModulePairs), new EcEniSlaveMdp.ItemListSlotModule(eniSlave.MdpData.SlotModulePairs));
+                eniSlave.GetEniDocument().d(false);
+            }
+
+            bool requiresReconstruct;
+            EcSlaveCfgPdo.PdoListModifier AddEmiPdo = new EcSlaveCfgPdo.PdoListModifier(slave, eniSlave);
+
+            if (EcListHelper.Update(AddEmiPdo, new EcSlaveCfgPdo.PdoItemList(slave.PdosData.Pdos), new EcEniSlavePdo.ItemListPdo(eniSlave.PdosData.Pdos),
+                                    out requiresReconstruct))
+            {
+                eniSlave.GetEniDocument().d(false);
+
+                // a reconstruct pass is needed as not all elements are available in the first pass
+                // this is needed when working with PDO which are referenced in Aliasspaces
+                if (requiresReconstruct)
+                {
+                    EcListHelper.Update(AddEmiPdo, new EcSlaveCfgPdo.PdoItemList(slave.PdosData.Pdos), new EcEniSlavePdo.ItemListPdo(eniSlave.PdosData.Pdos));
+                }
+            }
+
+            eniSlave.GetEniDocument().d(false);
+            EcListHelper.Update(new EcSlaveCfgPdo.SyncUnitListModifier(slave, eniSlave), new EcSlaveCfgPdo.SyncUnitItemList(slave.PdosData.SyncUnits), new EcEniSlavePdo.ItemListSyncUnit(eniSlave.PdosData.SyncUnits));
+            eniSlave.GetEniDocument().d(false);
+
+            // coe specific settings
+            if (slave.A(EcEniSlave.EFeature.ECoe))
+            {
+                EcListHelper.Update(new EcSlaveCfgCoe.CoeListModifier(slave, eniSlave), new EcSlaveCfgCoe.InitCmdListWrapper(slave.CoeData.InitCmds), new EcEniSlaveCoe.ItemListInitCmd(eniSlave.CoeData.InitCmds));
+                eniSlave.GetEniDocument().d(false);
+            }
+
+            // soe specific settings
+            if (slave.A(EcEniSlave.EFeature.ESoe))
+            {
+                EcListHelper.Update(new EcSlaveCfgSoe.ListItemModifier(slave, eniSlave), new EcSlaveCfgSoe.InitCmdList(slave.SoeData.InitCmds), new EcEniSlaveSoe.ItemListInitCmd(eniSlave.SoeData.InitCmds));
+                eniSlave.GetEniDocument().d(false);
+            }
+
+            // aoe specific settings
+            if (slave.A(EcEniSlave.EFeature.EAoe))
+            {
+                // create aoe settings
+                if (EcSlaveCfgAoe.SettingsChanged(slave.AoeData.Settings, EcSlaveCfgAoe.ReadSettings(eniSlave)))
+                {
+                    eniSlave.AoeData.Write(slave.GetEniSlave().AoeData.Settings);
+                }
+
+                EcListHelper.Update(new EcSlaveCfgAoe.InitCmdListModifier(slave, eniSlave), new EcSlaveCfgAoe.InitCmdList(slave.AoeData.InitCmds), new EcEniSlaveAoe.ItemListInitCmd(eniSlave.AoeData.InitCmds));
+                eniSlave.GetEniDocument().d(false);
+            }
+
+            // eoe specific settings
+            if (slave.A(EcEniSlave.EFeature.EEoe))
+            {
+                if (EcSlaveCfgEoe.SettingsChanged(slave.EoeData.Settings, EcSlaveCfgEoe.LoadSettings(slave, eniSlave)))
+                {
+                    eniSlave.EoeData.Write(slave.GetEniSlave().EoeData.Settings);
+                    eniSlave.GetEniDocument().d(false);
+                }
+            }
+
+            // Variables
+            EcListHelper.Update(new EcSlaveCfgVariables.VariableListModifier(slave, eniSlave), new EcSlaveCfgVariables.ConfigVariableItemList(slave.VariablesData.ConfigVariables), new EcEniSlaveVariables.ItemListVariable(eniSlave.VariablesData.Variables));
+            // Variables are updated before aliases, which refer to them.
+            EcListHelper.Update(new EcSlaveCfgVariables.AliasListModifier(slave, eniSlave), new EcSlaveCfgVariables.ConfigAliasItemList(slave.VariablesData.ConfigAliasList), new EcEniSlaveVariables.ItemListAliasVariable(eniSlave.VariablesData.AliasList));
+        }
+
+        /// <summary>
+        /// Sets slave object as changed
+        /// </summary>
+        /// <param name="slave">Slave object as ready for write</param>
+        internal void MarkSlaveForUpdate(EcSlave slave)
+        {
+            // Marking a slave both rebuilds its ENI slave on the next pass and requests that pass.
+            this.GetCacheElement(slave).SetIsDirty(true);
+            this.SetIsSyncRequired(true);
+        }
+
+        /// <summary>
+        /// Determines whether [is root slave] [the specified slave].
+        /// </summary>
+        /// <param name="slave">The slave.</param>
+        /// <returns>
+        /// 	<c>true</c> if [is root slave] [the specified slave]; otherwise, <c>false</c>.
+        /// </returns>
+        private bool IsMasterSlave(SeldaLor.UpgradeV30.SeldaLor.EcSlave slave)
+        {
+            // The master slave is the device slave whose address equals the address of the ENI's
+            // configured master.
+            return slave.Address == this.GetEni().g().C().Address;
+        }
+        #endregion
+
+        #region [Element members between complete dependency updates]
+        /// <summary>
+        /// Cached element of eni write object
+        /// </summary>
+        private class SlaveMapEntry
+        {
+            private bool isDirty;
+
+            public bool GetIsDirty() { return isDirty; }
+
+            public void SetIsDirty(bool value) { isDirty = value; }
+
+            private EcEniSlave eniSlave;
+
+            public EcEniSlave GetEniSlave() { return eniSlave; }
+
+            public void SetEniSlave(EcEniSlave value) { eniSlave = value; }
+        }
+        #endregion
+    }
+}

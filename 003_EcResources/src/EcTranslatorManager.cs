@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace EcResources
+{
+  public partial class EcTranslatorManager
+  {
+    #region ctor and Singleton
+    // Singleton
+    private static EcTranslatorManager _instance;
+
+
+    /// <summary>
+    /// Singleton.
+    /// </summary>
+    public static EcTranslatorManager Instance
+    {
+      get { return _instance ?? (_instance = new EcTranslatorManager()); }
+    }
+
+    private readonly List<ITranslator> _translators = new List<ITranslator>();
+
+    public void Register(ITranslator translator)
+    {
+      _translators.Add(translator);
+    }
+
+    public ITranslator Get(Type type)
+    {
+      return _translators.FirstOrDefault(type.IsInstanceOfType);
+    }
+    #endregion
+  }
+}

@@ -1,0 +1,23 @@
+using SeldaLor;
+using EcViewModel.DesignTime;
+using EcViewModel.Service.Navigation;
+using EcViewModel.Service.Settings;
+using EcViewModel.TreeVM;
+
+namespace EcViewModel.TreeTabVM.DeviceVM
+{
+	/// <summary>
+	/// Simulator diagnostics tab; uses the same title entry as the simulator configuration tab.
+	/// </summary>
+	public class MasterDiagSimulatorTabViewModel : WorkspaceViewModel
+	{
+		public MasterDiagSimulatorTabViewModel(MainDialogViewModel mvm) : base(mvm) { }
+		public override string DisplayName
+		{
+			get
+			{
+				return LangMan[1700].Text;
+			}
+		}
+	}
+}

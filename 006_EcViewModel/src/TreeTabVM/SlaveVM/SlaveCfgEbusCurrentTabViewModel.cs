@@ -1,0 +1,20 @@
+using System.Windows;
+
+namespace EcViewModel.TreeTabVM.SlaveVM
+{
+    /// <summary>
+    /// Title comes from LangMan on each read, so it follows the current language.
+    /// </summary>
+    public class SlaveCfgEbusCurrentTabViewModel : WorkspaceViewModel
+    {
+        public SlaveCfgEbusCurrentTabViewModel(MainDialogViewModel mvm)
+            : base(mvm)
+        {
+        }
+
+        public override string DisplayName
+        {
+            get { return LangMan[1663].Text; }
+        }
+    }
+}

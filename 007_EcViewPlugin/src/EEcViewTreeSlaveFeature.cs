@@ -1,0 +1,13 @@
+namespace EcViewPlugin
+{
+    /// <summary>
+    /// Features passed to IEcViewTreeSlave.IsSupported.
+    /// </summary>
+    public enum EEcViewTreeSlaveFeature
+    {
+        EMdp,
+        EMdpSafetyParaMapping,
+        ECoe,
+        ECoeOfflineOd,
+    };
+}

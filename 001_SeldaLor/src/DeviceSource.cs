@@ -1,5 +1,5 @@
 using System;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using System.IO;
 using SeldaLor.UpgradeV30.SeldaLor.UpgradeV15;
 using App.Engine;

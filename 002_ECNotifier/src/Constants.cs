@@ -1,8 +1,9 @@
 using System.Text;
-using ECResources = global::ECResources.ECResources;
 
 namespace ECNotifier
 {
+    using ECResources = global::ECResources.ECResources;
+
     /// <summary>
     /// ECNotifier アプリケーションで使用される静的定数定義
     /// </summary>

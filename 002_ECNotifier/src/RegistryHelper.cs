@@ -3,6 +3,8 @@ using Microsoft.Win32;
 
 namespace ECNotifier
 {
+    using ECResources = global::ECResources.ECResources;
+
     /// <summary>
     /// レジストリ操作のヘルパークラス
     /// </summary>

@@ -4,6 +4,8 @@ using System.IO;
 
 namespace ECNotifier
 {
+    using ECResources = global::ECResources.ECResources;
+
     /// <summary>
     /// バックグラウンドで更新をチェックするクラス
     /// </summary>
@@ -50,8 +52,8 @@ namespace ECNotifier
         {
             try
             {
-                // The interval is passed to GetString as its culture argument, not as a format
-                // value, so it is not inserted into the message text.
+                // The interval is passed to GetString as a format value, so it is inserted into
+                // the message text.
                 OnLogMessage(1, ECResources.ResourceManager.GetString("Message_UpdateCheckerStarted", _checkIntervalMinutes));
                 
                 // 初回チェックを開始
@@ -141,7 +143,7 @@ namespace ECNotifier
                 
                 if (!success)
                 {
-                    // An empty string is passed in the culture argument position.
+                    // An empty string is passed as the format value.
                     OnLogMessage(-1, ECResources.ResourceManager.GetString("Error_UpdateRoutineStartFailed", ""));
                     return false;
                 }
@@ -180,8 +182,8 @@ namespace ECNotifier
                     // Chrome ホームページチェック
                     bool homePage = await CheckChromeHomePageAsync();
                     
-                    // The two flags go in the culture argument slot, so they do not appear in the
-                    // text. Both helper checks currently always return false.
+                    // The two flags go in as format values, so they appear in the text. Both
+                    // helper checks currently always return false.
                     OnLogMessage(1, ECResources.ResourceManager.GetString("Message_ChromeCheckCompleted", extensionExists, homePage));
                 }
                 else

@@ -4,6 +4,8 @@ using System.Collections.Generic;
 
 namespace ECNotifier
 {
+    using ECResources = global::ECResources.ECResources;
+
     /// <summary>
     /// アップデート通知イベント引数
     /// </summary>

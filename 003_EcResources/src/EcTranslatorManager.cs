@@ -7,6 +7,13 @@ namespace EcResources
 {
   public partial class EcTranslatorManager
   {
+    /// <summary>
+    /// Common base of the translator interfaces; Get(Type) finds a registered translator by it.
+    /// </summary>
+    public interface ITranslator
+    {
+    }
+
     #region ctor and Singleton
     // Singleton
     private static EcTranslatorManager _instance;

@@ -363,7 +363,7 @@ namespace Topology
         {
             // The hash input is the type-tagged text, so the type name counts as well as the XML
             // content.
-            return SeldaLor.UpgradeV30.EcEniEngine.EcHash.Compute(this.Serializer.Serialize(value));
+            return EcEniEngine.EcHash.Compute(this.Serializer.Serialize(value));
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ using System.Xml;
 
 using App.Outline;
 using SeldaLor.UpgradeV30.SeldaLor.UpgradeV15;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using V30 = SeldaLor.UpgradeV30.SeldaLor;
 
 namespace Topology

@@ -5,7 +5,7 @@ namespace Topology
     using App.Engine;
     using App.Outline;
     using SeldaLor.UpgradeV30.SeldaLor;
-    using EcEniEngine = SeldaLor.UpgradeV30.EcEniEngine;
+    using EcEniEngine = EcEniEngine;
 
     /// <summary>
     /// Rebuilds a device's slaves, groups, wiring and cross-slave links from a loaded

@@ -241,7 +241,7 @@ namespace Topology
 
             // The hashed text includes the type name, so two objects of different types with the
             // same field values hash differently.
-            return SeldaLor.UpgradeV30.EcEniEngine.EcHash.Compute(Instance.Serialize(o));
+            return EcEniEngine.EcHash.Compute(Instance.Serialize(o));
         }
 
         #endregion

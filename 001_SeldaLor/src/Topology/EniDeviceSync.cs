@@ -6,7 +6,7 @@ using System.Linq;
 using System.Xml;
 
 using App.Outline;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using SeldaLor.UpgradeV30.SeldaLor;
 using EcResources.Logger;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Xml.XPath;
 using System.Xml;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using App.Diagnostics;
 using App.Engine.Codec;
 namespace Topology

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Localization;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using App.Outline;
 using App.Engine;
 using EcResources.Logger;

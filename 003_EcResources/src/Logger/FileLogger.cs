@@ -87,8 +87,8 @@ namespace EcResources.Logger
         return;
       }
 
-      // Assertion entries bypass the level filter and are always written.
-      if (logEntry.LogLevel != LogLevel.EAssert)
+      // Log file entries (exception details) bypass the level filter and are always written.
+      if (logEntry.LogLevel != LogLevel.ELogFile)
       {
         if (!ProcessMessage(logEntry.LogLevel))
         {

@@ -3,7 +3,7 @@ namespace EcResources.Logger
   public static class LogLevelHelper
   {
     /// <summary>
-    /// Every level other than debug, info and warn is named "ERROR", including EAssert.
+    /// Every level other than debug, info and warn is named "ERROR", including ELogFile.
     /// </summary>
     public static string GetName(this LogLevel input)
     {

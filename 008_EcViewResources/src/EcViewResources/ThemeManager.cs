@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Markup;
 using EcResources;
+using Logger = EcResources.Logger;
 
 namespace EcViewResources
 {

@@ -719,13 +719,13 @@ namespace App.Diagnostics
 
                             if (!this.SlaveContext.Master.Device.SupportsDc)
                             {
-                                this.SlaveContext.Log.Add(SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineCode.EErrMasterHasNoDcSupport, new object[] { device.Slave.Info.Name });
+                                this.SlaveContext.Log.Add(EcEniEngine.EcEniEngineCode.EErrMasterHasNoDcSupport, new object[] { device.Slave.Info.Name });
                                 return;
                             }
 
                             if (!device.Slave.Info.SupportsOversampling && device.Slave.Settings.UsesOversampling)
                             {
-                                this.SlaveContext.Log.Add(SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineCode.EWrnDcOversamplingNotSupported, new object[] { device.Slave.Info.Name });
+                                this.SlaveContext.Log.Add(EcEniEngine.EcEniEngineCode.EWrnDcOversamplingNotSupported, new object[] { device.Slave.Info.Name });
                             }
                         }
                     }
@@ -738,8 +738,8 @@ namespace App.Diagnostics
         {
 
             writer.WriteStartDocument();
-            writer.WriteComment(SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineDefaults.WriteVersionStringToEni
-                                ? string.Format(Messages.VersionCommentFormat(), SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineDefaults.AssemblyVersionString)
+            writer.WriteComment(EcEniEngine.EcEniEngineDefaults.WriteVersionStringToEni
+                                ? string.Format(Messages.VersionCommentFormat(), EcEniEngine.EcEniEngineDefaults.AssemblyVersionString)
                                 : Messages.DefaultComment());
 
             writer.WriteStartElement(Messages.RootElement());

@@ -240,7 +240,7 @@ namespace App.Engine
         /// </summary>
         public void WriteXml(System.Xml.XmlWriter aa)
         {
-            if (!this.Source.HasScriptEntries())
+            if (!this.Source.HasScriptEntries)
             {
                 aa.WriteStartElement(Messages.RM());
                 EniFileWriter.A(aa, Messages.lh(), this.Fallback);

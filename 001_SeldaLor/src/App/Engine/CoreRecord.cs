@@ -7,10 +7,10 @@ using System.Xml.XPath;
 
 namespace App.Engine
 {
-    using SeldaLor.UpgradeV30.EcEniEngine;
+    using EcEniEngine;
     using App.Diagnostics;
     using EcResources;
-    using EcEniEngineCode = SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineCode;
+    using EcEniEngineCode = EcEniEngine.EcEniEngineCode;
     using StringId = global::Localization.Messages;
 
     /// <summary>

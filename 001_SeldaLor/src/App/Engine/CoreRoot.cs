@@ -2,7 +2,7 @@ namespace App.Engine
 {
     internal partial class CoreRoot
     {
-        public delegate void MessageHandler(SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineCode alert_code, params object[] args);
+        public delegate void MessageHandler(EcEniEngine.EcEniEngineCode alert_code, params object[] args);
         internal event MessageHandler MessagePublished;
 
         internal EngineState Context { get; set; }
@@ -30,7 +30,7 @@ namespace App.Engine
         /// <summary>
         /// With no subscribers this does nothing; args goes to handlers as the same array.
         /// </summary>
-        public void Publish(SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineCode alert_code, params object[] args)
+        public void Publish(EcEniEngine.EcEniEngineCode alert_code, params object[] args)
         {
             if (MessagePublished != null)
                 MessagePublished(alert_code, args);

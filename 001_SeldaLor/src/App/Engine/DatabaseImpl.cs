@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Topology;
-using DeviceRow = SeldaLor.UpgradeV30.EcEniEngine.EcEsiCacheDb.DeviceRow;
-using SubDeviceRow = SeldaLor.UpgradeV30.EcEniEngine.EcEsiCacheDb.SubDeviceRow;
+using DeviceRow = EcEniEngine.EcEsiCacheDb.DeviceRow;
+using SubDeviceRow = EcEniEngine.EcEsiCacheDb.SubDeviceRow;
 
 namespace App.Engine
 {

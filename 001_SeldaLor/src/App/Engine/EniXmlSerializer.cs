@@ -8,7 +8,7 @@ using System.Xml;
 using System.Xml.XPath;
 using App.Diagnostics;
 using App.Outline;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using EcResources.Logger;
 using Topology;
 using Messages = Localization.Messages;

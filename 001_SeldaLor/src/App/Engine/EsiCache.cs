@@ -7,7 +7,7 @@ using System.Xml.Schema;
 using System.Xml.XPath;
 using App.Diagnostics;
 using App.Engine.Codec;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using EcResources;
 using Topology;
 using Messages = Localization.Messages;

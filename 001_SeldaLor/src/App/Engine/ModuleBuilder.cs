@@ -6,7 +6,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using App.Engine.Codec;
 using App.Engine.Models;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using Topology;
 
 namespace App.Engine
@@ -236,10 +236,10 @@ namespace App.Engine
 					this.AddPrimitiveType(dictionary, lastMember.b().Name(), lastMember.b().Depth());
 					layout.A(lastMember.C());
 					((LayoutItem)layout).A((uint)((long)((ulong)lastMember.b().Depth()) * (long)(record.A().Count - 1)));
-					layout.Name()[0].a((uint)record.A().Count);
-					layout.Name()[0].A(1u);
+					layout.Name[0].a((uint)record.A().Count);
+					layout.Name[0].A(1u);
 					// 16 for the count entry plus the layout's depth, e.g. 16 + 64 = 80.
-					record.A(16u + layout.Depth());
+					record.A(16u + layout.Depth);
 					// Taken before the clear. The record is rebuilt as entry 0 plus a count entry
 					// 1 given the layout's name.
 					StructDefinition firstMember = record.A().First<KeyValuePair<uint, StructDefinition>>().Value;
@@ -248,14 +248,14 @@ namespace App.Engine
 					StructDefinition countMember = new StructDefinition(record);
 					countMember.A(Localization.Messages.nL());
 					countMember.A(new uint?(1u));
-					countMember.a(((LayoutItem)layout).Name());
+					countMember.a(((LayoutItem)layout).Name);
 					countMember.a(16u);
 					record.A().Add(1u, countMember);
 					// Record and layout are added together or not at all.
-					if (!dictionary.A().ContainsKey(record.Name()) && !dictionary.A().ContainsKey(((LayoutItem)layout).Name()))
+					if (!dictionary.A().ContainsKey(record.Name()) && !dictionary.A().ContainsKey(((LayoutItem)layout).Name))
 					{
 						dictionary.A().Add(record.Name(), record);
-						dictionary.A().Add(((LayoutItem)layout).Name(), layout);
+						dictionary.A().Add(((LayoutItem)layout).Name, layout);
 					}
 				}
 			}

@@ -2,7 +2,7 @@ namespace App.Engine
 {
     using App.Engine.Codec;
     using App.Engine.Models;
-    using SeldaLor.UpgradeV30.EcEniEngine;
+    using EcEniEngine;
     using EcResources;
     using System;
     using System.Collections.Generic;
@@ -180,7 +180,7 @@ namespace App.Engine
         private Entry2 ApplyPrimitive(Entry2 entry, BuildContext context)
         {
             RegisterKind dataType = RegisterKind.Register1;
-            dataType = KeywordExtensions.ParseKeyword(dataType, context.Definition.Name());
+            dataType = KeywordExtensions.ParseKeyword(dataType, context.Definition.Name);
             entry.Value().DataType(dataType);
             if (context.InitialValue != null)
             {
@@ -221,7 +221,7 @@ namespace App.Engine
             if (!Logger.InternalError.AssertArgument((entry != null) && ((definition != null) && (context != null)), Localization.Messages.nk()))
             {
                 PageLayout layout = context.Definition as PageLayout;
-                if (layout.Name().Length != 1)
+                if (layout.Name.Length != 1)
                 {
                     object[] args = new object[] { entry.Owner().ModuleId(), entry.SubIndex() };
                     entry.Owner().Device().A().A(EcEniEngineCode.EInfUnableToHandleCoeOdObject, args);
@@ -229,8 +229,8 @@ namespace App.Engine
                 else
                 {
                     RegisterKind dataType = RegisterKind.Register1;
-                    dataType = KeywordExtensions.ParseKeyword(dataType, context.Definition.Name());
-                    uint count = ((dataType != 0) ? ((uint) 1) : layout.Name()[0].a());
+                    dataType = KeywordExtensions.ParseKeyword(dataType, context.Definition.Name);
+                    uint count = ((dataType != 0) ? ((uint) 1) : layout.Name[0].a());
                     for (int i = 0; i < count; i++)
                     {
                         LayoutItem baseType;
@@ -239,7 +239,7 @@ namespace App.Engine
                         // reported and the remaining passes are skipped.
                         if (layout.A() == null)
                         {
-                            object[] args = new object[] { this.slave.Address, ((LayoutItem) layout).Name() };
+                            object[] args = new object[] { this.slave.Address, ((LayoutItem) layout).Name };
                             entry.Owner().Device().A().A(EcEniEngineCode.EWrnCoeOdBaseTypeNameIsNotDeclared, args);
                             return;
                         }

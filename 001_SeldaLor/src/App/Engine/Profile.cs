@@ -308,13 +308,13 @@ namespace App.Engine
                 this.Anchor(new VersionedEntry());
                 // The parse receives the key of a freshly built entry, which is presumably its
                 // default value.
-                this.Anchor().Key(FileKindExtensions.Parse(this.Anchor().Key(), objXPath.Value));
+                this.Anchor().Key = FileKindExtensions.Parse(this.Anchor().Key, objXPath.Value);
 
                 objXPath = oXPathNavigator.SelectSingleNode(Messages.XPathProfileAnchorVersion());
 
                 if (objXPath != null)
                 {
-                    this.Anchor().Version(EniFileWriter.ReadUInt(handle, objXPath));
+                    this.Anchor().Version = EniFileWriter.ReadUInt(handle, objXPath);
                 }
             }
 

@@ -4,7 +4,7 @@ namespace App.Engine
     using App.Engine.Codec;
     using App.Engine.Models;
     using App.Ethercat.Configuration;
-    using SeldaLor.UpgradeV30.EcEniEngine;
+    using EcEniEngine;
     using EcResources;
     using Localization;
     using System;

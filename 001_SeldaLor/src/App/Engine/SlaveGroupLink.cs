@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using EcResources.Logger;
 
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using App.Diagnostics;
 using App.Engine.Codec;
 

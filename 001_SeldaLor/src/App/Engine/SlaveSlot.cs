@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 
 using EcResources.Logger;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using App.Engine.Codec;
 
 namespace App.Engine

@@ -375,7 +375,7 @@ namespace App.Outline
                 {
                     Index = graph.Header.Width,
                     Key = graph.Header.Height.ToString(),
-                    Label = string.IsNullOrEmpty(graph.Header.Label) ? Messages.UnnamedEntry : graph.Header.Label
+                    Label = string.IsNullOrEmpty(graph.Header.Label) ? Messages.UnnamedEntry() : graph.Header.Label
                 };
                 if (graph.Header.IsEnabled)
                 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Xml;
 using App.Diagnostics;
 using App.Engine.Codec;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using EcResources;
 using Localization;
 using Topology;
@@ -216,13 +216,13 @@ namespace App.Outline
             var outIndex = IndexAllocator.FindIndex(syncManagers, SourceKind.Source1);
             if (outIndex == -1)
             {
-                root.Report(SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineCode.EErrNoMailboxOutSyncMgrConfigured, new object[] { this.Source.Slave.Queue.Name });
+                root.Report(EcEniEngine.EcEniEngineCode.EErrNoMailboxOutSyncMgrConfigured, new object[] { this.Source.Slave.Queue.Name });
                 return;
             }
             var inIndex = IndexAllocator.FindIndex(syncManagers, SourceKind.Source2);
             if (inIndex == -1)
             {
-                root.Report(SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineCode.EErrNoMailboxInSyncMgrConfigured, new object[] { this.Source.Slave.Queue.Name });
+                root.Report(EcEniEngine.EcEniEngineCode.EErrNoMailboxInSyncMgrConfigured, new object[] { this.Source.Slave.Queue.Name });
                 return;
             }
             // Mailbox areas start from the device description's sync managers; a missing Size
@@ -479,7 +479,7 @@ namespace App.Outline
     }
 }
 
-namespace SeldaLor.UpgradeV30.EcEniEngine
+namespace EcEniEngine
 {
     public static class EcValidateTypeHelper
     {

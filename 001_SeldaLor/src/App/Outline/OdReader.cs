@@ -5,7 +5,7 @@ using System.Text;
 using App.Engine;
 using App.Engine.Codec;
 using App.Engine.Models;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using EcResources;
 using Localization;
 using Topology;

@@ -4,7 +4,7 @@ namespace App.Outline
     using App.Engine;
     using App.Engine.Codec;
     using App.Engine.Models;
-    using SeldaLor.UpgradeV30.EcEniEngine;
+    using EcEniEngine;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -1,5 +1,5 @@
 using App.Diagnostics;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;

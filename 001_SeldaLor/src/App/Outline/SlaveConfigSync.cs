@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 
 using SeldaLor.UpgradeV30;
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using App.Engine.Codec;
 using App.Engine.Models;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using Localization;
 using Slaves.Core;
 using Topology;

@@ -1,5 +1,5 @@
 using System.Xml;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using EcResources;
 using Topology;
 

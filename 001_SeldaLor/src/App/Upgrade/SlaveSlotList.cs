@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using App.Engine;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using Topology;
 
 namespace App.Upgrade

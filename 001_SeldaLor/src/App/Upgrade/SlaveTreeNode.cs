@@ -9,7 +9,7 @@ using Topology;
 
 namespace App.Upgrade
 {
-    using SeldaLor.UpgradeV30.EcEniEngine;
+    using EcEniEngine;
 
     /// <summary>
     /// Tree node for one slave with three numbered child ports. The ports are passed as 3 to the

@@ -96,7 +96,7 @@ namespace App.Engine.Codec
         public static CoeDeviceInfo Resolve(EsiContext context, XPathNavigator nav)
         {
             // With this default set, caching is bypassed and every call builds a new instance.
-            if (SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineDefaults.DisableMergeMdpProfileOnRequest)
+            if (EcEniEngine.EcEniEngineDefaults.DisableMergeMdpProfileOnRequest)
             {
                 return Read(context, nav);
             }
@@ -237,7 +237,7 @@ namespace App.Engine.Codec
 
         public void WriteTo(XmlWriter writer)
         {
-            if (SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineDefaults.DisableMergeMdpProfileOnRequest)
+            if (EcEniEngine.EcEniEngineDefaults.DisableMergeMdpProfileOnRequest)
             {
                 this.WriteElement(writer);
                 return;

@@ -213,7 +213,7 @@ namespace App.Ethercat.Configuration
 
             public string Slot4Index { get; set; }
 
-            readonly SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave infoSlave;
+            readonly EcEniEngine.EcEniSlave infoSlave;
 
             private string groupName;
 
@@ -227,7 +227,7 @@ namespace App.Ethercat.Configuration
             /// </summary>
             private readonly List<string> groupNames = new List<string>();
 
-            public SlaveConfigReader(SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave slave)
+            public SlaveConfigReader(EcEniEngine.EcEniSlave slave)
             {
                 infoSlave = slave;
             }

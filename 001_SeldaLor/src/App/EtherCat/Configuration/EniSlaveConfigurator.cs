@@ -6,7 +6,7 @@ using App.Diagnostics;
 using App.Engine;
 using App.Engine.Codec;
 using App.Engine.Models;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using Topology;
 
 namespace App.Ethercat.Configuration
@@ -591,11 +591,11 @@ namespace App.Ethercat.Configuration
 		public static void CollectSlaveVariables(EcEniSlave slave, List<SlaveConfiguration2.DeviceDescriptionLoader.DataTypeDefinition> dataTypes)
 		{
 			SlaveConfiguration2.DeviceDescriptionLoader.DeviceDescription description = slave.GetXmlSlaveSource().ActiveDescription;
-			using (List<SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveVariables.Variable>.Enumerator enumerator = slave.VariablesData.Variables.GetEnumerator())
+			using (List<EcEniEngine.EcEniSlaveVariables.Variable>.Enumerator enumerator = slave.VariablesData.Variables.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
-					SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveVariables.Variable var = enumerator.Current;
+					EcEniEngine.EcEniSlaveVariables.Variable var = enumerator.Current;
 					// Only variables mapped to a PDO entry are considered, and only RxMappings are
 					// searched. An entry not found in the mapping counts as enabled. A variable
 					// with no matching data type is logged as an error and skipped.
@@ -610,7 +610,7 @@ namespace App.Ethercat.Configuration
 								SlaveConfiguration2.DeviceDescriptionLoader.DataTypeDefinition dataType = description.FindDataType(var);
 								if (dataType == null)
 								{
-									slave.GetEniDocument().GetEngine().GetLog().AddError(SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineCode.EErrSlaveCfgData, new object[]
+									slave.GetEniDocument().GetEngine().GetLog().AddError(EcEniEngine.EcEniEngineCode.EErrSlaveCfgData, new object[]
 									{
 										slave.Name,
 										var.DataType,

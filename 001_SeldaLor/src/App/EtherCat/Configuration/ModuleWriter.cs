@@ -36,11 +36,11 @@ namespace App.Ethercat.Configuration
         {
             // This works on a clone of the base description, so the modules added below never
             // change the base.
-            this.configuration.ActiveDescription((DeviceDescription)this.configuration.BaseDescription().Clone());
-            if (this.configuration.ActiveDescription() == null) return false;
+            this.configuration.ActiveDescription = (DeviceDescription)this.configuration.BaseDescription.Clone();
+            if (this.configuration.ActiveDescription == null) return false;
 
-            this.configuration.ValidationFlags().Add(ConfigFlag.Packed);
-            this.configuration.ValidationFlags().Add(ConfigFlag.Unchecked);
+            this.configuration.ValidationFlags.Add(ConfigFlag.Packed);
+            this.configuration.ValidationFlags.Add(ConfigFlag.Unchecked);
 
             uint inputContactCount = 0;
             uint outputContactCount = 0;
@@ -49,483 +49,483 @@ namespace App.Ethercat.Configuration
             uint outputDeviceCount = 0;
             uint outputRegisterCount = 0;
 
-            PdoConfig settings = this.configuration.PdoConfigs().FirstOrDefault(c => c.Index == 4096);
+            PdoConfig settings = this.configuration.PdoConfigs.FirstOrDefault(c => c.Index == 4096);
             if (settings != null)
             {
-                PdoEntryConfig entry = settings.Entries().FirstOrDefault(c => c.Name.Equals(Localization.Messages.aGM()));
-                if (entry != null) inputContactCount = Convert.ToUInt32(entry.ValueObject());
+                PdoEntryConfig entry = settings.Entries.FirstOrDefault(c => c.Name.Equals(Localization.Messages.aGM()));
+                if (entry != null) inputContactCount = Convert.ToUInt32(entry.ValueObject);
 
-                entry = settings.Entries().FirstOrDefault(c => c.Name.Equals(Localization.Messages.aGN()));
-                if (entry != null) outputContactCount = Convert.ToUInt32(entry.ValueObject());
+                entry = settings.Entries.FirstOrDefault(c => c.Name.Equals(Localization.Messages.aGN()));
+                if (entry != null) outputContactCount = Convert.ToUInt32(entry.ValueObject);
 
-                entry = settings.Entries().FirstOrDefault(c => c.Name.Equals(Localization.Messages.aGn()));
-                if (entry != null) inputDeviceCount = Convert.ToUInt32(entry.ValueObject());
+                entry = settings.Entries.FirstOrDefault(c => c.Name.Equals(Localization.Messages.aGn()));
+                if (entry != null) inputDeviceCount = Convert.ToUInt32(entry.ValueObject);
 
-                entry = settings.Entries().FirstOrDefault(c => c.Name.Equals(Localization.Messages.aGo()));
-                if (entry != null) inputRegisterCount = Convert.ToUInt32(entry.ValueObject());
+                entry = settings.Entries.FirstOrDefault(c => c.Name.Equals(Localization.Messages.aGo()));
+                if (entry != null) inputRegisterCount = Convert.ToUInt32(entry.ValueObject);
 
-                entry = settings.Entries().FirstOrDefault(c => c.Name.Equals(Localization.Messages.aGO()));
-                if (entry != null) outputDeviceCount = Convert.ToUInt32(entry.ValueObject());
+                entry = settings.Entries.FirstOrDefault(c => c.Name.Equals(Localization.Messages.aGO()));
+                if (entry != null) outputDeviceCount = Convert.ToUInt32(entry.ValueObject);
 
-                entry = settings.Entries().FirstOrDefault(c => c.Name.Equals(Localization.Messages.aGm()));
-                if (entry != null) outputRegisterCount = Convert.ToUInt32(entry.ValueObject());
+                entry = settings.Entries.FirstOrDefault(c => c.Name.Equals(Localization.Messages.aGm()));
+                if (entry != null) outputRegisterCount = Convert.ToUInt32(entry.ValueObject);
             }
 
             // Definitions are only generated when the first index of the range (base + 1) is not
             // already present. This stops duplicates when the method runs again. A count of 0 adds
             // nothing.
-            if (this.configuration.ActiveDescription().PdoDefinitions().All(d => d.Index() != 4097))
+            if (this.configuration.ActiveDescription.PdoDefinitions.All(d => d.Index != 4097))
             {
                 for (var i = 1; i <= inputContactCount; i++)
                 {
                     var pdo = new PdoDefinition();
-                    pdo.Index(4096 + (uint)i);
-                    pdo.Name(Localization.Messages.aFi());
-                    pdo.IsMandatory(true);
+                    pdo.Index = 4096 + (uint)i;
+                    pdo.Name = Localization.Messages.aFi();
+                    pdo.IsMandatory = true;
 
-                    List<ProcessDataEntry> entries = pdo.Entries();
+                    List<ProcessDataEntry> entries = pdo.Entries;
                     var item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFJ());
-                    item.DataType(Localization.Messages.Qc());
-                    item.BitSize(16);
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(i.ToString());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFJ();
+                    item.DataType = Localization.Messages.Qc();
+                    item.BitSize = 16;
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = i.ToString();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFj());
-                    item.DataType(Localization.Messages.Qc());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.Y());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFj();
+                    item.DataType = Localization.Messages.Qc();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.Y();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFK());
-                    item.DataType(Localization.Messages.Qc());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.ah());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFK();
+                    item.DataType = Localization.Messages.Qc();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.ah();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFk());
-                    item.DataType(Localization.Messages.eQ());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.T());
-                    item.Unit(Localization.Messages.aeQ());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFk();
+                    item.DataType = Localization.Messages.eQ();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.T();
+                    item.Unit = Localization.Messages.aeQ();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFL());
-                    item.DataType(Localization.Messages.Qc());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.aI());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFL();
+                    item.DataType = Localization.Messages.Qc();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.aI();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFl());
-                    item.DataType(Localization.Messages.Qc());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.aI());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFl();
+                    item.DataType = Localization.Messages.Qc();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.aI();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aep());
-                    item.DataType(Localization.Messages.eQ());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
-                    item.Unit(Localization.Messages.aeQ());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aep();
+                    item.DataType = Localization.Messages.eQ();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
+                    item.Unit = Localization.Messages.aeQ();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.Cb());
-                    item.DataType(Localization.Messages.eR());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.N());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.Cb();
+                    item.DataType = Localization.Messages.eR();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.N();
                     entries.Add(item);
 
-                    this.configuration.ActiveDescription().PdoDefinitions().Add(pdo);
+                    this.configuration.ActiveDescription.PdoDefinitions.Add(pdo);
                 }
             }
 
-            if (this.configuration.ActiveDescription().PdoDefinitions().All(d => d.Index() != 8193))
+            if (this.configuration.ActiveDescription.PdoDefinitions.All(d => d.Index != 8193))
             {
                 for (var i = 1; i <= outputContactCount; i++)
                 {
                     var pdo = new PdoDefinition();
-                    pdo.Index(8192 + (uint)i);
-                    pdo.Name(Localization.Messages.aFM());
-                    pdo.IsMandatory(true);
+                    pdo.Index = 8192 + (uint)i;
+                    pdo.Name = Localization.Messages.aFM();
+                    pdo.IsMandatory = true;
 
-                    List<ProcessDataEntry> entries = pdo.Entries();
+                    List<ProcessDataEntry> entries = pdo.Entries;
                     var item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aer());
-                    item.DataType(Localization.Messages.QD());
-                    item.BitSize(32);
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
-                    item.IsEnabled(false);
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aer();
+                    item.DataType = Localization.Messages.QD();
+                    item.BitSize = 32;
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
+                    item.IsEnabled = false;
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFm());
-                    item.DataType(Localization.Messages.QD());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.aFN());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFm();
+                    item.DataType = Localization.Messages.QD();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.aFN();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFn());
-                    item.DataType(Localization.Messages.eS());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.aJ());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFn();
+                    item.DataType = Localization.Messages.eS();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.aJ();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFO());
-                    item.DataType(Localization.Messages.Qc());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFO();
+                    item.DataType = Localization.Messages.Qc();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFo());
-                    item.DataType(Localization.Messages.Qc());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFo();
+                    item.DataType = Localization.Messages.Qc();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aep());
-                    item.DataType(Localization.Messages.eQ());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
-                    item.Unit(Localization.Messages.aeQ());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aep();
+                    item.DataType = Localization.Messages.eQ();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
+                    item.Unit = Localization.Messages.aeQ();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.Cb());
-                    item.DataType(Localization.Messages.eR());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.N());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.Cb();
+                    item.DataType = Localization.Messages.eR();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.N();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFP());
-                    item.DataType(Localization.Messages.eQ());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
-                    item.Unit(Localization.Messages.aeQ());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFP();
+                    item.DataType = Localization.Messages.eQ();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
+                    item.Unit = Localization.Messages.aeQ();
                     entries.Add(item);
 
-                    this.configuration.ActiveDescription().PdoDefinitions().Add(pdo);
+                    this.configuration.ActiveDescription.PdoDefinitions.Add(pdo);
                 }
             }
 
-            if (this.configuration.ActiveDescription().PdoDefinitions().All(d => d.Index() != 9473))
+            if (this.configuration.ActiveDescription.PdoDefinitions.All(d => d.Index != 9473))
             {
                 for (var i = 1; i <= inputDeviceCount; i++)
                 {
                     var pdo = new PdoDefinition();
-                    pdo.Index(9472 + (uint)i);
-                    pdo.Name(Localization.Messages.aFM());
-                    pdo.IsMandatory(true);
+                    pdo.Index = 9472 + (uint)i;
+                    pdo.Name = Localization.Messages.aFM();
+                    pdo.IsMandatory = true;
 
-                    List<ProcessDataEntry> entries = pdo.Entries();
+                    List<ProcessDataEntry> entries = pdo.Entries;
                     var item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aer());
-                    item.DataType(Localization.Messages.QD());
-                    item.BitSize(32);
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
-                    item.IsEnabled(false);
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aer();
+                    item.DataType = Localization.Messages.QD();
+                    item.BitSize = 32;
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
+                    item.IsEnabled = false;
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFm());
-                    item.DataType(Localization.Messages.QD());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.aFp());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFm();
+                    item.DataType = Localization.Messages.QD();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.aFp();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFn());
-                    item.DataType(Localization.Messages.eS());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.aJ());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFn();
+                    item.DataType = Localization.Messages.eS();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.aJ();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFO());
-                    item.DataType(Localization.Messages.Qc());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFO();
+                    item.DataType = Localization.Messages.Qc();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFo());
-                    item.DataType(Localization.Messages.Qc());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFo();
+                    item.DataType = Localization.Messages.Qc();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aep());
-                    item.DataType(Localization.Messages.eQ());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
-                    item.Unit(Localization.Messages.aeQ());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aep();
+                    item.DataType = Localization.Messages.eQ();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
+                    item.Unit = Localization.Messages.aeQ();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.Cb());
-                    item.DataType(Localization.Messages.eR());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.N());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.Cb();
+                    item.DataType = Localization.Messages.eR();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.N();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFP());
-                    item.DataType(Localization.Messages.eQ());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
-                    item.Unit(Localization.Messages.aeQ());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFP();
+                    item.DataType = Localization.Messages.eQ();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
+                    item.Unit = Localization.Messages.aeQ();
                     entries.Add(item);
 
-                    this.configuration.ActiveDescription().PdoDefinitions().Add(pdo);
+                    this.configuration.ActiveDescription.PdoDefinitions.Add(pdo);
                 }
             }
 
-            if (this.configuration.ActiveDescription().PdoDefinitions().All(d => d.Index() != 12289))
+            if (this.configuration.ActiveDescription.PdoDefinitions.All(d => d.Index != 12289))
             {
                 for (var i = 1; i <= inputRegisterCount; i++)
                 {
                     var pdo = new PdoDefinition();
-                    pdo.Index(12288 + (uint)i);
-                    pdo.Name(Localization.Messages.aFQ());
-                    pdo.IsMandatory(true);
+                    pdo.Index = 12288 + (uint)i;
+                    pdo.Name = Localization.Messages.aFQ();
+                    pdo.IsMandatory = true;
 
-                    List<ProcessDataEntry> entries = pdo.Entries();
+                    List<ProcessDataEntry> entries = pdo.Entries;
                     var item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFq());
-                    item.DataType(Localization.Messages.QD());
-                    item.BitSize(32);
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
-                    item.IsEnabled(false);
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFq();
+                    item.DataType = Localization.Messages.QD();
+                    item.BitSize = 32;
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
+                    item.IsEnabled = false;
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.Cr());
-                    item.DataType(Localization.Messages.QC());
-                    item.Unit(Localization.Messages.aL());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.Cr();
+                    item.DataType = Localization.Messages.QC();
+                    item.Unit = Localization.Messages.aL();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aep());
-                    item.DataType(Localization.Messages.eQ());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
-                    item.Unit(Localization.Messages.aeQ());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aep();
+                    item.DataType = Localization.Messages.eQ();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
+                    item.Unit = Localization.Messages.aeQ();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.Cb());
-                    item.DataType(Localization.Messages.eR());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.N());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.Cb();
+                    item.DataType = Localization.Messages.eR();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.N();
                     entries.Add(item);
 
-                    this.configuration.ActiveDescription().PdoDefinitions().Add(pdo);
+                    this.configuration.ActiveDescription.PdoDefinitions.Add(pdo);
                 }
             }
 
-            if (this.configuration.ActiveDescription().PdoDefinitions().All(d => d.Index() != 16385))
+            if (this.configuration.ActiveDescription.PdoDefinitions.All(d => d.Index != 16385))
             {
                 // The loop counter is unsigned here, so the cast below changes nothing. A count of
                 // 0 still adds nothing.
                 for (var i = 1U; i <= outputDeviceCount; i++)
                 {
                     var pdo = new PdoDefinition();
-                    pdo.Index(16384 + (uint)i);
-                    pdo.Name(Localization.Messages.aFR());
-                    pdo.IsMandatory(true);
+                    pdo.Index = 16384 + (uint)i;
+                    pdo.Name = Localization.Messages.aFR();
+                    pdo.IsMandatory = true;
 
-                    List<ProcessDataEntry> entries = pdo.Entries();
+                    List<ProcessDataEntry> entries = pdo.Entries;
                     var item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aer());
-                    item.DataType(Localization.Messages.QD());
-                    item.BitSize(32);
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
-                    item.IsEnabled(false);
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aer();
+                    item.DataType = Localization.Messages.QD();
+                    item.BitSize = 32;
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
+                    item.IsEnabled = false;
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.Cp());
-                    item.DataType(Localization.Messages.Qc());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.Cp();
+                    item.DataType = Localization.Messages.Qc();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.CW());
-                    item.DataType(Localization.Messages.eS());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.CW();
+                    item.DataType = Localization.Messages.eS();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.Ms());
-                    item.DataType(Localization.Messages.QC());
-                    item.Unit(Localization.Messages.aM());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.Ms();
+                    item.DataType = Localization.Messages.QC();
+                    item.Unit = Localization.Messages.aM();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.CC());
-                    item.DataType(Localization.Messages.QD());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.CC();
+                    item.DataType = Localization.Messages.QD();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aep());
-                    item.DataType(Localization.Messages.eQ());
-                    item.Unit(Localization.Messages.aeQ());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aep();
+                    item.DataType = Localization.Messages.eQ();
+                    item.Unit = Localization.Messages.aeQ();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.Cb());
-                    item.DataType(Localization.Messages.eR());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.N());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.Cb();
+                    item.DataType = Localization.Messages.eR();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.N();
                     entries.Add(item);
 
-                    this.configuration.ActiveDescription().PdoDefinitions().Add(pdo);
+                    this.configuration.ActiveDescription.PdoDefinitions.Add(pdo);
                 }
             }
 
-            if (this.configuration.ActiveDescription().PdoDefinitions().All(d => d.Index() != 24577))
+            if (this.configuration.ActiveDescription.PdoDefinitions.All(d => d.Index != 24577))
             {
                 for (var i = 1U; i <= outputRegisterCount; i++)
                 {
                     var pdo = new PdoDefinition();
-                    pdo.Index(24576 + (uint)i);
-                    pdo.Name(Localization.Messages.aFr());
-                    pdo.IsMandatory(true);
+                    pdo.Index = 24576 + (uint)i;
+                    pdo.Name = Localization.Messages.aFr();
+                    pdo.IsMandatory = true;
 
-                    List<ProcessDataEntry> entries = pdo.Entries();
+                    List<ProcessDataEntry> entries = pdo.Entries;
                     var item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFS());
-                    item.DataType(Localization.Messages.QD());
-                    item.BitSize(32);
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
-                    item.IsEnabled(false);
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFS();
+                    item.DataType = Localization.Messages.QD();
+                    item.BitSize = 32;
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
+                    item.IsEnabled = false;
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFs());
-                    item.DataType(Localization.Messages.QD());
-                    item.BitSize(32);
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFs();
+                    item.DataType = Localization.Messages.QD();
+                    item.BitSize = 32;
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aFT());
-                    item.DataType(Localization.Messages.QD());
-                    item.BitSize(32);
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aFT();
+                    item.DataType = Localization.Messages.QD();
+                    item.BitSize = 32;
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
                     entries.Add(item);
 
-                    entries = pdo.Entries();
+                    entries = pdo.Entries;
                     item = new ProcessDataEntry();
-                    item.Pdo(pdo);
-                    item.Name(Localization.Messages.aep());
-                    item.DataType(Localization.Messages.eQ());
-                    item.Unit(Localization.Messages.aeQ());
-                    item.DisplayName(Localization.Messages.KA());
-                    item.Description(Localization.Messages.S());
+                    item.Pdo = pdo;
+                    item.Name = Localization.Messages.aep();
+                    item.DataType = Localization.Messages.eQ();
+                    item.Unit = Localization.Messages.aeQ();
+                    item.DisplayName = Localization.Messages.KA();
+                    item.Description = Localization.Messages.S();
                     entries.Add(item);
 
-                    this.configuration.ActiveDescription().PdoDefinitions().Add(pdo);
+                    this.configuration.ActiveDescription.PdoDefinitions.Add(pdo);
                 }
             }
             return true;
@@ -536,222 +536,222 @@ namespace App.Ethercat.Configuration
             var groups = new List<ProcessDataGroup>();
             var unassigned = new List<ProcessDataGroup>();
 
-            foreach (var definition in this.configuration.ActiveDescription().PdoDefinitions())
+            foreach (var definition in this.configuration.ActiveDescription.PdoDefinitions)
             {
-                if (definition.Index() == 1)
+                if (definition.Index == 1)
                 {
                     ProcessDataGroup netGroup = new ProcessDataGroup();
-                    netGroup.Name(Localization.Messages.MW());
-                    netGroup.Index(127);
-                    netGroup.IsEnabled(true);
+                    netGroup.Name = Localization.Messages.MW();
+                    netGroup.Index = 127;
+                    netGroup.IsEnabled = true;
 
                     groups.Add(netGroup);
                     {
                         ProcessDataGroup dataGroup = new ProcessDataGroup();
-                        dataGroup.Name(Localization.Messages.De());
-                        netGroup.Children().Add(dataGroup);
+                        dataGroup.Name = Localization.Messages.De();
+                        netGroup.Children.Add(dataGroup);
 
                         PdoConfig config = new PdoConfig();
-                        config.Name = definition.Name();
-                        config.Index = definition.Index();
+                        config.Name = definition.Name;
+                        config.Index = definition.Index;
 
-                        foreach (var item in definition.Entries())
+                        foreach (var item in definition.Entries)
                         {
                             PdoEntryConfig entry = new PdoEntryConfig();
                             entry.BitSize = item.BitSize();
                             entry.Name = item.Name();
-                            entry.ValueObject(item.Description());
-                            entry.CachedValue(item);
-                            entry.Options(SlaveConfiguration2.ParseKeyValueList(item.Unit()));
+                            entry.ValueObject = item.Description();
+                            entry.CachedValue = item;
+                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit());
                             entry.IsSpecialType = item.DisplayName().Equals(Localization.Messages.Ka());
                             entry.DataType = item.DataType();
-                            entry.PdoConfig(config);
+                            entry.PdoConfig = config;
 
                             string value = this.configuration.GetEntryValue(item);
-                            entry.ValueObject(SlaveConfiguration2.ConvertEntryValue(item, value));
-                            entry.Value(value);
+                            entry.ValueObject = SlaveConfiguration2.ConvertEntryValue(item, value);
+                            entry.Value = value;
 
-                            config.Entries().Add(entry);
+                            config.Entries.Add(entry);
                         }
 
-                        dataGroup.PdoConfigs().Add(config);
+                        dataGroup.PdoConfigs.Add(config);
                     }
                 }
 
-                if (definition.Index() == 4096)
+                if (definition.Index == 4096)
                 {
-                    var settings = this.configuration.PdoConfigs().FirstOrDefault(c => c.Index == definition.Index());
+                    var settings = this.configuration.PdoConfigs.FirstOrDefault(c => c.Index == definition.Index);
                     // This reads fixed entry positions 16 and 19 of the stored settings, so the
                     // settings list must have at least 20 entries.
-                    if (settings != null && settings.Entries()[16].Value().Equals(Localization.Messages.T()) &&
-                        settings.Entries()[19].Value().Equals(Localization.Messages.S()))
+                    if (settings != null && settings.Entries[16].Value().Equals(Localization.Messages.T()) &&
+                        settings.Entries[19].Value().Equals(Localization.Messages.S()))
                     {
                         ProcessDataGroup keyGroup = new ProcessDataGroup();
-                        keyGroup.Name(Localization.Messages.aFt());
-                        groups[0].Children().Add(keyGroup);
+                        keyGroup.Name = Localization.Messages.aFt();
+                        groups[0].Children.Add(keyGroup);
                     }
 
                     {
                         // This targets the first child of the first group. Definition 1 must
                         // therefore come before 4096, or groups is empty and this throws.
-                        var target = groups[0].Children()[0];
+                        var target = groups[0].Children[0];
                         PdoConfig config = new PdoConfig();
-                        config.Name = definition.Name();
-                        config.Index = definition.Index();
+                        config.Name = definition.Name;
+                        config.Index = definition.Index;
 
-                        foreach (var item in definition.Entries())
+                        foreach (var item in definition.Entries)
                         {
                             PdoEntryConfig entry = new PdoEntryConfig();
                             entry.BitSize = item.BitSize();
                             entry.Name = item.Name();
-                            entry.ValueObject(item.Description());
-                            entry.CachedValue(item);
-                            entry.Options(SlaveConfiguration2.ParseKeyValueList(item.Unit()));
+                            entry.ValueObject = item.Description();
+                            entry.CachedValue = item;
+                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit());
                             entry.IsSpecialType = item.DisplayName().Equals(Localization.Messages.Ka());
                             entry.DataType = item.DataType();
-                            entry.PdoConfig(config);
+                            entry.PdoConfig = config;
                             entry.IsEnabled = item.IsEnabled();
 
                             string value = this.configuration.GetEntryValue(item);
-                            entry.ValueObject(SlaveConfiguration2.ConvertEntryValue(item, value));
-                            entry.Value(value);
+                            entry.ValueObject = SlaveConfiguration2.ConvertEntryValue(item, value);
+                            entry.Value = value;
 
-                            config.Entries().Add(entry);
+                            config.Entries.Add(entry);
                         }
 
-                        target.PdoConfigs().Add(config);
+                        target.PdoConfigs.Add(config);
                     }
                 }
 
-                if (definition.Index() > 4096 && definition.Index() < 8192)
+                if (definition.Index > 4096 && definition.Index < 8192)
                 {
-                    var settings = this.configuration.PdoConfigs().FirstOrDefault(c => c.Index == definition.Index());
+                    var settings = this.configuration.PdoConfigs.FirstOrDefault(c => c.Index == definition.Index);
                     // When settings are stored but entry 6 does not match, the definition is
                     // skipped entirely. When nothing is stored, the module is always created.
-                    if (settings != null && !settings.Entries()[6].Value().Equals(Localization.Messages.S()))
+                    if (settings != null && !settings.Entries[6].Value().Equals(Localization.Messages.S()))
                     {
                         continue;
                     }
 
                     ProcessDataGroup module = new ProcessDataGroup();
-                    module.Name(Localization.Messages.aFU() + (definition.Index() - 4096));
-                    module.Index(definition.Index() - 4096);
+                    module.Name = Localization.Messages.aFU() + (definition.Index - 4096);
+                    module.Index = definition.Index - 4096;
                     groups.Add(module);
 
                     ProcessDataGroup dataGroup = new ProcessDataGroup();
-                    dataGroup.Name(Localization.Messages.De());
-                    module.Children().Add(dataGroup);
+                    dataGroup.Name = Localization.Messages.De();
+                    module.Children.Add(dataGroup);
 
                     ProcessDataGroup baseGroup = new ProcessDataGroup();
-                    baseGroup.Name(Localization.Messages.aFu());
-                    module.Children().Add(baseGroup);
+                    baseGroup.Name = Localization.Messages.aFu();
+                    module.Children.Add(baseGroup);
 
                     ProcessDataGroup arrayGroup = new ProcessDataGroup();
-                    arrayGroup.Name(Localization.Messages.aFV());
-                    module.Children().Add(arrayGroup);
+                    arrayGroup.Name = Localization.Messages.aFV();
+                    module.Children.Add(arrayGroup);
 
                     ProcessDataGroup stationGroup = new ProcessDataGroup();
-                    stationGroup.Name(Localization.Messages.aFv());
-                    module.Children().Add(stationGroup);
+                    stationGroup.Name = Localization.Messages.aFv();
+                    module.Children.Add(stationGroup);
 
                     PdoConfig config = new PdoConfig();
-                    config.Name = definition.Name();
-                    config.Index = definition.Index();
+                    config.Name = definition.Name;
+                    config.Index = definition.Index;
 
-                    foreach (var item in definition.Entries())
+                    foreach (var item in definition.Entries)
                     {
                         PdoEntryConfig entry = new PdoEntryConfig();
                         entry.BitSize = item.BitSize();
                         entry.Name = item.Name();
-                        entry.ValueObject(item.Description());
-                        entry.CachedValue(item);
-                        entry.Options(SlaveConfiguration2.ParseKeyValueList(item.Unit()));
+                        entry.ValueObject = item.Description();
+                        entry.CachedValue = item;
+                        entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit());
                         entry.IsSpecialType = item.DisplayName().Equals(Localization.Messages.Ka());
                         entry.DataType = item.DataType();
-                        entry.PdoConfig(config);
+                        entry.PdoConfig = config;
                         entry.IsEnabled = item.IsEnabled();
 
                         string value = this.configuration.GetEntryValue(item);
-                        entry.ValueObject(SlaveConfiguration2.ConvertEntryValue(item, value));
-                        entry.Value(value);
+                        entry.ValueObject = SlaveConfiguration2.ConvertEntryValue(item, value);
+                        entry.Value = value;
 
-                        config.Entries().Add(entry);
+                        config.Entries.Add(entry);
                     }
 
-                    if (settings != null && settings.Entries()[7].ValueObject().ToString() != string.Empty)
+                    if (settings != null && settings.Entries[7].ValueObject().ToString() != string.Empty)
                     {
-                        module.Name(settings.Entries()[7].ValueObject().ToString());
+                        module.Name = settings.Entries[7].ValueObject().ToString();
                     }
 
-                    dataGroup.PdoConfigs().Add(config);
+                    dataGroup.PdoConfigs.Add(config);
                 }
 
-                if (definition.Index() > 8192 && definition.Index() < 9473)
+                if (definition.Index > 8192 && definition.Index < 9473)
                 {
-                    var settings = this.configuration.PdoConfigs().FirstOrDefault(c => c.Index == definition.Index());
-                    if (settings != null && settings.Entries()[5].Value().Equals(Localization.Messages.S()))
+                    var settings = this.configuration.PdoConfigs.FirstOrDefault(c => c.Index == definition.Index);
+                    if (settings != null && settings.Entries[5].Value().Equals(Localization.Messages.S()))
                     {
                         var module = new ProcessDataGroup();
-                        module.Index(definition.Index() - 8192);
+                        module.Index = definition.Index - 8192;
                         // This unboxing cast needs entry 0 to hold a boxed uint. The value is used
                         // as the index of the parent group it is matched against.
-                        module.BitOffset((uint)settings.Entries()[0].ValueObject());
-                        module.Name(Localization.Messages.aFW() + module.Index());
+                        module.BitOffset = (uint)settings.Entries[0].ValueObject();
+                        module.Name = Localization.Messages.aFW() + module.Index;
 
                         var dataGroup = new ProcessDataGroup();
-                        dataGroup.Name(Localization.Messages.De());
-                        module.Children().Add(dataGroup);
+                        dataGroup.Name = Localization.Messages.De();
+                        module.Children.Add(dataGroup);
 
                         PdoConfig config = new PdoConfig();
-                        config.Name = definition.Name();
-                        config.Index = definition.Index();
+                        config.Name = definition.Name;
+                        config.Index = definition.Index;
 
-                        foreach (var item in definition.Entries())
+                        foreach (var item in definition.Entries)
                         {
                             PdoEntryConfig entry = new PdoEntryConfig();
                             entry.BitSize = item.BitSize();
                             entry.Name = item.Name();
-                            entry.ValueObject(item.Description());
-                            entry.CachedValue(item);
-                            entry.Options(SlaveConfiguration2.ParseKeyValueList(item.Unit()));
+                            entry.ValueObject = item.Description();
+                            entry.CachedValue = item;
+                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit());
                             entry.IsSpecialType = item.DisplayName().Equals(Localization.Messages.Ka());
                             entry.DataType = item.DataType();
-                            entry.PdoConfig(config);
+                            entry.PdoConfig = config;
                             entry.IsEnabled = item.IsEnabled();
 
                             string value = this.configuration.GetEntryValue(item);
-                            entry.ValueObject(SlaveConfiguration2.ConvertEntryValue(item, value));
-                            entry.Value(value);
+                            entry.ValueObject = SlaveConfiguration2.ConvertEntryValue(item, value);
+                            entry.Value = value;
 
-                            config.Entries().Add(entry);
+                            config.Entries.Add(entry);
                         }
 
-                        if (settings.Entries()[6].ValueObject().ToString() != string.Empty)
+                        if (settings.Entries[6].ValueObject().ToString() != string.Empty)
                         {
-                            module.Name(settings.Entries()[6].ValueObject().ToString());
+                            module.Name = settings.Entries[6].ValueObject().ToString();
                         }
 
-                        dataGroup.PdoConfigs().Add(config);
+                        dataGroup.PdoConfigs.Add(config);
 
                         // A module whose parent index is not found among the groups built so far
                         // goes to the unassigned list. This means parents must come before their
                         // modules in definition order.
-                        var parent = groups.FirstOrDefault(g => g.Index() == module.BitOffset());
+                        var parent = groups.FirstOrDefault(g => g.Index == module.BitOffset);
                         if (parent != null)
                         {
-                            if (settings.Entries()[7].Value().Equals(Localization.Messages.S()))
+                            if (settings.Entries[7].Value().Equals(Localization.Messages.S()))
                             {
                                 // Worked example: with a parent whose first data entry holds 10
                                 // and two modules already in its first module list, the value is
                                 // 384 + 10 + 2*256 = 906. The count is read before this module is
                                 // added, so each module in the same list is 256 apart.
-                                dataGroup.PdoConfigs()[0].Entries()[1].ValueObject(384u +
-                                    (ushort)parent.Children()[0].PdoConfigs()[0].Entries()[0].ValueObject() +
-                                    (uint)(parent.Children()[1].Children().Count * 256));
-                                dataGroup.PdoConfigs()[0].Entries()[1].Value(dataGroup.PdoConfigs()[0].Entries()[1].ValueObject().ToString());
+                                dataGroup.PdoConfigs[0].Entries[1].ValueObject(384u +
+                                    (ushort)parent.Children[0].PdoConfigs[0].Entries()[0].ValueObject() +
+                                    (uint)(parent.Children[1].Children.Count * 256));
+                                dataGroup.PdoConfigs[0].Entries[1].Value(dataGroup.PdoConfigs[0].Entries[1].ValueObject.ToString());
                             }
 
-                            parent.Children()[1].Children().Add(module);
+                            parent.Children[1].Children.Add(module);
                         }
                         else
                         {
@@ -760,68 +760,68 @@ namespace App.Ethercat.Configuration
                     }
                 }
 
-                if (definition.Index() > 9472 && definition.Index() < 12288)
+                if (definition.Index > 9472 && definition.Index < 12288)
                 {
-                    var settings = this.configuration.PdoConfigs().FirstOrDefault(c => c.Index == definition.Index());
-                    if (settings != null && settings.Entries()[5].Value().Equals(Localization.Messages.S()))
+                    var settings = this.configuration.PdoConfigs.FirstOrDefault(c => c.Index == definition.Index);
+                    if (settings != null && settings.Entries[5].Value().Equals(Localization.Messages.S()))
                     {
                         var module = new ProcessDataGroup();
-                        module.Index(definition.Index() - 8192);
+                        module.Index = definition.Index - 8192;
                         // Devices in this range subtract 8192 too, so their Index starts at 1281.
                         // The name subtracts a further 1280 to number them from 1.
-                        module.BitOffset((uint)settings.Entries()[0].ValueObject());
-                        module.Name(Localization.Messages.aFw() + (module.Index() - 1280));
+                        module.BitOffset = (uint)settings.Entries[0].ValueObject();
+                        module.Name = Localization.Messages.aFw() + (module.Index - 1280);
 
                         var dataGroup = new ProcessDataGroup();
-                        dataGroup.Name(Localization.Messages.De());
-                        module.Children().Add(dataGroup);
+                        dataGroup.Name = Localization.Messages.De();
+                        module.Children.Add(dataGroup);
 
                         PdoConfig config = new PdoConfig();
-                        config.Name = definition.Name();
-                        config.Index = definition.Index();
+                        config.Name = definition.Name;
+                        config.Index = definition.Index;
 
-                        foreach (var item in definition.Entries())
+                        foreach (var item in definition.Entries)
                         {
                             PdoEntryConfig entry = new PdoEntryConfig();
                             entry.BitSize = item.BitSize();
                             entry.Name = item.Name();
-                            entry.ValueObject(item.Description());
-                            entry.CachedValue(item);
-                            entry.Options(SlaveConfiguration2.ParseKeyValueList(item.Unit()));
+                            entry.ValueObject = item.Description();
+                            entry.CachedValue = item;
+                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit());
                             entry.IsSpecialType = item.DisplayName().Equals(Localization.Messages.Ka());
                             entry.DataType = item.DataType();
-                            entry.PdoConfig(config);
+                            entry.PdoConfig = config;
                             entry.IsEnabled = item.IsEnabled();
 
                             string value = this.configuration.GetEntryValue(item);
-                            entry.ValueObject(SlaveConfiguration2.ConvertEntryValue(item, value));
-                            entry.Value(value);
+                            entry.ValueObject = SlaveConfiguration2.ConvertEntryValue(item, value);
+                            entry.Value = value;
 
-                            config.Entries().Add(entry);
+                            config.Entries.Add(entry);
                         }
 
-                        if (settings.Entries()[6].ValueObject().ToString() != string.Empty)
+                        if (settings.Entries[6].ValueObject().ToString() != string.Empty)
                         {
-                            module.Name(settings.Entries()[6].ValueObject().ToString());
+                            module.Name = settings.Entries[6].ValueObject().ToString();
                         }
 
-                        dataGroup.PdoConfigs().Add(config);
+                        dataGroup.PdoConfigs.Add(config);
 
-                        var parent = groups.FirstOrDefault(g => g.Index() == module.BitOffset());
+                        var parent = groups.FirstOrDefault(g => g.Index == module.BitOffset);
                         if (parent != null)
                         {
-                            if (settings.Entries()[7].Value().Equals(Localization.Messages.S()))
+                            if (settings.Entries[7].Value().Equals(Localization.Messages.S()))
                             {
                                 // This is the same rule as the input case but with a base of 512
                                 // and the parent's third child list. For example, 512 + 10 + 1*256
                                 // = 778 when one module is already listed.
-                                dataGroup.PdoConfigs()[0].Entries()[1].ValueObject(512u +
-                                    (ushort)parent.Children()[0].PdoConfigs()[0].Entries()[0].ValueObject() +
-                                    (uint)(parent.Children()[2].Children().Count * 256));
-                                dataGroup.PdoConfigs()[0].Entries()[1].Value(dataGroup.PdoConfigs()[0].Entries()[1].ValueObject().ToString());
+                                dataGroup.PdoConfigs[0].Entries[1].ValueObject(512u +
+                                    (ushort)parent.Children[0].PdoConfigs[0].Entries()[0].ValueObject() +
+                                    (uint)(parent.Children[2].Children.Count * 256));
+                                dataGroup.PdoConfigs[0].Entries[1].Value(dataGroup.PdoConfigs[0].Entries[1].ValueObject.ToString());
                             }
 
-                            parent.Children()[2].Children().Add(module);
+                            parent.Children[2].Children.Add(module);
                         }
                         else
                         {
@@ -830,59 +830,59 @@ namespace App.Ethercat.Configuration
                     }
                 }
 
-                if (definition.Index() > 12288 && definition.Index() < 16384)
+                if (definition.Index > 12288 && definition.Index < 16384)
                 {
-                    var settings = this.configuration.PdoConfigs().FirstOrDefault(c => c.Index == definition.Index());
-                    if (settings != null && settings.Entries()[2].Value().Equals(Localization.Messages.S()))
+                    var settings = this.configuration.PdoConfigs.FirstOrDefault(c => c.Index == definition.Index);
+                    if (settings != null && settings.Entries[2].Value().Equals(Localization.Messages.S()))
                     {
                         var module = new ProcessDataGroup();
-                        module.Index(definition.Index() - 12288);
-                        module.BitOffset((uint)settings.Entries()[0].ValueObject());
-                        module.Name(Localization.Messages.aFX() + module.Index());
+                        module.Index = definition.Index - 12288;
+                        module.BitOffset = (uint)settings.Entries[0].ValueObject();
+                        module.Name = Localization.Messages.aFX() + module.Index;
 
                         PdoConfig config = new PdoConfig();
-                        config.Name = definition.Name();
-                        config.Index = definition.Index();
+                        config.Name = definition.Name;
+                        config.Index = definition.Index;
 
-                        foreach (var item in definition.Entries())
+                        foreach (var item in definition.Entries)
                         {
                             PdoEntryConfig entry = new PdoEntryConfig();
                             entry.BitSize = item.BitSize();
                             entry.Name = item.Name();
-                            entry.ValueObject(item.Description());
-                            entry.CachedValue(item);
-                            entry.Options(SlaveConfiguration2.ParseKeyValueList(item.Unit()));
+                            entry.ValueObject = item.Description();
+                            entry.CachedValue = item;
+                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit());
                             entry.IsSpecialType = item.DisplayName().Equals(Localization.Messages.Ka());
                             entry.DataType = item.DataType();
-                            entry.PdoConfig(config);
+                            entry.PdoConfig = config;
                             entry.IsEnabled = item.IsEnabled();
 
                             string value = this.configuration.GetEntryValue(item);
-                            entry.ValueObject(SlaveConfiguration2.ConvertEntryValue(item, value));
-                            entry.Value(value);
+                            entry.ValueObject = SlaveConfiguration2.ConvertEntryValue(item, value);
+                            entry.Value = value;
 
-                            config.Entries().Add(entry);
+                            config.Entries.Add(entry);
                         }
 
-                        if (settings.Entries()[3].ValueObject().ToString() != string.Empty)
+                        if (settings.Entries[3].ValueObject().ToString() != string.Empty)
                         {
-                            module.Name(settings.Entries()[3].ValueObject().ToString());
+                            module.Name = settings.Entries[3].ValueObject().ToString();
                         }
 
-                        module.PdoConfigs().Add(config);
+                        module.PdoConfigs.Add(config);
 
                         // Modules in this range attach to a slot in a station's first or second
                         // module list. Only groups with at least 3 children are searched.
                         bool found = false;
                         foreach (var shelf in groups)
                         {
-                            if (shelf.Children().Count >= 3 && shelf.Children()[1].Children() != null)
+                            if (shelf.Children.Count >= 3 && shelf.Children[1].Children != null)
                             {
-                                foreach (var slot in shelf.Children()[1].Children())
+                                foreach (var slot in shelf.Children[1].Children)
                                 {
-                                    if (slot.Index() == module.BitOffset())
+                                    if (slot.Index == module.BitOffset)
                                     {
-                                        slot.Children().Add(module);
+                                        slot.Children.Add(module);
                                         found = true;
                                         break;
                                     }
@@ -890,11 +890,11 @@ namespace App.Ethercat.Configuration
                                 // The second list is searched even after a match in the first, and
                                 // the break only ends the inner loop. A module matching both lists
                                 // is added twice.
-                                foreach (var slot in shelf.Children()[2].Children())
+                                foreach (var slot in shelf.Children[2].Children)
                                 {
-                                    if (slot.Index() == module.BitOffset())
+                                    if (slot.Index == module.BitOffset)
                                     {
-                                        slot.Children().Add(module);
+                                        slot.Children.Add(module);
                                         found = true;
                                         break;
                                     }
@@ -918,56 +918,56 @@ namespace App.Ethercat.Configuration
             // loop below, so providers are in child 3 before other modules are appended there.
             this.AddDataProviders(groups);
 
-            foreach (var definition in this.configuration.ActiveDescription().PdoDefinitions())
+            foreach (var definition in this.configuration.ActiveDescription.PdoDefinitions)
             {
-                if (definition.Index() > 16384 && definition.Index() < 24576)
+                if (definition.Index > 16384 && definition.Index < 24576)
                 {
-                    var settings = this.configuration.PdoConfigs().FirstOrDefault(c => c.Index == definition.Index());
-                    if (settings != null && settings.Entries()[5].Value().Equals(Localization.Messages.S()))
+                    var settings = this.configuration.PdoConfigs.FirstOrDefault(c => c.Index == definition.Index);
+                    if (settings != null && settings.Entries[5].Value().Equals(Localization.Messages.S()))
                     {
                         var module = new ProcessDataGroup();
-                        module.Index(definition.Index() - 16384);
-                        module.BitOffset((uint)settings.Entries()[0].ValueObject());
-                        module.Name(Localization.Messages.aFx() + module.Index());
+                        module.Index = definition.Index - 16384;
+                        module.BitOffset = (uint)settings.Entries[0].ValueObject();
+                        module.Name = Localization.Messages.aFx() + module.Index;
 
                         var dataGroup = new ProcessDataGroup();
-                        dataGroup.Name(Localization.Messages.De());
-                        module.Children().Add(dataGroup);
+                        dataGroup.Name = Localization.Messages.De();
+                        module.Children.Add(dataGroup);
 
                         PdoConfig config = new PdoConfig();
-                        config.Name = definition.Name();
-                        config.Index = definition.Index();
-                        foreach (var item in definition.Entries())
+                        config.Name = definition.Name;
+                        config.Index = definition.Index;
+                        foreach (var item in definition.Entries)
                         {
                             PdoEntryConfig entry = new PdoEntryConfig();
                             entry.BitSize = item.BitSize();
                             entry.Name = item.Name();
-                            entry.ValueObject(item.Description());
-                            entry.CachedValue(item);
-                            entry.Options(SlaveConfiguration2.ParseKeyValueList(item.Unit()));
+                            entry.ValueObject = item.Description();
+                            entry.CachedValue = item;
+                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit());
                             entry.IsSpecialType = item.DisplayName().Equals(Localization.Messages.Ka());
                             entry.DataType = item.DataType();
-                            entry.PdoConfig(config);
+                            entry.PdoConfig = config;
                             entry.IsEnabled = item.IsEnabled();
 
                             string value = this.configuration.GetEntryValue(item);
-                            entry.ValueObject(SlaveConfiguration2.ConvertEntryValue(item, value));
-                            entry.Value(value);
+                            entry.ValueObject = SlaveConfiguration2.ConvertEntryValue(item, value);
+                            entry.Value = value;
 
-                            config.Entries().Add(entry);
+                            config.Entries.Add(entry);
                         }
 
-                        if (settings.Entries()[6].ValueObject().ToString() != string.Empty)
+                        if (settings.Entries[6].ValueObject().ToString() != string.Empty)
                         {
-                            module.Name(settings.Entries()[6].ValueObject().ToString());
+                            module.Name = settings.Entries[6].ValueObject().ToString();
                         }
 
-                        dataGroup.PdoConfigs().Add(config);
+                        dataGroup.PdoConfigs.Add(config);
                         {
-                            var parent = groups.FirstOrDefault(g => g.Index() == module.BitOffset());
+                            var parent = groups.FirstOrDefault(g => g.Index == module.BitOffset);
                             if (parent != null)
                             {
-                                parent.Children()[3].Children().Add(module);
+                                parent.Children[3].Children.Add(module);
                             }
                             else
                             {
@@ -978,77 +978,77 @@ namespace App.Ethercat.Configuration
                 }
             }
 
-            foreach (var definition in this.configuration.ActiveDescription().PdoDefinitions())
+            foreach (var definition in this.configuration.ActiveDescription.PdoDefinitions)
             {
-                if (definition.Index() > 24576 && definition.Index() < 28672)
+                if (definition.Index > 24576 && definition.Index < 28672)
                 {
-                    var switchSettings = this.configuration.PdoConfigs().FirstOrDefault(c => c.Index == 4096);
+                    var switchSettings = this.configuration.PdoConfigs.FirstOrDefault(c => c.Index == 4096);
                     // If switchSettings is null, the first check is skipped and the next line
                     // dereferences it.
-                    if (switchSettings != null && !switchSettings.Entries()[16].Value().Equals(Localization.Messages.T()))
+                    if (switchSettings != null && !switchSettings.Entries[16].Value.Equals(Localization.Messages.T()))
                     {
                         // break, not continue: once the switch settings fail, no later definition
                         // in this range is looked at.
                         break;
                     }
-                    if (!switchSettings.Entries()[19].Value().Equals(Localization.Messages.S()))
+                    if (!switchSettings.Entries[19].Value.Equals(Localization.Messages.S()))
                     {
                         break;
                     }
-                    var settings = this.configuration.PdoConfigs().FirstOrDefault(c => c.Index == definition.Index());
-                    if (settings != null && settings.Entries()[3].Value().Equals(Localization.Messages.S()))
+                    var settings = this.configuration.PdoConfigs.FirstOrDefault(c => c.Index == definition.Index);
+                    if (settings != null && settings.Entries[3].Value().Equals(Localization.Messages.S()))
                     {
                         var module = new ProcessDataGroup();
-                        module.Index(definition.Index() - 24576);
-                        module.BitOffset((uint)settings.Entries()[0].ValueObject());
-                        module.Name(Localization.Messages.aFY() + module.Index());
+                        module.Index = definition.Index - 24576;
+                        module.BitOffset = (uint)settings.Entries[0].ValueObject();
+                        module.Name = Localization.Messages.aFY() + module.Index;
 
                         var dataGroup = new ProcessDataGroup();
-                        dataGroup.Name(Localization.Messages.De());
-                        module.Children().Add(dataGroup);
+                        dataGroup.Name = Localization.Messages.De();
+                        module.Children.Add(dataGroup);
 
                         PdoConfig config = new PdoConfig();
-                        config.Name = definition.Name();
-                        config.Index = definition.Index();
-                        foreach (var item in definition.Entries())
+                        config.Name = definition.Name;
+                        config.Index = definition.Index;
+                        foreach (var item in definition.Entries)
                         {
                             PdoEntryConfig entry = new PdoEntryConfig();
                             entry.BitSize = item.BitSize();
                             entry.Name = item.Name();
-                            entry.ValueObject(item.Description());
-                            entry.CachedValue(item);
-                            entry.Options(SlaveConfiguration2.ParseKeyValueList(item.Unit()));
+                            entry.ValueObject = item.Description();
+                            entry.CachedValue = item;
+                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit());
                             entry.IsSpecialType = item.DisplayName().Equals(Localization.Messages.Ka());
                             entry.DataType = item.DataType();
-                            entry.PdoConfig(config);
+                            entry.PdoConfig = config;
                             entry.IsEnabled = item.IsEnabled();
 
                             string value = this.configuration.GetEntryValue(item);
-                            entry.ValueObject(SlaveConfiguration2.ConvertEntryValue(item, value));
-                            entry.Value(value);
+                            entry.ValueObject = SlaveConfiguration2.ConvertEntryValue(item, value);
+                            entry.Value = value;
 
-                            config.Entries().Add(entry);
+                            config.Entries.Add(entry);
                         }
 
-                        dataGroup.PdoConfigs().Add(config);
+                        dataGroup.PdoConfigs.Add(config);
 
                         // This group is assumed to be the network group created for index 1, which
                         // must come first in the definitions for groups[0] to be it. Its child 1
                         // exists only if the key-group branch added one.
-                        groups[0].Children()[1].Children().Add(module);
+                        groups[0].Children[1].Children.Add(module);
                     }
                 }
             }
 
-            this.configuration.ProcessDataLayout().A(groups);
-            this.configuration.ProcessDataLayout().a(unassigned);
+            this.configuration.ProcessDataLayout.A(groups);
+            this.configuration.ProcessDataLayout.a(unassigned);
         }
 
         public override bool RequiresSync()
         {
             // Both variable lists are cleared first, so rebuilding never keeps stale elements.
-            this.configuration.Slave().A().a().aB().Clear();
-            this.configuration.Slave().A().a().aa().Clear();
+            this.configuration.Slave.A().a().aB().Clear();
+            this.configuration.Slave.A().a().aa().Clear();
 
             this.AddModuleArrays();
             this.AddNetVariables();
@@ -1056,10 +1056,10 @@ namespace App.Ethercat.Configuration
             // Process variables are added before the objects are cleared and the description is
             // applied. The commands below are added after that, so they are not removed by the
             // clear.
-            this.configuration.AddProcessVariables(this.configuration.ActiveDescription());
+            this.configuration.AddProcessVariables(this.configuration.ActiveDescription);
             this.configuration.ClearObjects();
 
-            this.configuration.ApplyDescription(this.configuration.ActiveDescription());
+            this.configuration.ApplyDescription(this.configuration.ActiveDescription);
 
             this.AddStationCommands();
             this.AddBufferCommands();
@@ -1074,8 +1074,8 @@ namespace App.Ethercat.Configuration
         {
             // This only runs when the layout has a single top group. It then removes two objects
             // whose indices are fixed.
-            if (this.configuration.ProcessDataLayout().A().Count == 1
-                && this.configuration.ProcessDataLayout().A()[0].Children()[0].PdoConfigs()[1].Entries()[16].Value().Equals(Localization.Messages.T()))
+            if (this.configuration.ProcessDataLayout.A().Count == 1
+                && this.configuration.ProcessDataLayout.A()[0].Children()[0].PdoConfigs()[1].Entries()[16].Value().Equals(Localization.Messages.T()))
             {
                 this.configuration.RemoveObject(7218, 2);
                 this.configuration.RemoveObject(7219, 3);
@@ -1092,82 +1092,82 @@ namespace App.Ethercat.Configuration
                 uint outputChannel = 0;
 
                 // The network group is skipped. Every other group needs children 1, 2 and 3.
-                if (group.Name() == Localization.Messages.MW())
+                if (group.Name == Localization.Messages.MW())
                 {
                     continue;
                 }
 
-                foreach (var module in group.Children()[1].Children())
+                foreach (var module in group.Children[1].Children)
                 {
                     {
                         ProcessDataGroup provider = new ProcessDataGroup();
-                        provider.Index(number);
-                        provider.BitOffset(group.Index());
-                        provider.Name(Localization.Messages.aFy());
-                        provider.IsEnabled(true);
+                        provider.Index = number;
+                        provider.BitOffset = group.Index;
+                        provider.Name = Localization.Messages.aFy();
+                        provider.IsEnabled = true;
 
                         ProcessDataGroup dataGroup = new ProcessDataGroup();
-                        dataGroup.Name(Localization.Messages.De());
-                        provider.Children().Add(dataGroup);
+                        dataGroup.Name = Localization.Messages.De();
+                        provider.Children.Add(dataGroup);
 
                         PdoConfig config = new PdoConfig();
                         config.Name = Localization.Messages.aFZ();
                         config.Index = 20480 + number;
 
                         PdoEntryConfig entry1 = new PdoEntryConfig { Name = Localization.Messages.aer() };
-                        entry1.ValueObject(group.Index());
+                        entry1.ValueObject = group.Index;
                         entry1.IsSpecialType = true;
                         entry1.DataType = Localization.Messages.QD();
-                        entry1.PdoConfig(config);
+                        entry1.PdoConfig = config;
 
                         PdoEntryConfig entry2 = new PdoEntryConfig { Name = Localization.Messages.Cp() };
                         // Input providers take channel 0x1800 plus inputChannel, and output
                         // providers use 0x1400 plus outputChannel. Both providers made for one
                         // module share the same channel.
-                        entry2.ValueObject((ushort)(0x1800 + inputChannel));
+                        entry2.ValueObject = (ushort)(0x1800 + inputChannel);
                         entry2.IsSpecialType = true;
                         entry2.DataType = Localization.Messages.Qc();
-                        entry2.PdoConfig(config);
-                        entry2.Value(entry2.ValueObject().ToString());
+                        entry2.PdoConfig = config;
+                        entry2.Value = entry2.ValueObject.ToString();
 
                         PdoEntryConfig entry3 = new PdoEntryConfig { Name = Localization.Messages.CW() };
-                        entry3.ValueObject((ushort)1);
+                        entry3.ValueObject = (ushort)1;
                         entry3.IsSpecialType = true;
                         entry3.DataType = Localization.Messages.Qc();
-                        entry3.PdoConfig(config);
-                        entry3.Value(entry3.ValueObject().ToString());
+                        entry3.PdoConfig = config;
+                        entry3.Value = entry3.ValueObject.ToString();
 
                         PdoEntryConfig entry4 = new PdoEntryConfig { Name = Localization.Messages.Ms() };
-                        entry4.ValueObject((ushort)4);
+                        entry4.ValueObject = (ushort)4;
                         entry4.IsSpecialType = true;
                         entry4.DataType = Localization.Messages.Qc();
-                        entry4.PdoConfig(config);
-                        entry4.Value(entry4.ValueObject().ToString());
+                        entry4.PdoConfig = config;
+                        entry4.Value = entry4.ValueObject.ToString();
 
                         PdoEntryConfig entry5 = new PdoEntryConfig { Name = Localization.Messages.CC() };
-                        entry5.ValueObject(module.Children()[0].PdoConfigs()[0].Entries()[1].ValueObject());
+                        entry5.ValueObject = module.Children[0].PdoConfigs()[0].Entries()[1].ValueObject();
                         entry5.IsSpecialType = true;
                         entry5.DataType = Localization.Messages.QD();
-                        entry5.PdoConfig(config);
-                        entry5.Value(entry5.ValueObject().ToString());
+                        entry5.PdoConfig = config;
+                        entry5.Value = entry5.ValueObject.ToString();
 
                         PdoEntryConfig entry6 = new PdoEntryConfig { Name = Localization.Messages.aep() };
-                        entry6.ValueObject(0);
+                        entry6.ValueObject = 0;
                         entry6.IsSpecialType = true;
                         entry6.DataType = Localization.Messages.eQ();
-                        entry6.PdoConfig(config);
-                        entry6.Value(entry6.ValueObject().ToString());
+                        entry6.PdoConfig = config;
+                        entry6.Value = entry6.ValueObject.ToString();
 
-                        config.Entries().Add(entry1);
-                        config.Entries().Add(entry2);
-                        config.Entries().Add(entry3);
-                        config.Entries().Add(entry4);
-                        config.Entries().Add(entry5);
-                        config.Entries().Add(entry6);
+                        config.Entries.Add(entry1);
+                        config.Entries.Add(entry2);
+                        config.Entries.Add(entry3);
+                        config.Entries.Add(entry4);
+                        config.Entries.Add(entry5);
+                        config.Entries.Add(entry6);
 
-                        dataGroup.PdoConfigs().Add(config);
+                        dataGroup.PdoConfigs.Add(config);
 
-                        group.Children()[3].Children().Add(provider);
+                        group.Children[3].Children.Add(provider);
                     }
 
                     // Each module gets two providers with consecutive numbers. Their config
@@ -1176,213 +1176,213 @@ namespace App.Ethercat.Configuration
                     number++;
                     {
                         ProcessDataGroup provider = new ProcessDataGroup();
-                        provider.Index(number);
-                        provider.BitOffset(group.Index());
-                        provider.Name(Localization.Messages.aFy());
-                        provider.IsEnabled(true);
+                        provider.Index = number;
+                        provider.BitOffset = group.Index;
+                        provider.Name = Localization.Messages.aFy();
+                        provider.IsEnabled = true;
 
                         ProcessDataGroup dataGroup = new ProcessDataGroup();
-                        dataGroup.Name(Localization.Messages.De());
-                        provider.Children().Add(dataGroup);
+                        dataGroup.Name = Localization.Messages.De();
+                        provider.Children.Add(dataGroup);
 
                         PdoConfig config = new PdoConfig();
                         config.Name = Localization.Messages.aFZ();
                         config.Index = 20480 + number;
 
                         PdoEntryConfig entry1 = new PdoEntryConfig { Name = Localization.Messages.aer() };
-                        entry1.ValueObject(group.Index());
+                        entry1.ValueObject = group.Index;
                         entry1.IsSpecialType = true;
                         entry1.DataType = Localization.Messages.QD();
-                        entry1.PdoConfig(config);
+                        entry1.PdoConfig = config;
 
                         PdoEntryConfig entry2 = new PdoEntryConfig { Name = Localization.Messages.Cp() };
-                        entry2.ValueObject((ushort)(0x1800 + inputChannel));
+                        entry2.ValueObject = (ushort)(0x1800 + inputChannel);
                         entry2.IsSpecialType = true;
                         entry2.DataType = Localization.Messages.Qc();
-                        entry2.PdoConfig(config);
-                        entry2.Value(entry2.ValueObject().ToString());
+                        entry2.PdoConfig = config;
+                        entry2.Value = entry2.ValueObject.ToString();
 
                         PdoEntryConfig entry3 = new PdoEntryConfig { Name = Localization.Messages.CW() };
-                        entry3.ValueObject((ushort)2);
+                        entry3.ValueObject = (ushort)2;
                         entry3.IsSpecialType = true;
                         entry3.DataType = Localization.Messages.Qc();
-                        entry3.PdoConfig(config);
-                        entry3.Value(entry3.ValueObject().ToString());
+                        entry3.PdoConfig = config;
+                        entry3.Value = entry3.ValueObject.ToString();
 
                         PdoEntryConfig entry4 = new PdoEntryConfig { Name = Localization.Messages.Ms() };
-                        entry4.ValueObject((ushort)1);
+                        entry4.ValueObject = (ushort)1;
                         entry4.IsSpecialType = true;
                         entry4.DataType = Localization.Messages.Qc();
-                        entry4.PdoConfig(config);
-                        entry4.Value(entry4.ValueObject().ToString());
+                        entry4.PdoConfig = config;
+                        entry4.Value = entry4.ValueObject.ToString();
 
                         PdoEntryConfig entry5 = new PdoEntryConfig { Name = Localization.Messages.CC() };
-                        entry5.ValueObject(module.Children()[0].PdoConfigs()[0].Entries()[2].ValueObject());
+                        entry5.ValueObject = module.Children[0].PdoConfigs()[0].Entries()[2].ValueObject();
                         entry5.IsSpecialType = true;
                         entry5.DataType = Localization.Messages.QD();
-                        entry5.PdoConfig(config);
-                        entry5.Value(entry5.ValueObject().ToString());
+                        entry5.PdoConfig = config;
+                        entry5.Value = entry5.ValueObject.ToString();
 
                         PdoEntryConfig entry6 = new PdoEntryConfig { Name = Localization.Messages.aep() };
-                        entry6.ValueObject(0);
+                        entry6.ValueObject = 0;
                         entry6.IsSpecialType = true;
                         entry6.DataType = Localization.Messages.eQ();
-                        entry6.PdoConfig(config);
-                        entry6.Value(entry6.ValueObject().ToString());
+                        entry6.PdoConfig = config;
+                        entry6.Value = entry6.ValueObject.ToString();
 
-                        config.Entries().Add(entry1);
-                        config.Entries().Add(entry2);
-                        config.Entries().Add(entry3);
-                        config.Entries().Add(entry4);
-                        config.Entries().Add(entry5);
-                        config.Entries().Add(entry6);
+                        config.Entries.Add(entry1);
+                        config.Entries.Add(entry2);
+                        config.Entries.Add(entry3);
+                        config.Entries.Add(entry4);
+                        config.Entries.Add(entry5);
+                        config.Entries.Add(entry6);
 
-                        dataGroup.PdoConfigs().Add(config);
+                        dataGroup.PdoConfigs.Add(config);
 
-                        group.Children()[3].Children().Add(provider);
+                        group.Children[3].Children.Add(provider);
 
                         number++;
                         inputChannel++;
                     }
                 }
 
-                foreach (var module in group.Children()[2].Children())
+                foreach (var module in group.Children[2].Children)
                 {
                     {
                         ProcessDataGroup provider = new ProcessDataGroup();
-                        provider.Index(number);
-                        provider.BitOffset(group.Index());
-                        provider.Name(Localization.Messages.aFy());
-                        provider.IsEnabled(true);
+                        provider.Index = number;
+                        provider.BitOffset = group.Index;
+                        provider.Name = Localization.Messages.aFy();
+                        provider.IsEnabled = true;
 
                         ProcessDataGroup dataGroup = new ProcessDataGroup();
-                        dataGroup.Name(Localization.Messages.De());
-                        provider.Children().Add(dataGroup);
+                        dataGroup.Name = Localization.Messages.De();
+                        provider.Children.Add(dataGroup);
 
                         PdoConfig config = new PdoConfig();
                         config.Name = Localization.Messages.aFZ();
                         config.Index = 20480 + number;
 
                         PdoEntryConfig entry1 = new PdoEntryConfig { Name = Localization.Messages.aer() };
-                        entry1.ValueObject(group.Index());
+                        entry1.ValueObject = group.Index;
                         entry1.IsSpecialType = true;
                         entry1.DataType = Localization.Messages.QD();
-                        entry1.PdoConfig(config);
+                        entry1.PdoConfig = config;
 
                         PdoEntryConfig entry2 = new PdoEntryConfig { Name = Localization.Messages.Cp() };
-                        entry2.ValueObject((ushort)(0x1400 + outputChannel));
+                        entry2.ValueObject = (ushort)(0x1400 + outputChannel);
                         entry2.IsSpecialType = true;
                         entry2.DataType = Localization.Messages.Qc();
-                        entry2.PdoConfig(config);
-                        entry2.Value(entry2.ValueObject().ToString());
+                        entry2.PdoConfig = config;
+                        entry2.Value = entry2.ValueObject.ToString();
 
                         PdoEntryConfig entry3 = new PdoEntryConfig { Name = Localization.Messages.CW() };
-                        entry3.ValueObject((ushort)1);
+                        entry3.ValueObject = (ushort)1;
                         entry3.IsSpecialType = true;
                         entry3.DataType = Localization.Messages.Qc();
-                        entry3.PdoConfig(config);
-                        entry3.Value(entry3.ValueObject().ToString());
+                        entry3.PdoConfig = config;
+                        entry3.Value = entry3.ValueObject.ToString();
 
                         PdoEntryConfig entry4 = new PdoEntryConfig { Name = Localization.Messages.Ms() };
-                        entry4.ValueObject((ushort)4);
+                        entry4.ValueObject = (ushort)4;
                         entry4.IsSpecialType = true;
                         entry4.DataType = Localization.Messages.Qc();
-                        entry4.PdoConfig(config);
-                        entry4.Value(entry4.ValueObject().ToString());
+                        entry4.PdoConfig = config;
+                        entry4.Value = entry4.ValueObject.ToString();
 
                         PdoEntryConfig entry5 = new PdoEntryConfig { Name = Localization.Messages.CC() };
-                        entry5.ValueObject(module.Children()[0].PdoConfigs()[0].Entries()[1].ValueObject());
+                        entry5.ValueObject = module.Children[0].PdoConfigs()[0].Entries()[1].ValueObject();
                         entry5.IsSpecialType = true;
                         entry5.DataType = Localization.Messages.QD();
-                        entry5.PdoConfig(config);
-                        entry5.Value(entry5.ValueObject().ToString());
+                        entry5.PdoConfig = config;
+                        entry5.Value = entry5.ValueObject.ToString();
 
                         PdoEntryConfig entry6 = new PdoEntryConfig { Name = Localization.Messages.aep() };
-                        entry6.ValueObject(0);
+                        entry6.ValueObject = 0;
                         entry6.IsSpecialType = true;
                         entry6.DataType = Localization.Messages.eQ();
-                        entry6.PdoConfig(config);
-                        entry6.Value(entry6.ValueObject().ToString());
+                        entry6.PdoConfig = config;
+                        entry6.Value = entry6.ValueObject.ToString();
 
-                        config.Entries().Add(entry1);
-                        config.Entries().Add(entry2);
-                        config.Entries().Add(entry3);
-                        config.Entries().Add(entry4);
-                        config.Entries().Add(entry5);
-                        config.Entries().Add(entry6);
+                        config.Entries.Add(entry1);
+                        config.Entries.Add(entry2);
+                        config.Entries.Add(entry3);
+                        config.Entries.Add(entry4);
+                        config.Entries.Add(entry5);
+                        config.Entries.Add(entry6);
 
-                        dataGroup.PdoConfigs().Add(config);
+                        dataGroup.PdoConfigs.Add(config);
 
-                        group.Children()[3].Children().Add(provider);
+                        group.Children[3].Children.Add(provider);
                     }
 
                     number++;
                     {
                         ProcessDataGroup provider = new ProcessDataGroup();
-                        provider.Index(number);
-                        provider.BitOffset(group.Index());
-                        provider.Name(Localization.Messages.aFy());
-                        provider.IsEnabled(true);
+                        provider.Index = number;
+                        provider.BitOffset = group.Index;
+                        provider.Name = Localization.Messages.aFy();
+                        provider.IsEnabled = true;
 
                         ProcessDataGroup dataGroup = new ProcessDataGroup();
-                        dataGroup.Name(Localization.Messages.De());
-                        provider.Children().Add(dataGroup);
+                        dataGroup.Name = Localization.Messages.De();
+                        provider.Children.Add(dataGroup);
 
                         PdoConfig config = new PdoConfig();
                         config.Name = Localization.Messages.aFZ();
                         config.Index = 20480 + number;
 
                         PdoEntryConfig entry1 = new PdoEntryConfig { Name = Localization.Messages.aer() };
-                        entry1.ValueObject(group.Index());
+                        entry1.ValueObject = group.Index;
                         entry1.IsSpecialType = true;
                         entry1.DataType = Localization.Messages.QD();
-                        entry1.PdoConfig(config);
+                        entry1.PdoConfig = config;
 
                         PdoEntryConfig entry2 = new PdoEntryConfig { Name = Localization.Messages.Cp() };
-                        entry2.ValueObject((ushort)(0x1400 + outputChannel));
+                        entry2.ValueObject = (ushort)(0x1400 + outputChannel);
                         entry2.IsSpecialType = true;
                         entry2.DataType = Localization.Messages.Qc();
-                        entry2.PdoConfig(config);
-                        entry2.Value(entry2.ValueObject().ToString());
+                        entry2.PdoConfig = config;
+                        entry2.Value = entry2.ValueObject.ToString();
 
                         PdoEntryConfig entry3 = new PdoEntryConfig { Name = Localization.Messages.CW() };
-                        entry3.ValueObject((ushort)2);
+                        entry3.ValueObject = (ushort)2;
                         entry3.IsSpecialType = true;
                         entry3.DataType = Localization.Messages.Qc();
-                        entry3.PdoConfig(config);
-                        entry3.Value(entry3.ValueObject().ToString());
+                        entry3.PdoConfig = config;
+                        entry3.Value = entry3.ValueObject.ToString();
 
                         PdoEntryConfig entry4 = new PdoEntryConfig { Name = Localization.Messages.Ms() };
-                        entry4.ValueObject((ushort)1);
+                        entry4.ValueObject = (ushort)1;
                         entry4.IsSpecialType = true;
                         entry4.DataType = Localization.Messages.Qc();
-                        entry4.PdoConfig(config);
-                        entry4.Value(entry4.ValueObject().ToString());
+                        entry4.PdoConfig = config;
+                        entry4.Value = entry4.ValueObject.ToString();
 
                         PdoEntryConfig entry5 = new PdoEntryConfig { Name = Localization.Messages.CC() };
-                        entry5.ValueObject(module.Children()[0].PdoConfigs()[0].Entries()[2].ValueObject());
+                        entry5.ValueObject = module.Children[0].PdoConfigs()[0].Entries()[2].ValueObject();
                         entry5.IsSpecialType = true;
                         entry5.DataType = Localization.Messages.QD();
-                        entry5.PdoConfig(config);
-                        entry5.Value(entry5.ValueObject().ToString());
+                        entry5.PdoConfig = config;
+                        entry5.Value = entry5.ValueObject.ToString();
 
                         PdoEntryConfig entry6 = new PdoEntryConfig { Name = Localization.Messages.aep() };
-                        entry6.ValueObject(0);
+                        entry6.ValueObject = 0;
                         entry6.IsSpecialType = true;
                         entry6.DataType = Localization.Messages.eQ();
-                        entry6.PdoConfig(config);
-                        entry6.Value(entry6.ValueObject().ToString());
+                        entry6.PdoConfig = config;
+                        entry6.Value = entry6.ValueObject.ToString();
 
-                        config.Entries().Add(entry1);
-                        config.Entries().Add(entry2);
-                        config.Entries().Add(entry3);
-                        config.Entries().Add(entry4);
-                        config.Entries().Add(entry5);
-                        config.Entries().Add(entry6);
+                        config.Entries.Add(entry1);
+                        config.Entries.Add(entry2);
+                        config.Entries.Add(entry3);
+                        config.Entries.Add(entry4);
+                        config.Entries.Add(entry5);
+                        config.Entries.Add(entry6);
 
-                        dataGroup.PdoConfigs().Add(config);
+                        dataGroup.PdoConfigs.Add(config);
 
-                        group.Children()[3].Children().Add(provider);
+                        group.Children[3].Children.Add(provider);
 
                         number++;
                         outputChannel++;
@@ -1394,19 +1394,19 @@ namespace App.Ethercat.Configuration
         private void AddNetVariables()
         {
             uint device = 0;
-            foreach (var group in this.configuration.ProcessDataLayout().A())
+            foreach (var group in this.configuration.ProcessDataLayout.A())
             {
                 // Device counting covers only groups that are not enabled and whose entry 6 does
                 // not match. device is increased before use, so the first element is numbered 1.
                 if (!group.IsEnabled() && !group.Children()[0].PdoConfigs()[0].Entries()[6].Value().Equals(Localization.Messages.T()))
                 {
-                    var variables = this.configuration.Slave().A().a().aB();
+                    var variables = this.configuration.Slave.A().a().aB();
                     var input = variables.FirstOrDefault(v => v.G() == 6786);
                     var output = variables.FirstOrDefault(v => v.G() == 6787);
 
                     if (input == null)
                     {
-                        int slot = IndexAllocator.A(this.configuration.Slave().A().a().z(), SourceKind.Source4);
+                        int slot = IndexAllocator.A(this.configuration.Slave.A().a().z(), SourceKind.Source4);
 
                         input = new ProcessVariable(Region.First);
                         input.A(6786u);
@@ -1419,7 +1419,7 @@ namespace App.Ethercat.Configuration
                         if (slot > 0)
                         {
                             input.A(new uint?((uint)slot));
-                            var address = this.configuration.Slave().A().a().d(input.D().Value);
+                            var address = this.configuration.Slave.A().a().d(input.D().Value);
                             if (address.HasValue)
                             {
                                 input.a(address);
@@ -1431,7 +1431,7 @@ namespace App.Ethercat.Configuration
 
                     if (output == null)
                     {
-                        int slot = IndexAllocator.A(this.configuration.Slave().A().a().z(), SourceKind.Source4);
+                        int slot = IndexAllocator.A(this.configuration.Slave.A().a().z(), SourceKind.Source4);
 
                         output = new ProcessVariable(Region.First);
                         output.A(6787u);
@@ -1442,7 +1442,7 @@ namespace App.Ethercat.Configuration
                         if (slot > 0)
                         {
                             output.A(new uint?((uint)slot));
-                            var address = this.configuration.Slave().A().a().d(output.D().Value);
+                            var address = this.configuration.Slave.A().a().d(output.D().Value);
                             if (address.HasValue)
                             {
                                 output.a(address);
@@ -1471,10 +1471,10 @@ namespace App.Ethercat.Configuration
                 }
             }
 
-            ProcessVariable inputVariable = this.configuration.Slave().A().a().aB().FirstOrDefault(v => v.G() == 6786);
+            ProcessVariable inputVariable = this.configuration.Slave.A().a().aB().FirstOrDefault(v => v.G() == 6786);
             if (inputVariable != null)
             {
-                if (!this.configuration.ProcessDataLayout().A()[0].Children()[0].PdoConfigs()[1].Entries()[6].Value().Equals(Localization.Messages.T()))
+                if (!this.configuration.ProcessDataLayout.A()[0].Children()[0].PdoConfigs()[1].Entries()[6].Value().Equals(Localization.Messages.T()))
                 {
                     if (inputVariable.i() % 8 != 0)
                     {
@@ -1494,8 +1494,8 @@ namespace App.Ethercat.Configuration
                 }
             }
 
-            ProcessVariable outputVariable = this.configuration.Slave().A().a().aB().FirstOrDefault(v => v.G() == 6787);
-            if (outputVariable != null && this.configuration.ProcessDataLayout().A()[0].Children()[0].PdoConfigs()[1].Entries()[6].Value().Equals(Localization.Messages.T()))
+            ProcessVariable outputVariable = this.configuration.Slave.A().a().aB().FirstOrDefault(v => v.G() == 6787);
+            if (outputVariable != null && this.configuration.ProcessDataLayout.A()[0].Children()[0].PdoConfigs()[1].Entries()[6].Value().Equals(Localization.Messages.T()))
             {
                 if (outputVariable.i() % 16 != 0)
                 {
@@ -1511,7 +1511,7 @@ namespace App.Ethercat.Configuration
             uint inputIndex = 0;
             uint outputIndex = 0;
 
-            foreach (var group in this.configuration.ProcessDataLayout().A())
+            foreach (var group in this.configuration.ProcessDataLayout.A())
             {
                 bool used = false;
 
@@ -1546,11 +1546,11 @@ namespace App.Ethercat.Configuration
                         {
                             used = true;
 
-                            var inputs = this.configuration.Slave().A().a().aB();
+                            var inputs = this.configuration.Slave.A().a().aB();
                             ProcessVariable variable = inputs.FirstOrDefault(v => v.G() == 6656u + inputIndex);
                             if (variable == null)
                             {
-                                int slot = IndexAllocator.A(this.configuration.Slave().A().a().z(), SourceKind.Source4);
+                                int slot = IndexAllocator.A(this.configuration.Slave.A().a().z(), SourceKind.Source4);
                                 variable = new ProcessVariable(Region.First);
                                 variable.A(6656u + inputIndex);
                                 variable.A(group.Name() + Localization.Messages.aeY());
@@ -1559,7 +1559,7 @@ namespace App.Ethercat.Configuration
                                 if (slot > 0)
                                 {
                                     variable.A(new uint?((uint)slot));
-                                    var address = this.configuration.Slave().A().a().d(variable.D().Value);
+                                    var address = this.configuration.Slave.A().a().d(variable.D().Value);
                                     if (address.HasValue)
                                     {
                                         variable.a(address);
@@ -1605,7 +1605,7 @@ namespace App.Ethercat.Configuration
 
                             // In the 16-bit mode the element size is forced to 64 bits, whatever
                             // bits were summed above.
-                            if (this.configuration.ProcessDataLayout().A()[0].Children()[0].PdoConfigs()[1].Entries()[6].Value().Equals(Localization.Messages.T()))
+                            if (this.configuration.ProcessDataLayout.A()[0].Children()[0].PdoConfigs()[1].Entries()[6].Value().Equals(Localization.Messages.T()))
                             {
                                 element.a(64u);
                                 element.C(Localization.Messages.afb());
@@ -1633,11 +1633,11 @@ namespace App.Ethercat.Configuration
                         {
                             used = true;
 
-                            var outputs = this.configuration.Slave().A().a().aa();
+                            var outputs = this.configuration.Slave.A().a().aa();
                             ProcessVariable variable = outputs.FirstOrDefault(v => v.G() == 5632u + outputIndex);
                             if (variable == null)
                             {
-                                int slot = IndexAllocator.A(this.configuration.Slave().A().a().z(), SourceKind.Source3);
+                                int slot = IndexAllocator.A(this.configuration.Slave.A().a().z(), SourceKind.Source3);
                                 variable = new ProcessVariable(Region.Second);
                                 variable.A(5632u + outputIndex);
                                 variable.A(group.Name() + Localization.Messages.afC());
@@ -1646,7 +1646,7 @@ namespace App.Ethercat.Configuration
                                 if (slot > 0)
                                 {
                                     variable.A(new uint?((uint)slot));
-                                    var address = this.configuration.Slave().A().a().d(variable.D().Value);
+                                    var address = this.configuration.Slave.A().a().d(variable.D().Value);
                                     if (address.HasValue)
                                     {
                                         variable.a(address);
@@ -1685,7 +1685,7 @@ namespace App.Ethercat.Configuration
                             element.A(28672u + 16u * outputIndex);
                             element.A(new uint?(number));
 
-                            if (this.configuration.ProcessDataLayout().A()[0].Children()[0].PdoConfigs()[1].Entries()[6].Value().Equals(Localization.Messages.T()))
+                            if (this.configuration.ProcessDataLayout.A()[0].Children()[0].PdoConfigs()[1].Entries()[6].Value().Equals(Localization.Messages.T()))
                             {
                                 element.a(64u);
                                 element.C(Localization.Messages.afb());
@@ -1704,34 +1704,34 @@ namespace App.Ethercat.Configuration
 
         private void AddSwitchStationVariables(ProcessDataGroup station)
         {
-            station.Children()[0].PdoConfigs()[1].Entries()[17].IsEnabled = true;
-            station.Children()[0].PdoConfigs()[1].Entries()[18].IsEnabled = true;
-            station.Children()[0].PdoConfigs()[1].Entries()[19].IsEnabled = true;
+            station.Children[0].PdoConfigs[1].Entries[17].IsEnabled = true;
+            station.Children[0].PdoConfigs[1].Entries[18].IsEnabled = true;
+            station.Children[0].PdoConfigs[1].Entries[19].IsEnabled = true;
 
-            List<ProcessVariable> inputs = this.configuration.Slave().A().a().aB();
-            List<ProcessVariable> outputs = this.configuration.Slave().A().a().aa();
+            List<ProcessVariable> inputs = this.configuration.Slave.A().a().aB();
+            List<ProcessVariable> outputs = this.configuration.Slave.A().a().aa();
 
             ProcessVariable input = inputs.FirstOrDefault(v => v.G() == 6656);
             ProcessVariable output = outputs.FirstOrDefault(v => v.G() == 5632);
 
             if (input == null)
             {
-                int slot = IndexAllocator.A(this.configuration.Slave().A().a().z(), SourceKind.Source4);
+                int slot = IndexAllocator.A(this.configuration.Slave.A().a().z(), SourceKind.Source4);
 
-                if (station.Children()[0].PdoConfigs()[1].Entries()[19].Value().Equals(Localization.Messages.T()))
+                if (station.Children[0].PdoConfigs[1].Entries[19].Value().Equals(Localization.Messages.T()))
                 {
                     // Clears bit 1 (mask 253 = 0b11111101) of the byte at the allocated slot,
                     // leaving the other bits as they are. The slot is used as an index before the
                     // slot > 0 check below, so a slot of 0 is still written to here.
-                    this.configuration.Slave().A().a().z()[slot].A((byte)(
-                        this.configuration.Slave().A().a().z()[slot].c() & 253)); // 将第1位置清0
+                    this.configuration.Slave.A().a().z()[slot].A((byte)(
+                        this.configuration.Slave.A().a().z()[slot].c() & 253)); // 将第1位置清0
                 }
                 else
                 {
                     // Sets bit 1 (OR 2) of the byte at the allocated slot, keeping the other bits.
                     // This is the opposite branch to the clear above.
-                    this.configuration.Slave().A().a().z()[slot].A((byte)(
-                        this.configuration.Slave().A().a().z()[slot].c() | 2)); // 将第1位置1
+                    this.configuration.Slave.A().a().z()[slot].A((byte)(
+                        this.configuration.Slave.A().a().z()[slot].c() | 2)); // 将第1位置1
                 }
 
                 input = new ProcessVariable(Region.First);
@@ -1742,7 +1742,7 @@ namespace App.Ethercat.Configuration
                 if (slot > 0)
                 {
                     input.A(new uint?((uint)slot));
-                    var address = this.configuration.Slave().A().a().d(input.D().Value);
+                    var address = this.configuration.Slave.A().a().d(input.D().Value);
                     if (address.HasValue)
                     {
                         input.a(address);
@@ -1754,17 +1754,17 @@ namespace App.Ethercat.Configuration
 
             if (output == null)
             {
-                int slot = IndexAllocator.A(this.configuration.Slave().A().a().z(), SourceKind.Source3);
+                int slot = IndexAllocator.A(this.configuration.Slave.A().a().z(), SourceKind.Source3);
 
-                if (station.Children()[0].PdoConfigs()[1].Entries()[19].Value().Equals(Localization.Messages.T()))
+                if (station.Children[0].PdoConfigs[1].Entries[19].Value().Equals(Localization.Messages.T()))
                 {
-                    this.configuration.Slave().A().a().z()[slot].A((byte)(
-                        this.configuration.Slave().A().a().z()[slot].c() & 253)); // 将第1位置清0
+                    this.configuration.Slave.A().a().z()[slot].A((byte)(
+                        this.configuration.Slave.A().a().z()[slot].c() & 253)); // 将第1位置清0
                 }
                 else
                 {
-                    this.configuration.Slave().A().a().z()[slot].A((byte)(
-                        this.configuration.Slave().A().a().z()[slot].c() | 2)); // 将第1位置1
+                    this.configuration.Slave.A().a().z()[slot].A((byte)(
+                        this.configuration.Slave.A().a().z()[slot].c() | 2)); // 将第1位置1
                 }
 
                 output = new ProcessVariable(Region.Second);
@@ -1775,7 +1775,7 @@ namespace App.Ethercat.Configuration
                 if (slot > 0)
                 {
                     output.A(new uint?((uint)slot));
-                    var address = this.configuration.Slave().A().a().d(output.D().Value);
+                    var address = this.configuration.Slave.A().a().d(output.D().Value);
                     if (address.HasValue)
                     {
                         output.a(address);
@@ -1858,7 +1858,7 @@ namespace App.Ethercat.Configuration
             uint subIndex = 5;
             // Entry 18 sets the input element count and entry 17 the output count. Each element is
             // 80 bits.
-            ushort count = Convert.ToUInt16(station.Children()[0].PdoConfigs()[1].Entries()[18].ValueObject());
+            ushort count = Convert.ToUInt16(station.Children[0].PdoConfigs[1].Entries[18].ValueObject());
             for (int i = 1; i <= count; i++)
             {
                 {
@@ -1875,7 +1875,7 @@ namespace App.Ethercat.Configuration
             }
 
             subIndex = 4;
-            count = Convert.ToUInt16(station.Children()[0].PdoConfigs()[1].Entries()[17].ValueObject());
+            count = Convert.ToUInt16(station.Children[0].PdoConfigs[1].Entries[17].ValueObject());
             for (int i = 1; i <= count; i++)
             {
                 {
@@ -1896,7 +1896,7 @@ namespace App.Ethercat.Configuration
         {
             uint station = 0;
 
-            foreach (var group in this.configuration.ProcessDataLayout().A())
+            foreach (var group in this.configuration.ProcessDataLayout.A())
             {
                 if (group.IsEnabled())
                 {
@@ -1931,7 +1931,7 @@ namespace App.Ethercat.Configuration
                         // A command is only queued when its table is non-empty.
                         if (command.B() != null && command.B().Length != 0)
                         {
-                            this.configuration.Slave().A().a().ab().c().e().Add(command);
+                            this.configuration.Slave.A().a().ab().c().e().Add(command);
                         }
                     }
 
@@ -1948,7 +1948,7 @@ namespace App.Ethercat.Configuration
 
                         if (command.B() != null && command.B().Length != 0)
                         {
-                            this.configuration.Slave().A().a().ab().c().e().Add(command);
+                            this.configuration.Slave.A().a().ab().c().e().Add(command);
                         }
                     }
                 }
@@ -1959,7 +1959,7 @@ namespace App.Ethercat.Configuration
         {
             uint station = 0;
 
-            foreach (var group in this.configuration.ProcessDataLayout().A())
+            foreach (var group in this.configuration.ProcessDataLayout.A())
             {
                 if (group.IsEnabled())
                 {
@@ -1980,7 +1980,7 @@ namespace App.Ethercat.Configuration
 
                             if (command.B() != null && command.B().Length != 0)
                             {
-                                this.configuration.Slave().A().a().ab().c().e().Add(command);
+                                this.configuration.Slave.A().a().ab().c().e().Add(command);
                             }
                         }
 
@@ -2009,7 +2009,7 @@ namespace App.Ethercat.Configuration
 
                         if (command.B() != null && command.B().Length != 0)
                         {
-                            this.configuration.Slave().A().a().ab().c().e().Add(command);
+                            this.configuration.Slave.A().a().ab().c().e().Add(command);
                         }
                     }
                 }
@@ -2020,12 +2020,12 @@ namespace App.Ethercat.Configuration
         {
             // Only the value in entry 19 that matches allows the junction command. Any other value
             // returns without queuing anything.
-            if (!station.Children()[0].PdoConfigs()[1].Entries()[19].Value().Equals(Localization.Messages.S()))
+            if (!station.Children[0].PdoConfigs[1].Entries[19].Value().Equals(Localization.Messages.S()))
             {
                 return;
             }
 
-            if (station.Children().Count > 1 && station.Children()[1].Children().Count > 0)
+            if (station.Children.Count > 1 && station.Children[1].Children.Count > 0)
             {
                 var command = new CoeCommand();
                 command.A(true);
@@ -2035,11 +2035,11 @@ namespace App.Ethercat.Configuration
                 command.a(32769u);
                 command.B(0u);
                 command.A(new List<BlockKind> { BlockKind.Block2 });
-                command.A(this.BuildModuleTable(station.Children()[1].Children()));
+                command.A(this.BuildModuleTable(station.Children[1].Children));
 
                 if (command.B() != null && command.B().Length != 0)
                 {
-                    this.configuration.Slave().A().a().ab().c().e().Add(command);
+                    this.configuration.Slave.A().a().ab().c().e().Add(command);
                 }
             }
         }
@@ -2053,8 +2053,8 @@ namespace App.Ethercat.Configuration
                 {
                     // These unboxing casts need uint values stored in entries 1 and 2 of each
                     // module. Each module record is 8 bytes after the 2-byte count.
-                    writer.Write((uint)module.Children()[0].PdoConfigs()[0].Entries()[1].ValueObject());
-                    writer.Write((uint)module.Children()[0].PdoConfigs()[0].Entries()[2].ValueObject());
+                    writer.Write((uint)module.Children[0].PdoConfigs[0].Entries[1].ValueObject());
+                    writer.Write((uint)module.Children[0].PdoConfigs[0].Entries[2].ValueObject());
                 }
 
                 // The stream length is never 0 here, because at least the count has already been
@@ -2078,7 +2078,7 @@ namespace App.Ethercat.Configuration
 
                 // Only codes 0, 1 and 2 write the two bytes here. Any other code leaves them out,
                 // so the block is 2 bytes shorter than its leading length says.
-                switch (Convert.ToByte(entries[19].ValueObject()))
+                switch (Convert.ToByte(entries[19].ValueObject))
                 {
                     case 0:
                         writer.Write((byte)0);
@@ -2096,8 +2096,8 @@ namespace App.Ethercat.Configuration
                         break;
                 }
 
-                writer.Write((byte)entries[18].ValueObject());
-                writer.Write((byte)entries[17].ValueObject());
+                writer.Write((byte)entries[18].ValueObject);
+                writer.Write((byte)entries[17].ValueObject);
                 writer.Write((ushort)0x7F);
                 writer.Write((ushort)127);
 
@@ -2118,7 +2118,7 @@ namespace App.Ethercat.Configuration
                 writer.Write((ushort)46);
                 // These direct unboxing casts need the stored objects to be exactly ushort. A
                 // different boxed type throws InvalidCastException.
-                writer.Write((ushort)entries[0].ValueObject());
+                writer.Write((ushort)entries[0].ValueObject);
                 writer.Write((uint)0);
                 writer.Write((uint)0);
                 writer.Write((uint)0);
@@ -2127,10 +2127,10 @@ namespace App.Ethercat.Configuration
                 writer.Write((ushort)0);
                 writer.Write((ushort)0);
                 writer.Write((ulong)0);
-                writer.Write((ushort)entries[1].ValueObject());
-                writer.Write((ushort)entries[2].ValueObject());
-                writer.Write((ushort)entries[4].ValueObject());
-                writer.Write((ushort)entries[5].ValueObject());
+                writer.Write((ushort)entries[1].ValueObject);
+                writer.Write((ushort)entries[2].ValueObject);
+                writer.Write((ushort)entries[4].ValueObject);
+                writer.Write((ushort)entries[5].ValueObject);
                 writer.Write((byte)5);
                 writer.Write((byte)0);
                 writer.Write((byte)10);
@@ -2159,20 +2159,20 @@ namespace App.Ethercat.Configuration
                 writer.Write((ushort)modules.Count);
                 foreach (var module in modules)
                 {
-                    if (module.Children().Count > 1)
+                    if (module.Children.Count > 1)
                     {
                         // A full record is 4 + 1 + 1 + 2 + 2 + 2 = 12 bytes, the same size as the
                         // zero record in the else branch.
-                        writer.Write((uint)module.Children()[0].PdoConfigs()[0].Entries()[1].ValueObject());
-                        writer.Write((byte)module.Children()[0].PdoConfigs()[0].Entries()[2].ValueObject());
+                        writer.Write((uint)module.Children[0].PdoConfigs[0].Entries[1].ValueObject());
+                        writer.Write((byte)module.Children[0].PdoConfigs[0].Entries[2].ValueObject());
 
                         int bits = 0;
 
-                        foreach (var item in module.Children())
+                        foreach (var item in module.Children)
                         {
-                            if (!item.Name().Equals(Localization.Messages.De()))
+                            if (!item.Name.Equals(Localization.Messages.De()))
                             {
-                                switch (Convert.ToUInt32(item.PdoConfigs()[0].Entries()[1].ValueObject()))
+                                switch (Convert.ToUInt32(item.PdoConfigs[0].Entries[1].ValueObject()))
                                 {
                                     case 0:
                                         bits += 8; break;
@@ -2196,8 +2196,8 @@ namespace App.Ethercat.Configuration
                         }
 
                         writer.Write(Convert.ToByte(size));
-                        writer.Write((ushort)module.Children()[0].PdoConfigs()[0].Entries()[3].ValueObject());
-                        writer.Write((ushort)module.Children()[0].PdoConfigs()[0].Entries()[4].ValueObject());
+                        writer.Write((ushort)module.Children[0].PdoConfigs[0].Entries[3].ValueObject());
+                        writer.Write((ushort)module.Children[0].PdoConfigs[0].Entries[4].ValueObject());
                         writer.Write((UInt16)0);
                     }
                     else
@@ -2240,7 +2240,7 @@ namespace App.Ethercat.Configuration
         {
             uint station = 0;
 
-            foreach (var group in this.configuration.ProcessDataLayout().A())
+            foreach (var group in this.configuration.ProcessDataLayout.A())
             {
                 if (group.IsEnabled())
                 {
@@ -2272,7 +2272,7 @@ namespace App.Ethercat.Configuration
 
                         if (command.B() != null && command.B().Length != 0)
                         {
-                            this.configuration.Slave().A().a().ab().c().e().Add(command);
+                            this.configuration.Slave.A().a().ab().c().e().Add(command);
                         }
                     }
                 }
@@ -2286,27 +2286,27 @@ namespace App.Ethercat.Configuration
                 writer.Write((ushort)providers.Count);
                 foreach (var provider in providers)
                 {
-                    writer.Write(Convert.ToUInt16(provider.Children()[0].PdoConfigs()[0].Entries()[1].ValueObject()));
-                    writer.Write(Convert.ToByte(provider.Children()[0].PdoConfigs()[0].Entries()[2].ValueObject()));
-                    writer.Write(Convert.ToUInt16(provider.Children()[0].PdoConfigs()[0].Entries()[3].ValueObject()));
+                    writer.Write(Convert.ToUInt16(provider.Children[0].PdoConfigs[0].Entries[1].ValueObject()));
+                    writer.Write(Convert.ToByte(provider.Children[0].PdoConfigs[0].Entries[2].ValueObject()));
+                    writer.Write(Convert.ToUInt16(provider.Children[0].PdoConfigs[0].Entries[3].ValueObject()));
                     // The value length written after the header depends on the type code: 1 writes
                     // 1 byte, 2 writes 2, 3 writes 3 and 4 writes 4. Any other code writes no
                     // value, so records vary in length.
-                    switch (Convert.ToUInt16(provider.Children()[0].PdoConfigs()[0].Entries()[3].ValueObject()))
+                    switch (Convert.ToUInt16(provider.Children[0].PdoConfigs[0].Entries[3].ValueObject()))
                     {
                         case 1:
-                            writer.Write(Convert.ToByte(provider.Children()[0].PdoConfigs()[0].Entries()[4].ValueObject()));
+                            writer.Write(Convert.ToByte(provider.Children[0].PdoConfigs[0].Entries[4].ValueObject()));
                             break;
                         case 2:
-                            writer.Write(Convert.ToUInt16(provider.Children()[0].PdoConfigs()[0].Entries()[4].ValueObject()));
+                            writer.Write(Convert.ToUInt16(provider.Children[0].PdoConfigs[0].Entries[4].ValueObject()));
                             break;
                         case 3:
                             // Type 3 writes exactly three raw bytes. RawBytes must therefore
                             // return at least 3 bytes, or Write throws.
-                            writer.Write(provider.Children()[0].PdoConfigs()[0].Entries()[4].RawBytes(), 0, 3);
+                            writer.Write(provider.Children[0].PdoConfigs[0].Entries[4].RawBytes(), 0, 3);
                             break;
                         case 4:
-                            writer.Write(Convert.ToUInt32(provider.Children()[0].PdoConfigs()[0].Entries()[4].ValueObject()));
+                            writer.Write(Convert.ToUInt32(provider.Children[0].PdoConfigs[0].Entries[4].ValueObject()));
                             break;
                     }
                 }

@@ -13,7 +13,7 @@ namespace App.Ethercat.Configuration
     {
         public interface IEngineListener
         {
-            void ReceiveEngineCode(SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineCode p0, params object[] args);
+            void ReceiveEngineCode(EcEniEngine.EcEniEngineCode p0, params object[] args);
             void ReceiveCoreCode(SeldaLor.UpgradeV30.SeldaLor.SeldaLorCode p0, params object[] args);
         }
 
@@ -48,7 +48,7 @@ namespace App.Ethercat.Configuration
             return this.configuration;
         }
 
-        public static SeldaLor.UpgradeV30.EcEniEngine.IEcDataIo GetDataIo()
+        public static EcEniEngine.IEcDataIo GetDataIo()
         {
             return CoreSession.GetDataIo();
         }
@@ -79,7 +79,7 @@ namespace App.Ethercat.Configuration
         /// already present and whose codes already reach the listener. Both listener and dataIo may
         /// be null. A null listener makes ForwardEngineCode and ForwardCoreCode do nothing.
         /// </summary>
-        public EngineSession(IEngineListener listener = null, SeldaLor.UpgradeV30.EcEniEngine.IEcDataIo dataIo = null)
+        public EngineSession(IEngineListener listener = null, EcEniEngine.IEcDataIo dataIo = null)
         {
             this.listener = listener;
             this.SetConfiguration(SeldaLor.UpgradeV30.SeldaLor.EcConfiguration.Create(this));
@@ -178,7 +178,7 @@ namespace App.Ethercat.Configuration
             GC.SuppressFinalize((object)this);
         }
 
-        public void ForwardEngineCode(SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineCode code, params object[] args)
+        public void ForwardEngineCode(EcEniEngine.EcEniEngineCode code, params object[] args)
         {
             if (this.listener != null)
             {
@@ -254,7 +254,7 @@ namespace Topology
                     return null;
                 }
                 DeviceTree2 tree = new DeviceTree2(engine, this.address, folder);
-                foreach (KeyValuePair<uint, FileRecord> entry in folder.Entries())
+                foreach (KeyValuePair<uint, FileRecord> entry in folder.Entries)
                 {
                     TopologyNode node = new TopologyNode(tree);
                     // The node is filled before it is added. A node whose CopyFrom stopped early
@@ -372,7 +372,6 @@ namespace Topology
 
 namespace App.SlaveConfiguration
 {
-    using App.Outline;
     using Topology;
 
     internal class TopologyNode : FileRecord

@@ -7,7 +7,7 @@ using System.Xml.XPath;
 using App.Engine;
 using App.Engine.Codec;
 using App.Engine.Models;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using Topology;
 using CoeObject = App.Engine.SlaveConfiguration2.CoeObject;
 using CoeProfile = App.Engine.SlaveConfiguration2.CoeProfile;

@@ -72,7 +72,7 @@ namespace App.Ethercat.Configuration
             {
                SlaveConfiguration2.DeviceDescriptionLoader.PdoDefinition pdo = new SlaveConfiguration2.DeviceDescriptionLoader.PdoDefinition();
                pdo.Index = 0x1000 + slot;
-               pdo.Name = string.Format(Messages.PdoNameFormat, slot);
+               pdo.Name = string.Format(Messages.PdoNameFormat(), slot);
                pdo.IsMandatory = false;
 
                // Each slot PDO gets two disabled 32-bit entries, holding the index and the
@@ -81,11 +81,11 @@ namespace App.Ethercat.Configuration
                SlaveConfiguration2.DeviceDescriptionLoader.ProcessDataEntry indexEntry = new SlaveConfiguration2.DeviceDescriptionLoader.ProcessDataEntry();
                indexEntry.Pdo = pdo;
                indexEntry.Name = Messages.IndexEntryName;
-               indexEntry.DataType = Messages.EntryDataType;
+               indexEntry.DataType = Messages.EntryDataType();
                indexEntry.BitSize = 0x20;
-               indexEntry.DisplayName = Messages.EntryDisplayName;
-               indexEntry.Description = Messages.EntryDescription;
-               indexEntry.Unit = Messages.EmptyText;
+               indexEntry.DisplayName = Messages.EntryDisplayName();
+               indexEntry.Description = Messages.EntryDescription();
+               indexEntry.Unit = Messages.EmptyText();
                indexEntry.IsEnabled = false;
 
                indexEntries.Add(indexEntry);
@@ -94,11 +94,11 @@ namespace App.Ethercat.Configuration
                SlaveConfiguration2.DeviceDescriptionLoader.ProcessDataEntry subIndexEntry = new SlaveConfiguration2.DeviceDescriptionLoader.ProcessDataEntry();
                subIndexEntry.Pdo = pdo;
                subIndexEntry.Name = Messages.SubIndexEntryName;
-               subIndexEntry.DataType = Messages.EntryDataType;
+               subIndexEntry.DataType = Messages.EntryDataType();
                subIndexEntry.BitSize = 0x20;
-               subIndexEntry.DisplayName = Messages.EntryDisplayName;
-               subIndexEntry.Description = Messages.EntryDescription;
-               subIndexEntry.Unit = Messages.EmptyText;
+               subIndexEntry.DisplayName = Messages.EntryDisplayName();
+               subIndexEntry.Description = Messages.EntryDescription();
+               subIndexEntry.Unit = Messages.EmptyText();
                subIndexEntry.IsEnabled = false;
 
                subIndexEntries.Add(subIndexEntry);
@@ -161,7 +161,7 @@ namespace App.Ethercat.Configuration
 
                   SlaveConfiguration2.CoeProperty property = new SlaveConfiguration2.CoeProperty();
                   property.Tag = definition;
-                  property.Text = definition.Name.Replace(Messages.PrimaryTypeName, Messages.EmptyText).Replace(Messages.TypeNameSuffix, Messages.EmptyText) + setting.Name;
+                  property.Text = definition.Name.Replace(Messages.PrimaryTypeName, Messages.EmptyText()).Replace(Messages.TypeNameSuffix, Messages.EmptyText()) + setting.Name;
                   property.Segments = new string[]
                         {
                            definition.Index.ToString(),
@@ -359,7 +359,7 @@ namespace App.Ethercat.Configuration
          return true;
       }
 
-      private static void WriteSlaveMapping(SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave slave, List<SlaveConfiguration2.DeviceDescriptionLoader.DataTypeDefinition> definitions, List<uint> slots = null)
+      private static void WriteSlaveMapping(EcEniEngine.EcEniSlave slave, List<SlaveConfiguration2.DeviceDescriptionLoader.DataTypeDefinition> definitions, List<uint> slots = null)
       {
          string mappingText = string.Empty;
 
@@ -370,7 +370,7 @@ namespace App.Ethercat.Configuration
          // Trim removes the trailing separator only if that separator is whitespace.
          mappingText = mappingText.Trim();
 
-         string slotMask = Messages.EmptyText;
+         string slotMask = Messages.EmptyText();
 
          byte[] slotFlags = new byte[0x100];
 
@@ -410,21 +410,21 @@ namespace App.Ethercat.Configuration
       /// Gives variables of this PDO that have no sorting order yet consecutive numbers after the
       /// current maximum, so they sort after already-ordered variables.
       /// </summary>
-      private static void AssignSortingOrder(SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave slave, uint pdoIndex)
+      private static void AssignSortingOrder(EcEniEngine.EcEniSlave slave, uint pdoIndex)
       {
          // ToList fixes the set before the sorting orders are changed, so the loop below doesn't
          // re-evaluate the filter while it assigns.
-         IEnumerable<SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveVariables.Variable> pending = slave.VariablesData.Variables.Where(variable => variable.PdoIndex == pdoIndex && variable.SortingOrder == 0 && variable.PdoEntry != null && variable.PdoEntry.RootVarName != null).ToList();
+         IEnumerable<EcEniEngine.EcEniSlaveVariables.Variable> pending = slave.VariablesData.Variables.Where(variable => variable.PdoIndex == pdoIndex && variable.SortingOrder == 0 && variable.PdoEntry != null && variable.PdoEntry.RootVarName != null).ToList();
          if (pending.Count() > 0)
          {
             uint maxSortingOrder = 0U;
-            foreach (SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveVariables.Variable ordered in slave.VariablesData.Variables.Where(variable => maxSortingOrder < variable.SortingOrder))
+            foreach (EcEniEngine.EcEniSlaveVariables.Variable ordered in slave.VariablesData.Variables.Where(variable => maxSortingOrder < variable.SortingOrder))
             {
                maxSortingOrder = ordered.SortingOrder;
             }
 
             ++maxSortingOrder;
-            foreach (SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveVariables.Variable variable in pending)
+            foreach (EcEniEngine.EcEniSlaveVariables.Variable variable in pending)
             {
                variable.SortingOrder = maxSortingOrder++;
             }
@@ -448,7 +448,7 @@ namespace App.Ethercat.Configuration
          }
       }
 
-      public static void CollectMappedEntries(SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave slave, List<SlaveConfiguration2.DeviceDescriptionLoader.DataTypeDefinition> definitions)
+      public static void CollectMappedEntries(EcEniEngine.EcEniSlave slave, List<SlaveConfiguration2.DeviceDescriptionLoader.DataTypeDefinition> definitions)
       {
          SlaveConfiguration2.DeviceDescriptionLoader.DeviceDescription description = slave.GetXmlSlaveSource().ActiveDescription;
 
@@ -458,10 +458,10 @@ namespace App.Ethercat.Configuration
          AssignSortingOrder(slave, 0x1A00U);
 
          // Variables whose sorting order is still 0 are excluded.
-         List<SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveVariables.Variable> sortedVariables = slave.VariablesData.Variables.Where(variable => variable.SortingOrder != 0).ToList();
+         List<EcEniEngine.EcEniSlaveVariables.Variable> sortedVariables = slave.VariablesData.Variables.Where(variable => variable.SortingOrder != 0).ToList();
          sortedVariables.Sort((first, second) => first.SortingOrder.CompareTo(second.SortingOrder));
 
-         foreach (SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveVariables.Variable variable in sortedVariables)
+         foreach (EcEniEngine.EcEniSlaveVariables.Variable variable in sortedVariables)
          {
             if (variable.PdoEntryIndex == 0U)
             {
@@ -481,7 +481,7 @@ namespace App.Ethercat.Configuration
             {
                // Unknown data types are reported and skipped, so one bad variable doesn't stop
                // collection.
-               slave.GetEniDocument().Engine.Diagnostics.Report(SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineCode.EErrSlaveCfgData, new object[] { slave.Name, variable.DataType, variable.Name });
+               slave.GetEniDocument().Engine.Diagnostics.Report(EcEniEngine.EcEniEngineCode.EErrSlaveCfgData, new object[] { slave.Name, variable.DataType, variable.Name });
                continue;
             }
 
@@ -502,7 +502,7 @@ namespace App.Ethercat.Configuration
          }
          else
          {
-            return Messages.EmptyText;
+            return Messages.EmptyText();
          }
       }
 

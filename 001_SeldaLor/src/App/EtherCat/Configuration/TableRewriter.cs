@@ -36,50 +36,50 @@ namespace App.Ethercat.Configuration
         {
             // The working description is a clone, so the additions below never change the base
             // description.
-            configuration.ActiveDescription((DeviceDescription)configuration.BaseDescription().Clone());
+            configuration.ActiveDescription = (DeviceDescription)configuration.BaseDescription.Clone();
 
-            if (configuration.ActiveDescription() == null)
+            if (configuration.ActiveDescription == null)
             {
                 return false;
             }
 
-            configuration.ValidationFlags().Add(ConfigFlag.Packed);
-            configuration.ValidationFlags().Add(ConfigFlag.Unchecked);
+            configuration.ValidationFlags.Add(ConfigFlag.Packed);
+            configuration.ValidationFlags.Add(ConfigFlag.Unchecked);
 
             uint firstCount = 0;
             uint secondCount = 0;
             uint thirdCount = 0;
 
-            var settings = configuration.PdoConfigs().FirstOrDefault(x => x.Index == 4096);
+            var settings = configuration.PdoConfigs.FirstOrDefault(x => x.Index == 4096);
 
             if (settings != null)
             {
-                var setting = settings.Entries().FirstOrDefault(x => x.Name.Equals(Localization.Messages.aGN()));
+                var setting = settings.Entries.FirstOrDefault(x => x.Name.Equals(Localization.Messages.aGN()));
 
                 if (setting != null)
                 {
-                    firstCount = Convert.ToUInt32(setting.ValueObject());
+                    firstCount = Convert.ToUInt32(setting.ValueObject);
                 }
 
-                setting = settings.Entries().FirstOrDefault(x => x.Name.Equals(Localization.Messages.aGn()));
+                setting = settings.Entries.FirstOrDefault(x => x.Name.Equals(Localization.Messages.aGn()));
 
                 if (setting != null)
                 {
-                    secondCount = Convert.ToUInt32(setting.ValueObject());
+                    secondCount = Convert.ToUInt32(setting.ValueObject);
                 }
 
-                setting = settings.Entries().FirstOrDefault(x => x.Name.Equals(Localization.Messages.aGo()));
+                setting = settings.Entries.FirstOrDefault(x => x.Name.Equals(Localization.Messages.aGo()));
 
                 if (setting != null)
                 {
-                    thirdCount = Convert.ToUInt32(setting.ValueObject());
+                    thirdCount = Convert.ToUInt32(setting.ValueObject);
                 }
             }
 
             // Defaults are added only when channel 1 is not already defined, so running this
             // upgrade again never duplicates definitions. The counts come from the three named
             // settings at index 4096, and each defaults to 0 when the setting is missing.
-            if (configuration.ActiveDescription().PdoDefinitions().All(x => !(x.Index() == 8193)))
+            if (configuration.ActiveDescription.PdoDefinitions.All(x => !(x.Index == 8193)))
             {
                 // Output channels take indices 8193 up to 8192 + count. The Activate branch
                 // accepts indices up to 9472, and a count above 1279 would spill into the input
@@ -87,177 +87,177 @@ namespace App.Ethercat.Configuration
                 for (uint number = 1; number <= firstCount; number++)
                 {
                     var pdo = new PdoDefinition();
-                    pdo.Index(8192u + number);
-                    pdo.Name(Localization.Messages.aFM());
-                    pdo.IsMandatory(true);
+                    pdo.Index = 8192u + number;
+                    pdo.Name = Localization.Messages.aFM();
+                    pdo.IsMandatory = true;
 
                     var entry = new ProcessDataEntry();
-                    entry.Pdo(pdo);
-                    entry.Name(Localization.Messages.aFm());
-                    entry.DataType(Localization.Messages.QD());
-                    entry.DisplayName(Localization.Messages.KA());
-                    entry.Description(Localization.Messages.aFN());
-                    pdo.Entries().Add(entry);
+                    entry.Pdo = pdo;
+                    entry.Name = Localization.Messages.aFm();
+                    entry.DataType = Localization.Messages.QD();
+                    entry.DisplayName = Localization.Messages.KA();
+                    entry.Description = Localization.Messages.aFN();
+                    pdo.Entries.Add(entry);
 
                     entry = new ProcessDataEntry();
-                    entry.Pdo(pdo);
-                    entry.Name(Localization.Messages.aFn());
-                    entry.DataType(Localization.Messages.eS());
-                    entry.DisplayName(Localization.Messages.KA());
-                    entry.Description(Localization.Messages.aJ());
-                    pdo.Entries().Add(entry);
+                    entry.Pdo = pdo;
+                    entry.Name = Localization.Messages.aFn();
+                    entry.DataType = Localization.Messages.eS();
+                    entry.DisplayName = Localization.Messages.KA();
+                    entry.Description = Localization.Messages.aJ();
+                    pdo.Entries.Add(entry);
 
                     entry = new ProcessDataEntry();
-                    entry.Pdo(pdo);
-                    entry.Name(Localization.Messages.aFo());
-                    entry.DataType(Localization.Messages.Qc());
-                    entry.DisplayName(Localization.Messages.KA());
-                    entry.Description(Localization.Messages.S());
-                    pdo.Entries().Add(entry);
+                    entry.Pdo = pdo;
+                    entry.Name = Localization.Messages.aFo();
+                    entry.DataType = Localization.Messages.Qc();
+                    entry.DisplayName = Localization.Messages.KA();
+                    entry.Description = Localization.Messages.S();
+                    pdo.Entries.Add(entry);
 
                     entry = new ProcessDataEntry();
-                    entry.Pdo(pdo);
-                    entry.Name(Localization.Messages.aep());
-                    entry.DataType(Localization.Messages.eQ());
-                    entry.DisplayName(Localization.Messages.KA());
-                    entry.Description(Localization.Messages.S());
-                    entry.Unit(Localization.Messages.aeQ());
-                    pdo.Entries().Add(entry);
+                    entry.Pdo = pdo;
+                    entry.Name = Localization.Messages.aep();
+                    entry.DataType = Localization.Messages.eQ();
+                    entry.DisplayName = Localization.Messages.KA();
+                    entry.Description = Localization.Messages.S();
+                    entry.Unit = Localization.Messages.aeQ();
+                    pdo.Entries.Add(entry);
 
                     entry = new ProcessDataEntry();
-                    entry.Pdo(pdo);
-                    entry.Name(Localization.Messages.Cb());
-                    entry.DataType(Localization.Messages.eR());
-                    entry.DisplayName(Localization.Messages.KA());
-                    entry.Description(Localization.Messages.N());
-                    pdo.Entries().Add(entry);
+                    entry.Pdo = pdo;
+                    entry.Name = Localization.Messages.Cb();
+                    entry.DataType = Localization.Messages.eR();
+                    entry.DisplayName = Localization.Messages.KA();
+                    entry.Description = Localization.Messages.N();
+                    pdo.Entries.Add(entry);
 
                     entry = new ProcessDataEntry();
-                    entry.Pdo(pdo);
-                    entry.Name(Localization.Messages.aFP());
-                    entry.DataType(Localization.Messages.eQ());
-                    entry.DisplayName(Localization.Messages.KA());
-                    entry.Description(Localization.Messages.S());
-                    entry.Unit(Localization.Messages.aeQ());
-                    pdo.Entries().Add(entry);
+                    entry.Pdo = pdo;
+                    entry.Name = Localization.Messages.aFP();
+                    entry.DataType = Localization.Messages.eQ();
+                    entry.DisplayName = Localization.Messages.KA();
+                    entry.Description = Localization.Messages.S();
+                    entry.Unit = Localization.Messages.aeQ();
+                    pdo.Entries.Add(entry);
 
-                    configuration.ActiveDescription().PdoDefinitions().Add(pdo);
+                    configuration.ActiveDescription.PdoDefinitions.Add(pdo);
                 }
             }
 
-            if (configuration.ActiveDescription().PdoDefinitions().All(x => !(x.Index() == 9473)))
+            if (configuration.ActiveDescription.PdoDefinitions.All(x => !(x.Index == 9473)))
             {
                 // Input channels start at 9473 and use the same six-entry layout as the outputs,
                 // differing only in the description of the first entry.
                 for (uint number = 1; number <= secondCount; number++)
                 {
                     var pdo = new PdoDefinition();
-                    pdo.Index(9472u + number);
-                    pdo.Name(Localization.Messages.aFM());
-                    pdo.IsMandatory(true);
+                    pdo.Index = 9472u + number;
+                    pdo.Name = Localization.Messages.aFM();
+                    pdo.IsMandatory = true;
 
                     var entry = new ProcessDataEntry();
-                    entry.Pdo(pdo);
-                    entry.Name(Localization.Messages.aFm());
-                    entry.DataType(Localization.Messages.QD());
-                    entry.DisplayName(Localization.Messages.KA());
-                    entry.Description(Localization.Messages.aFp());
-                    pdo.Entries().Add(entry);
+                    entry.Pdo = pdo;
+                    entry.Name = Localization.Messages.aFm();
+                    entry.DataType = Localization.Messages.QD();
+                    entry.DisplayName = Localization.Messages.KA();
+                    entry.Description = Localization.Messages.aFp();
+                    pdo.Entries.Add(entry);
 
                     entry = new ProcessDataEntry();
-                    entry.Pdo(pdo);
-                    entry.Name(Localization.Messages.aFn());
-                    entry.DataType(Localization.Messages.eS());
-                    entry.DisplayName(Localization.Messages.KA());
-                    entry.Description(Localization.Messages.aJ());
-                    pdo.Entries().Add(entry);
+                    entry.Pdo = pdo;
+                    entry.Name = Localization.Messages.aFn();
+                    entry.DataType = Localization.Messages.eS();
+                    entry.DisplayName = Localization.Messages.KA();
+                    entry.Description = Localization.Messages.aJ();
+                    pdo.Entries.Add(entry);
 
                     entry = new ProcessDataEntry();
-                    entry.Pdo(pdo);
-                    entry.Name(Localization.Messages.aFo());
-                    entry.DataType(Localization.Messages.Qc());
-                    entry.DisplayName(Localization.Messages.KA());
-                    entry.Description(Localization.Messages.S());
-                    pdo.Entries().Add(entry);
+                    entry.Pdo = pdo;
+                    entry.Name = Localization.Messages.aFo();
+                    entry.DataType = Localization.Messages.Qc();
+                    entry.DisplayName = Localization.Messages.KA();
+                    entry.Description = Localization.Messages.S();
+                    pdo.Entries.Add(entry);
 
                     entry = new ProcessDataEntry();
-                    entry.Pdo(pdo);
-                    entry.Name(Localization.Messages.aep());
-                    entry.DataType(Localization.Messages.eQ());
-                    entry.DisplayName(Localization.Messages.KA());
-                    entry.Description(Localization.Messages.S());
-                    entry.Unit(Localization.Messages.aeQ());
-                    pdo.Entries().Add(entry);
+                    entry.Pdo = pdo;
+                    entry.Name = Localization.Messages.aep();
+                    entry.DataType = Localization.Messages.eQ();
+                    entry.DisplayName = Localization.Messages.KA();
+                    entry.Description = Localization.Messages.S();
+                    entry.Unit = Localization.Messages.aeQ();
+                    pdo.Entries.Add(entry);
 
                     entry = new ProcessDataEntry();
-                    entry.Pdo(pdo);
-                    entry.Name(Localization.Messages.Cb());
-                    entry.DataType(Localization.Messages.eR());
-                    entry.DisplayName(Localization.Messages.KA());
-                    entry.Description(Localization.Messages.N());
-                    pdo.Entries().Add(entry);
+                    entry.Pdo = pdo;
+                    entry.Name = Localization.Messages.Cb();
+                    entry.DataType = Localization.Messages.eR();
+                    entry.DisplayName = Localization.Messages.KA();
+                    entry.Description = Localization.Messages.N();
+                    pdo.Entries.Add(entry);
 
                     entry = new ProcessDataEntry();
-                    entry.Pdo(pdo);
-                    entry.Name(Localization.Messages.aFP());
-                    entry.DataType(Localization.Messages.eQ());
-                    entry.DisplayName(Localization.Messages.KA());
-                    entry.Description(Localization.Messages.S());
-                    entry.Unit(Localization.Messages.aeQ());
-                    pdo.Entries().Add(entry);
+                    entry.Pdo = pdo;
+                    entry.Name = Localization.Messages.aFP();
+                    entry.DataType = Localization.Messages.eQ();
+                    entry.DisplayName = Localization.Messages.KA();
+                    entry.Description = Localization.Messages.S();
+                    entry.Unit = Localization.Messages.aeQ();
+                    pdo.Entries.Add(entry);
 
-                    configuration.ActiveDescription().PdoDefinitions().Add(pdo);
+                    configuration.ActiveDescription.PdoDefinitions.Add(pdo);
                 }
             }
 
-            if (configuration.ActiveDescription().PdoDefinitions().All(x => !(x.Index() == 12289)))
+            if (configuration.ActiveDescription.PdoDefinitions.All(x => !(x.Index == 12289)))
             {
                 // Sub-channel definitions start at 12289. Their first entry is a disabled 32-bit
                 // field holding the number of the channel they attach to.
                 for (uint number = 1; number <= thirdCount; number++)
                 {
                     var pdo = new PdoDefinition();
-                    pdo.Index(12288u + number);
-                    pdo.Name(Localization.Messages.aFQ());
-                    pdo.IsMandatory(true);
+                    pdo.Index = 12288u + number;
+                    pdo.Name = Localization.Messages.aFQ();
+                    pdo.IsMandatory = true;
 
                     var entry = new ProcessDataEntry();
-                    entry.Pdo(pdo);
-                    entry.Name(Localization.Messages.aFq());
-                    entry.DataType(Localization.Messages.QD());
-                    entry.BitSize(32u);
-                    entry.DisplayName(Localization.Messages.KA());
-                    entry.Description(Localization.Messages.S());
-                    entry.IsEnabled(false);
-                    pdo.Entries().Add(entry);
+                    entry.Pdo = pdo;
+                    entry.Name = Localization.Messages.aFq();
+                    entry.DataType = Localization.Messages.QD();
+                    entry.BitSize = 32u;
+                    entry.DisplayName = Localization.Messages.KA();
+                    entry.Description = Localization.Messages.S();
+                    entry.IsEnabled = false;
+                    pdo.Entries.Add(entry);
 
                     entry = new ProcessDataEntry();
-                    entry.Pdo(pdo);
-                    entry.Name(Localization.Messages.Cr());
-                    entry.DataType(Localization.Messages.QC());
-                    entry.Unit(Localization.Messages.aL());
-                    entry.DisplayName(Localization.Messages.KA());
-                    entry.Description(Localization.Messages.S());
-                    pdo.Entries().Add(entry);
+                    entry.Pdo = pdo;
+                    entry.Name = Localization.Messages.Cr();
+                    entry.DataType = Localization.Messages.QC();
+                    entry.Unit = Localization.Messages.aL();
+                    entry.DisplayName = Localization.Messages.KA();
+                    entry.Description = Localization.Messages.S();
+                    pdo.Entries.Add(entry);
 
                     entry = new ProcessDataEntry();
-                    entry.Pdo(pdo);
-                    entry.Name(Localization.Messages.aep());
-                    entry.DataType(Localization.Messages.eQ());
-                    entry.DisplayName(Localization.Messages.KA());
-                    entry.Description(Localization.Messages.S());
-                    entry.Unit(Localization.Messages.aeQ());
-                    pdo.Entries().Add(entry);
+                    entry.Pdo = pdo;
+                    entry.Name = Localization.Messages.aep();
+                    entry.DataType = Localization.Messages.eQ();
+                    entry.DisplayName = Localization.Messages.KA();
+                    entry.Description = Localization.Messages.S();
+                    entry.Unit = Localization.Messages.aeQ();
+                    pdo.Entries.Add(entry);
 
                     entry = new ProcessDataEntry();
-                    entry.Pdo(pdo);
-                    entry.Name(Localization.Messages.Cb());
-                    entry.DataType(Localization.Messages.eR());
-                    entry.DisplayName(Localization.Messages.KA());
-                    entry.Description(Localization.Messages.N());
-                    pdo.Entries().Add(entry);
+                    entry.Pdo = pdo;
+                    entry.Name = Localization.Messages.Cb();
+                    entry.DataType = Localization.Messages.eR();
+                    entry.DisplayName = Localization.Messages.KA();
+                    entry.Description = Localization.Messages.N();
+                    pdo.Entries.Add(entry);
 
-                    configuration.ActiveDescription().PdoDefinitions().Add(pdo);
+                    configuration.ActiveDescription.PdoDefinitions.Add(pdo);
                 }
             }
 
@@ -270,37 +270,37 @@ namespace App.Ethercat.Configuration
             var unassignedGroups = new List<ProcessDataGroup>();
 
             var root = new ProcessDataGroup();
-            root.Name(Localization.Messages.Mw());
-            root.Index(1u);
-            root.IsEnabled(true);
+            root.Name = Localization.Messages.Mw();
+            root.Index = 1u;
+            root.IsEnabled = true;
 
             var generalGroup = new ProcessDataGroup();
-            generalGroup.Name(Localization.Messages.De());
+            generalGroup.Name = Localization.Messages.De();
 
             var outputGroup = new ProcessDataGroup();
-            outputGroup.Name(Localization.Messages.aFu());
+            outputGroup.Name = Localization.Messages.aFu();
 
             var inputGroup = new ProcessDataGroup();
-            inputGroup.Name(Localization.Messages.aFV());
+            inputGroup.Name = Localization.Messages.aFV();
 
-            foreach (var pdo in configuration.ActiveDescription().PdoDefinitions())
+            foreach (var pdo in configuration.ActiveDescription.PdoDefinitions)
             {
-                uint index = pdo.Index();
+                uint index = pdo.Index;
 
                 if (index == 1)
                 {
                     rootGroups.Add(root);
-                    root.Children().Add(generalGroup);
-                    root.Children().Add(outputGroup);
-                    root.Children().Add(inputGroup);
+                    root.Children.Add(generalGroup);
+                    root.Children.Add(outputGroup);
+                    root.Children.Add(inputGroup);
 
                     var pdoConfig = new PdoConfig
                     {
-                        Name = pdo.Name(),
-                        Index = pdo.Index()
+                        Name = pdo.Name,
+                        Index = pdo.Index
                     };
 
-                    foreach (var entry in pdo.Entries())
+                    foreach (var entry in pdo.Entries)
                     {
                         string value = configuration.GetEntryValue(entry);
 
@@ -309,29 +309,29 @@ namespace App.Ethercat.Configuration
                             BitSize = entry.BitSize(),
                             Name = entry.Name()
                         };
-                        entryConfig.ValueObject(entry.Description());
-                        entryConfig.CachedValue(entry);
-                        entryConfig.Options(SlaveConfiguration2.ParseKeyValueList(entry.Unit()));
+                        entryConfig.ValueObject = entry.Description();
+                        entryConfig.CachedValue = entry;
+                        entryConfig.Options = SlaveConfiguration2.ParseKeyValueList(entry.Unit());
                         entryConfig.IsSpecialType = entry.DisplayName().Equals(Localization.Messages.Ka());
                         entryConfig.DataType = entry.DataType();
-                        entryConfig.PdoConfig(pdoConfig);
-                        entryConfig.ValueObject(SlaveConfiguration2.ConvertEntryValue(entry, value));
-                        entryConfig.Value(value);
+                        entryConfig.PdoConfig = pdoConfig;
+                        entryConfig.ValueObject = SlaveConfiguration2.ConvertEntryValue(entry, value);
+                        entryConfig.Value = value;
 
-                        pdoConfig.Entries().Add(entryConfig);
+                        pdoConfig.Entries.Add(entryConfig);
                     }
-                    generalGroup.PdoConfigs().Add(pdoConfig);
+                    generalGroup.PdoConfigs.Add(pdoConfig);
                 }
 
                 if (index == 4096)
                 {
                     var pdoConfig = new PdoConfig
                     {
-                        Name = pdo.Name(),
-                        Index = pdo.Index()
+                        Name = pdo.Name,
+                        Index = pdo.Index
                     };
 
-                    foreach (var entry in pdo.Entries())
+                    foreach (var entry in pdo.Entries)
                     {
                         string value = configuration.GetEntryValue(entry);
 
@@ -340,46 +340,46 @@ namespace App.Ethercat.Configuration
                             BitSize = entry.BitSize(),
                             Name = entry.Name()
                         };
-                        entryConfig.ValueObject(entry.Description());
-                        entryConfig.CachedValue(entry);
-                        entryConfig.Options(SlaveConfiguration2.ParseKeyValueList(entry.Unit()));
+                        entryConfig.ValueObject = entry.Description();
+                        entryConfig.CachedValue = entry;
+                        entryConfig.Options = SlaveConfiguration2.ParseKeyValueList(entry.Unit());
                         entryConfig.IsSpecialType = entry.DisplayName().Equals(Localization.Messages.Ka());
                         entryConfig.DataType = entry.DataType();
-                        entryConfig.PdoConfig(pdoConfig);
+                        entryConfig.PdoConfig = pdoConfig;
                         entryConfig.IsEnabled = entry.IsEnabled();
-                        entryConfig.ValueObject(SlaveConfiguration2.ConvertEntryValue(entry, value));
-                        entryConfig.Value(value);
+                        entryConfig.ValueObject = SlaveConfiguration2.ConvertEntryValue(entry, value);
+                        entryConfig.Value = value;
 
-                        pdoConfig.Entries().Add(entryConfig);
+                        pdoConfig.Entries.Add(entryConfig);
                     }
-                    generalGroup.PdoConfigs().Add(pdoConfig);
+                    generalGroup.PdoConfigs.Add(pdoConfig);
                 }
 
                 if (index > 8192 && index < 9473)
                 {
-                    var storedConfig = configuration.PdoConfigs().FirstOrDefault(x => x.Index == pdo.Index());
+                    var storedConfig = configuration.PdoConfigs.FirstOrDefault(x => x.Index == pdo.Index);
 
                     // Stored entries are read by position, so entry 3 must be the enable flag,
                     // entry 4 the custom name and entry 5 the auto-assign flag. A stored
                     // configuration with fewer entries throws here.
-                    if (storedConfig != null && storedConfig.Entries()[3].Value().Equals(Localization.Messages.S()))
+                    if (storedConfig != null && storedConfig.Entries[3].Value().Equals(Localization.Messages.S()))
                     {
                         var group = new ProcessDataGroup();
-                        group.Index(index - 8192u);
-                        group.BitOffset(1u);
-                        group.Name(Localization.Messages.aFW() + group.Index());
+                        group.Index = index - 8192u;
+                        group.BitOffset = 1u;
+                        group.Name = Localization.Messages.aFW() + group.Index;
 
                         var subGroup = new ProcessDataGroup();
-                        subGroup.Name(Localization.Messages.De());
-                        group.Children().Add(subGroup);
+                        subGroup.Name = Localization.Messages.De();
+                        group.Children.Add(subGroup);
 
                         var pdoConfig = new PdoConfig
                         {
-                            Name = pdo.Name(),
-                            Index = pdo.Index()
+                            Name = pdo.Name,
+                            Index = pdo.Index
                         };
 
-                        foreach (var entry in pdo.Entries())
+                        foreach (var entry in pdo.Entries)
                         {
                             string value = configuration.GetEntryValue(entry);
 
@@ -388,66 +388,66 @@ namespace App.Ethercat.Configuration
                                 BitSize = entry.BitSize(),
                                 Name = entry.Name()
                             };
-                            entryConfig.ValueObject(entry.Description());
-                            entryConfig.CachedValue(entry);
-                            entryConfig.Options(SlaveConfiguration2.ParseKeyValueList(entry.Unit()));
+                            entryConfig.ValueObject = entry.Description();
+                            entryConfig.CachedValue = entry;
+                            entryConfig.Options = SlaveConfiguration2.ParseKeyValueList(entry.Unit());
                             entryConfig.IsSpecialType = entry.DisplayName().Equals(Localization.Messages.Ka());
                             entryConfig.DataType = entry.DataType();
-                            entryConfig.PdoConfig(pdoConfig);
+                            entryConfig.PdoConfig = pdoConfig;
                             entryConfig.IsEnabled = entry.IsEnabled();
-                            entryConfig.ValueObject(SlaveConfiguration2.ConvertEntryValue(entry, value));
-                            entryConfig.Value(value);
+                            entryConfig.ValueObject = SlaveConfiguration2.ConvertEntryValue(entry, value);
+                            entryConfig.Value = value;
 
-                            pdoConfig.Entries().Add(entryConfig);
+                            pdoConfig.Entries.Add(entryConfig);
                         }
 
-                        if (storedConfig.Entries()[4].ValueObject().ToString() != string.Empty)
+                        if (storedConfig.Entries[4].ValueObject().ToString() != string.Empty)
                         {
-                            group.Name(storedConfig.Entries()[4].ValueObject().ToString());
+                            group.Name = storedConfig.Entries[4].ValueObject().ToString();
                         }
 
-                        subGroup.PdoConfigs().Add(pdoConfig);
+                        subGroup.PdoConfigs.Add(pdoConfig);
 
-                        if (storedConfig.Entries()[5].Value().Equals(Localization.Messages.S()))
+                        if (storedConfig.Entries[5].Value().Equals(Localization.Messages.S()))
                         {
                             // Output channels get 384 plus the byte read from the first entry of
                             // the second general setting (index 4096), plus 256 for each output
                             // group already added. For example, if that byte is 2 and one output
                             // group is already placed, the value is 384 + 2 + 256 = 642. The cast
                             // to byte throws unless that value object is boxed as a byte.
-                            subGroup.PdoConfigs()[0].Entries()[0].ValueObject(384u + (byte)root.Children()[0].PdoConfigs()[1].Entries()[0].ValueObject() + (uint)(root.Children()[1].Children().Count * 256));
-                            subGroup.PdoConfigs()[0].Entries()[0].Value(subGroup.PdoConfigs()[0].Entries()[0].ValueObject().ToString());
+                            subGroup.PdoConfigs[0].Entries[0].ValueObject(384u + (byte)root.Children[0].PdoConfigs[1].Entries[0].ValueObject() + (uint)(root.Children[1].Children.Count * 256));
+                            subGroup.PdoConfigs[0].Entries[0].Value(subGroup.PdoConfigs[0].Entries[0].ValueObject.ToString());
                         }
 
-                        root.Children()[1].Children().Add(group);
+                        root.Children[1].Children.Add(group);
                     }
                 }
 
                 if (index > 9472 && index < 12288)
                 {
-                    var storedConfig = configuration.PdoConfigs().FirstOrDefault(x => x.Index == pdo.Index());
+                    var storedConfig = configuration.PdoConfigs.FirstOrDefault(x => x.Index == pdo.Index);
 
-                    if (storedConfig != null && storedConfig.Entries()[3].Value().Equals(Localization.Messages.S()))
+                    if (storedConfig != null && storedConfig.Entries[3].Value().Equals(Localization.Messages.S()))
                     {
                         var group = new ProcessDataGroup();
                         // The input group Index is index - 8192, so input channel 1 (9473) becomes
                         // 1281. The name subtracts 1280 to show 1, and group.Index() stays 1281,
                         // which is the number a later group's stored offset must match.
-                        group.Index(index - 8192u);
-                        group.BitOffset(1u);
-                        group.Name(Localization.Messages.aFw() + (group.Index() - 1280u).ToString());
+                        group.Index = index - 8192u;
+                        group.BitOffset = 1u;
+                        group.Name = Localization.Messages.aFw() + (group.Index - 1280u).ToString();
 
                         var subGroup = new ProcessDataGroup();
-                        subGroup.Name(Localization.Messages.De());
-                        group.Children().Add(subGroup);
+                        subGroup.Name = Localization.Messages.De();
+                        group.Children.Add(subGroup);
 
                         var pdoConfig = new PdoConfig
                         {
-                            Name = pdo.Name(),
-                            Index = pdo.Index()
+                            Name = pdo.Name,
+                            Index = pdo.Index
                         };
 
-                        foreach (var entry in pdo.Entries())
+                        foreach (var entry in pdo.Entries)
                         {
                             string value = configuration.GetEntryValue(entry);
 
@@ -456,63 +456,63 @@ namespace App.Ethercat.Configuration
                                 BitSize = entry.BitSize(),
                                 Name = entry.Name()
                             };
-                            entryConfig.ValueObject(entry.Description());
-                            entryConfig.CachedValue(entry);
-                            entryConfig.Options(SlaveConfiguration2.ParseKeyValueList(entry.Unit()));
+                            entryConfig.ValueObject = entry.Description();
+                            entryConfig.CachedValue = entry;
+                            entryConfig.Options = SlaveConfiguration2.ParseKeyValueList(entry.Unit());
                             entryConfig.IsSpecialType = entry.DisplayName().Equals(Localization.Messages.Ka());
                             entryConfig.DataType = entry.DataType();
-                            entryConfig.PdoConfig(pdoConfig);
+                            entryConfig.PdoConfig = pdoConfig;
                             entryConfig.IsEnabled = entry.IsEnabled();
-                            entryConfig.ValueObject(SlaveConfiguration2.ConvertEntryValue(entry, value));
-                            entryConfig.Value(value);
+                            entryConfig.ValueObject = SlaveConfiguration2.ConvertEntryValue(entry, value);
+                            entryConfig.Value = value;
 
-                            pdoConfig.Entries().Add(entryConfig);
+                            pdoConfig.Entries.Add(entryConfig);
                         }
 
-                        if (storedConfig.Entries()[4].ValueObject().ToString() != string.Empty)
+                        if (storedConfig.Entries[4].ValueObject().ToString() != string.Empty)
                         {
-                            group.Name(storedConfig.Entries()[4].ValueObject().ToString());
+                            group.Name = storedConfig.Entries[4].ValueObject().ToString();
                         }
 
-                        subGroup.PdoConfigs().Add(pdoConfig);
+                        subGroup.PdoConfigs.Add(pdoConfig);
 
-                        if (storedConfig.Entries()[5].Value().Equals(Localization.Messages.S()))
+                        if (storedConfig.Entries[5].Value().Equals(Localization.Messages.S()))
                         {
                             // Input channels use the same rule with a base of 512 and count the
                             // groups already under the input node. For example, if that byte is 2
                             // and no input group has been placed yet, the value is 514.
-                            subGroup.PdoConfigs()[0].Entries()[0].ValueObject(512u + (byte)root.Children()[0].PdoConfigs()[1].Entries()[0].ValueObject() + (uint)(root.Children()[2].Children().Count * 256));
-                            subGroup.PdoConfigs()[0].Entries()[0].Value(subGroup.PdoConfigs()[0].Entries()[0].ValueObject().ToString());
+                            subGroup.PdoConfigs[0].Entries[0].ValueObject(512u + (byte)root.Children[0].PdoConfigs[1].Entries[0].ValueObject() + (uint)(root.Children[2].Children.Count * 256));
+                            subGroup.PdoConfigs[0].Entries[0].Value(subGroup.PdoConfigs[0].Entries[0].ValueObject.ToString());
                         }
 
-                        root.Children()[2].Children().Add(group);
+                        root.Children[2].Children.Add(group);
                     }
                 }
 
                 if (index > 12288)
                 {
-                    var storedConfig = configuration.PdoConfigs().FirstOrDefault(x => x.Index == pdo.Index());
+                    var storedConfig = configuration.PdoConfigs.FirstOrDefault(x => x.Index == pdo.Index);
 
                     // Groups from index 12289 upward keep their flag at position 2 and their name
                     // at position 3, one slot earlier than the channel groups, because their
                     // definition has no second leading entry.
-                    if (storedConfig != null && storedConfig.Entries()[2].Value().Equals(Localization.Messages.S()))
+                    if (storedConfig != null && storedConfig.Entries[2].Value().Equals(Localization.Messages.S()))
                     {
                         var group = new ProcessDataGroup();
-                        group.Index(index - 12288u);
+                        group.Index = index - 12288u;
                         // The stored first entry holds the number of the channel this group
                         // attaches to. The cast to uint throws unless that value object is boxed
                         // as a uint.
-                        group.BitOffset((uint)storedConfig.Entries()[0].ValueObject());
-                        group.Name(Localization.Messages.aFX() + group.Index());
+                        group.BitOffset = (uint)storedConfig.Entries[0].ValueObject();
+                        group.Name = Localization.Messages.aFX() + group.Index;
 
                         var pdoConfig = new PdoConfig
                         {
-                            Name = pdo.Name(),
-                            Index = pdo.Index()
+                            Name = pdo.Name,
+                            Index = pdo.Index
                         };
 
-                        foreach (var entry in pdo.Entries())
+                        foreach (var entry in pdo.Entries)
                         {
                             string value = configuration.GetEntryValue(entry);
 
@@ -521,36 +521,36 @@ namespace App.Ethercat.Configuration
                                 BitSize = entry.BitSize(),
                                 Name = entry.Name()
                             };
-                            entryConfig.ValueObject(entry.Description());
-                            entryConfig.CachedValue(entry);
-                            entryConfig.Options(SlaveConfiguration2.ParseKeyValueList(entry.Unit()));
+                            entryConfig.ValueObject = entry.Description();
+                            entryConfig.CachedValue = entry;
+                            entryConfig.Options = SlaveConfiguration2.ParseKeyValueList(entry.Unit());
                             entryConfig.IsSpecialType = entry.DisplayName().Equals(Localization.Messages.Ka());
                             entryConfig.DataType = entry.DataType();
-                            entryConfig.PdoConfig(pdoConfig);
+                            entryConfig.PdoConfig = pdoConfig;
                             entryConfig.IsEnabled = entry.IsEnabled();
-                            entryConfig.ValueObject(SlaveConfiguration2.ConvertEntryValue(entry, value));
-                            entryConfig.Value(value);
+                            entryConfig.ValueObject = SlaveConfiguration2.ConvertEntryValue(entry, value);
+                            entryConfig.Value = value;
 
-                            pdoConfig.Entries().Add(entryConfig);
+                            pdoConfig.Entries.Add(entryConfig);
                         }
 
-                        if (storedConfig.Entries()[3].ValueObject().ToString() != string.Empty)
+                        if (storedConfig.Entries[3].ValueObject().ToString() != string.Empty)
                         {
-                            group.Name(storedConfig.Entries()[3].ValueObject().ToString());
+                            group.Name = storedConfig.Entries[3].ValueObject().ToString();
                         }
 
-                        group.PdoConfigs().Add(pdoConfig);
+                        group.PdoConfigs.Add(pdoConfig);
 
                         bool assigned = false;
 
                         // This is matched against the channel numbers of output groups first and
                         // then input groups. A number found in both lists attaches only to the
                         // output group.
-                        foreach (var child in root.Children()[1].Children())
+                        foreach (var child in root.Children[1].Children)
                         {
-                            if (child.Index() == group.BitOffset())
+                            if (child.Index == group.BitOffset)
                             {
-                                child.Children().Add(group);
+                                child.Children.Add(group);
 
                                 assigned = true;
 
@@ -560,11 +560,11 @@ namespace App.Ethercat.Configuration
 
                         if (!assigned)
                         {
-                            foreach (var child in root.Children()[2].Children())
+                            foreach (var child in root.Children[2].Children)
                             {
-                                if (child.Index() == group.BitOffset())
+                                if (child.Index == group.BitOffset)
                                 {
-                                    child.Children().Add(group);
+                                    child.Children.Add(group);
 
                                     assigned = true;
 
@@ -586,21 +586,21 @@ namespace App.Ethercat.Configuration
             // Activate relies on index 1 being among the definitions. Otherwise rootGroups stays
             // empty and BuildProcessVariables fails on element [0]. root.Children() is also filled
             // only then, so any later channel branch indexes an empty list.
-            configuration.ProcessDataLayout().A(rootGroups);
-            configuration.ProcessDataLayout().a(unassignedGroups);
+            configuration.ProcessDataLayout.A(rootGroups);
+            configuration.ProcessDataLayout.a(unassignedGroups);
         }
 
         public override bool RequiresSync()
         {
             // Both variable lists are cleared before they are rebuilt, so repeated syncs never
             // stack duplicate elements. Variables with ids 5632 and 6656 are then created anew.
-            configuration.Slave().A().a().aB().Clear();
-            configuration.Slave().A().a().aa().Clear();
+            configuration.Slave.A().a().aB().Clear();
+            configuration.Slave.A().a().aa().Clear();
 
             BuildProcessVariables();
 
-            configuration.AddProcessVariables(configuration.ActiveDescription());
-            configuration.ApplyDescription(configuration.ActiveDescription());
+            configuration.AddProcessVariables(configuration.ActiveDescription);
+            configuration.ApplyDescription(configuration.ActiveDescription);
 
             BuildInitCommands();
 
@@ -609,7 +609,7 @@ namespace App.Ethercat.Configuration
 
         private void BuildProcessVariables()
         {
-            var root = configuration.ProcessDataLayout().A()[0];
+            var root = configuration.ProcessDataLayout.A()[0];
 
             if (root.Children()[1].Children() != null)
             {
@@ -622,12 +622,12 @@ namespace App.Ethercat.Configuration
                     // case that produces a variable element.
                     if (group.Children().Count > 1)
                     {
-                        var variables = configuration.Slave().A().a().aa();
+                        var variables = configuration.Slave.A().a().aa();
                         var variable = variables.FirstOrDefault(x => x.G() == 5632);
 
                         if (variable == null)
                         {
-                            int allocated = IndexAllocator.A(configuration.Slave().A().a().z(), SourceKind.Source3);
+                            int allocated = IndexAllocator.A(configuration.Slave.A().a().z(), SourceKind.Source3);
                             variable = new ProcessVariable(Region.Second);
                             variable.A(5632u);
                             variable.A(root.Name() + Localization.Messages.afC());
@@ -640,7 +640,7 @@ namespace App.Ethercat.Configuration
                             {
                                 variable.A((uint?)(uint)allocated);
 
-                                uint? offset = configuration.Slave().A().a().d(variable.D().Value);
+                                uint? offset = configuration.Slave.A().a().d(variable.D().Value);
 
                                 if (offset != null)
                                 {
@@ -703,12 +703,12 @@ namespace App.Ethercat.Configuration
                 {
                     if (group.Children().Count > 1)
                     {
-                        var variables = configuration.Slave().A().a().aB();
+                        var variables = configuration.Slave.A().a().aB();
                         var variable = variables.FirstOrDefault(x => x.G() == 6656);
 
                         if (variable == null)
                         {
-                            int allocated = IndexAllocator.A(configuration.Slave().A().a().z(), SourceKind.Source4);
+                            int allocated = IndexAllocator.A(configuration.Slave.A().a().z(), SourceKind.Source4);
                             variable = new ProcessVariable(Region.First);
                             variable.A(6656u);
                             variable.A(root.Name() + Localization.Messages.aeY());
@@ -719,7 +719,7 @@ namespace App.Ethercat.Configuration
                             {
                                 variable.A((uint?)(uint)allocated);
 
-                                uint? offset = configuration.Slave().A().a().d(variable.D().Value);
+                                uint? offset = configuration.Slave.A().a().d(variable.D().Value);
 
                                 if (offset != null)
                                 {
@@ -784,26 +784,26 @@ namespace App.Ethercat.Configuration
 
         private void BuildInitCommands()
         {
-            var root = configuration.ProcessDataLayout().A()[0];
+            var root = configuration.ProcessDataLayout.A()[0];
 
             // At most one existing command for each mapping table is removed before the new one is
             // added. The loop breaks right after Remove so the enumeration of the modified list
             // never continues.
-            foreach (var command in configuration.Slave().A().a().ab().c().e())
+            foreach (var command in configuration.Slave.A().a().ab().c().e())
             {
                 if (command.E() == 32774 && command.f() == 0)
                 {
-                    configuration.Slave().A().a().ab().c().e().Remove(command);
+                    configuration.Slave.A().a().ab().c().e().Remove(command);
 
                     break;
                 }
             }
 
-            foreach (var command in configuration.Slave().A().a().ab().c().e())
+            foreach (var command in configuration.Slave.A().a().ab().c().e())
             {
                 if (command.E() == 32776 && command.f() == 0)
                 {
-                    configuration.Slave().A().a().ab().c().e().Remove(command);
+                    configuration.Slave.A().a().ab().c().e().Remove(command);
 
                     break;
                 }
@@ -823,7 +823,7 @@ namespace App.Ethercat.Configuration
             // writes the count, this condition holds even for an empty group list.
             if (outputCommand.B() != null && outputCommand.B().Length != 0)
             {
-                configuration.Slave().A().a().ab().c().e().Add(outputCommand);
+                configuration.Slave.A().a().ab().c().e().Add(outputCommand);
             }
 
             var inputCommand = new CoeCommand();
@@ -838,7 +838,7 @@ namespace App.Ethercat.Configuration
 
             if (inputCommand.B() != null && inputCommand.B().Length != 0)
             {
-                configuration.Slave().A().a().ab().c().e().Add(inputCommand);
+                configuration.Slave.A().a().ab().c().e().Add(inputCommand);
             }
         }
 
@@ -854,21 +854,21 @@ namespace App.Ethercat.Configuration
 
                 foreach (var group in groups)
                 {
-                    if (group.Children().Count > 1)
+                    if (group.Children.Count > 1)
                     {
                         // These casts require the stored value objects to be boxed as uint, byte
                         // and ushort respectively. Any other boxed type throws
                         // InvalidCastException.
-                        writer.Write((uint)group.Children()[0].PdoConfigs()[0].Entries()[0].ValueObject());
-                        writer.Write((byte)group.Children()[0].PdoConfigs()[0].Entries()[1].ValueObject());
+                        writer.Write((uint)group.Children[0].PdoConfigs[0].Entries[0].ValueObject());
+                        writer.Write((byte)group.Children[0].PdoConfigs[0].Entries[1].ValueObject());
 
                         int bitSize = 0;
 
-                        foreach (var child in group.Children())
+                        foreach (var child in group.Children)
                         {
-                            if (!child.Name().Equals(Localization.Messages.De()))
+                            if (!child.Name.Equals(Localization.Messages.De()))
                             {
-                                uint sizeCode = Convert.ToUInt32(child.PdoConfigs()[0].Entries()[1].ValueObject());
+                                uint sizeCode = Convert.ToUInt32(child.PdoConfigs[0].Entries[1].ValueObject());
 
                                 switch (sizeCode)
                                 {
@@ -899,7 +899,7 @@ namespace App.Ethercat.Configuration
 
                         writer.Write(Convert.ToByte(byteSize));
                         writer.Write((ushort)0);
-                        writer.Write((ushort)group.Children()[0].PdoConfigs()[0].Entries()[2].ValueObject());
+                        writer.Write((ushort)group.Children[0].PdoConfigs[0].Entries[2].ValueObject());
                         writer.Write((ushort)0);
                     }
                     else

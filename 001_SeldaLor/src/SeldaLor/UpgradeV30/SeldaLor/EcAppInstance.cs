@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using EcMasterDotNet;
 
 namespace SeldaLor.UpgradeV30.SeldaLor

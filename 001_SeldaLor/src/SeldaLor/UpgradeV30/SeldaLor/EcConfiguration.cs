@@ -1,6 +1,6 @@
 using App.Engine;
 using App.Ethercat.Configuration;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using Topology;
 using System;
 using System.Collections.Generic;

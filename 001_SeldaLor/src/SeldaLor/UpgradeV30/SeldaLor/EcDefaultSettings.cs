@@ -1,6 +1,6 @@
 namespace SeldaLor.UpgradeV30.SeldaLor
 {
-    using global::SeldaLor.UpgradeV30.EcEniEngine;
+    using global::EcEniEngine;
 
     /// <summary>
     /// Default settings.

@@ -9,7 +9,7 @@ using App.Engine;
 using App.Ethercat.Configuration;
 using App.Outline;
 using App.SlaveConfiguration;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using Topology;
 using ResourceStrings = SeldaLor.AppStrings.ResourceStrings;
 

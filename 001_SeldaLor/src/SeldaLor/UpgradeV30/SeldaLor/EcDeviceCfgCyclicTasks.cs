@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using App.Outline;
 using SeldaLor.UpgradeV30.SeldaLor;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using EcResources;
 
 namespace SeldaLor.UpgradeV30.SeldaLor

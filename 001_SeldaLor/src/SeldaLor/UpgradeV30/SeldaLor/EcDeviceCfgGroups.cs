@@ -8,7 +8,7 @@ using EcResources;
 using EcScriptAPI;
 using EcScriptCommon;
 
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 
 #endregion
 

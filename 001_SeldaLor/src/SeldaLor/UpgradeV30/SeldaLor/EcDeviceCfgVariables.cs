@@ -1,5 +1,5 @@
 using System.Collections.ObjectModel;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using EcResources;
 
 namespace SeldaLor.UpgradeV30.SeldaLor {

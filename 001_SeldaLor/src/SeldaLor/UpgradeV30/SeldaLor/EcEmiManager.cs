@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using App.Ethercat.Configuration;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using EcResources;
 
 namespace SeldaLor.UpgradeV30.SeldaLor {

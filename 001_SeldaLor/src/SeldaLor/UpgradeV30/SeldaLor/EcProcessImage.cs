@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 
 namespace SeldaLor.UpgradeV30.SeldaLor
 {

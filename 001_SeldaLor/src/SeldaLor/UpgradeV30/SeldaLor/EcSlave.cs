@@ -7,7 +7,7 @@ using App.Engine;
 using App.Ethercat.Configuration;
 using App.Outline;
 using App.SlaveConfiguration;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using EcResources;
 using Topology;
 

@@ -2,8 +2,8 @@ using System;
 using System.Linq;
 using System.Xml.Serialization;
 using SeldaLor.UpgradeV30.SeldaLor.Base;
-using SeldaLor.UpgradeV30.EcEniEngine.Enums;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine.Enums;
+using EcEniEngine;
 using EcResources;
 using SeldaLor.UpgradeV30.SeldaLor.Notifications;
 
@@ -61,10 +61,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // Read builds a new list instead of clearing the old one, so references to the
             // previous InitCmds list keep their old contents.
             System.Collections.Generic.List<InitCmd> initCmds = new System.Collections.Generic.List<InitCmd>();
-            foreach (global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd cmd in _mSlave.GetEniSlave().AoeData.InitCmds)
+            foreach (global::EcEniEngine.EcEniSlaveAoe.InitCmd cmd in _mSlave.GetEniSlave().AoeData.InitCmds)
             {
                 InitCmd cfgCmd = new InitCmd {Data = cmd.Data, Comment = cmd.Comment, Fixed = cmd.Fixed};
-                foreach (global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveInitCmd.ETransition transition in cmd.Transition)
+                foreach (global::EcEniEngine.EcEniSlaveInitCmd.ETransition transition in cmd.Transition)
                 {
                     // The transition enums of the two models are converted by a cast, so they rely
                     // on matching numeric values.
@@ -77,7 +77,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // The stored commands are the source and the fresh local copies are the target.
             // Through UpdateListItems this rebuilds the local list from the stored one, so
             // InitCmds and the stored list start out in the same order.
-            EcListHelper.Update(_mAoeDataList, new global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.ItemListInitCmd(_mSlave.GetEniSlave().AoeData.InitCmds), new InitCmdList(InitCmds));
+            EcListHelper.Update(_mAoeDataList, new global::EcEniEngine.EcEniSlaveAoe.ItemListInitCmd(_mSlave.GetEniSlave().AoeData.InitCmds), new InitCmdList(InitCmds));
 
             Settings.NetId = _mSlave.GetEniSlave().AoeData.Settings.NetId;
             Settings.UserdefinedNetId = _mSlave.GetEniSlave().AoeData.Settings.UserdefinedNetId;
@@ -117,7 +117,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // The local list is the source here, so each add, edit and remove is applied to the
             // stored network description through _mAoeDataList. A false result stops the method
             // before any change notice is sent.
-            if (!EcListHelper.Update(_mAoeDataList, new InitCmdList(InitCmds), new global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.ItemListInitCmd(_mSlave.GetEniSlave().AoeData.InitCmds), out changed))
+            if (!EcListHelper.Update(_mAoeDataList, new InitCmdList(InitCmds), new global::EcEniEngine.EcEniSlaveAoe.ItemListInitCmd(_mSlave.GetEniSlave().AoeData.InitCmds), out changed))
             {
                 return false;
             }
@@ -139,7 +139,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             return !EcListHelper.PropertiesEquals(settings1, settings2, null);
         }
         #region convert
-        internal static AoeSettings ReadSettings(global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave slave)
+        internal static AoeSettings ReadSettings(global::EcEniEngine.EcEniSlave slave)
         {
             if (Logger.InternalError.AssertArgument(slave != null, "Coding error: The parameter slave can not be null."))
             {
@@ -150,7 +150,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             return cfg;
         }
 
-        internal static void CopySettings(AoeSettings source, global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.AoeSettings target)
+        internal static void CopySettings(AoeSettings source, global::EcEniEngine.EcEniSlaveAoe.AoeSettings target)
         {
             if (Logger.InternalError.AssertArgument(source != null, "Coding error: The parameter source can not be null."))
             {
@@ -164,7 +164,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             target.UserdefinedNetId = source.UserdefinedNetId;
         }
 
-        internal static void CopySettings(global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.AoeSettings source, AoeSettings target)
+        internal static void CopySettings(global::EcEniEngine.EcEniSlaveAoe.AoeSettings source, AoeSettings target)
         {
             if (Logger.InternalError.AssertArgument(source != null, "Coding error: The parameter source can not be null."))
             {
@@ -178,14 +178,14 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             target.UserdefinedNetId = source.UserdefinedNetId;
         }
 
-        internal static global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd ToNativeInitCmd(InitCmd source)
+        internal static global::EcEniEngine.EcEniSlaveAoe.InitCmd ToNativeInitCmd(InitCmd source)
         {
             if (Logger.InternalError.AssertArgument(source != null, "Coding error: The parameter source can not be null."))
             {
                 return null;
             }
 
-            global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd target = new global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd
+            global::EcEniEngine.EcEniSlaveAoe.InitCmd target = new global::EcEniEngine.EcEniSlaveAoe.InitCmd
 
             {
                 Fixed = source.Fixed,
@@ -194,7 +194,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             };
             foreach (EcSlaveCfgInitCmd.ETransition transition in source.Transition)
             {
-                target.Transition.Add((global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveInitCmd.ETransition)transition);
+                target.Transition.Add((global::EcEniEngine.EcEniSlaveInitCmd.ETransition)transition);
             }
             return target;
         }
@@ -223,7 +223,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         }
         
 
-        internal static global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd FindNativeInitCmd(global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave slave, InitCmd initCmd)
+        internal static global::EcEniEngine.EcEniSlaveAoe.InitCmd FindNativeInitCmd(global::EcEniEngine.EcEniSlave slave, InitCmd initCmd)
         {
             if (Logger.InternalError.AssertArgument(slave != null, "Coding error: The parameter slave can not be null."))
             {
@@ -303,7 +303,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
         public bool IsGeneratedOnlyInitCmd(InitCmd initCmd)
         {
-            global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd cmd = FindNativeInitCmd(_mSlave.GetEniSlave(), initCmd);
+            global::EcEniEngine.EcEniSlaveAoe.InitCmd cmd = FindNativeInitCmd(_mSlave.GetEniSlave(), initCmd);
             // A command with no stored match counts as not generated-only.
             if (cmd == null)
             {
@@ -362,9 +362,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         internal class InitCmdListModifier : EcListHelper.IItemListModifier
         {
             private readonly EcSlave _mSlave;
-            private readonly global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave _mEniSlave;
+            private readonly global::EcEniEngine.EcEniSlave _mEniSlave;
 
-            public InitCmdListModifier(EcSlave slave, global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave eniSlave)
+            public InitCmdListModifier(EcSlave slave, global::EcEniEngine.EcEniSlave eniSlave)
             {
                 if (Logger.InternalError.AssertArgument(slave != null, "Coding error: The parameter slave can not be null."))
                 {
@@ -385,7 +385,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 if (item is InitCmd)
                 {
                     InitCmd cfgItem = item as InitCmd;
-                    global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd cmd = new global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd
+                    global::EcEniEngine.EcEniSlaveAoe.InitCmd cmd = new global::EcEniEngine.EcEniSlaveAoe.InitCmd
                     {
                         Fixed = cfgItem.Fixed,
                         Data = cfgItem.Data,
@@ -393,23 +393,23 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                     };
                     foreach (EcSlaveCfgInitCmd.ETransition transition in cfgItem.Transition)
                     {
-                        cmd.Transition.Add((global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveInitCmd.ETransition)transition);
+                        cmd.Transition.Add((global::EcEniEngine.EcEniSlaveInitCmd.ETransition)transition);
                     }
                     // This goes through AoeData.AddInitCmd, so the stored side decides whether the
                     // add succeeds.
                     return _mEniSlave.AoeData.AddInitCmd(cmd);
                 }
-                else if (list is InitCmdList && item is global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd)
+                else if (list is InitCmdList && item is global::EcEniEngine.EcEniSlaveAoe.InitCmd)
                 {
                     InitCmdList guiList = list as InitCmdList;
-                    global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd coeItem = item as global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd;
+                    global::EcEniEngine.EcEniSlaveAoe.InitCmd coeItem = item as global::EcEniEngine.EcEniSlaveAoe.InitCmd;
                     InitCmd initCmd = new InitCmd
                     {
                         Fixed = coeItem.Fixed,
                         Data = coeItem.Data,
                         Comment = coeItem.Comment
                     };
-                    foreach (global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveInitCmd.ETransition transition in coeItem.Transition)
+                    foreach (global::EcEniEngine.EcEniSlaveInitCmd.ETransition transition in coeItem.Transition)
                     {
                         initCmd.Transition.Add((EcSlaveCfgInitCmd.ETransition)transition);
                     }
@@ -421,10 +421,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             public bool EditListItem(EcListHelper.IItem sourceItem, EcListHelper.IItem targetItem)
             {
-                if (sourceItem is InitCmd && targetItem is global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd)
+                if (sourceItem is InitCmd && targetItem is global::EcEniEngine.EcEniSlaveAoe.InitCmd)
                 {
                     InitCmd sourceCmb = sourceItem as InitCmd;
-                    global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd targetCmb = targetItem as global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd;
+                    global::EcEniEngine.EcEniSlaveAoe.InitCmd targetCmb = targetItem as global::EcEniEngine.EcEniSlaveAoe.InitCmd;
                     targetCmb.Fixed = sourceCmb.Fixed;
                     targetCmb.Comment = sourceCmb.Comment;
                     targetCmb.Data = sourceCmb.Data;
@@ -434,20 +434,20 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                     targetCmb.Transition.Clear();
                     foreach (EcSlaveCfgInitCmd.ETransition transition in sourceCmb.Transition)
                     {
-                        targetCmb.Transition.Add((global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveInitCmd.ETransition)transition);
+                        targetCmb.Transition.Add((global::EcEniEngine.EcEniSlaveInitCmd.ETransition)transition);
                     }
                     return _mEniSlave.AoeData.EditInitCmd(targetCmb);
                 }
-                if (sourceItem is global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd && targetItem is InitCmd)
+                if (sourceItem is global::EcEniEngine.EcEniSlaveAoe.InitCmd && targetItem is InitCmd)
                 {
-                    global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd sourceCmb = sourceItem as global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd;
+                    global::EcEniEngine.EcEniSlaveAoe.InitCmd sourceCmb = sourceItem as global::EcEniEngine.EcEniSlaveAoe.InitCmd;
                     InitCmd targetCmb = targetItem as InitCmd;
                     targetCmb.Fixed = sourceCmb.Fixed;
                     targetCmb.Comment = sourceCmb.Comment;
                     targetCmb.Data = sourceCmb.Data;
                     targetCmb.Comment = sourceCmb.Comment;
                     targetCmb.Transition.Clear();
-                    foreach (global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveInitCmd.ETransition transition in sourceCmb.Transition)
+                    foreach (global::EcEniEngine.EcEniSlaveInitCmd.ETransition transition in sourceCmb.Transition)
                     {
                         targetCmb.Transition.Add((EcSlaveCfgInitCmd.ETransition)transition);
                     }
@@ -458,9 +458,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             public bool RemoveListItem(EcListHelper.IItemList list, EcListHelper.IItem item)
             {
-                if (list is global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.ItemListInitCmd && item is global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd)
+                if (list is global::EcEniEngine.EcEniSlaveAoe.ItemListInitCmd && item is global::EcEniEngine.EcEniSlaveAoe.InitCmd)
                 {
-                    global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd cmbItem = item as global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.InitCmd;
+                    global::EcEniEngine.EcEniSlaveAoe.InitCmd cmbItem = item as global::EcEniEngine.EcEniSlaveAoe.InitCmd;
                     return _mEniSlave.AoeData.RemoveInitCmd(cmbItem);
                 }
                 if (list is InitCmdList && item is InitCmd)
@@ -483,7 +483,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             public bool UpdateListItems(EcListHelper.IItem[] source, EcListHelper.IItemList target)
             {
-                if (target is global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveAoe.ItemListInitCmd)
+                if (target is global::EcEniEngine.EcEniSlaveAoe.ItemListInitCmd)
                 {
                     // A false result for the stored list leaves the bulk update to the helper,
                     // which can then go item by item through AddListItem, EditListItem and

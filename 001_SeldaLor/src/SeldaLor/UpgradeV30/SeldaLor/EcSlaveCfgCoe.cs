@@ -4,7 +4,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
     using System.Globalization;
     using System.Linq;
     using System.Xml.Serialization;
-    using global::SeldaLor.UpgradeV30.EcEniEngine;
+    using global::EcEniEngine;
     using App.Outline;
     
     /// <summary>

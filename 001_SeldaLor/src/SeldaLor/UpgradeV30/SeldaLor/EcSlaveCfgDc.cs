@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Xml.Serialization;
 using App.Outline;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 
 namespace SeldaLor.UpgradeV30.SeldaLor
 {

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Xml.Serialization;
 using App.Engine.Codec;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using EcResources;
 using EcWrapperDotNet;
 using Topology;

@@ -1,6 +1,6 @@
 namespace SeldaLor.UpgradeV30.SeldaLor
 {
-    using global::SeldaLor.UpgradeV30.EcEniEngine;
+    using global::EcEniEngine;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using EcResources;
 using EcWrapperDotNet;
 

@@ -5,7 +5,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
     using System.Linq;
     using System.Xml.Serialization;
     using global::App.Engine;
-    using global::SeldaLor.UpgradeV30.EcEniEngine;
+    using global::EcEniEngine;
     using EcResources;
 
     /// <summary>

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Xml.Serialization;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using SeldaLor.UpgradeV30.EcWrapperDotNet;
 
 namespace SeldaLor.UpgradeV30.SeldaLor

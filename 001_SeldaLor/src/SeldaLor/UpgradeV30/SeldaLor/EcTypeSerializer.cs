@@ -9,7 +9,7 @@ using EcDevice;
 using EcDeviceCfgGroups;
 using EcDeviceCfgSettings;
 using EcDeviceCfgTraceData;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using EcMaster;
 using EcResources.Logger;
 using EcSlave;

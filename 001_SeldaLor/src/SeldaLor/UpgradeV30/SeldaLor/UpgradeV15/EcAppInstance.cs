@@ -1,4 +1,4 @@
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using System;
 
 namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15

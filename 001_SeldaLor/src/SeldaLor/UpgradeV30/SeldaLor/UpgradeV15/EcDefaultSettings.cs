@@ -17,7 +17,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
     /// Default settings for the library
     /// </summary>
 	public class EcDefaultSettings 
-		: global::SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineDefaults
+		: global::EcEniEngine.EcEniEngineDefaults
 	{
         /// <summary>
         /// The name of the "parent" XML file

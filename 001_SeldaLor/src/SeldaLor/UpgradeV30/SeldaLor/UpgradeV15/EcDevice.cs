@@ -6,7 +6,7 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using App.Engine;
 using App.Outline;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using n;
 using Topology;
 

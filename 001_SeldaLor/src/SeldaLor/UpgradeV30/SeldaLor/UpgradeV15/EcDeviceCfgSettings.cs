@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using App.Outline;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using SeldaLor.UpgradeV30;
 using EcResources;
 using Topology;

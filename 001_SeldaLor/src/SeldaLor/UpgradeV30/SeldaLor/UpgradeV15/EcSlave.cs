@@ -16,13 +16,13 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// <summary>
         /// The associated Ecat slave of this slave instance.
         /// </summary>
-        private global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave ecatSlave_;
+        private global::EcEniEngine.EcEniSlave ecatSlave_;
 
         /// <summary>
         /// Gets the associated Ecat slave of this slave instance.
         /// </summary>
         /// <returns>The associated Ecat slave.</returns>
-        internal global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave GetEniSlave()
+        internal global::EcEniEngine.EcEniSlave GetEniSlave()
         {
             return ecatSlave_;
         }
@@ -330,14 +330,14 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// possible parent slaves where the current slave can be linked to.
         /// </summary>
         /// <returns>List of ParentLink items.</returns>
-        internal IList<global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.ParentLink> GetParentLinks()
+        internal IList<global::EcEniEngine.EcEniSlave.ParentLink> GetParentLinks()
         { return ecatSlave_.ParentLinks; }
 
         /// <summary>
         /// Gets the selected parent link.
         /// </summary>
         /// <returns>The ParentLink item which is currently selected.</returns>
-        internal global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.ParentLink GetSelectedParentLink() { return ecatSlave_.SelectedParentLink; }
+        internal global::EcEniEngine.EcEniSlave.ParentLink GetSelectedParentLink() { return ecatSlave_.SelectedParentLink; }
 
         public List<SlavePort> Ports { get; private set; }
 
@@ -360,7 +360,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// <param name="device">The device.</param>
         /// <param name="ecatSlave">The ecat slave.</param>
         /// <param name="slaveId">set the given slave id, if null next free id is used.</param>
-        internal EcSlave(EcDevice device, global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave ecatSlave, UInt32? slaveId)
+        internal EcSlave(EcDevice device, global::EcEniEngine.EcEniSlave ecatSlave, UInt32? slaveId)
         {
             if (EcResources.Logger.InternalError.AssertArgument(device != null, AppStrings.ResourceStrings.SlaveDeviceIsNull()))
                 return;
@@ -417,7 +417,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 return null;
 
             //get esi information to create new slave
-            global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave ecatSlave = device.GetEniEngine().FindEsiSlave(vendorId, productCode, revisionNo);
+            global::EcEniEngine.EcEniSlave ecatSlave = device.GetEniEngine().FindEsiSlave(vendorId, productCode, revisionNo);
 
             return CreateFromEni(device, ecatSlave, null);
         }
@@ -429,7 +429,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// <param name="ecatSlave">The slave instance which carries all base information about the device description of this slave.</param>
         /// <param name="slaveId">Set the given slave id, if null next free id is used.</param>
         /// <returns></returns>
-        internal static EcSlave CreateFromEni(EcDevice device, global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave ecatSlave, UInt32? slaveId = null)
+        internal static EcSlave CreateFromEni(EcDevice device, global::EcEniEngine.EcEniSlave ecatSlave, UInt32? slaveId = null)
         {
             if (EcResources.Logger.InternalError.AssertArgument(device != null, AppStrings.ResourceStrings.DeviceIsNull()))
                 return null;
@@ -441,7 +441,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// Gets a default name of the slave.
         /// </summary>
         /// <remarks>Should only be used internally by EcSlave.cs, EcDevice.cs.</remarks>
-        static internal string DescribeEniSlave(global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave ecatSlave, bool isSubDevice)
+        static internal string DescribeEniSlave(global::EcEniEngine.EcEniSlave ecatSlave, bool isSubDevice)
         {
             if (!ecatSlave.IsEsiInfoValid)
                 return string.Format(AppStrings.ResourceStrings.DefaultSlaveNameWithoutEsi(), ecatSlave.VendorId, ecatSlave.ProductCode, ecatSlave.RevisionNo);
@@ -471,7 +471,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// Determines whether the specified ecat slave has default slave name.
         /// </summary>
         /// <remarks>Should only be used internally by EcSlave.cs, EcDevice.cs.</remarks>
-        static internal bool IsDefaultName(global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave ecatSlave, bool isSubDevice)
+        static internal bool IsDefaultName(global::EcEniEngine.EcEniSlave ecatSlave, bool isSubDevice)
         {
             if (EcResources.Logger.InternalError.AssertArgument(ecatSlave != null, AppStrings.ResourceStrings.EcatSlaveIsNull()))
                 return false;
@@ -540,7 +540,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
             // XmlSlaveData is created and read only under the same flag; if the flag is off it may
             // be null.
-            if (global::SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineDefaults.EnableXmlSlaveSupport)
+            if (global::EcEniEngine.EcEniEngineDefaults.EnableXmlSlaveSupport)
                 XmlSlaveData = EcSlaveCfgXml.Create(this);
 
             // root device will update the data after slaves changed first time
@@ -554,7 +554,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// Associates the internal EcatSlave and re-initializes the slave data.
         /// </summary>
         /// <param name="ecatSlave">The esi slave object.</param>
-        internal void ReloadFromEni(global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave ecatSlave)
+        internal void ReloadFromEni(global::EcEniEngine.EcEniSlave ecatSlave)
         {
             ecatSlave_ = ecatSlave;
           
@@ -569,23 +569,23 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             // Settings, PDOs and variables are always read; the protocol data is read only when
             // the ecat slave supports that feature, as Create runs regardless.
             SettingsData.Read();
-            if (HasFeature(global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.EFeature.EDc))
+            if (HasFeature(global::EcEniEngine.EcEniSlave.EFeature.EDc))
               DcData.Read();
-            if (HasFeature(global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.EFeature.EMdp))
+            if (HasFeature(global::EcEniEngine.EcEniSlave.EFeature.EMdp))
               MdpData.Read();
-            if (HasFeature(global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.EFeature.ECoe))
+            if (HasFeature(global::EcEniEngine.EcEniSlave.EFeature.ECoe))
               CoeData.Read();
-            if (HasFeature(global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.EFeature.EEoe))
+            if (HasFeature(global::EcEniEngine.EcEniSlave.EFeature.EEoe))
               EoeData.Read();
-            if (HasFeature(global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.EFeature.ESoe))
+            if (HasFeature(global::EcEniEngine.EcEniSlave.EFeature.ESoe))
               SoeData.Read();
-            if (HasFeature(global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.EFeature.EAoe))
+            if (HasFeature(global::EcEniEngine.EcEniSlave.EFeature.EAoe))
               AoeData.Read();
 
             PdosData.Read();
             VariablesData.Read();
 
-            if (global::SeldaLor.UpgradeV30.EcEniEngine.EcEniEngineDefaults.EnableXmlSlaveSupport)
+            if (global::EcEniEngine.EcEniEngineDefaults.EnableXmlSlaveSupport)
                 XmlSlaveData.Read();
         }
 
@@ -616,7 +616,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// </summary>
         /// <param name="feature">The ecat slave feature.</param>
         /// <returns>True if the ecat slave has the feature, false if not or if no ecat slave is associated.</returns>
-        internal bool HasFeature(global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.EFeature feature)
+        internal bool HasFeature(global::EcEniEngine.EcEniSlave.EFeature feature)
         {
             // No ecat slave means no feature, so OnUpdateDependency then reads only the
             // unconditional data.
@@ -629,7 +629,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// Set the parent link between two slaves.
         /// </summary>
         /// <param name="link">The parent link instance.</param>
-        internal void ApplyParentLink(global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.ParentLink link)
+        internal void ApplyParentLink(global::EcEniEngine.EcEniSlave.ParentLink link)
         {
             // The parent is given by address and port, not by unique id.
             Device.GetChangeLog().Record(ChangeLog.ChangeKind.ChangeParent, new object[] { UniqueSlaveId, link.Slave.Address, (UInt32)link.PortName });
@@ -685,12 +685,12 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// Returns the port type for the given port.
         /// </summary>
         /// <returns>the ethercat port type.</returns>
-        internal global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.SlavePort.PortType PortType(SlavePort.PortName name)
+        internal global::EcEniEngine.EcEniSlave.SlavePort.PortType PortType(SlavePort.PortName name)
         {
             var port = Ports.FirstOrDefault(p => p.Name == name);
             if (port == null)
-                return global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.SlavePort.PortType.EUnused;
-            return (global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.SlavePort.PortType)port.Type;
+                return global::EcEniEngine.EcEniSlave.SlavePort.PortType.EUnused;
+            return (global::EcEniEngine.EcEniSlave.SlavePort.PortType)port.Type;
         } 
         #endregion
         #endregion
@@ -711,7 +711,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             // A trial run asks the ecat slave without writing a record; a real run records the
             // append at an undefined port.
             if (tryOnly)
-                return ecatSlave_.AppendSlave(slave.ecatSlave_, global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.SlavePort.PortName.EPortUndef, true);
+                return ecatSlave_.AppendSlave(slave.ecatSlave_, global::EcEniEngine.EcEniSlave.SlavePort.PortName.EPortUndef, true);
             return AppendSlave(slave, SlavePort.PortName.EPortUndef);
         }
 
@@ -834,7 +834,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             if (EcResources.Logger.InternalError.AssertArgument(slave.ecatSlave_ != null, AppStrings.ResourceStrings.SourceEcatSlaveIsNull()))
                 return false;
 
-            global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave oper;
+            global::EcEniEngine.EcEniSlave oper;
 
             if (operation == EOperation.ECut)
             {
@@ -1062,7 +1062,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         private static bool CopyConfig(EcDevice device, uint targetSlaveId, uint sourceSlaveId, uint newSlaveId, bool insert, int configIndex, uint configTypePropertyId)
         {            
             var sourcePortName = SlavePort.PortName.EPortUndef;
-            global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave sourceParentSlave;
+            global::EcEniEngine.EcEniSlave sourceParentSlave;
             EcSlave targetSlave;
 
             // A non-zero id means the source lives in a stored external configuration; its ESI
@@ -1084,12 +1084,12 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 }
 
                 device.GetEniEngine().ImportEsi(sourceSlave.Device.GetEniEngine());
-                global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave sourceEniSlave = sourceSlave.Device.GetEniEngine().GetConfiguredSlaves().ResolveSlave(sourceSlave.ecatSlave_);
+                global::EcEniEngine.EcEniSlave sourceEniSlave = sourceSlave.Device.GetEniEngine().GetConfiguredSlaves().ResolveSlave(sourceSlave.ecatSlave_);
                 // A UniqueId of 0 marks a slave not yet in the configured list, so it is appended
                 // by vendor, product and revision first.
                 if (sourceEniSlave.UniqueId == 0)
                     device.GetEniEngine().GetConfiguredSlaves().AppendSlave(sourceEniSlave.VendorId, sourceEniSlave.ProductCode, sourceEniSlave.RevisionNo, true);
-                global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave sourceParentCfgSlave = device.GetEniEngine().GetConfiguredSlaves().FindSlave(sourceEniSlave);
+                global::EcEniEngine.EcEniSlave sourceParentCfgSlave = device.GetEniEngine().GetConfiguredSlaves().FindSlave(sourceEniSlave);
 
                 // If the slave still cannot be found, a copy with its copy links reset is appended
                 // under a fresh unique id.
@@ -1156,7 +1156,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// <param name="consistSlave">The operation source slave</param>
         /// <param name="kind">The change kind</param>
         /// <param name="operation">The change data</param>
-        private static void EOperationStackHelper(EcDevice device, global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave consistSlave, ChangeLog.ChangeKind kind, object[] operation)
+        private static void EOperationStackHelper(EcDevice device, global::EcEniEngine.EcEniSlave consistSlave, ChangeLog.ChangeKind kind, object[] operation)
         {
             // A slave with UniqueId 0 is recorded under the kind given; otherwise the kind is
             // swapped for its counterpart (One to Nine, Two to Seven, Five to Eight) and the
@@ -1308,14 +1308,14 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// <param name="device">The device which holds the slaves.</param>
         /// <param name="slave">The ecat slave.</param>
         /// <returns></returns>
-        static internal IEnumerable<EcSlave> GetSlavesOf(EcDevice device, global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave slave)
+        static internal IEnumerable<EcSlave> GetSlavesOf(EcDevice device, global::EcEniEngine.EcEniSlave slave)
         {
             if (EcResources.Logger.InternalError.AssertArgument(device != null, AppStrings.ResourceStrings.ChildrenDeviceIsNull()))
                 return null;
             if (EcResources.Logger.InternalError.AssertArgument(slave != null, AppStrings.ResourceStrings.ChildrenSlaveIsNull()))
                 return null;
 
-            List<global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave> children = new List<global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave>();
+            List<global::EcEniEngine.EcEniSlave> children = new List<global::EcEniEngine.EcEniSlave>();
 
             // collect children ethercat slaves from child slaves.
             slave.CollectChildren(children);
@@ -1357,9 +1357,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// <returns>
         ///   <c>True</c> if succeeded; otherwise, <c>false</c>.
         /// </returns>
-        internal bool AppendEniSlave(global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave slave, SlavePort.PortName childPort, bool tryOnly = false)
+        internal bool AppendEniSlave(global::EcEniEngine.EcEniSlave slave, SlavePort.PortName childPort, bool tryOnly = false)
         {
-            return AppendEniSlaves(new List<global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave> { slave }, childPort, tryOnly);
+            return AppendEniSlaves(new List<global::EcEniEngine.EcEniSlave> { slave }, childPort, tryOnly);
         }
 
         /// <summary>
@@ -1371,7 +1371,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// <returns>
         ///     True if succeeded; otherwise, false.
         /// </returns>
-        internal bool AppendEniSlaves(List<global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave> slaves, SlavePort.PortName childPort, bool tryOnly = false)
+        internal bool AppendEniSlaves(List<global::EcEniEngine.EcEniSlave> slaves, SlavePort.PortName childPort, bool tryOnly = false)
         {
             return AppendEniSlavesWithTemplate(slaves, childPort, null, tryOnly);
         }
@@ -1386,16 +1386,16 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// <returns>
         ///     True if succeeded; otherwise, false.
         /// </returns>
-        internal bool AppendEniSlavesWithTemplate(List<global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave> slaves, SlavePort.PortName childPort, EcDevice.ProjectTemplate deviceTemplate, bool tryOnly = false)
+        internal bool AppendEniSlavesWithTemplate(List<global::EcEniEngine.EcEniSlave> slaves, SlavePort.PortName childPort, EcDevice.ProjectTemplate deviceTemplate, bool tryOnly = false)
         {
-            global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave existingSlave = ecatSlave_;
+            global::EcEniEngine.EcEniSlave existingSlave = ecatSlave_;
             UInt32 parentSlaveId = IsRootSlave ? 0 : UniqueSlaveId;
             foreach (var slave in slaves)
             {
                 UInt32 slaveId = Device.NextUniqueSlaveId;
                 // When port A of the new slave differs in type from the chosen parent port, a
                 // matching parent port is looked up; if none is found the given port is kept.
-                var ebusPort = slave.Ports.FirstOrDefault(p => p.Name == global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.SlavePort.PortName.EPortA);
+                var ebusPort = slave.Ports.FirstOrDefault(p => p.Name == global::EcEniEngine.EcEniSlave.SlavePort.PortName.EPortA);
                 var parentPort = existingSlave.Ports.FirstOrDefault(h => (int)h.Name == (int)childPort);
                 if (ebusPort != null && parentPort != null)
                 {
@@ -1413,7 +1413,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 parentSlaveId = slaveId;
                 existingSlave = slave;
 
-                List<global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave> addon;
+                List<global::EcEniEngine.EcEniSlave> addon;
                 List<Int32> addonportlist;
                 if (Device.GetEniSlaveLocator().GetProductAddons(slave, false, out addon, out addonportlist))
                 {
@@ -1467,9 +1467,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// <returns>
         ///   <c>True</c> if succeeded; otherwise, <c>false</c>.
         /// </returns>
-        internal bool InsertAfterEniSlave(global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave slave, SlavePort.PortName plugPort)
+        internal bool InsertAfterEniSlave(global::EcEniEngine.EcEniSlave slave, SlavePort.PortName plugPort)
         {
-            return InsertAfterEniSlaves(new List<global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave> { slave }, plugPort, null);
+            return InsertAfterEniSlaves(new List<global::EcEniEngine.EcEniSlave> { slave }, plugPort, null);
         }
 
         /// <summary>
@@ -1479,7 +1479,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// <param name="plugPort">The port where the insert is done at.</param>
         /// <param name="deviceTemplate">The device template instance.</param>
         /// <returns>True if succeeded, false on failure.</returns>
-        internal bool InsertAfterEniSlaves(List<global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave> slaves, SlavePort.PortName plugPort, EcDevice.ProjectTemplate deviceTemplate = null)
+        internal bool InsertAfterEniSlaves(List<global::EcEniEngine.EcEniSlave> slaves, SlavePort.PortName plugPort, EcDevice.ProjectTemplate deviceTemplate = null)
         {
             UInt32 parentSlaveId = IsRootSlave ? 0 : UniqueSlaveId;
             for (int i = 0; i < slaves.Count; i++)
@@ -1492,7 +1492,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 Device.GetChangeLog().Record(ChangeLog.ChangeKind.SlaveRevisionTwo, new object[] { parentSlaveId, (UInt32)port, slaveId, slave.VendorId, slave.ProductCode, slave.RevisionNo });
                 parentSlaveId = slaveId;
                 // insert addon entries
-                List<global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave> addon;
+                List<global::EcEniEngine.EcEniSlave> addon;
                 List<Int32> addonportlist;
                 if (Device.GetEniSlaveLocator().GetProductAddons(slave, true, out addon, out addonportlist))
                 {
@@ -1533,7 +1533,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// <returns>
         ///     List of slave's which are in list, null if no children are given.
         /// </returns>
-        static private IEnumerable<EcSlave> MapToSlaves(EcDevice device, IEnumerable<global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave> children)
+        static private IEnumerable<EcSlave> MapToSlaves(EcDevice device, IEnumerable<global::EcEniEngine.EcEniSlave> children)
         {
             // A null list stays null; ecat slaves with no device slave at the same address are
             // skipped, not mapped to null.
@@ -1558,7 +1558,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// <returns>The device slave of the first created copy, or null.</returns>
         public EcSlave CutUntilCompatibleOwnChild()
         {
-            global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave firstSlaveCopyCreated = ecatSlave_.CutUntilCompatibleOwnChild();
+            global::EcEniEngine.EcEniSlave firstSlaveCopyCreated = ecatSlave_.CutUntilCompatibleOwnChild();
             // Returns null when no device slave wraps the created copy, which may be the case
             // until the device is updated.
             return Device.Slaves.FirstOrDefault(s => s.ecatSlave_ == firstSlaveCopyCreated);
@@ -1770,23 +1770,23 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             /// </summary>
             /// <param name="name">The port name.</param>
             /// <returns>The converted port name.</returns>
-            static internal global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.SlavePort.PortName ToEniPortName(PortName name)
+            static internal global::EcEniEngine.EcEniSlave.SlavePort.PortName ToEniPortName(PortName name)
             {
                 // Port names with no match, including EPortUndef, map to the undefined port.
                 switch (name)
                 {
                     case PortName.EPortA:
-                        return global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.SlavePort.PortName.EPortA;
+                        return global::EcEniEngine.EcEniSlave.SlavePort.PortName.EPortA;
                     case PortName.EPortB:
-                        return global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.SlavePort.PortName.EPortB;
+                        return global::EcEniEngine.EcEniSlave.SlavePort.PortName.EPortB;
                     case PortName.EPortC:
-                        return global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.SlavePort.PortName.EPortC;
+                        return global::EcEniEngine.EcEniSlave.SlavePort.PortName.EPortC;
                     case PortName.EPortD:
-                        return global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.SlavePort.PortName.EPortD;
+                        return global::EcEniEngine.EcEniSlave.SlavePort.PortName.EPortD;
                     case PortName.EPortBackplane:
-                        return global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.SlavePort.PortName.EPortBackplane;
+                        return global::EcEniEngine.EcEniSlave.SlavePort.PortName.EPortBackplane;
                 }
-                return global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave.SlavePort.PortName.EPortUndef;
+                return global::EcEniEngine.EcEniSlave.SlavePort.PortName.EPortUndef;
             }
 
             /// <summary>

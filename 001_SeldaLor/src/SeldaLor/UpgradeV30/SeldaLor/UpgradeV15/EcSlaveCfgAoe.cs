@@ -6,7 +6,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
   using System.Linq;
 
   using global::SeldaLor.UpgradeV30;
-  using global::SeldaLor.UpgradeV30.EcEniEngine;
+  using global::EcEniEngine;
   using global::Topology;
 
   using EcResources;

@@ -7,7 +7,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
   using global::App.Outline;
   using global::SeldaLor.UpgradeV30;
-  using global::SeldaLor.UpgradeV30.EcEniEngine;
+  using global::EcEniEngine;
   using global::Topology;
 
   using EcResources;

@@ -48,7 +48,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 				// Starts from the empty list set above, so OpModes is never null even when the
 				// slave has no ENI data. Each ENI entry is copied into a new wrapper, so later
 				// edits here do not touch the ENI objects.
-				m_opModes = slave.GetEniSlave().DcData.OpModes.Select<global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveDc.OpModeEntry, OpModeEntry>(Convert).ToList().AsReadOnly();
+				m_opModes = slave.GetEniSlave().DcData.OpModes.Select<global::EcEniEngine.EcEniSlaveDc.OpModeEntry, OpModeEntry>(Convert).ToList().AsReadOnly();
                
 			}
 		}
@@ -99,14 +99,14 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// <summary>
         /// Builds a new DcSettings from the ENI slave's DC data; returns null when src is null.
         /// </summary>
-        internal static DcSettings Convert(global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlave src)
+        internal static DcSettings Convert(global::EcEniEngine.EcEniSlave src)
 		{
             if (EcResources.Logger.InternalError.AssertArgument(src != null, "src")) return null;
-            global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveDc.DcSettings eniData = src.DcData.Settings;
+            global::EcEniEngine.EcEniSlaveDc.DcSettings eniData = src.DcData.Settings;
 			return new DcSettings() { OpMode = Convert(eniData.OpMode), DcActive = eniData.DcActive };
 		}
 		
-		internal static OpModeEntry Convert(global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveDc.OpModeEntry src)
+		internal static OpModeEntry Convert(global::EcEniEngine.EcEniSlaveDc.OpModeEntry src)
 		{
             if (EcResources.Logger.InternalError.AssertArgument(src != null, "src")) return null;
             return new OpModeEntry()
@@ -127,10 +127,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// Reverse of the conversion above: turns a wrapper op mode back into the ENI form. Every
         /// field is copied one to one, so a field added on one side must be added to both methods.
         /// </summary>
-        internal static global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveDc.OpModeEntry Convert(OpModeEntry src)
+        internal static global::EcEniEngine.EcEniSlaveDc.OpModeEntry Convert(OpModeEntry src)
         {
             if (EcResources.Logger.InternalError.AssertArgument(src != null, "src")) return null;
-            return new global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveDc.OpModeEntry()
+            return new global::EcEniEngine.EcEniSlaveDc.OpModeEntry()
             {
                 IsUserDefined = src.IsUserDefined,
                 Name = src.Name,
@@ -171,14 +171,14 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// The mode is cast by numeric value, so both ECylceTime enums must keep the same numbers
         /// (0 to 3).
         /// </summary>
-        private static SyncUnit Convert(global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveDc.SyncUnit src)
+        private static SyncUnit Convert(global::EcEniEngine.EcEniSlaveDc.SyncUnit src)
 		{
 			return new SyncUnit() { Mode = (ECylceTime)src.Mode, CycleTime = src.CycleTime, ShiftTime = src.ShiftTime };
 		}
 
-        private static global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveDc.SyncUnit Convert(SyncUnit src)
+        private static global::EcEniEngine.EcEniSlaveDc.SyncUnit Convert(SyncUnit src)
         {
-            return new global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveDc.SyncUnit() { Mode = (global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveDc.ECylceTime)src.Mode, CycleTime = src.CycleTime, ShiftTime = src.ShiftTime };
+            return new global::EcEniEngine.EcEniSlaveDc.SyncUnit() { Mode = (global::EcEniEngine.EcEniSlaveDc.ECylceTime)src.Mode, CycleTime = src.CycleTime, ShiftTime = src.ShiftTime };
         }
         #endregion
 

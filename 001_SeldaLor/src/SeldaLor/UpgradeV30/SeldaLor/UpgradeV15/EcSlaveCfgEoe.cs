@@ -113,7 +113,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             // A new list replaces the old commands on every Read, so repeated reads do not
             // duplicate entries.
             var initCommands = new List<InitCmd>();
-            foreach (global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveEoe.InitCmd cmd in m_slave.GetEniSlave().EoeData.InitCmds)
+            foreach (global::EcEniEngine.EcEniSlaveEoe.InitCmd cmd in m_slave.GetEniSlave().EoeData.InitCmds)
             {
                 InitCmd c = new InitCmd()
 				{
@@ -121,7 +121,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                     Data=  cmd.Data,
                     Comment = cmd.Comment					
 				};
-                foreach (global::SeldaLor.UpgradeV30.EcEniEngine.EcEniSlaveInitCmd.ETransition t in cmd.Transition)
+                foreach (global::EcEniEngine.EcEniSlaveInitCmd.ETransition t in cmd.Transition)
                 {
                     // Transitions are cast by numeric value, so both ETransition enums must keep
                     // the same numbering.

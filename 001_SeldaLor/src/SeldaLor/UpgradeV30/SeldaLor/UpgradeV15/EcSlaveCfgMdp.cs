@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using EcResources;
 using EcResources.Components.GeneralizationErrorCodes;
 using SeldaLor;

@@ -1,7 +1,7 @@
 using System;
 using SeldaLor.UpgradeV30.SeldaLor.UpgradeV09;
 using SeldaLor.UpgradeV30.SeldaLor.UpgradeV09.Mbx;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using Topology;
 
 namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15 {

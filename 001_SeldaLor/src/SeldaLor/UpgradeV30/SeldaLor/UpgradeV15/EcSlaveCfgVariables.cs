@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using SeldaLor.UpgradeV30.EcEniEngine;
+using EcEniEngine;
 using SeldaLor.UpgradeV30.EcResources;
 using Topology;
 

@@ -1,6 +1,6 @@
 namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 {
-    using global::SeldaLor.UpgradeV30.EcEniEngine;
+    using global::EcEniEngine;
     using App.Engine;
     using Topology;
     using System;

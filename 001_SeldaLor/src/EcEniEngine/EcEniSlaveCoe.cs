@@ -1,0 +1,2140 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Xml;
+using App.Diagnostics;
+using App.Engine.Codec;
+using App.Engine.Models;
+using App.Outline;
+using Slaves.Core;
+using Topology;
+using SeldaLor;
+
+namespace EcEniEngine
+{
+    public class EcEniSlaveCoe
+    {
+        private List<CoeOdEntry> _odEntries;
+
+        /// <summary>
+        /// Returns the slave which contains this CoE settings.
+        /// </summary>
+        public EcEniSlave Slave { get; private set; }
+
+        /// <summary>
+        /// Returns the InitCmds for the slave.
+        /// </summary>
+        public ReadOnlyCollection<InitCmd> InitCmds { get; set; }
+
+        /// <summary>
+        /// Return the list of <see cref="CoeOdEntry"/> instances.
+        /// </summary>
+        public List<CoeOdEntry> OdEntries
+        {
+            get
+            {
+                // The dictionary is built on first access and cached. Read() clears the cache, so
+                // the next access rebuilds it from the current command queue.
+                return _odEntries ?? (_odEntries = BuildOdEntries());
+            }
+        }
+
+        /// <summary>
+        /// Returns the list with all diagnosis messages.
+        /// The key of the dictionary is the message ID and the value is the message text.
+        /// </summary>
+        public Dictionary<uint, string> DiagMessages { get; private set; }
+
+        /// <summary>
+        /// Returns the profile number for this slave.
+        /// </summary>
+        public EProfileNo ProfileNo
+        {
+            get
+            {
+                // Without CoE device info the slave has no profile, and ENone is returned.
+                if (Slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo() != null)
+                {
+                    // Only two profile types map to a profile number. Every other value, like a
+                    // missing device info, gives ENone.
+                    switch (Slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo().GetProfileType())
+                    {
+                        case Direction.Second: // CANopen
+                            return EProfileNo.ECia402;
+
+                        case Direction.Third:
+                            return EProfileNo.EMdp5001; // MDP
+
+                        default:
+                            return EProfileNo.ENone;
+                    }
+                }
+
+                return EProfileNo.ENone;
+            }
+        }
+
+
+        /// <summary>
+        /// Returns the number of channels.
+        /// </summary>
+        public uint? ChannelCount
+        {
+            get
+            {
+                // Null means there is no CoE device info. It does not mean a count of zero.
+                if (Slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo() != null)
+                {
+                    return Slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo().GetChannelCount();
+                }
+                else
+                {
+                    return null;
+                }
+            }
+        }
+
+
+        /// <summary>
+        /// Instances come only from Create(). They start with an empty, read-only InitCmd list and
+        /// an empty message table, so neither property is ever null before Read().
+        /// </summary>
+        private EcEniSlaveCoe(EcEniSlave slave)
+        {
+            Slave = slave;
+            List<InitCmd> cmds = new List<InitCmd>();
+            InitCmds = cmds.AsReadOnly();
+            DiagMessages = new Dictionary<uint,string>();
+        }
+
+
+        /// <summary>
+        /// Create a new <see cref="EcEniSlaveCoe"/> instance from the ENI database.
+        /// In addition, the <see cref="EcEniSlave.EFeature"/> attribute is also extended if needed.
+        /// </summary>
+        public static EcEniSlaveCoe Create(EcEniSlave slave)
+        {
+            // When the argument assertion reports a failure, null is returned instead of an
+            // instance.
+            if (EcResources.Logger.InternalError.AssertArgument(slave != null, @"slave != null"))
+            {
+                return null;
+            }
+
+            // The instance is returned even when the device has no mailbox or no CoE. Only the
+            // feature flags on the slave differ.
+            EcEniSlaveCoe coe = new EcEniSlaveCoe(slave);
+            // check whether mailbox support is present at all
+            if (slave.GetSlaveContext().GetDeviceDescription().GetMailbox() == null)
+            {
+                return coe;
+            }
+
+            // mark slave as mailbox supporting
+            slave.Features.Add(EcEniSlave.EFeature.EMailBox);
+            if (slave.GetSlaveContext().GetDeviceDescription().GetMailbox().HasMailboxState())
+            {
+                slave.Features.Add(EcEniSlave.EFeature.EMailBoxState);
+            }
+
+            // A mailbox without CoE gets the mailbox flags but no CoE flags.
+            if (slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe() == null)
+            {
+                return coe;
+            }
+
+            // mark slave as CoE supporting
+            slave.Features.Add(EcEniSlave.EFeature.ECoe);
+            if (slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().SupportsSdoInfo())
+            {
+                slave.Features.Add(EcEniSlave.EFeature.ECoeSdoInfo);
+            }
+            if (slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().SupportsPdoUpload())
+            {
+                slave.Features.Add(EcEniSlave.EFeature.ECoePdoUpload);
+            }
+            if (slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().SupportsPdoAssign())
+            {
+                slave.Features.Add(EcEniSlave.EFeature.ECoePdoAssign);
+            }
+            if (slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().SupportsPdoConfig())
+            {
+                slave.Features.Add(EcEniSlave.EFeature.ECoePdoConfig);
+            }
+            if (slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().SupportsCompleteAccess())
+            {
+                slave.Features.Add(EcEniSlave.EFeature.ECoeCompleteAccess); 
+            }
+            if (slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().SupportsDiagHistory())
+            {
+                slave.Features.Add(EcEniSlave.EFeature.ECoeDiagHistory);
+            }
+            // read the od data as well
+            if (slave.GetSlaveContext().GetDeviceDescription().IsOverrideProfileUsed())
+            {
+                // always use profile dictionary
+                if (slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo() != null 
+                    && slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo().GetDictionary() != null)
+                {
+                    slave.Features.Add(EcEniSlave.EFeature.ECoeOfflineOd);
+                }
+            }
+            else
+            {
+                // always use device dictionary (if available)
+                if (slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo() != null 
+                    && slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo().GetDictionary() != null 
+                    && slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo().GetDictionary().Objects().Count > 0)
+                {
+                    slave.Features.Add(EcEniSlave.EFeature.ECoeOfflineOd);
+                }
+            }
+
+            return coe;
+        }
+
+
+        /// <summary>
+        /// This maps the description flags onto the CoE OD flag list. It returns null when the
+        /// assertion on srcFlags reports a failure, and otherwise a list that may be empty.
+        /// </summary>
+        internal static List<ECoeOdFlags> GetCoeOdFlags(FileFlags srcFlags)
+        {
+            if (EcResources.Logger.InternalError.Assert(srcFlags != null, @"srcFlags != null"))
+            {
+                return null;
+            }
+
+            List<ECoeOdFlags> dstFlags = new List<ECoeOdFlags>();
+            if (srcFlags.IsHidden())
+            {
+                dstFlags.Add(ECoeOdFlags.ERxPdoMapping);
+            }
+            if (srcFlags.IsReadOnly())
+            {
+                dstFlags.Add(ECoeOdFlags.ETxPdoMapping);
+            }
+            // Read_Write sets both the read flag and the write flag for the same state.
+            if (srcFlags.Created() == ValueAccess.Read || srcFlags.Created() == ValueAccess.Read_Write)
+            {
+                dstFlags.Add(ECoeOdFlags.EPreOpAccessRead);
+            }
+            if (srcFlags.Created() == ValueAccess.Write || srcFlags.Created() == ValueAccess.Read_Write)
+            {
+                dstFlags.Add(ECoeOdFlags.EPreOpAccessWrite);
+            }
+            if (srcFlags.Modified() == ValueAccess.Read || srcFlags.Modified() == ValueAccess.Read_Write)
+            {
+                dstFlags.Add(ECoeOdFlags.ESafeOpAccessRead);
+            }
+            if (srcFlags.Modified() == ValueAccess.Write || srcFlags.Modified() == ValueAccess.Read_Write)
+            {
+                dstFlags.Add(ECoeOdFlags.ESafeOpAccessWrite);
+            }
+            if (srcFlags.Accessed() == ValueAccess.Read || srcFlags.Accessed() == ValueAccess.Read_Write)
+            {
+                dstFlags.Add(ECoeOdFlags.EOpAccessRead);
+            }
+            if (srcFlags.Accessed() == ValueAccess.Write || srcFlags.Accessed() == ValueAccess.Read_Write)
+            {
+                dstFlags.Add(ECoeOdFlags.EOpAccessWrite);
+            }
+            // An unset archived or temporary value adds nothing, the same as false.
+            if (srcFlags.IsArchived().HasValue)
+            {
+                if (srcFlags.IsArchived().Value)
+                {
+                    dstFlags.Add(ECoeOdFlags.EBackup);
+                }
+            }
+            if (srcFlags.IsTemporary().HasValue)
+            {
+                if (srcFlags.IsTemporary().Value)
+                {
+                    dstFlags.Add(ECoeOdFlags.ESetting);
+                }
+            }
+
+            return dstFlags;
+        }
+
+        /// <summary>
+        /// Fill in the specific E/NI information into the ENI container
+        /// </summary>
+        public void Read()
+        {
+            // The InitCmd list is replaced only when the slave definition supplies commands.
+            // Otherwise the list from the constructor or from an earlier Read() stays.
+            if (Slave.GetSlaveContext().GetSlaveDefinition().GetConfigData().GetCanOpen().GetInitCmds() != null)
+            {
+                List<InitCmd> cmds = new List<InitCmd>();
+                foreach (CoeCommandWrapper item in Slave.GetSlaveContext().GetSlaveDefinition().GetConfigData().GetCanOpen().GetInitCmds())
+                {
+                    // Wrappers without a command are skipped, so the list can be shorter than the
+                    // source.
+                    if (item.GetCommand() != null)
+                    {
+                        CoeCommand src = item.GetCommand();
+                        InitCmd dst = new InitCmd
+                        {
+                            Fixed = src.IsFixed(),
+                            CompleteAccess = src.IsCompleteAccess(),
+                            Ccs = src.GetCcs(),
+                            Index = src.GetIndex(),
+                            SubIndex = src.GetSubIndex(),
+                            Data = src.GetData(),
+                            Comment = src.GetComment(),
+
+                            // remember the source object...
+                            InfoCommandObject = src,
+                        };
+                        foreach (BlockKind transition in src.GetTransitions())
+                        {
+                            // The transition value is cast directly, so both enums must keep the
+                            // same numeric values.
+                            dst.Transition.Add((EcEniSlaveInitCmd.ETransition)transition);
+                        }
+
+                        cmds.Add(dst);
+                    }
+                }
+                InitCmds = cmds.AsReadOnly();
+            }
+
+            // The diagnosis texts are replaced only when the device provides them. Otherwise the
+            // previous table is kept.
+            if ((Slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo() != null) && (Slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo().GetDiagMessages() != null))
+            {
+                // The dictionary is taken as returned, not copied.
+                DiagMessages = Slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo().GetDiagMessages();
+            }
+
+            // This drops the cached OD entries so that OdEntries reflects the data just read.
+            _odEntries = null;
+        }
+
+
+        /// <summary>
+        /// This returns null when the command queue has no CoE device info.
+        /// </summary>
+        internal DictionaryDefinition GetOdDictionary()
+        {
+            if (Slave.GetSlaveContext().GetCommandQueue().GetCoeDeviceInfo() == null)
+            {
+                return null;
+            }
+            return Slave.GetSlaveContext().GetCommandQueue().GetCoeDeviceInfo().GetDictionary();
+        }
+
+
+        private List<CoeOdEntry> BuildOdEntries()
+        {
+            List<CoeOdEntry> coeOdEntries = new List<CoeOdEntry>();
+            // An empty list is returned when there is no device info, no dictionary, or a
+            // dictionary without objects. It is never null.
+            if ((Slave.GetSlaveContext().GetCommandQueue().GetCoeDeviceInfo() != null)
+                && (Slave.GetSlaveContext().GetCommandQueue().GetCoeDeviceInfo().GetDictionary() != null)
+                && (Slave.GetSlaveContext().GetCommandQueue().GetCoeDeviceInfo().GetDictionary().Objects().Count > 0))
+            {
+                OdReader coeOdMngr = new OdReader(Slave);
+                // When the profile dictionary is not available, the result is an empty list.
+                Folder coeOdCol = coeOdMngr.GetProfileDictionary(false);
+                if (coeOdCol != null)
+                {
+                    foreach (KeyValuePair<uint, FileRecord> pair in coeOdCol.Entries())
+                    {
+                        CoeOdEntry entry = new CoeOdEntry();
+                        entry.Name = pair.Value.Name();
+                        entry.Index = pair.Value.Key();
+                        // The entry's bit size is taken from the record's Checksum(), and the slot
+                        // dependencies from IsCompressed() and IsEncrypted().
+                        entry.BitSize = pair.Value.Checksum();
+                        entry.DependOnSlot = pair.Value.IsCompressed();
+                        entry.DependOnSlotGroup = pair.Value.IsEncrypted();
+                        foreach (KeyValuePair<uint, Segment> pair2 in pair.Value.Segments())
+                        {
+                            Segment subItem = pair2.Value;
+
+                            CoeOdSubEntry subEntry = new CoeOdSubEntry();
+                            subEntry.Name = subItem.Description();
+                            subEntry.SubIndex = subItem.Offset();
+
+                            subEntry.Value = ValueConverter.ReadValue(subItem);
+                            subEntry.Unit = UnitHelper.FormatUnit(subItem.OptionalId());
+                            subEntry.SetEnumValues(ValueConverter.GetOptions(subItem));
+                            subEntry.ValueAsString = ValueConverter.FormatValue(subItem);
+                            subEntry.SetDataType(subItem.Header().GetDataKind());
+                            subEntry.TypeAsString = ValueConverter.GetTypeName(subItem);
+                            subEntry.Flags = GetCoeOdFlags(subItem.Flags());
+                            subEntry.FlagsAsString = subItem.Flags().ToString();
+                            subEntry.BitSize = subItem.Alignment();
+                            // The source segment is kept because the value conversion methods of
+                            // CoeOdSubEntry all work on it.
+                            subEntry.SetSourceInfo(subItem);
+
+                            entry.SubEntries.Add(subEntry);
+                        }
+
+                        coeOdEntries.Add(entry);
+                    }
+                }
+            }
+
+            return coeOdEntries;
+        }
+
+
+        /// <summary>
+        /// Add an InitCmd (only if it is not already in the list)
+        /// </summary>
+        /// <param name="initCmd">InitCommand object</param>
+        /// <returns>true, if AddInitCmd succeeds</returns>
+        public bool AddInitCmd(InitCmd initCmd)
+        {
+            // New commands go into the mailbox CoE list of the device description. The duplicate
+            // check below reads the slave definition's list instead.
+            List<CoeCommand> infoCommands = Slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().GetInitCmds();
+            if (infoCommands == null)
+            {
+                // A missing command list is reported as failure, not as an exception.
+                return false; // our EcEni (XML version?) has a problem...
+            }
+
+            // An existing command with the same index and sub-index counts as success, and nothing
+            // is added. Data, transitions and comment of the new command are then ignored.
+            if (   Slave.GetSlaveContext().GetSlaveDefinition().GetConfigData() != null 
+                && Slave.GetSlaveContext().GetSlaveDefinition().GetConfigData().GetCanOpen() != null 
+                && Slave.GetSlaveContext().GetSlaveDefinition().GetConfigData().GetCanOpen().GetInitCmds() != null 
+                && Slave.GetSlaveContext().GetSlaveDefinition().GetConfigData().GetCanOpen().GetInitCmds().Any(item => (item.GetCommand() != null)
+                && (item.GetCommand().GetIndex() == initCmd.Index)
+                && (item.GetCommand().GetSubIndex() == initCmd.SubIndex)))
+            {
+                return true; // this IC is already in the list and we can skip it..
+            }
+
+            CoeCommand newInitCmd = new CoeCommand();
+            newInitCmd.SetFixed(initCmd.Fixed);
+            newInitCmd.SetIndex(initCmd.Index);
+            newInitCmd.SetSubIndex(initCmd.SubIndex);
+            newInitCmd.SetCcs(initCmd.Ccs);
+            newInitCmd.SetData(initCmd.Data);
+            newInitCmd.SetComment(initCmd.Comment);
+            newInitCmd.SetCompleteAccess(initCmd.CompleteAccess);
+            // The transition value is cast back to the description's enum by numeric value.
+            foreach (EcEniSlaveInitCmd.ETransition transition in initCmd.Transition)
+            {
+                newInitCmd.GetTransitions().Add((BlockKind)transition);
+            }
+            infoCommands.Add(newInitCmd);
+
+            // The document is marked changed only when a command was really added.
+            Slave.GetEniDocument().SetChanged();
+            return true;
+        }
+
+
+        /// <summary>
+        /// Edit an InitCmd
+        /// </summary>
+        /// <param name="initCmd">InitCommand object</param>
+        /// <returns>true, if EditInitCmd succeeds</returns> 
+        public bool EditInitCmd(InitCmd initCmd)
+        {
+            // Only commands that came from Read() carry a source command. Others cannot be edited
+            // and raise an assertion.
+            if (initCmd.GetInfoCommand() == null)
+            {
+                EcResources.Logger.InternalError.ShowAssertion((string)null);
+                return false;
+            }
+
+            CoeCommand initCmdInfo = initCmd.GetInfoCommand();
+            // The fixed flag is not copied here. Editing never changes whether a command is fixed.
+            initCmdInfo.SetIndex(initCmd.Index);
+            initCmdInfo.SetSubIndex(initCmd.SubIndex);
+            initCmdInfo.SetCcs(initCmd.Ccs);
+            initCmdInfo.SetData(initCmd.Data);
+            initCmdInfo.SetComment(initCmd.Comment);
+            initCmdInfo.SetCompleteAccess(initCmd.CompleteAccess);
+            // The transitions are cleared first so that the edit replaces the set rather than
+            // merging with it.
+            initCmdInfo.GetTransitions().Clear(); // delete the transitions...
+            foreach (EcEniSlaveInitCmd.ETransition transition in initCmd.Transition)
+            {
+                initCmdInfo.GetTransitions().Add((BlockKind)transition);
+            }
+
+            Slave.GetEniDocument().SetChanged();
+            return true;
+        }
+
+
+        /// <summary>
+        /// Checks whether an InitCmd can be moved
+        /// </summary>
+        /// <param name="initCmd">InitCommand object</param>
+        /// <returns>true, if the InitCmd can be moved by the given step</returns>
+        public bool CanMoveInitCmd(InitCmd initCmd, int step)
+        {
+            List<CoeCommand> infoCommands = Slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().GetInitCmds();
+            if (infoCommands == null)
+            {
+                return false; // our EcEni (XML version?) has a problem...
+            }
+
+            if (initCmd.GetInfoCommand() == null)
+            {
+                return false;
+            }
+
+            CoeCommand info = initCmd.GetInfoCommand();
+
+            // The position is found by reference to the source object, not by index and sub-index.
+            int idx = infoCommands.IndexOf(info);
+            if (idx == -1)
+            {
+                return false;
+            }
+
+            // The move is allowed only when the target position is inside the list and the command
+            // there is not fixed. For example, idx 0 with step -1 gives false, and idx 2 with step
+            // 1 in a list of 3 gives false.
+            return (idx + step >= 0) && (idx + step < infoCommands.Count) && !infoCommands[idx + step].IsFixed();
+        }
+
+
+        /// <summary>
+        /// Move multiple InitCommands 
+        /// </summary>
+        /// <param name="initCmds">InitCommand objects to be moved</param>
+        /// <returns>true, if MoveInitCmds are properly iterated true</returns>
+        public bool MoveInitCmds(IEnumerable<InitCmd> initCmds)
+        {
+            // The order of initCmds becomes the new order of the list.
+            List<CoeCommand> originalInfoCmds = Slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().GetInitCmds();
+            List<CoeCommand> cmdsToBeMoved = new List<CoeCommand>();
+            foreach (InitCmd initCmd in initCmds)
+            {
+                // Commands are matched by index and sub-index. A fixed command must also match its
+                // comment, so fixed commands that share an address stay apart. Matches are
+                // collected before the list is cleared because they refer to the same list.
+                CoeCommand infoCmd = originalInfoCmds.FirstOrDefault(info => (info.GetIndex() == initCmd.Index) && (info.GetSubIndex() == initCmd.SubIndex) && (!info.IsFixed() || info.GetComment().Equals(initCmd.Comment)));
+                if (infoCmd != null)
+                {
+                    cmdsToBeMoved.Add(infoCmd);
+                }
+            }
+
+            // Commands that were not matched are not added back, so they leave the list.
+            Slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().GetInitCmds().Clear();
+            foreach (CoeCommand cmd in cmdsToBeMoved)
+            {
+                Slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().GetInitCmds().Add(cmd);
+            }
+            // Called after the list is rebuilt so the slave context picks up the new order.
+            Slave.GetSlaveContext().UpdateInitCmds();
+
+            Slave.GetEniDocument().SetChanged();
+
+            return true;
+        }
+
+
+        /// <summary>
+        /// Move an InitCmd
+        /// </summary>
+        /// <param name="initCmd">InitCommand object</param>
+        /// <returns>true, if MoveInitCmd succeeds</returns>
+        public bool MoveInitCmd(InitCmd initCmd, int step)
+        {
+            List<CoeCommand> infoCommands = Slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().GetInitCmds();
+            if (infoCommands == null)
+            {
+                return false; // our EcEni (XML version?) has a problem...
+            }
+
+            if (initCmd.GetInfoCommand() == null)
+            {
+                return false;
+            }
+
+            CoeCommand info = initCmd.GetInfoCommand();
+
+            // The position is found by reference. A command that is no longer in the list gives
+            // false.
+            int idx = infoCommands.IndexOf(info);
+            if (idx == -1)
+            {
+                return false;
+            }
+
+            // Only the range is checked here. The fixed-target rule lives in CanMoveInitCmd.
+            if ((idx + step < 0) || (idx + step >= infoCommands.Count))
+            {
+                return false;
+            }
+
+            // The command is swapped with the entry step places away. With step -1 it trades
+            // places with its predecessor, and entries in between are untouched when |step| is
+            // greater than 1.
+            CoeCommand temp = infoCommands[idx];
+            infoCommands[idx] = infoCommands[idx + step];
+            infoCommands[idx + step] = temp;
+
+            Slave.GetEniDocument().SetChanged();
+
+            return true;
+        }
+
+
+        /// <summary>
+        /// Remove all non-fixed InitCmds.
+        /// </summary>
+        /// <returns>number of removed InitCmds</returns>
+        public uint RemoveNonFixedInitCmds()
+        {
+            // Without a command queue nothing is removed, and 0 is returned.
+            CommandQueue cw = Slave.GetSlaveContext().GetCommandQueue();
+            if (cw == null)
+            {
+                return 0;
+            }
+
+            uint deletedCmds = cw.RemoveNonFixedInitSdoInitCmds();
+            // The document is marked changed only when at least one command was removed.
+            if (deletedCmds > 0)
+            {
+                Slave.GetEniDocument().SetChanged();
+            }
+            return deletedCmds;
+        }
+
+
+        /// <summary>
+        /// Remove an InitCmd object instance.
+        /// </summary>
+        /// <param name="initCmd">InitCommand Object</param>
+        /// <returns>true, if RemoveInitCmd succeeds</returns>
+        public bool RemoveInitCmd(InitCmd initCmd)
+        {
+            CoeCommand infoCmd = initCmd.GetInfoCommand();
+            CommandQueue cw = Slave.GetSlaveContext().GetCommandQueue();
+            if (cw == null)
+            {
+                return false;
+            }
+
+            // False is returned when the queue did not remove the command.
+            if (cw.RemoveSdoInitCmd(infoCmd))
+            {
+                Slave.GetEniDocument().SetChanged();
+                return true;
+            }
+            else
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Determine if an InitCmd will be generated only once
+        /// </summary>
+        /// <param name="initCmd">InitCmd to check</param>
+        public bool IsGeneratedOnlyInitCmd(InitCmd initCmd)
+        {
+            // When MDP is supported and the SdoCfgMap storage is active, the generated-once list
+            // of the queue decides. Otherwise the check is against the mailbox command list.
+            if (Slave.IsSupported(EcEniSlave.EFeature.EMdp) && Slave.GetSlaveContext().GetCommandQueue().IsStorageEnabled(CommandQueue.CoeStorageArea.SdoCfgMap))
+            {
+                List<CoeCommand> onlyOnceCmds = Slave.GetSlaveContext().GetCommandQueue().GetGeneratedOnlyOnceInitSdoCfgMapCmds();
+                if (onlyOnceCmds == null)
+                {
+                    return false;
+                }
+                // Only the first command with the same index and sub-index is considered.
+                CoeCommandWrapper initSdoSdo = Slave.GetSlaveContext().GetSlaveDefinition().GetConfigData().GetCanOpen().GetInitCmds().FirstOrDefault(item => ((item.GetCommand() != null)
+                && (item.GetCommand().GetIndex() == initCmd.Index)
+                && (item.GetCommand().GetSubIndex() == initCmd.SubIndex)));
+                if (initSdoSdo == null)
+                {
+                    return false;
+                }
+                // True when the engineering command is not among the generated-once commands.
+                return !onlyOnceCmds.Contains(initSdoSdo.GetCommand());
+            }
+            else
+            {
+                List<CoeCommand> infoCommands = Slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().GetInitCmds();
+                if (infoCommands == null)
+                {
+                    return false;//invalid ENI
+                }
+                // True when no command in the mailbox list has the same index and sub-index.
+                return !infoCommands.Any(info => (info.GetIndex() == initCmd.Index) && (info.GetSubIndex() == initCmd.SubIndex));
+            }
+        }
+
+        /// <summary>
+        /// Determine if a data object is generated by CiA 402
+        /// </summary>
+        /// <param name="slave"> EcEni slave component </param>
+        /// <param name="index"> The index of the data object </param>
+        /// <param name="subIndex"> The sub-index of the data object</param>
+        /// <returns> True the data object is generated, otherwise false </returns>
+        public static bool IsGeneratedByCia402(EcEniSlave slave, uint index, uint subIndex)
+        {
+            if (EcResources.Logger.InternalError.AssertArgument(slave != null, @"slave != null"))
+            {
+                return false;
+            }
+
+            // The profile is read from the parent context's device description, not from the
+            // slave's own.
+            CoeDeviceInfo cia402 = slave.GetSlaveContext().GetDeviceDescription().GetParentContext().GetDeviceDescription().GetCoeDeviceInfo();
+
+            if (cia402 == null || cia402.GetProfileType() != Direction.Second)
+            {
+                return false;
+            }
+
+            // Only PDO communication parameter indexes qualify, and of those only sub-index 1 and
+            // sub-index 2.
+            if (OdIndexHelper.IsPdoCommunicationParameterIndex(index) == false)
+            {
+                return false;
+            }
+
+            if (subIndex == 1)
+            {
+                return true;
+            }
+
+            if (subIndex == 2)
+            {
+                return true;
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Get all used OD data types as list
+        /// </summary>
+        /// <returns> List with OdDataType objects </returns>
+        public static List<OdDataType> CoeGenOdDataTypes(EcEniSlave slave)
+        {
+            if (EcResources.Logger.InternalError.AssertArgument(slave != null, @"slave != null"))
+            {
+                return null;
+            }
+
+            // take the data types from the device description
+            CoeDeviceInfo devInfo = slave.GetSlaveContext().GetCommandQueue().GetCoeDeviceInfo();
+            // The device's own data types are used when there is at least one. Otherwise a fixed
+            // default list is used.
+            if ((devInfo != null) && (devInfo.GetDictionary() != null) && (devInfo.GetDictionary().DataTypes().Count > 0))
+            {
+                return OdDataType.FromOdDictionary(devInfo.GetDictionary().DataTypes());
+            }
+            else
+            {
+                // build the list manually
+                return OdDataType.BuildListWithDefaultDataTypes();
+            }
+        }
+
+        /// <summary>
+        /// This writes the given PDO entries as a dictionary XML file at path. The data types are
+        /// created first so that objects can refer to them.
+        /// </summary>
+        internal void ExportOdToXml(List<FileRecord> pdoEntries, string path)
+        {
+            DictionaryDefinition profileDictionary = new DictionaryDefinition();
+            CreateDataTypesForCustomPdos(pdoEntries, profileDictionary);
+            foreach (FileRecord entry in pdoEntries)
+            {
+                ObjectDefinition objectIndex = new ObjectDefinition(profileDictionary);
+                objectIndex.SetIndex(entry.Key());
+                objectIndex.SetName(entry.Name());
+
+                DefaultValueDefinition defaultValue = new DefaultValueDefinition();
+                // Without segments the default value and the data type are null and the bit size
+                // is 0.
+                defaultValue.SetDefaultData(entry.Segments().Count > 0 ? entry.Segments()[0].Header().GetDefaultData() : null);
+                objectIndex.SetDefaultValue(defaultValue);
+                // The second argument is the size in bytes. For example, an alignment of 32 bits
+                // gives 4.
+                objectIndex.SetDataType(entry.Segments().Count > 0 ? DataKindExtensions.ToDisplayString(entry.Segments()[0].Header().GetDataKind(), (int)entry.Segments()[0].Alignment() / 8) : null);
+                objectIndex.SetBitSize(entry.Segments().Count > 0 ? entry.Segments()[0].Alignment() : 0u);
+                objectIndex.SetFlags(OdReader.ConvertFlags(entry.Segments()[0].Flags()));
+
+                // An entry with a single segment goes in at once. If it is also handled below, the
+                // ContainsKey check there keeps it from being added twice.
+                if (entry.Segments().Count == 1)
+                {
+                    profileDictionary.Objects().Add(objectIndex.Index(), objectIndex);
+                }
+                // Entries with several segments, or with a prefixed first description, become a
+                // record with its own data type, named by the DataTypePrefix and the index.
+                if (entry.Segments().Count > 1 || entry.Segments()[0].Description().StartsWith(AppStrings.ResourceStrings.EntryPrefix))
+                {
+                    objectIndex.DefaultValue().SetDefaultData(null);
+                    // The size starts at 8 bits, as in CreateDataTypesForCustomPdos. Each segment
+                    // then adds its alignment, or for bit types the length from
+                    // GetCoeBitLengthEquivalent. For example, two 16-bit segments give 8+16+16 =
+                    // 40.
+                    objectIndex.SetBitSize(8);
+                    objectIndex.SetDataType(AppStrings.ResourceStrings.DataTypePrefix + objectIndex.Index().ToString(AppStrings.ResourceStrings.IndexFormat).ToUpper());
+
+                    foreach (KeyValuePair<uint, Segment> pair in entry.Segments())
+                    {
+                        SubItemDefinition arraySubItem = new SubItemDefinition(objectIndex.DefaultValue());
+                        arraySubItem.SetName(pair.Value.Description());
+                        DefaultValueDefinition subItemDefault = new DefaultValueDefinition();
+                        subItemDefault.SetDefaultData(pair.Value.Header().GetDefaultData());
+                        arraySubItem.SetDefaultValue(subItemDefault);
+
+                        string typeName = DataKindExtensions.ToDisplayString(pair.Value.Header().GetDataKind(), 0);
+                        if (!typeName.StartsWith(AppStrings.ResourceStrings.BitTypePrefix))
+                        {
+                            objectIndex.SetBitSize(objectIndex.BitSize() + pair.Value.Alignment());
+                        }
+                        else
+                        {
+                            objectIndex.SetBitSize(objectIndex.BitSize() + GetCoeBitLengthEquivalent(typeName));
+                        }
+                        objectIndex.DefaultValue().SubItems().Add(arraySubItem);
+                    }
+                    // The total is rounded to a byte boundary. For example, 8+3+2 = 13 becomes 16.
+                    objectIndex.SetBitSize(BitAlignment.AlignToByteBoundary(objectIndex.BitSize()));
+
+                    // This searches for an object already in the dictionary with the same size,
+                    // the same number of sub-items and the same first four characters of its type
+                    // name. When found and the default values match, the object reuses that type
+                    // and the freshly built type is removed.
+                    int matchCount = 0;
+                    foreach (ObjectDefinition existing in profileDictionary.Objects().Values)
+                    {
+                        if (existing.DefaultValue() != null
+                            && existing.BitSize() == objectIndex.BitSize()
+                            && existing.DefaultValue().SubItems().Count == objectIndex.DefaultValue().SubItems().Count
+                            && objectIndex.DataType()[0] == existing.DataType()[0]
+                            && objectIndex.DataType()[1] == existing.DataType()[1]
+                            && objectIndex.DataType()[2] == existing.DataType()[2]
+                            && objectIndex.DataType()[3] == existing.DataType()[3])
+                        {
+                            for (int i = 0; i < existing.DefaultValue().SubItems().Count; i++)
+                            {
+                                if (existing.DefaultValue().SubItems()[i].DefaultValue() != objectIndex.DefaultValue().SubItems()[i].DefaultValue())
+                                {
+                                    break;
+                                }
+                                matchCount++;
+                            }
+
+                            if (matchCount == existing.DefaultValue().SubItems().Count
+                                && !(entry.Segments().Count == 1 && entry.Segments()[0].Description().StartsWith(AppStrings.ResourceStrings.EntryPrefix)))
+                            {
+                                RemoveDataType(profileDictionary, objectIndex.DataType());
+                                objectIndex.SetDataType(existing.DataType());
+                            }
+                            // Only the first object with the same shape is compared. The loop
+                            // stops after it whether the defaults matched or not.
+                            break;
+                        }
+                    }
+
+                    // This keeps the dictionary key unique, since the single-segment path may
+                    // already have added this index.
+                    if (!profileDictionary.Objects().ContainsKey(objectIndex.Index()))
+                    {
+                        profileDictionary.Objects().Add(objectIndex.Index(), objectIndex);
+                    }
+                }
+                else if (objectIndex.DefaultValue().DefaultData() == null)
+                {
+                    // An empty default value is dropped from plain objects rather than written.
+                    objectIndex.SetDefaultValue(null);
+                }
+            }
+            string filename = path;
+            // The output is indented with two spaces per level. The using block closes the file
+            // even when writing throws.
+            XmlWriterSettings xmlSettings = new XmlWriterSettings();
+            xmlSettings.Indent = true;
+            xmlSettings.IndentChars = @"  ";
+            using (XmlWriter streamWriter = XmlWriter.Create(filename,xmlSettings))
+            {
+                streamWriter.WriteStartDocument();
+                profileDictionary.WriteTo(streamWriter);
+                streamWriter.WriteEndDocument();
+            } 
+        }
+
+        /// <summary>
+        /// This builds record, array, enum and primitive data types for the entries. Types are
+        /// keyed by name, so a name that already exists is not added again.
+        /// </summary>
+        private void CreateDataTypesForCustomPdos(List<FileRecord> pdoEntries, DictionaryDefinition profileDictionary)
+        {
+            uint index = 0;
+            foreach (FileRecord entry in pdoEntries)
+            {
+                int enumCount = 0;
+                // A record type is built for entries with several segments, a prefixed first
+                // description, or labels on the first segment. All other entries become one
+                // primitive type.
+                if (entry.Segments().Count > 1 || entry.Segments()[0].Description().StartsWith(AppStrings.ResourceStrings.EntryPrefix) || entry.Segments()[0].Labels() != null)
+                {
+                    int position = 0;
+                    uint bitOffset = 0;
+                    RecordType recordType = new RecordType(profileDictionary);
+                    recordType.SetName(AppStrings.ResourceStrings.DataTypePrefix + entry.Key().ToString(AppStrings.ResourceStrings.IndexFormat).ToUpper());
+
+                    // The record size includes 8 bits before the sub-entries, then rounds up to
+                    // whole bytes. For example, 8+16+3 = 27 becomes 32.
+                    uint bitSize = 8;
+                    foreach (Segment subEntry in entry.Segments().Values)
+                    {
+                        string typeName = DataKindExtensions.ToDisplayString(subEntry.Header().GetDataKind(), 0);
+                        if (!typeName.StartsWith(AppStrings.ResourceStrings.BitTypePrefix))
+                        {
+                            bitSize += subEntry.Alignment();
+                        }
+                        else
+                        {
+                            bitSize += GetCoeBitLengthEquivalent(typeName);
+                        }
+                    }
+                    bitSize = BitAlignment.AlignToByteBoundary(bitSize);
+
+                    foreach (Segment subEntry in entry.Segments().Values)
+                    {
+                        string subTypeName = DataKindExtensions.ToDisplayString(subEntry.Header().GetDataKind(), (int)subEntry.Alignment() / 8);
+                        PrimitiveType primitive = new PrimitiveType(profileDictionary);
+                        primitive.SetDepth(subEntry.Alignment());
+                        primitive.SetName(subTypeName);
+
+                        // The excluded type name is never registered. Names with the array prefix
+                        // are replaced by an array type together with its base type.
+                        if (!profileDictionary.DataTypes().Keys.Contains(subTypeName))
+                        {
+                            if (primitive.Name() != AppStrings.ResourceStrings.ExcludedTypeName && !primitive.Name().StartsWith(AppStrings.ResourceStrings.ArrayTypePrefix))
+                            {
+                                profileDictionary.DataTypes().Add(subTypeName, primitive);
+                            }
+                            else if (primitive.Name().StartsWith(AppStrings.ResourceStrings.ArrayTypePrefix))
+                            {
+                                PageLayout arrayType = CreateArrayType(subEntry, profileDictionary);
+                                if (!profileDictionary.DataTypes().Keys.Contains(((LayoutItem)arrayType).Name()))
+                                {
+                                    profileDictionary.DataTypes().Add(((LayoutItem)arrayType).Name(), arrayType);
+                                }
+                                primitive.SetName(arrayType.BaseType());
+                                // The per-element depth is the total array depth divided by the
+                                // element count. For example, 64 bits over 8 elements gives 8.
+                                primitive.SetDepth(arrayType.Depth() / arrayType.Name()[0].Elements());
+                                if (!profileDictionary.DataTypes().Keys.Contains(primitive.Name()))
+                                {
+                                    profileDictionary.DataTypes().Add(primitive.Name(), primitive);
+                                }
+                            }
+                        }
+
+                        // The index counts across all entries, not per record, so element keys
+                        // stay unique in the whole export.
+                        index++;
+                        StructDefinition element = new StructDefinition(recordType);
+                        element.SetTypeName(subTypeName);
+                        element.SetInfo(new ElementProperties());
+                        element.SetName(subEntry.Description());
+                        element.SetSubIndex(subEntry.Offset());
+                        element.SetBitSize(subEntry.Alignment());
+
+                        if (subEntry.Labels() != null)
+                        {
+                            // Labelled elements get a generated enum type name. The separator
+                            // depends on whether the size is at most 9 bits, and enumCount makes
+                            // each name distinct within the record.
+                            if (element.BitSize() <= 9)
+                            {
+                                element.SetTypeName(AppStrings.ResourceStrings.EnumTypePrefix + enumCount + AppStrings.ResourceStrings.EnumSizeSeparator + element.BitSize());
+                            }
+                            else
+                            {
+                                element.SetTypeName(AppStrings.ResourceStrings.EnumTypePrefix + enumCount + AppStrings.ResourceStrings.EnumSizeSeparatorWide + element.BitSize());
+                            }
+                            enumCount++;
+
+                            EnumerationType enumType = new EnumerationType(profileDictionary);
+                            // The enum base type comes from the first segment's data kind, but
+                            // uses this sub-entry's byte size.
+                            enumType.SetBaseType(DataKindExtensions.ToDisplayString(entry.Segments()[0].Header().GetDataKind(), (int)subEntry.Alignment() / 8));
+                            enumType.SetDepth(subEntry.Alignment());
+                            enumType.SetName(element.TypeName());
+
+                            int itemIndex = 0;
+                            foreach (Label label in subEntry.Labels().Items())
+                            {
+                                ColumnInfo item = new ColumnInfo();
+                                item.Name = label.Text();
+                                item.Index = itemIndex;
+                                enumType.Items().Add(item);
+                                itemIndex++;
+                            }
+
+                            if (!profileDictionary.DataTypes().Keys.Contains(element.TypeName()))
+                            {
+                                profileDictionary.DataTypes().Add(element.TypeName(), enumType);
+                            }
+
+                            // Element 1 starts at bit 16 and later ones follow on. Element 0 keeps
+                            // the default offset.
+                            if (position == 1)
+                            {
+                                element.SetBitOffset(16);
+                                bitOffset = element.BitOffset() + element.BitSize();
+                            }
+                            else if (position > 1)
+                            {
+                                element.SetBitOffset(bitOffset);
+                                bitOffset += element.BitSize();
+                            }
+
+                            if (!recordType.Elements().Keys.Contains(index))
+                            {
+                                recordType.Elements().Add(index, element);
+                            }
+                        }
+                        else if (recordType.Name().Equals(AppStrings.ResourceStrings.RecordTypeName1)
+                            || recordType.Name().Equals(AppStrings.ResourceStrings.RecordTypeName2)
+                            || recordType.Name().Equals(AppStrings.ResourceStrings.RecordTypeName3)
+                            || recordType.Name().Equals(AppStrings.ResourceStrings.RecordTypeName4)
+                            || recordType.Name().Equals(AppStrings.ResourceStrings.RecordTypeName5))
+                        {
+                            // For the listed record names, only element 0 is added as is, and
+                            // element 1 stands for all the remaining segments as one array. Later
+                            // elements are not added.
+                            if (position == 0 && !recordType.Elements().Keys.Contains(index))
+                            {
+                                recordType.Elements().Add(index, element);
+                            }
+
+                            if (position == 1)
+                            {
+                                PageSize arraySize = new PageSize();
+                                // The array has one element per segment after the first, counted
+                                // from 1. For example, 5 segments give 4 elements, indexed 1 to 4.
+                                arraySize.SetElements((uint)(entry.Segments().Count - 1));
+                                arraySize.SetLowerBound(1);
+
+                                string arrayTypeName = AppStrings.ResourceStrings.DataTypePrefix + entry.Key().ToString(AppStrings.ResourceStrings.IndexFormat).ToUpper() + AppStrings.ResourceStrings.ArrayTypeSuffix;
+                                PageLayout arrayType = new PageLayout(profileDictionary);
+                                arrayType.SetBaseType(DataKindExtensions.ToDisplayString(subEntry.Header().GetDataKind(), 0));
+                                // The array size is the record size minus the leading 8 bits and
+                                // element 0. For example, with an 8-bit element 0 and four 16-bit
+                                // segments, 80 - 8 - 8 = 64 bits.
+                                arrayType.SetDepth(bitSize - 8 - entry.Segments()[0].Alignment());
+                                arrayType.SetName(arrayTypeName);
+                                arrayType.Name()[0] = arraySize;
+
+                                element.SetSubIndex(null);
+                                element.SetName(AppStrings.ResourceStrings.ArrayElementName);
+                                // The array starts right after the leading 8 bits and element 0,
+                                // so in that example at bit 16.
+                                element.SetBitOffset(8 + entry.Segments()[0].Alignment());
+                                element.SetTypeName(arrayTypeName);
+                                element.SetBitSize(bitSize - 8 - entry.Segments()[0].Alignment());
+
+                                if (!recordType.Elements().Keys.Contains(index))
+                                {
+                                    recordType.Elements().Add(index, element);
+                                }
+                                if (!profileDictionary.DataTypes().Keys.Contains(((LayoutItem)arrayType).Name()))
+                                {
+                                    profileDictionary.DataTypes().Add(((LayoutItem)arrayType).Name(), arrayType);
+                                }
+                            }
+                        }
+                        else
+                        {
+                            // Non-bit types after element 1 are moved to the next byte boundary.
+                            // For example, an offset of 35 becomes 35 + 5 = 40. Bit types and the
+                            // unaligned type keep the running offset.
+                            if (position > 1
+                                && bitOffset % 8 != 0
+                                && element.TypeName() != AppStrings.ResourceStrings.UnalignedTypeName
+                                && !element.TypeName().StartsWith(AppStrings.ResourceStrings.BitTypePrefix))
+                            {
+                                bitOffset += 8 - bitOffset % 8;
+                            }
+
+                            if (position == 1)
+                            {
+                                element.SetBitOffset(16);
+                            }
+                            else if (position > 1)
+                            {
+                                element.SetBitOffset(bitOffset);
+                            }
+
+                            if (position >= 1)
+                            {
+                                // Bit types take their size from their name. For example, a 3-bit
+                                // type at offset 32 moves the running offset to 35.
+                                if (element.TypeName().StartsWith(AppStrings.ResourceStrings.BitTypePrefix))
+                                {
+                                    element.SetBitSize(GetCoeBitLengthEquivalent(element.TypeName()));
+                                }
+                                bitOffset = element.BitOffset() + element.BitSize();
+                            }
+
+                            if (!recordType.Elements().Keys.Contains(index))
+                            {
+                                recordType.Elements().Add(index, element);
+                            }
+                        }
+
+                        element.SetFlags(OdReader.ConvertFlags(subEntry.Flags()));
+                        position++;
+                    }
+
+                    // The record depth is the byte-aligned total from above, not the sum of the
+                    // placed elements.
+                    recordType.SetDepth(bitSize);
+                    if (!profileDictionary.DataTypes().Keys.Contains(recordType.Name()))
+                    {
+                        profileDictionary.DataTypes().Add(recordType.Name(), recordType);
+                    }
+                }
+                else
+                {
+                    PrimitiveType primitive = new PrimitiveType(profileDictionary);
+                    primitive.SetName(entry.Segments().Count > 0 ? DataKindExtensions.ToDisplayString(entry.Segments()[0].Header().GetDataKind(), (int)entry.Segments()[0].Alignment() / 8) : null);
+                    primitive.SetDepth(entry.Segments().Count > 0 ? entry.Segments()[0].Alignment() : 0u);
+                    if (!profileDictionary.DataTypes().Keys.Contains(primitive.Name()))
+                    {
+                        profileDictionary.DataTypes().Add(primitive.Name(), primitive);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// This builds an array type for a segment from its data kind. It returns null for any
+        /// other kind.
+        /// </summary>
+        private PageLayout CreateArrayType(Segment segment, DictionaryDefinition profileDictionary)
+        {
+            DataKind kind = segment.Header().GetDataKind();
+            uint elementBits;
+            string baseType;
+            switch (kind)
+            {
+                case DataKind.OctetString:
+                    elementBits = 8;
+                    baseType = AppStrings.ResourceStrings.OctetStringBaseType;
+                    break;
+                case DataKind.UnicodeString:
+                    elementBits = 16;
+                    baseType = AppStrings.ResourceStrings.UnicodeStringBaseType;
+                    break;
+                case DataKind.ArrayOfSInt:
+                    elementBits = 8;
+                    baseType = AppStrings.ResourceStrings.SIntArrayBaseType;
+                    break;
+                case DataKind.ArrayOfInt:
+                    elementBits = 16;
+                    baseType = AppStrings.ResourceStrings.IntArrayBaseType;
+                    break;
+                case DataKind.ArrayOfDInt:
+                    elementBits = 32;
+                    baseType = AppStrings.ResourceStrings.DIntArrayBaseType;
+                    break;
+                case DataKind.ArrayOfUDInt:
+                    elementBits = 32;
+                    baseType = AppStrings.ResourceStrings.UDIntArrayBaseType;
+                    break;
+                default:
+                    return null;
+            }
+
+            PageSize arraySize = new PageSize();
+            // The element count is the segment size divided by the element size. For example, a
+            // 64-bit octet string gives 8 elements, indexed from 0.
+            arraySize.SetElements(segment.Alignment() / elementBits);
+            arraySize.SetLowerBound(0);
+
+            PageLayout arrayType = new PageLayout(profileDictionary);
+            arrayType.SetBaseType(baseType);
+            arrayType.SetDepth(segment.Alignment());
+            arrayType.SetName(DataKindExtensions.ToDisplayString(kind, (int)segment.Alignment() / (int)elementBits));
+            arrayType.Name()[0] = arraySize;
+            return arrayType;
+        }
+
+        /// <summary>
+        /// This returns the bit length of a named bit type. For any other name it returns 0, so
+        /// callers add nothing.
+        /// </summary>
+        private uint GetCoeBitLengthEquivalent(string entry)
+        {
+            if (entry.Equals(AppStrings.ResourceStrings.Bit1Name))
+            {
+                return 1;
+            }
+            if (entry.Equals(AppStrings.ResourceStrings.Bit2Name))
+            {
+                return 2;
+            }
+            if (entry.Equals(AppStrings.ResourceStrings.Bit3Name))
+            {
+                return 3;
+            }
+            if (entry.Equals(AppStrings.ResourceStrings.Bit4Name))
+            {
+                return 4;
+            }
+            if (entry.Equals(AppStrings.ResourceStrings.Bit5Name))
+            {
+                return 5;
+            }
+            if (entry.Equals(AppStrings.ResourceStrings.Bit6Name))
+            {
+                return 6;
+            }
+            if (entry.Equals(AppStrings.ResourceStrings.Bit7Name))
+            {
+                return 7;
+            }
+            if (entry.Equals(AppStrings.ResourceStrings.Bit8Name))
+            {
+                return 8;
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// Only the first type with that name is removed. The method returns at once because the
+        /// dictionary must not be enumerated after it is changed.
+        /// </summary>
+        private void RemoveDataType(DictionaryDefinition profileDictionary, string dataTypeName)
+        {
+            foreach (KeyValuePair<string, LayoutItem> pair in profileDictionary.DataTypes())
+            {
+                if (pair.Value.Name() == dataTypeName)
+                {
+                    profileDictionary.DataTypes().Remove(pair.Key);
+                    return; 
+                }                                  
+            }
+        }
+
+        /// <summary>
+        /// ItemList InitCmd provides all InitCmds as Index/SubIndex comment lines
+        /// </summary>
+        public class ItemListInitCmd : EcListHelper.IItemList
+        {
+            readonly ReadOnlyCollection<InitCmd> 
+                    m_initCmds;
+
+            /// <summary>
+            /// Creates the InitCmd string item list.
+            /// </summary>
+            public ItemListInitCmd(ReadOnlyCollection<InitCmd> list)
+            {
+                // When the list assertion reports a failure, ArgumentNullException is thrown.
+                if (EcResources.Logger.InternalError.AssertListArgument(list, @"list"))
+                {
+                    throw new System.ArgumentNullException("list");
+                }
+                m_initCmds = list;
+            }
+
+            /// <summary>
+            /// Retrieves a string list entry of the InitCmds.
+            /// </summary>
+            /// <param name="idx">the index of the requested list entry.</param>
+            public EcListHelper.IItem Get(int idx)
+            {
+                // idx must lie between 0 and Size() - 1. Otherwise the collection throws.
+                return m_initCmds[idx];
+            }
+
+            /// <summary>
+            /// Retrieves the size of the list of InitCmds.
+            /// </summary>
+            public int Size()
+            {
+                return m_initCmds.Count;
+            }
+        }
+
+        /// <summary>
+        /// Represents an engineering InitCmd of a slave.
+        /// </summary>
+        public class InitCmd : EcEniSlaveInitCmd
+        {
+            private bool m_fixed;
+            private bool m_completeAccess;
+            private uint m_ccs;
+            private uint m_index;
+            private uint m_subIndex;
+            private object m_infoCommandObject;
+
+            /// <summary>
+            /// Fixed
+            /// </summary>
+            public bool Fixed
+            {
+                get
+                {
+                    return m_fixed;
+                }
+                set
+                {
+                    m_fixed = value;
+                }
+            }
+
+            /// <summary>
+            /// Complete Access
+            /// </summary>
+            public bool CompleteAccess
+            {
+                get
+                {
+                    return m_completeAccess;
+                }
+                set
+                {
+                    m_completeAccess = value;
+                }
+            }
+
+            /// <summary>
+            /// CCS
+            /// </summary>
+            public uint Ccs
+            {
+                get
+                {
+                    return m_ccs;
+                }
+                set
+                {
+                    m_ccs = value;
+                }
+            }
+
+            /// <summary>
+            /// Index
+            /// </summary>
+            public uint Index
+            {
+                get
+                {
+                    return m_index;
+                }
+                set
+                {
+                    m_index = value;
+                }
+            }
+
+            /// <summary>
+            /// SubIndex
+            /// </summary>
+            public uint SubIndex
+            {
+                get
+                {
+                    return m_subIndex;
+                }
+                set
+                {
+                    m_subIndex = value;
+                }
+            }
+
+            /// <summary>
+            /// InfoCommand Object (pointer to the original CoE command)
+            /// </summary>
+            public object InfoCommandObject
+            {
+                get
+                {
+                    return m_infoCommandObject;
+                }
+                set
+                {
+                    m_infoCommandObject = value;
+                }
+            }
+
+            internal CoeCommand GetInfoCommand()
+            {
+                // This throws InvalidCastException when InfoCommandObject holds something other
+                // than a CoeCommand. It returns null when nothing is set.
+                return (CoeCommand)InfoCommandObject;
+            }
+
+
+            public InitCmd()
+            {
+                // New commands start with a CCS of 1.
+                Ccs = 1;
+            }
+
+
+            public override string ToListItem()
+            {
+                // The index is shown as four hex digits. For example, Index 0x1C12 and SubIndex 0
+                // give "<0x1C12,::0>".
+                return String.Format(@"<0x{0:X4},::{1}>", Index, SubIndex);
+            }
+
+
+            public override int ToHashItem()
+            {
+                // The hash covers the base item and all command fields, so changing any of them
+                // changes the hash.
+                return (AppStrings.ResourceStrings.Unspecified + base.ToHashItem() + Fixed.ToString() + CompleteAccess.ToString() + Ccs + Index + SubIndex).GetHashCode();
+            }
+        }
+
+
+        /// <summary>
+        /// Helper class for converting and translating units and dimensions
+        /// </summary>
+        public class UnitHelper
+        {
+            static readonly Dictionary<uint, string>
+                    Dimensions = new Dictionary<uint,string>()
+                    {
+                        { 0x00, AppStrings.ResourceStrings.Unspecified },
+                        { 0x12, AppStrings.ResourceStrings.Rotation },
+                        { 0x0f, AppStrings.ResourceStrings.Mass },
+                        { 0x0c, AppStrings.ResourceStrings.Velocity },
+                        { 0x09, AppStrings.ResourceStrings.Length },
+                        { 0x06, AppStrings.ResourceStrings.Acceleration },
+                        { 0x03, AppStrings.ResourceStrings.Temperature },
+                        { 0x02, AppStrings.ResourceStrings.Time },
+                        { 0x01, AppStrings.ResourceStrings.Current },
+                        { 0xff, AppStrings.ResourceStrings.Other_Dimensions },
+                        { 0xfe, AppStrings.ResourceStrings.dimensionless },
+                        { 0xfd, AppStrings.ResourceStrings.relative },
+                        { 0xfa, AppStrings.ResourceStrings.OperationalResistance },
+                        { 0xf7, AppStrings.ResourceStrings.Height },
+                        { 0xf4, AppStrings.ResourceStrings.Area },
+                        { 0xf1, AppStrings.ResourceStrings.Volume },
+                        { 0xee, AppStrings.ResourceStrings.EncoderPulses },
+                    },
+                    Units = new Dictionary<uint, string>()
+                    {
+                        { 0x00, AppStrings.ResourceStrings.Unspecified },
+                        { 0x01, AppStrings.ResourceStrings.relative },
+                        { 0x02, AppStrings.ResourceStrings.Meter },
+                        { 0x03, AppStrings.ResourceStrings.Cycles },
+                        { 0x04, AppStrings.ResourceStrings.Second },
+                        { 0x05, AppStrings.ResourceStrings.Kilo },
+                        { 0x06, AppStrings.ResourceStrings.Mega },
+                        { 0x07, AppStrings.ResourceStrings.UnitName07 },
+                        { 0x10, AppStrings.ResourceStrings.Newton },
+                        { 0x11, AppStrings.ResourceStrings.Steps },
+                        { 0x20, AppStrings.ResourceStrings.Watt },
+                        { 0x21, AppStrings.ResourceStrings.Joule },
+                        { 0x22, AppStrings.ResourceStrings.Ohm },
+                        { 0x23, AppStrings.ResourceStrings.Bar },
+                        { 0x24, AppStrings.ResourceStrings.Celsius },
+                        { 0x25, AppStrings.ResourceStrings.Pascal },
+                        { 0x26, AppStrings.ResourceStrings.Liter },
+                        { 0x27, AppStrings.ResourceStrings.Item },
+                        { 0x28, AppStrings.ResourceStrings.Quantity },
+                        { 0x29, AppStrings.ResourceStrings.Volt },
+                        { 0x2a, AppStrings.ResourceStrings.Ampere },
+                        { 0x2B, AppStrings.ResourceStrings.Velocity },
+                        { 0x2C, AppStrings.ResourceStrings.UnitName2C },
+                        { 0x2D, AppStrings.ResourceStrings.UnitName2D },
+                        { 0x2E, AppStrings.ResourceStrings.UnitName2E },
+                        { 0x2F, AppStrings.ResourceStrings.UnitName2F },
+                        { 0x30, AppStrings.ResourceStrings.UnitName30 },
+                        { 0x31, AppStrings.ResourceStrings.UnitName31 },
+                        { 0x32, AppStrings.ResourceStrings.UnitName32 },
+                        { 0x33, AppStrings.ResourceStrings.UnitName33 },
+                        { 0x40, AppStrings.ResourceStrings.Hertz },
+                        { 0x41, AppStrings.ResourceStrings.eHertz },
+                        { 0x42, AppStrings.ResourceStrings.Counts },
+                        { 0x43, AppStrings.ResourceStrings.Gigabit },
+                        { 0x44, AppStrings.ResourceStrings.Megabit },
+                        { 0x45, AppStrings.ResourceStrings.EncoderPulses },
+                        { 0x46, AppStrings.ResourceStrings.Bit },
+                        { 0x47, AppStrings.ResourceStrings.rpm },
+                        { 0x48, AppStrings.ResourceStrings.Time },
+                        { 0x49, AppStrings.ResourceStrings.Other_Dimensions },
+                        { 0x4A, AppStrings.ResourceStrings.EncoderPulses },
+                        { 0x4B, AppStrings.ResourceStrings.Byte },
+                        { 0x4C, AppStrings.ResourceStrings.UnitName4C },
+                        { 0x4E, AppStrings.ResourceStrings.UnitName4E },
+                        { 0x4F, AppStrings.ResourceStrings.Mass },
+                        { 0x50, AppStrings.ResourceStrings.Tesla },
+                        { 0x51, AppStrings.ResourceStrings.Weber },
+                        { 0x52, AppStrings.ResourceStrings.OperationalResistance },
+                        { 0x53, AppStrings.ResourceStrings.Lumen },
+                        { 0x54, AppStrings.ResourceStrings.Lux },
+                        { 0x55, AppStrings.ResourceStrings.Candela },
+                        { 0x56, AppStrings.ResourceStrings.UnitName56 },
+                        { 0x57, AppStrings.ResourceStrings.UnitName57 },
+                        { 0x58, AppStrings.ResourceStrings.UnitName58 },
+                        { 0x59, AppStrings.ResourceStrings.UnitName59 },
+                        { 0x5A, AppStrings.ResourceStrings.UnitName5A },
+                        { 0x5B, AppStrings.ResourceStrings.UnitName5B },
+                        { 0x5C, AppStrings.ResourceStrings.UnitName5C },
+                        { 0x5D, AppStrings.ResourceStrings.UnitName5D },
+                        { 0x5E, AppStrings.ResourceStrings.UnitName5E },
+                        { 0x5F, AppStrings.ResourceStrings.UnitName5F }
+                    };
+
+
+            internal static string FormatUnit(uint? unit)
+            {
+                if (unit != null)
+                {
+                    try
+                    {
+                        // The top three bytes of the value are read separately. For example,
+                        // 0x12034500 gives 0x12 for the dimension, 0x03 for the unit and 0x45 for
+                        // the second unit. The lowest byte is ignored.
+                        byte dim1 = (byte)(unit.Value >> 24);
+                        byte dim2 = (byte)(unit.Value >> 16);
+                        byte unit2 = (byte)(unit.Value >> 8);
+                        string temp = Dimensions[dim1] + Units[dim2];
+                        // A second unit of 0 means there is no "/" part.
+                        if (unit2 != 0)
+                        {
+                            temp += @"/" + Units[unit2];
+                        }
+
+                        return temp;
+                    }
+                    catch (KeyNotFoundException)
+                    {
+                    }
+
+                    // A byte missing from a table makes the lookup throw. The raw number is then
+                    // shown instead.
+                    return unit.ToString();
+                }
+                else
+                {
+                    // Null gives the unspecified text.
+                    return AppStrings.ResourceStrings.Unspecified;
+                }
+            }
+        }
+
+
+        /// <summary>
+        /// Represents one entry of the CoE object dictionary.
+        /// </summary>
+        public class CoeOdSubEntry
+        {
+            private Segment m_sourceInfo;
+            private string  m_name;
+            private uint    m_subIndex;
+            private object  m_value;
+            private string  m_unit;
+            private string  m_valueAsString;
+            private DataKind m_type;
+            private string  m_typeAsString;
+            private List<ECoeOdFlags>   m_flags;
+            private string  m_flagsAsString;
+            private IEnumerable<Label> m_list;
+            private uint m_bitsize;
+
+            internal Segment GetSourceInfo()
+            {
+                return m_sourceInfo;
+            }
+            internal void SetSourceInfo(Segment subitem)
+            {
+                m_sourceInfo = subitem;
+            }
+            /// <summary>
+            /// Display name
+            /// </summary>
+            public string Name
+            {
+                get
+                {
+                    return m_name;
+                }
+                set
+                {
+                    m_name = value;
+                }
+            }
+            /// <summary>
+            /// Sub-index
+            /// </summary>
+            public uint SubIndex
+            {
+                get
+                {
+                    return m_subIndex;
+                }
+                set
+                {
+                    m_subIndex = value;
+                }
+            }
+            /// <summary>
+            /// Default value
+            /// </summary>
+            public object Value
+            {
+                get
+                {
+                    return m_value;
+                }
+                set
+                {
+                    m_value = value;
+                }
+            }
+            /// <summary>
+            /// Unit
+            /// </summary>
+            public string Unit
+            {
+                get
+                {
+                    return m_unit;
+                }
+                set
+                {
+                    m_unit = value;
+                }
+            }
+            /// <summary>
+            /// Value as string
+            /// </summary>
+            public string ValueAsString
+            {
+                get
+                {
+                    return m_valueAsString;
+                }
+                set
+                {
+                    m_valueAsString = value;
+                }
+            }
+            internal DataKind GetDataType()
+            {
+                return m_type;
+            }
+            internal void SetDataType(DataKind type)
+            {
+                m_type = type;
+            }
+            /// <summary>
+            /// TypeAsString
+            /// </summary>
+            public string TypeAsString
+            {
+                get
+                {
+                    return m_typeAsString;
+                }
+                set
+                {
+                    m_typeAsString = value;
+                }
+            }
+            /// <summary>
+            /// Flags
+            /// </summary>
+            public List<ECoeOdFlags> Flags
+            {
+                get
+                {
+                    return m_flags;
+                }
+                set
+                {
+                    m_flags = value;
+                }
+            }
+            /// <summary>
+            /// Flags as string
+            /// </summary>
+            public string FlagsAsString
+            {
+                get
+                {
+                    return m_flagsAsString;
+                }
+                set
+                {
+                    m_flagsAsString = value;
+                }
+            }
+            /// <summary>
+            /// Strings describing of several predefined values.
+            /// </summary>
+            internal IEnumerable<Label> GetEnumValues()
+            {
+                return m_list;
+            }
+            internal void SetEnumValues(IEnumerable<Label> values)
+            {
+                m_list = values;
+            }
+            /// <summary>
+            /// BitSize
+            /// </summary>
+            public uint BitSize
+            {
+                get
+                {
+                    return m_bitsize;
+                }
+                set
+                {
+                    m_bitsize = value;
+                }
+            }
+            /// <summary>
+            /// Converts it into a string
+            /// </summary>
+            public override string ToString()
+            {
+                return String.Format(@"{0}: {1} (Type: {2})", SubIndex, Name, TypeAsString);
+            }
+            /// <summary>
+            /// Converts Value to byte array string
+            /// </summary>
+            public string ValueToByteArrayString(object newValue)
+            {
+                // All four conversions use the source segment, so they work only on sub-entries
+                // built by BuildOdEntries.
+                return ValueConverter.FormatAsHex(GetSourceInfo(), newValue);
+            }
+            /// <summary>
+            /// Converts object to its byte array string, and to its string 
+            /// </summary>
+            public object ByteArrayStringToValue(string newValue)
+            {
+                return ValueConverter.EvaluateWithText(GetSourceInfo(), newValue);
+            }
+            /// <summary>
+            /// Converts Value to its string
+            /// </summary>
+            public string ValueToString(object newValue)
+            {
+                return ValueConverter.FormatBufferValue(GetSourceInfo(), newValue);
+            }
+            /// <summary>
+            /// Converts hexadecimal number to string
+            /// </summary>
+            public string ValueToFormattedString(object newValue)
+            {
+                return ValueConverter.FormatStoredBytes(GetSourceInfo(), newValue);
+            }
+        }
+
+
+        /// <summary>
+        /// Represents one entry of the CoE object dictionary.
+        /// </summary>
+        public class CoeOdEntry
+        {
+            private string m_name;
+            private uint m_index;
+            private uint m_bitsize;
+            private bool m_dependOnSlot;
+            private bool m_dependOnSlotGroup;
+            private List<CoeOdSubEntry> m_subEntries;
+            /// <summary>
+            /// Display name
+            /// </summary>
+            public string Name
+            {
+                get
+                {
+                    return m_name;
+                }
+                set
+                {
+                    m_name = value;
+                }
+            }
+            /// <summary>
+            /// Index
+            /// </summary>
+            public uint Index
+            {
+                get
+                {
+                    return m_index;
+                }
+                set
+                {
+                    m_index = value;
+                }
+            }
+            /// <summary>
+            /// BitSize
+            /// </summary>
+            public uint BitSize
+            {
+                get
+                {
+                    return m_bitsize;
+                }
+                set
+                {
+                    m_bitsize = value;
+                }
+            }
+            /// <summary>
+            /// Depends on slot
+            /// </summary>
+            public bool DependOnSlot
+            {
+                get
+                {
+                    return m_dependOnSlot;
+                }
+                set
+                {
+                    m_dependOnSlot = value;
+                }
+            }
+            /// <summary>
+            /// Depends on slot group
+            /// </summary>
+            public bool DependOnSlotGroup
+            {
+                get
+                {
+                    return m_dependOnSlotGroup;
+                }
+                set
+                {
+                    m_dependOnSlotGroup = value;
+                }
+            }
+            /// <summary>
+            /// Sub-entries
+            /// </summary>
+            public List<CoeOdSubEntry> SubEntries
+            {
+                get
+                {
+                    return m_subEntries;
+                }
+                set
+                {
+                    m_subEntries = value;
+                }
+            }
+            /// <summary>
+            /// C'tor
+            /// </summary>
+            public CoeOdEntry()
+            {
+                // SubEntries is never null on a new entry.
+                SubEntries = new List<CoeOdSubEntry>();
+            }
+            /// <summary>
+            /// Converts it into a string
+            /// </summary>
+            public override string ToString()
+            {
+                return String.Format(@"<0x{0:X4}> {1} (#SubEntries: {2})", Index, Name, SubEntries.Count);
+            }
+        }
+
+
+        internal class DataTypeEntry
+        {
+            string m_name;
+            uint m_size;
+
+            public string GetTypeName()
+            {
+                return m_name;
+            }
+            public void SetTypeName(string name)
+            {
+                m_name = name;
+            }
+            public uint GetTypeSize()
+            {
+                return m_size;
+            }
+            public void SetTypeSize(uint size)
+            {
+                m_size = size;
+            }
+
+            private static DataTypeEntry Create(DataKind kind, uint size)
+            {
+                DataTypeEntry item = new DataTypeEntry();
+                item.SetTypeName(DataKindExtensions.ToDisplayString(kind, 0));
+                item.SetTypeSize(size);
+                return item;
+            }
+
+            /// <summary>
+            /// This gives the default entries, each with its listed number.
+            /// </summary>
+            public static List<DataTypeEntry> BuildDefaultEntries()
+            {
+                return new List<DataTypeEntry>
+                {
+                    Create(DataKind.Boolean,          1),
+                    Create(DataKind.Byte,            30),
+                    Create(DataKind.Word,            31),
+                    Create(DataKind.DWord,           32),
+                    Create(DataKind.Bit1,            48),
+                    Create(DataKind.Bit2,            49),
+                    Create(DataKind.Bit3,            50),
+                    Create(DataKind.Bit4,            51),
+                    Create(DataKind.Bit5,            52),
+                    Create(DataKind.Bit6,            53),
+                    Create(DataKind.Bit7,            54),
+                    Create(DataKind.Bit8,            55),
+                    Create(DataKind.BitArr8,         45),
+                    Create(DataKind.BitArr16,        46),
+                    Create(DataKind.BitArr32,        47),
+                    Create(DataKind.Integer8,         2),
+                    Create(DataKind.Integer16,        3),
+                    Create(DataKind.Integer24,       16),
+                    Create(DataKind.Integer32,        4),
+                    Create(DataKind.Integer40,       18),
+                    Create(DataKind.Integer48,       19),
+                    Create(DataKind.Integer56,       20),
+                    Create(DataKind.Integer64,       21),
+                    Create(DataKind.Unsigned8,        5),
+                    Create(DataKind.Unsigned16,       6),
+                    Create(DataKind.Unsigned24,      22),
+                    Create(DataKind.Unsigned32,       7),
+                    Create(DataKind.Unsigned40,      24),
+                    Create(DataKind.Unsigned48,      25),
+                    Create(DataKind.Unsigned56,      26),
+                    Create(DataKind.Unsigned64,      27),
+                    Create(DataKind.Real32,           8),
+                    Create(DataKind.Real64,          17),
+                    Create(DataKind.VisibleString,    9),
+                    Create(DataKind.OctetString,     10),
+                    Create(DataKind.UnicodeString,   11),
+                    Create(DataKind.TimeOfDay,       12),
+                    Create(DataKind.TimeDifference,  13),
+                    Create(DataKind.ArrayOfInt,     608),
+                    Create(DataKind.ArrayOfSInt,    609),
+                    Create(DataKind.ArrayOfDInt,    610),
+                    Create(DataKind.ArrayOfUDInt,   611)
+                };
+            }
+        }
+
+        public class OdDataType
+        {
+            private string m_name;
+            private uint m_size;
+
+            /// <summary>
+            /// Gets or sets the type name of the object dictionaries data types.
+            /// </summary>
+            public String Name
+            {
+                get { return m_name; }
+                set { m_name = value; }
+            }
+
+            /// <summary>
+            /// Returns the bit size of the data type.
+            /// </summary>
+            public UInt32 BitSize
+            {
+                get { return m_size; }
+                set { m_size = value; }
+            }
+
+            /// <summary>
+            /// Converts it into a string
+            /// </summary>
+            public override string ToString()
+            {
+                return Name;
+            }
+
+            private static OdDataType Create(DataKind kind, uint size)
+            {
+                OdDataType item = new OdDataType();
+                item.Name = DataKindExtensions.ToDisplayString(kind, 0);
+                item.BitSize = size;
+                return item;
+            }
+
+
+            private static OdDataType Create(DataKind kind, int count, uint size)
+            {
+                OdDataType item = new OdDataType();
+                item.Name = DataKindExtensions.ToDisplayString(kind, count);
+                item.BitSize = size;
+                return item;
+            }
+
+
+            /// <summary>
+            /// Builds all OdData from predefined data.
+            /// </summary>
+            public static List<OdDataType> BuildListWithDefaultDataTypes()
+            {
+                // This is the fallback list when the device has no data types. Each string type is
+                // listed with a fixed count and its own bit size.
+                return new List<OdDataType>
+                {
+                    Create(DataKind.Boolean,          1),
+                    Create(DataKind.Bit,              1),
+                    Create(DataKind.Byte,             8),
+                    Create(DataKind.Word,            16),
+                    Create(DataKind.DWord,           32),
+                    Create(DataKind.Bit1,             1),
+                    Create(DataKind.Bit2,             2),
+                    Create(DataKind.Bit3,             3),
+                    Create(DataKind.Bit4,             4),
+                    Create(DataKind.Bit5,             5),
+                    Create(DataKind.Bit6,             6),
+                    Create(DataKind.Bit7,             7),
+                    Create(DataKind.Bit8,             8),
+                    Create(DataKind.BitArr8,          8),
+                    Create(DataKind.BitArr16,        16),
+                    Create(DataKind.BitArr32,        32),
+                    Create(DataKind.Integer8,         8),
+                    Create(DataKind.Integer16,       16),
+                    Create(DataKind.Integer24,       24),
+                    Create(DataKind.Integer32,       32),
+                    Create(DataKind.Integer40,       40),
+                    Create(DataKind.Integer48,       48),
+                    Create(DataKind.Integer56,       56),
+                    Create(DataKind.Integer64,       64),
+                    Create(DataKind.Unsigned8,        8),
+                    Create(DataKind.Unsigned16,      16),
+                    Create(DataKind.Unsigned24,      24),
+                    Create(DataKind.Unsigned32,      32),
+                    Create(DataKind.Unsigned40,      40),
+                    Create(DataKind.Unsigned48,      48),
+                    Create(DataKind.Unsigned56,      56),
+                    Create(DataKind.Unsigned64,      64),
+                    Create(DataKind.Real32,          32),
+                    Create(DataKind.Real64,          64),
+                    Create(DataKind.TimeOfDay,       48),
+                    Create(DataKind.TimeDifference,  48),
+                    Create(DataKind.VisibleString,    2,  24),
+                    Create(DataKind.VisibleString,    8,  72),
+                    Create(DataKind.OctetString,      2,  24),
+                    Create(DataKind.OctetString,      8,  72),
+                    Create(DataKind.UnicodeString,    2,  48),
+                    Create(DataKind.UnicodeString,    8, 144),
+                    Create(DataKind.UnicodeString,   16, 272),
+                    Create(DataKind.UnicodeString,   32, 528)
+                };
+            }
+
+
+            /// <summary>
+            /// Builds all OdData from object dictionary.
+            /// </summary>
+            internal static List<OdDataType> FromOdDictionary(LayoutHelper typesDict)
+            {
+                List<OdDataType> types = new List<OdDataType>();
+                // The type name is the dictionary key, and the bit size is the type's depth.
+                foreach (OdDataType dataType in typesDict.Select(pair => new OdDataType
+                {
+                    Name    = pair.Key,
+                    BitSize = pair.Value.Depth()
+                }))
+                {
+                    types.Add(dataType);
+                }
+
+                return types;
+            }
+        }
+
+        /// <summary>
+        /// The flags which are specified for the CoE OD entries and sub-entries.
+        /// </summary>
+        public enum ECoeOdFlags
+        {
+            /// <summary>
+            /// The object is mapping able in RxPDOs
+            /// </summary>
+            ERxPdoMapping = 0,
+            /// <summary>
+            /// The object is mapping able in TxPDOs
+            /// </summary>
+            ETxPdoMapping = 1,
+            /// <summary>
+            /// The object is read access supported in PreOp
+            /// </summary>
+            EPreOpAccessRead = 2,
+            /// <summary>
+            /// The object is write access supported in PreOp
+            /// </summary>
+            EPreOpAccessWrite = 3,
+            /// <summary>
+            /// The object is read access supported in SafeOp
+            /// </summary>
+            ESafeOpAccessRead = 4,
+            /// <summary>
+            /// The object is write access supported in SafeOp
+            /// </summary>
+            ESafeOpAccessWrite = 5,
+            /// <summary>
+            /// The object is read access supported in Op
+            /// </summary>
+            EOpAccessRead = 6,
+            /// <summary>
+            /// The object is write access supported in Op
+            /// </summary>
+            EOpAccessWrite = 7,
+            /// <summary>
+            /// The backup flag of the CoE sub-entry is set.
+            /// </summary>
+            EBackup = 8,
+            /// <summary>
+            /// The setting flag of the CoE sub-entry is set.
+            /// </summary>
+            ESetting = 9,
+        }
+
+
+        /// <summary>
+        /// The predefined profile numbers
+        /// </summary>
+        public enum EProfileNo
+        {
+            /// <summary>
+            /// No standardized profile.
+            /// </summary>
+            ENone = 0,
+
+            /// <summary>
+            /// CiA 402 device
+            /// </summary>
+            ECia402 = 402,
+            
+            /// <summary>
+            /// MDP 5001 device
+            /// </summary>
+            EMdp5001 = 5001,
+        }
+    }
+}

@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using ECNotifier;
+using Xunit;
+
+namespace EtherCATSuite.Tests
+{
+  public class NotifierTests
+  {
+    [Fact]
+    public void UpdateController_StartStop_RaisesStatusChangedThroughEachStatus()
+    {
+      var controller = new UpdateController();
+      var statuses = new List<UpdateServiceStatus>();
+      var running = new ManualResetEventSlim();
+      controller.StatusChanged += (s, e) =>
+      {
+        lock (statuses) statuses.Add(controller.Status);
+        if (controller.Status == UpdateServiceStatus.Running) running.Set();
+      };
+
+      Assert.True(controller.StartUpdateRoutine());
+      Assert.True(running.Wait(5000));
+      controller.StopUpdateRoutine();
+
+      Assert.Equal(new[] { UpdateServiceStatus.Starting, UpdateServiceStatus.Running, UpdateServiceStatus.Stopping, UpdateServiceStatus.Stopped }, statuses.ToArray());
+      Assert.Equal(UpdateServiceStatus.Stopped, controller.Status);
+    }
+
+    [Fact]
+    public async Task UpdateChecker_CheckNowAsync_RaisesLogMessageAndUpdateAvailable()
+    {
+      var checker = new UpdateChecker();
+      var logs = new List<string>();
+      var updates = new List<UpdateEventArgs>();
+      checker.LogMessage += (s, e) => { lock (logs) logs.Add(e.LogText); };
+      checker.UpdateAvailable += (s, e) => { lock (updates) updates.Add(e); };
+
+      bool result = await checker.CheckNowAsync();
+      checker.Stop();
+
+      Assert.True(result);
+      Assert.Contains("Message_ManualUpdateCheckStarted", logs);
+      Assert.Contains("Message_UpdatesFound 1", logs);
+      var update = Assert.Single(updates);
+      Assert.Equal("TestTarget1", update.TargetID);
+      Assert.Equal(Constants.URL_APP_ABOUT, update.NotifyListUrl);
+    }
+
+    [Fact]
+    public void RegistryHelper_SetUUID_GetUUID_RoundTrip()
+    {
+      RegistryHelper.SetUUID();
+      string first = RegistryHelper.GetUUID();
+      RegistryHelper.SetUUID();
+      string second = RegistryHelper.GetUUID();
+
+      Assert.True(Guid.TryParse(first, out _));
+      Assert.True(Guid.TryParse(second, out _));
+      Assert.NotEqual(first, second);
+    }
+
+    [Fact]
+    public void RegistryHelper_IntAndLongValues_ReadDwordAndFallBackToDefault()
+    {
+      RegistryHelper.SetValueHKCU(Constants.REG_KEY_CONTROL, Constants.REG_VAL_CHECK_INTERVAL, 30);
+
+      Assert.Equal(30, RegistryHelper.GetIntValue(Constants.REG_KEY_CONTROL, Constants.REG_VAL_CHECK_INTERVAL, Constants.DEFAULT_CHECK_INTERVAL));
+      Assert.Equal(30L, RegistryHelper.GetLongValue(Constants.REG_KEY_CONTROL, Constants.REG_VAL_CHECK_INTERVAL, 0L));
+      Assert.Equal(Constants.DEFAULT_NOTIFY_INTERVAL, RegistryHelper.GetIntValue(Constants.REG_KEY_CONTROL, Constants.REG_VAL_NOTIFY_INTERVAL, Constants.DEFAULT_NOTIFY_INTERVAL));
+    }
+  }
+}

@@ -11,15 +11,10 @@ namespace EcViewModel
     using System.Windows.Media.Imaging;
     using System.Windows.Threading;
     using SeldaLor;
-    using SeldaLor.EcBusSettings;
-    using SeldaLor.EcCfgSettings;
-    using SeldaLor.EcDeviceCfgSettings;
-    using SeldaLor.EcProject;
+    using static SeldaLor.EcDeviceCfgSettings;
     using EcResources;
     using EcResources.Logger;
-    using EcResources.ProductDefinition;
-    using EcUtility;
-    using EcUtility.GmlUpdate;
+    using static EcViewModel.EcUtility;
     using EcViewModel.ItemVM;
     using EcViewModel.TreeVM;
     using EcViewResources;

@@ -15,7 +15,6 @@ using EcViewModel.TreeTabVM.GatewaySlaveVM;
 using EcViewModel.TreeTabVM.RootVM;
 using EcViewModel.TreeTabVM.SlaveVM;
 using EcViewModel.TreeTabVM.SlotVM;
-using EcViewModel.TreeTabVM.TopologyVM;
 using EcEniEngine;
 using EcViewPlugin;
 using EcViewResources;

@@ -12,70 +12,27 @@ using System.Printing;
 using System.Xml.Serialization;
 using System.Windows.Controls;
 
-using SeldaLor.EcAppInstance;
+using static SeldaLor.EcAppInstance;
 using SeldaLor;
-using SeldaLor.EcConfigurationVersioning;
 using EcConfiguration = SeldaLor.EcConfiguration;
-using EcAppInstance = SeldaLor.EcAppInstance.EcAppInstance;
+using EcAppInstance = SeldaLor.EcAppInstance;
 
-using SeldaLor.DC;
-using SeldaLor.EsiSimulator;
-using SeldaLor.EsiSimulator.EsiSettings;
-using SeldaLor.MotionMonitoring;
-using SeldaLor.MLPPhysicalLog;
-using SeldaLor.Monitoring;
-using SeldaLor.MLPBinLog;
-using SeldaLor.ScriptEngine;
 
 using EcResources;
-using EcResources.ProductFiles;
-using EcResources.RevisionVersionLookup;
 using EcResources.Language;
 using EcResources.Logger;
-using EcResources.Tools;
-using EcResources.Tools.Controls.Extensions;
 
-using EcHardwareDb;
 
 using EcViewResources;
-using EcViewResources.Images;
 using EcViewModel.TreeTabVM;
 using EcViewModel.TreeTabVM.DeviceVM;
-using EcViewModel.TreeTabVM.DeviceVM.MasterViewModels;
 using EcViewModel.TreeTabVM.RootVM;
 using EcViewModel.TreeTabVM.SlaveVM;
 using EcViewModel.TreeTabVM.SlotVM;
 using EcViewModel.TreeTabVM.GatewaySlaveVM;
 using EcViewModel.TreeVM;
-using EcViewModel.ShortInfoVM;
-using EcViewModel.DiagVM;
-using EcViewModel.DiagVM.Watchlist;
-using EcViewModel.DiagVM.Performance;
-using EcViewModel.DiagVM.PerfMeasurement;
-using EcViewModel.DiagVM.Monitoring;
-using EcViewModel.DiagVM.Daq;
 using EcViewModel.DialogService;
 using EcViewModel.DialogsVM;
-using EcViewModel.DialogsVM.DeviceScannerVM;
-using EcViewModel.DialogsVM.SlaveScannerVM;
-using EcViewModel.MenuActionVM;
-using EcViewModel.EniEngineVM;
-using EcViewModel.MotionMonitoringVM;
-using EcViewModel.InspectorVM;
-using EcViewModel.OverlayVM;
-using EcViewModel.OverlayVM.OverlayElementVM;
-using EcViewModel.OverlayVM.BusCycleChart;
-using EcViewModel.OverlayVM.CycDataUnitOverlay;
-using EcViewModel.OverlayVM.RecordingOverlay;
-using EcViewModel.OverlayVM.OscilloscopeOverlay;
-using EcViewModel.OverlayVM.PerfMeasurementOverlay;
-using EcViewModel.InspectorVM.Pcap;
-using EcViewModel.InspectorVM.DevPcapStorage;
-using EcViewModel.CustomOverviewVM;
-using EcViewModel.ScriptEngineVM;
-using EcViewModel.Layout;
-using EcViewModel.LayoutVM;
-using EcViewModel.MLPVM;
 
 
 namespace EcViewModel {

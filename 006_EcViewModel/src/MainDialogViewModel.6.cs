@@ -13,8 +13,6 @@ using EcViewModel.ItemVM;
 using EcViewModel.TreeVM;
 using EcViewPlugin;
 using EcViewResources;
-using EcViewResources.References;
-using EcViewResources.Resources;
 using EcEniEngine;
 using System.Printing;
 

@@ -8,25 +8,15 @@ using EcViewModel.TreeVM;
 using EcViewModel.DialogService;
 using EcViewModel.DialogsVM;
 using SeldaLor;
-using SeldaLor.EcAppCommon;
-using SeldaLor.EcAppInstance;
-using SeldaLor.EcDeviceDiagDiagnostic;
-using SeldaLor.EcDeviceDiagStatistic;
-using SeldaLor.EcErrorStates;
-using SeldaLor.EcExportFile;
-using SeldaLor.EcExportHtml;
-using SeldaLor.EcExportTable;
-using SeldaLor.EcInOut;
-using SeldaLor.EcPcap;
-using SeldaLor.EcSnapshot;
-using SeldaLor.EcTree;
-using SeldaLor.EcInstanceMonitoring;
+using static SeldaLor.EcAppInstance;
+using static SeldaLor.EcDeviceDiagDiagnostic;
+using static SeldaLor.EcDeviceDiagStatistic;
+using static SeldaLor.EcErrorStates;
+using static SeldaLor.EcExportHtml;
+using static SeldaLor.EcTree;
 using EcResources.Language;
-using EcViewModel.CheckableTreeModelVM;
 using EcViewResources;
 using EcViewPlugin;
-using EcViewResources.BindingEnums;
-using EcViewResources.Icon;
 
 namespace EcViewModel
 {

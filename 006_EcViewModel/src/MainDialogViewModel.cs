@@ -18,11 +18,6 @@ namespace EcViewModel
     using EcResources;
     using EcResources.Logger;
     using EcViewPlugin;
-    using EcViewPlugin.Master.Configure;
-    using EcViewPlugin.Master.Diagnose;
-    using EcViewPlugin.Master.Offline;
-    using EcViewPlugin.Master.Offline.HardwareConfig;
-    using EcViewPlugin.Master.Online;
     using EcViewResources;
     using Microsoft.Win32;
     using EcViewModel.ItemVM;

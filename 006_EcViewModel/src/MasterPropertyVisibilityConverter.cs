@@ -1,5 +1,5 @@
 using EcViewModel.DialogsVM;
-using EcViewModel.ItemVM.CfgGeneralExpertViewModel;
+using static EcViewModel.ItemVM.CfgGeneralExpertViewModel;
 using System;
 using System.Windows;
 using System.Windows.Data;

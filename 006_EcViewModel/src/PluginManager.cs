@@ -19,6 +19,7 @@ using EcViewModel.ItemVM;
 using EcViewModel.TreeVM;
 using EcViewPlugin;
 using Microsoft.Win32;
+using Logger = EcResources.Logger;
 
 namespace EcViewModel
 {

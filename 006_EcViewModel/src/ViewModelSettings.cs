@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Media.Imaging;
 using SeldaLor;
 using EcEniEngine;
-using EcUtility;
+using static EcViewModel.EcUtility;
 using EcViewModel.DialogsVM;
 using EcViewResources;
 

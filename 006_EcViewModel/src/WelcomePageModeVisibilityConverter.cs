@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Data;
-using EcViewModel.ItemVM.CfgMasterGeneralViewModel;
+using static EcViewModel.ItemVM.CfgMasterGeneralViewModel;
 
 namespace EcViewModel
 {

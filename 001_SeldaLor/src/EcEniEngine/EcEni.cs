@@ -281,9 +281,8 @@ namespace EcEniEngine
                 return;
             }
 
-            // Only the root device's raw node is passed, so repacking works from everything
-            // reachable from it.
-            var devices = new List<EniEngine.AbstractDevice>() { Device.RawEina };
+            // Only this file's device is passed, so repacking keeps what its slaves use.
+            var devices = new List<EcEniDevice>() { Device };
 
             EniEngine.GetEsiHandling().RepackCache(devices);
         }

@@ -111,11 +111,11 @@ namespace EcEniEngine
 
 			var canRead = access.AccessFlags == EcInfoOdAccessFlags.ERw || access.AccessFlags == EcInfoOdAccessFlags.ERo;
 			// ENone means no state restriction, so only the base access flags decide.
-			if (access.ReadRestrictions != EcInfoOdAccessRestrictions.ENone)
+			if (access.ReadRestrictions != EcInfoOdAccessRestrictions.ENoRestrictions)
 				canRead = canRead && read;
 
 			var canWrite = access.AccessFlags == EcInfoOdAccessFlags.ERw || access.AccessFlags == EcInfoOdAccessFlags.EWo;
-			if (access.WriteRestrictions != EcInfoOdAccessRestrictions.ENone)
+			if (access.WriteRestrictions != EcInfoOdAccessRestrictions.ENoRestrictions)
 				canWrite = canWrite && write;
 
 
@@ -287,7 +287,7 @@ namespace EcEniEngine
 				// Member types are looked up by name in the data types of the same description.
 				if (!odObj.Parent.DataTypes.TryGetValue(dataType.TypeName, out var subDataType))
 				{
-					eniCoeOdObj.CoeOd.m_AppFile.EniEngine.Notify(EcEniEngineCode.CouldNotCreateSlaveDataType, m_EniSlave.Name, dataType.TypeName);
+					eniCoeOdObj.Od.m_AppFile.EniEngine.Notify(EcEniEngineCode.EInfDatatypeNotFound, m_EniSlave.Name, dataType.TypeName);
 					return;
 				}
 				stuffStuff.DataType = subDataType;
@@ -341,7 +341,7 @@ namespace EcEniEngine
 			// Only one-dimensional arrays are supported; others are reported and skipped.
 			if (array.Dim.Length != 1)
 			{
-				eniCoeOdObj.CoeOd.m_AppFile.EniEngine.Notify(EcEniEngineCode.SlaveDataTypeContainsZeroDimens, eniCoeOdObj.CoeOd.m_FoldedStateId, eniCoeOdObj.CoEDataTypeIdx);
+				eniCoeOdObj.Od.m_AppFile.EniEngine.Notify(EcEniEngineCode.EInfUnableToHandleCoeOdObject, eniCoeOdObj.Od.m_FoldedStateId, eniCoeOdObj.CoEDataTypeIdx);
 				return;
 			}
 
@@ -361,14 +361,14 @@ namespace EcEniEngine
 			{
 				if (array.BaseTypeName == null)
 				{
-					eniCoeOdObj.CoeOd.m_AppFile.EniEngine.Notify(EcEniEngineCode.CouldNotResolveBaseTypeName,
+					eniCoeOdObj.Od.m_AppFile.EniEngine.Notify(EcEniEngineCode.EWrnCoeOdBaseTypeNameIsNotDeclared,
 					                                               m_EniSlave.Address, array.Name);
 					return;
 				}
 
 				if (!odObj.Parent.DataTypes.TryGetValue(array.BaseTypeName, out EcInfoOdDataType baseType))
 				{
-					eniCoeOdObj.CoeOd.m_AppFile.EniEngine.Notify(EcEniEngineCode.CouldNotCreateSlaveDataType,
+					eniCoeOdObj.Od.m_AppFile.EniEngine.Notify(EcEniEngineCode.EInfDatatypeNotFound,
 					                                               m_EniSlave.Address, array.BaseTypeName);
 					return;
 				}
@@ -441,14 +441,14 @@ namespace EcEniEngine
 			else if (stuff.DataType is EcInfoOdDataTypeComplex)
 				CreateEcEniCoeOdObjectComplexSubItem(eniCoeOdObj, odObj, stuff);
 			else
-				eniCoeOdObj.CoeOd.m_AppFile.EniEngine.Notify(EcEniEngineCode.UnknownSlaveDataType, eniCoeOdObj.CoeOd.m_FoldedStateId, eniCoeOdObj.CoEDataTypeIdx);
+				eniCoeOdObj.Od.m_AppFile.EniEngine.Notify(EcEniEngineCode.EInfUnableToHandleCoeOdObject, eniCoeOdObj.Od.m_FoldedStateId, eniCoeOdObj.CoEDataTypeIdx);
 		}
 
 		private void CreateEcEniCoeOdObject(EcEniCoeOdObject eniCoeOdObj, EcInfoOdObject odObj)
 		{
 			if (!odObj.Parent.DataTypes.TryGetValue(odObj.TypeName, out var dataType))
 			{
-				eniCoeOdObj.CoeOd.m_AppFile.EniEngine.Notify(EcEniEngineCode.CouldNotCreateSlaveDataType, m_EniSlave.Name, odObj.TypeName);
+				eniCoeOdObj.Od.m_AppFile.EniEngine.Notify(EcEniEngineCode.EInfDatatypeNotFound, m_EniSlave.Name, odObj.TypeName);
 				return;
 			}
 			var stuff = new EcEniCoeOdObjectStuff

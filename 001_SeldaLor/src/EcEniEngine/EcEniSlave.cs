@@ -14,6 +14,7 @@ using EcResources;
 using Topology;
 using SeldaLor;
 using Logger = EcResources.Logger;
+using ResultKind = App.Engine.ResultKind;
 
 namespace EcEniEngine
 {
@@ -677,7 +678,7 @@ namespace EcEniEngine
 		{
 			get
 			{
-				return this.GetPortPhysicsString().Format();
+				return this.GetPortPhysicsString().ToCode();
 			}
 		}
 
@@ -1145,7 +1146,7 @@ namespace EcEniEngine
 					// Port A is the single input port and always gets index 0 when its type is
 					// known. An unknown type adds no input port, and the first output port then
 					// starts at index 0.
-					PhaseKind portAType = this.GetPortPhysicsString().PortA;
+					PhaseKind portAType = this.GetPortPhysicsString().HeadPort();
 					if (portAType == PhaseKind.Phase1)
 					{
 						list.Add(new SlavePort
@@ -1186,7 +1187,7 @@ namespace EcEniEngine
 							Index = num++
 						});
 					}
-					// The three output positions come from PortPhysicsString.PortFromIndex. Each
+					// The three output positions come from PortPhysicsString.IndexToPosition. Each
 					// one still consumes an index even when it is unused and left out, so the
 					// indices in the list can have gaps.
 					for (int i = 0; i < 3; i++)
@@ -1198,9 +1199,9 @@ namespace EcEniEngine
 							Type = SlavePort.PortType.EUnused,
 							Index = num++
 						};
-						ResultKind portId = PortPhysicsString.PortFromIndex(i);
+						ResultKind portId = PortPhysicsString.IndexToPosition(i);
 						slavePort.Name = SlavePort.ToPortName(portId);
-						PhaseKind portType = this.GetPortPhysicsString().GetPortType(portId);
+						PhaseKind portType = this.GetPortPhysicsString().GetPortAt(portId);
 						if (portType == PhaseKind.Phase1)
 						{
 							slavePort.Type = SlavePort.PortType.EEbus;
@@ -1504,7 +1505,7 @@ namespace EcEniEngine
 				num2 += num3;
 				num++;
 			}
-			ecEniSlave.GetPortPhysicsString().Parse(parent.PortPhysics);
+			ecEniSlave.GetPortPhysicsString().SetFromString(parent.PortPhysics);
 			FileEntry file = ecEniSlave.GetSlaveContext().File;
 			// The path is built the same way as BuildFakeSlaveName, from the parent's vendor,
 			// product and revision, so IsEsiInfoValid is true for the copy even though no
@@ -1538,7 +1539,7 @@ namespace EcEniEngine
 			{
 				FileEntry file = ecEniSlave.GetSlaveContext().File;
 				file.Path = CoreRecord.GetEsiCache(document.Master.Services).GetFileName(deviceRow.FileId);
-				ecEniSlave.GetPortPhysicsString().Parse(deviceRow.Physics);
+				ecEniSlave.GetPortPhysicsString().SetFromString(deviceRow.Physics);
 				file.Kind = CoreRecord.GetEsiCache(document.Master.Services).GetDevice(file.Path, deviceRow.DeviceIdx);
 				if (file.Kind != null && file.Kind.General != null)
 				{
@@ -1609,19 +1610,19 @@ namespace EcEniEngine
 				return null;
 			}
 			IPhysicalNode physicalNode = this.GetPhysicalNode();
-			List<IPhysicalNode> list = slaveTreeNode.GetCopyTargets().ToList<IPhysicalNode>();
+			List<IPhysicalNode> list = slaveTreeNode.OccupiedChildren().ToList<IPhysicalNode>();
 			if (list.Any<IPhysicalNode>())
 			{
 				// Copies go after the last existing copy target, so repeated copies line up in a
 				// chain; with no targets the copy follows this device.
 				physicalNode = list.Last<IPhysicalNode>();
 			}
-			return slaveTreeNode.CopyEbus(physicalNode);
+			return slaveTreeNode.FindByNode(physicalNode);
 		}
 
 		public EcEniSlave SlaveOpCopy()
 		{
-			return this.GetSlaveTreeNode().Copy(null);
+			return this.GetSlaveTreeNode().DetachMatchingChild((Predicate<TreeNode<EcEniSlave>>)null);
 		}
 
 		public EcEniSlave Copy()
@@ -1764,12 +1765,12 @@ namespace EcEniEngine
 		{
 			// Falls back to the first output port when the child is not found among the parent's
 			// first three children.
-			ResultKind portId = PortPhysicsString.PortFromIndex(0);
+			ResultKind portId = PortPhysicsString.IndexToPosition(0);
 			for (int i = 0; i < 3; i++)
 			{
 				if (object.ReferenceEquals(((TreeNode<EcEniSlave>)parentNode.Slave.GetPhysicalNode()).Children[i], childNode))
 				{
-					portId = PortPhysicsString.PortFromIndex(i);
+					portId = PortPhysicsString.IndexToPosition(i);
 					break;
 				}
 			}
@@ -1808,7 +1809,7 @@ namespace EcEniEngine
 						{
 							ParentLink parentLink = null;
 							EcEniSlave linkSlave = ((TreeNode<EcEniSlave>)current2.Node).Slave;
-							int num2 = (int)PortIndexConverter.ToIndex(current2.Port);
+							int num2 = (int)PortIndexConverter.ToPortIndex(current2.Port);
 							bool flag2 = parentNode is SlaveSlotList && self == linkSlave;
 							// The link is the current one when it starts at the real parent and
 							// the parent's child at that port is this node.
@@ -1830,11 +1831,11 @@ namespace EcEniEngine
 								// Other candidates must use a port whose type matches this
 								// device's link port and which has no child yet, so only free
 								// compatible ports are offered.
-								if (flag3 || (!object.ReferenceEquals(linkSlave.GetPhysicalNode(), node) && linkSlave.GetPortPhysicsString().GetPortType(PortPhysicsString.PortFromIndex(num2)) == self.GetPortPhysicsString().LinkPort && ((TreeNode<EcEniSlave>)linkSlave.GetPhysicalNode()).Children[num2] == null))
+								if (flag3 || (!object.ReferenceEquals(linkSlave.GetPhysicalNode(), node) && linkSlave.GetPortPhysicsString().GetPortAt(PortPhysicsString.IndexToPosition(num2)) == self.GetPortPhysicsString().HeadPort() && ((TreeNode<EcEniSlave>)linkSlave.GetPhysicalNode()).Children[num2] == null))
 								{
 									parentLink = new ParentLink
 									{
-										PortName = SlavePort.ToPortName(PortPhysicsString.PortFromIndex(num2)),
+										PortName = SlavePort.ToPortName(PortPhysicsString.IndexToPosition(num2)),
 										Slave = (flag2 ? this.GetEniDocument().HeadSlave : linkSlave)
 									};
 									this.m_ParentLinks.Add(parentLink);
@@ -1863,7 +1864,7 @@ namespace EcEniEngine
 			}
 			this.m_ParentLinks.Clear();
 			// The head of a floating hot-connect group has no parent links.
-			if (!this.GetSlaveTreeNode().IsHeadOfFloatingHcGroup())
+			if (!this.GetSlaveTreeNode().IsAncestorChainFree())
 			{
 				this.AddParentLinks(ecEniSlave, node, parentNode);
 			}
@@ -1875,7 +1876,7 @@ namespace EcEniEngine
 			{
 				if (current.Slave.Address == address && current.PortName == portName)
 				{
-					int portIndex = (int)PortIndexConverter.ToIndex(SlavePort.ToPortId(portName));
+					int portIndex = (int)PortIndexConverter.ToPortIndex(SlavePort.ToPortId(portName));
 					TreeNode<EcEniSlave> linkNode = (TreeNode<EcEniSlave>)current.Slave.GetSlaveTreeNode();
 					if (linkNode.Children[portIndex] != null && this.Parent != null)
 					{
@@ -1892,7 +1893,7 @@ namespace EcEniEngine
 							}
 						}
 					}
-					this.GetSlaveTreeNode().SetLinkedNode(SlavePort.ToPortId(current.PortName), current.Slave);
+					this.GetSlaveTreeNode().SetPort(SlavePort.ToPortId(current.PortName), current.Slave);
 					this.GetEniDocument().NotifyParentSlaveChange();
 					return;
 				}
@@ -1946,25 +1947,25 @@ namespace EcEniEngine
 			// must already be a group head.
 			if (profileExtension == null)
 			{
-				return this.GetSlaveTreeNode().CheckHcGroup(false);
+				return this.GetSlaveTreeNode().ValidateChain(false);
 			}
-			return this.GetSlaveTreeNode().IsHcGroupHead();
+			return this.GetSlaveTreeNode().IsRemovable();
 		}
 
 		public bool IsHeadOfFloatingHcGroup()
 		{
-			return this.GetSlaveTreeNode().IsHeadOfFloatingHcGroup();
+			return this.GetSlaveTreeNode().IsAncestorChainFree();
 		}
 
 		public void MoveHcGroupToEnd(bool detachHcNode)
 		{
-			this.GetSlaveTreeNode().MoveHcGroupToEnd(detachHcNode);
+			this.GetSlaveTreeNode().UpdateLinks(detachHcNode);
 			this.GetEniDocument().NotifyParentSlaveChange();
 		}
 
 		public bool RemoveHcGroup(bool tryOnly)
 		{
-			if (this.GetSlaveTreeNode().RemoveHcGroup(tryOnly))
+			if (this.GetSlaveTreeNode().TryConnect(tryOnly))
 			{
 				if (!tryOnly)
 				{
@@ -2029,14 +2030,14 @@ namespace EcEniEngine
 		internal bool MatchesDeviceQueryPhysics(CoreRecord.DeviceQuery query, string physicsString)
 		{
 			PortPhysicsString physics = new PortPhysicsString();
-			physics.Parse(physicsString);
+			physics.SetFromString(physicsString);
 			if (query != null)
 			{
 				if (query.Physics == null)
 				{
 					// Without physics in the query, it matches when any output port has the same
 					// type as port A.
-					return physics.OutputPorts.Any((PhaseKind element) => element == physics.PortA);
+					return physics.Ports().Any((PhaseKind element) => element == physics.HeadPort());
 				}
 				string text = query.Physics;
 				if (text.Length > 0)
@@ -2044,7 +2045,7 @@ namespace EcEniEngine
 					// The first character of the query physics is skipped; the rest is searched
 					// for the port A character.
 					text = text.Substring(1);
-					return text.Any((char element) => element == PortIndexConverter.ToChar(physics.PortA));
+					return text.Any((char element) => element == PortIndexConverter.GetKindCode(physics.HeadPort()));
 				}
 			}
 			return false;
@@ -2119,9 +2120,9 @@ namespace EcEniEngine
 		{
 			if (tryOnly)
 			{
-				return this.GetSlaveTreeNode().CanInsertBefore(insertTopSlave);
+				return this.GetSlaveTreeNode().IsConnectedTo(insertTopSlave);
 			}
-			if (this.GetSlaveTreeNode().InsertBefore(insertTopSlave))
+			if (this.GetSlaveTreeNode().TryInsertSlave(insertTopSlave))
 			{
 				this.GetEniDocument().NotifyParentSlaveChange();
 				return true;
@@ -2179,14 +2180,14 @@ namespace EcEniEngine
 
 		public IEnumerable<EcEniSlave> GetSlaveToRemove()
 		{
-			return EcEniSlave.ToSlaves(this.GetSlaveTreeNode().GetNodesToRemove());
+			return EcEniSlave.ToSlaves(this.GetSlaveTreeNode().ChildrenInRange());
 		}
 
 		public bool RemoveSlaves(bool skipUpdateDependencies = false)
 		{
 			// The cut comes before counting the nodes to remove, so the count covers what was cut
 			// off.
-			if (this.GetSlaveTreeNode().CutUntilCompatibleOwnChild() != null)
+			if (this.GetSlaveTreeNode().FindSameGroupChild() != null)
 			{
 				List<EcEniSlave> list = this.GetSlaveToRemove().ToList<EcEniSlave>();
 				foreach (EcEniSlave current in list)
@@ -2220,7 +2221,7 @@ namespace EcEniEngine
 			}
 			// Insert places the cut part before the target; otherwise it goes on the target's
 			// default port.
-			if (!(insert ? dst.GetSlaveTreeNode().InsertBefore(ecEniSlave) : dst.GetPhysicalNode().AppendSlave(ecEniSlave, ResultKind.Result0)))
+			if (!(insert ? dst.GetSlaveTreeNode().TryInsertSlave(ecEniSlave) : dst.GetPhysicalNode().AppendSlave(ecEniSlave, ResultKind.Result0)))
 			{
 				return false;
 			}
@@ -2233,27 +2234,27 @@ namespace EcEniEngine
 
 		public EcEniSlave CutUntilCompatibleOwnChild()
 		{
-			return this.GetSlaveTreeNode().CutUntilCompatibleOwnChild();
+			return this.GetSlaveTreeNode().FindSameGroupChild();
 		}
 
 		public bool IsCopyEbusAllowed()
 		{
-			return this.GetSlaveTreeNode().IsCopyEbusAllowed();
+			return this.GetSlaveTreeNode().IsSlotFree();
 		}
 
 		public bool IsHcRemovalAllowed()
 		{
-			return this.GetSlaveTreeNode().IsHcGroupHead() && this.RemoveHcGroup(true);
+			return this.GetSlaveTreeNode().IsRemovable() && this.RemoveHcGroup(true);
 		}
 
 		public IEnumerable<EcEniSlave> SelectUntilNextGroup()
 		{
-			return EcEniSlave.ToSlaves(this.GetSlaveTreeNode().SelectUntilNextGroup());
+			return EcEniSlave.ToSlaves(this.GetSlaveTreeNode().ChildrenInGroup());
 		}
 
 		public bool IsHcGroupAllowed()
 		{
-			return this.GetSlaveTreeNode().CheckHcGroup(true);
+			return this.GetSlaveTreeNode().ValidateChain(true);
 		}
 
 		public int EnumerateChildren()
@@ -2281,7 +2282,7 @@ namespace EcEniEngine
 			TreeNode<EcEniSlave> node = (TreeNode<EcEniSlave>)this.GetPhysicalNode();
 			// Child index 2 always counts as an MII connection; index 1 counts only when the MII
 			// port type is Phase2.
-			if (object.ReferenceEquals(node.Children[2], ecSlave.GetPhysicalNode()) || (this.GetPortPhysicsString().MiiPort == PhaseKind.Phase2 && object.ReferenceEquals(node.Children[1], ecSlave.GetPhysicalNode())))
+			if (object.ReferenceEquals(node.Children[2], ecSlave.GetPhysicalNode()) || (this.GetPortPhysicsString().SecondPort() == PhaseKind.Phase2 && object.ReferenceEquals(node.Children[1], ecSlave.GetPhysicalNode())))
 			{
 				return true;
 			}
@@ -2379,51 +2380,51 @@ namespace EcEniEngine
 
 		public void ParsePortPhysics(string physicsString)
 		{
-			this.GetPortPhysicsString().Parse(physicsString);
+			this.GetPortPhysicsString().SetFromString(physicsString);
 			this.m_Ports = null;
 		}
 
 		public static SlavePort.PortName PortIdxToName(int idx)
 		{
-			return SlavePort.ToPortName(PortPhysicsString.PortFromIndex(idx));
+			return SlavePort.ToPortName(PortPhysicsString.IndexToPosition(idx));
 		}
 
 		public static string BuildPortPhysicsString(byte portDescriptor)
 		{
 			PortPhysicsString portPhysics = new PortPhysicsString();
-			portPhysics.Parse(portDescriptor);
-			return portPhysics.Format();
+			portPhysics.SetFromString(portDescriptor);
+			return portPhysics.ToCode();
 		}
 
 		public static char BuildPortPhysicsString(string physicsString, int i)
 		{
 			PortPhysicsString portPhysics = new PortPhysicsString();
-			portPhysics.Parse(physicsString);
+			portPhysics.SetFromString(physicsString);
 			// Index 0 is port A; index i goes to output position i - 1.
-			return PortPhysicsString.ToChar((i == 0) ? portPhysics.PortA : portPhysics.OutputPorts[i - 1]);
+			return PortPhysicsString.KindCode((i == 0) ? portPhysics.HeadPort() : portPhysics.Ports()[i - 1]);
 		}
 
 		public static SlavePort.PortType GetPortPhysics(string physicsString, SlavePort.PortName port)
 		{
 			PortPhysicsString portPhysics = new PortPhysicsString();
-			portPhysics.Parse(physicsString);
+			portPhysics.SetFromString(physicsString);
 			if (port == SlavePort.PortName.EPortA)
 			{
-				return SlavePort.ToPortType(portPhysics.PortA);
+				return SlavePort.ToPortType(portPhysics.HeadPort());
 			}
 			if (port == SlavePort.PortName.EPortB)
 			{
 				// Output positions are not in letter order: B uses position 1, C position 2 and D
 				// position 0.
-				return SlavePort.ToPortType(portPhysics.OutputPorts[1]);
+				return SlavePort.ToPortType(portPhysics.Ports()[1]);
 			}
 			if (port == SlavePort.PortName.EPortC)
 			{
-				return SlavePort.ToPortType(portPhysics.OutputPorts[2]);
+				return SlavePort.ToPortType(portPhysics.Ports()[2]);
 			}
 			if (port == SlavePort.PortName.EPortD)
 			{
-				return SlavePort.ToPortType(portPhysics.OutputPorts[0]);
+				return SlavePort.ToPortType(portPhysics.Ports()[0]);
 			}
 			return SlavePort.PortType.EUnused;
 		}

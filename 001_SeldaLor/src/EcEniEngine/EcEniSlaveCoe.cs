@@ -207,50 +207,50 @@ namespace EcEniEngine
             }
 
             List<ECoeOdFlags> dstFlags = new List<ECoeOdFlags>();
-            if (srcFlags.IsHidden())
+            if (srcFlags.IsHidden)
             {
                 dstFlags.Add(ECoeOdFlags.ERxPdoMapping);
             }
-            if (srcFlags.IsReadOnly())
+            if (srcFlags.IsReadOnly)
             {
                 dstFlags.Add(ECoeOdFlags.ETxPdoMapping);
             }
             // Read_Write sets both the read flag and the write flag for the same state.
-            if (srcFlags.Created() == ValueAccess.Read || srcFlags.Created() == ValueAccess.Read_Write)
+            if (srcFlags.Created == ValueAccess.Read || srcFlags.Created == ValueAccess.Read_Write)
             {
                 dstFlags.Add(ECoeOdFlags.EPreOpAccessRead);
             }
-            if (srcFlags.Created() == ValueAccess.Write || srcFlags.Created() == ValueAccess.Read_Write)
+            if (srcFlags.Created == ValueAccess.Write || srcFlags.Created == ValueAccess.Read_Write)
             {
                 dstFlags.Add(ECoeOdFlags.EPreOpAccessWrite);
             }
-            if (srcFlags.Modified() == ValueAccess.Read || srcFlags.Modified() == ValueAccess.Read_Write)
+            if (srcFlags.Modified == ValueAccess.Read || srcFlags.Modified == ValueAccess.Read_Write)
             {
                 dstFlags.Add(ECoeOdFlags.ESafeOpAccessRead);
             }
-            if (srcFlags.Modified() == ValueAccess.Write || srcFlags.Modified() == ValueAccess.Read_Write)
+            if (srcFlags.Modified == ValueAccess.Write || srcFlags.Modified == ValueAccess.Read_Write)
             {
                 dstFlags.Add(ECoeOdFlags.ESafeOpAccessWrite);
             }
-            if (srcFlags.Accessed() == ValueAccess.Read || srcFlags.Accessed() == ValueAccess.Read_Write)
+            if (srcFlags.Accessed == ValueAccess.Read || srcFlags.Accessed == ValueAccess.Read_Write)
             {
                 dstFlags.Add(ECoeOdFlags.EOpAccessRead);
             }
-            if (srcFlags.Accessed() == ValueAccess.Write || srcFlags.Accessed() == ValueAccess.Read_Write)
+            if (srcFlags.Accessed == ValueAccess.Write || srcFlags.Accessed == ValueAccess.Read_Write)
             {
                 dstFlags.Add(ECoeOdFlags.EOpAccessWrite);
             }
             // An unset archived or temporary value adds nothing, the same as false.
-            if (srcFlags.IsArchived().HasValue)
+            if (srcFlags.IsArchived.HasValue)
             {
-                if (srcFlags.IsArchived().Value)
+                if (srcFlags.IsArchived.Value)
                 {
                     dstFlags.Add(ECoeOdFlags.EBackup);
                 }
             }
-            if (srcFlags.IsTemporary().HasValue)
+            if (srcFlags.IsTemporary.HasValue)
             {
-                if (srcFlags.IsTemporary().Value)
+                if (srcFlags.IsTemporary.Value)
                 {
                     dstFlags.Add(ECoeOdFlags.ESetting);
                 }
@@ -278,18 +278,18 @@ namespace EcEniEngine
                         CoeCommand src = item.GetCommand();
                         InitCmd dst = new InitCmd
                         {
-                            Fixed = src.IsFixed(),
-                            CompleteAccess = src.IsCompleteAccess(),
-                            Ccs = src.GetCcs(),
-                            Index = src.GetIndex(),
-                            SubIndex = src.GetSubIndex(),
+                            Fixed = src.GetIsLocked(),
+                            CompleteAccess = src.GetIsEnabled(),
+                            Ccs = src.GetSortOrder(),
+                            Index = src.GetLengthLimit(),
+                            SubIndex = src.GetOffset(),
                             Data = src.GetData(),
-                            Comment = src.GetComment(),
+                            Comment = src.GetTitle(),
 
                             // remember the source object...
                             InfoCommandObject = src,
                         };
-                        foreach (BlockKind transition in src.GetTransitions())
+                        foreach (BlockKind transition in src.GetPages())
                         {
                             // The transition value is cast directly, so both enums must keep the
                             // same numeric values.
@@ -342,33 +342,33 @@ namespace EcEniEngine
                 Folder coeOdCol = coeOdMngr.GetProfileDictionary(false);
                 if (coeOdCol != null)
                 {
-                    foreach (KeyValuePair<uint, FileRecord> pair in coeOdCol.Entries())
+                    foreach (KeyValuePair<uint, FileRecord> pair in coeOdCol.Entries)
                     {
                         CoeOdEntry entry = new CoeOdEntry();
-                        entry.Name = pair.Value.Name();
-                        entry.Index = pair.Value.Key();
+                        entry.Name = pair.Value.Name;
+                        entry.Index = pair.Value.Key;
                         // The entry's bit size is taken from the record's Checksum(), and the slot
                         // dependencies from IsCompressed() and IsEncrypted().
-                        entry.BitSize = pair.Value.Checksum();
-                        entry.DependOnSlot = pair.Value.IsCompressed();
-                        entry.DependOnSlotGroup = pair.Value.IsEncrypted();
-                        foreach (KeyValuePair<uint, Segment> pair2 in pair.Value.Segments())
+                        entry.BitSize = pair.Value.Checksum;
+                        entry.DependOnSlot = pair.Value.IsCompressed;
+                        entry.DependOnSlotGroup = pair.Value.IsEncrypted;
+                        foreach (KeyValuePair<uint, Segment> pair2 in pair.Value.Segments)
                         {
                             Segment subItem = pair2.Value;
 
                             CoeOdSubEntry subEntry = new CoeOdSubEntry();
-                            subEntry.Name = subItem.Description();
-                            subEntry.SubIndex = subItem.Offset();
+                            subEntry.Name = subItem.Description;
+                            subEntry.SubIndex = subItem.Offset;
 
                             subEntry.Value = ValueConverter.ReadValue(subItem);
-                            subEntry.Unit = UnitHelper.FormatUnit(subItem.OptionalId());
+                            subEntry.Unit = UnitHelper.FormatUnit(subItem.OptionalId);
                             subEntry.SetEnumValues(ValueConverter.GetOptions(subItem));
                             subEntry.ValueAsString = ValueConverter.FormatValue(subItem);
-                            subEntry.SetDataType(subItem.Header().GetDataKind());
+                            subEntry.SetDataType(subItem.Header.GetDataKind());
                             subEntry.TypeAsString = ValueConverter.GetTypeName(subItem);
-                            subEntry.Flags = GetCoeOdFlags(subItem.Flags());
-                            subEntry.FlagsAsString = subItem.Flags().ToString();
-                            subEntry.BitSize = subItem.Alignment();
+                            subEntry.Flags = GetCoeOdFlags(subItem.Flags);
+                            subEntry.FlagsAsString = subItem.Flags.ToString();
+                            subEntry.BitSize = subItem.Alignment;
                             // The source segment is kept because the value conversion methods of
                             // CoeOdSubEntry all work on it.
                             subEntry.SetSourceInfo(subItem);
@@ -414,17 +414,17 @@ namespace EcEniEngine
             }
 
             CoeCommand newInitCmd = new CoeCommand();
-            newInitCmd.SetFixed(initCmd.Fixed);
-            newInitCmd.SetIndex(initCmd.Index);
-            newInitCmd.SetSubIndex(initCmd.SubIndex);
-            newInitCmd.SetCcs(initCmd.Ccs);
-            newInitCmd.SetData(initCmd.Data);
-            newInitCmd.SetComment(initCmd.Comment);
-            newInitCmd.SetCompleteAccess(initCmd.CompleteAccess);
+            newInitCmd.SetIsLocked(initCmd.Fixed);
+            newInitCmd.SetLengthLimit(initCmd.Index);
+            newInitCmd.SetOffset(initCmd.SubIndex);
+            newInitCmd.SetSortOrder(initCmd.Ccs);
+            newInitCmd.SetPayload(initCmd.Data);
+            newInitCmd.SetLabel(initCmd.Comment);
+            newInitCmd.SetIsEnabled(initCmd.CompleteAccess);
             // The transition value is cast back to the description's enum by numeric value.
             foreach (EcEniSlaveInitCmd.ETransition transition in initCmd.Transition)
             {
-                newInitCmd.GetTransitions().Add((BlockKind)transition);
+                newInitCmd.GetPages().Add((BlockKind)transition);
             }
             infoCommands.Add(newInitCmd);
 
@@ -451,18 +451,18 @@ namespace EcEniEngine
 
             CoeCommand initCmdInfo = initCmd.GetInfoCommand();
             // The fixed flag is not copied here. Editing never changes whether a command is fixed.
-            initCmdInfo.SetIndex(initCmd.Index);
-            initCmdInfo.SetSubIndex(initCmd.SubIndex);
-            initCmdInfo.SetCcs(initCmd.Ccs);
-            initCmdInfo.SetData(initCmd.Data);
-            initCmdInfo.SetComment(initCmd.Comment);
-            initCmdInfo.SetCompleteAccess(initCmd.CompleteAccess);
+            initCmdInfo.SetLengthLimit(initCmd.Index);
+            initCmdInfo.SetOffset(initCmd.SubIndex);
+            initCmdInfo.SetSortOrder(initCmd.Ccs);
+            initCmdInfo.SetPayload(initCmd.Data);
+            initCmdInfo.SetLabel(initCmd.Comment);
+            initCmdInfo.SetIsEnabled(initCmd.CompleteAccess);
             // The transitions are cleared first so that the edit replaces the set rather than
             // merging with it.
-            initCmdInfo.GetTransitions().Clear(); // delete the transitions...
+            initCmdInfo.GetPages().Clear(); // delete the transitions...
             foreach (EcEniSlaveInitCmd.ETransition transition in initCmd.Transition)
             {
-                initCmdInfo.GetTransitions().Add((BlockKind)transition);
+                initCmdInfo.GetPages().Add((BlockKind)transition);
             }
 
             Slave.GetEniDocument().SetChanged();
@@ -500,7 +500,7 @@ namespace EcEniEngine
             // The move is allowed only when the target position is inside the list and the command
             // there is not fixed. For example, idx 0 with step -1 gives false, and idx 2 with step
             // 1 in a list of 3 gives false.
-            return (idx + step >= 0) && (idx + step < infoCommands.Count) && !infoCommands[idx + step].IsFixed();
+            return (idx + step >= 0) && (idx + step < infoCommands.Count) && !infoCommands[idx + step].GetIsLocked();
         }
 
 
@@ -519,7 +519,7 @@ namespace EcEniEngine
                 // Commands are matched by index and sub-index. A fixed command must also match its
                 // comment, so fixed commands that share an address stay apart. Matches are
                 // collected before the list is cleared because they refer to the same list.
-                CoeCommand infoCmd = originalInfoCmds.FirstOrDefault(info => (info.GetIndex() == initCmd.Index) && (info.GetSubIndex() == initCmd.SubIndex) && (!info.IsFixed() || info.GetComment().Equals(initCmd.Comment)));
+                CoeCommand infoCmd = originalInfoCmds.FirstOrDefault(info => (info.GetLengthLimit() == initCmd.Index) && (info.GetOffset() == initCmd.SubIndex) && (!info.GetIsLocked() || info.GetTitle().Equals(initCmd.Comment)));
                 if (infoCmd != null)
                 {
                     cmdsToBeMoved.Add(infoCmd);
@@ -671,7 +671,7 @@ namespace EcEniEngine
                     return false;//invalid ENI
                 }
                 // True when no command in the mailbox list has the same index and sub-index.
-                return !infoCommands.Any(info => (info.GetIndex() == initCmd.Index) && (info.GetSubIndex() == initCmd.SubIndex));
+                return !infoCommands.Any(info => (info.GetLengthLimit() == initCmd.Index) && (info.GetOffset() == initCmd.SubIndex));
             }
         }
 
@@ -755,89 +755,89 @@ namespace EcEniEngine
             foreach (FileRecord entry in pdoEntries)
             {
                 ObjectDefinition objectIndex = new ObjectDefinition(profileDictionary);
-                objectIndex.SetIndex(entry.Key());
-                objectIndex.SetName(entry.Name());
+                objectIndex.SetIndex(entry.Key);
+                objectIndex.SetName(entry.Name);
 
                 DefaultValueDefinition defaultValue = new DefaultValueDefinition();
                 // Without segments the default value and the data type are null and the bit size
                 // is 0.
-                defaultValue.SetDefaultData(entry.Segments().Count > 0 ? entry.Segments()[0].Header().GetDefaultData() : null);
+                defaultValue.SetDefaultData(entry.Segments.Count > 0 ? entry.Segments[0].Header.GetDefaultData() : null);
                 objectIndex.SetDefaultValue(defaultValue);
                 // The second argument is the size in bytes. For example, an alignment of 32 bits
                 // gives 4.
-                objectIndex.SetDataType(entry.Segments().Count > 0 ? DataKindExtensions.ToDisplayString(entry.Segments()[0].Header().GetDataKind(), (int)entry.Segments()[0].Alignment() / 8) : null);
-                objectIndex.SetBitSize(entry.Segments().Count > 0 ? entry.Segments()[0].Alignment() : 0u);
-                objectIndex.SetFlags(OdReader.ConvertFlags(entry.Segments()[0].Flags()));
+                objectIndex.SetDataType(entry.Segments.Count > 0 ? DataKindExtensions.ToDisplayString(entry.Segments[0].Header.GetDataKind(), (int)entry.Segments[0].Alignment / 8) : null);
+                objectIndex.SetBitSize(entry.Segments.Count > 0 ? entry.Segments[0].Alignment : 0u);
+                objectIndex.SetFlags(OdReader.ConvertFlags(entry.Segments[0].Flags));
 
                 // An entry with a single segment goes in at once. If it is also handled below, the
                 // ContainsKey check there keeps it from being added twice.
-                if (entry.Segments().Count == 1)
+                if (entry.Segments.Count == 1)
                 {
-                    profileDictionary.Objects().Add(objectIndex.Index(), objectIndex);
+                    profileDictionary.Objects.Add(objectIndex.Index, objectIndex);
                 }
                 // Entries with several segments, or with a prefixed first description, become a
                 // record with its own data type, named by the DataTypePrefix and the index.
-                if (entry.Segments().Count > 1 || entry.Segments()[0].Description().StartsWith(AppStrings.ResourceStrings.EntryPrefix))
+                if (entry.Segments.Count > 1 || entry.Segments[0].Description.StartsWith(AppStrings.ResourceStrings.EntryPrefix))
                 {
-                    objectIndex.DefaultValue().SetDefaultData(null);
+                    objectIndex.DefaultValue.SetDefaultData(null);
                     // The size starts at 8 bits, as in CreateDataTypesForCustomPdos. Each segment
                     // then adds its alignment, or for bit types the length from
                     // GetCoeBitLengthEquivalent. For example, two 16-bit segments give 8+16+16 =
                     // 40.
                     objectIndex.SetBitSize(8);
-                    objectIndex.SetDataType(AppStrings.ResourceStrings.DataTypePrefix + objectIndex.Index().ToString(AppStrings.ResourceStrings.IndexFormat).ToUpper());
+                    objectIndex.SetDataType(AppStrings.ResourceStrings.DataTypePrefix + objectIndex.Index.ToString(AppStrings.ResourceStrings.IndexFormat).ToUpper());
 
-                    foreach (KeyValuePair<uint, Segment> pair in entry.Segments())
+                    foreach (KeyValuePair<uint, Segment> pair in entry.Segments)
                     {
-                        SubItemDefinition arraySubItem = new SubItemDefinition(objectIndex.DefaultValue());
-                        arraySubItem.SetName(pair.Value.Description());
+                        SubItemDefinition arraySubItem = new SubItemDefinition(objectIndex.DefaultValue);
+                        arraySubItem.SetName(pair.Value.Description);
                         DefaultValueDefinition subItemDefault = new DefaultValueDefinition();
-                        subItemDefault.SetDefaultData(pair.Value.Header().GetDefaultData());
+                        subItemDefault.SetDefaultData(pair.Value.Header.GetDefaultData());
                         arraySubItem.SetDefaultValue(subItemDefault);
 
-                        string typeName = DataKindExtensions.ToDisplayString(pair.Value.Header().GetDataKind(), 0);
+                        string typeName = DataKindExtensions.ToDisplayString(pair.Value.Header.GetDataKind(), 0);
                         if (!typeName.StartsWith(AppStrings.ResourceStrings.BitTypePrefix))
                         {
-                            objectIndex.SetBitSize(objectIndex.BitSize() + pair.Value.Alignment());
+                            objectIndex.SetBitSize(objectIndex.BitSize + pair.Value.Alignment);
                         }
                         else
                         {
-                            objectIndex.SetBitSize(objectIndex.BitSize() + GetCoeBitLengthEquivalent(typeName));
+                            objectIndex.SetBitSize(objectIndex.BitSize + GetCoeBitLengthEquivalent(typeName));
                         }
-                        objectIndex.DefaultValue().SubItems().Add(arraySubItem);
+                        objectIndex.DefaultValue.SubItems().Add(arraySubItem);
                     }
                     // The total is rounded to a byte boundary. For example, 8+3+2 = 13 becomes 16.
-                    objectIndex.SetBitSize(BitAlignment.AlignToByteBoundary(objectIndex.BitSize()));
+                    objectIndex.SetBitSize(BitAlignment.AlignToByteBoundary(objectIndex.BitSize));
 
                     // This searches for an object already in the dictionary with the same size,
                     // the same number of sub-items and the same first four characters of its type
                     // name. When found and the default values match, the object reuses that type
                     // and the freshly built type is removed.
                     int matchCount = 0;
-                    foreach (ObjectDefinition existing in profileDictionary.Objects().Values)
+                    foreach (ObjectDefinition existing in profileDictionary.Objects.Values)
                     {
-                        if (existing.DefaultValue() != null
-                            && existing.BitSize() == objectIndex.BitSize()
-                            && existing.DefaultValue().SubItems().Count == objectIndex.DefaultValue().SubItems().Count
-                            && objectIndex.DataType()[0] == existing.DataType()[0]
-                            && objectIndex.DataType()[1] == existing.DataType()[1]
-                            && objectIndex.DataType()[2] == existing.DataType()[2]
-                            && objectIndex.DataType()[3] == existing.DataType()[3])
+                        if (existing.DefaultValue != null
+                            && existing.BitSize == objectIndex.BitSize
+                            && existing.DefaultValue.SubItems().Count == objectIndex.DefaultValue.SubItems().Count
+                            && objectIndex.DataType[0] == existing.DataType[0]
+                            && objectIndex.DataType[1] == existing.DataType[1]
+                            && objectIndex.DataType[2] == existing.DataType[2]
+                            && objectIndex.DataType[3] == existing.DataType[3])
                         {
-                            for (int i = 0; i < existing.DefaultValue().SubItems().Count; i++)
+                            for (int i = 0; i < existing.DefaultValue.SubItems().Count; i++)
                             {
-                                if (existing.DefaultValue().SubItems()[i].DefaultValue() != objectIndex.DefaultValue().SubItems()[i].DefaultValue())
+                                if (existing.DefaultValue.SubItems()[i].DefaultValue != objectIndex.DefaultValue.SubItems()[i].DefaultValue)
                                 {
                                     break;
                                 }
                                 matchCount++;
                             }
 
-                            if (matchCount == existing.DefaultValue().SubItems().Count
-                                && !(entry.Segments().Count == 1 && entry.Segments()[0].Description().StartsWith(AppStrings.ResourceStrings.EntryPrefix)))
+                            if (matchCount == existing.DefaultValue.SubItems().Count
+                                && !(entry.Segments.Count == 1 && entry.Segments[0].Description.StartsWith(AppStrings.ResourceStrings.EntryPrefix)))
                             {
-                                RemoveDataType(profileDictionary, objectIndex.DataType());
-                                objectIndex.SetDataType(existing.DataType());
+                                RemoveDataType(profileDictionary, objectIndex.DataType);
+                                objectIndex.SetDataType(existing.DataType);
                             }
                             // Only the first object with the same shape is compared. The loop
                             // stops after it whether the defaults matched or not.
@@ -847,12 +847,12 @@ namespace EcEniEngine
 
                     // This keeps the dictionary key unique, since the single-segment path may
                     // already have added this index.
-                    if (!profileDictionary.Objects().ContainsKey(objectIndex.Index()))
+                    if (!profileDictionary.Objects.ContainsKey(objectIndex.Index))
                     {
-                        profileDictionary.Objects().Add(objectIndex.Index(), objectIndex);
+                        profileDictionary.Objects.Add(objectIndex.Index, objectIndex);
                     }
                 }
-                else if (objectIndex.DefaultValue().DefaultData() == null)
+                else if (objectIndex.DefaultValue.DefaultData() == null)
                 {
                     // An empty default value is dropped from plain objects rather than written.
                     objectIndex.SetDefaultValue(null);
@@ -885,22 +885,22 @@ namespace EcEniEngine
                 // A record type is built for entries with several segments, a prefixed first
                 // description, or labels on the first segment. All other entries become one
                 // primitive type.
-                if (entry.Segments().Count > 1 || entry.Segments()[0].Description().StartsWith(AppStrings.ResourceStrings.EntryPrefix) || entry.Segments()[0].Labels() != null)
+                if (entry.Segments.Count > 1 || entry.Segments[0].Description.StartsWith(AppStrings.ResourceStrings.EntryPrefix) || entry.Segments[0].Labels != null)
                 {
                     int position = 0;
                     uint bitOffset = 0;
                     RecordType recordType = new RecordType(profileDictionary);
-                    recordType.SetName(AppStrings.ResourceStrings.DataTypePrefix + entry.Key().ToString(AppStrings.ResourceStrings.IndexFormat).ToUpper());
+                    recordType.SetName(AppStrings.ResourceStrings.DataTypePrefix + entry.Key.ToString(AppStrings.ResourceStrings.IndexFormat).ToUpper());
 
                     // The record size includes 8 bits before the sub-entries, then rounds up to
                     // whole bytes. For example, 8+16+3 = 27 becomes 32.
                     uint bitSize = 8;
-                    foreach (Segment subEntry in entry.Segments().Values)
+                    foreach (Segment subEntry in entry.Segments.Values)
                     {
-                        string typeName = DataKindExtensions.ToDisplayString(subEntry.Header().GetDataKind(), 0);
+                        string typeName = DataKindExtensions.ToDisplayString(subEntry.Header.GetDataKind(), 0);
                         if (!typeName.StartsWith(AppStrings.ResourceStrings.BitTypePrefix))
                         {
-                            bitSize += subEntry.Alignment();
+                            bitSize += subEntry.Alignment;
                         }
                         else
                         {
@@ -909,35 +909,35 @@ namespace EcEniEngine
                     }
                     bitSize = BitAlignment.AlignToByteBoundary(bitSize);
 
-                    foreach (Segment subEntry in entry.Segments().Values)
+                    foreach (Segment subEntry in entry.Segments.Values)
                     {
-                        string subTypeName = DataKindExtensions.ToDisplayString(subEntry.Header().GetDataKind(), (int)subEntry.Alignment() / 8);
+                        string subTypeName = DataKindExtensions.ToDisplayString(subEntry.Header.GetDataKind(), (int)subEntry.Alignment / 8);
                         PrimitiveType primitive = new PrimitiveType(profileDictionary);
-                        primitive.SetDepth(subEntry.Alignment());
+                        primitive.SetDepth(subEntry.Alignment);
                         primitive.SetName(subTypeName);
 
                         // The excluded type name is never registered. Names with the array prefix
                         // are replaced by an array type together with its base type.
                         if (!profileDictionary.DataTypes().Keys.Contains(subTypeName))
                         {
-                            if (primitive.Name() != AppStrings.ResourceStrings.ExcludedTypeName && !primitive.Name().StartsWith(AppStrings.ResourceStrings.ArrayTypePrefix))
+                            if (primitive.Name != AppStrings.ResourceStrings.ExcludedTypeName && !primitive.Name.StartsWith(AppStrings.ResourceStrings.ArrayTypePrefix))
                             {
                                 profileDictionary.DataTypes().Add(subTypeName, primitive);
                             }
-                            else if (primitive.Name().StartsWith(AppStrings.ResourceStrings.ArrayTypePrefix))
+                            else if (primitive.Name.StartsWith(AppStrings.ResourceStrings.ArrayTypePrefix))
                             {
                                 PageLayout arrayType = CreateArrayType(subEntry, profileDictionary);
-                                if (!profileDictionary.DataTypes().Keys.Contains(((LayoutItem)arrayType).Name()))
+                                if (!profileDictionary.DataTypes().Keys.Contains(((LayoutItem)arrayType).Name))
                                 {
-                                    profileDictionary.DataTypes().Add(((LayoutItem)arrayType).Name(), arrayType);
+                                    profileDictionary.DataTypes().Add(((LayoutItem)arrayType).Name, arrayType);
                                 }
                                 primitive.SetName(arrayType.BaseType());
                                 // The per-element depth is the total array depth divided by the
                                 // element count. For example, 64 bits over 8 elements gives 8.
-                                primitive.SetDepth(arrayType.Depth() / arrayType.Name()[0].Elements());
-                                if (!profileDictionary.DataTypes().Keys.Contains(primitive.Name()))
+                                primitive.SetDepth(arrayType.Depth / arrayType.Name[0].Elements());
+                                if (!profileDictionary.DataTypes().Keys.Contains(primitive.Name))
                                 {
-                                    profileDictionary.DataTypes().Add(primitive.Name(), primitive);
+                                    profileDictionary.DataTypes().Add(primitive.Name, primitive);
                                 }
                             }
                         }
@@ -948,45 +948,45 @@ namespace EcEniEngine
                         StructDefinition element = new StructDefinition(recordType);
                         element.SetTypeName(subTypeName);
                         element.SetInfo(new ElementProperties());
-                        element.SetName(subEntry.Description());
-                        element.SetSubIndex(subEntry.Offset());
-                        element.SetBitSize(subEntry.Alignment());
+                        element.SetName(subEntry.Description);
+                        element.SetSubIndex(subEntry.Offset);
+                        element.SetBitSize(subEntry.Alignment);
 
-                        if (subEntry.Labels() != null)
+                        if (subEntry.Labels != null)
                         {
                             // Labelled elements get a generated enum type name. The separator
                             // depends on whether the size is at most 9 bits, and enumCount makes
                             // each name distinct within the record.
-                            if (element.BitSize() <= 9)
+                            if (element.BitSize <= 9)
                             {
-                                element.SetTypeName(AppStrings.ResourceStrings.EnumTypePrefix + enumCount + AppStrings.ResourceStrings.EnumSizeSeparator + element.BitSize());
+                                element.SetTypeName(AppStrings.ResourceStrings.EnumTypePrefix + enumCount + AppStrings.ResourceStrings.EnumSizeSeparator + element.BitSize);
                             }
                             else
                             {
-                                element.SetTypeName(AppStrings.ResourceStrings.EnumTypePrefix + enumCount + AppStrings.ResourceStrings.EnumSizeSeparatorWide + element.BitSize());
+                                element.SetTypeName(AppStrings.ResourceStrings.EnumTypePrefix + enumCount + AppStrings.ResourceStrings.EnumSizeSeparatorWide + element.BitSize);
                             }
                             enumCount++;
 
                             EnumerationType enumType = new EnumerationType(profileDictionary);
                             // The enum base type comes from the first segment's data kind, but
                             // uses this sub-entry's byte size.
-                            enumType.SetBaseType(DataKindExtensions.ToDisplayString(entry.Segments()[0].Header().GetDataKind(), (int)subEntry.Alignment() / 8));
-                            enumType.SetDepth(subEntry.Alignment());
-                            enumType.SetName(element.TypeName());
+                            enumType.SetBaseType(DataKindExtensions.ToDisplayString(entry.Segments[0].Header.GetDataKind(), (int)subEntry.Alignment / 8));
+                            enumType.SetDepth(subEntry.Alignment);
+                            enumType.SetName(element.TypeName);
 
                             int itemIndex = 0;
-                            foreach (Label label in subEntry.Labels().Items())
+                            foreach (Label label in subEntry.Labels.Items)
                             {
                                 ColumnInfo item = new ColumnInfo();
-                                item.Name = label.Text();
+                                item.Name = label.Text;
                                 item.Index = itemIndex;
-                                enumType.Items().Add(item);
+                                enumType.Items.Add(item);
                                 itemIndex++;
                             }
 
-                            if (!profileDictionary.DataTypes().Keys.Contains(element.TypeName()))
+                            if (!profileDictionary.DataTypes().Keys.Contains(element.TypeName))
                             {
-                                profileDictionary.DataTypes().Add(element.TypeName(), enumType);
+                                profileDictionary.DataTypes().Add(element.TypeName, enumType);
                             }
 
                             // Element 1 starts at bit 16 and later ones follow on. Element 0 keeps
@@ -994,31 +994,31 @@ namespace EcEniEngine
                             if (position == 1)
                             {
                                 element.SetBitOffset(16);
-                                bitOffset = element.BitOffset() + element.BitSize();
+                                bitOffset = element.BitOffset + element.BitSize;
                             }
                             else if (position > 1)
                             {
                                 element.SetBitOffset(bitOffset);
-                                bitOffset += element.BitSize();
+                                bitOffset += element.BitSize;
                             }
 
-                            if (!recordType.Elements().Keys.Contains(index))
+                            if (!recordType.Elements.Keys.Contains(index))
                             {
-                                recordType.Elements().Add(index, element);
+                                recordType.Elements.Add(index, element);
                             }
                         }
-                        else if (recordType.Name().Equals(AppStrings.ResourceStrings.RecordTypeName1)
-                            || recordType.Name().Equals(AppStrings.ResourceStrings.RecordTypeName2)
-                            || recordType.Name().Equals(AppStrings.ResourceStrings.RecordTypeName3)
-                            || recordType.Name().Equals(AppStrings.ResourceStrings.RecordTypeName4)
-                            || recordType.Name().Equals(AppStrings.ResourceStrings.RecordTypeName5))
+                        else if (recordType.Name.Equals(AppStrings.ResourceStrings.RecordTypeName1)
+                            || recordType.Name.Equals(AppStrings.ResourceStrings.RecordTypeName2)
+                            || recordType.Name.Equals(AppStrings.ResourceStrings.RecordTypeName3)
+                            || recordType.Name.Equals(AppStrings.ResourceStrings.RecordTypeName4)
+                            || recordType.Name.Equals(AppStrings.ResourceStrings.RecordTypeName5))
                         {
                             // For the listed record names, only element 0 is added as is, and
                             // element 1 stands for all the remaining segments as one array. Later
                             // elements are not added.
-                            if (position == 0 && !recordType.Elements().Keys.Contains(index))
+                            if (position == 0 && !recordType.Elements.Keys.Contains(index))
                             {
-                                recordType.Elements().Add(index, element);
+                                recordType.Elements.Add(index, element);
                             }
 
                             if (position == 1)
@@ -1026,34 +1026,34 @@ namespace EcEniEngine
                                 PageSize arraySize = new PageSize();
                                 // The array has one element per segment after the first, counted
                                 // from 1. For example, 5 segments give 4 elements, indexed 1 to 4.
-                                arraySize.SetElements((uint)(entry.Segments().Count - 1));
+                                arraySize.SetElements((uint)(entry.Segments.Count - 1));
                                 arraySize.SetLowerBound(1);
 
-                                string arrayTypeName = AppStrings.ResourceStrings.DataTypePrefix + entry.Key().ToString(AppStrings.ResourceStrings.IndexFormat).ToUpper() + AppStrings.ResourceStrings.ArrayTypeSuffix;
+                                string arrayTypeName = AppStrings.ResourceStrings.DataTypePrefix + entry.Key.ToString(AppStrings.ResourceStrings.IndexFormat).ToUpper() + AppStrings.ResourceStrings.ArrayTypeSuffix;
                                 PageLayout arrayType = new PageLayout(profileDictionary);
-                                arrayType.SetBaseType(DataKindExtensions.ToDisplayString(subEntry.Header().GetDataKind(), 0));
+                                arrayType.SetBaseType(DataKindExtensions.ToDisplayString(subEntry.Header.GetDataKind(), 0));
                                 // The array size is the record size minus the leading 8 bits and
                                 // element 0. For example, with an 8-bit element 0 and four 16-bit
                                 // segments, 80 - 8 - 8 = 64 bits.
-                                arrayType.SetDepth(bitSize - 8 - entry.Segments()[0].Alignment());
+                                arrayType.SetDepth(bitSize - 8 - entry.Segments[0].Alignment);
                                 arrayType.SetName(arrayTypeName);
-                                arrayType.Name()[0] = arraySize;
+                                arrayType.Name[0] = arraySize;
 
                                 element.SetSubIndex(null);
                                 element.SetName(AppStrings.ResourceStrings.ArrayElementName);
                                 // The array starts right after the leading 8 bits and element 0,
                                 // so in that example at bit 16.
-                                element.SetBitOffset(8 + entry.Segments()[0].Alignment());
+                                element.SetBitOffset(8 + entry.Segments[0].Alignment);
                                 element.SetTypeName(arrayTypeName);
-                                element.SetBitSize(bitSize - 8 - entry.Segments()[0].Alignment());
+                                element.SetBitSize(bitSize - 8 - entry.Segments[0].Alignment);
 
-                                if (!recordType.Elements().Keys.Contains(index))
+                                if (!recordType.Elements.Keys.Contains(index))
                                 {
-                                    recordType.Elements().Add(index, element);
+                                    recordType.Elements.Add(index, element);
                                 }
-                                if (!profileDictionary.DataTypes().Keys.Contains(((LayoutItem)arrayType).Name()))
+                                if (!profileDictionary.DataTypes().Keys.Contains(((LayoutItem)arrayType).Name))
                                 {
-                                    profileDictionary.DataTypes().Add(((LayoutItem)arrayType).Name(), arrayType);
+                                    profileDictionary.DataTypes().Add(((LayoutItem)arrayType).Name, arrayType);
                                 }
                             }
                         }
@@ -1064,8 +1064,8 @@ namespace EcEniEngine
                             // unaligned type keep the running offset.
                             if (position > 1
                                 && bitOffset % 8 != 0
-                                && element.TypeName() != AppStrings.ResourceStrings.UnalignedTypeName
-                                && !element.TypeName().StartsWith(AppStrings.ResourceStrings.BitTypePrefix))
+                                && element.TypeName != AppStrings.ResourceStrings.UnalignedTypeName
+                                && !element.TypeName.StartsWith(AppStrings.ResourceStrings.BitTypePrefix))
                             {
                                 bitOffset += 8 - bitOffset % 8;
                             }
@@ -1083,39 +1083,39 @@ namespace EcEniEngine
                             {
                                 // Bit types take their size from their name. For example, a 3-bit
                                 // type at offset 32 moves the running offset to 35.
-                                if (element.TypeName().StartsWith(AppStrings.ResourceStrings.BitTypePrefix))
+                                if (element.TypeName.StartsWith(AppStrings.ResourceStrings.BitTypePrefix))
                                 {
-                                    element.SetBitSize(GetCoeBitLengthEquivalent(element.TypeName()));
+                                    element.SetBitSize(GetCoeBitLengthEquivalent(element.TypeName));
                                 }
-                                bitOffset = element.BitOffset() + element.BitSize();
+                                bitOffset = element.BitOffset + element.BitSize;
                             }
 
-                            if (!recordType.Elements().Keys.Contains(index))
+                            if (!recordType.Elements.Keys.Contains(index))
                             {
-                                recordType.Elements().Add(index, element);
+                                recordType.Elements.Add(index, element);
                             }
                         }
 
-                        element.SetFlags(OdReader.ConvertFlags(subEntry.Flags()));
+                        element.SetFlags(OdReader.ConvertFlags(subEntry.Flags));
                         position++;
                     }
 
                     // The record depth is the byte-aligned total from above, not the sum of the
                     // placed elements.
                     recordType.SetDepth(bitSize);
-                    if (!profileDictionary.DataTypes().Keys.Contains(recordType.Name()))
+                    if (!profileDictionary.DataTypes().Keys.Contains(recordType.Name))
                     {
-                        profileDictionary.DataTypes().Add(recordType.Name(), recordType);
+                        profileDictionary.DataTypes().Add(recordType.Name, recordType);
                     }
                 }
                 else
                 {
                     PrimitiveType primitive = new PrimitiveType(profileDictionary);
-                    primitive.SetName(entry.Segments().Count > 0 ? DataKindExtensions.ToDisplayString(entry.Segments()[0].Header().GetDataKind(), (int)entry.Segments()[0].Alignment() / 8) : null);
-                    primitive.SetDepth(entry.Segments().Count > 0 ? entry.Segments()[0].Alignment() : 0u);
-                    if (!profileDictionary.DataTypes().Keys.Contains(primitive.Name()))
+                    primitive.SetName(entry.Segments.Count > 0 ? DataKindExtensions.ToDisplayString(entry.Segments[0].Header.GetDataKind(), (int)entry.Segments[0].Alignment / 8) : null);
+                    primitive.SetDepth(entry.Segments.Count > 0 ? entry.Segments[0].Alignment : 0u);
+                    if (!profileDictionary.DataTypes().Keys.Contains(primitive.Name))
                     {
-                        profileDictionary.DataTypes().Add(primitive.Name(), primitive);
+                        profileDictionary.DataTypes().Add(primitive.Name, primitive);
                     }
                 }
             }
@@ -1127,7 +1127,7 @@ namespace EcEniEngine
         /// </summary>
         private PageLayout CreateArrayType(Segment segment, DictionaryDefinition profileDictionary)
         {
-            DataKind kind = segment.Header().GetDataKind();
+            DataKind kind = segment.Header.GetDataKind();
             uint elementBits;
             string baseType;
             switch (kind)
@@ -1163,14 +1163,14 @@ namespace EcEniEngine
             PageSize arraySize = new PageSize();
             // The element count is the segment size divided by the element size. For example, a
             // 64-bit octet string gives 8 elements, indexed from 0.
-            arraySize.SetElements(segment.Alignment() / elementBits);
+            arraySize.SetElements(segment.Alignment / elementBits);
             arraySize.SetLowerBound(0);
 
             PageLayout arrayType = new PageLayout(profileDictionary);
             arrayType.SetBaseType(baseType);
-            arrayType.SetDepth(segment.Alignment());
-            arrayType.SetName(DataKindExtensions.ToDisplayString(kind, (int)segment.Alignment() / (int)elementBits));
-            arrayType.Name()[0] = arraySize;
+            arrayType.SetDepth(segment.Alignment);
+            arrayType.SetName(DataKindExtensions.ToDisplayString(kind, (int)segment.Alignment / (int)elementBits));
+            arrayType.Name[0] = arraySize;
             return arrayType;
         }
 
@@ -1223,7 +1223,7 @@ namespace EcEniEngine
         {
             foreach (KeyValuePair<string, LayoutItem> pair in profileDictionary.DataTypes())
             {
-                if (pair.Value.Name() == dataTypeName)
+                if (pair.Value.Name == dataTypeName)
                 {
                     profileDictionary.DataTypes().Remove(pair.Key);
                     return; 
@@ -2058,7 +2058,7 @@ namespace EcEniEngine
                 foreach (OdDataType dataType in typesDict.Select(pair => new OdDataType
                 {
                     Name    = pair.Key,
-                    BitSize = pair.Value.Depth()
+                    BitSize = pair.Value.Depth
                 }))
                 {
                     types.Add(dataType);

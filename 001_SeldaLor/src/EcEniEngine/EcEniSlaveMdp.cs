@@ -337,20 +337,20 @@ namespace EcEniEngine
                         }
 
                         var ni = new CoeCommand();
-                        ni.SetIndex(i.GetIndex());
-                        ni.SetSubIndex(i.GetSubIndex());
-                        ni.SetData(i.GetData());
-                        ni.SetComment(i.GetComment());
-                        ni.SetCompleteAccess(i.IsCompleteAccess());
+                        ni.SetLengthLimit(i.GetIndex());
+                        ni.SetOffset(i.GetSubIndex());
+                        ni.SetPayload(i.GetData());
+                        ni.SetLabel(i.GetComment());
+                        ni.SetIsEnabled(i.IsCompleteAccess());
                         foreach (var at in i.GetTransitions())
                         {
-                            ni.GetTransitions().Add(at);
+                            ni.GetPages().Add(at);
                         }
                         // The source slot's offset is removed and the destination's added, so a
                         // command at source offset 0x10 and destination offset 0x30 moves up by
                         // 0x20.
-                        ni.SetIndex(ni.GetIndex() - odEntry1.GetIndexOffset());
-                        ni.SetIndex(ni.GetIndex() + odEntry2.GetIndexOffset());
+                        ni.SetLengthLimit(ni.GetLengthLimit() - odEntry1.GetIndexOffset());
+                        ni.SetLengthLimit(ni.GetLengthLimit() + odEntry2.GetIndexOffset());
                         dst.Owner.Slave.GetSlaveContext().GetDevice().GetMailbox().GetCoe().GetInitCmds().Add(ni);
                     }
                 }
@@ -526,16 +526,16 @@ namespace EcEniEngine
             var nrOfSlots = slot.SourceSlot.GetNumber() - 1;
             var nrOfModulesWithDiff = slot.SourceSlot.GetSlotDefinition().GetModulesWithDiffCount();
 
-            if (i.IsModuleIncrement())
+            if (i.GetIsVisible())
             {
-                return i.GetIndex() + ((uint)nrOfSlots * slot.SourceSlot.GetSlotDefinition().GetModuleIndexIncrement());
+                return i.GetLengthLimit() + ((uint)nrOfSlots * slot.SourceSlot.GetSlotDefinition().GetModuleIndexIncrement());
             }
-            if (i.IsDiagIncrement())
+            if (i.GetIsExpanded())
             {
-                return i.GetIndex() + (nrOfModulesWithDiff * slot.SourceSlot.GetSlotDefinition().GetDiagIndexIncrement());
+                return i.GetLengthLimit() + (nrOfModulesWithDiff * slot.SourceSlot.GetSlotDefinition().GetDiagIndexIncrement());
             }
 
-            return i.GetIndex();
+            return i.GetLengthLimit();
         }
 
         public uint? GetSlotNumberForPdoIndex(uint pdoIndex, bool isInput, bool skipDependOn = false)
@@ -732,15 +732,15 @@ namespace EcEniEngine
         {
             var initCmd = new EcEniSlaveCoe.InitCmd
             {
-                Index = i.GetIndex(),
-                SubIndex = i.GetSubIndex(),
+                Index = i.GetLengthLimit(),
+                SubIndex = i.GetOffset(),
                 Data = i.GetData(),
-                Fixed = i.IsFixed(),
-                CompleteAccess = i.IsCompleteAccess(),
-                Comment = i.GetComment(),
-                Ccs = i.GetCcs(),
+                Fixed = i.GetIsLocked(),
+                CompleteAccess = i.GetIsEnabled(),
+                Comment = i.GetTitle(),
+                Ccs = i.GetSortOrder(),
             };
-            foreach (var t in i.GetTransitions())
+            foreach (var t in i.GetPages())
             {
                 initCmd.Transition.Add((EcEniSlaveInitCmd.ETransition)t);
             }

@@ -203,7 +203,7 @@ namespace EcEniEngine
 
          foreach (var entry in pdo.PdoEntries)
          {
-            if (entry.Index == pdoEntryObject.Index() && entry.Subindex == pdoEntryObject.Subindex())
+            if (entry.Index == pdoEntryObject.Index && entry.Subindex == pdoEntryObject.Subindex())
                return entry;
          }
 
@@ -217,7 +217,7 @@ namespace EcEniEngine
          // membership in the OutputPdos snapshot counts.
          if (pdo.GetEcPdoObject() != null)
          {
-            return pdo.GetEcPdoObject().Kind() == Region.Second;
+            return pdo.GetEcPdoObject().Kind == Region.Second;
          }
          else
          {
@@ -287,7 +287,7 @@ namespace EcEniEngine
          {
             var smIndex = Slave.GetSlaveContext().GetSlaveCompact().SyncManagerIndex(pdo.Sm.Value);
             if (smIndex != null)
-               pdoObject.MaxCount(smIndex);
+               pdoObject.MaxCount = smIndex;
          }
 
          pdo.EcPdoObject = pdoObject;
@@ -341,31 +341,31 @@ namespace EcEniEngine
 
          var pdoObject = pdo.GetEcPdoObject();
 
-         pdoObject.IsEnabled(pdo.Fixed);
-         pdoObject.MinCount(pdo.Mandatory);
-         pdoObject.MaxCount(pdo.Virtual);
-         pdoObject.Sequence(pdo.Index);
-         pdoObject.Text(pdo.Name);
-         pdoObject.MinCount(pdo.Sm);
-         pdoObject.MaxCount(pdo.Su);
+         pdoObject.IsEnabled = pdo.Fixed;
+         pdoObject.RequiredFlag = pdo.Mandatory;
+         pdoObject.ProhibitedFlag = pdo.Virtual;
+         pdoObject.Sequence = pdo.Index;
+         pdoObject.Text = pdo.Name;
+         pdoObject.MinValue = pdo.Sm;
+         pdoObject.MaxValue = pdo.Su;
 
          // A null excluded list leaves the existing children untouched; an empty list clears them.
-         if (excluded != null && pdoObject.Children() != null)
+         if (excluded != null && pdoObject.Children != null)
          {
-            pdoObject.Children().Clear();
+            pdoObject.Children.Clear();
             foreach (var ex in excluded)
             {
                var obj = new Point();
                obj.SetPdoIndex(ex);
-               pdoObject.Children().Add(obj);
+               pdoObject.Children.Add(obj);
             }
          }
 
          // A null entry list keeps the current items. Existing entry objects are reused so
          // FindPdoEntryByObject still finds them by identity.
-         if (pdoObject.Items() != null && pdoEntries != null)
+         if (pdoObject.Items != null && pdoEntries != null)
          {
-            pdoObject.Items().Clear();
+            pdoObject.Items.Clear();
             foreach (var pe in pdoEntries)
             {
                var obj = pe.GetEcPdoEntryObject() == null ? new VariableElement() : pe.GetEcPdoEntryObject();
@@ -389,22 +389,22 @@ namespace EcEniEngine
                obj.SetComment(string.IsNullOrEmpty(pe.Comment) ? null : pe.Comment);
                obj.SetRootVarName(pe.RootVarName);
                obj.SetSortingOrder(pe.SortingOrder);
-               pdoObject.Items().Add(obj);
+               pdoObject.Items.Add(obj);
             }
 
             // Compared against the entries the Pdo still holds, so only a change in entry count
-            // touches this. Going to zero entries calls MaxCount(true) unless ProhibitedFlag is
+            // touches this. Going to zero entries sets ProhibitedFlag unless ProhibitedFlag is
             // already true. Going to a non-zero count clears it when it was true.
             if (pdo.PdoEntries.Count != pdoEntries.Count)
             {
                if (pdoEntries.Count == 0)
                {
-                  if ((pdoObject.ProhibitedFlag() == null) || !pdoObject.ProhibitedFlag().Value) // workaround for an eni with explicit empty pdos
-                     pdoObject.MaxCount(true);
+                  if ((pdoObject.ProhibitedFlag == null) || !pdoObject.ProhibitedFlag.Value) // workaround for an eni with explicit empty pdos
+                     pdoObject.ProhibitedFlag = true;
                }
-               else if ((pdoObject.ProhibitedFlag() != null) && pdoObject.ProhibitedFlag().Value)
+               else if ((pdoObject.ProhibitedFlag != null) && pdoObject.ProhibitedFlag.Value)
                {
-                  pdoObject.MaxCount((bool?)null);
+                  pdoObject.ProhibitedFlag = (bool?)null;
                }
             }
          }
@@ -514,14 +514,14 @@ namespace EcEniEngine
          {
             if (syncManager != null)
             {
-               if (pdo.GetEcPdoObject().MinValue() != null && pdo.GetEcPdoObject().MinValue() == syncManager)
+               if (pdo.GetEcPdoObject().MinValue != null && pdo.GetEcPdoObject().MinValue == syncManager)
                   return false;
 
                return true;
             }
             else
             {
-               if (pdo.GetEcPdoObject().MinValue() != null)
+               if (pdo.GetEcPdoObject().MinValue != null)
                   return true;
             }
 
@@ -530,13 +530,13 @@ namespace EcEniEngine
 
          if (syncManager != null)
          {
-            if (pdo.GetEcPdoObject().MinValue() != null && pdo.GetEcPdoObject().MinValue() == syncManager)
+            if (pdo.GetEcPdoObject().MinValue != null && pdo.GetEcPdoObject().MinValue == syncManager)
                return true;
 
             var isOutput = IsOutputPdo(pdo);
 
             // remove assignment from other pdos
-            pdo.GetEcPdoObject().MinCount(syncManager.Value);
+            pdo.GetEcPdoObject().MinValue = syncManager.Value;
             foreach (var ex in pdo.Excluded)
             {
                var exPdo = (isOutput ? OutputPdos : InputPdos).FirstOrDefault(item => item.Index == ex);
@@ -547,11 +547,11 @@ namespace EcEniEngine
             return true;
          }
 
-         if (pdo.GetEcPdoObject().MinValue() == null)
+         if (pdo.GetEcPdoObject().MinValue == null)
             return true;
 
          // remove assignment
-         pdo.GetEcPdoObject().MinCount((uint?)null);
+         pdo.GetEcPdoObject().MinValue = (uint?)null;
          Slave.GetEniDocument().UpdateDependencies();
          return true;
       }
@@ -658,7 +658,7 @@ namespace EcEniEngine
       public bool UpdateSyncUnit(SyncUnit su, bool skipUpdateDependencies = false)
       {
          // CyclicTaskIdx is stored through BitLength, mirroring how Read loaded it.
-         su.GetEcSyncUnitObject().BitLength(su.CyclicTaskIdx);
+         su.GetEcSyncUnitObject().BitLength = su.CyclicTaskIdx;
 
          if (!skipUpdateDependencies)
             Slave.GetEniDocument().UpdateDependencies();
@@ -669,9 +669,9 @@ namespace EcEniEngine
       /// <summary>Helper function to sort PDOs by index.</summary>
       private static int SortPdoByIndex(ProcessVariable pdo1, ProcessVariable pdo2)
       {
-         if (pdo1.Sequence() > pdo2.Sequence())
+         if (pdo1.Sequence > pdo2.Sequence)
             return 1;
-         else if (pdo1.Sequence() < pdo2.Sequence())
+         else if (pdo1.Sequence < pdo2.Sequence)
             return -1;
          else
             return 0;
@@ -705,10 +705,10 @@ namespace EcEniEngine
          if (!Slave.IsSupported(EcEniSlave.EFeature.ECoePdoAssign))
             return;
 
-         if (pdoObject.Weight() == 0 || pdoObject.MinValue() == null)
+         if (pdoObject.Weight == 0 || pdoObject.MinValue == null)
             return;
 
-         int smIdx = (int)pdoObject.MinValue().Value;
+         int smIdx = (int)pdoObject.MinValue.Value;
          var syncManagers = Slave.GetSlaveContext().GetSlaveCompact().SyncManagers();
          // A position past the end is ignored. Only an explicit false is changed; a null enabled
          // state stays null.
@@ -728,43 +728,43 @@ namespace EcEniEngine
          var pdo = new Pdo()
          {
             EcPdoObject = pdoObject,
-            ExcludedSm = pdoObject.Codes(),
-            Fixed = pdoObject.IsEnabled(),
-            Mandatory = pdoObject.RequiredFlag(),
-            Virtual = pdoObject.ProhibitedFlag(),
-            Sm = pdoObject.MinValue(),
-            Su = pdoObject.MaxValue(),
-            Index = pdoObject.Sequence(),
-            Name = pdoObject.Text()
+            ExcludedSm = pdoObject.Codes,
+            Fixed = pdoObject.IsEnabled,
+            Mandatory = pdoObject.RequiredFlag,
+            Virtual = pdoObject.ProhibitedFlag,
+            Sm = pdoObject.MinValue,
+            Su = pdoObject.MaxValue,
+            Index = pdoObject.Sequence,
+            Name = pdoObject.Text
          };
 
          // Children() and Items() are enumerated without a null check.
-         pdo.Excluded = pdoObject.Children().Select(item => item.PdoIndex()).ToList();
-         pdo.BitLen = pdoObject.Weight();
+         pdo.Excluded = pdoObject.Children.Select(item => item.PdoIndex()).ToList();
+         pdo.BitLen = pdoObject.Weight;
          // An explicit direction wins over the object's Kind.
-         pdo.IsOutput = isOutput ?? (pdoObject.Kind() == Region.Second);
-         pdo.MdpGenerated = pdoObject.IsActive();
-         pdo.DependOnSlot = pdoObject.IsNegated();
-         pdo.DependOnSlotGroup = pdoObject.IsExact();
+         pdo.IsOutput = isOutput ?? (pdoObject.Kind == Region.Second);
+         pdo.MdpGenerated = pdoObject.IsActive;
+         pdo.DependOnSlot = pdoObject.IsNegated;
+         pdo.DependOnSlotGroup = pdoObject.IsExact;
          // True only when both MinCount and MaxCount are set.
-         pdo.Oversampling = pdoObject.MinCount() != null && pdoObject.MaxCount() != null;
+         pdo.Oversampling = pdoObject.MinCount != null && pdoObject.MaxCount != null;
 
          var pdoEntryList = new List<PdoEntry>();
-         foreach (var entryObject in pdoObject.Items())
+         foreach (var entryObject in pdoObject.Items)
          {
             var entry = new PdoEntry()
             {
                EcPdoEntryObject = entryObject,
-               Name = entryObject.Name(),
-               CustomProcessVariableName = entryObject.CustomProcessVariableName(),
-               Index = entryObject.Index(),
+               Name = entryObject.Name,
+               CustomProcessVariableName = entryObject.CustomProcessVariableName,
+               Index = entryObject.Index,
                Subindex = entryObject.Subindex(),
                BitLen = entryObject.BitLen(),
-               Comment = entryObject.Comment(),
-               Datatype = entryObject.DataType(),
-               RootVarName = entryObject.RootVarName(),
-               SwapData = (ESwapDataType)entryObject.SwapData(),
-               SortingOrder = entryObject.SortingOrder(),
+               Comment = entryObject.Comment,
+               Datatype = entryObject.DataType,
+               RootVarName = entryObject.RootVarName,
+               SwapData = (ESwapDataType)entryObject.SwapData,
+               SortingOrder = entryObject.SortingOrder,
                DependOnSlot = entryObject.DependOnSlot(),
                DependOnSlotGroup = entryObject.DependOnSlotGroup()
             };

@@ -34,7 +34,7 @@ namespace EcEniEngine
             {
                 // A failed list check throws instead of keeping a null list, so Get and Size can
                 // use mList without further checks.
-                if ((EcResources.Logger.InternalError).AssertListArgument(list, "")) { throw new ArgumentNullException(); }
+                if (EcResources.Logger.InternalError.AssertListArgument(list, "")) { throw new ArgumentNullException(); }
                 mList = list;
             }
             public EcListHelper.IItem Get(int idx)
@@ -213,7 +213,7 @@ namespace EcEniEngine
         {
             // Returns null for a null slave. When the mailbox part is missing, the object is still
             // returned but no features are added.
-            if ((EcResources.Logger.InternalError).AssertArgument(slave != null, "")) { return null; }
+            if (EcResources.Logger.InternalError.AssertArgument(slave != null, "")) { return null; }
             EcEniSlaveSoe obj = new EcEniSlaveSoe(slave);
             if (slave.GetSlaveContext().a().ab() == null) { return obj; }
             // Features are added in layers. ESoe is only added once the mailbox part exists, and
@@ -243,14 +243,14 @@ namespace EcEniEngine
                         InitCmdRecord initCmd = soeInitCmd.Data();
                         InitCmd cmd = new InitCmd()
                         {
-                            Fixed = initCmd.c(),
-                            Data = initCmd.B(),
-                            Comment = initCmd.b(),
-                            Idn = initCmd.E(),
-                            Chn = initCmd.D(),
+                            Fixed = initCmd.Active(),
+                            Data = initCmd.Address(),
+                            Comment = initCmd.GetTitle(),
+                            Idn = initCmd.Priority(),
+                            Chn = initCmd.Position(),
                             InfoCommandObject = initCmd
                         };
-                        foreach (BlockKind el in initCmd.A()) { cmd.Transition.Add((EcEniSlaveInitCmd.ETransition)el); }
+                        foreach (BlockKind el in initCmd.GetPages()) { cmd.Transition.Add((EcEniSlaveInitCmd.ETransition)el); }
                         list.Add(cmd);
                     }
                 }
@@ -321,12 +321,12 @@ namespace EcEniEngine
             List<InitCmdRecord> initCmdList = Slave.GetSlaveContext().a().ab().d().B();
             if (initCmdList == null) { return false; }
             InitCmdRecord newSoeInitCmd = new InitCmdRecord();
-            newSoeInitCmd.A(initCmd.Fixed);
-            newSoeInitCmd.A(initCmd.Chn);
-            newSoeInitCmd.a(initCmd.Idn);
-            newSoeInitCmd.A(initCmd.Data);
-            newSoeInitCmd.A(initCmd.Comment);
-            foreach (EcEniSlaveInitCmd.ETransition trans in initCmd.Transition) { newSoeInitCmd.A().Add((BlockKind)trans); }
+            newSoeInitCmd.SetActive(initCmd.Fixed);
+            newSoeInitCmd.SetPosition(initCmd.Chn);
+            newSoeInitCmd.SetPriority(initCmd.Idn);
+            newSoeInitCmd.SetPayload(initCmd.Data);
+            newSoeInitCmd.SetLabel(initCmd.Comment);
+            foreach (EcEniSlaveInitCmd.ETransition trans in initCmd.Transition) { newSoeInitCmd.GetPages().Add((BlockKind)trans); }
             // Each successful change ends with n() on the ENI document. The early false returns
             // leave the document untouched.
             initCmdList.Add(newSoeInitCmd);
@@ -339,14 +339,14 @@ namespace EcEniEngine
             // edited here.
             if (initCmd.GetInfoCommand() == null) { return false; }
             InitCmdRecord oldSoeInitCmd = initCmd.GetInfoCommand();
-            oldSoeInitCmd.A(initCmd.Chn);
-            oldSoeInitCmd.a(initCmd.Idn);
-            oldSoeInitCmd.A(initCmd.Data);
-            oldSoeInitCmd.A(initCmd.Comment);
+            oldSoeInitCmd.SetPosition(initCmd.Chn);
+            oldSoeInitCmd.SetPriority(initCmd.Idn);
+            oldSoeInitCmd.SetPayload(initCmd.Data);
+            oldSoeInitCmd.SetLabel(initCmd.Comment);
             // The transitions are replaced, not merged, so any transition removed in the editor is
             // dropped. Fixed is not written back.
-            oldSoeInitCmd.A().Clear();
-            foreach (EcEniSlaveInitCmd.ETransition trans in initCmd.Transition) { oldSoeInitCmd.A().Add((BlockKind)trans); }
+            oldSoeInitCmd.GetPages().Clear();
+            foreach (EcEniSlaveInitCmd.ETransition trans in initCmd.Transition) { oldSoeInitCmd.GetPages().Add((BlockKind)trans); }
             Slave.GetEniDocument().n();
             return true;
         }
@@ -365,7 +365,7 @@ namespace EcEniEngine
             bool validDstIndex = (((srcIndex + step) >= 0) && ((srcIndex + step) < initCmdList.Count));
             // The && short-circuits, so the list is only indexed once the destination is known to
             // be in range. A fixed command at the destination blocks the swap.
-            bool destIsFixed = validDstIndex && initCmdList[srcIndex + step].c();
+            bool destIsFixed = validDstIndex && initCmdList[srcIndex + step].Active();
             return validDstIndex && !destIsFixed;
         }
         public bool MoveInitCmd(InitCmd initCmd, int step)

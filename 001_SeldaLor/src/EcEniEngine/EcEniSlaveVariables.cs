@@ -163,20 +163,20 @@ namespace EcEniEngine {
             // bit offset; if there is none, it returns the text built from the first matching
             // mapping, or the default text.
             foreach (SlaveConfigSync.SlaveMapping mapping in slave.GetEniDocument().h().GetMappings(false)) {
-                if (slave.Address != mapping.SlaveAddress()) {
+                if (slave.Address != mapping.SlaveAddress) {
                     continue;
                 }
-                if (variable.Pdo.Su.HasValue && variable.Pdo.Su.Value != mapping.Position()) {
+                if (variable.Pdo.Su.HasValue && variable.Pdo.Su.Value != mapping.Position) {
                     continue;
                 }
                 // Only the first matching mapping sets the fallback text, because the text changes
                 // after that and this check no longer matches.
                 if (info.Equals(AppStrings.ResourceStrings.pv())) {
-                    info = AppStrings.ResourceStrings.pW() + mapping.BitOffset() + AppStrings.ResourceStrings.pw() + mapping.BitOffset();
+                    info = AppStrings.ResourceStrings.pW() + mapping.BitOffset + AppStrings.ResourceStrings.pw() + mapping.BitOffset;
                 }
                 foreach (SlaveConfigSync.SlaveEntry entry in entries) {
-                    if (entry.Index() == mapping.BitOffset()) {
-                        return AppStrings.ResourceStrings.pW() + entry.Index() + AppStrings.ResourceStrings.Ir() + entry.Comment();
+                    if (entry.Index == mapping.BitOffset) {
+                        return AppStrings.ResourceStrings.pW() + entry.Index + AppStrings.ResourceStrings.Ir() + entry.Comment;
                     }
                 }
             }
@@ -317,7 +317,7 @@ namespace EcEniEngine {
         /// <param name="dataTypeBitLen">Data type bit length (self.ECM_DATA_TYPE_BIT_LENGTH).</param>
         /// <param name="arrayCount">Array count of the data type.</param>
         /// <param name="changeCompleteVariableName"><c>true</c> to change the complete variable name; <c>false</c> to change the PDO entry name.</param>
-        public bool AddVariable(EcEniSlavePdo.Pdo pdo, string pdoEntryName, string dataTypeName, uint dataTypeBitLen, uint arrayCount, bool changeCompleteVariableName = false) {uint sortingOrder = 0;if (EcEniEngineDefaults.EnableXmlSlaveSupport && Slave.GetXmlSlaveSource().IsConfigured() && Slave.GetXmlSlaveSource().HasFlag(SlaveConfiguration2.ConfigFlag.Checked)) {
+        public bool AddVariable(EcEniSlavePdo.Pdo pdo, string pdoEntryName, string dataTypeName, uint dataTypeBitLen, uint arrayCount, bool changeCompleteVariableName = false) {uint sortingOrder = 0;if (EcEniEngineDefaults.EnableXmlSlaveSupport && Slave.GetXmlSlaveSource().IsConfigured && Slave.GetXmlSlaveSource().HasFlag(SlaveConfiguration2.ConfigFlag.Checked)) {
                 foreach (Variable var in Slave.VariablesData.Variables.Where(p => sortingOrder < p.SortingOrder)) {
                     sortingOrder = var.SortingOrder;
                 }
@@ -332,13 +332,13 @@ namespace EcEniEngine {
         {
             // Create new Alias
             var newAlias = new FileHeader();
-            newAlias.Version(pdoIndex);
-            newAlias.Flags(pdoEntryIndex);
-            newAlias.Checksum(pdoEntrySubIndex);
-            newAlias.Comment(name);
-            newAlias.Size(offset);
-            newAlias.Offset(dataTypeBitLen);
-            newAlias.IsCompressed(isOutput);
+            newAlias.Version = pdoIndex;
+            newAlias.Flags = pdoEntryIndex;
+            newAlias.Checksum = pdoEntrySubIndex;
+            newAlias.Comment = name;
+            newAlias.Size = offset;
+            newAlias.Offset = dataTypeBitLen;
+            newAlias.IsCompressed = isOutput;
 
             // Add it to list in ENI
 
@@ -361,14 +361,14 @@ namespace EcEniEngine {
         {
             // Create new Alias
             var newAlias = new FileHeader();
-            newAlias.Version(pdoIndex);
-            newAlias.Flags(pdoEntryIndex);
-            newAlias.Checksum(pdoEntrySubIndex);
-            newAlias.Comment(name);
-            newAlias.Size(offset);
-            newAlias.Offset(dataTypeBitLen);
-            newAlias.IsCompressed(isOutput);
-            newAlias.IsEncrypted(true); // relative offset: offset of corresponding variable
+            newAlias.Version = pdoIndex;
+            newAlias.Flags = pdoEntryIndex;
+            newAlias.Checksum = pdoEntrySubIndex;
+            newAlias.Comment = name;
+            newAlias.Size = offset;
+            newAlias.Offset = dataTypeBitLen;
+            newAlias.IsCompressed = isOutput;
+            newAlias.IsEncrypted = true; // relative offset: offset of corresponding variable
 
             // Add it to list in ENI
 
@@ -394,9 +394,9 @@ namespace EcEniEngine {
 
             foreach (FileHeader alias in Slave.GetSlaveContext().B().M())
             {
-                if (alias.Comment() == oldname && alias.Size() == offset)
+                if (alias.Comment == oldname && alias.Size == offset)
                 {
-                    alias.Comment(newname); // replace old name with new one
+                    alias.Comment = newname; // replace old name with new one
                     break;
                 }
             }
@@ -430,7 +430,7 @@ namespace EcEniEngine {
                 return false; // alias does not exist
             }
 
-            existingAlias.Comment(newname); // replace old name with new one
+            existingAlias.Comment = newname; // replace old name with new one
             
             // Update dependencies and delete dependencies 
 
@@ -452,7 +452,7 @@ namespace EcEniEngine {
 
             foreach (FileHeader alias in Slave.GetSlaveContext().B().M())
             {
-                if (alias.Comment() == name && alias.Size() == offset)
+                if (alias.Comment == name && alias.Size == offset)
                 {
                     Slave.GetSlaveContext().B().M().Remove(alias);
                     break;
@@ -593,7 +593,7 @@ namespace EcEniEngine {
             AddAlignmentEntries(pdoEntries);
 
             //When padding is disabled, go on and take care of PDO length (divisible by 16)
-            if (EcEniEngineDefaults.EnableXmlSlaveSupport && slave.GetXmlSlaveSource().IsConfigured() && slave.GetXmlSlaveSource().HasFlag(SlaveConfiguration2.ConfigFlag.Padding))
+            if (EcEniEngineDefaults.EnableXmlSlaveSupport && slave.GetXmlSlaveSource().IsConfigured && slave.GetXmlSlaveSource().HasFlag(SlaveConfiguration2.ConfigFlag.Padding))
             {
                 // With the padding flag set, the PDO total is brought towards a 16-bit multiple by
                 // appending one entry whose length is the total modulo 16; after the byte
@@ -672,7 +672,7 @@ namespace EcEniEngine {
             // In sorted mode the move swaps the sorting order with the variable that has the
             // target order, across the whole slave, then rewrites both PDOs with their chunks
             // renumbered. The target must lie between 1 and the highest order in use.
-            if (EcEniEngineDefaults.EnableXmlSlaveSupport && Slave.GetXmlSlaveSource().IsConfigured() && Slave.GetXmlSlaveSource().HasFlag(SlaveConfiguration2.ConfigFlag.Checked))
+            if (EcEniEngineDefaults.EnableXmlSlaveSupport && Slave.GetXmlSlaveSource().IsConfigured && Slave.GetXmlSlaveSource().HasFlag(SlaveConfiguration2.ConfigFlag.Checked))
             {
                 uint maxSortingOrder = 0;
                 foreach (Variable targetVariable in Slave.VariablesData.Variables)
@@ -718,7 +718,7 @@ namespace EcEniEngine {
                         }
                         AddAlignmentEntries(pdoEntries);
                         //When padding is disabled, go on and take care of PDO length (divisible by 16)
-                        if (EcEniEngineDefaults.EnableXmlSlaveSupport && Slave.GetXmlSlaveSource().IsConfigured() && Slave.GetXmlSlaveSource().HasFlag(SlaveConfiguration2.ConfigFlag.Padding))
+                        if (EcEniEngineDefaults.EnableXmlSlaveSupport && Slave.GetXmlSlaveSource().IsConfigured && Slave.GetXmlSlaveSource().HasFlag(SlaveConfiguration2.ConfigFlag.Padding))
                         {
                             if (pdoEntries.Aggregate(0u, (cur, pdoEntry2) => cur + pdoEntry2.BitLen) % 16 > 0)
                             {
@@ -747,7 +747,7 @@ namespace EcEniEngine {
                         }
                         AddAlignmentEntries(pdoEntries);
                         //When padding is disabled, go on and take care of PDO length (divisible by 16)
-                        if (EcEniEngineDefaults.EnableXmlSlaveSupport && Slave.GetXmlSlaveSource().IsConfigured() && Slave.GetXmlSlaveSource().HasFlag(SlaveConfiguration2.ConfigFlag.Padding))
+                        if (EcEniEngineDefaults.EnableXmlSlaveSupport && Slave.GetXmlSlaveSource().IsConfigured && Slave.GetXmlSlaveSource().HasFlag(SlaveConfiguration2.ConfigFlag.Padding))
                         {
                             if (pdoEntries.Aggregate(0u, (cur, pdoEntry2) => cur + pdoEntry2.BitLen) % 16 > 0)
                             {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 using EcResources;
-using EcMasterDotNet;
 using Logger = EcResources.Logger;
 
 namespace EcEniEngine
@@ -74,7 +73,7 @@ namespace EcEniEngine
 
             if(!sourceOdObject.Parent.DataTypes.TryGetValue(sourceOdObject.TypeName, out soeGenInfo.rcDt))
             {
-                targetOdObject.ParentOd.AppInstance.EniEngine.Notify(EcEniEngineCode.CME_DATA_TYPE_NOT_FOUND_FOR_OBJ, m_CdtdSlave.Name, sourceOdObject.TypeName);
+                targetOdObject.Parent.AppInstance.EniEngine.Notify(EcEniEngineCode.EInfDatatypeNotFound, m_CdtdSlave.Name, sourceOdObject.TypeName);
                 return;
             }
             CreateSoeOdObject(targetOdObject, sourceOdObject, soeGenInfo);
@@ -104,7 +103,7 @@ namespace EcEniEngine
         		CreateComplexOdObject(targetOdObject, sourceOdObject, soeGenInfo);
         		return;
         	}
-            targetOdObject.ParentOd.AppInstance.EniEngine.Notify(EcEniEngineCode.CME_SOC_SUBITEM_TYPE_UNKNOWN, targetOdObject.ParentOd.XmlSlaveAddress(), targetOdObject.SoEDataTypeIdx);
+            targetOdObject.Parent.AppInstance.EniEngine.Notify(EcEniEngineCode.EInfUnableToHandleCoeOdObject, targetOdObject.Parent.XmlSlaveAddress(), targetOdObject.SoEDataTypeIdx);
         }
 
 
@@ -122,7 +121,7 @@ namespace EcEniEngine
     	    	var siDt = si.Value;
     	    	if(!sourceOdObject.Parent.DataTypes.TryGetValue(siDt.TypeName, out soeGenInfo.rcDt))
     	    	{
-    	    		targetOdObject.ParentOd.AppInstance.EniEngine.Notify(EcEniEngineCode.CME_DATA_TYPE_NOT_FOUND_FOR_OBJ, m_CdtdSlave.Name, siDt.TypeName);
+    	    		targetOdObject.Parent.AppInstance.EniEngine.Notify(EcEniEngineCode.EInfDatatypeNotFound, m_CdtdSlave.Name, siDt.TypeName);
                 	return;
     	    	}
     	    	
@@ -207,7 +206,7 @@ namespace EcEniEngine
 
             if (dt.Dim.Length != 1)
             {
-                targetOdObject.ParentOd.AppInstance.EniEngine.Notify(EcEniEngineCode.CME_SOC_UNSUPPORTED_SUBITEM_TYPE, targetOdObject.ParentOd.XmlSlaveAddress(), targetOdObject.SoEDataTypeIdx);
+                targetOdObject.Parent.AppInstance.EniEngine.Notify(EcEniEngineCode.EInfUnableToHandleCoeOdObject, targetOdObject.Parent.XmlSlaveAddress(), targetOdObject.SoEDataTypeIdx);
                 return;
             }
 
@@ -229,14 +228,14 @@ namespace EcEniEngine
             {
                 if (dt.BaseTypeName == null)
                 {
-                    targetOdObject.ParentOd.AppInstance.EniEngine.Notify(EcEniEngineCode.CME_SOC_ARRAY_TYPE_INDEFINITE, m_CdtdSlave.Address, dt.Name);
+                    targetOdObject.Parent.AppInstance.EniEngine.Notify(EcEniEngineCode.EWrnCoeOdBaseTypeNameIsNotDeclared, m_CdtdSlave.Address, dt.Name);
                     return;
                 }
 
                 EcInfoOdDataType refDt;
                 if (!sourceOdObject.Parent.DataTypes.TryGetValue(dt.BaseTypeName, out refDt))
                 {
-                    targetOdObject.ParentOd.AppInstance.EniEngine.Notify(EcEniEngineCode.CME_DATA_TYPE_NOT_FOUND_FOR_OBJ, m_CdtdSlave.Address, dt.BaseTypeName);
+                    targetOdObject.Parent.AppInstance.EniEngine.Notify(EcEniEngineCode.EInfDatatypeNotFound, m_CdtdSlave.Address, dt.BaseTypeName);
                     return;
                 }
 

@@ -4,11 +4,9 @@ using System.IO;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.XPath;
-using EcMasterDotNet;
 using B;
 using System.Collections.Generic;
 using System.Linq;
-using SeldaLor.Resources;
 
 namespace EcEniEngine
 {
@@ -549,7 +547,7 @@ namespace EcEniEngine
 						}
 						else if (this.EniEngine != null)
 						{
-							this.EniEngine.Notify(EcEniEngineCode.EniInvalidEsiReferenceFound, new object[]
+							this.EniEngine.Notify(EcEniEngineCode.EWrnParsingEsiFileFailed, new object[]
 							{
 								memStreamName,
 								ex.Message,

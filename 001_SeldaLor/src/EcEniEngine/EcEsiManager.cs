@@ -6,8 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using System.Xml.XPath;
-using EcCommon;
-using EcEniEngine.Tools;
+using App.Engine;
 using EcResources;
 using Logger = EcResources.Logger;
 
@@ -815,7 +814,7 @@ namespace EcEniEngine
 			}
 			catch (Exception ex)
 			{
-				m_Engine.Notify(EcEniEngineCode.AddEsiReferenceFailed, reference, esiName, ex.Message);
+				m_Engine.Notify(EcEniEngineCode.EWrnAddingEsiReferenceFailed, reference, esiName, ex.Message);
 			}
 
 			return false;
@@ -823,30 +822,30 @@ namespace EcEniEngine
 
 		#region private helpers
 
-		private bool MatchesInFilter(EcPhysicsFilter deviceFilt, EcPortType[] inFilter)
+		private bool MatchesInFilter(PortPhysicsString deviceFilt, PhaseKind[] inFilter)
 		{
             // A null input filter matches no device, unlike a null output filter, which matches
             // every device.
-            return inFilter != null && inFilter.Any(deviceFilt.MatchesInput);
+            return inFilter != null && inFilter.Any(deviceFilt.IsHead);
 		}
 
-		private bool MatchesOutFilter(EcPhysicsFilter deviceFilt, EcPortType[] outFilter)
+		private bool MatchesOutFilter(PortPhysicsString deviceFilt, PhaseKind[] outFilter)
 		{
 			// Matches when at least one requested port gives an output match other than None.
-			return outFilter == null || outFilter.Any(port => deviceFilt.GetOutputMatch(port) != EcPortMatch.None);
+			return outFilter == null || outFilter.Any(port => deviceFilt.PositionOf(port) != ResultKind.Result0);
 		}
 
-		private bool MatchesAggregatePhysics(string aggrPhysics, EcPortType[] physicsArr)
+		private bool MatchesAggregatePhysics(string aggrPhysics, PhaseKind[] physicsArr)
 		{
 			// A null filter matches. Otherwise some character of the aggregate string must equal
 			// the physics character of a requested port.
-			return physicsArr == null || aggrPhysics.Any(aggr => physicsArr.Any(port => ESECATPortType.ToPhysicsChar(port) == aggr));
+			return physicsArr == null || aggrPhysics.Any(aggr => physicsArr.Any(port => PortIndexConverter.GetKindCode(port) == aggr));
 		}
 
-		private bool MatchesFilters(string physics, string aggregatePhysics, EcPortType[] inFilter, EcPortType[] outFilter)
+		private bool MatchesFilters(string physics, string aggregatePhysics, PhaseKind[] inFilter, PhaseKind[] outFilter)
 		{
-			var deviceFilt = new EcPhysicsFilter();
-			deviceFilt.Parse(physics);
+			var deviceFilt = new PortPhysicsString();
+			deviceFilt.SetFromString(physics);
 
 			bool ok = MatchesInFilter(deviceFilt, inFilter);
 
@@ -898,7 +897,7 @@ namespace EcEniEngine
 			        Contains(dr.Name, searchCriterion, StringComparison.OrdinalIgnoreCase));
 		}
 
-		private IEnumerable<EcEsiCacheDb.DeviceRow> GetDeviceRows(uint vendorId, bool showHiddenDevices, EcPortType[] inFilter, EcPortType[] outFilter,
+		private IEnumerable<EcEsiCacheDb.DeviceRow> GetDeviceRows(uint vendorId, bool showHiddenDevices, PhaseKind[] inFilter, PhaseKind[] outFilter,
 			string searchCriterion = null)
 		{
 			if (CacheDb == null)
@@ -950,8 +949,8 @@ namespace EcEniEngine
 			EcEniSlave.SlavePort.PortType[] outFilter, string searchCriterion = null)
 		{
 			// Null port filters are passed on as null. The result is null when no cache is loaded.
-			IEnumerable<EcEsiCacheDb.DeviceRow> deviceInterim = GetDeviceRows(vendorId, showHiddenDevices, inFilter != null ? inFilter.Select(EcEniSlave.SlavePort.ToEcPortType).ToArray() : null,
-				outFilter != null ? outFilter.Select(EcEniSlave.SlavePort.ToEcPortType).ToArray() : null, searchCriterion);
+			IEnumerable<EcEsiCacheDb.DeviceRow> deviceInterim = GetDeviceRows(vendorId, showHiddenDevices, inFilter != null ? inFilter.Select(EcEniSlave.SlavePort.ToPortTypeKind).ToArray() : null,
+				outFilter != null ? outFilter.Select(EcEniSlave.SlavePort.ToPortTypeKind).ToArray() : null, searchCriterion);
 
 			return deviceInterim != null ? deviceInterim.Select(CreateDevice).ToArray() : null;
 		}

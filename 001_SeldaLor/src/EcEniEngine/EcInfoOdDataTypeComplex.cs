@@ -4,8 +4,6 @@ using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
 
-using SeldaLor.Common;
-using SeldaLor.UpgradeV30.Common;
 
 namespace EcEniEngine
 {

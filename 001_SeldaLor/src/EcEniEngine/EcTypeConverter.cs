@@ -3,8 +3,6 @@ using System.Globalization;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using EtherCAT.NET;
-using EcMaster.NET;
 using EcResources;
 
 namespace EcEniEngine
@@ -2747,7 +2745,7 @@ namespace EcEniEngine
             }
             // Equal strings must give equal hashes for the change check to work. That comparison
             // only holds if both sides are hashed through this same method.
-            return EcResources.EcHash.Compute(data);
+            return EcHash.Compute(data);
         }
 
         #endregion Misc

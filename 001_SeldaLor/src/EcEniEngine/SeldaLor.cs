@@ -5,6 +5,7 @@ namespace EcEniEngine
 	public enum EcEniEngineCode
 	{
 		EDebug,
+		None,
 		/// <summary>
 		/// Codes are banded by hundreds: status 1xx, info 2xx, warnings 3xx, errors 4xx; the band
 		/// of a value gives its severity.
@@ -18,6 +19,19 @@ namespace EcEniEngine
 		EInfUnableToHandleCoeOdObject,
 		EInfDatatypeNotFound,
 		EInfDuplicateEsiDeviceFound,
+		PropertyChanged,
+		PropertyChanging,
+		MultiChannelLoggingNotification,
+		EniFilenameChanged,
+		EniNameChanged,
+		ConfiguredDeviceAddressChanged,
+		ConfiguredDeviceAddressChanging,
+		GroupAddedToEni,
+		GroupRemovedFromEni,
+		ExposedModuleRemovedFromMaster,
+		SlaveRemovedFromEni,
+		SlaveInfoNotAvailable,
+		SdoInfoNotFound,
 		EWrnBase = 300,
 		EWrnProcessingExtModuleFailed,
 		EWrnAddingEsiFileFailed,
@@ -43,6 +57,13 @@ namespace EcEniEngine
 		/// when adding warnings.
 		/// </summary>
 		EWrnProtocolIsNotSupportedFromMaster = 321,
+		NoEmiFolderFound,
+		NoEmi,
+		NotFinishedYet,
+		PartialSlave,
+		WcTolerance,
+		WcPartial,
+		CycTimeCheckingFails,
 		EErrBase = 400,
 		EErrFileNotFound,
 		EErrWritingEniFileFailed,
@@ -75,7 +96,18 @@ namespace EcEniEngine
 		/// Follows on from the error band, so appending error codes here keeps earlier values
 		/// stable.
 		/// </summary>
-		EErrProtocolIsNotSupportedFromMaster
+		EErrProtocolIsNotSupportedFromMaster,
+		InternalError,
+		FileParseFailed,
+		ImportSlaveDescrError,
+		MultipleMasters,
+		IoDataOverlapping,
+		InvalidSm2Size,
+		ProcessImageSizeExceeded,
+		EcEcatGatewayModuleAddSlaveCannotLoadGsdFile,
+		EEcEniEngineEbiCreateSlaveFailed,
+		EErrNoDefaultTextStyleName,
+		EErrNoDefaultTextStyleNameForTooltip
 	}
 	public enum EcValidateType
 	{

@@ -9,7 +9,7 @@ namespace EniImport
     /// <summary>
     /// <para>The class is used to represent a CoE object of an object dictionary</para>
     /// </summary>
-    internal class DictionaryObject : EcEniOdObject
+    internal class DictionaryObject : EcEniCoeOdObject
     {
         # region properties
         private ObjectDictionary _od;
@@ -77,7 +77,7 @@ namespace EniImport
         /// </summary>
         /// <param name="obj"></param>
         /// <param name="createFullProfile"></param>
-        internal void CopyFrom(EcEniOdObject obj, bool createFullProfile)
+        internal void CopyFrom(EcEniCoeOdObject obj, bool createFullProfile)
         {
             if (EcResources.Logger.InternalError.AssertArgument(obj != null, SeldaLorResources.EcInfOdObjectNull))
             {
@@ -121,7 +121,7 @@ namespace EniImport
     }
 
 
-    internal class DictionaryEntry : EcEniOdEntry
+    internal class DictionaryEntry : EcEniCoeOdEntry
     {
         private DictionaryObject _object;
 
@@ -138,8 +138,8 @@ namespace EniImport
         public DictionaryEntry(DictionaryObject origin)
         {
             SetParent(origin);
-            Value = new EcEniOdValue();
-            Flags = new EcEniOdFlags();
+            Value = new EcEniCoeOdValue();
+            Flags = new EcEniCoeOdFlags();
         }
 
         /// <summary>
@@ -174,7 +174,7 @@ namespace EniImport
 
             // Non-string values over 128 bytes are not fetched, and the method reports success
             // with a null raw value.
-            if (size > 128 && GetParent().Entries[SubIndex].Value != null && GetParent().Entries[SubIndex].Value.Type != EcEniOdDataType.STRING)
+            if (size > 128 && GetParent().Entries[SubIndex].Value != null && GetParent().Entries[SubIndex].Value.Type != EcEniCoeOdDataType.EVisibleString)
             {
                 Value.RawValue = null;
                 return true;
@@ -192,7 +192,7 @@ namespace EniImport
             return true;
         }
 
-        internal void CopyFrom(EcEniOdEntry objEntry)
+        internal void CopyFrom(EcEniCoeOdEntry objEntry)
         {
             if (EcResources.Logger.InternalError.AssertArgument(objEntry != null, SeldaLorResources.EcInfOdObjectNull))
             {
@@ -272,13 +272,13 @@ namespace EniImport
                 ObjectDictionary od = GetParent().GetOwner();
                 if (od == null || od.GetMaster() == null)
                 {
-                    return EcEniOdCreator.ConvertMasterStringFromBytes(bytes, bigEndian);
+                    return EcEniCoeOdCreator.ConvertMasterStringFromBytes(bytes, bigEndian);
                 }
 
                 return od.GetMaster().DecodeBytes(bytes, bigEndian);
             }
 
-            return EcEniOdCreator.ConvertMasterStringFromBytes(bytes, bigEndian);
+            return EcEniCoeOdCreator.ConvertMasterStringFromBytes(bytes, bigEndian);
         }
     }
 }

@@ -162,7 +162,7 @@ namespace EniImport
                     return null;
                 }
                 
-                EcEniOd eniOd = new EcEniOdCreator(aSlave.EniSlave).CreateOd(aHasComplete);
+                EcEniCoeOd eniOd = new EcEniCoeOdCreator(aSlave.EniSlave).CreateOd(aHasComplete);
                 if (eniOd == null)
                 {
                     return null;
@@ -173,7 +173,7 @@ namespace EniImport
                 // address.
                 SlaveDictionary tDictionary = new SlaveDictionary(aAppInstance, _Aux_DeviceAddress, master);
 
-                foreach (KeyValuePair<uint, EcEniOdObject> it in eniOd.Objects)
+                foreach (KeyValuePair<uint, EcEniCoeOdObject> it in eniOd.Objects)
                 {
                     DictionaryObject2 tObject = new DictionaryObject2(tDictionary);
                     tObject.LoadFrom(it.Value, aHasComplete);
@@ -185,7 +185,7 @@ namespace EniImport
         }
     }
 
-    internal class DictionaryObject2 : EcEniOdObject
+    internal class DictionaryObject2 : EcEniCoeOdObject
     {
         // ------- Attributes ---------
 
@@ -225,7 +225,7 @@ namespace EniImport
         {
             // Only the first DictionaryEntry2 is sent. Both success and failure end the loop, so
             // later entries are never written.
-            foreach (KeyValuePair<uint, EcEniOdEntry> it in Entries)
+            foreach (KeyValuePair<uint, EcEniCoeOdEntry> it in Entries)
             {
                 DictionaryEntry2 sObjEntry = it.Value as DictionaryEntry2;
                 if (sObjEntry != null)
@@ -241,7 +241,7 @@ namespace EniImport
             }
         }
 
-        internal void LoadFrom(EcEniOdObject aEniOdObject, bool aHasComplete)
+        internal void LoadFrom(EcEniCoeOdObject aEniOdObject, bool aHasComplete)
         {
             if (EcResources.Logger.InternalError.AssertArgument(aEniOdObject != null, Localization.Messages.Hn())) { return; }
 
@@ -249,7 +249,7 @@ namespace EniImport
             Name = aEniOdObject.Name;
             DataType = aEniOdObject.DataType;
 
-            foreach (KeyValuePair<uint, EcEniOdEntry> it in aEniOdObject.Entries)
+            foreach (KeyValuePair<uint, EcEniCoeOdEntry> it in aEniOdObject.Entries)
             {
                 DictionaryEntry2 tEntry = new DictionaryEntry2(this);
                 tEntry.CopyFrom(it.Value);
@@ -283,7 +283,7 @@ namespace EniImport
         }
     }
 
-    internal class DictionaryEntry2 : EcEniOdEntry
+    internal class DictionaryEntry2 : EcEniCoeOdEntry
     {
         // ------- Attributes ---------
 
@@ -309,7 +309,7 @@ namespace EniImport
         public DictionaryEntry2(DictionaryObject2 aOwner)
         {
             SetOwner(aOwner);
-            Value = new EcEniOdValue();
+            Value = new EcEniCoeOdValue();
          }
 
         /// <summary>
@@ -338,7 +338,7 @@ namespace EniImport
             return true; 
         }
 
-        internal void CopyFrom(EcEniOdEntry aEniOdEntry)
+        internal void CopyFrom(EcEniCoeOdEntry aEniOdEntry)
         {
             if (EcResources.Logger.InternalError.AssertArgument(aEniOdEntry != null, Localization.Messages.HO())) { return; }
 

@@ -20,7 +20,7 @@ namespace EniImport
 
         private EcAppInstance _appInstance;
         private uint _address;
-        private readonly EcEniOd _eniOd;
+        private readonly EcEniCoeOd _eniOd;
         private global::EtherCatMaster.Master _apiInstance;
         #endregion Class properties
 
@@ -49,7 +49,7 @@ namespace EniImport
             return _apiInstance;
         }
 
-        private ObjectDictionary(EcAppInstance appInstance, uint address, global::EtherCatMaster.Master apiInstance, EcEniOd eniOd)
+        private ObjectDictionary(EcAppInstance appInstance, uint address, global::EtherCatMaster.Master apiInstance, EcEniCoeOd eniOd)
         {
             _objects = new SortedDictionary<uint, DictionaryObject>();
 
@@ -137,7 +137,7 @@ namespace EniImport
                 // is read again entry by entry.
                 if (theObject.Entries.Count == 2)
                 {
-                    foreach (KeyValuePair<uint, EcEniOdEntry> subIndexPair in theObject.Entries)
+                    foreach (KeyValuePair<uint, EcEniCoeOdEntry> subIndexPair in theObject.Entries)
                     {
                         if (subIndexPair.Value.Name.Equals("Complete Access"))
                         {
@@ -207,12 +207,12 @@ namespace EniImport
 
                     // Entries that cannot be read or have an unknown type are skipped, so Entries
                     // can have gaps in its keys.
-                    if (objectEntry == null || objectEntry.Value.Type == EcEniOdDataType.Unknown)
+                    if (objectEntry == null || objectEntry.Value.Type == EcEniCoeOdDataType.EUnknown)
                     {
                         continue;
                     }
 
-                    if (objectEntry.Value.Type == EcEniOdDataType.Enum)
+                    if (objectEntry.Value.Type == EcEniCoeOdDataType.EEnum)
                     {
                         // handle enum
                         bool res = UpdateOdEntryEnumDescription(_apiInstance, this, objectEntry);
@@ -260,7 +260,7 @@ namespace EniImport
         /// <returns></returns>
         private bool UpdateOdEntryEnumDescription(global::EtherCatMaster.Master master, ObjectDictionary owner, DictionaryEntry theObjectEntry)
         {
-            EcEniOdEnumDtor enumDescription = new EcEniOdEnumDtor();
+            EcEniCoeOdEnumDtor enumDescription = new EcEniCoeOdEnumDtor();
             // Subindex 0 of the enum data type holds the number of constants in its first byte.
             byte[] enumDtor = master.ReadMailboxByKey(owner.GetIndex(), (ushort)theObjectEntry.DataType, 0, 256, false);
 
@@ -286,7 +286,7 @@ namespace EniImport
                     return false;
                 }
 
-                EcEniOdEnumConstant enumConstant = new EcEniOdEnumConstant();
+                EcEniCoeOdEnumConstant enumConstant = new EcEniCoeOdEnumConstant();
 
                 try
                 {
@@ -403,7 +403,7 @@ namespace EniImport
 
                 // The dictionary is built from the slave's ENI data; the master is still required
                 // above so that entries can later be read or written.
-                EcEniOd objectOd = new EcEniOdCreator(slave.EniSlave).CreateOd(createFullProfile);
+                EcEniCoeOd objectOd = new EcEniCoeOdCreator(slave.EniSlave).CreateOd(createFullProfile);
 
                 if (objectOd == null)
                 {
@@ -412,7 +412,7 @@ namespace EniImport
 
                 ObjectDictionary obj = new ObjectDictionary(appInstance, _address, api, objectOd);
 
-                foreach (KeyValuePair<uint, EcEniOdObject> pair in objectOd.Objects)
+                foreach (KeyValuePair<uint, EcEniCoeOdObject> pair in objectOd.Objects)
                 {
                     DictionaryObject theObject = new DictionaryObject(obj);
                     theObject.CopyFrom(pair.Value, createFullProfile);

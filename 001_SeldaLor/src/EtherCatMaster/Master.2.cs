@@ -74,7 +74,7 @@ namespace EtherCatMaster
             }
             uint uMailboxTransferCnt;
             byte[] sendData = new byte[length];
-            ECError ecerr = BusService.CoeSdoUpload(slaveAddress, index, subIndex,
+            ECError ecerr = BusService.TransferSdo(slaveAddress, index, subIndex,
                 sendData, (uint)sendData.Length, out uMailboxTransferCnt, GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout), (uint)(isBlockingCall ? 1 : 0));
             // These two codes mean the buffer size did not match the object. The upload is
             // repeated once with a fixed 512-byte buffer, so a reply longer than 512 bytes still
@@ -82,7 +82,7 @@ namespace EtherCatMaster
             if ((int)ecerr == LargeBufferRetryErrorCode || (int)ecerr == SizeRetryErrorCode)
             {
                 sendData = new byte[512];
-                ecerr = BusService.CoeSdoUpload(slaveAddress, index, subIndex,
+                ecerr = BusService.TransferSdo(slaveAddress, index, subIndex,
                     sendData, (uint)sendData.Length, out uMailboxTransferCnt, GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout), (uint)(isBlockingCall ? 1 : 0));
             }
             if (ecerr != ECError.EC_E_NOERROR)
@@ -154,7 +154,7 @@ namespace EtherCatMaster
             uint uMailboxTransferCnt;
             byte[] sendData = new byte[maxLength];
 
-            ECError err = BusService.CoeSdoUpload(objectDictionary.GetValue(slaveAddress), index, subIndex,
+            ECError err = BusService.TransferSdo(objectDictionary.GetValue(slaveAddress), index, subIndex,
                 sendData, (uint)sendData.Length, out uMailboxTransferCnt, GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout), (uint)(isBlockingCall ? 1 : 0));
             if (err != ECError.EC_E_NOERROR)
             {
@@ -179,7 +179,7 @@ namespace EtherCatMaster
             }
 
             /* download SDO */
-            ECError ecerr = BusService.CoeSdoDownload(objectDictionary.GetValue(slaveAddress), index, subIndex,
+            ECError ecerr = BusService.WriteSdoSegment(objectDictionary.GetValue(slaveAddress), index, subIndex,
                 sendData, (uint)sendData.Length, GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout), (uint)(isBlockingCall ? 1 : 0));
             if (ecerr != ECError.EC_E_NOERROR)
             {
@@ -204,10 +204,10 @@ namespace EtherCatMaster
             }
             ushort[] odList;
             uint ODListSize;
-            ECError err = BusService.CoeGetODList(device, DN_EC_T_COE_ODLIST_TYPE.eODListType_ALL, out odList, 4096u, out ODListSize, this.GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout));
+            ECError err = BusService.ReadOdList(device, DN_EC_T_COE_ODLIST_TYPE.eODListType_ALL, out odList, 4096u, out ODListSize, this.GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout));
             if (err != ECError.EC_E_NOERROR)
             {
-                GetAppInstance().Trace(SeldaLorCode.EDebug, new object[] { String.Format(Messages.EcMasterErrorCodeGetOdList(), BusService.GetErrorInfo(err), err) });
+                GetAppInstance().Trace(SeldaLorCode.EDebug, new object[] { String.Format(Messages.EcMasterErrorCodeGetOdList(), BusService.DescribeError(err), err) });
                 return null;
             }
             // The native list may be larger than the reported size, so it is trimmed to ODListSize
@@ -226,7 +226,7 @@ namespace EtherCatMaster
             }
             ushort[] odList;
             uint ODListSize;
-            return BusService.CoeGetODList(objectDictionary.GetValue(slaveAddress), DN_EC_T_COE_ODLIST_TYPE.eODListType_Lengths, out odList, 4096u, out ODListSize, this.GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout)) == ECError.EC_E_NOERROR;
+            return BusService.ReadOdList(objectDictionary.GetValue(slaveAddress), DN_EC_T_COE_ODLIST_TYPE.eODListType_Lengths, out odList, 4096u, out ODListSize, this.GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout)) == ECError.EC_E_NOERROR;
         }
 
         /// <summary>Creates a mailbox transfer buffer for SDO requests</summary>
@@ -238,7 +238,7 @@ namespace EtherCatMaster
             {
                 return false;
             }
-            ECError err = BusService.CreateMbxTfer(slaveAddress, out mailboxBuffer);
+            ECError err = BusService.GetHandle(slaveAddress, out mailboxBuffer);
             if (err != ECError.EC_E_NOERROR)
             {
                 GetAppInstance().Trace(SeldaLorCode.EErrCreateMailboxTransferBufferFailed, new object[] { TranslateError(err), err });
@@ -254,7 +254,7 @@ namespace EtherCatMaster
             {
                 return;
             }
-            BusService.DeleteMbxTfer(mailboxBuffer);
+            BusService.Unregister(mailboxBuffer);
         }
 
         #region Slave communication
@@ -271,10 +271,10 @@ namespace EtherCatMaster
                 return null;
             }
             DN_EC_T_COE_OBDESC objectDesc;
-            ECError err = BusService.CoeGetObjectDesc(mailboxBuffer, slaveAddress, index, out objectDesc, GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout));
+            ECError err = BusService.GetObjectDescription(mailboxBuffer, slaveAddress, index, out objectDesc, GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout));
             if (err != ECError.EC_E_NOERROR)
             {
-                GetAppInstance().Trace(SeldaLorCode.EDebug, new object[] { String.Format(Messages.EcMasterErrorCodeGetObjectDesc(), BusService.GetErrorInfo(err), err) });
+                GetAppInstance().Trace(SeldaLorCode.EDebug, new object[] { String.Format(Messages.EcMasterErrorCodeGetObjectDesc(), BusService.DescribeError(err), err) });
                 return null;
             }
             DictionaryObject dictionaryObject = new DictionaryObject(dictionary) { DataType = objectDesc.wDataType, Name = objectDesc.pchObName, Index = objectDesc.wObIndex };
@@ -297,7 +297,7 @@ namespace EtherCatMaster
                 return null;
             }
             DN_EC_T_COE_ENTRYDESC entryDesc;
-            if (BusService.CoeGetEntryDesc(mailboxBuffer, slaveAddress, index, subIndex, 0x0F, out entryDesc, GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout)) != ECError.EC_E_NOERROR)
+            if (BusService.GetEntryDescription(mailboxBuffer, slaveAddress, index, subIndex, 0x0F, out entryDesc, GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout)) != ECError.EC_E_NOERROR)
             {
                 return null;
             }
@@ -314,9 +314,9 @@ namespace EtherCatMaster
                     TxPdoMapping = entryDesc.bTxPdoMapping,
                     Backup = entryDesc.bObCanBeUsedForBackup,
                     Setting = entryDesc.bObCanBeUsedForSettings,
-                    PreOpAccess = AccessMapper.GetAccessFlags(EcEniOdEthercatState.PreOp, entryDesc.byObAccess),
-                    SafeOpAccess = AccessMapper.GetAccessFlags(EcEniOdEthercatState.SafeOp, entryDesc.byObAccess),
-                    OpAccess = AccessMapper.GetAccessFlags(EcEniOdEthercatState.Op, entryDesc.byObAccess)
+                    PreOpAccess = AccessMapper.GetAccessFlags(EcEniCoeOdEthercatState.EPreop, entryDesc.byObAccess),
+                    SafeOpAccess = AccessMapper.GetAccessFlags(EcEniCoeOdEthercatState.ESafeop, entryDesc.byObAccess),
+                    OpAccess = AccessMapper.GetAccessFlags(EcEniCoeOdEthercatState.EOp, entryDesc.byObAccess)
                 }
             };
         }
@@ -327,7 +327,7 @@ namespace EtherCatMaster
         /// <param name="slaveAddress">Id of the device</param>
         public List<uint> ReadSubIndexKeys(uint slaveAddress, bool useTsdo, ushort objIndex)
         {
-            return ReadIdentifierList((Dictionary<ushort, List<uint>>)null, slaveAddress, useTsdo, objIndex, ObjectListKind.Entry);
+            return ReadIndexList((Dictionary<ushort, List<uint>>)null, slaveAddress, useTsdo, objIndex, ObjectListKind.Entry);
         }
 
         /// <summary>Returns objects with actually available slot index.</summary>
@@ -355,10 +355,10 @@ namespace EtherCatMaster
                 actualMdpSlotIndex.Add((uint)(idx + 1), indizes[idx]);
             }
 
-            var differenceMdpUsed = ReadObjectEntry(slaveAddress, 0xf000, 0x01, ObjectListKind.SubIndex);
+            var differenceMdpUsed = ReadEntryValue(slaveAddress, 0xf000, 0x01, ObjectListKind.SubIndex);
             if (differenceMdpUsed.HasValue)
             {
-                var maximumMdpsUsed = ReadObjectEntry(slaveAddress, 0xf000, 0x04, ObjectListKind.Entry);
+                var maximumMdpsUsed = ReadEntryValue(slaveAddress, 0xf000, 0x04, ObjectListKind.Entry);
                 // Device-reported slot numbers are used only if the maximum from 0xF000:04 covers
                 // every listed index. Otherwise the sequential mapping built above is kept.
                 if (maximumMdpsUsed.HasValue && maximumMdpsUsed.Value >= indizes.Count)
@@ -369,7 +369,7 @@ namespace EtherCatMaster
                         // MDP objects are spaced differenceMdpUsed apart from 0x9000. With a
                         // spacing of 0x10, entry 2 is read at 0x9020. The ushort cast wraps if the
                         // product passes 0xFFFF.
-                        var mdpSlotIndex = ReadObjectEntry(slaveAddress, (ushort)(0x9000 + idx * (long)differenceMdpUsed.Value), 0x0b, ObjectListKind.SubIndex);
+                        var mdpSlotIndex = ReadEntryValue(slaveAddress, (ushort)(0x9000 + idx * (long)differenceMdpUsed.Value), 0x0b, ObjectListKind.SubIndex);
                         if (!mdpSlotIndex.HasValue)
                         {
                             return actualMdpSlotIndex;
@@ -496,7 +496,7 @@ namespace EtherCatMaster
 
             byte[] sendData = new byte[maxLength];
 
-            ECError ecerr = BusService.SoeRead(objectDictionary.GetValue(slaveAddress), driveNo, elems,
+            ECError ecerr = BusService.ReadFoeFile(objectDictionary.GetValue(slaveAddress), driveNo, elems,
                 idn, sendData, (uint)sendData.Length, out uMailboxTransferCnt, GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout));
             if (ecerr != ECError.EC_E_NOERROR)
             {
@@ -520,7 +520,7 @@ namespace EtherCatMaster
                 return false;
             }
             Byte[] elems = new Byte[1] { 0x40 };
-            ECError ecerr = BusService.SoeWrite(objectDictionary.GetValue(slaveAddress), driveNo, elems,
+            ECError ecerr = BusService.WriteFoeFile(objectDictionary.GetValue(slaveAddress), driveNo, elems,
                 idn, sendData, (uint)sendData.Length, GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout));
             if (ecerr != ECError.EC_E_NOERROR)
             {
@@ -564,7 +564,7 @@ namespace EtherCatMaster
             if (EcEniEngineDefaults.ActivateInspectorHandling && !GetCurrentScan().IsDirty())
             {
                 var data = ReadStreamBytes(config);
-                ecErr = BusService.ecmLoadEni(confType, data, (uint)data.Length);
+                ecErr = BusService.SaveConfigurationBytes(confType, data, (uint)data.Length);
                 if (ecErr != ECError.EC_E_NOERROR)
                 {
                     ReportError(ecErr, null);
@@ -575,7 +575,7 @@ namespace EtherCatMaster
                 // whole configuration.
                 foreach (EcSlave slave in Device.DisabledSlaves)
                 {
-                    ecErr = BusService.ecmDisableSlave((ushort)slave.Address);
+                    ecErr = BusService.SelectSlave((ushort)slave.Address);
                     if (ecErr != ECError.EC_E_NOERROR)
                     {
                         ReportError(ecErr, null);
@@ -583,7 +583,7 @@ namespace EtherCatMaster
                     }
                 }
 
-                ecErr = BusService.GenerateAndPrepareEoE();
+                ecErr = BusService.Start();
                 if (ecErr != ECError.EC_E_NOERROR)
                 {
                     ReportError(ecErr, null);
@@ -595,14 +595,14 @@ namespace EtherCatMaster
                 {
                     DN_EC_T_PACKETCAPTURE_PARMS pparms = new DN_EC_T_PACKETCAPTURE_PARMS() { szFileName = GetCurrentScan().Alias(), bReadMultipleFiles = GetCurrentScan().IsSimulated() };
 
-                    ecErr = BusService.ecmStartPacketCapture(pparms);
-                    dns = true;
+                    ecErr = BusService.StartPacketCapture(pparms);
+                    jobStopped = true;
                     captureMode = 1;
                 }
             }
             else
             {
-                ecErr = BusService.ecmConfigureMaster(confType, config);
+                ecErr = BusService.LoadConfiguration(confType, config);
             }
 
             if (ecErr == ECError.EC_E_NOERROR)
@@ -613,7 +613,7 @@ namespace EtherCatMaster
                     DN_EC_T_CYC_CONFIG_DESC[] cycCfgInfo;
                     // Cycle factors are recalculated only when more than one cycle configuration
                     // exists.
-                    if (BusService.ecmGetCycConfig(out cycCfgInfo) == ECError.EC_E_NOERROR && cycCfgInfo != null && cycCfgInfo.Length > 1)
+                    if (BusService.GetCyclicConfigs(out cycCfgInfo) == ECError.EC_E_NOERROR && cycCfgInfo != null && cycCfgInfo.Length > 1)
                     {
                         uint cycleGCT = 0;
                         CycleTask[] ecCycleConfigs = new CycleTask[cycCfgInfo.Length];
@@ -642,7 +642,7 @@ namespace EtherCatMaster
                         // Worker threads are stopped while the cycle configuration is replaced and
                         // started again afterwards.
                         ControlWorkerThreads(false);
-                        BusService.ecmSetCycConfig(ecCycleConfigs);
+                        BusService.SetDataBuffers(ecCycleConfigs);
                         ControlWorkerThreads(true);
                     }
 
@@ -678,7 +678,7 @@ namespace EtherCatMaster
                             };
                         }
 
-                        ECError reterr = BusService.DCM_ConfigureMode(ref DCMConfig, 0u);
+                        ECError reterr = BusService.ConfigureDcm(ref DCMConfig, 0u);
                         if (reterr != ECError.EC_E_NOERROR)
                         {
                             ReportError(reterr, null);
@@ -687,7 +687,7 @@ namespace EtherCatMaster
                     }
                 }
 
-                ecErr = BusService.ScanBusStart(GetMailboxTimeout(EcDefaultSettings.MasterUnitScanBusTimeout));
+                ecErr = BusService.SelectDevice(GetMailboxTimeout(EcDefaultSettings.MasterUnitScanBusTimeout));
 
                 ecErr = RegisterCycleTasks();
 
@@ -705,17 +705,17 @@ namespace EtherCatMaster
                     // cmdIdx pairs each channel with the dump at the same position in the current
                     // scan. MDP mapping errors are only traced and do not stop configuration.
                     int cmdIdx = Channels.IndexOf(command);
-                    ecErr = command.MapPdos();
+                    ecErr = command.Connect();
                     if (ecErr != ECError.EC_E_NOERROR)
                     {
-                        GetAppInstance().Trace(SeldaLorCode.EDebug, new object[] { string.Format(Messages.DeviceMdpMappingError(), GetCurrentScan().Dumps()[cmdIdx].FileName(), BusService.GetErrorInfo(ecErr), ecErr) });
+                        GetAppInstance().Trace(SeldaLorCode.EDebug, new object[] { string.Format(Messages.DeviceMdpMappingError(), GetCurrentScan().Dumps()[cmdIdx].FileName(), BusService.DescribeError(ecErr), ecErr) });
                     }
                     else if (GetCurrentScan().Dumps()[cmdIdx].IsValid())
                     {
-                        ecErr = command.GenerateMappingInfo(0);
+                        ecErr = command.StartDaq(0);
                         if (ecErr != ECError.EC_E_NOERROR)
                         {
-                            GetAppInstance().Trace(SeldaLorCode.EDebug, new object[] { string.Format(Messages.DeviceMdpGenerateInfoError(), GetCurrentScan().Dumps()[cmdIdx].FileName(), BusService.GetErrorInfo(ecErr), ecErr) });
+                            GetAppInstance().Trace(SeldaLorCode.EDebug, new object[] { string.Format(Messages.DeviceMdpGenerateInfoError(), GetCurrentScan().Dumps()[cmdIdx].FileName(), BusService.DescribeError(ecErr), ecErr) });
                         }
                     }
                 }
@@ -844,7 +844,7 @@ namespace EtherCatMaster
 
             SetRegisterResults(null);
             DN_EC_T_REGISTERRESULTS oRegResults;
-            ECError ecErr = BusService.ecmRegisterClient(out oRegResults);
+            ECError ecErr = BusService.GetRegisterResults(out oRegResults);
 
             if (ecErr != ECError.EC_E_NOERROR)
             {
@@ -863,7 +863,7 @@ namespace EtherCatMaster
             }
             isConnectionLive = false;
             SetRegisterResults(null);
-            BusService.ecmUnregisterClient();
+            BusService.Stop();
         }
 
         #region Slave communication
@@ -917,7 +917,7 @@ namespace EtherCatMaster
             }
             ushort curState;
             ushort reqState;
-            if (BusService.GetSlaveState(slaveAddress, out curState, out reqState) != ECError.EC_E_NOERROR)
+            if (BusService.GetSlaveAddresses(slaveAddress, out curState, out reqState) != ECError.EC_E_NOERROR)
             {
                 return false;
             }
@@ -944,7 +944,7 @@ namespace EtherCatMaster
             {
                 return false;
             }
-            ECError ecErr = BusService.ChangeStateOfSlave(slaveAddress, (ushort)DataTypeMapper.ToDeviceState(ecState), GetMailboxTimeout(EcDefaultSettings.MasterUnitStateChangeTimeout));
+            ECError ecErr = BusService.SetSlaveTimeout(slaveAddress, (ushort)DataTypeMapper.ToDeviceState(ecState), GetMailboxTimeout(EcDefaultSettings.MasterUnitStateChangeTimeout));
             if (ecErr == ECError.EC_E_NOERROR)
             {
                 MasterSnapshot snapshot = (MasterSnapshot)objectDictionary.HandleRequest(ObjectDictionary.DictionaryKey.ReadMasterState, new object[0]);
@@ -976,7 +976,7 @@ namespace EtherCatMaster
                 return EcEtherCatState.EUnknown;
             }
 
-            return DataTypeMapper.ToEtherCatState(BusService.GetMasterState());
+            return DataTypeMapper.ToEtherCatState(BusService.GetState());
         }
 
         /// <summary>Sets EC-Master state</summary>
@@ -1028,7 +1028,7 @@ namespace EtherCatMaster
                     tmeout = 15000;
                 }
 
-                ECError ecErr = BusService.SetMasterState(GetMailboxTimeout(tmeout), ecState);
+                ECError ecErr = BusService.RequestState(GetMailboxTimeout(tmeout), ecState);
                 if (ecErr != ECError.EC_E_NOERROR)
                 {
                     ReportError(ecErr, null);
@@ -1051,14 +1051,14 @@ namespace EtherCatMaster
             // 2000 timeout that is not scaled.
             Byte[] rData = new byte[19];
 
-            ECError ecErr = BusService.ExecuteCommand(8, 0x300, rData, (ushort)rData.Length, 2000);
+            ECError ecErr = BusService.WriteMailbox(8, 0x300, rData, (ushort)rData.Length, 2000);
             if (ecErr != ECError.EC_E_NOERROR)
             {
                 ReportError(ecErr, null);
                 return false;
             }
             // The local counters are reset only after the bus write succeeds.
-            BusService.ResetErrorCounters();
+            BusService.Enable();
             return true;
         }
 
@@ -1073,7 +1073,7 @@ namespace EtherCatMaster
             // Writes 0xFF in the low byte of a little-endian 4-byte value. The 5000 timeout is
             // fixed and not scaled.
             byte[] sendData = new byte[] { 0xff, 0x00, 0x00, 0x00 };
-            ECError ecErr = BusService.CoeSdoDownload(objectDictionary.WorkingCounter(), 0x2002, 0x0e, sendData, 4, 5000, 0);
+            ECError ecErr = BusService.WriteSdoSegment(objectDictionary.WorkingCounter(), 0x2002, 0x0e, sendData, 4, 5000, 0);
             if (ecErr != ECError.EC_E_NOERROR)
             {
                 ReportError(ecErr, null);
@@ -1093,7 +1093,7 @@ namespace EtherCatMaster
             Byte[] wData = new Byte[19];
             if (TryWriteRegisters(salveAddress, 0x300, wData))
             {
-                BusService.ResetErrorCounters();
+                BusService.Enable();
                 return true;
             }
             return false;
@@ -1169,7 +1169,7 @@ namespace EtherCatMaster
             while (true)
             {
                 rData = new Byte[length];
-                ecErr = BusService.ReadSlaveRegister(true, slaveAddress, regAddress, rData, (ushort)rData.Length, GetMailboxTimeout(EcDefaultSettings.MasterUnitRegisterTimeout));
+                ecErr = BusService.WriteSlaveData(true, slaveAddress, regAddress, rData, (ushort)rData.Length, GetMailboxTimeout(EcDefaultSettings.MasterUnitRegisterTimeout));
                 // A busy controller is retried up to 30 times, 300 ms apart (about 9 s), before
                 // the error is passed on. The retry count is not reset when the length is halved
                 // below.
@@ -1208,7 +1208,7 @@ namespace EtherCatMaster
             }
             ResetErrorState();
             // The caller's timeout is used as given, without cycle-time scaling.
-            ECError ecErr = BusService.ReadSlaveRegister(true, slaveAddress, regAddress, out value, timeout);
+            ECError ecErr = BusService.ReadSlaveWord(true, slaveAddress, regAddress, out value, timeout);
             if (ecErr == ECError.EC_E_NOERROR)
             {
                 return true;
@@ -1226,7 +1226,7 @@ namespace EtherCatMaster
             }
             ResetErrorState();
             // data must be non-null, and its length is truncated to ushort.
-            ECError ecErr = BusService.WriteSlaveRegister(true, slaveAddress, regAddress, data, (ushort)data.Length, GetMailboxTimeout(EcDefaultSettings.MasterUnitRegisterTimeout));
+            ECError ecErr = BusService.WriteSlaveDataFast(true, slaveAddress, regAddress, data, (ushort)data.Length, GetMailboxTimeout(EcDefaultSettings.MasterUnitRegisterTimeout));
             if (ecErr == ECError.EC_E_NOERROR)
             {
                 return true;

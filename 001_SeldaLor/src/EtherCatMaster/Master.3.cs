@@ -25,7 +25,7 @@ namespace EtherCatMaster {
 			// The byte count is narrowed to 16 bits before the call, so a count above 65535
 			// requests only its low 16 bits while the buffer keeps the full size; for example
 			// 70000 requests 4464 bytes.
-			var result = BusService.A(true, (ushort)stationAddress, index, buffer, (uint)(ushort)count, out readBytes, timeout);
+			var result = BusService.ReadSlaveData(true, (ushort)stationAddress, index, buffer, (uint)(ushort)count, out readBytes, timeout);
 			if (result != 0) { ReportError(result, null); return false; }
 			// The returned array holds only the bytes actually reported as read, so it can be
 			// shorter than count.
@@ -58,7 +58,7 @@ namespace EtherCatMaster {
 			ResetErrorState();
 			// The buffer length is narrowed to 16 bits, so a buffer longer than 65535 bytes sends
 			// only its low 16 bits of length; a null writeBuf throws here.
-			var result = BusService.A(true, (ushort)stationAddress, wordAddress, writeBuf, (uint)(ushort)writeBuf.Length, timeout);
+			var result = BusService.WriteSlaveDataAsync(true, (ushort)stationAddress, wordAddress, writeBuf, (uint)(ushort)writeBuf.Length, timeout);
 			if (result == 0) { return true; }
 			ReportError(result, null); return false;
 		}
@@ -105,7 +105,7 @@ namespace EtherCatMaster {
 		/// <param name="stat">statistics</param>
 		/// <returns>success</returns>
 		public EcWrapperDotNet.ECError GetSlaveStatistics(uint stationAddress, out EcWrapperDotNet.DN_EC_T_SLVSTATISTICS_DESC stat) {
-			return BusService.A(stationAddress, out stat);
+			return BusService.GetSlaveStatistics(stationAddress, out stat);
 		}
 		/// <summary>
 		/// fetch slave information
@@ -114,7 +114,7 @@ namespace EtherCatMaster {
 		/// <param name="slvInfo">slave information descriptor</param>
 		/// <returns>success</returns>
 		public EcWrapperDotNet.ECError GetSlaveDiagnostics(uint stationAddress, out EniImport.EcSlaveInfoDesc slvInfo) {
-			return BusService.A(stationAddress, out slvInfo);
+			return BusService.GetSlaveExtendedInfo(stationAddress, out slvInfo);
 		}
 		/// <summary>
 		/// return master initialisation command timeout
@@ -147,7 +147,7 @@ namespace EtherCatMaster {
 				// receives single-byte or UTF-8 data.
 				binBuf = System.Text.Encoding.Convert(source, target, binBuf);
 			}
-			return BusService.A(binBuf, 0, binBuf.Length);
+			return BusService.DecodeText(binBuf, 0, binBuf.Length);
 		}
 		public bool MatchMasterName(string text, bool strict) {
 			return Master.MasterSnapshot.IsVersionOlder((string) objectDictionary.HandleRequest(Master.ObjectDictionary.DictionaryKey.WriteLinkState, new Object[0]), text, strict);
@@ -187,7 +187,7 @@ namespace EtherCatMaster {
 				frameLostCount = 0;
 				return false;
 			}
-			var result = BusService.a(out frameDroppedCount, out frameLostCount);
+			var result = BusService.GetTimestamps(out frameDroppedCount, out frameLostCount);
 			if (result != 0) { ReportError(result, null); return false; }
 			return true;
 		}
@@ -288,7 +288,7 @@ namespace EtherCatMaster {
             // early-return paths.
             using (var progress = EcEniEngine.EcProgressBar.Create(100)) {
 				System.IntPtr transferBuffer;
-				var result = BusService.A((uint)buffer.Length, out transferBuffer);
+				var result = BusService.GetHandle((uint)buffer.Length, out transferBuffer);
 				if (result != 0) {
 					ReportError(result, null);
 					return false;
@@ -313,7 +313,7 @@ namespace EtherCatMaster {
 					while (pendingRequests[0].Source != Master.ProcessImageSource.Op) {
 						System.Threading.Thread.Sleep(300);
 					}
-					result = BusService.A(transferBuffer, buffer, (uint)buffer.Length, out readBytes);
+					result = BusService.ReceiveFrame(transferBuffer, buffer, (uint)buffer.Length, out readBytes);
 				}
 				// hide progress bar
 	            progressBar = null;
@@ -392,7 +392,7 @@ namespace EtherCatMaster {
 				foreach (var id in ids) {
 					var slaveId = objectDictionary.GetValue(id);
 					System.IntPtr transferBuffer;
-					result = BusService.A((uint)data.Length, out transferBuffer);
+					result = BusService.GetHandle((uint)data.Length, out transferBuffer);
 					if (result != 0) {
 						ReportError(result, null);
 						// A failed allocation aborts the whole batch; requests already started
@@ -401,7 +401,7 @@ namespace EtherCatMaster {
 					}
 					// The file data is copied into each slave's own transfer buffer, so every
 					// slave gets an independent transfer.
-					result = BusService.A(transferBuffer, data, (uint)data.Length);
+					result = BusService.SendFrame(transferBuffer, data, (uint)data.Length);
 					if (result == 0) {
 						var request = new Master.PendingRequest();
 						request.Handle = transferBuffer;
@@ -484,7 +484,7 @@ namespace EtherCatMaster {
 		/// <param name="offline">is Offline</param>
 		/// <returns>success</returns>
 		public bool SetSlaveEnabled(uint stationAddress, bool offline) {
-			var result = BusService.A((ushort)stationAddress, offline);
+			var result = BusService.SetSlaveFlag((ushort)stationAddress, offline);
 			if (result != 0) { ReportError(result, null); return false; }
 			return true;
 		}
@@ -495,7 +495,7 @@ namespace EtherCatMaster {
 		/// <returns>success</returns>
 		public bool ResetSlave(uint stationAddress) {
 			// The second argument is always zero here.
-			var result = BusService.A((ushort)stationAddress, (byte)0);
+			var result = BusService.SetSlaveByte((ushort)stationAddress, (byte)0);
 			if (result != 0) { ReportError(result, null); return false; }
 			return true;
 		}
@@ -507,7 +507,7 @@ namespace EtherCatMaster {
 		/// <param name="objSubIndex">object sub index</param>
 		/// <returns>success</returns>
 		public bool WriteSlaveRegister(ushort stationAddress, byte objIndex, ushort objSubIndex) {
-			var result = BusService.A(stationAddress, objIndex, objSubIndex, (byte)0);
+			var result = BusService.SetSlaveRegister(stationAddress, objIndex, objSubIndex, (byte)0);
 			if (result != 0) { ReportError(result, null); return false; }
 			return true;
 		}
@@ -518,7 +518,7 @@ namespace EtherCatMaster {
 		/// <param name="objIndex">objec index</param>
 		/// <returns></returns>
 		public bool WriteSlaveRegisterByte(ushort stationAddress, byte objIndex) {
-			var result = BusService.A(stationAddress, objIndex, false);
+			var result = BusService.SetSlaveBitFlag(stationAddress, objIndex, false);
 			if (result != 0) { ReportError(result, null); return false; }
 			return true;
 		}
@@ -530,7 +530,7 @@ namespace EtherCatMaster {
 		/// <param name="bufferSize">buffer size</param>
 		/// <returns></returns>
 		public bool WriteSlaveRegisterValue(ushort stationAddress, byte objIndex, uint bufferSize) {
-			var result = BusService.A(stationAddress, objIndex, false , bufferSize, 0, 0);
+			var result = BusService.ConfigureSlaveAccess(stationAddress, objIndex, false , bufferSize, 0, 0);
 			if (result != 0) { ReportError(result, null); return false; }
 			return true;
 		}
@@ -540,7 +540,7 @@ namespace EtherCatMaster {
 		/// <param name="stationAddress">slave station address</param>
 		/// <returns>success</returns>
 		public bool ReleaseSlave(ushort stationAddress) {
-			var result = BusService.B(stationAddress);
+			var result = BusService.ResetSlave(stationAddress);
 			if (result != 0) { ReportError(result, null); return false; }
 			return true;
 		}
@@ -553,7 +553,7 @@ namespace EtherCatMaster {
 		/// <param name="timeout">timeout</param>
 		/// <returns>success</returns>
 		public bool WriteSlaveBitField(ushort stationAddress, byte objIndex, bool objSubIndex, uint timeout) {
-			var result = BusService.A(stationAddress, objIndex, objSubIndex, timeout);
+			var result = BusService.SetSlaveTimeoutFlag(stationAddress, objIndex, objSubIndex, timeout);
 			if (result != 0) { ReportError(result, null); return false; }
 			return true;
 		}
@@ -566,7 +566,7 @@ namespace EtherCatMaster {
 		/// <param name="timeout">timeout</param>
 		/// <returns></returns>
 		public bool WriteSlaveRegisterRange(ushort stationAddress, byte objIndex, uint bufferSize, uint timeout) {
-			var result = BusService.A(stationAddress, objIndex, bufferSize, timeout, 0);
+			var result = BusService.SetSlaveCounters(stationAddress, objIndex, bufferSize, timeout, 0);
 			if (result != 0) { ReportError(result, null); return false; }
 			return true;
 		}
@@ -576,7 +576,7 @@ namespace EtherCatMaster {
 		/// <param name="stationAddress">slave station address</param>
 		/// <returns>success</returns>
 		public bool ClearSlaveFault(ushort stationAddress) {
-			var result = BusService.b(stationAddress);
+			var result = BusService.ClearSlaveErrors(stationAddress);
 			if (result != 0) { ReportError(result, null); return false; }
 			return true;
 		}
@@ -681,13 +681,13 @@ namespace EtherCatMaster {
 				// On Windows CE the scan comment goes in the third argument; on other platforms it
 				// goes in the second.
 				var result = (EcEniEngine.EcXmlUtility.GetOsPlatform() == EcEniEngine.EcXmlUtility.EOsPlatform.WindowsCE) ?
-					BusService.A(true, null, GetCurrentScan().Comment()) :
-					BusService.A(true, GetCurrentScan().Comment(), null);
+					BusService.SetNetworkAddress(true, null, GetCurrentScan().Comment()) :
+					BusService.SetNetworkAddress(true, GetCurrentScan().Comment(), null);
 				if (result == 0) {
 					openState = 1;
 					return;
 				}
-				GetAppInstance().A(SeldaLor.SeldaLorCode.EDebug, new Object[] { System.String.Format(Localization.Messages.zr(), (Object)BusService.A(result), result) });
+				GetAppInstance().A(SeldaLor.SeldaLorCode.EDebug, new Object[] { System.String.Format(Localization.Messages.zr(), (Object)BusService.DescribeError(result), result) });
 				openState = -1;
 			}
 		}
@@ -696,12 +696,12 @@ namespace EtherCatMaster {
 			// Only an opened master is closed, and closing returns the state to 0 so it can be
 			// opened again.
 			if (openState == 1) {
-				BusService.d();
+				BusService.Reset();
 				openState = 0;
 			}
 		}
 
-		public void HandleNotification(EcWrapperDotNet.DN_NotifyType type, EcWrapperDotNet.DN_NotifyCode code, object data, string[] messages) {
+		public void OnNotify(EcWrapperDotNet.DN_NotifyType type, EcWrapperDotNet.DN_NotifyCode code, object data, string[] messages) {
 			string frameText;
 			// The child and parent slave data are stored in differently named info fields:
 			// auto-increment address, station address, name and port.
@@ -888,7 +888,7 @@ namespace EtherCatMaster {
 					}
                     if (result != (EcWrapperDotNet.ECError) 0)
                     {
-                        GetAppInstance().A(SeldaLor.SeldaLorCode.EDebug, new Object[] { String.Format(Localization.Messages.zt(), (Object)BusService.A(result), result) });
+                        GetAppInstance().A(SeldaLor.SeldaLorCode.EDebug, new Object[] { String.Format(Localization.Messages.zt(), (Object)BusService.DescribeError(result), result) });
                     }
 					RaiseNotification(SeldaLor.NotificationCode.EBusTopologyChanged, null, null);
 				} else {
@@ -926,14 +926,14 @@ namespace EtherCatMaster {
 					if (mailbox.eMbxTferType == EcWrapperDotNet.DN_EC_T_MBXTFER_TYPE.COE_DOWNLOAD && EcEniEngine.EcEniEngineDefaults.ActivateInspectorHandling) {
 						var coeDownload = mailbox.MbxData as EcWrapperDotNet.DN_EC_T_MBX_DATA_COE;
 						if (coeDownload != null) {
-							GetAppInstance().A(SeldaLor.SeldaLorCode.EInfCoeDownload, new Object[] { coeDownload.wStationAddress, coeDownload.wIndex, coeDownload.bySubIndex, EcEniEngine.EcTypeConverter.ConvertByteArrayToString(mailbox.MbxTferData), BusService.A((EcWrapperDotNet.ECError)(int)mailbox.dwErrorCode), frameText } );
+							GetAppInstance().A(SeldaLor.SeldaLorCode.EInfCoeDownload, new Object[] { coeDownload.wStationAddress, coeDownload.wIndex, coeDownload.bySubIndex, EcEniEngine.EcTypeConverter.ConvertByteArrayToString(mailbox.MbxTferData), BusService.DescribeError((EcWrapperDotNet.ECError)(int)mailbox.dwErrorCode), frameText } );
 							return;
 						}
 					}
 					if (mailbox.eMbxTferType == EcWrapperDotNet.DN_EC_T_MBXTFER_TYPE.COE_UPLOAD && EcEniEngine.EcEniEngineDefaults.ActivateInspectorHandling) {
 						var coeUpload = mailbox.MbxData as EcWrapperDotNet.DN_EC_T_MBX_DATA_COE;
 						if (coeUpload != null) {
-							GetAppInstance().A(SeldaLor.SeldaLorCode.EInfCoeUpload, new Object[] { coeUpload.wStationAddress, coeUpload.wIndex, coeUpload.bySubIndex, EcEniEngine.EcTypeConverter.ConvertByteArrayToString(mailbox.MbxTferData), BusService.A((EcWrapperDotNet.ECError)(int)mailbox.dwErrorCode), frameText } );
+							GetAppInstance().A(SeldaLor.SeldaLorCode.EInfCoeUpload, new Object[] { coeUpload.wStationAddress, coeUpload.wIndex, coeUpload.bySubIndex, EcEniEngine.EcTypeConverter.ConvertByteArrayToString(mailbox.MbxTferData), BusService.DescribeError((EcWrapperDotNet.ECError)(int)mailbox.dwErrorCode), frameText } );
 							return;
 						}
 					}
@@ -942,14 +942,14 @@ namespace EtherCatMaster {
 						//PRQA S 1502 1
 						if (foeDownload != null) {
 							// The password position is always logged as a fixed mask.
-							GetAppInstance().A(SeldaLor.SeldaLorCode.EInfFoeDownload, new Object[] { foeDownload.wStationAddress, foeDownload.szFileName, "****", BusService.A((EcWrapperDotNet.ECError)(int)mailbox.dwErrorCode), frameText } );
+							GetAppInstance().A(SeldaLor.SeldaLorCode.EInfFoeDownload, new Object[] { foeDownload.wStationAddress, foeDownload.szFileName, "****", BusService.DescribeError((EcWrapperDotNet.ECError)(int)mailbox.dwErrorCode), frameText } );
 							return;
 						}
 					}
 					if (mailbox.eMbxTferType == EcWrapperDotNet.DN_EC_T_MBXTFER_TYPE.FOE_UPLOAD_REQ && EcEniEngine.EcEniEngineDefaults.ActivateInspectorHandling) {
 						var foeUpload = mailbox.MbxData as EcWrapperDotNet.DN_EC_T_MBX_DATA_FOE_REQ;
 						if (foeUpload != null) {
-							GetAppInstance().A(SeldaLor.SeldaLorCode.EInfFoeUpload, new Object[] { foeUpload.wStationAddress, foeUpload.szFileName, "****", BusService.A((EcWrapperDotNet.ECError)(int)mailbox.dwErrorCode), frameText } );
+							GetAppInstance().A(SeldaLor.SeldaLorCode.EInfFoeUpload, new Object[] { foeUpload.wStationAddress, foeUpload.szFileName, "****", BusService.DescribeError((EcWrapperDotNet.ECError)(int)mailbox.dwErrorCode), frameText } );
 							return;
 						}
 					}

@@ -238,12 +238,12 @@ namespace EtherCatMaster
                     RaiseNotification(NotificationCode.EOnTriggerEvent, triggerEvent, null);
                 }
 
-                // An error trigger stops the job: it sets dns, resets the capture mode, and
+                // An error trigger stops the job: it sets jobStopped, resets the capture mode, and
                 // records the error detail. This is checked once per trigger, so several matching
                 // triggers raise several stop notifications.
                 if (triggerEvent != null && triggerEvent.IsError)
                 {
-                    dns = true;
+                    jobStopped = true;
                     captureMode = 0;
                     SetErrorDetail(triggerEvent.Source + triggerEvent.Message);
                     RaiseNotification(NotificationCode.EOnJobTaskStopped, null, null);
@@ -279,7 +279,7 @@ namespace EtherCatMaster
         /// <summary>
         /// Queues a notification of the remote access service.
         /// </summary>
-        public void RaiseRasNotification(DN_NotifyType type, DN_RasNotifyCode code, object data, string[] messages)
+        public void OnRasNotify(DN_NotifyType type, DN_RasNotifyCode code, object data, string[] messages)
         {
             QueueNotification(NotificationSource.Active, type, code, data, messages, Messages.RasNotificationSource());
         }
@@ -334,7 +334,7 @@ namespace EtherCatMaster
                     RaiseNotification(NotificationCode.EEvalExpired, null, null);
                     GetAppInstance().LogMessage(
                         SeldaLorCode.EDebug,
-                        new object[] { string.Format(Messages.EvalExpiredFormat(), BusService.GetErrorMessage(error), error) });
+                        new object[] { string.Format(Messages.EvalExpiredFormat(), BusService.DescribeError(error), error) });
                 }
 
                 return;
@@ -428,7 +428,7 @@ namespace EtherCatMaster
             ResetErrorState();
             SetIsOnline(false);
 
-            ECError ecErr = BusService.SetBusConfigReadProperty(
+            ECError ecErr = BusService.WriteSiiRegister(
                 SiiRevisionNumberRegister,
                 GetMailboxTimeout(EcDefaultSettings.MasterUnitScanBusTimeout));
             // This rejection is not a failure. It marks the master online and the scan still runs.
@@ -442,7 +442,7 @@ namespace EtherCatMaster
                 return false;
             }
 
-            ecErr = BusService.ScanBus3(GetMailboxTimeout(EcDefaultSettings.MasterUnitScanBusTimeout));
+            ecErr = BusService.SelectDevice(GetMailboxTimeout(EcDefaultSettings.MasterUnitScanBusTimeout));
             // A short pause follows the scan before the result is checked and reported.
             Thread.Sleep(100);
             if (!CheckResult(ecErr))
@@ -581,8 +581,8 @@ namespace EtherCatMaster
             {
                 foreach (NativeMaster channel in Channels)
                 {
-                    channel.StopDaqRecording(0);
-                    channel.DeinitMaster();
+                    channel.StopDaq(0);
+                    channel.Shutdown();
                     channel.Dispose();
                 }
 
@@ -594,7 +594,7 @@ namespace EtherCatMaster
                 CloseMaster();
                 UnregisterCycleTasks();
 
-                BusService.DeinitMaster();
+                BusService.Shutdown();
                 BusService.Dispose();
                 BusService = null;
 
@@ -660,7 +660,7 @@ namespace EtherCatMaster
                     mbxGatewayParms.dwLogLevel = ToNativeLogLevel(EcDefaultSettings.MasterDebugMessageLevel);
                 }
 
-                ECError ecErr = BusService.InitMaster(
+                ECError ecErr = BusService.Initialize(
                     GetCurrentScan().Timeout,
                     null, null, mbxGatewayParms, false, null,
                     null,
@@ -725,23 +725,23 @@ namespace EtherCatMaster
                     }
 
                     MasterBridge channel = new MasterBridge(this);
-                    ECError ecErr = channel.InitMaster(0, null, null, null, false, null, null, daqInitParms);
+                    ECError ecErr = channel.Initialize(0, null, null, null, false, null, null, daqInitParms);
                     if (ecErr != ECError.EC_E_NOERROR)
                     {
                         GetAppInstance().LogMessage(
                             SeldaLorCode.EDebug,
-                            new object[] { string.Format(Messages.DaqInitFailedFormat(), dump.FileName, BusService.GetErrorMessage(ecErr), ecErr) });
+                            new object[] { string.Format(Messages.DaqInitFailedFormat(), dump.FileName, BusService.DescribeError(ecErr), ecErr) });
                         continue;
                     }
 
                     // The dump length is cast to ushort, so data longer than 65535 bytes is passed
                     // with a wrapped length.
-                    ecErr = channel.LoadDaqConfigFromMemory(dump.Data, (ushort)dump.Data.Length);
+                    ecErr = channel.WriteSlaveBuffer(dump.Data, (ushort)dump.Data.Length);
                     if (ecErr != ECError.EC_E_NOERROR)
                     {
                         GetAppInstance().LogMessage(
                             SeldaLorCode.EDebug,
-                            new object[] { string.Format(Messages.DaqConfigFailedFormat(), dump.FileName, BusService.GetErrorMessage(ecErr), ecErr) });
+                            new object[] { string.Format(Messages.DaqConfigFailedFormat(), dump.FileName, BusService.DescribeError(ecErr), ecErr) });
                         continue;
                     }
 
@@ -767,7 +767,7 @@ namespace EtherCatMaster
                 doc = (int)Math.Max(Device.SettingsData.CycleTimeUs, 1000u);
                 if (BusService != null)
                 {
-                    BusService.SetUnusedFlag(GetCurrentScan().IsRecording);
+                    BusService.SetRecording(GetCurrentScan().IsRecording);
                 }
 
                 cyclicRunning = false;
@@ -803,7 +803,7 @@ namespace EtherCatMaster
 
             if (BusService != null)
             {
-                BusService.ClearUnusedFlag(GetCurrentScan().IsRecording);
+                BusService.SetTracing(GetCurrentScan().IsRecording);
             }
 
             acyclicStopRequested = true;
@@ -993,7 +993,7 @@ namespace EtherCatMaster
             }
 
             // init master
-            ECError ecErr = BusService.InitMaster(
+            ECError ecErr = BusService.Initialize(
                 lastStatus, masterInitParms, rasInitParms, null, false, null, monitorInitParms, null);
             if (ecErr != ECError.EC_E_NOERROR)
             {
@@ -1013,7 +1013,7 @@ namespace EtherCatMaster
                 // or non-numeric text throws here.
                 byte[] expireDate = BitConverter.GetBytes(ulong.Parse(restrictionDictionary[Messages.ExpireDateKey()]));
 
-                ecErr = BusService.IoControl2(
+                ecErr = BusService.ExchangeMailbox(
                     0x00FF0005,
                     expireDate,
                     (uint)expireDate.Length,
@@ -1031,7 +1031,7 @@ namespace EtherCatMaster
             {
                 byte[] asyncModeFlag = new byte[] { 0, 0, 0, 1 };
 
-                ecErr = BusService.IoControl2(
+                ecErr = BusService.ExchangeMailbox(
                     0x00050015,
                     asyncModeFlag,
                     (uint)asyncModeFlag.Length,
@@ -1050,7 +1050,7 @@ namespace EtherCatMaster
                 setValue = null;
                 dwOutDataLen = 0;
                 byte[] monitorInspectorFlag = new byte[] { 0, 0, 0, 1 };
-                ecErr = BusService.IoControl2(
+                ecErr = BusService.ExchangeMailbox(
                     0xCD000002, monitorInspectorFlag, 4, out setValue, 0, out dwOutDataLen);
                 // A failure to enable inspector handling is reported but does not stop
                 // initialization; the same holds for the bus cycle settings below.
@@ -1069,7 +1069,7 @@ namespace EtherCatMaster
                 };
             byte[] setStorageBytes = null;
             uint dwOutBytes = 0;
-            ecErr = BusService.IoControl2(
+            ecErr = BusService.ExchangeMailbox(
                     53,
                     busCycleSettings,
                     12,
@@ -1087,7 +1087,7 @@ namespace EtherCatMaster
                 ReportError(ecErr, null);
                 // The master was initialized above, so it is deinitialized before returning. The
                 // instance slot stays claimed until ReleaseMaster.
-                BusService.DeinitMaster();
+                BusService.Shutdown();
                 return false;
             }
 
@@ -1103,7 +1103,7 @@ namespace EtherCatMaster
         {
             lastStatus = aEngineInstanceUsed;
 
-            ECError ecErr = BusService.InitMaster(
+            ECError ecErr = BusService.Initialize(
                 lastStatus, null, null, null, true, null, null, null);
             if (ecErr != ECError.EC_E_NOERROR)
             {
@@ -1115,7 +1115,7 @@ namespace EtherCatMaster
             if (ecErr != ECError.EC_E_NOERROR)
             {
                 ReportError(ecErr, null);
-                BusService.DeinitMaster();
+                BusService.Shutdown();
                 return false;
             }
 
@@ -1189,7 +1189,7 @@ namespace EtherCatMaster
                 }
             }
 
-            ECError ecErr = BusService.StartLivePacketCapture2(pcParams);
+            ECError ecErr = BusService.ConfigurePacketCapture(pcParams);
             if (ECError.EC_E_NOERROR == ecErr) return true;
 
             ReportError(ecErr, null);
@@ -1206,7 +1206,7 @@ namespace EtherCatMaster
             DN_EC_T_PACKETCAPTURE_PARMS pcParams = new DN_EC_T_PACKETCAPTURE_PARMS();
             pcParams.szFileName = szFilename;
 
-            ECError ecErr = BusService.BacktracePacketCapture2(pcParams);
+            ECError ecErr = BusService.ApplyPacketCapture(pcParams);
             // The capture mode is set to 1 even when the backtrace capture fails.
             captureMode = 1;
             if (ECError.EC_E_NOERROR == ecErr) return true;

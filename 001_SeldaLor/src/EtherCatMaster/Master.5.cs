@@ -169,7 +169,7 @@ namespace EtherCatMaster
 					}
 				}
 			}
-			if (!DiscoverSlaveTopology(slaves, useConfiguration))
+			if (!BuildTopology(slaves, useConfiguration))
 			{
 				return false;
 			}
@@ -236,7 +236,7 @@ namespace EtherCatMaster
 		{
 			ResetErrorState();
 			DN_ETHERNET_ADDRESS address;
-			ECError result = BusService.A(out address);
+			ECError result = BusService.GetMacAddress(out address);
 			if (result != ECError.EC_E_NOERROR)
 			{
 				ReportError(result, null);
@@ -248,7 +248,7 @@ namespace EtherCatMaster
 		public bool SendRawCommand(uint slaveId, byte[] request, ushort requestLength, out byte[] response, ushort responseLength, out uint resultLength)
 		{
 			ResetErrorState();
-			ECError result = BusService.A(slaveId, request, requestLength, out response, responseLength, out resultLength);
+			ECError result = BusService.ExchangeSlaveData(slaveId, request, requestLength, out response, responseLength, out resultLength);
 			if (result != ECError.EC_E_NOERROR)
 			{
 				ReportError(result, null);
@@ -356,7 +356,7 @@ namespace EtherCatMaster
 
 		public List<SlaveInfo> GetSlaveEntries()
 		{
-			return discoveredSlaves;
+			return m_apiSlaveList;
 		}
 
 		public bool GetHotConnectGroups(out List<HotConnectGroup> groups)
@@ -442,7 +442,7 @@ namespace EtherCatMaster
 		{
 			ResetErrorState();
 			ushort count;
-			ECError result = (inputs) ? (BusService.A(true, stationAddress, out count)) : (BusService.a(true, stationAddress, out count));
+			ECError result = (inputs) ? (BusService.GetSlaveAlStatus(true, stationAddress, out count)) : (BusService.GetSlaveAlStatusCode(true, stationAddress, out count));
 			if (result != ECError.EC_E_NOERROR)
 			{
 				ReportError(result, null);
@@ -458,7 +458,7 @@ namespace EtherCatMaster
 			{
 				ushort read;
 				DN_EC_T_PROCESS_VAR_INFO[] infos;
-				result = (inputs) ? (BusService.A(true, stationAddress, count, out infos, out read)) : (BusService.a(true, stationAddress, count, out infos, out read));
+				result = (inputs) ? (BusService.GetProcessVars(true, stationAddress, count, out infos, out read)) : (BusService.GetProcessVarsAsync(true, stationAddress, count, out infos, out read));
 				if (result != ECError.EC_E_NOERROR)
 				{
 					ReportError(result, null);
@@ -477,7 +477,7 @@ namespace EtherCatMaster
 				}
 				return true;
 			}
-			result = (inputs) ? (BusService.A(true, stationAddress, count, out extendedInfos, out extendedRead)) : (BusService.a(true, stationAddress, count, out extendedInfos, out extendedRead));
+			result = (inputs) ? (BusService.GetProcessVarsEx(true, stationAddress, count, out extendedInfos, out extendedRead)) : (BusService.GetProcessVarsExAsync(true, stationAddress, count, out extendedInfos, out extendedRead));
 			if (result != ECError.EC_E_NOERROR)
 			{
 				ReportError(result, null);
@@ -534,7 +534,7 @@ namespace EtherCatMaster
 			return EcTypeConverter.ConvertByteArrayToString(bytes);
 		}
 
-		private static bool IsPrimitiveType(EcEniOdDataType dataType)
+		private static bool IsPrimitiveType(EcEniCoeOdDataType dataType)
 		{
 			// Any type code outside these ranges counts as primitive and goes through the string
 			// conversion, so codes 1, 23 to 25, and 47 and above are included.
@@ -550,7 +550,7 @@ namespace EtherCatMaster
 
 		public static object ReadTypedValue(byte[] data, uint byteOffset, uint bitOffset, uint bitLength, string dataType, bool keepBoolean)
 		{
-			EcEniOdDataType odType = EcEniOdDataTypeConverter.ConvertDataType(dataType);
+			EcEniCoeOdDataType odType = EcEniCoeOdDataTypeHelper.Parse(EcEniCoeOdDataType.ENoEntry, dataType);
 			// Type 0 means the type name was not recognised, so the value is returned as a raw
 			// byte string.
 			if ((int)odType == 0)
@@ -583,7 +583,7 @@ namespace EtherCatMaster
 
 		public static byte[] EncodeValue(byte[] data, uint byteOffset, uint bitOffset, uint bitLength, string dataType, object value)
 		{
-			EcEniOdDataType odType = EcEniOdDataTypeConverter.ConvertDataType(dataType);
+			EcEniCoeOdDataType odType = EcEniCoeOdDataTypeHelper.Parse(EcEniCoeOdDataType.ENoEntry, dataType);
 			// An unknown type is encoded straight from the text, with no type conversion.
 			if ((int)odType == 0) return EcTypeConverter.ConvertStringToByteArray(value.ToString());
 			DN_EC_T_DEFTYPE defType = DataTypeMapper.ToDefType(odType);
@@ -674,7 +674,7 @@ namespace EtherCatMaster
 		public bool WriteProcessData(bool inputs, uint offset, byte[] data, uint length)
 		{
 			ResetErrorState();
-			ECError result = BusService.a(inputs, offset, data, length, GetMailboxTimeout(EcDefaultSettings.MasterUnitProcessDataTimeout));
+			ECError result = BusService.SendPayloadRaw(inputs, offset, data, length, GetMailboxTimeout(EcDefaultSettings.MasterUnitProcessDataTimeout));
 			if (result == ECError.EC_E_NOERROR)
 			{
 				// ProcessData runs at once only when neither buffer path is active.
@@ -807,7 +807,7 @@ namespace EtherCatMaster
 			netIdText = null;
 			DN_EC_T_AOE_NETID netId;
 			// The slave's object value is cut to 16 bits and used as the address.
-			ECError result = BusService.A((uint)(ushort)ReadObjectValue(slaveId), out netId);
+			ECError result = BusService.GetAoeNetId((uint)(ushort)ReadObjectValue(slaveId), out netId);
 			if (result == ECError.EC_E_NOERROR)
 			{
 				netIdText = FormatNetId(netId);
@@ -821,7 +821,7 @@ namespace EtherCatMaster
 		{
 			ResetErrorState();
 			DN_EC_T_AOE_NETID netId = ParseNetId(netIdText);
-			ECError result = BusService.A((uint)(ushort)ReadObjectValue(slaveId), ref netId, port, indexGroup, indexOffset, readLength, data, out bytesRead, out errorCode, out commandResult, GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout));
+			ECError result = BusService.ExchangeAoeRequest((uint)(ushort)ReadObjectValue(slaveId), ref netId, port, indexGroup, indexOffset, readLength, data, out bytesRead, out errorCode, out commandResult, GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout));
 			if (result == ECError.EC_E_NOERROR) return true;
 			ReportError(result, null);
 			return false;
@@ -831,7 +831,7 @@ namespace EtherCatMaster
 		{
 			ResetErrorState();
 			DN_EC_T_AOE_NETID netId = ParseNetId(netIdText);
-			ECError result = BusService.A((uint)(ushort)ReadObjectValue(slaveId), netId, port, indexGroup, indexOffset, length, data, out errorCode, out commandResult, GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout));
+			ECError result = BusService.SendAoeRequest((uint)(ushort)ReadObjectValue(slaveId), netId, port, indexGroup, indexOffset, length, data, out errorCode, out commandResult, GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout));
 			if (result == ECError.EC_E_NOERROR) return true;
 			ReportError(result, null);
 			return false;
@@ -841,7 +841,7 @@ namespace EtherCatMaster
 		{
 			ResetErrorState();
 			DN_EC_T_AOE_NETID netId = ParseNetId(netIdText);
-			ECError result = BusService.A((uint)(ushort)ReadObjectValue(slaveId), netId, port, indexGroup, indexOffset, readLength, writeLength, data, out bytesRead, out errorCode, out commandResult, GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout));
+			ECError result = BusService.SendAoeCommand((uint)(ushort)ReadObjectValue(slaveId), netId, port, indexGroup, indexOffset, readLength, writeLength, data, out bytesRead, out errorCode, out commandResult, GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout));
 			if (result == ECError.EC_E_NOERROR) return true;
 			ReportError(result, null);
 			return false;
@@ -852,7 +852,7 @@ namespace EtherCatMaster
 			ResetErrorState();
 			// Only the upper bound is checked, so a negative channel index is not guarded.
 			if (channel >= Channels.Count) return false;
-			ECError result = Channels[channel].B(value);
+			ECError result = Channels[channel].StartDaq(value);
 			if (result == ECError.EC_E_NOERROR) return true;
 			ReportError(result, null);
 			return false;
@@ -862,7 +862,7 @@ namespace EtherCatMaster
 		{
 			ResetErrorState();
 			if (channel >= Channels.Count) return false;
-			ECError result = Channels[channel].b(value);
+			ECError result = Channels[channel].StopDaq(value);
 			if (result == ECError.EC_E_NOERROR) return true;
 			ReportError(result, null);
 			return false;
@@ -872,7 +872,7 @@ namespace EtherCatMaster
 		{
 			if (channel >= Channels.Count) return null;
 			DN_EC_T_DAQ_REC_STATISTIC statistic;
-			if (Channels[channel].A(out statistic) == ECError.EC_E_NOERROR) return new RecorderInfo() { Started = statistic.bStarted, Cycles = statistic.qwCycles, Triggers = statistic.dwTriggers };
+			if (Channels[channel].GetDaqRecordStatistics(out statistic) == ECError.EC_E_NOERROR) return new RecorderInfo() { Started = statistic.bStarted, Cycles = statistic.qwCycles, Triggers = statistic.dwTriggers };
 			return null;
 		}
 
@@ -885,7 +885,7 @@ namespace EtherCatMaster
 			if (channel >= Channels.Count) return null;
 			uint size = GetCurrentScan().Dumps()[channel].MemoryInfo().DataEntrySize * GetCurrentScan().Dumps()[channel].MemoryInfo().CycleCount;
 			byte[] data = new byte[(int)size];
-			if (Channels[channel].A(uint.MaxValue, data, size) == ECError.EC_E_NOERROR) return data;
+			if (Channels[channel].ReadDaqMemory(uint.MaxValue, data, size) == ECError.EC_E_NOERROR) return data;
 			return null;
 		}
 
@@ -896,7 +896,7 @@ namespace EtherCatMaster
 			if (channel >= Channels.Count) return null;
 			string text;
 			// The text buffer passed in is capped at 512 characters.
-			if (Channels[channel].A(variable.GetValue() as DN_EC_T_DAQ_MEMORY_VARIABLE, data, out text, 512u) == ECError.EC_E_NOERROR)
+			if (Channels[channel].WriteDaqVariable(variable.GetValue() as DN_EC_T_DAQ_MEMORY_VARIABLE, data, out text, 512u) == ECError.EC_E_NOERROR)
 			{
 				return text;
 			}
@@ -925,7 +925,7 @@ namespace EtherCatMaster
 		{
 			ResetErrorState();
 			uint counter;
-			ECError result = BusService.A(0u, out counter);
+			ECError result = BusService.GetPerfCounter(0u, out counter);
 			if (result == ECError.EC_E_NOERROR) return counter;
 			ReportError(result, null);
 			// On failure it returns 0, which cannot be told apart from a real counter of zero
@@ -937,7 +937,7 @@ namespace EtherCatMaster
 		{
 			ResetErrorState();
 			DN_EC_T_PERF_MEAS_INFO[] infos;
-			ECError result = BusService.A(0u, uint.MaxValue, out infos, count);
+			ECError result = BusService.GetPerfMeasurementInfo(0u, uint.MaxValue, out infos, count);
 			if (result == ECError.EC_E_NOERROR)
 			{
 				List<PerfMeasInfo> measurements = new List<PerfMeasInfo>();

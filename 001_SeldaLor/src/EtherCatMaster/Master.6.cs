@@ -37,7 +37,7 @@ namespace EtherCatMaster
             }
             // 0 and 0xffffffff are passed through unchanged. The same pair is given to the reset
             // call below, so reads and resets address the same set of measurements.
-            EcWrapperDotNet.ECError result = this.BusService.A(0, 0xffffffff, measValues, histograms, count);
+            EcWrapperDotNet.ECError result = this.BusService.GetPerfMeasurements(0, 0xffffffff, measValues, histograms, count);
             if (result == EcWrapperDotNet.ECError.SUCCESS)
             {
                 foreach (var perfMeasVal in measValues)
@@ -71,7 +71,7 @@ namespace EtherCatMaster
         public bool ResetPerfMeasurements()
         {
             ResetErrorState();
-            EcWrapperDotNet.ECError result = this.BusService.a(0, 0xFFFFFFFF);
+            EcWrapperDotNet.ECError result = this.BusService.SetDaqSampling(0, 0xFFFFFFFF);
             if (result == EcWrapperDotNet.ECError.SUCCESS)
             {
                 return true;
@@ -572,7 +572,7 @@ namespace EtherCatMaster
             public int Index;
             public int SubIndex;
             public string Name;
-            public EcEniOdDataType DataType;
+            public EcEniCoeOdDataType DataType;
             public ushort BitLength;
             public ushort Flags;
             public ushort Offset;

@@ -42,114 +42,114 @@ namespace EtherCatMaster
             /// Driver values not listed map to ENONE, which is distinct from EUNKNOWN, the value
             /// the driver's own UNKNOWN maps to.
             /// </summary>
-            public static EcEniOdDataType ToOdDataType(DN_EC_T_DEFTYPE dwDataType)
+            public static EcEniCoeOdDataType ToOdDataType(DN_EC_T_DEFTYPE dwDataType)
             {
                 switch (dwDataType)
                 {
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_UNKNOWN:
-                        return EcEniOdDataType.EUNKNOWN;
+                        return EcEniCoeOdDataType.EUnknown;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BOOLEAN:
-                        return EcEniOdDataType.EBOOLEAN;
+                        return EcEniCoeOdDataType.EBoolean;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BYTE:
-                        return EcEniOdDataType.EBYTE;
+                        return EcEniCoeOdDataType.EByte;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_WORD:
-                        return EcEniOdDataType.EWORD;
+                        return EcEniCoeOdDataType.EWord;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_DWORD:
-                        return EcEniOdDataType.EDWORD;
+                        return EcEniCoeOdDataType.EDword;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_INTEGER8:
-                        return EcEniOdDataType.EINTEGER8;
+                        return EcEniCoeOdDataType.EInteger8;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_INTEGER16:
-                        return EcEniOdDataType.EINTEGER16;
+                        return EcEniCoeOdDataType.EInteger16;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_INTEGER24:
-                        return EcEniOdDataType.EINTEGER24;
+                        return EcEniCoeOdDataType.EInteger24;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_INTEGER32:
-                        return EcEniOdDataType.EINTEGER32;
+                        return EcEniCoeOdDataType.EInteger32;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_INTEGER40:
-                        return EcEniOdDataType.EINTEGER40;
+                        return EcEniCoeOdDataType.EInteger40;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_INTEGER48:
-                        return EcEniOdDataType.EINTEGER48;
+                        return EcEniCoeOdDataType.EInteger48;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_INTEGER56:
-                        return EcEniOdDataType.EINTEGER56;
+                        return EcEniCoeOdDataType.EInteger56;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_INTEGER64:
-                        return EcEniOdDataType.EINTEGER64;
+                        return EcEniCoeOdDataType.EInteger64;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_UNSIGNED8:
-                        return EcEniOdDataType.EUNSIGNED8;
+                        return EcEniCoeOdDataType.EUnsigned8;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_UNSIGNED16:
-                        return EcEniOdDataType.EUNSIGNED16;
+                        return EcEniCoeOdDataType.EUnsigned16;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_UNSIGNED24:
-                        return EcEniOdDataType.EUNSIGNED24;
+                        return EcEniCoeOdDataType.EUnsigned24;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_UNSIGNED32:
-                        return EcEniOdDataType.EUNSIGNED32;
+                        return EcEniCoeOdDataType.EUnsigned32;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_UNSIGNED40:
-                        return EcEniOdDataType.EUNSIGNED40;
+                        return EcEniCoeOdDataType.EUnsigned40;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_UNSIGNED48:
-                        return EcEniOdDataType.EUNSIGNED48;
+                        return EcEniCoeOdDataType.EUnsigned48;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_UNSIGNED56:
-                        return EcEniOdDataType.EUNSIGNED56;
+                        return EcEniCoeOdDataType.EUnsigned56;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_UNSIGNED64:
-                        return EcEniOdDataType.EUNSIGNED64;
+                        return EcEniCoeOdDataType.EUnsigned64;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_REAL32:
-                        return EcEniOdDataType.EREAL32;
+                        return EcEniCoeOdDataType.EReal32;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_REAL64:
-                        return EcEniOdDataType.EREAL64;
+                        return EcEniCoeOdDataType.EReal64;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BIT1:
-                        return EcEniOdDataType.EBIT1;
+                        return EcEniCoeOdDataType.EBit1;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BIT2:
-                        return EcEniOdDataType.EBIT2;
+                        return EcEniCoeOdDataType.EBit2;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BIT3:
-                        return EcEniOdDataType.EBIT3;
+                        return EcEniCoeOdDataType.EBit3;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BIT4:
-                        return EcEniOdDataType.EBIT4;
+                        return EcEniCoeOdDataType.EBit4;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BIT5:
-                        return EcEniOdDataType.EBIT5;
+                        return EcEniCoeOdDataType.EBit5;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BIT6:
-                        return EcEniOdDataType.EBIT6;
+                        return EcEniCoeOdDataType.EBit6;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BIT7:
-                        return EcEniOdDataType.EBIT7;
+                        return EcEniCoeOdDataType.EBit7;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BIT8:
-                        return EcEniOdDataType.EBIT8;
+                        return EcEniCoeOdDataType.EBit8;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BIT9:
-                        return EcEniOdDataType.EBIT9;
+                        return EcEniCoeOdDataType.EBit9;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BIT10:
-                        return EcEniOdDataType.EBIT10;
+                        return EcEniCoeOdDataType.EBit10;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BIT11:
-                        return EcEniOdDataType.EBIT11;
+                        return EcEniCoeOdDataType.EBit11;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BIT12:
-                        return EcEniOdDataType.EBIT12;
+                        return EcEniCoeOdDataType.EBit12;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BIT13:
-                        return EcEniOdDataType.EBIT13;
+                        return EcEniCoeOdDataType.EBit13;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BIT14:
-                        return EcEniOdDataType.EBIT14;
+                        return EcEniCoeOdDataType.EBit14;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BIT15:
-                        return EcEniOdDataType.EBIT15;
+                        return EcEniCoeOdDataType.EBit15;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BIT16:
-                        return EcEniOdDataType.EBIT16;
+                        return EcEniCoeOdDataType.EBit16;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_VARSTRING:
-                        return EcEniOdDataType.EVISIBLE_STRING;
+                        return EcEniCoeOdDataType.EVisibleString;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_OCTETSTRING:
-                        return EcEniOdDataType.EOCTET_STRING;
+                        return EcEniCoeOdDataType.EOctetString;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_UNICODE_STRING:
-                        return EcEniOdDataType.EUNICODE_STRING;
+                        return EcEniCoeOdDataType.EUnicodeString;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_TIME_OF_DAY:
-                        return EcEniOdDataType.ETIME_OF_DAY;
+                        return EcEniCoeOdDataType.ETimeOfDay;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_TIME_DIFFERENCE:
-                        return EcEniOdDataType.ETIME_DIFFERENCE;
+                        return EcEniCoeOdDataType.ETimeDifference;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_ARRAY_OF_INT:
-                        return EcEniOdDataType.EARRAY_OF_INT;
+                        return EcEniCoeOdDataType.EArrayOfInteger16;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_ARRAY_OF_SINT:
-                        return EcEniOdDataType.EARRAY_OF_SINT;
+                        return EcEniCoeOdDataType.EArrayOfInteger8;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_ARRAY_OF_DINT:
-                        return EcEniOdDataType.EARRAY_OF_DINT;
+                        return EcEniCoeOdDataType.EArrayOfInteger32;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_ARRAY_OF_UDINT:
-                        return EcEniOdDataType.EARRAY_OF_UDINT;
+                        return EcEniCoeOdDataType.EArrayOfUnsigned32;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BITARR8:
-                        return EcEniOdDataType.EBITARR8;
+                        return EcEniCoeOdDataType.EBitArr8;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BITARR16:
-                        return EcEniOdDataType.EBITARR16;
+                        return EcEniCoeOdDataType.EBitArr16;
                     case DN_EC_T_DEFTYPE.ECT_DEFTYPE_BITARR32:
-                        return EcEniOdDataType.EBITARR32;
+                        return EcEniCoeOdDataType.EBitArr32;
                     default:
-                        return EcEniOdDataType.ENONE;
+                        return EcEniCoeOdDataType.ENoEntry;
                 }
             }
 
@@ -158,7 +158,7 @@ namespace EtherCatMaster
             /// matches. The result is ECT_DEFTYPE_UNKNOWN when nothing maps, and ENONE also maps to
             /// it, because every unlisted driver value maps to ENONE.
             /// </summary>
-            public static DN_EC_T_DEFTYPE ToDefType(EcEniOdDataType type)
+            public static DN_EC_T_DEFTYPE ToDefType(EcEniCoeOdDataType type)
             {
                 IEnumerable values = Enum.GetValues(typeof(DN_EC_T_DEFTYPE));
                 foreach (object value in values)
@@ -221,7 +221,7 @@ namespace EtherCatMaster
             /// any other value use the "other" bits. Example: access 0x0B in Init gives Input |
             /// Output, and in PreOp gives Input.
             /// </summary>
-            public static EcEniOdAccessFlags GetAccessFlags(EcEniOdEthercatState state, byte access)
+            public static EcEniCoeOdAccessFlags GetAccessFlags(EcEniCoeOdEthercatState state, byte access)
             {
                 bool readInit = (access & 0x1) != 0;
                 bool writeInit = (access & 0x8) != 0;
@@ -234,12 +234,12 @@ namespace EtherCatMaster
                 bool canWrite = writeOther;
                 switch (state)
                 {
-                    case EcEniOdEthercatState.Init:
+                    case EcEniCoeOdEthercatState.EInit:
                         canRead = readInit;
                         canWrite = writeInit;
                         break;
 
-                    case EcEniOdEthercatState.PreOp:
+                    case EcEniCoeOdEthercatState.EPreop:
                         canRead = readPreOp;
                         canWrite = writePreOp;
                         break;
@@ -247,17 +247,17 @@ namespace EtherCatMaster
 
                 if ((canRead) && (canWrite))
                 {
-                    return EcEniOdAccessFlags.Input | EcEniOdAccessFlags.Output;
+                    return EcEniCoeOdAccessFlags.EReadOnly | EcEniCoeOdAccessFlags.EWriteOnly;
                 }
                 if (canRead)
                 {
-                    return EcEniOdAccessFlags.Input;
+                    return EcEniCoeOdAccessFlags.EReadOnly;
                 }
                 if (canWrite)
                 {
-                    return EcEniOdAccessFlags.Output;
+                    return EcEniCoeOdAccessFlags.EWriteOnly;
                 }
-                return EcEniOdAccessFlags.None;
+                return EcEniCoeOdAccessFlags.ENoAccess;
             }
 
             /// <summary>
@@ -265,30 +265,30 @@ namespace EtherCatMaster
             /// Output or Input | Output, and any other flag combination sets no bits. Example:
             /// Input | Output for Init and Input for others gives 0x0D.
             /// </summary>
-            public static byte ToAccessByte(EcEniOdAccessFlags initAccess, EcEniOdAccessFlags preOpAccess, EcEniOdAccessFlags otherAccess)
+            public static byte ToAccessByte(EcEniCoeOdAccessFlags initAccess, EcEniCoeOdAccessFlags preOpAccess, EcEniCoeOdAccessFlags otherAccess)
             {
                 byte result = 0;
-                if (initAccess == EcEniOdAccessFlags.Input || initAccess == (EcEniOdAccessFlags.Input | EcEniOdAccessFlags.Output))
+                if (initAccess == EcEniCoeOdAccessFlags.EReadOnly || initAccess == (EcEniCoeOdAccessFlags.EReadOnly | EcEniCoeOdAccessFlags.EWriteOnly))
                 {
                     result |= 0x1;
                 }
-                if (initAccess == EcEniOdAccessFlags.Output || initAccess == (EcEniOdAccessFlags.Input | EcEniOdAccessFlags.Output))
+                if (initAccess == EcEniCoeOdAccessFlags.EWriteOnly || initAccess == (EcEniCoeOdAccessFlags.EReadOnly | EcEniCoeOdAccessFlags.EWriteOnly))
                 {
                     result |= 0x8;
                 }
-                if (preOpAccess == EcEniOdAccessFlags.Input || preOpAccess == (EcEniOdAccessFlags.Input | EcEniOdAccessFlags.Output))
+                if (preOpAccess == EcEniCoeOdAccessFlags.EReadOnly || preOpAccess == (EcEniCoeOdAccessFlags.EReadOnly | EcEniCoeOdAccessFlags.EWriteOnly))
                 {
                     result |= 0x2;
                 }
-                if (preOpAccess == EcEniOdAccessFlags.Output || preOpAccess == (EcEniOdAccessFlags.Input | EcEniOdAccessFlags.Output))
+                if (preOpAccess == EcEniCoeOdAccessFlags.EWriteOnly || preOpAccess == (EcEniCoeOdAccessFlags.EReadOnly | EcEniCoeOdAccessFlags.EWriteOnly))
                 {
                     result |= 0x10;
                 }
-                if (otherAccess == EcEniOdAccessFlags.Input || otherAccess == (EcEniOdAccessFlags.Input | EcEniOdAccessFlags.Output))
+                if (otherAccess == EcEniCoeOdAccessFlags.EReadOnly || otherAccess == (EcEniCoeOdAccessFlags.EReadOnly | EcEniCoeOdAccessFlags.EWriteOnly))
                 {
                     result |= 0x4;
                 }
-                if (otherAccess == EcEniOdAccessFlags.Output || otherAccess == (EcEniOdAccessFlags.Input | EcEniOdAccessFlags.Output))
+                if (otherAccess == EcEniCoeOdAccessFlags.EWriteOnly || otherAccess == (EcEniCoeOdAccessFlags.EReadOnly | EcEniCoeOdAccessFlags.EWriteOnly))
                 {
                     result |= 0x20;
                 }
@@ -627,7 +627,7 @@ namespace EtherCatMaster
                 }
                 var buffer = new byte[4];
                 uint length;
-                master.BusService.SendCommand(0x42, null, 0, out buffer, (uint)buffer.Length, out length);
+                master.BusService.ExchangeMailbox(0x42, null, 0, out buffer, (uint)buffer.Length, out length);
                 if (buffer != null)
                 {
                     return BitConverter.ToUInt32(buffer, 0);

@@ -334,14 +334,14 @@ namespace EtherCatMaster
                         {
                             CEcWrapperDotNet.ReadPdBitsFromBytes(inputs, (uint)item.Variable.Index, (uint)item.Variable.SubIndex, out data);
                             text = ReadTypedValue(data, 0u, 0u, (uint)item.Variable.SubIndex,
-                                    EcEniOdDataTypeConverter.ConvertDataType(item.Variable.DataType, 0), true).ToString();
+                                    EcEniCoeOdDataTypeHelper.GetName(item.Variable.DataType, 0), true).ToString();
                         }
 
                         if (item.Variable.IsReadable && outputs != null)
                         {
                             CEcWrapperDotNet.ReadPdBitsFromBytes(outputs, (uint)item.Variable.Index, (uint)item.Variable.SubIndex, out data);
                             text = ReadTypedValue(data, 0u, 0u, (uint)item.Variable.SubIndex,
-                                    EcEniOdDataTypeConverter.ConvertDataType(item.Variable.DataType, 0), true).ToString();
+                                    EcEniCoeOdDataTypeHelper.GetName(item.Variable.DataType, 0), true).ToString();
                         }
 
                         if (!item.IsEnabled)
@@ -366,7 +366,7 @@ namespace EtherCatMaster
                                         // trigger's own variable.
                                         CEcWrapperDotNet.ReadPdBitsFromBytes(variable.IsReadable ? outputs : inputs, (uint)variable.Index, (uint)variable.SubIndex, out data);
                                         text2 = ReadTypedValue(data, 0u, 0u, (uint)variable.SubIndex,
-                                            EcEniOdDataTypeConverter.ConvertDataType(variable.DataType, 0), true).ToString();
+                                            EcEniCoeOdDataTypeHelper.GetName(variable.DataType, 0), true).ToString();
                                         flag = true;
                                         break;
                                     }
@@ -383,7 +383,7 @@ namespace EtherCatMaster
                             text2 = item.Description;
                         }
 
-                        string dataType = EcEniOdDataTypeConverter.ConvertDataType(item.Variable.DataType, 0);
+                        string dataType = EcEniCoeOdDataTypeHelper.GetName(item.Variable.DataType, 0);
                         try
                         {
                             if (dataType.StartsWith(Localization.Messages.eQ()) || dataType.Equals(Localization.Messages.eq()))
@@ -738,12 +738,12 @@ namespace EtherCatMaster
                 bool result = false;
                 // Both transfers are tried, and success means at least one of them returned no
                 // error. Empty or null buffers are skipped.
-                if (entryData != null && entryData.Length != 0 && nativeMaster.A(true, 0u, entryData, entryCount, timeout) == ECError.EC_E_NOERROR)
+                if (entryData != null && entryData.Length != 0 && nativeMaster.SendPayload(true, 0u, entryData, entryCount, timeout) == ECError.EC_E_NOERROR)
                 {
                     result = true;
                 }
 
-                if (inputBuffer != null && inputBuffer.Length != 0 && nativeMaster.A(false, 0u, inputBuffer, inputSize, timeout) == ECError.EC_E_NOERROR)
+                if (inputBuffer != null && inputBuffer.Length != 0 && nativeMaster.SendPayload(false, 0u, inputBuffer, inputSize, timeout) == ECError.EC_E_NOERROR)
                 {
                     result = true;
                 }

@@ -317,7 +317,7 @@ namespace EtherCatMaster
             {
                 DN_EC_T_COE_OBDESC objectDesc;
                 // On any nonzero result the group keeps its generated default name.
-                if (master.BusService.A(buffer, slaveId, (ushort)group.SampleCount, out objectDesc, master.GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout)) != 0)
+                if (master.BusService.GetObjectDescription(buffer, slaveId, (ushort)group.SampleCount, out objectDesc, master.GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout)) != 0)
                 {
                     return;
                 }
@@ -329,7 +329,7 @@ namespace EtherCatMaster
                 DN_EC_T_COE_ENTRYDESC entryDesc;
                 // On a failed read the channel keeps its generated name and unknown type, so it
                 // counts as typed and is not folded as a follower.
-                if (master.BusService.A(buffer, slaveId, (ushort)channel.BitOffset, (byte)channel.BitLength, 15, out entryDesc, master.GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout)) != 0)
+                if (master.BusService.GetEntryDescription(buffer, slaveId, (ushort)channel.BitOffset, (byte)channel.BitLength, 15, out entryDesc, master.GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout)) != 0)
                 {
                     return;
                 }
@@ -338,16 +338,16 @@ namespace EtherCatMaster
                 // reported as a length mismatch.
                 if (channel.Index != entryDesc.wBitLen)
                 {
-                    EcEniOdDataType reportedType = DataTypeMapper.ToOdDataType((DN_EC_T_DEFTYPE)entryDesc.wDataType);
-                    if (channel.Index == 1u && entryDesc.wBitLen == 8 && reportedType == EcEniOdDataType.ED_UNSIGNED8)
+                    EcEniCoeOdDataType reportedType = DataTypeMapper.ToOdDataType((DN_EC_T_DEFTYPE)entryDesc.wDataType);
+                    if (channel.Index == 1u && entryDesc.wBitLen == 8 && reportedType == EcEniCoeOdDataType.EUnsigned8)
                     {
                         entryDesc.wBitLen = 1;
                     }
                 }
-                EcEniOdDataType dataType = DataTypeMapper.ToOdDataType((DN_EC_T_DEFTYPE)entryDesc.wDataType);
+                EcEniCoeOdDataType dataType = DataTypeMapper.ToOdDataType((DN_EC_T_DEFTYPE)entryDesc.wDataType);
                 channel.Name = ((entryDesc.szObName != null) ? entryDesc.szObName.TrimEnd(new char[0]) : null);
                 channel.Index = (uint)entryDesc.wBitLen;
-                channel.Unit = EcEniOdDataTypeConverter.ConvertDataTypeWithBitLen(dataType, entryDesc.wBitLen);
+                channel.Unit = EcEniCoeOdDataTypeHelper.GetNameWithBitLen(dataType, entryDesc.wBitLen);
             }
 
             private ushort[] GetIndexRange(uint slaveId, ushort first, ushort last)
@@ -397,7 +397,7 @@ namespace EtherCatMaster
                         {
                             break;
                         }
-                        List<uint> entries = master.ReadIdentifierList(cache, slaveId, useStationAddress, index, ObjectListKind.Entry);
+                        List<uint> entries = master.ReadIndexList(cache, slaveId, useStationAddress, index, ObjectListKind.Entry);
                         // A null list means the object could not be read, so the index yields no
                         // group.
                         if (entries == null)
@@ -453,7 +453,7 @@ namespace EtherCatMaster
                                     Name = string.Format(Localization.Messages.aP(), entryIndex, subIndex),
                                     BitOffset = entryIndex,
                                     BitLength = subIndex,
-                                    Unit = EcEniOdDataTypeConverter.ConvertDataType(EcEniOdDataType.ED_UNKNOWN, 0),
+                                    Unit = EcEniCoeOdDataTypeHelper.GetName(EcEniCoeOdDataType.EUnknown, 0),
                                     Index = bitLength
                                 };
                                 ReadEntryDescription(buffer, slaveId, channel);
@@ -519,7 +519,7 @@ namespace EtherCatMaster
 
             private void MapSubIndices(uint slaveId, bool useStationAddress, Dictionary<uint, uint> mapping)
             {
-                List<uint> syncManagerTypes = master.ReadIdentifierList(null, slaveId, useStationAddress, 7168, ObjectListKind.Index);
+                List<uint> syncManagerTypes = master.ReadIndexList(null, slaveId, useStationAddress, 7168, ObjectListKind.Index);
                 if (syncManagerTypes == null)
                 {
                     return;
@@ -531,7 +531,7 @@ namespace EtherCatMaster
                     if (syncManagerTypes[syncManager] == 3u || syncManagerTypes[syncManager] == 4u)
                     {
                         int assignIndex = 7184 + syncManager;
-                        List<uint> assigned = master.ReadIdentifierList(null, slaveId, useStationAddress, (ushort)assignIndex, ObjectListKind.SubIndex);
+                        List<uint> assigned = master.ReadIndexList(null, slaveId, useStationAddress, (ushort)assignIndex, ObjectListKind.SubIndex);
                         if (assigned != null)
                         {
                             foreach (uint entry in assigned)

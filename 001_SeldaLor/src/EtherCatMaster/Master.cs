@@ -128,7 +128,7 @@ namespace EtherCatMaster
                 // plus the interval in minutes, e.g. an interval of 10 gives ten minutes from now.
                 if (!value)
                 {
-                    m_captureFileCloseInternalMult = DateTime.Now.AddSeconds(30);
+                    captureStopDeadline = DateTime.Now.AddSeconds(30);
                     // 30S
                     if (GetAutomaticCaptureTime() != null
                         && EcDefaultSettings.CaptureFileAutomaticInternalInMin > 0)
@@ -179,33 +179,33 @@ namespace EtherCatMaster
         private const int MBX_RESERVED_FOR_EIA_COMMANDS_COUNT = 2;
         private const int m_bhamBackGroundTimeout = 256;
 
-        private System.Threading.Timer m_timer;
-        private readonly ObjectDictionary m_objectDictionary = new ObjectDictionary();
+        private System.Threading.Timer cyclicTimer;
+        private readonly ObjectDictionary objectDictionary = new ObjectDictionary();
         private readonly object m_connectLock = new object();
         private readonly object m_runLock = new object();
-        private readonly Dictionary<string, List<UInt32>> m_junctionMap = new Dictionary<string, List<UInt32>>();
-        private readonly object m_lastAccessLock = new object();
-        private DateTime m_lastAccess = DateTime.Now;
-        private readonly object m_notificationLock = new object();
-        private readonly List<NotificationArgs> m_pendingNotifications = new List<NotificationArgs>();
+        private readonly Dictionary<string, List<UInt32>> measurements = new Dictionary<string, List<UInt32>>();
+        private readonly object measureLock = new object();
+        private DateTime lastNotifyTime = DateTime.Now;
+        private readonly object notifyLock = new object();
+        private readonly List<NotificationArgs> pendingNotifications = new List<NotificationArgs>();
 
         public int PollIntervalMs = 250;
         protected List<EniImport.NativeMaster> Channels = new List<EniImport.NativeMaster>();
         public ProcessDataRing Statistics = new ProcessDataRing();
 
         protected EcDevice Device;
-        private int m_pnpExpandStep;
-        private int m_pnpScanResult;
-        private int m_pnpRestoreStep;
-        private DateTime? m_captureFileCloseInternalMult;
+        private int openState;
+        private int captureMode;
+        private int normalCycleCount;
+        private DateTime? captureStopDeadline;
         private Boolean m_captureFileEnabled;
-        private long m_pnpConfigurationCrc;
-        private bool m_pnpDisableConfigurationCrcCheck;
-        private bool m_pnpUseNormalCommandsForBHam;
-        private EcProgressBar m_pnpProgressBar;
-        private List<PendingRequest> m_pnpOriginalSlaveMbxInfos;
+        private long activeNotifiers;
+        private bool isConnectionLive;
+        private bool isPaused;
+        private EcProgressBar progressBar;
+        private List<PendingRequest> pendingRequests;
         private EcMasterUnitState m_connectState = EcMasterUnitState.EDisconnected;
-        private Boolean m_networkAdapterExists;
+        private Boolean isStopping;
         private Boolean m_runEnabled;
         private List<SlaveInfo> m_apiSlaveList;
         protected EniImport.NativeMaster BusService;
@@ -226,24 +226,24 @@ namespace EtherCatMaster
         private DateTime? m_captureFileAutomaticCloseAt;
         private String m_captureFileAutomaticPathBase;
 
-        private Thread m_mbxThread;
-        private Boolean m_mbxDoing;
-        private Boolean m_mbxDone;
-        private Boolean m_mbxAllOK;
-        private Int32 m_mbxRestoreSettings;
-        private Boolean m_mbxEnabled = true;
-        private Double m_cycleFactor = 1d;
-        private AutoResetEvent m_mbxAbort;
+        private Thread cyclicThread;
+        private Boolean cyclicRunning;
+        private Boolean cyclicStopRequested;
+        private Boolean jobStopped;
+        private Int32 doc;
+        private Boolean autoScanEnabled = true;
+        private Double cycleFactor = 1d;
+        private AutoResetEvent cycleEvent;
 
-        private Thread m_xmlLogThread;
-        private Boolean m_xmlLogRunThread;
-        private Boolean m_xmlLogPause;
-        private UInt32 m_xmlLogCurrentTimeStamp;
-        private Int32 m_xmlLogFileNum;
-        private Int32 m_xmlLogFileSeqNum;
-        private Int32 m_xmlLogFileStatsCount;
-        private UInt32 m_xmlLogPort0HasLink;
-        private UInt64 m_xmlLogReportFlags;
+        private Thread acyclicThread;
+        private Boolean acyclicRunning;
+        private Boolean acyclicStopRequested;
+        private UInt32 lastStatus;
+        private Int32 pendingCount;
+        private Int32 pollCounter;
+        private Int32 captureProgressPercent;
+        private UInt32 cyclesProcessed;
+        private UInt64 frameNumber;
 
         private ScanContext m_XmlLogMonitorThreadData = null;
 
@@ -279,10 +279,10 @@ namespace EtherCatMaster
             // disposing is false, nothing is released.
             ReleaseMaster();
             Device = null;
-            if (m_timer != null)
+            if (cyclicTimer != null)
             {
-                m_timer.Dispose();
-                m_timer = null;
+                cyclicTimer.Dispose();
+                cyclicTimer = null;
             }
         }
 
@@ -292,7 +292,7 @@ namespace EtherCatMaster
             SetErrorMessage(Localization.Messages.N());
         }
 
-        protected void ReportError(ECError error, string message = null)
+        public void ReportError(ECError error, string message = null)
         {
             SetStationAddress((uint)error);
             if (message != null)
@@ -305,7 +305,7 @@ namespace EtherCatMaster
             // kept.
             if (BusService != null)
             {
-                SetErrorMessage(BusService.A(error));
+                SetErrorMessage(BusService.DescribeError(error));
                 if (string.IsNullOrEmpty(GetErrorMessage()))
                 {
                     SetErrorMessage(error.ToString());
@@ -317,7 +317,7 @@ namespace EtherCatMaster
         {
             if (BusService != null)
             {
-                return BusService.A(error);
+                return BusService.DescribeError(error);
             }
             return Localization.Messages.N();
         }
@@ -356,17 +356,17 @@ namespace EtherCatMaster
 
         public uint ReadObjectValue(uint key)
         {
-            return m_objectDictionary.GetValue(key);
+            return objectDictionary.GetValue(key);
         }
 
         public bool IsEntryPresent(uint key)
         {
-            return (bool)m_objectDictionary.HandleRequest(ObjectDictionary.DictionaryKey.CountEntry, new object[] { key });
+            return (bool)objectDictionary.HandleRequest(ObjectDictionary.DictionaryKey.CountEntry, new object[] { key });
         }
 
         public bool IsEntryWritable(uint key)
         {
-            return (bool)m_objectDictionary.HandleRequest(ObjectDictionary.DictionaryKey.PresenceEntry, new object[] { key });
+            return (bool)objectDictionary.HandleRequest(ObjectDictionary.DictionaryKey.PresenceEntry, new object[] { key });
         }
 
         private bool[] ParsePortFlags(ushort dlStatus)
@@ -493,7 +493,7 @@ namespace EtherCatMaster
                         slave.PrimaryPort = SlaveInfo.PortLink.PortFromEscPort((EEscPort)filter.SlaveInfo.wPrevPort);
                     }
                 }
-                ECError result = BusService.A(true, (ushort)slave.PhysicalAddress, out busInfo);
+                ECError result = BusService.GetBusSlaveInfo(true, (ushort)slave.PhysicalAddress, out busInfo);
                 // Not found and not present mark the slave absent and move on. Any other error
                 // stops the whole build and returns false, leaving m_apiSlaveList partly filled
                 // and later slaves untouched.
@@ -641,7 +641,7 @@ namespace EtherCatMaster
             if (configured)
             {
                 DN_EC_T_CFG_SLAVE_INFO cfgInfo;
-                if (BusService.A(true, (ushort)m_objectDictionary.SetValue(slaveId), out cfgInfo) == ECError.EC_E_NOERROR)
+                if (BusService.GetConfiguredSlaveInfo(true, (ushort)objectDictionary.SetValue(slaveId), out cfgInfo) == ECError.EC_E_NOERROR)
                 {
                     return cfgInfo.wIdentifyData;
                 }
@@ -649,12 +649,12 @@ namespace EtherCatMaster
             }
             if (MatchMasterName(Localization.Messages.zJ(), true))
             {
-                if (BusService.A(true, (ushort)slaveId, out busInfo) == ECError.EC_E_NOERROR)
+                if (BusService.GetBusSlaveInfo(true, (ushort)slaveId, out busInfo) == ECError.EC_E_NOERROR)
                 {
                     return busInfo.wAliasAddress;
                 }
             }
-            else if (BusService.A(true, (ushort)slaveId, out busInfo) == ECError.EC_E_NOERROR)
+            else if (BusService.GetBusSlaveInfo(true, (ushort)slaveId, out busInfo) == ECError.EC_E_NOERROR)
             {
                 // Identify data takes precedence over the alias when it is non-zero.
                 if (busInfo.wIdentifyData == 0)
@@ -670,7 +670,7 @@ namespace EtherCatMaster
         {
             DN_EC_T_CFG_SLAVE_INFO cfgInfo;
             // A failed query counts as not present.
-            return BusService.A(true, (ushort)m_objectDictionary.SetValue(slaveId), out cfgInfo) == ECError.EC_E_NOERROR && cfgInfo.bIsPresent;
+            return BusService.GetConfiguredSlaveInfo(true, (ushort)objectDictionary.SetValue(slaveId), out cfgInfo) == ECError.EC_E_NOERROR && cfgInfo.bIsPresent;
         }
 
         private static void LinkOrphanSlaves(List<SlaveInfo> slaves)
@@ -738,7 +738,7 @@ namespace EtherCatMaster
             // info stays null whenever the query fails.
             info = null;
             DN_EC_T_BUS_SLAVE_INFO busInfo;
-            if (BusService.A(true, (ushort)slaveId, out busInfo) != ECError.EC_E_NOERROR)
+            if (BusService.GetBusSlaveInfo(true, (ushort)slaveId, out busInfo) != ECError.EC_E_NOERROR)
             {
                 return false;
             }
@@ -752,7 +752,7 @@ namespace EtherCatMaster
             return reader.ReadObjectDictionary(slaveId, useCompleteAccess);
         }
 
-        private List<uint> ReadIndexList(Dictionary<ushort, List<uint>> cache, uint slaveId, bool useCompleteAccess, ushort index, ObjectListKind kind = ObjectListKind.DWord)
+        private List<uint> ReadIndexList(Dictionary<ushort, List<uint>> cache, uint slaveId, bool useCompleteAccess, ushort index, ObjectListKind kind = ObjectListKind.Entry)
         {
             // A cached entry is returned even when it is null, so a failed read is not retried
             // while the same cache is in use.
@@ -786,7 +786,7 @@ namespace EtherCatMaster
                                 values.Add(data[2 + i]);
                             }
                         }
-                        else if (kind == ObjectListKind.Word)
+                        else if (kind == ObjectListKind.SubIndex)
                         {
                             if (data.Length >= 2 + i * 2 + Math.Min(data.Length, 2))
                             {
@@ -809,7 +809,7 @@ namespace EtherCatMaster
                 // Per-entry path. Subindex 0 is read as a Word count, and entries are read from
                 // subindex 1 up. A failed count leaves the result null. A failed entry is skipped,
                 // which shifts later values down one position.
-                uint? count = ReadEntryValue(slaveId, index, 0, ObjectListKind.Word);
+                uint? count = ReadEntryValue(slaveId, index, 0, ObjectListKind.SubIndex);
                 if (count.HasValue)
                 {
                     values = new List<uint>();
@@ -845,7 +845,7 @@ namespace EtherCatMaster
                     return data[0];
                 }
             }
-            else if (kind == ObjectListKind.Word)
+            else if (kind == ObjectListKind.SubIndex)
             {
                 byte[] data = ReadMailbox(slaveId, index, subIndex, 2u, false);
                 if (data != null)
@@ -857,7 +857,7 @@ namespace EtherCatMaster
                     return BitConverter.ToUInt16(buffer, 0);
                 }
             }
-            else if (kind == ObjectListKind.DWord)
+            else if (kind == ObjectListKind.Entry)
             {
                 byte[] data = ReadMailbox(slaveId, index, subIndex, 4u, false);
                 if (data != null)
@@ -876,7 +876,7 @@ namespace EtherCatMaster
             // On failure the code and message are recorded and null is returned.
             ResetErrorState();
             object value;
-            ECError result = BusService.A(index, GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout), out value);
+            ECError result = BusService.ReadObject(index, GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout), out value);
             if (result != ECError.EC_E_NOERROR)
             {
                 ReportError(result);

@@ -25,7 +25,7 @@ namespace EtherCatMaster
 
         public bool StartMaster()
         {
-            var result = this.BusService.b();
+            var result = this.BusService.ClearPacketCapture();
             if (result == NoError) {
                 return true;
             }
@@ -131,11 +131,11 @@ namespace EtherCatMaster
             {
                 if (EcEniEngine.EcEniEngineDefaults.ActivateInspectorHandling)
                 {
-                    Thread.Sleep(System.Math.Max(cycleTimeMicroseconds / 1000, 2));
+                    Thread.Sleep(System.Math.Max(doc / 1000, 2));
                 }
                 else if (!GetCurrentScan().IsRecording)
                 {
-                    if (!BusService.D())
+                    if (!BusService.IsOperational())
                     {
                         break;
                     }
@@ -237,7 +237,7 @@ namespace EtherCatMaster
             while (bContinue)
             {
                 EcWrapperDotNet.DN_EC_T_MONITOR_STATUS monitorState;
-                if (BusService.A(out monitorState) == NoError)
+                if (BusService.GetMonitorStatus(out monitorState) == NoError)
                 {
                     if (monitorState != null)
                     {
@@ -275,7 +275,7 @@ namespace EtherCatMaster
             // µs with factor 0.25 gives 2 / 0.25 = 8 ms. A factor of 0 reaches here only when the
             // job is not stopped, and the division then gives infinity, which Convert.ToInt32
             // rejects.
-            Thread.Sleep(Convert.ToInt32((Math.Max(cycleTimeMicroseconds / 1000, 2)) / cycleFactor));
+            Thread.Sleep(Convert.ToInt32((Math.Max(doc / 1000, 2)) / cycleFactor));
             bool sent;
             this.BusService.A(GetCurrentScan().IsRecording, out sent);
 
@@ -327,7 +327,7 @@ namespace EtherCatMaster
         private void UpdateModules()
         {
             foreach (var channel in this.Channels) {
-				channel.G();
+				channel.Flush();
 			}
         }
 
@@ -425,7 +425,7 @@ namespace EtherCatMaster
             {
                 parameters.dwLogLevel = ToNativeLogLevel(SeldaLor.EcDefaultSettings.MasterDebugMessageLevel);
             }
-            var result = this.BusService.A(instanceId, null, parameters, null, false, null, null, null);
+            var result = this.BusService.Initialize(instanceId, null, parameters, null, false, null, null, null);
             if (result != 0)
             {
                 this.ReportError(result, null);
@@ -440,14 +440,14 @@ namespace EtherCatMaster
             if (result != 0)
             {
                 this.ReportError(result, null);
-                this.BusService.A();
+                this.BusService.Shutdown();
                 return false;
             }
 
             //check if the master version is newer than the wrapper version
             uint masterVersion;
             uint otherVersion;
-            result = this.BusService.A(out masterVersion, out otherVersion);
+            result = this.BusService.GetVersion(out masterVersion, out otherVersion);
             if (result == NoError)
             {
                 uint wrapperVersion = EcWrapperDotNet.CEcWrapperDotNet.s_EC_VERSION;
@@ -471,11 +471,11 @@ namespace EtherCatMaster
                 lock (this.measureLock) {
 					measurements.Clear();
 				}
-                this.BusService.A(true);
+                this.BusService.SetEnabled(true);
             } else {
 				// Measuring is switched off before reporting, so no new samples arrive while the
 				// report is built.
-				this.BusService.A(false);
+				this.BusService.SetEnabled(false);
 				this.ReportMeasurements();
 			}
         }
@@ -545,7 +545,7 @@ namespace EtherCatMaster
         /// <summary>
         /// Add new Performance-measurement
         /// </summary>
-        public void RecordMeasurement(string name, uint value)
+        public void HandleStatus(string name, uint value)
         {
             lock (this.measureLock) {
                 if (!this.measurements.ContainsKey(name))
@@ -559,7 +559,7 @@ namespace EtherCatMaster
         /// <summary>
         /// This function is called by the EC-Master for log messages
         /// </summary>
-        public void LogMessage(EcWrapperDotNet.DN_EC_LOG_TYPE type, EcWrapperDotNet.DN_EC_LOG_LEVEL level, string message)
+        public void WriteLog(EcWrapperDotNet.DN_EC_LOG_TYPE type, EcWrapperDotNet.DN_EC_LOG_LEVEL level, string message)
         {
             //only write debug messages when debug is enabled
             if ((int)(SeldaLor.EcDefaultSettings.MasterDebugMessageLevel) > 0)
@@ -590,7 +590,7 @@ namespace EtherCatMaster
         /// <summary>
         /// Performs translation of EC master messages
         /// </summary>
-        public void TranslateMessage(uint code, ref string message)
+        public void GetStringById(uint code, ref string message)
         {
             // Without loaded texts the message is passed back unchanged.
             if (EcResources.EcTextManager.Instance.IsLoaded == false)
@@ -832,7 +832,7 @@ namespace EtherCatMaster
             }
             var snapshot = MasterSnapshot.A(this, this.BusService);
             //Detect entries in both configured and discovered lists
-            uint slaveCount = Math.Max(this.BusService.e(), this.BusService.F());
+            uint slaveCount = Math.Max(this.BusService.GetCycleCounter(), this.BusService.GetWorkingCounter());
             // Takes the larger of the two counts so that devices which appear in only one of the
             // two lists are still visited. A count of UInt32.MaxValue is treated like zero and
             // skips both device loops.
@@ -856,7 +856,7 @@ namespace EtherCatMaster
                     {
                         //Determine station address via position-based addressing
                         EcWrapperDotNet.DN_EC_T_GET_SLAVE_INFO slaveInfo;
-                        result = this.BusService.A(false, position, out slaveInfo);
+                        result = this.BusService.GetSlaveInfo(false, position, out slaveInfo);
                         if (result == NoError)
                         {
                             physAddress = slaveInfo.wPhysAddress;
@@ -872,7 +872,7 @@ namespace EtherCatMaster
                     else
                     {	
 						EcWrapperDotNet.DN_EC_T_BUS_SLAVE_INFO busSlaveInfo;
-						result = this.BusService.A(false, position, out busSlaveInfo);
+						result = this.BusService.GetBusSlaveInfo(false, position, out busSlaveInfo);
 						if (result == NoError)
 						{
 							physAddress = busSlaveInfo.wStationAddress;
@@ -898,7 +898,7 @@ namespace EtherCatMaster
 						else if ((int)result == SlaveNotFoundError)
 						{
 							EcWrapperDotNet.DN_EC_T_GET_SLAVE_INFO positionInfo;
-							EcWrapperDotNet.ECError positionResult = this.BusService.A(false, position, out positionInfo);
+							EcWrapperDotNet.ECError positionResult = this.BusService.GetSlaveInfo(false, position, out positionInfo);
 							if (positionResult == NoError)
 							{
 								result = NoError;
@@ -911,7 +911,7 @@ namespace EtherCatMaster
 							{
 								// physAddress is still 0 at this point, so the id is looked up for
 								// address 0.
-								slaveId = this.BusService.a(physAddress);
+								slaveId = this.BusService.GetSlaveStateCode(physAddress);
 								readVariables = true;
 							}
 						}
@@ -939,7 +939,7 @@ namespace EtherCatMaster
                         ProcessVariable[] variables = null;
                         if (readVariables && !this.ReadProcessVariables(snapshot, cfgAddress, out variables))
                         {
-                            this.GetAppInstance().A(SeldaLor.SeldaLorCode.EDebug, string.Format(Localization.Messages.aAj(), cfgAddress, this.BusService.A((EcWrapperDotNet.ECError)this.GetStationAddress()), this.GetStationAddress()));
+                            this.GetAppInstance().A(SeldaLor.SeldaLorCode.EDebug, string.Format(Localization.Messages.aAj(), cfgAddress, this.BusService.DescribeError((EcWrapperDotNet.ECError)this.GetStationAddress()), this.GetStationAddress()));
                         }
 
                         //Add or Update a found device to scan settings
@@ -962,7 +962,7 @@ namespace EtherCatMaster
                 {
                     var position = (ushort)(0u - index);
                     EcWrapperDotNet.DN_EC_T_CFG_SLAVE_INFO cfgSlaveInfo;
-                    if (this.BusService.A(false, position, out cfgSlaveInfo) == NoError && !cfgSlaveInfo.bIsPresent)
+                    if (this.BusService.GetConfiguredSlaveInfo(false, position, out cfgSlaveInfo) == NoError && !cfgSlaveInfo.bIsPresent)
                     {
                         if (!snapshot.HasSlaveWithAlias((uint)cfgSlaveInfo.wStationAddress))
                         {
@@ -975,7 +975,7 @@ namespace EtherCatMaster
                             ProcessVariable[] configuredVariables = null;
                             if (readConfigured && !this.ReadProcessVariables(snapshot, configuredAddress, out configuredVariables))
                             {
-                                this.GetAppInstance().A(SeldaLor.SeldaLorCode.EDebug, string.Format(Localization.Messages.aAj(), configuredAddress, this.BusService.A((EcWrapperDotNet.ECError)this.GetStationAddress()), this.GetStationAddress()));
+                                this.GetAppInstance().A(SeldaLor.SeldaLorCode.EDebug, string.Format(Localization.Messages.aAj(), configuredAddress, this.BusService.DescribeError((EcWrapperDotNet.ECError)this.GetStationAddress()), this.GetStationAddress()));
                             }
                             //Add or update match in scan list
                             snapshot.AddSlave((uint)stationAddress, (uint)configuredAddress, configuredSlaveId, present, readConfigured, configuredVariables);
@@ -1020,7 +1020,7 @@ namespace EtherCatMaster
             // scan.
             if (!this.IsInOperationalState())
             {
-                this.BusService.E();
+                this.BusService.Enable();
             }
         }
 
@@ -1077,7 +1077,7 @@ namespace EtherCatMaster
                 return;
             }
             EcWrapperDotNet.DN_EC_T_PACKETCAPTURE_INFO captureInfo;
-            if (this.BusService.A(out captureInfo) == NoError)
+            if (this.BusService.GetPacketCaptureInfo(out captureInfo) == NoError)
             {
                 if (captureInfo.qwFileSize > 0)
                 {
@@ -1092,7 +1092,7 @@ namespace EtherCatMaster
                 // with factor 1, so IsJobFinished becomes true.
                 if (captureInfo.eStatus == (EcWrapperDotNet.DN_EC_T_PACKETCAPTURE_STATUS)3)
                 {
-                    this.BusService.B();
+                    this.BusService.StopPacketCapture();
                     this.cycleFactor = 1;
                     this.jobStopped = true;
                     this.captureMode = 0;
@@ -1124,7 +1124,7 @@ namespace EtherCatMaster
                 dwFrameCount = SeldaLor.EcDefaultSettings.SelfTestFrameCount
             };
 
-            var result = this.BusService.A(parameters);
+            var result = this.BusService.StartSelfTestScan(parameters);
             if (result == NoError)
             {
                 return true;
@@ -1141,7 +1141,7 @@ namespace EtherCatMaster
             {
                 return false;
             }
-            var result = this.BusService.A(true, 60000);
+            var result = this.BusService.SetOption(true, 60000);
             if (result == NoError)
             {
                 return true;
@@ -1165,7 +1165,7 @@ namespace EtherCatMaster
             int retries;
             if (this.GetIsRecording())
             {
-                this.BusService.A(out status);
+                this.BusService.GetStatusNotification(out status);
 
                 // The configured device count scales the wait. Zero is replaced by 64, so the
                 // timeout is never zero.
@@ -1178,7 +1178,7 @@ namespace EtherCatMaster
                    
                 // While recording, a matching scan result together with a valid slave list
                 // finishes at once. In any other case the polling below follows.
-                if ((int)this.BusService.a(slaveCount * GetMailboxTimeout(SeldaLor.EcDefaultSettings.MasterUnitScanBusTimeout)) == ScanMatchedError && this.BuildSlaveList(slaves, strict))
+                if ((int)this.BusService.CancelSelfTest(slaveCount * GetMailboxTimeout(SeldaLor.EcDefaultSettings.MasterUnitScanBusTimeout)) == ScanMatchedError && this.BuildSlaveList(slaves, strict))
                 {
                     if (this.GetMasterUnitState() == SeldaLor.EcMasterUnitState.EConnected)
                     {
@@ -1190,7 +1190,7 @@ namespace EtherCatMaster
 
             //Wait while the scan is still in progress
             retries = 0;
-            var result = this.BusService.A(out status);
+            var result = this.BusService.GetStatusNotification(out status);
             // Polls every 300 ms for at most 30 retries, about 9 s, while the status is busy, not
             // ready or timed out. After that the last status is judged as it stands.
             while (result == NoError && retries++ < 30 && (status.dwResultCode == ScanBusyResult || status.dwResultCode == ScanNotReadyResult || status.dwResultCode == ScanTimeoutResult))
@@ -1201,7 +1201,7 @@ namespace EtherCatMaster
                     return false;
                 }
 
-                result = this.BusService.A(out status);
+                result = this.BusService.GetStatusNotification(out status);
             }
             if (result != NoError)
             {

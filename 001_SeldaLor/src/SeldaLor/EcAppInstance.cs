@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using SeldaLor.Util;
 using EcEniEngine;
 using EcResources;
 

@@ -772,21 +772,21 @@ namespace SeldaLor
                 uint outputSize = registerResults.dwPDOutSize > 0 ? registerResults.dwPDOutSize : 0u;
                 var inputData = new byte[inputSize];
                 var outputData = new byte[outputSize];
-                lastResult = masterWrapper.ReadProcessData(false, 0, inputData, inputSize,
+                lastResult = masterWrapper.SendPayload(false, 0, inputData, inputSize,
                     captureFile.IncreaseCountForLargeCycleTimes(EcDefaultSettings.MasterUnitProcessDataTimeout));
                 // The key includes direction, offset and length. A replay must ask for the same
                 // size to hit this entry.
                 captureFile.SnapshotAdd(string.Format(AppStrings.ResourceStrings.ProcessDataKeyFormat(), false, 0, inputSize), inputData, lastResult);
-                lastResult = masterWrapper.ReadProcessData(true, 0, outputData, outputSize,
+                lastResult = masterWrapper.SendPayload(true, 0, outputData, outputSize,
                     captureFile.IncreaseCountForLargeCycleTimes(EcDefaultSettings.MasterUnitProcessDataTimeout));
                 captureFile.SnapshotAdd(string.Format(AppStrings.ResourceStrings.ProcessDataKeyFormat(), true, 0, outputSize), outputData, lastResult);
             }
 
-            var masterState = masterWrapper.GetMasterState();
+            var masterState = masterWrapper.GetState();
             captureFile.SnapshotAdd(AppStrings.ResourceStrings.MasterStateKey(), masterState);
 
             DN_EC_T_SB_STATUS_NTFY_DESC sbStatus;
-            if (masterWrapper.GetStatusBlock(out sbStatus) == ECError.EC_E_NOERROR && sbStatus != null)
+            if (masterWrapper.GetStatusNotification(out sbStatus) == ECError.EC_E_NOERROR && sbStatus != null)
                 captureFile.SnapshotAdd(AppStrings.ResourceStrings.SbStatusKey(), sbStatus);
 
             // The master is stored like a slave, with its own ids and addresses, so that address
@@ -808,11 +808,11 @@ namespace SeldaLor
             if (!device.IsMasterVersionSmaller(AppStrings.ResourceStrings.PerfMeasMinVersion(), true))
             {
                 uint perfMeasCount;
-                lastResult = masterWrapper.GetCycleCounter(0, out perfMeasCount);
+                lastResult = masterWrapper.GetPerfCounter(0, out perfMeasCount);
                 captureFile.SnapshotAdd(AppStrings.ResourceStrings.PerfMeasCountKey(), perfMeasCount, lastResult);
 
                 DN_EC_T_PERF_MEAS_INFO[] perfMeasInfos;
-                lastResult = masterWrapper.ReadPerfMeasInfo(0, uint.MaxValue, out perfMeasInfos, perfMeasCount);
+                lastResult = masterWrapper.GetPerfMeasurementInfo(0, uint.MaxValue, out perfMeasInfos, perfMeasCount);
                 captureFile.SnapshotAdd(AppStrings.ResourceStrings.PerfMeasInfoKey(), perfMeasInfos, lastResult);
 
                 // One histogram is allocated per measurement. Each histogram's bin count is taken
@@ -824,7 +824,7 @@ namespace SeldaLor
                     perfMeasHistograms[i] = new DN_EC_T_PERF_MEAS_HISTOGRAM();
                     perfMeasHistograms[i].dwBinCount = perfMeasInfos[0].dwBinCountHistogram;
                 }
-                lastResult = masterWrapper.ReadPerfMeasValues(0, uint.MaxValue, perfMeasValues, perfMeasHistograms, perfMeasCount);
+                lastResult = masterWrapper.GetPerfMeasurements(0, uint.MaxValue, perfMeasValues, perfMeasHistograms, perfMeasCount);
                 // These two are stored without the read result, so they are kept even if the read
                 // failed.
                 captureFile.SnapshotAdd(AppStrings.ResourceStrings.PerfMeasValuesKey(), perfMeasValues);
@@ -834,13 +834,13 @@ namespace SeldaLor
             if (!device.IsMasterVersionSmaller(AppStrings.ResourceStrings.PerfMeasRangeMinVersion(), true))
             {
                 uint rangeStart, rangeEnd;
-                lastResult = masterWrapper.GetPerfMeasRange(out rangeStart, out rangeEnd);
+                lastResult = masterWrapper.GetTimestamps(out rangeStart, out rangeEnd);
                 captureFile.SnapshotAdd(AppStrings.ResourceStrings.PerfMeasRangeKey(), new uint[] { rangeStart, rangeEnd }, lastResult);
             }
 
-            var frameCount = masterWrapper.GetFrameCount();
+            var frameCount = masterWrapper.GetCycleCounter();
             captureFile.SnapshotAdd(AppStrings.ResourceStrings.FrameCountKey(), frameCount);
-            var frameErrorCount = masterWrapper.GetFrameErrorCount();
+            var frameErrorCount = masterWrapper.GetWorkingCounter();
             captureFile.SnapshotAdd(AppStrings.ResourceStrings.FrameErrorCountKey(), frameErrorCount);
             var maxCount = Math.Max(frameCount, frameErrorCount);
 
@@ -852,7 +852,7 @@ namespace SeldaLor
                     return false;
 
                 DN_ETHERNET_ADDRESS macAddress;
-                var macResult = masterWrapper.GetEthernetAddress(out macAddress);
+                var macResult = masterWrapper.GetMacAddress(out macAddress);
                 captureFile.SnapshotAdd(AppStrings.ResourceStrings.EthernetAddressKey(), macAddress, macResult);
 
                 DN_EC_T_MASTER_INFO masterInfo;
@@ -1085,7 +1085,7 @@ namespace SeldaLor
                                         // same EepromSize and padding, or the lookup key will not
                                         // match.
                                         var eeprom = new byte[captureFile.CurrentSnapshot.CollectSettings.EepromSize + EepromPadding];
-                                        lastResult = masterWrapper.ReadEeprom(true, stationAddress, 0, eeprom, (ushort)eeprom.Length, out readCount,
+                                        lastResult = masterWrapper.ReadSlaveData(true, stationAddress, 0, eeprom, (ushort)eeprom.Length, out readCount,
                                             captureFile.IncreaseCountForLargeCycleTimes(EcDefaultSettings.MasterUnitEepromTimeout));
                                         // The key encodes the start offset and length. Changing
                                         // either constant makes older captures unreadable through
@@ -1156,7 +1156,7 @@ namespace SeldaLor
                     {
                         uint readCount;
                         var buffer = new byte[bufferSize];
-                        var readResult = masterWrapper.ReadCoeEntry(slaveId, (ushort)objectIndex, 0, buffer, (uint)buffer.Length, out readCount,
+                        var readResult = masterWrapper.TransferSdo(slaveId, (ushort)objectIndex, 0, buffer, (uint)buffer.Length, out readCount,
                             IncreaseCountForLargeCycleTimes(EcDefaultSettings.MasterUnitMailboxTimeout), 1);
                         if (readResult == ECError.EC_E_SDO_ABORTCODE_DATA_SIZE || readResult == ECError.EC_E_SDO_ABORTCODE_CCS_SCS || readResult == ECError.EC_E_INVALIDSIZE)
                         {
@@ -1227,7 +1227,7 @@ namespace SeldaLor
                 return true;
 
             IntPtr transferHandle;
-            if (masterWrapper.AllocateTransferBuffer(256, out transferHandle) == ECError.EC_E_NOERROR)
+            if (masterWrapper.GetHandle(256, out transferHandle) == ECError.EC_E_NOERROR)
             {
                 var indices = odList.Where(index => index > 0).ToList();
                 using (var progressBar = EcProgressBar.Create(indices.Count))
@@ -1264,7 +1264,7 @@ namespace SeldaLor
 
                                     uint readCount;
                                     var value = new byte[entryDesc.wBitLen / 8];
-                                    result = masterWrapper.ReadCoeEntry(slaveId, index, (byte)subIndex, value, (uint)value.Length, out readCount,
+                                    result = masterWrapper.TransferSdo(slaveId, index, (byte)subIndex, value, (uint)value.Length, out readCount,
                                         IncreaseCountForLargeCycleTimes(EcDefaultSettings.MasterUnitMailboxTimeout), 0);
                                     SnapshotAddForSlave(slaveId, string.Format(AppStrings.ResourceStrings.CoeUploadKeyFormat(), index, subIndex, 0u), value, result);
                                     if (result != ECError.EC_E_NOERROR)
@@ -1297,12 +1297,12 @@ namespace SeldaLor
                         }
                         if (!progressBar.Update())
                         {
-                            masterWrapper.ReleaseTransferBuffer(transferHandle);
+                            masterWrapper.Unregister(transferHandle);
                             return false;
                         }
                     }
                 }
-                masterWrapper.ReleaseTransferBuffer(transferHandle);
+                masterWrapper.Unregister(transferHandle);
             }
             return true;
         }
@@ -1311,7 +1311,7 @@ namespace SeldaLor
         {
             // SoE values are read for every object on every channel, using a fixed element-flag
             // byte of 64. Each result is stored under channel, IDN and the flags written as text.
-            var od = new EcEniOdCreator(esiSlave).CreateOd(false);
+            var od = new EcEniCoeOdCreator(esiSlave).CreateOd(false);
             var channels = esiSlave.SoeData.GetChannels();
             foreach (var odObject in od.Objects)
             {
@@ -1321,7 +1321,7 @@ namespace SeldaLor
                     uint readCount;
                     // Objects under 8 bits give an empty buffer.
                     var value = new byte[odObject.Value.BitSize / 8u];
-                    var result = masterWrapper.ReadSoeEntry(slaveId, (byte)channel, elementFlags, (ushort)odObject.Key, value, (uint)value.Length, out readCount,
+                    var result = masterWrapper.ReadFoeFile(slaveId, (byte)channel, elementFlags, (ushort)odObject.Key, value, (uint)value.Length, out readCount,
                         IncreaseCountForLargeCycleTimes(EcDefaultSettings.MasterUnitMailboxTimeout));
                     var flags = EcTypeConverter.ConvertByteArrayToString(elementFlags).Replace(AppStrings.ResourceStrings.ValueSeparator(), "");
                     SnapshotAddForSlave(slaveId, string.Format(AppStrings.ResourceStrings.SoeUploadKeyFormat(), channel, (ushort)odObject.Key, flags), value, result);
@@ -1348,14 +1348,14 @@ namespace SeldaLor
             uint readCount;
             var buffer = new byte[size];
             uint flags = completeAccess ? 1u : 0u;
-            var result = masterWrapper.ReadCoeEntry(slaveId, objIndex, objSubIndex, buffer, (uint)buffer.Length, out readCount,
+            var result = masterWrapper.TransferSdo(slaveId, objIndex, objSubIndex, buffer, (uint)buffer.Length, out readCount,
                 IncreaseCountForLargeCycleTimes(EcDefaultSettings.MasterUnitMailboxTimeout), flags);
             // A size abort gets a single retry with a fixed 512-byte buffer. Other errors return
             // null and store nothing.
             if (result == ECError.EC_E_SDO_ABORTCODE_DATA_SIZE || result == ECError.EC_E_SDO_ABORTCODE_CCS_SCS)
             {
                 buffer = new byte[512];
-                result = masterWrapper.ReadCoeEntry(slaveId, objIndex, objSubIndex, buffer, (uint)buffer.Length, out readCount,
+                result = masterWrapper.TransferSdo(slaveId, objIndex, objSubIndex, buffer, (uint)buffer.Length, out readCount,
                     IncreaseCountForLargeCycleTimes(EcDefaultSettings.MasterUnitMailboxTimeout), flags);
             }
             if (result != ECError.EC_E_NOERROR)
@@ -1389,7 +1389,7 @@ namespace SeldaLor
             ushort sbMismatchCount;
             // The count is read with fixed addressing for the given configured physical address.
             // Address 0 is used for the master.
-            if ((forActualTopology ? masterWrapper.GetSbMismatchCount(true, cfgPhysAddr, out sbMismatchCount) : masterWrapper.GetSbExpectedMismatchCount(true, cfgPhysAddr, out sbMismatchCount)) != ECError.EC_E_NOERROR)
+            if ((forActualTopology ? masterWrapper.GetSlaveAlStatus(true, cfgPhysAddr, out sbMismatchCount) : masterWrapper.GetSlaveAlStatusCode(true, cfgPhysAddr, out sbMismatchCount)) != ECError.EC_E_NOERROR)
                 return;
             var mode = forActualTopology ? AppStrings.ResourceStrings.ActualTopologyName() : AppStrings.ResourceStrings.ExpectedTopologyName();
             SnapshotAddByStationAddress(true, cfgPhysAddr, AppStrings.ResourceStrings.SbMismatchPrefix() + mode + AppStrings.ResourceStrings.SbMismatchCountSuffix(),
@@ -1406,8 +1406,8 @@ namespace SeldaLor
                 ushort varInfoCount;
                 DN_EC_T_PROCESS_VAR_INFO[] varInfos;
                 if ((forActualTopology
-                    ? masterWrapper.ReadProcessVarInfo(true, cfgPhysAddr, sbMismatchCount, out varInfos, out varInfoCount)
-                    : masterWrapper.ReadExpectedProcessVarInfo(true, cfgPhysAddr, sbMismatchCount, out varInfos, out varInfoCount)) != ECError.EC_E_NOERROR)
+                    ? masterWrapper.GetProcessVars(true, cfgPhysAddr, sbMismatchCount, out varInfos, out varInfoCount)
+                    : masterWrapper.GetProcessVarsAsync(true, cfgPhysAddr, sbMismatchCount, out varInfos, out varInfoCount)) != ECError.EC_E_NOERROR)
                     return;
                 SnapshotAddByStationAddress(true, cfgPhysAddr, AppStrings.ResourceStrings.SbMismatchPrefix() + mode + AppStrings.ResourceStrings.ProcessVarInfoSuffix(),
                     varInfos, ECError.EC_E_NOERROR);
@@ -1417,8 +1417,8 @@ namespace SeldaLor
             ushort varInfoExCount;
             DN_EC_T_PROCESS_VAR_INFO_EX[] varInfosEx;
             if ((forActualTopology
-                ? masterWrapper.ReadProcessVarInfoEx(true, cfgPhysAddr, sbMismatchCount, out varInfosEx, out varInfoExCount)
-                : masterWrapper.ReadExpectedProcessVarInfoEx(true, cfgPhysAddr, sbMismatchCount, out varInfosEx, out varInfoExCount)) != ECError.EC_E_NOERROR)
+                ? masterWrapper.GetProcessVarsEx(true, cfgPhysAddr, sbMismatchCount, out varInfosEx, out varInfoExCount)
+                : masterWrapper.GetProcessVarsExAsync(true, cfgPhysAddr, sbMismatchCount, out varInfosEx, out varInfoExCount)) != ECError.EC_E_NOERROR)
                 return;
             SnapshotAddByStationAddress(true, cfgPhysAddr, AppStrings.ResourceStrings.SbMismatchPrefix() + mode + AppStrings.ResourceStrings.ProcessVarInfoExSuffix(),
                 varInfosEx, ECError.EC_E_NOERROR);
@@ -1499,30 +1499,30 @@ namespace SeldaLor
                 masterWrapper = null;
             }
 
-            public ECError InitMaster(uint cfgSlaveCount, DN_EC_T_INIT_MASTER_PARMS pParms, DN_EC_T_INITRASPARAMS pRasParms,
+            public ECError Initialize(uint cfgSlaveCount, DN_EC_T_INIT_MASTER_PARMS pParms, DN_EC_T_INITRASPARAMS pRasParms,
                 DN_EC_T_INIT_MBXGATEWAY_PARMS pMbxGatewayParms, bool startWrapperTimingTask,
                 DN_EC_T_SIMULATOR_INIT_PARMS pSimulatorInitParms, DN_EC_T_MONITOR_INIT_PARMS pMonitorInitParms, DN_EC_T_DAQ_INIT_PARMS pDaqInitParms)
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError Destroy()
+            public ECError Shutdown()
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public void PrepareTransceiver(CycleTask[] cycleTasks)
+            public void SetDataBuffers(CycleTask[] cycleTasks)
             {
             }
 
-            public ECError ConnectToNamedPipe(out uint lastErr, out uint clntId)
+            public ECError GetVersion(out uint lastErr, out uint clntId)
             {
                 lastErr = 0;
                 clntId = 0;
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public string GetErrorMessage(ECError eErrorCode)
+            public string DescribeError(ECError eErrorCode)
             {
                 var text = masterWrapper.GetErrorText(eErrorCode);
 
@@ -1532,7 +1532,7 @@ namespace SeldaLor
                 return text;
             }
 
-            public ECError RasClntRead(uint clntId, byte[] pbyInData, uint dwInBufSize,
+            public ECError ExchangeMailbox(uint clntId, byte[] pbyInData, uint dwInBufSize,
                 out byte[] ppbyOutData, uint dwTimeout, out uint pdwOutDataSize)
             {
                 ppbyOutData = null;
@@ -1540,74 +1540,74 @@ namespace SeldaLor
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public string Cnv2HostString(byte[] bytes, int offset, int maxCount)
+            public string DecodeText(byte[] bytes, int offset, int maxCount)
             {
                 return masterWrapper.ConvertMasterStringFromBytes(bytes, offset, maxCount);
             }
 
-            public void LogIsBusActive(bool isBusActive)
+            public void SetEnabled(bool isBusActive)
             {
             }
 
-            public void LogIsBusScanning(bool isBusScanning)
+            public void SetRecording(bool isBusScanning)
             {
             }
 
-            public void LogIsBusDcRouteInitialized(bool isDcRouteInitialized)
+            public void SetTracing(bool isDcRouteInitialized)
             {
             }
 
-            public void WrapperGetSbStatus(bool bReset, out bool isSbStatusAvailable)
+            public void TryGetFlag(bool bReset, out bool isSbStatusAvailable)
             {
                 isSbStatusAvailable = false;
             }
 
-            public ECError MasterSetSlaveState(ushort physAddr, bool bCheckOnly)
+            public ECError SetSlaveFlag(ushort physAddr, bool bCheckOnly)
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError MasterSetSlaveState(ushort dwAddr, byte requestedState)
+            public ECError SetSlaveByte(ushort dwAddr, byte requestedState)
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError MasterSetSlaveStationAlias(ushort fixedAddr, byte requestedState, ushort stationAlias, byte flags)
+            public ECError SetSlaveRegister(ushort fixedAddr, byte requestedState, ushort stationAlias, byte flags)
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError MasterSetSlaveEnabled(ushort fixedAddr, byte requestedState, bool enabled)
+            public ECError SetSlaveBitFlag(ushort fixedAddr, byte requestedState, bool enabled)
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError MasterExecuteAlStatusCode(ushort fixedAddr, byte requestedState, bool bTryToIgnoreErrors, uint dwTimeout, uint dwFlagsConfigure, uint dwFlagsClear)
+            public ECError ConfigureSlaveAccess(ushort fixedAddr, byte requestedState, bool bTryToIgnoreErrors, uint dwTimeout, uint dwFlagsConfigure, uint dwFlagsClear)
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError MasterReleaseSlave(ushort fixedAddr)
+            public ECError ResetSlave(ushort fixedAddr)
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError MasterExecuteAlStatusCode(ushort fixedAddr, byte requestedState, bool bTryToIgnoreErrors, uint dwTimeout)
+            public ECError SetSlaveTimeoutFlag(ushort fixedAddr, byte requestedState, bool bTryToIgnoreErrors, uint dwTimeout)
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError MasterWriteSlaveRegisterRange(ushort fixedAddr, byte regOfs, uint value, uint mask, uint dwTimeout)
+            public ECError SetSlaveCounters(ushort fixedAddr, byte regOfs, uint value, uint mask, uint dwTimeout)
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError MasterClearSlaveFault(ushort fixedAddr)
+            public ECError ClearSlaveErrors(ushort fixedAddr)
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError ReadSlaveObject(ushort index, uint timeout, out object value)
+            public ECError ReadObject(ushort index, uint timeout, out object value)
             {
                 value = null;
                 // The version is built from masterInfo first, using one byte each from the highest
@@ -1627,9 +1627,9 @@ namespace SeldaLor
                     }
                     uint readCount;
                     var buffer = new byte[32];
-                    if (ReadCoeEntry(CEcWrapperDotNet.s_MASTER_SLAVE_ID, 0x100A, 0, buffer, (uint)buffer.Length, out readCount, timeout, 0) == ECError.EC_E_NOERROR)
+                    if (TransferSdo(CEcWrapperDotNet.s_MASTER_SLAVE_ID, 0x100A, 0, buffer, (uint)buffer.Length, out readCount, timeout, 0) == ECError.EC_E_NOERROR)
                     {
-                        value = Cnv2HostString(buffer, 0, buffer.Length).Trim('V').Trim();
+                        value = DecodeText(buffer, 0, buffer.Length).Trim('V').Trim();
                         return ECError.EC_E_NOERROR;
                     }
                     return ECError.EC_E_NOTFOUND;
@@ -1642,7 +1642,7 @@ namespace SeldaLor
                         return result;
                     uint readCount;
                     var buffer = new byte[objectSize];
-                    result = ReadCoeEntry(CEcWrapperDotNet.s_MASTER_SLAVE_ID, 0x2001, 0, buffer, (uint)buffer.Length, out readCount, timeout, 0);
+                    result = TransferSdo(CEcWrapperDotNet.s_MASTER_SLAVE_ID, 0x2001, 0, buffer, (uint)buffer.Length, out readCount, timeout, 0);
                     if (result != ECError.EC_E_NOERROR)
                         return result;
                     object obj2001 = new DN_EC_T_COE_OBJ2001();
@@ -1684,7 +1684,7 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError ReadCoeEntry(uint slaveId, ushort index, byte subIndex, byte[] pbyOutBuf, uint dwOutBufSize, out uint pdwOutDataLen, uint dwTimeout, uint dwFlags)
+            public ECError TransferSdo(uint slaveId, ushort index, byte subIndex, byte[] pbyOutBuf, uint dwOutBufSize, out uint pdwOutDataLen, uint dwTimeout, uint dwFlags)
             {
                 pdwOutDataLen = 0;
                 var lastResult = ECError.EC_E_NOTFOUND;
@@ -1705,12 +1705,12 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError WriteCoeEntry(uint slaveId, ushort index, byte subIndex, byte[] pbyData, uint dwDataLen, uint dwTimeout, uint dwFlags)
+            public ECError WriteSdoSegment(uint slaveId, ushort index, byte subIndex, byte[] pbyData, uint dwDataLen, uint dwTimeout, uint dwFlags)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError ListCoeObjects(uint slaveId, DN_EC_T_COE_ODLIST_TYPE listType, out ushort[] odList, uint odListSize, out uint actualOdListSize, uint dwTimeout)
+            public ECError ReadOdList(uint slaveId, DN_EC_T_COE_ODLIST_TYPE listType, out ushort[] odList, uint odListSize, out uint actualOdListSize, uint dwTimeout)
             {
                 odList = null;
                 actualOdListSize = 0;
@@ -1728,38 +1728,38 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError AllocateTransferBuffer(uint size, out IntPtr handle)
+            public ECError GetHandle(uint size, out IntPtr handle)
             {
                 handle = IntPtr.Zero;
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError MasterCoeUploadStart(IntPtr hHandle, byte[] pbyMbxTfer, uint dwDataOffset)
+            public ECError SendFrame(IntPtr hHandle, byte[] pbyMbxTfer, uint dwDataOffset)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError MasterCoeUploadEnd(IntPtr hHandle, byte[] pbyMbxTfer, uint dwDataOffset, out uint pdwOutDataLen)
+            public ECError ReceiveFrame(IntPtr hHandle, byte[] pbyMbxTfer, uint dwDataOffset, out uint pdwOutDataLen)
             {
                 pdwOutDataLen = 0;
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError MasterCoeUploadAbort(IntPtr hHandle)
+            public ECError Attach(IntPtr hHandle)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError MasterCoeTransferCancel(IntPtr hHandle)
+            public ECError Detach(IntPtr hHandle)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public void ReleaseTransferBuffer(IntPtr hHandle)
+            public void Unregister(IntPtr hHandle)
             {
             }
 
-            public ECError GetCoeObjectDescription(IntPtr hHandle, uint slaveId, ushort index, out DN_EC_T_COE_OBDESC pObDesc, uint dwTimeout)
+            public ECError GetObjectDescription(IntPtr hHandle, uint slaveId, ushort index, out DN_EC_T_COE_OBDESC pObDesc, uint dwTimeout)
             {
                 pObDesc = null;
                 var lastResult = ECError.EC_E_NOTFOUND;
@@ -1773,7 +1773,7 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError GetCoeEntryDescription(IntPtr hHandle, uint slaveId, ushort index, byte subIndex, byte valInfo, out DN_EC_T_COE_ENTRYDESC pEntryDesc, uint dwTimeout)
+            public ECError GetEntryDescription(IntPtr hHandle, uint slaveId, ushort index, byte subIndex, byte valInfo, out DN_EC_T_COE_ENTRYDESC pEntryDesc, uint dwTimeout)
             {
                 pEntryDesc = null;
                 var lastResult = ECError.EC_E_NOTFOUND;
@@ -1787,13 +1787,13 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError WriteSoeEntry(uint slaveId, byte byDriveNo, byte[] pbyElementFlags, ushort wIdn,
+            public ECError WriteFoeFile(uint slaveId, byte byDriveNo, byte[] pbyElementFlags, ushort wIdn,
                 byte[] pbyData, uint dwDataLen, uint dwTimeout)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError ReadSoeEntry(uint slaveId, byte byDriveNo, byte[] pbyElementFlags, ushort wIdn,
+            public ECError ReadFoeFile(uint slaveId, byte byDriveNo, byte[] pbyElementFlags, ushort wIdn,
                 byte[] pbyOutBuf, uint dwOutBufSize, out uint pdwOutDataLen, uint dwTimeout)
             {
                 pdwOutDataLen = 0;
@@ -1814,74 +1814,74 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError MasterSetEniFile(DN_EC_T_CNF_TYPE dwConfigurationType, Stream sourceStream)
+            public ECError LoadConfiguration(DN_EC_T_CNF_TYPE dwConfigurationType, Stream sourceStream)
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError MasterSetEniFile(DN_EC_T_CNF_TYPE dwConfigurationType, byte[] abyData, uint dwDataLen)
+            public ECError LoadConfigurationBytes(DN_EC_T_CNF_TYPE dwConfigurationType, byte[] abyData, uint dwDataLen)
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError MasterSetEniBytes(DN_EC_T_CNF_TYPE dwConfigurationType, byte[] abyData, uint dwDataLen)
+            public ECError SaveConfigurationBytes(DN_EC_T_CNF_TYPE dwConfigurationType, byte[] abyData, uint dwDataLen)
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError MasterRegisterClient(ushort wAoeTcpPortNumber)
+            public ECError SelectSlave(ushort wAoeTcpPortNumber)
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError MasterConfigure()
+            public ECError Start()
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError MasterStartPacketCapture(DN_EC_T_PACKETCAPTURE_PARMS pParms)
+            public ECError StartPacketCapture(DN_EC_T_PACKETCAPTURE_PARMS pParms)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError MasterStopPacketCapture()
+            public ECError StopPacketCapture()
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError MasterGetPacketCaptureInfo(out DN_EC_T_PACKETCAPTURE_INFO pOutParms)
+            public ECError GetPacketCaptureInfo(out DN_EC_T_PACKETCAPTURE_INFO pOutParms)
             {
                 pOutParms = null;
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError MasterGetMonitorStatus(out DN_EC_T_MONITOR_STATUS pMonitorStatus)
+            public ECError GetMonitorStatus(out DN_EC_T_MONITOR_STATUS pMonitorStatus)
             {
                 pMonitorStatus = null;
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError MasterStartTraceMailbox(DN_EC_T_PACKETCAPTURE_PARMS pParms)
+            public ECError ConfigurePacketCapture(DN_EC_T_PACKETCAPTURE_PARMS pParms)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError MasterStopTraceMailbox()
+            public ECError ClearPacketCapture()
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError MasterStartTraceTrace(DN_EC_T_PACKETCAPTURE_PARMS pParms)
+            public ECError ApplyPacketCapture(DN_EC_T_PACKETCAPTURE_PARMS pParms)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError MasterSetLinkMode(ref DN_EC_T_DCM_CONFIG oConfData, uint DCMmode)
+            public ECError ConfigureDcm(ref DN_EC_T_DCM_CONFIG oConfData, uint DCMmode)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError MasterGetCyclicConfigurationInfo(out DN_EC_T_CYC_CONFIG_DESC[] Descriptors)
+            public ECError GetCyclicConfigs(out DN_EC_T_CYC_CONFIG_DESC[] Descriptors)
             {
                 Descriptors = null;
                 return ECError.EC_E_NOTFOUND;
@@ -1902,7 +1902,7 @@ namespace SeldaLor
                 return result;
             }
 
-            public ECError ClusterSetupBarriers()
+            public ECError Stop()
             {
                 return ECError.EC_E_NOERROR;
             }
@@ -1926,12 +1926,12 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError ClusterSetClusterBarrierIn(uint ctx, ushort fixedAddr, uint dwSlaveId)
+            public ECError SetSlaveTimeout(uint ctx, ushort fixedAddr, uint dwSlaveId)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public DN_EC_T_STATE GetMasterState()
+            public DN_EC_T_STATE GetState()
             {
                 // Without a stored state, PREOP is reported.
                 var state = DN_EC_T_STATE.PREOP;
@@ -1944,27 +1944,27 @@ namespace SeldaLor
                 return state;
             }
 
-            public ECError MasterSetRequestedState(uint timeout, DN_EC_T_STATE state)
+            public ECError RequestState(uint timeout, DN_EC_T_STATE state)
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public bool MasterIsIpAddreesAvailable()
+            public bool IsOperational()
             {
                 return false;
             }
 
-            public ECError GetIpSettings(bool cfgMode, string adapterName, string networkAddress)
+            public ECError SetNetworkAddress(bool cfgMode, string adapterName, string networkAddress)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError RequestGetIpSettings()
+            public ECError Reset()
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError ReadProcessData(bool output, uint offset, byte[] processData, uint length, uint dwTimeout)
+            public ECError SendPayload(bool output, uint offset, byte[] processData, uint length, uint dwTimeout)
             {
                 var lastResult = ECError.EC_E_NOTFOUND;
                 object data = new byte[0];
@@ -1983,32 +1983,32 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError WriteProcessData(bool output, uint offset, byte[] processData, uint length, uint dwTimeout)
+            public ECError SendPayloadRaw(bool output, uint offset, byte[] processData, uint length, uint dwTimeout)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError MasterWriteMailbox(uint slaveId, bool fixedAddressing, uint address, ushort mailboxType, byte[] pbyData, uint dwTimeout)
+            public ECError ReadSlaveRegister(uint slaveId, bool fixedAddressing, uint address, ushort mailboxType, byte[] pbyData, uint dwTimeout)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError MasterSendMailboxRequest(uint slaveId, bool fixedAddressing, uint address, ushort mailboxType, uint dwTimeout)
+            public ECError ReadSlaveRegisterCount(uint slaveId, bool fixedAddressing, uint address, ushort mailboxType, uint dwTimeout)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError MasterIoControl(uint code, uint value)
+            public ECError SetCycleTime(uint code, uint value)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError MasterQueueRawCommand(byte command, uint address, byte[] pbyData, ushort length, uint dwTimeout)
+            public ECError WriteMailbox(byte command, uint address, byte[] pbyData, ushort length, uint dwTimeout)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError MasterRefreshSlaves()
+            public ECError Enable()
             {
                 return ECError.EC_E_NOERROR;
             }
@@ -2027,13 +2027,13 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public virtual ECError GetSlaveInfoDesc(uint slaveId, out EcSlaveInfoDesc slaveInfo)
+            public virtual ECError GetSlaveExtendedInfo(uint slaveId, out EcSlaveInfoDesc slaveInfo)
             {
                 slaveInfo = new EcSlaveInfoDesc();
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError ReadEscRegister(bool bFixedAddressing, ushort autoIncAddr, ushort regOfs,
+            public ECError WriteSlaveData(bool bFixedAddressing, ushort autoIncAddr, ushort regOfs,
                 byte[] pBuf, ushort wLen, uint timeout)
             {
                 var lastResult = ECError.EC_E_NOTFOUND;
@@ -2059,19 +2059,19 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError ReadEscRegisterWord(bool bFixedAddressing, ushort autoIncAddr, ushort regOfs, out ushort pAnswer, uint timeout)
+            public ECError ReadSlaveWord(bool bFixedAddressing, ushort autoIncAddr, ushort regOfs, out ushort pAnswer, uint timeout)
             {
                 pAnswer = 0;
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError WriteEscRegister(bool bFixedAddressing, ushort autoIncAddr, ushort regOfs, byte[] pBuf,
+            public ECError WriteSlaveDataFast(bool bFixedAddressing, ushort autoIncAddr, ushort regOfs, byte[] pBuf,
                 ushort wLen, uint timeout)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError ReadEeprom(bool bFixedAddressing, ushort autoIncAddr, ushort wordOffset, byte[] pBuf,
+            public ECError ReadSlaveData(bool bFixedAddressing, ushort autoIncAddr, ushort wordOffset, byte[] pBuf,
                 uint wLen, out uint outCnt, uint timeout)
             {
                 outCnt = 0;
@@ -2100,54 +2100,54 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError WriteEeprom(bool bFixedAddressing, ushort autoIncAddr, ushort wordOffset, byte[] pBuf,
+            public ECError WriteSlaveDataAsync(bool bFixedAddressing, ushort autoIncAddr, ushort wordOffset, byte[] pBuf,
                 uint wLen, uint timeout)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError ReadFoeFile(uint slaveId, string fileName, uint password, byte[] pbyData, uint dwDataLen, out uint outDataLen, uint dwTimeout, uint dwFlags)
+            public ECError ExchangeNamedData(uint slaveId, string fileName, uint password, byte[] pbyData, uint dwDataLen, out uint outDataLen, uint dwTimeout, uint dwFlags)
             {
                 outDataLen = 0;
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError StartFoeUpload(IntPtr hHandle, uint slaveId, string fileName, uint password, uint dwDataLen, uint dwTimeout)
+            public ECError SetNamedValue(IntPtr hHandle, uint slaveId, string fileName, uint password, uint dwDataLen, uint dwTimeout)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError WriteFoeFile(uint slaveId, string fileName, uint password, byte[] pbyData, uint dwDataLen, uint dwTimeout, uint dwFlags)
+            public ECError WriteNamedData(uint slaveId, string fileName, uint password, byte[] pbyData, uint dwDataLen, uint dwTimeout, uint dwFlags)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError StartFoeDownload(IntPtr hHandle, uint slaveId, string fileName, uint password, uint dwDataLen, uint dwTimeout)
+            public ECError SetNamedValueAsync(IntPtr hHandle, uint slaveId, string fileName, uint password, uint dwDataLen, uint dwTimeout)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError SetSiiAccess(DN_ESC_SII_REG register, uint value)
+            public ECError WriteSiiRegister(DN_ESC_SII_REG register, uint value)
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError SetBusCycleTime(uint value)
+            public ECError SelectDevice(uint value)
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError SelfTestScan(DN_EC_T_SELFTESTSCAN_PARMS parms)
+            public ECError StartSelfTestScan(DN_EC_T_SELFTESTSCAN_PARMS parms)
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError RescanBus(uint dwTimeout)
+            public ECError CancelSelfTest(uint dwTimeout)
             {
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError NotifyBadConnections(bool reset, uint dwTimeout)
+            public ECError SetOption(bool reset, uint dwTimeout)
             {
                 // BadConnectionInfo fields are mapped onto unrelated notification fields. Keep
                 // this mapping as it is, since consumers read them back in the same positions.
@@ -2164,12 +2164,12 @@ namespace SeldaLor
                     notification.SlavePropChild.wAutoIncAddr = connection.ProcessImageOffset;
                     notification.SlavePropChild.wStationAddress = connection.ProcessImageSize;
                     notification.wPortAtChild = connection.MailboxCount;
-                    deviceMonitor.HandleNotification(DN_NotifyType.Notify, DN_NotifyCode.BAD_CONNECTION, notification, null);
+                    deviceMonitor.OnNotify(DN_NotifyType.Notify, DN_NotifyCode.BAD_CONNECTION, notification, null);
                 }
                 return ECError.EC_E_NOERROR;
             }
 
-            public ECError GetStatusBlock(out DN_EC_T_SB_STATUS_NTFY_DESC status)
+            public ECError GetStatusNotification(out DN_EC_T_SB_STATUS_NTFY_DESC status)
             {
                 // Without a stored block, a default with one slave and result 0 is returned, and
                 // the call still reports success.
@@ -2186,7 +2186,7 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public uint GetSlaveValue(ushort address)
+            public uint GetSlaveStateCode(ushort address)
             {
                 uint value = 0;
                 object data = 0u;
@@ -2195,7 +2195,7 @@ namespace SeldaLor
                 return value;
             }
 
-            public ECError GetStationAddress(uint slaveId, out ushort stationAddress)
+            public ECError GetSlaveCount(uint slaveId, out ushort stationAddress)
             {
                 stationAddress = 0;
                 var lastResult = ECError.EC_E_NOTFOUND;
@@ -2247,7 +2247,7 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public uint GetFrameCount()
+            public uint GetCycleCounter()
             {
                 uint count = 0;
                 object data = 0u;
@@ -2256,7 +2256,7 @@ namespace SeldaLor
                 return count;
             }
 
-            public uint GetFrameErrorCount()
+            public uint GetWorkingCounter()
             {
                 uint count = 0;
                 object data = 0u;
@@ -2265,7 +2265,7 @@ namespace SeldaLor
                 return count;
             }
 
-            public ECError GetSbMismatchCount(bool fixedAddressing, ushort address, out ushort count)
+            public ECError GetSlaveAlStatus(bool fixedAddressing, ushort address, out ushort count)
             {
                 count = 0;
                 var lastResult = ECError.EC_E_NOTFOUND;
@@ -2278,7 +2278,7 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError GetSbExpectedMismatchCount(bool fixedAddressing, ushort address, out ushort count)
+            public ECError GetSlaveAlStatusCode(bool fixedAddressing, ushort address, out ushort count)
             {
                 count = 0;
                 var lastResult = ECError.EC_E_NOTFOUND;
@@ -2291,7 +2291,7 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError ReadProcessVarInfoEx(bool fixedAddressing, ushort address, ushort maxCount, out DN_EC_T_PROCESS_VAR_INFO_EX[] varInfos, out ushort count)
+            public ECError GetProcessVarsEx(bool fixedAddressing, ushort address, ushort maxCount, out DN_EC_T_PROCESS_VAR_INFO_EX[] varInfos, out ushort count)
             {
                 varInfos = null;
                 count = 0;
@@ -2305,7 +2305,7 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError ReadExpectedProcessVarInfoEx(bool fixedAddressing, ushort address, ushort maxCount, out DN_EC_T_PROCESS_VAR_INFO_EX[] varInfos, out ushort count)
+            public ECError GetProcessVarsExAsync(bool fixedAddressing, ushort address, ushort maxCount, out DN_EC_T_PROCESS_VAR_INFO_EX[] varInfos, out ushort count)
             {
                 varInfos = null;
                 count = 0;
@@ -2319,7 +2319,7 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError ReadProcessVarInfo(bool fixedAddressing, ushort address, ushort maxCount, out DN_EC_T_PROCESS_VAR_INFO[] varInfos, out ushort count)
+            public ECError GetProcessVars(bool fixedAddressing, ushort address, ushort maxCount, out DN_EC_T_PROCESS_VAR_INFO[] varInfos, out ushort count)
             {
                 varInfos = null;
                 count = 0;
@@ -2333,7 +2333,7 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError ReadExpectedProcessVarInfo(bool fixedAddressing, ushort address, ushort maxCount, out DN_EC_T_PROCESS_VAR_INFO[] varInfos, out ushort count)
+            public ECError GetProcessVarsAsync(bool fixedAddressing, ushort address, ushort maxCount, out DN_EC_T_PROCESS_VAR_INFO[] varInfos, out ushort count)
             {
                 varInfos = null;
                 count = 0;
@@ -2347,13 +2347,13 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError AoeGetNetId(uint ctx, out DN_EC_T_AOE_NETID pNetId)
+            public ECError GetAoeNetId(uint ctx, out DN_EC_T_AOE_NETID pNetId)
             {
                 pNetId = null;
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError AoeRead(uint ctx, ref DN_EC_T_AOE_NETID pNetId, ushort wNetIdPort, uint indexGroup, uint indexOffset, uint dwDataLen, byte[] pbyData, out uint bytesRead, out uint errorCode, out uint cmdResult, uint timeout)
+            public ECError ExchangeAoeRequest(uint ctx, ref DN_EC_T_AOE_NETID pNetId, ushort wNetIdPort, uint indexGroup, uint indexOffset, uint dwDataLen, byte[] pbyData, out uint bytesRead, out uint errorCode, out uint cmdResult, uint timeout)
             {
                 bytesRead = 0;
                 errorCode = 0;
@@ -2361,14 +2361,14 @@ namespace SeldaLor
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError AoeWrite(uint ctx, DN_EC_T_AOE_NETID pNetId, ushort wNetIdPort, uint indexGroup, uint indexOffset, uint dwDataLen, byte[] pbyData, out uint errorCode, out uint cmdResult, uint timeout)
+            public ECError SendAoeRequest(uint ctx, DN_EC_T_AOE_NETID pNetId, ushort wNetIdPort, uint indexGroup, uint indexOffset, uint dwDataLen, byte[] pbyData, out uint errorCode, out uint cmdResult, uint timeout)
             {
                 errorCode = 0;
                 cmdResult = 0;
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError AoeReadWrite(uint ctx, DN_EC_T_AOE_NETID pNetId, ushort wNetIdPort, uint indexGroup, uint indexOffset, uint dwReadLen, uint dwWriteLen, byte[] pbyData, out uint bytesRead, out uint errorCode, out uint cmdResult, uint timeout)
+            public ECError SendAoeCommand(uint ctx, DN_EC_T_AOE_NETID pNetId, ushort wNetIdPort, uint indexGroup, uint indexOffset, uint dwReadLen, uint dwWriteLen, byte[] pbyData, out uint bytesRead, out uint errorCode, out uint cmdResult, uint timeout)
             {
                 bytesRead = 0;
                 errorCode = 0;
@@ -2376,7 +2376,7 @@ namespace SeldaLor
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError GetEthernetAddress(out DN_ETHERNET_ADDRESS pMac)
+            public ECError GetMacAddress(out DN_ETHERNET_ADDRESS pMac)
             {
                 pMac = null;
 
@@ -2405,74 +2405,74 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError MasterExecuteCommand(uint clntId, byte[] pbyInBuf, ushort nInLen, out byte[] outBuf, ushort wLen, out uint outCnt)
+            public ECError ExchangeSlaveData(uint clntId, byte[] pbyInBuf, ushort nInLen, out byte[] outBuf, ushort wLen, out uint outCnt)
             {
                 outBuf = null;
                 outCnt = 0;
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError MasterCommand(byte[] pbyInBuf, ushort nInLen)
+            public ECError WriteSlaveBuffer(byte[] pbyInBuf, ushort nInLen)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError MasterCommand()
+            public ECError Connect()
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError MasterDest(out DN_EC_T_DAQ_REC_STATISTIC oRecStat)
+            public ECError GetDaqRecordStatistics(out DN_EC_T_DAQ_REC_STATISTIC oRecStat)
             {
                 oRecStat = null;
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError DaqConfigList(uint dwTimeout)
+            public ECError StartDaq(uint dwTimeout)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError DaqConfigRecord(uint dwRecIdx)
+            public ECError StopDaq(uint dwRecIdx)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError DaqStart()
+            public ECError Flush()
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError DaqGetMemInfo(out DN_EC_T_DAQ_MEMORY_INFO pMemInfo)
+            public ECError GetDaqMemoryInfo(out DN_EC_T_DAQ_MEMORY_INFO pMemInfo)
             {
                 pMemInfo = null;
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError DaqGetMemVar(out DN_EC_T_DAQ_MEMORY_VARIABLE[] pVars, uint dwVarsInBufLen)
+            public ECError GetDaqMemoryVariables(out DN_EC_T_DAQ_MEMORY_VARIABLE[] pVars, uint dwVarsInBufLen)
             {
                 pVars = null;
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError DaqRead(uint dwOffset, byte[] pbyData, uint dwLen)
+            public ECError ReadDaqMemory(uint dwOffset, byte[] pbyData, uint dwLen)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError DaqGetValueStr(DN_EC_T_DAQ_MEMORY_VARIABLE pVar, byte[] pbyData, out string pszValue,
+            public ECError WriteDaqVariable(DN_EC_T_DAQ_MEMORY_VARIABLE pVar, byte[] pbyData, out string pszValue,
                 uint dwLen)
             {
                 pszValue = null;
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError DaqSetTime(uint dwSec, uint dwUsec)
+            public ECError SetDaqSampling(uint dwSec, uint dwUsec)
             {
                 return ECError.EC_E_NOTFOUND;
             }
 
-            public ECError ReadPerfMeasValues(uint startIndex, uint count, DN_EC_T_PERF_MEAS_VAL[] pValues, DN_EC_T_PERF_MEAS_HISTOGRAM[] pHistogram, uint dwTimeout)
+            public ECError GetPerfMeasurements(uint startIndex, uint count, DN_EC_T_PERF_MEAS_VAL[] pValues, DN_EC_T_PERF_MEAS_HISTOGRAM[] pHistogram, uint dwTimeout)
             {
                 var lastResult = ECError.EC_E_NOERROR;
                 object data = new DN_EC_T_PERF_MEAS_VAL[0];
@@ -2492,7 +2492,7 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError ReadPerfMeasInfo(uint startIndex, uint count, out DN_EC_T_PERF_MEAS_INFO[] pInfo, uint maxInfoEntries)
+            public ECError GetPerfMeasurementInfo(uint startIndex, uint count, out DN_EC_T_PERF_MEAS_INFO[] pInfo, uint maxInfoEntries)
             {
                 pInfo = null;
                 var lastResult = ECError.EC_E_NOERROR;
@@ -2505,7 +2505,7 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError GetCycleCounter(uint dwTimeout, out uint pdwEntries)
+            public ECError GetPerfCounter(uint dwTimeout, out uint pdwEntries)
             {
                 pdwEntries = 0;
                 var lastResult = ECError.EC_E_NOERROR;
@@ -2518,7 +2518,7 @@ namespace SeldaLor
                 return lastResult;
             }
 
-            public ECError GetPerfMeasRange(out uint rangeStart, out uint rangeEnd)
+            public ECError GetTimestamps(out uint rangeStart, out uint rangeEnd)
             {
                 rangeStart = 0;
                 rangeEnd = 0;
@@ -2557,17 +2557,17 @@ namespace SeldaLor
 
             public ECError ListCoeObjectsOf(uint slaveId, DN_EC_T_COE_ODLIST_TYPE listType, out ushort[] odList, uint odListSize, out uint actualOdListSize, uint dwTimeout)
             {
-                return masterWrapper.ListCoeObjects(slaveId, listType, out odList, odListSize, out actualOdListSize, dwTimeout);
+                return masterWrapper.ReadOdList(slaveId, listType, out odList, odListSize, out actualOdListSize, dwTimeout);
             }
 
             public ECError GetCoeObjectDescription(IntPtr handle, uint slaveId, ushort index, out DN_EC_T_COE_OBDESC pObDesc, uint dwTimeout)
             {
-                return masterWrapper.GetCoeObjectDescription(handle, slaveId, index, out pObDesc, dwTimeout);
+                return masterWrapper.GetObjectDescription(handle, slaveId, index, out pObDesc, dwTimeout);
             }
 
             public ECError GetCoeEntryDescription(IntPtr handle, uint slaveId, ushort index, byte subIndex, byte valInfo, out DN_EC_T_COE_ENTRYDESC pEntryDesc, uint dwTimeout)
             {
-                return masterWrapper.GetCoeEntryDescription(handle, slaveId, index, subIndex, valInfo, out pEntryDesc, dwTimeout);
+                return masterWrapper.GetEntryDescription(handle, slaveId, index, subIndex, valInfo, out pEntryDesc, dwTimeout);
             }
         }
 
@@ -2577,11 +2577,11 @@ namespace SeldaLor
         /// </summary>
         private class EniCoeSource : ICoeSource
         {
-            private readonly EcEniOd od;
+            private readonly EcEniCoeOd od;
 
             public EniCoeSource(EcEniSlave slave)
             {
-                EcEniOdCreator odCreator = new EcEniOdCreator(slave);
+                EcEniCoeOdCreator odCreator = new EcEniCoeOdCreator(slave);
                 od = odCreator.CreateOd(false);
             }
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using EcConfiguration;
+using static SeldaLor.EcConfiguration;
 using SeldaLor;
 using EcResources;
 using EcResources.Logger;

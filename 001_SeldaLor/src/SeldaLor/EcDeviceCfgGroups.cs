@@ -5,6 +5,7 @@ namespace SeldaLor
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using Logger = EcResources.Logger;
 
     public class EcDeviceCfgGroups
     {

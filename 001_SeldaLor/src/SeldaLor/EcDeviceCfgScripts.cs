@@ -3,6 +3,7 @@ namespace SeldaLor
     using EcEniEngine;
     using EcResources;
     using System;
+    using Logger = EcResources.Logger;
 
     /// <summary>
     /// Holds the start and stop scripts of one device for target and application scans and

@@ -4,6 +4,7 @@ namespace SeldaLor
     using EcWrapperDotNet;
     using System.Collections.Generic;
     using System.Linq;
+    using Logger = EcResources.Logger;
 
     /// <summary>
     /// Holds the variable triggers and notification triggers of one device. Every change raises the

@@ -7,6 +7,7 @@ namespace SeldaLor
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using Logger = EcResources.Logger;
 
     /// <summary>
     /// Lists the data-acquisition recorders of the current scan and reads their memory as text, one

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using EcEniEngine;
-using EcResources.Config;
 using EtherCatMaster;
 
 namespace SeldaLor

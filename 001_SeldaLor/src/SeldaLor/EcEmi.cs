@@ -7,6 +7,7 @@ namespace SeldaLor
     using System.IO;
     using System.Xml;
     using System.Xml.XPath;
+    using Logger = EcResources.Logger;
 
     /// <summary>
     /// Settings profile made of fixed fields plus named groups of typed properties. The constructor

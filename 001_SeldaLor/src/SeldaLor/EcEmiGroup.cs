@@ -6,6 +6,7 @@ namespace SeldaLor
     using System.Collections.Generic;
     using System.Xml;
     using System.Xml.XPath;
+    using Logger = EcResources.Logger;
 
     /// <summary>
     /// Named set of properties. Dictionary order decides the order properties are written in XML.

@@ -9,6 +9,7 @@ namespace SeldaLor
     using System.Text;
     using System.Xml;
     using System.Xml.Serialization;
+    using Logger = EcResources.Logger;
 
     public class EcExiFile
     {

@@ -6,7 +6,7 @@ using EcResources;
 
 using EcResources.Logger;
 using EcEniEngine;
-using EcConfiguration;
+using static SeldaLor.EcConfiguration;
 
 
 namespace SeldaLor

@@ -8,6 +8,7 @@ using EcEniEngine.Xml;
 using EcEniEngine.Xml.Ebi;
 using EcResources;
 using EcWrapperDotNet;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor
 {

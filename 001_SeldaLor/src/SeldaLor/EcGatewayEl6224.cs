@@ -4,6 +4,7 @@ using System.Linq;
 
 using EcEniEngine;
 using EcResources;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using EcEniEngine;
 using EcResources;
+using Logger = EcResources.Logger;
 namespace SeldaLor
 {
 	// El66310010

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EcResources;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor
 {

@@ -11,6 +11,7 @@ using OdSubEntry = EcEniEngine.EcEniGatewayDevice.OdSubEntry;
 using GatewayFilter = EcEniEngine.EcEniGatewayDevice.GatewayFilter;
 using GatewayFilterData = EcEniEngine.EcEniGatewayDevice.GatewayFilterData;
 using System.Collections.ObjectModel;
+using Logger = EcResources.Logger;
 // ReSharper disable RedundantBoolCompare
 // ReSharper disable RedundantNameQualifier
 // ReSharper disable InconsistentNaming

@@ -6,7 +6,6 @@ namespace SeldaLor {
     using EcResources.Properties;
     using EcResources.Logger;
 
-    using EcWrapper;
     using EcEniEngine;
 
     /// <summary>

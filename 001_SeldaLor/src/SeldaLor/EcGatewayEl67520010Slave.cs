@@ -4,7 +4,6 @@ namespace SeldaLor {
 
     using EcResources.Properties;
 
-    using EcWrapper;
     using EcEniEngine;
 
     /// <summary>

@@ -3,7 +3,6 @@ namespace SeldaLor {
 
     using EcResources.Properties;
 
-    using EcWrapper;
     using EcEniEngine;
 
     /// <summary>

@@ -1,5 +1,5 @@
 using System.IO;
-using EcMasterDotNet;
+using EcWrapperDotNet;
 
 namespace SeldaLor
 {

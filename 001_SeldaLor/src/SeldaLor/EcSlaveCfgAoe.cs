@@ -7,6 +7,7 @@ using System.Xml.Serialization;
 using EcEniEngine;
 using EcWrapperDotNet;
 using EcResources;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using EcEniEngine;
 using EcResources;
 using System.Xml.Serialization;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor
 {

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using EcEniEngine;
 using EcResources;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor
 {

@@ -4,10 +4,9 @@ namespace SeldaLor
     using System.Linq;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
-    using EcMasterApi;
 
     using EcResources;
-    using EcResources.ExceptionUtilities;
+    using Logger = EcResources.Logger;
 
     //================================================================
     // EcSlaveCfgDcV1

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Collections.ObjectModel;
 using EcEniEngine;
 using EcResources;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor
 {

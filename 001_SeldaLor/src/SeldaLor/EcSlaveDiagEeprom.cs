@@ -8,6 +8,7 @@ using System.Xml;
 using EcEniEngine;
 using EcResources;
 using EtherCatMaster;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor
 {

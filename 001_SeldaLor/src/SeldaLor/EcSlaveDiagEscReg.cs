@@ -11,6 +11,7 @@ using System.Collections.ObjectModel;
 using EcResources;
 using EcWrapperDotNet;
 using EtherCatMaster;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor
 {

@@ -10,6 +10,7 @@ namespace SeldaLor
     using EcEniEngine;
     using EcResources;
     using EcResources.Properties;
+    using Logger = EcResources.Logger;
 
     #endregion
 

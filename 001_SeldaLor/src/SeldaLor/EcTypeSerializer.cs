@@ -9,13 +9,11 @@ using EcEniEngine;
 using EcResources;
 
 using EcResources.Logger;
-using EcResources.Xsd;
 using EcEniEngine.Xsd;
 using EcWrapperDotNet;
 
 using EcEniEngine.Xsd.Generated;
-using EcEniEngine.Helper;
-using EcConfiguration;
+using static SeldaLor.EcConfiguration;
 
 namespace SeldaLor
 {

@@ -300,7 +300,7 @@ namespace Topology
         /// </summary>
         public static void CopySlaveSettings(EcEniEngine.EcEniSlave eniSlave, EcSlave slave)
         {
-            EcSlaveCfgSettings.SlaveSettings settings = EcSlaveCfgSettings.A(eniSlave);
+            EcSlaveCfgSettings.SlaveSettings settings = EcSlaveCfgSettings.CreateSettings(eniSlave);
             slave.SettingsData.Write(settings, false);
             if (EcEniEngine.EcEniEngineDefaults.EnableXmlSlaveSupport && eniSlave.GetXmlSlaveSource() != null && slave.GetXmlValues() != null &&
                 slave.GetXmlValues().A())

@@ -1134,7 +1134,7 @@ namespace Topology
             }
 
             // basic slave configuration
-            if (EcSlaveCfgSettings.SettingsChanged(slave.SettingsData.Settings, EcSlaveCfgSettings.A(eniSlave)))
+            if (EcSlaveCfgSettings.SettingsChanged(slave.SettingsData.Settings, EcSlaveCfgSettings.CreateSettings(eniSlave)))
             {
                 eniSlave.SettingsData.Write(slave.GetEniSlave().SettingsData.Settings, false);
                 eniSlave.GetEniDocument().d(false);

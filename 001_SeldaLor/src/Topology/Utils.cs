@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using EcResources;
+using Logger = EcResources.Logger;
 
 namespace Topology
 {

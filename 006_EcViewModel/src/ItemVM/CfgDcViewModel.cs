@@ -6,6 +6,7 @@ using System.Collections.ObjectModel;
 using EcViewModel.TreeVM;
 using SeldaLor;
 using EcResources;
+using Logger = EcResources.Logger;
 
 
 namespace EcViewModel.ItemVM

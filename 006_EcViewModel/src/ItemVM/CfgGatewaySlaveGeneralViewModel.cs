@@ -2,11 +2,6 @@ using System.ComponentModel;
 using System.Windows.Media.Imaging;
 using SeldaLor;
 using EcEniEngine;
-using EcViewModel.DesignTime;
-using EcViewModel.Service;
-using EcViewModel.Service.Helper;
-using EcViewModel.Service.Navigation;
-using EcViewModel.Service.Settings;
 using EcViewModel.TreeVM;
 
 namespace EcViewModel.ItemVM

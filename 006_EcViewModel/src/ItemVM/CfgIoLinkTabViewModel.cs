@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Input;
 using SeldaLor;
 using EcEniEngine;
-using EcResources.Lang;
 using EcViewModel.DialogService;
 using EcViewModel.TreeVM;
 

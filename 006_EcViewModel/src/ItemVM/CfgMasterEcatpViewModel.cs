@@ -8,6 +8,7 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
+using Logger = EcResources.Logger;
 
 namespace EcViewModel.ItemVM
 {

@@ -12,7 +12,7 @@ using SeldaLor;
 using EcEniEngine;
 using EcViewModel.TreeVM;
 using EcResources.Logger;
-using EcUtility;
+using static EcViewModel.EcUtility;
 using EcViewModel.DialogService;
 
 

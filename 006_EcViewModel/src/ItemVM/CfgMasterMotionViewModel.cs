@@ -2,6 +2,7 @@ using System.Windows.Input;
 using SeldaLor;
 using EcResources;
 using EcViewModel.TreeVM;
+using Logger = EcResources.Logger;
 
 
 namespace EcViewModel.ItemVM

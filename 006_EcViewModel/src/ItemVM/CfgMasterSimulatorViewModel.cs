@@ -11,6 +11,7 @@ using EcViewModel.DialogService;
 using EcViewModel.DialogsVM;
 using System.IO;
 using System.Windows;
+using Logger = EcResources.Logger;
 
 namespace EcViewModel.ItemVM
 {

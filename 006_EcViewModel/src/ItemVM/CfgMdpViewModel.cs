@@ -1,4 +1,3 @@
-using EcCommon;
 using SeldaLor;
 using EcEniEngine;
 using EcViewModel.DialogService;

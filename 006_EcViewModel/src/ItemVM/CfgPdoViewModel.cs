@@ -673,7 +673,7 @@ namespace EcViewModel.ItemVM
         /// </summary>
         public bool ChangePdoSelection(EcSlaveCfgPdo.Pdo pdo, bool isSelected)
         {
-            if( SelectionHelperPdos.LastAction == ListSelectionHelper.ELastAction.ENothing)
+            if( SelectionHelperPdos.LastAction == ListSelectionHelper.ELastAction.EUnknown)
             {
                 SelectionHelperPdos.LastAction = ListSelectionHelper.ELastAction.EUpdatedItem;
             }

@@ -3,6 +3,7 @@ using System.Windows;
 using SeldaLor;
 using EcViewModel.TreeVM;
 using EcResources.Logger;
+using Logger = EcResources.Logger;
 
 namespace EcViewModel.ItemVM
 {

@@ -7,6 +7,7 @@ using SeldaLor;
 using EcResources;
 using EcViewModel.DialogsVM;
 using EcViewModel.DialogService;
+using Logger = EcResources.Logger;
 
 namespace EcViewModel.ItemVM
 {

@@ -3,6 +3,7 @@ using SeldaLor;
 using EcViewModel.TreeVM;
 using EcEniEngine;
 using EcResources;
+using Logger = EcResources.Logger;
 
 namespace EcViewModel.ItemVM
 {

@@ -9,8 +9,6 @@ using EcResources.Logger;
 using EcViewModel.DialogsVM;
 using EcViewModel.DialogService;
 using EcViewModel.TreeVM;
-using EcViewModel.Util;
-using EcViewModel.Language;
 
 
 

@@ -7,9 +7,8 @@ using System.Windows.Input;
 using System.Xml.Serialization;
 using SeldaLor;
 using EcResources.Logger;
-using EcViewModel.QueuedService;
 using EcViewModel.TreeVM;
-using EcViewResources.Resources;
+using Logger = EcResources.Logger;
 
 namespace EcViewModel.ItemVM
 {

@@ -4,7 +4,6 @@ using System.Windows.Threading;
 using SeldaLor;
 using EcEniEngine;
 using EcViewModel.TreeVM;
-using EcViewModel.Utilities;
 
 namespace EcViewModel.ItemVM
 {

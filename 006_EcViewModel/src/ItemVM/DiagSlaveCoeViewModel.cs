@@ -3,7 +3,6 @@ using System;
 using SeldaLor;
 using EcEniEngine;
 using EcViewModel.TreeVM;
-using EcViewModel.Utilities;
 
 namespace EcViewModel.ItemVM
 {

@@ -5,7 +5,7 @@ using SeldaLor;
 using EcEniEngine;
 using EcResources;
 using EcViewModel.TreeVM;
-using EcViewModel.Utilities;
+using Logger = EcResources.Logger;
 
 namespace EcViewModel.ItemVM
 {

@@ -8,15 +8,13 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using SeldaLor;
-using SeldaLor.EcScheduler;
+using static SeldaLor.EcScheduler;
 using EcViewModel.DialogService;
 using EcResources.Language;
 using EcEniEngine;
 using EcViewResources;
 using EcViewModel.TreeVM;
 using EcViewModel.DialogsVM;
-using EcViewResources.ControlVM;
-using EcViewResources.ControlView;
 using System.Drawing;
 
 namespace EcViewModel.ItemVM

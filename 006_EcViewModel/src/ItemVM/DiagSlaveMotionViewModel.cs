@@ -7,6 +7,7 @@ using EcResources;
 using SeldaLor;
 
 using EcViewModel.TreeVM;
+using Logger = EcResources.Logger;
 
 
 namespace EcViewModel.ItemVM

@@ -8,6 +8,7 @@ using EcEniEngine;
 using EcResources;
 using EcViewModel.DialogService;
 using EcViewModel.TreeVM;
+using Logger = EcResources.Logger;
 
 namespace EcViewModel.ItemVM
 {

@@ -2,11 +2,6 @@ using System.ComponentModel;
 using System.Linq;
 using SeldaLor;
 using EcEniEngine;
-using EcViewModel.DesignTime;
-using EcViewModel.Service.Helper;
-using EcViewModel.Service.Settings;
-using EcViewModel.Service;
-using EcViewModel.Service.Navigation;
 
 namespace EcViewModel.ItemVM
 {

@@ -1,6 +1,5 @@
 using System.Windows;
 using SeldaLor;
-using EcViewModel.Core;
 using EcViewModel.DialogsVM;
 using EcViewModel.DialogService;
 using EcEniEngine;

@@ -14,7 +14,6 @@ namespace EcViewModel.TreeVM
     using EcViewModel.DialogService;
     using EcViewModel.DialogsVM;
     using EcViewModel.ItemVM;
-    using EcViewModel.Utility;
     using EcViewResources;
     using System.Diagnostics;
 

@@ -35,11 +35,11 @@ namespace App.Diagnostics
 
         public ConfigDocument MailboxConfig { get; set; }
 
-        public List<App.Outline.SlaveEniBuilder> BusDevices { get; set; }
+        public List<App.Diagnostics.SlaveEniBuilder> BusDevices { get; set; }
 
         public BitAlignment PdoList { get; set; }
 
-        public App.Outline.SlaveEniBuilder PrimaryPdo { get; set; }
+        public App.Diagnostics.SlaveEniBuilder PrimaryPdo { get; set; }
 
         public List<SyncManagerInfo> SyncManagers { get; set; }
 
@@ -57,7 +57,7 @@ namespace App.Diagnostics
 
             this.SlaveContext = project;
             this.MailboxConfig = new ConfigDocument(this.SlaveContext);
-            this.BusDevices = new List<App.Outline.SlaveEniBuilder>();
+            this.BusDevices = new List<App.Diagnostics.SlaveEniBuilder>();
             this.SyncManagers = new List<SyncManagerInfo>();
 
         }
@@ -160,7 +160,7 @@ namespace App.Diagnostics
 
             // The loop does not stop at the first match, so the last device at the master's
             // address wins. With no match, SlaveAddress keeps its default.
-            foreach (App.Outline.SlaveEniBuilder device in this.BusDevices)
+            foreach (App.Diagnostics.SlaveEniBuilder device in this.BusDevices)
             {
                 if (device.Slave.Info.Address == this.SlaveContext.Master.Device.Address)
                 {
@@ -509,7 +509,7 @@ namespace App.Diagnostics
         /// share it until the count runs out. Ungrouped slaves get 0. Sizes 3,0,0,0 give tags
         /// 1,1,1,0.
         /// </summary>
-        private void AssignGroupTag(App.Outline.SlaveEniBuilder slave)
+        private void AssignGroupTag(App.Diagnostics.SlaveEniBuilder slave)
         {
 
             uint groupSize;
@@ -547,7 +547,7 @@ namespace App.Diagnostics
                 this.MailboxConfig.Reload();
             }
 
-            List<App.Outline.SlaveEniBuilder> devices;
+            List<App.Diagnostics.SlaveEniBuilder> devices;
             devices = this.BusDevices;
             // All per-build state is reset here so that Build can run again on the same instance.
             devices.Clear();
@@ -575,7 +575,7 @@ namespace App.Diagnostics
             foreach (Context context in project.Contexts)
             {
 
-                App.Outline.SlaveEniBuilder slave;
+                App.Diagnostics.SlaveEniBuilder slave;
                 slave = context.Builder;
 
                 if (ListHelper.IndexOf(context.Features.Kinds, TypeKind.Kind3) != -1)
@@ -632,7 +632,7 @@ namespace App.Diagnostics
 
             alignment.Layout(kindCount);
 
-            foreach (App.Outline.SlaveEniBuilder device in this.BusDevices)
+            foreach (App.Diagnostics.SlaveEniBuilder device in this.BusDevices)
             {
                 device.PdoMapper = alignment;
                 device.BuildEntries();
@@ -700,7 +700,7 @@ namespace App.Diagnostics
             bool found;
             found = false;
 
-            foreach (App.Outline.SlaveEniBuilder device in this.BusDevices)
+            foreach (App.Diagnostics.SlaveEniBuilder device in this.BusDevices)
             {
 
                 if (!found)
@@ -751,7 +751,7 @@ namespace App.Diagnostics
             // blocks, then the layout.
             this.MailboxConfig.WriteXml(writer);
 
-            foreach (App.Outline.SlaveEniBuilder device in this.BusDevices)
+            foreach (App.Diagnostics.SlaveEniBuilder device in this.BusDevices)
             {
                 device.WriteSlaveXml(writer);
             }

@@ -138,7 +138,7 @@ namespace App.Diagnostics
                 variable.Text = this.ReplacePlaceholders(levelName, gridName, variable.Text);
                 foreach (var element in variable.Items)
                 {
-                    element.Text = this.ReplacePlaceholders(levelName, gridName, element.Text);
+                    element.Name = this.ReplacePlaceholders(levelName, gridName, element.Name);
                 }
             }
 
@@ -355,14 +355,14 @@ namespace App.Diagnostics
                     variable.Sequence = variable.Sequence + to.Size;
                     foreach (var element in variable.Items)
                     {
-                        element.Position = element.Position - from.Offset;
-                        element.Position = element.Position + to.Offset;
+                        element.Index = element.Index - from.Offset;
+                        element.Index = element.Index + to.Offset;
                     }
 
                     foreach (var point in variable.Children)
                     {
-                        point.Coordinate = point.Coordinate - from.Size;
-                        point.Coordinate = point.Coordinate + to.Size;
+                        point.Value = point.Value - from.Size;
+                        point.Value = point.Value + to.Size;
                     }
                 }
             }

@@ -3,6 +3,7 @@ using System.Linq;
 using App.Engine.Codec;
 using App.Outline;
 using EcResources;
+using Logger = EcResources.Logger;
 using Topology;
 
 namespace App.Diagnostics

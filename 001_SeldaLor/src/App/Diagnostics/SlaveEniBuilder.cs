@@ -271,7 +271,7 @@ namespace App.Diagnostics
                         // Each copy's elements move by index * MaxCount. With MaxCount 16, copy 2
                         // is shifted by 32.
                         shift = index * variable.MaxCount.Value;
-                        clone.Offset = clone.Offset + (uint)shift;
+                        clone.Index = clone.Index + (uint)shift;
 
                         copy.Items.Add(clone);
                     }

@@ -10,6 +10,7 @@ namespace App.Engine
     using EcEniEngine;
     using App.Diagnostics;
     using EcResources;
+    using Logger = EcResources.Logger;
     using EcEniEngineCode = EcEniEngine.EcEniEngineCode;
     using StringId = global::Localization.Messages;
 

@@ -26,7 +26,7 @@ namespace App.Engine
 			Stream stream = null;
 			try
 			{
-				stream = CoreSession.d().GetReadRelativeFileStream(fileName, basePath);
+				stream = CoreSession.GetDataIo().GetReadRelativeFileStream(fileName, basePath);
 				if (stream == null)
 				{
 					throw new FileNotFoundException();
@@ -43,7 +43,7 @@ namespace App.Engine
 			}
 			finally
 			{
-				CoreSession.d().ReleaseStream(stream);
+				CoreSession.GetDataIo().ReleaseStream(stream);
 			}
 			return null;
 		}
@@ -150,41 +150,41 @@ namespace App.Engine
 				this.parser.TryReadByte(null, Localization.Messages.Rq(), ref subCount);
 			}
 			ObjectDefinition newDefinition = new ObjectDefinition(dictionary);
-			newDefinition.A(name);
-			newDefinition.A(index);
+			newDefinition.Name = name;
+			newDefinition.Index = index;
 			ObjectDefinition definition = newDefinition;
 			// The first definition for an index wins, so an index listed in a later section keeps
 			// the earlier object.
-			if (!dictionary.a().ContainsKey((uint)index))
+			if (!dictionary.Objects.ContainsKey((uint)index))
 			{
-				dictionary.a().Add((uint)index, definition);
+				dictionary.Objects.Add((uint)index, definition);
 			}
 			if (kind == ItemKind.Nested || kind == ItemKind.Repeated)
 			{
-				definition.a(this.RegisterDataType(dictionary, dataType));
-				definition.a(FieldTypeExtensions.GetBitSize(dataType, 0));
+				definition.DataType = this.RegisterDataType(dictionary, dataType);
+				definition.BitSize = FieldTypeExtensions.GetBitSize(dataType, 0);
 				if (!string.IsNullOrEmpty(sourceText))
 				{
 					m info = new m();
 					M detail = new M();
-					detail.A(FieldTypeExtensions.ResolveSource(Priority.First, sourceText));
-					info.A(detail);
-					definition.A(info);
+					detail.Access = FieldTypeExtensions.ResolveSource(Priority.First, sourceText);
+					info.Access = detail;
+					definition.Flags = info;
 				}
 				if (!string.IsNullOrEmpty(defaultText))
 				{
-					definition.A(new DefaultValueDefinition());
-					this.SetDefaultValue(definition.E(), dataType, defaultText);
+					definition.DefaultValue = new DefaultValueDefinition();
+					this.SetDefaultValue(definition.DefaultValue, dataType, defaultText);
 				}
 				if (flags != 0)
 				{
-					if (definition.e() == null)
+					if (definition.Flags == null)
 					{
-						definition.A(new m());
+						definition.Flags = new m();
 					}
-					// Any nonzero flags value has the same effect. An m is created first when e()
+					// Any nonzero flags value has the same effect. An m is created first when Flags
 					// is null.
-					definition.e().A(new Encoding2?(Encoding2.Fourth));
+					definition.Flags.PdoMapping = new Encoding2?(Encoding2.Fourth);
 					return;
 				}
 			}
@@ -192,70 +192,70 @@ namespace App.Engine
 			{
 				if (kind == ItemKind.Cyclic || kind == ItemKind.Indexed)
 				{
-					definition.a(Localization.Messages.pI() + index.ToString(Localization.Messages.RR()));
+					definition.DataType = Localization.Messages.pI() + index.ToString(Localization.Messages.RR());
 					RecordType newRecord = new RecordType(dictionary);
-					newRecord.A(definition.D());
+					newRecord.Name = definition.DataType;
 					RecordType record = newRecord;
-					// ReadSubIndexes hangs markers on definition.E(), so the
+					// ReadSubIndexes hangs sub items on definition.DefaultValue, so the
 					// DefaultValueDefinition must be attached before it runs.
-					definition.A(new DefaultValueDefinition());
+					definition.DefaultValue = new DefaultValueDefinition();
 					this.ReadSubIndexes(dictionary, definition, record, subCount);
 					// ReadSubIndexes turns prefix matching on, and the option outlives the call.
 					// Object headers must be matched exactly again.
 					this.parser.options.PrefixMatch = false;
-					KeyValuePair<uint, StructDefinition> last = record.A().LastOrDefault<KeyValuePair<uint, StructDefinition>>();
+					KeyValuePair<uint, StructDefinition> last = record.Elements.LastOrDefault<KeyValuePair<uint, StructDefinition>>();
 					if (last.Value != null)
 					{
 						// The last member's D() plus its width, e.g. 48 + 32 = 80.
-						record.A(last.Value.D() + (uint)last.Value.b().Depth());
+						record.Depth = last.Value.BitOffset + (uint)last.Value.Type.Depth;
 					}
-					if (!dictionary.A().ContainsKey(definition.D()))
+					if (!dictionary.Layouts.ContainsKey(definition.DataType))
 					{
-						dictionary.A().Add(definition.D(), record);
+						dictionary.Layouts.Add(definition.DataType, record);
 						return;
 					}
 				}
 				else if (kind == ItemKind.Linked)
 				{
-					definition.a(Localization.Messages.pI() + index.ToString(Localization.Messages.RR()));
+					definition.DataType = Localization.Messages.pI() + index.ToString(Localization.Messages.RR());
 					RecordType newRecord = new RecordType(dictionary);
-					newRecord.A(definition.D());
+					newRecord.Name = definition.DataType;
 					RecordType record = newRecord;
 					PageLayout layout = new PageLayout(dictionary);
-					((LayoutItem)layout).A(definition.D() + Localization.Messages.eP());
-					definition.A(new DefaultValueDefinition());
+					((LayoutItem)layout).Name = definition.DataType + Localization.Messages.eP();
+					definition.DefaultValue = new DefaultValueDefinition();
 					this.ReadSubIndexes(dictionary, definition, record, subCount);
 					this.parser.options.PrefixMatch = false;
-					// With fewer than two members nothing goes into dictionary.A(). The object
+					// With fewer than two members nothing goes into dictionary.Layouts. The object
 					// itself is already stored.
-					if (record.A().Count < 2)
+					if (record.Elements.Count < 2)
 					{
 						return;
 					}
-					StructDefinition lastMember = record.A().Last<KeyValuePair<uint, StructDefinition>>().Value;
-					this.AddPrimitiveType(dictionary, lastMember.b().Name(), lastMember.b().Depth());
-					layout.A(lastMember.C());
-					((LayoutItem)layout).A((uint)((long)((ulong)lastMember.b().Depth()) * (long)(record.A().Count - 1)));
-					layout.Name[0].a((uint)record.A().Count);
-					layout.Name[0].A(1u);
+					StructDefinition lastMember = record.Elements.Last<KeyValuePair<uint, StructDefinition>>().Value;
+					this.AddPrimitiveType(dictionary, lastMember.Type.Name, lastMember.Type.Depth);
+					layout.FamilyName = lastMember.TypeName;
+					((LayoutItem)layout).Depth = (uint)((long)((ulong)lastMember.Type.Depth) * (long)(record.Elements.Count - 1));
+					layout.PageSizes[0].Tma = (uint)record.Elements.Count;
+					layout.PageSizes[0].Ima = 1u;
 					// 16 for the count entry plus the layout's depth, e.g. 16 + 64 = 80.
-					record.A(16u + layout.Depth);
+					record.Depth = 16u + layout.Depth;
 					// Taken before the clear. The record is rebuilt as entry 0 plus a count entry
 					// 1 given the layout's name.
-					StructDefinition firstMember = record.A().First<KeyValuePair<uint, StructDefinition>>().Value;
-					record.A().Clear();
-					record.A().Add(0u, firstMember);
+					StructDefinition firstMember = record.Elements.First<KeyValuePair<uint, StructDefinition>>().Value;
+					record.Elements.Clear();
+					record.Elements.Add(0u, firstMember);
 					StructDefinition countMember = new StructDefinition(record);
-					countMember.A(Localization.Messages.nL());
-					countMember.A(new uint?(1u));
-					countMember.a(((LayoutItem)layout).Name);
-					countMember.a(16u);
-					record.A().Add(1u, countMember);
+					countMember.Name = Localization.Messages.nL();
+					countMember.SubIndex = new uint?(1u);
+					countMember.TypeName = ((LayoutItem)layout).Name;
+					countMember.BitOffset = 16u;
+					record.Elements.Add(1u, countMember);
 					// Record and layout are added together or not at all.
-					if (!dictionary.A().ContainsKey(record.Name()) && !dictionary.A().ContainsKey(((LayoutItem)layout).Name))
+					if (!dictionary.Layouts.ContainsKey(record.Name) && !dictionary.Layouts.ContainsKey(((LayoutItem)layout).Name))
 					{
-						dictionary.A().Add(record.Name(), record);
-						dictionary.A().Add(((LayoutItem)layout).Name, layout);
+						dictionary.Layouts.Add(record.Name, record);
+						dictionary.Layouts.Add(((LayoutItem)layout).Name, layout);
 					}
 				}
 			}
@@ -276,12 +276,12 @@ namespace App.Engine
 		/// </summary>
 		private void AddPrimitiveType(DictionaryDefinition dictionary, string typeName, uint bitSize)
 		{
-			if (!dictionary.A().ContainsKey(typeName))
+			if (!dictionary.Layouts.ContainsKey(typeName))
 			{
 				PrimitiveType primitive = new PrimitiveType(dictionary);
-				primitive.A(typeName);
-				primitive.A(bitSize);
-				dictionary.A().Add(typeName, primitive);
+				primitive.Name = typeName;
+				primitive.Depth = bitSize;
+				dictionary.Layouts.Add(typeName, primitive);
 			}
 		}
 
@@ -297,7 +297,7 @@ namespace App.Engine
 				return;
 			}
 			this.parser.options.PrefixMatch = true;
-			string prefix = definition.a().ToString(Localization.Messages.RR()) + Localization.Messages.Rr();
+			string prefix = definition.Index.ToString(Localization.Messages.RR()) + Localization.Messages.Rr();
 			byte subIndex = 0;
 			ushort value = 0;
 			DataType previousType = DataType.None;
@@ -343,54 +343,54 @@ namespace App.Engine
 				this.parser.TryReadUInt16(null, Localization.Messages.RQ(), ref flags);
 				if (flags != 0)
 				{
-					if (definition.e() == null)
+					if (definition.Flags == null)
 					{
-						definition.A(new m());
+						definition.Flags = new m();
 					}
-					definition.e().A(new Encoding2?(Encoding2.Fourth));
+					definition.Flags.PdoMapping = new Encoding2?(Encoding2.Fourth);
 				}
-				Marker marker = new Marker(definition.E());
-				marker.A(memberName);
-				marker.a(new DefaultValueDefinition());
+				SubItemDefinition marker = new SubItemDefinition(definition.DefaultValue);
+				marker.Name = memberName;
+				marker.DefaultValue = new DefaultValueDefinition();
 				if (!string.IsNullOrEmpty(defaultText))
 				{
-					this.SetDefaultValue(marker.B(), memberType, defaultText);
+					this.SetDefaultValue(marker.DefaultValue, memberType, defaultText);
 				}
-				definition.E().d().Add(marker);
+				definition.DefaultValue.SubItems.Add(marker);
 				this.RegisterDataType(dictionary, memberType);
 				StructDefinition member = new StructDefinition(record);
-				member.A(new uint?((uint)subIndex));
-				member.A(memberName);
-				member.a(FieldTypeExtensions.GetIndexedResourceKey(memberType, 0));
+				member.SubIndex = new uint?((uint)subIndex);
+				member.Name = memberName;
+				member.TypeName = FieldTypeExtensions.GetIndexedResourceKey(memberType, 0);
 				PrimitiveType primitive = new PrimitiveType(dictionary);
-				primitive.A(FieldTypeExtensions.GetBitSize(memberType, 0));
-				primitive.A(FieldTypeExtensions.GetIndexedResourceKey(memberType, 0));
-				member.A((LayoutItem)primitive);
+				primitive.Depth = FieldTypeExtensions.GetBitSize(memberType, 0);
+				primitive.Name = FieldTypeExtensions.GetIndexedResourceKey(memberType, 0);
+				member.Type = (LayoutItem)primitive;
 				if (!string.IsNullOrEmpty(sourceText))
 				{
 					StructDefinition target = member;
 					m info = new m();
 					M detail = new M();
-					detail.A(FieldTypeExtensions.ResolveSource(Priority.First, sourceText));
-					info.A(detail);
-					target.A(info);
+					detail.Access = FieldTypeExtensions.ResolveSource(Priority.First, sourceText);
+					info.Access = detail;
+					target.Flags = info;
 				}
-				KeyValuePair<uint, StructDefinition> last = record.A().LastOrDefault<KeyValuePair<uint, StructDefinition>>();
+				KeyValuePair<uint, StructDefinition> last = record.Elements.LastOrDefault<KeyValuePair<uint, StructDefinition>>();
 				// The first member gets no offset and the second gets 16. Each later member gets
 				// the previous D() plus the previous type's bit size, so UInt8, UInt16, UInt32,
 				// UInt8 give none, 16, 32, 64.
 				if (last.Value != null)
 				{
-					if (record.A().Count == 1)
+					if (record.Elements.Count == 1)
 					{
-						member.a(16u);
+						member.BitOffset = 16u;
 					}
 					else
 					{
-						member.a(last.Value.D() + FieldTypeExtensions.GetBitSize(previousType, 0));
+						member.BitOffset = last.Value.BitOffset + FieldTypeExtensions.GetBitSize(previousType, 0);
 					}
 				}
-				record.A().Add((uint)subIndex, member);
+				record.Elements.Add((uint)subIndex, member);
 				previousType = memberType;
 			}
 		}
@@ -482,7 +482,7 @@ namespace App.Engine
 			case DataType.Int64:
 				// Negative values are sign-extended to 64 bits, not cut to the type's width: -1
 				// for Int16 is stored as ulong.MaxValue.
-				target.B(new ulong?((ulong)this.ParseSigned(text)));
+				target.DefaultNumber = new ulong?((ulong)this.ParseSigned(text));
 				break;
 			case DataType.Bool:
 			case DataType.UInt8:
@@ -493,7 +493,7 @@ namespace App.Engine
 			case DataType.UInt48:
 			case DataType.UInt56:
 			case DataType.UInt64:
-				target.B(new ulong?(this.ParseUnsigned(text)));
+				target.DefaultNumber = new ulong?(this.ParseUnsigned(text));
 				break;
 			case DataType.Float32:
 			case DataType.Float64:
@@ -503,17 +503,17 @@ namespace App.Engine
 				// bytes in machine order.
 				if (double.TryParse(text, out value))
 				{
-					target.B((dataType == DataType.Float32) ? BitConverter.GetBytes((float)value) : BitConverter.GetBytes(value));
+					target.DefaultData = (dataType == DataType.Float32) ? BitConverter.GetBytes((float)value) : BitConverter.GetBytes(value);
 				}
 				break;
 			}
 			case DataType.Text:
-				target.A(text);
+				target.DefaultString = text;
 				break;
 			case DataType.FixedBytes:
 			case DataType.FixedChars:
 			case DataType.Bytes:
-				target.B(EniFileWriter.a(text));
+				target.DefaultData = EniFileWriter.DecodeBytes(text);
 				break;
 			}
 		}

@@ -4,6 +4,7 @@ namespace App.Engine
     using App.Engine.Models;
     using EcEniEngine;
     using EcResources;
+    using Logger = EcResources.Logger;
     using System;
     using System.Collections.Generic;
     using System.Text;
@@ -48,15 +49,15 @@ namespace App.Engine
             CoreSession session = this.slave.GetEniDocument().A();
             DictionaryDefinition header = this.slave.GetSlaveContext().B().k().A();
             ObjectDictionary dictionary = new ObjectDictionary(session, this.slave.GetSlaveContext().B().a(), header);
-            using (ProfileScope scope = ProfileScope.Begin(header.a().Count))
+            using (ProfileScope scope = ProfileScope.Begin(header.Objects.Count))
             {
-                foreach (KeyValuePair<uint, ObjectDefinition> pair in header.a())
+                foreach (KeyValuePair<uint, ObjectDefinition> pair in header.Objects)
                 {
                     ObjectDefinition definition = pair.Value;
                     Entry2 entry = new Entry2(dictionary);
                     entry.Index(pair.Key);
-                    entry.Name(definition.c());
-                    entry.Access(definition.d());
+                    entry.Name(definition.Name);
+                    entry.Access(definition.AccessFlags);
                     Entry2 item = entry;
                     // An entry whose type cannot be resolved is still added. It keeps the empty
                     // DataValue it was created with, and only a warning is reported.
@@ -76,16 +77,16 @@ namespace App.Engine
         private void BuildEntry(Entry2 entry, ObjectDefinition definition)
         {
             BuildContext context = new BuildContext {
-                InitialValue = definition.E(),
-                Size = definition.a(),
-                Name = definition.c()
+                InitialValue = definition.DefaultValue,
+                Size = definition.BitSize,
+                Name = definition.Name
             };
             // A type that is not declared is reported with the slave name and the type name, and
             // the entry value stays empty.
-            if (!definition.A().A().TryGetValue(definition.D(), out context.Definition))
+            if (!definition.Dictionary.Layouts.TryGetValue(definition.DataType, out context.Definition))
             {
-                object[] args = new object[] { this.slave.Name, definition.D() };
-                entry.Owner().Device().A().A(EcEniEngineCode.EWrnCoeOdDatatypeIsNotDeclared, args);
+                object[] args = new object[] { this.slave.Name, definition.DataType };
+                entry.Owner().Device().GetRoot().Publish(EcEniEngineCode.EWrnCoeOdDatatypeIsNotDeclared, args);
             }
             else
             {
@@ -118,7 +119,7 @@ namespace App.Engine
             else
             {
                 object[] args = new object[] { entry.Owner().ModuleId(), entry.SubIndex() };
-                entry.Owner().Device().A().A(EcEniEngineCode.EInfDatatypeNotFound, args);
+                entry.Owner().Device().GetRoot().Publish(EcEniEngineCode.EInfDatatypeNotFound, args);
             }
         }
 
@@ -132,18 +133,18 @@ namespace App.Engine
         {
             if (!Logger.InternalError.AssertArgument((entry != null) && ((definition != null) && (context != null)), Localization.Messages.nk()))
             {
-                foreach (KeyValuePair<uint, StructDefinition> pair in (context.Definition as RecordType).A())
+                foreach (KeyValuePair<uint, StructDefinition> pair in (context.Definition as RecordType).Elements)
                 {
                     StructDefinition member = pair.Value;
-                    if (!definition.A().A().TryGetValue(member.C(), out context.Definition))
+                    if (!definition.Dictionary.Layouts.TryGetValue(member.TypeName, out context.Definition))
                     {
-                        object[] args = new object[] { this.slave.Name, member.C() };
-                        entry.Owner().Device().A().A(EcEniEngineCode.EWrnCoeOdDatatypeIsNotDeclared, args);
+                        object[] args = new object[] { this.slave.Name, member.TypeName };
+                        entry.Owner().Device().GetRoot().Publish(EcEniEngineCode.EWrnCoeOdDatatypeIsNotDeclared, args);
                         // Stops at the first undeclared member type. Members already processed
                         // keep whatever they wrote.
                         return;
                     }
-                    context.Name = member.B();
+                    context.Name = member.Name;
                     this.BuildValue(entry, definition, context);
                 }
             }
@@ -161,7 +162,7 @@ namespace App.Engine
             {
                 EntryList children = new EntryList();
                 entry.Children(children);
-                foreach (ColumnInfo column in enumeration.a())
+                foreach (ColumnInfo column in enumeration.Items)
                 {
                     ChoiceOption option = new ChoiceOption();
                     option.Label(column.Name);
@@ -186,21 +187,21 @@ namespace App.Engine
             {
                 try
                 {
-                    if (context.InitialValue.A() != null)
+                    if (context.InitialValue.DefaultString != null)
                     {
                         ASCIIEncoding encoding = new ASCIIEncoding();
-                        entry.Value().Bytes(encoding.GetBytes(context.InitialValue.A()));
+                        entry.Value().Bytes(encoding.GetBytes(context.InitialValue.DefaultString));
                     }
-                    else if (context.InitialValue.b() != null)
+                    else if (context.InitialValue.DefaultData != null)
                     {
-                        entry.Value().Bytes(context.InitialValue.b());
+                        entry.Value().Bytes(context.InitialValue.DefaultData);
                     }
-                    else if (context.InitialValue.D().HasValue)
+                    else if (context.InitialValue.DefaultNumber.HasValue)
                     {
                         // The number is narrowed to float only for Register34, so the stored
                         // buffer is 4 bytes long and matches the exact length that AsFloat
                         // requires. Every other type stores the unnarrowed value.
-                        entry.Value().Bytes((dataType == RegisterKind.Register34) ? BitConverter.GetBytes((float) context.InitialValue.D().Value) : BitConverter.GetBytes(context.InitialValue.D().Value));
+                        entry.Value().Bytes((dataType == RegisterKind.Register34) ? BitConverter.GetBytes((float) context.InitialValue.DefaultNumber.Value) : BitConverter.GetBytes(context.InitialValue.DefaultNumber.Value));
                     }
                 }
                 catch
@@ -221,32 +222,32 @@ namespace App.Engine
             if (!Logger.InternalError.AssertArgument((entry != null) && ((definition != null) && (context != null)), Localization.Messages.nk()))
             {
                 PageLayout layout = context.Definition as PageLayout;
-                if (layout.Name.Length != 1)
+                if (layout.PageSizes.Length != 1)
                 {
                     object[] args = new object[] { entry.Owner().ModuleId(), entry.SubIndex() };
-                    entry.Owner().Device().A().A(EcEniEngineCode.EInfUnableToHandleCoeOdObject, args);
+                    entry.Owner().Device().GetRoot().Publish(EcEniEngineCode.EInfUnableToHandleCoeOdObject, args);
                 }
                 else
                 {
                     RegisterKind dataType = RegisterKind.Register1;
                     dataType = KeywordExtensions.ParseKeyword(dataType, context.Definition.Name);
-                    uint count = ((dataType != 0) ? ((uint) 1) : layout.Name[0].a());
+                    uint count = ((dataType != 0) ? ((uint) 1) : layout.PageSizes[0].Tma);
                     for (int i = 0; i < count; i++)
                     {
                         LayoutItem baseType;
                         DefaultValueDefinition initialValue = null;
                         // Without a base type name nothing can be resolved, so the warning is
                         // reported and the remaining passes are skipped.
-                        if (layout.A() == null)
+                        if (layout.FamilyName == null)
                         {
                             object[] args = new object[] { this.slave.Address, ((LayoutItem) layout).Name };
-                            entry.Owner().Device().A().A(EcEniEngineCode.EWrnCoeOdBaseTypeNameIsNotDeclared, args);
+                            entry.Owner().Device().GetRoot().Publish(EcEniEngineCode.EWrnCoeOdBaseTypeNameIsNotDeclared, args);
                             return;
                         }
-                        if (!definition.A().A().TryGetValue(layout.A(), out baseType))
+                        if (!definition.Dictionary.Layouts.TryGetValue(layout.FamilyName, out baseType))
                         {
-                            object[] args = new object[] { this.slave.Address, layout.A() };
-                            entry.Owner().Device().A().A(EcEniEngineCode.EWrnCoeOdDatatypeIsNotDeclared, args);
+                            object[] args = new object[] { this.slave.Address, layout.FamilyName };
+                            entry.Owner().Device().GetRoot().Publish(EcEniEngineCode.EWrnCoeOdDatatypeIsNotDeclared, args);
                             return;
                         }
                         string name = Localization.Messages.Cp();

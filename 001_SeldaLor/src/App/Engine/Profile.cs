@@ -265,10 +265,10 @@ namespace App.Engine
             XPathNodeIterator oXPathNodeIterator = oXPathNavigator.Select(Messages.XPathProfileEntries());
             // Entries load with Region.Second and alternates with Region.First; swapping these
             // would change how each list is read.
-            this.Entries(ProcessVariable.LoadAll(handle, Region.Second, oXPathNodeIterator));
+            this.Entries(ProcessVariable.ReadAll(handle, Region.Second, oXPathNodeIterator));
 
             XPathNodeIterator oXPathNodeIterator2 = oXPathNavigator.Select(Messages.XPathProfileAlternates());
-            this.Alternates(ProcessVariable.LoadAll(handle, Region.First, oXPathNodeIterator2));
+            this.Alternates(ProcessVariable.ReadAll(handle, Region.First, oXPathNodeIterator2));
 
             objXPath = oXPathNavigator.SelectSingleNode(Messages.XPathProfilePrimaryRange());
 

@@ -6,6 +6,7 @@ namespace App.Engine
     using App.Ethercat.Configuration;
     using EcEniEngine;
     using EcResources;
+    using Logger = EcResources.Logger;
     using Localization;
     using System;
     using System.Collections.Generic;

@@ -4,6 +4,7 @@ namespace App.Engine
     using System.Collections.Generic;
     using App.Engine.Codec;
     using EcResources;
+    using Logger = EcResources.Logger;
     using Localization;
     using Topology;
 

@@ -55,7 +55,7 @@ namespace App.EtherCat
         /// </summary>
         private readonly List<SlaveRecord> m_aoCoeSlaveIds = new List<SlaveRecord>();
 
-        public override ECError InitializeMaster(uint dwInstanceID, DN_EC_T_INIT_MASTER_PARMS oInitParms, DN_EC_T_INITRASPARAMS oOverlayInitRasParms, DN_EC_T_INIT_MBXGATEWAY_PARMS oInitMbxGatewayParms, bool AlreadyLoaded, DN_EC_T_SIMULATOR_INIT_PARMS oInitSimuParms, DN_EC_T_MONITOR_INIT_PARMS oInitMonitorParms, DN_EC_T_DAQ_INIT_PARMS oInitDaqParms)
+        public override ECError Initialize(uint dwInstanceID, DN_EC_T_INIT_MASTER_PARMS oInitParms, DN_EC_T_INITRASPARAMS oOverlayInitRasParms, DN_EC_T_INIT_MBXGATEWAY_PARMS oInitMbxGatewayParms, bool AlreadyLoaded, DN_EC_T_SIMULATOR_INIT_PARMS oInitSimuParms, DN_EC_T_MONITOR_INIT_PARMS oInitMonitorParms, DN_EC_T_DAQ_INIT_PARMS oInitDaqParms)
         {
             _master = new CEcMasterDotNet();
             // Port 6000 selects the remote access path: the gateway address is reused as a remote
@@ -100,7 +100,7 @@ namespace App.EtherCat
             }
         }
 
-        public override ECError DeinitMaster()
+        public override ECError Shutdown()
         {
             return _master.Deinit();
         }
@@ -207,7 +207,7 @@ namespace App.EtherCat
         private object GetObjectOrNull(ushort wObjGrpType)
         {
             object data;
-            if (GetObject(wObjGrpType, SeldaLor.EcDefaultSettings.MasterUnitMailboxTimeout, out data) == 0u)
+            if (ReadObject(wObjGrpType, SeldaLor.EcDefaultSettings.MasterUnitMailboxTimeout, out data) == 0u)
             {
                 return data;
             }
@@ -221,7 +221,7 @@ namespace App.EtherCat
         /// every handled range, while failed uploads inside a handled range still return success
         /// with zero or None fields.
         /// </summary>
-        public override ECError GetObject(ushort wObjGrpType, uint dwTimeout, out object data)
+        public override ECError ReadObject(ushort wObjGrpType, uint dwTimeout, out object data)
         {
             TryDoBusScan();
             data = null;
@@ -445,12 +445,12 @@ namespace App.EtherCat
             return 0u;
         }
 
-        public override ECError CoeSdoUpload(uint dwSlaveId, ushort wObjGrpType, byte wObjSubIndex, byte[] pbyInData, uint dwInDataLen, out uint pdwOutDataLen, uint dwTimeout, uint wTimeoutSec)
+        public override ECError TransferSdo(uint dwSlaveId, ushort wObjGrpType, byte wObjSubIndex, byte[] pbyInData, uint dwInDataLen, out uint pdwOutDataLen, uint dwTimeout, uint wTimeoutSec)
         {
             return DoCoeSdoUpload(dwSlaveId, wObjGrpType, wObjSubIndex, pbyInData, dwInDataLen, out pdwOutDataLen, dwTimeout, wTimeoutSec);
         }
 
-        public override ECError CoeSdoDownload(uint dwSlaveId, ushort wObjGrpType, byte wObjSubIndex, byte[] pbyInData, uint dwInDataLen, uint dwTimeout, uint wTimeoutSec)
+        public override ECError WriteSdoSegment(uint dwSlaveId, ushort wObjGrpType, byte wObjSubIndex, byte[] pbyInData, uint dwInDataLen, uint dwTimeout, uint wTimeoutSec)
         {
             // Writing master object 0x2002:0x0E is intercepted. It drops the cached scan and
             // writes 0xFF to 0xF200:0x10 instead of forwarding the payload.
@@ -479,7 +479,7 @@ namespace App.EtherCat
             // in the scan list, or the call fails with ErrorNotFound before any mailbox traffic.
             if (dwSlaveId != CEcMasterDotNet.s_MASTER_SLAVE_ID)
             {
-                ECError result = GetStationAddress(dwSlaveId, out wStationAddress);
+                ECError result = GetSlaveCount(dwSlaveId, out wStationAddress);
                 if (result != 0u)
                 {
                     return result;
@@ -500,7 +500,7 @@ namespace App.EtherCat
 
             if (dwSlaveId != CEcMasterDotNet.s_MASTER_SLAVE_ID)
             {
-                ECError result = GetStationAddress(dwSlaveId, out wStationAddress);
+                ECError result = GetSlaveCount(dwSlaveId, out wStationAddress);
                 if (result != 0u)
                 {
                     return result;
@@ -689,7 +689,7 @@ namespace App.EtherCat
             return dwResult;
         }
 
-        public override ECError GetAlStatus(uint dwSlaveId, out UInt16 pwDevStatus, out UInt16 pwDevControl)
+        public override ECError GetSlaveAddresses(uint dwSlaveId, out UInt16 pwDevStatus, out UInt16 pwDevControl)
         {
             pwDevStatus = 0;
             pwDevControl = 0;
@@ -709,13 +709,13 @@ namespace App.EtherCat
             return 0u;
         }
 
-        public override ECError WriteAlControl(uint dwSlaveId, UInt16 wDevControl, uint dwTimeout)
+        public override ECError SetSlaveTimeout(uint dwSlaveId, UInt16 wDevControl, uint dwTimeout)
         {
             // Subindex 2 is the same entry GetObject reads back as wALControl.
             return DownloadValue((int)(0xA000 + dwSlaveId), 2, wDevControl, dwTimeout);
         }
 
-        public override DN_EC_T_STATE GetMasterState()
+        public override DN_EC_T_STATE GetState()
         {
             DN_EC_T_COE_OBJ2001_DESC oEcT_COE_OBJ2001_DESC = GetObjectOrNull(0x2001) as DN_EC_T_COE_OBJ2001_DESC;
             if (oEcT_COE_OBJ2001_DESC == null)
@@ -725,12 +725,12 @@ namespace App.EtherCat
             return oEcT_COE_OBJ2001_DESC.masterState;
         }
 
-        public override ECError SetMasterState(uint dwSlaveId, DN_EC_T_STATE eSlaveState)
+        public override ECError RequestState(uint dwSlaveId, DN_EC_T_STATE eSlaveState)
         {
             return ErrorNotSupported;
         }
 
-        public override ECError SendRawFrame(byte wObjGrpType, uint dwSlaveSourceId, byte[] pbyOutBufSlaveData, UInt16 wOutBufSlaveDataMaxSize, uint dwTimeout)
+        public override ECError WriteMailbox(byte wObjGrpType, uint dwSlaveSourceId, byte[] pbyOutBufSlaveData, UInt16 wOutBufSlaveDataMaxSize, uint dwTimeout)
         {
             return ErrorNotSupported;
         }
@@ -756,7 +756,7 @@ namespace App.EtherCat
             return 0u;
         }
 
-        public override ECError GetSlaveDcInfo(uint dwSlaveId, out EcSlaveInfoDesc pStatistics)
+        public override ECError GetSlaveExtendedInfo(uint dwSlaveId, out EcSlaveInfoDesc pStatistics)
         {
             pStatistics = new EcSlaveInfoDesc();
 
@@ -775,12 +775,12 @@ namespace App.EtherCat
             return 0u;
         }
 
-        public override ECError SendMailboxFrame(bool fOutPdo, UInt16 wPdoLenInBit, ushort wPdoOffsInBits, byte[] aPdoStructDesc, UInt16 wPdoStrDescSize, uint dwSlaveId)
+        public override ECError WriteSlaveDataFast(bool fOutPdo, UInt16 wPdoLenInBit, ushort wPdoOffsInBits, byte[] aPdoStructDesc, UInt16 wPdoStrDescSize, uint dwSlaveId)
         {
             return ErrorNotSupported;
         }
 
-        public override ECError GetStatusNotify(out DN_EC_T_SB_STATUS_NTFY_DESC pSBStatus)
+        public override ECError GetStatusNotification(out DN_EC_T_SB_STATUS_NTFY_DESC pSBStatus)
         {
             pSBStatus = new DN_EC_T_SB_STATUS_NTFY_DESC();
             pSBStatus.dwSlaveCount = 0;
@@ -793,7 +793,7 @@ namespace App.EtherCat
         /// Returns 0 when no device has this address, which cannot be told apart from device number
         /// 0.
         /// </summary>
-        public override uint GetSlaveIndexByStation(ushort wStationAddress)
+        public override uint GetSlaveStateCode(ushort wStationAddress)
         {
             TryDoBusScan();
 
@@ -807,7 +807,7 @@ namespace App.EtherCat
             return oSlaveRecord.SlaveIndex;
         }
 
-        public override ECError GetStationAddress(uint dwSlaveId, out ushort wStationAddress)
+        public override ECError GetSlaveCount(uint dwSlaveId, out ushort wStationAddress)
         {
             TryDoBusScan();
 
@@ -853,14 +853,14 @@ namespace App.EtherCat
             return 0u;
         }
 
-        public override uint GetSlaveCount()
+        public override uint GetCycleCounter()
         {
             TryDoBusScan();
 
             return (uint)m_aoCoeSlaveIds.Count;
         }
 
-        public override uint CountSlaves()
+        public override uint GetWorkingCounter()
         {
             TryDoBusScan();
 
@@ -870,14 +870,14 @@ namespace App.EtherCat
         /// <summary>
         /// Always succeeds with address 0, without querying the bus.
         /// </summary>
-        public override ECError GetSlaveStatus(bool fUseStationAddress, ushort wRequestedAddress, out ushort pwSlaveAddress)
+        public override ECError GetSlaveAlStatus(bool fUseStationAddress, ushort wRequestedAddress, out ushort pwSlaveAddress)
         {
             pwSlaveAddress = 0;
 
             return 0u;
         }
 
-        public override ECError GetSlaveStatusAlt(bool fUseStationAddress, ushort wSlaveAddress, out ushort pwAddressAndBitMask)
+        public override ECError GetSlaveAlStatusCode(bool fUseStationAddress, ushort wSlaveAddress, out ushort pwAddressAndBitMask)
         {
             pwAddressAndBitMask = 0;
 

@@ -6,6 +6,7 @@ using EcEniEngine;
 using EcResources;
 using Localization;
 using Topology;
+using Logger = EcResources.Logger;
 
 namespace App.Outline
 {

@@ -9,6 +9,7 @@ using EcEniEngine;
 using EcResources;
 using Localization;
 using Topology;
+using Logger = EcResources.Logger;
 
 namespace App.Outline
 {
@@ -162,7 +163,7 @@ namespace App.Outline
 
         private Segment AddPrimitive(FileRecord record, IObjectDescriptor descriptor)
         {
-            DataKind kind = DataKind.Value1;
+            DataKind kind = DataKind.a;
             kind = DataKindExtensions.ParseDataKind(kind, descriptor.DataType.Name);
 
 
@@ -210,7 +211,7 @@ namespace App.Outline
                     else if (descriptor.Limit.D().HasValue)
                     {
                         // For Value36 the number is narrowed to float, so four bytes are stored.
-                        segment.Header.A(kind == DataKind.Value36 ? BitConverter.GetBytes((float)descriptor.Limit.D().Value)
+                        segment.Header.A(kind == DataKind.S ? BitConverter.GetBytes((float)descriptor.Limit.D().Value)
                                             : BitConverter.GetBytes(descriptor.Limit.D().Value));
                     }
                     if (descriptor.Limit.e().HasValue)
@@ -331,9 +332,9 @@ namespace App.Outline
                 return;
             }
             uint elementCount;
-            DataKind kind = DataKind.Value1;
+            DataKind kind = DataKind.a;
             kind = DataKindExtensions.ParseDataKind(kind, descriptor.DataType.Name);
-            if (kind != DataKind.Value0)
+            if (kind != DataKind.A)
             {
                 elementCount = 1U;
             }
@@ -371,7 +372,7 @@ namespace App.Outline
                 ObjectDescriptor created = new ObjectDescriptor();
                 created.Flags = descriptor.Flags;
                 created.Name = descriptor.Name;
-                created.DataType = (kind == DataKind.Value0 ? itemType : layout);
+                created.DataType = (kind == DataKind.A ? itemType : layout);
                 created.Index = index;
                 ObjectDescriptor item = created;
                 if (definition.E() != null)

@@ -11,6 +11,7 @@ using App.Diagnostics;
 using Localization;
 
 using EcResources;
+using Logger = EcResources.Logger;
 
 namespace App.Outline
 {

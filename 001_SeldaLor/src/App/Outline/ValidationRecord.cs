@@ -2,6 +2,7 @@ using System.Xml;
 using EcEniEngine;
 using EcResources;
 using Topology;
+using Logger = EcResources.Logger;
 
 namespace App.Outline
 {

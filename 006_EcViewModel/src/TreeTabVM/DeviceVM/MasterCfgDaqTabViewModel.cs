@@ -1,7 +1,4 @@
 using SeldaLor;
-using EcViewModel.DesignTime;
-using EcViewModel.Service.Navigation;
-using EcViewModel.Service.Settings;
 using EcViewModel.TreeVM;
 
 namespace EcViewModel.TreeTabVM.DeviceVM

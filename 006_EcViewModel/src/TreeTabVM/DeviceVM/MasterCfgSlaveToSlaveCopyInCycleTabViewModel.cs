@@ -1,6 +1,4 @@
 using SeldaLor;
-using EcViewModel.Service.Navigation;
-using EcViewModel.Service.Settings;
 using EcViewModel.TreeVM;
 
 namespace EcViewModel.TreeTabVM.DeviceVM

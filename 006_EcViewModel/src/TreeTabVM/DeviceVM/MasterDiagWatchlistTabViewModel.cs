@@ -1,9 +1,6 @@
 using SeldaLor;
-using EcViewModel.DesignTime;
 using EcViewModel.TreeVM;
 using EcViewModel.ItemVM;
-using EcViewModel.Service.Settings;
-using EcViewModel.Service.Navigation;
 
 namespace EcViewModel.TreeTabVM.DeviceVM
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using EcViewModel.Service.Language;
 
 namespace EcViewModel.TreeTabVM.RootVM
 {

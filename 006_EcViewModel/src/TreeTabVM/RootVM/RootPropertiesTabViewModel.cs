@@ -1,6 +1,3 @@
-using EcViewModel.DesignTime;
-using EcViewModel.Service.Navigation;
-using EcViewModel.Service.Settings;
 using EcViewModel.TreeVM;
 
 namespace EcViewModel.TreeTabVM.RootVM

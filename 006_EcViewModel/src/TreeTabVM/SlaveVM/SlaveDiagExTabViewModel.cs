@@ -1,12 +1,6 @@
 using SeldaLor;
-using EcViewModel.DesignTime;
-using EcViewModel.Service.Helper;
-using EcViewModel.Service.Settings;
 using EcViewModel.TreeVM;
-using EcViewModel.TreeVM.SlaveVM;
 using EcViewModel.ItemVM;
-using EcViewModel.Service.Language;
-using EcViewModel.Service.Navigation;
 
 namespace EcViewModel.TreeTabVM.SlaveVM
 {

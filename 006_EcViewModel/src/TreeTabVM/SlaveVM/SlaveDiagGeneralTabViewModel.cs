@@ -1,8 +1,5 @@
 using SeldaLor;
 using EcEniEngine;
-using EcViewModel.DesignTime;
-using EcViewModel.Service.Navigation;
-using EcViewModel.Service.Settings;
 using EcViewModel.TreeVM;
 
 namespace EcViewModel.TreeTabVM.SlaveVM

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
 using EcResources;
+using Logger = EcResources.Logger;
 using App.Diagnostics;
 using Localization;
 using Topology;

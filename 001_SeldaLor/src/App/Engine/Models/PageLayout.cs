@@ -74,7 +74,7 @@ namespace App.Engine.Models
 			}
 
 			//Set non-ceator specifc properties
-			PrimitiveType.A(context, this, navigator);
+			PrimitiveType.ReadCommon(context, this, navigator);
 
 			XPathNavigator node;
 			XPathNodeIterator iterator;
@@ -143,7 +143,7 @@ namespace App.Engine.Models
 			}
 
 			// Children are written last, inside this element, before it is closed.
-			PrimitiveType.A(writer, this.Children);
+			PrimitiveType.WriteChildren(writer, this.Children);
 
 			//End element
 			writer.WriteEndElement();

@@ -508,20 +508,20 @@ namespace App.Ethercat.Configuration
 								List<ProcessVariable> txPdos = configuration.Slave.Definition.ProcessImage.TxPdos;
 								// Each symbol gets its own transmit object 0x1A00 + txIndex, at
 								// object 0x6000 + 16 per index.
-								ProcessVariable pdo = txPdos.FirstOrDefault(p => p.Index == 6656u + txIndex);
+								ProcessVariable pdo = txPdos.FirstOrDefault(p => p.Sequence == 6656u + txIndex);
 								if (pdo == null)
 								{
 									int syncManager = IndexAllocator.Allocate(configuration.Slave.Definition.ProcessImage.SyncManagers, SourceKind.Source4);
-									pdo = new ProcessVariable(Region.First) { Index = 6656u + txIndex, Name = group.Name + Messages.aeY(), Fixed = true, Mandatory = true };
+									pdo = new ProcessVariable(Region.First) { Sequence = 6656u + txIndex, Text = group.Name + Messages.aeY(), IsEnabled = true, RequiredFlag = true };
 									// A non-positive allocator result leaves the object without a
 									// sync manager.
 									if (syncManager > 0)
 									{
-										pdo.SyncManager = (uint)syncManager;
-										uint? syncUnit = configuration.Slave.Definition.ProcessImage.GetSyncUnit(pdo.SyncManager.Value);
+										pdo.MinValue = (uint)syncManager;
+										uint? syncUnit = configuration.Slave.Definition.ProcessImage.GetSyncUnit(pdo.MinValue.Value);
 										if (syncUnit.HasValue)
 										{
-											pdo.SyncUnit = syncUnit;
+											pdo.MaxValue = syncUnit;
 										}
 									}
 									txPdos.Add(pdo);
@@ -535,11 +535,11 @@ namespace App.Ethercat.Configuration
 									Index = 24576u + 16u * txIndex,
 									SubIndex = position
 								};
-								pdo.Entries.Add(element);
+								pdo.Items.Add(element);
 								ProcessVariable padded = configuration.Slave.Definition.ProcessImage.TxPdos.FirstOrDefault(p => p.Index == 6656u + txIndex);
 								// An odd count of elements is padded with one more so the object
 								// length stays a whole number of element pairs.
-								if (padded != null && padded.BitLength / elementSize % 2u != 0u)
+								if (padded != null && padded.Weight / elementSize % 2u != 0u)
 								{
 									AddPadding(padded, elementSize);
 								}
@@ -557,18 +557,18 @@ namespace App.Ethercat.Configuration
 								{
 									position++;
 									List<ProcessVariable> rxPdos = configuration.Slave.Definition.ProcessImage.RxPdos;
-									ProcessVariable pdo = rxPdos.FirstOrDefault(p => p.Index == 5632u + rxIndex);
+									ProcessVariable pdo = rxPdos.FirstOrDefault(p => p.Sequence == 5632u + rxIndex);
 									if (pdo == null)
 									{
 										int syncManager = IndexAllocator.Allocate(configuration.Slave.Definition.ProcessImage.SyncManagers, SourceKind.Source3);
-										pdo = new ProcessVariable(Region.Second) { Index = 5632u + rxIndex, Name = group.Name + Messages.aFA(), Fixed = true, Mandatory = true };
+										pdo = new ProcessVariable(Region.Second) { Sequence = 5632u + rxIndex, Text = group.Name + Messages.aFA(), IsEnabled = true, RequiredFlag = true };
 										if (syncManager > 0)
 										{
-											pdo.SyncManager = (uint)syncManager;
-											uint? syncUnit = configuration.Slave.Definition.ProcessImage.GetSyncUnit(pdo.SyncManager.Value);
+											pdo.MinValue = (uint)syncManager;
+											uint? syncUnit = configuration.Slave.Definition.ProcessImage.GetSyncUnit(pdo.MinValue.Value);
 											if (syncUnit.HasValue)
 											{
-												pdo.SyncUnit = syncUnit;
+												pdo.MaxValue = syncUnit;
 											}
 										}
 										rxPdos.Add(pdo);
@@ -582,14 +582,14 @@ namespace App.Ethercat.Configuration
 										Index = 28672u + 16u * rxIndex,
 										SubIndex = position
 									};
-									pdo.Entries.Add(element);
+									pdo.Items.Add(element);
 								}
 							}
 						}
 						// Unlike the transmit side, receive padding and rxIndex advance once per
 						// port group, not per symbol.
 						ProcessVariable lastRx = configuration.Slave.Definition.ProcessImage.RxPdos.FirstOrDefault(p => p.Index == 5632u + rxIndex);
-						if (lastRx != null && lastRx.BitLength / elementSize % 2u != 0u)
+						if (lastRx != null && lastRx.Weight / elementSize % 2u != 0u)
 						{
 							AddPadding(lastRx, elementSize);
 						}
@@ -619,8 +619,8 @@ namespace App.Ethercat.Configuration
 					}
 					if (count == 0u)
 					{
-						status.Entries.Clear();
-						status.Entries.Add(new VariableElement { BitLength = 1u });
+						status.Items.Clear();
+						status.Items.Add(new VariableElement { BitLength = 1u });
 					}
 					VariableElement element = new VariableElement
 					{
@@ -630,8 +630,8 @@ namespace App.Ethercat.Configuration
 						Index = 61699u,
 						SubIndex = 1u + count
 					};
-					status.Entries.Add(element);
-					status.Recalculate();
+					status.Items.Add(element);
+					status.RecomputeWeight();
 					count++;
 				}
 			}
@@ -659,8 +659,8 @@ namespace App.Ethercat.Configuration
 				DataType = null,
 				BitOffset = 0u
 			};
-			pdo.Entries.Add(padding);
-			pdo.Recalculate();
+			pdo.Items.Add(padding);
+			pdo.RecomputeWeight();
 		}
 
 		/// <summary>
@@ -674,18 +674,18 @@ namespace App.Ethercat.Configuration
 				if (!group.IsEnabled && !group.Children[0].PdoConfigs[0].Entries[6].Value.Equals(Messages.T()))
 				{
 					List<ProcessVariable> txPdos = configuration.Slave.Definition.ProcessImage.TxPdos;
-					ProcessVariable pdo = txPdos.FirstOrDefault(p => p.Index == 6787u);
+					ProcessVariable pdo = txPdos.FirstOrDefault(p => p.Sequence == 6787u);
 					if (pdo == null)
 					{
 						int syncManager = IndexAllocator.Allocate(configuration.Slave.Definition.ProcessImage.SyncManagers, SourceKind.Source4);
-						pdo = new ProcessVariable(Region.First) { Index = 6787u, Name = Messages.aFb(), Fixed = true, Mandatory = true };
+						pdo = new ProcessVariable(Region.First) { Sequence = 6787u, Text = Messages.aFb(), IsEnabled = true, RequiredFlag = true };
 						if (syncManager > 0)
 						{
-							pdo.SyncManager = (uint)syncManager;
-							uint? syncUnit = configuration.Slave.Definition.ProcessImage.GetSyncUnit(pdo.SyncManager.Value);
+							pdo.MinValue = (uint)syncManager;
+							uint? syncUnit = configuration.Slave.Definition.ProcessImage.GetSyncUnit(pdo.MinValue.Value);
 							if (syncUnit.HasValue)
 							{
-								pdo.SyncUnit = syncUnit;
+								pdo.MaxValue = syncUnit;
 							}
 						}
 						txPdos.Add(pdo);
@@ -698,8 +698,8 @@ namespace App.Ethercat.Configuration
 						Index = 61698u,
 						SubIndex = 1u + count
 					};
-					pdo.Entries.Add(element);
-					pdo.Recalculate();
+					pdo.Items.Add(element);
+					pdo.RecomputeWeight();
 					count++;
 				}
 			}

@@ -558,13 +558,13 @@ namespace App.Ethercat.Configuration
                         foreach (var item in definition.Entries)
                         {
                             PdoEntryConfig entry = new PdoEntryConfig();
-                            entry.BitSize = item.BitSize();
-                            entry.Name = item.Name();
-                            entry.ValueObject = item.Description();
+                            entry.BitSize = item.BitSize;
+                            entry.Name = item.Name;
+                            entry.ValueObject = item.Description;
                             entry.CachedValue = item;
-                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit());
-                            entry.IsSpecialType = item.DisplayName().Equals(Localization.Messages.Ka());
-                            entry.DataType = item.DataType();
+                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit);
+                            entry.IsSpecialType = item.DisplayName.Equals(Localization.Messages.Ka());
+                            entry.DataType = item.DataType;
                             entry.PdoConfig = config;
 
                             string value = this.configuration.GetEntryValue(item);
@@ -583,8 +583,8 @@ namespace App.Ethercat.Configuration
                     var settings = this.configuration.PdoConfigs.FirstOrDefault(c => c.Index == definition.Index);
                     // This reads fixed entry positions 16 and 19 of the stored settings, so the
                     // settings list must have at least 20 entries.
-                    if (settings != null && settings.Entries[16].Value().Equals(Localization.Messages.T()) &&
-                        settings.Entries[19].Value().Equals(Localization.Messages.S()))
+                    if (settings != null && settings.Entries[16].Value.Equals(Localization.Messages.T()) &&
+                        settings.Entries[19].Value.Equals(Localization.Messages.S()))
                     {
                         ProcessDataGroup keyGroup = new ProcessDataGroup();
                         keyGroup.Name = Localization.Messages.aFt();
@@ -602,15 +602,15 @@ namespace App.Ethercat.Configuration
                         foreach (var item in definition.Entries)
                         {
                             PdoEntryConfig entry = new PdoEntryConfig();
-                            entry.BitSize = item.BitSize();
-                            entry.Name = item.Name();
-                            entry.ValueObject = item.Description();
+                            entry.BitSize = item.BitSize;
+                            entry.Name = item.Name;
+                            entry.ValueObject = item.Description;
                             entry.CachedValue = item;
-                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit());
-                            entry.IsSpecialType = item.DisplayName().Equals(Localization.Messages.Ka());
-                            entry.DataType = item.DataType();
+                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit);
+                            entry.IsSpecialType = item.DisplayName.Equals(Localization.Messages.Ka());
+                            entry.DataType = item.DataType;
                             entry.PdoConfig = config;
-                            entry.IsEnabled = item.IsEnabled();
+                            entry.IsEnabled = item.IsEnabled;
 
                             string value = this.configuration.GetEntryValue(item);
                             entry.ValueObject = SlaveConfiguration2.ConvertEntryValue(item, value);
@@ -628,7 +628,7 @@ namespace App.Ethercat.Configuration
                     var settings = this.configuration.PdoConfigs.FirstOrDefault(c => c.Index == definition.Index);
                     // When settings are stored but entry 6 does not match, the definition is
                     // skipped entirely. When nothing is stored, the module is always created.
-                    if (settings != null && !settings.Entries[6].Value().Equals(Localization.Messages.S()))
+                    if (settings != null && !settings.Entries[6].Value.Equals(Localization.Messages.S()))
                     {
                         continue;
                     }
@@ -661,15 +661,15 @@ namespace App.Ethercat.Configuration
                     foreach (var item in definition.Entries)
                     {
                         PdoEntryConfig entry = new PdoEntryConfig();
-                        entry.BitSize = item.BitSize();
-                        entry.Name = item.Name();
-                        entry.ValueObject = item.Description();
+                        entry.BitSize = item.BitSize;
+                        entry.Name = item.Name;
+                        entry.ValueObject = item.Description;
                         entry.CachedValue = item;
-                        entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit());
-                        entry.IsSpecialType = item.DisplayName().Equals(Localization.Messages.Ka());
-                        entry.DataType = item.DataType();
+                        entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit);
+                        entry.IsSpecialType = item.DisplayName.Equals(Localization.Messages.Ka());
+                        entry.DataType = item.DataType;
                         entry.PdoConfig = config;
-                        entry.IsEnabled = item.IsEnabled();
+                        entry.IsEnabled = item.IsEnabled;
 
                         string value = this.configuration.GetEntryValue(item);
                         entry.ValueObject = SlaveConfiguration2.ConvertEntryValue(item, value);
@@ -678,9 +678,9 @@ namespace App.Ethercat.Configuration
                         config.Entries.Add(entry);
                     }
 
-                    if (settings != null && settings.Entries[7].ValueObject().ToString() != string.Empty)
+                    if (settings != null && settings.Entries[7].ValueObject.ToString() != string.Empty)
                     {
-                        module.Name = settings.Entries[7].ValueObject().ToString();
+                        module.Name = settings.Entries[7].ValueObject.ToString();
                     }
 
                     dataGroup.PdoConfigs.Add(config);
@@ -689,13 +689,13 @@ namespace App.Ethercat.Configuration
                 if (definition.Index > 8192 && definition.Index < 9473)
                 {
                     var settings = this.configuration.PdoConfigs.FirstOrDefault(c => c.Index == definition.Index);
-                    if (settings != null && settings.Entries[5].Value().Equals(Localization.Messages.S()))
+                    if (settings != null && settings.Entries[5].Value.Equals(Localization.Messages.S()))
                     {
                         var module = new ProcessDataGroup();
                         module.Index = definition.Index - 8192;
                         // This unboxing cast needs entry 0 to hold a boxed uint. The value is used
                         // as the index of the parent group it is matched against.
-                        module.BitOffset = (uint)settings.Entries[0].ValueObject();
+                        module.BitOffset = (uint)settings.Entries[0].ValueObject;
                         module.Name = Localization.Messages.aFW() + module.Index;
 
                         var dataGroup = new ProcessDataGroup();
@@ -709,15 +709,15 @@ namespace App.Ethercat.Configuration
                         foreach (var item in definition.Entries)
                         {
                             PdoEntryConfig entry = new PdoEntryConfig();
-                            entry.BitSize = item.BitSize();
-                            entry.Name = item.Name();
-                            entry.ValueObject = item.Description();
+                            entry.BitSize = item.BitSize;
+                            entry.Name = item.Name;
+                            entry.ValueObject = item.Description;
                             entry.CachedValue = item;
-                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit());
-                            entry.IsSpecialType = item.DisplayName().Equals(Localization.Messages.Ka());
-                            entry.DataType = item.DataType();
+                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit);
+                            entry.IsSpecialType = item.DisplayName.Equals(Localization.Messages.Ka());
+                            entry.DataType = item.DataType;
                             entry.PdoConfig = config;
-                            entry.IsEnabled = item.IsEnabled();
+                            entry.IsEnabled = item.IsEnabled;
 
                             string value = this.configuration.GetEntryValue(item);
                             entry.ValueObject = SlaveConfiguration2.ConvertEntryValue(item, value);
@@ -726,9 +726,9 @@ namespace App.Ethercat.Configuration
                             config.Entries.Add(entry);
                         }
 
-                        if (settings.Entries[6].ValueObject().ToString() != string.Empty)
+                        if (settings.Entries[6].ValueObject.ToString() != string.Empty)
                         {
-                            module.Name = settings.Entries[6].ValueObject().ToString();
+                            module.Name = settings.Entries[6].ValueObject.ToString();
                         }
 
                         dataGroup.PdoConfigs.Add(config);
@@ -739,16 +739,16 @@ namespace App.Ethercat.Configuration
                         var parent = groups.FirstOrDefault(g => g.Index == module.BitOffset);
                         if (parent != null)
                         {
-                            if (settings.Entries[7].Value().Equals(Localization.Messages.S()))
+                            if (settings.Entries[7].Value.Equals(Localization.Messages.S()))
                             {
                                 // Worked example: with a parent whose first data entry holds 10
                                 // and two modules already in its first module list, the value is
                                 // 384 + 10 + 2*256 = 906. The count is read before this module is
                                 // added, so each module in the same list is 256 apart.
-                                dataGroup.PdoConfigs[0].Entries[1].ValueObject(384u +
-                                    (ushort)parent.Children[0].PdoConfigs[0].Entries()[0].ValueObject() +
-                                    (uint)(parent.Children[1].Children.Count * 256));
-                                dataGroup.PdoConfigs[0].Entries[1].Value(dataGroup.PdoConfigs[0].Entries[1].ValueObject.ToString());
+                                dataGroup.PdoConfigs[0].Entries[1].ValueObject = 384u +
+                                    (ushort)parent.Children[0].PdoConfigs[0].Entries[0].ValueObject +
+                                    (uint)(parent.Children[1].Children.Count * 256);
+                                dataGroup.PdoConfigs[0].Entries[1].Value = dataGroup.PdoConfigs[0].Entries[1].ValueObject.ToString();
                             }
 
                             parent.Children[1].Children.Add(module);
@@ -763,13 +763,13 @@ namespace App.Ethercat.Configuration
                 if (definition.Index > 9472 && definition.Index < 12288)
                 {
                     var settings = this.configuration.PdoConfigs.FirstOrDefault(c => c.Index == definition.Index);
-                    if (settings != null && settings.Entries[5].Value().Equals(Localization.Messages.S()))
+                    if (settings != null && settings.Entries[5].Value.Equals(Localization.Messages.S()))
                     {
                         var module = new ProcessDataGroup();
                         module.Index = definition.Index - 8192;
                         // Devices in this range subtract 8192 too, so their Index starts at 1281.
                         // The name subtracts a further 1280 to number them from 1.
-                        module.BitOffset = (uint)settings.Entries[0].ValueObject();
+                        module.BitOffset = (uint)settings.Entries[0].ValueObject;
                         module.Name = Localization.Messages.aFw() + (module.Index - 1280);
 
                         var dataGroup = new ProcessDataGroup();
@@ -783,15 +783,15 @@ namespace App.Ethercat.Configuration
                         foreach (var item in definition.Entries)
                         {
                             PdoEntryConfig entry = new PdoEntryConfig();
-                            entry.BitSize = item.BitSize();
-                            entry.Name = item.Name();
-                            entry.ValueObject = item.Description();
+                            entry.BitSize = item.BitSize;
+                            entry.Name = item.Name;
+                            entry.ValueObject = item.Description;
                             entry.CachedValue = item;
-                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit());
-                            entry.IsSpecialType = item.DisplayName().Equals(Localization.Messages.Ka());
-                            entry.DataType = item.DataType();
+                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit);
+                            entry.IsSpecialType = item.DisplayName.Equals(Localization.Messages.Ka());
+                            entry.DataType = item.DataType;
                             entry.PdoConfig = config;
-                            entry.IsEnabled = item.IsEnabled();
+                            entry.IsEnabled = item.IsEnabled;
 
                             string value = this.configuration.GetEntryValue(item);
                             entry.ValueObject = SlaveConfiguration2.ConvertEntryValue(item, value);
@@ -800,9 +800,9 @@ namespace App.Ethercat.Configuration
                             config.Entries.Add(entry);
                         }
 
-                        if (settings.Entries[6].ValueObject().ToString() != string.Empty)
+                        if (settings.Entries[6].ValueObject.ToString() != string.Empty)
                         {
-                            module.Name = settings.Entries[6].ValueObject().ToString();
+                            module.Name = settings.Entries[6].ValueObject.ToString();
                         }
 
                         dataGroup.PdoConfigs.Add(config);
@@ -810,15 +810,15 @@ namespace App.Ethercat.Configuration
                         var parent = groups.FirstOrDefault(g => g.Index == module.BitOffset);
                         if (parent != null)
                         {
-                            if (settings.Entries[7].Value().Equals(Localization.Messages.S()))
+                            if (settings.Entries[7].Value.Equals(Localization.Messages.S()))
                             {
                                 // This is the same rule as the input case but with a base of 512
                                 // and the parent's third child list. For example, 512 + 10 + 1*256
                                 // = 778 when one module is already listed.
-                                dataGroup.PdoConfigs[0].Entries[1].ValueObject(512u +
-                                    (ushort)parent.Children[0].PdoConfigs[0].Entries()[0].ValueObject() +
-                                    (uint)(parent.Children[2].Children.Count * 256));
-                                dataGroup.PdoConfigs[0].Entries[1].Value(dataGroup.PdoConfigs[0].Entries[1].ValueObject.ToString());
+                                dataGroup.PdoConfigs[0].Entries[1].ValueObject = 512u +
+                                    (ushort)parent.Children[0].PdoConfigs[0].Entries[0].ValueObject +
+                                    (uint)(parent.Children[2].Children.Count * 256);
+                                dataGroup.PdoConfigs[0].Entries[1].Value = dataGroup.PdoConfigs[0].Entries[1].ValueObject.ToString();
                             }
 
                             parent.Children[2].Children.Add(module);
@@ -833,11 +833,11 @@ namespace App.Ethercat.Configuration
                 if (definition.Index > 12288 && definition.Index < 16384)
                 {
                     var settings = this.configuration.PdoConfigs.FirstOrDefault(c => c.Index == definition.Index);
-                    if (settings != null && settings.Entries[2].Value().Equals(Localization.Messages.S()))
+                    if (settings != null && settings.Entries[2].Value.Equals(Localization.Messages.S()))
                     {
                         var module = new ProcessDataGroup();
                         module.Index = definition.Index - 12288;
-                        module.BitOffset = (uint)settings.Entries[0].ValueObject();
+                        module.BitOffset = (uint)settings.Entries[0].ValueObject;
                         module.Name = Localization.Messages.aFX() + module.Index;
 
                         PdoConfig config = new PdoConfig();
@@ -847,15 +847,15 @@ namespace App.Ethercat.Configuration
                         foreach (var item in definition.Entries)
                         {
                             PdoEntryConfig entry = new PdoEntryConfig();
-                            entry.BitSize = item.BitSize();
-                            entry.Name = item.Name();
-                            entry.ValueObject = item.Description();
+                            entry.BitSize = item.BitSize;
+                            entry.Name = item.Name;
+                            entry.ValueObject = item.Description;
                             entry.CachedValue = item;
-                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit());
-                            entry.IsSpecialType = item.DisplayName().Equals(Localization.Messages.Ka());
-                            entry.DataType = item.DataType();
+                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit);
+                            entry.IsSpecialType = item.DisplayName.Equals(Localization.Messages.Ka());
+                            entry.DataType = item.DataType;
                             entry.PdoConfig = config;
-                            entry.IsEnabled = item.IsEnabled();
+                            entry.IsEnabled = item.IsEnabled;
 
                             string value = this.configuration.GetEntryValue(item);
                             entry.ValueObject = SlaveConfiguration2.ConvertEntryValue(item, value);
@@ -864,9 +864,9 @@ namespace App.Ethercat.Configuration
                             config.Entries.Add(entry);
                         }
 
-                        if (settings.Entries[3].ValueObject().ToString() != string.Empty)
+                        if (settings.Entries[3].ValueObject.ToString() != string.Empty)
                         {
-                            module.Name = settings.Entries[3].ValueObject().ToString();
+                            module.Name = settings.Entries[3].ValueObject.ToString();
                         }
 
                         module.PdoConfigs.Add(config);
@@ -923,11 +923,11 @@ namespace App.Ethercat.Configuration
                 if (definition.Index > 16384 && definition.Index < 24576)
                 {
                     var settings = this.configuration.PdoConfigs.FirstOrDefault(c => c.Index == definition.Index);
-                    if (settings != null && settings.Entries[5].Value().Equals(Localization.Messages.S()))
+                    if (settings != null && settings.Entries[5].Value.Equals(Localization.Messages.S()))
                     {
                         var module = new ProcessDataGroup();
                         module.Index = definition.Index - 16384;
-                        module.BitOffset = (uint)settings.Entries[0].ValueObject();
+                        module.BitOffset = (uint)settings.Entries[0].ValueObject;
                         module.Name = Localization.Messages.aFx() + module.Index;
 
                         var dataGroup = new ProcessDataGroup();
@@ -940,15 +940,15 @@ namespace App.Ethercat.Configuration
                         foreach (var item in definition.Entries)
                         {
                             PdoEntryConfig entry = new PdoEntryConfig();
-                            entry.BitSize = item.BitSize();
-                            entry.Name = item.Name();
-                            entry.ValueObject = item.Description();
+                            entry.BitSize = item.BitSize;
+                            entry.Name = item.Name;
+                            entry.ValueObject = item.Description;
                             entry.CachedValue = item;
-                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit());
-                            entry.IsSpecialType = item.DisplayName().Equals(Localization.Messages.Ka());
-                            entry.DataType = item.DataType();
+                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit);
+                            entry.IsSpecialType = item.DisplayName.Equals(Localization.Messages.Ka());
+                            entry.DataType = item.DataType;
                             entry.PdoConfig = config;
-                            entry.IsEnabled = item.IsEnabled();
+                            entry.IsEnabled = item.IsEnabled;
 
                             string value = this.configuration.GetEntryValue(item);
                             entry.ValueObject = SlaveConfiguration2.ConvertEntryValue(item, value);
@@ -957,9 +957,9 @@ namespace App.Ethercat.Configuration
                             config.Entries.Add(entry);
                         }
 
-                        if (settings.Entries[6].ValueObject().ToString() != string.Empty)
+                        if (settings.Entries[6].ValueObject.ToString() != string.Empty)
                         {
-                            module.Name = settings.Entries[6].ValueObject().ToString();
+                            module.Name = settings.Entries[6].ValueObject.ToString();
                         }
 
                         dataGroup.PdoConfigs.Add(config);
@@ -996,11 +996,11 @@ namespace App.Ethercat.Configuration
                         break;
                     }
                     var settings = this.configuration.PdoConfigs.FirstOrDefault(c => c.Index == definition.Index);
-                    if (settings != null && settings.Entries[3].Value().Equals(Localization.Messages.S()))
+                    if (settings != null && settings.Entries[3].Value.Equals(Localization.Messages.S()))
                     {
                         var module = new ProcessDataGroup();
                         module.Index = definition.Index - 24576;
-                        module.BitOffset = (uint)settings.Entries[0].ValueObject();
+                        module.BitOffset = (uint)settings.Entries[0].ValueObject;
                         module.Name = Localization.Messages.aFY() + module.Index;
 
                         var dataGroup = new ProcessDataGroup();
@@ -1013,15 +1013,15 @@ namespace App.Ethercat.Configuration
                         foreach (var item in definition.Entries)
                         {
                             PdoEntryConfig entry = new PdoEntryConfig();
-                            entry.BitSize = item.BitSize();
-                            entry.Name = item.Name();
-                            entry.ValueObject = item.Description();
+                            entry.BitSize = item.BitSize;
+                            entry.Name = item.Name;
+                            entry.ValueObject = item.Description;
                             entry.CachedValue = item;
-                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit());
-                            entry.IsSpecialType = item.DisplayName().Equals(Localization.Messages.Ka());
-                            entry.DataType = item.DataType();
+                            entry.Options = SlaveConfiguration2.ParseKeyValueList(item.Unit);
+                            entry.IsSpecialType = item.DisplayName.Equals(Localization.Messages.Ka());
+                            entry.DataType = item.DataType;
                             entry.PdoConfig = config;
-                            entry.IsEnabled = item.IsEnabled();
+                            entry.IsEnabled = item.IsEnabled;
 
                             string value = this.configuration.GetEntryValue(item);
                             entry.ValueObject = SlaveConfiguration2.ConvertEntryValue(item, value);
@@ -1145,7 +1145,7 @@ namespace App.Ethercat.Configuration
                         entry4.Value = entry4.ValueObject.ToString();
 
                         PdoEntryConfig entry5 = new PdoEntryConfig { Name = Localization.Messages.CC() };
-                        entry5.ValueObject = module.Children[0].PdoConfigs()[0].Entries()[1].ValueObject();
+                        entry5.ValueObject = module.Children[0].PdoConfigs[0].Entries[1].ValueObject;
                         entry5.IsSpecialType = true;
                         entry5.DataType = Localization.Messages.QD();
                         entry5.PdoConfig = config;
@@ -1217,7 +1217,7 @@ namespace App.Ethercat.Configuration
                         entry4.Value = entry4.ValueObject.ToString();
 
                         PdoEntryConfig entry5 = new PdoEntryConfig { Name = Localization.Messages.CC() };
-                        entry5.ValueObject = module.Children[0].PdoConfigs()[0].Entries()[2].ValueObject();
+                        entry5.ValueObject = module.Children[0].PdoConfigs[0].Entries[2].ValueObject;
                         entry5.IsSpecialType = true;
                         entry5.DataType = Localization.Messages.QD();
                         entry5.PdoConfig = config;
@@ -1291,7 +1291,7 @@ namespace App.Ethercat.Configuration
                         entry4.Value = entry4.ValueObject.ToString();
 
                         PdoEntryConfig entry5 = new PdoEntryConfig { Name = Localization.Messages.CC() };
-                        entry5.ValueObject = module.Children[0].PdoConfigs()[0].Entries()[1].ValueObject();
+                        entry5.ValueObject = module.Children[0].PdoConfigs[0].Entries[1].ValueObject;
                         entry5.IsSpecialType = true;
                         entry5.DataType = Localization.Messages.QD();
                         entry5.PdoConfig = config;
@@ -1360,7 +1360,7 @@ namespace App.Ethercat.Configuration
                         entry4.Value = entry4.ValueObject.ToString();
 
                         PdoEntryConfig entry5 = new PdoEntryConfig { Name = Localization.Messages.CC() };
-                        entry5.ValueObject = module.Children[0].PdoConfigs()[0].Entries()[2].ValueObject();
+                        entry5.ValueObject = module.Children[0].PdoConfigs[0].Entries[2].ValueObject;
                         entry5.IsSpecialType = true;
                         entry5.DataType = Localization.Messages.QD();
                         entry5.PdoConfig = config;
@@ -1718,7 +1718,7 @@ namespace App.Ethercat.Configuration
             {
                 int slot = IndexAllocator.A(this.configuration.Slave.A().a().z(), SourceKind.Source4);
 
-                if (station.Children[0].PdoConfigs[1].Entries[19].Value().Equals(Localization.Messages.T()))
+                if (station.Children[0].PdoConfigs[1].Entries[19].Value.Equals(Localization.Messages.T()))
                 {
                     // Clears bit 1 (mask 253 = 0b11111101) of the byte at the allocated slot,
                     // leaving the other bits as they are. The slot is used as an index before the
@@ -1756,7 +1756,7 @@ namespace App.Ethercat.Configuration
             {
                 int slot = IndexAllocator.A(this.configuration.Slave.A().a().z(), SourceKind.Source3);
 
-                if (station.Children[0].PdoConfigs[1].Entries[19].Value().Equals(Localization.Messages.T()))
+                if (station.Children[0].PdoConfigs[1].Entries[19].Value.Equals(Localization.Messages.T()))
                 {
                     this.configuration.Slave.A().a().z()[slot].A((byte)(
                         this.configuration.Slave.A().a().z()[slot].c() & 253)); // 将第1位置清0
@@ -1858,7 +1858,7 @@ namespace App.Ethercat.Configuration
             uint subIndex = 5;
             // Entry 18 sets the input element count and entry 17 the output count. Each element is
             // 80 bits.
-            ushort count = Convert.ToUInt16(station.Children[0].PdoConfigs[1].Entries[18].ValueObject());
+            ushort count = Convert.ToUInt16(station.Children[0].PdoConfigs[1].Entries[18].ValueObject);
             for (int i = 1; i <= count; i++)
             {
                 {
@@ -1875,7 +1875,7 @@ namespace App.Ethercat.Configuration
             }
 
             subIndex = 4;
-            count = Convert.ToUInt16(station.Children[0].PdoConfigs[1].Entries[17].ValueObject());
+            count = Convert.ToUInt16(station.Children[0].PdoConfigs[1].Entries[17].ValueObject);
             for (int i = 1; i <= count; i++)
             {
                 {
@@ -2020,7 +2020,7 @@ namespace App.Ethercat.Configuration
         {
             // Only the value in entry 19 that matches allows the junction command. Any other value
             // returns without queuing anything.
-            if (!station.Children[0].PdoConfigs[1].Entries[19].Value().Equals(Localization.Messages.S()))
+            if (!station.Children[0].PdoConfigs[1].Entries[19].Value.Equals(Localization.Messages.S()))
             {
                 return;
             }
@@ -2053,8 +2053,8 @@ namespace App.Ethercat.Configuration
                 {
                     // These unboxing casts need uint values stored in entries 1 and 2 of each
                     // module. Each module record is 8 bytes after the 2-byte count.
-                    writer.Write((uint)module.Children[0].PdoConfigs[0].Entries[1].ValueObject());
-                    writer.Write((uint)module.Children[0].PdoConfigs[0].Entries[2].ValueObject());
+                    writer.Write((uint)module.Children[0].PdoConfigs[0].Entries[1].ValueObject);
+                    writer.Write((uint)module.Children[0].PdoConfigs[0].Entries[2].ValueObject);
                 }
 
                 // The stream length is never 0 here, because at least the count has already been
@@ -2163,8 +2163,8 @@ namespace App.Ethercat.Configuration
                     {
                         // A full record is 4 + 1 + 1 + 2 + 2 + 2 = 12 bytes, the same size as the
                         // zero record in the else branch.
-                        writer.Write((uint)module.Children[0].PdoConfigs[0].Entries[1].ValueObject());
-                        writer.Write((byte)module.Children[0].PdoConfigs[0].Entries[2].ValueObject());
+                        writer.Write((uint)module.Children[0].PdoConfigs[0].Entries[1].ValueObject);
+                        writer.Write((byte)module.Children[0].PdoConfigs[0].Entries[2].ValueObject);
 
                         int bits = 0;
 
@@ -2172,7 +2172,7 @@ namespace App.Ethercat.Configuration
                         {
                             if (!item.Name.Equals(Localization.Messages.De()))
                             {
-                                switch (Convert.ToUInt32(item.PdoConfigs[0].Entries[1].ValueObject()))
+                                switch (Convert.ToUInt32(item.PdoConfigs[0].Entries[1].ValueObject))
                                 {
                                     case 0:
                                         bits += 8; break;
@@ -2196,8 +2196,8 @@ namespace App.Ethercat.Configuration
                         }
 
                         writer.Write(Convert.ToByte(size));
-                        writer.Write((ushort)module.Children[0].PdoConfigs[0].Entries[3].ValueObject());
-                        writer.Write((ushort)module.Children[0].PdoConfigs[0].Entries[4].ValueObject());
+                        writer.Write((ushort)module.Children[0].PdoConfigs[0].Entries[3].ValueObject);
+                        writer.Write((ushort)module.Children[0].PdoConfigs[0].Entries[4].ValueObject);
                         writer.Write((UInt16)0);
                     }
                     else
@@ -2286,27 +2286,27 @@ namespace App.Ethercat.Configuration
                 writer.Write((ushort)providers.Count);
                 foreach (var provider in providers)
                 {
-                    writer.Write(Convert.ToUInt16(provider.Children[0].PdoConfigs[0].Entries[1].ValueObject()));
-                    writer.Write(Convert.ToByte(provider.Children[0].PdoConfigs[0].Entries[2].ValueObject()));
-                    writer.Write(Convert.ToUInt16(provider.Children[0].PdoConfigs[0].Entries[3].ValueObject()));
+                    writer.Write(Convert.ToUInt16(provider.Children[0].PdoConfigs[0].Entries[1].ValueObject));
+                    writer.Write(Convert.ToByte(provider.Children[0].PdoConfigs[0].Entries[2].ValueObject));
+                    writer.Write(Convert.ToUInt16(provider.Children[0].PdoConfigs[0].Entries[3].ValueObject));
                     // The value length written after the header depends on the type code: 1 writes
                     // 1 byte, 2 writes 2, 3 writes 3 and 4 writes 4. Any other code writes no
                     // value, so records vary in length.
-                    switch (Convert.ToUInt16(provider.Children[0].PdoConfigs[0].Entries[3].ValueObject()))
+                    switch (Convert.ToUInt16(provider.Children[0].PdoConfigs[0].Entries[3].ValueObject))
                     {
                         case 1:
-                            writer.Write(Convert.ToByte(provider.Children[0].PdoConfigs[0].Entries[4].ValueObject()));
+                            writer.Write(Convert.ToByte(provider.Children[0].PdoConfigs[0].Entries[4].ValueObject));
                             break;
                         case 2:
-                            writer.Write(Convert.ToUInt16(provider.Children[0].PdoConfigs[0].Entries[4].ValueObject()));
+                            writer.Write(Convert.ToUInt16(provider.Children[0].PdoConfigs[0].Entries[4].ValueObject));
                             break;
                         case 3:
                             // Type 3 writes exactly three raw bytes. RawBytes must therefore
                             // return at least 3 bytes, or Write throws.
-                            writer.Write(provider.Children[0].PdoConfigs[0].Entries[4].RawBytes(), 0, 3);
+                            writer.Write(provider.Children[0].PdoConfigs[0].Entries[4].RawBytes, 0, 3);
                             break;
                         case 4:
-                            writer.Write(Convert.ToUInt32(provider.Children[0].PdoConfigs[0].Entries[4].ValueObject()));
+                            writer.Write(Convert.ToUInt32(provider.Children[0].PdoConfigs[0].Entries[4].ValueObject));
                             break;
                     }
                 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using EcResources;
+using Logger = EcResources.Logger;
 
 #region App.Ethercat.Configuration
 
@@ -77,7 +78,7 @@ namespace App.Ethercat.Configuration
         /// The order matters. The configuration and the forwarding handler are set up before the
         /// CoreSession is built, so the CoreSession receives a session whose configuration is
         /// already present and whose codes already reach the listener. Both listener and dataIo may
-        /// be null. A null listener makes ForwardEngineCode and ForwardCoreCode do nothing.
+        /// be null. A null listener makes OnNotify and ForwardCoreCode do nothing.
         /// </summary>
         public EngineSession(IEngineListener listener = null, EcEniEngine.IEcDataIo dataIo = null)
         {
@@ -178,7 +179,7 @@ namespace App.Ethercat.Configuration
             GC.SuppressFinalize((object)this);
         }
 
-        public void ForwardEngineCode(EcEniEngine.EcEniEngineCode code, params object[] args)
+        public void OnNotify(EcEniEngine.EcEniEngineCode code, params object[] args)
         {
             if (this.listener != null)
             {

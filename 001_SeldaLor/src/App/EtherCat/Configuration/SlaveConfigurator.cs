@@ -623,26 +623,26 @@ namespace App.Ethercat.Configuration
 
                         ProcessVariable variable = new ProcessVariable(direction == 0 ? Region.First : Region.Second)
                         {
-                            Index = pdoIndex,
-                            Name = String.Format(Localization.Messages.PdoNameFormat(), position + 1, syncManager.Description, mapping.Name),
-                            Fixed = true,
-                            Mandatory = false,
-                            Virtual = false
+                            Sequence = pdoIndex,
+                            Text = String.Format(Localization.Messages.PdoNameFormat(), position + 1, syncManager.Description, mapping.Name),
+                            IsEnabled = true,
+                            RequiredFlag = false,
+                            ProhibitedFlag = false
                         };
                         // When the name holds the counter token, the token becomes a format
                         // placeholder and is filled with the running counter.
-                        if (variable.Name.IndexOf(Localization.Messages.CounterToken(), StringComparison.Ordinal) != -1)
-                            variable.Name = String.Format(variable.Name.Replace(Localization.Messages.CounterToken(), Localization.Messages.FormatPlaceholder()), counter);
+                        if (variable.Text.IndexOf(Localization.Messages.CounterToken(), StringComparison.Ordinal) != -1)
+                            variable.Text = String.Format(variable.Text.Replace(Localization.Messages.CounterToken(), Localization.Messages.FormatPlaceholder()), counter);
 
                         // When no sync manager index above 0 is found, the variable keeps no sync
                         // manager or sync unit.
                         int syncManagerIndex = IndexAllocator.GetSyncManagerIndex(slave.GetSlaveContext().EsiInfo.SyncManagers, direction == 0 ? SourceKind.Source4 : SourceKind.Source3);
                         if (syncManagerIndex > 0)
                         {
-                            variable.SyncManager = (uint)syncManagerIndex;
-                            uint? syncUnit = slave.GetSlaveContext().EsiInfo.GetSyncUnit(variable.SyncManager.Value);
+                            variable.MinValue = (uint)syncManagerIndex;
+                            uint? syncUnit = slave.GetSlaveContext().EsiInfo.GetSyncUnit(variable.MinValue.Value);
                             if (syncUnit.HasValue)
-                                variable.SyncUnit = syncUnit;
+                                variable.MaxValue = syncUnit;
                         }
 
                         uint bitPosition = 0;
@@ -674,21 +674,21 @@ namespace App.Ethercat.Configuration
                                 };
                                 if (element.Name.IndexOf(Localization.Messages.CounterToken(), StringComparison.Ordinal) != -1)
                                     element.Name = String.Format(element.Name.Replace(Localization.Messages.CounterToken(), Localization.Messages.FormatPlaceholder()), subIndex + 1);
-                                variable.Entries.Add(element);
+                                variable.Items.Add(element);
                                 subIndex++;
                                 bitPosition += entry.BitLength;
                             }
                         }
 
-                        variable.UpdateBitLength();
+                        variable.RecomputeWeight();
                         // Inputs are padded up to the mapping's SyncManagerIndex value and outputs
                         // up to its Count value, both read as minimum bit lengths. For example, 20
                         // bits of entries with a minimum of 32 get 12 bits of padding.
                         uint minimumBits = direction == 0 ? mapping.SyncManagerIndex : mapping.Count;
-                        if (variable.BitLength < minimumBits)
+                        if (variable.Weight < minimumBits)
                         {
-                            AddPadding(variable, minimumBits - variable.BitLength);
-                            variable.UpdateBitLength();
+                            AddPadding(variable, minimumBits - variable.Weight);
+                            variable.RecomputeWeight();
                         }
                         variables.Add(variable);
                     }
@@ -708,10 +708,10 @@ namespace App.Ethercat.Configuration
                     BitLength = bitLength,
                     Name = null,
                     Comment = null,
-                    Flags = 0
+                    BitOffset = 0
                 };
-                variable.Entries.Add(padding);
-                variable.UpdateBitLength();
+                variable.Items.Add(padding);
+                variable.RecomputeWeight();
             }
 
             /// <summary>
@@ -726,20 +726,20 @@ namespace App.Ethercat.Configuration
 
                 ProcessVariable variable = new ProcessVariable(region)
                 {
-                    Index = index,
-                    Name = name,
-                    Fixed = true,
-                    Mandatory = false,
-                    Virtual = false
+                    Sequence = index,
+                    Text = name,
+                    IsEnabled = true,
+                    RequiredFlag = false,
+                    ProhibitedFlag = false
                 };
 
                 int syncManagerIndex = IndexAllocator.GetSyncManagerIndex(slave.GetSlaveContext().EsiInfo.SyncManagers, region == Region.First ? SourceKind.Source4 : SourceKind.Source3);
                 if (syncManagerIndex > 0)
                 {
-                    variable.SyncManager = (uint)syncManagerIndex;
-                    uint? syncUnit = slave.GetSlaveContext().EsiInfo.GetSyncUnit(variable.SyncManager.Value);
+                    variable.MinValue = (uint)syncManagerIndex;
+                    uint? syncUnit = slave.GetSlaveContext().EsiInfo.GetSyncUnit(variable.MinValue.Value);
                     if (syncUnit.HasValue)
-                        variable.SyncUnit = syncUnit;
+                        variable.MaxValue = syncUnit;
                 }
 
                 VariableElement padding = new VariableElement
@@ -749,9 +749,9 @@ namespace App.Ethercat.Configuration
                     BitLength = bitLength,
                     Name = null,
                     Comment = null,
-                    Flags = 0
+                    BitOffset = 0
                 };
-                variable.Entries.Add(padding);
+                variable.Items.Add(padding);
                 variables.Add(variable);
             }
 
@@ -768,14 +768,14 @@ namespace App.Ethercat.Configuration
                     // The bits of all variables in one direction are summed. If the sum is not a
                     // multiple of 16, a single padding PDO fills it to the next word; for example,
                     // 40 bits leave a remainder of 8, so 8 bits are added.
-                    long remainder = variableLists[direction].Sum(variable => (long)variable.BitLength) % 16L;
+                    long remainder = variableLists[direction].Sum(variable => (long)variable.Weight) % 16L;
                     if (remainder == 0)
                         continue;
 
                     // This is reached only when the remainder is non-zero, which needs at least
                     // one variable, so the last element exists. The name before its last dot
                     // becomes the base of the padding PDO's name.
-                    string lastName = variableLists[direction][variableLists[direction].Count - 1].Name;
+                    string lastName = variableLists[direction][variableLists[direction].Count - 1].Text;
                     string baseName = lastName;
                     if (lastName.LastIndexOf('.') != -1)
                         baseName = lastName.Substring(0, lastName.LastIndexOf('.'));

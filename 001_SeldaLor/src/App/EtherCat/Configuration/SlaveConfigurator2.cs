@@ -318,7 +318,7 @@ namespace App.Ethercat.Configuration
          this.configuration.AddDataTypeVariables(this.configuration.ActiveDescription, definitions, variables, false);
          // Variables with zero bit size are dropped before comparing, so they never cause a
          // rebuild.
-         variables.RemoveAll(variable => variable.BitSize == 0U);
+         variables.RemoveAll(variable => variable.Weight == 0U);
 
          List<App.Engine.Codec.ProcessVariable> existingVariables = new List<App.Engine.Codec.ProcessVariable>();
          existingVariables.AddRange(this.configuration.Slave.GetSlaveContext().ProcessData.Inputs);

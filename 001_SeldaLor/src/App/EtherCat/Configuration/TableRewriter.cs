@@ -306,14 +306,14 @@ namespace App.Ethercat.Configuration
 
                         var entryConfig = new PdoEntryConfig
                         {
-                            BitSize = entry.BitSize(),
-                            Name = entry.Name()
+                            BitSize = entry.BitSize,
+                            Name = entry.Name
                         };
-                        entryConfig.ValueObject = entry.Description();
+                        entryConfig.ValueObject = entry.Description;
                         entryConfig.CachedValue = entry;
-                        entryConfig.Options = SlaveConfiguration2.ParseKeyValueList(entry.Unit());
-                        entryConfig.IsSpecialType = entry.DisplayName().Equals(Localization.Messages.Ka());
-                        entryConfig.DataType = entry.DataType();
+                        entryConfig.Options = SlaveConfiguration2.ParseKeyValueList(entry.Unit);
+                        entryConfig.IsSpecialType = entry.DisplayName.Equals(Localization.Messages.Ka());
+                        entryConfig.DataType = entry.DataType;
                         entryConfig.PdoConfig = pdoConfig;
                         entryConfig.ValueObject = SlaveConfiguration2.ConvertEntryValue(entry, value);
                         entryConfig.Value = value;
@@ -337,16 +337,16 @@ namespace App.Ethercat.Configuration
 
                         var entryConfig = new PdoEntryConfig
                         {
-                            BitSize = entry.BitSize(),
-                            Name = entry.Name()
+                            BitSize = entry.BitSize,
+                            Name = entry.Name
                         };
-                        entryConfig.ValueObject = entry.Description();
+                        entryConfig.ValueObject = entry.Description;
                         entryConfig.CachedValue = entry;
-                        entryConfig.Options = SlaveConfiguration2.ParseKeyValueList(entry.Unit());
-                        entryConfig.IsSpecialType = entry.DisplayName().Equals(Localization.Messages.Ka());
-                        entryConfig.DataType = entry.DataType();
+                        entryConfig.Options = SlaveConfiguration2.ParseKeyValueList(entry.Unit);
+                        entryConfig.IsSpecialType = entry.DisplayName.Equals(Localization.Messages.Ka());
+                        entryConfig.DataType = entry.DataType;
                         entryConfig.PdoConfig = pdoConfig;
-                        entryConfig.IsEnabled = entry.IsEnabled();
+                        entryConfig.IsEnabled = entry.IsEnabled;
                         entryConfig.ValueObject = SlaveConfiguration2.ConvertEntryValue(entry, value);
                         entryConfig.Value = value;
 
@@ -362,7 +362,7 @@ namespace App.Ethercat.Configuration
                     // Stored entries are read by position, so entry 3 must be the enable flag,
                     // entry 4 the custom name and entry 5 the auto-assign flag. A stored
                     // configuration with fewer entries throws here.
-                    if (storedConfig != null && storedConfig.Entries[3].Value().Equals(Localization.Messages.S()))
+                    if (storedConfig != null && storedConfig.Entries[3].Value.Equals(Localization.Messages.S()))
                     {
                         var group = new ProcessDataGroup();
                         group.Index = index - 8192u;
@@ -385,38 +385,38 @@ namespace App.Ethercat.Configuration
 
                             var entryConfig = new PdoEntryConfig
                             {
-                                BitSize = entry.BitSize(),
-                                Name = entry.Name()
+                                BitSize = entry.BitSize,
+                                Name = entry.Name
                             };
-                            entryConfig.ValueObject = entry.Description();
+                            entryConfig.ValueObject = entry.Description;
                             entryConfig.CachedValue = entry;
-                            entryConfig.Options = SlaveConfiguration2.ParseKeyValueList(entry.Unit());
-                            entryConfig.IsSpecialType = entry.DisplayName().Equals(Localization.Messages.Ka());
-                            entryConfig.DataType = entry.DataType();
+                            entryConfig.Options = SlaveConfiguration2.ParseKeyValueList(entry.Unit);
+                            entryConfig.IsSpecialType = entry.DisplayName.Equals(Localization.Messages.Ka());
+                            entryConfig.DataType = entry.DataType;
                             entryConfig.PdoConfig = pdoConfig;
-                            entryConfig.IsEnabled = entry.IsEnabled();
+                            entryConfig.IsEnabled = entry.IsEnabled;
                             entryConfig.ValueObject = SlaveConfiguration2.ConvertEntryValue(entry, value);
                             entryConfig.Value = value;
 
                             pdoConfig.Entries.Add(entryConfig);
                         }
 
-                        if (storedConfig.Entries[4].ValueObject().ToString() != string.Empty)
+                        if (storedConfig.Entries[4].ValueObject.ToString() != string.Empty)
                         {
-                            group.Name = storedConfig.Entries[4].ValueObject().ToString();
+                            group.Name = storedConfig.Entries[4].ValueObject.ToString();
                         }
 
                         subGroup.PdoConfigs.Add(pdoConfig);
 
-                        if (storedConfig.Entries[5].Value().Equals(Localization.Messages.S()))
+                        if (storedConfig.Entries[5].Value.Equals(Localization.Messages.S()))
                         {
                             // Output channels get 384 plus the byte read from the first entry of
                             // the second general setting (index 4096), plus 256 for each output
                             // group already added. For example, if that byte is 2 and one output
                             // group is already placed, the value is 384 + 2 + 256 = 642. The cast
                             // to byte throws unless that value object is boxed as a byte.
-                            subGroup.PdoConfigs[0].Entries[0].ValueObject(384u + (byte)root.Children[0].PdoConfigs[1].Entries[0].ValueObject() + (uint)(root.Children[1].Children.Count * 256));
-                            subGroup.PdoConfigs[0].Entries[0].Value(subGroup.PdoConfigs[0].Entries[0].ValueObject.ToString());
+                            subGroup.PdoConfigs[0].Entries[0].ValueObject = 384u + (byte)root.Children[0].PdoConfigs[1].Entries[0].ValueObject + (uint)(root.Children[1].Children.Count * 256);
+                            subGroup.PdoConfigs[0].Entries[0].Value = subGroup.PdoConfigs[0].Entries[0].ValueObject.ToString();
                         }
 
                         root.Children[1].Children.Add(group);
@@ -427,7 +427,7 @@ namespace App.Ethercat.Configuration
                 {
                     var storedConfig = configuration.PdoConfigs.FirstOrDefault(x => x.Index == pdo.Index);
 
-                    if (storedConfig != null && storedConfig.Entries[3].Value().Equals(Localization.Messages.S()))
+                    if (storedConfig != null && storedConfig.Entries[3].Value.Equals(Localization.Messages.S()))
                     {
                         var group = new ProcessDataGroup();
                         // The input group Index is index - 8192, so input channel 1 (9473) becomes
@@ -453,36 +453,36 @@ namespace App.Ethercat.Configuration
 
                             var entryConfig = new PdoEntryConfig
                             {
-                                BitSize = entry.BitSize(),
-                                Name = entry.Name()
+                                BitSize = entry.BitSize,
+                                Name = entry.Name
                             };
-                            entryConfig.ValueObject = entry.Description();
+                            entryConfig.ValueObject = entry.Description;
                             entryConfig.CachedValue = entry;
-                            entryConfig.Options = SlaveConfiguration2.ParseKeyValueList(entry.Unit());
-                            entryConfig.IsSpecialType = entry.DisplayName().Equals(Localization.Messages.Ka());
-                            entryConfig.DataType = entry.DataType();
+                            entryConfig.Options = SlaveConfiguration2.ParseKeyValueList(entry.Unit);
+                            entryConfig.IsSpecialType = entry.DisplayName.Equals(Localization.Messages.Ka());
+                            entryConfig.DataType = entry.DataType;
                             entryConfig.PdoConfig = pdoConfig;
-                            entryConfig.IsEnabled = entry.IsEnabled();
+                            entryConfig.IsEnabled = entry.IsEnabled;
                             entryConfig.ValueObject = SlaveConfiguration2.ConvertEntryValue(entry, value);
                             entryConfig.Value = value;
 
                             pdoConfig.Entries.Add(entryConfig);
                         }
 
-                        if (storedConfig.Entries[4].ValueObject().ToString() != string.Empty)
+                        if (storedConfig.Entries[4].ValueObject.ToString() != string.Empty)
                         {
-                            group.Name = storedConfig.Entries[4].ValueObject().ToString();
+                            group.Name = storedConfig.Entries[4].ValueObject.ToString();
                         }
 
                         subGroup.PdoConfigs.Add(pdoConfig);
 
-                        if (storedConfig.Entries[5].Value().Equals(Localization.Messages.S()))
+                        if (storedConfig.Entries[5].Value.Equals(Localization.Messages.S()))
                         {
                             // Input channels use the same rule with a base of 512 and count the
                             // groups already under the input node. For example, if that byte is 2
                             // and no input group has been placed yet, the value is 514.
-                            subGroup.PdoConfigs[0].Entries[0].ValueObject(512u + (byte)root.Children[0].PdoConfigs[1].Entries[0].ValueObject() + (uint)(root.Children[2].Children.Count * 256));
-                            subGroup.PdoConfigs[0].Entries[0].Value(subGroup.PdoConfigs[0].Entries[0].ValueObject.ToString());
+                            subGroup.PdoConfigs[0].Entries[0].ValueObject = 512u + (byte)root.Children[0].PdoConfigs[1].Entries[0].ValueObject + (uint)(root.Children[2].Children.Count * 256);
+                            subGroup.PdoConfigs[0].Entries[0].Value = subGroup.PdoConfigs[0].Entries[0].ValueObject.ToString();
                         }
 
                         root.Children[2].Children.Add(group);
@@ -496,14 +496,14 @@ namespace App.Ethercat.Configuration
                     // Groups from index 12289 upward keep their flag at position 2 and their name
                     // at position 3, one slot earlier than the channel groups, because their
                     // definition has no second leading entry.
-                    if (storedConfig != null && storedConfig.Entries[2].Value().Equals(Localization.Messages.S()))
+                    if (storedConfig != null && storedConfig.Entries[2].Value.Equals(Localization.Messages.S()))
                     {
                         var group = new ProcessDataGroup();
                         group.Index = index - 12288u;
                         // The stored first entry holds the number of the channel this group
                         // attaches to. The cast to uint throws unless that value object is boxed
                         // as a uint.
-                        group.BitOffset = (uint)storedConfig.Entries[0].ValueObject();
+                        group.BitOffset = (uint)storedConfig.Entries[0].ValueObject;
                         group.Name = Localization.Messages.aFX() + group.Index;
 
                         var pdoConfig = new PdoConfig
@@ -518,25 +518,25 @@ namespace App.Ethercat.Configuration
 
                             var entryConfig = new PdoEntryConfig
                             {
-                                BitSize = entry.BitSize(),
-                                Name = entry.Name()
+                                BitSize = entry.BitSize,
+                                Name = entry.Name
                             };
-                            entryConfig.ValueObject = entry.Description();
+                            entryConfig.ValueObject = entry.Description;
                             entryConfig.CachedValue = entry;
-                            entryConfig.Options = SlaveConfiguration2.ParseKeyValueList(entry.Unit());
-                            entryConfig.IsSpecialType = entry.DisplayName().Equals(Localization.Messages.Ka());
-                            entryConfig.DataType = entry.DataType();
+                            entryConfig.Options = SlaveConfiguration2.ParseKeyValueList(entry.Unit);
+                            entryConfig.IsSpecialType = entry.DisplayName.Equals(Localization.Messages.Ka());
+                            entryConfig.DataType = entry.DataType;
                             entryConfig.PdoConfig = pdoConfig;
-                            entryConfig.IsEnabled = entry.IsEnabled();
+                            entryConfig.IsEnabled = entry.IsEnabled;
                             entryConfig.ValueObject = SlaveConfiguration2.ConvertEntryValue(entry, value);
                             entryConfig.Value = value;
 
                             pdoConfig.Entries.Add(entryConfig);
                         }
 
-                        if (storedConfig.Entries[3].ValueObject().ToString() != string.Empty)
+                        if (storedConfig.Entries[3].ValueObject.ToString() != string.Empty)
                         {
-                            group.Name = storedConfig.Entries[3].ValueObject().ToString();
+                            group.Name = storedConfig.Entries[3].ValueObject.ToString();
                         }
 
                         group.PdoConfigs.Add(pdoConfig);
@@ -859,8 +859,8 @@ namespace App.Ethercat.Configuration
                         // These casts require the stored value objects to be boxed as uint, byte
                         // and ushort respectively. Any other boxed type throws
                         // InvalidCastException.
-                        writer.Write((uint)group.Children[0].PdoConfigs[0].Entries[0].ValueObject());
-                        writer.Write((byte)group.Children[0].PdoConfigs[0].Entries[1].ValueObject());
+                        writer.Write((uint)group.Children[0].PdoConfigs[0].Entries[0].ValueObject);
+                        writer.Write((byte)group.Children[0].PdoConfigs[0].Entries[1].ValueObject);
 
                         int bitSize = 0;
 
@@ -868,7 +868,7 @@ namespace App.Ethercat.Configuration
                         {
                             if (!child.Name.Equals(Localization.Messages.De()))
                             {
-                                uint sizeCode = Convert.ToUInt32(child.PdoConfigs[0].Entries[1].ValueObject());
+                                uint sizeCode = Convert.ToUInt32(child.PdoConfigs[0].Entries[1].ValueObject);
 
                                 switch (sizeCode)
                                 {
@@ -899,7 +899,7 @@ namespace App.Ethercat.Configuration
 
                         writer.Write(Convert.ToByte(byteSize));
                         writer.Write((ushort)0);
-                        writer.Write((ushort)group.Children[0].PdoConfigs[0].Entries[2].ValueObject());
+                        writer.Write((ushort)group.Children[0].PdoConfigs[0].Entries[2].ValueObject);
                         writer.Write((ushort)0);
                     }
                     else

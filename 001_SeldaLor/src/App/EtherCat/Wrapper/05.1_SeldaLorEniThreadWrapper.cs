@@ -99,7 +99,7 @@ namespace App.EtherCat.Wrapper
                 // The monitor gets only the call name: everything from the first '(' onward is
                 // cut, so "J() - Result - " becomes "J". A format with no '(' is passed whole.
                 strOp = strOp.Split('(')[0];
-                m_DeviceMonitor.OnLastErrorChanged(result, strOp);
+                m_DeviceMonitor.ReportError(result, strOp);
             }
 
             return result;
@@ -163,10 +163,10 @@ namespace App.EtherCat.Wrapper
             return OpDebugEnd(nOp, result, "J() - Result - ");
         }
 
-        public ECError Deinitialize()
+        public ECError Shutdown()
         {
             int nOp = OpDebugStart("G() - ");
-            var result = m_GlobalInstance.Deinitialize();
+            var result = m_GlobalInstance.Shutdown();
             return OpDebugEnd(nOp, result, "G() - Result - ");
         }
 
@@ -174,15 +174,15 @@ namespace App.EtherCat.Wrapper
         /// Passes straight through with no trace and no monitor report, as do the other members
         /// that return nothing or return no ECError.
         /// </summary>
-        public void SetItems(CycleTask[] aItems)
+        public void SetDataBuffers(CycleTask[] aItems)
         {
-            m_GlobalInstance.SetItems(aItems);
+            m_GlobalInstance.SetDataBuffers(aItems);
         }
 
-        public ECError QueryRange(out uint pdwApiVersion, out uint pdwLightApiVersion)
+        public ECError GetVersion(out uint pdwApiVersion, out uint pdwLightApiVersion)
         {
             int nOp = OpDebugStart("N() - ");
-            var result = m_GlobalInstance.QueryRange(out pdwApiVersion, out pdwLightApiVersion);
+            var result = m_GlobalInstance.GetVersion(out pdwApiVersion, out pdwLightApiVersion);
             // In EFull the real result is passed on; at any other level the caller receives 0
             // instead of the native result, and no failure is reported to the monitor.
             return OpDebugEnd(nOp, LogLevel == SeldaLor.ELogLevel.EFull ? result : 0, "N() - Result - ");
@@ -193,37 +193,37 @@ namespace App.EtherCat.Wrapper
             return m_GlobalInstance.DescribeError(dwResultCode);
         }
 
-        public ECError ExchangeData(uint dwInstanceId, byte[] pRcvPacket, uint dwRcvSize, out byte[] pSendPacket, uint dwSendSize, out uint pdwNumDatagrams)
+        public ECError ExchangeMailbox(uint dwInstanceId, byte[] pRcvPacket, uint dwRcvSize, out byte[] pSendPacket, uint dwSendSize, out uint pdwNumDatagrams)
         {
             int nOp = OpDebugStart("I({0}, buf, {1}, buf, {2}, out) - ", dwInstanceId, dwRcvSize, dwSendSize);
-            var result = m_GlobalInstance.ExchangeData(dwInstanceId, pRcvPacket, dwRcvSize, out pSendPacket, dwSendSize, out pdwNumDatagrams);
+            var result = m_GlobalInstance.ExchangeMailbox(dwInstanceId, pRcvPacket, dwRcvSize, out pSendPacket, dwSendSize, out pdwNumDatagrams);
             return OpDebugEnd(nOp, result, "I() - Result - ");
         }
 
-        public string DecodeBytes(byte[] pbyBuf, int nOfs, int nSize)
+        public string DecodeText(byte[] pbyBuf, int nOfs, int nSize)
         {
-            return m_GlobalInstance.DecodeBytes(pbyBuf, nOfs, nSize);
+            return m_GlobalInstance.DecodeText(pbyBuf, nOfs, nSize);
         }
 
-        public void SetFlag(bool bForce)
+        public void SetEnabled(bool bForce)
         {
-            m_GlobalInstance.SetFlag(bForce);
+            m_GlobalInstance.SetEnabled(bForce);
         }
 
-        public void ApplyFlag(bool bForce)
+        public void SetRecording(bool bForce)
         {
-            m_GlobalInstance.ApplyFlag(bForce);
+            m_GlobalInstance.SetRecording(bForce);
         }
 
-        public void SetSecondaryFlag(bool bFlag)
+        public void SetTracing(bool bFlag)
         {
-            m_GlobalInstance.SetSecondaryFlag(bFlag);
+            m_GlobalInstance.SetTracing(bFlag);
 
         }
 
-        public void GetFlag(bool bFlag, out bool bRetVal)
+        public void TryGetFlag(bool bFlag, out bool bRetVal)
         {
-            m_GlobalInstance.GetFlag(bFlag, out bRetVal);
+            m_GlobalInstance.TryGetFlag(bFlag, out bRetVal);
         }
 
 
@@ -234,24 +234,24 @@ namespace App.EtherCat.Wrapper
             return OpDebugEnd(nOp, result, "C() - Result - ");
         }
 
-        public ECError ReadObjectSegment(uint dwSlaveAddr, ushort wObIndex, byte bySubIndex, byte[] pbyData, uint dwDataLen, out uint pdwOutDataLen, uint dwTimeout, uint dwFlags)
+        public ECError TransferSdo(uint dwSlaveAddr, ushort wObIndex, byte bySubIndex, byte[] pbyData, uint dwDataLen, out uint pdwOutDataLen, uint dwTimeout, uint dwFlags)
         {
             int nOp = OpDebugStart("Obj{0}: Ex({1}, {2}, {3}, {4}) - ", dwSlaveAddr, wObIndex, bySubIndex, dwDataLen, dwFlags);
-            var result = m_GlobalInstance.ReadObjectSegment(dwSlaveAddr, wObIndex, bySubIndex, pbyData, dwDataLen, out pdwOutDataLen, dwTimeout, dwFlags);
+            var result = m_GlobalInstance.TransferSdo(dwSlaveAddr, wObIndex, bySubIndex, pbyData, dwDataLen, out pdwOutDataLen, dwTimeout, dwFlags);
             return OpDebugEnd(nOp, result, "Ex() - Result - ");
         }
 
-        public ECError WriteObjectSegment(uint dwSlaveAddr, ushort wObIndex, byte bySubIndex, byte[] pbyData, uint dwDataLen, uint dwTimeout, uint dwFlags)
+        public ECError WriteSdoSegment(uint dwSlaveAddr, ushort wObIndex, byte bySubIndex, byte[] pbyData, uint dwDataLen, uint dwTimeout, uint dwFlags)
         {
             int nOp = OpDebugStart("Kw({0}, {1}, {2}, {3}) - ", dwSlaveAddr, wObIndex, bySubIndex, dwFlags);
-            var result = m_GlobalInstance.WriteObjectSegment(dwSlaveAddr, wObIndex, bySubIndex, pbyData, dwDataLen, dwTimeout, dwFlags);
+            var result = m_GlobalInstance.WriteSdoSegment(dwSlaveAddr, wObIndex, bySubIndex, pbyData, dwDataLen, dwTimeout, dwFlags);
             return OpDebugEnd(nOp, result, "Kw() - Result - ");
         }
 
-        public ECError ReadObjectList(uint dwSlaveAddr, DN_EC_T_COE_ODLIST_TYPE eListType, out ushort[] pawListData, uint dwListEntries, out uint pdwUsedListEntries, uint dwTimeout)
+        public ECError ReadOdList(uint dwSlaveAddr, DN_EC_T_COE_ODLIST_TYPE eListType, out ushort[] pawListData, uint dwListEntries, out uint pdwUsedListEntries, uint dwTimeout)
         {
             int nOp = OpDebugStart("Nx({0}, {1}) - ", dwSlaveAddr, eListType);
-            var result = m_GlobalInstance.ReadObjectList(dwSlaveAddr, eListType, out pawListData, dwListEntries, out pdwUsedListEntries, dwTimeout);
+            var result = m_GlobalInstance.ReadOdList(dwSlaveAddr, eListType, out pawListData, dwListEntries, out pdwUsedListEntries, dwTimeout);
             return OpDebugEnd(nOp, result, "Nx() - Result - ");
         }
 
@@ -262,38 +262,38 @@ namespace App.EtherCat.Wrapper
             return OpDebugEnd(nOp, result, "D() - Result - ");
         }
 
-        public ECError TransferMemory(nint hStream, byte[] pbyInData, uint dwDataLen)
+        public ECError SendFrame(nint hStream, byte[] pbyInData, uint dwDataLen)
         {
             int nOp = OpDebugStart("L({0}) - ", dwDataLen);
-            ECError result = m_GlobalInstance.TransferMemory(hStream, pbyInData, dwDataLen);
+            ECError result = m_GlobalInstance.SendFrame(hStream, pbyInData, dwDataLen);
             return OpDebugEnd(nOp, result, "L() - Result - ");
         }
 
-        public ECError TransferMemoryWithCount(nint hStream, byte[] pbyOutData, uint dwDataLen, out uint pdwOutDataLen)
+        public ECError ReceiveFrame(nint hStream, byte[] pbyOutData, uint dwDataLen, out uint pdwOutDataLen)
         {
             int nOp = OpDebugStart("X(hStream, pbyOutData, {0}, out result) - ", dwDataLen);
-            ECError result = m_GlobalInstance.TransferMemoryWithCount(hStream, pbyOutData, dwDataLen, out pdwOutDataLen);
+            ECError result = m_GlobalInstance.ReceiveFrame(hStream, pbyOutData, dwDataLen, out pdwOutDataLen);
             return OpDebugEnd(nOp, result, "X() - Result - ");
         }
 
-        public ECError OpenHandle(nint hStream)
+        public ECError Attach(nint hStream)
         {
             int nOp = OpDebugStart("O() - ");
-            ECError result = m_GlobalInstance.OpenHandle(hStream);
+            ECError result = m_GlobalInstance.Attach(hStream);
             return OpDebugEnd(nOp, result, "O() - Result - ");
         }
 
-        public ECError CloseHandle(nint hStream)
+        public ECError Detach(nint hStream)
         {
             int nOp = OpDebugStart("CloseHandle() - ");
-            ECError result = m_GlobalInstance.CloseHandle(hStream);
+            ECError result = m_GlobalInstance.Detach(hStream);
             return OpDebugEnd(nOp, result, "CloseHandle() - Result - ");
         }
 
-        public void ReleaseHandle(nint hStream)
+        public void Unregister(nint hStream)
         {
             int nOp = OpDebugStart("U() - ");
-            m_GlobalInstance.ReleaseHandle(hStream);
+            m_GlobalInstance.Unregister(hStream);
             // ReleaseHandle returns nothing, so the text overload is used with an empty result.
             // The call is traced in EFull only and is never reported to the monitor.
             OpDebugEnd(nOp, "U() - Result - ", "");
@@ -328,56 +328,56 @@ namespace App.EtherCat.Wrapper
             return OpDebugEnd(nOp, result, "BP() - Failed - ");
         }
 
-        public ECError SendMailbox(uint dwSlaveAddr, byte bySubIndex, byte[] pbyData, ushort wSize, byte[] pbyChkDataMask, uint dwOpTimeout, uint dwFlags)
+        public ECError WriteFoeFile(uint dwSlaveAddr, byte bySubIndex, byte[] pbyData, ushort wSize, byte[] pbyChkDataMask, uint dwOpTimeout, uint dwFlags)
         {
             int nOp = OpDebugStart("BB({0}, {1}, {2}) - ", dwSlaveAddr, bySubIndex, wSize);
-            ECError result = m_GlobalInstance.SendMailbox(dwSlaveAddr, bySubIndex, pbyData, wSize, pbyChkDataMask, dwOpTimeout, dwFlags);
+            ECError result = m_GlobalInstance.WriteFoeFile(dwSlaveAddr, bySubIndex, pbyData, wSize, pbyChkDataMask, dwOpTimeout, dwFlags);
             return OpDebugEnd(nOp, result, "BB() - Result - ");
         }
 
-        public ECError ReceiveMailbox(uint dwSlaveAddr, byte bySubIndex, byte[] pbyData, ushort wSize, byte[] pbyChkDataMask, uint dwOpTimeout, out uint pdwOutDataLen, uint dwFlags)
+        public ECError ReadFoeFile(uint dwSlaveAddr, byte bySubIndex, byte[] pbyData, ushort wSize, byte[] pbyChkDataMask, uint dwOpTimeout, out uint pdwOutDataLen, uint dwFlags)
         {
             int nOp = OpDebugStart("BS({0}, {1}, {2}) - ", dwSlaveAddr, bySubIndex, wSize);
-            ECError result = m_GlobalInstance.ReceiveMailbox(dwSlaveAddr, bySubIndex, pbyData, wSize, pbyChkDataMask, dwOpTimeout, out pdwOutDataLen, dwFlags);
+            ECError result = m_GlobalInstance.ReadFoeFile(dwSlaveAddr, bySubIndex, pbyData, wSize, pbyChkDataMask, dwOpTimeout, out pdwOutDataLen, dwFlags);
             return OpDebugEnd(nOp, result, "BS() - Result - ");
         }
 
-        public ECError LoadConfigStream(DN_EC_T_CNF_TYPE eCnfType, System.IO.Stream pPortableStream)
+        public ECError LoadConfiguration(DN_EC_T_CNF_TYPE eCnfType, System.IO.Stream pPortableStream)
         {
             int nOp = OpDebugStart("BK({0}) - ", eCnfType);
-            ECError result = m_GlobalInstance.LoadConfigStream(eCnfType, pPortableStream);
+            ECError result = m_GlobalInstance.LoadConfiguration(eCnfType, pPortableStream);
             return OpDebugEnd(nOp, result, "BK() - Result - ");
         }
 
-        public ECError LoadConfig(DN_EC_T_CNF_TYPE eCnfType, byte[] pbyData, uint dwDataLen)
+        public ECError LoadConfigurationBytes(DN_EC_T_CNF_TYPE eCnfType, byte[] pbyData, uint dwDataLen)
         {
             // The format skips {1}: pbyData is passed so that {2} picks up dwDataLen, and the
             // buffer itself is never printed.
             int nOp = OpDebugStart("BV({0}, buf, {2}) - ", eCnfType, pbyData, dwDataLen);
-            ECError result = m_GlobalInstance.LoadConfig(eCnfType, pbyData, dwDataLen);
+            ECError result = m_GlobalInstance.LoadConfigurationBytes(eCnfType, pbyData, dwDataLen);
             return OpDebugEnd(nOp, result, "BV() - Result - ");
         }
 
-        public ECError SaveConfig(DN_EC_T_CNF_TYPE eCnfType, byte[] pbyData, uint dwDataLen)
+        public ECError SaveConfigurationBytes(DN_EC_T_CNF_TYPE eCnfType, byte[] pbyData, uint dwDataLen)
         {
             // As in LoadConfig, index 1 holds the unused buffer argument, and {2} prints the
             // length.
             int nOp = OpDebugStart("BM({0}, buf, {2}) - ", eCnfType, pbyData, dwDataLen);
-            ECError result = m_GlobalInstance.SaveConfig(eCnfType, pbyData, dwDataLen);
+            ECError result = m_GlobalInstance.SaveConfigurationBytes(eCnfType, pbyData, dwDataLen);
             return OpDebugEnd(nOp, result, "BM() - Result - ");
         }
 
-        public ECError ResetSlave(ushort wPhyPort)
+        public ECError SelectSlave(ushort wPhyPort)
         {
             int nOp = OpDebugStart("BO({0}) - ", wPhyPort);
-            ECError result = m_GlobalInstance.ResetSlave(wPhyPort);
+            ECError result = m_GlobalInstance.SelectSlave(wPhyPort);
             return OpDebugEnd(nOp, result, "BO() - Result - ");
         }
 
-        public ECError Connect()
+        public ECError Start()
         {
             int nOp = OpDebugStart("BQ() - ");
-            ECError result = m_GlobalInstance.Connect();
+            ECError result = m_GlobalInstance.Start();
             return OpDebugEnd(nOp, result, "BQ() - Result - ");
         }
 
@@ -409,24 +409,24 @@ namespace App.EtherCat.Wrapper
             return OpDebugEnd(nOp, result, "BU() - Result - ");
         }
 
-        public ECError StartMonitor(DN_EC_T_PACKETCAPTURE_PARMS pParms)
+        public ECError ConfigurePacketCapture(DN_EC_T_PACKETCAPTURE_PARMS pParms)
         {
             int nOp = OpDebugStart("BV() - ");
-            ECError result = m_GlobalInstance.StartMonitor(pParms);
+            ECError result = m_GlobalInstance.ConfigurePacketCapture(pParms);
             return OpDebugEnd(nOp, result, "BV() - Result - ");
         }
 
-        public ECError StopMonitor()
+        public ECError ClearPacketCapture()
         {
             int nOp = OpDebugStart("BW() - ");
-            ECError result = m_GlobalInstance.StopMonitor();
+            ECError result = m_GlobalInstance.ClearPacketCapture();
             return OpDebugEnd(nOp, result, "BW() - Result - ");
         }
 
-        public ECError ConfigureMonitor(DN_EC_T_PACKETCAPTURE_PARMS pParms)
+        public ECError ApplyPacketCapture(DN_EC_T_PACKETCAPTURE_PARMS pParms)
         {
             int nOp = OpDebugStart("BX() - ");
-            ECError result = m_GlobalInstance.ConfigureMonitor(pParms);
+            ECError result = m_GlobalInstance.ApplyPacketCapture(pParms);
             return OpDebugEnd(nOp, result, "BX() - Result - ");
         }
 
@@ -439,10 +439,10 @@ namespace App.EtherCat.Wrapper
             return OpDebugEnd(nOp, result, "BY() - Result - ");
         }
 
-        public ECError GetCycleConfigs(out DN_EC_T_CYC_CONFIG_DESC[] pParms)
+        public ECError GetCyclicConfigs(out DN_EC_T_CYC_CONFIG_DESC[] pParms)
         {
             int nOp = OpDebugStart("BZ() - ");
-            ECError result = m_GlobalInstance.GetCycleConfigs(out pParms);
+            ECError result = m_GlobalInstance.GetCyclicConfigs(out pParms);
             return OpDebugEnd(nOp, result, "BZ() - Result - ");
         }
 
@@ -453,26 +453,26 @@ namespace App.EtherCat.Wrapper
             return OpDebugEnd(nOp, result, "OA() - Result - ");
         }
 
-        public ECError RestartNetwork()
+        public ECError Stop()
         {
             int nOp = OpDebugStart("OB() - ");
-            ECError result = m_GlobalInstance.RestartNetwork();
+            ECError result = m_GlobalInstance.Stop();
             return OpDebugEnd(nOp, result, "OB() - Result - ");
         }
 
-        public ECError GetSlaveCounts(uint dwSlaveAddr, out ushort pwStatus, out ushort pwSigCount)
+        public ECError GetSlaveAddresses(uint dwSlaveAddr, out ushort pwStatus, out ushort pwSigCount)
         {
             int nOp = OpDebugStart("OC({0}) - ", dwSlaveAddr);
-            ECError result = m_GlobalInstance.GetSlaveCounts(dwSlaveAddr, out pwStatus, out pwSigCount);
+            ECError result = m_GlobalInstance.GetSlaveAddresses(dwSlaveAddr, out pwStatus, out pwSigCount);
             // The out values are logged after the call returns, so the trace shows what the call
             // wrote, even when it failed.
             return OpDebugEnd(nOp, result, "OC() - Result - Status:{0}, SigCount:{1}", pwStatus, pwSigCount);
         }
 
-        public ECError SetSlaveLimit(uint dwSlaveAddr, ushort wEvalPos, uint dwTimeout)
+        public ECError SetSlaveTimeout(uint dwSlaveAddr, ushort wEvalPos, uint dwTimeout)
         {
             int nOp = OpDebugStart("OD({0}, {1}) - ", dwSlaveAddr, wEvalPos);
-            ECError result = m_GlobalInstance.SetSlaveLimit(dwSlaveAddr, wEvalPos, dwTimeout);
+            ECError result = m_GlobalInstance.SetSlaveTimeout(dwSlaveAddr, wEvalPos, dwTimeout);
             return OpDebugEnd(nOp, result, "OD() - Result - ");
         }
 
@@ -486,80 +486,80 @@ namespace App.EtherCat.Wrapper
             return result;
         }
 
-        public ECError SetState(uint dwTimeout, DN_EC_T_STATE eState)
+        public ECError RequestState(uint dwTimeout, DN_EC_T_STATE eState)
         {
             int nOp = OpDebugStart("SetState({0}) - ", eState);
-            ECError result = m_GlobalInstance.SetState(dwTimeout, eState);
+            ECError result = m_GlobalInstance.RequestState(dwTimeout, eState);
             return OpDebugEnd(nOp, result, "SetState() - Result - ");
         }
 
-        public bool IsRunning()
+        public bool IsOperational()
         {
-            return m_GlobalInstance.IsRunning();
+            return m_GlobalInstance.IsOperational();
         }
 
-        public ECError SetNameOption(bool bFlag, string strName, string strValue)
+        public ECError SetNetworkAddress(bool bFlag, string strName, string strValue)
         {
             // Both name and value are written into the trace text in EFull, so anything passed
             // here is visible in the debug output.
             int nOp = OpDebugStart("SetNameOption({0}, {1}, {2}) - ", bFlag, strName, strValue);
-            ECError result = m_GlobalInstance.SetNameOption(bFlag, strName, strValue);
+            ECError result = m_GlobalInstance.SetNetworkAddress(bFlag, strName, strValue);
             return OpDebugEnd(nOp, result, "SetNameOption() - Result - ");
         }
 
-        public ECError ResetOptions()
+        public ECError Reset()
         {
             int nOp = OpDebugStart("ResetOptions() - ");
-            ECError result = m_GlobalInstance.ResetOptions();
+            ECError result = m_GlobalInstance.Reset();
             return OpDebugEnd(nOp, result, "SetNameOption() - Result - ");
         }
 
-        public ECError SendRaw(bool bFlag, uint dwParam, byte[] pbyData, uint dwDataLen, uint dwTimeout)
+        public ECError SendPayload(bool bFlag, uint dwParam, byte[] pbyData, uint dwDataLen, uint dwTimeout)
         {
             // Unlike SendRawChecked, this call is neither traced nor reported to the monitor when
             // it fails.
-            return m_GlobalInstance.SendRaw(bFlag, dwParam, pbyData, dwDataLen, dwTimeout);
+            return m_GlobalInstance.SendPayload(bFlag, dwParam, pbyData, dwDataLen, dwTimeout);
         }
 
-        public ECError SendRawChecked(bool bFlag, uint dwParam, byte[] pbyData, uint dwDataLen, uint dwTimeout)
+        public ECError SendPayloadRaw(bool bFlag, uint dwParam, byte[] pbyData, uint dwDataLen, uint dwTimeout)
         {
             int nOp = OpDebugStart("SendRawChecked({0}, {1}) - ", bFlag, dwParam);
-            ECError result = m_GlobalInstance.SendRawChecked(bFlag, dwParam, pbyData, dwDataLen, dwTimeout);
+            ECError result = m_GlobalInstance.SendPayloadRaw(bFlag, dwParam, pbyData, dwDataLen, dwTimeout);
             return OpDebugEnd(nOp, result, "SendRawChecked() - Result - ");
         }
 
-        public ECError SetMailboxStatus(uint dwSlaveAddr, bool bFlag, uint dwParam, ushort wValue, byte[] pbyData, uint dwTimeout)
+        public ECError ReadSlaveRegister(uint dwSlaveAddr, bool bFlag, uint dwParam, ushort wValue, byte[] pbyData, uint dwTimeout)
         {
             int nOp = OpDebugStart("SetMailboxStatus({0}, {1}) - ", bFlag, dwParam);
-            ECError result = m_GlobalInstance.SetMailboxStatus(dwSlaveAddr, bFlag, dwParam, wValue, pbyData, dwTimeout);
+            ECError result = m_GlobalInstance.ReadSlaveRegister(dwSlaveAddr, bFlag, dwParam, wValue, pbyData, dwTimeout);
             return OpDebugEnd(nOp, result, "SetMailboxStatus() - Result - ");
         }
 
-        public ECError SetMailboxMode(uint dwSlaveAddr, bool bFlag, uint dwParam, ushort wValue, uint dwTimeout)
+        public ECError ReadSlaveRegisterCount(uint dwSlaveAddr, bool bFlag, uint dwParam, ushort wValue, uint dwTimeout)
         {
             int nOp = OpDebugStart("SetMailboxMode({0}, {1}) - ", bFlag, dwParam);
-            ECError result = m_GlobalInstance.SetMailboxMode(dwSlaveAddr, bFlag, dwParam, wValue, dwTimeout);
+            ECError result = m_GlobalInstance.ReadSlaveRegisterCount(dwSlaveAddr, bFlag, dwParam, wValue, dwTimeout);
             return OpDebugEnd(nOp, result, "SetMailboxMode() - Result - ");
         }
 
-        public ECError SetTimeout(uint dwParam1, uint dwParam2)
+        public ECError SetCycleTime(uint dwParam1, uint dwParam2)
         {
             int nOp = OpDebugStart("SetTimeout({0}, {1}) - ", dwParam1, dwParam2);
-            ECError result = m_GlobalInstance.SetTimeout(dwParam1, dwParam2);
+            ECError result = m_GlobalInstance.SetCycleTime(dwParam1, dwParam2);
             return OpDebugEnd(nOp, result, "SetTimeout() - Result - ");
         }
 
-        public ECError ProcessFrame(byte byCommand, uint dwAddress, byte[] pbyData, ushort wLength, uint dwTimeout)
+        public ECError WriteMailbox(byte byCommand, uint dwAddress, byte[] pbyData, ushort wLength, uint dwTimeout)
         {
             int nOp = OpDebugStart("ProcessFrame({0}, {1}) - ", byCommand, dwAddress);
-            ECError result = m_GlobalInstance.ProcessFrame(byCommand, dwAddress, pbyData, wLength, dwTimeout);
+            ECError result = m_GlobalInstance.WriteMailbox(byCommand, dwAddress, pbyData, wLength, dwTimeout);
             return OpDebugEnd(nOp, result, "ProcessFrame() - Result - ");
         }
 
-        public ECError RequestSync()
+        public ECError Enable()
         {
             int nOp = OpDebugStart("RequestSync() - ");
-            ECError result = m_GlobalInstance.RequestSync();
+            ECError result = m_GlobalInstance.Enable();
             return OpDebugEnd(nOp, result, "RequestSync() - Result - ");
         }
 
@@ -570,110 +570,110 @@ namespace App.EtherCat.Wrapper
             return OpDebugEnd(nOp, result, "GetSlaveStatistics() - Result - ");
         }
 
-        public ECError GetStatusInfo(uint dwSlaveAddr, out EcSlaveInfoDesc pInfo)
+        public ECError GetSlaveExtendedInfo(uint dwSlaveAddr, out EcSlaveInfoDesc pInfo)
         {
             int nOp = OpDebugStart("GetStatusInfo() - ");
-            ECError result = m_GlobalInstance.GetStatusInfo(dwSlaveAddr, out pInfo);
+            ECError result = m_GlobalInstance.GetSlaveExtendedInfo(dwSlaveAddr, out pInfo);
             return OpDebugEnd(nOp, result, "GetStatusInfo() - Result - ");
         }
 
-        public ECError SetSlaveRecord(bool bFixedAddressing, ushort wSlaveAddr, ushort wRegOffset, byte[] pbyData, ushort wLength, uint dwTimeout)
+        public ECError WriteSlaveData(bool bFixedAddressing, ushort wSlaveAddr, ushort wRegOffset, byte[] pbyData, ushort wLength, uint dwTimeout)
         {
             int nOp = OpDebugStart("SetSlaveRecord({0}, {1}, {2}) - ", bFixedAddressing, wSlaveAddr, wRegOffset);
-            ECError result = m_GlobalInstance.SetSlaveRecord(bFixedAddressing, wSlaveAddr, wRegOffset, pbyData, wLength, dwTimeout);
+            ECError result = m_GlobalInstance.WriteSlaveData(bFixedAddressing, wSlaveAddr, wRegOffset, pbyData, wLength, dwTimeout);
             return OpDebugEnd(nOp, result, "SetSlaveRecord() - Result - ");
         }
 
-        public ECError GetSlaveRecord(bool bFixedAddressing, ushort wSlaveAddr, ushort wRegOffset, out ushort pwValue, uint dwTimeout)
+        public ECError ReadSlaveWord(bool bFixedAddressing, ushort wSlaveAddr, ushort wRegOffset, out ushort pwValue, uint dwTimeout)
         {
             int nOp = OpDebugStart("GetSlaveRecord({0}, {1}, {2}, {3}) - ", bFixedAddressing, wSlaveAddr, wRegOffset, dwTimeout);
-            ECError result = m_GlobalInstance.GetSlaveRecord(bFixedAddressing, wSlaveAddr, wRegOffset, out pwValue, dwTimeout);
+            ECError result = m_GlobalInstance.ReadSlaveWord(bFixedAddressing, wSlaveAddr, wRegOffset, out pwValue, dwTimeout);
             return OpDebugEnd(nOp, result, "GetSlaveRecord() - Result - ");
         }
 
-        public ECError ApplySlaveRecord(bool bFixedAddressing, ushort wSlaveAddr, ushort wRegOffset, byte[] pbyData, ushort wLength, uint dwTimeout)
+        public ECError WriteSlaveDataFast(bool bFixedAddressing, ushort wSlaveAddr, ushort wRegOffset, byte[] pbyData, ushort wLength, uint dwTimeout)
         {
             int nOp = OpDebugStart("ApplySlaveRecord({0}, {1}, {2}) - ", bFixedAddressing, wSlaveAddr, wRegOffset);
-            ECError result = m_GlobalInstance.ApplySlaveRecord(bFixedAddressing, wSlaveAddr, wRegOffset, pbyData, wLength, dwTimeout);
+            ECError result = m_GlobalInstance.WriteSlaveDataFast(bFixedAddressing, wSlaveAddr, wRegOffset, pbyData, wLength, dwTimeout);
             return OpDebugEnd(nOp, result, "ApplySlaveRecord() - Result - ");
         }
 
-        public ECError ExchangeRecord(bool bFixedAddressing, ushort wSlaveAddr, ushort wOffset, byte[] pbyData, uint dwDataLen, out uint pdwOutDataLen, uint dwTimeout)
+        public ECError ReadSlaveData(bool bFixedAddressing, ushort wSlaveAddr, ushort wOffset, byte[] pbyData, uint dwDataLen, out uint pdwOutDataLen, uint dwTimeout)
         {
             int nOp = OpDebugStart("ExchangeRecord({0}, {1}, {2}) - ", bFixedAddressing, wSlaveAddr, wOffset);
-            ECError result = m_GlobalInstance.ExchangeRecord(bFixedAddressing, wSlaveAddr, wOffset, pbyData, dwDataLen, out pdwOutDataLen, dwTimeout);
+            ECError result = m_GlobalInstance.ReadSlaveData(bFixedAddressing, wSlaveAddr, wOffset, pbyData, dwDataLen, out pdwOutDataLen, dwTimeout);
             return OpDebugEnd(nOp, result, "ExchangeRecord() - Result - ");
         }
 
-        public ECError WriteRecord(bool bFixedAddressing, ushort wSlaveAddr, ushort wOffset, byte[] pbyData, uint dwDataLen, uint dwTimeout)
+        public ECError WriteSlaveDataAsync(bool bFixedAddressing, ushort wSlaveAddr, ushort wOffset, byte[] pbyData, uint dwDataLen, uint dwTimeout)
         {
             int nOp = OpDebugStart("WriteRecord({0}, {1}, {2}) - ", bFixedAddressing, wSlaveAddr, wOffset);
-            ECError result = m_GlobalInstance.WriteRecord(bFixedAddressing, wSlaveAddr, wOffset, pbyData, dwDataLen, dwTimeout);
+            ECError result = m_GlobalInstance.WriteSlaveDataAsync(bFixedAddressing, wSlaveAddr, wOffset, pbyData, dwDataLen, dwTimeout);
             return OpDebugEnd(nOp, result, "WriteRecord() - Result - ");
         }
 
-        public ECError ExchangeNamedRecord(uint dwSlaveAddr, string strName, uint dwPassword, byte[] pbyData, uint dwDataLen, out uint pdwOutDataLen, uint dwTimeout, uint dwFlags)
+        public ECError ExchangeNamedData(uint dwSlaveAddr, string strName, uint dwPassword, byte[] pbyData, uint dwDataLen, out uint pdwOutDataLen, uint dwTimeout, uint dwFlags)
         {
             // The password argument is left out of the trace. Only the address, name and timeout
             // are shown.
             int nOp = OpDebugStart("ExchangeNamedRecord({0}, {1}, {2}) - ", dwSlaveAddr, strName, dwTimeout);
-            ECError result = m_GlobalInstance.ExchangeNamedRecord(dwSlaveAddr, strName, dwPassword, pbyData, dwDataLen, out pdwOutDataLen, dwTimeout, dwFlags);
+            ECError result = m_GlobalInstance.ExchangeNamedData(dwSlaveAddr, strName, dwPassword, pbyData, dwDataLen, out pdwOutDataLen, dwTimeout, dwFlags);
             return OpDebugEnd(nOp, result, "ExchangeNamedRecord() - Result - ");
         }
 
-        public ECError WriteNamedRecord(nint hStream, uint dwSlaveAddr, string strName, uint dwPassword, uint dwDataLen, uint dwTimeout)
+        public ECError SetNamedValue(nint hStream, uint dwSlaveAddr, string strName, uint dwPassword, uint dwDataLen, uint dwTimeout)
         {
             int nOp = OpDebugStart("WriteNamedRecord({0}, {1}, {2}) - ", dwSlaveAddr, strName, dwDataLen);
-            ECError result = m_GlobalInstance.WriteNamedRecord(hStream, dwSlaveAddr, strName, dwPassword, dwDataLen, dwTimeout);
+            ECError result = m_GlobalInstance.SetNamedValue(hStream, dwSlaveAddr, strName, dwPassword, dwDataLen, dwTimeout);
             return OpDebugEnd(nOp, result, "WriteNamedRecord() - Result - ");
         }
 
-        public ECError ReadNamedRecord(uint dwSlaveAddr, string strName, uint dwPassword, byte[] pbyData, uint dwDataLen, uint dwTimeout, uint dwFlags)
+        public ECError WriteNamedData(uint dwSlaveAddr, string strName, uint dwPassword, byte[] pbyData, uint dwDataLen, uint dwTimeout, uint dwFlags)
         {
             int nOp = OpDebugStart("ReadNamedRecord({0}, {1}, {2}) - ", dwSlaveAddr, strName, dwTimeout);
-            ECError result = m_GlobalInstance.ReadNamedRecord(dwSlaveAddr, strName, dwPassword, pbyData, dwDataLen, dwTimeout, dwFlags);
+            ECError result = m_GlobalInstance.WriteNamedData(dwSlaveAddr, strName, dwPassword, pbyData, dwDataLen, dwTimeout, dwFlags);
             return OpDebugEnd(nOp, result, "ReadNamedRecord() - Result - ");
         }
 
-        public ECError RequestNamedRecord(nint hStream, uint dwSlaveAddr, string strName, uint dwPassword, uint dwDataLen, uint dwTimeout)
+        public ECError SetNamedValueAsync(nint hStream, uint dwSlaveAddr, string strName, uint dwPassword, uint dwDataLen, uint dwTimeout)
         {
             int nOp = OpDebugStart("RequestNamedRecord({0}, {1}, {2}) - ", dwSlaveAddr, strName, dwDataLen);
-            ECError result = m_GlobalInstance.RequestNamedRecord(hStream, dwSlaveAddr, strName, dwPassword, dwDataLen, dwTimeout);
+            ECError result = m_GlobalInstance.SetNamedValueAsync(hStream, dwSlaveAddr, strName, dwPassword, dwDataLen, dwTimeout);
             return OpDebugEnd(nOp, result, "RequestNamedRecord() - Result - ");
         }
 
-        public ECError ReadSiiRegister(DN_ESC_SII_REG eRegister, uint dwTimeout)
+        public ECError WriteSiiRegister(DN_ESC_SII_REG eRegister, uint dwTimeout)
         {
             int nOp = OpDebugStart("ReadSiiRegister({0}) - ", eRegister);
-            ECError result = m_GlobalInstance.ReadSiiRegister(eRegister, dwTimeout);
+            ECError result = m_GlobalInstance.WriteSiiRegister(eRegister, dwTimeout);
             return OpDebugEnd(nOp, result, "ReadSiiRegister() - Result - ");
         }
 
-        public ECError ReleaseSiiAccess(uint dwSlaveAddr)
+        public ECError SelectDevice(uint dwSlaveAddr)
         {
             int nOp = OpDebugStart("OR({0}) - ", dwSlaveAddr);
-            ECError result = m_GlobalInstance.ReleaseSiiAccess(dwSlaveAddr);
+            ECError result = m_GlobalInstance.SelectDevice(dwSlaveAddr);
             return OpDebugEnd(nOp, result, "OR() - Result - ");
         }
 
-        public ECError StartSelfTest(DN_EC_T_SELFTESTSCAN_PARMS pSelfTestParms)
+        public ECError StartSelfTestScan(DN_EC_T_SELFTESTSCAN_PARMS pSelfTestParms)
         {
             int nOp = OpDebugStart("OP() - ");
-            ECError result = m_GlobalInstance.StartSelfTest(pSelfTestParms);
+            ECError result = m_GlobalInstance.StartSelfTestScan(pSelfTestParms);
             return OpDebugEnd(nOp, result, "OP() - Result - ");
         }
 
-        public ECError SelectSlave(uint dwSlaveAddr)
+        public ECError CancelSelfTest(uint dwSlaveAddr)
         {
             int nOp = OpDebugStart("OS({0}) - ", dwSlaveAddr);
-            ECError result = m_GlobalInstance.SelectSlave(dwSlaveAddr);
+            ECError result = m_GlobalInstance.CancelSelfTest(dwSlaveAddr);
             return OpDebugEnd(nOp, result, "OS() - Result - ");
         }
 
-        public ECError SetPowerState(bool bForce, uint dwSlaveAddr)
+        public ECError SetOption(bool bForce, uint dwSlaveAddr)
         {
             int nOp = OpDebugStart("OT({0}, {1}) - ", bForce, dwSlaveAddr);
-            ECError result = m_GlobalInstance.SetPowerState(bForce, dwSlaveAddr);
+            ECError result = m_GlobalInstance.SetOption(bForce, dwSlaveAddr);
             return OpDebugEnd(nOp, result, "OT() - Result - ");
         }
 
@@ -691,18 +691,18 @@ namespace App.EtherCat.Wrapper
             return OpDebugEnd(nOp, result, "OH() - Result - ");
         }
 
-        public uint GetSlaveIndex(ushort wPropId)
+        public uint GetSlaveStateCode(ushort wPropId)
         {
             int nOp = OpDebugStart("OW({0}) - ", wPropId);
-            uint result = m_GlobalInstance.GetSlaveIndex(wPropId);
+            uint result = m_GlobalInstance.GetSlaveStateCode(wPropId);
             OpDebugEnd(nOp, "OW() - Result - ", result.ToString());
             return result;
         }
 
-        public ECError GetSlaveWord(uint dwSlaveAddr, out ushort pwSlaveState)
+        public ECError GetSlaveCount(uint dwSlaveAddr, out ushort pwSlaveState)
         {
             int nOp = OpDebugStart("OY({0}) - ", dwSlaveAddr);
-            ECError result = m_GlobalInstance.GetSlaveWord(dwSlaveAddr, out pwSlaveState);
+            ECError result = m_GlobalInstance.GetSlaveCount(dwSlaveAddr, out pwSlaveState);
             // The end format's name differs from the start's, so the monitor receives "OX" on
             // failure. The read word is appended before the result.
             return OpDebugEnd(nOp, result, "OX() - Result - {0}", pwSlaveState);
@@ -729,34 +729,34 @@ namespace App.EtherCat.Wrapper
             return OpDebugEnd(nOp, result, "OX() - Result - ");
         }
 
-        public uint GetSlaveCount()
+        public uint GetCycleCounter()
         {
             int nOp = OpDebugStart("PI() - ");
-            uint result = m_GlobalInstance.GetSlaveCount();
+            uint result = m_GlobalInstance.GetCycleCounter();
             OpDebugEnd(nOp, "PI() - Result - ", result.ToString());
             return result;
         }
 
-        public uint GetFrameCount()
+        public uint GetWorkingCounter()
         {
             int nOp = OpDebugStart("PJ() - ");
-            uint result = m_GlobalInstance.GetFrameCount();
+            uint result = m_GlobalInstance.GetWorkingCounter();
             OpDebugEnd(nOp, "PJ() - Result - ", result.ToString());
             return result;
         }
 
-        public ECError GetWordValue(bool bCurBusTopology, ushort wSlavePos, out ushort pwPortStatus)
+        public ECError GetSlaveAlStatus(bool bCurBusTopology, ushort wSlavePos, out ushort pwPortStatus)
         {
             int nOp = OpDebugStart("OW({0}, {1}) - ", bCurBusTopology, wSlavePos);
-            ECError result = m_GlobalInstance.GetWordValue(bCurBusTopology, wSlavePos, out pwPortStatus);
+            ECError result = m_GlobalInstance.GetSlaveAlStatus(bCurBusTopology, wSlavePos, out pwPortStatus);
             // The port status word is printed before the result code.
             return OpDebugEnd(nOp, result, "OW() - Result - {0}", pwPortStatus);
         }
 
-        public ECError ReadWordValue(bool bCurBusTopology, ushort wSlavePos, out ushort pwFixedAddress)
+        public ECError GetSlaveAlStatusCode(bool bCurBusTopology, ushort wSlavePos, out ushort pwFixedAddress)
         {
             int nOp = OpDebugStart("OV({0}, {1}) - ", bCurBusTopology, wSlavePos);
-            ECError result = m_GlobalInstance.ReadWordValue(bCurBusTopology, wSlavePos, out pwFixedAddress);
+            ECError result = m_GlobalInstance.GetSlaveAlStatusCode(bCurBusTopology, wSlavePos, out pwFixedAddress);
             // The fixed address value is printed the same way: the word first, then the result
             // code.
             return OpDebugEnd(nOp, result, "OV() - Result - {0}", pwFixedAddress);
@@ -769,10 +769,10 @@ namespace App.EtherCat.Wrapper
             return OpDebugEnd(nOp, result, "PP() - Result - ");
         }
 
-        public ECError ReadProcessVarsEx(bool bCurBusTopology, ushort wSlavePos, ushort wNumOfVarsToRead, out DN_EC_T_PROCESS_VAR_INFO_EX[] pVarInfos, out ushort pwVarInfos)
+        public ECError GetProcessVarsExAsync(bool bCurBusTopology, ushort wSlavePos, ushort wNumOfVarsToRead, out DN_EC_T_PROCESS_VAR_INFO_EX[] pVarInfos, out ushort pwVarInfos)
         {
             int nOp = OpDebugStart("PO({0}, {1}, {2}) - ", bCurBusTopology, wSlavePos, wNumOfVarsToRead);
-            ECError result = m_GlobalInstance.ReadProcessVarsEx(bCurBusTopology, wSlavePos, wNumOfVarsToRead, out pVarInfos, out pwVarInfos);
+            ECError result = m_GlobalInstance.GetProcessVarsExAsync(bCurBusTopology, wSlavePos, wNumOfVarsToRead, out pVarInfos, out pwVarInfos);
             return OpDebugEnd(nOp, result, "PO() - Result - ");
         }
 
@@ -783,10 +783,10 @@ namespace App.EtherCat.Wrapper
             return OpDebugEnd(nOp, result, "PR() - Result - ");
         }
 
-        public ECError ReadProcessVars(bool bCurBusTopology, ushort wSlavePos, ushort wNumOfVarsToRead, out DN_EC_T_PROCESS_VAR_INFO[] pVarInfos, out ushort pwVarInfos)
+        public ECError GetProcessVarsAsync(bool bCurBusTopology, ushort wSlavePos, ushort wNumOfVarsToRead, out DN_EC_T_PROCESS_VAR_INFO[] pVarInfos, out ushort pwVarInfos)
         {
             int nOp = OpDebugStart("PQ({0}, {1}, {2}) - ", bCurBusTopology, wSlavePos, wNumOfVarsToRead);
-            ECError result = m_GlobalInstance.ReadProcessVars(bCurBusTopology, wSlavePos, wNumOfVarsToRead, out pVarInfos, out pwVarInfos);
+            ECError result = m_GlobalInstance.GetProcessVarsAsync(bCurBusTopology, wSlavePos, wNumOfVarsToRead, out pVarInfos, out pwVarInfos);
             return OpDebugEnd(nOp, result, "PQ() - Result - ");
         }
 
@@ -811,17 +811,17 @@ namespace App.EtherCat.Wrapper
             return OpDebugEnd(nOp, result, "OU() - Result - ");
         }
 
-        public ECError SendAoeRequestExtended(uint wSlaveId, DN_EC_T_AOE_NETID pTargetAmsNetId, ushort wPort, uint dwIndexGroup, uint dwIndexOffset, uint dwInBufLen, uint dwReadLen, byte[] pbyInBuf, out uint pdwOutDataLen, out uint pdwErrorCode, out uint pdwCmdResult, uint dwTimeout)
+        public ECError SendAoeCommand(uint wSlaveId, DN_EC_T_AOE_NETID pTargetAmsNetId, ushort wPort, uint dwIndexGroup, uint dwIndexOffset, uint dwInBufLen, uint dwReadLen, byte[] pbyInBuf, out uint pdwOutDataLen, out uint pdwErrorCode, out uint pdwCmdResult, uint dwTimeout)
         {
             int nOp = OpDebugStart("OU({0}, {1}, {2}, {3}) - ", wSlaveId, wPort, dwIndexGroup, dwIndexOffset);
-            ECError result = m_GlobalInstance.SendAoeRequestExtended(wSlaveId, pTargetAmsNetId, wPort, dwIndexGroup, dwIndexOffset, dwInBufLen, dwReadLen, pbyInBuf, out pdwOutDataLen, out pdwErrorCode, out pdwCmdResult, dwTimeout);
+            ECError result = m_GlobalInstance.SendAoeCommand(wSlaveId, pTargetAmsNetId, wPort, dwIndexGroup, dwIndexOffset, dwInBufLen, dwReadLen, pbyInBuf, out pdwOutDataLen, out pdwErrorCode, out pdwCmdResult, dwTimeout);
             return OpDebugEnd(nOp, result, "OU() - Result - ");
         }
 
-        public ECError GetEthernetAddress(out DN_ETHERNET_ADDRESS pEthernetAdddress)
+        public ECError GetMacAddress(out DN_ETHERNET_ADDRESS pEthernetAdddress)
         {
             int nOp = OpDebugStart("PX() - ");
-            ECError result = m_GlobalInstance.GetEthernetAddress(out pEthernetAdddress);
+            ECError result = m_GlobalInstance.GetMacAddress(out pEthernetAdddress);
             // The address is logged as dash-separated hex bytes. A null address is logged as
             // "<null>" instead of throwing.
             return OpDebugEnd(nOp, result, "PX() - Result - {0}", pEthernetAdddress != null ? BitConverter.ToString(pEthernetAdddress.b) : "<null>");
@@ -860,45 +860,45 @@ namespace App.EtherCat.Wrapper
             return OpDebugEnd(nOp, result, "Qd() - Result - ");
         }
 
-        public ECError SetSlaveBit(ushort wServerPort, byte byBusAddress, bool bValue)
+        public ECError SetSlaveBitFlag(ushort wServerPort, byte byBusAddress, bool bValue)
         {
             int nOp = OpDebugStart("QE({0}, {1}, {2}) - ", wServerPort, byBusAddress, bValue);
-            ECError result = m_GlobalInstance.SetSlaveBit(wServerPort, byBusAddress, bValue);
+            ECError result = m_GlobalInstance.SetSlaveBitFlag(wServerPort, byBusAddress, bValue);
             return OpDebugEnd(nOp, result, "Qe() - Result - ");
         }
 
-        public ECError SetSlaveBlock(ushort wServerPort, byte byBusAddress, bool bValue, uint dwPosEdgeCount, uint dwNegEdgeCount, uint dwTimeMs)
+        public ECError ConfigureSlaveAccess(ushort wServerPort, byte byBusAddress, bool bValue, uint dwPosEdgeCount, uint dwNegEdgeCount, uint dwTimeMs)
         {
             int nOp = OpDebugStart("QG({0}, {1}, {2}, {3}, {4}, {5}) - ", wServerPort, byBusAddress, bValue, dwPosEdgeCount, dwNegEdgeCount, dwTimeMs);
-            ECError result = m_GlobalInstance.SetSlaveBlock(wServerPort, byBusAddress, bValue, dwPosEdgeCount, dwNegEdgeCount, dwTimeMs);
+            ECError result = m_GlobalInstance.ConfigureSlaveAccess(wServerPort, byBusAddress, bValue, dwPosEdgeCount, dwNegEdgeCount, dwTimeMs);
             return OpDebugEnd(nOp, result, "Qg() - Result - ");
         }
 
-        public ECError ClearSlave(ushort wServerPort)
+        public ECError ResetSlave(ushort wServerPort)
         {
             int nOp = OpDebugStart("QF({0}) - ", wServerPort);
-            ECError result = m_GlobalInstance.ClearSlave(wServerPort);
+            ECError result = m_GlobalInstance.ResetSlave(wServerPort);
             return OpDebugEnd(nOp, result, "Qf() - Result -");
         }
 
-        public ECError SetSlaveTimeout(ushort wServerPort, byte byBusAddress, bool bValue, uint dwTimeMs)
+        public ECError SetSlaveTimeoutFlag(ushort wServerPort, byte byBusAddress, bool bValue, uint dwTimeMs)
         {
             int nOp = OpDebugStart("QH({0}, {1}, {2}, {3}) - ", wServerPort, byBusAddress, bValue, dwTimeMs);
-            ECError result = m_GlobalInstance.SetSlaveTimeout(wServerPort, byBusAddress, bValue, dwTimeMs);
+            ECError result = m_GlobalInstance.SetSlaveTimeoutFlag(wServerPort, byBusAddress, bValue, dwTimeMs);
             return OpDebugEnd(nOp, result, "Qh() - Result - ");
         }
 
-        public ECError SetSlaveParams(ushort wServerPort, byte byBusAddress, uint dwParam1, uint dwParam2, uint dwParam3)
+        public ECError SetSlaveCounters(ushort wServerPort, byte byBusAddress, uint dwParam1, uint dwParam2, uint dwParam3)
         {
             int nOp = OpDebugStart("QI({0}, {1}, {2}, {3}, {4}) - ", wServerPort, byBusAddress, dwParam1, dwParam2, dwParam3);
-            ECError result = m_GlobalInstance.SetSlaveParams(wServerPort, byBusAddress, dwParam1, dwParam2, dwParam3);
+            ECError result = m_GlobalInstance.SetSlaveCounters(wServerPort, byBusAddress, dwParam1, dwParam2, dwParam3);
             return OpDebugEnd(nOp, result, "Qi() - Result -");
         }
 
-        public ECError ClearSlaveFlag(ushort wServerPort)
+        public ECError ClearSlaveErrors(ushort wServerPort)
         {
             int nOp = OpDebugStart("QJ({0}) - ", wServerPort);
-            ECError result = m_GlobalInstance.ClearSlaveFlag(wServerPort);
+            ECError result = m_GlobalInstance.ClearSlaveErrors(wServerPort);
             return OpDebugEnd(nOp, result, "Qj() - Result - ");
         }
 
@@ -909,24 +909,24 @@ namespace App.EtherCat.Wrapper
             return OpDebugEnd(nOp, result, "PK() - Result - ");
         }
 
-        public ECError WriteSlaveData(byte[] pbyData, ushort wLength)
+        public ECError WriteSlaveBuffer(byte[] pbyData, ushort wLength)
         {
             int nOp = OpDebugStart("PL({0}) - ", wLength);
-            ECError result = m_GlobalInstance.WriteSlaveData(pbyData, wLength);
+            ECError result = m_GlobalInstance.WriteSlaveBuffer(pbyData, wLength);
             return OpDebugEnd(nOp, result, "PL() - Result - ");
         }
 
-        public ECError StartBus()
+        public ECError Connect()
         {
             int nOp = OpDebugStart("PM() - ");
-            ECError result = m_GlobalInstance.StartBus();
+            ECError result = m_GlobalInstance.Connect();
             return OpDebugEnd(nOp, result, "PM() - Result - ");
         }
 
-        public ECError GetDaqStatistics(out DN_EC_T_DAQ_REC_STATISTIC pRecStatisticInfo)
+        public ECError GetDaqRecordStatistics(out DN_EC_T_DAQ_REC_STATISTIC pRecStatisticInfo)
         {
             int nOp = OpDebugStart("PN() - ");
-            ECError result = m_GlobalInstance.GetDaqStatistics(out pRecStatisticInfo);
+            ECError result = m_GlobalInstance.GetDaqRecordStatistics(out pRecStatisticInfo);
             return OpDebugEnd(nOp, result, "PN() - Result - ");
         }
 
@@ -944,10 +944,10 @@ namespace App.EtherCat.Wrapper
             return OpDebugEnd(nOp, result, "PQ() - Result - ");
         }
 
-        public ECError ReleaseResources()
+        public ECError Flush()
         {
             // Passed straight through: a failure here is neither logged nor sent to the monitor.
-            return m_GlobalInstance.ReleaseResources();
+            return m_GlobalInstance.Flush();
         }
 
         public ECError GetDaqMemoryInfo(out DN_EC_T_DAQ_MEMORY_INFO pMemInfo)
@@ -967,37 +967,37 @@ namespace App.EtherCat.Wrapper
         /// <summary>
         /// Passed straight through with no trace. A failed write does not reach the monitor.
         /// </summary>
-        public ECError WriteDaqMemory(uint dwMemoryOffset, byte[] pbyData, uint dwDataLen)
+        public ECError ReadDaqMemory(uint dwMemoryOffset, byte[] pbyData, uint dwDataLen)
         {
-            return m_GlobalInstance.WriteDaqMemory(dwMemoryOffset, pbyData, dwDataLen);
+            return m_GlobalInstance.ReadDaqMemory(dwMemoryOffset, pbyData, dwDataLen);
         }
 
         /// <summary>
         /// Passed straight through, like WriteDaqMemory, with no trace and no monitor report.
         /// </summary>
-        public ECError ReadDaqMemoryVariable(DN_EC_T_DAQ_MEMORY_VARIABLE dnMemoryVariable, byte[] pbyData, out string pchCaption, uint dwMemoryOffset)
+        public ECError WriteDaqVariable(DN_EC_T_DAQ_MEMORY_VARIABLE dnMemoryVariable, byte[] pbyData, out string pchCaption, uint dwMemoryOffset)
         {
-            return m_GlobalInstance.ReadDaqMemoryVariable(dnMemoryVariable, pbyData, out pchCaption, dwMemoryOffset);
+            return m_GlobalInstance.WriteDaqVariable(dnMemoryVariable, pbyData, out pchCaption, dwMemoryOffset);
         }
 
-        public ECError SetPerfMeasure(uint dwSyncUnitId, uint dwContext)
+        public ECError SetDaqSampling(uint dwSyncUnitId, uint dwContext)
         {
             int nOp = OpDebugStart("TK({0}, {1}) - ", dwSyncUnitId, dwContext);
-            ECError result = m_GlobalInstance.SetPerfMeasure(dwSyncUnitId, dwContext);
+            ECError result = m_GlobalInstance.SetDaqSampling(dwSyncUnitId, dwContext);
             return OpDebugEnd(nOp, result, "TK() - Result - ");
         }
 
-        public ECError GetPerfMeasureValues(uint dwSyncUnitId, uint dwContext, DN_EC_T_PERF_MEAS_VAL[] pPerfMeasResults, DN_EC_T_PERF_MEAS_HISTOGRAM[] pPerfMeasHistograms, uint dwHistogramMaxEntries)
+        public ECError GetPerfMeasurements(uint dwSyncUnitId, uint dwContext, DN_EC_T_PERF_MEAS_VAL[] pPerfMeasResults, DN_EC_T_PERF_MEAS_HISTOGRAM[] pPerfMeasHistograms, uint dwHistogramMaxEntries)
         {
             int nOp = OpDebugStart("TL({0}, {1}, {2}) - ", dwSyncUnitId, dwContext, dwHistogramMaxEntries);
-            ECError result = m_GlobalInstance.GetPerfMeasureValues(dwSyncUnitId, dwContext, pPerfMeasResults, pPerfMeasHistograms, dwHistogramMaxEntries);
+            ECError result = m_GlobalInstance.GetPerfMeasurements(dwSyncUnitId, dwContext, pPerfMeasResults, pPerfMeasHistograms, dwHistogramMaxEntries);
             return OpDebugEnd(nOp, result, "TL() - Result - ");
         }
 
-        public ECError GetPerfMeasureInfo(uint dwSyncUnitId, uint dwContext, out DN_EC_T_PERF_MEAS_INFO[] pPerfMeasInfoArr, uint dwInfoArrSize)
+        public ECError GetPerfMeasurementInfo(uint dwSyncUnitId, uint dwContext, out DN_EC_T_PERF_MEAS_INFO[] pPerfMeasInfoArr, uint dwInfoArrSize)
         {
             int nOp = OpDebugStart("TM({0}, {1}, {2}) - ", dwSyncUnitId, dwContext, dwInfoArrSize);
-            ECError result = m_GlobalInstance.GetPerfMeasureInfo(dwSyncUnitId, dwContext, out pPerfMeasInfoArr, dwInfoArrSize);
+            ECError result = m_GlobalInstance.GetPerfMeasurementInfo(dwSyncUnitId, dwContext, out pPerfMeasInfoArr, dwInfoArrSize);
             return OpDebugEnd(nOp, result, "TM() - Result - ");
         }
 
@@ -1008,10 +1008,10 @@ namespace App.EtherCat.Wrapper
             return OpDebugEnd(nOp, result, "TN() - Result - ");
         }
 
-        public ECError GetPerfRange(out uint pdwNumTraceBuffers, out uint pdwTraceEntriesPerBuffer)
+        public ECError GetTimestamps(out uint pdwNumTraceBuffers, out uint pdwTraceEntriesPerBuffer)
         {
             int nOp = OpDebugStart("TO() - ");
-            ECError result = m_GlobalInstance.GetPerfRange(out pdwNumTraceBuffers, out pdwTraceEntriesPerBuffer);
+            ECError result = m_GlobalInstance.GetTimestamps(out pdwNumTraceBuffers, out pdwTraceEntriesPerBuffer);
             return OpDebugEnd(nOp, result, "TO() - Result - ");
         }
         #endregion

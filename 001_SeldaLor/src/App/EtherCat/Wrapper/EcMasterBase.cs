@@ -28,7 +28,7 @@ namespace App.EtherCat.Wrapper
         }
 
         /* <exclude/> */
-        public override ECError InitializeMaster(uint dwInstance, DN_EC_T_INIT_MASTER_PARMS pInitMasterParms, DN_EC_T_INITRASPARAMS pInitRasParms, DN_EC_T_INIT_MBXGATEWAY_PARMS pInitMbxGWParms,
+        public virtual ECError Initialize(uint dwInstance, DN_EC_T_INIT_MASTER_PARMS pInitMasterParms, DN_EC_T_INITRASPARAMS pInitRasParms, DN_EC_T_INIT_MBXGATEWAY_PARMS pInitMbxGWParms,
           bool bStartTimingTask, DN_EC_T_SIMULATOR_INIT_PARMS pSimulatorInitParms, DN_EC_T_MONITOR_INIT_PARMS pMonitorInitParms, DN_EC_T_DAQ_INIT_PARMS pDaqInitPanrms
           ) {
           // Every unsupported call returns this same error code; unchecked is needed because the
@@ -37,7 +37,7 @@ namespace App.EtherCat.Wrapper
         }
 
         /* <exclude/> */
-        public override void Dispose() {
+        public virtual void Dispose() {
           // Deinit must run before Dispose so the wrapper releases what Init set up while the
           // object is still valid.
           m_EcMaster.Deinit();
@@ -50,16 +50,16 @@ namespace App.EtherCat.Wrapper
         /// Returns the not-found error even though the wrapper stays initialised; only Dispose
         /// tears it down.
         /// </summary>
-        public override ECError DeinitMaster() {
+        public virtual ECError Shutdown() {
           return unchecked((ECError)0x9811000C);
         }
 
         /* <exclude/> */
-        public override void UnregisterClients(CycleTask[] _cycleTasks) {
+        public virtual void SetDataBuffers(CycleTask[] _cycleTasks) {
         }
 
         /* <exclude/> */
-        public override ECError GetVersion(out uint pdwVersion, out uint pdwRevision) {
+        public virtual ECError GetVersion(out uint pdwVersion, out uint pdwRevision) {
           // Out parameters are zeroed so callers that ignore the error code still see defined
           // values.
           pdwVersion = 0;
@@ -68,7 +68,7 @@ namespace App.EtherCat.Wrapper
         }
 
         /* EcErrorText */
-        public override string EcErrorText(ECError dwErrorCode) {
+        public virtual string DescribeError(ECError dwErrorCode) {
           // Text comes from the wrapper first; translation only overrides it when the text manager
           // has loaded its resources.
           string resultStr = m_EcMaster.GetErrorText(dwErrorCode);
@@ -80,7 +80,7 @@ namespace App.EtherCat.Wrapper
           return resultStr;
         }
 
-        public override ECError IoControl(uint dwCode, byte[] pbyInBuf, uint dwInBufSize, out byte[] pbyOutBuf, uint dwOutBufSize, out uint pdwNumOutData) {
+        public virtual ECError ExchangeMailbox(uint dwCode, byte[] pbyInBuf, uint dwInBufSize, out byte[] pbyOutBuf, uint dwOutBufSize, out uint pdwNumOutData) {
           // Callers must check the error code, because the output buffer is null, not an empty
           // array.
           pbyOutBuf = null;
@@ -89,46 +89,46 @@ namespace App.EtherCat.Wrapper
         }
 
         /* ecatGetText */
-        public override string EcGetText(byte[] arrText, int off, int len) {
+        public virtual string DecodeText(byte[] arrText, int off, int len) {
           // Delegated to the wrapper, so the encoding and the handling of off and len are whatever
           // it implements.
           return m_EcMaster.ConvertMasterStringFromBytes(arrText, off, len);
         }
 
         /* ecatThreadSetPriority */
-        public override void EcThreadSetPriority(bool bSetToDefault) {
+        public virtual void SetEnabled(bool bSetToDefault) {
         }
 
         /* ecatThreadYield */
-        public override void EcThreadYield(bool bSwitchToRunnableThread) {
+        public virtual void SetRecording(bool bSwitchToRunnableThread) {
         }
 
         /// <summary>
         /// No-op; the bool argument has no effect here.
         /// </summary>
-        public override void EcThreadUsleep(bool bSleep) {
+        public virtual void SetTracing(bool bSleep) {
         }
 
         /* AtEmUsChangedToMs */
-        public override void EcUsChangedToMs(bool _bChangeToMs, out bool _bValue) {
+        public virtual void TryGetFlag(bool _bChangeToMs, out bool _bValue) {
           // Always reports false regardless of _bChangeToMs.
           _bValue = false;
         }
 
-        public override ECError GetObject(ushort _btSlaveAddress, uint _dwCyclicEntryIndex, out object oUserArg) {
+        public virtual ECError ReadObject(ushort _btSlaveAddress, uint _dwCyclicEntryIndex, out object oUserArg) {
           oUserArg = null;
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatCoeSdoDownload */
-        public override ECError EcCoeSdoDownloadEx(uint dwOid, ushort wSubIndex, byte bCompleteAccess, byte[] pbyData, uint dwDataLen,
+        public virtual ECError TransferSdo(uint dwOid, ushort wSubIndex, byte bCompleteAccess, byte[] pbyData, uint dwDataLen,
             out uint pdwOutDataLen, uint dwTimeout, uint dwFlags) {
           pdwOutDataLen = 0;
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatCoeSdoDownload */
-        public override ECError EcCoeSdoDownload(uint dwOid, ushort wSubIndex, byte bCompleteAccess, byte[] pbyData, uint dwDataLen,
+        public virtual ECError WriteSdoSegment(uint dwOid, ushort wSubIndex, byte bCompleteAccess, byte[] pbyData, uint dwDataLen,
             uint dwTimeout, uint dwFlags) {
           return unchecked((ECError)0x9811000C);
         }
@@ -136,7 +136,7 @@ namespace App.EtherCat.Wrapper
         /// <summary>
         /// Null list and zero length go with the not-found error; callers must not index pwOdList.
         /// </summary>
-        public override ECError CoeGetODList(uint dwSlaveId, DN_EC_T_COE_ODLIST_TYPE eListType, out ushort[] pwOdList, uint dwOdListLen, out uint pdwOutLen, uint dwTimeout) {
+        public virtual ECError ReadOdList(uint dwSlaveId, DN_EC_T_COE_ODLIST_TYPE eListType, out ushort[] pwOdList, uint dwOdListLen, out uint pdwOutLen, uint dwTimeout) {
           pwOdList = null;
           pdwOutLen = 0;
           return unchecked((ECError)0x9811000C);
@@ -146,214 +146,214 @@ namespace App.EtherCat.Wrapper
         /// Returns IntPtr.Zero; passing it to the other MbxTfer methods just returns the same error
         /// again.
         /// </summary>
-        public override ECError MbxTferCreate(uint dwMaxDataLen, out IntPtr pMbxTfer) {
+        public virtual ECError GetHandle(uint dwMaxDataLen, out IntPtr pMbxTfer) {
           pMbxTfer = IntPtr.Zero;
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError MbxTferSetData(IntPtr pMbxTfer, byte[] pbyData, uint dwDataLen) {
+        public virtual ECError SendFrame(IntPtr pMbxTfer, byte[] pbyData, uint dwDataLen) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError MbxTferGetData(IntPtr pMbxTfer, byte[] pbyData, uint dwDataLen, out uint pdwOutDataLen) {
+        public virtual ECError ReceiveFrame(IntPtr pMbxTfer, byte[] pbyData, uint dwDataLen, out uint pdwOutDataLen) {
           pdwOutDataLen = 0;
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError MbxTferAbort(IntPtr pMbxTfer) {
+        public virtual ECError Attach(IntPtr pMbxTfer) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError MbxTferReset(IntPtr pMbxTfer) {
+        public virtual ECError Detach(IntPtr pMbxTfer) {
           return unchecked((ECError)0x9811000C);
         }
 
         /// <summary>
         /// Empty body, so passing any handle, including IntPtr.Zero, is harmless.
         /// </summary>
-        public override void MbxTferDelete(IntPtr pMbxTfer) {
+        public virtual void Unregister(IntPtr pMbxTfer) {
         }
 
-        public override ECError CoeGetObjectDesc(IntPtr pMbxTfer, uint dwSlaveId, ushort wObIndex, out DN_EC_T_COE_OBDESC pObDesc, uint dwTimeout) {
+        public virtual ECError GetObjectDescription(IntPtr pMbxTfer, uint dwSlaveId, ushort wObIndex, out DN_EC_T_COE_OBDESC pObDesc, uint dwTimeout) {
           pObDesc = null;
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError CoeGetEntryDesc(IntPtr pMbxTfer, uint dwSlaveId, ushort wObIndex, byte byObSubIndex, byte byValueInfo, out DN_EC_T_COE_ENTRYDESC pEntryDesc, uint dwTimeout) {
+        public virtual ECError GetEntryDescription(IntPtr pMbxTfer, uint dwSlaveId, ushort wObIndex, byte byObSubIndex, byte byValueInfo, out DN_EC_T_COE_ENTRYDESC pEntryDesc, uint dwTimeout) {
           pEntryDesc = null;
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError SoeWrite(uint dwSlaveId, byte byDriveNo, byte[] pbyElementFlags, ushort wIdn, byte[] pbyData, uint dwDataLen, uint dwTimeout) {
+        public virtual ECError WriteFoeFile(uint dwSlaveId, byte byDriveNo, byte[] pbyElementFlags, ushort wIdn, byte[] pbyData, uint dwDataLen, uint dwTimeout) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError SoeRead(uint dwSlaveId, byte byDriveNo, byte[] pbyElementFlags, ushort wIdn, byte[] pbyData, uint dwDataLen, out uint pdwOutDataLen, uint dwTimeout) {
+        public virtual ECError ReadFoeFile(uint dwSlaveId, byte byDriveNo, byte[] pbyElementFlags, ushort wIdn, byte[] pbyData, uint dwDataLen, out uint pdwOutDataLen, uint dwTimeout) {
           pdwOutDataLen = 0;
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError ConfigureMaster(DN_EC_T_CNF_TYPE eCnfType, Stream oConfigStream) {
+        public virtual ECError LoadConfiguration(DN_EC_T_CNF_TYPE eCnfType, Stream oConfigStream) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError ConfigureMaster(DN_EC_T_CNF_TYPE eCnfType, byte[] abyBuffer, uint dwBufferSize) {
+        public virtual ECError LoadConfigurationBytes(DN_EC_T_CNF_TYPE eCnfType, byte[] abyBuffer, uint dwBufferSize) {
           return unchecked((ECError)0x9811000C);
         }
 
         /// <summary>
         /// This overload takes configuration arguments, not SDO data, and is not an override.
         /// </summary>
-        public ECError EcCoeSdoDownloadEx(DN_EC_T_CNF_TYPE eCnfType, byte[] abyBuffer, uint dwBufferSize) {
+        public ECError SaveConfigurationBytes(DN_EC_T_CNF_TYPE eCnfType, byte[] abyBuffer, uint dwBufferSize) {
           return unchecked((ECError)0x9811000C);
         }
 
         /*  ecatSetMaster */
-        public ECError EcSetMaster(ushort wSlaveAddress) {
+        public ECError SelectSlave(ushort wSlaveAddress) {
           return unchecked((ECError)0x9811000C);
         }
 
         /*  ecatResetMaster */
-        public ECError EcResetMaster() {
+        public ECError Start() {
           return unchecked((ECError)0x9811000C);
         }
 
         /*  ecatPacketCaptureStart */
-        public override ECError PacketCaptureStart(DN_EC_T_PACKETCAPTURE_PARMS pPacketCaptureParms) {
+        public virtual ECError StartPacketCapture(DN_EC_T_PACKETCAPTURE_PARMS pPacketCaptureParms) {
           return unchecked((ECError)0x9811000C);
         }
 
         /*  ecatPacketCaptureStop */
-        public override ECError PacketCaptureStop() {
+        public virtual ECError StopPacketCapture() {
           return unchecked((ECError)0x9811000C);
         }
 
         /*  ecatPacketCaptureGetInfo */
-        public override ECError PacketCaptureGetInfo(out DN_EC_T_PACKETCAPTURE_INFO pPacketCaptureInfo) {
+        public virtual ECError GetPacketCaptureInfo(out DN_EC_T_PACKETCAPTURE_INFO pPacketCaptureInfo) {
           pPacketCaptureInfo = null;
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatMonitorGetStatus */
-        public ECError EcMonitorGetStatus(out DN_EC_T_MONITOR_STATUS pMonitorStatus) {
+        public ECError GetMonitorStatus(out DN_EC_T_MONITOR_STATUS pMonitorStatus) {
           pMonitorStatus = null;
           return unchecked((ECError)0x9811000C);
         }
 
         /*  ecatPacketCaptureStart */
-        public override ECError EcPacketCaptureStart(DN_EC_T_PACKETCAPTURE_PARMS pPacketCaptureParms) {
+        public virtual ECError ConfigurePacketCapture(DN_EC_T_PACKETCAPTURE_PARMS pPacketCaptureParms) {
           return unchecked((ECError)0x9811000C);
         }
 
         /*  ecatPacketCaptureStop */
-        public override ECError EcPacketCaptureStop() {
+        public virtual ECError ClearPacketCapture() {
           return unchecked((ECError)0x9811000C);
         }
 
         /*  ecatPacketCaptureReleaseFrame */
-        public override ECError EcPacketCaptureReleaseFrame(DN_EC_T_PACKETCAPTURE_PARMS pPacketCaptureParms) {
+        public virtual ECError ApplyPacketCapture(DN_EC_T_PACKETCAPTURE_PARMS pPacketCaptureParms) {
           return unchecked((ECError)0x9811000C);
 
         }
 
         /*  ecatSetDcmConfig */
-        public override ECError EcSetDcmConfig(ref DN_EC_T_DCM_CONFIG pDcmConfig, uint dwCycleTicks) {
+        public virtual ECError ConfigureDcm(ref DN_EC_T_DCM_CONFIG pDcmConfig, uint dwCycleTicks) {
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatGetCycCfgDescs */
-        public override ECError GetCycCfgDescs(out DN_EC_T_CYC_CONFIG_DESC[] _ppDescs) {
+        public virtual ECError GetCyclicConfigs(out DN_EC_T_CYC_CONFIG_DESC[] _ppDescs) {
           _ppDescs = null;
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatGetRegisterResults */
-        public override ECError EcGetRegisterResults(out DN_EC_T_REGISTERRESULTS ppDesc) {
+        public virtual ECError GetRegisterResults(out DN_EC_T_REGISTERRESULTS ppDesc) {
           ppDesc = null;
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatReadStatus */
-        public override ECError EcReadStatus() {
+        public virtual ECError Stop() {
           return unchecked((ECError)0x9811000C);
         }
 
         /// <summary>
         /// The zero state and status code are placeholders and carry no bus meaning.
         /// </summary>
-        public override ECError GetAlStatus(uint dwTimeout, out ushort pwState, out ushort pwAlStatusCode) {
+        public virtual ECError GetSlaveAddresses(uint dwTimeout, out ushort pwState, out ushort pwAlStatusCode) {
           pwState = 0;
           pwAlStatusCode = 0;
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError WriteAlControl(uint dwTimeout, ushort wReqState, uint dwFlags) {
+        public virtual ECError SetSlaveTimeout(uint dwTimeout, ushort wReqState, uint dwFlags) {
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatGetMasterStateMachState */
-        public override DN_EC_T_STATE GetMasterState() {
+        public virtual DN_EC_T_STATE GetState() {
           // Unlike the other calls this returns a state rather than an error; UNKNOWN tells
           // callers no master state exists.
           return DN_EC_T_STATE.eEcatState_UNKNOWN;
         }
 
         /* ecatSetMasterStateMachState */
-        public override ECError SetMasterState(uint dwTimeout, DN_EC_T_STATE eState) {
+        public virtual ECError RequestState(uint dwTimeout, DN_EC_T_STATE eState) {
           return unchecked((ECError)0x9811000C);
         }
 
         /* AtEmIsMasterStatemachineInJoin */
-        public bool EcIsMasterStatemachineInJoin() {
+        public bool IsOperational() {
           // Always false, since there is no state machine to be in join.
           return false;
         }
 
-        public override ECError NotifyApp(bool _bSet, string _sWord1, string _sWord2) {
+        public virtual ECError SetNetworkAddress(bool _bSet, string _sWord1, string _sWord2) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError ResetStatistics() {
+        public virtual ECError Reset() {
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatNotifyAppStatus */
-        public override ECError NotifyAppStatus(bool _bSet, uint _nSlaveId, byte[] _abyData, uint _nDataLen, uint _dwTimeout) {
+        public virtual ECError SendPayload(bool _bSet, uint _nSlaveId, byte[] _abyData, uint _nDataLen, uint _dwTimeout) {
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatEvaluateAppStatus */
-        public override ECError EvaluateAppStatus(bool _bSet, uint _nSlaveId, byte[] _abyData, uint _nDataLen, uint _dwTimeout) {
+        public virtual ECError SendPayloadRaw(bool _bSet, uint _nSlaveId, byte[] _abyData, uint _nDataLen, uint _dwTimeout) {
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatSetSlaveInitCmd */
-        public override ECError SetSlaveInitCmd(uint dwSlaveDevId, bool bTransferSingleCmd, uint dwTimeout, ushort wCmd, byte[] abyData,
+        public virtual ECError ReadSlaveRegister(uint dwSlaveDevId, bool bTransferSingleCmd, uint dwTimeout, ushort wCmd, byte[] abyData,
             uint dwDataLen) {
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatSetSlaveInitCmdDone */
-        public override ECError SetSlaveInitCmdDone(uint dwSlaveDevId, bool bTransferSingleCmd, uint dwTimeout, ushort wCmd, uint dwWaitMSec) {
+        public virtual ECError ReadSlaveRegisterCount(uint dwSlaveDevId, bool bTransferSingleCmd, uint dwTimeout, ushort wCmd, uint dwWaitMSec) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError SetSlaveParameter(uint dwSlaveDevId, uint dwValue) {
+        public virtual ECError SetCycleTime(uint dwSlaveDevId, uint dwValue) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError SendRawFrame(byte byCmd, uint dwMemoryAddress, byte[] pbyData, ushort wLen, uint dwTimeout) {
+        public virtual ECError WriteMailbox(byte byCmd, uint dwMemoryAddress, byte[] pbyData, ushort wLen, uint dwTimeout) {
           return unchecked((ECError)0x9811000C);
         }
 
         /// <summary>
         /// There is no bus to scan; the count methods stay at 0.
         /// </summary>
-        public override ECError ScanBus() {
+        public virtual ECError Enable() {
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError GetSlaveStatistics(uint dwSlaveDevId, out DN_EC_T_SLVSTATISTICS_DESC ppDesc) {
+        public virtual ECError GetSlaveStatistics(uint dwSlaveDevId, out DN_EC_T_SLVSTATISTICS_DESC ppDesc) {
           ppDesc = null;
           return unchecked((ECError)0x9811000C);
         }
@@ -362,71 +362,71 @@ namespace App.EtherCat.Wrapper
         /// The only bus query that reports success (code 0), with a fresh all-zero descriptor, so
         /// callers treating success as valid data will read zeros.
         /// </summary>
-        public override ECError GetSlaveDcInfo(uint dwSlaveDevId, out EcSlaveInfoDesc pDesc) {
+        public virtual ECError GetSlaveExtendedInfo(uint dwSlaveDevId, out EcSlaveInfoDesc pDesc) {
           pDesc = new EcSlaveInfoDesc();
           return (ECError)0;
         }
 
-        public override ECError ReadMailboxFrame(bool bFixedAddressing, ushort wSlaveAddress, ushort wMbxAddress, byte[] pbyData, ushort wDataLen, uint dwTimeout) {
+        public virtual ECError WriteSlaveData(bool bFixedAddressing, ushort wSlaveAddress, ushort wMbxAddress, byte[] pbyData, ushort wDataLen, uint dwTimeout) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError ReadSlaveRegister(bool bFixedAddressing, ushort wSlaveAddress, ushort wRegisterOffset, out ushort pwValue, uint dwTimeout) {
+        public virtual ECError ReadSlaveWord(bool bFixedAddressing, ushort wSlaveAddress, ushort wRegisterOffset, out ushort pwValue, uint dwTimeout) {
           pwValue = 0;
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError SendMailboxFrame(bool bFixedAddressing, ushort wSlaveAddress, ushort wMbxAddress, byte[] pbyData, ushort wDataLen, uint dwTimeout) {
+        public virtual ECError WriteSlaveDataFast(bool bFixedAddressing, ushort wSlaveAddress, ushort wMbxAddress, byte[] pbyData, ushort wDataLen, uint dwTimeout) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError ReadSlaveEeprom(bool bFixedAddressing, ushort wSlaveAddress, ushort wEepromStartOffset, byte[] pbyData, uint dwDataLen, out uint pdwOutDataLen, uint dwTimeout) {
+        public virtual ECError ReadSlaveData(bool bFixedAddressing, ushort wSlaveAddress, ushort wEepromStartOffset, byte[] pbyData, uint dwDataLen, out uint pdwOutDataLen, uint dwTimeout) {
           pdwOutDataLen = 0;
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError WriteSlaveEeprom(bool bFixedAddressing, ushort wSlaveAddress, ushort wEepromStartOffset, byte[] pbyData, uint dwDataLen, uint dwTimeout) {
+        public virtual ECError WriteSlaveDataAsync(bool bFixedAddressing, ushort wSlaveAddress, ushort wEepromStartOffset, byte[] pbyData, uint dwDataLen, uint dwTimeout) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError FoeFileUpload(uint dwSlaveId, string szFileName, uint dwFileNameLen, byte[] pbyData, uint dwDataLen, out uint pdwOutDataLen, uint dwPassword, uint dwTimeout) {
+        public virtual ECError ExchangeNamedData(uint dwSlaveId, string szFileName, uint dwFileNameLen, byte[] pbyData, uint dwDataLen, out uint pdwOutDataLen, uint dwPassword, uint dwTimeout) {
           pdwOutDataLen = 0;
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError FoeUploadReq(IntPtr pMbxTfer, uint dwSlaveId, string szFileName, uint dwFileNameLen, uint dwPassword, uint dwTimeout) {
+        public virtual ECError SetNamedValue(IntPtr pMbxTfer, uint dwSlaveId, string szFileName, uint dwFileNameLen, uint dwPassword, uint dwTimeout) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError FoeFileDownload(uint dwSlaveId, string szFileName, uint dwFileNameLen, byte[] pbyData, uint dwDataLen, uint dwPassword, uint dwTimeout) {
+        public virtual ECError WriteNamedData(uint dwSlaveId, string szFileName, uint dwFileNameLen, byte[] pbyData, uint dwDataLen, uint dwPassword, uint dwTimeout) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError FoeDownloadReq(IntPtr pMbxTfer, uint dwSlaveId, string szFileName, uint dwFileNameLen, uint dwPassword, uint dwTimeout) {
+        public virtual ECError SetNamedValueAsync(IntPtr pMbxTfer, uint dwSlaveId, string szFileName, uint dwFileNameLen, uint dwPassword, uint dwTimeout) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError SetSiiAccess(DN_ESC_SII_REG eSiiReg, uint dwSlaveId) {
+        public virtual ECError WriteSiiRegister(DN_ESC_SII_REG eSiiReg, uint dwSlaveId) {
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatSetEmergencyDiagMsgPeriod */
-        public override ECError SetEmergencyDiagMsgPeriod(uint dwSlaveDevId) {
+        public virtual ECError SelectDevice(uint dwSlaveDevId) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError SelfTestStart(DN_EC_T_SELFTESTSCAN_PARMS pSelfTestScanParms) {
+        public virtual ECError StartSelfTestScan(DN_EC_T_SELFTESTSCAN_PARMS pSelfTestScanParms) {
           return unchecked((ECError)0x9811000C);
         }
-        public override ECError SelfTestGetState(uint dwId) {
-          return unchecked((ECError)0x9811000C);
-        }
-
-        public override ECError SetReadMailboxForPolling(bool _bEnabled, uint _dwPollingCycle) {
+        public virtual ECError CancelSelfTest(uint dwId) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError GetStatusNotify(out DN_EC_T_SB_STATUS_NTFY_DESC pSBStatus) {
+        public virtual ECError SetOption(bool _bEnabled, uint _dwPollingCycle) {
+          return unchecked((ECError)0x9811000C);
+        }
+
+        public virtual ECError GetStatusNotification(out DN_EC_T_SB_STATUS_NTFY_DESC pSBStatus) {
           pSBStatus = null;
           return unchecked((ECError)0x9811000C);
         }
@@ -434,29 +434,29 @@ namespace App.EtherCat.Wrapper
         /// <summary>
         /// Returns 0 for every address, so callers cannot tell a missing station from index 0.
         /// </summary>
-        public override uint GetSlaveIndexByStation(ushort wSlaveAddress) {
+        public virtual uint GetSlaveStateCode(ushort wSlaveAddress) {
           return 0;
         }
 
-        public override ECError GetStationAddress(uint dwSlaveDevId, out ushort pwStationAddress) {
+        public virtual ECError GetSlaveCount(uint dwSlaveDevId, out ushort pwStationAddress) {
           pwStationAddress = 0;
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatGetSlaveInfo */
-        public override ECError GetSlaveInfo(bool bMasterIsConfigured, ushort wFixedAddress, out DN_EC_T_GET_SLAVE_INFO pSlaveInfo) {
+        public virtual ECError GetSlaveInfo(bool bMasterIsConfigured, ushort wFixedAddress, out DN_EC_T_GET_SLAVE_INFO pSlaveInfo) {
           pSlaveInfo = null;
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatGetCfgSlaveInfo */
-        public override ECError GetCfgSlaveInfo(bool bMasterIsConfigured, ushort wFixedAddress, out DN_EC_T_CFG_SLAVE_INFO pSlaveInfo) {
+        public virtual ECError GetConfiguredSlaveInfo(bool bMasterIsConfigured, ushort wFixedAddress, out DN_EC_T_CFG_SLAVE_INFO pSlaveInfo) {
           pSlaveInfo = null;
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatGetBusSlaveInfo */
-        public override ECError GetBusSlaveInfo(bool bMasterIsConfigured, ushort wFixedAddress, out DN_EC_T_BUS_SLAVE_INFO ppSlaveInfo) {
+        public virtual ECError GetBusSlaveInfo(bool bMasterIsConfigured, ushort wFixedAddress, out DN_EC_T_BUS_SLAVE_INFO ppSlaveInfo) {
           ppSlaveInfo = null;
           return unchecked((ECError)0x9811000C);
         }
@@ -464,26 +464,26 @@ namespace App.EtherCat.Wrapper
         /// <summary>
         /// Always 0, matching CountSlaves, so loops over slaves run zero times.
         /// </summary>
-        public override uint GetSlaveCount() {
+        public virtual uint GetCycleCounter() {
           return 0;
         }
 
-        public override uint CountSlaves() {
+        public virtual uint GetWorkingCounter() {
           return 0;
         }
 
-        public override ECError GetSlaveStatus(bool bMasterIsConfigured, ushort wFixedAddress, out ushort pwStatus) {
+        public virtual ECError GetSlaveAlStatus(bool bMasterIsConfigured, ushort wFixedAddress, out ushort pwStatus) {
           pwStatus = 0;
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError GetSlaveStatusAlt(bool bMasterIsConfigured, ushort wFixedAddress, out ushort pwStatus) {
+        public virtual ECError GetSlaveAlStatusCode(bool bMasterIsConfigured, ushort wFixedAddress, out ushort pwStatus) {
           pwStatus = 0;
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatGetSlaveProcessImageInfoEx */
-        public override ECError GetSlaveProcessImageInfoEx(bool bMasterIsConfigured, ushort wFixedAddress, ushort wMaxSyncMans, out DN_EC_T_PROCESS_VAR_INFO_EX[] pSlaveProcessVarInfoMappedOut, out ushort pwSlaveProcessVarInfoNumMappedOut) {
+        public virtual ECError GetProcessVarsEx(bool bMasterIsConfigured, ushort wFixedAddress, ushort wMaxSyncMans, out DN_EC_T_PROCESS_VAR_INFO_EX[] pSlaveProcessVarInfoMappedOut, out ushort pwSlaveProcessVarInfoNumMappedOut) {
           // The array is null, not empty, though the count is 0; callers must check the count or
           // the error before iterating.
           pSlaveProcessVarInfoMappedOut = null;
@@ -492,7 +492,7 @@ namespace App.EtherCat.Wrapper
         }
 
         /* ecatGetSlaveProcessImageInfoExEx */
-        public override ECError GetSlaveProcessImageInfoExEx(bool _bMasterIsConfigured, ushort _wFixedAddress, ushort _wMaxSyncMans, out DN_EC_T_PROCESS_VAR_INFO_EX[] _pSlaveProcessVarInfoMappedOut, out ushort _pwSlaveProcessVarInfoNumMappedOut) {
+        public virtual ECError GetProcessVarsExAsync(bool _bMasterIsConfigured, ushort _wFixedAddress, ushort _wMaxSyncMans, out DN_EC_T_PROCESS_VAR_INFO_EX[] _pSlaveProcessVarInfoMappedOut, out ushort _pwSlaveProcessVarInfoNumMappedOut) {
           _pSlaveProcessVarInfoMappedOut = null;
           _pwSlaveProcessVarInfoNumMappedOut = 0;
           return unchecked((ECError)0x9811000C);
@@ -500,14 +500,14 @@ namespace App.EtherCat.Wrapper
 
 
         /* ecatGetSlaveProcessImageInfo */
-        public override ECError GetSlaveProcessImageInfo(bool bMasterIsConfigured, ushort wFixedAddress, ushort wMaxSyncMans, out DN_EC_T_PROCESS_VAR_INFO[] pSlaveProcessVarInfoMappedOut, out ushort pwSlaveProcessVarInfoNumMappedOut) {
+        public virtual ECError GetProcessVars(bool bMasterIsConfigured, ushort wFixedAddress, ushort wMaxSyncMans, out DN_EC_T_PROCESS_VAR_INFO[] pSlaveProcessVarInfoMappedOut, out ushort pwSlaveProcessVarInfoNumMappedOut) {
           pSlaveProcessVarInfoMappedOut = null;
           pwSlaveProcessVarInfoNumMappedOut = 0;
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatGetSlaveProcessImageInfoEx */
-        public override ECError GetSlaveProcessImageInfoEx(bool bMasterIsConfigured, ushort wFixedAddress, ushort wMaxSyncMans, out DN_EC_T_PROCESS_VAR_INFO[] pSlaveProcessVarInfoMappedOut, out ushort pwSlaveProcessVarInfoNumMappedOut) {
+        public virtual ECError GetProcessVarsAsync(bool bMasterIsConfigured, ushort wFixedAddress, ushort wMaxSyncMans, out DN_EC_T_PROCESS_VAR_INFO[] pSlaveProcessVarInfoMappedOut, out ushort pwSlaveProcessVarInfoNumMappedOut) {
           // Overload that differs only in the element type of the out array; both return the same
           // empty result.
           pSlaveProcessVarInfoMappedOut = null;
@@ -516,13 +516,13 @@ namespace App.EtherCat.Wrapper
         }
 
         /* ecatGetNetId */
-        public override ECError GetNetId(uint dwDevId, out DN_EC_T_AOE_NETID oNetId) {
+        public virtual ECError GetAoeNetId(uint dwDevId, out DN_EC_T_AOE_NETID oNetId) {
           oNetId = null;
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatAoeRead */
-        public override ECError AoeRead(uint dwSlave, ref DN_EC_T_AOE_NETID pNetId, ushort usPort, uint dwIndexGroup, uint dwIndexOffset, uint dwReadLen, byte[] pbyReadData, out uint dwOutDataLen, out uint pdwErrorCode, out uint pdwErrorLocation, uint dwTimeout) {
+        public virtual ECError ExchangeAoeRequest(uint dwSlave, ref DN_EC_T_AOE_NETID pNetId, ushort usPort, uint dwIndexGroup, uint dwIndexOffset, uint dwReadLen, byte[] pbyReadData, out uint dwOutDataLen, out uint pdwErrorCode, out uint pdwErrorLocation, uint dwTimeout) {
           // All three AoE error outputs are zeroed; the failure is carried by the return value
           // alone.
           dwOutDataLen = 0;
@@ -532,113 +532,113 @@ namespace App.EtherCat.Wrapper
         }
 
         /* ecatAoeReadWrite */
-        public override ECError AoeReadWrite(uint dwSlave, DN_EC_T_AOE_NETID pNetId, ushort usPort, uint dwIndexGroup, uint dwIndexOffset, uint dwReadLen, byte[] pbyReadData, out uint dwOutDataLen, out uint pdwErrorCode, uint dwTimeout) {
+        public virtual ECError SendAoeRequest(uint dwSlave, DN_EC_T_AOE_NETID pNetId, ushort usPort, uint dwIndexGroup, uint dwIndexOffset, uint dwReadLen, byte[] pbyReadData, out uint dwOutDataLen, out uint pdwErrorCode, uint dwTimeout) {
           dwOutDataLen = 0;
           pdwErrorCode = 0;
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatAoeWrite */
-        public override ECError AoeWrite(uint dwSlave, DN_EC_T_AOE_NETID pNetId, ushort usPort, uint dwIndexGroup, uint dwIndexOffset, uint dwReadLen, uint dwWriteLen, byte[] pbyWriteData, out uint dwOutDataLen, out uint pdwErrorCode,out uint pdwErrorLocation, uint dwTimeout) {
+        public virtual ECError SendAoeCommand(uint dwSlave, DN_EC_T_AOE_NETID pNetId, ushort usPort, uint dwIndexGroup, uint dwIndexOffset, uint dwReadLen, uint dwWriteLen, byte[] pbyWriteData, out uint dwOutDataLen, out uint pdwErrorCode,out uint pdwErrorLocation, uint dwTimeout) {
           dwOutDataLen = 0;
           pdwErrorCode = 0;
           pdwErrorLocation = 0;
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError GetOwnAddressInfo(out DN_ETHERNET_ADDRESS pAddress) {
+        public virtual ECError GetMacAddress(out DN_ETHERNET_ADDRESS pAddress) {
           pAddress = null;
           return unchecked((ECError)0x9811000C);
         }
 
         /* ecatGetpMasterInfo */
-        public override ECError GetMasterInfo(out DN_EC_T_MASTER_INFO ppMasterInfo) {
+        public virtual ECError GetMasterInfo(out DN_EC_T_MASTER_INFO ppMasterInfo) {
           ppMasterInfo = null;
           return unchecked((ECError)0x9811000C);
         }
 
-        public override ECError SetSlaveOnErrMsgTimeoutRetries(ushort _wSlaveAddress, bool _bEnable) {
+        public virtual ECError SetSlaveFlag(ushort _wSlaveAddress, bool _bEnable) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public ECError EcSetSlaveMbxModeDefault(ushort _wSlaveAddress,byte _byEmergencyOption) {
+        public ECError SetSlaveByte(ushort _wSlaveAddress,byte _byEmergencyOption) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public ECError EcSetSlaveMbxMode(ushort _wSlaveAddress, byte _byEmergencyOption, ushort _wCanOpenMbxSndMode, byte _bySoEMbxSndMode) {
+        public ECError SetSlaveRegister(ushort _wSlaveAddress, byte _byEmergencyOption, ushort _wCanOpenMbxSndMode, byte _bySoEMbxSndMode) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public ECError EcSetSlaveMbxModeCanOpen(ushort _wSlaveAddress, byte _byEmergencyOption, bool _bMbxRdPolling) {
+        public ECError SetSlaveBitFlag(ushort _wSlaveAddress, byte _byEmergencyOption, bool _bMbxRdPolling) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public ECError EcSetSlaveMbxModeAOECnfg(ushort _wSlaveAddress, byte _byEmergencyOption, bool _bOverwriteRcvMbxMode, uint _dwCycNoOfRetries, uint _dwCycSendRetryTimeout, uint _dwCycRecvRetryTimeout) {
+        public ECError ConfigureSlaveAccess(ushort _wSlaveAddress, byte _byEmergencyOption, bool _bOverwriteRcvMbxMode, uint _dwCycNoOfRetries, uint _dwCycSendRetryTimeout, uint _dwCycRecvRetryTimeout) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public ECError EcSetSlaveMbxModeAllDefault(ushort _wSlaveAddress) {
+        public ECError ResetSlave(ushort _wSlaveAddress) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public ECError EcSetSlaveMbxModeCanOpenEx(ushort _wSlaveAddress, byte _byEmergencyOption, bool _bMbxRdPolling, uint _dwPollingTime) {
+        public ECError SetSlaveTimeoutFlag(ushort _wSlaveAddress, byte _byEmergencyOption, bool _bMbxRdPolling, uint _dwPollingTime) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public ECError EcSetSlaveMbxModeAOECnfgAllDefault(ushort _wSlaveAddress, byte _byEmergencyOption, uint _dwCycNoOfRetries, uint _dwCycSendRetryTimeout, uint _dwCycRecvRetryTimeout) {
+        public ECError SetSlaveCounters(ushort _wSlaveAddress, byte _byEmergencyOption, uint _dwCycNoOfRetries, uint _dwCycSendRetryTimeout, uint _dwCycRecvRetryTimeout) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public ECError EcSoeReadIDNListFlagsDefault(ushort _usDriveNumber) {
+        public ECError ClearSlaveErrors(ushort _usDriveNumber) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public ECError EcSoeReadIDNList(uint _dwSlaveId, byte[] _abyElementFlags, ushort _usIdn, out byte[] _pbyBuffer, ushort _usBufferSize, out uint _dwOutBufSize) {
+        public ECError ExchangeSlaveData(uint _dwSlaveId, byte[] _abyElementFlags, ushort _usIdn, out byte[] _pbyBuffer, ushort _usBufferSize, out uint _dwOutBufSize) {
           _pbyBuffer = null;
           _dwOutBufSize = 0;
           return unchecked((ECError)0x9811000C);
         }
 
-        public ECError EcSoeReadIDNListFlags(byte[] _abyFlags, ushort _usFlags) {
+        public ECError WriteSlaveBuffer(byte[] _abyFlags, ushort _usFlags) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public ECError EcSetMasterFastReloadMode() {
+        public ECError Connect() {
           return unchecked((ECError)0x9811000C);
         }
 
-        public ECError DaqRecGetStatistic(out DN_EC_T_DAQ_REC_STATISTIC _pStatistic) {
+        public ECError GetDaqRecordStatistics(out DN_EC_T_DAQ_REC_STATISTIC _pStatistic) {
           _pStatistic = null;
           return unchecked((ECError)0x9811000C);
         }
 
-        public ECError DaqRecStart(uint _dwRecorderId) {
+        public ECError StartDaq(uint _dwRecorderId) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public ECError DaqRecStop(uint _dwRecorderId) {
+        public ECError StopDaq(uint _dwRecorderId) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public ECError DaqRecReset() {
+        public ECError Flush() {
           return unchecked((ECError)0x9811000C);
         }
 
-        public ECError DaqMemoryGetInfo(out DN_EC_T_DAQ_MEMORY_INFO _pMemoryInfo) {
+        public ECError GetDaqMemoryInfo(out DN_EC_T_DAQ_MEMORY_INFO _pMemoryInfo) {
           _pMemoryInfo = null;
           return unchecked((ECError)0x9811000C);
         }
 
-        public ECError DaqMemoryGetVariables(out DN_EC_T_DAQ_MEMORY_VARIABLE[] _aVariables, uint _dwNumEntries) {
+        public ECError GetDaqMemoryVariables(out DN_EC_T_DAQ_MEMORY_VARIABLE[] _aVariables, uint _dwNumEntries) {
           _aVariables = null;
           return unchecked((ECError)0x9811000C);
         }
 
-        public ECError DaqMemoryRead(uint _dwOffset, byte[] _pbyData, uint _dwDataLen) {
+        public ECError ReadDaqMemory(uint _dwOffset, byte[] _pbyData, uint _dwDataLen) {
           return unchecked((ECError)0x9811000C);
         }
 
-        public ECError DaqMemoryGetValueString(DN_EC_T_DAQ_MEMORY_VARIABLE _oVariable, byte[] _pbyData, out string _sValue, uint _dwFlags) {
+        public ECError WriteDaqVariable(DN_EC_T_DAQ_MEMORY_VARIABLE _oVariable, byte[] _pbyData, out string _sValue, uint _dwFlags) {
           _sValue = null;
           return unchecked((ECError)0x9811000C);
         }
@@ -646,23 +646,23 @@ namespace App.EtherCat.Wrapper
       /// <summary>
       /// Performance-measurement and DAQ calls are not overrides and never touch the wrapper.
       /// </summary>
-      public ECError PerfMeasReset(uint _dwInstanceID, uint _dwIndex)
+      public ECError SetDaqSampling(uint _dwInstanceID, uint _dwIndex)
       {
           return unchecked((ECError)0x9811000C);
       }
 
-      public ECError PerfMeasRead(uint _dwInstanceID, uint _dwIndex, DN_EC_T_PERF_MEAS_VAL[] _paPerfMeasVals, DN_EC_T_PERF_MEAS_HISTOGRAM[] _paPerfMeasHistograms, uint _dwCount)
+      public ECError GetPerfMeasurements(uint _dwInstanceID, uint _dwIndex, DN_EC_T_PERF_MEAS_VAL[] _paPerfMeasVals, DN_EC_T_PERF_MEAS_HISTOGRAM[] _paPerfMeasHistograms, uint _dwCount)
       {
           return unchecked((ECError)0x9811000C);
       }
 
-      public ECError PerfMeasGetInstances(uint _dwInstanceID, uint _dwStartIndex, out DN_EC_T_PERF_MEAS_INFO[] _aInstanceInfos, uint _dwNumEntries)
+      public ECError GetPerfMeasurementInfo(uint _dwInstanceID, uint _dwStartIndex, out DN_EC_T_PERF_MEAS_INFO[] _aInstanceInfos, uint _dwNumEntries)
       {
           _aInstanceInfos = null;
           return unchecked((ECError)0x9811000C);
       }
 
-      public ECError PerfMeasGetNumOf(uint _dwInstanceID, out uint _dwNumMeas)
+      public ECError GetPerfCounter(uint _dwInstanceID, out uint _dwNumMeas)
       {
           _dwNumMeas = 0;
           return unchecked((ECError)0x9811000C);
@@ -671,7 +671,7 @@ namespace App.EtherCat.Wrapper
       /// <summary>
       /// Zero instances and zero maximum tell callers no recorder exists.
       /// </summary>
-      public ECError DAQGetInstances(out uint _dwNumInstances, out uint _dwMaxInstances)
+      public ECError GetTimestamps(out uint _dwNumInstances, out uint _dwMaxInstances)
       {
           _dwNumInstances = 0;
           _dwMaxInstances = 0;

@@ -88,32 +88,32 @@ namespace App.EtherCat.Wrapper
 
         private void EcNotification(DN_NotifyType dwNotifyType, DN_NotifyCode dwNotification, object user_data, string[] sDescriptions)
         {
-            m_deviceMonitor.A(dwNotifyType, dwNotification, user_data, sDescriptions);
+            m_deviceMonitor.OnNotify(dwNotifyType, dwNotification, user_data, sDescriptions);
         }
 
         private void RasNotification(DN_NotifyType dwNotifyType, DN_RasNotifyCode dwNotification, object user_data, string[] sDescriptions)
         {
-            m_deviceMonitor.A(dwNotifyType, dwNotification, user_data, sDescriptions);
+            m_deviceMonitor.OnRasNotify(dwNotifyType, dwNotification, user_data, sDescriptions);
         }
 
         private void PerfMeasNotification(string sPerfMeasName, uint dwNumOfCalls)
         {
-            m_deviceMonitor.A(sPerfMeasName, dwNumOfCalls);
+            m_deviceMonitor.HandleStatus(sPerfMeasName, dwNumOfCalls);
         }
 
         private void DbgMsgNotification(DN_EC_LOG_TYPE eLogType, DN_EC_LOG_LEVEL eLogLevel, string sMsg)
         {
-            m_deviceMonitor.A(eLogType, eLogLevel, sMsg);
+            m_deviceMonitor.WriteLog(eLogType, eLogLevel, sMsg);
         }
 
         private void TranslateNotification(uint dwMsg, ref string msg)
         {
-            m_deviceMonitor.A(dwMsg, ref msg);
+            m_deviceMonitor.GetStringById(dwMsg, ref msg);
         }
 
         #endregion
 
-        public EcWrapperDotNet.ECError InitMaster(uint dwCycleTimeUs, DN_EC_T_INIT_MASTER_PARMS pMasterParms, DN_EC_T_INITRASPARAMS pRasParams, DN_EC_T_INIT_MBXGATEWAY_PARMS pMbxGwInitParms, bool ioApiAsyncMode, DN_EC_T_SIMULATOR_INIT_PARMS pSimInitParms, DN_EC_T_MONITOR_INIT_PARMS pMonitorParms, DN_EC_T_DAQ_INIT_PARMS pDaqParms)
+        public EcWrapperDotNet.ECError Initialize(uint dwCycleTimeUs, DN_EC_T_INIT_MASTER_PARMS pMasterParms, DN_EC_T_INITRASPARAMS pRasParams, DN_EC_T_INIT_MBXGATEWAY_PARMS pMbxGwInitParms, bool ioApiAsyncMode, DN_EC_T_SIMULATOR_INIT_PARMS pSimInitParms, DN_EC_T_MONITOR_INIT_PARMS pMonitorParms, DN_EC_T_DAQ_INIT_PARMS pDaqParms)
         {
             // Check if a remote server is up, otherwise return
             // Note: We can do that here since pMasterParms is mandatory and pRasParams is optional
@@ -132,7 +132,7 @@ namespace App.EtherCat.Wrapper
             return Master().Init(dwCycleTimeUs, pMasterParms, pRasParams, pMbxGwInitParms, ioApiAsyncMode, pSimInitParms, pMonitorParms, pDaqParms, EcDefaultSettings.StartWrapperTimingTask);
         }
 
-        public EcWrapperDotNet.ECError DeinitMaster()
+        public EcWrapperDotNet.ECError Shutdown()
         {
             return Master().Deinit();
         }
@@ -141,12 +141,12 @@ namespace App.EtherCat.Wrapper
         /// Replaces the per-task cyclic frame table used by ExecuteCyclicJob. Passing null switches
         /// back to sending all cyclic frames every cycle.
         /// </summary>
-        public void AssignCyclicFrames(CycleTask[] cyclicFrames)
+        public void SetDataBuffers(CycleTask[] cyclicFrames)
         {
             SetCyclicFrames(cyclicFrames);
         }
 
-        public EcWrapperDotNet.ECError GetVersion2(out uint pdwVersion, out uint pdwRevision)
+        public EcWrapperDotNet.ECError GetVersion(out uint pdwVersion, out uint pdwRevision)
         {
             return Master().GetVersion(out pdwVersion, out pdwRevision);
         }
@@ -155,7 +155,7 @@ namespace App.EtherCat.Wrapper
         /// Gets the driver's text, then replaces it with a localized one when a text table is
         /// loaded. If none is loaded, the driver text is returned unchanged.
         /// </summary>
-        public string GetErrorMessage(EcWrapperDotNet.ECError dwErrorCode)
+        public string DescribeError(EcWrapperDotNet.ECError dwErrorCode)
         {
             string errorText = Master().GetErrorText(dwErrorCode);
 
@@ -167,17 +167,17 @@ namespace App.EtherCat.Wrapper
             return errorText;
         }
 
-        public EcWrapperDotNet.ECError IoControl2(uint dwSlaveId, byte[] pInBuf, uint dwInBufSize, out byte[] pOutBuf, uint dwOutBufSize, out uint pdwNumOutData)
+        public EcWrapperDotNet.ECError ExchangeMailbox(uint dwSlaveId, byte[] pInBuf, uint dwInBufSize, out byte[] pOutBuf, uint dwOutBufSize, out uint pdwNumOutData)
         {
             return Master().IoControl(dwSlaveId, pInBuf, dwInBufSize, out pOutBuf, dwOutBufSize, out pdwNumOutData);
         }
 
-        public string ConvertMasterString(byte[] abyData, int nOffset, int nMaxLength)
+        public string DecodeText(byte[] abyData, int nOffset, int nMaxLength)
         {
             return Master().ConvertMasterStringFromBytes(abyData, nOffset, nMaxLength);
         }
 
-        public void EnablePerformanceMeasuring2(bool bEnable)
+        public void SetEnabled(bool bEnable)
         {
             Master().EnablePerformanceMeasuring(bEnable);
         }
@@ -187,17 +187,17 @@ namespace App.EtherCat.Wrapper
         /// <summary>
         /// Part of the NativeMaster contract. These methods have no effect in this bridge.
         /// </summary>
-        public void SetUnusedFlag(bool value)
+        public void SetRecording(bool value)
         { }
 
-        public void ClearUnusedFlag(bool value)
+        public void SetTracing(bool value)
         { }
 
         /// <summary>
         /// One cycle of master work. It is meant to be called once per bus cycle, since the
         /// per-task counters below assume one call per cycle.
         /// </summary>
-        public void ExecuteCyclicJob(bool ioApiAsyncMode, out bool pbJobWorkDone)
+        public void TryGetFlag(bool ioApiAsyncMode, out bool pbJobWorkDone)
         {
             pbJobWorkDone = false;
 
@@ -222,7 +222,7 @@ namespace App.EtherCat.Wrapper
                 EcWrapperDotNet.ECError dwRes = Master().ExecJobProcessAllRxFrames(out pbJobWorkDone);
                 if ((int)dwRes == CycUserErrorCode)
                 {
-                    m_deviceMonitor.A(dwRes, Localization.Messages.WU());
+                    m_deviceMonitor.ReportError(dwRes, Localization.Messages.WU());
                 }
 
                 // The EoE transmit is triggered after receive processing and before the cyclic
@@ -279,7 +279,7 @@ namespace App.EtherCat.Wrapper
             EcWrapperDotNet.ECError dwRes = Master().ExecJob(eUserJob);
             if ((int)dwRes == CycUserErrorCode)
             {
-                m_deviceMonitor.A(dwRes, Localization.Messages.WU());
+                m_deviceMonitor.ReportError(dwRes, Localization.Messages.WU());
             }
         }
 
@@ -288,7 +288,7 @@ namespace App.EtherCat.Wrapper
 		/// other index goes to the driver's own master object dictionary upload. Here dwContext is
 		/// passed as the SDO timeout.
 		/// </summary>
-		public EcWrapperDotNet.ECError UploadObject(ushort dwIndex, uint dwContext, out object pObject)
+		public EcWrapperDotNet.ECError ReadObject(ushort dwIndex, uint dwContext, out object pObject)
 		{
 			pObject = null;
 
@@ -300,10 +300,10 @@ namespace App.EtherCat.Wrapper
 				uint nResultLength;
 				byte[] abyInBuf = new byte[32];
 				EcWrapperDotNet.ECError dwRetVal;
-				dwRetVal = UploadCoeSdo(CEcWrapperDotNet.s_MASTER_SLAVE_ID, (ushort)0x1008, (byte)0, abyInBuf, (uint)abyInBuf.Length, out nResultLength, dwContext, 0);
+				dwRetVal = TransferSdo(CEcWrapperDotNet.s_MASTER_SLAVE_ID, (ushort)0x1008, (byte)0, abyInBuf, (uint)abyInBuf.Length, out nResultLength, dwContext, 0);
 				if (dwRetVal == EcWrapperDotNet.ECError.DNERR_NOERROR)
 				{
-					pObject = ConvertMasterString(abyInBuf, 0, abyInBuf.Length).Trim();
+					pObject = DecodeText(abyInBuf, 0, abyInBuf.Length).Trim();
 					return EcWrapperDotNet.ECError.DNERR_NOERROR;
 				}
 				return ObjectUploadError;
@@ -314,13 +314,13 @@ namespace App.EtherCat.Wrapper
 				uint nResultLength;
 				byte[] abyInBuf = new byte[32];
 				EcWrapperDotNet.ECError dwRetVal;
-				dwRetVal = UploadCoeSdo(CEcWrapperDotNet.s_MASTER_SLAVE_ID, (ushort)0x100A, (byte)0, abyInBuf, (uint)abyInBuf.Length, out nResultLength, dwContext, 0);
+				dwRetVal = TransferSdo(CEcWrapperDotNet.s_MASTER_SLAVE_ID, (ushort)0x100A, (byte)0, abyInBuf, (uint)abyInBuf.Length, out nResultLength, dwContext, 0);
 				if (dwRetVal == EcWrapperDotNet.ECError.DNERR_NOERROR)
 				{
 					// Leading and trailing 'V' characters are stripped before whitespace. For
 					// example, "V2.1 " becomes "2.1". Only the ends are trimmed, so a 'V' inside
 					// the string stays.
-					pObject = ConvertMasterString(abyInBuf, 0, abyInBuf.Length).Trim(new char[] { 'V' }).Trim();
+					pObject = DecodeText(abyInBuf, 0, abyInBuf.Length).Trim(new char[] { 'V' }).Trim();
 					return EcWrapperDotNet.ECError.DNERR_NOERROR;
 				}
 				return ObjectUploadError;
@@ -341,7 +341,7 @@ namespace App.EtherCat.Wrapper
 				uint nResultLength;
 				byte[] binMasterDiagMem = new byte[dwSize];
 
-				dwRes = UploadCoeSdo(CEcWrapperDotNet.s_MASTER_SLAVE_ID, (ushort)0x2001, (byte)0, binMasterDiagMem, (uint)binMasterDiagMem.Length, out nResultLength, dwContext, 0);
+				dwRes = TransferSdo(CEcWrapperDotNet.s_MASTER_SLAVE_ID, (ushort)0x2001, (byte)0, binMasterDiagMem, (uint)binMasterDiagMem.Length, out nResultLength, dwContext, 0);
 				if (dwRes != 0)
 				{
 					return dwRes;
@@ -364,44 +364,44 @@ namespace App.EtherCat.Wrapper
 			return Master().SdoUploadMasterOd(dwIndex, dwContext, out pObject);
 		}
 
-		public EcWrapperDotNet.ECError UploadCoeSdo(uint dwSlaveId, ushort wObIdx, byte bySubIdx, byte[] pData, uint dwDataBufSize, out uint pdwOutDataLen, uint dwTimeout, uint dwFlags)
+		public EcWrapperDotNet.ECError TransferSdo(uint dwSlaveId, ushort wObIdx, byte bySubIdx, byte[] pData, uint dwDataBufSize, out uint pdwOutDataLen, uint dwTimeout, uint dwFlags)
 		{
 			return Master().CoeSdoUpload(dwSlaveId, wObIdx, bySubIdx, pData, dwDataBufSize, out pdwOutDataLen, dwTimeout, dwFlags);
 		}
 
-        public EcWrapperDotNet.ECError DownloadCoeSdo(uint dwSlaveId, ushort wObIdx, byte bySubIdx, byte[] pData, uint dwDataLen, uint dwTimeout, uint dwFlags)
+        public EcWrapperDotNet.ECError WriteSdoSegment(uint dwSlaveId, ushort wObIdx, byte bySubIdx, byte[] pData, uint dwDataLen, uint dwTimeout, uint dwFlags)
 		{
             return Master().CoeSdoDownload(dwSlaveId, wObIdx, bySubIdx, pData, dwDataLen, dwTimeout, dwFlags);
 		}
 
-		public EcWrapperDotNet.ECError GetCoeObjectList(uint dwSlaveId, DN_EC_T_COE_ODLIST_TYPE eListType, out ushort[] pwListData, uint dwListMaxElements, out uint dwListElements, uint dwTimeout)
+		public EcWrapperDotNet.ECError ReadOdList(uint dwSlaveId, DN_EC_T_COE_ODLIST_TYPE eListType, out ushort[] pwListData, uint dwListMaxElements, out uint dwListElements, uint dwTimeout)
 		{
             return Master().CoeGetODList(dwSlaveId, eListType, out pwListData, dwListMaxElements, out dwListElements, dwTimeout);
 		}
 
-		public EcWrapperDotNet.ECError CreateMailboxTransfer(uint dwSlaveId, out IntPtr ppMailboxTfer)
+		public EcWrapperDotNet.ECError GetHandle(uint dwSlaveId, out IntPtr ppMailboxTfer)
 		{
             // The first argument is fixed at 0 for every transfer created here. The returned
             // handle must later be released with DeleteMailboxTransfer.
             return Master().MbxTferCreate(0, dwSlaveId, out ppMailboxTfer);
 		}
 
-		public EcWrapperDotNet.ECError CopyToMailboxTransfer(IntPtr pMailboxTfer, byte[] pbInBuf, uint dwInBufSize)
+		public EcWrapperDotNet.ECError SendFrame(IntPtr pMailboxTfer, byte[] pbInBuf, uint dwInBufSize)
 		{
             return Master().MbxTferCopyTo(pMailboxTfer, pbInBuf, dwInBufSize);
 		}
 
-		public EcWrapperDotNet.ECError CopyFromMailboxTransfer(IntPtr pMailboxTfer, byte[] pbOutBuf, uint dwOutBufSize, out uint pdwNumOutData)
+		public EcWrapperDotNet.ECError ReceiveFrame(IntPtr pMailboxTfer, byte[] pbOutBuf, uint dwOutBufSize, out uint pdwNumOutData)
 		{
 			return Master().MbxTferCopyFrom(pMailboxTfer, pbOutBuf, dwOutBufSize, out pdwNumOutData);
 		}
 
-		public EcWrapperDotNet.ECError WaitMailboxTransfer(IntPtr pMailboxTfer)
+		public EcWrapperDotNet.ECError Attach(IntPtr pMailboxTfer)
 		{
 			return Master().MbxTferWait(pMailboxTfer);
 		}
 
-        public EcWrapperDotNet.ECError AbortMailboxTransfer(IntPtr pMailboxTfer)
+        public EcWrapperDotNet.ECError Detach(IntPtr pMailboxTfer)
 		{
 			return Master().MbxTferAbort(pMailboxTfer);
 		}
@@ -409,7 +409,7 @@ namespace App.EtherCat.Wrapper
 		/// <summary>
 		/// Releases a handle made by CreateMailboxTransfer. Do not use the handle after this call.
 		/// </summary>
-		public void DeleteMailboxTransfer(IntPtr pMailboxTfer)
+		public void Unregister(IntPtr pMailboxTfer)
 		{
 			Master().MbxTferDelete(pMailboxTfer);
 		}
@@ -417,81 +417,81 @@ namespace App.EtherCat.Wrapper
         /// <summary>
         /// pContext is accepted for the interface but not passed to the driver.
         /// </summary>
-        public EcWrapperDotNet.ECError GetCoeObjectDescription(IntPtr pContext, uint dwSlaveId, ushort wObIndex, out DN_EC_T_COE_OBDESC pObDesc, uint dwTimeout)
+        public EcWrapperDotNet.ECError GetObjectDescription(IntPtr pContext, uint dwSlaveId, ushort wObIndex, out DN_EC_T_COE_OBDESC pObDesc, uint dwTimeout)
 		{
 			return Master().CoeGetObjectDesc(dwSlaveId, wObIndex, out pObDesc, dwTimeout);
 		}
 
-        public EcWrapperDotNet.ECError GetCoeEntryDescription(IntPtr pContext, uint dwSlaveId, ushort wObIndex, byte bySubIndex, byte byDescMask, out DN_EC_T_COE_ENTRYDESC pEntryDesc, uint dwTimeout)
+        public EcWrapperDotNet.ECError GetEntryDescription(IntPtr pContext, uint dwSlaveId, ushort wObIndex, byte bySubIndex, byte byDescMask, out DN_EC_T_COE_ENTRYDESC pEntryDesc, uint dwTimeout)
 		{
 			return Master().CoeGetEntryDesc(dwSlaveId, wObIndex, bySubIndex, byDescMask, out pEntryDesc, dwTimeout);
 		}
 
-        public EcWrapperDotNet.ECError WriteSoeValue(uint dwSlaveId, byte byDriveNo, byte[] pbyElementFlags, ushort wIDN, byte[] pbyData, uint dwDataLen, uint dwTimeout)
+        public EcWrapperDotNet.ECError WriteFoeFile(uint dwSlaveId, byte byDriveNo, byte[] pbyElementFlags, ushort wIDN, byte[] pbyData, uint dwDataLen, uint dwTimeout)
 		{
 			return Master().SoeWrite(dwSlaveId, byDriveNo, pbyElementFlags, wIDN, pbyData, dwDataLen, dwTimeout);
 		}
 
-        public EcWrapperDotNet.ECError ReadSoeValue(uint dwSlaveId, byte byDriveNo, byte[] pbyElementFlags, ushort wIDN, byte[] pbyData, uint dwBufferLen, out uint pdwOutDataLen, uint dwTimeout)
+        public EcWrapperDotNet.ECError ReadFoeFile(uint dwSlaveId, byte byDriveNo, byte[] pbyElementFlags, ushort wIDN, byte[] pbyData, uint dwBufferLen, out uint pdwOutDataLen, uint dwTimeout)
 		{
 			return Master().SoeRead(dwSlaveId, byDriveNo, pbyElementFlags, wIDN, pbyData, dwBufferLen, out pdwOutDataLen, dwTimeout);
 		}
 		
-		public EcWrapperDotNet.ECError ConfigureNetworkStream(DN_EC_T_CNF_TYPE eCnfType, Stream oStream)
+		public EcWrapperDotNet.ECError LoadConfiguration(DN_EC_T_CNF_TYPE eCnfType, Stream oStream)
 		{
 			return Master().ConfigureNetwork(eCnfType, oStream);
 		}
-		public EcWrapperDotNet.ECError ConfigureNetworkBytes(DN_EC_T_CNF_TYPE eCnfType, byte[] pbyCnfData, uint dwCnfDataLen)
+		public EcWrapperDotNet.ECError LoadConfigurationBytes(DN_EC_T_CNF_TYPE eCnfType, byte[] pbyCnfData, uint dwCnfDataLen)
 		{
 			return Master().ConfigureNetwork(eCnfType, pbyCnfData, dwCnfDataLen);
 		}
 
-        public EcWrapperDotNet.ECError LoadConfig(DN_EC_T_CNF_TYPE eCnfType, byte[] pbyCnfData, uint dwCnfDataLen)
+        public EcWrapperDotNet.ECError SaveConfigurationBytes(DN_EC_T_CNF_TYPE eCnfType, byte[] pbyCnfData, uint dwCnfDataLen)
 		{
 			return Master().ConfigLoad(eCnfType, pbyCnfData, dwCnfDataLen);
 		}	
 			
-		public EcWrapperDotNet.ECError ExcludeConfigSlave(ushort wFixedAddr)
+		public EcWrapperDotNet.ECError SelectSlave(ushort wFixedAddr)
 		{
 			return Master().ConfigExcludeSlave(wFixedAddr);
 		}
 
-        public EcWrapperDotNet.ECError ApplyConfig()
+        public EcWrapperDotNet.ECError Start()
 		{
 			return Master().ConfigApply();
 		}
 
-		public EcWrapperDotNet.ECError OpenPacketCapture2(DN_EC_T_PACKETCAPTURE_PARMS pPcapParams)
+		public EcWrapperDotNet.ECError StartPacketCapture(DN_EC_T_PACKETCAPTURE_PARMS pPcapParams)
 		{
 			return Master().OpenPacketCapture(pPcapParams);
 		}
 
-        public EcWrapperDotNet.ECError ClosePacketCapture2()
+        public EcWrapperDotNet.ECError StopPacketCapture()
 		{
 			return Master().ClosePacketCapture();
 		}
 
-		public EcWrapperDotNet.ECError GetPacketCaptureInfo2(out DN_EC_T_PACKETCAPTURE_INFO pPcapInfo)
+		public EcWrapperDotNet.ECError GetPacketCaptureInfo(out DN_EC_T_PACKETCAPTURE_INFO pPcapInfo)
 		{
 			return Master().GetPacketCaptureInfo(out pPcapInfo);
 		}
 
-		public EcWrapperDotNet.ECError GetMonitorStatus2(out DN_EC_T_MONITOR_STATUS pMonitorStatus)
+		public EcWrapperDotNet.ECError GetMonitorStatus(out DN_EC_T_MONITOR_STATUS pMonitorStatus)
 		{
 			return Master().GetMonitorStatus(out pMonitorStatus);
 		}
 
-		public EcWrapperDotNet.ECError StartLivePacketCapture2(DN_EC_T_PACKETCAPTURE_PARMS pPcapParams)
+		public EcWrapperDotNet.ECError ConfigurePacketCapture(DN_EC_T_PACKETCAPTURE_PARMS pPcapParams)
 		{
 			return Master().StartLivePacketCapture(pPcapParams);
 		}
 
-		public EcWrapperDotNet.ECError StopLivePacketCapture2()
+		public EcWrapperDotNet.ECError ClearPacketCapture()
 		{
 			return Master().StopLivePacketCapture();
 		}
 
-		public EcWrapperDotNet.ECError BacktracePacketCapture2(DN_EC_T_PACKETCAPTURE_PARMS pPcapParams)
+		public EcWrapperDotNet.ECError ApplyPacketCapture(DN_EC_T_PACKETCAPTURE_PARMS pPcapParams)
 		{
 			return Master().BacktracePacketCapture(pPcapParams);
 		}
@@ -501,42 +501,42 @@ namespace App.EtherCat.Wrapper
 			return Master().DcmConfigure(ref pDcmConfig, dwDcmConfigSize);
 		}
 
-		public EcWrapperDotNet.ECError GetCyclicConfigInfo2(out DN_EC_T_CYC_CONFIG_DESC[] pCycConfig)
+		public EcWrapperDotNet.ECError GetCyclicConfigs(out DN_EC_T_CYC_CONFIG_DESC[] pCycConfig)
 		{
 			return Master().GetCyclicConfigInfo(out pCycConfig);
 		}
 
-		public EcWrapperDotNet.ECError RegisterClient2(out DN_EC_T_REGISTERRESULTS pRegisterResults)
+		public EcWrapperDotNet.ECError GetRegisterResults(out DN_EC_T_REGISTERRESULTS pRegisterResults)
 		{
 			return Master().RegisterClient(out pRegisterResults);
 		}
 
-        public EcWrapperDotNet.ECError UnregisterClient2()
+        public EcWrapperDotNet.ECError Stop()
         {
 			return Master().UnregisterClient();
 		}
 
-		public EcWrapperDotNet.ECError GetSlaveState2(uint dwSlaveId, out ushort wState, out ushort wErrorCode)
+		public EcWrapperDotNet.ECError GetSlaveAddresses(uint dwSlaveId, out ushort wState, out ushort wErrorCode)
 		{
 			return Master().GetSlaveState(dwSlaveId, out wState, out wErrorCode);
 		}
 
-        public EcWrapperDotNet.ECError SetSlaveState2(uint dwSlaveId, ushort wState, uint nTimeout)
+        public EcWrapperDotNet.ECError SetSlaveTimeout(uint dwSlaveId, ushort wState, uint nTimeout)
 		{
 			return Master().SetSlaveState(dwSlaveId, wState, nTimeout);
 		}
 
-		public DN_EC_T_STATE GetMasterState2()
+		public DN_EC_T_STATE GetState()
 		{
 			return Master().GetMasterState();
 		}
 
-		public EcWrapperDotNet.ECError SetMasterState2(uint dwTimeout, DN_EC_T_STATE eState)
+		public EcWrapperDotNet.ECError RequestState(uint dwTimeout, DN_EC_T_STATE eState)
 		{
 			return Master().SetMasterState(dwTimeout, eState);
 		}
 
-		public bool WaitForTimingTaskEvent2()
+		public bool IsOperational()
 		{
 			return Master().WaitForTimingTaskEvent();
 		}
@@ -546,7 +546,7 @@ namespace App.EtherCat.Wrapper
         /// leaves the flag as it was, so the cyclic job keeps or skips the EoE transmit trigger to
         /// match.
         /// </summary>
-        public EcWrapperDotNet.ECError InstallEoeEndpoint(bool bSynchronMac, string MacAddress, string IpAddress)
+        public EcWrapperDotNet.ECError SetNetworkAddress(bool bSynchronMac, string MacAddress, string IpAddress)
         {
             EcWrapperDotNet.ECError res = Master().EoeInstallEndpoint(bSynchronMac, MacAddress, IpAddress);
             if (res == EcWrapperDotNet.ECError.DNERR_NOERROR)
@@ -556,7 +556,7 @@ namespace App.EtherCat.Wrapper
             return res;
         }
 
-        public EcWrapperDotNet.ECError UninstallEoeEndpoint()
+        public EcWrapperDotNet.ECError Reset()
         {
             EcWrapperDotNet.ECError res = Master().EoeUninstallEndpoint();
             if (res == EcWrapperDotNet.ECError.DNERR_NOERROR)
@@ -569,27 +569,27 @@ namespace App.EtherCat.Wrapper
         /// <summary>
         /// Direct process data access
         /// </summary>
-        public EcWrapperDotNet.ECError GetProcessData2(bool bOutputData, uint dwOffset, byte[] pbyData, uint dwSize, uint dwFlags)
+        public EcWrapperDotNet.ECError SendPayload(bool bOutputData, uint dwOffset, byte[] pbyData, uint dwSize, uint dwFlags)
 		{
 			return Master().GetProcessData(bOutputData, dwOffset, pbyData, dwSize, dwFlags);
 		}
 
-        public EcWrapperDotNet.ECError SetProcessDataBits2(bool bOutputData, uint dwOffset, byte[] pbyData, uint dwSize, uint dwFlags)
+        public EcWrapperDotNet.ECError SendPayloadRaw(bool bOutputData, uint dwOffset, byte[] pbyData, uint dwSize, uint dwFlags)
 		{
 			return Master().SetProcessDataBits(bOutputData, dwOffset, pbyData, dwSize, dwFlags);
 		}
 
-		public EcWrapperDotNet.ECError ForceProcessDataBits2(uint dwSlaveId, bool bOutputData, uint dwOffset, ushort wSize, byte[] pbyInData, uint dwTimeOut)
+		public EcWrapperDotNet.ECError ReadSlaveRegister(uint dwSlaveId, bool bOutputData, uint dwOffset, ushort wSize, byte[] pbyInData, uint dwTimeOut)
 		{
 			return Master().ForceProcessDataBits(dwSlaveId, bOutputData, dwOffset, wSize, pbyInData, dwTimeOut);
 		}
 
-        public EcWrapperDotNet.ECError ReleaseProcessDataBits2(uint dwSlaveId, bool bOutputData, uint dwOffset, ushort wSize, uint dwTimeOut)
+        public EcWrapperDotNet.ECError ReadSlaveRegisterCount(uint dwSlaveId, bool bOutputData, uint dwOffset, ushort wSize, uint dwTimeOut)
 		{
 			return Master().ReleaseProcessDataBits(dwSlaveId, bOutputData, dwOffset, wSize, dwTimeOut);
 		}
 
-        public EcWrapperDotNet.ECError ReleaseAllProcessDataBits2(uint dwSlaveId, uint dwTimeOut)
+        public EcWrapperDotNet.ECError SetCycleTime(uint dwSlaveId, uint dwTimeOut)
 		{
 			return Master().ReleaseAllProcessDataBits(dwSlaveId, dwTimeOut);
 		}
@@ -597,12 +597,12 @@ namespace App.EtherCat.Wrapper
 		/// <summary>
 		/// Bus Access
 		/// </summary>
-        public EcWrapperDotNet.ECError TransferSingleRawCmd(byte byCmd, uint dwAddr, byte[] pbyData, ushort wLen, uint dwTimeout)
+        public EcWrapperDotNet.ECError WriteMailbox(byte byCmd, uint dwAddr, byte[] pbyData, ushort wLen, uint dwTimeout)
 		{
 			return Master().TferSingleRawCmd(byCmd, dwAddr, pbyData, wLen, dwTimeout);
 		}
 
-        public EcWrapperDotNet.ECError ForceSlaveStatCollection()
+        public EcWrapperDotNet.ECError Enable()
 		{
 			return Master().ForceSlvStatCollection();
 		}
@@ -614,70 +614,70 @@ namespace App.EtherCat.Wrapper
 
 		///////////////////////////////////////////////////////
 		// Slave Access
-		public EcWrapperDotNet.ECError CreateOutputHolder(uint nSlaveId, out EcSlaveInfoDesc slaveInfoDesc)
+		public EcWrapperDotNet.ECError GetSlaveExtendedInfo(uint nSlaveId, out EcSlaveInfoDesc slaveInfoDesc)
 		{
             slaveInfoDesc = new EcSlaveInfoDesc();
 			return EcWrapperDotNet.ECError.DNERR_NOERROR;
 		}
 
-        public EcWrapperDotNet.ECError ReadSlaveRegister2(bool bFixedAddress, ushort wRegOffset, ushort wSlavePhysAddrOrAlias, byte[] pbyData, ushort wSize, uint dwTimeout)
+        public EcWrapperDotNet.ECError WriteSlaveData(bool bFixedAddress, ushort wRegOffset, ushort wSlavePhysAddrOrAlias, byte[] pbyData, ushort wSize, uint dwTimeout)
 		{
 			return Master().ReadSlaveRegister(bFixedAddress, wRegOffset, wSlavePhysAddrOrAlias, pbyData, wSize, dwTimeout);
 		}
 
-        public EcWrapperDotNet.ECError ReadSlaveIdentification2(bool bFixedAddress, ushort wRegOffset, ushort wSlavePhysAddrOrAlias, out ushort pwSlaveId, uint dwTimeout)
+        public EcWrapperDotNet.ECError ReadSlaveWord(bool bFixedAddress, ushort wRegOffset, ushort wSlavePhysAddrOrAlias, out ushort pwSlaveId, uint dwTimeout)
 		{
             return Master().ReadSlaveIdentification(bFixedAddress, wRegOffset, wSlavePhysAddrOrAlias, out pwSlaveId, dwTimeout);
 		}
 
-        public EcWrapperDotNet.ECError WriteSlaveRegister2(bool bFixedAddress, ushort wRegOffset, ushort wSlavePhysAddrOrAlias, byte[] pbyData, ushort wSize, uint dwTimeout)
+        public EcWrapperDotNet.ECError WriteSlaveDataFast(bool bFixedAddress, ushort wRegOffset, ushort wSlavePhysAddrOrAlias, byte[] pbyData, ushort wSize, uint dwTimeout)
 		{
             return Master().WriteSlaveRegister(bFixedAddress, wRegOffset, wSlavePhysAddrOrAlias, pbyData, wSize, dwTimeout);
 		}
 
-        public EcWrapperDotNet.ECError ReadSlaveEeprom(bool bFixedAddress, ushort wRegOffset, ushort wSlavePhysAddrOrAlias, byte[] pbyData, uint dwSize, out uint pdwOutDataLen, uint dwTimeout)
+        public EcWrapperDotNet.ECError ReadSlaveData(bool bFixedAddress, ushort wRegOffset, ushort wSlavePhysAddrOrAlias, byte[] pbyData, uint dwSize, out uint pdwOutDataLen, uint dwTimeout)
 		{
             return Master().ReadSlaveEEPRom(bFixedAddress, wRegOffset, wSlavePhysAddrOrAlias, pbyData, dwSize, out pdwOutDataLen, dwTimeout);
 		}
 
-        public EcWrapperDotNet.ECError WriteSlaveEeprom(bool bFixedAddress, ushort wRegOffset, ushort wSlavePhysAddrOrAlias, byte[] pbyData, uint dwSize, uint dwTimeout)
+        public EcWrapperDotNet.ECError WriteSlaveDataAsync(bool bFixedAddress, ushort wRegOffset, ushort wSlavePhysAddrOrAlias, byte[] pbyData, uint dwSize, uint dwTimeout)
 		{
             return Master().WriteSlaveEEPRom(bFixedAddress, wRegOffset, wSlavePhysAddrOrAlias, pbyData, dwSize, dwTimeout);
 		}
 		
 		//FoE
-		public EcWrapperDotNet.ECError UploadFoeFile(uint dwSlaveId, string szFileName, uint dwPassword, byte[] pbyData, uint dwDataBufferSize, out uint pdwOutDataLen, uint dwTimeout, uint dwFileBufferSize)
+		public EcWrapperDotNet.ECError ExchangeNamedData(uint dwSlaveId, string szFileName, uint dwPassword, byte[] pbyData, uint dwDataBufferSize, out uint pdwOutDataLen, uint dwTimeout, uint dwFileBufferSize)
 		{
 			return Master().FoeFileUpload(dwSlaveId, szFileName, dwPassword, pbyData, dwDataBufferSize, out pdwOutDataLen, dwTimeout, dwFileBufferSize);
 		}
 		
-		public EcWrapperDotNet.ECError RequestFoeUpload(IntPtr pMbxTfer, uint dwSlaveId, string szFileName, uint dwPassword, uint dwTimeout, uint dwFileBufferSize)
+		public EcWrapperDotNet.ECError SetNamedValue(IntPtr pMbxTfer, uint dwSlaveId, string szFileName, uint dwPassword, uint dwTimeout, uint dwFileBufferSize)
 		{
 			return Master().FoeUploadReq(pMbxTfer, dwSlaveId, szFileName, dwPassword, dwTimeout, dwFileBufferSize);
 		}
 
-        public EcWrapperDotNet.ECError DownloadFoeFile(uint dwSlaveId, string szFileName, uint dwPassword, byte[] pbyData, uint dwDataLen, uint dwTimeout, uint dwFileBufferSize)
+        public EcWrapperDotNet.ECError WriteNamedData(uint dwSlaveId, string szFileName, uint dwPassword, byte[] pbyData, uint dwDataLen, uint dwTimeout, uint dwFileBufferSize)
 		{
 			return Master().FoeFileDownload(dwSlaveId, szFileName, dwPassword, pbyData, dwDataLen, dwTimeout, dwFileBufferSize);
 		}
 		
-		public EcWrapperDotNet.ECError RequestFoeDownload(IntPtr pMbxTfer, uint dwSlaveId, string szFileName, uint dwPassword, uint dwTimeout, uint dwFileBufferSize)
+		public EcWrapperDotNet.ECError SetNamedValueAsync(IntPtr pMbxTfer, uint dwSlaveId, string szFileName, uint dwPassword, uint dwTimeout, uint dwFileBufferSize)
 		{
 			return Master().FoeDownloadReq(pMbxTfer, dwSlaveId, szFileName, dwPassword, dwTimeout, dwFileBufferSize);
 		}
 		
 		//Bus Scan
-		public EcWrapperDotNet.ECError SetBusConfigReadProperty(DN_ESC_SII_REG SiiReg, uint dwSize)
+		public EcWrapperDotNet.ECError WriteSiiRegister(DN_ESC_SII_REG SiiReg, uint dwSize)
 		{
 			return Master().SetBusCnfReadProp(SiiReg, dwSize);
 		}
-		public EcWrapperDotNet.ECError ScanBus3(uint dwTimeout)
+		public EcWrapperDotNet.ECError SelectDevice(uint dwTimeout)
 		{
             return Master().ScanBus(dwTimeout);
 		}
 		
 		// Self test
-		public EcWrapperDotNet.ECError RunSelfTestScan(DN_EC_T_SELFTESTSCAN_PARMS pSelfTestParms)
+		public EcWrapperDotNet.ECError StartSelfTestScan(DN_EC_T_SELFTESTSCAN_PARMS pSelfTestParms)
 		{
 			return Master().SelfTestScan(pSelfTestParms);
 		}
@@ -685,17 +685,17 @@ namespace App.EtherCat.Wrapper
 		/// <summary>
 		/// Rescue Scan
 		/// </summary>
-		public EcWrapperDotNet.ECError RescueScan2(uint dwTimeout)
+		public EcWrapperDotNet.ECError CancelSelfTest(uint dwTimeout)
 		{
             return Master().RescueScan(dwTimeout);
 		}
 
-        public EcWrapperDotNet.ECError DetectBadConnections(bool bStartDetection, uint dwTimeout)
+        public EcWrapperDotNet.ECError SetOption(bool bStartDetection, uint dwTimeout)
 		{
             return Master().BadConnectionsDetect(true, dwTimeout);
 		}
 
-        public EcWrapperDotNet.ECError GetScanBusStatus2(out DN_EC_T_SB_STATUS_NTFY_DESC pNotifyData)
+        public EcWrapperDotNet.ECError GetStatusNotification(out DN_EC_T_SB_STATUS_NTFY_DESC pNotifyData)
 		{
             return Master().GetScanBusStatus(out pNotifyData);
 		}
@@ -704,17 +704,17 @@ namespace App.EtherCat.Wrapper
 		/// Slave information
 		/// </summary>
 
-        public uint GetSlaveId2(ushort wSlaveFixedAddr)
+        public uint GetSlaveStateCode(ushort wSlaveFixedAddr)
 		{
 			return Master().GetSlaveId(wSlaveFixedAddr);
 		}
 
-        public EcWrapperDotNet.ECError GetSlaveFixedAddress(uint dwSlaveId, out ushort pwSlaveFixedAddr)
+        public EcWrapperDotNet.ECError GetSlaveCount(uint dwSlaveId, out ushort pwSlaveFixedAddr)
 		{
             return Master().GetSlaveFixedAddr(dwSlaveId, out pwSlaveFixedAddr);
 		}
 
-        public EcWrapperDotNet.ECError GetSlaveInfo2(bool bOnlyConnSlaves, ushort wSlaveFixedAddr, out DN_EC_T_GET_SLAVE_INFO pGetSlaveInfo)
+        public EcWrapperDotNet.ECError GetSlaveInfo(bool bOnlyConnSlaves, ushort wSlaveFixedAddr, out DN_EC_T_GET_SLAVE_INFO pGetSlaveInfo)
 		{
             return Master().GetSlaveInfo(bOnlyConnSlaves, wSlaveFixedAddr, out pGetSlaveInfo);
 		}
@@ -724,57 +724,57 @@ namespace App.EtherCat.Wrapper
             return Master().GetCfgSlaveInfo(bOnlyConnSlaves, wSlaveFixedAddr, out pGetSlaveInfo);
 		}
 
-        public EcWrapperDotNet.ECError GetBusSlaveInfo2(bool bOnlyConnSlaves, ushort wSlaveFixedAddr, out DN_EC_T_BUS_SLAVE_INFO pGetSlaveInfo)
+        public EcWrapperDotNet.ECError GetBusSlaveInfo(bool bOnlyConnSlaves, ushort wSlaveFixedAddr, out DN_EC_T_BUS_SLAVE_INFO pGetSlaveInfo)
 		{
             return Master().GetBusSlaveInfo(bOnlyConnSlaves, wSlaveFixedAddr, out pGetSlaveInfo);
 		}
 
-        public uint GetConnectedSlaveCount()
+        public uint GetCycleCounter()
 		{
 			return Master().GetNumConnectedSlaves();
 		}
 		
-		public uint GetConfiguredSlaveCount()
+		public uint GetWorkingCounter()
 		{
 			return Master().GetNumConfiguredSlaves();
 		}
 
-        public EcWrapperDotNet.ECError GetSlaveInputVarInfoCount(bool bOnlyConnSlaves, ushort wSlaveFixedAddr, out ushort pwNumOf)
+        public EcWrapperDotNet.ECError GetSlaveAlStatus(bool bOnlyConnSlaves, ushort wSlaveFixedAddr, out ushort pwNumOf)
 		{
             return Master().GetSlaveInpVarInfoNumOf(bOnlyConnSlaves, wSlaveFixedAddr, out pwNumOf);
 		}
 
-        public EcWrapperDotNet.ECError GetSlaveOutputVarInfoCount(bool bOnlyConnSlaves, ushort wSlaveFixedAddr, out ushort pwNumOf)
+        public EcWrapperDotNet.ECError GetSlaveAlStatusCode(bool bOnlyConnSlaves, ushort wSlaveFixedAddr, out ushort pwNumOf)
 		{
             return Master().GetSlaveOutpVarInfoNumOf(bOnlyConnSlaves, wSlaveFixedAddr, out pwNumOf);
 		}
 
-		public EcWrapperDotNet.ECError GetSlaveInputVarInfoEx(bool bOnlyConnSlaves, ushort wSlaveFixedAddr, ushort wSize, out DN_EC_T_PROCESS_VAR_INFO_EX[] pProcessVarInfoUser, out ushort pwNumOfProcessVarInfo)
+		public EcWrapperDotNet.ECError GetProcessVarsEx(bool bOnlyConnSlaves, ushort wSlaveFixedAddr, ushort wSize, out DN_EC_T_PROCESS_VAR_INFO_EX[] pProcessVarInfoUser, out ushort pwNumOfProcessVarInfo)
 		{
             return Master().GetSlaveInpVarInfoEx(bOnlyConnSlaves, wSlaveFixedAddr, wSize, out pProcessVarInfoUser, out pwNumOfProcessVarInfo);
 		}
 
-		public EcWrapperDotNet.ECError GetSlaveOutputVarInfoEx(bool bOnlyConnSlaves, ushort wSlaveFixedAddr, ushort wSize, out DN_EC_T_PROCESS_VAR_INFO_EX[] pProcessVarInfoUser, out ushort pwNumOfProcessVarInfo)
+		public EcWrapperDotNet.ECError GetProcessVarsExAsync(bool bOnlyConnSlaves, ushort wSlaveFixedAddr, ushort wSize, out DN_EC_T_PROCESS_VAR_INFO_EX[] pProcessVarInfoUser, out ushort pwNumOfProcessVarInfo)
 		{
             return Master().GetSlaveOutpVarInfoEx(bOnlyConnSlaves, wSlaveFixedAddr, wSize, out pProcessVarInfoUser, out pwNumOfProcessVarInfo);
 		}
 
-        public EcWrapperDotNet.ECError GetSlaveInputVarInfo(bool bOnlyConnSlaves, ushort wSlaveFixedAddr, ushort wSize, out DN_EC_T_PROCESS_VAR_INFO[] pProcessVarInfoUser, out ushort pwNumOfProcessVarInfo)
+        public EcWrapperDotNet.ECError GetProcessVars(bool bOnlyConnSlaves, ushort wSlaveFixedAddr, ushort wSize, out DN_EC_T_PROCESS_VAR_INFO[] pProcessVarInfoUser, out ushort pwNumOfProcessVarInfo)
 		{
             return Master().GetSlaveInpVarInfo(bOnlyConnSlaves, wSlaveFixedAddr, wSize, out pProcessVarInfoUser, out pwNumOfProcessVarInfo);
 		}
 
-        public EcWrapperDotNet.ECError GetSlaveOutputVarInfo(bool bOnlyConnSlaves, ushort wSlaveFixedAddr, ushort wSize, out DN_EC_T_PROCESS_VAR_INFO[] pProcessVarInfoUser, out ushort pwNumOfProcessVarInfo)
+        public EcWrapperDotNet.ECError GetProcessVarsAsync(bool bOnlyConnSlaves, ushort wSlaveFixedAddr, ushort wSize, out DN_EC_T_PROCESS_VAR_INFO[] pProcessVarInfoUser, out ushort pwNumOfProcessVarInfo)
 		{
             return Master().GetSlaveOutpVarInfo(bOnlyConnSlaves, wSlaveFixedAddr, wSize, out pProcessVarInfoUser, out pwNumOfProcessVarInfo);
 		}
 
-        public EcWrapperDotNet.ECError GetAoeSlaveNetId(uint dwSlaveId, out DN_EC_T_AOE_NETID pAoeNetId)
+        public EcWrapperDotNet.ECError GetAoeNetId(uint dwSlaveId, out DN_EC_T_AOE_NETID pAoeNetId)
 		{
 			return Master().AoeGetSlaveNetId(dwSlaveId, out pAoeNetId);
 		}
 
-        public EcWrapperDotNet.ECError ReadAoe(uint dwSlaveId, ref DN_EC_T_AOE_NETID pAoeNetId, ushort nPort, uint dwIndexGroup, uint dwIndexOffset, uint nLength, byte[] pbyData, out uint pdwErrorCode, out uint pdwReadLength, out uint pdwAmsErrorCode, uint dwTimeout)
+        public EcWrapperDotNet.ECError ExchangeAoeRequest(uint dwSlaveId, ref DN_EC_T_AOE_NETID pAoeNetId, ushort nPort, uint dwIndexGroup, uint dwIndexOffset, uint nLength, byte[] pbyData, out uint pdwErrorCode, out uint pdwReadLength, out uint pdwAmsErrorCode, uint dwTimeout)
 		{
 			return Master().AoeRead(dwSlaveId, ref pAoeNetId, nPort, dwIndexGroup, dwIndexOffset, nLength, pbyData, out pdwErrorCode, out pdwReadLength, out pdwAmsErrorCode, dwTimeout);
 		}
@@ -784,72 +784,72 @@ namespace App.EtherCat.Wrapper
         /// and is not returned to the caller. ReadAoe, by contrast, passes the caller's ref
         /// through.
         /// </summary>
-        public EcWrapperDotNet.ECError WriteAoe(uint dwSlaveId, DN_EC_T_AOE_NETID pAoeNetId, ushort nPort, uint dwIndexGroup, uint dwIndexOffset, uint nLength, byte[] pbyData, out uint pdwErrorCode, out uint pdwAmsErrorCode, uint dwTimeout)
+        public EcWrapperDotNet.ECError SendAoeRequest(uint dwSlaveId, DN_EC_T_AOE_NETID pAoeNetId, ushort nPort, uint dwIndexGroup, uint dwIndexOffset, uint nLength, byte[] pbyData, out uint pdwErrorCode, out uint pdwAmsErrorCode, uint dwTimeout)
         {
 			return Master().AoeWrite(dwSlaveId, ref pAoeNetId, nPort, dwIndexGroup, dwIndexOffset, nLength, pbyData, out pdwErrorCode, out pdwAmsErrorCode, dwTimeout);
 		}
 
-        public EcWrapperDotNet.ECError ReadWriteAoe(uint dwSlaveId, DN_EC_T_AOE_NETID pAoeNetId, ushort nPort, uint dwIndexGroup, uint dwIndexOffset, uint nReadLength, uint nWriteLength, byte[] pbyData, out uint pdwErrorCode, out uint pdwReadLength, out uint pdwAmsErrorCode, uint dwTimeout)
+        public EcWrapperDotNet.ECError SendAoeCommand(uint dwSlaveId, DN_EC_T_AOE_NETID pAoeNetId, ushort nPort, uint dwIndexGroup, uint dwIndexOffset, uint nReadLength, uint nWriteLength, byte[] pbyData, out uint pdwErrorCode, out uint pdwReadLength, out uint pdwAmsErrorCode, uint dwTimeout)
 		{
 			return Master().AoeReadWrite(dwSlaveId, ref pAoeNetId, nPort, dwIndexGroup, dwIndexOffset, nReadLength, nWriteLength, pbyData, out pdwErrorCode, out pdwReadLength, out pdwAmsErrorCode, dwTimeout);
 		}
 		
-		public EcWrapperDotNet.ECError GetSourceMacAddress(out DN_ETHERNET_ADDRESS macAddr)
+		public EcWrapperDotNet.ECError GetMacAddress(out DN_ETHERNET_ADDRESS macAddr)
 		{
             return Master().GetSrcMacAddress(out macAddr);
 		}
 
-		public EcWrapperDotNet.ECError GetMasterInfo2(out DN_EC_T_MASTER_INFO pMasterInfo)
+		public EcWrapperDotNet.ECError GetMasterInfo(out DN_EC_T_MASTER_INFO pMasterInfo)
 		{
 			return Master().GetMasterInfo(out pMasterInfo);
 		}
 
-		public EcWrapperDotNet.ECError PowerSlave2(ushort wDstFixedAddr, bool bPowerOn)
+		public EcWrapperDotNet.ECError SetSlaveFlag(ushort wDstFixedAddr, bool bPowerOn)
 		{
             return Master().PowerSlave(wDstFixedAddr, bPowerOn);
 		}
 
-        public EcWrapperDotNet.ECError DisconnectPort2(ushort wDstFixedAddr, byte bPortIndex)
+        public EcWrapperDotNet.ECError SetSlaveByte(ushort wDstFixedAddr, byte bPortIndex)
 		{
 			return Master().DisconnectPort(wDstFixedAddr, bPortIndex);
 		}
 
-        public EcWrapperDotNet.ECError ConnectPorts2(ushort wDstFixedAddr, byte bPortIndexA, ushort wDstFixedAddrB, byte bPortIndexB)
+        public EcWrapperDotNet.ECError SetSlaveRegister(ushort wDstFixedAddr, byte bPortIndexA, ushort wDstFixedAddrB, byte bPortIndexB)
 		{
 			return Master().ConnectPorts(wDstFixedAddr, bPortIndexA, wDstFixedAddrB, bPortIndexB);
 		}
 		
-		public EcWrapperDotNet.ECError SetErrorAtSlavePort2(ushort wDstFixedAddr, byte bPortIndex, bool bActivate)
+		public EcWrapperDotNet.ECError SetSlaveBitFlag(ushort wDstFixedAddr, byte bPortIndex, bool bActivate)
 		{
 			return Master().SetErrorAtSlavePort(wDstFixedAddr, bPortIndex, bActivate);
 		}
 
-        public EcWrapperDotNet.ECError SetErrorGenerationAtSlavePort2(ushort wDstFixedAddr, byte bPortIndex, bool bActivate, uint dwFrames, uint dwFramerate, uint dwTimeout)
+        public EcWrapperDotNet.ECError ConfigureSlaveAccess(ushort wDstFixedAddr, byte bPortIndex, bool bActivate, uint dwFrames, uint dwFramerate, uint dwTimeout)
 		{
 			return Master().SetErrorGenerationAtSlavePort(wDstFixedAddr, bPortIndex, bActivate, dwFrames, dwFramerate, dwTimeout);
 		}
 
-        public EcWrapperDotNet.ECError ResetErrorGenerationAtSlavePorts2(ushort wDstFixedAddr)
+        public EcWrapperDotNet.ECError ResetSlave(ushort wDstFixedAddr)
 		{
 			return Master().ResetErrorGenerationAtSlavePorts(wDstFixedAddr);
 		}		
 
-        public EcWrapperDotNet.ECError SetLinkDownAtSlavePort2(ushort wDstFixedAddr, byte bPortIndex, bool bActivate, uint dwTimeout)
+        public EcWrapperDotNet.ECError SetSlaveTimeoutFlag(ushort wDstFixedAddr, byte bPortIndex, bool bActivate, uint dwTimeout)
 		{
 			return Master().SetLinkDownAtSlavePort(wDstFixedAddr, bPortIndex, bActivate, dwTimeout);
 		}
 		
-        public EcWrapperDotNet.ECError SetLinkDownGenerationAtSlavePort2(ushort wDstFixedAddr, byte bPortIndex, uint dwLinkDownTime,uint dwLinkUpTime, uint dwRepeatCount)
+        public EcWrapperDotNet.ECError SetSlaveCounters(ushort wDstFixedAddr, byte bPortIndex, uint dwLinkDownTime,uint dwLinkUpTime, uint dwRepeatCount)
 		{
 			return Master().SetLinkDownGenerationAtSlavePort(wDstFixedAddr, bPortIndex, dwLinkDownTime, dwLinkUpTime, dwRepeatCount);
 		}
 
-        public EcWrapperDotNet.ECError ResetLinkDownGenerationAtSlavePorts2(ushort wDstFixedAddr)
+        public EcWrapperDotNet.ECError ClearSlaveErrors(ushort wDstFixedAddr)
 		{
 			return Master().ResetLinkDownGenerationAtSlavePorts(wDstFixedAddr);
 		}
 		
-		public EcWrapperDotNet.ECError NotifyApp2(uint dwCode, byte[] pbyInBuf, ushort wInBufSize, out byte[] ppOutBuf, ushort wOutBufSize, out uint pdwNumOutData)
+		public EcWrapperDotNet.ECError ExchangeSlaveData(uint dwCode, byte[] pbyInBuf, ushort wInBufSize, out byte[] ppOutBuf, ushort wOutBufSize, out uint pdwNumOutData)
 		{
 			return Master().NotifyApp(dwCode, pbyInBuf, wInBufSize, out ppOutBuf, wOutBufSize, out pdwNumOutData);
 		}
@@ -857,22 +857,22 @@ namespace App.EtherCat.Wrapper
 		/////////////////////
 		/// DAQ functions
 
-		public EcWrapperDotNet.ECError LoadDaqConfigFromMemory(byte[] pbyUIFile, ushort dwUIFileLen)
+		public EcWrapperDotNet.ECError WriteSlaveBuffer(byte[] pbyUIFile, ushort dwUIFileLen)
 		{
 			return Master().DaqConfigLoadFromMemory(pbyUIFile, dwUIFileLen);
 		}
 
-		public EcWrapperDotNet.ECError ApplyDaqConfig()
+		public EcWrapperDotNet.ECError Connect()
 		{
 			return Master().DaqConfigApply();
 		}
 
-		public EcWrapperDotNet.ECError GetDaqStatistic(out DN_EC_T_DAQ_REC_STATISTIC pDaqRecStats)
+		public EcWrapperDotNet.ECError GetDaqRecordStatistics(out DN_EC_T_DAQ_REC_STATISTIC pDaqRecStats)
 		{
 			return Master().DaqGetStatistic(out pDaqRecStats);
 		}
 		
-		public EcWrapperDotNet.ECError StartDaqRecording(uint dwDaqRecCnt)
+		public EcWrapperDotNet.ECError StartDaq(uint dwDaqRecCnt)
 		{
 			return Master().DaqRecStart(dwDaqRecCnt);
 		}
@@ -881,12 +881,12 @@ namespace App.EtherCat.Wrapper
 		/// A non-zero value asks the driver to flush the record buffer. It is typed uint to match
 		/// the driver call.
 		/// </summary>
-		public EcWrapperDotNet.ECError StopDaqRecording(uint bFlushRecBuffer)
+		public EcWrapperDotNet.ECError StopDaq(uint bFlushRecBuffer)
 		{
 			return Master().DaqRecStop(bFlushRecBuffer);
 		}
 
-		public EcWrapperDotNet.ECError ProcessDaqRealtime()
+		public EcWrapperDotNet.ECError Flush()
 		{
 			return Master().DaqProcessRt();
 		}
@@ -904,32 +904,32 @@ namespace App.EtherCat.Wrapper
 			return Master().DaqMemoryGetVariables(out aMemLogDesc, dwMemLogDescCount);
 		}
 		
-		public EcWrapperDotNet.ECError GetDaqMemoryData(uint dwMemLogIdx, byte[] pbyDest, uint dwDestSize)
+		public EcWrapperDotNet.ECError ReadDaqMemory(uint dwMemLogIdx, byte[] pbyDest, uint dwDestSize)
 		{
 			return Master().DaqMemoryGetData(dwMemLogIdx, pbyDest, dwDestSize);
 		}
 
-		public EcWrapperDotNet.ECError GetDaqMemoryVariableValue(DN_EC_T_DAQ_MEMORY_VARIABLE pMemLogInfo, byte[] pbyMemLogData, out string sValue, uint dwValueBufSize)
+		public EcWrapperDotNet.ECError WriteDaqVariable(DN_EC_T_DAQ_MEMORY_VARIABLE pMemLogInfo, byte[] pbyMemLogData, out string sValue, uint dwValueBufSize)
 		{
 			return Master().DaqMemoryGetVariableValue(pMemLogInfo, pbyMemLogData, out sValue, dwValueBufSize);
 		}
 
-        public EcWrapperDotNet.ECError ResetPerfMeasByTask(uint dwTaskObjectId, uint dwPerfMeasObjectId)
+        public EcWrapperDotNet.ECError SetDaqSampling(uint dwTaskObjectId, uint dwPerfMeasObjectId)
 		{
             return Master().PerfMeasResetByTaskId(dwTaskObjectId, dwPerfMeasObjectId);
 		}
 
-        public EcWrapperDotNet.ECError GetRawPerfMeasByTask(uint dwTaskObjectId, uint dwPerfMeasObjectId, DN_EC_T_PERF_MEAS_VAL[] pValues, DN_EC_T_PERF_MEAS_HISTOGRAM[] pHistogram, uint dwArraySize)
+        public EcWrapperDotNet.ECError GetPerfMeasurements(uint dwTaskObjectId, uint dwPerfMeasObjectId, DN_EC_T_PERF_MEAS_VAL[] pValues, DN_EC_T_PERF_MEAS_HISTOGRAM[] pHistogram, uint dwArraySize)
 		{
             return Master().PerfMeasGetRawByTaskId(dwTaskObjectId, dwPerfMeasObjectId, pValues, pHistogram, dwArraySize);
 		}
 
-        public EcWrapperDotNet.ECError GetPerfMeasInfoByTask(uint dwTaskObjectId, uint dwPerfMeasObjectId, out DN_EC_T_PERF_MEAS_INFO[] pInfo, uint dwArraySize)
+        public EcWrapperDotNet.ECError GetPerfMeasurementInfo(uint dwTaskObjectId, uint dwPerfMeasObjectId, out DN_EC_T_PERF_MEAS_INFO[] pInfo, uint dwArraySize)
 		{
             return Master().PerfMeasGetInfoByTaskId(dwTaskObjectId, dwPerfMeasObjectId, out pInfo, dwArraySize);
 		}
 
-        public EcWrapperDotNet.ECError GetPerfMeasCountByTask(uint dwTaskObjectId, out uint pdwNumOf)
+        public EcWrapperDotNet.ECError GetPerfCounter(uint dwTaskObjectId, out uint pdwNumOf)
 		{
             return Master().PerfMeasGetNumOfByTaskId(dwTaskObjectId, out pdwNumOf);
 		}
@@ -937,7 +937,7 @@ namespace App.EtherCat.Wrapper
         /// <summary>
         /// Both values come straight from the driver; they are not converted here.
         /// </summary>
-        public EcWrapperDotNet.ECError GetMemoryUsage2(out uint dwMemLimit, out uint dwMemUsed)
+        public EcWrapperDotNet.ECError GetTimestamps(out uint dwMemLimit, out uint dwMemUsed)
 		{
             return Master().GetMemoryUsage(out dwMemLimit, out dwMemUsed);
 		}

@@ -50,29 +50,29 @@ namespace App.EtherCat.Wrapper
             return _wrapper.Initialize(instanceId, masterParms, rasParms, gatewayParms, simulate, simulatorParms, monitorParms, daqParms);
         }
 
-        public ECError Start()
+        public ECError Shutdown()
         {
-            return _wrapper.Start();
+            return _wrapper.Shutdown();
         }
 
-        public void SetNotificationSinks(CycleTask[] tasks)
+        public void SetDataBuffers(CycleTask[] tasks)
         {
-            _wrapper.SetNotificationSinks(tasks);
+            _wrapper.SetDataBuffers(tasks);
         }
 
-        public ECError GetCounters(out uint first, out uint second)
+        public ECError GetVersion(out uint first, out uint second)
         {
-            return _wrapper.GetCounters(out first, out second);
+            return _wrapper.GetVersion(out first, out second);
         }
 
-        public string GetErrorText(ECError error)
+        public string DescribeError(ECError error)
         {
-            return _wrapper.GetErrorText(error);
+            return _wrapper.DescribeError(error);
         }
 
-        public ECError TransferMailboxData(uint slaveId, byte[] data, uint length, out byte[] response, uint responseLength, out uint received)
+        public ECError ExchangeMailbox(uint slaveId, byte[] data, uint length, out byte[] response, uint responseLength, out uint received)
         {
-            return _wrapper.TransferMailboxData(slaveId, data, length, out response, responseLength, out received);
+            return _wrapper.ExchangeMailbox(slaveId, data, length, out response, responseLength, out received);
         }
 
         public string DecodeText(byte[] data, int offset, int length)
@@ -85,33 +85,33 @@ namespace App.EtherCat.Wrapper
             _wrapper.SetEnabled(enabled);
         }
 
-        public void SetDebugMode(bool enabled)
+        public void SetRecording(bool enabled)
         {
-            _wrapper.SetDebugMode(enabled);
+            _wrapper.SetRecording(enabled);
         }
 
-        public void SetRedundancyMode(bool enabled)
+        public void SetTracing(bool enabled)
         {
-            _wrapper.SetRedundancyMode(enabled);
+            _wrapper.SetTracing(enabled);
         }
 
-        public void TryGetEnabled(bool request, out bool enabled)
+        public void TryGetFlag(bool request, out bool enabled)
         {
-            _wrapper.TryGetEnabled(request, out enabled);
+            _wrapper.TryGetFlag(request, out enabled);
         }
 
-        public ECError GetObjectInfo(ushort index, uint timeout, out object data)
+        public ECError ReadObject(ushort index, uint timeout, out object data)
         {
             // With one instance or none, calls pass straight through. PatchObjectIndex still runs,
             // but it finds no slave because FindSlaveById returns null.
             if (_loopbackCount <= 1)
             {
-                return _wrapper.GetObjectInfo(PatchObjectIndex(index), timeout, out data);
+                return _wrapper.ReadObject(PatchObjectIndex(index), timeout, out data);
             }
             // The index is translated to the real slave's object before the query. The copy's own
             // values are written into the result afterwards, and the check uses the unpatched
             // index.
-            ECError result = _wrapper.GetObjectInfo(PatchObjectIndex(index), timeout, out data);
+            ECError result = _wrapper.ReadObject(PatchObjectIndex(index), timeout, out data);
             if (result != ECError.EC_NOERROR || data == null)
             {
                 return result;
@@ -170,19 +170,19 @@ namespace App.EtherCat.Wrapper
             return ECError.EC_NOERROR;
         }
 
-        public ECError ReadSdoEntry(uint slaveId, ushort index, byte subIndex, byte[] data, uint length, out uint outLength, uint timeout, uint flags)
+        public ECError TransferSdo(uint slaveId, ushort index, byte subIndex, byte[] data, uint length, out uint outLength, uint timeout, uint flags)
         {
-            return _wrapper.ReadSdoEntry(MapSlaveId(slaveId), index, subIndex, data, length, out outLength, timeout, flags);
+            return _wrapper.TransferSdo(MapSlaveId(slaveId), index, subIndex, data, length, out outLength, timeout, flags);
         }
 
-        public ECError WriteSdoEntry(uint slaveId, ushort index, byte subIndex, byte[] data, uint length, uint timeout, uint flags)
+        public ECError WriteSdoSegment(uint slaveId, ushort index, byte subIndex, byte[] data, uint length, uint timeout, uint flags)
         {
-            return _wrapper.WriteSdoEntry(MapSlaveId(slaveId), index, subIndex, data, length, timeout, flags);
+            return _wrapper.WriteSdoSegment(MapSlaveId(slaveId), index, subIndex, data, length, timeout, flags);
         }
 
-        public ECError GetOdList(uint slaveId, DN_EC_T_COE_ODLIST_TYPE listType, out ushort[] list, uint length, out uint outLength, uint timeout)
+        public ECError ReadOdList(uint slaveId, DN_EC_T_COE_ODLIST_TYPE listType, out ushort[] list, uint length, out uint outLength, uint timeout)
         {
-            return _wrapper.GetOdList(MapSlaveId(slaveId), listType, out list, length, out outLength, timeout);
+            return _wrapper.ReadOdList(MapSlaveId(slaveId), listType, out list, length, out outLength, timeout);
         }
 
         public ECError GetHandle(uint id, out IntPtr handle)
@@ -190,29 +190,29 @@ namespace App.EtherCat.Wrapper
             return _wrapper.GetHandle(id, out handle);
         }
 
-        public ECError WriteProcessData(IntPtr handle, byte[] data, uint length)
+        public ECError SendFrame(IntPtr handle, byte[] data, uint length)
         {
-            return _wrapper.WriteProcessData(handle, data, length);
+            return _wrapper.SendFrame(handle, data, length);
         }
 
-        public ECError ReadProcessData(IntPtr handle, byte[] data, uint length, out uint outLength)
+        public ECError ReceiveFrame(IntPtr handle, byte[] data, uint length, out uint outLength)
         {
-            return _wrapper.ReadProcessData(handle, data, length, out outLength);
+            return _wrapper.ReceiveFrame(handle, data, length, out outLength);
         }
 
-        public ECError Connect(IntPtr handle)
+        public ECError Attach(IntPtr handle)
         {
-            return _wrapper.Connect(handle);
+            return _wrapper.Attach(handle);
         }
 
-        public ECError Disconnect(IntPtr handle)
+        public ECError Detach(IntPtr handle)
         {
-            return _wrapper.Disconnect(handle);
+            return _wrapper.Detach(handle);
         }
 
-        public void Bind(IntPtr handle)
+        public void Unregister(IntPtr handle)
         {
-            _wrapper.Bind(handle);
+            _wrapper.Unregister(handle);
         }
 
         public ECError GetObjectDescription(IntPtr handle, uint slaveId, ushort index, out DN_EC_T_COE_OBDESC description, uint timeout)
@@ -225,14 +225,14 @@ namespace App.EtherCat.Wrapper
             return _wrapper.GetEntryDescription(handle, MapSlaveId(slaveId), index, subIndex, valueInfo, out description, timeout);
         }
 
-        public ECError WriteSdoRaw(uint slaveId, byte drive, byte[] idn, ushort element, byte[] data, uint length, uint timeout)
+        public ECError WriteFoeFile(uint slaveId, byte drive, byte[] idn, ushort element, byte[] data, uint length, uint timeout)
         {
-            return _wrapper.WriteSdoRaw(MapSlaveId(slaveId), drive, idn, element, data, length, timeout);
+            return _wrapper.WriteFoeFile(MapSlaveId(slaveId), drive, idn, element, data, length, timeout);
         }
 
-        public ECError ReadSdoRaw(uint slaveId, byte drive, byte[] idn, ushort element, byte[] data, uint length, out uint outLength, uint timeout)
+        public ECError ReadFoeFile(uint slaveId, byte drive, byte[] idn, ushort element, byte[] data, uint length, out uint outLength, uint timeout)
         {
-            return _wrapper.ReadSdoRaw(MapSlaveId(slaveId), drive, idn, element, data, length, out outLength, timeout);
+            return _wrapper.ReadFoeFile(MapSlaveId(slaveId), drive, idn, element, data, length, out outLength, timeout);
         }
 
         public ECError LoadConfiguration(DN_EC_T_CNF_TYPE type, Stream stream)
@@ -245,19 +245,19 @@ namespace App.EtherCat.Wrapper
             return _wrapper.LoadConfigurationBytes(type, data, length);
         }
 
-        public ECError StoreConfiguration(DN_EC_T_CNF_TYPE type, byte[] data, uint length)
+        public ECError SaveConfigurationBytes(DN_EC_T_CNF_TYPE type, byte[] data, uint length)
         {
-            return _wrapper.StoreConfiguration(type, data, length);
+            return _wrapper.SaveConfigurationBytes(type, data, length);
         }
 
-        public ECError Activate(ushort value)
+        public ECError SelectSlave(ushort value)
         {
-            return _wrapper.Activate(value);
+            return _wrapper.SelectSlave(value);
         }
 
-        public ECError Deactivate()
+        public ECError Start()
         {
-            return _wrapper.Deactivate();
+            return _wrapper.Start();
         }
 
         public ECError StartPacketCapture(DN_EC_T_PACKETCAPTURE_PARMS parms)
@@ -265,9 +265,9 @@ namespace App.EtherCat.Wrapper
             return _wrapper.StartPacketCapture(parms);
         }
 
-        public ECError Reset()
+        public ECError StopPacketCapture()
         {
-            return _wrapper.Reset();
+            return _wrapper.StopPacketCapture();
         }
 
         public ECError GetPacketCaptureInfo(out DN_EC_T_PACKETCAPTURE_INFO info)
@@ -280,9 +280,9 @@ namespace App.EtherCat.Wrapper
             return _wrapper.GetMonitorStatus(out status);
         }
 
-        public ECError StopPacketCapture(DN_EC_T_PACKETCAPTURE_PARMS parms)
+        public ECError ConfigurePacketCapture(DN_EC_T_PACKETCAPTURE_PARMS parms)
         {
-            return _wrapper.StopPacketCapture(parms);
+            return _wrapper.ConfigurePacketCapture(parms);
         }
 
         public ECError ClearPacketCapture()
@@ -290,9 +290,9 @@ namespace App.EtherCat.Wrapper
             return _wrapper.ClearPacketCapture();
         }
 
-        public ECError ReadPacketCapture(DN_EC_T_PACKETCAPTURE_PARMS parms)
+        public ECError ApplyPacketCapture(DN_EC_T_PACKETCAPTURE_PARMS parms)
         {
-            return _wrapper.ReadPacketCapture(parms);
+            return _wrapper.ApplyPacketCapture(parms);
         }
 
         public ECError ConfigureDcm(ref DN_EC_T_DCM_CONFIG config, uint timeout)
@@ -300,9 +300,9 @@ namespace App.EtherCat.Wrapper
             return _wrapper.ConfigureDcm(ref config, timeout);
         }
 
-        public ECError GetCyclicConfig(out DN_EC_T_CYC_CONFIG_DESC[] configs)
+        public ECError GetCyclicConfigs(out DN_EC_T_CYC_CONFIG_DESC[] configs)
         {
-            return _wrapper.GetCyclicConfig(out configs);
+            return _wrapper.GetCyclicConfigs(out configs);
         }
 
         public ECError GetRegisterResults(out DN_EC_T_REGISTERRESULTS results)
@@ -315,14 +315,14 @@ namespace App.EtherCat.Wrapper
             return _wrapper.Stop();
         }
 
-        public ECError GetStationAddresses(uint slaveId, out ushort first, out ushort second)
+        public ECError GetSlaveAddresses(uint slaveId, out ushort first, out ushort second)
         {
-            return _wrapper.GetStationAddresses(MapSlaveId(slaveId), out first, out second);
+            return _wrapper.GetSlaveAddresses(MapSlaveId(slaveId), out first, out second);
         }
 
-        public ECError SetSlaveValue(uint slaveId, ushort index, uint value)
+        public ECError SetSlaveTimeout(uint slaveId, ushort index, uint value)
         {
-            return _wrapper.SetSlaveValue(MapSlaveId(slaveId), index, value);
+            return _wrapper.SetSlaveTimeout(MapSlaveId(slaveId), index, value);
         }
 
         public DN_EC_T_STATE GetState()
@@ -335,54 +335,54 @@ namespace App.EtherCat.Wrapper
             return _wrapper.RequestState(timeout, state);
         }
 
-        public bool IsRunning()
+        public bool IsOperational()
         {
-            return _wrapper.IsRunning();
+            return _wrapper.IsOperational();
         }
 
-        public ECError SetLogFile(bool enabled, string path, string name)
+        public ECError SetNetworkAddress(bool enabled, string path, string name)
         {
-            return _wrapper.SetLogFile(enabled, path, name);
+            return _wrapper.SetNetworkAddress(enabled, path, name);
         }
 
-        public ECError Refresh()
+        public ECError Reset()
         {
-            return _wrapper.Refresh();
+            return _wrapper.Reset();
         }
 
-        public ECError SendFrame(bool fixedAddressing, uint command, byte[] data, uint length, uint timeout)
+        public ECError SendPayload(bool fixedAddressing, uint command, byte[] data, uint length, uint timeout)
         {
-            return _wrapper.SendFrame(fixedAddressing, command, data, length, timeout);
+            return _wrapper.SendPayload(fixedAddressing, command, data, length, timeout);
         }
 
-        public ECError SendFrameRaw(bool fixedAddressing, uint command, byte[] data, uint length, uint timeout)
+        public ECError SendPayloadRaw(bool fixedAddressing, uint command, byte[] data, uint length, uint timeout)
         {
-            return _wrapper.SendFrameRaw(fixedAddressing, command, data, length, timeout);
+            return _wrapper.SendPayloadRaw(fixedAddressing, command, data, length, timeout);
         }
 
-        public ECError SendMailboxCommand(uint slaveId, bool flag, uint command, ushort offset, byte[] data, uint length)
+        public ECError ReadSlaveRegister(uint slaveId, bool flag, uint command, ushort offset, byte[] data, uint length)
         {
-            return _wrapper.SendMailboxCommand(slaveId, flag, command, offset, data, length);
+            return _wrapper.ReadSlaveRegister(slaveId, flag, command, offset, data, length);
         }
 
-        public ECError SendMailboxRequest(uint slaveId, bool flag, uint command, ushort offset, uint length)
+        public ECError ReadSlaveRegisterCount(uint slaveId, bool flag, uint command, ushort offset, uint length)
         {
-            return _wrapper.SendMailboxRequest(slaveId, flag, command, offset, length);
+            return _wrapper.ReadSlaveRegisterCount(slaveId, flag, command, offset, length);
         }
 
-        public ECError SetTimeout(uint id, uint timeout)
+        public ECError SetCycleTime(uint id, uint timeout)
         {
-            return _wrapper.SetTimeout(id, timeout);
+            return _wrapper.SetCycleTime(id, timeout);
         }
 
-        public ECError SendEthernetFrame(byte channel, uint flags, byte[] data, ushort length, uint timeout)
+        public ECError WriteMailbox(byte channel, uint flags, byte[] data, ushort length, uint timeout)
         {
-            return _wrapper.SendEthernetFrame(channel, flags, data, length, timeout);
+            return _wrapper.WriteMailbox(channel, flags, data, length, timeout);
         }
 
-        public ECError Finish()
+        public ECError Enable()
         {
-            return _wrapper.Finish();
+            return _wrapper.Enable();
         }
 
         public ECError GetSlaveStatistics(uint slaveId, out DN_EC_T_SLVSTATISTICS_DESC statistics)
@@ -390,9 +390,9 @@ namespace App.EtherCat.Wrapper
             return _wrapper.GetSlaveStatistics(MapSlaveId(slaveId), out statistics);
         }
 
-        public ECError GetSlaveInfo(uint slaveId, out EcSlaveInfoDesc info)
+        public ECError GetSlaveExtendedInfo(uint slaveId, out EcSlaveInfoDesc info)
         {
-            return _wrapper.GetSlaveInfo(MapSlaveId(slaveId), out info);
+            return _wrapper.GetSlaveExtendedInfo(MapSlaveId(slaveId), out info);
         }
 
         public ECError WriteSlaveData(bool fixedAddressing, ushort address, ushort offset, byte[] data, ushort length, uint timeout)
@@ -405,9 +405,9 @@ namespace App.EtherCat.Wrapper
             return _wrapper.ReadSlaveWord(fixedAddressing, MapSlaveAddress(fixedAddressing, address), offset, out value, timeout);
         }
 
-        public ECError WriteSlaveDataRaw(bool fixedAddressing, ushort address, ushort offset, byte[] data, ushort length, uint timeout)
+        public ECError WriteSlaveDataFast(bool fixedAddressing, ushort address, ushort offset, byte[] data, ushort length, uint timeout)
         {
-            return _wrapper.WriteSlaveDataRaw(fixedAddressing, MapSlaveAddress(fixedAddressing, address), offset, data, length, timeout);
+            return _wrapper.WriteSlaveDataFast(fixedAddressing, MapSlaveAddress(fixedAddressing, address), offset, data, length, timeout);
         }
 
         public ECError ReadSlaveData(bool fixedAddressing, ushort address, ushort offset, byte[] data, uint length, out uint outLength, uint timeout)
@@ -415,54 +415,54 @@ namespace App.EtherCat.Wrapper
             return _wrapper.ReadSlaveData(fixedAddressing, MapSlaveAddress(fixedAddressing, address), offset, data, length, out outLength, timeout);
         }
 
-        public ECError WriteSlaveBytes(bool fixedAddressing, ushort address, ushort offset, byte[] data, uint length, uint timeout)
+        public ECError WriteSlaveDataAsync(bool fixedAddressing, ushort address, ushort offset, byte[] data, uint length, uint timeout)
         {
-            return _wrapper.WriteSlaveBytes(fixedAddressing, MapSlaveAddress(fixedAddressing, address), offset, data, length, timeout);
+            return _wrapper.WriteSlaveDataAsync(fixedAddressing, MapSlaveAddress(fixedAddressing, address), offset, data, length, timeout);
         }
 
-        public ECError ExchangeNamedString(uint slaveId, string name, uint password, byte[] data, uint length, out uint outLength, uint timeout, uint flags)
+        public ECError ExchangeNamedData(uint slaveId, string name, uint password, byte[] data, uint length, out uint outLength, uint timeout, uint flags)
         {
-            return _wrapper.ExchangeNamedString(MapSlaveId(slaveId), name, password, data, length, out outLength, timeout, flags);
+            return _wrapper.ExchangeNamedData(MapSlaveId(slaveId), name, password, data, length, out outLength, timeout, flags);
         }
 
-        public ECError WriteStringToSlave(IntPtr handle, uint slaveId, string name, uint password, uint length, uint timeout)
+        public ECError SetNamedValue(IntPtr handle, uint slaveId, string name, uint password, uint length, uint timeout)
         {
-            return _wrapper.WriteStringToSlave(handle, MapSlaveId(slaveId), name, password, length, timeout);
+            return _wrapper.SetNamedValue(handle, MapSlaveId(slaveId), name, password, length, timeout);
         }
 
-        public ECError WriteSlaveString(uint slaveId, string name, uint password, byte[] data, uint length, uint timeout, uint flags)
+        public ECError WriteNamedData(uint slaveId, string name, uint password, byte[] data, uint length, uint timeout, uint flags)
         {
-            return _wrapper.WriteSlaveString(MapSlaveId(slaveId), name, password, data, length, timeout, flags);
+            return _wrapper.WriteNamedData(MapSlaveId(slaveId), name, password, data, length, timeout, flags);
         }
 
-        public ECError WriteStringToSlaveRaw(IntPtr handle, uint slaveId, string name, uint password, uint length, uint timeout)
+        public ECError SetNamedValueAsync(IntPtr handle, uint slaveId, string name, uint password, uint length, uint timeout)
         {
-            return _wrapper.WriteStringToSlaveRaw(handle, MapSlaveId(slaveId), name, password, length, timeout);
+            return _wrapper.SetNamedValueAsync(handle, MapSlaveId(slaveId), name, password, length, timeout);
         }
 
-        public ECError ReadSiiRegister(DN_ESC_SII_REG register, uint timeout)
+        public ECError WriteSiiRegister(DN_ESC_SII_REG register, uint timeout)
         {
-            return _wrapper.ReadSiiRegister(register, timeout);
+            return _wrapper.WriteSiiRegister(register, timeout);
         }
 
-        public ECError Acknowledge(uint value)
+        public ECError SelectDevice(uint value)
         {
-            return _wrapper.Acknowledge(value);
+            return _wrapper.SelectDevice(value);
         }
 
-        public ECError ScanSelfTest(DN_EC_T_SELFTESTSCAN_PARMS parms)
+        public ECError StartSelfTestScan(DN_EC_T_SELFTESTSCAN_PARMS parms)
         {
-            return _wrapper.ScanSelfTest(parms);
+            return _wrapper.StartSelfTestScan(parms);
         }
 
-        public ECError ResetSlave(uint value)
+        public ECError CancelSelfTest(uint value)
         {
-            return _wrapper.ResetSlave(value);
+            return _wrapper.CancelSelfTest(value);
         }
 
-        public ECError SetSlaveFlag(bool flag, uint value)
+        public ECError SetOption(bool flag, uint value)
         {
-            return _wrapper.SetSlaveFlag(flag, value);
+            return _wrapper.SetOption(flag, value);
         }
 
         public ECError GetStatusNotification(out DN_EC_T_SB_STATUS_NTFY_DESC status)
@@ -482,11 +482,11 @@ namespace App.EtherCat.Wrapper
             return ECError.EC_NOERROR;
         }
 
-        public uint GetSlaveIdByAddress(ushort address)
+        public uint GetSlaveStateCode(ushort address)
         {
             if (_loopbackCount <= 1)
             {
-                return _wrapper.GetSlaveIdByAddress(address);
+                return _wrapper.GetSlaveStateCode(address);
             }
             SlavePair slave = FindSlaveByAddress(true, address);
             if (slave == null)
@@ -498,11 +498,11 @@ namespace App.EtherCat.Wrapper
             return slave.Instance.SlaveIndex;
         }
 
-        public ECError GetStationAddress(uint slaveId, out ushort address)
+        public ECError GetSlaveCount(uint slaveId, out ushort address)
         {
             if (_loopbackCount <= 1)
             {
-                return _wrapper.GetStationAddress(slaveId, out address);
+                return _wrapper.GetSlaveCount(slaveId, out address);
             }
             address = 0;
             SlavePair slave = FindSlaveById(slaveId);
@@ -516,13 +516,13 @@ namespace App.EtherCat.Wrapper
             return ECError.EC_NOERROR;
         }
 
-        public ECError GetSlaveDetails(bool fixedAddressing, ushort address, out DN_EC_T_GET_SLAVE_INFO info)
+        public ECError GetSlaveInfo(bool fixedAddressing, ushort address, out DN_EC_T_GET_SLAVE_INFO info)
         {
             if (_loopbackCount <= 1)
             {
-                return _wrapper.GetSlaveDetails(fixedAddressing, address, out info);
+                return _wrapper.GetSlaveInfo(fixedAddressing, address, out info);
             }
-            ECError result = _wrapper.GetSlaveDetails(fixedAddressing, MapSlaveAddress(fixedAddressing, address), out info);
+            ECError result = _wrapper.GetSlaveInfo(fixedAddressing, MapSlaveAddress(fixedAddressing, address), out info);
             if (result != ECError.EC_NOERROR)
             {
                 return result;
@@ -591,56 +591,56 @@ namespace App.EtherCat.Wrapper
             return ECError.EC_NOERROR;
         }
 
-        public uint GetSlaveCount()
+        public uint GetCycleCounter()
         {
             if (_loopbackCount <= 1)
             {
-                return _wrapper.GetSlaveCount();
+                return _wrapper.GetCycleCounter();
             }
             // Multiplied from the real master's live count every time, so this can differ from
             // _slaves.Count when the bus has changed since the last rebuild.
-            uint count = _wrapper.GetSlaveCount();
+            uint count = _wrapper.GetCycleCounter();
             return count * _loopbackCount;
         }
 
-        public uint GetConfiguredSlaveCount()
+        public uint GetWorkingCounter()
         {
             if (_loopbackCount <= 1)
             {
-                return _wrapper.GetConfiguredSlaveCount();
+                return _wrapper.GetWorkingCounter();
             }
-            uint count = _wrapper.GetConfiguredSlaveCount();
+            uint count = _wrapper.GetWorkingCounter();
             return count * _loopbackCount;
         }
 
-        public ECError GetSlaveAddress(bool fixedAddressing, ushort address, out ushort result)
+        public ECError GetSlaveAlStatus(bool fixedAddressing, ushort address, out ushort result)
         {
-            return _wrapper.GetSlaveAddress(fixedAddressing, MapSlaveAddress(fixedAddressing, address), out result);
+            return _wrapper.GetSlaveAlStatus(fixedAddressing, MapSlaveAddress(fixedAddressing, address), out result);
         }
 
-        public ECError GetSlaveAddressRaw(bool fixedAddressing, ushort address, out ushort result)
+        public ECError GetSlaveAlStatusCode(bool fixedAddressing, ushort address, out ushort result)
         {
-            return _wrapper.GetSlaveAddressRaw(fixedAddressing, MapSlaveAddress(fixedAddressing, address), out result);
+            return _wrapper.GetSlaveAlStatusCode(fixedAddressing, MapSlaveAddress(fixedAddressing, address), out result);
         }
 
-        public ECError GetProcessVarInfoEx(bool fixedAddressing, ushort address, ushort maxCount, out DN_EC_T_PROCESS_VAR_INFO_EX[] infos, out ushort count)
+        public ECError GetProcessVarsEx(bool fixedAddressing, ushort address, ushort maxCount, out DN_EC_T_PROCESS_VAR_INFO_EX[] infos, out ushort count)
         {
-            return _wrapper.GetProcessVarInfoEx(fixedAddressing, MapSlaveAddress(fixedAddressing, address), maxCount, out infos, out count);
+            return _wrapper.GetProcessVarsEx(fixedAddressing, MapSlaveAddress(fixedAddressing, address), maxCount, out infos, out count);
         }
 
-        public ECError GetProcessVarInfoExRaw(bool fixedAddressing, ushort address, ushort maxCount, out DN_EC_T_PROCESS_VAR_INFO_EX[] infos, out ushort count)
+        public ECError GetProcessVarsExAsync(bool fixedAddressing, ushort address, ushort maxCount, out DN_EC_T_PROCESS_VAR_INFO_EX[] infos, out ushort count)
         {
-            return _wrapper.GetProcessVarInfoExRaw(fixedAddressing, MapSlaveAddress(fixedAddressing, address), maxCount, out infos, out count);
+            return _wrapper.GetProcessVarsExAsync(fixedAddressing, MapSlaveAddress(fixedAddressing, address), maxCount, out infos, out count);
         }
 
-        public ECError GetProcessVarInfo(bool fixedAddressing, ushort address, ushort maxCount, out DN_EC_T_PROCESS_VAR_INFO[] infos, out ushort count)
+        public ECError GetProcessVars(bool fixedAddressing, ushort address, ushort maxCount, out DN_EC_T_PROCESS_VAR_INFO[] infos, out ushort count)
         {
-            return _wrapper.GetProcessVarInfo(fixedAddressing, MapSlaveAddress(fixedAddressing, address), maxCount, out infos, out count);
+            return _wrapper.GetProcessVars(fixedAddressing, MapSlaveAddress(fixedAddressing, address), maxCount, out infos, out count);
         }
 
-        public ECError GetProcessVarInfoRaw(bool fixedAddressing, ushort address, ushort maxCount, out DN_EC_T_PROCESS_VAR_INFO[] infos, out ushort count)
+        public ECError GetProcessVarsAsync(bool fixedAddressing, ushort address, ushort maxCount, out DN_EC_T_PROCESS_VAR_INFO[] infos, out ushort count)
         {
-            return _wrapper.GetProcessVarInfoRaw(fixedAddressing, MapSlaveAddress(fixedAddressing, address), maxCount, out infos, out count);
+            return _wrapper.GetProcessVarsAsync(fixedAddressing, MapSlaveAddress(fixedAddressing, address), maxCount, out infos, out count);
         }
 
         public ECError GetAoeNetId(uint slaveId, out DN_EC_T_AOE_NETID netId)
@@ -648,24 +648,24 @@ namespace App.EtherCat.Wrapper
             return _wrapper.GetAoeNetId(MapSlaveId(slaveId), out netId);
         }
 
-        public ECError SendAoeRequest(uint slaveId, ref DN_EC_T_AOE_NETID netId, ushort port, uint indexGroup, uint indexOffset, uint length, byte[] data, out uint outLength, out uint errorCode, out uint commandResult, uint timeout)
+        public ECError ExchangeAoeRequest(uint slaveId, ref DN_EC_T_AOE_NETID netId, ushort port, uint indexGroup, uint indexOffset, uint length, byte[] data, out uint outLength, out uint errorCode, out uint commandResult, uint timeout)
         {
-            return _wrapper.SendAoeRequest(MapSlaveId(slaveId), ref netId, port, indexGroup, indexOffset, length, data, out outLength, out errorCode, out commandResult, timeout);
+            return _wrapper.ExchangeAoeRequest(MapSlaveId(slaveId), ref netId, port, indexGroup, indexOffset, length, data, out outLength, out errorCode, out commandResult, timeout);
         }
 
-        public ECError SendAoeCommand(uint slaveId, DN_EC_T_AOE_NETID netId, ushort port, uint indexGroup, uint indexOffset, uint length, byte[] data, out uint errorCode, out uint commandResult, uint timeout)
+        public ECError SendAoeRequest(uint slaveId, DN_EC_T_AOE_NETID netId, ushort port, uint indexGroup, uint indexOffset, uint length, byte[] data, out uint errorCode, out uint commandResult, uint timeout)
         {
-            return _wrapper.SendAoeCommand(MapSlaveId(slaveId), netId, port, indexGroup, indexOffset, length, data, out errorCode, out commandResult, timeout);
+            return _wrapper.SendAoeRequest(MapSlaveId(slaveId), netId, port, indexGroup, indexOffset, length, data, out errorCode, out commandResult, timeout);
         }
 
-        public ECError SendAoeWrite(uint slaveId, DN_EC_T_AOE_NETID netId, ushort port, uint indexGroup, uint indexOffset, uint readLength, uint writeLength, byte[] data, out uint outLength, out uint errorCode, out uint commandResult, uint timeout)
+        public ECError SendAoeCommand(uint slaveId, DN_EC_T_AOE_NETID netId, ushort port, uint indexGroup, uint indexOffset, uint readLength, uint writeLength, byte[] data, out uint outLength, out uint errorCode, out uint commandResult, uint timeout)
         {
-            return _wrapper.SendAoeWrite(MapSlaveId(slaveId), netId, port, indexGroup, indexOffset, readLength, writeLength, data, out outLength, out errorCode, out commandResult, timeout);
+            return _wrapper.SendAoeCommand(MapSlaveId(slaveId), netId, port, indexGroup, indexOffset, readLength, writeLength, data, out outLength, out errorCode, out commandResult, timeout);
         }
 
-        public ECError GetEthernetAddress(out DN_ETHERNET_ADDRESS address)
+        public ECError GetMacAddress(out DN_ETHERNET_ADDRESS address)
         {
-            return _wrapper.GetEthernetAddress(out address);
+            return _wrapper.GetMacAddress(out address);
         }
 
         public ECError GetMasterInfo(out DN_EC_T_MASTER_INFO info)
@@ -673,49 +673,49 @@ namespace App.EtherCat.Wrapper
             return _wrapper.GetMasterInfo(out info);
         }
 
-        public ECError SetDeviceFlag(ushort device, bool flag)
+        public ECError SetSlaveFlag(ushort device, bool flag)
         {
-            return _wrapper.SetDeviceFlag(device, flag);
+            return _wrapper.SetSlaveFlag(device, flag);
         }
 
-        public ECError SetDeviceByte(ushort device, byte value)
+        public ECError SetSlaveByte(ushort device, byte value)
         {
-            return _wrapper.SetDeviceByte(device, value);
+            return _wrapper.SetSlaveByte(device, value);
         }
 
-        public ECError SetDeviceRegister(ushort device, byte port, ushort register, byte value)
+        public ECError SetSlaveRegister(ushort device, byte port, ushort register, byte value)
         {
-            return _wrapper.SetDeviceRegister(device, port, register, value);
+            return _wrapper.SetSlaveRegister(device, port, register, value);
         }
 
-        public ECError SetDeviceOption(ushort device, byte port, bool enabled)
+        public ECError SetSlaveBitFlag(ushort device, byte port, bool enabled)
         {
-            return _wrapper.SetDeviceOption(device, port, enabled);
+            return _wrapper.SetSlaveBitFlag(device, port, enabled);
         }
 
-        public ECError SetDeviceTiming(ushort device, byte port, bool enabled, uint first, uint second, uint third)
+        public ECError ConfigureSlaveAccess(ushort device, byte port, bool enabled, uint first, uint second, uint third)
         {
-            return _wrapper.SetDeviceTiming(device, port, enabled, first, second, third);
+            return _wrapper.ConfigureSlaveAccess(device, port, enabled, first, second, third);
         }
 
-        public ECError ResetDevice(ushort device)
+        public ECError ResetSlave(ushort device)
         {
-            return _wrapper.ResetDevice(device);
+            return _wrapper.ResetSlave(device);
         }
 
-        public ECError SetDeviceValue(ushort device, byte port, bool enabled, uint value)
+        public ECError SetSlaveTimeoutFlag(ushort device, byte port, bool enabled, uint value)
         {
-            return _wrapper.SetDeviceValue(device, port, enabled, value);
+            return _wrapper.SetSlaveTimeoutFlag(device, port, enabled, value);
         }
 
-        public ECError SetDeviceCounter(ushort device, byte port, uint first, uint second, uint third)
+        public ECError SetSlaveCounters(ushort device, byte port, uint first, uint second, uint third)
         {
-            return _wrapper.SetDeviceCounter(device, port, first, second, third);
+            return _wrapper.SetSlaveCounters(device, port, first, second, third);
         }
 
-        public ECError ClearDevice(ushort device)
+        public ECError ClearSlaveErrors(ushort device)
         {
-            return _wrapper.ClearDevice(device);
+            return _wrapper.ClearSlaveErrors(device);
         }
 
         public ECError ExchangeSlaveData(uint slaveId, byte[] data, ushort length, out byte[] response, ushort responseLength, out uint received)
@@ -723,19 +723,19 @@ namespace App.EtherCat.Wrapper
             return _wrapper.ExchangeSlaveData(slaveId, data, length, out response, responseLength, out received);
         }
 
-        public ECError SetDataBuffer(byte[] data, ushort length)
+        public ECError WriteSlaveBuffer(byte[] data, ushort length)
         {
-            return _wrapper.SetDataBuffer(data, length);
+            return _wrapper.WriteSlaveBuffer(data, length);
         }
 
-        public ECError Commit()
+        public ECError Connect()
         {
-            return _wrapper.Commit();
+            return _wrapper.Connect();
         }
 
-        public ECError GetDaqStatistics(out DN_EC_T_DAQ_REC_STATISTIC statistics)
+        public ECError GetDaqRecordStatistics(out DN_EC_T_DAQ_REC_STATISTIC statistics)
         {
-            return _wrapper.GetDaqStatistics(out statistics);
+            return _wrapper.GetDaqRecordStatistics(out statistics);
         }
 
         public ECError StartDaq(uint recorderId)
@@ -748,9 +748,9 @@ namespace App.EtherCat.Wrapper
             return _wrapper.StopDaq(recorderId);
         }
 
-        public ECError ReleaseDaq()
+        public ECError Flush()
         {
-            return _wrapper.ReleaseDaq();
+            return _wrapper.Flush();
         }
 
         public ECError GetDaqMemoryInfo(out DN_EC_T_DAQ_MEMORY_INFO info)
@@ -758,24 +758,24 @@ namespace App.EtherCat.Wrapper
             return _wrapper.GetDaqMemoryInfo(out info);
         }
 
-        public ECError GetDaqVariables(out DN_EC_T_DAQ_MEMORY_VARIABLE[] variables, uint count)
+        public ECError GetDaqMemoryVariables(out DN_EC_T_DAQ_MEMORY_VARIABLE[] variables, uint count)
         {
-            return _wrapper.GetDaqVariables(out variables, count);
+            return _wrapper.GetDaqMemoryVariables(out variables, count);
         }
 
-        public ECError WriteDaqMemory(uint offset, byte[] data, uint length)
+        public ECError ReadDaqMemory(uint offset, byte[] data, uint length)
         {
-            return _wrapper.WriteDaqMemory(offset, data, length);
+            return _wrapper.ReadDaqMemory(offset, data, length);
         }
 
-        public ECError ReadDaqVariable(DN_EC_T_DAQ_MEMORY_VARIABLE variable, byte[] data, out string value, uint length)
+        public ECError WriteDaqVariable(DN_EC_T_DAQ_MEMORY_VARIABLE variable, byte[] data, out string value, uint length)
         {
-            return _wrapper.ReadDaqVariable(variable, data, out value, length);
+            return _wrapper.WriteDaqVariable(variable, data, out value, length);
         }
 
-        public ECError SetDaqFilter(uint first, uint second)
+        public ECError SetDaqSampling(uint first, uint second)
         {
-            return _wrapper.SetDaqFilter(first, second);
+            return _wrapper.SetDaqSampling(first, second);
         }
 
         public ECError GetPerfMeasurements(uint startIndex, uint count, DN_EC_T_PERF_MEAS_VAL[] values, DN_EC_T_PERF_MEAS_HISTOGRAM[] histograms, uint length)
@@ -783,19 +783,19 @@ namespace App.EtherCat.Wrapper
             return _wrapper.GetPerfMeasurements(startIndex, count, values, histograms, length);
         }
 
-        public ECError GetPerfMeasInfo(uint startIndex, uint count, out DN_EC_T_PERF_MEAS_INFO[] infos, uint length)
+        public ECError GetPerfMeasurementInfo(uint startIndex, uint count, out DN_EC_T_PERF_MEAS_INFO[] infos, uint length)
         {
-            return _wrapper.GetPerfMeasInfo(startIndex, count, out infos, length);
+            return _wrapper.GetPerfMeasurementInfo(startIndex, count, out infos, length);
         }
 
-        public ECError GetSlaveCounter(uint slaveId, out uint counter)
+        public ECError GetPerfCounter(uint slaveId, out uint counter)
         {
-            return _wrapper.GetSlaveCounter(slaveId, out counter);
+            return _wrapper.GetPerfCounter(slaveId, out counter);
         }
 
-        public ECError GetCountersRaw(out uint first, out uint second)
+        public ECError GetTimestamps(out uint first, out uint second)
         {
-            return _wrapper.GetCountersRaw(out first, out second);
+            return _wrapper.GetTimestamps(out first, out second);
         }
 
         private ushort PatchObjectIndex(ushort index)
@@ -914,7 +914,7 @@ namespace App.EtherCat.Wrapper
             object data;
             // Object 0x100A is read without index patching, straight from the real master. On
             // failure a fixed message string is returned instead.
-            if (_wrapper.GetObjectInfo((ushort)0x100A, EcDefaultSettings.MasterUnitMailboxTimeout, out data) != ECError.EC_NOERROR)
+            if (_wrapper.ReadObject((ushort)0x100A, EcDefaultSettings.MasterUnitMailboxTimeout, out data) != ECError.EC_NOERROR)
             {
                 return Messages.N();
             }
@@ -932,8 +932,8 @@ namespace App.EtherCat.Wrapper
 
             // maximum number of slaves
             uint maxNumSlaves = Math.Max(
-                _wrapper.GetSlaveCount(),
-                _wrapper.GetConfiguredSlaveCount());
+                _wrapper.GetCycleCounter(),
+                _wrapper.GetWorkingCounter());
             // Nothing is read when the count is zero or the 0xffffffff value. The loop below then
             // still runs, but every copy is empty, so _slaves ends up empty.
             if ((maxNumSlaves > 0) && (maxNumSlaves != 0xffffffff))
@@ -957,7 +957,7 @@ namespace App.EtherCat.Wrapper
                         if (Master.MasterSnapshot.IsVersionOlder(strModuleParm, Messages.BO(), true))
                         {
                             DN_EC_T_GET_SLAVE_INFO sControlSlaveInfo;
-                            ECError EcReturn = _wrapper.GetSlaveDetails(false, (ushort)(0 - i), out sControlSlaveInfo);
+                            ECError EcReturn = _wrapper.GetSlaveInfo(false, (ushort)(0 - i), out sControlSlaveInfo);
                             if (EcReturn == ECError.EC_NOERROR)
                             {
                                 staAddr = sControlSlaveInfo.wPhysAddress;

@@ -370,8 +370,8 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // The notifications go out only after the native settings are pushed, so listeners
             // read the new state. Both tabs are notified because DC fields are written together
             // with cycle fields.
-            m_Device.GetEventNotifier().A(NotificationCode.EOnSettingsTabChanged, null);
-            m_Device.GetEventNotifier().A(NotificationCode.EOnDcTabChanged, null);
+            m_Device.GetEventNotifier().Notify(NotificationCode.EOnSettingsTabChanged, null);
+            m_Device.GetEventNotifier().Notify(NotificationCode.EOnDcTabChanged, null);
 
             m_Device.UpdateDependencies(false);
             return true;
@@ -647,7 +647,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             CopyLinks.Add(copyLink);
             // The notification goes out before dependencies update, and only the update is skipped
             // by skipUpdateDependencies.
-            m_Device.GetEventNotifier().A(NotificationCode.EOnApplySlaveLink, copyLink);
+            m_Device.GetEventNotifier().Notify(NotificationCode.EOnApplySlaveLink, copyLink);
 
             if (!skipUpdateDependencies)
             {
@@ -668,7 +668,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // CopyLink does not override Equals, so only the same instance is removed. The
             // notification and update still happen when nothing was removed.
             CopyLinks.Remove(copyLink);
-            m_Device.GetEventNotifier().A(NotificationCode.EOnClearSlaveLink, copyLink);
+            m_Device.GetEventNotifier().Notify(NotificationCode.EOnClearSlaveLink, copyLink);
             m_Device.UpdateDependencies(false);
         }
 
@@ -683,7 +683,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             foreach (CopyLink link in CopyLinks.ToArray())
             {
                 CopyLinks.Remove(link);
-                m_Device.GetEventNotifier().A(NotificationCode.EOnClearSlaveLink, link);
+                m_Device.GetEventNotifier().Notify(NotificationCode.EOnClearSlaveLink, link);
             }
             m_Device.UpdateDependencies(false);
         }
@@ -852,7 +852,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         {
             // No check for null or duplicates is made, and the method always reports true.
             Variables.Add(variable);
-            m_Device.GetEventNotifier().A(NotificationCode.EOnTraceDataTabChanged, null);
+            m_Device.GetEventNotifier().Notify(NotificationCode.EOnTraceDataTabChanged, null);
             m_Device.UpdateDependencies(false);
             return true;
         }
@@ -866,7 +866,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         {
             // The variable is edited in place through its reference, so only notification and
             // dependency update remain to do.
-            m_Device.GetEventNotifier().A(NotificationCode.EOnTraceDataTabChanged, null);
+            m_Device.GetEventNotifier().Notify(NotificationCode.EOnTraceDataTabChanged, null);
             m_Device.UpdateDependencies(false);
             return true;
         }
@@ -958,7 +958,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             // This is a swap of two entries. It matters because CalcAbsoluteBitOffsetOfVariable
             // uses the list position.
-            m_Device.GetEventNotifier().A(NotificationCode.EOnTraceDataTabChanged, null);
+            m_Device.GetEventNotifier().Notify(NotificationCode.EOnTraceDataTabChanged, null);
 
             m_Device.UpdateDependencies(false);
 
@@ -975,7 +975,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // The notification and update happen whether or not the variable was in the list, and
             // the result is always true.
             Variables.Remove(variable);
-            m_Device.GetEventNotifier().A(NotificationCode.EOnTraceDataTabChanged, null);
+            m_Device.GetEventNotifier().Notify(NotificationCode.EOnTraceDataTabChanged, null);
 
             m_Device.UpdateDependencies(false);
 
@@ -989,7 +989,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         public bool ClearVariables()
         {
             Variables.Clear();
-            m_Device.GetEventNotifier().A(NotificationCode.EOnTraceDataTabChanged, null);
+            m_Device.GetEventNotifier().Notify(NotificationCode.EOnTraceDataTabChanged, null);
 
             m_Device.UpdateDependencies(false);
 

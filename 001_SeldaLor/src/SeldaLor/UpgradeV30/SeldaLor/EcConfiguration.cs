@@ -71,7 +71,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             this.Devices.Add(device);
             // The device is added to the list before the notification is raised and its
             // dependencies are updated, so handlers already see it in Devices.
-            device.GetEventNotifier().A(NotificationCode.EOnAddDevice, device);
+            device.GetEventNotifier().Notify(NotificationCode.EOnAddDevice, device);
             device.UpdateDependencies(false);
             return true;
         }
@@ -89,7 +89,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // The device is removed from the list before its dependencies are updated, so the
             // update no longer counts the removed device.
             this.Devices.Remove(device);
-            device.GetEventNotifier().A(NotificationCode.EOnRemoveDevice, device);
+            device.GetEventNotifier().Notify(NotificationCode.EOnRemoveDevice, device);
             device.UpdateDependencies(false);
             return true;
         }
@@ -237,7 +237,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                         ECATConfiguration ecatConfiguration;
                         // Deserializes with the type-specific serializer from the helper. A result
                         // of null is reported as an incompatible version 0.
-                        ecatConfiguration = Topology.l.A().A(typeof(ECATConfiguration)).Deserialize(stream) as ECATConfiguration;
+                        ecatConfiguration = Topology.DummyXmlUtils.Instance.GetSerializer(typeof(ECATConfiguration)).Deserialize(stream) as ECATConfiguration;
                         if (ecatConfiguration == null)
                         {
                             this.GetEngine().RaiseCoreCode(SeldaLorCode.EErrInCompatibleConfigFileVersion, new object[]
@@ -458,7 +458,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // MemoryStream.
             using (Stream stream = CompressOutput ? new GZipStream(outStream, CompressionMode.Compress) : outStream)
             {
-                Topology.l.A().A(typeof(ECATConfiguration)).Serialize(stream, ecatConfiguration);
+                Topology.DummyXmlUtils.Instance.GetSerializer(typeof(ECATConfiguration)).Serialize(stream, ecatConfiguration);
                 return true;
             }
         }

@@ -5,6 +5,7 @@ using App.Outline;
 using SeldaLor.UpgradeV30.SeldaLor;
 using EcEniEngine;
 using EcResources;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor.UpgradeV30.SeldaLor
 {

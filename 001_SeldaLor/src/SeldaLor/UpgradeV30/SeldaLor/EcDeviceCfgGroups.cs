@@ -9,6 +9,7 @@ using EcScriptAPI;
 using EcScriptCommon;
 
 using EcEniEngine;
+using Logger = EcResources.Logger;
 
 #endregion
 
@@ -286,7 +287,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 			Groups.Add(group);
 
 			// Show it.
-			_device.GetEventNotifier().Post(NotificationCode.EOnAddGroup, group);
+			_device.GetEventNotifier().Notify(NotificationCode.EOnAddGroup, group);
 
 			// Hot Connect.
 			_device.UpdateDependencies(false);
@@ -334,7 +335,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 			Groups.Remove(group);
 
 			// Show it.
-			_device.GetEventNotifier().Post(NotificationCode.EOnRemoveGroup, group);
+			_device.GetEventNotifier().Notify(NotificationCode.EOnRemoveGroup, group);
 
 			// Hot Connect.
 			_device.UpdateDependencies(false);
@@ -363,7 +364,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 			}
 
 			// Show it.
-			_device.GetEventNotifier().Post(NotificationCode.EOnEditGroup, group);
+			_device.GetEventNotifier().Notify(NotificationCode.EOnEditGroup, group);
 
 			// Hot Connect.
 			_device.UpdateDependencies(false);
@@ -579,7 +580,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 			if (slave == null) { return; }
 
 			// Notify BEFORE.
-			_device.GetEventNotifier().Post(NotificationCode.EOnEditGroup, GetGroupByHeadSlave(headSlave));
+			_device.GetEventNotifier().Notify(NotificationCode.EOnEditGroup, GetGroupByHeadSlave(headSlave));
 
 			// Move hc group.
 			slave.MoveHcGroupToEnd(detachHcNode);
@@ -611,7 +612,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 			}
 
 			// Notify.
-			_device.GetEventNotifier().Post(NotificationCode.EOnEditGroup, GetGroupByHeadSlave(headSlave));
+			_device.GetEventNotifier().Notify(NotificationCode.EOnEditGroup, GetGroupByHeadSlave(headSlave));
 
 			// Remove it.
 			slave.RemoveHcGroup(false);
@@ -679,7 +680,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 			entry.Dst = _device;
 
 			// Notifications.
-			_device.GetEventNotifier().Post(NotificationCode.EOnEditGroup, group);
+			_device.GetEventNotifier().Notify(NotificationCode.EOnEditGroup, group);
 
 			// Hot Connect.
 			_device.UpdateDependencies(false);
@@ -758,7 +759,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 			}
 
 			// Notifications.
-			_device.GetEventNotifier().Post(NotificationCode.EOnEditGroup, group);
+			_device.GetEventNotifier().Notify(NotificationCode.EOnEditGroup, group);
 
 			// Hot Connect.
 			_device.UpdateDependencies(false);

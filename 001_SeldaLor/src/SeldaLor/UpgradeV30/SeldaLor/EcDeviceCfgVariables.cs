@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using EcEniEngine;
 using EcResources;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor.UpgradeV30.SeldaLor {
     public class EcDeviceCfgVariables {

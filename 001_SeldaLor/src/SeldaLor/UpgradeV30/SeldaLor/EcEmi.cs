@@ -6,6 +6,7 @@ using App.Ethercat.Configuration;
 using EcEniEngine;
 using EcResources;
 using Topology;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor.UpgradeV30.SeldaLor {
     /// <summary>

@@ -4,6 +4,7 @@ using System.Xml;
 using System.Xml.XPath;
 using EcResources;
 using Topology;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor.UpgradeV30.SeldaLor {
     /// <summary>

@@ -3,6 +3,7 @@ using System.Linq;
 using App.Ethercat.Configuration;
 using EcEniEngine;
 using EcResources;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor.UpgradeV30.SeldaLor {
     public class EcEmiManager {

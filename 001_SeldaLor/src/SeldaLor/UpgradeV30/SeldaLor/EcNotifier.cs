@@ -1,4 +1,4 @@
-namespace SeldaLor.UpgradeV30.SeldaLor
+namespace SeldaLor
 {
     using System;
     using System.Collections.Generic;
@@ -239,7 +239,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         /// True only blocks Notify; Add still queues. False always sends one EOnUpdateTree carrying
         /// every pending entry except tree updates, even when nothing is pending.
         /// </summary>
-        internal void SuppressAll(bool state)
+        internal void DisableNotifications(bool state)
         {
             _suppressAll = state;
             if (!_suppressAll)

@@ -833,7 +833,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             this.UpdateSyncUnitAddress(stationAddress);
             this.GetEniSlave().Address = stationAddress;
 
-            Device.GetEventNotifier().A(NotificationCode.EOnUpdateTree, null);
+            Device.GetEventNotifier().Notify(NotificationCode.EOnUpdateTree, null);
 
             this.UpdateSlaveDependencies(skipUpdateDependencies);
         }
@@ -845,7 +845,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             this.GetEniSlave().Name = name;
 
-            Device.GetEventNotifier().A(NotificationCode.EOnUpdateTree, null);
+            Device.GetEventNotifier().Notify(NotificationCode.EOnUpdateTree, null);
 
             this.UpdateSlaveDependencies(skipUpdateDependencies);
         }
@@ -2675,7 +2675,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             }
 
             // The moved slave and its target are sent with the move notification in that order.
-            this.Device.GetEventNotifier().A(NotificationCode.EOnMoveSlave, new List<EcSlave>() { this, dst });
+            this.Device.GetEventNotifier().Notify(NotificationCode.EOnMoveSlave, new List<EcSlave>() { this, dst });
 
             if (!skipUpdateDependencies)
                 this.Device.UpdateDependencies(false);
@@ -2839,7 +2839,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // false.
             if (Device.Children.All(child => (child != this)))
                 return false;
-            Device.GetEventNotifier().b();
+            Device.GetEventNotifier().Flush();
             return true;
         }
 

@@ -6,6 +6,7 @@ using EcEniEngine.Enums;
 using EcEniEngine;
 using EcResources;
 using SeldaLor.UpgradeV30.SeldaLor.Notifications;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor.UpgradeV30.SeldaLor
 {

@@ -9,6 +9,7 @@ using EcEniEngine;
 using EcResources;
 using EcWrapperDotNet;
 using Topology;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor.UpgradeV30.SeldaLor
 {

@@ -6,6 +6,7 @@ using System.Linq;
 using EcEniEngine;
 using EcResources;
 using EcWrapperDotNet;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor.UpgradeV30.SeldaLor
 {

@@ -7,6 +7,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
     using global::App.Engine;
     using global::EcEniEngine;
     using EcResources;
+    using Logger = EcResources.Logger;
 
     /// <summary>
     /// Keeps one device's SoE startup commands and parameter entries in step with its network

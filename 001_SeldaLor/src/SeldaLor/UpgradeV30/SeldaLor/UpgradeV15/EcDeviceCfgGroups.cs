@@ -5,6 +5,7 @@ using App.Outline;
 using EcEniEngine;
 using EcResources;
 using Topology;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 {

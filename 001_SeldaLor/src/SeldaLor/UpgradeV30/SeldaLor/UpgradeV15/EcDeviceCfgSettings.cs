@@ -4,6 +4,7 @@ using EcEniEngine;
 using SeldaLor.UpgradeV30;
 using EcResources;
 using Topology;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 {

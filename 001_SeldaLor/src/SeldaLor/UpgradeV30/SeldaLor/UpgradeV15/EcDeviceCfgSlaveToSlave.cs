@@ -8,6 +8,7 @@ using App.Outline;
 using App.Outline.z;
 using EcResources;
 using Topology;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 {

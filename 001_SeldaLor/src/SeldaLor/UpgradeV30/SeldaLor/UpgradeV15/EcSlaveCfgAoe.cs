@@ -10,6 +10,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
   using global::Topology;
 
   using EcResources;
+  using Logger = EcResources.Logger;
 
   /// <summary>
   /// Representation of an EtherCAT AoE slaves configuration.

@@ -11,6 +11,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
   using global::Topology;
 
   using EcResources;
+  using Logger = EcResources.Logger;
 
   /// <summary>
   /// Represents an EtherCAT slaves CoE specific configuration.

@@ -6,6 +6,7 @@ using EcEniEngine;
 using EcResources;
 using EcResources.Components.GeneralizationErrorCodes;
 using SeldaLor;
+using Logger = EcResources.Logger;
 
 namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 {

@@ -1,10 +1,8 @@
 using System;
-using SeldaLor.UpgradeV30.SeldaLor.UpgradeV09;
-using SeldaLor.UpgradeV30.SeldaLor.UpgradeV09.Mbx;
 using EcEniEngine;
 using Topology;
 
-namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15 {
+namespace SeldaLor {
     /// <summary>
     /// Holds one node's identity, watchdog, mailbox, timeout and identification settings as read
     /// from the network description.
@@ -69,7 +67,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15 {
 
             // Settings are replaced with a fresh object rather than updated in place, so a
             // reference taken before Read still holds the old values.
-            this.Settings = EcSlaveCfgSettings.FromEniSlave(this.slave.GetEniSlave());
+            this.Settings = EcSlaveCfgSettings.CreateSettings(this.slave.GetEniSlave());
         }
 
         public bool Write(SlaveSettings settings, bool skipUpdateDependencies = false)
@@ -90,6 +88,14 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15 {
             return true;
         }
 
+        /// <summary>
+        /// Returns true when any compared property differs.
+        /// </summary>
+        public static bool SettingsChanged(SlaveSettings settings1, SlaveSettings settings2)
+        {
+            return !EcListHelper.PropertiesEquals(settings1, settings2);
+        }
+
         #endregion
 
         #region Internal methods
@@ -97,7 +103,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15 {
         /// <summary>
         /// Returns null when slaveCfg is null, after logging the assertion.
         /// </summary>
-        internal static SlaveSettings FromEniSlave(EcEniSlave slaveCfg)
+        public static SlaveSettings CreateSettings(EcEniSlave slaveCfg)
         {
             if (EcResources.Logger.InternalError.AssertArgument(slaveCfg != null, "slaveCfg"))
             {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using SeldaLor.UpgradeV30.SeldaLor.UpgradeV09;
-using SeldaLor.UpgradeV30.SeldaLor.UpgradeV09.Mbx;
 using EcEniEngine;
 using Topology;
 

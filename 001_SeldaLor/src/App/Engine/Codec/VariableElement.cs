@@ -1,0 +1,161 @@
+namespace App.Engine.Codec
+{
+    using System.Xml;
+    using System.Xml.XPath;
+    using Topology;
+    using Messages = global::Localization.Messages;
+
+    /// <summary>
+    /// One entry of a process variable (PDO entry): object index, sub-index, bit length, name,
+    /// comment and data type. Read and written in the same element layout as App.Outline.Record.
+    /// </summary>
+    internal class VariableElement
+    {
+        public uint Index { get; set; }
+
+        public uint? SubIndex { get; set; }
+
+        public uint BitLength { get; set; }
+
+        public string Name { get; set; }
+
+        public string DataType { get; set; }
+
+        public string Comment { get; set; }
+
+        public string DScale { get; set; }
+
+        public Alignment SwapData { get; set; }
+
+        public string CustomProcessVariableName { get; set; }
+
+        public string RootVarName { get; set; }
+
+        public uint SortingOrder { get; set; }
+
+        public uint BitOffset { get; set; }
+
+        /// <summary>
+        /// The output record built for this element when its section is exported.
+        /// </summary>
+        internal App.Outline.Record Record { get; set; }
+
+        public uint GetIndex()
+        {
+            return this.Index;
+        }
+
+        public VariableElement Clone()
+        {
+            return (VariableElement)this.MemberwiseClone();
+        }
+
+        internal static VariableElement Parse(EsiContext context, XPathNavigator nav)
+        {
+            VariableElement element = new VariableElement();
+            element.Index = EniFileWriter.ReadIndex(context, nav.SelectSingleNode(Messages.Cp()));
+            XPathNavigator subIndex = nav.SelectSingleNode(Messages.CW());
+            if (subIndex != null)
+            {
+                element.SubIndex = EniFileWriter.ReadUInt32(context, subIndex);
+            }
+
+            XPathNavigator bitLength = nav.SelectSingleNode(Messages.mT());
+            if (bitLength != null)
+            {
+                element.BitLength = EniFileWriter.ReadUInt32(context, bitLength);
+            }
+
+            XPathNavigator name = nav.SelectSingleNode(Messages.Cb());
+            if (name != null)
+            {
+                element.Name = name.Value;
+            }
+
+            XPathNavigator comment = nav.SelectSingleNode(Messages.CI());
+            if (comment != null)
+            {
+                element.Comment = comment.Value;
+            }
+
+            XPathNavigator dataType = nav.SelectSingleNode(Messages.CM());
+            if (dataType != null)
+            {
+                element.DataType = dataType.Value;
+                string scale = dataType.GetAttribute(Messages.mt(), string.Empty);
+                if (scale != string.Empty)
+                {
+                    element.DScale = scale;
+                }
+
+                string swap = dataType.GetAttribute(Messages.mU(), string.Empty);
+                if (swap != string.Empty)
+                {
+                    element.SwapData = (Alignment)EniFileWriter.ParseUInt32(swap, context, dataType);
+                }
+            }
+
+            return element;
+        }
+
+        /// <summary>
+        /// Writes the same elements that Parse reads; the optional ones only when they hold a value.
+        /// </summary>
+        internal void WriteTo(XmlWriter writer)
+        {
+            writer.WriteStartElement(Messages.iD());
+            writer.WriteElementString(Messages.Cp(), EniFileWriter.FormatIndex(this.Index));
+            if (this.SubIndex.HasValue)
+            {
+                writer.WriteElementString(Messages.CW(), this.SubIndex.Value.ToString());
+            }
+
+            writer.WriteElementString(Messages.mT(), this.BitLength.ToString());
+            if (this.Name != null)
+            {
+                writer.WriteElementString(Messages.Cb(), this.Name);
+            }
+
+            if (this.Comment != null)
+            {
+                writer.WriteElementString(Messages.CI(), this.Comment);
+            }
+
+            if (this.DataType != null)
+            {
+                writer.WriteStartElement(Messages.CM());
+                if (this.DScale != null)
+                {
+                    writer.WriteAttributeString(Messages.mt(), this.DScale);
+                }
+
+                if (this.SwapData != Alignment.First)
+                {
+                    writer.WriteAttributeString(Messages.mU(), ((uint)this.SwapData).ToString());
+                }
+
+                writer.WriteString(this.DataType);
+                writer.WriteEndElement();
+            }
+
+            writer.WriteEndElement();
+        }
+    }
+
+    /// <summary>
+    /// An excluded process variable (by its index) of a process variable.
+    /// </summary>
+    internal class Point
+    {
+        public uint Value { get; set; }
+
+        public bool IsNegated { get; set; }
+
+        public bool IsExact { get; set; }
+
+        public Point Clone()
+        {
+            return (Point)this.MemberwiseClone();
+        }
+    }
+}

@@ -1,0 +1,857 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using App.Diagnostics;
+using App.Engine;
+using App.Upgrade;
+using EcEniEngine;
+
+namespace App.Outline
+{
+    /// <summary>
+    /// One engine network (the ENI document of a device): the root slave with the slaves plugged
+    /// below it, the slave groups, the master settings and the project the ENI is built from.
+    /// </summary>
+    public class ConfigHandle
+    {
+        #region Nested types
+
+        /// <summary>
+        /// A slave group: its head slave and the slaves that follow it.
+        /// </summary>
+        public class EniGroup
+        {
+            public EniGroup()
+            {
+                Members = new List<EcEniSlave>();
+            }
+
+            public EcEniSlave Head { get; set; }
+
+            public List<EcEniSlave> Members { get; set; }
+
+            /// <summary>
+            /// The hot connect identification; null for a plain group.
+            /// </summary>
+            public uint? HcIdent { get; set; }
+
+            public uint MemberCount { get; set; }
+
+            public bool PinGroup { get; set; }
+
+            public bool HasPdiOffsets { get; set; }
+
+            public uint PdiOffset { get; set; }
+
+            public uint? PdiInOffset { get; set; }
+
+            public uint? PdiOutOffset { get; set; }
+
+            public string Name { get; set; }
+
+            public uint MsuId { get; set; }
+
+            public uint TaskId { get; set; }
+
+            public void A(EcEniSlave head) { Head = head; }
+
+            public void A(uint memberCount) { MemberCount = memberCount; }
+
+            public void A(bool pinGroup) { PinGroup = pinGroup; }
+
+            public void a(bool hasPdiOffsets) { HasPdiOffsets = hasPdiOffsets; }
+
+            public void a(uint pdiOffset) { PdiOffset = pdiOffset; }
+
+            public void A(uint? pdiInOffset) { PdiInOffset = pdiInOffset; }
+
+            public void a(uint? pdiOutOffset) { PdiOutOffset = pdiOutOffset; }
+
+            public void A(string name) { Name = name; }
+
+            public void B(uint? hcIdent) { HcIdent = hcIdent; }
+
+            public string GetName() { return Name; }
+
+            public void SetName(string name) { Name = name; }
+        }
+
+        /// <summary>
+        /// Cycle of the master or of one task, given as a time in microseconds or a frequency.
+        /// </summary>
+        public class CycleTimeCalculator : EcEniDevice.CycleTimeInfo
+        {
+            public CycleTimeCalculator(uint cycleTimeUs, uint? cycleFrequency)
+                : base(cycleTimeUs, cycleFrequency)
+            {
+            }
+
+            public uint A() { return CycleTimeUs; }
+
+            public uint? a() { return CycleFrequency; }
+
+            public uint GetCycleTimeUs() { return CycleTimeUs; }
+
+            public uint? GetCycleFrequency() { return CycleFrequency; }
+
+            public uint ToUInt() { return CycleTimeNs; }
+
+            public void Set(uint? cycleTime, uint? cycleFrequency) { Update(cycleTime, cycleFrequency); }
+
+            public void SetCycle(uint? cycleTime, uint? cycleFrequency) { Update(cycleTime, cycleFrequency); }
+
+            public void SetCycleTime(uint cycleTime) { Update(cycleTime, null); }
+
+            public void SetCycleFrequency(uint? cycleFrequency) { Update(CycleTimeUs, cycleFrequency); }
+        }
+
+        /// <summary>
+        /// DC mode of the master; same numbering as the device settings' DC mode.
+        /// </summary>
+        public enum apm
+        {
+            A = 0,
+            a,
+            B
+        }
+
+        /// <summary>
+        /// Protocols switched off for the whole network.
+        /// </summary>
+        [Flags]
+        public enum apq : uint
+        {
+            None = 0,
+            a = 0x01,
+            B = 0x02,
+            b = 0x04,
+            C = 0x08,
+            c = 0x10
+        }
+
+        /// <summary>
+        /// How the document updates its dependencies: A at once, a deferred.
+        /// </summary>
+        public enum app
+        {
+            A = 0,
+            a
+        }
+
+        [Flags]
+        public enum MasterOptions : uint
+        {
+            None = 0
+        }
+
+        [Flags]
+        public enum DeviceOptions : uint
+        {
+            None = 0
+        }
+
+        public enum RefreshMode
+        {
+            Normal,
+            Full
+        }
+
+        /// <summary>
+        /// Settings of the master of the network.
+        /// </summary>
+        public class apx
+        {
+            /// <summary>
+            /// A named master parameter.
+            /// </summary>
+            public class apy
+            {
+                public string A;
+                public string a;
+            }
+
+            /// <summary>
+            /// A cyclic task of the master.
+            /// </summary>
+            public class apz
+            {
+                private string comment;
+                private uint? cycleTime;
+                private uint? cycleFrequency;
+                private string taskId;
+
+                public string A() { return comment; }
+
+                public void A(string value) { comment = value; }
+
+                public uint? a() { return cycleTime; }
+
+                public void A(uint? value) { cycleTime = value; }
+
+                public uint? B() { return cycleFrequency; }
+
+                public void a(uint? value) { cycleFrequency = value; }
+
+                public string b() { return taskId; }
+
+                public void a(string value) { taskId = value; }
+            }
+
+            private uint cycleTimeUs;
+            private uint? cycleFrequency;
+            private uint initCmdRetries;
+            private string localEniFile;
+            private apm dcMode;
+            private bool continuousRunTimeMeasuring;
+            private bool syncWindowMonitoring;
+            private bool systemTime64Bit;
+            private uint externalSyncSlaveAddress;
+            private byte[] sourceMacAddress;
+            private bool? redundancy;
+            private bool dcSupported;
+            private bool byteAlignProcessImage;
+            private bool wordAlignFrames;
+            private bool etherTypeUdp;
+            private bool removeDcNopCommand;
+            private apq disabledProtocols;
+            private MasterOptions masterOptions;
+            private DeviceOptions deviceOptions;
+            private readonly List<apy> parameters = new List<apy>();
+            private readonly List<apz> cyclicTasks = new List<apz>();
+
+            public uint A() { return cycleTimeUs; }
+
+            public void A(uint value) { cycleTimeUs = value; }
+
+            public uint? a() { return cycleFrequency; }
+
+            public void A(uint? value) { cycleFrequency = value; }
+
+            public uint B() { return initCmdRetries; }
+
+            public void a(uint value) { initCmdRetries = value; }
+
+            public string b() { return localEniFile; }
+
+            public void A(string value) { localEniFile = value; }
+
+            public apm c() { return dcMode; }
+
+            public void A(apm value) { dcMode = value; }
+
+            public bool D() { return continuousRunTimeMeasuring; }
+
+            public void A(bool value) { continuousRunTimeMeasuring = value; }
+
+            public bool d() { return syncWindowMonitoring; }
+
+            public void a(bool value) { syncWindowMonitoring = value; }
+
+            public bool E() { return systemTime64Bit; }
+
+            public void B(bool value) { systemTime64Bit = value; }
+
+            public uint F() { return externalSyncSlaveAddress; }
+
+            public void B(uint value) { externalSyncSlaveAddress = value; }
+
+            public byte[] K() { return sourceMacAddress; }
+
+            public void A(byte[] value) { sourceMacAddress = value; }
+
+            public List<apy> J() { return parameters; }
+
+            public List<apz> j() { return cyclicTasks; }
+
+            public bool? C() { return redundancy; }
+
+            public void C(bool value) { redundancy = value; }
+
+            public void b(bool value) { dcSupported = value; }
+
+            public bool e() { return dcSupported; }
+
+            public void c(bool value) { byteAlignProcessImage = value; }
+
+            public void D(bool value) { wordAlignFrames = value; }
+
+            public void d(bool value) { etherTypeUdp = value; }
+
+            public bool f() { return byteAlignProcessImage; }
+
+            public bool G() { return wordAlignFrames; }
+
+            public bool g() { return etherTypeUdp; }
+
+            public void E(bool value) { removeDcNopCommand = value; }
+
+            public bool H() { return removeDcNopCommand; }
+
+            public apq i() { return disabledProtocols; }
+
+            public void A(apq value) { disabledProtocols = value; }
+
+            public void A(MasterOptions value) { masterOptions = value; }
+
+            public void A(DeviceOptions value) { deviceOptions = value; }
+
+            public MasterOptions I() { return masterOptions; }
+
+            public DeviceOptions h() { return deviceOptions; }
+
+            internal apx Clone()
+            {
+                apx copy = (apx)MemberwiseClone();
+                copy.parameters.Clear();
+                copy.parameters.AddRange(parameters.Select(p => new apy { A = p.A, a = p.a }));
+                copy.cyclicTasks.Clear();
+                copy.cyclicTasks.AddRange(cyclicTasks);
+                return copy;
+            }
+        }
+
+        /// <summary>
+        /// Options of the network while it is edited.
+        /// </summary>
+        public class DocumentOptions
+        {
+            /// <summary>
+            /// Set while slaves are built only to test an operation.
+            /// </summary>
+            public bool TestMode { get; set; }
+        }
+
+        #endregion
+
+        private readonly EcEniFile appInstance;
+        private readonly Project master;
+        private readonly List<EniGroup> groups = new List<EniGroup>();
+        private readonly Dictionary<EcEniSlave, uint> slaveIds = new Dictionary<EcEniSlave, uint>();
+        private readonly DocumentOptions options = new DocumentOptions();
+        private apx settings = new apx();
+        private EcEniSlave rootSlave;
+        private SlaveConfigSync slaveConfigSync;
+        private string name;
+        private uint addressOffset;
+        private uint nextUniqueId = 1;
+        private bool changed;
+        private bool locked;
+        private bool hideErrors;
+        private bool exportMode;
+        private app updateMode;
+
+        private ConfigHandle(EcEniFile appInstance)
+        {
+            this.appInstance = appInstance;
+            this.master = new Project();
+            this.name = string.Empty;
+        }
+
+        /// <summary>
+        /// A new, empty network on the given engine instance.
+        /// </summary>
+        internal static ConfigHandle Create(EcEniFile appInstance)
+        {
+            return new ConfigHandle(appInstance);
+        }
+
+        /// <summary>
+        /// A new, empty network on the given session.
+        /// </summary>
+        internal static ConfigHandle B(CoreSession session)
+        {
+            if (session == null)
+            {
+                return null;
+            }
+
+            return Create(session);
+        }
+
+        #region Properties
+
+        public string Name
+        {
+            get { return name; }
+            set { name = value; }
+        }
+
+        internal Project Master
+        {
+            get { return master; }
+        }
+
+        public DocumentOptions Options
+        {
+            get { return options; }
+        }
+
+        /// <summary>
+        /// The master of the network; the slaves hang below its node.
+        /// </summary>
+        public EcEniSlave RootSlave
+        {
+            get { return rootSlave; }
+        }
+
+        public EcEniSlave HeadSlave
+        {
+            get { return rootSlave; }
+        }
+
+        /// <summary>
+        /// The slaves below the root in bus order, the root excluded.
+        /// </summary>
+        public IEnumerable<EcEniSlave> Slaves
+        {
+            get
+            {
+                if (rootSlave == null || rootSlave.GetPhysicalNode() == null)
+                {
+                    return Enumerable.Empty<EcEniSlave>();
+                }
+
+                return rootSlave.GetPhysicalNode().D().Skip(1).Select(node => node.B()).Where(slave => slave != null).ToList();
+            }
+        }
+
+        public IEnumerable<EcEniSlave> EniSlaves
+        {
+            get { return Slaves; }
+        }
+
+        public EcEniSlave FirstSlave
+        {
+            get { return Slaves.FirstOrDefault(); }
+        }
+
+        public List<EniGroup> Groups
+        {
+            get { return groups; }
+        }
+
+        /// <summary>
+        /// Released station addresses move this back, added slaves forward.
+        /// </summary>
+        public uint AddressOffset
+        {
+            get { return addressOffset; }
+            set { addressOffset = value; }
+        }
+
+        /// <summary>
+        /// The next free station address: one past the highest address in use.
+        /// </summary>
+        public uint NextAddress
+        {
+            get
+            {
+                uint highest = Slaves.Select(slave => slave.Address).DefaultIfEmpty(0u).Max();
+                return Math.Max(highest, addressOffset) + 1;
+            }
+        }
+
+        public bool IsChanged
+        {
+            get { return changed; }
+        }
+
+        #endregion
+
+        #region Names and slaves
+
+        public string GetName() { return name; }
+
+        public void SetName(string value) { name = value; }
+
+        public string C() { return name; }
+
+        public void A(string value) { name = value; }
+
+        public EcEniSlave c() { return rootSlave; }
+
+        public EcEniSlave GetRootEniSlave() { return rootSlave; }
+
+        public List<EcEniSlave> GetSlaves() { return Slaves.ToList(); }
+
+        public List<EcEniSlave> j() { return Slaves.ToList(); }
+
+        /// <summary>
+        /// The root followed by all slaves.
+        /// </summary>
+        public List<EcEniSlave> K()
+        {
+            List<EcEniSlave> result = new List<EcEniSlave>();
+            if (rootSlave != null)
+            {
+                result.Add(rootSlave);
+            }
+
+            result.AddRange(Slaves);
+            return result;
+        }
+
+        public List<EcEniSlave> GetSlavesInBusOrder() { return Slaves.ToList(); }
+
+        public Dictionary<EcEniSlave, uint> GetSlaveIds() { return slaveIds; }
+
+        public List<EniGroup> GetGroups() { return groups; }
+
+        internal CoreSession A() { return appInstance as CoreSession; }
+
+        internal CoreSession GetSession() { return A(); }
+
+        internal EcEniFile GetAppInstance() { return appInstance; }
+
+        /// <summary>
+        /// Makes slave the root of this network; its node takes the slaves plugged into the
+        /// master.
+        /// </summary>
+        public void AddRootSlave(EcEniSlave slave, bool skipUpdateDependencies)
+        {
+            rootSlave = slave;
+            slave.IsRootSlave = true;
+            slave.SetEniDocument(this);
+            slave.SetPhysicalNode(new SlaveSlotList(slave));
+            Register(slave);
+            if (!skipUpdateDependencies)
+            {
+                UpdateDependencies();
+            }
+        }
+
+        /// <summary>
+        /// Adds a slave to this network without plugging it in.
+        /// </summary>
+        public void A(EcEniSlave slave, bool skipUpdateDependencies)
+        {
+            slave.SetEniDocument(this);
+            Register(slave);
+            if (!skipUpdateDependencies)
+            {
+                UpdateDependencies();
+            }
+        }
+
+        /// <summary>
+        /// Plugs child into port of parent.
+        /// </summary>
+        public bool A(EcEniSlave parent, EcEniSlave.SlavePort port, EcEniSlave child, bool skipUpdateDependencies)
+        {
+            A(child, true);
+            bool result = parent.GetPhysicalNode().AppendSlave(child, EcEniSlave.SlavePort.ToPortId(port.Name));
+            if (result && !skipUpdateDependencies)
+            {
+                UpdateDependencies();
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Takes the slaves out of the network; with dispose set they are disposed as well.
+        /// </summary>
+        public void RemoveSlaves(List<EcEniSlave> slaves, bool dispose)
+        {
+            foreach (EcEniSlave slave in slaves)
+            {
+                IPhysicalNode node = slave.GetPhysicalNode();
+                if (node != null && node.b() != null)
+                {
+                    node.b().a(node);
+                }
+
+                slaveIds.Remove(slave);
+                foreach (EniGroup group in groups)
+                {
+                    group.Members.Remove(slave);
+                }
+
+                groups.RemoveAll(group => group.Head == slave);
+                if (dispose)
+                {
+                    slave.Dispose();
+                }
+            }
+
+            SetChanged();
+        }
+
+        /// <summary>
+        /// Adds a group; with skipUpdateDependencies unset the document is updated at once.
+        /// </summary>
+        public void A(EniGroup group, bool skipUpdateDependencies)
+        {
+            groups.Add(group);
+            if (!skipUpdateDependencies)
+            {
+                UpdateDependencies();
+            }
+        }
+
+        public void UpdateGroup(EniGroup group, bool skipUpdateDependencies)
+        {
+            if (!groups.Contains(group))
+            {
+                groups.Add(group);
+            }
+
+            if (!skipUpdateDependencies)
+            {
+                UpdateDependencies();
+            }
+        }
+
+        private void Register(EcEniSlave slave)
+        {
+            if (!slaveIds.ContainsKey(slave))
+            {
+                slaveIds.Add(slave, nextUniqueId++);
+            }
+        }
+
+        /// <summary>
+        /// Moves slave into document (for example into a cache document and back).
+        /// </summary>
+        internal static void Attach(EcEniSlave slave, ConfigHandle document)
+        {
+            if (slave == null || document == null)
+            {
+                return;
+            }
+
+            ConfigHandle old = slave.GetEniDocument();
+            if (old != null && !ReferenceEquals(old, document))
+            {
+                old.slaveIds.Remove(slave);
+            }
+
+            document.A(slave, true);
+        }
+
+        #endregion
+
+        #region Settings
+
+        public apx g() { return settings; }
+
+        /// <summary>
+        /// Takes over the master settings.
+        /// </summary>
+        public void A(apx value, bool skipUpdateDependencies)
+        {
+            settings = value;
+            SetChanged();
+            if (!skipUpdateDependencies)
+            {
+                UpdateDependencies();
+            }
+        }
+
+        internal SlaveConfigSync h()
+        {
+            if (slaveConfigSync == null)
+            {
+                slaveConfigSync = SlaveConfigSync.Create(this);
+            }
+
+            return slaveConfigSync;
+        }
+
+        internal SlaveConfigSync GetSlaveConfigSync() { return h(); }
+
+        public app l() { return updateMode; }
+
+        public void A(app value) { updateMode = value; }
+
+        #endregion
+
+        #region Change tracking
+
+        /// <summary>
+        /// Marks the network as changed.
+        /// </summary>
+        public void SetChanged()
+        {
+            changed = true;
+        }
+
+        public void n() { SetChanged(); }
+
+        public void IdentificationChanged() { SetChanged(); }
+
+        public void FwiChangeNotification() { SetChanged(); }
+
+        public void SendSlaveUpdateNotification(bool skipUpdateDependencies)
+        {
+            SetChanged();
+            if (!skipUpdateDependencies)
+            {
+                UpdateDependencies();
+            }
+        }
+
+        /// <summary>
+        /// After a slave was moved the slaves' parent links are rebuilt.
+        /// </summary>
+        public void NotifyParentSlaveChange()
+        {
+            UpdateDependencies();
+        }
+
+        /// <summary>
+        /// Brings the project the ENI is built from up to the slaves of the network and lets
+        /// every slave update from its data.
+        /// </summary>
+        public void UpdateDependencies()
+        {
+            master.Contexts.Clear();
+            foreach (EcEniSlave slave in Slaves)
+            {
+                master.Contexts.Add(slave.GetSlaveContext());
+            }
+
+            // Each slave re-reads its data and marks its parent links stale.
+            foreach (EcEniSlave slave in K())
+            {
+                slave.UpdateDependency();
+            }
+
+            SetChanged();
+        }
+
+        /// <summary>
+        /// Sets or clears the changed flag.
+        /// </summary>
+        public void d(bool value) { changed = value; }
+
+        public void SetDirty(bool value) { changed = value; }
+
+        public bool IsUpdateNeeded() { return changed; }
+
+        /// <summary>
+        /// Locks the network against updates while it is being built.
+        /// </summary>
+        public void c(bool value) { locked = value; }
+
+        public bool IsLocked() { return locked; }
+
+        public void SetHideErrors(bool value) { hideErrors = value; }
+
+        public bool GetHideErrors() { return hideErrors; }
+
+        public void SetExportMode(bool value) { exportMode = value; }
+
+        public bool GetExportMode() { return exportMode; }
+
+        #endregion
+
+        #region ENI
+
+        /// <summary>
+        /// Writes the ENI of the network to stream.
+        /// </summary>
+        public bool GenerateEni(Stream stream)
+        {
+            EcEniDevice device = EcEniDevice.FromDocument(this);
+            if (device == null)
+            {
+                return false;
+            }
+
+            return device.GenerateEni(stream);
+        }
+
+        public bool A(Stream stream) { return GenerateEni(stream); }
+
+        #endregion
+
+        #region Ports
+
+        /// <summary>
+        /// The first free output port of slave that other can be plugged into, or null.
+        /// </summary>
+        internal static EcEniSlave.SlavePort FindAttachPort(EcEniSlave slave, EcEniSlave other)
+        {
+            return GetCompatiblePorts(slave, other, true).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The output ports of slave whose type fits the input port of other; with freeOnly set
+        /// only the ports nothing is plugged into.
+        /// </summary>
+        internal static IEnumerable<EcEniSlave.SlavePort> GetCompatiblePorts(EcEniSlave slave, EcEniSlave other, bool freeOnly)
+        {
+            if (slave == null || other == null)
+            {
+                return Enumerable.Empty<EcEniSlave.SlavePort>();
+            }
+
+            EcEniSlave.SlavePort input = other.Ports.FirstOrDefault(port => !port.IsOutput);
+            return slave.Ports.Where(port => port.IsOutput
+                && (input == null || port.Type == input.Type)
+                && (!freeOnly || port.ConnectedSlave == null)).ToList();
+        }
+
+        /// <summary>
+        /// The port of slave that other hangs at, or null.
+        /// </summary>
+        internal static EcEniSlave.SlavePort FindMatchingPort(EcEniSlave slave, EcEniSlave other)
+        {
+            if (slave == null || other == null)
+            {
+                return null;
+            }
+
+            return slave.Ports.FirstOrDefault(port => port.ConnectedSlave == other) ?? FindAttachPort(slave, other);
+        }
+
+        /// <summary>
+        /// The first slave of candidates with a free port that slave fits; with anyType set the
+        /// port type is not checked.
+        /// </summary>
+        internal static bool FindSlavePortForConnect(IEnumerable<EcEniSlave> candidates, EcEniSlave slave, bool anyType, out EcEniSlave foundSlave, out EcEniSlave.SlavePort.PortName foundPort)
+        {
+            foreach (EcEniSlave candidate in candidates)
+            {
+                EcEniSlave.SlavePort port = anyType
+                    ? candidate.Ports.FirstOrDefault(p => p.IsOutput && p.ConnectedSlave == null)
+                    : FindAttachPort(candidate, slave);
+                if (port != null)
+                {
+                    foundSlave = candidate;
+                    foundPort = port.Name;
+                    return true;
+                }
+            }
+
+            foundSlave = null;
+            foundPort = EcEniSlave.SlavePort.PortName.EPortUndef;
+            return false;
+        }
+
+        /// <summary>
+        /// Like FindSlavePortForConnect, for a new parent of slave.
+        /// </summary>
+        internal static bool FindValidParent(IEnumerable<EcEniSlave> candidates, EcEniSlave slave, bool anyType, out EcEniSlave parent, out EcEniSlave.SlavePort.PortName port)
+        {
+            return FindSlavePortForConnect(candidates, slave, anyType, out parent, out port);
+        }
+
+        /// <summary>
+        /// The node of other when it lies below slave, otherwise null.
+        /// </summary>
+        internal static IPhysicalNode FindNodeById(EcEniSlave slave, EcEniSlave other)
+        {
+            if (slave == null || other == null || slave.GetPhysicalNode() == null)
+            {
+                return null;
+            }
+
+            return slave.GetPhysicalNode().D().FirstOrDefault(node => node.B() == other);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,72 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+
+namespace EcEniEngine
+{
+    /// <summary>
+    /// A device description file read as a whole, with the position of the device meant in it and
+    /// the files it refers to.
+    /// </summary>
+    internal class EsiFileContent
+    {
+        /// <summary>
+        /// Elements naming module files (the same element the description file parser records as
+        /// an info reference), object dictionary files and diagnosis files.
+        /// </summary>
+        private const string ModuleReferenceElement = "InfoReference";
+        private const string ObjectDictionaryReferenceElement = "DictionaryFile";
+        private const string DiagFileReferenceElement = nameof(DiagFileReferenceElement);
+
+        public string FileName { get; private set; }
+
+        public uint DeviceIdx { get; private set; }
+
+        public XmlDocument Document { get; private set; }
+
+        public EsiFileContent(string fileName, uint deviceIdx, XmlDocument document)
+        {
+            FileName = fileName;
+            DeviceIdx = deviceIdx;
+            Document = document;
+        }
+
+        public List<EsiFileReference> GetModuleReferences()
+        {
+            return GetReferences(ModuleReferenceElement);
+        }
+
+        public List<EsiFileReference> GetObjectDictionaryReferences()
+        {
+            return GetReferences(ObjectDictionaryReferenceElement);
+        }
+
+        public List<EsiFileReference> GetDiagFileReferences()
+        {
+            return GetReferences(DiagFileReferenceElement);
+        }
+
+        /// <summary>
+        /// Each named file once, in document order.
+        /// </summary>
+        private List<EsiFileReference> GetReferences(string elementName)
+        {
+            return Document.GetElementsByTagName(elementName).Cast<XmlNode>()
+                .Select(n => EcXmlUtility.FixPlatformPath(n.InnerText.Trim()))
+                .Where(n => n.Length > 0)
+                .Distinct()
+                .Select(n => new EsiFileReference(n))
+                .ToList();
+        }
+    }
+
+    internal class EsiFileReference
+    {
+        public string ReferenceName { get; private set; }
+
+        public EsiFileReference(string referenceName)
+        {
+            ReferenceName = referenceName;
+        }
+    }
+}

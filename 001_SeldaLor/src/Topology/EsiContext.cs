@@ -1,0 +1,97 @@
+using System;
+using App.Diagnostics;
+using App.Engine;
+using EcEniEngine;
+
+namespace Topology
+{
+    /// <summary>
+    /// What is being read and how: the read mode, the file and language, the slave context the
+    /// values go to and the project they belong to. Errors found while reading are reported
+    /// against it.
+    /// </summary>
+    internal class EsiContext : EcSerializationInfo
+    {
+        public enum XmlReadMode
+        {
+            Default,
+            Full,
+            Reference,
+            Slave,
+            Parsing,
+            Format24,
+            A,
+            a
+        }
+
+        public XmlReadMode ReadMode { get; set; }
+
+        /// <summary>
+        /// The file being read; it is also the source named in error reports.
+        /// </summary>
+        public string FilePath
+        {
+            get { return CurrentXmlSource; }
+            set { CurrentXmlSource = value; }
+        }
+
+        public string Source
+        {
+            get { return CurrentXmlSource; }
+            set { CurrentXmlSource = value; }
+        }
+
+        public string Language
+        {
+            get { return LanguageTag; }
+            set { LanguageTag = value; }
+        }
+
+        public string Stamp { get; set; }
+
+        public System.Version Version { get; set; }
+
+        public uint Cid { get; set; }
+
+        public Context Context { get; set; }
+
+        public Project Master { get; set; }
+
+        public Session Scope { get; set; }
+
+        public XmlReadMode C()
+        {
+            return ReadMode;
+        }
+
+        public XmlReadMode GetReadMode()
+        {
+            return ReadMode;
+        }
+
+        public void A(XmlReadMode mode)
+        {
+            ReadMode = mode;
+        }
+
+        public void a(uint cid)
+        {
+            Cid = cid;
+        }
+
+        public void B(string language)
+        {
+            Language = language;
+        }
+
+        public Context GetContext()
+        {
+            return Context;
+        }
+
+        public void A(Context context)
+        {
+            Context = context;
+        }
+    }
+}

@@ -4,6 +4,8 @@ using System.IO;
 using SeldaLor.UpgradeV30.SeldaLor.UpgradeV15;
 using App.Engine;
 
+namespace n
+{
 /// <summary>
 /// Represents an instance of the core. Creating this class triggers the initialization of the core
 /// module.
@@ -142,4 +144,5 @@ internal class DeviceSource : CoreSession.ICoreSession, IDisposable
     public static IEcDataIo DataIo { get { return CoreSession.DataIo; } }
 
     #endregion
+}
 }

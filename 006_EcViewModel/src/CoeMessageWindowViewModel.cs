@@ -147,13 +147,13 @@ namespace EcViewModel
 					default:
 						this.Icon = EcIconManager.Instance["error.png"];
 						break;
-					case EcResources.Logger.LogLevel.Warn:
+					case EcResources.Logger.LogLevel.EWarn:
 						this.Icon = EcIconManager.Instance["warn.png"];
 						break;
-					case EcResources.Logger.LogLevel.Info:
+					case EcResources.Logger.LogLevel.EInfo:
 						this.Icon = EcIconManager.Instance["info.png"];
 						break;
-					case EcResources.Logger.LogLevel.Debug:
+					case EcResources.Logger.LogLevel.EDebug:
 						this.Icon = EcIconManager.Instance["bug.png"];
 						break;
 				}

@@ -180,7 +180,7 @@ namespace EcViewModel
                     // Ports with nothing connected are skipped, so only linked ports are printed.
                     var connectedSlave = slave.GetConnectedSlave(port.Name);
                     if (connectedSlave == null) continue;
-                    ports.Add(GetPortNameAsString(port.Name) + ": " + connectedSlave.Name);
+                    ports.Add(GetPortNameAsString(EcSlave.SlavePort.ToEniPort(port.Name)) + ": " + connectedSlave.Name);
                 }
 
                 // Reorders the collected ports to 0..3 regardless of enumeration order. The MDP
@@ -204,9 +204,9 @@ namespace EcViewModel
                 }
 
                 // MDP Slaves
-                if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.High_Availability))
+                if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdp))
                 {  
-                    EcGatewayMdp eniGatewayMdp = slave.Gateways.GetByType(EcEniGateway.EGatewayType.Mdp) as EcGatewayMdp;
+                    EcGatewayMdp eniGatewayMdp = slave.Gateways.GetByType(EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
                     if (eniGatewayMdp != null)
                     {
                         // This Add comes after the sort loop has finished, so it has no effect on

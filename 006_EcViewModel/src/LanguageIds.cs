@@ -22,12 +22,39 @@ namespace EcViewModel
         public const int PrintPreviewTitleTopology = 910103;
         public const int PrintTitleTopology = 910104;
         public const int PrintTitleTopologyFixStructure = 910105;
+        public const int SaveChanges = 910106;
+        public const int LoadingConfiguration = 910107;
+        public const int EepromNotAvailable = 910108;
     }
 
     public static class LangResource
     {
         public const int SelectScript = 910201;
         public const int ScriptError = 910202;
+    }
+
+    /// <summary>
+    /// Texts of the get-started entries on the welcome page.
+    /// </summary>
+    public enum ID
+    {
+        eGetStarted0 = 910301,
+        eGetStarted1,
+        eGetStarted2,
+        eGetStarted3,
+        eGetStarted4,
+        eGetStarted5
+    }
+
+    /// <summary>
+    /// Texts of the cyclic task pages.
+    /// </summary>
+    public enum LanguageItems
+    {
+        ImageAmountFrames = 910401,
+        DeleteElement,
+        ErrorCyclicTaskStillInUse,
+        BoxSyncUnit
     }
 
     /// <summary>

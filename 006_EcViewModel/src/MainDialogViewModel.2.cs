@@ -597,7 +597,7 @@ namespace EcViewModel
                 }
 
                 return SelectedDeviceTreeNodeRecursive != null
-                    && SelectedDeviceTreeNodeRecursive.CurrentMode == MasterMode.Simulator;
+                    && SelectedDeviceTreeNodeRecursive.CurrentMode == MasterMode.ESimulator;
             }
         }
 

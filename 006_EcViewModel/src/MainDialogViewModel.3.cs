@@ -57,7 +57,7 @@ namespace EcViewModel
             ErrorStates.Add((int)EcErrorStates.StateIds.EEni, (int)EcEniEngineCode.ProcessImageSizeExceeded, EcErrorStates.EErrorState.ProcessImageSizeExceeded);
 
             ErrorStates.Add((int)EcErrorStates.StateIds.ECore, (int)SeldaLorCode.MainDialogEmiFolderCheckError, EcErrorStates.EErrorState.EmiFolderCheck);
-            ErrorStates.Add((int)EcErrorStates.StateIds.ECore, (int)SeldaLorCode.MainDialogEmiModelCheckError, EcErrorStates.EErrorState.EmiCheck);
+            ErrorStates.Add((int)EcErrorStates.StateIds.ECore, (int)SeldaLorCode.EStatUpdateDependenciesStopped, EcErrorStates.EErrorState.EmiCheck);
             ErrorStates.Add((int)EcErrorStates.StateIds.ECore, (int)SeldaLorCode.InvalidCustomCycle, EcErrorStates.EErrorState.CustomTaskInconsistence);
             ErrorStates.Add((int)EcErrorStates.StateIds.ECore, (int)SeldaLorCode.MainDialogEmiParserErrorImport, EcErrorStates.EErrorState.EmiImportFailed);
             ErrorStates.Add((int)EcErrorStates.StateIds.ECore, (int)SeldaLorCode.MainDialogEmiParserErrorImportPartial, EcErrorStates.EErrorState.EmiImportFailed);
@@ -169,7 +169,7 @@ namespace EcViewModel
             PluginManager.LoadPlugins(this);
             PluginManager.UpdateEmiFiles();
 
-            CurrentLogLevel = LogLevel.Info;
+            CurrentLogLevel = LogLevel.EInfo;
 
             LoadTopologyStringTable();
             _menu = new MenuItemViewModel();
@@ -266,7 +266,7 @@ namespace EcViewModel
             // get log message
             LogMsg logMsg = EcEniEngineCodeHelper.GetLogMsg(code);
 
-            if (logMsg != LogMsg.None)
+            if (logMsg != LogMsg.EUnknown)
             {
                 Logger.LogMsg(logMsg, args);
             }
@@ -303,20 +303,20 @@ namespace EcViewModel
             }
 
             // show verification dialog before esi errors are overwritten
-            if (code == SeldaLorCode.EmiParserErrorDevStatVerify)
+            if (code == SeldaLorCode.EStatOnVerifyDependencies)
             {
                 // args[0] must be an EcDevice, otherwise the cast throws.
                 PluginManager.OnVerifyDependencies((EcDevice)args[0]);
             }
 
             // update to new configuration after auto generated changes (esi errors)
-            if (code == SeldaLorCode.MainDialogEmiModelCheckError)
+            if (code == SeldaLorCode.EStatUpdateDependenciesStopped)
             {
                 PluginManager.OnUpdateDependencies((EcDevice)args[0]);
             }
 
             // do not add internal update notification
-            if (code == SeldaLorCode.EmiParserErrorDevStatUpdate)
+            if (code == SeldaLorCode.EStatUpdateDependenciesStarted)
             {
                 return;
             }
@@ -328,7 +328,7 @@ namespace EcViewModel
 
             // As for the engine codes, codes below 200 only drive the error states and produce no
             // log entry.
-            if (code != SeldaLorCode.None && (int)code < 200)
+            if (code != SeldaLorCode.EUnknown && (int)code < 200)
             {
                 return;
             }
@@ -339,7 +339,7 @@ namespace EcViewModel
                 return;
             }
 
-            if (code == SeldaLorCode.None)
+            if (code == SeldaLorCode.EUnknown)
             {
                 return;
             }
@@ -347,19 +347,19 @@ namespace EcViewModel
             // get log message
             LogMsg logMsg = SeldaLorCodeHelper.GetLogMsg(code);
             
-            if (logMsg == LogMsg.ImportSlaveInfoError)
+            if (logMsg == LogMsg.EErrReadingEsiFileFailed)
             {
                 // args[0] and args[1] are small ints offset by 31100 into the language table, e.g.
                 // 2 selects text 31102.
-                Logger.LogMsg(LogLevel.Warning, string.Format(EcLanguageManager.Instance[(int)logMsg].Text, EcLanguageManager.Instance[(int)args[0] + 31100].Text, EcLanguageManager.Instance[(int)args[1] + 31100].Text));
+                Logger.LogMsg(LogLevel.EWarn, string.Format(EcLanguageManager.Instance[(int)logMsg].Text, EcLanguageManager.Instance[(int)args[0] + 31100].Text, EcLanguageManager.Instance[(int)args[1] + 31100].Text));
             }
             else if (logMsg == LogMsg.DedicatedOpenProgressEnr)
             {
                 // args[0] is formatted as given; args[1] and args[2] are ints offset by 31100 into
                 // the language table.
-                Logger.LogMsg(LogLevel.Info, string.Format(EcLanguageManager.Instance[(int)logMsg].Text, args[0], EcLanguageManager.Instance[(int)args[1] + 31100].Text, EcLanguageManager.Instance[(int)args[2] + 31100].Text));
+                Logger.LogMsg(LogLevel.EInfo, string.Format(EcLanguageManager.Instance[(int)logMsg].Text, args[0], EcLanguageManager.Instance[(int)args[1] + 31100].Text, EcLanguageManager.Instance[(int)args[2] + 31100].Text));
             }
-            else if (logMsg == LogMsg.McTriggerEmergency)
+            else if (logMsg == LogMsg.EErrCoeEmergency)
             {
                 // The emergency arguments must arrive boxed in exactly these types (ushort, uint,
                 // uint, uint, ushort, byte, then five bytes), because unboxing to any other type
@@ -380,14 +380,14 @@ namespace EcViewModel
                 var eecText = EcEecManager.Instance.GetErrorMessage(emerg);
                 if (eecText != null)
                 {
-                    Logger.LogMsg(LogLevel.Error, eecText);
+                    Logger.LogMsg(LogLevel.EError, eecText);
                 }
                 else
                 {
-                    Logger.LogMsg(LogMsg.McTriggerEmergency, emerg.StationAddress, emerg.VendorId, emerg.ProductCode, emerg.RevisionNo, emerg.ErrorCode, emerg.ErrorRegister, emerg.Data[0], emerg.Data[1], emerg.Data[2], emerg.Data[3], emerg.Data[4]);
+                    Logger.LogMsg(LogMsg.EErrCoeEmergency, emerg.StationAddress, emerg.VendorId, emerg.ProductCode, emerg.RevisionNo, emerg.ErrorCode, emerg.ErrorRegister, emerg.Data[0], emerg.Data[1], emerg.Data[2], emerg.Data[3], emerg.Data[4]);
                 }
             }
-            else if (logMsg == LogMsg.CheckFwVersionFails && (int)args[0] > (int)args[1])
+            else if (logMsg == LogMsg.EErrInCompatibleConfigFileVersion && (int)args[0] > (int)args[1])
             {
                 EtherCATConfigurationException ex = new EtherCATConfigurationException("Failed to ecc version compatible.");
                 ExitCodeUtility.SetECATDataVersionErrorCode(ex);
@@ -395,13 +395,13 @@ namespace EcViewModel
                 // notification; the exit code is set before throwing.
                 throw ex;
             }
-            else if (logMsg == LogMsg.CheckFwVersionFails || logMsg == LogMsg.CheckOpenFails)
+            else if (logMsg == LogMsg.EErrInCompatibleConfigFileVersion || logMsg == LogMsg.EErrLoadingConfigFile)
             {
                 EtherCATConfigurationException ex = new EtherCATConfigurationException("Failed to open.");
                 ExitCodeUtility.SetOpenErrorCode(ex);
                 throw ex;
             }
-            else if (logMsg != LogMsg.None)
+            else if (logMsg != LogMsg.EUnknown)
             {
                 Logger.LogMsg(logMsg, args);
             }
@@ -413,7 +413,7 @@ namespace EcViewModel
             // The "network complete" message is suppressed in the analyser and inspector modes.
             if (!ViewModelSettings.UseEcLyserMode && !ViewModelSettings.UseEcInspectorMode)
             {
-                Logger.LogMsg(LogMsg.NetworkComplete); // problems have been fixed
+                Logger.LogMsg(LogMsg.EInfEniErrorsSolved); // problems have been fixed
             }
         }
         #endregion
@@ -439,7 +439,7 @@ namespace EcViewModel
             return newSlave;
         }
 
-        public EcSlave AppendSlave(EcSlave slave, uint vendorId, uint productCode, uint revisionNo, EcSlave.SlavePort.PortName outputPort = EcSlave.SlavePort.PortName.NoPort)
+        public EcSlave AppendSlave(EcSlave slave, uint vendorId, uint productCode, uint revisionNo, EcSlave.SlavePort.PortName outputPort = EcSlave.SlavePort.PortName.EPortUndef)
         {
             EcSlave newSlave = slave.Device.CreateSlave(vendorId, productCode, revisionNo);
             slave.AppendSlave(newSlave, outputPort, false);
@@ -474,7 +474,7 @@ namespace EcViewModel
         {
             // Module operations only work on slaves with an MDP gateway; slaves without one return
             // false.
-            EcGatewayMdp mdp = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.EMdp) as EcGatewayMdp;
+            EcGatewayMdp mdp = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
             if (mdp == null)
             {
                 return false;
@@ -500,7 +500,7 @@ namespace EcViewModel
 
         public bool RemoveModule(EcSlave slave, uint slotNr)
         {
-            EcGatewayMdp mdp = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.EMdp) as EcGatewayMdp;
+            EcGatewayMdp mdp = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
             if (mdp == null)
             {
                 return false;
@@ -524,7 +524,7 @@ namespace EcViewModel
 
         public bool MoveModule(EcSlave slave, uint fromSlotNr, uint toSlotNr)
         {
-            EcGatewayMdp mdp = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.EMdp) as EcGatewayMdp;
+            EcGatewayMdp mdp = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
             if (mdp == null)
             {
                 return false;

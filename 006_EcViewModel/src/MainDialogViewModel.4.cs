@@ -24,7 +24,7 @@ namespace EcViewModel
       IList<MenuItemViewModel> menuItems = Menu.MenuItems;
       menuItems.Clear();
 
-      if(ViewModelSettings.BootMode == ViewModelSettings.ViewModelBootMode.EConfigurationMode)
+      if(ViewModelSettings.BootMode == BootMode.SET)
       {
         _fileMenu = new MenuItemViewModel() { FallbackText = "File", LanguageId = 1 };
         _fileMenu.MenuItems.Add(new MenuItemViewModel() { FallbackText = "Export ENI", LanguageId = 204, Command = ExportEniCommand, InputGestureText = "Ctrl+E" });
@@ -252,7 +252,7 @@ namespace EcViewModel
         // A device node gets built-in workspaces only when the boot mode and the current operation
         // mode match (configuration with EConfig, otherwise EDiagnose). In any other case only
         // plugins can add tabs.
-        if(ViewModelSettings.BootMode == ViewModelSettings.ViewModelBootMode.EConfigurationMode)
+        if(ViewModelSettings.BootMode == BootMode.SET)
         {
           if(_currOpMode == OperationMode.EConfig)
           {
@@ -267,7 +267,7 @@ namespace EcViewModel
           }
         }
 
-        PluginManager.UpdateWorkspaces(_workspaces, EcViewPlugin.EcViewPluginBase.ENodeType.EDeviceNode, _currOpMode == OperationMode.EConfig, _expertModeOn);
+        PluginManager.UpdateWorkspaces(_workspaces, EcViewPlugin.EcViewPluginBase.ENodeType.EMaster, _currOpMode == OperationMode.EConfig, _expertModeOn);
       }
       else if(SelectedSlaveTreeNode != null)
       {
@@ -284,7 +284,7 @@ namespace EcViewModel
           UpdateAvailWorkspacesForSlaveAndDiag();
         }
 
-        PluginManager.UpdateWorkspaces(_workspaces, EcViewPlugin.EcViewPluginBase.ENodeType.ESlaveNode, _currOpMode == OperationMode.EConfig, _expertModeOn);
+        PluginManager.UpdateWorkspaces(_workspaces, EcViewPlugin.EcViewPluginBase.ENodeType.ESlave, _currOpMode == OperationMode.EConfig, _expertModeOn);
       }
       else if(SelectedMdpSlotTreeNode != null) // for MDP slots
       {
@@ -301,7 +301,7 @@ namespace EcViewModel
         ((EcViewModel.ItemVM.CoeOdViewModel)SelectedMdpSlotTreeNode.ViewModels["CoeOd"]).Online = (_currOpMode == OperationMode.EDiagnose);
         _workspaces.Add(_workspaceSlaveMdpCoeOd);
 
-        PluginManager.UpdateWorkspaces(_workspaces, EcViewPlugin.EcViewPluginBase.ENodeType.EMdpSlotNode, _currOpMode == OperationMode.EConfig, _expertModeOn);
+        PluginManager.UpdateWorkspaces(_workspaces, EcViewPlugin.EcViewPluginBase.ENodeType.ESlot, _currOpMode == OperationMode.EConfig, _expertModeOn);
       }
       else if(SelectedGatewaySlaveTreeNode != null) // for gateway slaves
       {
@@ -317,7 +317,7 @@ namespace EcViewModel
           _workspaces.Add(_workspaceSlaveGatewaySlavePdoMapping);
         }
 
-        PluginManager.UpdateWorkspaces(_workspaces, EcViewPlugin.EcViewPluginBase.ENodeType.EGatewaySlaveNode, (_currOpMode == OperationMode.EConfig), _expertModeOn);
+        PluginManager.UpdateWorkspaces(_workspaces, EcViewPlugin.EcViewPluginBase.ENodeType.EGateway, (_currOpMode == OperationMode.EConfig), _expertModeOn);
 
     }
       // Plugins are told about the new node after the list is final, even when nothing is
@@ -397,7 +397,7 @@ namespace EcViewModel
       // The MDP tab starts from the EnhancedLinkEmulation support. Imported safety slaves, SCI
       // devices, slaves without a gateway and activated gateways with slave enumeration all turn
       // it off.
-      bool sEnableSupportMdp = sSlave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.EEnhancedLinkEmulation);
+      bool sEnableSupportMdp = sSlave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.EMdp);
 
       if (sSlave.IsImportedSafetySlave) // do not add MDP for imported safety slave
       {
@@ -467,7 +467,7 @@ namespace EcViewModel
         {
           _workspaces.Add(_workspaceSlaveCoEInitCmds);
         }
-        if(sSlave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.ECoeOd))
+        if(sSlave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.ECoeOfflineOd))
         {
           ((EcViewModel.ItemVM.CoeOdViewModel)SelectedSlaveTreeNode.ViewModels["CoeOd"]).Online = false;
           _workspaces.Add(_workspaceSlaveCoeOd);
@@ -511,11 +511,11 @@ namespace EcViewModel
         _workspaces.Add(_workspaceSlaveDiagEx);
 
         // apply COE-OD only if slave supports COE
-        if(sSlaveVm.Slave.IsSupported(SeldaLor.EcSlave.EFeature.ECoE))
+        if(sSlaveVm.Slave.IsSupported(SeldaLor.EcSlave.EFeature.ECoeOnlineOd))
         {
           ((EcViewModel.ItemVM.CoeOdViewModel)SelectedSlaveTreeNode.ViewModels["CoeOd"]).Online = true;
           if(sSlaveVm.Slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.ECoe) &&
-             sSlaveVm.Slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.ECoeOd))
+             sSlaveVm.Slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.ECoeOfflineOd))
           {
             _workspaces.Add(_workspaceSlaveDiagCoeAndMixed);
           }
@@ -538,14 +538,14 @@ namespace EcViewModel
         }
 
         // apply COE-OD only if slave supports COE
-        if (sSlaveVm.Slave.IsSupported(SeldaLor.EcSlave.EFeature.ECoE))
+        if (sSlaveVm.Slave.IsSupported(SeldaLor.EcSlave.EFeature.ECoeOnlineOd))
         {
           ((EcViewModel.ItemVM.CoeOdViewModel)SelectedSlaveTreeNode.ViewModels["CoeOd"]).Online = true;
-          bool sDeviceSupportsCoE_CoEMixedAndSdoInfo = sSlaveVm.Slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.ECoe) && sSlaveVm.Slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.ECoeOd);
+          bool sDeviceSupportsCoE_CoEMixedAndSdoInfo = sSlaveVm.Slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.ECoe) && sSlaveVm.Slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.ECoeOfflineOd);
           
           if (_expertModeOn)
           {
-            bool sDeviceIsSupportingEITHER_SdoInfoOrMixedOd = sSlaveVm.Slave.IsSupported(SeldaLor.EcSlave.EFeature.ECoeSdoInfo) || sSlaveVm.Slave.IsSupported(SeldaLor.EcSlave.EFeature.ECoeMixedOd);
+            bool sDeviceIsSupportingEITHER_SdoInfoOrMixedOd = sSlaveVm.Slave.IsSupported(SeldaLor.EcSlave.EFeature.ECoeSdoInfoOnlineSupported) || sSlaveVm.Slave.IsSupported(SeldaLor.EcSlave.EFeature.ECoeSdoInfoOnlineNotSupported);
             // Side effect: when the slave reports neither SDO info nor mixed OD, one of the two is
             // set on the slave here. ENI support for CoE comes first, then IsSdoInfoSupported.
             // After this, the checks below see a supported feature.
@@ -555,34 +555,34 @@ namespace EcViewModel
               {
                 if (sSlaveVm.Slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.ECoeSdoInfo))
                 {
-                  sSlaveVm.Slave.SetSupported(SeldaLor.EcSlave.EFeature.ECoeSdoInfo);
+                  sSlaveVm.Slave.SetSupported(SeldaLor.EcSlave.EFeature.ECoeSdoInfoOnlineSupported);
                 }
                 else
                 {
-                  sSlaveVm.Slave.SetSupported(SeldaLor.EcSlave.EFeature.ECoeMixedOd);
+                  sSlaveVm.Slave.SetSupported(SeldaLor.EcSlave.EFeature.ECoeSdoInfoOnlineNotSupported);
                 }
               }
               else if (sSlaveVm.Slave.IsSdoInfoSupported())
               {
-                sSlaveVm.Slave.SetSupported(SeldaLor.EcSlave.EFeature.ECoeSdoInfo);
+                sSlaveVm.Slave.SetSupported(SeldaLor.EcSlave.EFeature.ECoeSdoInfoOnlineSupported);
               }
               else
               {
-                sSlaveVm.Slave.SetSupported(SeldaLor.EcSlave.EFeature.ECoeMixedOd);
+                sSlaveVm.Slave.SetSupported(SeldaLor.EcSlave.EFeature.ECoeSdoInfoOnlineNotSupported);
               }
             }
         
             // The four cases map SDO info support and combined ENI CoE+CoeOd support onto the four
             // CoE diagnosis tab variants.
-            if (sSlaveVm.Slave.IsSupported(SeldaLor.EcSlave.EFeature.ECoeSdoInfo) && sDeviceSupportsCoE_CoEMixedAndSdoInfo) // SdoInfoOd + CoeOd + MixedOd
+            if (sSlaveVm.Slave.IsSupported(SeldaLor.EcSlave.EFeature.ECoeSdoInfoOnlineSupported) && sDeviceSupportsCoE_CoEMixedAndSdoInfo) // SdoInfoOd + CoeOd + MixedOd
             {
               _workspaces.Add(_workspaceSlaveDiagCoeAll);
             }
-            else if (sSlaveVm.Slave.IsSupported(SeldaLor.EcSlave.EFeature.ECoeSdoInfo) && !sDeviceSupportsCoE_CoEMixedAndSdoInfo)
+            else if (sSlaveVm.Slave.IsSupported(SeldaLor.EcSlave.EFeature.ECoeSdoInfoOnlineSupported) && !sDeviceSupportsCoE_CoEMixedAndSdoInfo)
             {
               _workspaces.Add(_workspaceSlaveDiagCoeAndSdoInfo);
             }
-            else if (!sSlaveVm.Slave.IsSupported(SeldaLor.EcSlave.EFeature.ECoeSdoInfo) && sDeviceSupportsCoE_CoEMixedAndSdoInfo)
+            else if (!sSlaveVm.Slave.IsSupported(SeldaLor.EcSlave.EFeature.ECoeSdoInfoOnlineSupported) && sDeviceSupportsCoE_CoEMixedAndSdoInfo)
             {
               _workspaces.Add(_workspaceSlaveDiagCoeAndMixed);
             }
@@ -605,7 +605,7 @@ namespace EcViewModel
               // The diag history tab needs a non-zero registry switch and ENI support. A missing
               // value (null) counts as off.
               int? sSubDevDiagHistory = RegistryAccessor.GetEnableSubDeviceDiagHistory();
-        if(sSubDevDiagHistory != null && sSubDevDiagHistory != 0 && sSlaveVm.Slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.EDiagHistory))
+        if(sSubDevDiagHistory != null && sSubDevDiagHistory != 0 && sSlaveVm.Slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.ECoeDiagHistory))
         {
           _workspaces.Add(_workspaceSlaveDiagHistory);
         }

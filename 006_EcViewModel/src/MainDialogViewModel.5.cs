@@ -78,17 +78,17 @@ namespace EcViewModel {
                         dev.StopPcap();
                         IsRecording = false;
                     }
-                    if (dev.CurrentMode == EcDeviceCfgSettings.MasterMode.Master) {
-                        dev.ToggleJobTask(false);
+                    if (dev.CurrentMode == EcDeviceCfgSettings.MasterMode.ELocal) {
+                        dev.ToggleJobTask(false, 1.0);
                         // Only a master above PreOperational is dropped back to it. After that,
                         // Disconnect runs with cyclic traffic already stopped by
                         // ToggleJobTask(false).
-                        if (dev.Device.GetMasterState() > EcEtherCatState.EcPreOperational) {
-                            dev.Device.SetMasterState(EcEtherCatState.EcPreOperational);
+                        if (dev.Device.GetMasterState() > EcEtherCatState.EPreop) {
+                            dev.Device.SetMasterState(EcEtherCatState.EPreop);
                         }
                     }
 
-                    if (dev.CurrentMode == EcDeviceCfgSettings.MasterMode.CaptureFile) {
+                    if (dev.CurrentMode == EcDeviceCfgSettings.MasterMode.ECaptureFile) {
                         if (dev.Device.CaptureFile != null) {
                             // The position of the current snapshot is stored so that the next
                             // diagnosis session can resume the capture file at the same snapshot.
@@ -109,7 +109,7 @@ namespace EcViewModel {
                     }
                     // A simulator unit re-arms the trigger on exit, so the trigger is active again
                     // for the next session.
-                    if (dev.CurrentMode == EcDeviceCfgSettings.MasterMode.SimulatorUnit) {
+                    if (dev.CurrentMode == EcDeviceCfgSettings.MasterMode.ESimulator) {
                         ActivateTrigger = true;
                     }
 
@@ -142,7 +142,7 @@ namespace EcViewModel {
                     foreach (DeviceViewModel device in TreeViewModelCollection) {
                         // This is a pre-check pass. If any device is Unused, the switch is refused
                         // before any device is connected or any start script runs.
-                        if (device.CurrentMode == EcDeviceCfgSettings.MasterMode.Unused) {
+                        if (device.CurrentMode == EcDeviceCfgSettings.MasterMode.EOffline) {
                             DialogService.ServiceLocator.Resolve<IDialogService>().
                                 ShowMessageBox(this, string.Format(LangMan[327].Text, device.DeviceName),
                                 EcDefaultSettings.ProductName, MessageBoxButton.OK, MessageBoxImage.Information);
@@ -154,7 +154,7 @@ namespace EcViewModel {
 
                 if (!error) {
                     foreach (DeviceViewModel dev in TreeViewModelCollection) {
-                        if (dev.CurrentMode != EcDeviceCfgSettings.MasterMode.Unused) {
+                        if (dev.CurrentMode != EcDeviceCfgSettings.MasterMode.EOffline) {
                             if (dev.IsScriptModeActive) {
                                 dev.ExecuteActiveDiagStartScripts();
                             }
@@ -165,7 +165,7 @@ namespace EcViewModel {
                             IoDevicesVm.BackupTriggerFromConfigMode(dev.Device);
 
                             if (!dev.Connect()) {
-                                if (dev.CurrentMode == EcDeviceCfgSettings.MasterMode.Unused &&
+                                if (dev.CurrentMode == EcDeviceCfgSettings.MasterMode.EOffline &&
                                     TreeViewModelCollection.Count == 1) {
                                     DialogService.ServiceLocator.Resolve<IDialogService>().
                                         ShowMessageBox(this, string.Format(LangMan[327].Text, dev.DeviceName),

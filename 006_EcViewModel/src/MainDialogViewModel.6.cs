@@ -101,9 +101,9 @@ namespace EcViewModel
             var dlg = new EditEmiFilesDialogViewModel(this);
             var dlgMan = ServiceLocator.Resolve<IDialogService>();
             dlgMan.ShowDialog(this, dlg);
-            // Any result other than None means the dialog was cancelled, so the EMI files are not
+            // Any result other than OK means the dialog was cancelled, so the EMI files are not
             // reloaded.
-            if (dlg.DialogResult != MessageBoxResult.None)
+            if (dlg.DialogResult != DialogResultType.OK)
                 return;
             PluginManager.UpdateEmiFiles();
             if (_welcomePageViewModel != null)
@@ -698,9 +698,9 @@ namespace EcViewModel
             };
             IDialogService dialogMan = ServiceLocator.Resolve<IDialogService>();
             dialogMan.ShowDialog( this, vm );
-            // As with the other settings dialogs, only a None result commits the values. Any other
+            // As with the other settings dialogs, only an OK result commits the values. Any other
             // result leaves the settings unchanged.
-            if ( vm.DialogResult != MessageBoxResult.None )
+            if ( vm.DialogResult != DialogResultType.OK )
                 return;
 
             ViewModelSettings.ProjectTemplate.Path = vm.ProjectTemplatePath;
@@ -803,7 +803,7 @@ namespace EcViewModel
 
             IDialogService dialogMan = ServiceLocator.Resolve<IDialogService>();
             dialogMan.ShowDialog( this, vm );
-            if ( vm.DialogResult != MessageBoxResult.None )
+            if ( vm.DialogResult != DialogResultType.OK )
                 return;
 
             ViewModelSettings.CaptureFileSettings.Folder = vm.Folder;
@@ -881,7 +881,7 @@ namespace EcViewModel
             
             IDialogService dialogMan = ServiceLocator.Resolve<IDialogService>();
             dialogMan.ShowDialog(this, vm);
-            if (vm.DialogResult != MessageBoxResult.None)
+            if (vm.DialogResult != DialogResultType.OK)
                 return;
 
             ViewModelSettings.PcapFileSettings.Folder = vm.Folder;
@@ -918,7 +918,7 @@ namespace EcViewModel
             
             IDialogService dialogMan = ServiceLocator.Resolve<IDialogService>();
             dialogMan.ShowDialog(this, vm);
-            if (vm.DialogResult != MessageBoxResult.None)
+            if (vm.DialogResult != DialogResultType.OK)
                 return;
 
             EcDefaultSettings.FoeFolderPath = vm.Folder;

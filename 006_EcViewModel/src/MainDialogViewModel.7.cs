@@ -260,7 +260,7 @@ namespace EcViewModel
         {
             foreach (DeviceViewModel dvm in TreeViewModelCollection)
             {
-                if (dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.CAPTURE)
+                if (dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.EPcapFile)
                 {
                     dvm.RunPcapCycles(PcapCounter);
                     break;
@@ -272,7 +272,7 @@ namespace EcViewModel
         {
             foreach (DeviceViewModel dvm in TreeViewModelCollection)
             {
-                if (dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.CAPTURE)
+                if (dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.EPcapFile)
                 {
                     dvm.ToggleJobTask(false, SpeedFactor);
                     break;
@@ -284,7 +284,7 @@ namespace EcViewModel
         {
             foreach (DeviceViewModel dvm in TreeViewModelCollection)
             {
-                if (dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.CAPTURE)
+                if (dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.EPcapFile)
                 {
                     dvm.ChangeSpeedFactor(speedfactor);
                     break;
@@ -296,7 +296,7 @@ namespace EcViewModel
         {
             foreach (DeviceViewModel dvm in TreeViewModelCollection)
             {
-                if (dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.CAPTURE)
+                if (dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.EPcapFile)
                 {
                     dvm.ToggleActivateTrigger(activate);
                     break;
@@ -308,7 +308,7 @@ namespace EcViewModel
         {
             foreach (DeviceViewModel dvm in TreeViewModelCollection)
             {
-                if (dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.PREOP)
+                if (dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.ELocal)
                 {
                     dvm.ToggleJobTask(false, 1.0);
                     break;
@@ -320,7 +320,7 @@ namespace EcViewModel
         {
             foreach (DeviceViewModel dvm in TreeViewModelCollection)
             {
-                if (dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.CAPTURE || dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.PREOP)
+                if (dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.EPcapFile || dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.ELocal)
                 {
                     dvm.ToggleJobTask(true, 1.0);
                     break;
@@ -332,7 +332,7 @@ namespace EcViewModel
         {
             foreach (DeviceViewModel dvm in TreeViewModelCollection)
             {
-                if (dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.CAPTURE || dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.PREOP)
+                if (dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.EPcapFile || dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.ELocal)
                 {
                     dvm.ToggleJobTask(true, 1.0);
 
@@ -351,7 +351,7 @@ namespace EcViewModel
         {
             foreach (DeviceViewModel dvm in TreeViewModelCollection)
             {
-                if (dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.CAPTURE)
+                if (dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.EPcapFile)
                 {
                     return dvm.GetPercentPcap();
                 }
@@ -363,7 +363,7 @@ namespace EcViewModel
         {
             foreach (DeviceViewModel dvm in TreeViewModelCollection)
             {
-                if (dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.CAPTURE)
+                if (dvm.CurrentMode == EcDeviceCfgSettings.MasterMode.EPcapFile)
                 {
                     return dvm.GetCyclesProcessed();
                 }
@@ -568,7 +568,7 @@ namespace EcViewModel
         /// <summary>
         /// Request connect option
         /// </summary>
-        private DialogResult ShowConnectOption()
+        private DialogResultType ShowConnectOption()
         {
             CfgMasterGeneralViewModel pageViewModelConnect
                 = GetFirstDevice().ViewModels["General"] as CfgMasterGeneralViewModel;
@@ -579,7 +579,7 @@ namespace EcViewModel
             ConnectionOptionsDialogViewModel dialog
                 = new ConnectionOptionsDialogViewModel(pageViewModelConnect);
             ServiceLocator.Resolve<IDialogService>().ShowDialog(this, dialog);
-            if(dialog.DialogResult != DialogResult.EOk)
+            if(dialog.DialogResult != DialogResultType.OK)
             {
                 return dialog.DialogResult;
             }
@@ -602,7 +602,7 @@ namespace EcViewModel
         private void SwitchConnection(EcDeviceCfgSettings.MasterMode masterMode)
         {
             // Connection to the network adapter
-            if(masterMode == EcDeviceCfgSettings.MasterMode.PREOP)
+            if(masterMode == EcDeviceCfgSettings.MasterMode.ELocal)
             {
                 (GetFirstDevice().ViewModels["General"] as CfgMasterGeneralViewModel).LocalConnect();
             }
@@ -614,12 +614,12 @@ namespace EcViewModel
         /// <returns></returns>
         public bool InitializeConnection()
         {
-            DialogResult result = ShowConnectOption();
-            if (DialogResult.ECancel == result)
+            DialogResultType result = ShowConnectOption();
+            if (DialogResultType.Cancel == result)
             {
                 return false;
             }
-            this.SwitchConnection(EcDeviceCfgSettings.MasterMode.PREOP);
+            this.SwitchConnection(EcDeviceCfgSettings.MasterMode.ELocal);
             return true;
         }
 
@@ -689,35 +689,35 @@ namespace EcViewModel
         {
             public string Get(ETreeOpErrCode opErrCode, string defValue)
             {
-                if (opErrCode == ETreeOpErrCode.EPosNoChild)
+                if (opErrCode == ETreeOpErrCode.EBuildSubTree)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(5691);
                 }
-                else if (opErrCode == ETreeOpErrCode.EPosNoDevName)
+                else if (opErrCode == ETreeOpErrCode.EInvalidSubTree)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(5692);
                 }
-                else if (opErrCode == ETreeOpErrCode.EPosDupDevName)
+                else if (opErrCode == ETreeOpErrCode.EInvalidRefSlaveCount)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(5693);
                 }
-                else if (opErrCode == ETreeOpErrCode.EOccurAutoChange)
+                else if (opErrCode == ETreeOpErrCode.EInvalidConnectionCount)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(5694);
                 }
-                else if (opErrCode == ETreeOpErrCode.EOccurDevName)
+                else if (opErrCode == ETreeOpErrCode.EMissingGroupMembers)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(5695);
                 }
-                else if (opErrCode == ETreeOpErrCode.EOccurAutoDisable)
+                else if (opErrCode == ETreeOpErrCode.ENoCompatiblePortFound)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(5696);
                 }
-                else if (opErrCode == ETreeOpErrCode.EOccurVendorID)
+                else if (opErrCode == ETreeOpErrCode.ESlaveConnectedToHcGroup)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(5697);
                 }
-                else if (opErrCode == ETreeOpErrCode.EOccurProductCode)
+                else if (opErrCode == ETreeOpErrCode.ESlaveHasCopyLinks)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(5698);
                 }
@@ -732,47 +732,47 @@ namespace EcViewModel
 
             public string Get(EErrorType errorType, string defValue)
             {
-                if (errorType == EErrorType.ENoSlaveFound)
+                if (errorType == EErrorType.EInfNoError)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3350);
                 }
-                else if (errorType == EErrorType.EEEPROMReadFault)
+                else if (errorType == EErrorType.EInfNotAvailable)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3351);
                 }
-                else if (errorType == EErrorType.EConfiguredIdentNotMatch)
+                else if (errorType == EErrorType.EWrnDisturbedConnection)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3352);
                 }
-                else if (errorType == EErrorType.EConfiguredTypeNotMatch)
+                else if (errorType == EErrorType.EWrnLineBreak)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3353);
                 }
-                else if (errorType == EErrorType.EConfiguredVendorNotMatch)
+                else if (errorType == EErrorType.EWrnLinkMissing)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3354);
                 }
-                else if (errorType == EErrorType.EActualIdentNotMatch)
+                else if (errorType == EErrorType.EWrnDisturbedPort)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3352);
                 }
-                else if (errorType == EErrorType.EActualTypeNotMatch)
+                else if (errorType == EErrorType.EWrnMultiple)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3356);
                 }
-                else if (errorType == EErrorType.EMasterInitCommunicationFailed)
+                else if (errorType == EErrorType.EErrBadConnection)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3355);
                 }
-                else if (errorType == EErrorType.EMasterInitCommunicationFailed2)
+                else if (errorType == EErrorType.EErrBadPort)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3355);
                 }
-                else if (errorType == EErrorType.EInvalidSlaveDescription)
+                else if (errorType == EErrorType.EErrMultiple)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3370);
                 }
-                else if (errorType == EErrorType.EFatalInternalLinuxError)
+                else if (errorType == EErrorType.EErrMultipleMixed)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3371);
                 }
@@ -781,43 +781,43 @@ namespace EcViewModel
 
             public string Get(SeldaLor.EcDeviceDiagDiagnostic.EMsgCode desc, string defValue)
             {
-                if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.EEEProm)
+                if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.EReferManual)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3360);
                 }
-                else if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.ERegister)
+                else if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.ENoMoreDetails)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3361);
                 }
-                else if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.EReceivedOtherError)
+                else if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.EDisableSyncManagerWatchdog)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3362);
                 }
-                else if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.EFileName)
+                else if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.EValidateRealtimeSupport)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3363);
                 }
-                else if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.EPDIParam)
+                else if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.EValidateMdpConfiguration)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3364);
                 }
-                else if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.ECyclicData)
+                else if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.EValidatePdoConfiguration)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3365);
                 }
-                else if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.EMissConfigSlave)
+                else if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.ELinkMissing)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3366);
                 }
-                else if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.EStatisticData)
+                else if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.ELineBreak)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3367);
                 }
-                else if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.EEEPRomFileSize)
+                else if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.EValidatePort)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3368);
                 }
-                else if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.EInitCommands)
+                else if (desc == SeldaLor.EcDeviceDiagDiagnostic.EMsgCode.EValidateConnection)
                 {
                     return EcResources.Language.EcLanguageManager.Instance.GetText(3369);
                 }
@@ -1021,57 +1021,57 @@ namespace EcViewModel
             {
                 switch (code)
                 {
-                    case SeldaLor.EcExportHtml.EMsgCode.NamespaceName:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgTitleTopology:
                         return 5701;
-                    case SeldaLor.EcExportHtml.EMsgCode.Date:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgTitleDiagStatistic:
                         return 7122;
-                    case SeldaLor.EcExportHtml.EMsgCode.HeaderCheckResult:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgMaster:
                         return 5702;
-                    case SeldaLor.EcExportHtml.EMsgCode.HeaderBusCycleTime:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgSlaves:
                         return 5703;
-                    case SeldaLor.EcExportHtml.EMsgCode.HeaderMasterName:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgSlavesPart:
                         return 5704;
-                    case SeldaLor.EcExportHtml.EMsgCode.HeaderPartNumber:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgTopology:
                         return 5705;
-                    case SeldaLor.EcExportHtml.EMsgCode.HeaderConfiguredSlaveCount:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgTopologyPart:
                         return 5706;
-                    case SeldaLor.EcExportHtml.EMsgCode.CyclicData1:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgTopologyAddress:
                         return 5710;
-                    case SeldaLor.EcExportHtml.EMsgCode.CyclicData2:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgTopologyName:
                         return 5711;
-                    case SeldaLor.EcExportHtml.EMsgCode.CyclicData3:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgTopologyType:
                         return 5712;
-                    case SeldaLor.EcExportHtml.EMsgCode.CyclicData4:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgTopologyPorts:
                         return 5713;
-                    case SeldaLor.EcExportHtml.EMsgCode.StatisticsBlock1:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgProjectInfo:
                         return 5720;
-                    case SeldaLor.EcExportHtml.EMsgCode.StatisticsBlock2:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgProjectInfoName:
                         return 5721;
-                    case SeldaLor.EcExportHtml.EMsgCode.StatisticsBlock3:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgProjectInfoValue:
                         return 5722;
-                    case SeldaLor.EcExportHtml.EMsgCode.StatisticsBlock4:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgInfoProjectName:
                         return 5723;
-                    case SeldaLor.EcExportHtml.EMsgCode.StatisticsBlock5:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgInfoProgramVersion:
                         return 5724;
-                    case SeldaLor.EcExportHtml.EMsgCode.StatisticsBlock6:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgInfoPrintDate:
                         return 5725;
-                    case SeldaLor.EcExportHtml.EMsgCode.StatisticsBlock7:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgInfoProjectNameUnknown:
                         return 5726;
-                    case SeldaLor.EcExportHtml.EMsgCode.DiagnosisBlock1:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgInputProcessImage:
                         return 5730;
-                    case SeldaLor.EcExportHtml.EMsgCode.DiagnosisBlock2:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgInputProcessImagePart:
                         return 5731;
-                    case SeldaLor.EcExportHtml.EMsgCode.DiagnosisBlock3:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgOutputProcessImage:
                         return 5732;
-                    case SeldaLor.EcExportHtml.EMsgCode.DiagnosisBlock4:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgOutputProcessImagePart:
                         return 5733;
-                    case SeldaLor.EcExportHtml.EMsgCode.DiagnosisBlock5:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgProcessImageName:
                         return 5734;
-                    case SeldaLor.EcExportHtml.EMsgCode.DiagnosisBlock6:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgProcessImageOffset:
                         return 5735;
-                    case SeldaLor.EcExportHtml.EMsgCode.DiagnosisBlock7:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgProcessImageDatatype:
                         return 5736;
-                    case SeldaLor.EcExportHtml.EMsgCode.DiagnosisBlock8:
+                    case SeldaLor.EcExportHtml.EMsgCode.EMsgProcessImageSize:
                         return 5737;
                     default: return 0;
                 }

@@ -97,9 +97,9 @@ namespace EcViewModel
         private readonly PluginManager _pluginManager = new PluginManager();
         private Theme _currentTheme;
         /// <summary>
-        /// Starts at Critical, so only critical messages are logged until the level is changed.
+        /// Starts at EError, so only error messages are logged until the level is changed.
         /// </summary>
-        private LogLevel _currentLogLevel = LogLevel.Critical;
+        private LogLevel _currentLogLevel = LogLevel.EError;
         private readonly MenuItemViewModel _menu;
         private MenuItemViewModel _fileMenu;
         private MenuItemViewModel _viewMenu;
@@ -282,7 +282,7 @@ namespace EcViewModel
         {
             // Forces the master into local mode. CanLocalConnect decides whether this is allowed
             // in the current state.
-            get { return _localConnectionCommand ?? (_localConnectionCommand = new RelayCommand(param => SwitchConnection(EcDeviceCfgSettings.MasterMode.Local), param => CanLocalConnect)); }
+            get { return _localConnectionCommand ?? (_localConnectionCommand = new RelayCommand(param => SwitchConnection(EcDeviceCfgSettings.MasterMode.ELocal), param => CanLocalConnect)); }
         }
 
         public ICommand DiagStartCommand

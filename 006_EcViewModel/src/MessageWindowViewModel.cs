@@ -55,9 +55,9 @@ namespace EcViewModel {
 
             // Map of log level string.
             private static readonly Dictionary<EcResources.Logger.LogLevel, string> _logLevelNameDic =
-                        new Dictionary<EcResources.Logger.LogLevel, string>{{EcResources.Logger.LogLevel.info, EcLanguageManager.Instance[103703].Text},
-                                                         { EcResources.Logger.LogLevel.warning, EcLanguageManager.Instance[103702].Text },
-                                                         { EcResources.Logger.LogLevel.error, EcLanguageManager.Instance[103701].Text }};
+                        new Dictionary<EcResources.Logger.LogLevel, string>{{EcResources.Logger.LogLevel.EInfo, EcLanguageManager.Instance[103703].Text},
+                                                         { EcResources.Logger.LogLevel.EWarn, EcLanguageManager.Instance[103702].Text },
+                                                         { EcResources.Logger.LogLevel.EError, EcLanguageManager.Instance[103701].Text }};
             #endregion
 
             /// <summary>
@@ -68,10 +68,10 @@ namespace EcViewModel {
 
                 // Any level other than info or warning gets the error icon.
                 switch (logEntry.LogLevel) {
-                    case EcResources.Logger.LogLevel.info:
+                    case EcResources.Logger.LogLevel.EInfo:
                         Icon = EcIconManager.Instance.GetSystemIcon(SystemIcons.Question);
                         break;
-                    case EcResources.Logger.LogLevel.warning:
+                    case EcResources.Logger.LogLevel.EWarn:
                         Icon = EcIconManager.Instance.GetSystemIcon(SystemIcons.Warning);
                         break;
                     default:
@@ -451,19 +451,19 @@ namespace EcViewModel {
 
                 // Every entry is counted whether or not it is shown, so the label counts ignore
                 // the filters.
-                if (entry.LogLevel == LogLevel.error) {
+                if (entry.LogLevel == LogLevel.EError) {
                     errorCount++;
                     if (IsErrorFiltered) {
                         temp.Add(new LogEntry(entry));
                     }
                 }
-                else if (entry.LogLevel == LogLevel.warning) {
+                else if (entry.LogLevel == LogLevel.EWarn) {
                     warningCount++;
                     if (IsWarningFiltered) {
                         temp.Add(new LogEntry(entry));
                     }
                 }
-                else if (entry.LogLevel == LogLevel.info) {
+                else if (entry.LogLevel == LogLevel.EInfo) {
                     infoCount++;
                     if (IsInformationFiltered) {
                         temp.Add(new LogEntry(entry));
@@ -501,7 +501,7 @@ namespace EcViewModel {
         /// Show log file in editor
         /// </summary>
         public void ShowLogFile() {
-            EcXmlUtility.OpenFileWithDefaultApp(EcEniEngine.EcEniFile.GlobalIoManager.GetLogFileName());
+            EcXmlUtility.OpenFileWithDefaultApp(((EcEniEngine.IEcEniFileIo)EcEniEngine.EcEniFile.GlobalIoManager).GetLogFileName());
         }
 
         /// <summary>

@@ -228,7 +228,7 @@ namespace EcViewModel
             /// </summary>
             public string GetVariableCustomName()
             {
-                return _pv != null ? (!_pv.Slave.Device.Emi.MasterGrp["EditCompleteVariableName"].GetAsBoolean() ? _pv.Path + _pv.Name : _pv.CustomName ?? "") : null;
+                return _pv != null ? (!_pv.Slave.Device.Emi.MasterGrp["EditCompleteVariableName"].GetAsBoolean(EcEmiProperty.EObject.EValue) ? _pv.Path + _pv.Name : _pv.CustomName ?? "") : null;
             }
 
             /// <summary>
@@ -253,7 +253,7 @@ namespace EcViewModel
             {
                 if (_pv != null)
                 {
-                    bool complete = _pv.Slave.Device.Emi.MasterGrp["EditCompleteVariableName"].GetAsBoolean();
+                    bool complete = _pv.Slave.Device.Emi.MasterGrp["EditCompleteVariableName"].GetAsBoolean(EcEmiProperty.EObject.EValue);
                     _pv.Slave.VariablesData.WriteName(_pv, variableName, complete, skipUpdateDependencies);
                 }
             }
@@ -455,9 +455,9 @@ namespace EcViewModel
                         EcViewTreeSlave ecViewTreeSlave = new EcViewTreeSlave(ecViewTreeDevice, slave);
                         // MDP slots are only built for EtherCAT slaves. They are keyed by the Slot
                         // object, not the SlotModule.
-                        if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EtherCat))
+                        if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdp))
                         {
-                            EcGatewayMdp ecGatewayMdp = slave.Gateways.GetByType(EcEniGateway.EGatewayType.Mdp) as EcGatewayMdp;
+                            EcGatewayMdp ecGatewayMdp = slave.Gateways.GetByType(EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
                             if (ecGatewayMdp != null)
                             {
                                 foreach (EcGatewayMdp.SlotModule slotModule in ecGatewayMdp.SlotModulePairs)
@@ -837,7 +837,7 @@ namespace EcViewModel
             {
                 if (_subEntry.EnumValues == null) return null;
                 List<string> result = new List<string>();
-                foreach (EcEniOdEnumConstant item in _subEntry.EnumValues)
+                foreach (EcEniCoeOdEnumConstant item in _subEntry.EnumValues)
                 {
                     result.Add(string.Format("{0} = {1}", item.Value, item.Name));
                 }
@@ -936,21 +936,21 @@ namespace EcViewModel
             /// </summary>
             public bool IsSupported(EEcViewTreeSlaveFeature feature)
             {
-                if (feature == EEcViewTreeSlaveFeature.EtherCat)
+                if (feature == EEcViewTreeSlaveFeature.EMdp)
                 {
-                    return _slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EtherCat);
+                    return _slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdp);
                 }
-                if (feature == EEcViewTreeSlaveFeature.CoE)
+                if (feature == EEcViewTreeSlaveFeature.ECoe)
                 {
-                    return _slave.IsSupportedByEniSlave(EcEniSlave.EFeature.COE);
+                    return _slave.IsSupportedByEniSlave(EcEniSlave.EFeature.ECoe);
                 }
-                if (feature == EEcViewTreeSlaveFeature.DC)
+                if (feature == EEcViewTreeSlaveFeature.EDc)
                 {
-                    return _slave.IsSupportedByEniSlave(EcEniSlave.EFeature.DC);
+                    return _slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EDc);
                 }
-                if (feature == EEcViewTreeSlaveFeature.FoE)
+                if (feature == EEcViewTreeSlaveFeature.EFoe)
                 {
-                    return _slave.IsSupportedByEniSlave(EcEniSlave.EFeature.FOE);
+                    return _slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EFoe);
                 }
                 return false;
             }
@@ -1247,7 +1247,7 @@ namespace EcViewModel
                 cacheElem.Trigger = true;
                 // With caching disabled no recompute is started here, but Trigger has already been
                 // set.
-                if (device.GetCaching() != EcDevice.ECaching.DISABLED)
+                if (device.GetCaching() != EcDevice.ECaching.EOff)
                 {
                     device.UpdateDependencies(false);
                 }
@@ -1279,9 +1279,9 @@ namespace EcViewModel
                 cps.Add(new EcViewEditCustomProperties(slave.CustomProperties, slave));
                 // Slot properties are only offered for EtherCAT slaves that are not imported
                 // safety slaves and have an MDP gateway.
-                if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EtherCat) && !slave.IsImportedSafetySlave)
+                if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdp) && !slave.IsImportedSafetySlave)
                 {
-                    EcGatewayMdp mdp = slave.Gateways.GetByType(EcEniGateway.EGatewayType.Mdp) as EcGatewayMdp;
+                    EcGatewayMdp mdp = slave.Gateways.GetByType(EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
                     if (mdp == null) continue;
                     foreach (EcGatewayMdp.Slot slot in mdp.Slots)
                     {
@@ -1358,10 +1358,10 @@ namespace EcViewModel
                     // A tab needs a matching node-type flag, a matching config or diag flag, and a
                     // matching expert or user flag. Each pair is checked on its own, so a tab with
                     // both config and diag flags shows in both modes.
-                    if ((plugWs.ShowInMasterMode && nodeType == EcViewPluginBase.ENodeType.ECAT_MASTER) ||
-                        (plugWs.ShowInSlaveMode && nodeType == EcViewPluginBase.ENodeType.ECAT_SLAVE) ||
-                        (plugWs.ShowInMdpMode && nodeType == EcViewPluginBase.ENodeType.MDP_SLOT) ||
-                        (plugWs.ShowInGatewayMode && nodeType == EcViewPluginBase.ENodeType.GATEWAY_SLAVE))
+                    if ((plugWs.ShowInMasterMode && nodeType == EcViewPluginBase.ENodeType.EMaster) ||
+                        (plugWs.ShowInSlaveMode && nodeType == EcViewPluginBase.ENodeType.ESlave) ||
+                        (plugWs.ShowInMdpMode && nodeType == EcViewPluginBase.ENodeType.ESlot) ||
+                        (plugWs.ShowInGatewayMode && nodeType == EcViewPluginBase.ENodeType.EGateway))
                     {
                         if (plugWs.ShowInConfigMode && configMode)
                         {
@@ -1390,13 +1390,13 @@ namespace EcViewModel
             }
             
             string loc;
-            if (nodeType == EcViewPluginBase.ENodeType.ECAT_SLAVE)
+            if (nodeType == EcViewPluginBase.ENodeType.ESlave)
             {
                 loc = "Slave";
-            } else if (nodeType == EcViewPluginBase.ENodeType.MDP_SLOT)
+            } else if (nodeType == EcViewPluginBase.ENodeType.ESlot)
             {
                 loc = "Slot";
-            } else if (nodeType == EcViewPluginBase.ENodeType.GATEWAY_SLAVE)
+            } else if (nodeType == EcViewPluginBase.ENodeType.EGateway)
             {
                 loc = "Gateway";
             } else
@@ -1488,19 +1488,19 @@ namespace EcViewModel
         public void UpdateMenu(EcViewPluginBase.EMenuType type, MenuItemViewModel menu)
         {
             string typeName;
-            if (type == EcViewPluginBase.EMenuType.CONFIG_DEVICE)
+            if (type == EcViewPluginBase.EMenuType.EConfigDevice)
             {
                 typeName = "ConfigDevice";
-            } else if (type == EcViewPluginBase.EMenuType.DIAG_DEVICE)
+            } else if (type == EcViewPluginBase.EMenuType.EDiagDevice)
             {
                 typeName = "DiagDevice";
-            } else if (type == EcViewPluginBase.EMenuType.CONFIG_SLAVE)
+            } else if (type == EcViewPluginBase.EMenuType.EConfigSlave)
             {
                 typeName = "ConfigSlave";
-            } else if (type == EcViewPluginBase.EMenuType.DIAG_SLAVE)
+            } else if (type == EcViewPluginBase.EMenuType.EDiagSlave)
             {
                 typeName = "DiagSlave";
-            } else if (type == EcViewPluginBase.EMenuType.XML_ELEM_FILTER)
+            } else if (type == EcViewPluginBase.EMenuType.EXmlFilter)
             {
                 typeName = "XmlFilter";
             } else
@@ -1624,7 +1624,7 @@ namespace EcViewModel
         {
             if (_mainDialogVm == null) return;
             if (_mainDialogVm.SelectedDeviceTreeNodeRecursive == null) return;
-            var notification = new GenericNotificationEventArgs { Code = NotificationCode.MicroFunction17, Data = data, Msgs = msg != null ? new[] { msg } : null };
+            var notification = new GenericNotificationEventArgs { Code = NotificationCode.EOnPluginNotify, Data = data, Msgs = msg != null ? new[] { msg } : null };
             _mainDialogVm.SelectedDeviceTreeNodeRecursive.SendGenericNotification(this, notification);
         }
 
@@ -1646,13 +1646,13 @@ namespace EcViewModel
         {
             // A default master unit is created from the first EMI only when the configuration is
             // empty.
-            if (cmd == EcCmd.InitMasterUnit && _mainDialogVm.AppInstance.Configuration.Devices.Count == 0)
+            if (cmd == EcCmd.ENewConfiguration && _mainDialogVm.AppInstance.Configuration.Devices.Count == 0)
             {
                 WelcomePageViewModel.AddMasterUnitCommand addMasterUnitCommand = new WelcomePageViewModel.AddMasterUnitCommand(_mainDialogVm, _mainDialogVm.AppInstance.EmiManager.Emis[0]);
                 addMasterUnitCommand.Execute(null);
             }
 
-            if (cmd == EcCmd.OpenNetXFile)
+            if (cmd == EcCmd.ELoadConfiguration)
             {
                 // data holds the file name, then an optional ENI file, network string and ENI, in
                 // that order.
@@ -1696,7 +1696,7 @@ namespace EcViewModel
                 return ret;
             }
 
-            if (cmd == EcCmd.GenerateEni)
+            if (cmd == EcCmd.EExportEni)
             {
                 bool all = (bool)data[1];
                 if (!all)
@@ -1723,7 +1723,7 @@ namespace EcViewModel
                 }
             }
 
-            if (cmd == EcCmd.GenerateExi)
+            if (cmd == EcCmd.EExportExi)
             {
                 bool all = (bool)data[1];
                 if (!all)
@@ -1746,14 +1746,14 @@ namespace EcViewModel
                 }
             }
                 
-            if (cmd == EcCmd.GenerateXeni)
+            if (cmd == EcCmd.EExportEbi)
             {
                 string xeni = (string)data[0];
                 EcEniBuilderConfig config = EcEniBuilderConfig.CreateConfiguration(_mainDialogVm.GetFirstDevice().Device.ProcessImage.GetDevice());
                 if (config != null) config.SaveConfiguration(xeni);
             }
 
-            if (cmd == EcCmd.GenerateProcessVariablesList)
+            if (cmd == EcCmd.EExportProcessVariables)
             {
                 string type = (string)data[1];
 
@@ -1778,19 +1778,19 @@ namespace EcViewModel
                 }
             }
 
-            if (cmd == EcCmd.ScanBus)
+            if (cmd == EcCmd.EScanBus)
             {
                 _mainDialogVm.ScanBus();
                 // Reports whether the scan found any slave on the first device.
                 return _mainDialogVm.GetFirstDevice().Device.Slaves.Count > 0;
             }
 
-            if (cmd == EcCmd.SetDiagMode)
+            if (cmd == EcCmd.EEnableDiagMode)
             {
                 return _mainDialogVm.SetMode(OperationMode.EDiagnose);
             }
 
-            if (cmd == EcCmd.ExitApplication)
+            if (cmd == EcCmd.EExit)
             {
                 // Exit code 0 when no data is given.
                 int exitCode = data != null ? (int)data[0] : 0;
@@ -1798,12 +1798,12 @@ namespace EcViewModel
                 _mainDialogVm.Exit();
             }
 
-            if (cmd == EcCmd.HideDiagButton)
+            if (cmd == EcCmd.EHideToolBar)
             {
                 _mainDialogVm.ToolBar.Show = false;
             }
 
-            if (cmd == EcCmd.WriteDatabaseConstant || cmd == EcCmd.WriteLocalDatabaseConstant)
+            if (cmd == EcCmd.ESetEmiFeature || cmd == EcCmd.ESetGlobalEmiFeature)
             {
                 // The constant name is "Group.Name.Attribute", for example
                 // "Master.CycleTime.Value". With "Group" as the middle part, the attribute applies
@@ -1813,7 +1813,7 @@ namespace EcViewModel
                 uint value;
                 // Setting the cycle time also clears the cycle frequency and writes the settings
                 // of the selected device, so the two values do not conflict.
-                if (cmd == EcCmd.WriteDatabaseConstant && data[0].Equals("Master.CycleTime.Value") && uint.TryParse(constantValue, out value))
+                if (cmd == EcCmd.ESetEmiFeature && data[0].Equals("Master.CycleTime.Value") && uint.TryParse(constantValue, out value))
                 {
                     EcDevice curDevice = _mainDialogVm.SelectedDeviceTreeNodeRecursive.Device;
                     curDevice.SettingsData.Settings.CycleTimeUs = value;
@@ -1823,7 +1823,7 @@ namespace EcViewModel
 
                 // The global form changes the EMI of every configured device. The local form
                 // changes the EMI templates in the EMI manager.
-                List<EcEmi> emis = cmd == EcCmd.WriteDatabaseConstant ? _mainDialogVm.AppInstance.Configuration.Devices.Select(device => device.Emi).ToList() : _mainDialogVm.AppInstance.EmiManager.Emis;
+                List<EcEmi> emis = cmd == EcCmd.ESetEmiFeature ? _mainDialogVm.AppInstance.Configuration.Devices.Select(device => device.Emi).ToList() : _mainDialogVm.AppInstance.EmiManager.Emis;
                 foreach (EcEmi emi in emis)
                 {
                     EcEmiGroup grp = null;
@@ -1895,7 +1895,7 @@ namespace EcViewModel
                 }
             }
 
-            if (cmd == EcCmd.ReadDatabaseConstant)
+            if (cmd == EcCmd.EGetEmiFeature)
             {
                 string[] constantSegments = ((string)data[0]).Split('.');
                 // data[1] is a zero-based device index. An index out of range returns null.
@@ -1967,7 +1967,7 @@ namespace EcViewModel
                 return null;
             }
 
-            if (cmd == EcCmd.UseGlobalEniForDatabase)
+            if (cmd == EcCmd.ELoadEmiFromStream)
             {
                 string elcfgFilename = data[0] as string;
                 Stream eniStream = data[1] as Stream;
@@ -1982,7 +1982,7 @@ namespace EcViewModel
                 }
             }
 
-            if (cmd == EcCmd.GetCustomPropertiesSlaveVariable)
+            if (cmd == EcCmd.EGetEditCustomProperties)
             {
                 VariableViewModel vvm = data[0] as VariableViewModel;
                 if (vvm != null)
@@ -1991,7 +1991,7 @@ namespace EcViewModel
                 }
             }
 
-            if (cmd == EcCmd.ReloadEni)
+            if (cmd == EcCmd.EUpdateDependencies)
             {
                 if (_mainDialogVm != null)
                 {
@@ -2008,7 +2008,7 @@ namespace EcViewModel
                 }
             }
 
-            if (cmd == EcCmd.LogMsg)
+            if (cmd == EcCmd.ELogMsg)
             {
                 string msg = data[0] as string;
                 int logLevel = data.Length > 1 ? (int)data[1] : 0;
@@ -2023,7 +2023,7 @@ namespace EcViewModel
             // ----------------------------------------------------------------------
             // Set global flag
             // ----------------------------------------------------------------------
-            if (cmd == EcCmd.SetGlobalData)
+            if (cmd == EcCmd.ESetViewModelSettings)
             {
                 string type = data[0] as string;
                 // Each flag name is compared on its own, so only the matching block runs. Unknown
@@ -2113,7 +2113,7 @@ namespace EcViewModel
             // ----------------------------------------------------------------------
             // Get global flag
             // ----------------------------------------------------------------------
-            if (cmd == EcCmd.GetGlobalData)
+            if (cmd == EcCmd.EGetViewModelSettings)
             {
                 string type = data[0] as string;
                 if (type.Equals("UseTopologyView"))
@@ -2149,7 +2149,7 @@ namespace EcViewModel
             // ----------------------------------------------------------------------
             // Gets the result of the last restrictions check.
             // ----------------------------------------------------------------------
-            if (cmd == EcCmd.GetLastEnggineRestrictionsCheckAmount)
+            if (cmd == EcCmd.EGetOemLicenseData)
             {
                 object obj;
                 EcEniEngineApp.CheckRestrictions(null, out obj);
@@ -2158,7 +2158,7 @@ namespace EcViewModel
             // ----------------------------------------------------------------------
             // Gets global data like current project-file-name, appdata-dir, installation-dir.
             // ----------------------------------------------------------------------
-            if (cmd == EcCmd.GetGlobalDataEx)
+            if (cmd == EcCmd.EGetDirPath)
             {
                 string type = data[0] as string;
                 if (type.Equals("InstallDir"))
@@ -2183,7 +2183,7 @@ namespace EcViewModel
             // ----------------------------------------------------------------------
             // Register slave vendor Id + product code as blocked
             // ----------------------------------------------------------------------
-            if (cmd == EcCmd.RegisterBlockedSlave)
+            if (cmd == EcCmd.EAddBlockedSlaveRule)
             {
                 string type = data[0] as string;
                 object[] ruleData = data[1] as object[];
@@ -2192,7 +2192,7 @@ namespace EcViewModel
                 EcDefaultSettings.BlockedSlaveRule.EType rule;
                 // Only the vendor id plus product code rule is supported. Other types return null
                 // without registering anything.
-                if (type.Equals("VendorIdAndProductCode")) rule = EcDefaultSettings.BlockedSlaveRule.EType.VENDORID_AND_PRODUCTCODE;
+                if (type.Equals("VendorIdAndProductCode")) rule = EcDefaultSettings.BlockedSlaveRule.EType.EVendorIdAndProductCode;
                 else return null;
 
                 EcDefaultSettings.BlockedSlaveRules.Add(new EcDefaultSettings.BlockedSlaveRule { Type = rule, Data = ruleData });
@@ -2200,13 +2200,13 @@ namespace EcViewModel
             // ----------------------------------------------------------------------
             // Enable or disable gateway masters
             // ----------------------------------------------------------------------
-            if (cmd == EcCmd.EnableGatewayMasters)
+            if (cmd == EcCmd.EEnableGatewayMasters)
             {
                 EcEniEngineDefaults.EnableGatewayMasters = (bool)data[0];
                 return true;
             }
 
-            if (cmd == EcCmd.GetSubWorkspaces)
+            if (cmd == EcCmd.EGetSubWorkspaces)
             {
                 WorkspaceViewModel workspaceVm = data[0] as WorkspaceViewModel;
                 if (workspaceVm == null) return null;
@@ -2215,7 +2215,7 @@ namespace EcViewModel
                 return workspaceVm.SubWorkspaces.Cast<object>().ToList();
             }
 
-            if (cmd == EcCmd.SetS2SInCycle)
+            if (cmd == EcCmd.EEnableS2SInCycle)
             {
                 EcEniEngineDefaults.EnableS2SInCycle = (bool) data[0];
                 return true;
@@ -2224,7 +2224,7 @@ namespace EcViewModel
             // ----------------------------------------------------------------------
             // Gets the current selected tree node as EcViewTreeNode.
             // ----------------------------------------------------------------------
-            if (cmd == EcCmd.GetSelectedNode)
+            if (cmd == EcCmd.EGetSelectedTreeNode)
             {
                 return _root.GetSelectedNode(_mainDialogVm);
             }
@@ -2232,7 +2232,7 @@ namespace EcViewModel
             // ----------------------------------------------------------------------
             // Gets the current language key.
             // ----------------------------------------------------------------------
-            if (cmd == EcCmd.GetCurrentLanguage)
+            if (cmd == EcCmd.EGetLanguageId)
             {
                 return EcLanguageManager.Instance.ActiveLanguageKey.Key;
             }
@@ -2240,7 +2240,7 @@ namespace EcViewModel
             // ----------------------------------------------------------------------
             // Try to downloads the given file via FoE to the selected slave.
             // ----------------------------------------------------------------------
-            if (cmd == EcCmd.DownloadFileViaFoe)
+            if (cmd == EcCmd.EFoeDownload)
             {
                 // FoE transfers only run in diagnosis mode. Without a selected slave nothing is
                 // sent and true is still returned.
@@ -2285,7 +2285,7 @@ namespace EcViewModel
             // ----------------------------------------------------------------------
             // Try to uploads the file via FoE from the selected slave.
             // ----------------------------------------------------------------------
-            if (cmd == EcCmd.UploadFileViaFoe)
+            if (cmd == EcCmd.EFoeUpload)
             {
                 if (_mainDialogVm.CurrOpMode != OperationMode.EDiagnose) return false;
                 SlaveViewModel slaveVm = _mainDialogVm.SelectedSlaveTreeNode;
@@ -2325,7 +2325,7 @@ namespace EcViewModel
             // ----------------------------------------------------------------------
             // Gets the slave state of the selected slave by address.
             // ----------------------------------------------------------------------
-            if (cmd == EcCmd.GetSlaveStateByAddress)
+            if (cmd == EcCmd.EGetSlaveState)
             {
                 // Returns 0 outside diagnosis mode or without a selected slave. Otherwise the
                 // state comes from the cache, not from a fresh bus read.
@@ -2341,7 +2341,7 @@ namespace EcViewModel
             // ----------------------------------------------------------------------
             // Gets a CoE object value from the selected slave.
             // ----------------------------------------------------------------------
-            if (cmd == EcCmd.GetDiagCoeObjectValue)
+            if (cmd == EcCmd.ESdoUpload)
             {
                 if (_mainDialogVm.CurrOpMode != OperationMode.EDiagnose) return null;
                 SlaveViewModel slaveVm = _mainDialogVm.SelectedSlaveTreeNode;
@@ -2367,7 +2367,7 @@ namespace EcViewModel
             // ----------------------------------------------------------------------
             // Gets the SDO info version
             // ----------------------------------------------------------------------
-            if (cmd == EcCmd.GetSdoInfoVersion)
+            if (cmd == EcCmd.EPluginApiVersion)
             {
                 return new[] { 1, 1 };
             }
@@ -2483,16 +2483,16 @@ namespace EcViewModel
             protected override void SetCurrentMode(EcDeviceCfgSettings.MasterMode masterMode)
             {
                 CfgMasterGeneralViewModel generalPageVm = (CfgMasterGeneralViewModel)_mainDialogVm.SelectedDeviceTreeNode.ViewModels["General"];
-                generalPageVm.CurrentMode = EcDeviceCfgSettings.MasterMode.NotConnected;
-                if (masterMode == EcDeviceCfgSettings.MasterMode.Capture)
+                generalPageVm.CurrentMode = EcDeviceCfgSettings.MasterMode.EOffline;
+                if (masterMode == EcDeviceCfgSettings.MasterMode.ECaptureFile)
                 {
                     generalPageVm.CaptureFileConnect();
                 }
-                if (masterMode == EcDeviceCfgSettings.MasterMode.Remote)
+                if (masterMode == EcDeviceCfgSettings.MasterMode.ERemote)
                 {
                     generalPageVm.RemoteConnect();
                 }
-                if (masterMode == EcDeviceCfgSettings.MasterMode.Local)
+                if (masterMode == EcDeviceCfgSettings.MasterMode.ELocal)
                 {
                     generalPageVm.LocalConnect();
                 }
@@ -2607,7 +2607,7 @@ namespace EcViewModel
                                     device.SettingsData.Settings.CaptureFileIdx = posIndex;
                                 }
                                 device.SettingsData.Write(device.SettingsData.Settings, false);
-                                SetCurrentMode(EcDeviceCfgSettings.MasterMode.Capture);
+                                SetCurrentMode(EcDeviceCfgSettings.MasterMode.ECaptureFile);
                                 ret = true;
                             }
                         }
@@ -2657,7 +2657,7 @@ namespace EcViewModel
                                 device.Emi.RemoteSystemGrp["Port"].Value = localOrRemoteParam[1];
                                 device.Emi.RemoteSystemGrp["MasterInstance"].Value = localOrRemoteParam[2];
                                 device.Emi.RemoteSystemGrp["Protocol"].Value = localOrRemoteParam.Length > 3 ? localOrRemoteParam[3] : "0";
-                                SetCurrentMode(EcDeviceCfgSettings.MasterMode.Remote);
+                                SetCurrentMode(EcDeviceCfgSettings.MasterMode.ERemote);
                                 ret = true;
                             }
                         }
@@ -2705,7 +2705,7 @@ namespace EcViewModel
                                         device.Emi.RemoteSystemGrp["Port"].Value = localOrRemoteParam[j + 1];
                                         device.Emi.RemoteSystemGrp["MasterInstance"].Value = localOrRemoteParam[j + 2];
                                         device.Emi.RemoteSystemGrp["Protocol"].Value = localOrRemoteParam[j + 3];
-                                        SetCurrentMode(EcDeviceCfgSettings.MasterMode.Remote);
+                                        SetCurrentMode(EcDeviceCfgSettings.MasterMode.ERemote);
                                         ret = true;
                                     }
 
@@ -2717,7 +2717,7 @@ namespace EcViewModel
                             }
                             else
                             {
-                                LogMsg(Logger.LogLevel.Error, "Remote Parameter amount does not match Master Unit amount.");
+                                LogMsg(Logger.LogLevel.EError, "Remote Parameter amount does not match Master Unit amount.");
                             }
                         }
                     }
@@ -2761,7 +2761,7 @@ namespace EcViewModel
                             {
                                 device.LinkLayer = device.LinkLayers.FirstOrDefault(linkLayer => linkLayer.Equals(localOrRemoteParam[0]));
                                 SetLocalEniFile(eni);
-                                SetCurrentMode(EcDeviceCfgSettings.MasterMode.Local);
+                                SetCurrentMode(EcDeviceCfgSettings.MasterMode.ELocal);
                                 return true;
                             }
                         }
@@ -2771,7 +2771,7 @@ namespace EcViewModel
                         {
                             device.AssignedNetworkAdapter = device.NetworkAdapters[adapterIndex];
                             if (!SetLocalEniFile(eni)) return false;
-                            SetCurrentMode(EcDeviceCfgSettings.MasterMode.Local);
+                            SetCurrentMode(EcDeviceCfgSettings.MasterMode.ELocal);
                             ret = true;
                         }
 

@@ -109,6 +109,8 @@ namespace EcViewModel
 
         public static bool UseWutMode { get; set; }
 
+        public static bool UseDalnolorMode { get; set; }
+
 		public static bool MoveSubsequentModules { get; set; }
 
         // Working directory

@@ -339,9 +339,9 @@ namespace EcEniEngine
             // Only vendor id, product code and revision are set, so the placeholder carries no ESI
             // data or file name.
             var esiSlave = new EcEniSlave(Device);
-            esiSlave.RawSdb.EsiInfo.SetVendorId(vendorId);
-            esiSlave.RawSdb.Identity.SetProductCode(productCode);
-            esiSlave.RawSdb.Identity.SetRevisionNo(revisionNo);
+            esiSlave.GetSlaveContext().File.Id = vendorId;
+            esiSlave.GetSlaveContext().EsiInfo.ProductCode = productCode;
+            esiSlave.GetSlaveContext().EsiInfo.RevisionNo = revisionNo;
 
             return esiSlave;
         }
@@ -397,29 +397,29 @@ namespace EcEniEngine
             var esiSlave = new EcEniSlave(Device);
 
             // assign esi file name
-            var esiInfo = esiSlave.RawSdb.EsiInfo;
-            esiInfo.SetEsiFile(fileName);
+            var esiInfo = esiSlave.GetSlaveContext().File;
+            esiInfo.Path = fileName;
 
             // assign physics
-            esiSlave.RawEina.SetPhysics(device.Physics);
+            esiSlave.GetPortPhysicsString().SetFromString(device.Physics);
 
             // assign esi data
-            esiInfo.SetEsiData(EsiManager.ParseEsiFile(stream, fileName, device.IdxCnt, infoReferences));
+            esiInfo.Kind = EsiManager.ReadEsiFile(stream, fileName, device.IdxCnt, infoReferences)?.ToCategory();
 
             // assign vendor
-            esiInfo.SetVendorId(esiFile.Vendor.Id);
-            esiInfo.SetVendorName(esiFile.Vendor.Name);
+            esiInfo.Id = esiFile.Vendor.Id;
+            esiInfo.Name = esiFile.Vendor.Name;
 
             // assign icon image
             esiSlave.IconAsBytes = device.ImageData;
 
             // assign station address
-            esiSlave.RawSdb.Eni.SetStationAddress(Device.NextStationAddress);
+            esiSlave.GetSlaveContext().Config.PhysAddress = Device.NextStationAddress;
 
             // The shared error list is emptied first, so that only errors raised by
-            // InitDefaultValues are copied to this slave.
+            // applying the description defaults are copied to this slave.
             Device.AppInstance.EniEngineErrors.Clear();
-            esiSlave.RawSdb.InitDefaultValues(Device.AppInstance.LanguageTag, false);
+            esiSlave.GetSlaveContext().ApplySelection(esiSlave.GetEniDocument().Options.SelectionMode, false);
 
             if (Device.AppInstance.EniEngineErrors.Count > 0)
             {
@@ -432,7 +432,7 @@ namespace EcEniEngine
 
             // The order matters: settings are expanded and the slave initialised before its
             // default name is generated.
-            esiSlave.RawSdb.ExpandSettings();
+            esiSlave.GetSlaveContext().Update();
             esiSlave.Init();
             esiSlave.GenerateDefaultSlaveName();
 
@@ -461,7 +461,7 @@ namespace EcEniEngine
             var esiSlave = FindFakeEsiSlave(slave.VendorId, slave.ProductCode, slave.RevisionNo, true);
             if (esiSlave == null)
             {
-                esiSlave = EcEniSlave.CreateFakeEsiSlave(Device,slave);
+                esiSlave = EcEniSlave.CreateCopyOfSlave(Device.Document, slave);
                 EsiSlaveCache.Add(esiSlave);
             }
 
@@ -834,12 +834,12 @@ namespace EcEniEngine
                 slave2.Address = 0;
                 slave2.Name = "";
                 
-                slave2.RawSdb.EsiInfo.SetEsiFile("");
+                slave2.GetSlaveContext().File.Path = "";
                 slave2.RawSdb.Eni.SetTrainedCheck(false);
                 slave2.RawSdb.Eni.Trained.SetId(0);
                 slave2.RawSdb.Eni.Trained.SetCheckType(global::EniEngine.EcEniTrainedCheckType.Ignore);
 
-                var slave2data = slave2.GetData();
+                var slave2data = slave2.SerializeToBytes();
 
                 if(cacheResult)
                 {
@@ -984,8 +984,8 @@ namespace EcEniEngine
             public EcEniSlave FindFakeEsiSlave(uint vendorId, uint productCode, uint? revisionNo, bool forTryOnly = false)
             {
                 // look up the esi file cache for the matching esi file
-                var esiSlave = _slaveCache.FirstOrDefault(d => d.RawSdb.EsiInfo.FileId != null &&
-                                                               d.RawSdb.EsiInfo.FileId.Equals(EcEniSlave.CreateId(vendorId, productCode, revisionNo)));
+                var esiSlave = _slaveCache.FirstOrDefault(d => d.GetSlaveContext().File.Path != null &&
+                                                               d.GetSlaveContext().File.Path.Equals(EcEniSlave.BuildFakeSlaveName(vendorId, productCode, revisionNo)));
                 if(esiSlave != null)
                 {
                     return forTryOnly ? esiSlave : _device.CopySlave(esiSlave);
@@ -1010,8 +1010,8 @@ namespace EcEniEngine
                 }
 
                 // look up the esi file cache for the fake esi file
-                if (_slaveCache.FirstOrDefault(d => d.RawSdb.EsiInfo.FileId != null &&
-                                                   d.RawSdb.EsiInfo.FileId.Equals(EcEniSlave.CreateId(slave.VendorId, slave.ProductCode, slave.RevisionNo))) != null)
+                if (_slaveCache.FirstOrDefault(d => d.GetSlaveContext().File.Path != null &&
+                                                   d.GetSlaveContext().File.Path.Equals(EcEniSlave.BuildFakeSlaveName(slave.VendorId, slave.ProductCode, slave.RevisionNo))) != null)
                 {
                     return true;
                 }

@@ -31,22 +31,22 @@ namespace EcEniEngine
 			if (m_EniSlave == null)
 				return null;
 
-			if (m_EniSlave.Config == null)
+			if (m_EniSlave.GetSlaveContext() == null)
 				return null;
 
-			if (m_EniSlave.Config.FoldedState == null)
+			if (m_EniSlave.GetSlaveContext().EsiInfo == null)
 				return null;
 
-			if (m_EniSlave.Config.FoldedState.FoldedData == null)
+			if (m_EniSlave.GetSlaveContext().EsiInfo.Document == null)
 				return null;
 
-			if (m_EniSlave.Config.FoldedState.FoldedData.Device == null)
+			if (m_EniSlave.GetInfoOd() == null)
 				return null;
 
 			var appInstance = m_EniSlave.Device.AppInstance;
-			EcInfoOd od = m_EniSlave.Config.FoldedState.FoldedData.Device;
+			EcInfoOd od = m_EniSlave.GetInfoOd();
 
-			var retVal = new EcEniCoeOd(appInstance, m_EniSlave.Config.FoldedState.Address, od);
+			var retVal = new EcEniCoeOd(appInstance, m_EniSlave.Address, od);
 
 			// The progress bar counts one step per object, so its total equals the number of
 			// objects in the description.

@@ -570,6 +570,7 @@ namespace EcEniEngine
                 slave.UpdateDependency();
             }
             UpdateTraceDataOffsets();
+            UpdateCyclicTaskSizes(slaves);
             if (UpdateDependencyMode == EUpdateDependencyMode.EDefault)
             {
                 VerifyUniqueAddresses(slaves);
@@ -688,6 +689,67 @@ namespace EcEniEngine
             }
         }
 
+        /// <summary>
+        /// Ethernet header and checksum, EtherCAT header, and datagram header with working counter,
+        /// in bytes.
+        /// </summary>
+        private const uint EthernetOverhead = 14 + 4;
+        private const uint EtherCatHeader = 2;
+        private const uint DatagramOverhead = 10 + 2;
+        /// <summary>
+        /// Largest EtherCAT payload of one frame.
+        /// </summary>
+        private const uint MaxFramePayload = 1486;
+
+        /// <summary>
+        /// The process data of each cyclic task: a slave belongs to the task its sync unit is
+        /// assigned to, a slave without assignment to the first task. The data goes in one
+        /// read/write datagram per frame.
+        /// </summary>
+        private void UpdateCyclicTaskSizes(List<EcEniSlave> slaves)
+        {
+            List<EcEniDeviceSettings.CyclicTask> tasks = SettingsData2.Settings.CyclicTasks;
+            if (tasks.Count == 0)
+            {
+                return;
+            }
+            foreach (EcEniDeviceSettings.CyclicTask task in tasks)
+            {
+                task.InputPdoSize = 0;
+                task.OutputPdoSize = 0;
+            }
+            foreach (EcEniSlave slave in slaves.Where(s => s.VariablesData != null))
+            {
+                EcEniDeviceSettings.CyclicTask task = GetTaskOfSlave(slave) ?? tasks[0];
+                foreach (EcEniSlaveVariables.Variable variable in slave.VariablesData.Variables)
+                {
+                    if (variable.IsInput)
+                    {
+                        task.InputPdoSize += variable.Size;
+                    }
+                    else
+                    {
+                        task.OutputPdoSize += variable.Size;
+                    }
+                }
+            }
+            foreach (EcEniDeviceSettings.CyclicTask task in tasks)
+            {
+                task.InputPdoSize = (task.InputPdoSize + 7) / 8;
+                task.OutputPdoSize = (task.OutputPdoSize + 7) / 8;
+                uint data = Math.Max(task.InputPdoSize, task.OutputPdoSize);
+                task.FrameCount = data == 0 ? 0 : (data + MaxFramePayload - 1) / MaxFramePayload;
+                task.EthernetSize = data + task.FrameCount * (EthernetOverhead + EtherCatHeader + DatagramOverhead);
+            }
+        }
+
+        private EcEniDeviceSettings.CyclicTask GetTaskOfSlave(EcEniSlave slave)
+        {
+            EcEniDeviceCyclicTasks.SyncUnitPair pair = CyclicTasksData.SyncUnitPairs.FirstOrDefault(p => p.SlaveAddress == slave.Address);
+            EcEniDeviceCyclicTasks.MasterSyncUnit msu = pair == null ? null : CyclicTasksData.MasterSyncUnits.FirstOrDefault(m => m.SyncUnitId == pair.SyncUnit);
+            return msu == null ? null : SettingsData2.Settings.CyclicTasks.FirstOrDefault(t => t.TaskId == msu.TaskId);
+        }
+
         #endregion
 
         #region Process image
@@ -719,17 +781,7 @@ namespace EcEniEngine
             {
                 return cycleTimeInfo;
             }
-            EcEniDeviceCyclicTasks.SyncUnitPair pair = CyclicTasksData.SyncUnitPairs.FirstOrDefault(p => p.SlaveAddress == slave.Address);
-            if (pair == null)
-            {
-                return cycleTimeInfo;
-            }
-            EcEniDeviceCyclicTasks.MasterSyncUnit msu = CyclicTasksData.MasterSyncUnits.FirstOrDefault(m => m.SyncUnitId == pair.SyncUnit);
-            if (msu == null)
-            {
-                return cycleTimeInfo;
-            }
-            EcEniDeviceSettings.CyclicTask task = SettingsData2.Settings.CyclicTasks.FirstOrDefault(t => t.TaskId == msu.TaskId);
+            EcEniDeviceSettings.CyclicTask task = GetTaskOfSlave(slave);
             if (task != null)
             {
                 cycleTimeInfo.Update(task.CycleTime, task.CycleFrequency);

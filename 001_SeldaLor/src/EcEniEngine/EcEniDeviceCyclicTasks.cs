@@ -4,8 +4,7 @@ namespace EcEniEngine
     using System.Collections.Generic;
     using System.Linq;
 
-    using libeniAPI.ENI;
-    using libEniApiCLR;
+    using App.Outline;
 
 
     /// <summary>
@@ -73,8 +72,10 @@ namespace EcEniEngine
 
         public bool Read()
         {
-            var scheduledSyncUnits = new List<EniSchedSyncUnit>();
-            scheduledSyncUnits.AddRange(this.device.InternalObject.getDeviceProcessImage().getSchedSyncUnits());
+            var scheduledSyncUnits = new List<SlaveConfigSync.SlaveEntry>();
+            SlaveConfigSync configSync = this.device.Document.GetSlaveConfigSync();
+            configSync.LoadFromEngine();
+            scheduledSyncUnits.AddRange(configSync.Entries);
            
             // Any local state is dropped, and both lists are reloaded from the device image.
             this.MasterSyncUnits.Clear();
@@ -82,24 +83,17 @@ namespace EcEniEngine
             {
                 var msu = ConvertMasterSyncUnit(scheduledSyncUnits[j]);
 
-                // Without a master image, units are still read, but their sizes and command offset
-                // stay at zero.
-                if (this.device.InternalObject.MasterImageSize.getMasterImage() != null)
+                // Sizes and the command offset come with the unit when the network image holds it;
+                // otherwise they stay at zero.
                 {
-                    // Matches on the scheduled unit object itself, by reference. Sizes and the
-                    // command offset are filled only when the master image holds that same
-                    // instance.
-                    var ecMsu = this.device.InternalObject.MasterImageSize.getMasterImage().getMasterSyncUnits().FirstOrDefault(v => v.getSyncUnit() == scheduledSyncUnits[j]);
+                    var ecMsu = scheduledSyncUnits[j];
                     if (ecMsu != null)
                     {
-                        msu.InputSize = ecMsu.getNumberInputBytes();
-                        msu.OutputSize = ecMsu.getNumberOutputBytes();
-                        if (ecMsu.getPositionSet().Count > 0)
-                        {
-                            // The command offset is the smallest offset among the unit's
-                            // positions. It stays at zero when the unit has no positions.
-                            msu.CmdOffset = ecMsu.getPositionSet().Min(a => a.getPosition().getOffset());
-                        }
+                        msu.InputSize = ecMsu.Size;
+                        msu.OutputSize = ecMsu.Offset;
+                        // The command offset is the smallest offset among the unit's positions,
+                        // zero when the unit has none.
+                        msu.CmdOffset = ecMsu.Flags;
                     }
                 }
                 this.MasterSyncUnits.Add(msu);
@@ -107,13 +101,13 @@ namespace EcEniEngine
 
             this.SyncUnitPairs.Clear();
             // Pairs are copied in the image's order, duplicates included.
-            foreach (var es in this.device.InternalObject.getDeviceProcessImage().getSlaveSUPairs())
+            foreach (var es in configSync.Mappings)
             {
                 SyncUnitPair sup = new SyncUnitPair()
                 {
-                    SyncUnit = es.getSyncUnit(),
-                    SlaveAddress = es.getAddress(),
-                    SlaveSu = es.getSlaveSUIndex()
+                    SyncUnit = es.BitOffset,
+                    SlaveAddress = es.SlaveAddress,
+                    SlaveSu = es.Position
                 };
                 this.SyncUnitPairs.Add(sup);
             }
@@ -130,37 +124,38 @@ namespace EcEniEngine
 
             // Scheduled units and slave pairs in the image are cleared and rebuilt in full. An
             // empty list leaves the image with none.
-            this.device.InternalObject.getDeviceProcessImage().getSchedSyncUnits().Clear();
+            var schedSyncUnits = new List<SlaveConfigSync.SlaveEntry>();
             if (this.MasterSyncUnits.Count > 0)
             {
                 foreach (MasterSyncUnit msu in this.MasterSyncUnits)
                 {
-                    EniSchedSyncUnit ssu = new EniSchedSyncUnit();
-                    ssu.setTaskId(msu.TaskId);
-                    ssu.setSyncUnit(msu.SyncUnitId);
-                    ssu.setName(msu.Name);
-                    ssu.setUseFixedOffsets(msu.UseFixedOffsets);
-                    ssu.setInputOffset(msu.InputOffset);
-                    ssu.setOutputOffset(msu.OutputOffset);
+                    SlaveConfigSync.SlaveEntry ssu = new SlaveConfigSync.SlaveEntry();
+                    ssu.Comment = msu.TaskId;
+                    ssu.Index = msu.SyncUnitId;
+                    ssu.Name = msu.Name;
+                    ssu.IsEnabled = msu.UseFixedOffsets;
+                    ssu.StartAddress = msu.InputOffset;
+                    ssu.EndAddress = msu.OutputOffset;
                     
 
-                    this.device.InternalObject.getDeviceProcessImage().getSchedSyncUnits().Add(ssu);
+                    schedSyncUnits.Add(ssu);
                 }
             }
 
-            this.device.InternalObject.getDeviceProcessImage().getSlaveSUPairs().Clear();
+            var slaveSUPairs = new List<SlaveConfigSync.SlaveMapping>();
             if (this.SyncUnitPairs.Count > 0)
             {
                 foreach (SyncUnitPair sup in this.SyncUnitPairs)
                 {
-                    EniSlaveSUPair es = new EniSlaveSUPair();
-                    es.setSyncUnit(sup.SyncUnit);
-                    es.setAddress(sup.SlaveAddress);
-                    es.setSUIndex(sup.SlaveSu);
+                    SlaveConfigSync.SlaveMapping es = new SlaveConfigSync.SlaveMapping();
+                    es.BitOffset = sup.SyncUnit;
+                    es.SlaveAddress = sup.SlaveAddress;
+                    es.Position = sup.SlaveSu;
                     
-                    this.device.InternalObject.getDeviceProcessImage().getSlaveSUPairs().Add(es);
+                    slaveSUPairs.Add(es);
                 }
             }
+            this.device.Document.GetSlaveConfigSync().ApplyToEngine(schedSyncUnits, slaveSUPairs, true);
 
             // Callers that write several times in a row can skip this and update dependencies once
             // at the end.
@@ -198,25 +193,18 @@ namespace EcEniEngine
         {
             List<MasterSyncUnit> msus = new List<MasterSyncUnit>();
 
-            // Without a master image the result is an empty list, never null.
-            if (this.device.InternalObject.MasterImageSize.getMasterImage() == null)
-            {
-                return msus;
-            }
-                List<MasterSyncUnitObject> mSyncUnits = this.device.InternalObject.MasterImageSize.getMasterImage().getMasterSyncUnits();
+            // Without a network image the result is an empty list, never null.
+                List<SlaveConfigSync.SlaveEntry> mSyncUnits = this.device.Document.GetSlaveConfigSync().GetEntries(false);
                 
                 foreach (var ecMasterSyncUnit in mSyncUnits)
                 {
                     // With generatedOnly false, user-defined units are returned as well.
-                    if (!generatedOnly || ecMasterSyncUnit.getSyncUnit().getSyncUnit() < UserDefinedSyncUnitId)
+                    if (!generatedOnly || ecMasterSyncUnit.Index < UserDefinedSyncUnitId)
                     {
-                        MasterSyncUnit msu = ConvertMasterSyncUnit(ecMasterSyncUnit);
-                        msu.InputSize = ecMasterSyncUnit.getNumberInputBytes();
-                        msu.OutputSize = ecMasterSyncUnit.getNumberOutputBytes();
-                        if (ecMasterSyncUnit.getPositionSet().Count > 0)
-                        {
-                            msu.CmdOffset = ecMasterSyncUnit.getPositionSet().Min(a => a.getPosition().getOffset());
-                        }
+                        MasterSyncUnit msu = ConvertMasterSyncUnitWithObject(ecMasterSyncUnit);
+                        msu.InputSize = ecMasterSyncUnit.Size;
+                        msu.OutputSize = ecMasterSyncUnit.Offset;
+                        msu.CmdOffset = ecMasterSyncUnit.Flags;
 
                         msus.Add(msu);
                     }
@@ -229,19 +217,17 @@ namespace EcEniEngine
         public List<SyncUnitPair> ReadGeneratedSyncUnitPairs(bool generatedOnly = true)
         {
             List<SyncUnitPair> sups = new List<SyncUnitPair>();
-            // Without a master image the result is an empty list, never null.
-            if (this.device.InternalObject.MasterImageSize.getMasterImage() == null)
-                return sups;
-            List<EniSlaveSUPair> eSlaveSUPairs = this.device.InternalObject.MasterImageSize.getMasterImage().getSlaveSUPairs();
+            // Without a network image the result is an empty list, never null.
+            List<SlaveConfigSync.SlaveMapping> eSlaveSUPairs = this.device.Document.GetSlaveConfigSync().GetMappings(false);
             
             foreach (var ecSyncUnitPair in eSlaveSUPairs)
             {
-                if (!generatedOnly || ecSyncUnitPair.getSyncUnit() < UserDefinedSyncUnitId)
+                if (!generatedOnly || ecSyncUnitPair.BitOffset < UserDefinedSyncUnitId)
                 {
                     SyncUnitPair sup = new SyncUnitPair();
-                    sup.SlaveAddress = ecSyncUnitPair.getAddress();
-                    sup.SlaveSu = ecSyncUnitPair.getSlaveSUIndex();
-                    sup.SyncUnit = ecSyncUnitPair.getSyncUnit();
+                    sup.SlaveAddress = ecSyncUnitPair.SlaveAddress;
+                    sup.SlaveSu = ecSyncUnitPair.Position;
+                    sup.SyncUnit = ecSyncUnitPair.BitOffset;
                     sups.Add(sup);
                 }
             }
@@ -286,13 +272,13 @@ namespace EcEniEngine
             }
             // Units converted from scheduled units carry no master object, so they yield an empty
             // list rather than null.
-            if (msu.MasterSyncUnitObject == null || msu.MasterSyncUnitObject.getSyncUnit() == null)
+            if (msu.MasterSyncUnitObject == null)
             {
                 return new List<EcEniSlave>();
             }
-            // A slave belongs to the unit when its ESlave is one of the slaves listed on the
-            // unit's sync unit, compared by reference.
-            return device.Slaves.Where(s => msu.MasterSyncUnitObject.getSyncUnit().getSlaves().Any(esl => esl == s.ESlave)).ToList();
+            // A slave belongs to the unit when its context is one of the contexts of the unit's
+            // group.
+            return SlaveConfigSync.FindSlaves(device.Document, msu.MasterSyncUnitObject);
         }
 
         #region Conversions
@@ -303,16 +289,16 @@ namespace EcEniEngine
         /// Builds a unit from a scheduled entry alone. Sizes, the command offset and the master
         /// object stay unset.
         /// </summary>
-        internal static MasterSyncUnit ConvertMasterSyncUnit(EniSchedSyncUnit eniMasterSyncUnit)
+        internal static MasterSyncUnit ConvertMasterSyncUnit(SlaveConfigSync.SlaveEntry eniMasterSyncUnit)
         {
             var msu = new MasterSyncUnit
             {
-                SyncUnitId = (UInt16)eniMasterSyncUnit.getSyncUnit(),
-                TaskId = eniMasterSyncUnit.getTaskId(),
-                Name = eniMasterSyncUnit.getName(),
-                UseFixedOffsets = eniMasterSyncUnit.getUseFixedOffsets(),
-                InputOffset = (UInt32) eniMasterSyncUnit.getInputOffset(),
-                OutputOffset = (UInt32) eniMasterSyncUnit.getOutputOffset()
+                SyncUnitId = (UInt16)eniMasterSyncUnit.Index,
+                TaskId = eniMasterSyncUnit.Comment,
+                Name = eniMasterSyncUnit.Name,
+                UseFixedOffsets = eniMasterSyncUnit.IsEnabled,
+                InputOffset = (UInt32) eniMasterSyncUnit.StartAddress,
+                OutputOffset = (UInt32) eniMasterSyncUnit.EndAddress
             };
             return msu;
         }
@@ -320,17 +306,17 @@ namespace EcEniEngine
         /// <summary>
         /// Keeps the master object so GetSlavesOfMasterSyncUnits can find the unit's slaves later.
         /// </summary>
-        internal static MasterSyncUnit ConvertMasterSyncUnit(MasterSyncUnitObject ecMasterSyncUnit)
+        internal static MasterSyncUnit ConvertMasterSyncUnitWithObject(SlaveConfigSync.SlaveEntry ecMasterSyncUnit)
         {
             var msu = new MasterSyncUnit
             {
                 EcMasterSyncUnitObject = ecMasterSyncUnit,
-                SyncUnitId = (UInt16)ecMasterSyncUnit.getSyncUnit().getSyncUnit(),
-                TaskId = ecMasterSyncUnit.getSyncUnit().getTaskId(),
-                Name = ecMasterSyncUnit.getSyncUnit().getName(),
-                UseFixedOffsets = ecMasterSyncUnit.getSyncUnit().getUseFixedOffsets(),
-                InputOffset = (UInt32) ecMasterSyncUnit.getSyncUnit().getInputOffset(),
-                OutputOffset = (UInt32) ecMasterSyncUnit.getSyncUnit().getOutputOffset()
+                SyncUnitId = (UInt16)ecMasterSyncUnit.Index,
+                TaskId = ecMasterSyncUnit.Comment,
+                Name = ecMasterSyncUnit.Name,
+                UseFixedOffsets = ecMasterSyncUnit.IsEnabled,
+                InputOffset = (UInt32) ecMasterSyncUnit.StartAddress,
+                OutputOffset = (UInt32) ecMasterSyncUnit.EndAddress
             };
             return msu;
         }
@@ -365,11 +351,11 @@ namespace EcEniEngine
 
             public object EcMasterSyncUnitObject { get; set; }
 
-            internal MasterSyncUnitObject MasterSyncUnitObject
+            internal SlaveConfigSync.SlaveEntry MasterSyncUnitObject
             {
                 // A value of another type in EcMasterSyncUnitObject throws InvalidCastException
                 // here; null passes through as null.
-                get { return (MasterSyncUnitObject)this.EcMasterSyncUnitObject; }
+                get { return (SlaveConfigSync.SlaveEntry)this.EcMasterSyncUnitObject; }
             }
 
             #endregion Properties

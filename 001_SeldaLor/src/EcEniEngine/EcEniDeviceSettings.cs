@@ -26,6 +26,23 @@ namespace EcEniEngine
             public uint? CycleFrequency { get; set; }
 
             public string TaskId { get; set; }
+
+            /// <summary>
+            /// Bytes of process data the task's frames carry from the slaves.
+            /// </summary>
+            public uint InputPdoSize { get; set; }
+
+            /// <summary>
+            /// Bytes of process data the task's frames carry to the slaves.
+            /// </summary>
+            public uint OutputPdoSize { get; set; }
+
+            /// <summary>
+            /// Bytes the task puts on the wire per cycle, frame headers included.
+            /// </summary>
+            public uint EthernetSize { get; set; }
+
+            public uint FrameCount { get; set; }
         }
 
         public class DeviceSettings

@@ -26,6 +26,51 @@ namespace EcEniEngine
         public static bool ReportNotSupportedProtocolsAsError = false;
         public static bool DisableMergeMdpProfileOnRequest = false;
         public static bool EnhancedUtf8Support = false;
+        public static bool ActivateInspectorHandling = false;
+        public static bool DisablePdoSwap = false;
+        public static bool DisableProcessDataBuffer = false;
+        public static bool EnableGatewaySlavesSupport = true;
+        public static bool EnableS2SInCycle = false;
+        public static bool UseSgenXmlSerializers = false;
+
+        /// <summary>
+        /// Indentation of written XML files when IndentXmlFiles is set (the XmlWriter default).
+        /// </summary>
+        public static string IndentCharsForXmlFiles = "  ";
+
+        /// <summary>
+        /// Names given to new slaves, to the master and to padding entries; the program sets its
+        /// own at start.
+        /// </summary>
+        public static string DefaultSlaveName = nameof(DefaultSlaveName);
+        public static string DefaultMasterName = nameof(DefaultMasterName);
+        public static string DefaultMasterNameCapital = nameof(DefaultMasterNameCapital);
+        public static string DefaultNameForPadding = nameof(DefaultNameForPadding);
+
+        /// <summary>
+        /// Registry value that every installed driver service has.
+        /// </summary>
+        public const string Win32ServiceNameKey = "ImagePath";
+
+        /// <summary>
+        /// Output rules of earlier versions that can be asked for; ENone writes the current form.
+        /// </summary>
+        public enum ECompatibilityMode
+        {
+            ENone,
+            COMPATIBILITY_36,
+            COMPATIBILITY_38
+        }
+
+        public static ECompatibilityMode CompatibilityMode = ECompatibilityMode.ENone;
+
+        /// <summary>
+        /// Gateways are offered as long as gateway masters are enabled.
+        /// </summary>
+        public static bool IsSupported(EcEniGateway.EGatewayType gatewayType)
+        {
+            return EnableGatewayMasters;
+        }
 
         /// <summary>
         /// Version of the process's entry assembly, which can be null when the process was not

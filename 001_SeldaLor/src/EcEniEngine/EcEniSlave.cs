@@ -18,7 +18,7 @@ using ResultKind = App.Engine.ResultKind;
 
 namespace EcEniEngine
 {
-	public class EcEniSlave : IDisposable
+	public partial class EcEniSlave : IDisposable
 	{
 		public class ParentLink
 		{
@@ -290,6 +290,29 @@ namespace EcEniEngine
 				}
 			}
 
+			/// <summary>
+			/// The number of the port in short-name order: A is 0, B 1, C 2, D 3, the backplane
+			/// port 4; an undefined port gives -1.
+			/// </summary>
+			public static int GetPortShortNameNumber(PortName name)
+			{
+				switch (name)
+				{
+				case PortName.EPortA:
+					return 0;
+				case PortName.EPortB:
+					return 1;
+				case PortName.EPortC:
+					return 2;
+				case PortName.EPortD:
+					return 3;
+				case PortName.EPortBackplane:
+					return 4;
+				default:
+					return -1;
+				}
+			}
+
 			public static PortName ParseShortName(string name)
 			{
 				PortName result = PortName.EPortUndef;
@@ -525,7 +548,11 @@ namespace EcEniEngine
 			ESoe,
 			ESoeOfflineOd,
 			EAoe,
-			EVoe
+			EVoe,
+			ELrwSupport,
+			EVarUseLrdLwrSupported,
+			ExpectedVariables,
+			EDs
 		}
 
 		private const string c_fileNameFormat = "valvovia_fake_slave_{0}_{1}_{2}.xml";
@@ -1359,6 +1386,7 @@ namespace EcEniEngine
 			// Loads init commands and protocol data from the current configuration. The Dc, Coe,
 			// Eoe, Soe and Aoe parts are read only when their feature is present in Features.
 			this.OnUpdateDependency();
+			this.Gateways = new EcEniGatewayList(this);
 		}
 
 		public bool UpdateDependency()
@@ -1686,7 +1714,7 @@ namespace EcEniEngine
 				esiContext.ReadMode = EsiContext.XmlReadMode.Slave;
 				// The version and read mode match what WriteSlave produces for a single device.
 				esiContext.Stamp = "";
-				esiContext.Version = new Version(2, 0);
+				esiContext.Version = new System.Version(2, 0);
 				esiContext.Master = document.Master;
 				esiContext.SelectionMode = document.Options.SelectionMode;
 				result = EniXmlSerializer.ReadSlave(esiContext, document, navigator);
@@ -2392,7 +2420,7 @@ namespace EcEniEngine
 		public static string BuildPortPhysicsString(byte portDescriptor)
 		{
 			PortPhysicsString portPhysics = new PortPhysicsString();
-			portPhysics.SetFromString(portDescriptor);
+			portPhysics.SetFromByte(portDescriptor);
 			return portPhysics.ToCode();
 		}
 

@@ -10,6 +10,7 @@ using App.Outline;
 using Slaves.Core;
 using Topology;
 using SeldaLor;
+using ValueConverter = Topology.ValueConverter;
 
 namespace EcEniEngine
 {
@@ -215,28 +216,28 @@ namespace EcEniEngine
             {
                 dstFlags.Add(ECoeOdFlags.ETxPdoMapping);
             }
-            // Read_Write sets both the read flag and the write flag for the same state.
-            if (srcFlags.Created == ValueAccess.Read || srcFlags.Created == ValueAccess.Read_Write)
+            // The read-write stamp sets both the read flag and the write flag for the same state.
+            if (srcFlags.Created == DateStamp.a || srcFlags.Created == DateStamp.b)
             {
                 dstFlags.Add(ECoeOdFlags.EPreOpAccessRead);
             }
-            if (srcFlags.Created == ValueAccess.Write || srcFlags.Created == ValueAccess.Read_Write)
+            if (srcFlags.Created == DateStamp.B || srcFlags.Created == DateStamp.b)
             {
                 dstFlags.Add(ECoeOdFlags.EPreOpAccessWrite);
             }
-            if (srcFlags.Modified == ValueAccess.Read || srcFlags.Modified == ValueAccess.Read_Write)
+            if (srcFlags.Modified == DateStamp.a || srcFlags.Modified == DateStamp.b)
             {
                 dstFlags.Add(ECoeOdFlags.ESafeOpAccessRead);
             }
-            if (srcFlags.Modified == ValueAccess.Write || srcFlags.Modified == ValueAccess.Read_Write)
+            if (srcFlags.Modified == DateStamp.B || srcFlags.Modified == DateStamp.b)
             {
                 dstFlags.Add(ECoeOdFlags.ESafeOpAccessWrite);
             }
-            if (srcFlags.Accessed == ValueAccess.Read || srcFlags.Accessed == ValueAccess.Read_Write)
+            if (srcFlags.Accessed == DateStamp.a || srcFlags.Accessed == DateStamp.b)
             {
                 dstFlags.Add(ECoeOdFlags.EOpAccessRead);
             }
-            if (srcFlags.Accessed == ValueAccess.Write || srcFlags.Accessed == ValueAccess.Read_Write)
+            if (srcFlags.Accessed == DateStamp.B || srcFlags.Accessed == DateStamp.b)
             {
                 dstFlags.Add(ECoeOdFlags.EOpAccessWrite);
             }
@@ -339,7 +340,7 @@ namespace EcEniEngine
             {
                 OdReader coeOdMngr = new OdReader(Slave);
                 // When the profile dictionary is not available, the result is an empty list.
-                Folder coeOdCol = coeOdMngr.GetProfileDictionary(false);
+                Folder coeOdCol = coeOdMngr.BuildDictionary(false);
                 if (coeOdCol != null)
                 {
                     foreach (KeyValuePair<uint, FileRecord> pair in coeOdCol.Entries)
@@ -364,7 +365,7 @@ namespace EcEniEngine
                             subEntry.Unit = UnitHelper.FormatUnit(subItem.OptionalId);
                             subEntry.SetEnumValues(ValueConverter.GetOptions(subItem));
                             subEntry.ValueAsString = ValueConverter.FormatValue(subItem);
-                            subEntry.SetDataType(subItem.Header.GetDataKind());
+                            subEntry.SetDataType(subItem.Header.Kind());
                             subEntry.TypeAsString = ValueConverter.GetTypeName(subItem);
                             subEntry.Flags = GetCoeOdFlags(subItem.Flags);
                             subEntry.FlagsAsString = subItem.Flags.ToString();
@@ -693,7 +694,7 @@ namespace EcEniEngine
             // slave's own.
             CoeDeviceInfo cia402 = slave.GetSlaveContext().GetDeviceDescription().GetParentContext().GetDeviceDescription().GetCoeDeviceInfo();
 
-            if (cia402 == null || cia402.GetProfileType() != Direction.Second)
+            if (cia402 == null || cia402.Mode != Direction.Second)
             {
                 return false;
             }
@@ -733,9 +734,9 @@ namespace EcEniEngine
             CoeDeviceInfo devInfo = slave.GetSlaveContext().GetCommandQueue().GetCoeDeviceInfo();
             // The device's own data types are used when there is at least one. Otherwise a fixed
             // default list is used.
-            if ((devInfo != null) && (devInfo.GetDictionary() != null) && (devInfo.GetDictionary().DataTypes().Count > 0))
+            if ((devInfo != null) && (devInfo.Body != null) && (devInfo.Body.Layouts.Count > 0))
             {
-                return OdDataType.FromOdDictionary(devInfo.GetDictionary().DataTypes());
+                return OdDataType.FromOdDictionary(devInfo.Body.Layouts);
             }
             else
             {
@@ -755,19 +756,19 @@ namespace EcEniEngine
             foreach (FileRecord entry in pdoEntries)
             {
                 ObjectDefinition objectIndex = new ObjectDefinition(profileDictionary);
-                objectIndex.SetIndex(entry.Key);
-                objectIndex.SetName(entry.Name);
+                objectIndex.Index = entry.Key;
+                objectIndex.Name = entry.Name;
 
                 DefaultValueDefinition defaultValue = new DefaultValueDefinition();
                 // Without segments the default value and the data type are null and the bit size
                 // is 0.
-                defaultValue.SetDefaultData(entry.Segments.Count > 0 ? entry.Segments[0].Header.GetDefaultData() : null);
-                objectIndex.SetDefaultValue(defaultValue);
+                defaultValue.DefaultData = entry.Segments.Count > 0 ? entry.Segments[0].Header.Bytes() : null;
+                objectIndex.DefaultValue = defaultValue;
                 // The second argument is the size in bytes. For example, an alignment of 32 bits
                 // gives 4.
-                objectIndex.SetDataType(entry.Segments.Count > 0 ? DataKindExtensions.ToDisplayString(entry.Segments[0].Header.GetDataKind(), (int)entry.Segments[0].Alignment / 8) : null);
-                objectIndex.SetBitSize(entry.Segments.Count > 0 ? entry.Segments[0].Alignment : 0u);
-                objectIndex.SetFlags(OdReader.ConvertFlags(entry.Segments[0].Flags));
+                objectIndex.DataType = entry.Segments.Count > 0 ? DataKindExtensions.ToDisplayString(entry.Segments[0].Header.Kind(), (int)entry.Segments[0].Alignment / 8) : null;
+                objectIndex.BitSize = entry.Segments.Count > 0 ? entry.Segments[0].Alignment : 0u;
+                objectIndex.Flags = OdReader.CreateEntryFlags(entry.Segments[0].Flags);
 
                 // An entry with a single segment goes in at once. If it is also handled below, the
                 // ContainsKey check there keeps it from being added twice.
@@ -779,35 +780,35 @@ namespace EcEniEngine
                 // record with its own data type, named by the DataTypePrefix and the index.
                 if (entry.Segments.Count > 1 || entry.Segments[0].Description.StartsWith(AppStrings.ResourceStrings.EntryPrefix))
                 {
-                    objectIndex.DefaultValue.SetDefaultData(null);
+                    objectIndex.DefaultValue.DefaultData = null;
                     // The size starts at 8 bits, as in CreateDataTypesForCustomPdos. Each segment
                     // then adds its alignment, or for bit types the length from
                     // GetCoeBitLengthEquivalent. For example, two 16-bit segments give 8+16+16 =
                     // 40.
-                    objectIndex.SetBitSize(8);
-                    objectIndex.SetDataType(AppStrings.ResourceStrings.DataTypePrefix + objectIndex.Index.ToString(AppStrings.ResourceStrings.IndexFormat).ToUpper());
+                    objectIndex.BitSize = 8;
+                    objectIndex.DataType = AppStrings.ResourceStrings.DataTypePrefix + objectIndex.Index.ToString(AppStrings.ResourceStrings.IndexFormat).ToUpper();
 
                     foreach (KeyValuePair<uint, Segment> pair in entry.Segments)
                     {
                         SubItemDefinition arraySubItem = new SubItemDefinition(objectIndex.DefaultValue);
-                        arraySubItem.SetName(pair.Value.Description);
+                        arraySubItem.Name = pair.Value.Description;
                         DefaultValueDefinition subItemDefault = new DefaultValueDefinition();
-                        subItemDefault.SetDefaultData(pair.Value.Header.GetDefaultData());
-                        arraySubItem.SetDefaultValue(subItemDefault);
+                        subItemDefault.DefaultData = pair.Value.Header.Bytes();
+                        arraySubItem.DefaultValue = subItemDefault;
 
-                        string typeName = DataKindExtensions.ToDisplayString(pair.Value.Header.GetDataKind(), 0);
+                        string typeName = DataKindExtensions.ToDisplayString(pair.Value.Header.Kind(), 0);
                         if (!typeName.StartsWith(AppStrings.ResourceStrings.BitTypePrefix))
                         {
-                            objectIndex.SetBitSize(objectIndex.BitSize + pair.Value.Alignment);
+                            objectIndex.BitSize = objectIndex.BitSize + pair.Value.Alignment;
                         }
                         else
                         {
-                            objectIndex.SetBitSize(objectIndex.BitSize + GetCoeBitLengthEquivalent(typeName));
+                            objectIndex.BitSize = objectIndex.BitSize + GetCoeBitLengthEquivalent(typeName);
                         }
-                        objectIndex.DefaultValue.SubItems().Add(arraySubItem);
+                        objectIndex.DefaultValue.SubItems.Add(arraySubItem);
                     }
                     // The total is rounded to a byte boundary. For example, 8+3+2 = 13 becomes 16.
-                    objectIndex.SetBitSize(BitAlignment.AlignToByteBoundary(objectIndex.BitSize));
+                    objectIndex.BitSize = BitAlignment.AlignToByte(objectIndex.BitSize);
 
                     // This searches for an object already in the dictionary with the same size,
                     // the same number of sub-items and the same first four characters of its type
@@ -818,26 +819,26 @@ namespace EcEniEngine
                     {
                         if (existing.DefaultValue != null
                             && existing.BitSize == objectIndex.BitSize
-                            && existing.DefaultValue.SubItems().Count == objectIndex.DefaultValue.SubItems().Count
+                            && existing.DefaultValue.SubItems.Count == objectIndex.DefaultValue.SubItems.Count
                             && objectIndex.DataType[0] == existing.DataType[0]
                             && objectIndex.DataType[1] == existing.DataType[1]
                             && objectIndex.DataType[2] == existing.DataType[2]
                             && objectIndex.DataType[3] == existing.DataType[3])
                         {
-                            for (int i = 0; i < existing.DefaultValue.SubItems().Count; i++)
+                            for (int i = 0; i < existing.DefaultValue.SubItems.Count; i++)
                             {
-                                if (existing.DefaultValue.SubItems()[i].DefaultValue != objectIndex.DefaultValue.SubItems()[i].DefaultValue)
+                                if (existing.DefaultValue.SubItems[i].DefaultValue != objectIndex.DefaultValue.SubItems[i].DefaultValue)
                                 {
                                     break;
                                 }
                                 matchCount++;
                             }
 
-                            if (matchCount == existing.DefaultValue.SubItems().Count
+                            if (matchCount == existing.DefaultValue.SubItems.Count
                                 && !(entry.Segments.Count == 1 && entry.Segments[0].Description.StartsWith(AppStrings.ResourceStrings.EntryPrefix)))
                             {
                                 RemoveDataType(profileDictionary, objectIndex.DataType);
-                                objectIndex.SetDataType(existing.DataType);
+                                objectIndex.DataType = existing.DataType;
                             }
                             // Only the first object with the same shape is compared. The loop
                             // stops after it whether the defaults matched or not.
@@ -852,10 +853,10 @@ namespace EcEniEngine
                         profileDictionary.Objects.Add(objectIndex.Index, objectIndex);
                     }
                 }
-                else if (objectIndex.DefaultValue.DefaultData() == null)
+                else if (objectIndex.DefaultValue.DefaultData == null)
                 {
                     // An empty default value is dropped from plain objects rather than written.
-                    objectIndex.SetDefaultValue(null);
+                    objectIndex.DefaultValue = null;
                 }
             }
             string filename = path;
@@ -890,14 +891,14 @@ namespace EcEniEngine
                     int position = 0;
                     uint bitOffset = 0;
                     RecordType recordType = new RecordType(profileDictionary);
-                    recordType.SetName(AppStrings.ResourceStrings.DataTypePrefix + entry.Key.ToString(AppStrings.ResourceStrings.IndexFormat).ToUpper());
+                    recordType.Name = AppStrings.ResourceStrings.DataTypePrefix + entry.Key.ToString(AppStrings.ResourceStrings.IndexFormat).ToUpper();
 
                     // The record size includes 8 bits before the sub-entries, then rounds up to
                     // whole bytes. For example, 8+16+3 = 27 becomes 32.
                     uint bitSize = 8;
                     foreach (Segment subEntry in entry.Segments.Values)
                     {
-                        string typeName = DataKindExtensions.ToDisplayString(subEntry.Header.GetDataKind(), 0);
+                        string typeName = DataKindExtensions.ToDisplayString(subEntry.Header.Kind(), 0);
                         if (!typeName.StartsWith(AppStrings.ResourceStrings.BitTypePrefix))
                         {
                             bitSize += subEntry.Alignment;
@@ -907,37 +908,37 @@ namespace EcEniEngine
                             bitSize += GetCoeBitLengthEquivalent(typeName);
                         }
                     }
-                    bitSize = BitAlignment.AlignToByteBoundary(bitSize);
+                    bitSize = BitAlignment.AlignToByte(bitSize);
 
                     foreach (Segment subEntry in entry.Segments.Values)
                     {
-                        string subTypeName = DataKindExtensions.ToDisplayString(subEntry.Header.GetDataKind(), (int)subEntry.Alignment / 8);
+                        string subTypeName = DataKindExtensions.ToDisplayString(subEntry.Header.Kind(), (int)subEntry.Alignment / 8);
                         PrimitiveType primitive = new PrimitiveType(profileDictionary);
-                        primitive.SetDepth(subEntry.Alignment);
-                        primitive.SetName(subTypeName);
+                        primitive.Depth = subEntry.Alignment;
+                        primitive.Name = subTypeName;
 
                         // The excluded type name is never registered. Names with the array prefix
                         // are replaced by an array type together with its base type.
-                        if (!profileDictionary.DataTypes().Keys.Contains(subTypeName))
+                        if (!profileDictionary.Layouts.Keys.Contains(subTypeName))
                         {
                             if (primitive.Name != AppStrings.ResourceStrings.ExcludedTypeName && !primitive.Name.StartsWith(AppStrings.ResourceStrings.ArrayTypePrefix))
                             {
-                                profileDictionary.DataTypes().Add(subTypeName, primitive);
+                                profileDictionary.Layouts.Add(subTypeName, primitive);
                             }
                             else if (primitive.Name.StartsWith(AppStrings.ResourceStrings.ArrayTypePrefix))
                             {
                                 PageLayout arrayType = CreateArrayType(subEntry, profileDictionary);
-                                if (!profileDictionary.DataTypes().Keys.Contains(((LayoutItem)arrayType).Name))
+                                if (!profileDictionary.Layouts.Keys.Contains(((LayoutItem)arrayType).Name))
                                 {
-                                    profileDictionary.DataTypes().Add(((LayoutItem)arrayType).Name, arrayType);
+                                    profileDictionary.Layouts.Add(((LayoutItem)arrayType).Name, arrayType);
                                 }
-                                primitive.SetName(arrayType.BaseType());
+                                primitive.Name = arrayType.FamilyName;
                                 // The per-element depth is the total array depth divided by the
                                 // element count. For example, 64 bits over 8 elements gives 8.
-                                primitive.SetDepth(arrayType.Depth / arrayType.Name[0].Elements());
-                                if (!profileDictionary.DataTypes().Keys.Contains(primitive.Name))
+                                primitive.Depth = arrayType.Depth / arrayType.PageSizes[0].Tma;
+                                if (!profileDictionary.Layouts.Keys.Contains(primitive.Name))
                                 {
-                                    profileDictionary.DataTypes().Add(primitive.Name, primitive);
+                                    profileDictionary.Layouts.Add(primitive.Name, primitive);
                                 }
                             }
                         }
@@ -946,11 +947,11 @@ namespace EcEniEngine
                         // stay unique in the whole export.
                         index++;
                         StructDefinition element = new StructDefinition(recordType);
-                        element.SetTypeName(subTypeName);
-                        element.SetInfo(new ElementProperties());
-                        element.SetName(subEntry.Description);
-                        element.SetSubIndex(subEntry.Offset);
-                        element.SetBitSize(subEntry.Alignment);
+                        element.TypeName = subTypeName;
+                        element.Flags = new m();
+                        element.Name = subEntry.Description;
+                        element.SubIndex = subEntry.Offset;
+                        element.BitSize = subEntry.Alignment;
 
                         if (subEntry.Labels != null)
                         {
@@ -959,20 +960,20 @@ namespace EcEniEngine
                             // each name distinct within the record.
                             if (element.BitSize <= 9)
                             {
-                                element.SetTypeName(AppStrings.ResourceStrings.EnumTypePrefix + enumCount + AppStrings.ResourceStrings.EnumSizeSeparator + element.BitSize);
+                                element.TypeName = AppStrings.ResourceStrings.EnumTypePrefix + enumCount + AppStrings.ResourceStrings.EnumSizeSeparator + element.BitSize;
                             }
                             else
                             {
-                                element.SetTypeName(AppStrings.ResourceStrings.EnumTypePrefix + enumCount + AppStrings.ResourceStrings.EnumSizeSeparatorWide + element.BitSize);
+                                element.TypeName = AppStrings.ResourceStrings.EnumTypePrefix + enumCount + AppStrings.ResourceStrings.EnumSizeSeparatorWide + element.BitSize;
                             }
                             enumCount++;
 
                             EnumerationType enumType = new EnumerationType(profileDictionary);
                             // The enum base type comes from the first segment's data kind, but
                             // uses this sub-entry's byte size.
-                            enumType.SetBaseType(DataKindExtensions.ToDisplayString(entry.Segments[0].Header.GetDataKind(), (int)subEntry.Alignment / 8));
-                            enumType.SetDepth(subEntry.Alignment);
-                            enumType.SetName(element.TypeName);
+                            enumType.BaseType = DataKindExtensions.ToDisplayString(entry.Segments[0].Header.Kind(), (int)subEntry.Alignment / 8);
+                            enumType.Depth = subEntry.Alignment;
+                            enumType.Name = element.TypeName;
 
                             int itemIndex = 0;
                             foreach (Label label in subEntry.Labels.Items)
@@ -984,21 +985,21 @@ namespace EcEniEngine
                                 itemIndex++;
                             }
 
-                            if (!profileDictionary.DataTypes().Keys.Contains(element.TypeName))
+                            if (!profileDictionary.Layouts.Keys.Contains(element.TypeName))
                             {
-                                profileDictionary.DataTypes().Add(element.TypeName, enumType);
+                                profileDictionary.Layouts.Add(element.TypeName, enumType);
                             }
 
                             // Element 1 starts at bit 16 and later ones follow on. Element 0 keeps
                             // the default offset.
                             if (position == 1)
                             {
-                                element.SetBitOffset(16);
+                                element.BitOffset = 16;
                                 bitOffset = element.BitOffset + element.BitSize;
                             }
                             else if (position > 1)
                             {
-                                element.SetBitOffset(bitOffset);
+                                element.BitOffset = bitOffset;
                                 bitOffset += element.BitSize;
                             }
 
@@ -1026,34 +1027,34 @@ namespace EcEniEngine
                                 PageSize arraySize = new PageSize();
                                 // The array has one element per segment after the first, counted
                                 // from 1. For example, 5 segments give 4 elements, indexed 1 to 4.
-                                arraySize.SetElements((uint)(entry.Segments.Count - 1));
-                                arraySize.SetLowerBound(1);
+                                arraySize.Tma = (uint)(entry.Segments.Count - 1);
+                                arraySize.Ima = 1;
 
                                 string arrayTypeName = AppStrings.ResourceStrings.DataTypePrefix + entry.Key.ToString(AppStrings.ResourceStrings.IndexFormat).ToUpper() + AppStrings.ResourceStrings.ArrayTypeSuffix;
                                 PageLayout arrayType = new PageLayout(profileDictionary);
-                                arrayType.SetBaseType(DataKindExtensions.ToDisplayString(subEntry.Header.GetDataKind(), 0));
+                                arrayType.FamilyName = DataKindExtensions.ToDisplayString(subEntry.Header.Kind(), 0);
                                 // The array size is the record size minus the leading 8 bits and
                                 // element 0. For example, with an 8-bit element 0 and four 16-bit
                                 // segments, 80 - 8 - 8 = 64 bits.
-                                arrayType.SetDepth(bitSize - 8 - entry.Segments[0].Alignment);
-                                arrayType.SetName(arrayTypeName);
-                                arrayType.Name[0] = arraySize;
+                                arrayType.Depth = bitSize - 8 - entry.Segments[0].Alignment;
+                                arrayType.Name = arrayTypeName;
+                                arrayType.PageSizes[0] = arraySize;
 
-                                element.SetSubIndex(null);
-                                element.SetName(AppStrings.ResourceStrings.ArrayElementName);
+                                element.SubIndex = null;
+                                element.Name = AppStrings.ResourceStrings.ArrayElementName;
                                 // The array starts right after the leading 8 bits and element 0,
                                 // so in that example at bit 16.
-                                element.SetBitOffset(8 + entry.Segments[0].Alignment);
-                                element.SetTypeName(arrayTypeName);
-                                element.SetBitSize(bitSize - 8 - entry.Segments[0].Alignment);
+                                element.BitOffset = 8 + entry.Segments[0].Alignment;
+                                element.TypeName = arrayTypeName;
+                                element.BitSize = bitSize - 8 - entry.Segments[0].Alignment;
 
                                 if (!recordType.Elements.Keys.Contains(index))
                                 {
                                     recordType.Elements.Add(index, element);
                                 }
-                                if (!profileDictionary.DataTypes().Keys.Contains(((LayoutItem)arrayType).Name))
+                                if (!profileDictionary.Layouts.Keys.Contains(((LayoutItem)arrayType).Name))
                                 {
-                                    profileDictionary.DataTypes().Add(((LayoutItem)arrayType).Name, arrayType);
+                                    profileDictionary.Layouts.Add(((LayoutItem)arrayType).Name, arrayType);
                                 }
                             }
                         }
@@ -1072,11 +1073,11 @@ namespace EcEniEngine
 
                             if (position == 1)
                             {
-                                element.SetBitOffset(16);
+                                element.BitOffset = 16;
                             }
                             else if (position > 1)
                             {
-                                element.SetBitOffset(bitOffset);
+                                element.BitOffset = bitOffset;
                             }
 
                             if (position >= 1)
@@ -1085,7 +1086,7 @@ namespace EcEniEngine
                                 // type at offset 32 moves the running offset to 35.
                                 if (element.TypeName.StartsWith(AppStrings.ResourceStrings.BitTypePrefix))
                                 {
-                                    element.SetBitSize(GetCoeBitLengthEquivalent(element.TypeName));
+                                    element.BitSize = GetCoeBitLengthEquivalent(element.TypeName);
                                 }
                                 bitOffset = element.BitOffset + element.BitSize;
                             }
@@ -1096,26 +1097,26 @@ namespace EcEniEngine
                             }
                         }
 
-                        element.SetFlags(OdReader.ConvertFlags(subEntry.Flags));
+                        element.Flags = OdReader.CreateEntryFlags(subEntry.Flags);
                         position++;
                     }
 
                     // The record depth is the byte-aligned total from above, not the sum of the
                     // placed elements.
-                    recordType.SetDepth(bitSize);
-                    if (!profileDictionary.DataTypes().Keys.Contains(recordType.Name))
+                    recordType.Depth = bitSize;
+                    if (!profileDictionary.Layouts.Keys.Contains(recordType.Name))
                     {
-                        profileDictionary.DataTypes().Add(recordType.Name, recordType);
+                        profileDictionary.Layouts.Add(recordType.Name, recordType);
                     }
                 }
                 else
                 {
                     PrimitiveType primitive = new PrimitiveType(profileDictionary);
-                    primitive.SetName(entry.Segments.Count > 0 ? DataKindExtensions.ToDisplayString(entry.Segments[0].Header.GetDataKind(), (int)entry.Segments[0].Alignment / 8) : null);
-                    primitive.SetDepth(entry.Segments.Count > 0 ? entry.Segments[0].Alignment : 0u);
-                    if (!profileDictionary.DataTypes().Keys.Contains(primitive.Name))
+                    primitive.Name = entry.Segments.Count > 0 ? DataKindExtensions.ToDisplayString(entry.Segments[0].Header.Kind(), (int)entry.Segments[0].Alignment / 8) : null;
+                    primitive.Depth = entry.Segments.Count > 0 ? entry.Segments[0].Alignment : 0u;
+                    if (!profileDictionary.Layouts.Keys.Contains(primitive.Name))
                     {
-                        profileDictionary.DataTypes().Add(primitive.Name, primitive);
+                        profileDictionary.Layouts.Add(primitive.Name, primitive);
                     }
                 }
             }
@@ -1127,32 +1128,32 @@ namespace EcEniEngine
         /// </summary>
         private PageLayout CreateArrayType(Segment segment, DictionaryDefinition profileDictionary)
         {
-            DataKind kind = segment.Header.GetDataKind();
+            DataKind kind = segment.Header.Kind();
             uint elementBits;
             string baseType;
             switch (kind)
             {
-                case DataKind.OctetString:
+                case DataKind.t:
                     elementBits = 8;
                     baseType = AppStrings.ResourceStrings.OctetStringBaseType;
                     break;
-                case DataKind.UnicodeString:
+                case DataKind.U:
                     elementBits = 16;
                     baseType = AppStrings.ResourceStrings.UnicodeStringBaseType;
                     break;
-                case DataKind.ArrayOfSInt:
+                case DataKind.V:
                     elementBits = 8;
                     baseType = AppStrings.ResourceStrings.SIntArrayBaseType;
                     break;
-                case DataKind.ArrayOfInt:
+                case DataKind.u:
                     elementBits = 16;
                     baseType = AppStrings.ResourceStrings.IntArrayBaseType;
                     break;
-                case DataKind.ArrayOfDInt:
+                case DataKind.v:
                     elementBits = 32;
                     baseType = AppStrings.ResourceStrings.DIntArrayBaseType;
                     break;
-                case DataKind.ArrayOfUDInt:
+                case DataKind.W:
                     elementBits = 32;
                     baseType = AppStrings.ResourceStrings.UDIntArrayBaseType;
                     break;
@@ -1163,14 +1164,14 @@ namespace EcEniEngine
             PageSize arraySize = new PageSize();
             // The element count is the segment size divided by the element size. For example, a
             // 64-bit octet string gives 8 elements, indexed from 0.
-            arraySize.SetElements(segment.Alignment / elementBits);
-            arraySize.SetLowerBound(0);
+            arraySize.Tma = segment.Alignment / elementBits;
+            arraySize.Ima = 0;
 
             PageLayout arrayType = new PageLayout(profileDictionary);
-            arrayType.SetBaseType(baseType);
-            arrayType.SetDepth(segment.Alignment);
-            arrayType.SetName(DataKindExtensions.ToDisplayString(kind, (int)segment.Alignment / (int)elementBits));
-            arrayType.Name[0] = arraySize;
+            arrayType.FamilyName = baseType;
+            arrayType.Depth = segment.Alignment;
+            arrayType.Name = DataKindExtensions.ToDisplayString(kind, (int)segment.Alignment / (int)elementBits);
+            arrayType.PageSizes[0] = arraySize;
             return arrayType;
         }
 
@@ -1221,11 +1222,11 @@ namespace EcEniEngine
         /// </summary>
         private void RemoveDataType(DictionaryDefinition profileDictionary, string dataTypeName)
         {
-            foreach (KeyValuePair<string, LayoutItem> pair in profileDictionary.DataTypes())
+            foreach (KeyValuePair<string, LayoutItem> pair in profileDictionary.Layouts)
             {
                 if (pair.Value.Name == dataTypeName)
                 {
-                    profileDictionary.DataTypes().Remove(pair.Key);
+                    profileDictionary.Layouts.Remove(pair.Key);
                     return; 
                 }                                  
             }
@@ -1896,48 +1897,48 @@ namespace EcEniEngine
             {
                 return new List<DataTypeEntry>
                 {
-                    Create(DataKind.Boolean,          1),
-                    Create(DataKind.Byte,            30),
-                    Create(DataKind.Word,            31),
-                    Create(DataKind.DWord,           32),
-                    Create(DataKind.Bit1,            48),
-                    Create(DataKind.Bit2,            49),
-                    Create(DataKind.Bit3,            50),
-                    Create(DataKind.Bit4,            51),
-                    Create(DataKind.Bit5,            52),
-                    Create(DataKind.Bit6,            53),
-                    Create(DataKind.Bit7,            54),
-                    Create(DataKind.Bit8,            55),
-                    Create(DataKind.BitArr8,         45),
-                    Create(DataKind.BitArr16,        46),
-                    Create(DataKind.BitArr32,        47),
-                    Create(DataKind.Integer8,         2),
-                    Create(DataKind.Integer16,        3),
-                    Create(DataKind.Integer24,       16),
-                    Create(DataKind.Integer32,        4),
-                    Create(DataKind.Integer40,       18),
-                    Create(DataKind.Integer48,       19),
-                    Create(DataKind.Integer56,       20),
-                    Create(DataKind.Integer64,       21),
-                    Create(DataKind.Unsigned8,        5),
-                    Create(DataKind.Unsigned16,       6),
-                    Create(DataKind.Unsigned24,      22),
-                    Create(DataKind.Unsigned32,       7),
-                    Create(DataKind.Unsigned40,      24),
-                    Create(DataKind.Unsigned48,      25),
-                    Create(DataKind.Unsigned56,      26),
-                    Create(DataKind.Unsigned64,      27),
-                    Create(DataKind.Real32,           8),
-                    Create(DataKind.Real64,          17),
-                    Create(DataKind.VisibleString,    9),
-                    Create(DataKind.OctetString,     10),
-                    Create(DataKind.UnicodeString,   11),
-                    Create(DataKind.TimeOfDay,       12),
-                    Create(DataKind.TimeDifference,  13),
-                    Create(DataKind.ArrayOfInt,     608),
-                    Create(DataKind.ArrayOfSInt,    609),
-                    Create(DataKind.ArrayOfDInt,    610),
-                    Create(DataKind.ArrayOfUDInt,   611)
+                    Create(DataKind.B,          1),
+                    Create(DataKind.C,            30),
+                    Create(DataKind.c,            31),
+                    Create(DataKind.D,           32),
+                    Create(DataKind.d,            48),
+                    Create(DataKind.E,            49),
+                    Create(DataKind.e,            50),
+                    Create(DataKind.F,            51),
+                    Create(DataKind.f,            52),
+                    Create(DataKind.G,            53),
+                    Create(DataKind.g,            54),
+                    Create(DataKind.H,            55),
+                    Create(DataKind.h,         45),
+                    Create(DataKind.I,        46),
+                    Create(DataKind.i,        47),
+                    Create(DataKind.J,         2),
+                    Create(DataKind.j,        3),
+                    Create(DataKind.K,       16),
+                    Create(DataKind.k,        4),
+                    Create(DataKind.L,       18),
+                    Create(DataKind.l,       19),
+                    Create(DataKind.M,       20),
+                    Create(DataKind.m,       21),
+                    Create(DataKind.N,        5),
+                    Create(DataKind.n,       6),
+                    Create(DataKind.O,      22),
+                    Create(DataKind.o,       7),
+                    Create(DataKind.P,      24),
+                    Create(DataKind.p,      25),
+                    Create(DataKind.Q,      26),
+                    Create(DataKind.r,      27),
+                    Create(DataKind.S,           8),
+                    Create(DataKind.s,          17),
+                    Create(DataKind.T,    9),
+                    Create(DataKind.t,     10),
+                    Create(DataKind.U,   11),
+                    Create(DataKind.q,       12),
+                    Create(DataKind.R,  13),
+                    Create(DataKind.u,     608),
+                    Create(DataKind.V,    609),
+                    Create(DataKind.v,    610),
+                    Create(DataKind.W,   611)
                 };
             }
         }
@@ -2000,50 +2001,50 @@ namespace EcEniEngine
                 // listed with a fixed count and its own bit size.
                 return new List<OdDataType>
                 {
-                    Create(DataKind.Boolean,          1),
-                    Create(DataKind.Bit,              1),
-                    Create(DataKind.Byte,             8),
-                    Create(DataKind.Word,            16),
-                    Create(DataKind.DWord,           32),
-                    Create(DataKind.Bit1,             1),
-                    Create(DataKind.Bit2,             2),
-                    Create(DataKind.Bit3,             3),
-                    Create(DataKind.Bit4,             4),
-                    Create(DataKind.Bit5,             5),
-                    Create(DataKind.Bit6,             6),
-                    Create(DataKind.Bit7,             7),
-                    Create(DataKind.Bit8,             8),
-                    Create(DataKind.BitArr8,          8),
-                    Create(DataKind.BitArr16,        16),
-                    Create(DataKind.BitArr32,        32),
-                    Create(DataKind.Integer8,         8),
-                    Create(DataKind.Integer16,       16),
-                    Create(DataKind.Integer24,       24),
-                    Create(DataKind.Integer32,       32),
-                    Create(DataKind.Integer40,       40),
-                    Create(DataKind.Integer48,       48),
-                    Create(DataKind.Integer56,       56),
-                    Create(DataKind.Integer64,       64),
-                    Create(DataKind.Unsigned8,        8),
-                    Create(DataKind.Unsigned16,      16),
-                    Create(DataKind.Unsigned24,      24),
-                    Create(DataKind.Unsigned32,      32),
-                    Create(DataKind.Unsigned40,      40),
-                    Create(DataKind.Unsigned48,      48),
-                    Create(DataKind.Unsigned56,      56),
-                    Create(DataKind.Unsigned64,      64),
-                    Create(DataKind.Real32,          32),
-                    Create(DataKind.Real64,          64),
-                    Create(DataKind.TimeOfDay,       48),
-                    Create(DataKind.TimeDifference,  48),
-                    Create(DataKind.VisibleString,    2,  24),
-                    Create(DataKind.VisibleString,    8,  72),
-                    Create(DataKind.OctetString,      2,  24),
-                    Create(DataKind.OctetString,      8,  72),
-                    Create(DataKind.UnicodeString,    2,  48),
-                    Create(DataKind.UnicodeString,    8, 144),
-                    Create(DataKind.UnicodeString,   16, 272),
-                    Create(DataKind.UnicodeString,   32, 528)
+                    Create(DataKind.B,          1),
+                    Create(DataKind.b,              1),
+                    Create(DataKind.C,             8),
+                    Create(DataKind.c,            16),
+                    Create(DataKind.D,           32),
+                    Create(DataKind.d,             1),
+                    Create(DataKind.E,             2),
+                    Create(DataKind.e,             3),
+                    Create(DataKind.F,             4),
+                    Create(DataKind.f,             5),
+                    Create(DataKind.G,             6),
+                    Create(DataKind.g,             7),
+                    Create(DataKind.H,             8),
+                    Create(DataKind.h,          8),
+                    Create(DataKind.I,        16),
+                    Create(DataKind.i,        32),
+                    Create(DataKind.J,         8),
+                    Create(DataKind.j,       16),
+                    Create(DataKind.K,       24),
+                    Create(DataKind.k,       32),
+                    Create(DataKind.L,       40),
+                    Create(DataKind.l,       48),
+                    Create(DataKind.M,       56),
+                    Create(DataKind.m,       64),
+                    Create(DataKind.N,        8),
+                    Create(DataKind.n,      16),
+                    Create(DataKind.O,      24),
+                    Create(DataKind.o,      32),
+                    Create(DataKind.P,      40),
+                    Create(DataKind.p,      48),
+                    Create(DataKind.Q,      56),
+                    Create(DataKind.r,      64),
+                    Create(DataKind.S,          32),
+                    Create(DataKind.s,          64),
+                    Create(DataKind.q,       48),
+                    Create(DataKind.R,  48),
+                    Create(DataKind.T,    2,  24),
+                    Create(DataKind.T,    8,  72),
+                    Create(DataKind.t,      2,  24),
+                    Create(DataKind.t,      8,  72),
+                    Create(DataKind.U,    2,  48),
+                    Create(DataKind.U,    8, 144),
+                    Create(DataKind.U,   16, 272),
+                    Create(DataKind.U,   32, 528)
                 };
             }
 

@@ -115,12 +115,12 @@ namespace EcEniEngine
             {
                 // The reserved user-defined entry is added only once. If it were duplicated,
                 // lookups by name would be ambiguous.
-                if (mSlave.GetSlaveContext().a().aC().d().FirstOrDefault(e => e.a().Equals(AppStrings.ResourceStrings.Cn())) == null)
+                if (mSlave.GetSlaveContext().a().aC().Channels.FirstOrDefault(e => e.Label.Equals(AppStrings.ResourceStrings.Cn())) == null)
                 {
-                    List<SyncTimingEntry> opmodes = mSlave.GetSlaveContext().a().aC().d();
+                    List<SyncTimingEntry> opmodes = mSlave.GetSlaveContext().a().aC().Channels;
                     SyncTimingEntry entry = new SyncTimingEntry(mSlave.GetSlaveContext().a().aC());
-                    entry.A(AppStrings.ResourceStrings.Cn());
-                    entry.a(AppStrings.ResourceStrings.pn());
+                    entry.Label = AppStrings.ResourceStrings.Cn();
+                    entry.Notes = AppStrings.ResourceStrings.pn();
 
                     opmodes.Add(entry);
                 }
@@ -162,9 +162,9 @@ namespace EcEniEngine
             List<OpModeEntry2> opModes = new List<OpModeEntry2>();
 
             // Entries are deduplicated by search key, and the first occurrence wins.
-            foreach (SyncTimingEntry opMode in mSlave.GetSlaveContext().a().aC().d())
+            foreach (SyncTimingEntry opMode in mSlave.GetSlaveContext().a().aC().Channels)
             {
-                if (opModes.FirstOrDefault(e => e.SearchKey.Equals(opMode.k())) == null)
+                if (opModes.FirstOrDefault(e => e.SearchKey.Equals(opMode.DisplayLabel)) == null)
                 {
                     opModes.Add(FromTimingEntry(opMode));
                 }
@@ -178,10 +178,10 @@ namespace EcEniEngine
 
             if (Settings2.OpMode == null)
             {
-                Settings2.OpMode = FromTimingEntry(mSlave.GetSlaveContext().a().aC().E());
+                Settings2.OpMode = FromTimingEntry(mSlave.GetSlaveContext().a().aC().Selected);
             }
 
-            Settings2.DcActive = mSlave.GetSlaveContext().a().aC().e();
+            Settings2.DcActive = mSlave.GetSlaveContext().a().aC().IsEnabled;
             // Every mode is converted to us-based sync units against the current master cycle.
             OpModes = OpModes2.Select(CalculateOpMode).ToList().AsReadOnly();
 
@@ -209,13 +209,13 @@ namespace EcEniEngine
                 // Write the pre calculated OpMode
 
                 // Check if it really exists
-                SyncTimingEntry opMode = mSlave.GetSlaveContext().a().aC().d().FirstOrDefault(o => o.k().Equals(settings.OpMode.SearchKey));
+                SyncTimingEntry opMode = mSlave.GetSlaveContext().a().aC().Channels.FirstOrDefault(o => o.DisplayLabel.Equals(settings.OpMode.SearchKey));
                 if (opMode == null)
                 {
                     return false;
                 }
 
-                mSlave.GetSlaveContext().a().aC().A(opMode);
+                mSlave.GetSlaveContext().a().aC().Selected = opMode;
                 mSlave.GetEniDocument().n();
 
                 return true;
@@ -241,13 +241,13 @@ namespace EcEniEngine
                 // Write the pre calculated OpMode
 
                 // Check if it really exists
-                SyncTimingEntry opMode = mSlave.GetSlaveContext().a().aC().d().FirstOrDefault(o => o.k().Equals(settings.OpMode.SearchKey));
+                SyncTimingEntry opMode = mSlave.GetSlaveContext().a().aC().Channels.FirstOrDefault(o => o.DisplayLabel.Equals(settings.OpMode.SearchKey));
                 if (opMode == null)
                 {
                     return false;
                 }
 
-                mSlave.GetSlaveContext().a().aC().A(opMode);
+                mSlave.GetSlaveContext().a().aC().Selected = opMode;
                 mSlave.GetEniDocument().n();
 
                 return true;
@@ -260,32 +260,32 @@ namespace EcEniEngine
             {
                 return false;
             }
-            mSlave.GetSlaveContext().a().aC().A(opMode2);
+            mSlave.GetSlaveContext().a().aC().Selected = opMode2;
             mSlave.GetEniDocument().n();
             return true;
         }
 
         private static void CopyTimingEntry(SyncTimingEntry enteryOrg, SyncTimingEntry entryDest)
         {
-            entryDest.a(enteryOrg.B());
-            entryDest.A(enteryOrg.b());
-            entryDest.a(enteryOrg.C());
-            entryDest.A(enteryOrg.c());
-            entryDest.A(enteryOrg.D());
-            entryDest.a(enteryOrg.d());
-            entryDest.A(enteryOrg.e());
-            entryDest.B(enteryOrg.F());
-            entryDest.a(enteryOrg.f());
-            entryDest.a(enteryOrg.H());
+            entryDest.Notes = enteryOrg.Notes;
+            entryDest.OptionFlags = enteryOrg.OptionFlags;
+            entryDest.ModeFlags = enteryOrg.ModeFlags;
+            entryDest.LowLimit = enteryOrg.LowLimit;
+            entryDest.Weight = enteryOrg.Weight;
+            entryDest.HighLimit = enteryOrg.HighLimit;
+            entryDest.Priority = enteryOrg.Priority;
+            entryDest.Cutoff = enteryOrg.Cutoff;
+            entryDest.Lifetime = enteryOrg.Lifetime;
+            entryDest.Rank = enteryOrg.Rank;
 
-            if (enteryOrg.h() != null)
+            if (enteryOrg.Slots != null)
             {
                 // A new list is created, but it holds the same TimingItem objects as the source.
-                entryDest.A(new List<SyncTimingEntry.TimingItem>());
+                entryDest.Slots = new List<SyncTimingEntry.TimingItem>();
 
-                foreach (SyncTimingEntry.TimingItem smChannel in enteryOrg.h())
+                foreach (SyncTimingEntry.TimingItem smChannel in enteryOrg.Slots)
                 {
-                    entryDest.h().Add(smChannel);
+                    entryDest.Slots.Add(smChannel);
                 }
             }
         }
@@ -341,26 +341,26 @@ namespace EcEniEngine
         {
             return new OpModeEntry2
             { 
-                IsUserDefined = opMode.a().Equals(AppStrings.ResourceStrings.Cn()),
-                Name = opMode.a(), 
-                Description = opMode.B(), 
-                RegLatch = opMode.b(), 
-                RegSyncControl = opMode.C(),
-                FactorCycleTimeSync0 = opMode.c(),
-                CycleTimeSync0 = opMode.D(),
-                FactorShiftTimeSync0 = opMode.d(),
-                ShiftTimeSync0 = opMode.e(),
-                FactorCycleTimeSync1 = opMode.F(),
-                CycleTimeSync1 = opMode.f(),
-                FactorShiftTimeSync1 = opMode.G(), 
-                ShiftTimeSync1 = opMode.H()
+                IsUserDefined = opMode.Label.Equals(AppStrings.ResourceStrings.Cn()),
+                Name = opMode.Label, 
+                Description = opMode.Notes, 
+                RegLatch = opMode.OptionFlags, 
+                RegSyncControl = opMode.ModeFlags,
+                FactorCycleTimeSync0 = opMode.LowLimit,
+                CycleTimeSync0 = opMode.Weight,
+                FactorShiftTimeSync0 = opMode.HighLimit,
+                ShiftTimeSync0 = opMode.Priority,
+                FactorCycleTimeSync1 = opMode.Cutoff,
+                CycleTimeSync1 = opMode.Lifetime,
+                FactorShiftTimeSync1 = opMode.Ceiling, 
+                ShiftTimeSync1 = opMode.Rank
             };
         }
 
         private SyncTimingEntry ToTimingEntry(OpModeEntry2 entry)
         {
             // Search the Amonth user defined entry
-            SyncTimingEntry orgEntry = mSlave.GetSlaveContext().a().aC().d().FirstOrDefault(e => e.a().Equals(AppStrings.ResourceStrings.Cn()));
+            SyncTimingEntry orgEntry = mSlave.GetSlaveContext().a().aC().Channels.FirstOrDefault(e => e.Label.Equals(AppStrings.ResourceStrings.Cn()));
 
             if (orgEntry == null)
             {
@@ -368,24 +368,24 @@ namespace EcEniEngine
             }
 
             // Search for an old UserDefined entry and use it as a copy base
-            SyncTimingEntry oldUserEntry = mSlave.GetSlaveContext().a().aC().d().FirstOrDefault(e => e.B().Equals(entry.Description));
+            SyncTimingEntry oldUserEntry = mSlave.GetSlaveContext().a().aC().Channels.FirstOrDefault(e => e.Notes.Equals(entry.Description));
             if (oldUserEntry != null)
             {
                 CopyTimingEntry(oldUserEntry, orgEntry);
             }
 
             // Fill the new entry
-            orgEntry.a(entry.Description);
-            orgEntry.A(entry.RegLatch);
-            orgEntry.a(entry.RegSyncControl);
-            orgEntry.A(entry.FactorCycleTimeSync0);
-            orgEntry.A(entry.CycleTimeSync0);
-            orgEntry.a(entry.FactorShiftTimeSync0);
-            orgEntry.A(entry.ShiftTimeSync0);
-            orgEntry.B(entry.FactorCycleTimeSync1);
-            orgEntry.a(entry.CycleTimeSync1);
-            orgEntry.b(entry.FactorShiftTimeSync1);
-            orgEntry.a(entry.ShiftTimeSync1);
+            orgEntry.Notes = entry.Description;
+            orgEntry.OptionFlags = entry.RegLatch;
+            orgEntry.ModeFlags = entry.RegSyncControl;
+            orgEntry.LowLimit = entry.FactorCycleTimeSync0;
+            orgEntry.Weight = entry.CycleTimeSync0;
+            orgEntry.HighLimit = entry.FactorShiftTimeSync0;
+            orgEntry.Priority = entry.ShiftTimeSync0;
+            orgEntry.Cutoff = entry.FactorCycleTimeSync1;
+            orgEntry.Lifetime = entry.CycleTimeSync1;
+            orgEntry.Ceiling = entry.FactorShiftTimeSync1;
+            orgEntry.Rank = entry.ShiftTimeSync1;
 
             return orgEntry;
         }
@@ -676,7 +676,7 @@ namespace EcEniEngine
         private bool IsDefaultOpMode(OpModeEntry2 opModeEntry)
         {
             // Match the name of the operation mode with the name user defined in the configuration
-            return opModeEntry.SearchKey.Equals(mSlave.GetSlaveContext().a().aC().E().k());
+            return opModeEntry.SearchKey.Equals(mSlave.GetSlaveContext().a().aC().Selected.DisplayLabel);
         }
 
         private bool IsSelectedOpMode(OpModeEntry opModeEntry)

@@ -87,7 +87,7 @@ namespace EcEniEngine
             // user's own MAC is left untouched.
             if (!eoeSettings.UserdefinedMacAddress)
             {
-                TransitionKind.A(
+                TransitionKind.Encode(
                     _slave.GetSlaveContext().B().a(),
                     eoeSettings.MacAddress
                 );
@@ -102,22 +102,22 @@ namespace EcEniEngine
                 foreach (EoeCommandWrapper initCmdCfgData in _slave.GetSlaveContext().b().C().E().a())
                 {
                     // Wrappers without a command are skipped instead of producing an empty entry.
-                    if (!(initCmdCfgData.a() != null))
+                    if (!(initCmdCfgData.Data != null))
                     {
                         continue;
                     }
 
-                    EoeCommand cmd = initCmdCfgData.a();
+                    EoeCommand cmd = initCmdCfgData.Data;
                     InitCmd initCmd = new InitCmd
                     {
-                        Fixed = cmd.c(),
-                        Data = cmd.B(),
-                        Comment = cmd.b()
+                        Fixed = cmd.Flagged(),
+                        Data = cmd.Address(),
+                        Comment = cmd.GetTitle()
                     };
 
                     // The cast keeps the numeric value, so both enums must give each transition
                     // the same number.
-                    foreach (BlockKind transition in cmd.A())
+                    foreach (BlockKind transition in cmd.GetPages())
                     {
                         initCmd.Transition.Add((EcEniSlaveInitCmd.ETransition)transition);
                     }

@@ -172,7 +172,7 @@ namespace EcEniEngine
             /// </summary>
             public static EcEniSlaveInitCmd.ETransition Parse(string value)
             {
-                uint hash = NameHash.A(value);
+                uint hash = NameHash.Compute(value);
 
                 switch (hash)
                 {

@@ -60,7 +60,7 @@ namespace EcEniEngine
                         Description = moduleClassCfg.GetDescription(),
                         SourceModule = moduleClassCfg,
                         SafetyParaMapping = moduleClassCfg.GetModule().GetSafetyParaMapping()
-                            .Select(pdo => EcEniSlavePdo.FromProcessVariable(pdo, null)).ToList()
+                            .Select(pdo => EcEniSlavePdo.CreatePdo(pdo, null)).ToList()
                     };
                     moduleEntries.Add(moduleEntry);
                 }
@@ -437,7 +437,7 @@ namespace EcEniEngine
             var pdos = new List<ProcessVariable>();
             pdos.AddRange(module.SourceModule.GetModule().GetRxPdos());
             pdos.AddRange(module.SourceModule.GetModule().GetTxPdos());
-            var pdo = pdos.FirstOrDefault(p => p.GetIndex() == pdoIndex);
+            var pdo = pdos.FirstOrDefault(p => p.Sequence == pdoIndex);
             if (pdo == null) { return 0; }
 
             var pdoEntry = pdo.GetEntries().FirstOrDefault(pe => pe.GetIndex() == pdoEntryIndex);
@@ -481,7 +481,7 @@ namespace EcEniEngine
             var pdos = new List<ProcessVariable>();
             pdos.AddRange(module.SourceModule.GetModule().GetRxPdos());
             pdos.AddRange(module.SourceModule.GetModule().GetTxPdos());
-            var pdo = pdos.FirstOrDefault(p => p.GetIndex() == pdoIndex);
+            var pdo = pdos.FirstOrDefault(p => p.Sequence == pdoIndex);
             if (pdo == null) { return 0; }
 
             return ComputeRelocatedPdoIndex(slot, pdo);
@@ -493,18 +493,18 @@ namespace EcEniEngine
             var nrOfSlots = slot.SourceSlot.GetNumber() - 1;
             var nrOfModulesWithDiff = slot.SourceSlot.GetSlotDefinition().GetModulesWithDiffCount();
 
-            if (pdo.IsModuleIncrement())
+            if (pdo.IsNegated)
             {
                 // PDOs use the PDO increments of the slot definition, while entries and start-up
                 // commands use the index increments, so the two must not be swapped.
-                return pdo.GetIndex() + ((uint)nrOfSlots * slot.SourceSlot.GetSlotDefinition().GetModulePdoIncrement());
+                return pdo.Sequence + ((uint)nrOfSlots * slot.SourceSlot.GetSlotDefinition().GetModulePdoIncrement());
             }
-            if (pdo.IsDiagIncrement())
+            if (pdo.IsExact)
             {
-                return pdo.GetIndex() + (nrOfModulesWithDiff * slot.SourceSlot.GetSlotDefinition().GetDiagPdoIncrement());
+                return pdo.Sequence + (nrOfModulesWithDiff * slot.SourceSlot.GetSlotDefinition().GetDiagPdoIncrement());
             }
 
-            return pdo.GetIndex();
+            return pdo.Sequence;
         }
 
         public static uint RelocateInitCmdIndex(EcEniSlaveMdp.Slot slot,
@@ -677,7 +677,7 @@ namespace EcEniEngine
             }
             // A CoE index that also appears as a PDO of any assigned module uses the regular
             // increment; otherwise the "remain" increment of the matching config applies.
-            bool isRelevantInMlca = AssignmentObjects.Any(o => o.GetIndex() == coeIndex);
+            bool isRelevantInMlca = AssignmentObjects.Any(o => o.Sequence == coeIndex);
 
             uint moduleModulo = 1;
             foreach (MdpModuleConfig mc in config.GetDevice().GetMdpConfig())

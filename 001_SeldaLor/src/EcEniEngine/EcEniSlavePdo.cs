@@ -203,7 +203,7 @@ namespace EcEniEngine
 
          foreach (var entry in pdo.PdoEntries)
          {
-            if (entry.Index == pdoEntryObject.Index && entry.Subindex == pdoEntryObject.Subindex())
+            if (entry.Index == pdoEntryObject.Index && entry.Subindex == pdoEntryObject.SubIndex)
                return entry;
          }
 
@@ -356,7 +356,7 @@ namespace EcEniEngine
             foreach (var ex in excluded)
             {
                var obj = new Point();
-               obj.SetPdoIndex(ex);
+               obj.Value = ex;
                pdoObject.Children.Add(obj);
             }
          }
@@ -370,25 +370,25 @@ namespace EcEniEngine
             {
                var obj = pe.GetEcPdoEntryObject() == null ? new VariableElement() : pe.GetEcPdoEntryObject();
 
-               obj.SetName(pe.Name);
-               obj.SetCustomProcessVariableName(pe.CustomProcessVariableName);
-               obj.SetIndex(pe.Index);
+               obj.Name = pe.Name;
+               obj.CustomProcessVariableName = pe.CustomProcessVariableName;
+               obj.Index = pe.Index;
                // A stored null subindex stays null for an edited subindex of 0 when no data type
                // is set. Every other case writes the edited value.
-               if (obj.Subindex() == null && pe.Subindex == 0)
+               if (obj.SubIndex == null && pe.Subindex == 0)
                {
-                  obj.SetSubindex(pe.Datatype == null ? null : pe.Subindex); // take care because currently the subindex must be <nil> for DataType
+                  obj.SubIndex = pe.Datatype == null ? null : pe.Subindex; // take care because currently the subindex must be <nil> for DataType
                }
                else
                {
-                  obj.SetSubindex(pe.Subindex);
+                  obj.SubIndex = pe.Subindex;
                }
-               obj.SetBitLen(pe.BitLen);
-               obj.SetDataType(pe.Datatype);
-               obj.SetSwapData((Alignment)pe.SwapData);
-               obj.SetComment(string.IsNullOrEmpty(pe.Comment) ? null : pe.Comment);
-               obj.SetRootVarName(pe.RootVarName);
-               obj.SetSortingOrder(pe.SortingOrder);
+               obj.BitLength = pe.BitLen;
+               obj.DataType = pe.Datatype;
+               obj.SwapData = (Alignment)pe.SwapData;
+               obj.Comment = string.IsNullOrEmpty(pe.Comment) ? null : pe.Comment;
+               obj.RootVarName = pe.RootVarName;
+               obj.SortingOrder = pe.SortingOrder;
                pdoObject.Items.Add(obj);
             }
 
@@ -739,7 +739,7 @@ namespace EcEniEngine
          };
 
          // Children() and Items() are enumerated without a null check.
-         pdo.Excluded = pdoObject.Children.Select(item => item.PdoIndex()).ToList();
+         pdo.Excluded = pdoObject.Children.Select(item => item.Value).ToList();
          pdo.BitLen = pdoObject.Weight;
          // An explicit direction wins over the object's Kind.
          pdo.IsOutput = isOutput ?? (pdoObject.Kind == Region.Second);
@@ -758,8 +758,8 @@ namespace EcEniEngine
                Name = entryObject.Name,
                CustomProcessVariableName = entryObject.CustomProcessVariableName,
                Index = entryObject.Index,
-               Subindex = entryObject.Subindex(),
-               BitLen = entryObject.BitLen(),
+               Subindex = entryObject.SubIndex,
+               BitLen = entryObject.BitLength,
                Comment = entryObject.Comment,
                Datatype = entryObject.DataType,
                RootVarName = entryObject.RootVarName,

@@ -313,6 +313,23 @@ namespace EcEniEngine
 
         #region Method InitCmds
         /// <summary>
+        /// The drive channels of the slave: channel 0 and every channel an init command names, in
+        /// ascending order.
+        /// </summary>
+        public IEnumerable<uint> GetChannels()
+        {
+            var channels = new SortedSet<uint> { 0 };
+            if (InitCmds != null)
+            {
+                foreach (InitCmd initCmd in InitCmds)
+                {
+                    channels.Add(initCmd.Chn);
+                }
+            }
+            return channels;
+        }
+
+        /// <summary>
         /// The new record is appended at the end of the stored list. The command object passed in
         /// is not linked to it, so it only shows up in InitCmds after the next Read.
         /// </summary>

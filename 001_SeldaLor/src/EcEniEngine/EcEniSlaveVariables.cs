@@ -7,7 +7,7 @@ using App.Engine;
 using App.Engine.Codec;
 using App.Outline;
 using EcEniEngine;
-using EcListHelper;
+using static EcEniEngine.EcListHelper;
 using SeldaLor;
 
 namespace EcEniEngine {
@@ -80,8 +80,8 @@ namespace EcEniEngine {
                             PdoIndex = pdo.A().G(),
                             PdoEntryIndex = pdoEntry.A().d(),
                             PdoEntrySubIndex = pdoEntry.A().E() ?? 0,
-                            Pdo = Slave.PdosData.A(pdo.A(), pdo.A().f() == Region.Second),
-                            PdoEntry = Slave.PdosData.A(pdo.A(), pdoEntry.A(), pdo.A().f() == Region.Second),
+                            Pdo = Slave.PdosData.FindPdoByObject(pdo.A(), pdo.A().f() == Region.Second),
+                            PdoEntry = Slave.PdosData.FindPdoEntryByObject(pdo.A(), pdoEntry.A(), pdo.A().f() == Region.Second),
                             SortingOrder = pdoEntry.A().g()
                         };
                     }
@@ -100,8 +100,8 @@ namespace EcEniEngine {
                             PdoIndex = pdo.A().G(),
                             PdoEntryIndex = pdoEntry.A().d(),
                             PdoEntrySubIndex = pdoEntry.A().E() ?? 0,
-                            Pdo = Slave.PdosData.A(pdo.A(), pdo.A().f() == Region.Second),
-                            PdoEntry = Slave.PdosData.A(pdo.A(), pdoEntry.A(), pdo.A().f() == Region.Second),
+                            Pdo = Slave.PdosData.FindPdoByObject(pdo.A(), pdo.A().f() == Region.Second),
+                            PdoEntry = Slave.PdosData.FindPdoEntryByObject(pdo.A(), pdoEntry.A(), pdo.A().f() == Region.Second),
                             SortingOrder = pdoEntry.A().g()
                         };
                     }

@@ -36,19 +36,19 @@ namespace EcEniEngine
         {
             if (m_CdtdSlave == null)
                 { return null; }
-            if (m_CdtdSlave.XmlSlave() == null)
+            if (m_CdtdSlave.GetSlaveContext() == null)
                 { return null; }
-            if (m_CdtdSlave.XmlSlave().XmlDevice() == null)
+            if (m_CdtdSlave.GetSlaveContext().EsiInfo == null)
                 { return null; }
-            if (m_CdtdSlave.XmlSlave().XmlDevice().XmlCoE() == null)
+            if (m_CdtdSlave.GetSlaveContext().EsiInfo.Document == null)
                 { return null; }
-            if (m_CdtdSlave.XmlSlave().XmlDevice().XmlCoE().XmlObjects() == null)
+            if (m_CdtdSlave.GetInfoOd() == null)
                 { return null; }
 
             EcEniFile theEniInstance = m_CdtdSlave.Device.AppInstance;
-            EcInfoOd theSlaveOd = m_CdtdSlave.XmlSlave().XmlDevice().XmlCoE().XmlObjects();
+            EcInfoOd theSlaveOd = m_CdtdSlave.GetInfoOd();
 
-            EcEniSoeOd theOd = new EcEniSoeOd(theEniInstance, m_CdtdSlave.XmlSlave().XmlDevice().SlaveAddress(), theSlaveOd);
+            EcEniSoeOd theOd = new EcEniSoeOd(theEniInstance, m_CdtdSlave.Address, theSlaveOd);
 
             using (EcProgressBar pb = EcProgressBar.Create(theSlaveOd.Objects.Count))
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Xml.XPath;
 
 namespace EcEniEngine
 {
@@ -21,6 +22,48 @@ namespace EcEniEngine
             this.DataTypes = new EcInfoOdDataTypeMap();
             this.Objects = new SortedDictionary<uint, EcInfoOdObject>();
         }
+
+        /// <summary>
+        /// Reads the DataTypes/DataType and Objects/Object children of a dictionary node. A data
+        /// type's kind follows its children: ArrayInfo makes an array, EnumInfo an enum, SubItem
+        /// a complex type, none of these a simple type.
+        /// </summary>
+        public void DeserializeXml(EcSerializationInfo serInfo, XPathNavigator dictionaryNode)
+        {
+            if (EcResources.Logger.InternalError.AssertArgument(serInfo != null && dictionaryNode != null, "EcInfoOd.DeserializeXml: Invalid 'serInfo' or 'dictionaryNode' argument.")) return;
+
+            XPathNodeIterator dataTypes = dictionaryNode.Select("DataTypes/DataType");
+            while (dataTypes.MoveNext())
+            {
+                XPathNavigator node = dataTypes.Current;
+                EcInfoOdDataType dataType;
+                if (node.SelectSingleNode("ArrayInfo") != null)
+                    dataType = new EcInfoOdDataTypeArray(this);
+                else if (node.SelectSingleNode("EnumInfo") != null)
+                    dataType = new EcInfoOdDataTypeEnum(this);
+                else if (node.SelectSingleNode("SubItem") != null)
+                    dataType = new EcInfoOdDataTypeComplex(this);
+                else
+                    dataType = new EcInfoOdDataTypeSimple(this);
+                dataType.DeserializeXml(serInfo, node);
+                // A repeated name keeps the first type.
+                if (dataType.Name != null && !this.DataTypes.ContainsKey(dataType.Name))
+                {
+                    this.DataTypes.Add(dataType.Name, dataType);
+                }
+            }
+
+            XPathNodeIterator objects = dictionaryNode.Select("Objects/Object");
+            while (objects.MoveNext())
+            {
+                var obj = new EcInfoOdObject(this);
+                obj.DeserializeXml(serInfo, objects.Current);
+                if (!this.Objects.ContainsKey(obj.Index))
+                {
+                    this.Objects.Add(obj.Index, obj);
+                }
+            }
+        }
     }
 
     /// <summary>
@@ -41,6 +84,45 @@ namespace EcEniEngine
         public EcInfoOdObject(EcInfoOd parent)
         {
             this.Parent = parent;
+        }
+
+        /// <summary>
+        /// Index, Name, Type and BitSize are required; Info and Flags are optional. The Index
+        /// element may carry DependOnSlot.
+        /// </summary>
+        public void DeserializeXml(EcSerializationInfo serInfo, XPathNavigator objectNode)
+        {
+            if (EcResources.Logger.InternalError.AssertArgument(serInfo != null && objectNode != null, "EcInfoOdObject.DeserializeXml: Invalid 'serInfo' or 'objectNode' argument.")) return;
+
+            XPathNavigator node = objectNode.SelectSingleNode("Index");
+            this.Index = EcXmlUtility.ParseHexUInt32(serInfo, node);
+            if (node != null)
+            {
+                this.DependOnSlot = EcXmlUtility.ParseBoolean(node.GetAttribute("DependOnSlot", string.Empty));
+            }
+
+            node = objectNode.SelectSingleNode("Name");
+            if (node != null) this.Name = node.Value;
+
+            node = objectNode.SelectSingleNode("Type");
+            if (node != null) this.TypeName = node.Value;
+
+            node = objectNode.SelectSingleNode("BitSize");
+            this.BitSize = EcXmlUtility.ParseUint(serInfo, node);
+
+            node = objectNode.SelectSingleNode("Info");
+            if (node != null)
+            {
+                this.Info = new EcInfoOdObjectInfo();
+                this.Info.DeserializeXml(serInfo, node);
+            }
+
+            node = objectNode.SelectSingleNode("Flags");
+            if (node != null)
+            {
+                this.Flags = new EcInfoOdFlags();
+                this.Flags.DeserializeXml(serInfo, node);
+            }
         }
 
         public override string ToString() { return Name; }

@@ -24,6 +24,45 @@ namespace EcEniEngine
             int ToHashItem();
         }
 
+        /// <summary>
+        /// An item with a number of its own, unique in its list.
+        /// </summary>
+        public interface IItemId
+        {
+            uint GetItemId();
+        }
+
+        /// <summary>
+        /// Joins the values of one item in its list key.
+        /// </summary>
+        public const string ValueSeparator = ";";
+
+        /// <summary>
+        /// Names of the data types the lists write.
+        /// </summary>
+        public static class Config
+        {
+            public static class DataTypeName
+            {
+                public const string DtUsInt8 = "USINT";
+                public const string DtSInt8 = "SINT";
+                public const string DtUsInt16 = "UINT";
+                public const string DtSInt16 = "INT";
+                public const string DtUsInt32 = "UDINT";
+                public const string DtSInt32 = "DINT";
+            }
+        }
+
+        /// <summary>
+        /// The highest number the items carry; 0 when none carries one.
+        /// </summary>
+        public static uint GetMaxItemId(IEnumerable items)
+        {
+            if (items == null)
+                return 0;
+            return items.OfType<IItemId>().Select(item => item.GetItemId()).DefaultIfEmpty(0u).Max();
+        }
+
         public interface IItemList
         {
             IItem Get(int idx);
@@ -437,10 +476,10 @@ namespace EcEniEngine
 
         /// <summary>
         /// Compares public properties read from obj1's type; properties absent on obj2's type are
-        /// skipped. ignored is a comma-separated list of property names, matched exactly with no
-        /// trimming of spaces.
+        /// skipped. ignored names the properties to skip, each entry alone or as a comma-separated
+        /// list, matched exactly with no trimming of spaces.
         /// </summary>
-        public static bool PropertiesEquals(Object obj1, Object obj2, string ignored = null)
+        public static bool PropertiesEquals(Object obj1, Object obj2, params string[] ignored)
         {
             if (Logger.InternalError.AssertArgument(obj1 != null, Localization.Messages.Ua())) return false;
             if (Logger.InternalError.AssertArgument(obj2 != null, Localization.Messages.UB())) return false;
@@ -454,7 +493,7 @@ namespace EcEniEngine
             if (properties.Length == 0)
                 return obj1.GetHashCode() == obj2.GetHashCode();
 
-            var ign = !String.IsNullOrEmpty(ignored) ? ignored.Split(new[] { ',' }) : null;
+            var ign = ignored != null ? ignored.Where(i => !String.IsNullOrEmpty(i)).SelectMany(i => i.Split(new[] { ',' })).ToArray() : null;
             
             foreach (var property in properties)
             {

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using System.Xml.XPath;
+using App.Engine.Codec;
 
 namespace EcEniEngine
 {
@@ -29,6 +31,24 @@ namespace EcEniEngine
             FileName = fileName;
             DeviceIdx = deviceIdx;
             Document = document;
+        }
+
+        /// <summary>
+        /// The device part meant (the DeviceIdx-th device of the file's device list) as the
+        /// engine's description part; null when the file has no such device.
+        /// </summary>
+        internal Category2 ToCategory()
+        {
+            XPathNodeIterator devices = Document.CreateNavigator().Select("/*/Descriptions/Devices/Device");
+            int idx = 0;
+            while (devices.MoveNext())
+            {
+                if (idx++ == DeviceIdx)
+                {
+                    return new Category2 { Navigator = devices.Current.Clone() };
+                }
+            }
+            return null;
         }
 
         public List<EsiFileReference> GetModuleReferences()

@@ -42,7 +42,7 @@ namespace EniImport
             _maxSubIndex = maxSubIndex;
         }
 
-        public DictionaryObject(ObjectDictionary od)
+        public DictionaryObject(ObjectDictionary od) : base(null)
         {
             SetOwner(od);
         }
@@ -79,14 +79,14 @@ namespace EniImport
         /// <param name="createFullProfile"></param>
         internal void CopyFrom(EcEniCoeOdObject obj, bool createFullProfile)
         {
-            if (EcResources.Logger.InternalError.AssertArgument(obj != null, SeldaLorResources.EcInfOdObjectNull))
+            if (EcResources.Logger.InternalError.AssertArgument(obj != null, AppStrings.ResourceStrings.EcInfOdObjectNull))
             {
                 return;
             }
 
             Index = obj.Index;
             Name = obj.Name;
-            DataType = obj.DataType;
+            CoEDataTypeIdx = obj.CoEDataTypeIdx;
 
             foreach (var subIndexPair in obj.Entries)
             {
@@ -106,7 +106,7 @@ namespace EniImport
                         DictionaryEntry byteArrayEntry = new DictionaryEntry(null)
                         {
                             BitSize = 0,
-                            DataType = 0,
+                            CoEDataTypeIdx = 0,
                             Name = "Complete Access",
                             SubIndex = 1,
                         };
@@ -194,15 +194,15 @@ namespace EniImport
 
         internal void CopyFrom(EcEniCoeOdEntry objEntry)
         {
-            if (EcResources.Logger.InternalError.AssertArgument(objEntry != null, SeldaLorResources.EcInfOdObjectNull))
+            if (EcResources.Logger.InternalError.AssertArgument(objEntry != null, AppStrings.ResourceStrings.EcInfOdObjectNull))
             {
                 return;
             }
 
             SubIndex = objEntry.SubIndex;
             Name = objEntry.Name;
-            DataType = objEntry.DataType;
-            EnumDescription = objEntry.EnumDescription;
+            CoEDataTypeIdx = objEntry.CoEDataTypeIdx;
+            CoeOdEnumDescription = objEntry.CoeOdEnumDescription;
 
             BitSize = objEntry.BitSize;
             // Value and Flags are taken as the same instances as the source entry's, so later
@@ -224,7 +224,7 @@ namespace EniImport
             errorText = EcStringUtility.GetEmptyString();
 
             // Assert returns true when the condition fails, which is why true means abort here.
-            if (EcResources.Logger.InternalError.Assert(GetParent() != null, SeldaLorResources.EcErrOdEntryHandling) == true)
+            if (EcResources.Logger.InternalError.Assert(GetParent() != null, AppStrings.ResourceStrings.EcErrOdEntryHandling) == true)
             {
                 return false;
             }
@@ -258,7 +258,7 @@ namespace EniImport
         /// <param name="bytes"></param>
         /// <param name="bigEndian"></param>
         /// <returns></returns>
-        public override string ConvertMasterStringFromBytes(byte[] bytes, bool bigEndian)
+        public override string ConvertMasterString(byte[] bytes, bool bigEndian)
         {
             if (bytes == null || bytes.Length == 0)
             {
@@ -272,13 +272,13 @@ namespace EniImport
                 ObjectDictionary od = GetParent().GetOwner();
                 if (od == null || od.GetMaster() == null)
                 {
-                    return EcEniCoeOdCreator.ConvertMasterStringFromBytes(bytes, bigEndian);
+                    return base.ConvertMasterString(bytes, bigEndian);
                 }
 
                 return od.GetMaster().DecodeBytes(bytes, bigEndian);
             }
 
-            return EcEniCoeOdCreator.ConvertMasterStringFromBytes(bytes, bigEndian);
+            return base.ConvertMasterString(bytes, bigEndian);
         }
     }
 }

@@ -207,7 +207,7 @@ namespace EniImport
 
         // -------------- Constructors -----------------
 
-        public DictionaryObject2(SlaveDictionary aSlaveDictionary)
+        public DictionaryObject2(SlaveDictionary aSlaveDictionary) : base(null)
         {
             SetSlaveDictionary(aSlaveDictionary);
         }
@@ -247,7 +247,7 @@ namespace EniImport
 
             Index = aEniOdObject.Index;
             Name = aEniOdObject.Name;
-            DataType = aEniOdObject.DataType;
+            CoEDataTypeIdx = aEniOdObject.CoEDataTypeIdx;
 
             foreach (KeyValuePair<uint, EcEniCoeOdEntry> it in aEniOdObject.Entries)
             {
@@ -264,7 +264,7 @@ namespace EniImport
                     DictionaryEntry2 tCompleteEntry = new DictionaryEntry2(null)
                     {
                         BitSize = 0,
-                        DataType = 0,
+                        CoEDataTypeIdx = 0,
                         Name = Localization.Messages.HM(),
                         SubIndex = 1
                     };
@@ -344,8 +344,8 @@ namespace EniImport
 
             SubIndex = aEniOdEntry.SubIndex;
             Name = aEniOdEntry.Name;
-            DataType = aEniOdEntry.DataType;
-            EnumDescription = aEniOdEntry.EnumDescription;
+            CoEDataTypeIdx = aEniOdEntry.CoEDataTypeIdx;
+            CoeOdEnumDescription = aEniOdEntry.CoeOdEnumDescription;
             BitSize = aEniOdEntry.BitSize;
             // This replaces the empty value set in the constructor with the source entry's value.
             Value = aEniOdEntry.Value;
@@ -385,7 +385,7 @@ namespace EniImport
 
         // Operation ConvertMasterStringFromBytes
 
-        public override string ConvertMasterStringFromBytes(byte[] aValue, bool aBigEndian)
+        public override string ConvertMasterString(byte[] aValue, bool aBigEndian)
         {
             // Null or empty input gives the message text rather than a decoded string.
             if (aValue == null || aValue.Length == 0) return Localization.Messages.N();
@@ -395,7 +395,7 @@ namespace EniImport
                 SlaveDictionary tSlaveDictionary = Owner().SlaveDictionary();
                 if (tSlaveDictionary == null || tSlaveDictionary.Master() == null)
                 {
-                    return base.ConvertMasterStringFromBytes(aValue, aBigEndian);
+                    return base.ConvertMasterString(aValue, aBigEndian);
                 }
 
                 // Decoding goes to the master only when owner, dictionary and master are all
@@ -403,7 +403,7 @@ namespace EniImport
                 return tSlaveDictionary.Master().DecodeBytes(aValue, aBigEndian);
             }
 
-            return base.ConvertMasterStringFromBytes(aValue, aBigEndian);
+            return base.ConvertMasterString(aValue, aBigEndian);
         }
     }
 }

@@ -8,6 +8,7 @@ using SeldaLor;
 using EcEniEngine;
 using EcEniEngine.Xml.Esi;
 using EcResources;
+using Logger = EcResources.Logger;
 using Messages = Localization.Messages;
 #endregion
 
@@ -201,7 +202,7 @@ namespace EniImport
                         }
                     }
 
-                    lDriverSlaves = EcConfiguration.ReadTopologyInRam(userCfg, ecatCfg);
+                    lDriverSlaves = EcConfiguration.CreateDevices(userCfg, ecatCfg);
 
 
                     eniUpgradedVersion = 32;
@@ -222,7 +223,7 @@ namespace EniImport
                     if (lDriverSlaves == null)
                     {
                         UpgradeEsiCache(ecatCfg);
-                        lDriverSlaves = EcConfiguration.ReadTopologyInRam(userCfg, ecatCfg);
+                        lDriverSlaves = EcConfiguration.CreateDevices(userCfg, ecatCfg);
                     }
                    
                     eniUpgradedVersion = 33;
@@ -241,7 +242,7 @@ namespace EniImport
                     if (lDriverSlaves == null)
                     {
                         UpgradeEsiCache(ecatCfg);
-                        lDriverSlaves = EcConfiguration.ReadTopologyInRam(userCfg, ecatCfg);
+                        lDriverSlaves = EcConfiguration.CreateDevices(userCfg, ecatCfg);
                     }
 
                     // Devices and slaves are paired with their config entries by position.
@@ -283,11 +284,11 @@ namespace EniImport
                     if (lDriverSlaves == null)
                     {
                         UpgradeEsiCache(ecatCfg);
-                        lDriverSlaves = EcConfiguration.ReadTopologyInRam(userCfg, ecatCfg);
+                        lDriverSlaves = EcConfiguration.CreateDevices(userCfg, ecatCfg);
                     }
 
                     // MDP gateways are converted only when the engine supports them.
-                    if (EcEniEngineDefaults.IsSupported(EcEniGateway.EGatewayType.Mdp))
+                    if (EcEniEngineDefaults.IsSupported(EcEniGateway.EGatewayType.MDP))
                     {
                         foreach (EcDevice device in lDriverSlaves)
                         {
@@ -305,7 +306,7 @@ namespace EniImport
                                     continue;
                                 }
 
-                                EcGatewayMdp gateway = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.Mdp) as EcGatewayMdp;
+                                EcGatewayMdp gateway = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
                                 if (gateway != null)
                                 {
                                     ApplyGatewaySettings(gateway, cfgSlave);
@@ -558,7 +559,7 @@ namespace EniImport
                                 gateway.Settings.Activated = true;
                             }
 
-                            gateway.ProcessImage.AddVariables(subSlave);
+                            gateway.ProcessImage.MarkSlaveDirty(subSlave);
                         }
                     }
                 }
@@ -711,7 +712,7 @@ namespace EniImport
                     slave.LoadCatalogData();
                     gateway.AddSlave(slave);
                     gateway.Tree.Add(gateway, slave, prmIdSlavesRel - 1);
-                    gateway.ProcessImage.AddVariables(slave);
+                    gateway.ProcessImage.MarkSlaveDirty(slave);
                 }
             }
 
@@ -840,7 +841,7 @@ namespace EniImport
                             module.LoadCatalogData(casted2, null);
                             gateway.AddModule(module);
                             gateway.Tree.Add(casted2, module, actualSlaveModuleCount[casted2]);
-                            gateway.ProcessImage.AddVariables(module);
+                            gateway.ProcessImage.MarkSlaveDirty(module);
                         }
                     }
                 }
@@ -958,7 +959,7 @@ namespace EniImport
                 }
             }
             // The process image is refreshed once after all modules exist, not once per module.
-            gateway.ProcessImage.Refresh();
+            gateway.ProcessImage.Rebuild();
 
             gateway.Slave.UpdateSlaveDependencies(false);
             // this must be the last statement in this method,
@@ -1044,7 +1045,7 @@ namespace EniImport
                         gatewayfilter.LoadCatalogData();
                         gateway.AddFilter(gatewayfilter);
                         gateway.Tree.Add(gateway, gatewayfilter, idx);
-                        gateway.ProcessImage.AddVariables(gatewayfilter);
+                        gateway.ProcessImage.MarkSlaveDirty(gatewayfilter);
                     }
                 }
             }
@@ -1075,7 +1076,7 @@ namespace EniImport
                         gateway.AddSlave(slave);
                         gateway.Tree.Add(gateway, slave, prmIdSlavesRel);
                         gateway.AddDefaultNodes(slave);
-                        gateway.ProcessImage.AddVariables(slave);
+                        gateway.ProcessImage.MarkSlaveDirty(slave);
                     }
                 }
 
@@ -1148,7 +1149,7 @@ namespace EniImport
                                         tempValsPdo.Add(n + 1, pdo);
                                         tempValsSlave.Add(n + 1, parentSlave);
                                         gateway.Tree.Add(parentDevice, pdo, slaveRxPdoPointers[parentSlave]);
-                                        gateway.ProcessImage.AddVariables(pdo);
+                                        gateway.ProcessImage.MarkSlaveDirty(pdo);
                                     }
                                 }
                             }
@@ -1211,7 +1212,7 @@ namespace EniImport
                                         tempValsPdo.Add(n + 1281, pdo);
                                         tempValsSlave.Add(n + 1281, parentSlave);
                                         gateway.Tree.Add(parentDevice, pdo, slaveTxPdoPointers[parentSlave]);
-                                        gateway.ProcessImage.AddVariables(pdo);
+                                        gateway.ProcessImage.MarkSlaveDirty(pdo);
                                     }
                                 }
                             }
@@ -1253,7 +1254,7 @@ namespace EniImport
                         var.LoadCatalogData();
                         gateway.AddVariable(var);
                         gateway.Tree.Add(parentDevice, var, slaveVarPointers[nodeslave]);
-                        gateway.ProcessImage.AddVariables(var);
+                        gateway.ProcessImage.MarkSlaveDirty(var);
                     }
                 }
 
@@ -1304,7 +1305,7 @@ namespace EniImport
                                         sdo.LoadCatalogData();
                                         gateway.AddSdo(sdo);
                                         gateway.Tree.Add(parentDevice, sdo, slaveSdoPointers[parentSlave]);
-                                        gateway.ProcessImage.AddVariables(sdo);
+                                        gateway.ProcessImage.MarkSlaveDirty(sdo);
                                     }
                                 }
                             }
@@ -1425,7 +1426,7 @@ namespace EniImport
                             gateway.AddPdo(pdo);
                             tempValsPdo.Add(n + 1, pdo);
                             gateway.Tree.Add(parentDevice, pdo, rxPdoPointer);
-                            gateway.ProcessImage.AddVariables(pdo);
+                            gateway.ProcessImage.MarkSlaveDirty(pdo);
                         }
                     }
                 }
@@ -1469,7 +1470,7 @@ namespace EniImport
                             gateway.AddPdo(pdo);
                             tempValsPdo.Add(n + 1281, pdo);
                             gateway.Tree.Add(parentDevice, pdo, txPdoPointer);
-                            gateway.ProcessImage.AddVariables(pdo);
+                            gateway.ProcessImage.MarkSlaveDirty(pdo);
                         }
                     }
                 }
@@ -1496,7 +1497,7 @@ namespace EniImport
                     var.LoadCatalogData();
                     gateway.AddVariable(var);
                     gateway.Tree.Add(parentDevice, var, varPointer);
-                    gateway.ProcessImage.AddVariables(var);
+                    gateway.ProcessImage.MarkSlaveDirty(var);
                 }
             }
 
@@ -1523,8 +1524,8 @@ namespace EniImport
                 EcGatewayMdp.SlotModule slotModule = new EcGatewayMdp.SlotModule
                 {
                     Name = cfgSlotModule.Name,
-                    Slot = cfgSlotModule.Slot.GetSlot() ?? gateway.FindSlot(cfgSlotModule.Slot.Nr),
-                    ModuleEntry = cfgSlotModule.ModuleEntry.GetModuleEntry() ?? gateway.FindModuleEntry(cfgSlotModule.ModuleEntry.ModuleIdent)
+                    Slot = cfgSlotModule.Slot.GetGatewaySlot() ?? gateway.FindSlot(cfgSlotModule.Slot.Nr),
+                    ModuleEntry = cfgSlotModule.ModuleEntry.GetGatewayEntry() ?? gateway.FindModuleEntry(cfgSlotModule.ModuleEntry.ModuleIdent)
                 };
 
                 if (cfgSlotModule.RelatedOdEntries != null)
@@ -1556,7 +1557,7 @@ namespace EniImport
 
             // Commands are grouped by index, subindex and id. GroupBy keeps the source order, so
             // every duplicate except the last one in the list is removed.
-            foreach (IGrouping<string, EcEniSlaveCoe.InitCmd> group in userInitCmds.GroupBy(initCmd => String.Format(Messages.InitCmdKeyFormat(), initCmd.Index, initCmd.SubIndex, initCmd.Id)))
+            foreach (IGrouping<string, EcEniSlaveCoe.InitCmd> group in userInitCmds.GroupBy(initCmd => String.Format(Messages.InitCmdKeyFormat(), initCmd.Index, initCmd.SubIndex, initCmd.Ccs)))
             {
                 int count = group.Count();
                 if (count > 1)
@@ -1566,7 +1567,7 @@ namespace EniImport
                     {
                         if (++position != count)
                         {
-                            gateway.Slave.EniSlave.CoeData.RemoveInitCmd(initCmd, false);
+                            gateway.Slave.EniSlave.CoeData.RemoveInitCmd(initCmd);
                         }
                     }
                 }

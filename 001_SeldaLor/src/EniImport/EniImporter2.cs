@@ -186,11 +186,11 @@ namespace EniImport
                     {
                         EcEniEngine.EcEniDevice.EniDeviceTree.Entry entry = enumerator.Current;
                         EcTreeDevice ecTreeDevice = null;
-                        if (entry.Type == EcEniEngine.EcEniDevice.EniDeviceTree.EntryType.EDevice)
+                        if (entry.Type == EcEniEngine.EcEniDevice.EniDeviceTree.EntryType.Master)
                         {
                             ecTreeDevice = device;
                         }
-                        else if (entry.Type == EcEniEngine.EcEniDevice.EniDeviceTree.EntryType.ESlave)
+                        else if (entry.Type == EcEniEngine.EcEniDevice.EniDeviceTree.EntryType.Slave)
                         {
                             // Parent and child are matched by address, and these are still the
                             // addresses from the file, not the temporary ones. Entries whose
@@ -209,7 +209,7 @@ namespace EniImport
                         EcSlave ecSlave3 = dictionary[ecEniSlave7];
                         // A separator entry is always attached to the device with an undefined
                         // port. The parent found above is not used for it.
-                        if (entry.Type == EcEniEngine.EcEniDevice.EniDeviceTree.EntryType.ESeparator)
+                        if (entry.Type == EcEniEngine.EcEniDevice.EniDeviceTree.EntryType.HotConnect)
                         {
                             SeldaLor.EcSlave.SlavePort.PortName ecind = SeldaLor.EcSlave.SlavePort.PortName.EPortUndef;
                             uint[] typeData = new uint[]
@@ -228,7 +228,7 @@ namespace EniImport
                         }
                         else
                         {
-                            if (entry.Type == EcEniEngine.EcEniDevice.EniDeviceTree.EntryType.EDevice)
+                            if (entry.Type == EcEniEngine.EcEniDevice.EniDeviceTree.EntryType.Master)
                             {
                                 // Only a slave attached directly to the device is checked. Because
                                 // this is assigned rather than combined, the last such entry
@@ -382,7 +382,7 @@ namespace EniImport
                     current.ImportEniSlave(eniSlave);
                 }
             }
-            if (eniSlave.IsSupported(EcEniEngine.EcEniSlave.EFeature.EFeatureDc))
+            if (eniSlave.IsSupported(EcEniEngine.EcEniSlave.EFeature.EDc))
             {
                 // The cycle time belongs to the whole device. It is copied over, and dependencies
                 // are verified again, only when it differs from the current one.
@@ -408,7 +408,7 @@ namespace EniImport
                 }
             }
             slave.PdosData.WritePdos(slave.PdosData.Pdos, false);
-            if (eniSlave.IsSupported(EcEniEngine.EcEniSlave.EFeature.EFeatureCoe))
+            if (eniSlave.IsSupported(EcEniEngine.EcEniSlave.EFeature.ECoe))
             {
                 EcEniEngine.EcListHelper.Update(new EcSlaveCfgCoe.Modifier(slave.EniSlave), new EcEniEngine.EcEniSlaveCoe.ItemListInitCmd(
                     eniSlave.CoeData.InitCmds
@@ -417,19 +417,19 @@ namespace EniImport
                         .AsReadOnly()), new EcSlaveCfgCoe.ItemListInitCmd(slave.CoeData.InitCmds));
                 slave.CoeData.WriteInitCmds(slave.CoeData.InitCmds, false);
             }
-            if (eniSlave.IsSupported(EcEniEngine.EcEniSlave.EFeature.EFeatureSoe))
+            if (eniSlave.IsSupported(EcEniEngine.EcEniSlave.EFeature.ESoe))
             {
                 EcEniEngine.EcListHelper.Update(new EcSlaveCfgSoe.Modifier(slave.EniSlave), new EcEniEngine.EcEniSlaveSoe.ItemListInitCmd(eniSlave.SoeData.InitCmds), new EcSlaveCfgSoe.ItemListInitCmd(slave.SoeData.InitCmds));
                 slave.SoeData.WriteInitCmds(slave.SoeData.InitCmds, false);
             }
-            if (eniSlave.IsSupported(EcEniEngine.EcEniSlave.EFeature.EFeatureAoe))
+            if (eniSlave.IsSupported(EcEniEngine.EcEniSlave.EFeature.EAoe))
             {
                 EcSlaveCfgAoe.CopyFromEni(eniSlave.AoeData.Settings, slave.AoeData.Settings);
                 slave.AoeData.Write(slave.AoeData.Settings, false);
                 EcEniEngine.EcListHelper.Update(new EcSlaveCfgAoe.Modifier(slave.EniSlave), new EcEniEngine.EcEniSlaveAoe.ItemListInitCmd(eniSlave.AoeData.InitCmds), new EcSlaveCfgAoe.ItemListInitCmd(slave.AoeData.InitCmds));
                 slave.AoeData.WriteInitCmds(slave.AoeData.InitCmds, false);
             }
-            if (eniSlave.IsSupported(EcEniEngine.EcEniSlave.EFeature.EFeatureEoe))
+            if (eniSlave.IsSupported(EcEniEngine.EcEniSlave.EFeature.EEoe))
             {
                 EcSlaveCfgEoe.CopySettingsFromEni(slave, eniSlave.EoeData.Settings, slave.EoeData.Settings);
                 // A null argument writes the settings that were just copied into the slave.

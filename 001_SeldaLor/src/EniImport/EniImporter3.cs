@@ -596,7 +596,7 @@ namespace EniImport
         {
             // Read once, before any PDO is deleted, since deleting does not change what the ESI
             // supports.
-            bool bEsiKnowsPdo = slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.EPdoCfg);
+            bool bEsiKnowsPdo = slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.ECoePdoConfig);
 
             foreach (Dictionary<string, string> entry in ebiSlave.Pdos.DataToRemove)
             {
@@ -720,7 +720,7 @@ namespace EniImport
                 pdoToEdit.Name = pdoName;
 
                 // Only the name changes; the entries are kept.
-                slave.PdosData.Write(pdoToEdit, null);
+                slave.PdosData.Write(pdoToEdit, null, pdoToEdit.PdoEntries.ToList());
             }
 
             // check if all sync manager channels should be activated
@@ -1132,7 +1132,7 @@ namespace EniImport
                     if (slave.PdosData.SyncManagers == null)
                         return false;
 
-                    EcSlaveCfgPdo.SyncManager sm = slave.PdosData.SyncManagers.FirstOrDefault(tmpSm => tmpSm.Type == (pdoToRemove.IsOutput ? EcEniEngine.EEcSyncManagerType.EcSmTypeOutputs : EcEniEngine.EEcSyncManagerType.EcSmTypeInputs));
+                    EcSlaveCfgPdo.SyncManager sm = slave.PdosData.SyncManagers.FirstOrDefault(tmpSm => tmpSm.Type == (pdoToRemove.IsOutput ? EcSlaveCfgPdo.ESyncManagerType.EOutputs : EcSlaveCfgPdo.ESyncManagerType.EInputs));
 
                     if (sm == null)
                     {
@@ -1248,8 +1248,8 @@ namespace EniImport
                 // keeps only PS and a list of unknown names leaves none.
                 foreach (string singleTransition in transition.Split(';'))
                 {
-                    EcSlaveCfgInitCmd.ETransition transitionEnum = EcEniEngine.EcEniSlaveInitCmd.ETransitionHelper.Parse(singleTransition);
-                    if (transitionEnum != EcSlaveCfgInitCmd.ETransition.ETransitionInvalid)
+                    EcSlaveCfgInitCmd.ETransition transitionEnum = (EcSlaveCfgInitCmd.ETransition)EcEniEngine.EcEniSlaveInitCmd.ETransitionHelper.Parse(singleTransition);
+                    if (transitionEnum != EcSlaveCfgInitCmd.ETransition.EUndef)
                         initCmd.Transition.Add(transitionEnum);
                 }
 
@@ -1401,8 +1401,8 @@ namespace EniImport
                 // Same transition rule as for CoE: a ';'-separated list, unknown names dropped.
                 foreach (string singleTransition in transition.Split(';'))
                 {
-                    EcSlaveCfgInitCmd.ETransition transitionEnum = EcEniEngine.EcEniSlaveInitCmd.ETransitionHelper.Parse(singleTransition);
-                    if (transitionEnum != EcSlaveCfgInitCmd.ETransition.ETransitionInvalid)
+                    EcSlaveCfgInitCmd.ETransition transitionEnum = (EcSlaveCfgInitCmd.ETransition)EcEniEngine.EcEniSlaveInitCmd.ETransitionHelper.Parse(singleTransition);
+                    if (transitionEnum != EcSlaveCfgInitCmd.ETransition.EUndef)
                         initCmd.Transition.Add(transitionEnum);
                 }
 
@@ -1523,7 +1523,7 @@ namespace EniImport
                     return false;
 
                 // apply link
-                slave.Device.SlaveToSlaveData.ApplyLink(slave, destEcSlave, srcPdoEntryOffset, dstPdoEntryOffset, null, null, bitSizeToCopy);
+                slave.Device.SlaveToSlaveData.ApplyLink(slave, destEcSlave, srcPdoEntryOffset, dstPdoEntryOffset, null, null, bitSizeToCopy, false);
             }
 
             return true;
@@ -1601,13 +1601,13 @@ namespace EniImport
                 {
                     oldConfig.UserdefinedMacAddress = false;
                     // The generated address is written into the existing MAC array.
-                    EcEniEngine.EcEniSlaveEoe.GenerateDefaultMacAddress(slave.Address, oldConfig.MacAddress);
+                    EcEniEngine.EcEoEHelper.GenerateDefaultMacAddress(slave.Address, oldConfig.MacAddress);
                 }
                 else
                 {
                     oldConfig.UserdefinedMacAddress = true;
 
-                    byte[] interpretedMacAddress = EcEniEngine.EcEniSlaveEoe.MacAddressFromString(macAddressAndOptionalA);
+                    byte[] interpretedMacAddress = EcEniEngine.EcEoEHelper.MacAddressFromString(macAddressAndOptionalA);
                     // A user-defined MAC address must decode to exactly 6 bytes.
                     if (interpretedMacAddress == null || interpretedMacAddress.Length != 6)
                     {
@@ -2233,10 +2233,10 @@ namespace EniImport
         {
             // Without PDO configuration or a modular gateway, or without a slot module index,
             // indices stay as given.
-            if (!slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.EPdoCfg))
+            if (!slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.ECoePdoConfig))
                 return true;
 
-            EcGatewayMdp gw = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.Beckhoff) as EcGatewayMdp;
+            EcGatewayMdp gw = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
             if (gw == null)
                 return true;
 
@@ -2301,10 +2301,10 @@ namespace EniImport
         /// <returns>True, if the index calculation was successful.</returns>
         private bool SlaveGetToSlaveExtInitCmdIndex(Dictionary<string, string> ebiConfig, string elementPdoRoot, EcSlave slave, EcEbiSlave ebiSlave, ref uint cmdIndex)
         {
-            if (!slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.EPdoCfg))
+            if (!slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.ECoePdoConfig))
                 return true;
 
-            EcGatewayMdp gw = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.Beckhoff) as EcGatewayMdp;
+            EcGatewayMdp gw = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
             if (gw == null)
                 return true;
 

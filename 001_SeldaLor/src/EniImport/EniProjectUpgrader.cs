@@ -31,24 +31,24 @@ namespace EniImport
                 // engine before loading so both engines generate descriptions with the same
                 // options. Otherwise the comparison further down would report differences that
                 // come only from the settings.
-                V30.EcEniEngine.EcEniEngineDefaults.IndentXmlFiles = EcEniEngine.EcEniEngineDefaults.IndentXmlFiles;
-                V30.EcEniEngine.EcEniEngineDefaults.EnableXmlSlaveSupport = EcEniEngine.EcEniEngineDefaults.EnableGatewaySlavesSupport;
-                V30.EcEniEngine.EcEniEngineDefaults.EnableGatewayMasters = EcEniEngine.EcEniEngineDefaults.EnableGatewayMasters;
-                V30.EcEniEngine.EcEniEngineDefaults.EnableAutoRenamingDuplicateVariables = EcEniEngine.EcEniEngineDefaults.EnableAutoRenamingDuplicateVariables;
-                V30.EcEniEngine.EcEniEngineDefaults.WriteVersionStringToEni = EcEniEngine.EcEniEngineDefaults.WriteVersionStringToEni;
-                V30.EcEniEngine.EcEniEngineDefaults.ProcessSlavesWithValidEsiInfo = EcEniEngine.EcEniEngineDefaults.ProcessSlavesWithValidEsiInfo;
-                V30.EcEniEngine.EcEniEngineDefaults.EnableNiSlotSlavePatch = EcEniEngine.EcEniEngineDefaults.EnableNiSlotSlavePatch;
-                V30.EcEniEngine.EcEniEngineDefaults.EnableOmronSlavesPatch = EcEniEngine.EcEniEngineDefaults.EnableOmronSlavesPatch;
-                V30.EcEniEngine.EcEniEngineDefaults.EnableBeckhoffSlavesPatch = EcEniEngine.EcEniEngineDefaults.EnableBeckhoffSlavesPatch;
-                V30.EcEniEngine.EcEniEngineDefaults.AddDcCommandsBeforeProcessDataCommands = EcEniEngine.EcEniEngineDefaults.AddDcCommandsBeforeProcessDataCommands;
-                V30.EcEniEngine.EcEniEngineDefaults.EnableSmartNumberToStringConversion = EcEniEngine.EcEniEngineDefaults.EnableSmartNumberToStringConversion;
-                V30.EcEniEngine.EcEniEngineDefaults.ReportNotSupportedProtocolsAsError = EcEniEngine.EcEniEngineDefaults.ReportNotSupportedProtocolsAsError;
-                V30.EcEniEngine.EcEniEngineDefaults.DisableMergeMdpProfileOnRequest = EcEniEngine.EcEniEngineDefaults.DisableMergeMdpProfileOnRequest;
-                V30.EcEniEngine.EcEniEngineDefaults.EnhancedUtf8Support = EcEniEngine.EcEniEngineDefaults.EnhancedUtf8Support;
+                EcEniEngine.EcEniEngineDefaults.IndentXmlFiles = EcEniEngine.EcEniEngineDefaults.IndentXmlFiles;
+                EcEniEngine.EcEniEngineDefaults.EnableXmlSlaveSupport = EcEniEngine.EcEniEngineDefaults.EnableGatewaySlavesSupport;
+                EcEniEngine.EcEniEngineDefaults.EnableGatewayMasters = EcEniEngine.EcEniEngineDefaults.EnableGatewayMasters;
+                EcEniEngine.EcEniEngineDefaults.EnableAutoRenamingDuplicateVariables = EcEniEngine.EcEniEngineDefaults.EnableAutoRenamingDuplicateVariables;
+                EcEniEngine.EcEniEngineDefaults.WriteVersionStringToEni = EcEniEngine.EcEniEngineDefaults.WriteVersionStringToEni;
+                EcEniEngine.EcEniEngineDefaults.ProcessSlavesWithValidEsiInfo = EcEniEngine.EcEniEngineDefaults.ProcessSlavesWithValidEsiInfo;
+                EcEniEngine.EcEniEngineDefaults.EnableNiSlotSlavePatch = EcEniEngine.EcEniEngineDefaults.EnableNiSlotSlavePatch;
+                EcEniEngine.EcEniEngineDefaults.EnableOmronSlavesPatch = EcEniEngine.EcEniEngineDefaults.EnableOmronSlavesPatch;
+                EcEniEngine.EcEniEngineDefaults.EnableBeckhoffSlavesPatch = EcEniEngine.EcEniEngineDefaults.EnableBeckhoffSlavesPatch;
+                EcEniEngine.EcEniEngineDefaults.AddDcCommandsBeforeProcessDataCommands = EcEniEngine.EcEniEngineDefaults.AddDcCommandsBeforeProcessDataCommands;
+                EcEniEngine.EcEniEngineDefaults.EnableSmartNumberToStringConversion = EcEniEngine.EcEniEngineDefaults.EnableSmartNumberToStringConversion;
+                EcEniEngine.EcEniEngineDefaults.ReportNotSupportedProtocolsAsError = EcEniEngine.EcEniEngineDefaults.ReportNotSupportedProtocolsAsError;
+                EcEniEngine.EcEniEngineDefaults.DisableMergeMdpProfileOnRequest = EcEniEngine.EcEniEngineDefaults.DisableMergeMdpProfileOnRequest;
+                EcEniEngine.EcEniEngineDefaults.EnhancedUtf8Support = EcEniEngine.EcEniEngineDefaults.EnhancedUtf8Support;
 
                 // The old engine hashes through the current engine's algorithm, so hash values
                 // inside both generated descriptions are produced the same way.
-                V30.EcEniEngine.EcHash.Algorithm = new EniHashAlgorithm();
+                EcEniEngine.EcHash.Algorithm = new EniHashAlgorithm();
 
                 // The V30 setting follows the current one so both engines agree on whether a
                 // comparison is wanted.
@@ -569,7 +569,7 @@ namespace EniImport
                 slaveCfg.XmlValues = EcConfiguration.ConvertKeyValueList(src.GetXmlValues().GetEntries());
 
                 // MDP
-                if (src.IsFeature(V30.EcEniEngine.EcEniSlave.EFeature.EMdp) &&
+                if (src.IsFeature(EcEniEngine.EcEniSlave.EFeature.EMdp) &&
                     dst.Gateways.GetByType(typeof(EcGatewayMdp)) != null)
                 {
                     slaveCfg.MdpSettings = new EcSlaveCfgMdp.MdpSettings();
@@ -584,7 +584,7 @@ namespace EniImport
 
 
             // DC
-            if (src.IsFeature(V30.EcEniEngine.EcEniSlave.EFeature.EDc))
+            if (src.IsFeature(EcEniEngine.EcEniSlave.EFeature.EDc))
             {
                 // DC uses the master cycle time taken from the source. The ESI-side device is
                 // updated so its verification accepts the copied op mode.
@@ -604,7 +604,7 @@ namespace EniImport
             }
 
             // MDP
-            if (src.IsFeature(V30.EcEniEngine.EcEniSlave.EFeature.EMdp) &&
+            if (src.IsFeature(EcEniEngine.EcEniSlave.EFeature.EMdp) &&
                 (dst.Gateways.GetByType(typeof(EcGatewayMdp)) == null))
             {
                 // Settings are updated before slots are resolved, because slot lookup depends on
@@ -620,21 +620,21 @@ namespace EniImport
             dst.PdosData.WritePdos(dst.PdosData.Pdos, false);
 
             // COE
-            if (src.IsFeature(V30.EcEniEngine.EcEniSlave.EFeature.ECoe))
+            if (src.IsFeature(EcEniEngine.EcEniSlave.EFeature.ECoe))
             {
                 CopyCoeInitCmds(src.CoeData.InitCmds, dst.CoeData.InitCmds);
                 dst.CoeData.WriteInitCmds(dst.CoeData.InitCmds, false);
             }
 
             // SOE
-            if (src.IsFeature(V30.EcEniEngine.EcEniSlave.EFeature.ESoe))
+            if (src.IsFeature(EcEniEngine.EcEniSlave.EFeature.ESoe))
             {
                 CopySoeInitCmds(src.SoeData.InitCmds, dst.SoeData.InitCmds);
                 dst.SoeData.WriteInitCmds(dst.SoeData.InitCmds, false);
             }
 
             // AOE
-            if (src.IsFeature(V30.EcEniEngine.EcEniSlave.EFeature.EAoe))
+            if (src.IsFeature(EcEniEngine.EcEniSlave.EFeature.EAoe))
             {
                 dst.AoeData.Settings.NetId = src.AoeData.Settings.NetId;
                 dst.AoeData.Settings.UserdefinedNetId = src.AoeData.Settings.UserdefinedNetId;
@@ -644,7 +644,7 @@ namespace EniImport
             }
 
             // EOE
-            if (src.IsFeature(V30.EcEniEngine.EcEniSlave.EFeature.EEoe))
+            if (src.IsFeature(EcEniEngine.EcEniSlave.EFeature.EEoe))
             {
                 CopyEoeSettings(dst, src.EoeData.Settings, dst.EoeData.Settings);
                 dst.EoeData.Write(dst.EoeData.Settings, false);
@@ -710,7 +710,7 @@ namespace EniImport
             {
                 // Writes into aSettingsNew.MacAddress. Any MAC copied from the old settings is not
                 // kept unless it is user-defined.
-                EcEniEngine.EcEniSlaveEoe.GenerateDefaultMacAddress(aSlave.Address, aSettingsNew.MacAddress);
+                EcEniEngine.EcEoEHelper.GenerateDefaultMacAddress(aSlave.Address, aSettingsNew.MacAddress);
             }
         }
 
@@ -953,7 +953,7 @@ namespace EniImport
         /// or resource interfaces, so fileIo has to implement them, or an InvalidCastException is
         /// thrown on first use.
         /// </summary>
-        public class DataIoAdapter : V30.EcEniEngine.IEcDataIo
+        public class DataIoAdapter : EcEniEngine.IEcDataIo
         {
             private readonly IEcFileIo fileIo;
 
@@ -1020,7 +1020,7 @@ namespace EniImport
         /// <summary>
         /// Lets the V30 engine compute hashes with the current engine's implementation.
         /// </summary>
-        public class EniHashAlgorithm : V30.EcEniEngine.EcHash.IAlgorithm
+        public class EniHashAlgorithm : EcEniEngine.EcHash.IAlgorithm
         {
             public byte[] ComputeHash(byte[] data)
             {

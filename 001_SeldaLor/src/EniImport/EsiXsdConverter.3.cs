@@ -259,9 +259,9 @@ namespace EniImport
                         {
                             var p = new ENI.InfoTypePort
                                     {
-                                        Type = this.ParsePortType(port.Type),
+                                        Type = ParsePortType(port.Type),
                                         Label = port.Label,
-                                        EtherCATp = this.ToXsdPortEtherCat(port)
+                                        EtherCATp = ToXsdPortEtherCat(port)
                                     };
 
                             ports.Add(p);
@@ -275,7 +275,7 @@ namespace EniImport
                     {
                         // VendorSpecific inside Info uses the same conversion and flags as the
                         // device-level VendorSpecific further down.
-                        deviceType.Info.VendorSpecific = this.FromXmlDocument(
+                        deviceType.Info.VendorSpecific = FromXmlDocument(
                             slave.Information.Info.VendorSpecific, noRuntimeIgnoredObj, true);
                     }
 
@@ -347,7 +347,7 @@ namespace EniImport
                 {
                     // The device-level VendorSpecific is converted by the same FromXmlDocument
                     // call as the Info-level one.
-                    deviceType.VendorSpecific = this.FromXmlDocument(
+                    deviceType.VendorSpecific = FromXmlDocument(
                         slave.Information.VendorSpecific, noRuntimeIgnoredObj, true);
                 }
 
@@ -658,7 +658,7 @@ namespace EniImport
                                                 : slave.Information.Dc.TimeLoopControlOnly.Value,
                                         Unknown64Bit = slave.Information.Dc.Unknown64Bit,
                                         UnknownFRMW = slave.Information.Dc.UnknownFrmw,
-                                        OpMode = this.AoeInitCommandsToXsd(slave.Information.Dc.OpModes)
+                                        OpMode = this.ConvertEniOpModesToXml(slave.Information.Dc.OpModes)
                                     };
                 }
 
@@ -686,7 +686,7 @@ namespace EniImport
                 // EEPROM
                 if (slave.Information.Eeprom != null)
                 {
-                    deviceType.Eeprom = this.ToXsdEeprom(slave.Information.Eeprom);
+                    deviceType.Eeprom = ToXsdEeprom(slave.Information.Eeprom);
                 }
 
                 // The device is added only after all of its parts are built, so the order of

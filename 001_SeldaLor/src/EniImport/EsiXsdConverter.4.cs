@@ -174,7 +174,7 @@ namespace EniImport
             DictionaryType dictionaryType = profile.Item as DictionaryType;
             if (dictionaryType != null)
             {
-                ecEsiInfoProfile.ObjectDictionary = new EcEsiInfoOd();
+                ecEsiInfoProfile.ObjectDictionary = new EcInfoOd();
                 DataTypeType[] dataTypes = dictionaryType.DataTypes;
                 foreach (DataTypeType dataTypeType in dataTypes)
                 {
@@ -183,7 +183,7 @@ namespace EniImport
                     // complex. A data type whose first entry is of any other type is not added.
                     if (dataTypeType.Items == null)
                     {
-                        EcEsiInfoOdDataTypeSimple ecEsiInfoOdDataTypeSimple = new EcEsiInfoOdDataTypeSimple(ecEsiInfoProfile.ObjectDictionary)
+                        EcInfoOdDataTypeSimple ecEsiInfoOdDataTypeSimple = new EcInfoOdDataTypeSimple(ecEsiInfoProfile.ObjectDictionary)
                         {
                             Name = dataTypeType.Name,
                             BitSize = Convert.ToUInt32(dataTypeType.BitSize)
@@ -193,7 +193,7 @@ namespace EniImport
                     }
                     else if (dataTypeType.Items[0] is ArrayInfoType)
                     {
-                        EcEsiInfoOdDataTypeArray ecEsiInfoOdDataTypeArray = new EcEsiInfoOdDataTypeArray(ecEsiInfoProfile.ObjectDictionary)
+                        EcInfoOdDataTypeArray ecEsiInfoOdDataTypeArray = new EcInfoOdDataTypeArray(ecEsiInfoProfile.ObjectDictionary)
                         {
                             Name = dataTypeType.Name,
                             BitSize = (uint)dataTypeType.BitSize,
@@ -209,7 +209,7 @@ namespace EniImport
                                 // Dimensions are numbered by their position among the
                                 // ArrayInfoType entries only, so other entries in Items do not
                                 // leave gaps.
-                                ecEsiInfoOdDataTypeArray.Dim[num] = new EcEsiInfoOdDataTypeArrayInfo
+                                ecEsiInfoOdDataTypeArray.Dim[num] = new EcInfoOdDataTypeArrayInfo
                                 {
                                     Elements = Convert.ToUInt32(arrayInfoType.Elements),
                                     LBound = Convert.ToUInt32(arrayInfoType.LBound)
@@ -222,7 +222,7 @@ namespace EniImport
                     }
                     else if (dataTypeType.Items[0] is EnumInfoType)
                     {
-                        EcEsiInfoOdDataTypeEnum ecEsiInfoOdDataTypeEnum = new EcEsiInfoOdDataTypeEnum(ecEsiInfoProfile.ObjectDictionary)
+                        EcInfoOdDataTypeEnum ecEsiInfoOdDataTypeEnum = new EcInfoOdDataTypeEnum(ecEsiInfoProfile.ObjectDictionary)
                         {
                             Name = dataTypeType.Name,
                             BitSize = (uint)dataTypeType.BitSize,
@@ -234,7 +234,7 @@ namespace EniImport
                             EnumInfoType enumInfoType = obj2 as EnumInfoType;
                             if (enumInfoType != null)
                             {
-                                ecEsiInfoOdDataTypeEnum.Constants.Add(new EcEsiInfoOdDataTypeEnumConstant
+                                ecEsiInfoOdDataTypeEnum.Constants.Add(new EcInfoOdDataTypeEnumConstant
                                 {
                                     Enum = Convert.ToInt32(enumInfoType.Enum),
                                     Text = ConvertNamesToText(enumInfoType.Text)
@@ -246,7 +246,7 @@ namespace EniImport
                     }
                     else if (dataTypeType.Items[0] is SubItemType)
                     {
-                        EcEsiInfoOdDataTypeComplex ecEsiInfoOdDataTypeComplex = new EcEsiInfoOdDataTypeComplex(ecEsiInfoProfile.ObjectDictionary)
+                        EcInfoOdDataTypeComplex ecEsiInfoOdDataTypeComplex = new EcInfoOdDataTypeComplex(ecEsiInfoProfile.ObjectDictionary)
                         {
                             Name = dataTypeType.Name,
                             BitSize = (uint)dataTypeType.BitSize
@@ -258,7 +258,7 @@ namespace EniImport
                             SubItemType subItemType = obj3 as SubItemType;
                             if (subItemType != null)
                             {
-                                EcEsiInfoOdDataTypeSubItem subItem = new EcEsiInfoOdDataTypeSubItem(ecEsiInfoOdDataTypeComplex)
+                                EcInfoOdDataTypeSubItem subItem = new EcInfoOdDataTypeSubItem(ecEsiInfoOdDataTypeComplex)
                                 {
                                     Flags = this.ReadSubItemTypeFlags(subItemType.Flags),
                                     BitOffs = (uint)subItemType.BitOffs,
@@ -284,7 +284,7 @@ namespace EniImport
                 ObjectType[] objects = dictionaryType.Objects;
                 foreach (ObjectType objectType in objects)
                 {
-                    EcEsiInfoOdObject ecEsiInfoOdObject = new EcEsiInfoOdObject(ecEsiInfoProfile.ObjectDictionary)
+                    EcInfoOdObject ecEsiInfoOdObject = new EcInfoOdObject(ecEsiInfoProfile.ObjectDictionary)
                     {
                         Name = ConvertNamesToText(objectType.Name),
                         TypeName = objectType.Type,
@@ -423,14 +423,14 @@ namespace EniImport
             {
                 DictionaryType dictionaryType = new DictionaryType();
                 List<DataTypeType> list2 = new List<DataTypeType>();
-                foreach (EcEsiInfoOdDataType item3 in profileInfo.ObjectDictionary.DataTypes.Entries)
+                foreach (EcInfoOdDataType item3 in profileInfo.ObjectDictionary.DataTypes.Entries)
                 {
                     DataTypeType item4 = ConvertOdDataType(item3);
                     list2.Add(item4);
                 }
                 dictionaryType.DataTypes = list2.ToArray();
                 List<ObjectType> list3 = new List<ObjectType>();
-                foreach (KeyValuePair<uint, EcEsiInfoOdObject> item5 in profileInfo.ObjectDictionary.Objects)
+                foreach (KeyValuePair<uint, EcInfoOdObject> item5 in profileInfo.ObjectDictionary.Objects)
                 {
                     ObjectType objectType = new ObjectType
                     {

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using System.Xml.XPath;
 using EcEniEngine;
 using EcEniEngine.Xml.Esi;
-using EcEniEngine.Xml.Esi.EcEsiInfoDcOpMode;
+using static EcEniEngine.Xml.Esi.EcEsiInfoDcOpMode;
 using EcEniEngine.Xsd.Generated;
 
 namespace EniImport
@@ -237,7 +237,7 @@ namespace EniImport
 				{
 					Comment = cmd.Comment,
 					Data = cmd.Data,
-					Transition = ConvertMailboxTransitions(cmd.Transition)
+					Transition = AoeTransitionsToEsi(cmd.Transition)
 				};
 				aoeCmds.Add(aoeCmd);
 			}
@@ -601,7 +601,7 @@ namespace EniImport
 			return types;
 		}
 
-		private List<EcEsiTransitionType> ConvertMailboxTransitions(DeviceTypeMailboxAoEInitCmdTransition[] transitions)
+		private List<EcEsiTransitionType> AoeTransitionsToEsi(DeviceTypeMailboxAoEInitCmdTransition[] transitions)
 		{
 			List<EcEsiTransitionType> types = new List<EcEsiTransitionType>();
 			foreach ( DeviceTypeMailboxAoEInitCmdTransition transition in transitions )

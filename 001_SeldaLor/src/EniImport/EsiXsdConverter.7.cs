@@ -53,7 +53,7 @@ namespace EniImport
         #region OD
 
         #region Complex Type (Struct)
-        private static Xsd.Generated.DataTypeType ConvertOdDataType(EcEsiInfoOdDataType item)
+        private static Xsd.Generated.DataTypeType ConvertOdDataType(EcInfoOdDataType item)
         {
             // Convert.ToInt32 throws OverflowException when BitSize does not fit in an int,
             // instead of wrapping.
@@ -67,7 +67,7 @@ namespace EniImport
             // A data type can be an array, an enum or a complex struct. Each branch sets Items
             // from scratch, so if an object matched more than one subtype, the last matching
             // branch would decide the Items content.
-            EcEsiInfoOdDataTypeArray aItem = item as EcEsiInfoOdDataTypeArray;
+            EcInfoOdDataTypeArray aItem = item as EcInfoOdDataTypeArray;
             if (aItem != null)
             {
                 xmlLoadedElement.BaseType = aItem.BaseTypeName;
@@ -85,7 +85,7 @@ namespace EniImport
                 xmlLoadedElement.Items = itemAry.ToArray();
             }
 
-            EcEsiInfoOdDataTypeEnum eItem = item as EcEsiInfoOdDataTypeEnum;
+            EcInfoOdDataTypeEnum eItem = item as EcInfoOdDataTypeEnum;
             if (eItem != null)
             {
                 xmlLoadedElement.BaseType = eItem.BaseTypeName;
@@ -105,7 +105,7 @@ namespace EniImport
 
             // Complex types set Items but no BaseType. Struct members are described only by their
             // sub items.
-            EcEsiInfoOdDataTypeComplex cItem = item as EcEsiInfoOdDataTypeComplex;
+            EcInfoOdDataTypeComplex cItem = item as EcInfoOdDataTypeComplex;
             if (cItem != null)
             {
                 List<object> itemAry = new List<object>();

@@ -24,12 +24,12 @@ namespace EniImport
         #region Static Methods for Xml Serialization - OD
 
         private static Xsd.PropertyType[] AoeInitCommandsToXsd(
-            List<EcEsiInfoOdProperty>                properties
+            List<EcInfoOdProperty>                properties
             )
         {
             List<Xsd.PropertyType> result = new List<Xsd.PropertyType>();
 
-            foreach (EcEsiInfoOdProperty property in properties)
+            foreach (EcInfoOdProperty property in properties)
             {
                 Xsd.NameType[]            desc;
 
@@ -59,11 +59,11 @@ namespace EniImport
             return result.ToArray();
         }
 
-        private static List<EcEsiInfoOdProperty> ConvertPropertiesFromXsd(
+        private static List<EcInfoOdProperty> ConvertPropertiesFromXsd(
             Xsd.PropertyType[]    propertyTypes
             )
         {
-            var result = new List<EcEsiInfoOdProperty>();
+            var result = new List<EcInfoOdProperty>();
 
             // A null array gives an empty list, so callers can always enumerate the result.
             if (propertyTypes == null) {return result;}
@@ -76,7 +76,7 @@ namespace EniImport
                 // converter; a missing Desc stays null.
                 desc = (propertyType.Desc != null)? ConvertNamesToText(new Xsd.NameType[] { propertyType.Desc } ): null;
 
-                var property = new EcEsiInfoOdProperty
+                var property = new EcInfoOdProperty
                 {
                     Value   = propertyType.Value,
                     Desc    = desc, 
@@ -93,13 +93,13 @@ namespace EniImport
         /// This reads an object info and all of its nested sub-items. Only choices named in the
         /// switch are taken, and unknown tags are ignored.
         /// </summary>
-        private EcEsiInfoOdObjectInfo ReadObjectInfo(
+        private EcInfoOdObjectInfo ReadObjectInfo(
             Xsd.ObjectInfoType    objectInfo
             ) 
         {
-            EcEsiInfoOdObjectInfo result;
+            EcInfoOdObjectInfo result;
 
-            result = new EcEsiInfoOdObjectInfo
+            result = new EcInfoOdObjectInfo
             {
                 DisplayName   = objectInfo.DisplayName,
                 Unit          = EcXmlUtility.ParseHexUInt32B(objectInfo.Unit)
@@ -182,7 +182,7 @@ namespace EniImport
                             {
                                 // Each sub-item keeps a back-reference to its parent info, and its
                                 // own Info is read recursively, so nesting depth follows the XML.
-                                var subItem = new EcEsiInfoOdSubItem(result)
+                                var subItem = new EcInfoOdSubItem(result)
                                 {
                                     Name    = subItemType.Name,
                                     Info    = ReadObjectInfo(subItemType.Info)
@@ -204,7 +204,7 @@ namespace EniImport
         /// This mirrors ReadObjectInfo and builds Items and ItemsElementName from the model's set
         /// members and sub-items.
         /// </summary>
-        private static Xsd.ObjectInfoType WriteObjectInfo(EcEsiInfoOdObjectInfo objectInfo)
+        private static Xsd.ObjectInfoType WriteObjectInfo(EcInfoOdObjectInfo objectInfo)
         {
             Xsd.ObjectInfoType objectInfoType;
 
@@ -272,7 +272,7 @@ namespace EniImport
 
             // Sub-items are written recursively and come after all scalar values, whatever their
             // order was when read.
-            foreach (EcEsiInfoOdSubItem subItem in objectInfo.SubItems)
+            foreach (EcInfoOdSubItem subItem in objectInfo.SubItems)
             {
                 Xsd.ObjectInfoTypeSubItem subItemType;
 
@@ -298,7 +298,7 @@ namespace EniImport
         /// A null flags object gives null, so no Flags element is written.
         /// </summary>
         private static Xsd.ObjectTypeFlags WriteObjectTypeFlags(
-            EcEsiInfoOdFlags    flags
+            EcInfoOdFlags    flags
             )
         {
             if (flags == null) {return null;}
@@ -345,7 +345,7 @@ namespace EniImport
         /// SdoAccess is not written for sub-items.
         /// </summary>
         private static Xsd.SubItemTypeFlags WriteSubItemTypeFlags(
-            EcEsiInfoOdFlags    flags
+            EcInfoOdFlags    flags
             )
         {
             if (flags == null) {return null;}
@@ -384,22 +384,22 @@ namespace EniImport
             return result;
         }
 
-        private EcEsiInfoOdFlags ReadObjectTypeFlags(Xsd.ObjectTypeFlags    flags)
+        private EcInfoOdFlags ReadObjectTypeFlags(Xsd.ObjectTypeFlags    flags)
         {
 			if (flags == null) {return null;}
 
-            var result = new EcEsiInfoOdFlags
+            var result = new EcInfoOdFlags
             {
-                Category         = ((flags.CategorySpecified)? (ObjectTypeCategoryToEsi(flags.Category)): (EcEsiInfoOdCategory?)null),
-                PdoMapping        = ((flags.PdoMappingSpecified)? (ReadObjectTypePdoMapping(flags.PdoMapping)): (EcEsiInfoOdPdoMapping?)null),
-                SafetyMapping    = ((flags.SafetyMappingSpecified)? (ObjectTypeSafetyToEsi(flags.SafetyMapping)): (EcEsiInfoOdSafetyMapping?)null),
+                Category         = ((flags.CategorySpecified)? (ObjectTypeCategoryToEsi(flags.Category)): (EcInfoOdCategory?)null),
+                PdoMapping        = ((flags.PdoMappingSpecified)? (ReadObjectTypePdoMapping(flags.PdoMapping)): (EcInfoOdPdoMapping?)null),
+                SafetyMapping    = ((flags.SafetyMappingSpecified)? (ObjectTypeSafetyToEsi(flags.SafetyMapping)): (EcInfoOdSafetyMapping?)null),
                 Backup            = ((flags.BackupSpecified)? ((bool?)Convert.ToBoolean(flags.Backup)): null),
                 Setting            = ((flags.SettingSpecified)? ((bool?)Convert.ToBoolean(flags.Setting)): null),
                 Attribute        = (flags.Attribute == null)? null: ((uint?)Convert.ToUInt32(flags.Attribute)),
-                SdoAccess = ((flags.SdoAccessSpecified) ? (ObjectTypeSdoAccessToEsi(flags.SdoAccess)) : (EcEsiInfoOdSdoAccess?)null),
+                SdoAccess = ((flags.SdoAccessSpecified) ? (ObjectTypeSdoAccessToEsi(flags.SdoAccess)) : (EcInfoOdSdoAccess?)null),
             };
 
-            if (flags.Access != null) {result.Access = new EcEsiInfoOdAccess    {AccessFlags = StringToAccessFlags(flags.Access.Value), ReadRestrictions = ReadRestrictionsToEsi(flags.Access.ReadRestrictions), WriteRestrictions = WriteRestrictionsToEsi(flags.Access.WriteRestrictions)};}
+            if (flags.Access != null) {result.Access = new EcInfoOdAccess    {AccessFlags = StringToAccessFlags(flags.Access.Value), ReadRestrictions = ReadRestrictionsToEsi(flags.Access.ReadRestrictions), WriteRestrictions = WriteRestrictionsToEsi(flags.Access.WriteRestrictions)};}
 
             return result;
 		}
@@ -408,15 +408,15 @@ namespace EniImport
 		/// This matches ReadObjectTypeFlags except that SdoAccess is not read, so it stays null for
 		/// sub-items.
 		/// </summary>
-		private EcEsiInfoOdFlags ReadSubItemTypeFlags(Xsd.SubItemTypeFlags    flags)
+		private EcInfoOdFlags ReadSubItemTypeFlags(Xsd.SubItemTypeFlags    flags)
 		{
 			if (flags == null) {return null;}
 
-            var result = new EcEsiInfoOdFlags
+            var result = new EcInfoOdFlags
             {
-                Category         = ((flags.CategorySpecified)? (SubItemCategoryToEsi(flags.Category)): (EcEsiInfoOdCategory?)null),
-                PdoMapping        = ((flags.PdoMappingSpecified)? (ReadSubItemTypePdoMapping(flags.PdoMapping)): (EcEsiInfoOdPdoMapping?)null),
-                SafetyMapping    = ((flags.SafetyMappingSpecified)? (SubItemSafetyToEsi(flags.SafetyMapping)): (EcEsiInfoOdSafetyMapping?)null),
+                Category         = ((flags.CategorySpecified)? (SubItemCategoryToEsi(flags.Category)): (EcInfoOdCategory?)null),
+                PdoMapping        = ((flags.PdoMappingSpecified)? (ReadSubItemTypePdoMapping(flags.PdoMapping)): (EcInfoOdPdoMapping?)null),
+                SafetyMapping    = ((flags.SafetyMappingSpecified)? (SubItemSafetyToEsi(flags.SafetyMapping)): (EcInfoOdSafetyMapping?)null),
                 Backup            = ((flags.BackupSpecified)? ((bool?)Convert.ToBoolean(flags.Backup)): (bool?)null),
                 Setting            = ((flags.SettingSpecified)? ((bool?)Convert.ToBoolean(flags.Setting)): (bool?)null),
                 Attribute        = (flags.Attribute == null)? null: ((uint?)Convert.ToUInt32(flags.Attribute))
@@ -425,12 +425,12 @@ namespace EniImport
             // Access restrictions are converted only when the Access element exists; otherwise the
             // model's Access keeps its initial value.
             if (flags.Access != null) 
-				{result.Access = new EcEsiInfoOdAccess    {AccessFlags = StringToAccessFlags(flags.Access.Value), ReadRestrictions = ReadRestrictionsToEsi(flags.Access.ReadRestrictions), WriteRestrictions = WriteRestrictionsToEsi(flags.Access.WriteRestrictions)};}
+				{result.Access = new EcInfoOdAccess    {AccessFlags = StringToAccessFlags(flags.Access.Value), ReadRestrictions = ReadRestrictionsToEsi(flags.Access.ReadRestrictions), WriteRestrictions = WriteRestrictionsToEsi(flags.Access.WriteRestrictions)};}
 			
 			return result;
 		}
 
-        private EcEsiInfoOdPdoMapping? ReadObjectTypePdoMapping(Xsd.ObjectTypeFlagsPdoMapping pdoMapping)
+        private EcInfoOdPdoMapping? ReadObjectTypePdoMapping(Xsd.ObjectTypeFlagsPdoMapping pdoMapping)
         {
             switch(pdoMapping)
             {
@@ -438,46 +438,46 @@ namespace EniImport
                 // The InitializedBy variants collapse into the same model value. Rxpdo reads as Rx
                 // and is written back as InitializedByRxpdo, so a round trip does not keep the
                 // exact token.
-                case Xsd.ObjectTypeFlagsPdoMapping.InitializedByRxpdo: {return EcEsiInfoOdPdoMapping.Rx;}
+                case Xsd.ObjectTypeFlagsPdoMapping.InitializedByRxpdo: {return EcInfoOdPdoMapping.ERxPdo;}
                 case Xsd.ObjectTypeFlagsPdoMapping.Txpdo:
-                case Xsd.ObjectTypeFlagsPdoMapping.InitializedByTxpdo: {return EcEsiInfoOdPdoMapping.Tx;}
+                case Xsd.ObjectTypeFlagsPdoMapping.InitializedByTxpdo: {return EcInfoOdPdoMapping.ETxPdo;}
                 case Xsd.ObjectTypeFlagsPdoMapping.All:
                 case Xsd.ObjectTypeFlagsPdoMapping.InitializedByAll:
                 case Xsd.ObjectTypeFlagsPdoMapping.Both:
                 // All, Both and their InitializedBy forms all become RxTx, and RxTx is written
                 // back as InitializedByAll.
-                case Xsd.ObjectTypeFlagsPdoMapping.InitializedByBoth: {return EcEsiInfoOdPdoMapping.RxTx;}
+                case Xsd.ObjectTypeFlagsPdoMapping.InitializedByBoth: {return EcInfoOdPdoMapping.ETxOrRxPdo;}
 
                 // Any other enum value reads as None instead of null. Null only comes from
                 // PdoMappingSpecified being false.
-                default: return EcEsiInfoOdPdoMapping.None;
+                default: return EcInfoOdPdoMapping.ENone;
             }
         }
 
-        private EcEsiInfoOdPdoMapping? ReadSubItemTypePdoMapping(Xsd.SubItemTypeFlagsPdoMapping pdoMapping)
+        private EcInfoOdPdoMapping? ReadSubItemTypePdoMapping(Xsd.SubItemTypeFlagsPdoMapping pdoMapping)
         {
             switch(pdoMapping)
             {
                 case Xsd.SubItemTypeFlagsPdoMapping.Rxpdo:
-                case Xsd.SubItemTypeFlagsPdoMapping.InitializedByRxpdo: {return EcEsiInfoOdPdoMapping.Rx;}
+                case Xsd.SubItemTypeFlagsPdoMapping.InitializedByRxpdo: {return EcInfoOdPdoMapping.ERxPdo;}
                 case Xsd.SubItemTypeFlagsPdoMapping.Txpdo:
-                case Xsd.SubItemTypeFlagsPdoMapping.InitializedByTxpdo: {return EcEsiInfoOdPdoMapping.Tx;}
+                case Xsd.SubItemTypeFlagsPdoMapping.InitializedByTxpdo: {return EcInfoOdPdoMapping.ETxPdo;}
                 case Xsd.SubItemTypeFlagsPdoMapping.All:
                 case Xsd.SubItemTypeFlagsPdoMapping.InitializedByAll:
                 case Xsd.SubItemTypeFlagsPdoMapping.Both:
-                case Xsd.SubItemTypeFlagsPdoMapping.InitializedByBoth: {return EcEsiInfoOdPdoMapping.RxTx;}
+                case Xsd.SubItemTypeFlagsPdoMapping.InitializedByBoth: {return EcInfoOdPdoMapping.ETxOrRxPdo;}
 
-                default: return EcEsiInfoOdPdoMapping.None;
+                default: return EcInfoOdPdoMapping.ENone;
             }
         }
 
-        private static Xsd.ObjectTypeFlagsPdoMapping EsiCategoryToObjectType(EcEsiInfoOdPdoMapping? pdoMapping)
+        private static Xsd.ObjectTypeFlagsPdoMapping EsiCategoryToObjectType(EcInfoOdPdoMapping? pdoMapping)
         {
             switch(pdoMapping)
             {
-                case EcEsiInfoOdPdoMapping.Rx: {return Xsd.ObjectTypeFlagsPdoMapping.InitializedByRxpdo;}
-                case EcEsiInfoOdPdoMapping.Tx: {return Xsd.ObjectTypeFlagsPdoMapping.InitializedByTxpdo;}
-                case EcEsiInfoOdPdoMapping.RxTx: {return Xsd.ObjectTypeFlagsPdoMapping.InitializedByAll;}
+                case EcInfoOdPdoMapping.ERxPdo: {return Xsd.ObjectTypeFlagsPdoMapping.InitializedByRxpdo;}
+                case EcInfoOdPdoMapping.ETxPdo: {return Xsd.ObjectTypeFlagsPdoMapping.InitializedByTxpdo;}
+                case EcInfoOdPdoMapping.ETxOrRxPdo: {return Xsd.ObjectTypeFlagsPdoMapping.InitializedByAll;}
 
                 // Null and None both give InitializedByAll here. Whether the value is emitted is
                 // decided only by the matching Specified flag.
@@ -485,13 +485,13 @@ namespace EniImport
             }
         }
 
-        private static Xsd.SubItemTypeFlagsPdoMapping EsiCategoryToSubItem(EcEsiInfoOdPdoMapping? pdoMapping)
+        private static Xsd.SubItemTypeFlagsPdoMapping EsiCategoryToSubItem(EcInfoOdPdoMapping? pdoMapping)
         {
             switch(pdoMapping)
             {
-                case EcEsiInfoOdPdoMapping.Rx: {return Xsd.SubItemTypeFlagsPdoMapping.InitializedByRxpdo;}
-                case EcEsiInfoOdPdoMapping.Tx: {return Xsd.SubItemTypeFlagsPdoMapping.InitializedByTxpdo;}
-                case EcEsiInfoOdPdoMapping.RxTx: {return Xsd.SubItemTypeFlagsPdoMapping.InitializedByAll;}
+                case EcInfoOdPdoMapping.ERxPdo: {return Xsd.SubItemTypeFlagsPdoMapping.InitializedByRxpdo;}
+                case EcInfoOdPdoMapping.ETxPdo: {return Xsd.SubItemTypeFlagsPdoMapping.InitializedByTxpdo;}
+                case EcInfoOdPdoMapping.ETxOrRxPdo: {return Xsd.SubItemTypeFlagsPdoMapping.InitializedByAll;}
 
                 default: return Xsd.SubItemTypeFlagsPdoMapping.InitializedByAll;
             }

@@ -12,75 +12,75 @@ namespace EniImport
         /// Forbidden, xSRCMappingOnly becomes SrcMappingOnly and xSRCforbiddenSrcMapping becomes
         /// xSRCForbidden.
         /// </summary>
-        private EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping? ObjectTypeSafetyToEsi(EcEniEngine.Xsd.Generated.ObjectTypeFlagsSafetyMapping mapping)
+        private EcEniEngine.EcInfoOdSafetyMapping? ObjectTypeSafetyToEsi(EcEniEngine.Xsd.Generated.ObjectTypeFlagsSafetyMapping mapping)
         {
             switch (mapping)
             {
                 case EcEniEngine.Xsd.Generated.ObjectTypeFlagsSafetyMapping.Allowed:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.Allowed;
+                    return EcEniEngine.EcInfoOdSafetyMapping.Allowed;
                 case EcEniEngine.Xsd.Generated.ObjectTypeFlagsSafetyMapping.AllowedSrcMapping:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.Allowed;
+                    return EcEniEngine.EcInfoOdSafetyMapping.Allowed;
                 case EcEniEngine.Xsd.Generated.ObjectTypeFlagsSafetyMapping.Forbidden:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.Forbidden;
+                    return EcEniEngine.EcInfoOdSafetyMapping.Forbidden;
                 case EcEniEngine.Xsd.Generated.ObjectTypeFlagsSafetyMapping.ForbiddenSrcMapping:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.Forbidden;
+                    return EcEniEngine.EcInfoOdSafetyMapping.Forbidden;
                 case EcEniEngine.Xsd.Generated.ObjectTypeFlagsSafetyMapping.SrcMappingOnly:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.SrcMappingOnly;
+                    return EcEniEngine.EcInfoOdSafetyMapping.SrcMappingOnly;
                 case EcEniEngine.Xsd.Generated.ObjectTypeFlagsSafetyMapping.xSRCMappingOnly:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.SrcMappingOnly;
+                    return EcEniEngine.EcInfoOdSafetyMapping.SrcMappingOnly;
                 case EcEniEngine.Xsd.Generated.ObjectTypeFlagsSafetyMapping.xSRCforbidden:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.xSRCForbidden;
+                    return EcEniEngine.EcInfoOdSafetyMapping.xSRCForbidden;
                 case EcEniEngine.Xsd.Generated.ObjectTypeFlagsSafetyMapping.xSRCforbiddenSrcMapping:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.xSRCForbidden;
+                    return EcEniEngine.EcInfoOdSafetyMapping.xSRCForbidden;
                 // Any value not listed maps to NotSet rather than null, so callers always receive
                 // a value even though the return type is nullable.
                 default:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.NotSet;
+                    return EcEniEngine.EcInfoOdSafetyMapping.NotSet;
             }
         }
         /// <summary>
         /// Same folding as the object-type version, applied to sub-item flags; keep the two in step
         /// when either enum changes.
         /// </summary>
-        private EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping? SubItemSafetyToEsi(EcEniEngine.Xsd.Generated.SubItemTypeFlagsSafetyMapping mapping)
+        private EcEniEngine.EcInfoOdSafetyMapping? SubItemSafetyToEsi(EcEniEngine.Xsd.Generated.SubItemTypeFlagsSafetyMapping mapping)
         {
             switch (mapping)
             {
                 case EcEniEngine.Xsd.Generated.SubItemTypeFlagsSafetyMapping.Allowed:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.Allowed;
+                    return EcEniEngine.EcInfoOdSafetyMapping.Allowed;
                 case EcEniEngine.Xsd.Generated.SubItemTypeFlagsSafetyMapping.AllowedSrcMapping:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.Allowed;
+                    return EcEniEngine.EcInfoOdSafetyMapping.Allowed;
                 case EcEniEngine.Xsd.Generated.SubItemTypeFlagsSafetyMapping.Forbidden:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.Forbidden;
+                    return EcEniEngine.EcInfoOdSafetyMapping.Forbidden;
                 case EcEniEngine.Xsd.Generated.SubItemTypeFlagsSafetyMapping.ForbiddenSrcMapping:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.Forbidden;
+                    return EcEniEngine.EcInfoOdSafetyMapping.Forbidden;
                 case EcEniEngine.Xsd.Generated.SubItemTypeFlagsSafetyMapping.SrcMappingOnly:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.SrcMappingOnly;
+                    return EcEniEngine.EcInfoOdSafetyMapping.SrcMappingOnly;
                 case EcEniEngine.Xsd.Generated.SubItemTypeFlagsSafetyMapping.xSRCMappingOnly:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.SrcMappingOnly;
+                    return EcEniEngine.EcInfoOdSafetyMapping.SrcMappingOnly;
                 case EcEniEngine.Xsd.Generated.SubItemTypeFlagsSafetyMapping.xSRCforbidden:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.xSRCForbidden;
+                    return EcEniEngine.EcInfoOdSafetyMapping.xSRCForbidden;
                 case EcEniEngine.Xsd.Generated.SubItemTypeFlagsSafetyMapping.xSRCforbiddenSrcMapping:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.xSRCForbidden;
+                    return EcEniEngine.EcInfoOdSafetyMapping.xSRCForbidden;
                 default:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.NotSet;
+                    return EcEniEngine.EcInfoOdSafetyMapping.NotSet;
             }
         }
         /// <summary>
         /// Reverse direction of the safety folding: a round trip loses the SrcMapping variants, so
         /// ForbiddenSrcMapping comes back as Forbidden.
         /// </summary>
-        internal static EcEniEngine.Xsd.Generated.ObjectTypeFlagsSafetyMapping EsiCategoryToObjectType(EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping? mapping)
+        internal static EcEniEngine.Xsd.Generated.ObjectTypeFlagsSafetyMapping EsiCategoryToObjectType(EcEniEngine.EcInfoOdSafetyMapping? mapping)
         {
             switch (mapping)
             {
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.Allowed:
+                case EcEniEngine.EcInfoOdSafetyMapping.Allowed:
                     return EcEniEngine.Xsd.Generated.ObjectTypeFlagsSafetyMapping.Allowed;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.Forbidden:
+                case EcEniEngine.EcInfoOdSafetyMapping.Forbidden:
                     return EcEniEngine.Xsd.Generated.ObjectTypeFlagsSafetyMapping.Forbidden;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.SrcMappingOnly:
+                case EcEniEngine.EcInfoOdSafetyMapping.SrcMappingOnly:
                     return EcEniEngine.Xsd.Generated.ObjectTypeFlagsSafetyMapping.SrcMappingOnly;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.xSRCForbidden:
+                case EcEniEngine.EcInfoOdSafetyMapping.xSRCForbidden:
                     return EcEniEngine.Xsd.Generated.ObjectTypeFlagsSafetyMapping.xSRCforbidden;
                 // Null and NotSet both fall here and become Allowed, not an unset value.
                 default:
@@ -91,93 +91,93 @@ namespace EniImport
         /// Sub-item counterpart of the reverse safety mapping, with the same loss and the same
         /// Allowed default for null and NotSet.
         /// </summary>
-        internal static EcEniEngine.Xsd.Generated.SubItemTypeFlagsSafetyMapping EsiCategoryToSubItem(EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping? mapping)
+        internal static EcEniEngine.Xsd.Generated.SubItemTypeFlagsSafetyMapping EsiCategoryToSubItem(EcEniEngine.EcInfoOdSafetyMapping? mapping)
         {
             switch (mapping)
             {
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.Allowed:
+                case EcEniEngine.EcInfoOdSafetyMapping.Allowed:
                     return EcEniEngine.Xsd.Generated.SubItemTypeFlagsSafetyMapping.Allowed;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.Forbidden:
+                case EcEniEngine.EcInfoOdSafetyMapping.Forbidden:
                     return EcEniEngine.Xsd.Generated.SubItemTypeFlagsSafetyMapping.Forbidden;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.SrcMappingOnly:
+                case EcEniEngine.EcInfoOdSafetyMapping.SrcMappingOnly:
                     return EcEniEngine.Xsd.Generated.SubItemTypeFlagsSafetyMapping.SrcMappingOnly;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdSafetyMapping.xSRCForbidden:
+                case EcEniEngine.EcInfoOdSafetyMapping.xSRCForbidden:
                     return EcEniEngine.Xsd.Generated.SubItemTypeFlagsSafetyMapping.xSRCforbidden;
                 default:
                     return EcEniEngine.Xsd.Generated.SubItemTypeFlagsSafetyMapping.Allowed;
             }
         }
-        private EcEniEngine.Xml.Esi.EcEsiInfoOdCategory? ObjectTypeCategoryToEsi(EcEniEngine.Xsd.Generated.ObjectTypeFlagsCategory category)
+        private EcEniEngine.EcInfoOdCategory? ObjectTypeCategoryToEsi(EcEniEngine.Xsd.Generated.ObjectTypeFlagsCategory category)
         {
 
             switch (category)
             {
                 case EcEniEngine.Xsd.Generated.ObjectTypeFlagsCategory.Mandatory:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdCategory.Mandatory;
+                    return EcEniEngine.EcInfoOdCategory.EMandatory;
                 case EcEniEngine.Xsd.Generated.ObjectTypeFlagsCategory.Optional:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdCategory.Optional;
+                    return EcEniEngine.EcInfoOdCategory.EOptional;
                 case EcEniEngine.Xsd.Generated.ObjectTypeFlagsCategory.Conditional:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdCategory.Conditional;
+                    return EcEniEngine.EcInfoOdCategory.EConditional;
 
                 // Unknown categories are reported as Mandatory, so a round trip can turn an
                 // undefined value into Mandatory.
                 default:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdCategory.Mandatory;
+                    return EcEniEngine.EcInfoOdCategory.EMandatory;
             }
         }
-        private EcEniEngine.Xml.Esi.EcEsiInfoOdSdoAccess? ObjectTypeSdoAccessToEsi(EcEniEngine.Xsd.Generated.ObjectTypeFlagsSdoAccess access)
+        private EcEniEngine.EcInfoOdSdoAccess? ObjectTypeSdoAccessToEsi(EcEniEngine.Xsd.Generated.ObjectTypeFlagsSdoAccess access)
         {
             switch (access)
             {
                 case EcEniEngine.Xsd.Generated.ObjectTypeFlagsSdoAccess.Single:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSdoAccess.Single;
+                    return EcEniEngine.EcInfoOdSdoAccess.Single;
                 case EcEniEngine.Xsd.Generated.ObjectTypeFlagsSdoAccess.Array:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSdoAccess.Array;
+                    return EcEniEngine.EcInfoOdSdoAccess.Array;
                 // RecordItem and any other value become NotSet; the reverse method turns NotSet or
                 // null back into RecordItem, so RecordItem survives a round trip.
                 default:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdSdoAccess.NotSet;
+                    return EcEniEngine.EcInfoOdSdoAccess.NotSet;
             }
         }
-        private EcEniEngine.Xml.Esi.EcEsiInfoOdCategory? SubItemCategoryToEsi(EcEniEngine.Xsd.Generated.SubItemTypeFlagsCategory category)
+        private EcEniEngine.EcInfoOdCategory? SubItemCategoryToEsi(EcEniEngine.Xsd.Generated.SubItemTypeFlagsCategory category)
         {
             switch (category)
             {
                 case EcEniEngine.Xsd.Generated.SubItemTypeFlagsCategory.Mandatory:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdCategory.Mandatory;
+                    return EcEniEngine.EcInfoOdCategory.EMandatory;
                 case EcEniEngine.Xsd.Generated.SubItemTypeFlagsCategory.Optional:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdCategory.Optional;
+                    return EcEniEngine.EcInfoOdCategory.EOptional;
                 case EcEniEngine.Xsd.Generated.SubItemTypeFlagsCategory.Conditional:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdCategory.Conditional;
+                    return EcEniEngine.EcInfoOdCategory.EConditional;
                 default:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdCategory.Mandatory;
+                    return EcEniEngine.EcInfoOdCategory.EMandatory;
             }
         }
         /// <summary>
         /// Overload chosen by argument type: a nullable category selects this one, a nullable SDO
         /// access selects the next. Null falls to the default, Mandatory.
         /// </summary>
-        private static EcEniEngine.Xsd.Generated.ObjectTypeFlagsCategory EsiCategoryToObjectType(EcEniEngine.Xml.Esi.EcEsiInfoOdCategory? category)
+        private static EcEniEngine.Xsd.Generated.ObjectTypeFlagsCategory EsiCategoryToObjectType(EcEniEngine.EcInfoOdCategory? category)
         {
             switch (category)
             {
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdCategory.Mandatory:
+                case EcEniEngine.EcInfoOdCategory.EMandatory:
                     return EcEniEngine.Xsd.Generated.ObjectTypeFlagsCategory.Mandatory;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdCategory.Optional:
+                case EcEniEngine.EcInfoOdCategory.EOptional:
                     return EcEniEngine.Xsd.Generated.ObjectTypeFlagsCategory.Optional;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdCategory.Conditional:
+                case EcEniEngine.EcInfoOdCategory.EConditional:
                     return EcEniEngine.Xsd.Generated.ObjectTypeFlagsCategory.Conditional;
                 default:
                     return EcEniEngine.Xsd.Generated.ObjectTypeFlagsCategory.Mandatory;
             }
         }  
-        private static EcEniEngine.Xsd.Generated.ObjectTypeFlagsSdoAccess EsiCategoryToObjectType(EcEniEngine.Xml.Esi.EcEsiInfoOdSdoAccess? access)
+        private static EcEniEngine.Xsd.Generated.ObjectTypeFlagsSdoAccess EsiCategoryToObjectType(EcEniEngine.EcInfoOdSdoAccess? access)
         {
             switch (access)
             {
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdSdoAccess.Single:
+                case EcEniEngine.EcInfoOdSdoAccess.Single:
                     return EcEniEngine.Xsd.Generated.ObjectTypeFlagsSdoAccess.Single;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdSdoAccess.Array:
+                case EcEniEngine.EcInfoOdSdoAccess.Array:
                     return EcEniEngine.Xsd.Generated.ObjectTypeFlagsSdoAccess.Array;
                 default:
                     // Null or NotSet becomes RecordItem, mirroring the NotSet produced by
@@ -189,16 +189,16 @@ namespace EniImport
         /// <summary>
         /// Null yields Mandatory, matching the object-type category mapping.
         /// </summary>
-        private static EcEniEngine.Xsd.Generated.SubItemTypeFlagsCategory EsiCategoryToSubItem(EcEniEngine.Xml.Esi.EcEsiInfoOdCategory? category)
+        private static EcEniEngine.Xsd.Generated.SubItemTypeFlagsCategory EsiCategoryToSubItem(EcEniEngine.EcInfoOdCategory? category)
         {
 
             switch (category)
             {
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdCategory.Mandatory:
+                case EcEniEngine.EcInfoOdCategory.EMandatory:
                     return EcEniEngine.Xsd.Generated.SubItemTypeFlagsCategory.Mandatory;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdCategory.Optional:
+                case EcEniEngine.EcInfoOdCategory.EOptional:
                     return EcEniEngine.Xsd.Generated.SubItemTypeFlagsCategory.Optional;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdCategory.Conditional:
+                case EcEniEngine.EcInfoOdCategory.EConditional:
                     return EcEniEngine.Xsd.Generated.SubItemTypeFlagsCategory.Conditional;
                 default:
                     return EcEniEngine.Xsd.Generated.SubItemTypeFlagsCategory.Mandatory;
@@ -265,15 +265,15 @@ namespace EniImport
         /// Writes the short access codes "wo", "rw" and "ro"; any flag outside these three is
         /// written as "ro".
         /// </summary>
-        private static string AccessFlagsToString(EcEniEngine.Xml.Esi.EcEsiInfoOdAccessFlags flags)
+        private static string AccessFlagsToString(EcEniEngine.EcInfoOdAccessFlags flags)
         {
             switch (flags)
             {
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdAccessFlags.WriteOnly:
+                case EcEniEngine.EcInfoOdAccessFlags.EWo:
                     return "wo";
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdAccessFlags.ReadWrite:
+                case EcEniEngine.EcInfoOdAccessFlags.ERw:
                     return "rw";
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdAccessFlags.ReadOnly:
+                case EcEniEngine.EcInfoOdAccessFlags.ERo:
                     return "ro";
                 default:
                     return "ro";
@@ -283,44 +283,44 @@ namespace EniImport
         /// Reverse of AccessFlagsToString. Matching is exact and case-sensitive, so "RW", null or
         /// an empty string all read as ReadOnly.
         /// </summary>
-        private EcEniEngine.Xml.Esi.EcEsiInfoOdAccessFlags StringToAccessFlags(string text)
+        private EcEniEngine.EcInfoOdAccessFlags StringToAccessFlags(string text)
         {
             if (text == "wo")
             {
-                return EcEniEngine.Xml.Esi.EcEsiInfoOdAccessFlags.WriteOnly;
+                return EcEniEngine.EcInfoOdAccessFlags.EWo;
             }
             else if (text == "ro")
             {
-                return EcEniEngine.Xml.Esi.EcEsiInfoOdAccessFlags.ReadOnly;
+                return EcEniEngine.EcInfoOdAccessFlags.ERo;
             }
             else if (text == "rw")
             {
-                return EcEniEngine.Xml.Esi.EcEsiInfoOdAccessFlags.ReadWrite;
+                return EcEniEngine.EcInfoOdAccessFlags.ERw;
             }
             else
             {
-                return EcEniEngine.Xml.Esi.EcEsiInfoOdAccessFlags.ReadOnly;
+                return EcEniEngine.EcInfoOdAccessFlags.ERo;
             }
         }
         /// <summary>
         /// Write and read restriction enums share the six parameter levels; anything else,
         /// including NoRestriction, maps to NoRestriction.
         /// </summary>
-        private static EcEniEngine.Xsd.Generated.AccessTypeWriteRestrictions RestrictionsToWriteRestrictions(EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions restrictions)
+        private static EcEniEngine.Xsd.Generated.AccessTypeWriteRestrictions RestrictionsToWriteRestrictions(EcEniEngine.EcInfoOdAccessRestrictions restrictions)
         {
             switch (restrictions)
             {
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._1stParameter:
+                case EcEniEngine.EcInfoOdAccessRestrictions.EPreOp:
                     return EcEniEngine.Xsd.Generated.AccessTypeWriteRestrictions._1stParameter;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._2ndParameter:
+                case EcEniEngine.EcInfoOdAccessRestrictions.ESafeOp:
                     return EcEniEngine.Xsd.Generated.AccessTypeWriteRestrictions._2ndParameter;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._3rdParameter:
+                case EcEniEngine.EcInfoOdAccessRestrictions.EOp:
                     return EcEniEngine.Xsd.Generated.AccessTypeWriteRestrictions._3rdParameter;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._4thParameter:
+                case EcEniEngine.EcInfoOdAccessRestrictions.EPreOpSafeOp:
                     return EcEniEngine.Xsd.Generated.AccessTypeWriteRestrictions._4thParameter;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._5thParameter:
+                case EcEniEngine.EcInfoOdAccessRestrictions.EPreOpOp:
                     return EcEniEngine.Xsd.Generated.AccessTypeWriteRestrictions._5thParameter;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._6thParameter:
+                case EcEniEngine.EcInfoOdAccessRestrictions.ESafeOpOp:
                     return EcEniEngine.Xsd.Generated.AccessTypeWriteRestrictions._6thParameter;
                 default:
                     return EcEniEngine.Xsd.Generated.AccessTypeWriteRestrictions.NoRestriction;
@@ -330,45 +330,45 @@ namespace EniImport
         /// Inverse of RestrictionsToWriteRestrictions; the six levels keep their order and unknown
         /// values become NoRestriction.
         /// </summary>
-        private EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions WriteRestrictionsToEsi(EcEniEngine.Xsd.Generated.AccessTypeWriteRestrictions restrictions)
+        private EcEniEngine.EcInfoOdAccessRestrictions WriteRestrictionsToEsi(EcEniEngine.Xsd.Generated.AccessTypeWriteRestrictions restrictions)
         {
             switch (restrictions)
             {
                 case EcEniEngine.Xsd.Generated.AccessTypeWriteRestrictions._1stParameter:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._1stParameter;
+                    return EcEniEngine.EcInfoOdAccessRestrictions.EPreOp;
                 case EcEniEngine.Xsd.Generated.AccessTypeWriteRestrictions._2ndParameter:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._2ndParameter;
+                    return EcEniEngine.EcInfoOdAccessRestrictions.ESafeOp;
                 case EcEniEngine.Xsd.Generated.AccessTypeWriteRestrictions._3rdParameter:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._3rdParameter;
+                    return EcEniEngine.EcInfoOdAccessRestrictions.EOp;
                 case EcEniEngine.Xsd.Generated.AccessTypeWriteRestrictions._4thParameter:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._4thParameter;
+                    return EcEniEngine.EcInfoOdAccessRestrictions.EPreOpSafeOp;
                 case EcEniEngine.Xsd.Generated.AccessTypeWriteRestrictions._5thParameter:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._5thParameter;
+                    return EcEniEngine.EcInfoOdAccessRestrictions.EPreOpOp;
                 case EcEniEngine.Xsd.Generated.AccessTypeWriteRestrictions._6thParameter:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._6thParameter;
+                    return EcEniEngine.EcInfoOdAccessRestrictions.ESafeOpOp;
                 default:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions.NoRestriction;
+                    return EcEniEngine.EcInfoOdAccessRestrictions.ENoRestrictions;
             }
         }  
         /// <summary>
         /// Read-side twin of the write mapping; both use the same ESI restrictions enum, so a
         /// change to that enum must update all four methods.
         /// </summary>
-        private static EcEniEngine.Xsd.Generated.AccessTypeReadRestrictions RestrictionsToReadRestrictions(EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions restrictions)
+        private static EcEniEngine.Xsd.Generated.AccessTypeReadRestrictions RestrictionsToReadRestrictions(EcEniEngine.EcInfoOdAccessRestrictions restrictions)
         {
             switch (restrictions)
             {
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._1stParameter:
+                case EcEniEngine.EcInfoOdAccessRestrictions.EPreOp:
                     return EcEniEngine.Xsd.Generated.AccessTypeReadRestrictions._1stParameter;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._2ndParameter:
+                case EcEniEngine.EcInfoOdAccessRestrictions.ESafeOp:
                     return EcEniEngine.Xsd.Generated.AccessTypeReadRestrictions._2ndParameter;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._3rdParameter:
+                case EcEniEngine.EcInfoOdAccessRestrictions.EOp:
                     return EcEniEngine.Xsd.Generated.AccessTypeReadRestrictions._3rdParameter;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._4thParameter:
+                case EcEniEngine.EcInfoOdAccessRestrictions.EPreOpSafeOp:
                     return EcEniEngine.Xsd.Generated.AccessTypeReadRestrictions._4thParameter;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._5thParameter:
+                case EcEniEngine.EcInfoOdAccessRestrictions.EPreOpOp:
                     return EcEniEngine.Xsd.Generated.AccessTypeReadRestrictions._5thParameter;
-                case EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._6thParameter:
+                case EcEniEngine.EcInfoOdAccessRestrictions.ESafeOpOp:
                     return EcEniEngine.Xsd.Generated.AccessTypeReadRestrictions._6thParameter;
                 default:
                     return EcEniEngine.Xsd.Generated.AccessTypeReadRestrictions.NoRestriction;
@@ -377,24 +377,24 @@ namespace EniImport
         /// <summary>
         /// Inverse of RestrictionsToReadRestrictions; unlisted values become NoRestriction.
         /// </summary>
-        private EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions ReadRestrictionsToEsi(EcEniEngine.Xsd.Generated.AccessTypeReadRestrictions restrictions)
+        private EcEniEngine.EcInfoOdAccessRestrictions ReadRestrictionsToEsi(EcEniEngine.Xsd.Generated.AccessTypeReadRestrictions restrictions)
         {
             switch (restrictions)
             {
                 case EcEniEngine.Xsd.Generated.AccessTypeReadRestrictions._1stParameter:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._1stParameter;
+                    return EcEniEngine.EcInfoOdAccessRestrictions.EPreOp;
                 case EcEniEngine.Xsd.Generated.AccessTypeReadRestrictions._2ndParameter:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._2ndParameter;
+                    return EcEniEngine.EcInfoOdAccessRestrictions.ESafeOp;
                 case EcEniEngine.Xsd.Generated.AccessTypeReadRestrictions._3rdParameter:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._3rdParameter;
+                    return EcEniEngine.EcInfoOdAccessRestrictions.EOp;
                 case EcEniEngine.Xsd.Generated.AccessTypeReadRestrictions._4thParameter:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._4thParameter;
+                    return EcEniEngine.EcInfoOdAccessRestrictions.EPreOpSafeOp;
                 case EcEniEngine.Xsd.Generated.AccessTypeReadRestrictions._5thParameter:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._5thParameter;
+                    return EcEniEngine.EcInfoOdAccessRestrictions.EPreOpOp;
                 case EcEniEngine.Xsd.Generated.AccessTypeReadRestrictions._6thParameter:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions._6thParameter;
+                    return EcEniEngine.EcInfoOdAccessRestrictions.ESafeOpOp;
                 default:
-                    return EcEniEngine.Xml.Esi.EcEsiInfoOdAccessRestrictions.NoRestriction;
+                    return EcEniEngine.EcInfoOdAccessRestrictions.ENoRestrictions;
             }
         }
     }

@@ -223,7 +223,7 @@ namespace EniImport
                         {
                             _appInstance.RaiseCoreNotification(
                                 SeldaLorCode.EInfUnableToHandleCoeOdType,
-                                new object[] { _address, objectEntry.DataType, objectIndex, objectSubIndex });
+                                new object[] { _address, objectEntry.CoEDataTypeIdx, objectIndex, objectSubIndex });
                         }
                     }
 
@@ -262,7 +262,7 @@ namespace EniImport
         {
             EcEniCoeOdEnumDtor enumDescription = new EcEniCoeOdEnumDtor();
             // Subindex 0 of the enum data type holds the number of constants in its first byte.
-            byte[] enumDtor = master.ReadMailboxByKey(owner.GetIndex(), (ushort)theObjectEntry.DataType, 0, 256, false);
+            byte[] enumDtor = master.ReadMailboxByKey(owner.GetIndex(), (ushort)theObjectEntry.CoEDataTypeIdx, 0, 256, false);
 
             if (enumDtor == null)
             {
@@ -279,7 +279,7 @@ namespace EniImport
             // Constants run from subindex 1 through count, inclusive.
             for (uint i = 1; i <= count; i++)
             {
-                enumDtor = master.ReadMailboxByKey(owner.GetIndex(), (ushort)theObjectEntry.DataType, (byte)i, 256, false);
+                enumDtor = master.ReadMailboxByKey(owner.GetIndex(), (ushort)theObjectEntry.CoEDataTypeIdx, (byte)i, 256, false);
 
                 if (enumDtor == null)
                 {
@@ -321,7 +321,7 @@ namespace EniImport
 
             // The description is only attached when every constant could be read; any failure
             // leaves the entry unchanged.
-            theObjectEntry.EnumDescription = enumDescription;
+            theObjectEntry.CoeOdEnumDescription = enumDescription;
 
             return true;
         }
@@ -386,7 +386,7 @@ namespace EniImport
             // creates the object dictionary from the ENI description of the slave
             public ObjectDictionary BuildFromSlave(EcSlave slave, bool createFullProfile = false)
             {
-                if ( EcResources.Logger.InternalError.AssertArgument(slave != null, SeldaLorResources.EcErrInvalidArgumentOne))
+                if ( EcResources.Logger.InternalError.AssertArgument(slave != null, AppStrings.ResourceStrings.EcErrInvalidArgumentOne))
                 {
                     return null;
                 }
@@ -499,7 +499,7 @@ namespace EniImport
                             DictionaryEntry byteArrayEntry = new DictionaryEntry(newObject)
                             {
                                 BitSize = 0,
-                                DataType = 0,
+                                CoEDataTypeIdx = 0,
                                 Name = "Complete Access",
                                 SubIndex = 1,
                             };

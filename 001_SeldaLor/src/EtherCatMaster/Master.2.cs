@@ -104,7 +104,7 @@ namespace EtherCatMaster
         {
             var returnData = new List<byte[]>();
             // Get Number of available Objects
-            var data = ReadMailbox(objectDictionary.WorkingCounter(), 0x10F3, (byte)0, 2, false);
+            var data = ReadMailbox(objectDictionary.WorkingCounter, 0x10F3, (byte)0, 2, false);
             if (data == null)
             {
                 return null;
@@ -115,7 +115,7 @@ namespace EtherCatMaster
             // so the list length always matches.
             for (int i = 0; i < data[0] + 1; i++)
             {
-                var loopdata = ReadMailbox(objectDictionary.WorkingCounter(), 0x10F3, (byte)i, 512, false);
+                var loopdata = ReadMailbox(objectDictionary.WorkingCounter, 0x10F3, (byte)i, 512, false);
                 returnData.Add(loopdata);
             }
             return returnData;
@@ -207,7 +207,7 @@ namespace EtherCatMaster
             ECError err = BusService.ReadOdList(device, DN_EC_T_COE_ODLIST_TYPE.eODListType_ALL, out odList, 4096u, out ODListSize, this.GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout));
             if (err != ECError.EC_E_NOERROR)
             {
-                GetAppInstance().Trace(SeldaLorCode.EDebug, new object[] { String.Format(Messages.EcMasterErrorCodeGetOdList(), BusService.DescribeError(err), err) });
+                GetAppInstance().RaiseCoreNotification(SeldaLorCode.EDebug, new object[] { String.Format(Messages.EcMasterErrorCodeGetOdList(), BusService.DescribeError(err), err) });
                 return null;
             }
             // The native list may be larger than the reported size, so it is trimmed to ODListSize
@@ -241,7 +241,7 @@ namespace EtherCatMaster
             ECError err = BusService.GetHandle(slaveAddress, out mailboxBuffer);
             if (err != ECError.EC_E_NOERROR)
             {
-                GetAppInstance().Trace(SeldaLorCode.EErrCreateMailboxTransferBufferFailed, new object[] { TranslateError(err), err });
+                GetAppInstance().RaiseCoreNotification(SeldaLorCode.EErrCreateMailboxTransferBufferFailed, new object[] { TranslateError(err), err });
                 return false;
             }
             return true;
@@ -274,10 +274,10 @@ namespace EtherCatMaster
             ECError err = BusService.GetObjectDescription(mailboxBuffer, slaveAddress, index, out objectDesc, GetMailboxTimeout(EcDefaultSettings.MasterUnitMailboxTimeout));
             if (err != ECError.EC_E_NOERROR)
             {
-                GetAppInstance().Trace(SeldaLorCode.EDebug, new object[] { String.Format(Messages.EcMasterErrorCodeGetObjectDesc(), BusService.DescribeError(err), err) });
+                GetAppInstance().RaiseCoreNotification(SeldaLorCode.EDebug, new object[] { String.Format(Messages.EcMasterErrorCodeGetObjectDesc(), BusService.DescribeError(err), err) });
                 return null;
             }
-            DictionaryObject dictionaryObject = new DictionaryObject(dictionary) { DataType = objectDesc.wDataType, Name = objectDesc.pchObName, Index = objectDesc.wObIndex };
+            DictionaryObject dictionaryObject = new DictionaryObject(dictionary) { CoEDataTypeIdx = objectDesc.wDataType, Name = objectDesc.pchObName, Index = objectDesc.wObIndex };
             // The declared count includes sub-index 0, so a highest sub-index of 5 gives 6
             // entries.
             dictionaryObject.SetDeclaredCount(objectDesc.byMaxNumSubIndex + 1u);
@@ -304,7 +304,7 @@ namespace EtherCatMaster
             return new DictionaryEntry(parent)
             {
                 BitSize = entryDesc.wBitLen,
-                DataType = entryDesc.wDataType,
+                CoEDataTypeIdx = entryDesc.wDataType,
                 Value = { Type = DataTypeMapper.ToOdDataType((DN_EC_T_DEFTYPE)entryDesc.wDataType) },
                 Name = entryDesc.szObName,
                 SubIndex = entryDesc.byObSubIndex,
@@ -379,7 +379,7 @@ namespace EtherCatMaster
                         if (mdpSlotIndex.Value == 0)
                         {
                             // mdpSlotIndex can't be 0
-                            GetAppInstance().Trace(SeldaLorCode.EWrnWrongMdpSlotNr, new object[] { slaveIndex });
+                            GetAppInstance().RaiseCoreNotification(SeldaLorCode.EWrnWrongMdpSlotNr, new object[] { slaveIndex });
                             return actualMdpSlotIndex;
                         }
                         // Dictionary.Add throws if the device reports the same slot number twice.
@@ -561,7 +561,7 @@ namespace EtherCatMaster
 
             // The ENI is loaded from raw bytes only when inspector handling is on and the scan is
             // not dirty. config must be non-null here, because ReadStreamBytes copies it.
-            if (EcEniEngineDefaults.ActivateInspectorHandling && !GetCurrentScan().IsDirty())
+            if (EcEniEngineDefaults.ActivateInspectorHandling && !GetCurrentScan().IsDirty)
             {
                 var data = ReadStreamBytes(config);
                 ecErr = BusService.SaveConfigurationBytes(confType, data, (uint)data.Length);
@@ -591,9 +591,9 @@ namespace EtherCatMaster
                 }
 
                 // start PacketCapturing
-                if (GetCurrentScan().IsLocked())
+                if (GetCurrentScan().IsLocked)
                 {
-                    DN_EC_T_PACKETCAPTURE_PARMS pparms = new DN_EC_T_PACKETCAPTURE_PARMS() { szFileName = GetCurrentScan().Alias(), bReadMultipleFiles = GetCurrentScan().IsSimulated() };
+                    DN_EC_T_PACKETCAPTURE_PARMS pparms = new DN_EC_T_PACKETCAPTURE_PARMS() { szFileName = GetCurrentScan().Alias, bReadMultipleFiles = GetCurrentScan().IsSimulated };
 
                     ecErr = BusService.StartPacketCapture(pparms);
                     jobStopped = true;
@@ -621,23 +621,23 @@ namespace EtherCatMaster
                         for (int iIdx = 0; iIdx < cycCfgInfo.Length; iIdx++)
                         {
                             var current = new CycleTask();
-                            current.TaskID(cycCfgInfo[iIdx].dwTaskId);
-                            current.CycleTimeUS(cycCfgInfo[iIdx].dwCycleTime);
+                            current.AllocatorType = cycCfgInfo[iIdx].dwTaskId;
+                            current.BuffersAllocated = cycCfgInfo[iIdx].dwCycleTime;
                             ecCycleConfigs[iIdx] = current;
                             // The base cycle is the smallest task cycle time. For example tasks of
                             // 1000 µs and 4000 µs get factors 1 and 4. Integer division drops
                             // remainders, so 1500 µs over 1000 µs gives 1.
-                            if (cycleGCT == 0 || cycleGCT > current.CycleTimeUS())
+                            if (cycleGCT == 0 || cycleGCT > current.BuffersAllocated)
                             {
-                                cycleGCT = current.CycleTimeUS();
+                                cycleGCT = current.BuffersAllocated;
                             }
                         }
                         // calculate cycle factors
                         doc = (int)cycleGCT;
                         foreach (var element in ecCycleConfigs)
                         {
-                            element.Factor(element.CycleTimeUS() / cycleGCT);
-                            element.TaskFlags(1);
+                            element.BuffersInUse = element.BuffersAllocated / cycleGCT;
+                            element.BytesInUse = 1;
                         }
                         // Worker threads are stopped while the cycle configuration is replaced and
                         // started again afterwards.
@@ -708,14 +708,14 @@ namespace EtherCatMaster
                     ecErr = command.Connect();
                     if (ecErr != ECError.EC_E_NOERROR)
                     {
-                        GetAppInstance().Trace(SeldaLorCode.EDebug, new object[] { string.Format(Messages.DeviceMdpMappingError(), GetCurrentScan().Dumps()[cmdIdx].FileName(), BusService.DescribeError(ecErr), ecErr) });
+                        GetAppInstance().RaiseCoreNotification(SeldaLorCode.EDebug, new object[] { string.Format(Messages.DeviceMdpMappingError(), GetCurrentScan().Dumps[cmdIdx].FileName, BusService.DescribeError(ecErr), ecErr) });
                     }
-                    else if (GetCurrentScan().Dumps()[cmdIdx].IsValid())
+                    else if (GetCurrentScan().Dumps[cmdIdx].IsValid)
                     {
                         ecErr = command.StartDaq(0);
                         if (ecErr != ECError.EC_E_NOERROR)
                         {
-                            GetAppInstance().Trace(SeldaLorCode.EDebug, new object[] { string.Format(Messages.DeviceMdpGenerateInfoError(), GetCurrentScan().Dumps()[cmdIdx].FileName(), BusService.DescribeError(ecErr), ecErr) });
+                            GetAppInstance().RaiseCoreNotification(SeldaLorCode.EDebug, new object[] { string.Format(Messages.DeviceMdpGenerateInfoError(), GetCurrentScan().Dumps[cmdIdx].FileName, BusService.DescribeError(ecErr), ecErr) });
                         }
                     }
                 }
@@ -772,11 +772,11 @@ namespace EtherCatMaster
         {
             // A dirty scan never needs a bus scan. Otherwise a scan is needed only when not
             // recording.
-            if (GetCurrentScan().IsDirty())
+            if (GetCurrentScan().IsDirty)
             {
                 return false;
             }
-            return !GetCurrentScan().IsRecording();
+            return !GetCurrentScan().IsRecording;
         }
 
         /// <summary>Returns whether the process data buffer is used</summary>
@@ -786,11 +786,11 @@ namespace EtherCatMaster
             // dirty scan wins over inspector handling.
             if (EcEniEngineDefaults.DisableProcessDataBuffer) return false;
 
-            if (GetCurrentScan().IsDirty()) return false;
+            if (GetCurrentScan().IsDirty) return false;
             if (EcEniEngineDefaults.ActivateInspectorHandling) return true;
 
             if (IsBusScanNeeded()) return true;
-            if (GetCurrentScan().IsRecording()) return true;
+            if (GetCurrentScan().IsRecording) return true;
             return false;
         }
 
@@ -799,7 +799,7 @@ namespace EtherCatMaster
         {
             if (EcEniEngineDefaults.DisableProcessDataBuffer) return false;
 
-            if (GetCurrentScan().IsDirty()) return false;
+            if (GetCurrentScan().IsDirty) return false;
             if (EcEniEngineDefaults.ActivateInspectorHandling) return true;
 
             if (IsBusScanNeeded()) return true;
@@ -808,31 +808,31 @@ namespace EtherCatMaster
 
         public bool IsInInitState()
         {
-            if (GetCurrentScan().IsDirty()) return false;
-            return GetCurrentScan().IsRecording() && GetCurrentScan().StatusInfo() == LinkDirection.None;
+            if (GetCurrentScan().IsDirty) return false;
+            return GetCurrentScan().IsRecording && GetCurrentScan().StatusInfo == LinkDirection.None;
         }
 
         public bool IsInOperationalState()
         {
-            if (GetCurrentScan().IsDirty()) return false;
-            return GetCurrentScan().IsRecording() && GetCurrentScan().StatusInfo() == LinkDirection.Input;
+            if (GetCurrentScan().IsDirty) return false;
+            return GetCurrentScan().IsRecording && GetCurrentScan().StatusInfo == LinkDirection.Input;
         }
 
         public bool IsBackupLocked()
         {
-            if (GetCurrentScan().IsDirty()) return false;
-            return GetCurrentScan().IsRecording() && (int)GetCurrentScan().StatusInfo() == 0 && MasterSnapshot.IsCoeOnlyMode((string)objectDictionary.HandleRequest(ObjectDictionary.DictionaryKey.WriteVersion, new object[0]));
+            if (GetCurrentScan().IsDirty) return false;
+            return GetCurrentScan().IsRecording && (int)GetCurrentScan().StatusInfo == 0 && MasterSnapshot.IsCoeOnlyMode((string)objectDictionary.HandleRequest(ObjectDictionary.DictionaryKey.WriteVersion, new object[0]));
         }
 
         public bool IsBackupUnlocked()
         {
-            if (GetCurrentScan().IsDirty()) return false;
-            return GetCurrentScan().IsRecording() && (int)GetCurrentScan().StatusInfo() == 0 && MasterSnapshot.IsFoeOnlyMode((string)objectDictionary.HandleRequest(ObjectDictionary.DictionaryKey.WriteVersion, new object[0]));
+            if (GetCurrentScan().IsDirty) return false;
+            return GetCurrentScan().IsRecording && (int)GetCurrentScan().StatusInfo == 0 && MasterSnapshot.IsFoeOnlyMode((string)objectDictionary.HandleRequest(ObjectDictionary.DictionaryKey.WriteVersion, new object[0]));
         }
 
         public bool IsUnavailable()
         {
-            return GetCurrentScan().IsDirty();
+            return GetCurrentScan().IsDirty;
         }
 
         protected ECError RegisterCycleTasks()
@@ -1073,7 +1073,7 @@ namespace EtherCatMaster
             // Writes 0xFF in the low byte of a little-endian 4-byte value. The 5000 timeout is
             // fixed and not scaled.
             byte[] sendData = new byte[] { 0xff, 0x00, 0x00, 0x00 };
-            ECError ecErr = BusService.WriteSdoSegment(objectDictionary.WorkingCounter(), 0x2002, 0x0e, sendData, 4, 5000, 0);
+            ECError ecErr = BusService.WriteSdoSegment(objectDictionary.WorkingCounter, 0x2002, 0x0e, sendData, 4, 5000, 0);
             if (ecErr != ECError.EC_E_NOERROR)
             {
                 ReportError(ecErr, null);

@@ -210,7 +210,7 @@ namespace EtherCatMaster {
 			}
 			uint readBytes;
 			var buffer = new byte[size];
-			var result = BusService.A(objectDictionary.GetValue(id), path, (uint)path.Length, buffer, size, out readBytes, password, timeout);
+			var result = BusService.ExchangeNamedData(objectDictionary.GetValue(id), path, (uint)path.Length, buffer, size, out readBytes, password, timeout);
 			if (result != 0) { ReportError(result, null); return false; }
 			// Only the bytes actually read are copied, so buf can be shorter than size.
 			buf = new byte[readBytes];
@@ -231,7 +231,7 @@ namespace EtherCatMaster {
 			if (BusService == null) {
 				return false;
 			}
-			var result = BusService.A(objectDictionary.GetValue(id), path, (uint)path.Length, buf, (uint)buf.Length, password, timeout);
+			var result = BusService.WriteNamedData(objectDictionary.GetValue(id), path, (uint)path.Length, buf, (uint)buf.Length, password, timeout);
 			if (result == 0) { return true; }
 			ReportError(result, null); return false;
 		}
@@ -256,7 +256,7 @@ namespace EtherCatMaster {
 			// false without clearing an earlier error.
 			ResetErrorState();
 			var slaveId = objectDictionary.GetValue(id);
-			var result = BusService.A(slaveId, path, (uint)path.Length, buffer, size, out readBytes, password, timeout);
+			var result = BusService.ExchangeNamedData(slaveId, path, (uint)path.Length, buffer, size, out readBytes, password, timeout);
 			if (result != 0) { ReportError(result, null); return false; }
 
 			try {
@@ -307,7 +307,7 @@ namespace EtherCatMaster {
 				request.DataSize = id;
 				pendingRequests.Add(request);
 
-				result = BusService.A(transferBuffer, slaveId, path, (uint)path.Length, password, timeout);
+				result = BusService.SetNamedValue(transferBuffer, slaveId, path, (uint)path.Length, password, timeout);
 				if (result == 0) {
 					// wait till its ready
 					while (pendingRequests[0].Source != Master.ProcessImageSource.Op) {
@@ -322,7 +322,7 @@ namespace EtherCatMaster {
     	        pendingRequests[0].Source = Master.ProcessImageSource.Op;
 				// The transfer handle is released whether or not the transfer succeeded, before
 				// any error is reported.
-				BusService.B(pendingRequests[0].Handle);
+				BusService.Unregister(pendingRequests[0].Handle);
 	            if (result != 0) { ReportError(result, null); return false; }
 			}
 
@@ -364,7 +364,7 @@ namespace EtherCatMaster {
                 ReportError(unchecked((EcWrapperDotNet.ECError)(-1743716340)), null);
                 return false;
             }
-			var result = BusService.A(slaveId, path, (uint)path.Length, data, (uint)data.Length, password, timeout);
+			var result = BusService.WriteNamedData(slaveId, path, (uint)path.Length, data, (uint)data.Length, password, timeout);
 			if (result != 0) { ReportError(result, null); return false; }
 			return true;
 		}
@@ -409,7 +409,7 @@ namespace EtherCatMaster {
 						request.DataSize = id;
 						request.Error = 0;
 						pendingRequests.Add(request);
-						result = BusService.a(transferBuffer, slaveId, path, (uint)path.Length, password, timeout);
+						result = BusService.SetNamedValueAsync(transferBuffer, slaveId, path, (uint)path.Length, password, timeout);
 						if (result != 0) {
 							// A start failure is kept on the request, so the wait loop below
 							// reports it instead of waiting for a completion that never comes.
@@ -430,7 +430,7 @@ namespace EtherCatMaster {
 					// Every request is marked finished and its handle released, including the ones
 					// that failed to start.
 					pending.Source = Master.ProcessImageSource.Op;
-					BusService.B(pending.Handle);
+					BusService.Unregister(pending.Handle);
 				}
 	            progressBar = null;
 
@@ -587,52 +587,52 @@ namespace EtherCatMaster {
 				// The data object must match the type for its notification code; a mismatched
 				// payload throws an invalid cast.
 				var stateChange = (EcWrapperDotNet.DN_EC_T_STATECHANGE)data;
-				GetAppInstance().A(SeldaLor.SeldaLorCode.EInfMasterStateChanged, new Object[] { Master.DataTypeMapper.ToEtherCatState(stateChange.oldState), Master.DataTypeMapper.ToEtherCatState(stateChange.newState) });
+				GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EInfMasterStateChanged, new Object[] { Master.DataTypeMapper.ToEtherCatState(stateChange.oldState), Master.DataTypeMapper.ToEtherCatState(stateChange.newState) });
 			}
 			else if (code == EcWrapperDotNet.DN_NotifyCode.ScanBusStatus)
 			{
 				var scanStatus = (EcWrapperDotNet.DN_EC_T_SB_STATUS_NTFY_DESC)data;
 				if (scanStatus.dwResultCode == 0)
 				{
-					GetAppInstance().A(SeldaLor.SeldaLorCode.EInfScannedBus, new Object[] { scanStatus.dwSlaveCount });
+					GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EInfScannedBus, new Object[] { scanStatus.dwSlaveCount });
 				}
 			}
 			else if ((int)code == 65576/*DN_NotifyCode.FrameErrorAfterSlave*/)
 			{
 				var frameLoss = (EcWrapperDotNet.DN_EC_T_FRAMELOSS_AFTER_SLAVE_NTFY_DESC)data;
-				GetAppInstance().A(SeldaLor.SeldaLorCode.EErrFrameLoss, new Object[] { frameLoss.SlaveProp.wStationAddress, frameLoss.wPort });
+				GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EErrFrameLoss, new Object[] { frameLoss.SlaveProp.wStationAddress, frameLoss.wPort });
 			}
 			else if ((int)code == 65568/*DN_NotifyCode.SlaveStateMismatch*/)
 			{
 				var unexpected = (EcWrapperDotNet.DN_EC_T_SLAVE_UNEXPECTED_STATE_DESC)data;
 				var currentState = Master.DataTypeMapper.ToEtherCatState(unexpected.curState);
 				var expectedState = Master.DataTypeMapper.ToEtherCatState(unexpected.expState);
-				GetAppInstance().A(SeldaLor.SeldaLorCode.EWrnSlaveHasUnexpectedState, new Object[] { ConvertStringEncoding(unexpected.SlaveProp.achName, false), currentState, expectedState });
+				GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EWrnSlaveHasUnexpectedState, new Object[] { ConvertStringEncoding(unexpected.SlaveProp.achName, false), currentState, expectedState });
 			}
 			else if ((int)code == 65551/*DN_NotifyCode.MasterRedOperational*/)
 			{
-				GetAppInstance().A(SeldaLor.SeldaLorCode.EErrNotAllSlavesAreInOp, new Object[0]);
+				GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EErrNotAllSlavesAreInOp, new Object[0]);
 			}
 			else if ((int)code == 65569/*DN_NotifyCode.SlaveStateMismatchCleared*/)
 			{
-				GetAppInstance().A(SeldaLor.SeldaLorCode.EInfAllSlavesAreInOp, new Object[0]);
+				GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EInfAllSlavesAreInOp, new Object[0]);
 			}
 			else if (code == EcWrapperDotNet.DN_NotifyCode.MasterRedLineOk)
 			{
 				// The line-ok notification sets the frozen flag to true and the line-broken one
 				// sets it to false.
 				SetIsFrozen(true);
-				GetAppInstance().A(SeldaLor.SeldaLorCode.EInfEthernetCableConnected, new Object[0]);
+				GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EInfEthernetCableConnected, new Object[0]);
 			}
 			else if ((int)code == 65552/*DN_NotifyCode.MasterRedLineBroken*/)
 			{
 				SetIsFrozen(false);
-				GetAppInstance().A(SeldaLor.SeldaLorCode.EErrEthernetCableNotConnected, new Object[0]);
+				GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EErrEthernetCableNotConnected, new Object[0]);
 			}
 			else if (code == EcWrapperDotNet.DN_NotifyCode.VoltagePresenceChanged)
 			{
 				var presence = (EcWrapperDotNet.DN_EC_T_SLAVE_PRESENCE_NTFY_DESC)data;
-				GetAppInstance().A(presence.bPresent == 1 ? SeldaLor.SeldaLorCode.EInfAllSlavesArePresent : SeldaLor.SeldaLorCode.EErrAtLeastOneSlaveIsLost, new Object[]{presence.wStationAddress});
+				GetAppInstance().RaiseCoreNotification(presence.bPresent == 1 ? SeldaLor.SeldaLorCode.EInfAllSlavesArePresent : SeldaLor.SeldaLorCode.EErrAtLeastOneSlaveIsLost, new Object[]{presence.wStationAddress});
 				if (presence.bPresent == 1)
 				{
 					// WORKAROUND BC9000 FPM Issue - no event if bus is removed between the couplers (last coupler stays connected)
@@ -646,22 +646,22 @@ namespace EtherCatMaster {
 				var error = (EcWrapperDotNet.ECError)(int)(uint)data;
 				if (error == 0)
 				{
-					GetAppInstance().A(SeldaLor.SeldaLorCode.EInfChangedTopology, new Object[0]);
+					GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EInfChangedTopology, new Object[0]);
 				}
 				else
 				{
-					GetAppInstance().A(SeldaLor.SeldaLorCode.EErrChangingTopologyFailed, new Object[] { TranslateError(error), error });
+					GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EErrChangingTopologyFailed, new Object[] { TranslateError(error), error });
 				}
 			}
 			else if ((int)code == 196610/*DN_NotifyCode.SlaveIdentificationMismatch*/)
 			{
 				EcWrapperDotNet.DN_EC_T_SB_MISMATCH_DESC mismatch = (EcWrapperDotNet.DN_EC_T_SB_MISMATCH_DESC)data;
-				GetAppInstance().A(SeldaLor.SeldaLorCode.EDebug, new Object[] { System.String.Format(Localization.Messages.zq(), new Object[] { mismatch.wPrevFixedAddress, mismatch.wPrevAIncAddress, mismatch.wPrevPort, mismatch.dwBusVendorId, mismatch.dwBusProdCode, mismatch.dwBusRevisionNo, mismatch.dwCfgVendorId, mismatch.dwCfgProdCode, mismatch.dwCfgRevisionNo }) });            
+				GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EDebug, new Object[] { System.String.Format(Localization.Messages.zq(), new Object[] { mismatch.wPrevFixedAddress, mismatch.wPrevAIncAddress, mismatch.wPrevPort, mismatch.dwBusVendorId, mismatch.dwBusProdCode, mismatch.dwBusRevisionNo, mismatch.dwCfgVendorId, mismatch.dwCfgProdCode, mismatch.dwCfgRevisionNo }) });            
 			}
 			else if ((int)code == 65578/*DN_NotifyCode.BadConnection*/)
 			{
 				EcWrapperDotNet.DN_EC_T_BAD_CONNECTION_NTFY_DESC badConnection = (EcWrapperDotNet.DN_EC_T_BAD_CONNECTION_NTFY_DESC)data;
-				GetAppInstance().A(SeldaLor.SeldaLorCode.EDebug, new Object[] { System.String.Format(Localization.Messages.zR(), new Object[] {badConnection.SlavePropParent.achName, badConnection.SlavePropParent.wStationAddress, badConnection.wPortAtParent, badConnection.SlavePropChild.achName, badConnection.SlavePropChild.wStationAddress, badConnection.wPortAtChild }) });
+				GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EDebug, new Object[] { System.String.Format(Localization.Messages.zR(), new Object[] {badConnection.SlavePropParent.achName, badConnection.SlavePropParent.wStationAddress, badConnection.wPortAtParent, badConnection.SlavePropChild.achName, badConnection.SlavePropChild.wStationAddress, badConnection.wPortAtChild }) });
 			}
 
 			// Extra messages are logged as debug entries after the coded entry, one per message.
@@ -669,7 +669,7 @@ namespace EtherCatMaster {
 			{
 				foreach (var message in messages)
 				{
-					GetAppInstance().A(SeldaLor.SeldaLorCode.EDebug, new Object[] { message });
+					GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EDebug, new Object[] { message });
 				}
 			}
 		}
@@ -677,17 +677,17 @@ namespace EtherCatMaster {
 			// The master is opened only from state 0 and only when the current scan is ready;
 			// after a failure the state is -1, so no further attempt is made until the state is
 			// reset.
-			if (openState == 0 && GetCurrentScan().IsReady()) {
+			if (openState == 0 && GetCurrentScan().IsReady) {
 				// On Windows CE the scan comment goes in the third argument; on other platforms it
 				// goes in the second.
 				var result = (EcEniEngine.EcXmlUtility.GetOsPlatform() == EcEniEngine.EcXmlUtility.EOsPlatform.WindowsCE) ?
-					BusService.SetNetworkAddress(true, null, GetCurrentScan().Comment()) :
-					BusService.SetNetworkAddress(true, GetCurrentScan().Comment(), null);
+					BusService.SetNetworkAddress(true, null, GetCurrentScan().Comment) :
+					BusService.SetNetworkAddress(true, GetCurrentScan().Comment, null);
 				if (result == 0) {
 					openState = 1;
 					return;
 				}
-				GetAppInstance().A(SeldaLor.SeldaLorCode.EDebug, new Object[] { System.String.Format(Localization.Messages.zr(), (Object)BusService.DescribeError(result), result) });
+				GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EDebug, new Object[] { System.String.Format(Localization.Messages.zr(), (Object)BusService.DescribeError(result), result) });
 				openState = -1;
 			}
 		}
@@ -750,7 +750,7 @@ namespace EtherCatMaster {
 		                				// is not aborted again.
 		                				if (!progressBar.Set((int)percent)) {
 			                				if (request.Source != Master.ProcessImageSource.SafeOp) {
-				                				BusService.a(request.Handle);
+				                				BusService.Detach(request.Handle);
                                                 request.Source = Master.ProcessImageSource.SafeOp;
 			                				}
 		            					}
@@ -771,7 +771,7 @@ namespace EtherCatMaster {
 			}
 
 			frameText = Localization.Messages.N();
-			if (EcEniEngine.EcEniEngineDefaults.ActivateInspectorHandling && GetCurrentScan().IsLocked())
+			if (EcEniEngine.EcEniEngineDefaults.ActivateInspectorHandling && GetCurrentScan().IsLocked)
 			{
 				// Mailbox notifications always update the capture status when inspector handling
 				// is on and the scan is locked; other codes do so only when a trigger names them.
@@ -798,7 +798,7 @@ namespace EtherCatMaster {
 		public void ProcessNotification(EcWrapperDotNet.DN_NotifyType type, EcWrapperDotNet.DN_NotifyCode code, object data, string[] messages, string frameText = "") {
 			// While the scan is locked, the frame text is wrapped in the prefix and suffix
 			// messages.
-			if (GetCurrentScan().IsLocked()) {
+			if (GetCurrentScan().IsLocked) {
 				frameText = Localization.Messages.zS() + frameText + Localization.Messages.zs() + "";
 			} 
 
@@ -888,7 +888,7 @@ namespace EtherCatMaster {
 					}
                     if (result != (EcWrapperDotNet.ECError) 0)
                     {
-                        GetAppInstance().A(SeldaLor.SeldaLorCode.EDebug, new Object[] { String.Format(Localization.Messages.zt(), (Object)BusService.DescribeError(result), result) });
+                        GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EDebug, new Object[] { String.Format(Localization.Messages.zt(), (Object)BusService.DescribeError(result), result) });
                     }
 					RaiseNotification(SeldaLor.NotificationCode.EBusTopologyChanged, null, null);
 				} else {
@@ -926,14 +926,14 @@ namespace EtherCatMaster {
 					if (mailbox.eMbxTferType == EcWrapperDotNet.DN_EC_T_MBXTFER_TYPE.COE_DOWNLOAD && EcEniEngine.EcEniEngineDefaults.ActivateInspectorHandling) {
 						var coeDownload = mailbox.MbxData as EcWrapperDotNet.DN_EC_T_MBX_DATA_COE;
 						if (coeDownload != null) {
-							GetAppInstance().A(SeldaLor.SeldaLorCode.EInfCoeDownload, new Object[] { coeDownload.wStationAddress, coeDownload.wIndex, coeDownload.bySubIndex, EcEniEngine.EcTypeConverter.ConvertByteArrayToString(mailbox.MbxTferData), BusService.DescribeError((EcWrapperDotNet.ECError)(int)mailbox.dwErrorCode), frameText } );
+							GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EInfCoeDownload, new Object[] { coeDownload.wStationAddress, coeDownload.wIndex, coeDownload.bySubIndex, EcEniEngine.EcTypeConverter.ConvertByteArrayToString(mailbox.MbxTferData), BusService.DescribeError((EcWrapperDotNet.ECError)(int)mailbox.dwErrorCode), frameText } );
 							return;
 						}
 					}
 					if (mailbox.eMbxTferType == EcWrapperDotNet.DN_EC_T_MBXTFER_TYPE.COE_UPLOAD && EcEniEngine.EcEniEngineDefaults.ActivateInspectorHandling) {
 						var coeUpload = mailbox.MbxData as EcWrapperDotNet.DN_EC_T_MBX_DATA_COE;
 						if (coeUpload != null) {
-							GetAppInstance().A(SeldaLor.SeldaLorCode.EInfCoeUpload, new Object[] { coeUpload.wStationAddress, coeUpload.wIndex, coeUpload.bySubIndex, EcEniEngine.EcTypeConverter.ConvertByteArrayToString(mailbox.MbxTferData), BusService.DescribeError((EcWrapperDotNet.ECError)(int)mailbox.dwErrorCode), frameText } );
+							GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EInfCoeUpload, new Object[] { coeUpload.wStationAddress, coeUpload.wIndex, coeUpload.bySubIndex, EcEniEngine.EcTypeConverter.ConvertByteArrayToString(mailbox.MbxTferData), BusService.DescribeError((EcWrapperDotNet.ECError)(int)mailbox.dwErrorCode), frameText } );
 							return;
 						}
 					}
@@ -942,14 +942,14 @@ namespace EtherCatMaster {
 						//PRQA S 1502 1
 						if (foeDownload != null) {
 							// The password position is always logged as a fixed mask.
-							GetAppInstance().A(SeldaLor.SeldaLorCode.EInfFoeDownload, new Object[] { foeDownload.wStationAddress, foeDownload.szFileName, "****", BusService.DescribeError((EcWrapperDotNet.ECError)(int)mailbox.dwErrorCode), frameText } );
+							GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EInfFoeDownload, new Object[] { foeDownload.wStationAddress, foeDownload.szFileName, "****", BusService.DescribeError((EcWrapperDotNet.ECError)(int)mailbox.dwErrorCode), frameText } );
 							return;
 						}
 					}
 					if (mailbox.eMbxTferType == EcWrapperDotNet.DN_EC_T_MBXTFER_TYPE.FOE_UPLOAD_REQ && EcEniEngine.EcEniEngineDefaults.ActivateInspectorHandling) {
 						var foeUpload = mailbox.MbxData as EcWrapperDotNet.DN_EC_T_MBX_DATA_FOE_REQ;
 						if (foeUpload != null) {
-							GetAppInstance().A(SeldaLor.SeldaLorCode.EInfFoeUpload, new Object[] { foeUpload.wStationAddress, foeUpload.szFileName, "****", BusService.DescribeError((EcWrapperDotNet.ECError)(int)mailbox.dwErrorCode), frameText } );
+							GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EInfFoeUpload, new Object[] { foeUpload.wStationAddress, foeUpload.szFileName, "****", BusService.DescribeError((EcWrapperDotNet.ECError)(int)mailbox.dwErrorCode), frameText } );
 							return;
 						}
 					}

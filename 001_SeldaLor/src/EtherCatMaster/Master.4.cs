@@ -332,7 +332,7 @@ namespace EtherCatMaster
                 {
                     SetMasterUnitState(EcMasterUnitState.EDisconnecting);
                     RaiseNotification(NotificationCode.EEvalExpired, null, null);
-                    GetAppInstance().LogMessage(
+                    GetAppInstance().RaiseCoreNotification(
                         SeldaLorCode.EDebug,
                         new object[] { string.Format(Messages.EvalExpiredFormat(), BusService.DescribeError(error), error) });
                 }
@@ -340,7 +340,7 @@ namespace EtherCatMaster
                 return;
             }
 
-            GetAppInstance().LogMessage(SeldaLorCode.EErrGenericMasterError, new object[] { (uint)error, TranslateError(error), context });
+            GetAppInstance().RaiseCoreNotification(SeldaLorCode.EErrGenericMasterError, new object[] { (uint)error, TranslateError(error), context });
         }
 
         /// <summary>
@@ -491,7 +491,7 @@ namespace EtherCatMaster
 
                 if (IsInInitState() && !string.IsNullOrEmpty(GetStatusText()))
                 {
-                    GetAppInstance().LogMessage(SeldaLorCode.EDebug, new object[] { string.Format(Messages.ExpirationDateFormat(), GetStatusText()) });
+                    GetAppInstance().RaiseCoreNotification(SeldaLorCode.EDebug, new object[] { string.Format(Messages.ExpirationDateFormat(), GetStatusText()) });
                 }
 
                 SetIsFrozen(true);
@@ -728,7 +728,7 @@ namespace EtherCatMaster
                     ECError ecErr = channel.Initialize(0, null, null, null, false, null, null, daqInitParms);
                     if (ecErr != ECError.EC_E_NOERROR)
                     {
-                        GetAppInstance().LogMessage(
+                        GetAppInstance().RaiseCoreNotification(
                             SeldaLorCode.EDebug,
                             new object[] { string.Format(Messages.DaqInitFailedFormat(), dump.FileName, BusService.DescribeError(ecErr), ecErr) });
                         continue;
@@ -739,7 +739,7 @@ namespace EtherCatMaster
                     ecErr = channel.WriteSlaveBuffer(dump.Data, (ushort)dump.Data.Length);
                     if (ecErr != ECError.EC_E_NOERROR)
                     {
-                        GetAppInstance().LogMessage(
+                        GetAppInstance().RaiseCoreNotification(
                             SeldaLorCode.EDebug,
                             new object[] { string.Format(Messages.DaqConfigFailedFormat(), dump.FileName, BusService.DescribeError(ecErr), ecErr) });
                         continue;
@@ -888,7 +888,7 @@ namespace EtherCatMaster
                 }
                 else
                 {
-                    var syncManager = oSlave.PdosData.SyncManagers.FirstOrDefault(x => x.ControlReg == 0x1800);
+                    var syncManager = oSlave.PdosData.SyncManagers.FirstOrDefault(x => x.Type == EcSlaveCfgPdo.ESyncManagerType.EMboxOut);
                     if (syncManager != null
                         && syncManager.DefaultSize != null
                         && syncManager.DefaultSize > iMBSizeMax)
@@ -906,7 +906,7 @@ namespace EtherCatMaster
                 }
                 else
                 {
-                    var syncManager = oSlave.PdosData.SyncManagers.FirstOrDefault(x => x.ControlReg == 0x1C00);
+                    var syncManager = oSlave.PdosData.SyncManagers.FirstOrDefault(x => x.Type == EcSlaveCfgPdo.ESyncManagerType.EMboxIn);
                     if (syncManager != null
                         && syncManager.DefaultSize != null
                         && syncManager.DefaultSize > iMBSizeMax)

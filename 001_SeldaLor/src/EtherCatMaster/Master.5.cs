@@ -125,45 +125,45 @@ namespace EtherCatMaster
 					if ((useConfiguration) || (isOnBus))
 					{
 						SlaveInfo slave = new SlaveInfo();
-						slave.ReceiveOffset(target.CurrTicks);
-						slave.SendOffset(target.MinTicks);
-						slave.MailboxSize(target.MaxTicks);
-						slave.ConfiguredStation(target.Version);
-						slave.PhysicalAddress((uint)target.BinCount);
-						slave.AliasAddress((uint)target.BinCount);
-						slave.IsRedundant(isOnBus);
-						slave.IsOptional(isConfigured);
+						slave.ReceiveOffset = target.CurrTicks;
+						slave.SendOffset = target.MinTicks;
+						slave.MailboxSize = target.MaxTicks;
+						slave.ConfiguredStation = target.Version;
+						slave.PhysicalAddress = (uint)target.BinCount;
+						slave.AliasAddress = (uint)target.BinCount;
+						slave.IsRedundant = isOnBus;
+						slave.IsOptional = isConfigured;
 						// A hot-connect entry whose configured address matches this slave replaces
 						// both addresses that were set from BinCount just above.
 						DN_EC_T_OBJ3XXX hotConnectEntry = hotConnectEntries.FirstOrDefault(entry => entry.wConfigPhysAddr == target.BinCount);
 						if (hotConnectEntry != null)
 						{
-							slave.PhysicalAddress((uint)hotConnectEntry.wPhysAddr);
-							slave.AliasAddress((uint)hotConnectEntry.wConfigPhysAddr);
+							slave.PhysicalAddress = (uint)hotConnectEntry.wPhysAddr;
+							slave.AliasAddress = (uint)hotConnectEntry.wConfigPhysAddr;
 						}
 						if (MatchMasterName(Localization.Messages.zJ(), true))
 						{
-							slave.AddressIndex((ushort)index);
+							slave.AddressIndex = (ushort)index;
 						}
 						if (GetIsOnline())
 						{
 							byte[] eepromData;
 							// The EEPROM is read only while MailboxSize is still 0. The four bytes
 							// at word 12 are decoded as a 32-bit value.
-							if (slave.MailboxSize() == 0u && TryReadEeprom((uint)target.BinCount, (ushort)12, 4u, out eepromData))
+							if (slave.MailboxSize == 0u && TryReadEeprom((uint)target.BinCount, (ushort)12, 4u, out eepromData))
 							{
-								slave.MailboxSize((uint)ReadTypedValue(eepromData, 0u, 0u, 32u, Localization.Messages.eT(), false));
+								slave.MailboxSize = (uint)ReadTypedValue(eepromData, 0u, 0u, 32u, Localization.Messages.eT(), false);
 							}
 							// The configured MaxTicks is a last fallback. It is used only when the
 							// EEPROM gave nothing and the identity pair matches.
-							if (slave.MailboxSize() == 0u && config != null && target.CurrTicks == config.CurrTicks && target.MinTicks == config.MinTicks)
+							if (slave.MailboxSize == 0u && config != null && target.CurrTicks == config.CurrTicks && target.MinTicks == config.MinTicks)
 							{
-								slave.MailboxSize(config.MaxTicks);
+								slave.MailboxSize = config.MaxTicks;
 							}
 						}
 						if (config != null)
 						{
-							slave.Name(ConvertNameToUtf8(config.Label));
+							slave.Name = ConvertNameToUtf8(config.Label);
 						}
 						slaves.Add(slave);
 					}
@@ -181,9 +181,9 @@ namespace EtherCatMaster
 				}
 				// A first SyncTimes entry of uint.MaxValue marks the slave as having links. These
 				// flags are set before ResolveLinks and before the chain pass below.
-				if (slave.SyncTimes() != null && slave.SyncTimes().Length != 0 && slave.SyncTimes()[0] == uint.MaxValue)
+				if (slave.SyncTimes != null && slave.SyncTimes.Length != 0 && slave.SyncTimes[0] == uint.MaxValue)
 				{
-					slave.HasLinks(true);
+					slave.HasLinks = true;
 				}
 			}
 			// ResolveLinks has to run before the owner back-references below, because it is what
@@ -193,19 +193,19 @@ namespace EtherCatMaster
 			{
 				// For slaves that are not enabled, every owned port points back so that its owner
 				// records this slave as parent and the port as its secondary port.
-				if (!slave.IsEnabled())
+				if (!slave.IsEnabled)
 				{
-					foreach (SlaveInfo.PortLink link in slave.PortLinks())
+					foreach (SlaveInfo.PortLink link in slave.PortLinks)
 					{
-						if (link.Owner() != null)
+						if (link.Owner != null)
 						{
-							link.Owner().ParentSlave(slave);
-							link.Owner().SecondaryPort(link.Port());
+							link.Owner.ParentSlave = slave;
+							link.Owner.SecondaryPort = link.Port;
 						}
 					}
 				}
 			}
-			List<SlaveInfo> linkedSlaves = slaves.Where(slave => slave.HasLinks()).ToList();
+			List<SlaveInfo> linkedSlaves = slaves.Where(slave => slave.HasLinks).ToList();
 			if (linkedSlaves.Count > 1)
 			{
 				// Starts at 1 because the first linked slave has no predecessor. Each later one is
@@ -214,16 +214,16 @@ namespace EtherCatMaster
 				int linkIndex = 1;
 				while (linkIndex < linkedSlaves.Count)
 				{
-					SlaveInfo previous = slaves.FirstOrDefault(candidate => candidate.SyncTimes() != null && candidate.SyncTimes().Length > 0 && candidate.SyncTimes()[0] == linkedSlaves[linkIndex].PhysicalAddress());
+					SlaveInfo previous = slaves.FirstOrDefault(candidate => candidate.SyncTimes != null && candidate.SyncTimes.Length > 0 && candidate.SyncTimes[0] == linkedSlaves[linkIndex].PhysicalAddress);
 					SlaveInfo.PortLink freePort;
 					if (previous != null)
 					{
-						freePort = previous.PortLinks().FirstOrDefault(port => port.Owner() == null);
-						if (freePort != null && freePort.Owner() == null)
+						freePort = previous.PortLinks.FirstOrDefault(port => port.Owner == null);
+						if (freePort != null && freePort.Owner == null)
 						{
-							freePort.Owner(linkedSlaves[linkIndex]);
-							linkedSlaves[linkIndex].ParentSlave(previous);
-							linkedSlaves[linkIndex].SecondaryPort(freePort.Port());
+							freePort.Owner = linkedSlaves[linkIndex];
+							linkedSlaves[linkIndex].ParentSlave = previous;
+							linkedSlaves[linkIndex].SecondaryPort = freePort.Port;
 						}
 					}
 					linkIndex++;
@@ -264,24 +264,24 @@ namespace EtherCatMaster
 			if (slaves.Count == 0) return;
 			foreach (SlaveInfo slave in slaves)
 			{
-				if (slave.IsRedundant())
+				if (slave.IsRedundant)
 				{
 					// Assumes SyncTimes is non-null for every redundant slave.
-					for (int portIndex = 1; portIndex < slave.SyncTimes().Length; portIndex++)
+					for (int portIndex = 1; portIndex < slave.SyncTimes.Length; portIndex++)
 					{
 						uint address;
-						address = slave.SyncTimes()[portIndex];
+						address = slave.SyncTimes[portIndex];
 						SlaveInfo neighbour = null;
 						// uint.MaxValue in a SyncTimes slot means no neighbour on that port.
 						if (address != uint.MaxValue)
 						{
-							neighbour = slaves.FirstOrDefault(candidate => candidate.PhysicalAddress() == address);
+							neighbour = slaves.FirstOrDefault(candidate => candidate.PhysicalAddress == address);
 							if (neighbour != null)
 							{
-								SlaveInfo.PortLink link = slave.PortLinks().FirstOrDefault(port => (int)port.Port() == portIndex - 1);
+								SlaveInfo.PortLink link = slave.PortLinks.FirstOrDefault(port => (int)port.Port == portIndex - 1);
 								if (link != null)
 								{
-									link.Owner(neighbour);
+									link.Owner = neighbour;
 								}
 							}
 						}
@@ -694,7 +694,7 @@ namespace EtherCatMaster
 			// method returns false without reporting an error.
 			if (!MatchMasterName(Localization.Messages.aAl(), true))
 			{
-				ECError result = BusService.A(GetRegisterResults().dwClntId, inputs, offset, length, data, GetMailboxTimeout(EcDefaultSettings.MasterUnitProcessDataTimeout));
+				ECError result = BusService.ReadSlaveRegister(GetRegisterResults().dwClntId, inputs, offset, length, data, GetMailboxTimeout(EcDefaultSettings.MasterUnitProcessDataTimeout));
 				if (result == ECError.EC_E_NOERROR)
 				{
 					objectDictionary.Dispatch(this, ObjectDictionary.CommandKind.ReadFrame, new object[] { slaveId, inputs, offset });
@@ -714,7 +714,7 @@ namespace EtherCatMaster
 			if (GetRegisterResults() == null) return false;
 			if (!MatchMasterName(Localization.Messages.aAl(), true))
 			{
-				ECError result = BusService.A(GetRegisterResults().dwClntId, inputs, offset, length, GetMailboxTimeout(EcDefaultSettings.MasterUnitProcessDataTimeout));
+				ECError result = BusService.ReadSlaveRegisterCount(GetRegisterResults().dwClntId, inputs, offset, length, GetMailboxTimeout(EcDefaultSettings.MasterUnitProcessDataTimeout));
 				if (result == ECError.EC_E_NOERROR)
 				{
 					objectDictionary.Dispatch(this, ObjectDictionary.CommandKind.WriteFrame, new object[] { slaveId, inputs, offset });
@@ -734,7 +734,7 @@ namespace EtherCatMaster
 			if (GetRegisterResults() == null) return;
 			if (!MatchMasterName(Localization.Messages.aAl(), true))
 			{
-				ECError result = BusService.A(GetRegisterResults().dwClntId, GetMailboxTimeout(EcDefaultSettings.MasterUnitProcessDataTimeout));
+				ECError result = BusService.SetCycleTime(GetRegisterResults().dwClntId, GetMailboxTimeout(EcDefaultSettings.MasterUnitProcessDataTimeout));
 				if (result == ECError.EC_E_NOERROR)
 				{
 					objectDictionary.Dispatch(this, ObjectDictionary.CommandKind.Flush, new object[0]);
@@ -880,10 +880,10 @@ namespace EtherCatMaster
 		{
 			// The record is sized as entry size times cycle count, for example 16 bytes times 1000
 			// cycles gives 16000 bytes. The dump must exist and have variables.
-			if (channel >= GetCurrentScan().Dumps().Length) return null;
-			if (GetCurrentScan().Dumps()[channel].Variables() == null) return null;
+			if (channel >= GetCurrentScan().Dumps.Length) return null;
+			if (GetCurrentScan().Dumps[channel].Variables == null) return null;
 			if (channel >= Channels.Count) return null;
-			uint size = GetCurrentScan().Dumps()[channel].MemoryInfo().DataEntrySize * GetCurrentScan().Dumps()[channel].MemoryInfo().CycleCount;
+			uint size = GetCurrentScan().Dumps[channel].MemoryInfo.DataEntrySize * GetCurrentScan().Dumps[channel].MemoryInfo.CycleCount;
 			byte[] data = new byte[(int)size];
 			if (Channels[channel].ReadDaqMemory(uint.MaxValue, data, size) == ECError.EC_E_NOERROR) return data;
 			return null;
@@ -891,8 +891,8 @@ namespace EtherCatMaster
 
 		public string GetRecorderVariableText(int channel, byte[] data, RecorderVariable variable)
 		{
-			if (channel >= GetCurrentScan().Dumps().Length) return null;
-			if (GetCurrentScan().Dumps()[channel].Variables() == null) return null;
+			if (channel >= GetCurrentScan().Dumps.Length) return null;
+			if (GetCurrentScan().Dumps[channel].Variables == null) return null;
 			if (channel >= Channels.Count) return null;
 			string text;
 			// The text buffer passed in is capped at 512 characters.

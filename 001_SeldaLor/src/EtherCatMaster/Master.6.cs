@@ -128,14 +128,14 @@ namespace EtherCatMaster
             public NamedBuffer StoreProcessData(byte[] input, byte[] output)
             {
                 var buffer = new NamedBuffer();
-                buffer.Name(DateTime.UtcNow.ToString(Localization.Messages.aEl(), System.Globalization.CultureInfo.InvariantCulture));
+                buffer.Name = DateTime.UtcNow.ToString(Localization.Messages.aEl(), System.Globalization.CultureInfo.InvariantCulture);
                 // The input and output arrays are copied into fresh arrays, so a later reuse of
                 // the caller's buffers does not change what the ring holds.
-                buffer.Data(new byte[input.Length]);
-                buffer.Mask(new byte[output.Length]);
+                buffer.Data = new byte[input.Length];
+                buffer.Mask = new byte[output.Length];
                 var entry = buffer;
-                Array.Copy(input, entry.Data(), input.Length);
-                Array.Copy(output, entry.Mask(), output.Length);
+                Array.Copy(input, entry.Data, input.Length);
+                Array.Copy(output, entry.Mask, output.Length);
                 // The new entry overwrites the oldest slot once the ring has wrapped. lastIndex is
                 // set before writeIndex advances, so it always points at this entry.
                 entries[writeIndex] = entry;
@@ -184,7 +184,7 @@ namespace EtherCatMaster
                         }
                         // Output frames are stored in the Mask slot and input frames in the Data
                         // slot, so the flag has to follow that same mapping.
-                        byte[] value = output ? filled[pdInd].Mask() : filled[pdInd].Data();
+                        byte[] value = output ? filled[pdInd].Mask : filled[pdInd].Data;
                         // A stored slot is skipped when its chosen array is null, so the result
                         // can hold fewer frames than there are filled slots.
                         if (value != null)
@@ -227,11 +227,11 @@ namespace EtherCatMaster
                         {
                             pdInd = 0;
                         }
-                        byte[] value = output ? filled[pdInd].Mask() : filled[pdInd].Data();
+                        byte[] value = output ? filled[pdInd].Mask : filled[pdInd].Data;
                         if (value != null)
                         {
                             EcWrapperDotNet.CEcWrapperDotNet.ReadPdBitsFromBytes(value, bitOffset, bitLength, out var result);
-                            results.Add(new KeyValuePair<string, byte[]>(filled[pdInd].Name(), result));
+                            results.Add(new KeyValuePair<string, byte[]>(filled[pdInd].Name, result));
                         }
                     }
                     return results;
@@ -250,7 +250,7 @@ namespace EtherCatMaster
                     {
                         return null;
                     }
-                    byte[] value = output ? c.Mask() : c.Data();
+                    byte[] value = output ? c.Mask : c.Data;
                     if (value != null)
                     {
                         EcWrapperDotNet.CEcWrapperDotNet.ReadPdBitsFromBytes(value, bitOffset, bitLength, out var result);
@@ -288,7 +288,7 @@ namespace EtherCatMaster
             /// </summary>
             public SlaveInfo()
             {
-                PortLinks(new List<PortLink> { new PortLink(SeldaLor.EcSlave.SlavePort.PortName.EPortB), new PortLink(SeldaLor.EcSlave.SlavePort.PortName.EPortC), new PortLink(SeldaLor.EcSlave.SlavePort.PortName.EPortD) });
+                PortLinks = new List<PortLink> { new PortLink(SeldaLor.EcSlave.SlavePort.PortName.EPortB), new PortLink(SeldaLor.EcSlave.SlavePort.PortName.EPortC), new PortLink(SeldaLor.EcSlave.SlavePort.PortName.EPortD) };
             }
             private string name;
             private ushort addressIndex;
@@ -312,181 +312,115 @@ namespace EtherCatMaster
             private SeldaLor.EcSlave.SlavePort.PortName secondaryPort;
             private List<PortLink> portLinks;
             private bool hasLinks;
-            public string Name()
+            public string Name
             {
-                return name;
+                get { return name; }
+                set { name = value; }
             }
-            public void Name(string value)
+            public ushort AddressIndex
             {
-                name = value;
+                get { return addressIndex; }
+                set { addressIndex = value; }
             }
-            public ushort AddressIndex()
+            public uint PhysicalAddress
             {
-                return addressIndex;
+                get { return physicalAddress; }
+                set { physicalAddress = value; }
             }
-            public void AddressIndex(ushort value)
+            public uint AliasAddress
             {
-                addressIndex = value;
+                get { return aliasAddress; }
+                set { aliasAddress = value; }
             }
-            public uint PhysicalAddress()
+            public uint ReceiveOffset
             {
-                return physicalAddress;
+                get { return receiveOffset; }
+                set { receiveOffset = value; }
             }
-            public void PhysicalAddress(uint value)
+            public uint SendOffset
             {
-                physicalAddress = value;
+                get { return sendOffset; }
+                set { sendOffset = value; }
             }
-            public uint AliasAddress()
+            public uint MailboxSize
             {
-                return aliasAddress;
+                get { return mailboxSize; }
+                set { mailboxSize = value; }
             }
-            public void AliasAddress(uint value)
+            public string Description
             {
-                aliasAddress = value;
+                get { return description; }
+                set { description = value; }
             }
-            public uint ReceiveOffset()
+            public ushort ConfiguredStation
             {
-                return receiveOffset;
+                get { return configuredStation; }
+                set { configuredStation = value; }
             }
-            public void ReceiveOffset(uint value)
+            public bool[] EnabledFlags
             {
-                receiveOffset = value;
+                get { return enabledFlags; }
+                set { enabledFlags = value; }
             }
-            public uint SendOffset()
+            public uint[] SyncTimes
             {
-                return sendOffset;
+                get { return syncTimes; }
+                set { syncTimes = value; }
             }
-            public void SendOffset(uint value)
+            public bool IsEnabled
             {
-                sendOffset = value;
+                get { return isEnabled; }
+                set { isEnabled = value; }
             }
-            public uint MailboxSize()
+            public string GroupName
             {
-                return mailboxSize;
+                get { return groupName; }
+                set { groupName = value; }
             }
-            public void MailboxSize(uint value)
+            public bool IsRedundant
             {
-                mailboxSize = value;
+                get { return isRedundant; }
+                set { isRedundant = value; }
             }
-            public string Description()
+            public bool IsOptional
             {
-                return description;
+                get { return isOptional; }
+                set { isOptional = value; }
             }
-            public void Description(string value)
+            public uint Priority
             {
-                description = value;
+                get { return priority; }
+                set { priority = value; }
             }
-            public ushort ConfiguredStation()
+            public SeldaLor.EcSlave.SlavePort.PortName PrimaryPort
             {
-                return configuredStation;
+                get { return primaryPort; }
+                set { primaryPort = value; }
             }
-            public void ConfiguredStation(ushort value)
+            public SeldaLor.EcSlave.RedConnectionInfo RedundancyConnection
             {
-                configuredStation = value;
+                get { return redundancyConnection; }
+                set { redundancyConnection = value; }
             }
-            public bool[] EnabledFlags()
+            public SlaveInfo ParentSlave
             {
-                return enabledFlags;
+                get { return parentSlave; }
+                set { parentSlave = value; }
             }
-            public void EnabledFlags(bool[] value)
+            public SeldaLor.EcSlave.SlavePort.PortName SecondaryPort
             {
-                enabledFlags = value;
+                get { return secondaryPort; }
+                set { secondaryPort = value; }
             }
-            public uint[] SyncTimes()
+            public List<PortLink> PortLinks
             {
-                return syncTimes;
+                get { return portLinks; }
+                set { portLinks = value; }
             }
-            public void SyncTimes(uint[] value)
+            public bool HasLinks
             {
-                syncTimes = value;
-            }
-            public bool IsEnabled()
-            {
-                return isEnabled;
-            }
-            public void IsEnabled(bool value)
-            {
-                isEnabled = value;
-            }
-            public string GroupName()
-            {
-                return groupName;
-            }
-            public void GroupName(string value)
-            {
-                groupName = value;
-            }
-            public bool IsRedundant()
-            {
-                return isRedundant;
-            }
-            public void IsRedundant(bool value)
-            {
-                isRedundant = value;
-            }
-            public bool IsOptional()
-            {
-                return isOptional;
-            }
-            public void IsOptional(bool value)
-            {
-                isOptional = value;
-            }
-            public uint Priority()
-            {
-                return priority;
-            }
-            public void Priority(uint value)
-            {
-                priority = value;
-            }
-            public SeldaLor.EcSlave.SlavePort.PortName PrimaryPort()
-            {
-                return primaryPort;
-            }
-            public void PrimaryPort(SeldaLor.EcSlave.SlavePort.PortName value)
-            {
-                primaryPort = value;
-            }
-            public SeldaLor.EcSlave.RedConnectionInfo RedundancyConnection()
-            {
-                return redundancyConnection;
-            }
-            public void RedundancyConnection(SeldaLor.EcSlave.RedConnectionInfo value)
-            {
-                redundancyConnection = value;
-            }
-            public SlaveInfo ParentSlave()
-            {
-                return parentSlave;
-            }
-            public void ParentSlave(SlaveInfo value)
-            {
-                parentSlave = value;
-            }
-            public SeldaLor.EcSlave.SlavePort.PortName SecondaryPort()
-            {
-                return secondaryPort;
-            }
-            public void SecondaryPort(SeldaLor.EcSlave.SlavePort.PortName value)
-            {
-                secondaryPort = value;
-            }
-            public List<PortLink> PortLinks()
-            {
-                return portLinks;
-            }
-            public void PortLinks(List<PortLink> value)
-            {
-                portLinks = value;
-            }
-            public bool HasLinks()
-            {
-                return hasLinks;
-            }
-            public void HasLinks(bool value)
-            {
-                hasLinks = value;
+                get { return hasLinks; }
+                set { hasLinks = value; }
             }
             /// <summary>
             /// Falls back to the physical address when no name is set, so the display text is never
@@ -494,11 +428,11 @@ namespace EtherCatMaster
             /// </summary>
             public override string ToString()
             {
-                if (String.IsNullOrEmpty(this.Name()))
+                if (String.IsNullOrEmpty(this.Name))
                 {
-                    return this.PhysicalAddress().ToString();
+                    return this.PhysicalAddress.ToString();
                 }
-                return this.Name();
+                return this.Name;
             }
             public class PortLink
             {
@@ -506,7 +440,7 @@ namespace EtherCatMaster
                 private SlaveInfo owner;
                 public PortLink(SeldaLor.EcSlave.SlavePort.PortName portName)
                 {
-                    this.Port(portName);
+                    this.Port = portName;
                 }
                 /// <summary>
                 /// Maps the driver's port enum to the core one. Any value other than A to D becomes
@@ -532,25 +466,19 @@ namespace EtherCatMaster
                     }
                     return SeldaLor.EcSlave.SlavePort.PortName.EPortUndef;
                 }
-                public SeldaLor.EcSlave.SlavePort.PortName Port()
-                {
-                    return port;
-                }
                 /// <summary>
                 /// The port is set only in the constructor, so a link's port cannot change
                 /// afterwards. Only its owner can be reassigned.
                 /// </summary>
-                private void Port(SeldaLor.EcSlave.SlavePort.PortName value)
+                public SeldaLor.EcSlave.SlavePort.PortName Port
                 {
-                    port = value;
+                    get { return port; }
+                    private set { port = value; }
                 }
-                public SlaveInfo Owner()
+                public SlaveInfo Owner
                 {
-                    return owner;
-                }
-                public void Owner(SlaveInfo value)
-                {
-                    owner = value;
+                    get { return owner; }
+                    set { owner = value; }
                 }
             }
         }
@@ -656,45 +584,30 @@ namespace EtherCatMaster
             private string fileName;
             private SeldaLor.RecorderMemoryInfo memoryInfo;
             private SeldaLor.RecorderVariable[] variables;
-            public byte[] Data()
+            public byte[] Data
             {
-                return data;
+                get { return data; }
+                set { data = value; }
             }
-            public void Data(byte[] value)
+            public bool IsValid
             {
-                data = value;
+                get { return isValid; }
+                set { isValid = value; }
             }
-            public bool IsValid()
+            public string FileName
             {
-                return isValid;
+                get { return fileName; }
+                set { fileName = value; }
             }
-            public void IsValid(bool value)
+            public SeldaLor.RecorderMemoryInfo MemoryInfo
             {
-                isValid = value;
+                get { return memoryInfo; }
+                set { memoryInfo = value; }
             }
-            public string FileName()
+            public SeldaLor.RecorderVariable[] Variables
             {
-                return fileName;
-            }
-            public void FileName(string value)
-            {
-                fileName = value;
-            }
-            public SeldaLor.RecorderMemoryInfo MemoryInfo()
-            {
-                return memoryInfo;
-            }
-            public void MemoryInfo(SeldaLor.RecorderMemoryInfo value)
-            {
-                memoryInfo = value;
-            }
-            public SeldaLor.RecorderVariable[] Variables()
-            {
-                return variables;
-            }
-            public void Variables(SeldaLor.RecorderVariable[] value)
-            {
-                variables = value;
+                get { return variables; }
+                set { variables = value; }
             }
         }
         public class ScanContext
@@ -718,157 +631,100 @@ namespace EtherCatMaster
             private bool isSimulated;
             private bool isReady;
             private string comment;
-            public SeldaLor.EcLinkLayer LinkLayer()
+            public SeldaLor.EcLinkLayer LinkLayer
             {
-                return linkLayer;
+                get { return linkLayer; }
+                set { linkLayer = value; }
             }
-            public void LinkLayer(SeldaLor.EcLinkLayer value)
+            public ushort PollInterval
             {
-                linkLayer = value;
+                get { return pollInterval; }
+                set { pollInterval = value; }
             }
-            public ushort PollInterval()
+            public bool IsOnline
             {
-                return pollInterval;
+                get { return isOnline; }
+                set { isOnline = value; }
             }
-            public void PollInterval(ushort value)
+            public RecorderDump[] Dumps
             {
-                pollInterval = value;
+                get { return dumps; }
+                set { dumps = value; }
             }
-            public bool IsOnline()
+            public bool IsRecording
             {
-                return isOnline;
+                get { return isRecording; }
+                set { isRecording = value; }
             }
-            public void IsOnline(bool value)
+            public byte[] RawBuffer
             {
-                isOnline = value;
+                get { return rawBuffer; }
+                set { rawBuffer = value; }
             }
-            public RecorderDump[] Dumps()
+            public ushort ErrorCount
             {
-                return dumps;
+                get { return errorCount; }
+                set { errorCount = value; }
             }
-            public void Dumps(RecorderDump[] value)
+            public uint Timeout
             {
-                dumps = value;
+                get { return timeout; }
+                set { timeout = value; }
             }
-            public bool IsRecording()
+            public string Label
             {
-                return isRecording;
+                get { return label; }
+                set { label = value; }
             }
-            public void IsRecording(bool value)
+            public LinkDirection StatusInfo
             {
-                isRecording = value;
+                get { return statusInfo; }
+                set { statusInfo = value; }
             }
-            public byte[] RawBuffer()
+            public bool IsDirty
             {
-                return rawBuffer;
+                get { return isDirty; }
+                set { isDirty = value; }
             }
-            public void RawBuffer(byte[] value)
+            public string Path
             {
-                rawBuffer = value;
+                get { return path; }
+                set { path = value; }
             }
-            public ushort ErrorCount()
+            public uint Revision
             {
-                return errorCount;
+                get { return revision; }
+                set { revision = value; }
             }
-            public void ErrorCount(ushort value)
+            public bool IsLocked
             {
-                errorCount = value;
+                get { return isLocked; }
+                set { isLocked = value; }
             }
-            public uint Timeout()
+            public string Alias
             {
-                return timeout;
+                get { return alias; }
+                set { alias = value; }
             }
-            public void Timeout(uint value)
+            public uint Retries
             {
-                timeout = value;
+                get { return retries; }
+                set { retries = value; }
             }
-            public string Label()
+            public bool IsSimulated
             {
-                return label;
+                get { return isSimulated; }
+                set { isSimulated = value; }
             }
-            public void Label(string value)
+            public bool IsReady
             {
-                label = value;
+                get { return isReady; }
+                set { isReady = value; }
             }
-            public LinkDirection StatusInfo()
+            public string Comment
             {
-                return statusInfo;
-            }
-            public void StatusInfo(LinkDirection value)
-            {
-                statusInfo = value;
-            }
-            public bool IsDirty()
-            {
-                return isDirty;
-            }
-            public void IsDirty(bool value)
-            {
-                isDirty = value;
-            }
-            public string Path()
-            {
-                return path;
-            }
-            public void Path(string value)
-            {
-                path = value;
-            }
-            public uint Revision()
-            {
-                return revision;
-            }
-            public void Revision(uint value)
-            {
-                revision = value;
-            }
-            public bool IsLocked()
-            {
-                return isLocked;
-            }
-            public void IsLocked(bool value)
-            {
-                isLocked = value;
-            }
-            public string Alias()
-            {
-                return alias;
-            }
-            public void Alias(string value)
-            {
-                alias = value;
-            }
-            public uint Retries()
-            {
-                return retries;
-            }
-            public void Retries(uint value)
-            {
-                retries = value;
-            }
-            public bool IsSimulated()
-            {
-                return isSimulated;
-            }
-            public void IsSimulated(bool value)
-            {
-                isSimulated = value;
-            }
-            public bool IsReady()
-            {
-                return isReady;
-            }
-            public void IsReady(bool value)
-            {
-                isReady = value;
-            }
-            public string Comment()
-            {
-                return comment;
-            }
-            public void Comment(string value)
-            {
-                comment = value;
+                get { return comment; }
+                set { comment = value; }
             }
         }
         public partial class AccessRule
@@ -878,8 +734,8 @@ namespace EtherCatMaster
             /// </summary>
             public AccessRule()
             {
-                this.Mask(0);
-                this.Level(AccessRule.AccessLevel.None);
+                this.Mask = 0;
+                this.Level = AccessRule.AccessLevel.None;
             }
             private uint cycleCount;
             private AccessRule.AccessLevel level;

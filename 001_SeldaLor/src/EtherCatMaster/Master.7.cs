@@ -825,8 +825,8 @@ namespace EtherCatMaster
                             (byte)((obj2.wRxErrorCounter3 & 0xff00) >> 8)
                         };
 
-                        err.CyclicWcErrorCounter = slaveInfo.CyclicWcErrorCounter;
-                        err.CrcPortErrorCounter = slaveInfo.CrcPortErrorCounter;
+                        err.CyclicWcErrorCounter = slaveInfo.Flags;
+                        err.CrcPortErrorCounter = slaveInfo.Values;
 
                         slaveError = err;
                         currentState = DataTypeMapper.ToEtherCatState((DN_EC_T_STATE)obj2.dwCurState);
@@ -854,8 +854,8 @@ namespace EtherCatMaster
                     slaveErr.FwdRxErrCntr = obj3.abyFwdRxErrorCnt ?? new byte[4];
                     slaveErr.InvalidFrameCntr = obj3.abyInvalidFrameCnt ?? new byte[4];
                     slaveErr.RxErrCntr = obj3.abyRxErrorCnt ?? new byte[4];
-                    slaveErr.CyclicWcErrorCounter = slaveInfo2.CyclicWcErrorCounter;
-                    slaveErr.CrcPortErrorCounter = slaveInfo2.CrcPortErrorCounter;
+                    slaveErr.CyclicWcErrorCounter = slaveInfo2.Flags;
+                    slaveErr.CrcPortErrorCounter = slaveInfo2.Values;
                     slaveErr.ReadTime = obj3.qwReadTime;
                     slaveErr.ChangeTime = obj3.qwChangeTime;
                     slaveError = slaveErr;

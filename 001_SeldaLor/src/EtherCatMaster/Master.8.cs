@@ -606,7 +606,7 @@ namespace EtherCatMaster
                         }
                         catch (Exception ex)
                         {
-                            LogManager.GlobalLogger.LogMsg(LogLevel.ERROR, Localization.Messages.aEP() + ex.Message);
+                            LogManager.GlobalLogger.LogMsg(LogLevel.EError, Localization.Messages.aEP() + ex.Message);
                             slave.triggers.Remove(item);
                             return null;
                         }

@@ -361,12 +361,12 @@ namespace EtherCatMaster
 
         public bool IsEntryPresent(uint key)
         {
-            return (bool)objectDictionary.HandleRequest(ObjectDictionary.DictionaryKey.CountEntry, new object[] { key });
+            return (bool)objectDictionary.HandleRequest(ObjectDictionary.DictionaryKey.ReadCounter, new object[] { key });
         }
 
         public bool IsEntryWritable(uint key)
         {
-            return (bool)objectDictionary.HandleRequest(ObjectDictionary.DictionaryKey.PresenceEntry, new object[] { key });
+            return (bool)objectDictionary.HandleRequest(ObjectDictionary.DictionaryKey.ReadVersion, new object[] { key });
         }
 
         private bool[] ParsePortFlags(ushort dlStatus)
@@ -404,7 +404,7 @@ namespace EtherCatMaster
                     }
                     else
                     {
-                        EcEsiManager.Device esiDevice = Device.EniFile.FindEsiCacheDevice(slave.ReceiveOffset, slave.SendOffset, slave.MailboxSize);
+                        EcEsiManager.Device esiDevice = Device.EniFile.EsiManager.GetDevices(slave.ReceiveOffset, slave.SendOffset, slave.MailboxSize).FirstOrDefault();
                         if (esiDevice != null)
                         {
                             slave.Description = esiDevice.Physics;
@@ -431,7 +431,7 @@ namespace EtherCatMaster
                         if (parent.EnabledFlags[3] && parent.SyncTimes[3] == uint.MaxValue)
                         {
                             if (parent.Description != null && slave.Description != null
-                                && EcEniSlave.GetPortPhysics(parent.Description, PortName.D) != EcEniSlave.GetPortPhysics(slave.Description, PortName.A))
+                                && EcEniSlave.GetPortPhysics(parent.Description, PortName.EPortD) != EcEniSlave.GetPortPhysics(slave.Description, PortName.EPortA))
                             {
                                 // A physics mismatch on port D skips this parent entirely, so its
                                 // ports B and C are not tried for this slave.
@@ -445,7 +445,7 @@ namespace EtherCatMaster
                         if (parent.EnabledFlags[1] && parent.SyncTimes[1] == uint.MaxValue)
                         {
                             if (parent.Description != null && slave.Description != null
-                                && EcEniSlave.GetPortPhysics(parent.Description, PortName.B) != EcEniSlave.GetPortPhysics(slave.Description, PortName.A))
+                                && EcEniSlave.GetPortPhysics(parent.Description, PortName.EPortB) != EcEniSlave.GetPortPhysics(slave.Description, PortName.EPortA))
                             {
                                 // A physics mismatch on port B skips this parent, so its port C is
                                 // not tried.
@@ -460,7 +460,7 @@ namespace EtherCatMaster
                         {
                             // As for D and B, a null description on either side counts as a match.
                             if (parent.Description == null || slave.Description == null
-                                || EcEniSlave.GetPortPhysics(parent.Description, PortName.C) == EcEniSlave.GetPortPhysics(slave.Description, PortName.A))
+                                || EcEniSlave.GetPortPhysics(parent.Description, PortName.EPortC) == EcEniSlave.GetPortPhysics(slave.Description, PortName.EPortA))
                             {
                                 parent.SyncTimes[2] = slave.AddressIndex;
                                 slave.SyncTimes[0] = parent.AddressIndex;
@@ -483,7 +483,7 @@ namespace EtherCatMaster
                 // The previous-station lookup uses the alias address, while the presence lookup
                 // below uses the physical address. A previous station of 0 leaves Priority and
                 // PrimaryPort unchanged.
-                if (BusService.A(true, (ushort)slave.AliasAddress, out filter.SlaveInfo) == ECError.EC_E_NOERROR
+                if (BusService.GetConfiguredSlaveInfo(true, (ushort)slave.AliasAddress, out filter.SlaveInfo) == ECError.EC_E_NOERROR
                     && filter.SlaveInfo.wPrevStationAddress != 0)
                 {
                     SlaveInfo previous = slaves.FirstOrDefault(filter.Matches);
@@ -531,7 +531,7 @@ namespace EtherCatMaster
             // lowest port whose flagged neighbour entry resolves.
             foreach (SlaveInfo slave in slaves)
             {
-                PortName[] ports = new PortName[] { PortName.A, PortName.B, PortName.C, PortName.D };
+                PortName[] ports = new PortName[] { PortName.EPortA, PortName.EPortB, PortName.EPortC, PortName.EPortD };
                 for (int port = 0; port < slave.SyncTimes.Length; port++)
                 {
                     uint neighborId = slave.SyncTimes[port];
@@ -543,7 +543,7 @@ namespace EtherCatMaster
                     {
                         // A neighbour flagged as the master's redundant side connects to the
                         // master itself, with parent address 0 and parent port B.
-                        slave.RedundancyConnection = new EcSlave.RedConnectionInfo { Port = ports[port], ParentAddress = 0u, ParentPort = PortName.B };
+                        slave.RedundancyConnection = new EcSlave.RedConnectionInfo { Port = ports[port], ParentAddress = 0u, ParentPort = PortName.EPortB };
                         break;
                     }
                     if ((neighborId & CEcWrapperDotNet.s_JUNCTION_RED_FLAG) > 0u)
@@ -564,7 +564,7 @@ namespace EtherCatMaster
                                 // AddressIndex. If no parent port matches, the next port of this
                                 // slave is tried.
                                 if ((parent.SyncTimes[parentIndex] & CEcWrapperDotNet.s_JUNCTION_RED_FLAG) != 0u
-                                    && ports[parentIndex] != PortName.A
+                                    && ports[parentIndex] != PortName.EPortA
                                     && (ushort)parent.SyncTimes[parentIndex] == slave.AddressIndex)
                                 {
                                     parentAddress = parent.PhysicalAddress;
@@ -613,7 +613,7 @@ namespace EtherCatMaster
                     // then the default text.
                     if (string.IsNullOrEmpty(holder.Slave.Description))
                     {
-                        EcEsiManager.Device esiDevice = Device.EniFile.FindEsiCacheDevice(holder.Slave.ReceiveOffset, holder.Slave.SendOffset, holder.Slave.MailboxSize);
+                        EcEsiManager.Device esiDevice = Device.EniFile.EsiManager.GetDevices(holder.Slave.ReceiveOffset, holder.Slave.SendOffset, holder.Slave.MailboxSize).FirstOrDefault();
                         if (esiDevice != null)
                         {
                             holder.Slave.Description = esiDevice.Physics;
@@ -886,6 +886,42 @@ namespace EtherCatMaster
         }
 
         #endregion
+
+        private sealed class PreviousSlaveFilter
+        {
+            public DN_EC_T_CFG_SLAVE_INFO SlaveInfo;
+
+            internal bool Matches(SlaveInfo slave)
+            {
+                return slave.PhysicalAddress == SlaveInfo.wPrevStationAddress;
+            }
+        }
+
+        private sealed class RedundancyLookup
+        {
+            public ushort StationAddress;
+
+            internal bool Matches(SlaveInfo slave)
+            {
+                return slave.AddressIndex == StationAddress;
+            }
+        }
+
+        private sealed class SlaveHolder
+        {
+            public SlaveInfo Slave;
+        }
+
+        private sealed class PortLookup
+        {
+            public SlaveHolder Holder;
+            public int Index;
+
+            internal bool Matches(SlaveInfo slave)
+            {
+                return slave.AddressIndex == Holder.Slave.SyncTimes[Index];
+            }
+        }
 
     }
 }

@@ -183,7 +183,7 @@ namespace EtherCatMaster
                     {
                         //first send the data
                         bool sent = false;
-                        this.BusService.A(GetCurrentScan().IsRecording, out sent);
+                        this.BusService.TryGetFlag(GetCurrentScan().IsRecording, out sent);
 
                         // With inspector handling and an unlocked scan, nothing sent means no new
                         // frame, so the rest of this batch is skipped.
@@ -250,7 +250,7 @@ namespace EtherCatMaster
                     if (!bContinue)
                         break;
                     bool bOi;
-                    BusService.A(GetCurrentScan().IsRecording, out bOi);
+                    BusService.TryGetFlag(GetCurrentScan().IsRecording, out bOi);
                     // Modules and triggers are evaluated only for entries whose exchange reported
                     // data sent.
                     if (bOi)
@@ -277,7 +277,7 @@ namespace EtherCatMaster
             // rejects.
             Thread.Sleep(Convert.ToInt32((Math.Max(doc / 1000, 2)) / cycleFactor));
             bool sent;
-            this.BusService.A(GetCurrentScan().IsRecording, out sent);
+            this.BusService.TryGetFlag(GetCurrentScan().IsRecording, out sent);
 
             this.UpdateModules();
             this.HandleTriggers();
@@ -301,7 +301,7 @@ namespace EtherCatMaster
                 if (this.captureMode > 0)
                 {
                     bool sent;
-                    this.BusService.A(GetCurrentScan().IsRecording, out sent);
+                    this.BusService.TryGetFlag(GetCurrentScan().IsRecording, out sent);
 
                     //retrieve process data
                     this.UpdateModules();
@@ -454,7 +454,7 @@ namespace EtherCatMaster
                 // Only the upper 16 bits are compared. For example, 0x00030100 against 0x00020400
                 // compares 3 with 2 and logs a debug note; minor differences are ignored.
                 if ((masterVersion >> 16) > (wrapperVersion >> 16)) {
-                    this.GetAppInstance().A(SeldaLor.SeldaLorCode.EDebug, string.Format(Localization.Messages.aAF(), masterVersion, wrapperVersion));
+                    this.GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EDebug, string.Format(Localization.Messages.aAF(), masterVersion, wrapperVersion));
                 }
             }
             return true;
@@ -582,7 +582,7 @@ namespace EtherCatMaster
                     prefix = Localization.Messages.aAI();
                 }
                 // Trailing newlines are removed because the app logger adds its own line break.
-                this.GetAppInstance().A(SeldaLor.SeldaLorCode.EDebug, Localization.Messages.rH() + prefix + Localization.Messages.zs() + message.TrimEnd(new char[] { '\n' }));
+                this.GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EDebug, Localization.Messages.rH() + prefix + Localization.Messages.zs() + message.TrimEnd(new char[] { '\n' }));
             }
         }
 
@@ -776,7 +776,7 @@ namespace EtherCatMaster
             {
                 if (this.GetAppInstance() != null)
                 {
-                    this.GetAppInstance().A(SeldaLor.SeldaLorCode.EErrInternal, exception.Message);
+                    this.GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EErrInternal, exception.Message);
                 }
             }
             Interlocked.Decrement(ref activeNotifiers);
@@ -798,14 +798,14 @@ namespace EtherCatMaster
         {
             if (this.GetCaptureEnabled())
             {
-                this.GetAppInstance().A(SeldaLor.SeldaLorCode.EDebug, Localization.Messages.aAi());
+                this.GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EDebug, Localization.Messages.aAi());
                 return;
             }
             // Saves no more than once per 30 seconds. The deadline is checked before the save is
             // raised.
             if (this.captureStopDeadline != null && DateTime.Now <= this.captureStopDeadline) //Save has not started yet
             {
-                this.GetAppInstance().A(SeldaLor.SeldaLorCode.EDebug, Localization.Messages.aAJ() + this.captureStopDeadline);
+                this.GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EDebug, Localization.Messages.aAJ() + this.captureStopDeadline);
                 return;
             }
 
@@ -830,7 +830,7 @@ namespace EtherCatMaster
             {
                 return;
             }
-            var snapshot = MasterSnapshot.A(this, this.BusService);
+            var snapshot = MasterSnapshot.Create(this, this.BusService);
             //Detect entries in both configured and discovered lists
             uint slaveCount = Math.Max(this.BusService.GetCycleCounter(), this.BusService.GetWorkingCounter());
             // Takes the larger of the two counts so that devices which appear in only one of the
@@ -881,7 +881,7 @@ namespace EtherCatMaster
 							isPresent = true;
 							//Determine physical address and configured station address
 							EcWrapperDotNet.DN_EC_T_GET_SLAVE_INFO stationInfo;
-							EcWrapperDotNet.ECError stationResult = this.BusService.A(true, busSlaveInfo.wStationAddress, out stationInfo);
+							EcWrapperDotNet.ECError stationResult = this.BusService.GetSlaveInfo(true, busSlaveInfo.wStationAddress, out stationInfo);
 							if (stationResult == NoError)
 							{
 								physAddress = stationInfo.wPhysAddress;
@@ -939,7 +939,7 @@ namespace EtherCatMaster
                         ProcessVariable[] variables = null;
                         if (readVariables && !this.ReadProcessVariables(snapshot, cfgAddress, out variables))
                         {
-                            this.GetAppInstance().A(SeldaLor.SeldaLorCode.EDebug, string.Format(Localization.Messages.aAj(), cfgAddress, this.BusService.DescribeError((EcWrapperDotNet.ECError)this.GetStationAddress()), this.GetStationAddress()));
+                            this.GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EDebug, string.Format(Localization.Messages.aAj(), cfgAddress, this.BusService.DescribeError((EcWrapperDotNet.ECError)this.GetStationAddress()), this.GetStationAddress()));
                         }
 
                         //Add or Update a found device to scan settings
@@ -975,7 +975,7 @@ namespace EtherCatMaster
                             ProcessVariable[] configuredVariables = null;
                             if (readConfigured && !this.ReadProcessVariables(snapshot, configuredAddress, out configuredVariables))
                             {
-                                this.GetAppInstance().A(SeldaLor.SeldaLorCode.EDebug, string.Format(Localization.Messages.aAj(), configuredAddress, this.BusService.DescribeError((EcWrapperDotNet.ECError)this.GetStationAddress()), this.GetStationAddress()));
+                                this.GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EDebug, string.Format(Localization.Messages.aAj(), configuredAddress, this.BusService.DescribeError((EcWrapperDotNet.ECError)this.GetStationAddress()), this.GetStationAddress()));
                             }
                             //Add or update match in scan list
                             snapshot.AddSlave((uint)stationAddress, (uint)configuredAddress, configuredSlaveId, present, readConfigured, configuredVariables);
@@ -1042,7 +1042,7 @@ namespace EtherCatMaster
         {
             bool synced = false;
             /* not initialized or disconnecting? */
-            if ((this.GetMasterUnitState() == SeldaLor.EcMasterUnitState.EDisconnecting) || (this.GetMasterUnitState() == SeldaLor.EcMasterUnitState.ENotInitialized))
+            if ((this.GetMasterUnitState() == SeldaLor.EcMasterUnitState.EDisconnecting) || (this.GetMasterUnitState() == SeldaLor.EcMasterUnitState.EDisconnected))
             {
                 return;
             }
@@ -1072,7 +1072,7 @@ namespace EtherCatMaster
         private void UpdateCaptureStatus()
         {
             /* not initialized or disconnecting? */
-            if ((this.GetMasterUnitState() == SeldaLor.EcMasterUnitState.EDisconnecting) || (this.GetMasterUnitState() == SeldaLor.EcMasterUnitState.ENotInitialized))
+            if ((this.GetMasterUnitState() == SeldaLor.EcMasterUnitState.EDisconnecting) || (this.GetMasterUnitState() == SeldaLor.EcMasterUnitState.EDisconnected))
             {
                 return;
             }
@@ -1245,7 +1245,7 @@ namespace EtherCatMaster
             {
                 if (mismatch)
                 {
-                    this.GetAppInstance().A(SeldaLor.SeldaLorCode.EWrnBusMismatch);
+                    this.GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EWrnBusMismatch);
                 }
                 this.SetIsStarted(mismatch);
             }
@@ -1254,7 +1254,7 @@ namespace EtherCatMaster
             {
                 if (lineCrossed)
                 {
-                    this.GetAppInstance().A(SeldaLor.SeldaLorCode.EWrnLineCrossed);
+                    this.GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EWrnLineCrossed);
                 }
                 this.SetIsReady(lineCrossed);
             }

@@ -481,7 +481,24 @@ namespace Localization
         public static string DeviceTypeNone() { return nameof(DeviceTypeNone); }
         public static string DeviceTypeOutputs() { return nameof(DeviceTypeOutputs); }
         public static string dH() { return nameof(dH); }
+        public static string DictionaryAccess() { return nameof(DictionaryAccess); }
+        public static string DictionaryArchived() { return nameof(DictionaryArchived); }
+        public static string DictionaryBitOffset() { return nameof(DictionaryBitOffset); }
+        public static string DictionaryCategory() { return nameof(DictionaryCategory); }
+        public static string DictionaryDefaultData() { return nameof(DictionaryDefaultData); }
+        public static string DictionaryDefaultString() { return nameof(DictionaryDefaultString); }
+        public static string DictionaryDefaultValue() { return nameof(DictionaryDefaultValue); }
+        public static string DictionaryFlags() { return nameof(DictionaryFlags); }
+        public static string DictionaryInfo() { return nameof(DictionaryInfo); }
+        public static string DictionaryMinValue() { return nameof(DictionaryMinValue); }
         public static string DictionaryNodeXPath() { return nameof(DictionaryNodeXPath); }
+        public static string DictionaryObject() { return nameof(DictionaryObject); }
+        public static string DictionaryPdoMapping() { return nameof(DictionaryPdoMapping); }
+        public static string DictionaryProperty() { return nameof(DictionaryProperty); }
+        public static string DictionaryReadRestriction() { return nameof(DictionaryReadRestriction); }
+        public static string DictionarySubItem() { return nameof(DictionarySubItem); }
+        public static string DictionaryTemporary() { return nameof(DictionaryTemporary); }
+        public static string DictionaryWriteRestriction() { return nameof(DictionaryWriteRestriction); }
         public static string DirectionElement() { return nameof(DirectionElement); }
         public static string DnsServerTag() { return nameof(DnsServerTag); }
         public static string dO() { return nameof(dO); }
@@ -741,9 +758,18 @@ namespace Localization
         public static string gg() { return nameof(gg); }
         public static string gP() { return nameof(gP); }
         public static string gq() { return nameof(gq); }
+        public static string GridCellElement() { return nameof(GridCellElement); }
+        public static string GridColumnAttribute() { return nameof(GridColumnAttribute); }
+        public static string GridEntryColumnStrideAttribute() { return nameof(GridEntryColumnStrideAttribute); }
         public static string GridEntryPath() { return nameof(GridEntryPath); }
+        public static string GridEntryRowStrideAttribute() { return nameof(GridEntryRowStrideAttribute); }
+        public static string GridKeyAttribute() { return nameof(GridKeyAttribute); }
+        public static string GridLevelAttribute() { return nameof(GridLevelAttribute); }
         public static string GridPath() { return nameof(GridPath); }
         public static string GridPlaceholder() { return nameof(GridPlaceholder); }
+        public static string GridQuantityAttribute() { return nameof(GridQuantityAttribute); }
+        public static string GridVariableColumnStrideAttribute() { return nameof(GridVariableColumnStrideAttribute); }
+        public static string GridVariableRowStrideAttribute() { return nameof(GridVariableRowStrideAttribute); }
         public static string GroupCaptionFormat() { return nameof(GroupCaptionFormat); }
         public static string GroupConfigStationAlias() { return nameof(GroupConfigStationAlias); }
         public static string GroupMembers() { return nameof(GroupMembers); }
@@ -759,6 +785,9 @@ namespace Localization
         public static string Gs() { return nameof(Gs); }
         public static string Gv() { return nameof(Gv); }
         public static string gz() { return nameof(gz); }
+        public static string HeaderActiveAttribute() { return nameof(HeaderActiveAttribute); }
+        public static string HeaderCoeElement() { return nameof(HeaderCoeElement); }
+        public static string HeaderElement() { return nameof(HeaderElement); }
         public static string HG() { return nameof(HG); }
         public static string HH() { return nameof(HH); }
         public static string HiddenElement() { return nameof(HiddenElement); }
@@ -1391,6 +1420,8 @@ namespace Localization
         public static string Rt() { return nameof(Rt); }
         public static string RU() { return nameof(RU); }
         public static string Ru() { return nameof(Ru); }
+        public static string RuleElement() { return nameof(RuleElement); }
+        public static string RuleTargetAttribute() { return nameof(RuleTargetAttribute); }
         public static string RV() { return nameof(RV); }
         public static string Rv() { return nameof(Rv); }
         public static string RW() { return nameof(RW); }
@@ -1459,12 +1490,17 @@ namespace Localization
         public static string SlaveStatisticsMinVersion() { return nameof(SlaveStatisticsMinVersion); }
         public static string SlaveTypeAddressFormat() { return nameof(SlaveTypeAddressFormat); }
         public static string SlotAttribute() { return nameof(SlotAttribute); }
+        public static string SlotDataElement() { return nameof(SlotDataElement); }
         public static string SlotElement() { return nameof(SlotElement); }
+        public static string SlotGroupAttribute() { return nameof(SlotGroupAttribute); }
+        public static string SlotIdAttribute() { return nameof(SlotIdAttribute); }
         public static string SlotLabelFormat() { return nameof(SlotLabelFormat); }
         public static string SlotListElement() { return nameof(SlotListElement); }
         public static string SlotMaskEntryKey { get { return nameof(SlotMaskEntryKey); } }
         public static string SlotNameFormat() { return nameof(SlotNameFormat); }
+        public static string SlotPatternAttribute() { return nameof(SlotPatternAttribute); }
         public static string SlotTimeDefault() { return nameof(SlotTimeDefault); }
+        public static string SlotTitleElement() { return nameof(SlotTitleElement); }
         public static string SM() { return nameof(SM); }
         public static string Sm() { return nameof(Sm); }
         public static string sM() { return nameof(sM); }

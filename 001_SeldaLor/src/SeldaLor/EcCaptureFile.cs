@@ -257,7 +257,7 @@ namespace SeldaLor
                 {
                     var diagConfig = new DiagConfig();
 
-                    diagConfig.Metadata = EcConfiguration.GetMetadata(EcDefaultSettings.InternalCountStep, false);
+                    diagConfig.Metadata = EcConfiguration.CreateMetadata(EcDefaultSettings.InternalCountStep, false);
 
                     ConvertInternalLoad(diagConfig);
 
@@ -2666,6 +2666,14 @@ namespace SeldaLor
 
         #endregion
         #region file content
+
+        private class TempFileStream : FileStream
+        {
+            public TempFileStream()
+                : base(Path.GetTempFileName(), FileMode.Create, FileAccess.ReadWrite, FileShare.None, 4096, FileOptions.DeleteOnClose)
+            {
+            }
+        }
 
         private class StringCache
         {

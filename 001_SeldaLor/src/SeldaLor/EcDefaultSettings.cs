@@ -20,6 +20,28 @@ namespace SeldaLor
         public const UInt32 MbxGatewayDefaultPort = 34980;
 
         /// <summary>
+        /// Registry key (below HKEY_LOCAL_MACHINE) of the network adapter class; the adapters are its sub keys.
+        /// </summary>
+        public const string RegNetworkCardPath = @"SYSTEM\CurrentControlSet\Control\Class\{4D36E972-E325-11CE-BFC1-08002BE10318}\";
+
+        /// <summary>
+        /// Names of the link layers (as their GetName returns them).
+        /// </summary>
+        public const string EcLinkLayerWinPcapName = EcLinkLayerWinPcap.Name;
+        public const string EcLinkLayerSockRawName = EcLinkLayerSockRaw.Name;
+        public const string EcLinkLayerNdisName = EcLinkLayerNdis.Name;
+        public const string EcLinkLayerIntelGbeName = EcLinkLayerIntelGbe.Name;
+        public const string EcLinkLayerI8255XName = EcLinkLayerI8255X.Name;
+        public const string EcLinkLayerSimulatorName = EcLinkLayerSimulator.Name;
+
+        /// <summary>
+        /// Master versions (as the master matches them) from which identification of new slaves and
+        /// tolerant values are supported.
+        /// </summary>
+        public static string EcMasterMinVersionIdentForNewSlaves = nameof(EcMasterMinVersionIdentForNewSlaves);
+        public static string EcSupportsTolerantValue = nameof(EcSupportsTolerantValue);
+
+        /// <summary>
         /// Returns the full cfg file name including the extension
         /// </summary>
         public static string CfgFileFullName

@@ -19,7 +19,7 @@ using EtherCatMaster;
 
 namespace SeldaLor
 {
-    public class EcDevice : EcTreeDevice, IDisposable
+    public class EcDevice : EcTreeDevice, IDevice, IDisposable
     {
         [Flags]
         public enum ECaching
@@ -404,7 +404,7 @@ namespace SeldaLor
             _master.AddNotificationReceived(Master_GenericNotificationEvent);
             this.UpdateNetworkAdapterList();
 
-            if (EcEniEngineDefaults.ActivateInspectorHandling && EcXmlUtility.GetOsPlatform() == EcXmlUtility.EOsPlatform.EWindows)
+            if (EcEniEngineDefaults.ActivateInspectorHandling && EcXmlUtility.GetOsPlatform() == EcXmlUtility.EOsPlatform.Win)
             {
                 foreach (var gui in ComDeviceEnumerator.ListDeviceNames())
                 {
@@ -945,7 +945,7 @@ namespace SeldaLor
                     {
                         foreach (var gw in slave.Gateways.Gateways)
                         {
-                            gw.ProcessImage.GetAutoRebuildEnabled();
+                            gw.ProcessImage.MarkDirty();
                         }
                     }
                 }
@@ -1218,7 +1218,7 @@ namespace SeldaLor
             uint count = 0;
             foreach (var slave in slaves)
             {
-                if (slave != null && slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdpModularDevice))
+                if (slave != null && slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdp))
                 {
                     count++;
                 }
@@ -1273,7 +1273,7 @@ namespace SeldaLor
                         return false;
                     }
 
-                    if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdpModularDevice))
+                    if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdp))
                     {
                         var modules = this.ReadModuleEntries(slave);
                         if (modules == null)
@@ -1339,16 +1339,16 @@ namespace SeldaLor
                 }
             }
 
-            return slave.IsSupportedByEniSlave(EcEniSlave.EFeature.ECompleteAccess);
+            return slave.IsSupportedByEniSlave(EcEniSlave.EFeature.ECoeCompleteAccess);
         }
 
         private void UpdateMdpModules(Dictionary<EcSlave, Dictionary<uint, uint>> mdpEntries)
         {
             foreach (var slave in this.Slaves)
             {
-                if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdpModularDevice) && mdpEntries.ContainsKey(slave))
+                if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdp) && mdpEntries.ContainsKey(slave))
                 {
-                    var gateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.EMdp) as EcGatewayMdp;
+                    var gateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
                     if (gateway != null)
                     {
                         slave.VariablesData.Read();
@@ -1370,7 +1370,7 @@ namespace SeldaLor
                 return false;
             }
 
-            var pdoGroups = this._master.BuildSlaveList(this.GetSlaveId(slave), slave.IsSupportedByEniSlave(EcEniSlave.EFeature.ECompleteAccess));
+            var pdoGroups = this._master.BuildSlaveList(this.GetSlaveId(slave), slave.IsSupportedByEniSlave(EcEniSlave.EFeature.ECoeCompleteAccess));
             if (pdoGroups == null || pdoGroups.Count == 0)
             {
                 return false;
@@ -2281,7 +2281,7 @@ namespace SeldaLor
         {
             var guids = new List<string>();
 
-            if (EcXmlUtility.GetOsPlatform() == EcXmlUtility.EOsPlatform.ELinux)
+            if (EcXmlUtility.GetOsPlatform() == EcXmlUtility.EOsPlatform.Linux)
             {
                 foreach (var n in NetworkInterface.GetAllNetworkInterfaces())
                 {
@@ -2431,7 +2431,7 @@ namespace SeldaLor
                 return false;
             }
 
-            if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdpModularDevice) != tmpSlaveForChange.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdpModularDevice))
+            if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdp) != tmpSlaveForChange.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdp))
             {
                 return false;
             }
@@ -2467,7 +2467,7 @@ namespace SeldaLor
             
             if (resetMdpCouplerData)
             {
-                if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdpModularDevice))
+                if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdp))
                 {
                     var tmpSlave = EcSlave.CreateSlave(this, slave.VendorId, slave.ProductCode, slave.RevisionNo);
                     
@@ -2747,7 +2747,7 @@ namespace SeldaLor
                                     if (this._master.TryReadRegisterWord((ushort)slave.Address, idVal, out ccVal, slave.SettingsData.Settings.BackToInitTimeout + 1000))
                                     {
                                         slave.SettingsData.Settings.IdentificationValue = ccVal;
-                                        if (slave.SettingsData.Settings.IdentificationValue.Value != 0)
+                                        if ((UInt16)slave.SettingsData.Settings.IdentificationValue != 0)
                                             slave.SettingsData.Write(slave.SettingsData.Settings, false);
                                     }
                                     else
@@ -2761,7 +2761,7 @@ namespace SeldaLor
                                     if (this._master.TryReadRegisters((ushort)slave.Address, idVal, 2, out val))
                                     {
                                         slave.SettingsData.Settings.IdentificationValue = (UInt16)Master.ReadTypedValue(val, 0, 0, 16, Resources.Dev_IdentificationValueDatatype, false);
-                                        if (slave.SettingsData.Settings.IdentificationValue.Value != 0)
+                                        if ((UInt16)slave.SettingsData.Settings.IdentificationValue != 0)
                                             slave.SettingsData.Write(slave.SettingsData.Settings, false);
                                     }
                                 }
@@ -2835,12 +2835,12 @@ namespace SeldaLor
                 return false;
             }
 
-            if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdpModularDevice))
+            if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdp))
             {
                 return false;
             }
 
-            return slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EReadPdoAssignments);
+            return slave.IsSupportedByEniSlave(EcEniSlave.EFeature.ECoePdoUpload);
         }
 
         private void ScanForPdos(List<EcSlave> foundSlaves)
@@ -4172,11 +4172,11 @@ namespace SeldaLor
         {
             switch (errCode)
             {
-                case (2551250954): { return EcResources.Logger.LogMsg.EMasterErrNoMemory; }
-                case (2551250960): { return EcResources.Logger.LogMsg.EMasterErrTimeout; }
+                case (2551250954): { return EcResources.Logger.LogMsg.EErrMasterNoMemory; }
+                case (2551250960): { return EcResources.Logger.LogMsg.EErrMasterTimeout; }
                 case (2551250963): { return EcResources.Logger.LogMsg.EMasterErrSlaveError; }
-                case (2551250990): { return EcResources.Logger.LogMsg.EMasterErrLinkDisconnected; }
-                default: { return EcResources.Logger.LogMsg.ENone; }
+                case (2551250990): { return EcResources.Logger.LogMsg.EErrEthernetCableNotConnected; }
+                default: { return EcResources.Logger.LogMsg.EUnknown; }
             }
         }
 

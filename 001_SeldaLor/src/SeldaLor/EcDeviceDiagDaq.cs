@@ -34,9 +34,9 @@ namespace SeldaLor
                 return null;
             }
             EcDeviceDiagDaq daq = new EcDeviceDiagDaq(device);
-            if (device.GetMasterUnit().GetCurrentScan().GetRecorders() != null)
+            if (device.GetMasterUnit().GetCurrentScan().Dumps != null)
             {
-                foreach (Master.RecorderDump recorder in device.GetMasterUnit().GetCurrentScan().GetRecorders())
+                foreach (Master.RecorderDump recorder in device.GetMasterUnit().GetCurrentScan().Dumps)
                 {
                     daq.Recorders.Add(recorder.FileName);
                 }
@@ -73,16 +73,16 @@ namespace SeldaLor
             {
                 return null;
             }
-            if (recorderIdx >= this._device.GetMasterUnit().GetCurrentScan().GetRecorders().Length)
+            if (recorderIdx >= this._device.GetMasterUnit().GetCurrentScan().Dumps.Length)
             {
                 return null;
             }
-            if (this._device.GetMasterUnit().GetCurrentScan().GetRecorders()[recorderIdx].Variables == null)
+            if (this._device.GetMasterUnit().GetCurrentScan().Dumps[recorderIdx].Variables == null)
             {
                 return null;
             }
             List<Variable> list = new List<Variable>();
-            foreach (RecorderVariable variable in this._device.GetMasterUnit().GetCurrentScan().GetRecorders()[recorderIdx].Variables)
+            foreach (RecorderVariable variable in this._device.GetMasterUnit().GetCurrentScan().Dumps[recorderIdx].Variables)
             {
                 // The raw recorder variable is kept as context so GetRecorderMemoryVariableValue
                 // can hand it back to the master unit.
@@ -117,11 +117,11 @@ namespace SeldaLor
             {
                 return null;
             }
-            if (recorderIdx >= this._device.GetMasterUnit().GetCurrentScan().GetRecorders().Length)
+            if (recorderIdx >= this._device.GetMasterUnit().GetCurrentScan().Dumps.Length)
             {
                 return null;
             }
-            Master.RecorderDump recorder = this._device.GetMasterUnit().GetCurrentScan().GetRecorders()[recorderIdx];
+            Master.RecorderDump recorder = this._device.GetMasterUnit().GetCurrentScan().Dumps[recorderIdx];
             if (recorder.Variables == null)
             {
                 return null;

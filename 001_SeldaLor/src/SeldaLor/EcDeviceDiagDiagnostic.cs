@@ -577,7 +577,7 @@ namespace SeldaLor
                 stateMachineCodeDescription += AppStrings.ResourceStrings.Endl();
                 if (alStatusCode == 0x1d || alStatusCode == 0x1e)
                 {
-                    if (slave != null && slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMailbox))
+                    if (slave != null && slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMailBox))
                     {
                         stateMachineCodeDescription +=
                             AppStrings.ResourceStrings.Tab() +

@@ -137,7 +137,7 @@ namespace SeldaLor
                 MasterJob cycleData = new MasterJob
                 {
                     Name = PerfMeasInfos[i].Name.Trim(),
-                    IsDistance = (PerfMeasInfos[i].Name.Trim().Contains(EcResources.Distance)),
+                    IsDistance = (PerfMeasInfos[i].Name.Trim().Contains(EcResources.Resources.Distance)),
                     MinTicks = PerfMeasHistos?[i].MinTicks ?? 0,
                     MaxTicks = PerfMeasHistos?[i].MaxTicks ?? 0,
                     Bins = PerfMeasHistos?[i].Bins,
@@ -172,7 +172,7 @@ namespace SeldaLor
 
         public List<PerfMeasInfo> PerfMeasGetInfo(uint numOf)
         {
-            return ParentDevice.GetMasterUnit().MbxHandlerGetPerfMeasInfo(numOf);
+            return ParentDevice.GetMasterUnit().GetPerfMeasurements(numOf);
         }
 
         /// <summary>        
@@ -187,7 +187,7 @@ namespace SeldaLor
         public bool GetPerfMeasGetRaw(uint numOf, uint binCount, out List<PerfMeasValue> perfMeasValues,
             out List<PerfMeasHisto> perfMeasHisto)
         {
-            return ParentDevice.GetMasterUnit().MbxHandlerGetPerformanceValues(numOf, binCount, out perfMeasValues, out perfMeasHisto);
+            return ParentDevice.GetMasterUnit().ReadPerfMeasurements(numOf, binCount, out perfMeasValues, out perfMeasHisto);
         }
 
         /// <summary>
@@ -198,7 +198,7 @@ namespace SeldaLor
         {
             // Clears the counters on the device only; the lists and jobs held here stay until the
             // next update.
-            ParentDevice.GetMasterUnit().MbxHandlerPerfMeasReset();
+            ParentDevice.GetMasterUnit().ResetPerfMeasurements();
         }
 
         #endregion

@@ -4,6 +4,7 @@ namespace SeldaLor
     using EcResources;
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Xml;
     using System.Xml.XPath;
     using Logger = EcResources.Logger;
@@ -63,6 +64,14 @@ namespace SeldaLor
 
                 return result;
             }
+        }
+
+        /// <summary>
+        /// The property at the given position; properties keep the order they were added in.
+        /// </summary>
+        public EcEmiProperty this[int index]
+        {
+            get { return this.Properties.Values.ElementAtOrDefault(index); }
         }
 
         public EcEmiGroup()

@@ -10,6 +10,7 @@ namespace SeldaLor
     using System.Xml;
     using System.Xml.Serialization;
     using Logger = EcResources.Logger;
+    using Resources = SeldaLor.Properties.Resources;
 
     public class EcExiFile
     {
@@ -299,7 +300,7 @@ namespace SeldaLor
                 };
                 // An unset PdoConfig is exported as false.
                 slave2.Mailbox.CoE.PdoConfig = slave.CoeData.Settings.PdoConfig.HasValue ? slave.CoeData.Settings.PdoConfig.Value : false;
-                slave2.Mailbox.CoE.PdoAssign = slave.IsSupportedByEniSlave(EcEniSlave.EFeature.PdoSyncManagerType);
+                slave2.Mailbox.CoE.PdoAssign = slave.IsSupportedByEniSlave(EcEniSlave.EFeature.ECoePdoAssign);
                 slave2.Mailbox.CoE.IgnoreDownloadError = slave.SimulatorData.Settings.IgnoreDownloadError;
             }
             // The whole register image goes into a single Register entry. Ado is left unspecified,

@@ -572,9 +572,9 @@ namespace SeldaLor
         }
 
         // Mdp
-        if (slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.Gateway_Mdp))
+        if (slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.EMdp))
         {
-          EcGatewayMdp mdp = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.EGtMdp) as EcGatewayMdp;
+          EcGatewayMdp mdp = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
           if (mdp != null)
           {
             var parentModule = slaveItem;

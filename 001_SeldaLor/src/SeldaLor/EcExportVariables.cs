@@ -440,7 +440,7 @@ namespace SeldaLor
                 EcSlaveDiagVariables diagVars = EcSlaveDiagVariables.Create(this.Variable.Slave);
                 // When n() holds, the latest buffered value is used; otherwise the value is read
                 // directly.
-                object value = this.Variable.Slave.Device.GetMasterUnit().n() ? diagVars.ReadLatestValueFromBuffer(this.Variable) : diagVars.ReadValue(this.Variable);
+                object value = this.Variable.Slave.Device.GetMasterUnit().IsDataBufferAvailable() ? diagVars.ReadLatestValueFromBuffer(this.Variable) : diagVars.ReadValue(this.Variable);
                 // A null read gives the same string as a false bool. Bools map to the T() and S()
                 // strings; other types use ToString() with the current culture.
                 string result = AppStrings.ResourceStrings.S();

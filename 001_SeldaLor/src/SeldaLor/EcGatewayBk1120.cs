@@ -135,10 +135,10 @@ namespace SeldaLor
 				return false;
 
 			// Both the engine and the slave's own gateway list must support BK1120.
-			if (!EcEniEngineDefaults.IsSupported(EcEniGateway.EGatewayType.Bk1120))
+			if (!EcEniEngineDefaults.IsSupported(EcEniGateway.EGatewayType.BK1120))
 				return false;
 
-			if (!slave.Gateways.IsSupported(EcEniGateway.EGatewayType.Bk1120))
+			if (!slave.Gateways.IsSupported(EcEniGateway.EGatewayType.BK1120))
 				return false;
 
 			return true;
@@ -224,7 +224,7 @@ namespace SeldaLor
 
 			// The process image is not rebuilt now, its data is marked as dirty
 			// so that it gets rebuilt the next time it is needed
-			ProcessImage.SetDataAsDirty();
+			ProcessImage.MarkDirty();
 		}
 
 		/// <summary>
@@ -345,7 +345,7 @@ namespace SeldaLor
 				AddSlave(gatewaySlave);
 
 				// First add process image device to create submodule entries
-				ProcessImage.RebuildGatewaySlaveProcessImagePdos(gatewaySlave);
+				ProcessImage.MarkSlaveDirty(gatewaySlave);
 
 				// Add to tree
 				Tree.Add(this, gatewaySlave, slotNr);
@@ -391,7 +391,7 @@ namespace SeldaLor
 			Children.Remove(entry.Src);
 
 			// Clear process image
-			ProcessImage.ClearGatewaySlaveProcessImagePdos(entry.Src as EcGatewaySlave);
+			ProcessImage.MarkDirty();
 
 			// Call notification directly because of process image update
 			Slave.Device.Notifier.Add(NotificationCode.EOnRemoveGatewayDevice, entry.Src);
@@ -503,7 +503,7 @@ namespace SeldaLor
 						Settings.Pdos = pdos;
 
 						// Rebuild process image
-						ProcessImage.RebuildGatewayProcessImagePdos();
+						ProcessImage.MarkDirty();
 					}
 					break;
 			}
@@ -567,7 +567,7 @@ namespace SeldaLor
 		public override void ConfigureEsiSlave(EcEniEngine.EcEniSlave slave, bool skipUpdateDependencies = false)
 		{
 			// Get
-			EcEniGatewayBk1120 gatewayBk1120 = slave.Gateways.GetByType(EcEniGateway.EGatewayType.Bk1120) as EcEniGatewayBk1120;
+			EcEniGatewayBk1120 gatewayBk1120 = slave.Gateways.GetByType(EcEniGateway.EGatewayType.BK1120) as EcEniGatewayBk1120;
 			if (gatewayBk1120 == null)
 				return;
 
@@ -612,7 +612,7 @@ namespace SeldaLor
 		public override void ImportEniSlave(EcEniEngine.EcEniSlave slave)
 		{
 			// Get
-			EcEniGatewayBk1120 gatewayBk1120 = slave.Gateways.GetByType(EcEniGateway.EGatewayType.Bk1120) as EcEniGatewayBk1120;
+			EcEniGatewayBk1120 gatewayBk1120 = slave.Gateways.GetByType(EcEniGateway.EGatewayType.BK1120) as EcEniGatewayBk1120;
 			if (gatewayBk1120 == null)
 				return;
 
@@ -683,7 +683,7 @@ namespace SeldaLor
 				};
 				gatewaySlave.LoadCatalogData(Slave.EniSlave);
 				AddSlave(gatewaySlave);
-				ProcessImage.RebuildGatewaySlaveProcessImagePdos(gatewaySlave);
+				ProcessImage.MarkSlaveDirty(gatewaySlave);
 				Tree.Add(this, gatewaySlave, slot);
 			}
 
@@ -790,7 +790,7 @@ namespace SeldaLor
 			Tree.Add(this, gatewaySlave, slotNr);
 
 			// First add process image device to create submodule entries
-			ProcessImage.RebuildGatewaySlaveProcessImagePdos(gatewaySlave);
+			ProcessImage.MarkSlaveDirty(gatewaySlave);
 
 			// Update dependencies
 			UpdateGatewayDependencies(false);
@@ -807,7 +807,7 @@ namespace SeldaLor
 		public bool UpdateSettings(bool skipUpdateDependencies = false)
 		{
 			// We need to rebuild the external gateway process image data
-			ProcessImage.RebuildGatewayProcessImagePdos();
+			ProcessImage.MarkDirty();
 			return UpdateGatewayDependencies(skipUpdateDependencies);
 		}
 
@@ -884,7 +884,7 @@ namespace SeldaLor
 					};
 					gatewaySlave.LoadCatalogData(Slave.EniSlave);
 					AddSlave(gatewaySlave);
-					ProcessImage.RebuildGatewaySlaveProcessImagePdos(gatewaySlave);
+					ProcessImage.MarkSlaveDirty(gatewaySlave);
 					Tree.Add(this, gatewaySlave, slotNr);
 				}
 			}

@@ -70,10 +70,10 @@ namespace SeldaLor
 			if (Logger.InternalError.AssertArgument(slave != null, AppStrings.ResourceStrings.aGc()))
 				return false;
 
-			if (!EcEniEngineDefaults.IsSupported(EcEniGateway.EGatewayType.El6224))
+			if (!EcEniEngineDefaults.IsSupported(EcEniGateway.EGatewayType.EL6224))
 				return false;
 
-			if (!slave.Gateways.IsSupported(EcEniGateway.EGatewayType.El6224))
+			if (!slave.Gateways.IsSupported(EcEniGateway.EGatewayType.EL6224))
 				return false;
 
 			return true;
@@ -139,7 +139,7 @@ namespace SeldaLor
 			l.AddRange(Children);
 			Tree = new EcTree();
 			Tree.Deserialize(devData.Tree, l);
-			ProcessImage.a();
+			ProcessImage.MarkDirty();
 		}
 
 		#region Gateway
@@ -272,7 +272,7 @@ namespace SeldaLor
         /// </summary>
         public override void ConfigureEsiSlave(EcEniSlave slave, Boolean skipUpdateDependencies = false)
 		{
-			var gateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.El6224) as EcEniGatewayEl6224;
+			var gateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.EL6224) as EcEniGatewayEl6224;
 
 			if (gateway == null) return;
 
@@ -353,7 +353,7 @@ namespace SeldaLor
                                 eniSlave.DeviceName = ecSlave.DeviceName;
                                 eniSlave.Filename = ecSlave.Filename;
                                 eniSlave.LoadCatalogData();
-                                ProcessImage.a(eniSlave);
+                                ProcessImage.MarkSlaveDirty(eniSlave);
                             }
                         }
                     }
@@ -382,14 +382,14 @@ namespace SeldaLor
 				        };
 			s.LoadCatalogData();
 			Children.Add(s);
-			ProcessImage.a(s);
+			ProcessImage.MarkSlaveDirty(s);
 			Tree.Add(this, s, (uint)typeId);
 		}
 
 		public bool UpdateSettings(bool skipUpdateDependencies = false)
 		{
 			// The process image is refreshed before dependencies are updated.
-			ProcessImage.a();
+			ProcessImage.MarkDirty();
 
 			return UpdateGatewayDependencies(skipUpdateDependencies);
 		}
@@ -401,7 +401,7 @@ namespace SeldaLor
 			if (!Settings.Activated)
 			{
 				Settings.Pdos = pdos;
-				ProcessImage.a();
+				ProcessImage.MarkDirty();
 				return;
 			}
 
@@ -451,7 +451,7 @@ namespace SeldaLor
 					if (existing != null)
 						Settings.PdoEntryNames.Remove(existing);
 					Settings.PdoEntryNames.Add(new EcConfiguration.KeyValue<string, string>(key, eldName));
-					ProcessImage.a();
+					ProcessImage.MarkDirty();
 				}
 			}
 		}

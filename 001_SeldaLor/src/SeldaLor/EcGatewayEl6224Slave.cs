@@ -112,7 +112,7 @@ namespace SeldaLor
 
             // The process image must learn of the change before the gateway dependencies are
             // updated, because the update works from the modified configuration.
-            Gateway.ProcessImage.SlaveConfigModified(this);
+            Gateway.ProcessImage.MarkSlaveDirty(this);
 
             return Gateway.UpdateGatewayDependencies(skipUpdateDependencies);
         }

@@ -296,11 +296,11 @@ namespace SeldaLor
 			}
 
 			// The gateway type must be supported both globally and by this slave.
-			if (!EcEniEngineDefaults.IsSupported(EcEniGateway.EGatewayType.El66310010))
+			if (!EcEniEngineDefaults.IsSupported(EcEniGateway.EGatewayType.EL6631_0010))
 			{
 				return false;
 			}
-			if (!slave.Gateways.IsSupported(EcEniGateway.EGatewayType.El66310010))
+			if (!slave.Gateways.IsSupported(EcEniGateway.EGatewayType.EL6631_0010))
 			{
 				return false;
 			}
@@ -427,7 +427,7 @@ namespace SeldaLor
 			this.Tree.Deserialize(confDevice.Tree, treeDevices);
 
 			// rebuild process image
-			this.ProcessImage.BuildInternal();
+			this.ProcessImage.MarkDirty();
 		}
 
 		/// <summary>
@@ -560,7 +560,7 @@ namespace SeldaLor
 
 				
 				AddSlave(slave);
-				this.ProcessImage.BuildGatewaySlave(slave);
+				this.ProcessImage.MarkSlaveDirty(slave);
 				Tree.Add(this, slave, nextId);
 
 				desiredGwDevices.Add(slave);
@@ -603,7 +603,7 @@ namespace SeldaLor
 			// rebuilt for the removed slave.
 			this.Tree.Remove(tEntry);
 			Children.Remove(tEntry.Src);
-			this.ProcessImage.BuildGatewaySlave(tEntry.Src as EcGatewaySlave);
+			this.ProcessImage.MarkSlaveDirty(tEntry.Src as EcGatewaySlave);
 
 			Slave.Device.Notifier.Add(NotificationCode.EOnRemoveGatewayDevice, tEntry.Src);
             return UpdateGatewayDependencies(skipUpdateDependencies);
@@ -780,7 +780,7 @@ namespace SeldaLor
 		{
 			// This writes into the gateway of the given slave, not this.EniGateway, and it does
 			// not touch the scanned-slave map.
-			var eniGateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.El66310010) as EcEniGatewayEl66310010;
+			var eniGateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.EL6631_0010) as EcEniGatewayEl66310010;
 			if (eniGateway == null)
 			{
 				return;
@@ -834,7 +834,7 @@ namespace SeldaLor
 		/// <param name="slave">Esi slave to improt from</param>
 		public override void ImportEniSlave(EcEniSlave slave)
 		{
-			var eniGateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.El66310010) as EcEniGatewayEl66310010;
+			var eniGateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.EL6631_0010) as EcEniGatewayEl66310010;
 			if (eniGateway == null)
 			{
 				return;
@@ -913,7 +913,7 @@ namespace SeldaLor
 				subSlave.LoadCatalogData(this.Slave.EniSlave);
 				
 				AddSlave(subSlave);
-				this.ProcessImage.BuildGatewaySlave(subSlave);
+				this.ProcessImage.MarkSlaveDirty(subSlave);
 				Tree.Add(this, subSlave, tag);
 			}
 
@@ -1003,7 +1003,7 @@ namespace SeldaLor
 			AddSlave(slave);
 			
 			Tree.Add(this, slave, slotNr);
-			this.ProcessImage.BuildGatewaySlave(slave);
+			this.ProcessImage.MarkSlaveDirty(slave);
 
 			// The slave is in the tree and the process image before dependencies are updated.
 			UpdateGatewayDependencies(false);
@@ -1016,7 +1016,7 @@ namespace SeldaLor
 		public bool UpdateSettings(bool skipUpdateDependencies = false)
 		{
 			// Rebuild Process Image
-			this.ProcessImage.BuildInternal();
+			this.ProcessImage.MarkDirty();
             
             // The process image is rebuilt before dependencies are updated, so they see the new
             // variables.
@@ -1044,7 +1044,7 @@ namespace SeldaLor
 			{
 				// While inactive, the PDO list is stored whole and no per-entry names are tracked.
 				this.Settings.Pdos = pdos;
-				this.ProcessImage.BuildInternal();
+				this.ProcessImage.MarkDirty();
 				return;
 			}
 
@@ -1106,7 +1106,7 @@ namespace SeldaLor
 					this.Settings.PdoEntryNames.Add(new EcConfiguration.KeyValue<string, string>(key, name));
 
 					// rebuild process image
-					this.ProcessImage.BuildInternal();
+					this.ProcessImage.MarkDirty();
 				}
 			}
 		}

@@ -16,11 +16,11 @@ namespace SeldaLor
                 return false;
 
             // check if the Gateway type is supported by the engine
-            if (!EcEniEngine.EcEniEngineDefaults.IsSupported(EcEniEngine.EcEniGateway.EGatewayType.EtherCAT_Gateway_EL6731))
+            if (!EcEniEngine.EcEniEngineDefaults.IsSupported(EcEniEngine.EcEniGateway.EGatewayType.EL6731))
                 return false;
 
             // check if the current configuration on that slave device supports this Gateway type
-            if (!slave.Gateways.IsSupported(EcEniEngine.EcEniGateway.EGatewayType.EtherCAT_Gateway_EL6731))
+            if (!slave.Gateways.IsSupported(EcEniEngine.EcEniGateway.EGatewayType.EL6731))
                 return false;
 
             return true;
@@ -129,7 +129,7 @@ namespace SeldaLor
             }
 
             //update process image
-            ProcessImage.UpdateLayouts();
+            ProcessImage.MarkDirty();
         }
 
         #endregion
@@ -194,7 +194,7 @@ namespace SeldaLor
                     module.CatalogDevice = catalogDevice;
                     module.LoadCatalogData(parentDevice as EcGatewayEl6731Slave, null); // will add it to the Process Image indirectly
                     AddModule(module);
-                    ProcessImage.UpdateLayouts(module);
+                    ProcessImage.MarkSlaveDirty(module);
 
                     // normally just add it to the end of the tree entries list.
                     // this keeps the sort order of entries that are at the current max index and the new device will be at the end of this list
@@ -249,7 +249,7 @@ namespace SeldaLor
                     slave.Settings.StationNo = (ushort)nextStationNo;
                     slave.LoadCatalogData(); // will add it to the Process Image indirectly
                     AddSlave(slave);
-                    ProcessImage.UpdateLayouts(slave);
+                    ProcessImage.MarkSlaveDirty(slave);
 
                     // normally just add it to the end of the tree entries list.
                     // this keeps the sort order of entries that are at the current max index and the new device will be at the end of this list
@@ -303,7 +303,7 @@ namespace SeldaLor
             Dictionary<EcGatewaySlave, EcEniEngine.EcEniGatewaySlave> createdDevices = new Dictionary<EcGatewaySlave, EcEniEngine.EcEniGatewaySlave>();
 
             // get Gateway definition
-            var gateway = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.EtherCAT_Gateway_EL6731)
+            var gateway = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.EL6731)
                 as EcEniEngine.EcEniGatewayEl6731;
 
             ConfigureEniGateway(gateway, createdDevices);
@@ -312,7 +312,7 @@ namespace SeldaLor
         public override void ImportEniSlave(EcEniEngine.EcEniSlave slave)
         {
             // get Gateway definition
-            var gateway = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.EtherCAT_Gateway_EL6731)
+            var gateway = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.EL6731)
                 as EcEniEngine.EcEniGatewayEl6731;
             // Without a gateway definition of this type, nothing is imported and the current
             // settings are kept.
@@ -372,7 +372,7 @@ namespace SeldaLor
             AddSlave(childModule);
             // The given slot number is used as it is, without shifting the slaves that follow it.
             Tree.Add(this, childModule, slotNr);
-            ProcessImage.UpdateLayouts(childModule);
+            ProcessImage.MarkSlaveDirty(childModule);
             UpdateGatewayDependencies(false);
             return childModule;
         }

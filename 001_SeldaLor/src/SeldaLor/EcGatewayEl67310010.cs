@@ -222,11 +222,11 @@ namespace SeldaLor
                 return false;
             }
 
-            if (!EcEniEngine.EcEniEngineDefaults.IsSupported(EcEniEngine.EcEniGateway.EGatewayType.El6731_0010))
+            if (!EcEniEngine.EcEniEngineDefaults.IsSupported(EcEniEngine.EcEniGateway.EGatewayType.EL6731_0010))
             {
                 return false;
             }
-            if (!slave.Gateways.IsSupported(EcEniEngine.EcEniGateway.EGatewayType.El6731_0010))
+            if (!slave.Gateways.IsSupported(EcEniEngine.EcEniGateway.EGatewayType.EL6731_0010))
             {
                 return false;
             }
@@ -389,7 +389,7 @@ namespace SeldaLor
                     }
                 }
             }
-            ProcessImage.Update();
+            ProcessImage.MarkDirty();
         }
 
         public override bool CanAppend(EcTreeDevice parent, bool subModule)
@@ -482,7 +482,7 @@ namespace SeldaLor
                     module.LoadCatalogData(newTmpParent as EcGatewayEl6731BaseSlave, null);
 
                     AddModule(module);
-                    ProcessImage.Update(module);
+                    ProcessImage.MarkSlaveDirty(module);
 
                     uint entryDevId = 1;
                     if (tmpParent is EcGatewayEl67310010Module)
@@ -530,7 +530,7 @@ namespace SeldaLor
                     slave.LoadCatalogData();
 
                     AddSlave(slave);
-                    ProcessImage.Update(slave);
+                    ProcessImage.MarkSlaveDirty(slave);
 
                     uint devId = 1;
                     var conSrcEntry = Tree.Entries.FirstOrDefault(e => e.Src == tmpParent);
@@ -566,13 +566,13 @@ namespace SeldaLor
         {
             var devDict = new Dictionary<EcGatewaySlave, EcEniEngine.EcEniGatewaySlave>();
 
-            var gateway = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.El6731_0010) as EcEniEngine.EcEniGatewayEl67310010;
+            var gateway = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.EL6731_0010) as EcEniEngine.EcEniGatewayEl67310010;
             ConfigureEniGateway(gateway, devDict);
         }
 
         public override void ImportEniSlave(EcEniEngine.EcEniSlave slave)
         {
-            var gatewayEl67310010 = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.El6731_0010) as EcEniEngine.EcEniGatewayEl67310010;
+            var gatewayEl67310010 = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.EL6731_0010) as EcEniEngine.EcEniGatewayEl67310010;
             if (gatewayEl67310010 == null)
             {
                 return;
@@ -661,7 +661,7 @@ namespace SeldaLor
                 module.CatalogDevice = catalogDevice;
                 module.LoadCatalogData(masterSlave, null);
                 AddModule(module);
-                ProcessImage.Update(module);
+                ProcessImage.MarkSlaveDirty(module);
 
                 Tree.Add(masterSlave, module, devId);
             }
@@ -754,7 +754,7 @@ namespace SeldaLor
             AddSlave(slave);
             Tree.Add(this, slave, slotNr);
 
-            ProcessImage.Update(slave);
+            ProcessImage.MarkSlaveDirty(slave);
 
             // The dependencies are always updated here, and the skipUpdateDependencies argument is
             // not used.
@@ -770,7 +770,7 @@ namespace SeldaLor
             if (!Settings.Activated)
             {
                 Settings.Pdos = pdos;
-                ProcessImage.Update();
+                ProcessImage.MarkDirty();
                 return;
             }
 
@@ -842,7 +842,7 @@ namespace SeldaLor
                     }
                     Settings.PdoEntryNames.Add(new EcConfiguration.KeyValue<string, string>(pdoEntryId, srcVarName));
 
-                    ProcessImage.Update();
+                    ProcessImage.MarkDirty();
                 }
             }
         }

@@ -100,7 +100,7 @@ namespace SeldaLor
             Tree.Remove(entry);
             Children.Remove(entry.Src);
             var gatewaySlave = entry.Src as EcGatewaySlave;
-            ProcessImage.Remove(gatewaySlave);
+            ProcessImage.MarkDirty();
             // The notification goes out after the entry is removed from tree, children and process
             // image, so listeners see the device already gone.
             Slave.Device.Notifier.Add(NotificationCode.EOnRemoveGatewayDevice, entry.Src);
@@ -173,13 +173,13 @@ namespace SeldaLor
             // The cast yields null when the description holds no redundancy gateway of this type,
             // and ConfigureEniGateway then fails on its first write; ImportEniSlave returns early
             // in that case.
-            var eniGateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.ElRedundancy) as EcEniGatewayEl6731;
+            var eniGateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.EL6731) as EcEniGatewayEl6731;
             ConfigureEniGateway(eniGateway, slaveMapping);
         }
 
         public override void ImportEniSlave(EcEniSlave slave)
         {
-            var eniGateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.ElRedundancy) as EcEniGatewayEl6731;
+            var eniGateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.EL6731) as EcEniGatewayEl6731;
             if (eniGateway == null) return;
             // Only PDOs and init commands are imported; bus parameters are kept as they are.
             Settings.Pdos = eniGateway.Settings.Pdos.Select(pdo => EcSlaveCfgPdo.ConvertPdo(pdo)).ToList();
@@ -216,7 +216,7 @@ namespace SeldaLor
             Settings.CycleTime = uint.Parse(EcEniGateway.GetOdValue(entries, 0x1000, 14, AppStrings.ResourceStrings.PdoMappingRedGroupCycleTime()));
             // The process image is refreshed before dependencies are updated, so dependents see
             // the new parameters.
-            ProcessImage.Update();
+            ProcessImage.MarkDirty();
             return UpdateGatewayDependencies(skipUpdateDependencies);
         }
 
@@ -227,7 +227,7 @@ namespace SeldaLor
 
         public bool UpdateSettings(bool skipUpdateDependencies = false)
         {
-            ProcessImage.Update();
+            ProcessImage.MarkDirty();
             return UpdateGatewayDependencies(skipUpdateDependencies);
         }
 

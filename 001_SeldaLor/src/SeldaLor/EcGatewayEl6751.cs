@@ -48,8 +48,8 @@ namespace SeldaLor
             if (Logger.InternalError.AssertArgument(slave != null, AppStrings.ResourceStrings.EC_ERR_ARGUMENT_SLAVE)) return false;
             // Both the engine defaults and the slave's own gateway list must allow CANopen; either
             // one alone is not enough.
-            if (!EcEni.EcEniEngineDefaults.IsSupported(EcEni.EcEniGateway.EGatewayType.Canopen)) return false;
-            return slave.Gateways.IsSupported(EcEni.EcEniGateway.EGatewayType.Canopen);
+            if (!EcEni.EcEniEngineDefaults.IsSupported(EcEni.EcEniGateway.EGatewayType.EL6751)) return false;
+            return slave.Gateways.IsSupported(EcEni.EcEniGateway.EGatewayType.EL6751);
         }
 
         #region private member variables
@@ -192,7 +192,7 @@ namespace SeldaLor
             Tree.Deserialize(castedData.Tree, devices);
 
             // A full rebuild also refreshes m_GatewaySlaveMap through OnRebuildProcessImage.
-            ProcessImage.RebuildProcessImageRecursively();
+            ProcessImage.MarkDirty();
         }
 
         public override bool GatewayIsActivated()
@@ -283,7 +283,7 @@ namespace SeldaLor
                     // Example: id "37" gives data type 7. A non-numeric id throws.
                     variable.DataType = UInt32.Parse(node.Id) - 30;
                     variable.CatalogDevice = node;
-                    ProcessImage.RebuildProcessImageRecursively(variable);
+                    ProcessImage.MarkSlaveDirty(variable);
                     // The slot is 1 when appending directly under a parent, or one past the
                     // sibling it follows.
                     uint targetIndex = 1;
@@ -312,7 +312,7 @@ namespace SeldaLor
                     var sdo = new EcGatewayEl6751Sdo(this);
                     sdo.Name = string.Format(AppStrings.ResourceStrings.EC_GN_EL6751_SDO, sdoNumber);
                     sdo.CatalogDevice = node;
-                    ProcessImage.RebuildProcessImageRecursively(sdo);
+                    ProcessImage.MarkSlaveDirty(sdo);
                     uint targetIndex = 1;
                     EcTree.IEntry sdoEntry = lastNewParent is EcGatewayEl6751Sdo ? Tree.Entries.FirstOrDefault((EcTree.IEntry entry) => entry.Src == lastNewParent) : null;
                     if (sdoEntry != null) targetIndex = sdoEntry.TypeDataAsUint + 1;
@@ -341,7 +341,7 @@ namespace SeldaLor
                     // is not combined with the slave's node id here.
                     pdo.Settings.CobId = (uint)(node.Group.Name.Equals(AppStrings.ResourceStrings.EC_GN_EL6751_PDO_GROUP_NAME) ? 384 : 512);
                     pdo.CatalogDevice = node;
-                    ProcessImage.RebuildProcessImageRecursively(pdo);
+                    ProcessImage.MarkSlaveDirty(pdo);
                     uint targetIndex = 1;
                     EcTree.IEntry pdoEntry = lastNewParent is EcGatewayEl6751Pdo ? Tree.Entries.FirstOrDefault((EcTree.IEntry entry) => entry.Src == lastNewParent) : null;
                     if (pdoEntry != null) targetIndex = pdoEntry.TypeDataAsUint + 1;
@@ -362,7 +362,7 @@ namespace SeldaLor
                     var nodeG = new EcGatewayEl6751Node(this);
                     nodeG.Name = node.Name;
                     nodeG.CatalogDevice = node;
-                    ProcessImage.RebuildProcessImageRecursively(nodeG);
+                    ProcessImage.MarkSlaveDirty(nodeG);
                     uint targetIndex = 1;
                     EcTree.IEntry nodeEntry = lastNewParent is EcGatewayEl6751Node
                         ? Tree.Entries.FirstOrDefault((EcTree.IEntry entry) => entry.Src == lastNewParent)
@@ -389,7 +389,7 @@ namespace SeldaLor
                     filter.CatalogDevice = node;
                     filter.LoadCatalogData();
                     AddFilter(filter);
-                    ProcessImage.RebuildProcessImageRecursively(filter);
+                    ProcessImage.MarkSlaveDirty(filter);
                     // The number doubles as the tree slot.
                     Tree.Add(this, filter, filterNumber);
                     newDevices.Add(filter);
@@ -413,7 +413,7 @@ namespace SeldaLor
                     // Every slave gets its three default nodes in slots 1 to 3. Later code finds
                     // PDOs, receive PDOs and SDOs in those slots.
                     AddDefaultNodes(slave);
-                    ProcessImage.RebuildProcessImageRecursively(slave);
+                    ProcessImage.MarkSlaveDirty(slave);
 
                     uint targetIndex = 1;
                     // The slot follows whatever entry the reference device occupies. With no
@@ -476,7 +476,7 @@ namespace SeldaLor
             Children.Remove(entry.Src);
             
             // rebuild process image
-            ProcessImage.RebuildProcessImageRecursively(entry.Src as EcGatewaySlave);
+            ProcessImage.MarkSlaveDirty(entry.Src as EcGatewaySlave);
 
             // dispatch events
             Slave.Device.Notifier.Add(NotificationCode.EOnRemoveGatewayDevice, entry.Src);
@@ -590,7 +590,7 @@ namespace SeldaLor
 
             // Don't update dependencies, when skip is true.
             if (skipUpdateDependencies) return true;
-            ProcessImage.RebuildProcessImageRecursively(slave);
+            ProcessImage.MarkSlaveDirty(slave);
 
             // update gateway dependencies
             UpdateGatewayDependencies(false);
@@ -637,13 +637,13 @@ namespace SeldaLor
         public override void ConfigureEsiSlave(EcEni.EcEniSlave slave, bool skipUpdateDependencies = false)
         {
             var gatewaySlaveMap = new Dictionary<EcGatewaySlave, EcEni.EcEniGatewaySlave>();
-            var eniGateway = slave.Gateways.GetByType(EcEni.EcEniGateway.EGatewayType.Canopen) as EcEni.EcEniGatewayEl6751;
+            var eniGateway = slave.Gateways.GetByType(EcEni.EcEniGateway.EGatewayType.EL6751) as EcEni.EcEniGatewayEl6751;
             ConfigureEniGatewaySlave(eniGateway, gatewaySlaveMap);
         }
 
         public override void ImportEniSlave(EcEni.EcEniSlave slave)
         {
-            var eniGateway = slave.Gateways.GetByType(EcEni.EcEniGateway.EGatewayType.Canopen) as EcEni.EcEniGatewayEl6751;
+            var eniGateway = slave.Gateways.GetByType(EcEni.EcEniGateway.EGatewayType.EL6751) as EcEni.EcEniGatewayEl6751;
             if (eniGateway == null)
                 return;
 
@@ -686,7 +686,7 @@ namespace SeldaLor
             Settings.CanQueue = Byte.Parse(EcEni.EcEniGateway.GetOdValue(entries, 0x1000u, 13u, AppStrings.ResourceStrings.EC_RC_UINT));
             Settings.QueueMode = Byte.Parse(EcEni.EcEniGateway.GetOdValue(entries, 0x1000u, 14u, AppStrings.ResourceStrings.EC_RC_UINT));
             Settings.TransactionNumber = (UInt32.Parse(EcEni.EcEniGateway.GetOdValue(entries, 0x1000u, 15u, AppStrings.ResourceStrings.EC_RC_UINT)) == 1);
-            ProcessImage.RebuildProcessImageRecursively();
+            ProcessImage.MarkDirty();
             return UpdateGatewayDependencies(skipUpdateDependencies);
         }
 
@@ -744,7 +744,7 @@ namespace SeldaLor
 
                 // Don't update dependencies, when skip is true.
                 if (skipUpdateDependencies) return true;
-                ProcessImage.RebuildProcessImageRecursively(slave);
+                ProcessImage.MarkSlaveDirty(slave);
 
                 // update gateway dependencies
                 UpdateGatewayDependencies(false);
@@ -767,7 +767,7 @@ namespace SeldaLor
 
                 // Don't update dependencies, when skip is true.
                 if (skipUpdateDependencies) return true;
-                ProcessImage.RebuildProcessImageRecursively(filter);
+                ProcessImage.MarkSlaveDirty(filter);
 
                 // update gateway dependencies
                 UpdateGatewayDependencies(false);
@@ -804,7 +804,7 @@ namespace SeldaLor
 
                 // Don't update dependencies, when skip is true.
                 if (skipUpdateDependencies) return true;
-                ProcessImage.RebuildProcessImageRecursively(pdo);
+                ProcessImage.MarkSlaveDirty(pdo);
 
                 // update gateway dependencies
                 UpdateGatewayDependencies(false);
@@ -837,7 +837,7 @@ namespace SeldaLor
 
                 // Don't update dependencies, when skip is true.
                 if (skipUpdateDependencies) return true;
-                ProcessImage.RebuildProcessImageRecursively(pdo);
+                ProcessImage.MarkSlaveDirty(pdo);
 
                 // update gateway dependencies
                 UpdateGatewayDependencies(false);
@@ -869,7 +869,7 @@ namespace SeldaLor
 
                 // Don't update dependencies, when skip is true.
                 if (skipUpdateDependencies) return true;
-                ProcessImage.RebuildProcessImageRecursively(sdo);
+                ProcessImage.MarkSlaveDirty(sdo);
 
                 // update gateway dependencies
                 UpdateGatewayDependencies(false);
@@ -896,7 +896,7 @@ namespace SeldaLor
 
                 // Don't update dependencies, when skip is true.
                 if (skipUpdateDependencies) return true;
-                ProcessImage.RebuildProcessImageRecursively(variable);
+                ProcessImage.MarkSlaveDirty(variable);
 
                 // update gateway dependencies
                 UpdateGatewayDependencies(false);
@@ -910,7 +910,7 @@ namespace SeldaLor
                 if (gatewaySlave == null) return false;
                 // Renames the device as typed, without checking for duplicate names.
                 gatewaySlave.Name = odSubEntry.Value;
-                ProcessImage.RebuildProcessImageRecursively(gatewaySlave);
+                ProcessImage.MarkSlaveDirty(gatewaySlave);
 
                 // update gateway dependencies
                 UpdateGatewayDependencies(false);
@@ -948,7 +948,7 @@ namespace SeldaLor
                 if (variable != null)
                 {
                     variable.DataType = UInt32.Parse(odSubEntry.Value);
-                    ProcessImage.RebuildProcessImageRecursively(variable);
+                    ProcessImage.MarkSlaveDirty(variable);
                     // update gateway dependencies
                     UpdateGatewayDependencies(false);
                     return true;
@@ -1028,7 +1028,7 @@ namespace SeldaLor
             AddSlave(slave);
 
             Tree.Add(this, slave, slotNr);
-            ProcessImage.RebuildProcessImageRecursively(slave);
+            ProcessImage.MarkSlaveDirty(slave);
 
             UpdateGatewayDependencies(false);
             return slave;
@@ -1036,7 +1036,7 @@ namespace SeldaLor
 
         public bool UpdateSettings(bool skipUpdateDependencies = false)
         {
-            ProcessImage.RebuildProcessImageRecursively();
+            ProcessImage.MarkDirty();
             return UpdateGatewayDependencies(skipUpdateDependencies);
         }
 
@@ -1294,7 +1294,7 @@ namespace SeldaLor
             ScanCreateSlaves(lookupCanIdList);
             ScanCreatePdosVariables(sdoValuesSaveDict, false);
             ScanCreatePdosVariables(sdoValuesRestoreDict, true);
-            ProcessImage.RebuildProcessImageRecursively();
+            ProcessImage.MarkDirty();
 
             return UpdateGatewayDependencies(skipUpdateDependencies);
         }
@@ -1354,7 +1354,7 @@ namespace SeldaLor
                                         // add to tree
                                         Tree.Add(node, pdo, targetIndex);
 
-                                        ProcessImage.RebuildProcessImageRecursively(pdo);
+                                        ProcessImage.MarkSlaveDirty(pdo);
 
                                         byte nmv = decSdoValues.Value[7 + 12 * idx];
                                         numOfVariables.Add(idx, nmv);
@@ -1380,7 +1380,7 @@ namespace SeldaLor
                                             // add to tree
                                             Tree.Add(pdo, variable, num);
 
-                                            ProcessImage.RebuildProcessImageRecursively(variable);
+                                            ProcessImage.MarkSlaveDirty(variable);
                                         }
                                     }
 
@@ -1417,7 +1417,7 @@ namespace SeldaLor
                 AddSlave(slave);
                 Tree.Add(this, slave, targetIndex);
                 AddDefaultNodes(slave);
-                ProcessImage.RebuildProcessImageRecursively(slave);
+                ProcessImage.MarkSlaveDirty(slave);
                 targetIndex++;
             }
         }

@@ -21,12 +21,12 @@ namespace SeldaLor
                 return false;
             }
             // Check if plugin is overall supported
-            if (!EcEniEngineDefaults.IsSupported(EcEniGateway.EGatewayType.EGatewayEl67510010))
+            if (!EcEniEngineDefaults.IsSupported(EcEniGateway.EGatewayType.EL6751_0010))
             {
                 return false;
             }
             // Check if slave is part of the ENI file
-            if (!slave.Gateways.IsSupported(EcEniGateway.EGatewayType.EGatewayEl67510010))
+            if (!slave.Gateways.IsSupported(EcEniGateway.EGatewayType.EL6751_0010))
             {
                 return false;
             }
@@ -128,7 +128,7 @@ namespace SeldaLor
             Tree.Deserialize(configDevice.Tree, treeDevices);
             // The tree is loaded before the process image is rebuilt, since the rebuild walks the
             // tree.
-            ProcessImage.a();
+            ProcessImage.MarkDirty();
 
         }
     
@@ -246,7 +246,7 @@ namespace SeldaLor
                     // uint.
                     variable.DataType = UInt32.Parse(catalogDevice.Id) - 30;
                     variable.CatalogDevice = catalogDevice;
-                    ProcessImage.a(variable);
+                    ProcessImage.MarkSlaveDirty(variable);
 
                     var freeIndex = 1u;
                     var existingEntry = parent is EcGatewayEl6751Variable ? Tree.Entries.FirstOrDefault(item => item.Src == parent) : null;
@@ -290,7 +290,7 @@ namespace SeldaLor
                     // WriteFilterData.
                     pdo.Settings.CobId = (uint)(catalogDevice.Group.Name.Equals(AppStrings.ResourceStrings.aGj()) ? 0x180 : 0x200);
                     pdo.CatalogDevice = catalogDevice;
-                    ProcessImage.a(pdo);
+                    ProcessImage.MarkSlaveDirty(pdo);
 
                     var freeIndex = 1u;
                     var existingEntry = parent is EcGatewayEl6751Pdo ? Tree.Entries.FirstOrDefault(item => item.Src == parent) : null;
@@ -317,7 +317,7 @@ namespace SeldaLor
                     var node = new EcGatewayEl6751Node(this);
                     node.Name = catalogDevice.Name;
                     node.CatalogDevice = catalogDevice;
-                    ProcessImage.a(node);
+                    ProcessImage.MarkSlaveDirty(node);
 
                     var freeNodeIndex = 1u;
                     var existingEntry = parent is EcGatewayEl6751Node ? Tree.Entries.FirstOrDefault(item => item.Src == parent) : null;
@@ -386,7 +386,7 @@ namespace SeldaLor
 
             // Called after Children.Remove; the device must already be out of the gateway when the
             // process image is updated.
-            ProcessImage.a(treeEntry.Src as EcGatewaySlave);
+            ProcessImage.MarkSlaveDirty(treeEntry.Src as EcGatewaySlave);
 
             // Trigger event
             Slave.Device.Notifier.Add(NotificationCode.EOnRemoveGatewayDevice, treeEntry.Src);
@@ -452,13 +452,13 @@ namespace SeldaLor
             // Built into a fresh dictionary, so configuring from an ESI slave leaves
             // mapEcEniSlaves untouched.
             Dictionary<EcGatewaySlave, EcEniEngine.EcEniGatewaySlave> newDictEcEniSlaves = new Dictionary<EcGatewaySlave, EcEniEngine.EcEniGatewaySlave>();
-            var eniGateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.EGatewayEl67510010) as EcEniEngine.EcEniGatewayEl67510010;
+            var eniGateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.EL6751_0010) as EcEniEngine.EcEniGatewayEl67510010;
             writePropertiesToEni(eniGateway, newDictEcEniSlaves);
         }
 
         public override void ImportEniSlave(EcEniEngine.EcEniSlave slave)
         {
-            var gateway = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.EGatewayEl67510010) as EcEniEngine.EcEniGatewayEl67510010;
+            var gateway = slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.EL6751_0010) as EcEniEngine.EcEniGatewayEl67510010;
             if(gateway == null)
             {
                 return;
@@ -491,7 +491,7 @@ namespace SeldaLor
             Settings.ShiftTime = UInt32.Parse(EcEniGateway.GetOdValue(entries, 0x1000, 0x03, AppStrings.ResourceStrings.ag()));
             Settings.SyncCycleTime = UInt32.Parse(EcEniGateway.GetOdValue(entries, 0x1000, 0x04, AppStrings.ResourceStrings.V()));
             // Settings changed here; the ENI is rebuilt first, then the dependencies are updated.
-            ProcessImage.a();
+            ProcessImage.MarkDirty();
             return UpdateGatewayDependencies(skipUpdateDependencies);
         }
 
@@ -579,7 +579,7 @@ namespace SeldaLor
                 {
                     return true;
                 }
-                ProcessImage.a(pdo);
+                ProcessImage.MarkSlaveDirty(pdo);
                 // Load filter data for new slave
                 UpdateGatewayDependencies(false);
                 return true;
@@ -619,7 +619,7 @@ namespace SeldaLor
                 {
                     return true;
                 }
-                ProcessImage.a(pdo);
+                ProcessImage.MarkSlaveDirty(pdo);
                 // Load filter data for new slave
                 UpdateGatewayDependencies(false);
                 return true;
@@ -647,7 +647,7 @@ namespace SeldaLor
                 {
                     return true;
                 }
-                ProcessImage.a(variable);
+                ProcessImage.MarkSlaveDirty(variable);
                 // Load filter data for new slave
                 UpdateGatewayDependencies(false);
                 return true;
@@ -663,7 +663,7 @@ namespace SeldaLor
                 gatewaySlave.Name = odSubEntry.Value;
                 // Renaming only changes the name, so only the slave's process image entry is
                 // refreshed.
-                ProcessImage.a(gatewaySlave);
+                ProcessImage.MarkSlaveDirty(gatewaySlave);
                 UpdateGatewayDependencies(false);
                 return true;
             }
@@ -692,7 +692,7 @@ namespace SeldaLor
                 if (variable != null)
                 {
                     variable.DataType = UInt32.Parse(odSubEntry.Value);
-                    ProcessImage.a(variable);
+                    ProcessImage.MarkSlaveDirty(variable);
                     UpdateGatewayDependencies(false);
                     return true;
                 }
@@ -740,7 +740,7 @@ namespace SeldaLor
         public bool UpdateSettings(bool skipUpdateDependencies = false)
         {
             // Rebuild ENI
-            ProcessImage.a();
+            ProcessImage.MarkDirty();
 
             // Update native dependencies
             return UpdateGatewayDependencies(skipUpdateDependencies);

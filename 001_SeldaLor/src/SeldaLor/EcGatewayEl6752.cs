@@ -22,10 +22,10 @@ namespace SeldaLor
             if (InternalError.AssertArgument(slave != null, "slave != null"))
                 return false;
 
-            if (!EcEniEngineDefaults.IsSupported(EcEniGateway.EGatewayType.Gateway6752))
+            if (!EcEniEngineDefaults.IsSupported(EcEniGateway.EGatewayType.EL6752))
                 return false;
 
-            if (!slave.Gateways.IsSupported(EcEniGateway.EGatewayType.Gateway6752))
+            if (!slave.Gateways.IsSupported(EcEniGateway.EGatewayType.EL6752))
                 return false;
 
             return true;
@@ -123,7 +123,7 @@ namespace SeldaLor
                 dst.LoadCatalogData(src);
             }
 
-            ProcessImage.StoreConfigAndUpdateSize();
+            ProcessImage.MarkDirty();
         }
         #endregion
 
@@ -173,7 +173,7 @@ namespace SeldaLor
                     module.CatalogDevice = device;
                     module.LoadCatalogData(dst as EcGatewayEl6752Slave);
                     AddModule(module);
-                    ProcessImage.StoreConfigAndUpdateSize(module);
+                    ProcessImage.MarkSlaveDirty(module);
                     uint newSlotNr = 1;
                     // A new module goes right after the module it was dropped on. When dropped on
                     // a slave, it goes to slot 1.
@@ -212,7 +212,7 @@ namespace SeldaLor
                     slave.Settings.MacId = (ushort)macId;
                     slave.LoadCatalogData();
                     AddSlave(slave);
-                    ProcessImage.StoreConfigAndUpdateSize(slave);
+                    ProcessImage.MarkSlaveDirty(slave);
                     uint newSlotNr = 1;
                     // The slave's slot follows its drop parent's slot. If the parent has no tree
                     // entry as a source, such as the gateway itself, it takes slot 1.
@@ -251,14 +251,14 @@ namespace SeldaLor
             Dictionary<EcGatewaySlave, EcEniGatewaySlave> slaveMatching = new Dictionary<EcGatewaySlave, EcEniGatewaySlave>();
             // The ENI gateway may be null if the slave lacks an EL6752 gateway entry. It is passed
             // on unchecked.
-            var eniGateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.Gateway6752) as EcEniGatewayEl6752;
+            var eniGateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.EL6752) as EcEniGatewayEl6752;
 
             ConfigureEniGateway(eniGateway, slaveMatching);
         }
 
         public override void ImportEniSlave(EcEniSlave slave)
         {
-            var eniGateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.Gateway6752) as EcEniGatewayEl6752;
+            var eniGateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.EL6752) as EcEniGatewayEl6752;
             if (eniGateway == null)
                 return;
 
@@ -303,7 +303,7 @@ namespace SeldaLor
             // The caller supplies the slot. No collision check or shifting is done here, unlike in
             // Append.
             Tree.Add(this, slave, slotNr);
-            ProcessImage.StoreConfigAndUpdateSize(slave);
+            ProcessImage.MarkSlaveDirty(slave);
             // Dependencies are updated for every call, and the result is discarded.
             UpdateGatewayDependencies(false);
 

@@ -30,11 +30,11 @@ namespace SeldaLor {
 
             // Both the engine defaults and the slave's own gateway list must support this type;
             // either one failing is enough to reject.
-            if (!EcEniEngineDefaults.IsSupported(EcEniGateway.EGatewayType.EL_67520010)) {
+            if (!EcEniEngineDefaults.IsSupported(EcEniGateway.EGatewayType.EL6752_0010)) {
                 return false;
             }
 
-            if (!slave.Gateways.IsSupported(EcEniGateway.EGatewayType.EL_67520010)) {
+            if (!slave.Gateways.IsSupported(EcEniGateway.EGatewayType.EL6752_0010)) {
                 return false;
             }
 
@@ -157,7 +157,7 @@ namespace SeldaLor {
             }
 
             // Recalculated only after every module has its catalog data and PDOs.
-            ProcessImage.Recalc();
+            ProcessImage.MarkDirty();
         }
         #endregion
 
@@ -261,7 +261,7 @@ namespace SeldaLor {
                     newModule.LoadCatalogData(parentModules as EcGatewayEl6752BaseSlave);
                     
                     this.AddModule(newModule);
-                    ProcessImage.Recalc(newModule);
+                    ProcessImage.MarkSlaveDirty(newModule);
 
                     // The position is right after the given module, or 1 when the drop was onto a
                     // slave. Example: dropping after a module at index 3 places the new one at 4.
@@ -307,7 +307,7 @@ namespace SeldaLor {
                     newSlave.LoadCatalogData();
 
                     this.AddSlave(newSlave);
-                    ProcessImage.Recalc(newSlave);
+                    ProcessImage.MarkSlaveDirty(newSlave);
 
                     var newIdx = (uint)1;
                     // The tree index follows the parent's own index. A parent with no tree entry,
@@ -351,7 +351,7 @@ namespace SeldaLor {
             var mapDevices2Gateway = new Dictionary<EcGatewaySlave, EcEniGatewaySlave>();
 
             // Loop over all children to setup the gateway
-            var eniGateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.EL_67520010) as EcEniGatewayEl67520010;
+            var eniGateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.EL6752_0010) as EcEniGatewayEl67520010;
             this.ConfigureEniGateway(eniGateway, mapDevices2Gateway);
         }
         #endregion
@@ -365,7 +365,7 @@ namespace SeldaLor {
 
             // Without an EL_67520010 gateway in the description, the current settings stay as they
             // are.
-            var eniGateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.EL_67520010) as EcEniGatewayEl67520010;
+            var eniGateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.EL6752_0010) as EcEniGatewayEl67520010;
             if (eniGateway == null) {
                 return;
             }
@@ -430,7 +430,7 @@ namespace SeldaLor {
             // here, unlike Append.
             this.Tree.Add(this, newSlave, slotNr);
             
-            ProcessImage.Recalc(newSlave);
+            ProcessImage.MarkSlaveDirty(newSlave);
 
             this.UpdateGatewayDependencies(false);
 

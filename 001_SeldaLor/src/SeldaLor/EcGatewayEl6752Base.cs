@@ -233,7 +233,7 @@ namespace SeldaLor
             // is dropped and the removal is announced. The notification is queued after the device
             // is gone.
             Children.Remove(entry.Src);
-            ProcessImage.RemoveProcessImageDevice(entry.Src as EcGatewaySlave);
+            ProcessImage.MarkDirty();
             Slave.Device.Notifier.Add(NotificationCode.EOnRemoveGatewayDevice, entry.Src);
 
             // Update dependencies
@@ -338,7 +338,7 @@ namespace SeldaLor
             Settings.QuickConnect = uint.Parse(EcEniGateway.GetOdValue(entries, 0x1000, 0x03, AppStrings.ResourceStrings.GW_ACTIVATED())) == 1;
 
             // Update Process Image
-            ProcessImage.UpdateProcessImageDevice();
+            ProcessImage.MarkDirty();
 
             // Update Gateway Dependencies
             return UpdateGatewayDependencies(skipUpdateDependencies);
@@ -363,7 +363,7 @@ namespace SeldaLor
         public bool UpdateSettings(bool skipUpdateDependencies = false)
         {
             // Update Process Image
-            ProcessImage.UpdateProcessImageDevice();
+            ProcessImage.MarkDirty();
             // Update devices
             return UpdateGatewayDependencies(skipUpdateDependencies);
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EcWrapperDotNet.Enums;
 using static SeldaLor.EcGatewayList;
 using static EcEniEngine.EcEniGateway;
 

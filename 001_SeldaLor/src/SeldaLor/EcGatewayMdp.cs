@@ -711,9 +711,9 @@ namespace SeldaLor
             }
 
             // Update dependencies
-            Slave.EniSlave.Device.UpdateDependencyMode = EcEniDevice.EUpdateDependencyMode.Intelligent;
+            Slave.EniSlave.Device.UpdateDependencyMode = EcEniDevice.EUpdateDependencyMode.EMinimal;
             Slave.EniSlave.Device.VerifyUpdateDependencies(false);
-            Slave.EniSlave.Device.UpdateDependencyMode = EcEniDevice.EUpdateDependencyMode.Regular;
+            Slave.EniSlave.Device.UpdateDependencyMode = EcEniDevice.EUpdateDependencyMode.EDefault;
             Slave.EniSlave.Device.VerifyUniquePdoEntries(Slave.EniSlave.Device.Slaves, false);
             Slave.EniSlave.Device.VerifyUniqueVariableNames(Slave.EniSlave.Device.Slaves, false);
 

@@ -18,10 +18,10 @@ namespace SeldaLor
         {
             // Supported only when the UDP link-layer library file is present in the install
             // directory; the file is only checked for existence, not loaded.
-            return File.Exists(Path.Combine(EcEniEngine.EcDefaultFileIo.GetInstallDir(), GetLibName(EcLinkLayerUdp.Name)));
+            return File.Exists(Path.Combine(EcResources.EcResFileIo.GetInstallDir(), GetLibName(EcLinkLayerUdp.Name)));
         }
 
-        public override DN_EC_T_LINK_PARMS GetLinkParams()
+        internal override DN_EC_T_LINK_PARMS CreateLinkParms()
         {
             return new DN_EC_T_LINK_PARMS
             {

@@ -984,7 +984,7 @@ namespace SeldaLor
                 }
             }
             // Apply dc data
-            if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EFeatureDc) && EcSlaveCfgDc.SettingsChanged(slave.DcData.Settings, EcSlaveCfgDc.CreateSettings(eniSlave)))
+            if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EDc) && EcSlaveCfgDc.SettingsChanged(slave.DcData.Settings, EcSlaveCfgDc.CreateSettings(eniSlave)))
             {
                 eniSlave.DcData.Write(slave.EniSlave.DcData.Settings);
                 eniSlave.Device.VerifyUpdateDependencies(false);
@@ -1012,7 +1012,7 @@ namespace SeldaLor
             // SoE, AoE and EoE steps that follow.
             eniSlave.Device.VerifyUpdateDependencies(false);
             // Apply coe data
-            if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EFeatureCoE))
+            if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.ECoe))
             {
                 EcEniEngine.EcListHelper.Update(new EcSlaveCfgCoe.Modifier(eniSlave),
                                                 new EcSlaveCfgCoe.ItemListInitCmd(slave.CoeData.InitCmds),
@@ -1025,7 +1025,7 @@ namespace SeldaLor
                 eniSlave.Device.VerifyUpdateDependencies(false);
             }
             // Apply soe data
-            if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EFeatueSoe))
+            if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.ESoe))
             {
                 EcEniEngine.EcListHelper.Update(new EcSlaveCfgSoe.Modifier(eniSlave),
                                                 new EcSlaveCfgSoe.ItemListInitCmd(slave.SoeData.InitCmds),
@@ -1033,7 +1033,7 @@ namespace SeldaLor
                 eniSlave.Device.VerifyUpdateDependencies(false);
             }
             // Apply aoe data
-            if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EFeatureAoE))
+            if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EAoe))
             {
                 if (EcSlaveCfgAoe.SettingsChanged(slave.AoeData.Settings, EcSlaveCfgAoe.CreateSettings(eniSlave)))
                 {
@@ -1045,7 +1045,7 @@ namespace SeldaLor
                 eniSlave.Device.VerifyUpdateDependencies(false);
             }
             // Apply eoe data
-            if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EFeatureEoE))
+            if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EEoe))
             {
                 if (EcSlaveCfgEoe.SettingsChanged(slave.EoeData.Settings, EcSlaveCfgEoe.CreateSettings(slave, eniSlave)))
                 {

@@ -101,7 +101,7 @@ namespace SeldaLor
             m_mdpData = mdpData;
         }
 
-        [Obsolete("Please use 'Gateways.GetByType(EcEniGateway.EGatewayType.EMdp) as EcGatewayMdp' instead.")]
+        [Obsolete("Please use 'Gateways.GetByType(EcEniGateway.EGatewayType.MDP) as EcGatewayMdp' instead.")]
         public EcSlaveCfgMdp MdpData
         {
             get { return GetMdpConfig(); }
@@ -387,12 +387,12 @@ namespace SeldaLor
                 DcSettings = this.DcData.Settings,
                 Variables = this.VariablesData.ConfigVariables,
                 AliasVariables = this.VariablesData.ConfigAliasList,
-                CoeSettings = this.IsSupportedByEniSlave(EcEniSlave.EFeature.ECoeOnlineOd) ? this.CoeData.Settings : null,
-                EoeSettings = this.IsSupportedByEniSlave(EcEniSlave.EFeature.EEoeOnline) ? this.EoeData.Settings : null,
-                AoeSettings = this.IsSupportedByEniSlave(EcEniSlave.EFeature.EAoeOnline) ? this.AoeData.Settings : null,
-                AoeInitCmds = this.IsSupportedByEniSlave(EcEniSlave.EFeature.EAoeOnline) ? this.AoeData.InitCmds : null,
-                SoeInitCmds = this.IsSupportedByEniSlave(EcEniSlave.EFeature.ESoeOnline) ? this.SoeData.InitCmds : null,
-                CoeInitCmds = this.IsSupportedByEniSlave(EcEniSlave.EFeature.ECoeOnlineOd) ? this.CoeData.InitCmds : null,
+                CoeSettings = this.IsSupportedByEniSlave(EcEniSlave.EFeature.ECoeSdoInfo) ? this.CoeData.Settings : null,
+                EoeSettings = this.IsSupportedByEniSlave(EcEniSlave.EFeature.EEoe) ? this.EoeData.Settings : null,
+                AoeSettings = this.IsSupportedByEniSlave(EcEniSlave.EFeature.EAoe) ? this.AoeData.Settings : null,
+                AoeInitCmds = this.IsSupportedByEniSlave(EcEniSlave.EFeature.EAoe) ? this.AoeData.InitCmds : null,
+                SoeInitCmds = this.IsSupportedByEniSlave(EcEniSlave.EFeature.ESoe) ? this.SoeData.InitCmds : null,
+                CoeInitCmds = this.IsSupportedByEniSlave(EcEniSlave.EFeature.ECoeSdoInfo) ? this.CoeData.InitCmds : null,
                 Pdos = this.PdosData.Pdos,
                 PortPhysics = this.PortPhysics,
                 CustomProperties = customProperties,
@@ -467,18 +467,18 @@ namespace SeldaLor
             VariablesData.WriteVariables(config.Variables, false);
             VariablesData.WriteAliasList(config.AliasVariables, false);
 
-            if (IsSupportedByEniSlave(EcEniSlave.EFeature.EEoeOnline) && config.EoeSettings != null)
+            if (IsSupportedByEniSlave(EcEniSlave.EFeature.EEoe) && config.EoeSettings != null)
                 EoeData.Write(config.EoeSettings, false);
-            if (IsSupportedByEniSlave(EcEniSlave.EFeature.EAoeOnline))
+            if (IsSupportedByEniSlave(EcEniSlave.EFeature.EAoe))
             {
                 if (config.AoeSettings != null)
                     AoeData.Write(config.AoeSettings, false);
                 if (config.AoeInitCmds != null)
                     AoeData.WriteInitCmds(config.AoeInitCmds, false);
             }
-            if (IsSupportedByEniSlave(EcEniSlave.EFeature.ESoeOnline) && config.SoeInitCmds != null)
+            if (IsSupportedByEniSlave(EcEniSlave.EFeature.ESoe) && config.SoeInitCmds != null)
                 SoeData.WriteInitCmds(config.SoeInitCmds, false);
-            if (IsSupportedByEniSlave(EcEniSlave.EFeature.ECoeOnlineOd))
+            if (IsSupportedByEniSlave(EcEniSlave.EFeature.ECoeSdoInfo))
             {
                 if (config.CoeSettings != null)
                     CoeData.Write(config.CoeSettings, false);
@@ -862,13 +862,13 @@ namespace SeldaLor
                 DcData.Read();
             if (IsSupportedByEniSlave(EcEniSlave.EFeature.EMdp))
                 GetMdpConfig().Read();
-            if (IsSupportedByEniSlave(EcEniSlave.EFeature.ECoeOnlineOd))
+            if (IsSupportedByEniSlave(EcEniSlave.EFeature.ECoeSdoInfo))
                 CoeData.Read();
-            if (IsSupportedByEniSlave(EcEniSlave.EFeature.EEoeOnline))
+            if (IsSupportedByEniSlave(EcEniSlave.EFeature.EEoe))
                 EoeData.Read();
-            if (IsSupportedByEniSlave(EcEniSlave.EFeature.ESoeOnline))
+            if (IsSupportedByEniSlave(EcEniSlave.EFeature.ESoe))
                 SoeData.Read();
-            if (IsSupportedByEniSlave(EcEniSlave.EFeature.EAoeOnline))
+            if (IsSupportedByEniSlave(EcEniSlave.EFeature.EAoe))
                 AoeData.Read();
             PdosData.Read();
             VariablesData.Read();
@@ -1688,7 +1688,7 @@ namespace SeldaLor
         /// <returns>Returns true, when file was written successfully.</returns>
         public bool FoeDownload(string fileName, byte[] data, uint password, uint timeout)
         {
-            return Device.GetMasterUnit().Slave_FoE_Write(Address, fileName, data, password, timeout);
+            return Device.GetMasterUnit().WriteFileToSlave(Address, fileName, data, password, timeout);
         }
 
         /// <summary>
@@ -1703,7 +1703,7 @@ namespace SeldaLor
         {
             // These overloads narrow the address to ushort, so addresses above 65535 are
             // truncated.
-            return Device.GetMasterUnit().Slave_FoE_DownloadRec((ushort)Address, fileNameMaster, fileNameSlave, password, timeout);
+            return Device.GetMasterUnit().FlashFileToSlave((ushort)Address, fileNameMaster, fileNameSlave, password, timeout);
         }
 
         /// <summary>
@@ -1717,7 +1717,7 @@ namespace SeldaLor
         public bool FoeDownloadReq(string fileNameMaster, string fileNameSlave, uint password, uint timeout)
         {
             List<uint> addressList = new List<uint> { Address };
-            return Device.GetMasterUnit().Slave_FoE_DownloadReq(addressList, fileNameMaster, fileNameSlave, password, timeout);
+            return Device.GetMasterUnit().FlashFilesToSlaves(addressList, fileNameMaster, fileNameSlave, password, timeout);
         }
 
         /// <summary>
@@ -1731,7 +1731,7 @@ namespace SeldaLor
         /// <returns></returns>
         public bool FoeDownloadReq(List<uint> addressList, string fileNameMaster, string fileNameSlave, uint password, uint timeout)
         {
-            return Device.GetMasterUnit().Slave_FoE_DownloadReq(addressList, fileNameMaster, fileNameSlave, password, timeout);
+            return Device.GetMasterUnit().FlashFilesToSlaves(addressList, fileNameMaster, fileNameSlave, password, timeout);
         }
 
         /// <summary>
@@ -1743,7 +1743,7 @@ namespace SeldaLor
         /// <param name="timeout">Timeout in ms. Mailbox timeout.</param>
         public bool FoeUpload(string fileName, uint dataLen, uint password, uint timeout, out byte[] data)
         {
-            return Device.GetMasterUnit().Slave_FoE_Read(Address, fileName, dataLen, password, timeout, out data);
+            return Device.GetMasterUnit().ReadFileFromSlave(Address, fileName, dataLen, password, timeout, out data);
         }
 
         /// <summary>
@@ -1755,7 +1755,7 @@ namespace SeldaLor
         /// <param name="timeout">Timeout in ms. Mailbox timeout.</param>
         public bool FoeUpload(string fileNameMaster, string fileNameSlave, uint size, uint password, uint timeout)
         {
-            return Device.GetMasterUnit().Slave_FoE_UploadRec((ushort)Address, fileNameMaster, fileNameSlave, size, password, timeout);
+            return Device.GetMasterUnit().SaveFileFromSlave((ushort)Address, fileNameMaster, fileNameSlave, size, password, timeout);
         }
 
         /// <summary>
@@ -1767,7 +1767,7 @@ namespace SeldaLor
         /// <param name="timeout">Timeout in ms. Mailbox timeout.</param>
         public bool FoeUploadReq(string fileNameMaster, string fileNameSlave, uint size, uint password, uint timeout)
         {
-            return Device.GetMasterUnit().Slave_FoE_UploadReq((ushort)Address, fileNameMaster, fileNameSlave, size, password, timeout);
+            return Device.GetMasterUnit().SaveFileWithProgress((ushort)Address, fileNameMaster, fileNameSlave, size, password, timeout);
         }
 
         /// <summary>
@@ -1794,7 +1794,7 @@ namespace SeldaLor
         {
             slaveErr = null;
             if (Device.GetMasterUnit() != null)
-                return Device.GetMasterUnit().Slave_GetErrInfo(Address, out slaveErr);
+                return Device.GetMasterUnit().GetSlaveError(Address, out slaveErr);
             return false;
         }
 
@@ -1893,7 +1893,7 @@ namespace SeldaLor
         public bool SetSlaveStateByAddress(EcEtherCatState state)
         {
             if (Device.GetMasterUnit() != null)
-                return Device.GetMasterUnit().Slave_SetState((ushort)Address, state);
+                return Device.GetMasterUnit().ChangeState((ushort)Address, state);
             return false;
         }
 
@@ -1915,7 +1915,7 @@ namespace SeldaLor
         public bool IsSlavePresent()
         {
             if (Device.GetMasterUnit() != null)
-                return Device.GetMasterUnit().Slave_IsPresent(Address);
+                return Device.GetMasterUnit().IsSlavePresent(Address);
             return false;
         }
 
@@ -1928,7 +1928,7 @@ namespace SeldaLor
             if (Device.GetMasterUnit() == null)
                 return EcEtherCatState.EUnknown;
             else
-                return Device.GetMasterUnit().GetSlaveStateByAddress((ushort)Address);
+                return Device.GetMasterUnit().GetSlaveCurrentState((ushort)Address);
         }
 
         /// <summary>
@@ -1942,7 +1942,7 @@ namespace SeldaLor
             curState = EcEtherCatState.EUnknown;
             reqState = EcEtherCatState.EUnknown;
             if (Device.GetMasterUnit() != null)
-                return Device.GetMasterUnit().GetSlaveStateByAddress((ushort)Address, out curState, out reqState);
+                return Device.GetMasterUnit().TryReadSlaveStatesByAddress((ushort)Address, out curState, out reqState);
             return false;
         }
 
@@ -1953,7 +1953,7 @@ namespace SeldaLor
         public bool ClearSlaveErrorCounters()
         {
             if (Device.GetMasterUnit() != null)
-                return Device.GetMasterUnit().ClearErrorCounters((ushort)Address);
+                return Device.GetMasterUnit().ClearSlaveRegisters((ushort)Address);
             return false;
         }
 
@@ -1989,7 +1989,7 @@ namespace SeldaLor
         public bool IsSdoInfoSupported()
         {
             // The master unit is not null checked here, unlike the other master calls.
-            return Device.GetMasterUnit().GetSdoInfoSupported((ushort)Address);
+            return Device.GetMasterUnit().HasOdList(Address);
         }
 
         #endregion EtherCAT fail safe over ethernet - Slave Commands

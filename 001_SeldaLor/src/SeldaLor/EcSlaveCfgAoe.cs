@@ -86,7 +86,7 @@ namespace SeldaLor
                 };
                 // add transition
                 foreach (var trans in initCmd.Transition)
-                    cfgInitCmd.Transition.Add(trans);
+                    cfgInitCmd.Transition.Add((EcSlaveCfgInitCmd.ETransition)trans);
                 initCmds.Add(cfgInitCmd);
             }
 
@@ -234,7 +234,7 @@ namespace SeldaLor
 
             // add transition
             foreach (EcSlaveCfgInitCmd.ETransition trans in initCmd.Transition)
-                eniInitCmd.Transition.Add(trans);
+                eniInitCmd.Transition.Add((EcEniSlaveInitCmd.ETransition)trans);
 
             return eniInitCmd;
         }
@@ -475,7 +475,7 @@ namespace SeldaLor
                     };
                     // add transitions
                     foreach (EcSlaveCfgInitCmd.ETransition trans in initCmd.Transition)
-                        eniInitCmd.Transition.Add(trans);
+                        eniInitCmd.Transition.Add((EcEniSlaveInitCmd.ETransition)trans);
 
                     // add eni init command
                     return _slave.AoeData.AddInitCmd(eniInitCmd);
@@ -498,7 +498,7 @@ namespace SeldaLor
 
                     // add transitions
                     foreach(EcEniSlaveInitCmd.ETransition trans in initCmd.Transition)
-                        cfgInitCmd.Transition.Add(trans);
+                        cfgInitCmd.Transition.Add((EcSlaveCfgInitCmd.ETransition)trans);
 
                     // add cfg init command
                     list.Add(cfgInitCmd);
@@ -530,7 +530,7 @@ namespace SeldaLor
 
                     // add transitions
                     foreach (EcSlaveCfgInitCmd.ETransition trans in initCmd.Transition)
-                        dstInitCmd.Transition.Add(trans);
+                        dstInitCmd.Transition.Add((EcEniSlaveInitCmd.ETransition)trans);
 
                     // edit eni init command
                     return _slave.AoeData.EditInitCmd(dstInitCmd);

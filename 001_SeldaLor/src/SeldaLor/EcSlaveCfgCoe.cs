@@ -799,7 +799,7 @@ namespace SeldaLor
             /// <summary>
             /// Data type.
             /// </summary>
-            public EcEniOdDataType Type { get; set; }
+            public EcEniCoeOdDataType Type { get; set; }
 
             /// <summary>
             /// Data type bit length.
@@ -824,7 +824,7 @@ namespace SeldaLor
             /// <summary>
             /// Enum values, null if there are no.
             /// </summary>
-            public IEnumerable<EcEniOdEnumConstant> EnumValues { get; set; }
+            public IEnumerable<EcEniCoeOdEnumConstant> EnumValues { get; set; }
             // --------
 
             public OdSubEntry(EcEniEngine.EcEniSlaveCoe.CoeOdSubEntry coeOdObject)

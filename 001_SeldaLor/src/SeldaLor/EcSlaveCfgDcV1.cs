@@ -125,7 +125,7 @@ namespace SeldaLor
         //================================================================
         internal void Apply()
         {
-            if (!m_Slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.eDc))
+            if (!m_Slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.EDc))
             {   // DC not supported
                 return;
             }

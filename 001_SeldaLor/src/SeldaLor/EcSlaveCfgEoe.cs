@@ -47,7 +47,7 @@ namespace SeldaLor
         {
             // AssertArgument returns true when the check fails, so a null slave yields null
             // instead of an instance.
-            if (EcResources.Logger.InternalError.AssertArgument((slave != null), EcResources.EttcE1453))
+            if (EcResources.Logger.InternalError.AssertArgument((slave != null), EcResources.Resources.EttcE1453))
             {
                 return null;
             }
@@ -68,7 +68,7 @@ namespace SeldaLor
             EoeSettings settings = Settings;
 
             // only modify settings if slave supports EoE
-            if (m_Slave.EniSlave == null || !m_Slave.IsSupportedByEniSlave(EcEniSlave.EFeature.Eoe))
+            if (m_Slave.EniSlave == null || !m_Slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EEoe))
             {
                 return;
             }
@@ -92,7 +92,7 @@ namespace SeldaLor
 
                     foreach (EcEniSlaveInitCmd.ETransition transition in initCmdOrigin.Transition)
                     {
-                        initCmd.Transition.Add(transition);
+                        initCmd.Transition.Add((EcSlaveCfgInitCmd.ETransition)transition);
                     }
                     initCmds.Add(initCmd);
                 }
@@ -146,7 +146,7 @@ namespace SeldaLor
         /// </summary>
         public static EoeSettings CreateSettings(EcSlave slave, EcEniSlave eniSlave)
         {
-            if (EcResources.Logger.InternalError.AssertArgument((eniSlave != null), EcResources.EttcE1454))
+            if (EcResources.Logger.InternalError.AssertArgument((eniSlave != null), EcResources.Resources.EttcE1454))
             {
                 return null;
             }
@@ -164,11 +164,11 @@ namespace SeldaLor
         /// </summary>
         internal static void CopySettingsToEni(EoeSettings src, EcEniEngine.EcEniSlaveEoe.EoeSettings dst)
         {
-            if (EcResources.Logger.InternalError.AssertArgument((src != null), EcResources.EttcE1455))
+            if (EcResources.Logger.InternalError.AssertArgument((src != null), EcResources.Resources.EttcE1455))
             {
                 return;
             }
-            if (EcResources.Logger.InternalError.AssertArgument((dst != null), EcResources.EttcE1456))
+            if (EcResources.Logger.InternalError.AssertArgument((dst != null), EcResources.Resources.EttcE1456))
             {
                 return;
             }
@@ -192,11 +192,11 @@ namespace SeldaLor
         /// </summary>
         internal static void CopySettingsFromEni(EcSlave slave, EcEniEngine.EcEniSlaveEoe.EoeSettings src, EoeSettings dst)
         {
-            if (EcResources.Logger.InternalError.AssertArgument((src != null), EcResources.EttcE1455))
+            if (EcResources.Logger.InternalError.AssertArgument((src != null), EcResources.Resources.EttcE1455))
             {
                 return;
             }
-            if (EcResources.Logger.InternalError.AssertArgument((dst != null), EcResources.EttcE1457))
+            if (EcResources.Logger.InternalError.AssertArgument((dst != null), EcResources.Resources.EttcE1457))
             {
                 return;
             }
@@ -234,9 +234,9 @@ namespace SeldaLor
             /// </summary>
             public ItemListInitCmd(List<InitCmd> list)
             {
-                if (EcResources.Logger.InternalError.AssertListArgument(list, EcResources.EttcE1458))
+                if (EcResources.Logger.InternalError.AssertListArgument(list, EcResources.Resources.EttcE1458))
                 {
-                    throw new ArgumentNullException(EcResources.EttcE1459);
+                    throw new ArgumentNullException(EcResources.Resources.EttcE1459);
                 }
                 m_List = list;
             }
@@ -302,7 +302,7 @@ namespace SeldaLor
 
                     foreach (EcEniSlaveInitCmd.ETransition transition in src.Transition)
                     {
-                        initCmd.Transition.Add(transition);
+                        initCmd.Transition.Add((EcSlaveCfgInitCmd.ETransition)transition);
                     }
 
                     dst.Add(initCmd);
@@ -336,7 +336,7 @@ namespace SeldaLor
 
                     foreach (EcEniSlaveInitCmd.ETransition transition in from.Transition)
                     {
-                        to.Transition.Add(transition);
+                        to.Transition.Add((EcSlaveCfgInitCmd.ETransition)transition);
                     }
                     return true;
                 }

@@ -1,6 +1,6 @@
 namespace SeldaLor
 {
-    using EcEniEngine.EcEniGateway; /* EGatewayType */
+    using static EcEniEngine.EcEniGateway; /* EGatewayType */
     using EcWrapperDotNet;
     using System;
     using System.Collections.Generic;
@@ -24,7 +24,7 @@ namespace SeldaLor
 
         #region Accessors
         // no type validation is required, since GatewayType.EGateway_MDP is provided explicitly
-        internal EcGatewayMdp GetGateway() { return slave.Gateways.GetByType(EGatewayType.EGateway_MDP) as EcGatewayMdp; }
+        internal EcGatewayMdp GetGateway() { return slave.Gateways.GetByType(EGatewayType.MDP) as EcGatewayMdp; }
         #region Properties
         public ReadOnlyCollection<Slot> Slots { get; set; }
         public ReadOnlyCollection<Module> Modules { get; set; }
@@ -705,7 +705,7 @@ namespace SeldaLor
 
             // The check runs only when the current slave supports the MDP feature; otherwise true
             // is returned without comparing anything.
-            if (Slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.MDP))
+            if (Slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.EMdp))
             {
                 List<ModuleEntry> entries = new List<ModuleEntry>();
                 foreach (Module module in newSlave.GetMdpConfig().Modules)

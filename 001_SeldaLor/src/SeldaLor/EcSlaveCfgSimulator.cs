@@ -321,7 +321,7 @@ namespace SeldaLor
                 // second, running-master minimum when the master state is above zero.
                 if (device.IsMasterVersionSmaller(EcText.Instance.RemoteSimulationMinVersion, true) || (device.IsMasterVersionSmaller(EcText.Instance.RemoteSimulationMinVersionRunning, true) && device.GetMasterState() > 0))
                 {
-                    device.AppInstance.EniEngine.Notify(EcEniEngine.EcEniEngineCode.EInternalError, EcText.Instance.StartRemoteSimulationNotPossible);
+                    device.AppInstance.EniEngine.Notify(EcEniEngine.EcEniEngineCode.InternalError, EcText.Instance.StartRemoteSimulationNotPossible);
                     device.Disconnect();
                     return false;
                 }
@@ -349,23 +349,23 @@ namespace SeldaLor
         /// <summary>
         /// Generates the OD of slave without using last or controller scans
         /// </summary>
-        public EcEsiInfoOd GenerateOfflineOd()
+        public EcInfoOd GenerateOfflineOd()
         {
             try
             {
                 MemoryStream stream = new MemoryStream();
                 // The OD is built from the offline CoE entries only; no live scan is read.
-                EcEsiInfoOd profile = slave.EniSlave.CoeData.GenerateOd(slave.EniSlave.CoeData.OdEntries);
+                EcInfoOd profile = slave.EniSlave.CoeData.GenerateOd(slave.EniSlave.CoeData.OdEntries);
 
                 // Add additional MDP info
-                if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.Mdp))
+                if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdp))
                 {
-                    EcGatewayMdp mdp = slave.Gateways.GetByType(EcEniGateway.EGatewayType.Mdp) as EcGatewayMdp;
+                    EcGatewayMdp mdp = slave.Gateways.GetByType(EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
                     // The MDP patch runs only when a gateway holds at least one slot/module pair;
                     // otherwise the generated 0xF010 entries are kept as they are.
                     if (mdp != null && mdp.SlotModulePairs != null && mdp.SlotModulePairs.Count > 0)
                     {
-                        foreach (KeyValuePair<uint, EcEsiInfoOdObject> objTyp in profile.Objects)
+                        foreach (KeyValuePair<uint, EcInfoOdObject> objTyp in profile.Objects)
                         {
                             // Only object 0xF010 is rewritten; every other object keeps its
                             // generated sub items.
@@ -377,12 +377,12 @@ namespace SeldaLor
 
                                 // Add default number of modules
 
-                                EcEsiInfoOdSubItem defDevSubCountItem = new EcEsiInfoOdSubItem(objTyp.Value.Info);
+                                EcInfoOdSubItem defDevSubCountItem = new EcInfoOdSubItem(objTyp.Value.Info);
                                 // Sub index 0 holds the module count as one byte, so the count is
                                 // truncated if more than 255 pairs exist; for example 3 pairs give
                                 // the byte 0x03.
                                 byte[] numberOfSlotModulesArray = new byte[] { (byte)mdp.SlotModulePairs.Count };
-                                defDevSubCountItem.Info = new EcEsiInfoOdObjectInfo() { DefaultData = numberOfSlotModulesArray };
+                                defDevSubCountItem.Info = new EcInfoOdObjectInfo() { DefaultData = numberOfSlotModulesArray };
                                 defDevSubCountItem.Name = EcEsiText.Get(objTyp.Value.Name);
                                 objTyp.Value.Info.SubItems.Add(defDevSubCountItem);
 
@@ -390,11 +390,11 @@ namespace SeldaLor
 
                                 foreach (EcGatewayMdp.SlotModule defSlotModul in mdp.SlotModulePairs)
                                 {
-                                    EcEsiInfoOdSubItem defDevSubItem = new EcEsiInfoOdSubItem(objTyp.Value.Info);
+                                    EcInfoOdSubItem defDevSubItem = new EcInfoOdSubItem(objTyp.Value.Info);
                                     // One sub item per slot in gateway order; BitConverter uses
                                     // the host byte order, which is little-endian on the usual
                                     // .NET Framework platforms.
-                                    defDevSubItem.Info = new EcEsiInfoOdObjectInfo() { DefaultData = BitConverter.GetBytes(defSlotModul.ModuleEntry.ModuleIdent) };
+                                    defDevSubItem.Info = new EcInfoOdObjectInfo() { DefaultData = BitConverter.GetBytes(defSlotModul.ModuleEntry.ModuleIdent) };
                                     defDevSubItem.Name = EcEsiText.Get(objTyp.Value.Name);
                                     objTyp.Value.Info.SubItems.Add(defDevSubItem);
                                 }
@@ -444,7 +444,7 @@ namespace SeldaLor
         public void GenerateOnlineOd()
         {
             // Slaves without the online OD feature leave the profile untouched, with no message.
-            if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.OnlineOd))
+            if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.ECoeSdoInfo))
             {
                 // Create online access to INFO section
                 EcSlaveDiagCoe diagCoe = EcSlaveDiagCoe.Create(slave);
@@ -606,12 +606,12 @@ namespace SeldaLor
         /// Turns an ESI-style profile into CoE OD entries in three steps: ESI OD, then ENI OD, then
         /// CoE entries, each using the slave's ENI data.
         /// </summary>
-        public List<EcEniSlaveCoe.CoeOdEntry> ConvertOd(EcEsiInfoOd profile)
+        public List<EcEniSlaveCoe.CoeOdEntry> ConvertOd(EcInfoOd profile)
         {           
             EcEsiOdCreator creator = new EcEsiOdCreator(new EcEsiConfigSlave(new EcEsiConfigDevice(new EcEsiEngineApp())));
             EcEsiOd esiObjectDictionary = creator.CreateOd(new EcEsiEngineApp(), profile);
-            EcEniOdCreator eniOdCreator = new EcEniOdCreator(slave.EniSlave);
-            EcEniOd eniObjectDictionary = eniOdCreator.ConvertsEsiOdToEniOd(esiObjectDictionary);
+            EcEniCoeOdCreator eniOdCreator = new EcEniCoeOdCreator(slave.EniSlave);
+            EcEniCoeOd eniObjectDictionary = eniOdCreator.ConvertsEsiOdToEniOd(esiObjectDictionary);
             return slave.EniSlave.CoeData.ConvertEniOdToCoeOdEntries(eniObjectDictionary);
         }
 
@@ -620,7 +620,7 @@ namespace SeldaLor
         /// null when the value cannot be converted or the data type is not complex, and returns the
         /// profile unchanged when an object with sub items is addressed without a sub index.
         /// </summary>
-        public EcEsiInfoOd WriteCoeEntryValue(EcEniSlaveCoe.CoeOdSubEntry coeEntry, UInt32 index, UInt32? subIndex, Object valueToWrite, string type)
+        public EcInfoOd WriteCoeEntryValue(EcEniSlaveCoe.CoeOdSubEntry coeEntry, UInt32 index, UInt32? subIndex, Object valueToWrite, string type)
         {
             try
             {
@@ -628,8 +628,8 @@ namespace SeldaLor
 
                 // Works on a fresh copy taken from the stored XML; nothing is kept unless the
                 // profile is saved again at the end.
-                EcEsiInfoOd objectProfile = DeserializeProfile(slave.SimulatorData.Settings.Profile);
-                foreach (KeyValuePair<uint, EcEsiInfoOdObject> objTyp in objectProfile.Objects)
+                EcInfoOd objectProfile = DeserializeProfile(slave.SimulatorData.Settings.Profile);
+                foreach (KeyValuePair<uint, EcInfoOdObject> objTyp in objectProfile.Objects)
                 {   
                     // If no object has the given index, the loop ends with no change, and the
                     // profile is still saved and returned.
@@ -638,7 +638,7 @@ namespace SeldaLor
                         if (subIndex == null)
                         {
                             if (objTyp.Value.Info == null)
-                                objTyp.Value.Info = new EcEsiInfoOdObjectInfo();
+                                objTyp.Value.Info = new EcInfoOdObjectInfo();
 
                             // A whole-object write onto an object that has sub items returns
                             // without writing to the stored profile.
@@ -665,24 +665,24 @@ namespace SeldaLor
                             {
                                 bool foundValue = false;
                                 //get object for subIndex element.
-                                foreach (EcEsiInfoOdDataType dataTyp in objectProfile.DataTypes.Entries)
+                                foreach (EcInfoOdDataType dataTyp in objectProfile.DataTypes.Entries)
                                 {
                                     //check if type is the correct one which should be written
                                     if (dataTyp.Name == objTyp.Value.TypeName)
                                     {
                                         // For a simple data type the sub index is ignored and the
                                         // object's own default value is replaced.
-                                        if (dataTyp is EcEsiInfoOdDataTypeSimple)
+                                        if (dataTyp is EcInfoOdDataTypeSimple)
                                         {
                                             if (objTyp.Value.Info == null)
-                                                objTyp.Value.Info = new EcEsiInfoOdObjectInfo();
+                                                objTyp.Value.Info = new EcInfoOdObjectInfo();
 
                                             objTyp.Value.Info.DefaultData = valueToWriteAsBytes;
                                             break;
                                         }
                                         else
                                         {
-                                            EcEsiInfoOdDataTypeComplex cdata = dataTyp as EcEsiInfoOdDataTypeComplex;
+                                            EcInfoOdDataTypeComplex cdata = dataTyp as EcInfoOdDataTypeComplex;
                                             if (cdata != null)
                                             {
                                                 // A complex type with exactly two sub items whose
@@ -1017,18 +1017,18 @@ namespace SeldaLor
             return true;
         }
 
-        public EcEsiInfoOd DeserializeProfile(XmlDocument settingsProfile)
+        public EcInfoOd DeserializeProfile(XmlDocument settingsProfile)
         {
             // Assert argument
             if (InternalError.AssertArgument(settingsProfile != null, EcText.Instance.InternalErrorNullOrEmptyArgument))
                 return null;
-            EcEsiSerializationInfo si = new EcEsiSerializationInfo()
+            EcSerializationInfo si = new EcSerializationInfo()
             {
-                FileType = EcEsiSerializationInfo.EFileType.Esi,
+                FileType = EcSerializationInfo.EFileType.EEsi,
                 LanguageTag = EcText.Instance.LangKeyDefault
             };
-            //create an instance of EcEsiInfoOd
-            EcEsiInfoOd objectProfile = new EcEsiInfoOd();
+            //create an instance of EcInfoOd
+            EcInfoOd objectProfile = new EcInfoOd();
 
 
             // Only the device profile node is read, as ESI in the default language; if that fails

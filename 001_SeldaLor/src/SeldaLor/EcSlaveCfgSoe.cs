@@ -103,7 +103,7 @@ namespace SeldaLor
                         };
 
                     foreach (EcEniSlaveInitCmd.ETransition eniTransition in eniInitCmd.Transition)
-                        initCmd.Transition.Add(eniTransition);
+                        initCmd.Transition.Add((EcSlaveCfgInitCmd.ETransition)eniTransition);
 
                     InitCmds.Add(initCmd);
                 }
@@ -143,7 +143,7 @@ namespace SeldaLor
                 };
 
             foreach (EcSlaveCfgInitCmd.ETransition eniTransition in initCmd.Transition)
-                eniInitCmd.Transition.Add(eniTransition);
+                eniInitCmd.Transition.Add((EcEniSlaveInitCmd.ETransition)eniTransition);
 
             return eniInitCmd;
         }
@@ -164,7 +164,7 @@ namespace SeldaLor
                 };
 
             foreach (EcEniSlaveInitCmd.ETransition eniTransition in initCmd.Transition)
-                eniInitCmd.Transition.Add(eniTransition);
+                eniInitCmd.Transition.Add((EcSlaveCfgInitCmd.ETransition)eniTransition);
 
             return eniInitCmd;
         }
@@ -292,7 +292,7 @@ namespace SeldaLor
                     };
 
                     foreach (EcSlaveCfgInitCmd.ETransition transition in localInitCmd.Transition)
-                        eniInitCmd.Transition.Add(transition);
+                        eniInitCmd.Transition.Add((EcEniSlaveInitCmd.ETransition)transition);
 
                     return _eniSlave.SoeData.AddInitCmd(eniInitCmd);
                 }
@@ -313,7 +313,7 @@ namespace SeldaLor
                     };
 
                     foreach (EcEniSlaveInitCmd.ETransition transition in eniInitCmd.Transition)
-                        localInitCmd.Transition.Add(transition);
+                        localInitCmd.Transition.Add((EcSlaveCfgInitCmd.ETransition)transition);
 
                     list.Add(localInitCmd);
                     return true;
@@ -340,7 +340,7 @@ namespace SeldaLor
                     eniInitCmd.Transition.Clear();
 
                     foreach (EcSlaveCfgInitCmd.ETransition transition in localInitCmd.Transition)
-                        eniInitCmd.Transition.Add(transition);
+                        eniInitCmd.Transition.Add((EcEniSlaveInitCmd.ETransition)transition);
 
                     return _eniSlave.SoeData.EditInitCmd(eniInitCmd);
                 }
@@ -362,7 +362,7 @@ namespace SeldaLor
                     localInitCmd.Transition.Clear();
 
                     foreach (EcEniSlaveInitCmd.ETransition transition in eniInitCmd.Transition)
-                        localInitCmd.Transition.Add(transition);
+                        localInitCmd.Transition.Add((EcSlaveCfgInitCmd.ETransition)transition);
                        
                     return true;
                 }
@@ -574,9 +574,9 @@ namespace SeldaLor
             private uint _subIndex;
             private object _value;
             private string _valueAsString;
-            private EcEniOdDataType _type;
+            private EcEniCoeOdDataType _type;
             private string _typeAsString;
-            private IEnumerable<EcEniOdEnumConstant> _enumValues;
+            private IEnumerable<EcEniCoeOdEnumConstant> _enumValues;
 
             public OdEntry Parent
             {
@@ -608,7 +608,7 @@ namespace SeldaLor
                 set { _valueAsString = value; }
             }
 
-            public EcEniOdDataType Type
+            public EcEniCoeOdDataType Type
             {
                 get { return _type; }
                 set { _type = value; }
@@ -620,7 +620,7 @@ namespace SeldaLor
                 set { _typeAsString = value; }
             }
 
-            public IEnumerable<EcEniOdEnumConstant> EnumValues
+            public IEnumerable<EcEniCoeOdEnumConstant> EnumValues
             {
                 get { return _enumValues; }
                 set { _enumValues = value; }

@@ -121,7 +121,7 @@ namespace SeldaLor
             byte[] aEepromData = null;
 
             // get all data
-            if (!m_oSlave.Device.B().TryReadEeprom((UInt16)m_oSlave.Address,
+            if (!m_oSlave.Device.GetMasterUnit().TryReadEeprom((UInt16)m_oSlave.Address,
                     EEPROM_ARRAY_WORD_BASE_ADDRESS, 138,
                     out aEepromData))
             {
@@ -215,7 +215,7 @@ namespace SeldaLor
                 eepromEntry.Length, eepromEntry.Type, newValue.ToString());
 
             if (data != null &&
-                m_oSlave.Device.B().WriteSdo((UInt16)m_oSlave.Address,
+                m_oSlave.Device.GetMasterUnit().WriteSdo((UInt16)m_oSlave.Address,
                     (UInt16)eepromEntry.Offset, data))
             {
                 return true;
@@ -238,7 +238,7 @@ namespace SeldaLor
         public bool ReadCompleteEeprom(UInt16 wEepromStartOffset, UInt32 dataSize, out byte[] data, UInt32 timeout)
         {
             // wEepromStartOffset is a word address and dataSize is in bytes.
-            return m_oSlave.Device.B().UploadSdoBuffer((UInt16)m_oSlave.Address, wEepromStartOffset, dataSize,
+            return m_oSlave.Device.GetMasterUnit().UploadSdoBuffer((UInt16)m_oSlave.Address, wEepromStartOffset, dataSize,
                 out data, timeout);
         }
 
@@ -254,7 +254,7 @@ namespace SeldaLor
         /// </returns>
         public bool WriteCompleteEeprom(UInt16 wEepromStartOffset, byte[] data, UInt32 timeout)
         {
-            return m_oSlave.Device.B().WriteSdoWithTimeout((UInt16)m_oSlave.Address, wEepromStartOffset, data, timeout);
+            return m_oSlave.Device.GetMasterUnit().WriteSdoWithTimeout((UInt16)m_oSlave.Address, wEepromStartOffset, data, timeout);
         }
 
         /// <summary>
@@ -269,7 +269,7 @@ namespace SeldaLor
             byte[] aTemp = null;
 
             // Reads the EtherCAT configured slave address
-            if (!m_oSlave.Device.B().TryReadEeprom((UInt16)m_oSlave.Address, 0x0004, 0x0004,
+            if (!m_oSlave.Device.GetMasterUnit().TryReadEeprom((UInt16)m_oSlave.Address, 0x0004, 0x0004,
                  out aTemp))
             {
                 return false;

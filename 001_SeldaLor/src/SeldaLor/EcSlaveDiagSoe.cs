@@ -68,7 +68,7 @@ namespace SeldaLor
     public bool Read(byte chn, uint idn, uint size, out byte[] data)
     {
       // The idn is cast to ushort, so only its low 16 bits are sent; 0x10005 becomes 0x0005.
-      if (m_Slave.Device.EcMasterGet().AoeReqRead(m_Slave.Address, chn, (ushort)idn, size, out data))
+      if (m_Slave.Device.GetMasterUnit().TryReadEepromBlock(m_Slave.Address, chn, (ushort)idn, size, out data))
       {
         return true;
       }
@@ -85,7 +85,7 @@ namespace SeldaLor
     public bool Write(byte chn, uint idn, byte[] data)
     {
       // Same 16-bit truncation of idn as in Read.
-      if (m_Slave.Device.EcMasterGet().AoeReqWrite(m_Slave.Address, chn, (ushort)idn, data))
+      if (m_Slave.Device.GetMasterUnit().WriteEepromBlock(m_Slave.Address, chn, (ushort)idn, data))
       {
         return true;
       }
@@ -103,7 +103,7 @@ namespace SeldaLor
     {
       // A state value of 1 or lower means the slave is not ready for mailbox traffic, so nothing
       // is loaded and OdEntries keeps its previous content.
-      if (m_Slave != null && (int)m_Slave.Device.EcMasterGet().EcStateGet((ushort)m_Slave.Address) <= 1)
+      if (m_Slave != null && (int)m_Slave.Device.GetMasterUnit().GetSlaveState((ushort)m_Slave.Address) <= 1)
         return false;
 
       //retrieve od entries and transform to our own entries
@@ -279,7 +279,7 @@ namespace SeldaLor
       /// <summary>
       /// The source row entry, and the target that WriteOdEntry writes into.
       /// </summary>
-      private EcEniOdEntry m_Param;
+      private EcEniCoeOdEntry m_Param;
       /// <summary>
       /// Parent node
       /// </summary>
@@ -310,14 +310,14 @@ namespace SeldaLor
       /// <summary>
       /// Values of enumeration
       /// </summary>
-      public IEnumerable<EcEniOdEnumConstant> EnumValues { get; set; }
+      public IEnumerable<EcEniCoeOdEnumConstant> EnumValues { get; set; }
 
-      internal EcEniOdEntry GetSourceEntry()
+      internal EcEniCoeOdEntry GetSourceEntry()
       {
         return m_Param;
       }
 
-      internal void SetSourceEntry(EcEniOdEntry value)
+      internal void SetSourceEntry(EcEniCoeOdEntry value)
       {
         m_Param = value;
       }

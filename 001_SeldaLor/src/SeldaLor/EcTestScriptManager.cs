@@ -503,7 +503,7 @@ namespace SeldaLor
                     }
                     // Module moves need the slave's modular device profile gateway. Slaves without
                     // one fail the step.
-                    EcGatewayMdp    mdp         = slave.Gateways.GetByType(EcEniGateway.EGatewayType.EMdp) as EcGatewayMdp;
+                    EcGatewayMdp    mdp         = slave.Gateways.GetByType(EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
                     if (mdp == null)
                     {
                         return false;
@@ -543,7 +543,7 @@ namespace SeldaLor
                     {
                         return false;
                     }
-                    EcGatewayMdp    mdp         = slave.Gateways.GetByType(EcEniGateway.EGatewayType.EMdp) as EcGatewayMdp;
+                    EcGatewayMdp    mdp         = slave.Gateways.GetByType(EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
                     if (mdp == null)
                     {
                         return false;
@@ -701,6 +701,11 @@ namespace SeldaLor
             }
             return  values;
         }
+
+        /// <summary>
+        /// Token of a slave that is not given; ConvertSlaveToken maps it to uint.MaxValue.
+        /// </summary>
+        internal static string NotSpecifiedToken { get { return AppStrings.ResourceStrings.fS(); } }
 
         /// <summary>
         /// Turns a slave token into an address. One special token maps to uint.MaxValue and the

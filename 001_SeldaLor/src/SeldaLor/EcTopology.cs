@@ -900,7 +900,7 @@ namespace SeldaLor
                     {
                         // A backplane port is skipped only for an MDP-capable imported safety
                         // slave. Every other port is kept.
-                        if ( itPort.Type != EcSlave.SlavePort.PortType.EBackplane || !it.IsSupportedByEniSlave( EcEniSlave.EFeature.E_FEATURE_MDP ) || !it.IsImportedSafetySlave )
+                        if ( itPort.Type != EcSlave.SlavePort.PortType.EBackplane || !it.IsSupportedByEniSlave( EcEniSlave.EFeature.EMdp ) || !it.IsImportedSafetySlave )
                         {
                             ports.Add( itPort.Name, itPort.Type );
 
@@ -912,7 +912,7 @@ namespace SeldaLor
                     }
 
                     // Add the backplane port manually
-                    if (it.IsSupportedByEniSlave(EcEniSlave.EFeature.E_FEATURE_MDP) && !it.IsImportedSafetySlave && slvBackplanes == 0)
+                    if (it.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdp) && !it.IsImportedSafetySlave && slvBackplanes == 0)
                     {
                         ports.Add(EcSlave.SlavePort.PortName.EPortBackplane, EcSlave.SlavePort.PortType.EBackplane);
                     }
@@ -1067,11 +1067,11 @@ namespace SeldaLor
 
                 foreach ( var it in sortedSlaveList )
                 {
-                    if ( it.IsSupportedByEniSlave( EcEniSlave.EFeature.E_FEATURE_MDP ) )
+                    if ( it.IsSupportedByEniSlave( EcEniSlave.EFeature.EMdp ) )
                     {
                         var slaveData = it;
 
-                        var gateway = slaveData.Gateways.GetByType(EcEniGateway.EGatewayType.SLOT_PRESENCE) as EcGatewayMdp;
+                        var gateway = slaveData.Gateways.GetByType(EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
                         if ( gateway != null )
                         {
                             // Each module is parented to the previous one, so slots form a chain

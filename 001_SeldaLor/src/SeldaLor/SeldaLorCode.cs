@@ -38,6 +38,7 @@ namespace SeldaLor
         EInfTrigger = 213,
         EInfFoeDownload = 214,
         EInfFoeUpload = 215,
+        EInfAllSlavesArePresent = 216,
         EWrnBase = 300,
         EWrnBusMismatch = 301,
         EWrnMdpScanFailed = 302,
@@ -81,6 +82,7 @@ namespace SeldaLor
         EErrFrameLoss = 419,
         EErrSlaveInvalidFrameDetected = 420,
         EErrSlaveRxErrorDetected = 421,
-        EErrSlaveLostLinkDetected = 422
+        EErrSlaveLostLinkDetected = 422,
+        EErrAtLeastOneSlaveIsLost = 423
     }
 }

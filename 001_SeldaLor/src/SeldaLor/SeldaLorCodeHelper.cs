@@ -175,101 +175,101 @@ namespace SeldaLor
             switch (code)
             {
                 case SeldaLorCode.EInfAllSlavesAreInOp:
-                    return LogMsg.ECFG_CORE_INF_ALL_SLAVES_ARE_IN_OP;
+                    return LogMsg.EInfAllSlavesAreInOp;
                 case SeldaLorCode.EInfEthernetCableConnected:
-                    return LogMsg.ECFG_CORE_INF_ETHERNET_CABLE_CONNECTED;
+                    return LogMsg.EInfEthernetCableConnected;
                 case SeldaLorCode.EInfMasterStateChanged:
-                    return LogMsg.ECFG_CORE_INF_MASTER_STATE_CHANGED;
+                    return LogMsg.EInfMasterStateChanged;
                 case SeldaLorCode.EInfScannedBus:
-                    return LogMsg.ECFG_CORE_INF_SCANNED_BUS;
+                    return LogMsg.EInfScannedBus;
                 case SeldaLorCode.EInfSlaveRemoved:
-                    return LogMsg.ECFG_CORE_INF_SLAVE_REMOVED;
+                    return LogMsg.EInfSlaveRemoved;
                 case SeldaLorCode.EInfSlaveAdded:
-                    return LogMsg.ECFG_CORE_INF_SLAVE_ADDED;
+                    return LogMsg.EInfSlaveAdded;
                 case SeldaLorCode.EInfChangedTopology:
-                    return LogMsg.ECFG_CORE_INF_CHANGED_TOPOLOGY;
+                    return LogMsg.EInfChangedTopology;
                 case SeldaLorCode.EInfUnableToHandleCoeOdType:
-                    return LogMsg.ECFG_CORE_INF_UNABLE_TO_HANDLE_COE_OD_TYPE;
+                    return LogMsg.EInfUnableToHandleCoeOdType;
                 case SeldaLorCode.EInfConfigFileVersion:
-                    return LogMsg.ECFG_CORE_INF_CFG_FILE_VERSION;
+                    return LogMsg.EInfConfigFileVersion;
                 case SeldaLorCode.EInfCoeDownload:
-                    return LogMsg.ECFG_CORE_INF_COE_DOWNLOAD;
+                    return LogMsg.EInfCoeDownload;
                 case SeldaLorCode.EInfCoeUpload:
-                    return LogMsg.ECFG_CORE_INF_COE_UPLOAD;
+                    return LogMsg.EInfCoeUpload;
                 case SeldaLorCode.EInfTrigger:
-                    return LogMsg.ECFG_CORE_INF_TRIGGER;
+                    return LogMsg.EInfTrigger;
                 case SeldaLorCode.EInfFoeDownload:
-                    return LogMsg.ECFG_CORE_INF_FOE_DOWNLOAD;
+                    return LogMsg.EInfFoeDownload;
                 case SeldaLorCode.EInfFoeUpload:
-                    return LogMsg.ECFG_CORE_INF_FOE_UPLOAD;
+                    return LogMsg.EInfFoeUpload;
                 case SeldaLorCode.EWrnBusMismatch:
-                    return LogMsg.ECFG_CORE_WRN_BUS_MISMATCH;
+                    return LogMsg.EWrnBusMismatch;
                 case SeldaLorCode.EWrnMdpScanFailed:
-                    return LogMsg.ECFG_CORE_WRN_MDP_SCAN_FAILED;
+                    return LogMsg.EWrnMdpScanFailed;
                 case SeldaLorCode.EWrnPdoUploadFailed:
-                    return LogMsg.ECFG_CORE_WRN_PDO_UPLOAD_FAILED;
+                    return LogMsg.EWrnPdoUploadFailed;
                 case SeldaLorCode.EWrnSlaveHasUnexpectedState:
-                    return LogMsg.ECFG_CORE_WRN_SLAVE_HAS_UNEXPECTED_STATE;
+                    return LogMsg.EWrnSlaveHasUnexpectedState;
                 case SeldaLorCode.EWrnConfigFileFromOtherComputer:
-                    return LogMsg.ECFG_CORE_WRN_CONFIG_FILE_FROM_OTHER_COMPUTER;
+                    return LogMsg.EWrnConfigFileFromOtherComputer;
                 case SeldaLorCode.EWrnDeviceUsesOldEmiFile:
-                    return LogMsg.ECFG_CORE_WRN_DEVICE_USES_OLD_EMI_FILE;
+                    return LogMsg.EWrnDeviceUsesOldEmiFile;
                 case SeldaLorCode.EWrnConfigFileFromOtherProductVersion:
-                    return LogMsg.ECFG_CORE_WRN_CFG_FILE_FROM_OTHER_PRODUCT_VERSION;
+                    return LogMsg.EWrnConfigFileFromOtherProductVersion;
                 case SeldaLorCode.EWrnLineCrossed:
-                    return LogMsg.ECFG_CORE_WRN_LINE_CROSSED;
+                    return LogMsg.EWrnLineCrossed;
                 case SeldaLorCode.EWrnLineCrossedUnsupported:
-                    return LogMsg.ECFG_CORE_WRN_LINE_CROSSED_UNSUPPORTED;
+                    return LogMsg.EWrnLineCrossedUnsupported;
                 case SeldaLorCode.EWrnWrongMdpSlotNr:
-                    return LogMsg.ECFG_CORE_WRN_WRONG_MDP_SLOT_NR;
+                    return LogMsg.EWrnWrongMdpSlotNr;
                 case SeldaLorCode.EWrnMdpRegisterDoesNotExist:
-                    return LogMsg.ECFG_CORE_WRN_MDP_REGISTER_DOES_NOT_EXIST;
+                    return LogMsg.EWrnMdpRegisterDoesNotExist;
                 case SeldaLorCode.EWrnVariableNotForced:
-                    return LogMsg.ECFG_CORE_WRN_VARIABLE_NOT_FORCED;
+                    return LogMsg.EWrnVariableNotForced;
                 case SeldaLorCode.EWrnSlaveInvalidFrameDetected:
-                    return LogMsg.ECFG_CORE_WRN_SLAVE_INVALID_FRAME_DETECTED;
+                    return LogMsg.EWrnSlaveInvalidFrameDetected;
                 case SeldaLorCode.EWrnSlaveRxErrorDetected:
-                    return LogMsg.ECFG_CORE_WRN_SLAVE_RX_ERROR_DETECTED;
+                    return LogMsg.EWrnSlaveRxErrorDetected;
                 case SeldaLorCode.EWrnSlaveLostLinkDetected:
-                    return LogMsg.ECFG_CORE_WRN_SLAVE_LOST_LINK_DETECTED;
+                    return LogMsg.EWrnSlaveLostLinkDetected;
                 case SeldaLorCode.EWrnUnsecureRasServer:
-                    return LogMsg.ECFG_CORE_WRN_UNSECURE_RAS_SERVER;
+                    return LogMsg.EWrnUnsecureRasServer;
                 case SeldaLorCode.EErrFailedToDetermineSlavePort:
-                    return LogMsg.ECFG_CORE_ERR_FAILED_TO_DETERMINE_SLAVE_PORT;
+                    return LogMsg.EErrFailedToDetermineSlavePort;
                 case SeldaLorCode.EErrInvalidIpAddress:
-                    return LogMsg.ECFG_CORE_ERR_INVALID_IP_ADDRESS;
+                    return LogMsg.EErrInvalidIpAddress;
                 case SeldaLorCode.EErrNoEsiModuleFoundInCache:
-                    return LogMsg.ECFG_CORE_ERR_NO_ESI_MODULE_FOUND_IN_CACHE;
+                    return LogMsg.EErrNoEsiModuleFoundInCache;
                 case SeldaLorCode.EErrCoeEmergency:
-                    return LogMsg.ECFG_CORE_ERR_COE_EMERGENCY;
+                    return LogMsg.EErrCoeEmergency;
                 case SeldaLorCode.EErrCreateMailboxTransferBufferFailed:
-                    return LogMsg.ECFG_CORE_ERR_CREATE_MAILBOX_TRANSFER_BUFFER_FAILED;
+                    return LogMsg.EErrCreateMailboxTransferBufferFailed;
                 case SeldaLorCode.EErrNotAllSlavesAreInOp:
-                    return LogMsg.ECFG_CORE_ERR_NOT_ALL_SLAVES_ARE_IN_OP;
+                    return LogMsg.EErrNotAllSlavesAreInOp;
                 case SeldaLorCode.EErrEthernetCableNotConnected:
-                    return LogMsg.ECFG_CORE_ERR_ETHERNET_CABLE_NOT_CONNECTED;
+                    return LogMsg.EErrEthernetCableNotConnected;
                 case SeldaLorCode.EErrChangingTopologyFailed:
-                    return LogMsg.ECFG_CORE_ERR_CHANGING_TOPOLOGY_FAILED;
+                    return LogMsg.EErrChangingTopologyFailed;
                 case SeldaLorCode.EErrInternal:
-                    return LogMsg.ECFG_CORE_ERR_INTERNAL;
+                    return LogMsg.EErrInternal;
                 case SeldaLorCode.EErrInCompatibleConfigFileVersion:
-                    return LogMsg.ECFG_CORE_ERR_CFG_FILE_VERSION;
+                    return LogMsg.EErrInCompatibleConfigFileVersion;
                 case SeldaLorCode.EErrSlaveIsNotSupportedFromMaster:
-                    return LogMsg.ECFG_CORE_ERR_SLAVE_IS_NOT_SUPPORTED_FROM_MASTER;
+                    return LogMsg.EErrSlaveIsNotSupportedFromMaster;
                 case SeldaLorCode.EErrConvertingProjectFailed:
-                    return LogMsg.ECFG_CORE_ERR_CONVERTING_PROJECT_FAILED;
+                    return LogMsg.EErrConvertingProjectFailed;
                 case SeldaLorCode.EErrUnconnectedSlaveFound:
-                    return LogMsg.ECFG_CORE_ERR_UNCONNECTED_SLAVE_FOUND;
+                    return LogMsg.EErrUnconnectedSlaveFound;
                 case SeldaLorCode.EErrMaxNumberOfSlavesExceeded:
-                    return LogMsg.ECFG_CORE_ERR_MAX_NUMBER_OF_SLAVES_EXCEEDED;
+                    return LogMsg.EErrMaxNumberOfSlavesExceeded;
                 case SeldaLorCode.EErrFrameLoss:
-                    return LogMsg.ECFG_CORE_ERR_FRAME_LOSS;
+                    return LogMsg.EErrFrameLoss;
                 case SeldaLorCode.EErrSlaveInvalidFrameDetected:
-                    return LogMsg.ECFG_CORE_ERR_SLAVE_INVALID_FRAME_DETECTED;
+                    return LogMsg.EErrSlaveInvalidFrameDetected;
                 case SeldaLorCode.EErrSlaveRxErrorDetected:
-                    return LogMsg.ECFG_CORE_ERR_SLAVE_RX_ERROR_DETECTED;
+                    return LogMsg.EErrSlaveRxErrorDetected;
                 case SeldaLorCode.EErrSlaveLostLinkDetected:
-                    return LogMsg.ECFG_CORE_ERR_SLAVE_LOST_LINK_DETECTED;
+                    return LogMsg.EErrSlaveLostLinkDetected;
                 default:
                     // Returns the zero value of LogMsg. Callers cannot tell this apart from a real
                     // entry that has the same value.

@@ -6,6 +6,7 @@ namespace Topology
     using App.Outline;
     using SeldaLor.UpgradeV30.SeldaLor;
     using EcEniEngine = EcEniEngine;
+    using EcSlaveCfgSettings = SeldaLor.EcSlaveCfgSettings;
 
     /// <summary>
     /// Rebuilds a device's slaves, groups, wiring and cross-slave links from a loaded
@@ -26,7 +27,7 @@ namespace Topology
         /// </summary>
         public bool ApplyConfiguration(string fileName, bool skipUpdate = false)
         {
-            if (!this.device.GetSlaveRepository().C().b(fileName))
+            if (!this.device.GetSlaveRepository().GetConfigHandle().b(fileName))
             {
                 return false;
             }
@@ -50,19 +51,19 @@ namespace Topology
 
         private bool ApplyFromSession(CoreSession session)
         {
-            return this.ApplyFromHandle(session.C());
+            return this.ApplyFromHandle(session.GetConfigHandle());
         }
 
         private bool ApplyFromHandle(ConfigHandle handle)
         {
             // The project file flag is saved here and restored afterwards, so the caller's setting
             // is kept whichever way the import ends.
-            bool previous = this.device.GetProjectFile().D();
-            this.device.GetProjectFile().A(true);
+            bool previous = this.device.GetProjectFile().IsSuspended();
+            this.device.GetProjectFile().SetSuspended(true);
             this.device.SetCaching(EcDevice.ECaching.ENoNotifications | EcDevice.ECaching.ENoProcessImageUpdate);
             bool result = DeviceConfigurator.ImportTopology(this.device, handle);
             this.device.SetCaching(EcDevice.ECaching.EOff);
-            this.device.GetProjectFile().A(previous);
+            this.device.GetProjectFile().SetSuspended(previous);
             return result;
         }
 
@@ -219,7 +220,7 @@ namespace Topology
                         masterEntry.Type = EcTree.EntryType.EHcSlave;
                         masterEntry.TypeDataAsUintArray = new[]
                         {
-                            tree.GenNextGroupId(EcTree.EntryType.EHcSlave), 0,
+                            tree.GenNextGroupId(EcTree.EntryType.EHcSlave), 0u,
                             EcTree.PortNameToPort(EcSlave.SlavePort.PortName.EPortB)
                         };
                     }
@@ -264,7 +265,7 @@ namespace Topology
                 if (handle.I().a().Count > 0)
                 {
                     device.SlaveToSlaveData.CopyLinks.Clear();
-                    foreach (z.LinkRecord linkRecord in handle.I().a())
+                    foreach (ProcessImageMapper.LinkRecord linkRecord in handle.I().a())
                     {
                         EcEniEngine.EcEniSlave srcEni = handle.j().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == linkRecord.a().A());
                         EcEniEngine.EcEniSlave dstEni = handle.j().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == linkRecord.B().A());
@@ -305,7 +306,7 @@ namespace Topology
             if (EcEniEngine.EcEniEngineDefaults.EnableXmlSlaveSupport && eniSlave.GetXmlSlaveSource() != null && slave.GetXmlValues() != null &&
                 slave.GetXmlValues().A())
             {
-                EcEniEngine.EcListHelper.CopyStringDictionary(eniSlave.GetXmlSlaveSource().b(), slave.GetXmlValues().b());
+                EcEniEngine.EcListHelper.CopyStringDictionary(eniSlave.GetXmlSlaveSource().Settings, slave.GetXmlValues().b());
                 slave.GetXmlValues().A(slave.GetXmlValues().b(), false);
             }
             if (eniSlave.IsSupported(EcEniEngine.EcEniSlave.EFeature.EDc))

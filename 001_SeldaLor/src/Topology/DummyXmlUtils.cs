@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Xml.Serialization;
 using SeldaLor.UpgradeV30.SeldaLor;
 using EcResources.Logger;
+using EcSlaveCfgSettings = SeldaLor.EcSlaveCfgSettings;
 
 namespace Topology
 {

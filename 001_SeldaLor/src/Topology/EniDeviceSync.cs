@@ -9,6 +9,7 @@ using App.Outline;
 using EcEniEngine;
 using SeldaLor.UpgradeV30.SeldaLor;
 using EcResources.Logger;
+using EcSlaveCfgSettings = SeldaLor.EcSlaveCfgSettings;
 
 
 namespace Topology
@@ -282,7 +283,7 @@ namespace Topology
             this.ResolvePendingSync();
 
             // check if master was created
-            if (this.GetEni().g().C() == null)
+            if (this.GetEni().GetRootSlave() == null)
             {
                 return null;
             }
@@ -451,18 +452,18 @@ namespace Topology
             }
 
             // set cached esi dir as second priority, because esi folder option has first priority and "not set" by default
-            this.GetEni().A().A(slave.GetEniSlave().GetEniDocument().A());
+            this.GetEni().A().CopyModulesCache(slave.GetEniSlave().GetEniDocument().A());
 
             // backup eni.Enabled because it will be temporarily set to false by eni.CreateSlave()
             ConfigHandle tempEni = slave.GetEniSlave().GetEniDocument();
 
             // create default eni slave
-            ConfigHandle.A(slave.GetEniSlave(), this.GetEni());
+            ConfigHandle.Attach(slave.GetEniSlave(), this.GetEni());
             EcEniSlave eniSlave = slave.GetEniSlave().Copy();
 
 
             // restore original eni object
-            ConfigHandle.A(slave.GetEniSlave(), tempEni);
+            ConfigHandle.Attach(slave.GetEniSlave(), tempEni);
             return eniSlave;
         }
 
@@ -722,7 +723,7 @@ namespace Topology
                 return false;
             }
 
-            this.device.GetProjectFile().A(SeldaLorCode.EStatUpdateDependenciesStarted, this.device);
+            this.device.GetProjectFile().RaiseCoreCode(SeldaLorCode.EStatUpdateDependenciesStarted, this.device);
             // A forced update marks every slave dirty, so every ENI slave is rebuilt instead of
             // taken from the cache.
             if (forceUpdate)
@@ -781,7 +782,7 @@ namespace Topology
                     // further down.
                     if (slave != null && !this.device.Tree.IsSubTreeMember(child, EcTree.EntryType.EDisabled) && !this.device.Tree.IsSubTreeMember(child, EcTree.EntryType.EDisconnected))
                     {
-                        eni.A().A(slave.GetEniSlave().GetEniDocument().A());
+                        eni.A().CopyModulesCache(slave.GetEniSlave().GetEniDocument().A());
 
                         slave.GetEniSlave().GetEniDocument().d(false);
 
@@ -803,7 +804,7 @@ namespace Topology
                         else
                         {
                             // copy and patch eni master
-                            ConfigHandle.A(cacheElement.GetEniSlave(), eni);
+                            ConfigHandle.Attach(cacheElement.GetEniSlave(), eni);
 
                             // remove all state data
                             cacheElement.GetEniSlave().ResetGroupSettings();
@@ -873,14 +874,14 @@ namespace Topology
 
                 // flag must be stored locally
                 // w8 reason: append slave will do a modification and device will be set to dirty!
-                bool updateFlag = eni.A().D();
+                bool updateFlag = eni.A().HideErrors;
 
                 // store current update count to restore later on
                 ConfigHandle.app updated = eni.l();
 
                 // disable forced modification updates 
                 // prevents extremly slow behavior
-                eni.A().A(true);
+                eni.A().HideErrors = true;
                 eni.d(false);
 
                 // copy all XML data from ec slaves to eni slave clones
@@ -893,7 +894,7 @@ namespace Topology
                 eni.d(false);
 
                 // reset update flag
-                eni.A().A(updateFlag);
+                eni.A().HideErrors = updateFlag;
 
                 // restore modification count               
                 eni.A(updated);
@@ -960,19 +961,19 @@ namespace Topology
                 }
 
                 // save cyclic cfg
-                eni.h().A().Clear();
+                eni.h().Entries.Clear();
                 foreach (EcDeviceCfgCyclicTasks.MasterSyncUnit msu in this.device.CyclicTasksData.MasterSyncUnits)
                 {
-                    eni.h().A().Add(EcDeviceCfgCyclicTasks.ToMasterSyncUnitData(msu));
+                    eni.h().Entries.Add(EcDeviceCfgCyclicTasks.ConvertSyncUnitToEni(msu));
                 }
 
-                eni.h().a().Clear();
+                eni.h().Mappings.Clear();
                 foreach (EcDeviceCfgCyclicTasks.SyncUnitPair sup in this.device.CyclicTasksData.SyncUnitPairs)
                 {
-                    eni.h().a().Add(EcDeviceCfgCyclicTasks.ToSyncUnitPairData(sup));
+                    eni.h().Mappings.Add(EcDeviceCfgCyclicTasks.ConvertSyncUnitPairToEni(sup));
                 }
 
-                eni.h().A(eni.h().A(), eni.h().a(), false);
+                eni.h().ApplyToEngine(eni.h().Entries, eni.h().Mappings, false);
 
                 // Handle disabled slaves
                 this.device.DisabledSlaves.Clear();
@@ -1027,7 +1028,7 @@ namespace Topology
             catch (Exception e)
             {
                 // report exception
-                this.device.GetProjectFile().A(SeldaLorCode.EErrInternal, e.Message);
+                this.device.GetProjectFile().RaiseCoreCode(SeldaLorCode.EErrInternal, e.Message);
 
                 // log exception
                 EcResources.Logger.LogManager.GlobalLogger.LogException("EcConfiguration:UpdateDependencies", e);
@@ -1048,8 +1049,8 @@ namespace Topology
 
             this.device.VerifyDependencies();
 
-            this.device.GetProjectFile().A(SeldaLorCode.EStatOnVerifyDependencies, this.device);
-            this.device.GetProjectFile().A(SeldaLorCode.EStatUpdateDependenciesStopped, this.device);
+            this.device.GetProjectFile().RaiseCoreCode(SeldaLorCode.EStatOnVerifyDependencies, this.device);
+            this.device.GetProjectFile().RaiseCoreCode(SeldaLorCode.EStatUpdateDependenciesStopped, this.device);
 
             // in case we are not loading device (e.g. while copying slaves)
             // we need to avoid device
@@ -1104,11 +1105,11 @@ namespace Topology
         private EcEniSlave CreateDefaultEniSlave(ConfigHandle eni, EcSlave slave)
         {
             //  search device and create new default eni element
-            EcEniSlave defaultEniSlave = slave.GetEniSlave().GetEniDocument().A().c().A(slave.VendorId, slave.ProductCode, slave.RevisionNo, true, true);
+            EcEniSlave defaultEniSlave = slave.GetEniSlave().GetEniDocument().A().EsiSlaveCache.FindEsiSlave(slave.VendorId, slave.ProductCode, slave.RevisionNo, true, true);
             ConfigHandle inputEni = defaultEniSlave.GetEniDocument();
 
             // set fault object as parent of this object
-            ConfigHandle.A(defaultEniSlave, eni);
+            ConfigHandle.Attach(defaultEniSlave, eni);
             EcEniSlave eniSlave = defaultEniSlave.Copy();
 
             // check if there was no esi file available
@@ -1119,7 +1120,7 @@ namespace Topology
             }
 
             // remove fault object
-            ConfigHandle.A(defaultEniSlave, inputEni);
+            ConfigHandle.Attach(defaultEniSlave, inputEni);
 
             return eniSlave;
         }
@@ -1143,19 +1144,19 @@ namespace Topology
             if (EcEniEngineDefaults.EnableXmlSlaveSupport)
             {
                 if (slave.GetXmlValues() != null
-                    && eniSlave.GetXmlSlaveSource() != null && eniSlave.GetXmlSlaveSource().A())
+                    && eniSlave.GetXmlSlaveSource() != null && eniSlave.GetXmlSlaveSource().IsConfigured)
                 {
                     // check if mailbox configuration has been changed
-                    if (EcListHelper.StringDictionaryChanged(slave.GetXmlValues().b(), eniSlave.GetXmlSlaveSource().b()))
+                    if (EcListHelper.StringDictionaryChanged(slave.GetXmlValues().b(), eniSlave.GetXmlSlaveSource().Settings))
                     {
-                        EcListHelper.CopyStringDictionary(slave.GetXmlValues().b(), eniSlave.GetXmlSlaveSource().b());
+                        EcListHelper.CopyStringDictionary(slave.GetXmlValues().b(), eniSlave.GetXmlSlaveSource().Settings);
                         eniSlave.GetEniDocument().d(true);
                     }
                 }
             }
 
             // dc specific infos
-            if (slave.A(EcEniSlave.EFeature.EDc))
+            if (slave.SupportsFeature(EcEniSlave.EFeature.EDc))
             {
                 if (EcSlaveCfgDc.SettingsChanged(slave.DcData.Settings2, EcSlaveCfgDc.BuildSettings2(eniSlave)))
                 {
@@ -1165,10 +1166,10 @@ namespace Topology
             }
 
             // mailbox download settings
-            if (slave.A(EcEniSlave.EFeature.EMdp))
+            if (slave.SupportsFeature(EcEniSlave.EFeature.EMdp))
             {
                 // create generic settings info
-                if (EcSlaveCfgMdp.SettingsChanged(slave.MdpData.Settings, EcSlaveCfgMdp.CreateSettings(eniSlave)))
+                if (EcSlaveCfgMdp.SettingsChanged(slave.MdpData.Settings, EcSlaveCfgMdp.Read(eniSlave)))
                 {
                     eniSlave.MdpData.SetDownloadSlotConfiguration(slave.GetEniSlave().MdpData.DownloadSlotConfiguration);
                 }
@@ -1198,21 +1199,21 @@ namespace Topology
             eniSlave.GetEniDocument().d(false);
 
             // coe specific settings
-            if (slave.A(EcEniSlave.EFeature.ECoe))
+            if (slave.SupportsFeature(EcEniSlave.EFeature.ECoe))
             {
                 EcListHelper.Update(new EcSlaveCfgCoe.CoeListModifier(slave, eniSlave), new EcSlaveCfgCoe.InitCmdListWrapper(slave.CoeData.InitCmds), new EcEniSlaveCoe.ItemListInitCmd(eniSlave.CoeData.InitCmds));
                 eniSlave.GetEniDocument().d(false);
             }
 
             // soe specific settings
-            if (slave.A(EcEniSlave.EFeature.ESoe))
+            if (slave.SupportsFeature(EcEniSlave.EFeature.ESoe))
             {
                 EcListHelper.Update(new EcSlaveCfgSoe.ListItemModifier(slave, eniSlave), new EcSlaveCfgSoe.InitCmdList(slave.SoeData.InitCmds), new EcEniSlaveSoe.ItemListInitCmd(eniSlave.SoeData.InitCmds));
                 eniSlave.GetEniDocument().d(false);
             }
 
             // aoe specific settings
-            if (slave.A(EcEniSlave.EFeature.EAoe))
+            if (slave.SupportsFeature(EcEniSlave.EFeature.EAoe))
             {
                 // create aoe settings
                 if (EcSlaveCfgAoe.SettingsChanged(slave.AoeData.Settings, EcSlaveCfgAoe.ReadSettings(eniSlave)))
@@ -1225,7 +1226,7 @@ namespace Topology
             }
 
             // eoe specific settings
-            if (slave.A(EcEniSlave.EFeature.EEoe))
+            if (slave.SupportsFeature(EcEniSlave.EFeature.EEoe))
             {
                 if (EcSlaveCfgEoe.SettingsChanged(slave.EoeData.Settings, EcSlaveCfgEoe.LoadSettings(slave, eniSlave)))
                 {
@@ -1262,7 +1263,7 @@ namespace Topology
         {
             // The master slave is the device slave whose address equals the address of the ENI's
             // configured master.
-            return slave.Address == this.GetEni().g().C().Address;
+            return slave.Address == this.GetEni().GetRootSlave().Address;
         }
         #endregion
 

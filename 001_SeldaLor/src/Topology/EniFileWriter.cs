@@ -59,6 +59,11 @@ namespace Topology
             return EcXmlUtility.ParseInt(text, context, node);
         }
 
+        public static uint ParseUInt(string text)
+        {
+            return EcXmlUtility.ParseHexUInt32(text);
+        }
+
         public static uint ParseUInt(string text, EsiContext context, XPathNavigator node)
         {
             return EcXmlUtility.ParseHexUInt32(text, context, node);
@@ -89,9 +94,9 @@ namespace Topology
             return EcXmlUtility.ParseHexUInt32(text, context, node);
         }
 
-        public static uint ParseEnum(string text, EsiContext context, XPathNavigator node)
+        public static int ParseEnum(string text, EsiContext context, XPathNavigator node)
         {
-            return EcXmlUtility.ParseHexUInt32(text, context, node);
+            return EcXmlUtility.ParseInt(text, context, node);
         }
 
         public static int ParseInt(string text, EsiContext context, XPathNavigator node)
@@ -117,6 +122,11 @@ namespace Topology
             }
 
             return result;
+        }
+
+        public static uint ReadUInt(string text, EsiContext context, XPathNavigator node)
+        {
+            return EcXmlUtility.ParseHexUInt32(text, context, node);
         }
 
         public static uint ReadUInt(EsiContext context, XPathNavigator node)
@@ -154,12 +164,9 @@ namespace Topology
             return ParseDouble(context, node == null ? null : node.Value, node);
         }
 
-        /// <summary>
-        /// A limit that may be signed.
-        /// </summary>
-        public static long ReadLimit(string text, EsiContext context, XPathNavigator node)
+        public static uint ReadLimit(string text, EsiContext context, XPathNavigator node)
         {
-            return EcXmlUtility.ParseHexInt64(text, context, node);
+            return EcXmlUtility.ParseHexUInt32(text, context, node);
         }
 
         /// <summary>
@@ -373,6 +380,14 @@ namespace Topology
             EcXmlUtility.ReportEsiError(context, node, message);
         }
 
+        /// <summary>
+        /// Logs a warning about a slave context's data.
+        /// </summary>
+        public static void Warn(App.Diagnostics.Context context, string message)
+        {
+            EcResources.Logger.LogManager.GlobalLogger.LogWarn(message);
+        }
+
         public static void LogMissing(EsiContext context, XPathNavigator node, string message)
         {
             EcXmlUtility.ReportEsiError(context, node, message);
@@ -443,6 +458,16 @@ namespace Topology
             EcXmlUtility.WriteOptionalBoolAttr(writer, name, value);
         }
 
+        public static void WriteAttribute(XmlWriter writer, string name, string value)
+        {
+            A(writer, name, value);
+        }
+
+        public static void WriteAttribute(XmlWriter writer, string name, uint? value)
+        {
+            A(writer, name, value);
+        }
+
         public static void WriteOptionalAttribute(XmlWriter writer, string name, bool? value)
         {
             EcXmlUtility.WriteOptionalBoolAttr(writer, name, value);
@@ -453,7 +478,7 @@ namespace Topology
             EcXmlUtility.WriteOptionalBoolAttr(writer, name, value);
         }
 
-        public static void WriteAttributeValue(XmlWriter writer, string name, long? value)
+        public static void WriteAttributeValue(XmlWriter writer, string name, uint? value)
         {
             if (value.HasValue)
             {
@@ -476,7 +501,7 @@ namespace Topology
             EcXmlUtility.WriteOptionalBoolAttr(writer, name, value);
         }
 
-        public static void WriteOptionalBoolean(XmlWriter writer, string name, bool value)
+        public static void WriteOptionalBoolean(XmlWriter writer, string name, bool? value)
         {
             EcXmlUtility.WriteOptionalBoolAttr(writer, name, value);
         }

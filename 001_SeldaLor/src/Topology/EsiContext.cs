@@ -59,6 +59,11 @@ namespace Topology
 
         public Session Scope { get; set; }
 
+        /// <summary>
+        /// Engine codes whose severity is replaced while reading.
+        /// </summary>
+        internal System.Collections.Generic.Dictionary<EcEniEngineCode, EcEniEngineCode> SeverityOverrides { get; set; }
+
         public XmlReadMode C()
         {
             return ReadMode;

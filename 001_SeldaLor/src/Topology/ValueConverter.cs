@@ -39,12 +39,12 @@ namespace Topology
             // True must stay first, because the index mapping in ReadValue and ComposeOption
             // depends on it.
             Label trueLabel = new Label();
-            trueLabel.Text(Localization.Messages.gf());
-            trueLabel.Number(1);
+            trueLabel.Text = Localization.Messages.gf();
+            trueLabel.Number = 1;
             labels.Add(trueLabel);
             Label falseLabel = new Label();
-            falseLabel.Text(Localization.Messages.gg());
-            falseLabel.Number(0);
+            falseLabel.Text = Localization.Messages.gg();
+            falseLabel.Number = 0;
             labels.Add(falseLabel);
             BooleanOptions = labels;
 
@@ -73,9 +73,9 @@ namespace Topology
                 return null;
 
             // Explicit labels take precedence over the boolean defaults.
-            if (segment.Labels() != null)
-                options = segment.Labels().A();
-            else if (segment.Header().Kind() == DataKind.B || segment.Header().Kind() == DataKind.b)
+            if (segment.Labels != null)
+                options = segment.Labels.Items;
+            else if (segment.Header.Kind() == DataKind.B || segment.Header.Kind() == DataKind.b)
                 options = BooleanOptions;
 
             if (options != null)
@@ -84,8 +84,8 @@ namespace Topology
                     // Copies are returned so that callers cannot change the shared default list or
                     // the segment's own options.
                     Label copy = new Label();
-                    copy.Text(option.Text());
-                    copy.Number(option.Number());
+                    copy.Text = option.Text;
+                    copy.Number = option.Number;
                     return copy;
                 }).ToList();
             return null;
@@ -104,7 +104,7 @@ namespace Topology
                 return null;
 
             if (entry.Children() != null)
-                options = entry.Children().A();
+                options = entry.Children().Items();
             else if (entry.Value().DataType() == RegisterKind.Register2 || entry.Value().DataType() == RegisterKind.Register3)
                 options = ExtendedBooleanOptions;
 
@@ -133,11 +133,11 @@ namespace Topology
             if (segment == null)
                 return null;
 
-            if (segment.Header().Kind() == DataKind.B || segment.Header().Kind() == DataKind.b)
+            if (segment.Header.Kind() == DataKind.B || segment.Header.Kind() == DataKind.b)
             {
                 // True maps to index 0 and false to index 1 because the default boolean option
                 // lists put true first. The result is a position in the list, not the stored bit.
-                if (segment.Header().AsBool())
+                if (segment.Header.AsBool())
                 {
                     return 0;
                 }
@@ -147,10 +147,10 @@ namespace Topology
                 }
             }
 
-            if (segment.Labels() != null)
+            if (segment.Labels != null)
             {
-                PropertyValue value = segment.Header();
-                List<Label> options = segment.Labels().A();
+                PropertyValue value = segment.Header;
+                List<Label> options = segment.Labels.Items;
                 long number = 0;
                 // The number of raw bytes read depends on how many options there are, not on the
                 // declared type. Up to 255 options reads one byte, up to 65535 reads two, and more
@@ -175,7 +175,7 @@ namespace Topology
 
                 foreach (Label option in options)
                 {
-                    if (option.Number() == number)
+                    if (option.Number == number)
                     {
                         index = position;
                         break;
@@ -186,9 +186,9 @@ namespace Topology
                 return index;
             }
 
-            if (segment.Header().Bytes() == null)
+            if (segment.Header.Bytes() == null)
             {
-                if (segment.Header().Kind() >= DataKind.d && segment.Header().Kind() <= DataKind.s)
+                if (segment.Header.Kind() >= DataKind.d && segment.Header.Kind() <= DataKind.s)
                 {
                     PropertyValue parsed = ParseBuffer(segment, 0);
                     if (parsed != null)
@@ -197,26 +197,26 @@ namespace Topology
                     }
                 }
 
-                if (segment.Header().Kind() >= DataKind.T && segment.Header().Kind() <= DataKind.U)
+                if (segment.Header.Kind() >= DataKind.T && segment.Header.Kind() <= DataKind.U)
                 {
                     return Localization.Messages.N();
                 }
             }
             else
             {
-                if (segment.Header().Kind() >= DataKind.C && segment.Header().Kind() <= DataKind.s)
+                if (segment.Header.Kind() >= DataKind.C && segment.Header.Kind() <= DataKind.s)
                 {
-                    return segment.Header().Value();
+                    return segment.Header.Value();
                 }
 
 
-                if (segment.Header().Kind() == DataKind.T || segment.Header().Kind() == DataKind.U)
+                if (segment.Header.Kind() == DataKind.T || segment.Header.Kind() == DataKind.U)
                 {
-                    return segment.ReadText(segment.Header().Bytes(), segment.Header().Kind() == DataKind.U);
+                    return segment.ReadText(segment.Header.Bytes(), segment.Header.Kind() == DataKind.U);
                 }
             }
 
-            return segment.Header().Bytes();
+            return segment.Header.Bytes();
         }
 
         //
@@ -247,7 +247,7 @@ namespace Topology
             if (entry.Children() != null)
             {
                 DataValue value = entry.Value();
-                List<ChoiceOption> options = entry.Children().A();
+                List<ChoiceOption> options = entry.Children().Items();
                 long number = 0;
                 // The number of raw bytes read depends on how many options there are, not on the
                 // declared type. Up to 255 options reads one byte, up to 65535 reads two, and more
@@ -340,86 +340,86 @@ namespace Topology
         {
             // Missing data shows a different placeholder depending on whether smart number
             // formatting is on.
-            if (segment == null || segment.Header() == null || segment.Header().Bytes() == null)
+            if (segment == null || segment.Header == null || segment.Header.Bytes() == null)
             {
                 if (!EcEniEngineDefaults.EnableSmartNumberToStringConversion)
                     return Localization.Messages.N();
                 return Localization.Messages.dO();
             }
 
-            if (segment.Labels() != null)
+            if (segment.Labels != null)
             {
                 // ReadValue returns an option index. The bound check also covers an empty list,
                 // where the index is 0 and the count is 0.
                 int index = (int)ReadValue(segment);
-                if (index >= segment.Labels().A().Count)
+                if (index >= segment.Labels.Items.Count)
                 {
                     return Localization.Messages.NA();
                 }
 
                 // The option's stored number is shown, not its text.
-                int number = segment.Labels().A()[index].Number();
+                int number = segment.Labels.Items[index].Number;
                 return number.ToString();
             }
 
-            if (segment.Header().Kind() == DataKind.J || segment.Header().Kind() == DataKind.j || segment.Header().Kind() == DataKind.K || segment.Header().Kind() == DataKind.k || segment.Header().Kind() == DataKind.L || segment.Header().Kind() == DataKind.l || segment.Header().Kind() == DataKind.M || segment.Header().Kind() == DataKind.m)
+            if (segment.Header.Kind() == DataKind.J || segment.Header.Kind() == DataKind.j || segment.Header.Kind() == DataKind.K || segment.Header.Kind() == DataKind.k || segment.Header.Kind() == DataKind.L || segment.Header.Kind() == DataKind.l || segment.Header.Kind() == DataKind.M || segment.Header.Kind() == DataKind.m)
             {
-                if (segment.Header().Kind() == DataKind.J)
+                if (segment.Header.Kind() == DataKind.J)
                 {
-                    return FormatNumber(segment.Header().AsSByte());
+                    return FormatNumber(segment.Header.AsSByte());
                 }
 
-                if (segment.Header().Kind() == DataKind.j)
+                if (segment.Header.Kind() == DataKind.j)
                 {
-                    return FormatNumber(segment.Header().AsInt16());
+                    return FormatNumber(segment.Header.AsInt16());
                 }
 
-                if (segment.Header().Kind() == DataKind.K || segment.Header().Kind() == DataKind.k)
+                if (segment.Header.Kind() == DataKind.K || segment.Header.Kind() == DataKind.k)
                 {
-                    return FormatNumber(segment.Header().AsInt32());
+                    return FormatNumber(segment.Header.AsInt32());
                 }
 
-                if (segment.Header().Kind() == DataKind.L || segment.Header().Kind() == DataKind.l || segment.Header().Kind() == DataKind.M || segment.Header().Kind() == DataKind.m)
+                if (segment.Header.Kind() == DataKind.L || segment.Header.Kind() == DataKind.l || segment.Header.Kind() == DataKind.M || segment.Header.Kind() == DataKind.m)
                 {
-                    return FormatNumber(segment.Header().AsInt64());
+                    return FormatNumber(segment.Header.AsInt64());
                 }
 
-                return FormatNumber(Int64.Parse(segment.Header().ToString()));
+                return FormatNumber(Int64.Parse(segment.Header.ToString()));
             }
 
-            if (segment.Header().Kind() == DataKind.N || segment.Header().Kind() == DataKind.n || segment.Header().Kind() == DataKind.O || segment.Header().Kind() == DataKind.o || segment.Header().Kind() == DataKind.P || segment.Header().Kind() == DataKind.p || segment.Header().Kind() == DataKind.Q || segment.Header().Kind() == DataKind.r || segment.Header().Kind() == DataKind.C || segment.Header().Kind() == DataKind.c || segment.Header().Kind() == DataKind.D || segment.Header().Kind() == DataKind.h || segment.Header().Kind() == DataKind.I || segment.Header().Kind() == DataKind.i || segment.Header().Kind() == DataKind.q || segment.Header().Kind() == DataKind.R)
+            if (segment.Header.Kind() == DataKind.N || segment.Header.Kind() == DataKind.n || segment.Header.Kind() == DataKind.O || segment.Header.Kind() == DataKind.o || segment.Header.Kind() == DataKind.P || segment.Header.Kind() == DataKind.p || segment.Header.Kind() == DataKind.Q || segment.Header.Kind() == DataKind.r || segment.Header.Kind() == DataKind.C || segment.Header.Kind() == DataKind.c || segment.Header.Kind() == DataKind.D || segment.Header.Kind() == DataKind.h || segment.Header.Kind() == DataKind.I || segment.Header.Kind() == DataKind.i || segment.Header.Kind() == DataKind.q || segment.Header.Kind() == DataKind.R)
             {
-                return FormatNumber(UInt64.Parse(segment.Header().ToString()));
+                return FormatNumber(UInt64.Parse(segment.Header.ToString()));
             }
 
-            if (segment.Header().Kind() == DataKind.S || segment.Header().Kind() == DataKind.s)
+            if (segment.Header.Kind() == DataKind.S || segment.Header.Kind() == DataKind.s)
             {
                 if (EcEniEngineDefaults.EnableSmartNumberToStringConversion)
                 {
                     // NaN is replaced with a fixed text only when smart formatting is on.
                     // Otherwise the value's own text is shown.
-                    if (segment.Header().Kind() == DataKind.S && float.IsNaN(segment.Header().AsSingle()))
+                    if (segment.Header.Kind() == DataKind.S && float.IsNaN(segment.Header.AsSingle()))
                     {
                         return Localization.Messages.Ui();
                     }
-                    if (segment.Header().Kind() == DataKind.s && double.IsNaN(segment.Header().AsDouble()))
+                    if (segment.Header.Kind() == DataKind.s && double.IsNaN(segment.Header.AsDouble()))
                     {
                         return Localization.Messages.Ui();
                     }
                 }
-                return segment.Header().ToString();
+                return segment.Header.ToString();
             }
-            else if (segment.Header().Kind() == DataKind.T || segment.Header().Kind() == DataKind.U)
+            else if (segment.Header.Kind() == DataKind.T || segment.Header.Kind() == DataKind.U)
             {
-                return segment.ReadText(segment.Header().Bytes(), segment.Header().Kind() == DataKind.U);
+                return segment.ReadText(segment.Header.Bytes(), segment.Header.Kind() == DataKind.U);
             }
-            else if (segment.Header().Kind() >= DataKind.C && segment.Header().Kind() <= DataKind.H)
+            else if (segment.Header.Kind() >= DataKind.C && segment.Header.Kind() <= DataKind.H)
             {
-                return FormatNumber(segment.Header().AsByte());
+                return FormatNumber(segment.Header.AsByte());
             }
-            else if (segment.Header().Kind() == DataKind.t || segment.Header().Kind() == DataKind.u || segment.Header().Kind() == DataKind.V || segment.Header().Kind() == DataKind.v || segment.Header().Kind() == DataKind.W)
+            else if (segment.Header.Kind() == DataKind.t || segment.Header.Kind() == DataKind.u || segment.Header.Kind() == DataKind.V || segment.Header.Kind() == DataKind.v || segment.Header.Kind() == DataKind.W)
             {
-                byte[] bytes = segment.Header().Bytes();
+                byte[] bytes = segment.Header.Bytes();
                 string text = Localization.Messages.N();
                 foreach (byte item in bytes)
                 {
@@ -432,7 +432,7 @@ namespace Topology
                 return text.Trim();
             }
 
-            return segment.Header().ToString();
+            return segment.Header.ToString();
         }
 
 
@@ -454,13 +454,13 @@ namespace Topology
             {
                 // ReadValue returns an option index. The bound check also covers an empty list.
                 int index = (int)ReadValue(entry);
-                if (index >= entry.Children().A().Count)
+                if (index >= entry.Children().Items().Count)
                 {
                     return Localization.Messages.NA();
                 }
 
                 // The option's stored number is shown, not its text.
-                int number = entry.Children().A()[index].Value();
+                int number = entry.Children().Items()[index].Value();
                 return number.ToString();
             }
 
@@ -539,8 +539,8 @@ namespace Topology
         {
             foreach (Label option in options)
             {
-                if (option.Number() == number)
-                    return option.Text();
+                if (option.Number == number)
+                    return option.Text;
             }
 
             return number.ToString();
@@ -571,15 +571,15 @@ namespace Topology
                 return null;
             }
 
-            if (segment.Header().Kind() == DataKind.B || segment.Header().Kind() == DataKind.b)
+            if (segment.Header.Kind() == DataKind.B || segment.Header.Kind() == DataKind.b)
             {
                 // The boolean is shown as the text of the matching default option.
                 return FindOptionText(value.AsBool() ? 1 : 0, BooleanOptions);
             }
 
-            if (segment.Labels() != null)
+            if (segment.Labels != null)
             {
-                List<Label> options = segment.Labels().A();
+                List<Label> options = segment.Labels.Items;
                 long number = 0;
                 if (options.Count() <= 255)
                 {
@@ -598,7 +598,7 @@ namespace Topology
                 return FindOptionText((int)number, options);
             }
 
-            if (segment.Header().Kind() == DataKind.t || segment.Header().Kind() == DataKind.u || segment.Header().Kind() == DataKind.V || segment.Header().Kind() == DataKind.v || segment.Header().Kind() == DataKind.W)
+            if (segment.Header.Kind() == DataKind.t || segment.Header.Kind() == DataKind.u || segment.Header.Kind() == DataKind.V || segment.Header.Kind() == DataKind.v || segment.Header.Kind() == DataKind.W)
             {
                 return ToHexString(value.Bytes());
             }
@@ -623,7 +623,7 @@ namespace Topology
 
             if (entry.Children() != null)
             {
-                List<ChoiceOption> options = entry.Children().A();
+                List<ChoiceOption> options = entry.Children().Items();
                 long number = 0;
                 if (options.Count() <= 255)
                 {
@@ -659,22 +659,22 @@ namespace Topology
         {
             if (segment == null)
                 return Localization.Messages.N();
-            if (segment.Labels() != null)
+            if (segment.Labels != null)
                 return Localization.Messages.es();
 
-            if (segment.Header() != null)
+            if (segment.Header != null)
             {
-                if (segment.Header().Kind() == DataKind.T || segment.Header().Kind() == DataKind.t || segment.Header().Kind() == DataKind.V)
-                    return DataKindExtensions.ToDisplayString(segment.Header().Kind(), (int)segment.Alignment() / 8);
-                if (segment.Header().Kind() == DataKind.U || segment.Header().Kind() == DataKind.u)
-                    return DataKindExtensions.ToDisplayString(segment.Header().Kind(), ((int)segment.Alignment() / 8) / 2); // due to format of the output
-                if (segment.Header().Kind() == DataKind.v || segment.Header().Kind() == DataKind.W)
-                    return DataKindExtensions.ToDisplayString(segment.Header().Kind(), ((int)segment.Alignment() / 8) / 4); // due to format of the output
+                if (segment.Header.Kind() == DataKind.T || segment.Header.Kind() == DataKind.t || segment.Header.Kind() == DataKind.V)
+                    return DataKindExtensions.ToDisplayString(segment.Header.Kind(), (int)segment.Alignment / 8);
+                if (segment.Header.Kind() == DataKind.U || segment.Header.Kind() == DataKind.u)
+                    return DataKindExtensions.ToDisplayString(segment.Header.Kind(), ((int)segment.Alignment / 8) / 2); // due to format of the output
+                if (segment.Header.Kind() == DataKind.v || segment.Header.Kind() == DataKind.W)
+                    return DataKindExtensions.ToDisplayString(segment.Header.Kind(), ((int)segment.Alignment / 8) / 4); // due to format of the output
             }
             // Supports usage w/o direct assignments of the value.
-            if (segment.Header() == null)
+            if (segment.Header == null)
                 return Localization.Messages.N();
-            return DataKindExtensions.ToDisplayString(segment.Header().Kind(), 0);
+            return DataKindExtensions.ToDisplayString(segment.Header.Kind(), 0);
         }
 
 
@@ -685,96 +685,96 @@ namespace Topology
             //
 
             PropertyValue created = new PropertyValue();
-            created.SetKind(segment.Header().Kind());
+            created.SetKind(segment.Header.Kind());
 
             PropertyValue result = created;
             bool succeeded = false;
 
-            if (segment.Header().Kind() >= DataKind.C && segment.Header().Kind() <= DataKind.D)
+            if (segment.Header.Kind() >= DataKind.C && segment.Header.Kind() <= DataKind.D)
             {
-                if (segment.Header().Kind() == DataKind.C)
+                if (segment.Header.Kind() == DataKind.C)
                 {
                     succeeded = result.TrySetUInt32(Convert.ToByte(input), 1);
                 }
 
-                if (segment.Header().Kind() == DataKind.c)
+                if (segment.Header.Kind() == DataKind.c)
                 {
                     succeeded = result.TrySetUInt32(Convert.ToUInt16(input), 2);
                 }
 
-                if (segment.Header().Kind() == DataKind.D)
+                if (segment.Header.Kind() == DataKind.D)
                 {
                     succeeded = result.TrySetUInt32(Convert.ToUInt32(input), 4);
                 }
             }
 
-            if (segment.Header().Kind() >= DataKind.N && segment.Header().Kind() <= DataKind.r)
+            if (segment.Header.Kind() >= DataKind.N && segment.Header.Kind() <= DataKind.r)
             {
-                if (segment.Header().Kind() == DataKind.N)
+                if (segment.Header.Kind() == DataKind.N)
                 {
                     succeeded = result.TrySetUInt32(Convert.ToByte(input), 1);
                 }
 
-                if (segment.Header().Kind() == DataKind.n)
+                if (segment.Header.Kind() == DataKind.n)
                 {
                     succeeded = result.TrySetUInt32(Convert.ToUInt16(input), 2);
                 }
 
-                if (segment.Header().Kind() == DataKind.O || segment.Header().Kind() == DataKind.o)
+                if (segment.Header.Kind() == DataKind.O || segment.Header.Kind() == DataKind.o)
                 {
                     succeeded = result.TrySetUInt32(Convert.ToUInt32(input), 4);
                 }
 
-                if (segment.Header().Kind() == DataKind.P || segment.Header().Kind() == DataKind.p || segment.Header().Kind() == DataKind.Q || segment.Header().Kind() == DataKind.r || segment.Header().Kind() == DataKind.q || segment.Header().Kind() == DataKind.R)
+                if (segment.Header.Kind() == DataKind.P || segment.Header.Kind() == DataKind.p || segment.Header.Kind() == DataKind.Q || segment.Header.Kind() == DataKind.r || segment.Header.Kind() == DataKind.q || segment.Header.Kind() == DataKind.R)
                 {
                     succeeded = result.TrySetUInt64(Convert.ToUInt64(input), 8);
                 }
             }
 
-            if (segment.Header().Kind() >= DataKind.h && segment.Header().Kind() <= DataKind.i)
+            if (segment.Header.Kind() >= DataKind.h && segment.Header.Kind() <= DataKind.i)
             {
-                if (segment.Header().Kind() == DataKind.h)
+                if (segment.Header.Kind() == DataKind.h)
                 {
                     succeeded = result.TrySetUInt32(Convert.ToByte(input), 1);
                 }
 
-                if (segment.Header().Kind() == DataKind.I)
+                if (segment.Header.Kind() == DataKind.I)
                 {
                     succeeded = result.TrySetUInt32(Convert.ToUInt16(input), 2);
                 }
 
-                if (segment.Header().Kind() == DataKind.i)
+                if (segment.Header.Kind() == DataKind.i)
                 {
                     succeeded = result.TrySetUInt32(Convert.ToUInt32(input), 4);
                 }
             }
 
-            if (segment.Header().Kind() >= DataKind.J && segment.Header().Kind() <= DataKind.m)
+            if (segment.Header.Kind() >= DataKind.J && segment.Header.Kind() <= DataKind.m)
             {
-                if (segment.Header().Kind() == DataKind.J)
+                if (segment.Header.Kind() == DataKind.J)
                 {
                     succeeded = result.TrySetInt32(Convert.ToSByte(input), 1);
                 }
 
-                if (segment.Header().Kind() == DataKind.j)
+                if (segment.Header.Kind() == DataKind.j)
                 {
                     succeeded = result.TrySetInt32(Convert.ToInt16(input), 2);
                 }
 
-                if (segment.Header().Kind() == DataKind.K || segment.Header().Kind() == DataKind.k)
+                if (segment.Header.Kind() == DataKind.K || segment.Header.Kind() == DataKind.k)
                 {
                     succeeded = result.TrySetInt32(Convert.ToInt32(input), 4);
                 }
 
-                if (segment.Header().Kind() == DataKind.L || segment.Header().Kind() == DataKind.l || segment.Header().Kind() == DataKind.M || segment.Header().Kind() == DataKind.m)
+                if (segment.Header.Kind() == DataKind.L || segment.Header.Kind() == DataKind.l || segment.Header.Kind() == DataKind.M || segment.Header.Kind() == DataKind.m)
                 {
                     succeeded = result.TrySetInt64(Convert.ToInt64(input), 8);
                 }
             }
 
-            if (segment.Header().Kind() >= DataKind.S && segment.Header().Kind() <= DataKind.s)
+            if (segment.Header.Kind() >= DataKind.S && segment.Header.Kind() <= DataKind.s)
             {
-                if (segment.Header().Kind() == DataKind.S)
+                if (segment.Header.Kind() == DataKind.S)
                 {
                     if (input is float)
                     {
@@ -794,7 +794,7 @@ namespace Topology
                     }
                 }
 
-                if (segment.Header().Kind() == DataKind.s)
+                if (segment.Header.Kind() == DataKind.s)
                 {
                     if (input is double)
                     {
@@ -813,7 +813,7 @@ namespace Topology
                 }
             }
 
-            if (segment.Header().Kind() >= DataKind.d && segment.Header().Kind() <= DataKind.H)
+            if (segment.Header.Kind() >= DataKind.d && segment.Header.Kind() <= DataKind.H)
             {
                 // Convert.ToByte throws for values above 255. Smaller values that do not fit the
                 // bit width make the result null instead.
@@ -822,35 +822,35 @@ namespace Topology
 
                 // Each kind allows at most 2^n - 1 for its width of n bits. For example, a 3-bit
                 // kind accepts 0 to 7.
-                if (segment.Header().Kind() == DataKind.d && byteValue <= 1)
+                if (segment.Header.Kind() == DataKind.d && byteValue <= 1)
                 {
                     valueBitFits = true;
                 }
-                if (segment.Header().Kind() == DataKind.E && byteValue <= 3)
+                if (segment.Header.Kind() == DataKind.E && byteValue <= 3)
                 {
                     valueBitFits = true;
                 }
-                if (segment.Header().Kind() == DataKind.e && byteValue <= 7)
+                if (segment.Header.Kind() == DataKind.e && byteValue <= 7)
                 {
                     valueBitFits = true;
                 }
-                if (segment.Header().Kind() == DataKind.F && byteValue <= 0xF)
+                if (segment.Header.Kind() == DataKind.F && byteValue <= 0xF)
                 {
                     valueBitFits = true;
                 }
-                if (segment.Header().Kind() == DataKind.f && byteValue <= 0x1F)
+                if (segment.Header.Kind() == DataKind.f && byteValue <= 0x1F)
                 {
                     valueBitFits = true;
                 }
-                if (segment.Header().Kind() == DataKind.G && byteValue <= 0x3F)
+                if (segment.Header.Kind() == DataKind.G && byteValue <= 0x3F)
                 {
                     valueBitFits = true;
                 }
-                if (segment.Header().Kind() == DataKind.g && byteValue <= 0x7F)
+                if (segment.Header.Kind() == DataKind.g && byteValue <= 0x7F)
                 {
                     valueBitFits = true;
                 }
-                if (segment.Header().Kind() == DataKind.H && byteValue <= 0xFF)
+                if (segment.Header.Kind() == DataKind.H && byteValue <= 0xFF)
                 {
                     valueBitFits = true;
                 }
@@ -1070,13 +1070,13 @@ namespace Topology
             //
 
             PropertyValue created = new PropertyValue();
-            created.SetKind(segment.Header().Kind());
+            created.SetKind(segment.Header.Kind());
 
             PropertyValue result = created;
             bool succeeded = false;
 
             // Set string representation
-            if (segment.Header().Kind() == DataKind.T)
+            if (segment.Header.Kind() == DataKind.T)
             {
                 // Empty ASCII text is replaced with a fixed text, so the stored value is never
                 // empty.
@@ -1087,18 +1087,18 @@ namespace Topology
             }
 
             // Set string representation unicode
-            if (segment.Header().Kind() == DataKind.U)
+            if (segment.Header.Kind() == DataKind.U)
             {
                 result.SetUnicodeString((string)input);
                 succeeded = true;
             }
 
             // Byte arrays
-            if (segment.Header().Kind() == DataKind.t || segment.Header().Kind() == DataKind.u || segment.Header().Kind() == DataKind.V || segment.Header().Kind() == DataKind.v || segment.Header().Kind() == DataKind.W)
+            if (segment.Header.Kind() == DataKind.t || segment.Header.Kind() == DataKind.u || segment.Header.Kind() == DataKind.V || segment.Header.Kind() == DataKind.v || segment.Header.Kind() == DataKind.W)
             {
                 // The buffer size comes from the alignment in bits. For example, 24 gives 3 bytes.
                 // Fewer tokens than bytes leave the remaining bytes at zero.
-                byte[] bytes = new byte[segment.Alignment() / 8];
+                byte[] bytes = new byte[segment.Alignment / 8];
 
                 bool failed = false;
                 string text = Localization.Messages.N();
@@ -1266,7 +1266,7 @@ namespace Topology
             //
 
             PropertyValue created = new PropertyValue();
-            created.SetKind(segment.Header().Kind());
+            created.SetKind(segment.Header.Kind());
 
             PropertyValue result = created;
             bool succeeded = false;
@@ -1275,7 +1275,7 @@ namespace Topology
             if (EcResources.Logger.InternalError.AssertArgument(input is int, Localization.Messages.UM()))
                 return null;
 
-            if (segment.Header().Kind() == DataKind.B || segment.Header().Kind() == DataKind.b)
+            if (segment.Header.Kind() == DataKind.B || segment.Header.Kind() == DataKind.b)
             {
                 // Index 0 stores true, which mirrors ReadValue, where true is read back as index
                 // 0.
@@ -1292,25 +1292,25 @@ namespace Topology
                     return null;
                 }
 
-                int number = options[index].Number();
+                int number = options[index].Number;
                 bool useDefaultSize = true;
                 // The width is chosen in a fixed order. First the length of the bytes already
                 // stored is used (1, 2 or 4). If that is not available, the alignment in bits is
                 // used. Otherwise the option count decides. A stored length above 4 skips this
                 // step and falls through to the alignment.
-                if (segment.Header().Bytes() != null && segment.Header().Bytes().Length > 0)
+                if (segment.Header.Bytes() != null && segment.Header.Bytes().Length > 0)
                 {
-                    if (segment.Header().Bytes().Length <= 1)
+                    if (segment.Header.Bytes().Length <= 1)
                     {
                         succeeded = result.TrySetUInt32(Convert.ToByte(number), 1);
                         useDefaultSize = false;
                     }
-                    else if (segment.Header().Bytes().Length <= 2)
+                    else if (segment.Header.Bytes().Length <= 2)
                     {
                         succeeded = result.TrySetUInt32(Convert.ToUInt16(number), 2);
                         useDefaultSize = false;
                     }
-                    else if (segment.Header().Bytes().Length <= 4)
+                    else if (segment.Header.Bytes().Length <= 4)
                     {
                         succeeded = result.TrySetUInt32(Convert.ToUInt32(number), 4);
                         useDefaultSize = false;
@@ -1320,14 +1320,14 @@ namespace Topology
                 // The alignment is given in bits. For example, an alignment of 12 is above 8 but
                 // not above 16, so the value is written as two bytes. Anything above 16 is written
                 // as four.
-                if (useDefaultSize && segment.Alignment() > 0)
+                if (useDefaultSize && segment.Alignment > 0)
                 {
                     useDefaultSize = false;
-                    if (segment.Alignment() <= 8)
+                    if (segment.Alignment <= 8)
                     {
                         succeeded = result.TrySetUInt32(Convert.ToByte(number), 1);
                     }
-                    else if (segment.Alignment() <= 16)
+                    else if (segment.Alignment <= 16)
                     {
                         succeeded = result.TrySetUInt32(Convert.ToUInt16(number), 2);
                     }
@@ -1474,8 +1474,8 @@ namespace Topology
             // Analyze object to create
             //
             List<Label> options = null;
-            if (segment.Labels() != null)
-                options = segment.Labels().A();
+            if (segment.Labels != null)
+                options = segment.Labels.Items;
 
             //
             // Compose depending on type
@@ -1483,7 +1483,7 @@ namespace Topology
             PropertyValue result;
 
             // Internal numbers
-            if (segment.Header().Kind() >= DataKind.C && segment.Header().Kind() <= DataKind.s)
+            if (segment.Header.Kind() >= DataKind.C && segment.Header.Kind() <= DataKind.s)
             {
                 // Only FormatException gives null here. Convert raises OverflowException for
                 // numbers out of range, such as 300 for a one-byte kind, and that exception is not
@@ -1497,14 +1497,14 @@ namespace Topology
                     result = null;
                 }
             }
-            else if (segment.Header().Kind() == DataKind.T || segment.Header().Kind() == DataKind.U || (segment.Header().Kind() >= DataKind.d && segment.Header().Kind() <= DataKind.H) || segment.Header().Kind() == DataKind.t || segment.Header().Kind() == DataKind.u || segment.Header().Kind() == DataKind.V || segment.Header().Kind() == DataKind.v || segment.Header().Kind() == DataKind.W)
+            else if (segment.Header.Kind() == DataKind.T || segment.Header.Kind() == DataKind.U || (segment.Header.Kind() >= DataKind.d && segment.Header.Kind() <= DataKind.H) || segment.Header.Kind() == DataKind.t || segment.Header.Kind() == DataKind.u || segment.Header.Kind() == DataKind.V || segment.Header.Kind() == DataKind.v || segment.Header.Kind() == DataKind.W)
             {
                 return ComposeText(segment, input);
             }
             //
             // Boolean values are automatically defined
             //
-            else if (segment.Header().Kind() == DataKind.B || segment.Header().Kind() == DataKind.b || segment.Labels() != null)
+            else if (segment.Header.Kind() == DataKind.B || segment.Header.Kind() == DataKind.b || segment.Labels != null)
             {
                 return ComposeOption(segment, options, input);
             }
@@ -1532,7 +1532,7 @@ namespace Topology
             //
             List<ChoiceOption> options = null;
             if (entry.Children() != null)
-                options = entry.Children().A();
+                options = entry.Children().Items();
 
             //
             // Compose depending on type
@@ -1762,12 +1762,12 @@ namespace Topology
                 return false;
             // The stored bytes are swapped in only for the ReadValue call and put back afterwards,
             // so the segment looks unchanged after a normal return.
-            byte[] original = segment.Header().Bytes();
-            segment.Header().SetBytes(HexToBytes(text));
+            byte[] original = segment.Header.Bytes();
+            segment.Header.SetBytes(HexToBytes(text));
 
             object result = ReadValue(segment);
 
-            segment.Header().SetBytes(original);
+            segment.Header.SetBytes(original);
             return result;
         }
 
@@ -1851,12 +1851,12 @@ namespace Topology
             }
 
             // The parsed bytes are stored only for the FormatValue call and then restored.
-            byte[] original = segment.Header().Bytes();
-            segment.Header().SetBytes(value.Bytes());
+            byte[] original = segment.Header.Bytes();
+            segment.Header.SetBytes(value.Bytes());
 
             string result = FormatValue(segment);
 
-            segment.Header().SetBytes(original);
+            segment.Header.SetBytes(original);
             return result;
         }
 

@@ -728,8 +728,8 @@ namespace EcViewModel.ItemVM
         {
             switch (code)
             {
-                case NotificationCode.SlaveAdded:
-                case NotificationCode.SlaveRemoved:
+                case NotificationCode.EOnAddSlave:
+                case NotificationCode.EOnRemoveSlave:
                     // Only slave topology changes matter here. An inactive view just marks itself
                     // stale and refreshes on its next activation.
                     if (_deviceVm.MainDialogVm != null && _deviceVm.MainDialogVm.IsActiveView(this))

@@ -154,7 +154,7 @@ namespace EcViewModel.ItemVM
 			if (Gateway == null || Gateway.DeviceVm.MainDialogVm==null) return;
 			// Refreshes on master state or configuration changes, now if this view is active,
 			// otherwise at the next activation.
-			if (code == NotificationCode.MasterStateChanged || code==NotificationCode.ConfigurationChanged)
+			if (code == NotificationCode.EMasterStateChanged || code==NotificationCode.EOnXmlSlaveChanged)
 			{
 				if (Gateway.DeviceVm.MainDialogVm.IsActiveView(this)) Update();
 				else _isRefreshPending = true;

@@ -95,11 +95,11 @@ namespace EcViewModel.ItemVM
                 // IsProcessDataChangeable for the rules.
                 _changeProcessData = IsProcessDataChangeable();
                 _changeWatchdog = true;
-                _changeMailbox = slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EcEniSlave_Eeprom_Mailbox);
+                _changeMailbox = slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMailBox);
                 // The mailbox size is changeable only if at least one direction has a min/max
                 // range, that is, min differs from max.
                 _changeMailBoxSize = false;
-                if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EcEniSlave_Eeprom_Mailbox))
+                if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMailBox))
                 {
                     _changeMailBoxSize = IsMailBoxSizeChangeable(true) || IsMailBoxSizeChangeable(false);
                 }
@@ -128,7 +128,7 @@ namespace EcViewModel.ItemVM
             // After a project or scan change the slave's settings object may be replaced, so
             // Settings is fetched again. The process-data flag is also recomputed because
             // variables and features may have changed.
-            if (code == NotificationCode.ProjectChanged || code == NotificationCode.ScanChanged)
+            if (code == NotificationCode.EOnGeneralTabChanged || code == NotificationCode.EBusScanFinished)
             {
                 Settings = _slave.SettingsData;
                 if (_device == null)
@@ -215,7 +215,7 @@ namespace EcViewModel.ItemVM
                     settings.Settings.BackToSafeopTimeout = Settings.Settings.BackToSafeopTimeout;
                 }
                 // Slaves without the LRD/LWR feature are skipped, even when the section is ticked.
-                if (_changeProcessData && slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EcEniSlave_ProcessData_Lwr_Lrd))
+                if (_changeProcessData && slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EVarUseLrdLwrSupported))
                 {
                     settings.Settings.UseLrdLwr = Settings.Settings.UseLrdLwr;
                 }
@@ -272,14 +272,14 @@ namespace EcViewModel.ItemVM
                     settings.Settings.PdiWatchdog = Settings.Settings.PdiWatchdog;
                     settings.Settings.SmWatchdog = Settings.Settings.SmWatchdog;
                 }
-                if (_changeMailbox && slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EcEniSlave_Eeprom_Mailbox))
+                if (_changeMailbox && slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMailBox))
                 {
                     settings.Settings.MailboxPollingPeriod = Settings.Settings.MailboxPollingPeriod;
                     // Slaves that cannot report mailbox state changes are always forced into
                     // polling mode, whatever the template says.
-                    settings.Settings.MailboxPollingMode = !slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EcEniSlave_Eeprom_Mailbox_State) || Settings.Settings.MailboxPollingMode;
+                    settings.Settings.MailboxPollingMode = !slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMailBoxState) || Settings.Settings.MailboxPollingMode;
                 }
-                if (_changeMailBoxSize && slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EcEniSlave_Eeprom_Mailbox))
+                if (_changeMailBoxSize && slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMailBox))
                 {
                     // A null size on the template means "not set", so it is skipped. Non-null
                     // sizes are clamped to each slave's own sync manager min/max, so the result
@@ -566,10 +566,10 @@ namespace EcViewModel.ItemVM
         {
             // Any check type other than NoCheck counts as "checked". Setting it to true always
             // resets the type to Equal, which overwrites a finer type chosen earlier.
-            get { return Settings.Settings.CheckRevisionNo != EcSlaveCfgSettings.CheckType.NoCheck; }
+            get { return Settings.Settings.CheckRevisionNo != EcSlaveCfgSettings.CheckType.ENone; }
             set
             {
-                Settings.Settings.CheckRevisionNo = value ? EcSlaveCfgSettings.CheckType.Equal : EcSlaveCfgSettings.CheckType.NoCheck;
+                Settings.Settings.CheckRevisionNo = value ? EcSlaveCfgSettings.CheckType.EEq : EcSlaveCfgSettings.CheckType.ENone;
                 UpdateSettings();
                 OnPropertyChanged("CheckRevNo");
                 // VersionCheckType is refreshed as well, because its text comes from the same
@@ -586,12 +586,12 @@ namespace EcViewModel.ItemVM
                 // inverse of the setter's switch, so a round trip keeps the stored value.
                 switch (Settings.Settings.CheckRevisionNo)
                 {
-                    case EcSlaveCfgSettings.CheckType.Equal: return EqStr;
-                    case EcSlaveCfgSettings.CheckType.Greater: return HwEqStr;
-                    case EcSlaveCfgSettings.CheckType.Major: return LwEqStr;
-                    case EcSlaveCfgSettings.CheckType.MajorGreater: return EqOrGStr;
-                    case EcSlaveCfgSettings.CheckType.MajorEqualGreater: return LwEqHwEqOrGStr;
-                    case EcSlaveCfgSettings.CheckType.MajorGreaterEqual: return HwEqLwEqOrGStr;
+                    case EcSlaveCfgSettings.CheckType.EEq: return EqStr;
+                    case EcSlaveCfgSettings.CheckType.EHwEq: return HwEqStr;
+                    case EcSlaveCfgSettings.CheckType.ELwEq: return LwEqStr;
+                    case EcSlaveCfgSettings.CheckType.EEqOrG: return EqOrGStr;
+                    case EcSlaveCfgSettings.CheckType.ELwEqHwEqOrG: return LwEqHwEqOrGStr;
+                    case EcSlaveCfgSettings.CheckType.EHwEqLwEqOrG: return HwEqLwEqOrGStr;
                     // Unknown or NoCheck values show as "==".
                     default: return EqStr;
                 }
@@ -607,12 +607,12 @@ namespace EcViewModel.ItemVM
                 var checkRevNo = Settings.Settings.CheckRevisionNo;
                 switch (value)
                 {
-                    case EqStr: checkRevNo = EcSlaveCfgSettings.CheckType.Equal; break;
-                    case HwEqStr: checkRevNo = EcSlaveCfgSettings.CheckType.Greater; break;
-                    case LwEqStr: checkRevNo = EcSlaveCfgSettings.CheckType.Major; break;
-                    case EqOrGStr: checkRevNo = EcSlaveCfgSettings.CheckType.MajorGreater; break;
-                    case LwEqHwEqOrGStr: checkRevNo = EcSlaveCfgSettings.CheckType.MajorEqualGreater; break;
-                    case HwEqLwEqOrGStr: checkRevNo = EcSlaveCfgSettings.CheckType.MajorGreaterEqual; break;
+                    case EqStr: checkRevNo = EcSlaveCfgSettings.CheckType.EEq; break;
+                    case HwEqStr: checkRevNo = EcSlaveCfgSettings.CheckType.EHwEq; break;
+                    case LwEqStr: checkRevNo = EcSlaveCfgSettings.CheckType.ELwEq; break;
+                    case EqOrGStr: checkRevNo = EcSlaveCfgSettings.CheckType.EEqOrG; break;
+                    case LwEqHwEqOrGStr: checkRevNo = EcSlaveCfgSettings.CheckType.ELwEqHwEqOrG; break;
+                    case HwEqLwEqOrGStr: checkRevNo = EcSlaveCfgSettings.CheckType.EHwEqLwEqOrG; break;
                 }
                 if (checkRevNo != Settings.Settings.CheckRevisionNo)
                 {
@@ -1145,12 +1145,12 @@ namespace EcViewModel.ItemVM
         {
             // In master mode the mailbox sections are always offered; the check against each
             // slave's features happens in Apply.
-            get { return _device != null || _slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EcEniSlave_Eeprom_Mailbox); }
+            get { return _device != null || _slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMailBox); }
         }
 
         public bool MailboxStateChangeAvailable
         {
-            get { return _device != null || _slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EcEniSlave_Eeprom_Mailbox_State); }
+            get { return _device != null || _slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMailBoxState); }
         }
         # endregion
         #endregion
@@ -1281,7 +1281,7 @@ namespace EcViewModel.ItemVM
         {
             // Returns 0 when there is no matching sync manager or it has no default size.
             uint size = 0;
-            EcSlaveCfgPdo.SyncManager sm = _slave.PdosData.SyncManagers.FirstOrDefault(s => forInput ? s.Type == EcSlaveCfgPdo.ESyncManagerType.Input : s.Type == EcSlaveCfgPdo.ESyncManagerType.Output);
+            EcSlaveCfgPdo.SyncManager sm = _slave.PdosData.SyncManagers.FirstOrDefault(s => forInput ? s.Type == EcSlaveCfgPdo.ESyncManagerType.EInputs : s.Type == EcSlaveCfgPdo.ESyncManagerType.EOutputs);
             if (sm != null)
             {
                 if (sm.DefaultSize != null)
@@ -1327,7 +1327,7 @@ namespace EcViewModel.ItemVM
         /// <returns></returns>
         private static bool SetMailBoxSizeBySlave(EcSlave slave, EcSlaveCfgSettings settings, bool forInput, uint value)
         {
-            EcSlaveCfgPdo.SyncManager sm = slave.PdosData.SyncManagers.FirstOrDefault(s => forInput ? s.Type == EcSlaveCfgPdo.ESyncManagerType.Input : s.Type == EcSlaveCfgPdo.ESyncManagerType.Output);
+            EcSlaveCfgPdo.SyncManager sm = slave.PdosData.SyncManagers.FirstOrDefault(s => forInput ? s.Type == EcSlaveCfgPdo.ESyncManagerType.EInputs : s.Type == EcSlaveCfgPdo.ESyncManagerType.EOutputs);
             if (sm == null)
             {
                 return false;
@@ -1361,7 +1361,7 @@ namespace EcViewModel.ItemVM
 
         private bool IsMailBoxSizeChangeable(bool forInput)
         {
-            EcSlaveCfgPdo.SyncManager sm = _slave.PdosData.SyncManagers.FirstOrDefault(s => forInput ? s.Type == EcSlaveCfgPdo.ESyncManagerType.Input : s.Type == EcSlaveCfgPdo.ESyncManagerType.Output);
+            EcSlaveCfgPdo.SyncManager sm = _slave.PdosData.SyncManagers.FirstOrDefault(s => forInput ? s.Type == EcSlaveCfgPdo.ESyncManagerType.EInputs : s.Type == EcSlaveCfgPdo.ESyncManagerType.EOutputs);
             if (sm == null)
             {
                 return false;
@@ -1383,13 +1383,13 @@ namespace EcViewModel.ItemVM
             }
 
             // ProcessData LRD/LWR only supported from HW 4 / SW 2.4.X. If Feature is not supported to change the OD coding will be blocked.
-            if (!_slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EcEniSlave_ProcessData_Lwr_Lrd))
+            if (!_slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EVarUseLrdLwrSupported))
             {
                 return false;
             }
 
             // ProcessData LRD/LWR can not set to LRDLWR if cable redundancy is active
-            if (_slave.Device.Emi.MasterGrp["CableRedActive"].GetAsBoolean())
+            if (_slave.Device.Emi.MasterGrp["CableRedActive"].GetAsBoolean(EcEmiProperty.EObject.EValue))
             {
                 return false;
             }
@@ -1464,7 +1464,7 @@ namespace EcViewModel.ItemVM
                     {
                         return;
                     }
-                    if (_property.DataType == EcEmiProperty.EDataType.Numeric)
+                    if (_property.DataType == EcEmiProperty.EDataType.EUint32)
                     {
                         uint result;
                         if (!uint.TryParse(value, out result))
@@ -1479,7 +1479,7 @@ namespace EcViewModel.ItemVM
 
             public bool IsBoolean
             {
-                get { return _property != null && _property.DataType == EcEmiProperty.EDataType.Boolean; }
+                get { return _property != null && _property.DataType == EcEmiProperty.EDataType.EBoolean; }
             }
             public bool IsChecked
             {

@@ -285,7 +285,7 @@ namespace EcViewModel.ItemVM
         {
             get
             {
-                return Slave.Device.Emi.FeaturesGrp["HotConnect"].GetAsBoolean(EcEmiProperty.EObject.File);
+                return Slave.Device.Emi.FeaturesGrp["HotConnect"].GetAsBoolean(EcEmiProperty.EObject.EValue);
             }
         }
 
@@ -387,7 +387,7 @@ namespace EcViewModel.ItemVM
                     return LangMan[2340].Text;
                 }
 
-                EcSlave parentSlave = Slave.GetConnectedSlave(EcSlave.SlavePort.PortName.ebus);
+                EcSlave parentSlave = Slave.GetConnectedSlave(EcSlave.SlavePort.PortName.EPortA);
                 if (parentSlave == null)
                 {
                     return LangMan[2342].Text;
@@ -421,8 +421,8 @@ namespace EcViewModel.ItemVM
 
         public override void OnGenericDeviceNotification(SeldaLor.NotificationCode code, object data, string msg)
         {
-            if (code == SeldaLor.NotificationCode.DeviceListChanged ||
-                code == SeldaLor.NotificationCode.DeviceIdentificationChanged)
+            if (code == SeldaLor.NotificationCode.EOnUpdateTree ||
+                code == SeldaLor.NotificationCode.EOnHcTabChanged)
             {
                 // Only the visible view refreshes at once; hidden views defer the work to their
                 // next activation.

@@ -249,8 +249,8 @@ namespace EcViewModel.ItemVM
             {
                 // When the tab is not showing, the read is put off until it is next activated, so
                 // hidden tabs do no work on these events.
-                case NotificationCode.IsrStateChanged:
-                case NotificationCode.EcStarted:
+                case NotificationCode.ESlaveStateChanged:
+                case NotificationCode.EConnected:
                     if (_svm != null && _svm.MainDialogVm != null && _svm.MainDialogVm.IsActiveView(this))
                         Update();
                     else

@@ -450,7 +450,7 @@ namespace EcViewModel.ItemVM
 			var service = ServiceLocator.Resolve<IDialogService>();
 			service.ShowDialog(this._deviceVm.MainDialogVm, vm);
 
-			if (vm.DialogResult != DialogResult.Ok)
+			if (vm.DialogResult != DialogResultType.OK)
 			{
 				return;
 			}
@@ -616,7 +616,7 @@ namespace EcViewModel.ItemVM
 			var service = ServiceLocator.Resolve<IDialogService>();
 			service.ShowDialog(this._deviceVm.MainDialogVm, vm);
 
-			if (vm.DialogResult != DialogResult.Ok)
+			if (vm.DialogResult != DialogResultType.OK)
 			{
 				return;
 			}
@@ -692,7 +692,7 @@ namespace EcViewModel.ItemVM
 
 			// When the view is not active, only a refresh flag is set, so the view isn't rebuilt
 			// in the background.
-			if (NotificationCode.DeviceSettingsRewritten == code || NotificationCode.DeviceRunRequested == code)
+			if (NotificationCode.EOnSettingsTabChanged == code || NotificationCode.EOnCyclicTasksTabChanged == code)
 			{
 				if (_deviceVm.MainDialogVm.IsActiveView(this))
 				{

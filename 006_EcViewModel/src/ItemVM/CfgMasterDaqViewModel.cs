@@ -400,7 +400,7 @@ namespace EcViewModel.ItemVM
             if (dialog.SelectedFormat == null)
                 return;
             ServiceLocator.Resolve<IDialogService>().ShowDialog(_deviceVm.MainDialogVm, dialog);
-            if (dialog.DialogResult != DialogResult.OK)
+            if (dialog.DialogResult != DialogResultType.OK)
                 return;
             // Setting the last action before the device change is what lets the next
             // notification-driven Update() handle the selection.
@@ -497,7 +497,7 @@ namespace EcViewModel.ItemVM
         {
             var dlgVm = new DaqTriggerEditDialogViewModel(_deviceVm) { Enable = true, Start = true };
             ServiceLocator.Resolve<IDialogService>().ShowDialog(_deviceVm.MainDialogVm, dlgVm);
-            if (dlgVm.DialogResult != DialogResult.OK)
+            if (dlgVm.DialogResult != DialogResultType.OK)
                 return;
             TriggerSelectionHelper.LastAction = ListSelectionHelper.ELastAction.EAddedItem;
             var trigger = new Trigger();
@@ -550,7 +550,7 @@ namespace EcViewModel.ItemVM
                 }
             }
             ServiceLocator.Resolve<IDialogService>().ShowDialog(_deviceVm.MainDialogVm, dlgVm);
-            if (dlgVm.DialogResult != DialogResult.OK)
+            if (dlgVm.DialogResult != DialogResultType.OK)
                 return;
             vvm.Trigger.LeftVariable = dlgVm.LeftVariable;
             vvm.Trigger.RightVariable = dlgVm.IsRightVariableEnabled ? dlgVm.RightVariable : null;
@@ -601,8 +601,8 @@ namespace EcViewModel.ItemVM
             }
             switch (code)
             {
-            case NotificationCode.DaqChanged:
-            case NotificationCode.DeviceReloaded:
+            case NotificationCode.EOnDaqTabChanged:
+            case NotificationCode.EOnUpdateTree:
                 // A hidden view only records that a refresh is pending, so the lists are rebuilt
                 // once when the view is next activated.
                 if (_deviceVm.MainDialogVm.IsActiveView(this))

@@ -84,7 +84,7 @@ namespace EcViewModel.ItemVM
         {
             get
             {
-                return Device.Emi.DcGrp["ShowContinuousPropagationCompensation"].GetAsBoolean(EcEmiProperty.EObject.File);
+                return Device.Emi.DcGrp["ShowContinuousPropagationCompensation"].GetAsBoolean(EcEmiProperty.EObject.EValue);
             }
         }
 
@@ -112,7 +112,7 @@ namespace EcViewModel.ItemVM
         {
             get
             {
-                return Device.Emi.DcGrp["ShowExternalMode"].GetAsBoolean(EcEmiProperty.EObject.File);
+                return Device.Emi.DcGrp["ShowExternalMode"].GetAsBoolean(EcEmiProperty.EObject.EValue);
             }
         }
 
@@ -321,7 +321,7 @@ namespace EcViewModel.ItemVM
             {
                 // Reads the cached list, so ExternalClocks must have been evaluated before this,
                 // or _externalClocks is still null.
-                if (Device.SettingsData.Settings.DcMode == EcDeviceCfgSettings.SettingsDcMode.External && _externalClocks.Count > 0)
+                if (Device.SettingsData.Settings.DcMode == EcDeviceCfgSettings.SettingsDcMode.EDcModeExternalSync && _externalClocks.Count > 0)
                 {
                     if (SelectedExternalClock == null)
                     {
@@ -399,7 +399,7 @@ namespace EcViewModel.ItemVM
             {
                 // The source can only change in external mode, and assigning the slave already
                 // stored is ignored to avoid a redundant write.
-                if (Device.SettingsData.Settings.DcMode != EcDeviceCfgSettings.SettingsDcMode.External || Device.Slaves.FirstOrDefault(s => s.Address == Device.SettingsData.Settings.ExternalSyncSlaveAddress) == value)
+                if (Device.SettingsData.Settings.DcMode != EcDeviceCfgSettings.SettingsDcMode.EDcModeExternalSync || Device.Slaves.FirstOrDefault(s => s.Address == Device.SettingsData.Settings.ExternalSyncSlaveAddress) == value)
                 {
                     return;
                 }
@@ -444,8 +444,8 @@ namespace EcViewModel.ItemVM
         {
             // Unlike the hot-connect view, this view also reacts to settings changes, because the
             // reference clock and DC mode live in the device settings.
-            if (code == SeldaLor.NotificationCode.DeviceListChanged || 
-                code == SeldaLor.NotificationCode.DeviceSettingsChanged)
+            if (code == SeldaLor.NotificationCode.EOnUpdateTree || 
+                code == SeldaLor.NotificationCode.EOnDcTabChanged)
             {                
                 if ((_deviceVm.MainDialogVm != null) && _deviceVm.MainDialogVm.IsActiveView(this))
                 {

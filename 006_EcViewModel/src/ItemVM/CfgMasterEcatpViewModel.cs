@@ -4,6 +4,7 @@ using EcResources;
 using EcViewModel.DialogService;
 using EcViewModel.TreeVM;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Input;
@@ -69,7 +70,7 @@ namespace EcViewModel.ItemVM
                 _dependingSlaves = new ObservableCollection<CfgMasterEcatpViewModelItem>();
                 // SelectedPowerSupply falls back to the first supply, so this throws when the bus
                 // has no power supplies.
-                EcEniSlaveCollection allSuppliedSlaves = SelectedPowerSupply.Slave.GetAllSuppliedSlaves(SelectedPowerSupply.Slave.EniSlave);
+                List<EcEniSlave> allSuppliedSlaves = SelectedPowerSupply.Slave.GetAllSuppliedSlaves(SelectedPowerSupply.Slave.EniSlave);
                 foreach (var slave in allSuppliedSlaves)
                 {
                     var cfgMasterEcatpViewModelItem = new CfgMasterEcatpViewModelItem
@@ -185,7 +186,7 @@ namespace EcViewModel.ItemVM
             {
                 // The conditions here must match the colouring in DependingSlaves, so a selected
                 // supply always shows a red row.
-                EcEniSlaveCollection allSuppliedSlaves = powerSupply.Slave.GetAllSuppliedSlaves(powerSupply.Slave.EniSlave);
+                List<EcEniSlave> allSuppliedSlaves = powerSupply.Slave.GetAllSuppliedSlaves(powerSupply.Slave.EniSlave);
                 foreach (var slave in allSuppliedSlaves)
                 {
                     if (slave.SettingsData.Settings.MinVoltageUs > slave.SettingsData.Settings.ActualVoltageUs ||

@@ -514,14 +514,14 @@ namespace EcViewModel.ItemVM
             if (LinkLayers == null || LinkLayers.Count < 1)
                return false;
             if (NetworkAdapters == null || NetworkAdapters.Count < 1) return false;
-            if (CurrentMode != EcDeviceCfgSettings.MasterMode.MailboxServer) return false;
+            if (CurrentMode != EcDeviceCfgSettings.MasterMode.EOffline) return false;
             return !Device.Emi.LocalSystemGrp["NetworkAdapter"].Fixed;
          }
       }
 
       public bool IsReadMultipleFilesEnabled
       {
-         get { return CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxServer; }
+         get { return CurrentMode == EcDeviceCfgSettings.MasterMode.EOffline; }
       }
 
       public bool IsWinPcapTextVisible
@@ -533,7 +533,7 @@ namespace EcViewModel.ItemVM
       {
          get
          {
-            if (CurrentMode != EcDeviceCfgSettings.MasterMode.MailboxServer) return false;
+            if (CurrentMode != EcDeviceCfgSettings.MasterMode.EOffline) return false;
             return !Device.Emi.RemoteSystemGrp["IPAddress"].Fixed;
          }
       }
@@ -543,7 +543,7 @@ namespace EcViewModel.ItemVM
          get
          {
             if (Device.Emi.RemoteSystemGrp["Port"].Fixed) return false;
-            return CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxServer;
+            return CurrentMode == EcDeviceCfgSettings.MasterMode.EOffline;
          }
       }
 
@@ -552,7 +552,7 @@ namespace EcViewModel.ItemVM
          get
          {
             if (Device.Emi.RemoteSystemGrp["MasterInstance"].Fixed) return false;
-            return CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxServer;
+            return CurrentMode == EcDeviceCfgSettings.MasterMode.EOffline;
          }
       }
 
@@ -561,7 +561,7 @@ namespace EcViewModel.ItemVM
          get
          {
             if (Device.Emi.RemoteSystemGrp["SecureToken"].Fixed) return false;
-            return CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxServer;
+            return CurrentMode == EcDeviceCfgSettings.MasterMode.EOffline;
          }
       }
 
@@ -570,7 +570,7 @@ namespace EcViewModel.ItemVM
          get
          {
             if (Device.Emi.RemoteSystemGrp["Protocol"].Fixed) return false;
-            return CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxServer;
+            return CurrentMode == EcDeviceCfgSettings.MasterMode.EOffline;
          }
       }
 
@@ -581,7 +581,7 @@ namespace EcViewModel.ItemVM
 
       public uint SelectedRemoteSystemProtocol
       {
-         get { return Device.Emi.RemoteSystemGrp["Protocol"].GetAsUint32(EcEmiProperty.EObject.Value); }
+         get { return Device.Emi.RemoteSystemGrp["Protocol"].GetAsUint32(EcEmiProperty.EObject.EValue); }
          set { Device.Emi.RemoteSystemGrp["Protocol"].Value = value.ToString(); }
       }
 
@@ -597,7 +597,7 @@ namespace EcViewModel.ItemVM
             if (ViewModelSettings.UseEcInspectorMode) return true;
             if (LinkLayers == null || LinkLayers.Count < 1)
                return false;
-            if (CurrentMode != EcDeviceCfgSettings.MasterMode.MailboxServer) return false;
+            if (CurrentMode != EcDeviceCfgSettings.MasterMode.EOffline) return false;
             return !Device.Emi.LocalSystemGrp["NetworkAdapter"].Fixed;
          }
       }
@@ -776,23 +776,23 @@ namespace EcViewModel.ItemVM
          if (LinkLayers == null || LinkLayers.Count < 1 || NetworkAdapters == null ||
              NetworkAdapters.Count < 1)
          {
-            if (Device.SettingsData.Settings.Mode == EcDeviceCfgSettings.MasterMode.MailboxGateway)
-               Device.SettingsData.Settings.Mode = EcDeviceCfgSettings.MasterMode.MailboxServer;
+            if (Device.SettingsData.Settings.Mode == EcDeviceCfgSettings.MasterMode.ELocal)
+               Device.SettingsData.Settings.Mode = EcDeviceCfgSettings.MasterMode.EOffline;
          }
 
          // Only server and gateway modes survive construction. Every other stored mode is written
          // back as server mode, although it is not persisted here.
          switch (CurrentMode)
          {
-            case EcDeviceCfgSettings.MasterMode.MailboxServer: break;
-            case EcDeviceCfgSettings.MasterMode.MailboxGateway: break;
-            default: Device.SettingsData.Settings.Mode = EcDeviceCfgSettings.MasterMode.MailboxServer; break;
+            case EcDeviceCfgSettings.MasterMode.EOffline: break;
+            case EcDeviceCfgSettings.MasterMode.ELocal: break;
+            default: Device.SettingsData.Settings.Mode = EcDeviceCfgSettings.MasterMode.EOffline; break;
          }
-         IsLocalConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxGateway;
-         IsRemoteConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxClient;
-         IsSimulatorConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.EcSimulator;
-         IsCaptureFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.CaptureFile;
-         IsPcapFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.PcapFile;
+         IsLocalConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ELocal;
+         IsRemoteConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ERemote;
+         IsSimulatorConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ESimulator;
+         IsCaptureFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ECaptureFile;
+         IsPcapFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.EPcapFile;
 
          // The backing fields are set directly so that UpdateCycleTimeMode does not run and clear
          // task timings during construction. Only one of the two check flags is set, which keeps
@@ -806,7 +806,7 @@ namespace EcViewModel.ItemVM
          else
          {
             _masterCycleTime = _deviceVm.Device.SettingsData.Settings.CycleTimeUs;
-            _masterFrequency = Device.Emi.MasterGrp["Frequency"].GetAsUint32(EcEmiProperty.EObject.Value);
+            _masterFrequency = Device.Emi.MasterGrp["Frequency"].GetAsUint32(EcEmiProperty.EObject.EValue);
             _isMasterCycleTimeChecked = true;
          }
 
@@ -870,7 +870,7 @@ namespace EcViewModel.ItemVM
       public override void OnGenericDeviceNotification(NotificationCode code, object data, string msg)
       {
          if (_mainDialogVm == null) return;
-         if (code == NotificationCode.UpdateSettings || code == NotificationCode.RefreshTree)
+         if (code == NotificationCode.EOnSettingsTabChanged || code == NotificationCode.EOnUpdateTree)
          {
             if (_deviceVm.MainDialogVm.IsActiveView(this)) Update();
             else _isRefreshPending = true;
@@ -887,7 +887,7 @@ namespace EcViewModel.ItemVM
                return false;
             if (NetworkAdapters == null || NetworkAdapters.Count < 1) return false;
             if (IsLocalEniFileVisible && string.IsNullOrEmpty(LocalEniFile)) return false;
-            return CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxServer || CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxGateway;
+            return CurrentMode == EcDeviceCfgSettings.MasterMode.EOffline || CurrentMode == EcDeviceCfgSettings.MasterMode.ELocal;
          }
       }
 
@@ -897,24 +897,24 @@ namespace EcViewModel.ItemVM
       /// </summary>
       public void LocalConnect()
       {
-         CurrentMode = CurrentMode != EcDeviceCfgSettings.MasterMode.MailboxGateway
-            ? EcDeviceCfgSettings.MasterMode.MailboxGateway : EcDeviceCfgSettings.MasterMode.MailboxServer;
+         CurrentMode = CurrentMode != EcDeviceCfgSettings.MasterMode.ELocal
+            ? EcDeviceCfgSettings.MasterMode.ELocal : EcDeviceCfgSettings.MasterMode.EOffline;
          // -1 is assigned on every mode switch.
          _deviceVm.SetToOperational = -1;
 
          // if offline import xml file immediately to Device
          if ( ViewModelSettings.UseEcInspectorMode 
-            && CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxGateway 
+            && CurrentMode == EcDeviceCfgSettings.MasterMode.ELocal 
             && !string.IsNullOrEmpty(LocalEniFile))
          {
             _deviceVm.Device.ImportEni(LocalEniFile, unlinkFromXml: true);
          }
 
-         IsLocalConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxGateway;
-         IsRemoteConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxClient;
-         IsSimulatorConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.EcSimulator;
-         IsCaptureFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.CaptureFile;
-         IsPcapFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.PcapFile;
+         IsLocalConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ELocal;
+         IsRemoteConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ERemote;
+         IsSimulatorConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ESimulator;
+         IsCaptureFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ECaptureFile;
+         IsPcapFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.EPcapFile;
          if (DeviceWelcomePageMode != EWelcomePageMode.EOff) CheckWelcomePageMode(EWelcomePageMode.EScanBus);
       }
 
@@ -928,7 +928,7 @@ namespace EcViewModel.ItemVM
             {
                if (!EcLinkLayerSimulator.IsSimulatorSupported()) return false;
             }
-            return CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxServer || CurrentMode == EcDeviceCfgSettings.MasterMode.EcSimulator;
+            return CurrentMode == EcDeviceCfgSettings.MasterMode.EOffline || CurrentMode == EcDeviceCfgSettings.MasterMode.ESimulator;
          }
       }
 
@@ -938,15 +938,15 @@ namespace EcViewModel.ItemVM
       /// </summary>
       public void SimulatorConnect()
       {
-         CurrentMode = CurrentMode != EcDeviceCfgSettings.MasterMode.EcSimulator
-            ? EcDeviceCfgSettings.MasterMode.EcSimulator : EcDeviceCfgSettings.MasterMode.MailboxServer;
+         CurrentMode = CurrentMode != EcDeviceCfgSettings.MasterMode.ESimulator
+            ? EcDeviceCfgSettings.MasterMode.ESimulator : EcDeviceCfgSettings.MasterMode.EOffline;
          _deviceVm.SetToOperational = -1;
 
-         IsLocalConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxGateway;
-         IsRemoteConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxClient;
-         IsSimulatorConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.EcSimulator;
-         IsCaptureFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.CaptureFile;
-         IsPcapFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.PcapFile;
+         IsLocalConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ELocal;
+         IsRemoteConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ERemote;
+         IsSimulatorConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ESimulator;
+         IsCaptureFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ECaptureFile;
+         IsPcapFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.EPcapFile;
 
          if (!_deviceVm.HasLinkedSimulatorUnit && IsSimulatorConnected)
          {
@@ -971,21 +971,21 @@ namespace EcViewModel.ItemVM
          {
             if (IsDisposing)
                return false;
-            return CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxServer || CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxClient;
+            return CurrentMode == EcDeviceCfgSettings.MasterMode.EOffline || CurrentMode == EcDeviceCfgSettings.MasterMode.ERemote;
          }
       }
 
       public void RemoteConnect()
       {
-         CurrentMode = CurrentMode != EcDeviceCfgSettings.MasterMode.MailboxClient
-            ? EcDeviceCfgSettings.MasterMode.MailboxClient : EcDeviceCfgSettings.MasterMode.MailboxServer;
+         CurrentMode = CurrentMode != EcDeviceCfgSettings.MasterMode.ERemote
+            ? EcDeviceCfgSettings.MasterMode.ERemote : EcDeviceCfgSettings.MasterMode.EOffline;
          _deviceVm.SetToOperational = -1;
 
-         IsLocalConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxGateway;
-         IsRemoteConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxClient;
-         IsSimulatorConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.EcSimulator;
-         IsCaptureFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.CaptureFile;
-         IsPcapFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.PcapFile;
+         IsLocalConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ELocal;
+         IsRemoteConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ERemote;
+         IsSimulatorConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ESimulator;
+         IsCaptureFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ECaptureFile;
+         IsPcapFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.EPcapFile;
          if (DeviceWelcomePageMode != EWelcomePageMode.EOff)
             CheckWelcomePageMode(DeviceWelcomePageMode == EWelcomePageMode.ERemoteConfiguration
                                     ? EWelcomePageMode.EScanBus
@@ -999,21 +999,21 @@ namespace EcViewModel.ItemVM
             if (IsDisposing)
                return false;
             if (string.IsNullOrEmpty(CaptureFile)) return false;
-            return CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxServer || CurrentMode == EcDeviceCfgSettings.MasterMode.CaptureFile;
+            return CurrentMode == EcDeviceCfgSettings.MasterMode.EOffline || CurrentMode == EcDeviceCfgSettings.MasterMode.ECaptureFile;
          }
       }
 
       public void CaptureFileConnect()
       {
-         CurrentMode = CurrentMode != EcDeviceCfgSettings.MasterMode.CaptureFile
-            ? EcDeviceCfgSettings.MasterMode.CaptureFile : EcDeviceCfgSettings.MasterMode.MailboxServer;
+         CurrentMode = CurrentMode != EcDeviceCfgSettings.MasterMode.ECaptureFile
+            ? EcDeviceCfgSettings.MasterMode.ECaptureFile : EcDeviceCfgSettings.MasterMode.EOffline;
          _deviceVm.SetToOperational = -1;
 
-         IsLocalConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxGateway;
-         IsRemoteConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxClient;
-         IsSimulatorConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.EcSimulator;
-         IsCaptureFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.CaptureFile;
-         IsPcapFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.PcapFile;
+         IsLocalConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ELocal;
+         IsRemoteConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ERemote;
+         IsSimulatorConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ESimulator;
+         IsCaptureFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ECaptureFile;
+         IsPcapFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.EPcapFile;
          if (DeviceWelcomePageMode != EWelcomePageMode.EOff) CheckWelcomePageMode(EWelcomePageMode.ESwitchToDiagMode);
       }
 
@@ -1025,25 +1025,25 @@ namespace EcViewModel.ItemVM
                return false;
             if (string.IsNullOrEmpty(PcapFile)) return false;
             if (string.IsNullOrEmpty(LocalEniFile)) return false;
-            return CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxServer || CurrentMode == EcDeviceCfgSettings.MasterMode.PcapFile;
+            return CurrentMode == EcDeviceCfgSettings.MasterMode.EOffline || CurrentMode == EcDeviceCfgSettings.MasterMode.EPcapFile;
          }
       }
 
       public void PcapFileConnect()
       {
-         CurrentMode = CurrentMode != EcDeviceCfgSettings.MasterMode.PcapFile
-            ? EcDeviceCfgSettings.MasterMode.PcapFile : EcDeviceCfgSettings.MasterMode.MailboxServer;
+         CurrentMode = CurrentMode != EcDeviceCfgSettings.MasterMode.EPcapFile
+            ? EcDeviceCfgSettings.MasterMode.EPcapFile : EcDeviceCfgSettings.MasterMode.EOffline;
          _deviceVm.SetToOperational = -1;
 
-         IsLocalConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxGateway;
-         IsRemoteConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.MailboxClient;
-         IsSimulatorConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.EcSimulator;
-         IsCaptureFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.CaptureFile;
-         IsPcapFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.PcapFile;
+         IsLocalConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ELocal;
+         IsRemoteConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ERemote;
+         IsSimulatorConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ESimulator;
+         IsCaptureFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ECaptureFile;
+         IsPcapFileConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.EPcapFile;
 
          // if offline import xml file immediately to Device
          if (ViewModelSettings.UseEcInspectorMode
-             && CurrentMode == EcDeviceCfgSettings.MasterMode.PcapFile
+             && CurrentMode == EcDeviceCfgSettings.MasterMode.EPcapFile
              && !string.IsNullOrEmpty(LocalEniFile))
          {
             _deviceVm.Device.ImportEni(LocalEniFile, unlinkFromXml: true);
@@ -1091,7 +1091,7 @@ namespace EcViewModel.ItemVM
          {
             if (IsDisposing)
                return false;
-            if (CurrentMode != EcDeviceCfgSettings.MasterMode.MailboxServer) return false;
+            if (CurrentMode != EcDeviceCfgSettings.MasterMode.EOffline) return false;
             return true;
          }
       }
@@ -1259,11 +1259,11 @@ namespace EcViewModel.ItemVM
       /// </summary>
       public bool VerifyNetworkSelection()
       {
-         if (CurrentMode != EcDeviceCfgSettings.MasterMode.MailboxGateway && CurrentMode != EcDeviceCfgSettings.MasterMode.MailboxClient 
-            && CurrentMode != EcDeviceCfgSettings.MasterMode.CaptureFile)
+         if (CurrentMode != EcDeviceCfgSettings.MasterMode.ELocal && CurrentMode != EcDeviceCfgSettings.MasterMode.ERemote 
+            && CurrentMode != EcDeviceCfgSettings.MasterMode.ECaptureFile)
          {
             var dlg = ServiceLocator.Resolve<IDialogService>();
-            if (CurrentMode == EcDeviceCfgSettings.MasterMode.EcSimulator)
+            if (CurrentMode == EcDeviceCfgSettings.MasterMode.ESimulator)
                dlg.ShowMessageBox(_mainDialogVm, string.Format(LangMan[5668].Text, Device.Name),
                                         EcDefaultSettings.ProductName, MessageBoxButton.OK,
                                         MessageBoxImage.Warning);

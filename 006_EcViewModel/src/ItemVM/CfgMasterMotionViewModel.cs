@@ -280,7 +280,7 @@ namespace EcViewModel.ItemVM
 		public override void OnGenericDeviceNotification(NotificationCode code, object data, string msg)
 		{
 			// Only CStoM affects the motion settings; all other codes are ignored.
-			if (code == NotificationCode.CStoM)
+			if (code == NotificationCode.EOnMotionTabChanged)
 			{
 				// With no main dialog, or when another view is showing, the refresh is postponed
 				// by setting the pending flag instead of updating now.

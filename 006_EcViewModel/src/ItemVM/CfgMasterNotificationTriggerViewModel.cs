@@ -222,9 +222,9 @@ namespace EcViewModel.ItemVM
 
             ServiceLocator.Resolve<IDialogService>().ShowDialog(this._deviceVm.MainDialogVm, editDialog);
 
-            // The dialog is treated as confirmed only when DialogResult is None; any other result
+            // The dialog is treated as confirmed only when DialogResult is OK; any other result
             // aborts without changing the device.
-            if (editDialog.DialogResult != MessageBoxResult.None)
+            if (editDialog.DialogResult != DialogResultType.OK)
                 return;
 
             // LastAction is set before AddTrigger so the refresh triggered by the device can
@@ -277,8 +277,8 @@ namespace EcViewModel.ItemVM
 
             ServiceLocator.Resolve<IDialogService>().ShowDialog(this._deviceVm.MainDialogVm, editDialog);
 
-            // As in NewTrigger, only a None result applies the changes.
-            if (editDialog.DialogResult != MessageBoxResult.None)
+            // As in NewTrigger, only an OK result applies the changes.
+            if (editDialog.DialogResult != DialogResultType.OK)
                 return;
 
             // The model object is mutated in place; the view model's own copied fields stay stale
@@ -352,7 +352,7 @@ namespace EcViewModel.ItemVM
 
             // Only slave-loaded and settings-applied notifications can change the trigger set;
             // others are ignored.
-            if (code == NotificationCode.CNotificationSlaveLoaded || code == NotificationCode.CSettingsApplied)
+            if (code == NotificationCode.EOnUpdateTree || code == NotificationCode.EOnTriggerTabChanged)
             {
                 if (this._deviceVm.MainDialogVm.IsActiveView(this))
                 {

@@ -655,7 +655,7 @@ namespace EcViewModel.ItemVM
         public override void OnGenericDeviceNotification(NotificationCode code, object data, string msg)
         {
             // Only ConfigChanged notifications matter to this page. Any other code is ignored.
-            if (code == NotificationCode.ConfigChanged)
+            if (code == NotificationCode.EOnScriptsTabChanged)
             {
                 // The page refreshes at once only while it is the active view. Otherwise it sets a
                 // flag and OnActivation refreshes it later, so hidden pages do no binding work. A

@@ -402,7 +402,7 @@ namespace EcViewModel.ItemVM
                 }
                 ms.Position = 0;
 
-                if (Device.SettingsData.Settings.Mode == EcDeviceCfgSettings.MasterMode.EETHERCAT)
+                if (Device.SettingsData.Settings.Mode == EcDeviceCfgSettings.MasterMode.ESimulator)
                 {
                     if ((Device.GetConfigCheckSum() != 0)
                         || (Device.IsMasterVersionSmaller("02.04.02.07", true))
@@ -625,7 +625,7 @@ namespace EcViewModel.ItemVM
         {
             //---- only this view has to be updated ?
             
-            if (code == NotificationCode.EDownloadCompleted)
+            if (code == NotificationCode.EConnected)
             {
                 // Refreshes now only if this view is visible. Otherwise the refresh is deferred
                 // until OnActivation.

@@ -365,8 +365,8 @@ namespace EcViewModel.ItemVM
             if (_deviceVm.MainDialogVm == null)
                 return;
 
-            if ((code == NotificationCode.EDownloadCompleted) ||
-                (code == NotificationCode.ETriggerChanged))
+            if ((code == NotificationCode.EConnected) ||
+                (code == NotificationCode.EOnTriggerTabChanged))
             {
                 if (_deviceVm.MainDialogVm.IsActiveView(this))
                 {

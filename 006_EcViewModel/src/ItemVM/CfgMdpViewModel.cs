@@ -262,7 +262,7 @@ namespace EcViewModel.ItemVM
         /// </summary>
         private EcGatewayMdp Gateway
         {
-            get { return _slave.Gateways.GetByType(EcEniGateway.EGatewayType.Mdp) as EcGatewayMdp; }
+            get { return _slave.Gateways.GetByType(EcEniGateway.EGatewayType.MDP) as EcGatewayMdp; }
         }
 
         //
@@ -349,7 +349,7 @@ namespace EcViewModel.ItemVM
 
         public override void OnGenericDeviceNotification(NotificationCode code, object data, String msg)
         {
-            if (code == NotificationCode.MdpContentChanged || code == NotificationCode.MdpScan)
+            if (code == NotificationCode.EOnMdpTabChanged || code == NotificationCode.EOnMdpTabChanged)
             {
                 // When this view is not shown, the rebuild is postponed until the next activation
                 // instead of running in the background.
@@ -470,7 +470,7 @@ namespace EcViewModel.ItemVM
 
         private void Update()
         {
-            EcGatewayMdp gateway = _slave.Gateways.GetByType(EcEniGateway.EGatewayType.Mdp) as EcGatewayMdp;
+            EcGatewayMdp gateway = _slave.Gateways.GetByType(EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
             if (gateway == null)
             {
                 return;

@@ -522,7 +522,7 @@ namespace EcViewModel.ItemVM
         /// </summary>
         public override void OnGenericDeviceNotification(SeldaLor.NotificationCode code, object data, string msg)
         {
-            if (code == NotificationCode.PdoConfigChange || code == NotificationCode.MdpfChanged)
+            if (code == NotificationCode.EOnPdoTabChanged || code == NotificationCode.EOnEditPdo)
             {
                 if (_mainDialogVm != null && _mainDialogVm.IsActiveView(this))
                 {
@@ -591,7 +591,7 @@ namespace EcViewModel.ItemVM
                 // Index decomposition applies only when the slave supports Decompose_Indizes and
                 // does not forbid hex conversion. Example: 0x9A05 gives bit 15 set → "P", bits
                 // 12-14 = 1, low 12 bits = 2565, so "P-1-2565". A clear bit 15 gives "S".
-                if (_slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.Decompose_Indizes) && !_slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.No_Conversion_Of_Hexidecimal_Values))
+                if (_slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.ESoe) && !_slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.No_Conversion_Of_Hexidecimal_Values))
                 {
                     uint pdoType = (slavePdo.Index & 0x8000);
                     uint moduleOffset = (slavePdo.Index & 0x7000) >> 12;
@@ -613,7 +613,7 @@ namespace EcViewModel.ItemVM
 
                     // The same decomposition as for the PDO index, applied to the entry index, so
                     // PDO and entry columns use one notation.
-                    if (_slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.Decompose_Indizes) && !_slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.No_Conversion_Of_Hexidecimal_Values))
+                    if (_slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.ESoe) && !_slave.IsSupportedByEniSlave(EcEniEngine.EcEniSlave.EFeature.No_Conversion_Of_Hexidecimal_Values))
                     {
                         uint pdoType = (en.Index & 0x8000);
                         uint moduleOffset = (en.Index & 0x7000) >> 12;
@@ -684,7 +684,7 @@ namespace EcViewModel.ItemVM
 
         /// <summary>
         /// The dialog edits a clone, so cancelling leaves the PDO untouched. Results are copied
-        /// back only when the dialog result is None, which is what this dialog reports for
+        /// back only when the dialog result is OK, which is what this dialog reports for
         /// acceptance.
         /// </summary>
         private void CallEditPdoDialog(EcSlaveCfgPdo.Pdo pdo, Boolean editMode)
@@ -709,7 +709,7 @@ namespace EcViewModel.ItemVM
             dv.Init();
 
             ServiceLocator.Resolve<IDialogService>().ShowDialog(_mainDialogVm, dv);
-            if (dv.DialogResult != System.Windows.Forms.DialogResult.None) return;
+            if (dv.DialogResult != DialogResultType.OK) return;
 
             pdo.Name = dv.Name;
             pdo.Index = dv.Index;

@@ -107,7 +107,7 @@ namespace EcViewModel.ItemVM
 		public bool ChangeCompleteVariableName
 		{
 			get { return _slave != null && _slave.Device != null &&
-                         _slave.Device.Emi.MasterGrp["EditCompleteVariableName"].GetAsBoolean(EcEmiProperty.EObject.Slave); }
+                         _slave.Device.Emi.MasterGrp["EditCompleteVariableName"].GetAsBoolean(EcEmiProperty.EObject.EValue); }
 		}
 
 		/// <summary>
@@ -361,8 +361,8 @@ namespace EcViewModel.ItemVM
 			if (_slaveVm.MainDialogVm == null)
 				return;
 
-			const NotificationCode ccd = NotificationCode.ConfigdataChanged;
-			const NotificationCode variables = NotificationCode.VariablesChanged;
+			const NotificationCode ccd = NotificationCode.EOnCyclicTasksTabChanged;
+			const NotificationCode variables = NotificationCode.EOnVariablesTabChanged;
 
 			// Only configuration and variable changes cause a refresh; other codes are ignored.
 			if (code != ccd && code != variables)

@@ -450,7 +450,7 @@ namespace EcViewModel.ItemVM
         {
             switch (code)
             {
-                case NotificationCode.SlaveMotionConfigChanged:
+                case NotificationCode.EOnMotionTabChanged:
                     {
                         // Only the visible view refreshes at once. A hidden view just records that
                         // it is stale and re-reads when it is next shown, so background

@@ -235,7 +235,7 @@ namespace EcViewModel.ItemVM
 		/// <param name="msg">The notification message</param>
 		public override void OnGenericDeviceNotification(NotificationCode code, object data, string msg)
 		{
-			if (code == NotificationCode.SimulatorScanDone || code == NotificationCode.SimulatorSettingsFileAdded)
+			if (code == NotificationCode.EOnSimulatorTabChanged || code == NotificationCode.EOnSimulatorTabChanged)
 			{
 				// Only the visible view refreshes at once; hidden views set a flag and reload on
 				// their next activation.
@@ -469,8 +469,8 @@ namespace EcViewModel.ItemVM
         /// </summary>
         private object ConvertValue(EcEniSlaveCoe.CoeOdSubEntry firstEntry)
         {
-            if (firstEntry.Type == EcEniOdDataType.PdoMapping ||
-                firstEntry.Type == EcEniOdDataType.Enum)
+            if (firstEntry.Type == EcEniCoeOdDataType.PdoMapping ||
+                firstEntry.Type == EcEniCoeOdDataType.Enum)
             {
                 if (Convert.ToBoolean(firstEntry.Value))
                 {

@@ -215,7 +215,7 @@ namespace EcViewModel.ItemVM
 		/// <param name="msg">The notification message</param>
 		public override void OnGenericDeviceNotification(NotificationCode code, object data, string msg)
 		{
-			if (code == NotificationCode.SimulatorScanDone || code == NotificationCode.SimulatorSettingsFileAdded)
+			if (code == NotificationCode.EOnSimulatorTabChanged || code == NotificationCode.EOnSimulatorTabChanged)
 			{
 				// Only the visible view refreshes at once; hidden views set a flag and reload on
 				// their next activation.

@@ -236,7 +236,7 @@ namespace EcViewModel.ItemVM
 
         public override void OnGenericDeviceNotification(NotificationCode code, object data, string msg)
         {
-            if (code == NotificationCode.DataFlowChanged || code == NotificationCode.OnStateChange)
+            if (code == NotificationCode.EOnSimulatorTabChanged || code == NotificationCode.ESlaveStateChanged)
             {
                 // Only the visible view rebuilds immediately. Hidden views defer the rebuild to
                 // their next activation.

@@ -102,7 +102,7 @@ namespace EcViewModel.ItemVM
 
         public bool IsCoeSupported
         {
-            get { return Slave.IsSupportedByEniSlave(EcEniSlave.EFeature.Coe); }
+            get { return Slave.IsSupportedByEniSlave(EcEniSlave.EFeature.ECoe); }
         }
 
         public bool CustomPreviousPort
@@ -212,7 +212,7 @@ namespace EcViewModel.ItemVM
 
         public override void OnGenericDeviceNotification(NotificationCode code, object data, string msg)
         {
-            if (code == NotificationCode.DataFlowChanged || code == NotificationCode.OnStateChange)
+            if (code == NotificationCode.EOnSimulatorTabChanged || code == NotificationCode.ESlaveStateChanged)
             {
                 if (_slaveVm.MainDialogVm != null && _slaveVm.MainDialogVm.IsActiveView(this))
                 {
@@ -243,13 +243,13 @@ namespace EcViewModel.ItemVM
                     // Ports other than B, C and D leave the previously stored port unchanged.
                     switch (parentSlavePort.Name)
                     {
-                        case EcSlave.SlavePort.PortName.PortB:
+                        case EcSlave.SlavePort.PortName.EPortB:
                             SelectedPreviousPort = "B";
                             break;
-                        case EcSlave.SlavePort.PortName.PortC:
+                        case EcSlave.SlavePort.PortName.EPortC:
                             SelectedPreviousPort = "C";
                             break;
-                        case EcSlave.SlavePort.PortName.PortD:
+                        case EcSlave.SlavePort.PortName.EPortD:
                             SelectedPreviousPort = "D";
                             break;
                     }

@@ -300,10 +300,10 @@ namespace EcViewModel.ItemVM
 		{
 			switch (code)
 			{
-				case NotificationCode.ENetListAdaptersChanged:
-				case NotificationCode.ENetListDevicesChanged:
-				case NotificationCode.EDevicesChanged:
-				case NotificationCode.ESlavesAddressesChanged:
+				case NotificationCode.EOnSlaveCopyTabChanged:
+				case NotificationCode.EOnApplySlaveLink:
+				case NotificationCode.EOnClearSlaveLink:
+				case NotificationCode.EOnUpdateTree:
 					// When this view is not active, the rebuild is postponed until OnActivation.
 					if (_mainDialogVm != null && _mainDialogVm.IsActiveView(this))
 						Update();

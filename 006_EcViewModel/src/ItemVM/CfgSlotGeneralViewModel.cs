@@ -253,7 +253,7 @@ namespace EcViewModel.ItemVM
 			if (ParentVm == null || ParentVm.DeviceVm.MainDialogVm == null)
 				return;
 
-			if (code == NotificationCode.FileMdpModuleChanged || code == NotificationCode.FileMdpCustomModuleChanged)
+			if (code == NotificationCode.EOnMdpTabChanged || code == NotificationCode.EOnMdpTabChanged)
 			{
 				// An inactive view defers the refresh to its next activation instead of updating
 				// now.

@@ -631,7 +631,7 @@ namespace EcViewModel.ItemVM
         {
             // Scan and copy results change the filter tree on the gateway. An inactive view only
             // marks itself stale, and it rebuilds when it becomes active again.
-            if (code == NotificationCode.OnGatewayFilterScan || code == NotificationCode.OnGatewayFilterCopySuccessful)
+            if (code == NotificationCode.EOnXmlSlaveChanged || code == NotificationCode.EOnXmlSlaveChanged)
             {
                 // Check if this dialog is active
                 if (_mainDialogVm != null && _mainDialogVm.IsActiveView(this))
@@ -1079,9 +1079,9 @@ namespace EcViewModel.ItemVM
             var renameFilter = new TraceVariableEditDialogViewModel { Name = SelectedFirstItem.Name, EditMode = true , Filter = true};
             ServiceLocator.Resolve<IDialogService>().ShowDialog(_mainDialogVm, renameFilter);
 
-            // The name is written only when the dialog closes with DialogResult None. Any other
+            // The name is written only when the dialog closes with DialogResult OK. Any other
             // result leaves the name unchanged.
-            if (renameFilter.DialogResult != MessageBoxResult.None)
+            if (renameFilter.DialogResult != DialogResultType.OK)
                 return;
 
             // An unchanged name causes no write.
@@ -1108,7 +1108,7 @@ namespace EcViewModel.ItemVM
             var renameFilter = new TraceVariableEditDialogViewModel { Name = SelectedThirdItem.Name, EditMode = true, Filter = true };
             ServiceLocator.Resolve<IDialogService>().ShowDialog(_mainDialogVm, renameFilter);
 
-            if (renameFilter.DialogResult != MessageBoxResult.None)
+            if (renameFilter.DialogResult != DialogResultType.OK)
                 return;
 
             if (!renameFilter.Name.Equals(SelectedThirdItem.Name))
@@ -1136,7 +1136,7 @@ namespace EcViewModel.ItemVM
             var renameFilter = new TraceVariableEditDialogViewModel { Name = SelectedFourthItem.Name, EditMode = true, Filter = true };
             ServiceLocator.Resolve<IDialogService>().ShowDialog(_mainDialogVm, renameFilter);
 
-            if (renameFilter.DialogResult != MessageBoxResult.None)
+            if (renameFilter.DialogResult != DialogResultType.OK)
                 return;
 
             if (!renameFilter.Name.Equals(SelectedFourthItem.Name))

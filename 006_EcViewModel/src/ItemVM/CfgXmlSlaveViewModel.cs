@@ -222,7 +222,7 @@ namespace EcViewModel.ItemVM
         // this function is called by the background thread
         public override void OnGenericDeviceNotification(SeldaLor.NotificationCode code, object data, string msg)
         {
-            if (code == NotificationCode.UpdatingOdDone || code == NotificationCode.SiiOdChanged)
+            if (code == NotificationCode.EOnCoeOdTabChanged || code == NotificationCode.EOnXmlSlaveChanged)
             {
                 if (_mainVm != null && _mainVm.IsActiveView(this))
                 {

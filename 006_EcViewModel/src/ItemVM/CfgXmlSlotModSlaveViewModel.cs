@@ -223,7 +223,7 @@ namespace EcViewModel.ItemVM
 
         public override void OnGenericDeviceNotification(NotificationCode code, object data, string msg)
         {
-            if (code == NotificationCode.GatewaySlotsChanged || code == NotificationCode.GatewayModulesChanged)
+            if (code == NotificationCode.EOnMdpTabChanged || code == NotificationCode.EOnAppendGatewayDevice)
             {
                 // Only the view on screen updates at once; others set the flag and rebuild on
                 // their next activation.

@@ -101,14 +101,14 @@ namespace EcViewModel.ItemVM
 
         public override void OnGenericDeviceNotification(NotificationCode code, object data, string msg)
         {
-            if (code == NotificationCode.StatusChanged)
+            if (code == NotificationCode.ECyclicSlower)
             {
                 // Status notifications are ignored unless this view is active and the master is
                 // started, so hidden screens do not poll the slave.
                 if (_mainDialogVm.IsActiveView(this))
                 {
                     // Update only when started
-                    if (_deviceVm.State != EcMasterUnitState.Started)
+                    if (_deviceVm.State != EcMasterUnitState.EConnectedAndBusScanned)
                         return;
 
                     // Update the view only if it is visible
@@ -117,7 +117,7 @@ namespace EcViewModel.ItemVM
                     // The sleep time is divided by 1000, for example 2500 gives 2 (integer
                     // division). This value tells whether the job counts as stopped and should be
                     // restarted.
-                    var sleepTime = _deviceVm.Device.GetSleepTimeInMs(NotificationCode.StatusChanged) / 1000;
+                    var sleepTime = _deviceVm.Device.GetSleepTimeInMs(NotificationCode.ECyclicSlower) / 1000;
                     if (_job != null && _deviceVm.Scheduler.IsJobStopped(_job, sleepTime))
                     {
                         _deviceVm.Scheduler.StartJob(_job);

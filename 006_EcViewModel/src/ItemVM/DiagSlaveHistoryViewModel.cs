@@ -529,13 +529,13 @@ namespace EcViewModel.ItemVM
 
         public override void OnGenericDeviceNotification(NotificationCode code, object data, string msg)
         {
-            if (code == NotificationCode.EDeviceReadInputs)
+            if (code == NotificationCode.ECyclicSlowest)
             {
                 if (_mainVm.IsActiveView(this) == false)// if this view is not the active view
                     return;
 
                 // Integer division: sleep times under 1000 ms give an interval of 0 seconds.
-                int intervalInS = _deviceVm.Device.GetSleepTimeInMs(NotificationCode.EDeviceReadInputs) / 1000;
+                int intervalInS = _deviceVm.Device.GetSleepTimeInMs(NotificationCode.ECyclicSlowest) / 1000;
 
                 // The job is started only while no progress dialog runs and the previous run has
                 // stopped, so reads never overlap.

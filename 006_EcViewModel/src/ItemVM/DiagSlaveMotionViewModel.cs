@@ -709,7 +709,7 @@ namespace EcViewModel.ItemVM
             // Polls the axis state only when this panel is the active view, so hidden panels send
             // no requests on every application state change. The null checks cover a construction
             // that returned early.
-            if (code == NotificationCode.AppStateChanged &&
+            if (code == NotificationCode.ECyclicSlower &&
                 _slaveVm != null && _slaveVm.MainDialogVm != null &&
                 _slaveVm.MainDialogVm.IsActiveView(this))
             {

@@ -67,7 +67,7 @@ namespace EcViewModel.ItemVM
                         // An EE entry with two values holds the port in the first value and the
                         // neighbour address in the second; other entries hold the port as a single
                         // value.
-                        if (preEntry.Type == SeldaLor.EcTree.EntryType.EE && preEntry.TypeDataAsUintArray.Length == 2)
+                        if (preEntry.Type == SeldaLor.EcTree.EntryType.ESlave && preEntry.TypeDataAsUintArray.Length == 2)
                         {
                             ptype = (EcSlave.SlavePort.PortName)preEntry.TypeDataAsUintArray[0];
                         }
@@ -80,13 +80,13 @@ namespace EcViewModel.ItemVM
                         // again on the next read.
                         switch (ptype)
                         {
-                            case EcSlave.SlavePort.PortName.B:
+                            case EcSlave.SlavePort.PortName.EPortB:
                                 _selectedPrevPort = "B";
                                 break;
-                            case EcSlave.SlavePort.PortName.C:
+                            case EcSlave.SlavePort.PortName.EPortC:
                                 _selectedPrevPort = "C";
                                 break;
-                            case EcSlave.SlavePort.PortName.D:
+                            case EcSlave.SlavePort.PortName.EPortD:
                                 _selectedPrevPort = "D";
                                 break;
                         }
@@ -118,7 +118,7 @@ namespace EcViewModel.ItemVM
                         // With no tree entry the address becomes uint.MaxValue.
                         _previousAddr = uint.MaxValue;
                     }
-                    else if (preEntry.Type == SeldaLor.EcTree.EntryType.EE)
+                    else if (preEntry.Type == SeldaLor.EcTree.EntryType.ESlave)
                     {
                         // An EE entry without exactly two values leaves the field null, so the
                         // Value read below throws in that case.
@@ -427,16 +427,16 @@ namespace EcViewModel.ItemVM
             {
                 switch (port.Name)
                 {
-                    case EcSlave.SlavePort.PortName.A:
+                    case EcSlave.SlavePort.PortName.EPortA:
                         OwnPorts.Add("A");
                         break;
-                    case EcSlave.SlavePort.PortName.B:
+                    case EcSlave.SlavePort.PortName.EPortB:
                         OwnPorts.Add("B");
                         break;
-                    case EcSlave.SlavePort.PortName.C:
+                    case EcSlave.SlavePort.PortName.EPortC:
                         OwnPorts.Add("C");
                         break;
-                    case EcSlave.SlavePort.PortName.D:
+                    case EcSlave.SlavePort.PortName.EPortD:
                         OwnPorts.Add("D");
                         break;
                     default:
@@ -525,13 +525,13 @@ namespace EcViewModel.ItemVM
         {
             EcEtherCatState lastAl;
             EcEtherCatState status;
-            if (DeviceVm.State == EcMasterUnitState.OPERATIONAL && _slave.GetSlaveStateByAddressFromCache(out lastAl, out status))
+            if (DeviceVm.State == EcMasterUnitState.EConnectedAndBusScanned && _slave.GetSlaveStateByAddressFromCache(out lastAl, out status))
             {
                 if (_slave.IsSlavePresent())
                 {
                     // For a configured slave an Init report is ignored, so a present configured
                     // slave keeps its last non-Init state.
-                    if ((!_slave.IsSlaveConfigured() || lastAl != EcEtherCatState.Init) && lastAl != _currentState)
+                    if ((!_slave.IsSlaveConfigured() || lastAl != EcEtherCatState.EInit) && lastAl != _currentState)
                     {
                         _currentState = lastAl;
                         OnPropertyChanged("CurrentState");
@@ -540,7 +540,7 @@ namespace EcViewModel.ItemVM
                 else
                 {
                     // A missing slave is always shown as Init.
-                    _currentState = EcEtherCatState.Init;
+                    _currentState = EcEtherCatState.EInit;
                     OnPropertyChanged("CurrentState");
                 }
             }
@@ -618,11 +618,11 @@ namespace EcViewModel.ItemVM
         {
             switch (code)
             {
-                case NotificationCode.MasterStateChanged:
-                case NotificationCode.SlavePresenceChanged:
+                case NotificationCode.EMasterStateChanged:
+                case NotificationCode.EBusTopologyChanged:
                     UpdateStateMachineOfSlave();
                     break;
-                case NotificationCode.SlaveStateChanged:
+                case NotificationCode.ESlaveStateChanged:
                     UpdateStateMachineOfSlave();
                     break;
             }

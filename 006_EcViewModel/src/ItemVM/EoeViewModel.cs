@@ -309,7 +309,7 @@ namespace EcViewModel.ItemVM
 		}
 		public override void OnGenericDeviceNotification(NotificationCode code, object data, string msg)
 		{
-			if (code == NotificationCode.MasterStateChanged || code == NotificationCode.SlavesStateChanged)
+			if (code == NotificationCode.EMasterStateChanged || code == NotificationCode.ESlaveStateChanged)
 			{
 				// Refreshes now only while this view is visible; otherwise the refresh is deferred
 				// until the next activation.

@@ -134,11 +134,11 @@ namespace EcViewModel.ItemVM
                 Comment = coeObject.Comment,
                 CompleteAccess = coeObject.CompleteAccess,
                 InitCmdValueAsString = EcTypeConverter.ConvertByteArrayToString(coeObject.Data),
-                TransitionItoP = coeObject.Transition.Any(transitionType => transitionType == EcSlaveCfgInitCmd.ETransition.ITOP),
-                TransitionPtoS = coeObject.Transition.Any(transitionType => transitionType == EcSlaveCfgInitCmd.ETransition.PTOS),
-                TransitionStoO = coeObject.Transition.Any(transitionType => transitionType == EcSlaveCfgInitCmd.ETransition.STOO),
-                TransitionStoP = coeObject.Transition.Any(transitionType => transitionType == EcSlaveCfgInitCmd.ETransition.STOP),
-                TransitionOtoS = coeObject.Transition.Any(transitionType => transitionType == EcSlaveCfgInitCmd.ETransition.OTOS),
+                TransitionItoP = coeObject.Transition.Any(transitionType => transitionType == EcSlaveCfgInitCmd.ETransition.InitToPreOp),
+                TransitionPtoS = coeObject.Transition.Any(transitionType => transitionType == EcSlaveCfgInitCmd.ETransition.PreOpToSafeOp),
+                TransitionStoO = coeObject.Transition.Any(transitionType => transitionType == EcSlaveCfgInitCmd.ETransition.SafeOpToOp),
+                TransitionStoP = coeObject.Transition.Any(transitionType => transitionType == EcSlaveCfgInitCmd.ETransition.SafeOpToPreOp),
+                TransitionOtoS = coeObject.Transition.Any(transitionType => transitionType == EcSlaveCfgInitCmd.ETransition.OpToSafeOp),
                 Validate = (coeObject.Ccs == 2 && coeObject.Data != null),
                 EditMode = editMode
             };
@@ -159,7 +159,7 @@ namespace EcViewModel.ItemVM
             }
 
             ServiceLocator.Resolve<IDialogService>().ShowDialog(Parent.MainVm, vm);
-            if (vm.DialogResult != System.Windows.MessageBoxResult.OK)
+            if (vm.DialogResult != DialogResultType.OK)
             {
                 return false;
             }
@@ -177,23 +177,23 @@ namespace EcViewModel.ItemVM
             coeObject.Transition.Clear();
             if (vm.TransitionItoP)
             {
-                coeObject.Transition.Add(EcSlaveCfgInitCmd.ETransition.ITOP);
+                coeObject.Transition.Add(EcSlaveCfgInitCmd.ETransition.InitToPreOp);
             }
             if (vm.TransitionPtoS)
             {
-                coeObject.Transition.Add(EcSlaveCfgInitCmd.ETransition.PTOS);
+                coeObject.Transition.Add(EcSlaveCfgInitCmd.ETransition.PreOpToSafeOp);
             }
             if (vm.TransitionStoO)
             {
-                coeObject.Transition.Add(EcSlaveCfgInitCmd.ETransition.STOO);
+                coeObject.Transition.Add(EcSlaveCfgInitCmd.ETransition.SafeOpToOp);
             }
             if (vm.TransitionStoP)
             {
-                coeObject.Transition.Add(EcSlaveCfgInitCmd.ETransition.STOP);
+                coeObject.Transition.Add(EcSlaveCfgInitCmd.ETransition.SafeOpToPreOp);
             }
             if (vm.TransitionOtoS)
             {
-                coeObject.Transition.Add(EcSlaveCfgInitCmd.ETransition.OTOS);
+                coeObject.Transition.Add(EcSlaveCfgInitCmd.ETransition.OpToSafeOp);
             }
             // Ccs is derived from the access mode chosen in the dialog: the first AccessMode entry
             // maps to 2, any other to 1. It must match the mapping used when the dialog is opened.
@@ -381,9 +381,9 @@ namespace EcViewModel.ItemVM
                 Chn = soeObject.Chn,
                 Comment = soeObject.Comment,
                 InitCmdValueAsString = EcTypeConverter.ConvertByteArrayToString(soeObject.Data),
-                TransitionItoP = soeObject.Transition.Any(transitionType => transitionType == EcSlaveCfgInitCmd.ETransition.ITOP),
-                TransitionPtoS = soeObject.Transition.Any(transitionType => transitionType == EcSlaveCfgInitCmd.ETransition.PTOS),
-                TransitionStoO = soeObject.Transition.Any(transitionType => transitionType == EcSlaveCfgInitCmd.ETransition.STOO),
+                TransitionItoP = soeObject.Transition.Any(transitionType => transitionType == EcSlaveCfgInitCmd.ETransition.InitToPreOp),
+                TransitionPtoS = soeObject.Transition.Any(transitionType => transitionType == EcSlaveCfgInitCmd.ETransition.PreOpToSafeOp),
+                TransitionStoO = soeObject.Transition.Any(transitionType => transitionType == EcSlaveCfgInitCmd.ETransition.SafeOpToOp),
                 EditMode = editMode
             };
 
@@ -396,7 +396,7 @@ namespace EcViewModel.ItemVM
                 vm.PreSelectItem(soeObject.Idn);
             }
             ServiceLocator.Resolve<IDialogService>().ShowDialog(Parent.MainVm, vm);
-            if (vm.DialogResult != System.Windows.MessageBoxResult.OK)
+            if (vm.DialogResult != DialogResultType.OK)
             {
                 return false;
             }
@@ -409,15 +409,15 @@ namespace EcViewModel.ItemVM
             soeObject.Transition.Clear();
             if (vm.TransitionItoP)
             {
-                soeObject.Transition.Add(EcSlaveCfgInitCmd.ETransition.ITOP);
+                soeObject.Transition.Add(EcSlaveCfgInitCmd.ETransition.InitToPreOp);
             }
             if (vm.TransitionPtoS)
             {
-                soeObject.Transition.Add(EcSlaveCfgInitCmd.ETransition.PTOS);
+                soeObject.Transition.Add(EcSlaveCfgInitCmd.ETransition.PreOpToSafeOp);
             }
             if (vm.TransitionStoO)
             {
-                soeObject.Transition.Add(EcSlaveCfgInitCmd.ETransition.STOO);
+                soeObject.Transition.Add(EcSlaveCfgInitCmd.ETransition.SafeOpToOp);
             }
             return true;
         }

@@ -381,14 +381,14 @@ namespace EcViewModel.TreeVM
 
         public bool IsCaptureFileMode
         {
-            get { return ((CfgMasterGeneralViewModel)ViewModels["General"]).CurrentMode == EcDeviceCfgSettings.MasterMode.MODE_CAPTUREFILE; }
+            get { return ((CfgMasterGeneralViewModel)ViewModels["General"]).CurrentMode == EcDeviceCfgSettings.MasterMode.ECaptureFile; }
         }
 
         public bool IsPcapFileMode
         {
             get
             {
-                return ((CfgMasterGeneralViewModel)ViewModels["General"]).CurrentMode == EcDeviceCfgSettings.MasterMode.MODE_PCAPFILE;
+                return ((CfgMasterGeneralViewModel)ViewModels["General"]).CurrentMode == EcDeviceCfgSettings.MasterMode.EPcapFile;
             }
         }
 
@@ -490,7 +490,7 @@ namespace EcViewModel.TreeVM
         {
             get
             {
-                if (Device == null) return EcMasterUnitState.EcMasterUnitState_None;
+                if (Device == null) return EcMasterUnitState.EDisconnected;
                 return Device.State;
             }
         }
@@ -828,7 +828,7 @@ namespace EcViewModel.TreeVM
             // user is asked if updating fails.
             bool updateConfigChecksum = true;
             bool askIfUpdateChecksumFails = false;
-            if (CurrentMode == EcDeviceCfgSettings.MasterMode.MODE_EXPERT)
+            if (CurrentMode == EcDeviceCfgSettings.MasterMode.ESimulator)
             {
                 if (Device.GetConfigCheckSum() != 0)
                 {
@@ -897,7 +897,7 @@ namespace EcViewModel.TreeVM
                 generateConnectedString = true;
             }
 
-            if (CurrentMode == EcDeviceCfgSettings.MasterMode.MODE_EXPERT &&
+            if (CurrentMode == EcDeviceCfgSettings.MasterMode.ESimulator &&
                 IsMasterVersionSmaller("03.01.03.01"))
             {
                 if (generateConnectedString)
@@ -939,7 +939,7 @@ namespace EcViewModel.TreeVM
 
             bool updateConfigChecksum = true;
             bool askIfUpdateChecksumFails = false;
-            if (CurrentMode == EcDeviceCfgSettings.MasterMode.MODE_EXPERT)
+            if (CurrentMode == EcDeviceCfgSettings.MasterMode.ESimulator)
             {
                 if (Device.GetConfigCheckSum() != 0)
                 {
@@ -1226,7 +1226,7 @@ namespace EcViewModel.TreeVM
             uint frameSizeStep = EcDefaultSettings.SelfTestFrameSizeStep;
             uint frameCount = EcDefaultSettings.SelfTestFrameCount;
             if (success)
-                LogManager.GlobalLogger.LogMsg(LogMsg.SelfTestScanSuccess, frameCount, frameSizeStep, minFrameSize, maxFrameSize);
+                LogManager.GlobalLogger.LogMsg(LogMsg.EInfSelfScanSuccessful, frameCount, frameSizeStep, minFrameSize, maxFrameSize);
         }
 
         private bool RescueScanWithProgress(bool scanBus, bool rasIsConfigured)
@@ -1345,7 +1345,7 @@ namespace EcViewModel.TreeVM
 
         public bool PdoOrMdpScan(EcSlave slave, EScanType scanType, object eepromValue = null)
         {
-            if (CurrentMode == EcDeviceCfgSettings.MasterMode.MODE_NONE)
+            if (CurrentMode == EcDeviceCfgSettings.MasterMode.EOffline)
             {
                 ServiceLocator.Resolve<IDialogService>().ShowMessageBox(MainDialogVm,
                     String.Format(LangMan[327].Text, DeviceName), EcDefaultSettings.ProductName, MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -1362,11 +1362,11 @@ namespace EcViewModel.TreeVM
 
             // Device access is cached only for the duration of the scan and switched off again
             // before dependencies are updated.
-            Device.SetCaching(EcDevice.ECaching.AUTOMATIC);
+            Device.SetCaching(EcDevice.ECaching.ENoNotifications | EcDevice.ECaching.ENoProcessImageUpdate | EcDevice.ECaching.ENoEniEngineErrors);
 
             bool success = false;
             bool isCanceled = false;
-            bool isDirectMode = CurrentMode == EcDeviceCfgSettings.MasterMode.MODE_DIRECT;
+            bool isDirectMode = CurrentMode == EcDeviceCfgSettings.MasterMode.ELocal;
 
             if (scanType == EScanType.EPdoScan)
             {
@@ -1408,7 +1408,7 @@ namespace EcViewModel.TreeVM
                 }
             }
 
-            Device.SetCaching(EcDevice.ECaching.OFF);
+            Device.SetCaching(EcDevice.ECaching.EOff);
 
             if (!isCanceled)
             {
@@ -1463,7 +1463,7 @@ namespace EcViewModel.TreeVM
                 // would read from the end.
                 ms.Position = 0;
                 // Only expert mode passes true, matching the remote master case.
-                return Device.ConfigureMaster(ms, CurrentMode == EcDeviceCfgSettings.MasterMode.MODE_EXPERT)
+                return Device.ConfigureMaster(ms, CurrentMode == EcDeviceCfgSettings.MasterMode.ESimulator)
                            ? EConfigureMasterError.ESuccess
                            : EConfigureMasterError.EFailed;
             }
@@ -1492,7 +1492,7 @@ namespace EcViewModel.TreeVM
         {
             // A master below PreOp is configured first. One already at PreOp or above only needs
             // the verification.
-            if (Device.GetMasterStateNoCache() < EcEtherCatState.EcMasterUnitState_EtherCAT_Preop)
+            if (Device.GetMasterStateNoCache() < EcEtherCatState.EPreop)
             {
                 if (ConfigureMasterWithProgress(genPreopEni) != EConfigureMasterError.ESuccess)
                     return false;
@@ -1553,7 +1553,7 @@ namespace EcViewModel.TreeVM
 
             // The master is forced to Init before the mismatch check, so IsBusMisMatch reflects
             // the freshly configured ENI.
-            lastScanDevice.SetMasterState(EcEtherCatState.EcMasterUnitState_EtherCAT_Init);
+            lastScanDevice.SetMasterState(EcEtherCatState.EInit);
             if (lastScanDevice.IsBusMisMatch)
                 return false;
 
@@ -1938,7 +1938,7 @@ namespace EcViewModel.TreeVM
             // 1001 with three slaves in bus order gives 1001, 1002, 1003. Invisible slaves get
             // 65536, 65537, and so on.
             uint txAddress = Emi.MasterGrp["SlaveStartAddress"].
-                GetAsUint32(EcEmiProperty.EObject.PROPERTY);
+                GetAsUint32(EcEmiProperty.EObject.EValue);
             foreach (EcSlave slave in Device.ProcessImage.GetSlavesInBusOrder())
             {
                 if (slave.SettingsData.Settings.Invisible)
@@ -2308,7 +2308,7 @@ namespace EcViewModel.TreeVM
             // The link is stored on this device as the new unit's id. The new unit is put into
             // expert mode only after it is added to the configuration.
             Device.LinkedSimulatorUnit = nextDevice.UniqueDeviceId;
-            nextDevice.SettingsData.Settings.Mode = EcDeviceCfgSettings.MasterMode.MODE_EXPERT;
+            nextDevice.SettingsData.Settings.Mode = EcDeviceCfgSettings.MasterMode.ESimulator;
 
             MainDialogVm.UpdateTreeView();
             MainDialogVm.SelectedTreeNode = MainDialogVm.TreeViewModelCollection[0];
@@ -2610,7 +2610,7 @@ namespace EcViewModel.TreeVM
             if (ViewModelSettings.CaptureFileSettings.AddIpAddressToFileName)
             {
                 EcDevice dev = Device;
-                if (dev.SettingsData.Settings.Mode == EcDeviceCfgSettings.MasterMode.MODE_EXPERT)
+                if (dev.SettingsData.Settings.Mode == EcDeviceCfgSettings.MasterMode.ESimulator)
                     ViewModelSettings.CaptureFileSettings.IpAddress = dev.Emi.RemoteSystemGrp["IPAddress"].Value;
                 else
                     ViewModelSettings.CaptureFileSettings.IpAddress = "(local)";
@@ -2861,7 +2861,7 @@ namespace EcViewModel.TreeVM
 
             // UPDATETREE rebuilds the tree view model. When exactly one slave was added in the
             // batch, it is selected.
-            if (code == NotificationCode.UPDATETREE)
+            if (code == NotificationCode.EOnUpdateTree)
             {
                 // The wait cursor is reset only at the end of this block, so an exception in
                 // between leaves it set.
@@ -2871,7 +2871,7 @@ namespace EcViewModel.TreeVM
                 MainDialogVm.PluginManager.OnUpdateTree();
                 UpdateChildren(false);
 
-                List<NotificationElem> addedSlaves = notifications.Where(n => n.Code == NotificationCode.ADDSLAVE).ToList();
+                List<NotificationElem> addedSlaves = notifications.Where(n => n.Code == NotificationCode.EOnAddSlave).ToList();
                 if (addedSlaves.Count == 1)
                 {
                     SlaveViewModel svm = FindViewModel((EcSlave)addedSlaves[0].Data);
@@ -2885,7 +2885,7 @@ namespace EcViewModel.TreeVM
             // Selection follow-up for removals and module changes only applies in config mode.
             if (MainDialogVm.CurrOpMode == OperationMode.EConfig)
             {
-                List<NotificationElem> removedSlaves = notifications.Where(n => n.Code == NotificationCode.REMOVESLAVE).ToList();
+                List<NotificationElem> removedSlaves = notifications.Where(n => n.Code == NotificationCode.EOnRemoveSlave).ToList();
                 if (removedSlaves.Count == 1)
                 {
                     // For REMOVESLAVE the data is a slave list whose second entry is the slave to
@@ -2901,7 +2901,7 @@ namespace EcViewModel.TreeVM
                         MainDialogVm.SelectedTreeNode = this;
                 }
 
-                List<NotificationElem> addedModules = notifications.Where(n => n.Code == NotificationCode.ADDMODULE).ToList();
+                List<NotificationElem> addedModules = notifications.Where(n => n.Code == NotificationCode.EOnAddModule).ToList();
                 if (addedModules.Count == 1)
                 {
                     object[] args = addedModules[0].Data as object[];
@@ -2922,7 +2922,7 @@ namespace EcViewModel.TreeVM
                     }
                 }
 
-                List<NotificationElem> removedModules = notifications.Where(n => n.Code == NotificationCode.REMOVEMODULE).ToList();
+                List<NotificationElem> removedModules = notifications.Where(n => n.Code == NotificationCode.EOnRemoveModule).ToList();
                 if (removedModules.Count == 1)
                 {
                     object[] args = removedModules[0].Data as object[];
@@ -2951,18 +2951,18 @@ namespace EcViewModel.TreeVM
 
             if (MainDialogVm.CurrOpMode == OperationMode.EDiagnose)
             {
-                if (code == NotificationCode.BUSSTATECHANGED || code == NotificationCode.MASTERSTATECHANGED || code == NotificationCode.SLAVESTATECHANGED)
+                if (code == NotificationCode.EMasterStateChanged || code == NotificationCode.EMasterStateChanged || code == NotificationCode.ESlaveStateChanged)
                 {
                     // Icon states are updated only once an icon with a dispatcher exists.
                     if (Icon != null && Icon.Dispatcher != null)
                         UpdateChildrenState();
                 }
 
-                if (code == NotificationCode.CONNECTIONLOST)
+                if (code == NotificationCode.EConnectionLost)
                 {
                     // A lost connection while a master state is known offers a reconnect.
                     // Declining or a failed reconnect drops back to config mode.
-                    if (State != EcMasterUnitState.EcMasterUnitState_None)
+                    if (State != EcMasterUnitState.EDisconnected)
                     {
                         if (ServiceLocator.Resolve<IDialogService>().ShowMessageBox(MainDialogVm, LangMan[1083].Text, EcDefaultSettings.ProductName,
                             MessageBoxButton.YesNoCancel, MessageBoxImage.Question) == MessageBoxResult.Yes)
@@ -2992,7 +2992,7 @@ namespace EcViewModel.TreeVM
                     return;
                 }
 
-                if (code == NotificationCode.MASTERSHUTDOWN)
+                if (code == NotificationCode.EEvalExpired)
                 {
                     ServiceLocator.Resolve<IDialogService>().ShowMessageBox(MainDialogVm, LangMan[1084].Text, EcDefaultSettings.ProductName,
                         MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -3000,7 +3000,7 @@ namespace EcViewModel.TreeVM
                     return;
                 }
 
-                if (code == NotificationCode.TOPOLOGYCHANGED)
+                if (code == NotificationCode.EBusTopologyChanged)
                 {
                     // During a rescue scan, topology changes are expected and no reload happens.
                     // Watchlist and triggers are still restored.
@@ -3009,17 +3009,17 @@ namespace EcViewModel.TreeVM
                         // A reload is not started while another progress dialog runs; the change
                         // is only logged.
                         if (EcProgress.IsRunning())
-                            Logger.LogMsg(LogMsg.Info_TopologyChangedDuringProgress);
+                            Logger.LogMsg(LogMsg.EWrnTopologyWasNotUpdated);
                         else
                             ReloadBusTopology();
                     }
                     ReloadWatchlistAndTrigger();
                 }
 
-                if (code == NotificationCode.SAVESNAPSHOT && CanSaveSnapshotInt)
+                if (code == NotificationCode.EOnSaveSnapshot && CanSaveSnapshotInt)
                     SaveSnapshot();
 
-                if (code == NotificationCode.PERFMONITORING)
+                if (code == NotificationCode.EOnPerformanceMeasured)
                 {
                     string[][] rows = data as string[][];
                     // A PERFMONITORING notification without string rows returns early, so sub view
@@ -3153,7 +3153,7 @@ namespace EcViewModel.TreeVM
                 // Folds every UPDATETREE notification in the batch into one, so the tree is
                 // rebuilt once per run instead of once per notification. With fewer than two there
                 // is nothing to merge, and the array is returned unchanged.
-                var updateTreeNotifications = notifications.Where(n => n.Args.Code == NotificationCode.UPDATETREE).ToList();
+                var updateTreeNotifications = notifications.Where(n => n.Args.Code == NotificationCode.EOnUpdateTree).ToList();
                 if (updateTreeNotifications.Count < 2)
                     return notifications;
 
@@ -3185,7 +3185,7 @@ namespace EcViewModel.TreeVM
                 }
 
                 var args = new GenericNotificationEventArgs();
-                args.Code = NotificationCode.UPDATETREE;
+                args.Code = NotificationCode.EOnUpdateTree;
                 // An empty collection becomes null rather than an empty array, matching what a
                 // single notification with no data would carry.
                 args.Msgs = msgs.Count > 0 ? msgs.ToArray() : null;
@@ -3223,7 +3223,7 @@ namespace EcViewModel.TreeVM
             }
             catch (Exception exc)
             {
-                Logger.LogMsg(LogMsg.Error_GenerateEni_ErrMsg, exc.Message);
+                Logger.LogMsg(LogMsg.EErrWritingEniFileFailed, exc.Message);
                 return false;
             }
             finally
@@ -3249,7 +3249,7 @@ namespace EcViewModel.TreeVM
             }
             catch (Exception exc)
             {
-                Logger.LogMsg(LogMsg.Error_GenerateEni_ErrMsg, exc.Message);
+                Logger.LogMsg(LogMsg.EErrWritingEniFileFailed, exc.Message);
                 return false;
             }
             finally
@@ -3265,9 +3265,9 @@ namespace EcViewModel.TreeVM
             // information, and a message is shown. In admin mode the caller may still continue.
             if (MainDialogVm.ErrorStates.IsErrorStateSet(ignored))
             {
-                Logger.LogMsg(LogLevel.Error, LangMan[300302].Text);
+                Logger.LogMsg(LogLevel.EError, LangMan[300302].Text);
                 MainDialogVm.ForceRefresh(true);
-                Logger.LogMsg(LogLevel.Error, LangMan[300303].Text);
+                Logger.LogMsg(LogLevel.EError, LangMan[300303].Text);
                 MainDialogVm.IsLogWinVisible = true;
                 MainDialogVm.MessageWindowViewModel.IsErrorFiltered = true;
                 MainDialogVm.MessageWindowViewModel.IsInformationFiltered = true;
@@ -3293,11 +3293,11 @@ namespace EcViewModel.TreeVM
                 messages = messages.GetRange(0, EcUtility.ExitCheckMaxMessages);
             }
 
-            Logger.LogMsg(LogLevel.Error, LangMan[300304].Text);
+            Logger.LogMsg(LogLevel.EError, LangMan[300304].Text);
             foreach (var msg in messages)
-                Logger.LogMsg(LogLevel.Debug, msg);
+                Logger.LogMsg(LogLevel.EDebug, msg);
 
-            Logger.LogMsg(LogLevel.Error, LangMan[300305].Text);
+            Logger.LogMsg(LogLevel.EError, LangMan[300305].Text);
             MainDialogVm.IsLogWinVisible = true;
             MainDialogVm.MessageWindowViewModel.IsErrorFiltered = true;
             MainDialogVm.MessageWindowViewModel.IsInformationFiltered = true;
@@ -3316,12 +3316,12 @@ namespace EcViewModel.TreeVM
         {
             if (Device.GenerateEni(outStream))
             {
-                Logger.LogMsg(LogMsg.Info_GenerateEni_Path, eniName);
+                Logger.LogMsg(LogMsg.EInfSavedEniFile, eniName);
                 return true;
             }
             else
             {
-                Logger.LogMsg(LogMsg.Error_GenerateEni_ErrMsg, eniName);
+                Logger.LogMsg(LogMsg.EErrWritingEniFileFailed, eniName);
                 return false;
             }
         }
@@ -3332,11 +3332,11 @@ namespace EcViewModel.TreeVM
             if (Device.IsConnected) return true;
             // Connecting is allowed only in these modes. MODE_NONE and others return false without
             // a message.
-            if (CurrentMode != EcDeviceCfgSettings.MasterMode.MODE_DIRECT &&
-                CurrentMode != EcDeviceCfgSettings.MasterMode.MODE_EXPERT &&
-                CurrentMode != EcDeviceCfgSettings.MasterMode.MODE_MONITOR &&
-                CurrentMode != EcDeviceCfgSettings.MasterMode.MODE_CAPTUREFILE &&
-                CurrentMode != EcDeviceCfgSettings.MasterMode.MODE_PCAPFILE)
+            if (CurrentMode != EcDeviceCfgSettings.MasterMode.ELocal &&
+                CurrentMode != EcDeviceCfgSettings.MasterMode.ESimulator &&
+                CurrentMode != EcDeviceCfgSettings.MasterMode.ERemote &&
+                CurrentMode != EcDeviceCfgSettings.MasterMode.ECaptureFile &&
+                CurrentMode != EcDeviceCfgSettings.MasterMode.EPcapFile)
                 return false;
             bool cancelPressed;
             if (!ConnectWithProgress(out cancelPressed))
@@ -3372,7 +3372,7 @@ namespace EcViewModel.TreeVM
         public void RunPcapCycles(uint pcapCounter)
         {
             if (Device == null) return;
-            if (CurrentMode != EcDeviceCfgSettings.MasterMode.MODE_PCAPFILE)
+            if (CurrentMode != EcDeviceCfgSettings.MasterMode.EPcapFile)
                 return;
             Device.RunPcapCycles(pcapCounter);
         }
@@ -3380,7 +3380,7 @@ namespace EcViewModel.TreeVM
         public void ChangeSpeedFactor(double speedFactor)
         {
             if (Device == null) return;
-            if (CurrentMode != EcDeviceCfgSettings.MasterMode.MODE_PCAPFILE && CurrentMode != EcDeviceCfgSettings.MasterMode.MODE_DIRECT)
+            if (CurrentMode != EcDeviceCfgSettings.MasterMode.EPcapFile && CurrentMode != EcDeviceCfgSettings.MasterMode.ELocal)
                 return;
             Device.ChangeSpeedFactor(speedFactor);
         }
@@ -3388,7 +3388,7 @@ namespace EcViewModel.TreeVM
         public void ToggleJobTask(bool manual, double speedFactor)
         {
             if (Device == null) return;
-            if (CurrentMode != EcDeviceCfgSettings.MasterMode.MODE_PCAPFILE && CurrentMode != EcDeviceCfgSettings.MasterMode.MODE_DIRECT)
+            if (CurrentMode != EcDeviceCfgSettings.MasterMode.EPcapFile && CurrentMode != EcDeviceCfgSettings.MasterMode.ELocal)
                 return;
 			Device.ToggleJobTask(manual, speedFactor);
         }
@@ -3396,7 +3396,7 @@ namespace EcViewModel.TreeVM
         public void ToggleActivateTrigger(bool active)
         {
             if (Device == null) return;
-            if (CurrentMode != EcDeviceCfgSettings.MasterMode.MODE_PCAPFILE && CurrentMode != EcDeviceCfgSettings.MasterMode.MODE_DIRECT)
+            if (CurrentMode != EcDeviceCfgSettings.MasterMode.EPcapFile && CurrentMode != EcDeviceCfgSettings.MasterMode.ELocal)
                 return;
             Device.ToggleActivateTrigger(active);
         }
@@ -3404,7 +3404,7 @@ namespace EcViewModel.TreeVM
         public int GetPercentPcap()
         {
             if (Device == null) return 0;
-            if (CurrentMode != EcDeviceCfgSettings.MasterMode.MODE_PCAPFILE)
+            if (CurrentMode != EcDeviceCfgSettings.MasterMode.EPcapFile)
                 return 0;
             return Device.GetPercentPcap();
         }
@@ -3412,7 +3412,7 @@ namespace EcViewModel.TreeVM
         public uint GetCyclesProcessed()
         {
             if (Device == null) return 0;
-            if (CurrentMode != EcDeviceCfgSettings.MasterMode.MODE_PCAPFILE)
+            if (CurrentMode != EcDeviceCfgSettings.MasterMode.EPcapFile)
                 return 0;
             return Device.GetCyclesProcessed();
         }
@@ -3423,14 +3423,14 @@ namespace EcViewModel.TreeVM
             {
                 if (IsDisposing) return false;
                 if (IsMultiSelection) return false;
-                return CurrentMode != EcDeviceCfgSettings.MasterMode.MODE_NONE;
+                return CurrentMode != EcDeviceCfgSettings.MasterMode.EOffline;
             }
         }
 
         public bool Disconnect()
         {
             // In MODE_NONE nothing is done, and ConnectedString keeps its value.
-            if (CurrentMode != EcDeviceCfgSettings.MasterMode.MODE_NONE)
+            if (CurrentMode != EcDeviceCfgSettings.MasterMode.EOffline)
             {
                 ProgressDialogViewModelHelper.Show(
                          MainDialogVm,
@@ -3451,7 +3451,7 @@ namespace EcViewModel.TreeVM
             bool configuredWithLocalEni = false;
             // In direct or pcap mode with analyser, local ENI or inspector settings, the master is
             // loaded from the local ENI file and the generated configuration is skipped.
-            if (CurrentMode == EcDeviceCfgSettings.MasterMode.MODE_DIRECT || CurrentMode == EcDeviceCfgSettings.MasterMode.MODE_PCAPFILE)
+            if (CurrentMode == EcDeviceCfgSettings.MasterMode.ELocal || CurrentMode == EcDeviceCfgSettings.MasterMode.EPcapFile)
             {
                 if (ViewModelSettings.UseEcLyserMode || MainDialogVm.EnableLocalEniFile || ViewModelSettings.UseEcInspectorMode)
                 {
@@ -3468,7 +3468,7 @@ namespace EcViewModel.TreeVM
                 }
             }
 
-            if (CurrentMode == EcDeviceCfgSettings.MasterMode.MODE_EXPERT)
+            if (CurrentMode == EcDeviceCfgSettings.MasterMode.ESimulator)
             {
                 // Expert-mode masters that already hold a checksum, that are too old, or that have
                 // no slaves in the project are not reconfigured. The state already on the master
@@ -3516,7 +3516,7 @@ namespace EcViewModel.TreeVM
                 {
                     if (ConfigureMasterWithProgress(true) == EConfigureMasterError.ESuccess && ScanWithProgress(false, true, false, false, false))
                     {
-                        Device.SetMasterState(EcEtherCatState.EcMasterUnitState_EtherCAT_Preop);
+                        Device.SetMasterState(EcEtherCatState.EPreop);
                         ShowMasterError(5619);
                         return true;
                     }
@@ -3537,7 +3537,7 @@ namespace EcViewModel.TreeVM
                     {
                         if (ConfigureMasterWithProgress(true) == EConfigureMasterError.ESuccess && ScanWithProgress(false))
                         {
-                            Device.SetMasterState(EcEtherCatState.EcMasterUnitState_EtherCAT_Preop);
+                            Device.SetMasterState(EcEtherCatState.EPreop);
                             ShowMasterError(5609);
                             return true;
                         }
@@ -3567,11 +3567,11 @@ namespace EcViewModel.TreeVM
                 {
                     // A master that started at the default state but is past Init after scanning
                     // is reset to Init. Inspector mode skips this.
-                    if (GetMasterState() > EcEtherCatState.EcMasterUnitState_EtherCAT_Init)
+                    if (GetMasterState() > EcEtherCatState.EInit)
                     {
                         if (!ViewModelSettings.UseEcInspectorMode)
                         {
-                            if (!Device.SetMasterState(EcEtherCatState.EcMasterUnitState_EtherCAT_Init))
+                            if (!Device.SetMasterState(EcEtherCatState.EInit))
                             {
                                 ShowMasterError(5611);
                                 return false;
@@ -3587,7 +3587,7 @@ namespace EcViewModel.TreeVM
                         SetToOperational = 1;
                     else if (ViewModelSettings.UseEcInspectorMode)
                         SetToOperational = 2;
-                    else if (SetToOperational == -1 && CurrentMode != EcDeviceCfgSettings.MasterMode.MODE_DIRECT)
+                    else if (SetToOperational == -1 && CurrentMode != EcDeviceCfgSettings.MasterMode.ELocal)
                     {
                         // The question is asked once per view model. After an answer,
                         // SetToOperational is 0 or 1 and the prompt does not come back.
@@ -3599,26 +3599,26 @@ namespace EcViewModel.TreeVM
                             SetToOperational = 1;
                     }
                     if (SetToOperational == 1)
-                        SetMasterStateWithProgress(EcEtherCatState.EcMasterUnitState_EtherCAT_Op);
+                        SetMasterStateWithProgress(EcEtherCatState.EOp);
                     // Still -1 only in direct mode, where the requested state from the settings is
                     // applied. Unknown strings leave the state alone.
                     if (SetToOperational == -1)
                     {
-                        if (CurrentMode == EcDeviceCfgSettings.MasterMode.MODE_DIRECT)
+                        if (CurrentMode == EcDeviceCfgSettings.MasterMode.ELocal)
                         {
                             switch (Device.SettingsData.Settings.RequestedMasterState)
                             {
                                 case ("Init"):
-                                    SetMasterStateWithProgress(EcEtherCatState.EcMasterUnitState_EtherCAT_Init);
+                                    SetMasterStateWithProgress(EcEtherCatState.EInit);
                                     break;
                                 case ("PreOp"):
-                                    SetMasterStateWithProgress(EcEtherCatState.EcMasterUnitState_EtherCAT_Preop);
+                                    SetMasterStateWithProgress(EcEtherCatState.EPreop);
                                     break;
                                 case ("SafeOp"):
-                                    SetMasterStateWithProgress(EcEtherCatState.EcMasterUnitState_EtherCAT_Safeop);
+                                    SetMasterStateWithProgress(EcEtherCatState.ESafeop);
                                     break;
                                 case ("Op"):
-                                    SetMasterStateWithProgress(EcEtherCatState.EcMasterUnitState_EtherCAT_Op);
+                                    SetMasterStateWithProgress(EcEtherCatState.EOp);
                                     break;
                             }
                         }
@@ -3628,8 +3628,8 @@ namespace EcViewModel.TreeVM
 
             // ConfigError or None after all steps counts as failure, even if every step above
             // reported success.
-            if (Device.State == EcMasterUnitState.EcMasterUnitState_ConfigError ||
-                Device.State == EcMasterUnitState.EcMasterUnitState_None)
+            if (Device.State == EcMasterUnitState.EDisconnecting ||
+                Device.State == EcMasterUnitState.EDisconnected)
             {
                 ServiceLocator.Resolve<IDialogService>().ShowMessageBox(MainDialogVm, LangMan[1054].Text, EcDefaultSettings.ProductName,
                    MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -3647,7 +3647,7 @@ namespace EcViewModel.TreeVM
                      LangMan[3340].Text,
                      () => success = Device.SetMasterState(newState));
             if (!success)
-                Logger.LogMsg(LogLevel.Warn, String.Format(LangMan[1061].Text, Device.LastErrorText, Device.LastErrorCode, newState));
+                Logger.LogMsg(LogLevel.EWarn, String.Format(LangMan[1061].Text, Device.LastErrorText, Device.LastErrorCode, newState));
             return success;
         }
 
@@ -3671,13 +3671,13 @@ namespace EcViewModel.TreeVM
                 // than PreOp, SafeOp or Op shows the Init icon.
                 switch (((DiagGeneralViewModel)ViewModels["GeneralDiag"]).CurrentStateAsEnum)
                 {
-                    case EcEtherCatState.EcMasterUnitState_EtherCAT_Preop:
+                    case EcEtherCatState.EPreop:
                         icon = DiagDevicePreOpIcon;
                         break;
-                    case EcEtherCatState.EcMasterUnitState_EtherCAT_Safeop:
+                    case EcEtherCatState.ESafeop:
                         icon = DiagDeviceSafeOpIcon;
                         break;
-                    case EcEtherCatState.EcMasterUnitState_EtherCAT_Op:
+                    case EcEtherCatState.EOp:
                         icon = DiagDeviceOpIcon;
                         break;
                     default:
@@ -3738,7 +3738,7 @@ namespace EcViewModel.TreeVM
                 IsCheckable = true, IsChecked = Device.DiagDiagnostic.EnableHardwareDiagnostic, Command = EnableHardwareDiagnosticsCommand };
             items.Add(DiagHardwareDiagnosticsMenu);
 
-            MainDialogVm.PluginManager.UpdateMenu(EcViewPluginBase.EMenuType.DIAG_TREE_DEVICE, _diagContextMenu);
+            MainDialogVm.PluginManager.UpdateMenu(EcViewPluginBase.EMenuType.EDiagDevice, _diagContextMenu);
         }
 
         private void UpdateSnapshotContextMenu()
@@ -3815,7 +3815,7 @@ namespace EcViewModel.TreeVM
             items.Add(new MenuItemViewModel() { FallbackText = "Scan EtherCAT Bus", LanguageId = 200, MenuIconFromRessources = "scan.png", Command = ScanCommand });
             items.Add(new MenuItemViewModel() { FallbackText = "Edit Topology", LanguageId = 251, MenuIconFromRessources = "edit.png", Command = EditTopologyCommand });
 
-            MainDialogVm.PluginManager.UpdateMenu(EcViewPluginBase.EMenuType.CFG_TREE_DEVICE, _cfgContextMenu);
+            MainDialogVm.PluginManager.UpdateMenu(EcViewPluginBase.EMenuType.EConfigDevice, _cfgContextMenu);
         }
 
         public void UpdateChildren(bool onChangeTreeStyle = false)
@@ -3852,7 +3852,7 @@ namespace EcViewModel.TreeVM
                     // keeps its kind even if the gateway or MDP support changed.
                     if (slave.Gateway != null && EcGatewayMdp.AreUiChangesEnabled(slave.Gateway))
                         newSlaveVm = GatewayDeviceViewModel.Create(slaveNode, this);
-                    else if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.Generic_Feature_Mdp) && !slave.IsImportedSafetySlave && !slave.IsSci &&
+                    else if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdp) && !slave.IsImportedSafetySlave && !slave.IsSci &&
                              slave.Gateway != null)
                         newSlaveVm = MdpSlaveViewModel.Create(slaveNode, this);
                     else
@@ -4113,7 +4113,7 @@ namespace EcViewModel.TreeVM
                     Emi.RemoteSystemGrp["Protocol"].Value = remoteParam.Length > 3 ? remoteParam[3] : "0";
                     // The mode is reset to MODE_NONE before RemoteConnect, so that connecting
                     // starts from the new remote settings.
-                    vm.CurrentMode = EcDeviceCfgSettings.MasterMode.MODE_NONE;
+                    vm.CurrentMode = EcDeviceCfgSettings.MasterMode.EOffline;
                     vm.RemoteConnect();
                 }
             }

@@ -509,16 +509,16 @@ namespace EcViewModel.TreeVM
                 // line throws.
                 switch (diagViewModel.CurrentStateAsEnum)
                 {
-                    case EcEtherCatState.eInit:
+                    case EcEtherCatState.EInit:
                         nimg = DiagDeviceInitIcon;
                         break;
-                    case EcEtherCatState.ePreop:
+                    case EcEtherCatState.EPreop:
                         nimg = DiagDevicePreOpIcon;
                         break;
-                    case EcEtherCatState.eSafeop:
+                    case EcEtherCatState.ESafeop:
                         nimg = DiagDeviceSafeOpIcon;
                         break;
-                    case EcEtherCatState.eOp:
+                    case EcEtherCatState.EOp:
                         nimg = DiagDeviceOpIcon;
                         break;
                     // An unknown state is shown with the Init icon.
@@ -796,7 +796,7 @@ namespace EcViewModel.TreeVM
             DialogService.ServiceLocator.Resolve<IDialogService>().ShowDialog(mainDialogVm, vm);
 
             //  notify user cancel
-            if (vm.DialogResult != System.Windows.Forms.DialogResult.OK)
+            if (vm.DialogResult != DialogResultType.OK)
                 return null;
 
             //  no slave selected?

@@ -12,7 +12,7 @@ namespace EcViewModel.TreeVM
     {
         public EcGatewayMdp Gateway
         {
-            get { return Slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.MdpGateway) as EcGatewayMdp; }
+            get { return Slave.Gateways.GetByType(EcEniEngine.EcEniGateway.EGatewayType.MDP) as EcGatewayMdp; }
         }
 
         public static MdpSlaveViewModel Create(EcSlaveTreeNode node, TreeViewItemViewModel parent)

@@ -145,9 +145,9 @@ namespace EcViewModel.TreeVM
                 var state = ((DiagGeneralViewModel)ParentVm.ViewModels["GeneralDiag"]).CurrentStateAsEnum;
                 switch (state)
                 {
-                    case EcEtherCatState.PreOperational: Icon = DiagDevicePreOpIcon; break;
-                    case EcEtherCatState.SafeOperational: Icon = DiagDeviceSafeOpIcon; break;
-                    case EcEtherCatState.Operational: Icon = DiagDeviceOpIcon; break;
+                    case EcEtherCatState.EPreop: Icon = DiagDevicePreOpIcon; break;
+                    case EcEtherCatState.ESafeop: Icon = DiagDeviceSafeOpIcon; break;
+                    case EcEtherCatState.EOp: Icon = DiagDeviceOpIcon; break;
                     default: Icon = DiagDeviceInitIcon; break;
                 }
             }
@@ -508,7 +508,7 @@ namespace EcViewModel.TreeVM
                     s => s.UniqueId == globalData.SlaveId
                     );
                 if (slave == null) return false;
-                var gateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.Mdp) as EcGatewayMdp;
+                var gateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
                 if (gateway == null) return false;
 
                 slot = gateway.FindSlot(globalData.SlotNr);
@@ -529,7 +529,7 @@ namespace EcViewModel.TreeVM
         {
             if (slave.IsDisabled) return false;
 
-            var gateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.Mdp) as EcGatewayMdp;
+            var gateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
             if (gateway == null) return false;
 
             // try to get local clipboard data (preferred way)
@@ -570,7 +570,7 @@ namespace EcViewModel.TreeVM
             SlaveViewModel svm, EcSlave slave, EcGatewayMdp.Slot slot)
         {
             if (!CanPasteModule(mainDialogVm, slave)) return;
-            var gateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.Mdp) as EcGatewayMdp;
+            var gateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
             if (gateway == null) return;
 
             // try to get local clipboard data (preferred way)
@@ -611,9 +611,9 @@ namespace EcViewModel.TreeVM
             ServiceLocator.Resolve<IDialogService>().ShowDialog(mainDialogVm, selectionDlg);
 
             // Any dialog result other than Ok cancels and returns null.
-            if (selectionDlg.DialogResult != EcDialogResult.Ok) return null;
+            if (selectionDlg.DialogResult != DialogResultType.OK) return null;
 
-            var gateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.Mdp) as EcGatewayMdp;
+            var gateway = slave.Gateways.GetByType(EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
             if (gateway == null) return null;
 
             // The chosen module is resolved again through this slave's gateway by module ident, so

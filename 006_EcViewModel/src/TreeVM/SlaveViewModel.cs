@@ -575,13 +575,13 @@ namespace EcViewModel.TreeVM
             ViewModels["Advanced"] = new CfgGeneralExpertViewModel(MainDialogVm, null, Slave, DeviceVm);
             // Pages for features the slave does not support are stored as null, so every iteration
             // over ViewModels has to skip null values.
-            ViewModels["Dc"] = Slave.IsSupportedByEniSlave(EcEniSlave.EFeature.Dc) ? new CfgDcViewModel(DeviceVm, Slave) : null;
+            ViewModels["Dc"] = Slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EDc) ? new CfgDcViewModel(DeviceVm, Slave) : null;
             ViewModels["EcatP"] = new CfgSlaveEcatpViewModel(Slave);
             ViewModels["EbusCurrent"] = new CfgSlaveEbusCurrentViewModel(Slave, this);
-            ViewModels["Eoe"] = Slave.IsSupportedByEniSlave(EcEniSlave.EFeature.Eoe) ? new EoeViewModel(MainDialogVm, Slave) : null;
+            ViewModels["Eoe"] = Slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EEoe) ? new EoeViewModel(MainDialogVm, Slave) : null;
             ViewModels["CoeOd"] = new CoeOdViewModel(MainDialogVm, DeviceVm, Slave);
             ViewModels["SoeOd"] = new SoeOdViewModel(MainDialogVm, DeviceVm, Slave, this);
-            ViewModels["Mdp"] = Slave.IsSupportedByEniSlave(EcEniSlave.EFeature.Mailbox) && !Slave.IsImportedSafetySlave ? new CfgMdpViewModel(MainDialogVm, DeviceVm, Slave) : null;
+            ViewModels["Mdp"] = Slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMailBox) && !Slave.IsImportedSafetySlave ? new CfgMdpViewModel(MainDialogVm, DeviceVm, Slave) : null;
             ViewModels["Group"] = new CfgHcViewModel(MainDialogVm, DeviceVm, Slave);
             ViewModels["XmlSlave"] = new CfgXmlSlaveViewModel(MainDialogVm, Slave, null);
             ViewModels["XmlFilter"] = new CfgXmlFilterViewModel(MainDialogVm, DeviceVm, Slave);
@@ -605,8 +605,8 @@ namespace EcViewModel.TreeVM
             ViewModels["SoeDiag"] = new DiagSlaveSoeViewModel(DeviceVm, Slave);
             ViewModels["Aoe"] = new DiagSlaveAoeViewModel(DeviceVm, Slave);
             ViewModels["Foe"] = new DiagSlaveFoeViewModel(this);
-            ViewModels["History"] = Slave.IsSupportedByEniSlave(EcEniSlave.EFeature.HotConnect) ? new DiagSlaveHistoryViewModel(MainDialogVm, DeviceVm, Slave) : null;
-            ViewModels["DcDiag"] = Slave.IsSupported(EcSlave.EFeature.Datagram) ? new DiagSlaveDcViewModel(MainDialogVm, DeviceVm, Slave) : null;
+            ViewModels["History"] = Slave.IsSupportedByEniSlave(EcEniSlave.EFeature.ECoeDiagHistory) ? new DiagSlaveHistoryViewModel(MainDialogVm, DeviceVm, Slave) : null;
+            ViewModels["DcDiag"] = Slave.IsSupported(EcSlave.EFeature.EDcOnline) ? new DiagSlaveDcViewModel(MainDialogVm, DeviceVm, Slave) : null;
             ViewModels["SimulatorDiag"] = new DiagSlaveSimulatorViewModel(DeviceVm, Slave);
             ViewModels["Motion"] = new DiagSlaveMotionViewModel(this);
 
@@ -773,13 +773,13 @@ namespace EcViewModel.TreeVM
 
                 switch (vm.CurrentStateAsEnum)
                 {
-                    case EcEtherCatState.Pre_Op:
+                    case EcEtherCatState.EPreop:
                         bi = DiagDevicePreOpIcon;
                         break;
-                    case EcEtherCatState.Safe_Op:
+                    case EcEtherCatState.ESafeop:
                         bi = DiagDeviceSafeOpIcon;
                         break;
-                    case EcEtherCatState.Op:
+                    case EcEtherCatState.EOp:
                         bi = DiagDeviceOpIcon;
                         break;
                     default:
@@ -962,7 +962,7 @@ namespace EcViewModel.TreeVM
 
             if (DeviceVm.CollectSelectedSlaves(out var selectedSlaves, true, true, false))
             {
-                if (Slave.Device.RemoveSlaves(selectedSlaves, EcSlave.SlavePort.PortName.NA, false))
+                if (Slave.Device.RemoveSlaves(selectedSlaves, EcSlave.SlavePort.PortName.EPortUndef, false))
                 {
                     res = true;
                 }
@@ -1131,7 +1131,7 @@ namespace EcViewModel.TreeVM
                 {
                     // NotApplicable means the copied slave has no restricting input type, so any
                     // output port on this slave is accepted.
-                    if (inputPortType != EcSlave.SlavePort.PortType.NotApplicable)
+                    if (inputPortType != EcSlave.SlavePort.PortType.EUnused)
                     {
                         if (!Slave.Ports.Any(p => p.IsOutput && p.Type == inputPortType))
                         {
@@ -1212,7 +1212,7 @@ namespace EcViewModel.TreeVM
                 {
                     EcSlave.SlavePort.PortName parentPortName;
                     EcTreeDevice outputPortParentSlave = null;
-                    EcSlave.SlavePort.PortName outputPortParentName = EcSlave.SlavePort.PortName.NA;
+                    EcSlave.SlavePort.PortName outputPortParentName = EcSlave.SlavePort.PortName.EPortUndef;
 
                     // The port dialog is shown only when there is a real choice: more than one
                     // connection, or more than one output port. With exactly one candidate it is
@@ -1299,7 +1299,7 @@ namespace EcViewModel.TreeVM
                 {
                     EcSlave.SlavePort.PortName parentPortName;
                     EcTreeDevice outputPortParentSlave = null;
-                    EcSlave.SlavePort.PortName outputPortParentName = EcSlave.SlavePort.PortName.NA;
+                    EcSlave.SlavePort.PortName outputPortParentName = EcSlave.SlavePort.PortName.EPortUndef;
 
                     if (portConn.Count > 1 || portConn[0].OutputPorts.Count > 1)
                     {
@@ -1459,7 +1459,7 @@ namespace EcViewModel.TreeVM
             }
             else // check for modular device
             {
-                EcGatewayMdp mdp = Slave.Gateways.GetByType(EcEniGateway.EGatewayType.MCore) as EcGatewayMdp;
+                EcGatewayMdp mdp = Slave.Gateways.GetByType(EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
 
                 if (mdp == null)
                 {
@@ -1848,7 +1848,7 @@ namespace EcViewModel.TreeVM
 
             bool res = false;
 
-            EcSlave.SlavePort.PortName outputPortParentName = EcSlave.SlavePort.PortName.NA;
+            EcSlave.SlavePort.PortName outputPortParentName = EcSlave.SlavePort.PortName.EPortUndef;
             EcTreeDevice outputPortParentSlave = null;
 
             // If the group has a previous parent, it is reattached there. Otherwise parentDevice
@@ -1948,7 +1948,7 @@ namespace EcViewModel.TreeVM
 
             bool res = false;
 
-            EcSlave.SlavePort.PortName outputPortParentName = EcSlave.SlavePort.PortName.NA;
+            EcSlave.SlavePort.PortName outputPortParentName = EcSlave.SlavePort.PortName.EPortUndef;
             EcTreeDevice outputPortParentSlave = null;
 
             // Enabling follows the same port resolution as attaching a group: the previous parent
@@ -2166,7 +2166,7 @@ namespace EcViewModel.TreeVM
 
             // The mailbox question is asked once for all selected slaves and only if at least one
             // of them supports mailbox. Cancel aborts with no slave changed.
-            if (selectedSlaves.Any(s => s.IsSupportedByEniSlave(EcEniSlave.EFeature.Mailbox)))
+            if (selectedSlaves.Any(s => s.IsSupportedByEniSlave(EcEniSlave.EFeature.EMailBox)))
             {
                 MessageBoxResult resultMsg = ServiceLocator.Resolve<IDialogService>().ShowMessageBox(MainDialogVm, LangMan[5614].Text,
                         EcDefaultSettings.ProductName, MessageBoxButton.YesNoCancel, MessageBoxImage.Exclamation);
@@ -2291,7 +2291,7 @@ namespace EcViewModel.TreeVM
 
             bool ignoreMdpDef = false;
 
-            if (Slave.IsSupportedByEniSlave(EcEniSlave.EFeature.Mailbox))
+            if (Slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMailBox))
             {
                 ignoreMdpDef = dlgService.ShowMessageBox(MainDialogVm, string.Format(MainDialogVm.LangMan[1534].Text, Slave.Type),
                     EcDefaultSettings.ProductName, MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes;
@@ -2310,7 +2310,7 @@ namespace EcViewModel.TreeVM
 
                 foreach (var slave in slaves)
                 {
-                    EcGatewayMdp mdp = slave.Gateways.GetByType(EcEniGateway.EGatewayType.MCore) as EcGatewayMdp;
+                    EcGatewayMdp mdp = slave.Gateways.GetByType(EcEniGateway.EGatewayType.MDP) as EcGatewayMdp;
 
                     EcGatewayMdp.ModuleEntry mdpEntry;
 
@@ -2656,7 +2656,7 @@ namespace EcViewModel.TreeVM
 
             // Module entries appear only for slaves with MDP support or a gateway. The menu is
             // built once in the constructor, so later changes to these features are not reflected.
-            if (Slave.IsSupportedByEniSlave(EcEniSlave.EFeature.Mdp) || Slave.Gateway != null)
+            if (Slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdp) || Slave.Gateway != null)
             {
                 main.Add(new MenuItemViewModel
                 {
@@ -2667,7 +2667,7 @@ namespace EcViewModel.TreeVM
                 });
 
                 // regular slave with mdp || gateway master with both mdp ports
-                if (Slave.IsSupportedByEniSlave(EcEniSlave.EFeature.Mdp) || Slave.Gateway == null || Slave.Gateway.GatewayIsSupported(EcEniGatewayDevice.EGatewayFeature.MCore_Master1) || Slave.Gateway.GatewayIsSupported(EcEniGatewayDevice.EGatewayFeature.MCore_Master2))
+                if (Slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMdp) || Slave.Gateway == null || Slave.Gateway.GatewayIsSupported(EcEniGatewayDevice.EGatewayFeature.MCore_Master1) || Slave.Gateway.GatewayIsSupported(EcEniGatewayDevice.EGatewayFeature.MCore_Master2))
                 {
                     main.Add(new MenuItemViewModel
                     {
@@ -2735,7 +2735,7 @@ namespace EcViewModel.TreeVM
 
             // The HC attach and detach entries depend on the master's hot connect feature being
             // enabled.
-            if (Device.Emi.FeaturesGrp["HotConnect"].GetAsBoolean(EcEmiProperty.EObject.MasterAndSlave))
+            if (Device.Emi.FeaturesGrp["HotConnect"].GetAsBoolean(EcEmiProperty.EObject.EValue))
             {
                 main.Add(MenuItemViewModel.Separator);
 
@@ -2758,7 +2758,7 @@ namespace EcViewModel.TreeVM
 
             // Plugins can add entries only after the built-in items are in place, so they see the
             // final base menu.
-            MainDialogVm.PluginManager.UpdateMenu(EcViewPlugin.EcViewPluginBase.EMenuType.Device, _cfgContextMenu);
+            MainDialogVm.PluginManager.UpdateMenu(EcViewPlugin.EcViewPluginBase.EMenuType.EConfigSlave, _cfgContextMenu);
         }
         #endregion
 
@@ -2853,7 +2853,7 @@ namespace EcViewModel.TreeVM
                     {
                         childVm = GatewayDeviceViewModel.Create(childNode, this);
                     }
-                    else if (childSlave.IsSupportedByEniSlave(EcEniSlave.EFeature.Mailbox) && !childSlave.IsImportedSafetySlave && !childSlave.IsSci && childSlave.Gateway != null)
+                    else if (childSlave.IsSupportedByEniSlave(EcEniSlave.EFeature.EMailBox) && !childSlave.IsImportedSafetySlave && !childSlave.IsSci && childSlave.Gateway != null)
                     {
                         childVm = MdpSlaveViewModel.Create(childNode, this);
                     }
@@ -2983,11 +2983,11 @@ namespace EcViewModel.TreeVM
                     string[] protocolNames = { "AoE", "EoE", "FoE", "SoE", "VoE" };
                     EcEniSlave.EFeature[] protocolFeatures =
                     {
-                        EcEniSlave.EFeature.Aoe,
-                        EcEniSlave.EFeature.Eoe,
-                        EcEniSlave.EFeature.Foe,
-                        EcEniSlave.EFeature.Soe,
-                        EcEniSlave.EFeature.Voe
+                        EcEniSlave.EFeature.EAoe,
+                        EcEniSlave.EFeature.EEoe,
+                        EcEniSlave.EFeature.EFoe,
+                        EcEniSlave.EFeature.ESoe,
+                        EcEniSlave.EFeature.EVoe
                     };
 
                     // If any selected slave uses a protocol that the master feature group does not
@@ -2996,7 +2996,7 @@ namespace EcViewModel.TreeVM
                     {
                         foreach (EcEniSlave esiSlave in esiSlaves)
                         {
-                            if (!Slave.Device.Emi.FeaturesGrp[protocolNames[i]].GetAsBoolean(EcEmiProperty.EObject.MasterAndSlave) && esiSlave.IsSupported(protocolFeatures[i]))
+                            if (!Slave.Device.Emi.FeaturesGrp[protocolNames[i]].GetAsBoolean(EcEmiProperty.EObject.EValue) && esiSlave.IsSupported(protocolFeatures[i]))
                             {
                                 esiSlaves.Clear();
                                 return;
@@ -3298,7 +3298,7 @@ namespace EcViewModel.TreeVM
             /// <returns>The <see cref="bool"/>.</returns>
             public static bool GetGlobalDataFast(MainDialogViewModel mainDialogVm, out EcSlave.SlavePort.PortType inputPortType, out bool isConfigFileLoaded)
             {
-                inputPortType = EcSlave.SlavePort.PortType.NotApplicable;
+                inputPortType = EcSlave.SlavePort.PortType.EUnused;
                 isConfigFileLoaded = false;
 
                 // This check only reads the stored metadata and does not reload the configuration.

@@ -150,30 +150,30 @@ namespace EcViewModel.TreeVM
             };
 
             // These node types all share one square shape of 35 by 35.
-            var defaultShapeType = new[] { EcTopology.ENodeType.EBox, EcTopology.ENodeType.ECouplerCage, EcTopology.ENodeType.ECouplerForwardSkewed
-                , EcTopology.ENodeType.ECouplerForward, EcTopology.ENodeType.ECouplerReverse };
+            var defaultShapeType = new[] { EcTopology.ENodeType.EDefault, EcTopology.ENodeType.ECoupler, EcTopology.ENodeType.EMdpCoupler
+                , EcTopology.ENodeType.EJunction, EcTopology.ENodeType.EMdpJunction };
 
             //
             //Default size for the cand shape control
             //
-            settings.ShapeWidth.Add(EcTopology.ENodeType.Device, 50);
+            settings.ShapeWidth.Add(EcTopology.ENodeType.EMaster, 50);
             // Every ENodeType that EcTopology may return needs an entry here. Adding the same type
             // twice throws, because the sizes are added with Add.
-            settings.ShapeWidth.Add(EcTopology.ENodeType.EProvDiagConnector, 25);
-            settings.ShapeWidth.Add(EcTopology.ENodeType.EProvDiagLink, 25);
+            settings.ShapeWidth.Add(EcTopology.ENodeType.EEbusSlave, 25);
+            settings.ShapeWidth.Add(EcTopology.ENodeType.EEBusMdp, 25);
 
-            settings.ShapeWidth.Add(EcTopology.ENodeType.HubLink, 25);
-            settings.ShapeWidth.Add(EcTopology.ENodeType.EProvDiagConnectorBiDi, 24);
+            settings.ShapeWidth.Add(EcTopology.ENodeType.EEBusSpecial, 25);
+            settings.ShapeWidth.Add(EcTopology.ENodeType.EReferenceSmall, 24);
             foreach (var item in defaultShapeType)
             {
                 settings.ShapeWidth.Add(item, 35);
             }
-            settings.ShapeHeight.Add(EcTopology.ENodeType.Device, 50);
-            settings.ShapeHeight.Add(EcTopology.ENodeType.EProvDiagConnector, 50);
-            settings.ShapeHeight.Add(EcTopology.ENodeType.EProvDiagLink, 50);
+            settings.ShapeHeight.Add(EcTopology.ENodeType.EMaster, 50);
+            settings.ShapeHeight.Add(EcTopology.ENodeType.EEbusSlave, 50);
+            settings.ShapeHeight.Add(EcTopology.ENodeType.EEBusMdp, 50);
 
-            settings.ShapeHeight.Add(EcTopology.ENodeType.HubLink, 50);
-            settings.ShapeHeight.Add(EcTopology.ENodeType.EProvDiagConnectorBiDi, 24);
+            settings.ShapeHeight.Add(EcTopology.ENodeType.EEBusSpecial, 50);
+            settings.ShapeHeight.Add(EcTopology.ENodeType.EReferenceSmall, 24);
             foreach (var item in defaultShapeType)
             {
                 settings.ShapeHeight.Add(item, 35);
@@ -207,7 +207,7 @@ namespace EcViewModel.TreeVM
                 // Every node hangs directly under root in the view model, whatever its place in
                 // the bus tree. The real wiring is carried by ParentUniqueAddress and the port
                 // fields.
-                if (node.NodeType == EcTopology.ENodeType.BusMisMatch)
+                if (node.NodeType == EcTopology.ENodeType.EReference)
                 {
                     //Mis-Match node is no actual device
                     vm.Parent = root;
@@ -308,10 +308,10 @@ namespace EcViewModel.TreeVM
                 {
                     // Without diagnostic data, four Unknown ports are assumed, matching the
                     // default used for the old value.
-                    DiagCableQuality = ConvertCableQuality(EcSlave.ECableQuality.Unknown)
-                        + "," + ConvertCableQuality(EcSlave.ECableQuality.Unknown)
-                        + "," + ConvertCableQuality(EcSlave.ECableQuality.Unknown)
-                        + "," + ConvertCableQuality(EcSlave.ECableQuality.Unknown);
+                    DiagCableQuality = ConvertCableQuality(EcSlave.ECableQuality.EUnknown)
+                        + "," + ConvertCableQuality(EcSlave.ECableQuality.EUnknown)
+                        + "," + ConvertCableQuality(EcSlave.ECableQuality.EUnknown)
+                        + "," + ConvertCableQuality(EcSlave.ECableQuality.EUnknown);
                 }
                 // True only if the state or the cable text changed. The caller then recalculates
                 // the topology.
@@ -380,11 +380,11 @@ namespace EcViewModel.TreeVM
         private static string ConvertNodePort(EcSlave.SlavePort.PortName name)
         {
 
-            if (name == EcSlave.SlavePort.PortName.A) return "A";
-            if (name == EcSlave.SlavePort.PortName.B) return "B";
-            if (name == EcSlave.SlavePort.PortName.C) return "C";
-            if (name == EcSlave.SlavePort.PortName.D) return "D";
-            if (name == EcSlave.SlavePort.PortName.Backplane) return "Backplane";
+            if (name == EcSlave.SlavePort.PortName.EPortA) return "A";
+            if (name == EcSlave.SlavePort.PortName.EPortB) return "B";
+            if (name == EcSlave.SlavePort.PortName.EPortC) return "C";
+            if (name == EcSlave.SlavePort.PortName.EPortD) return "D";
+            if (name == EcSlave.SlavePort.PortName.EPortBackplane) return "Backplane";
             return "Unknown";
         }
 
@@ -394,19 +394,19 @@ namespace EcViewModel.TreeVM
         /// </summary>
         private static string ConvertEtherCatState(EcEtherCatState state)
         {
-            if (state == EcEtherCatState.Init) return "Init";
-            if (state == EcEtherCatState.Bootstrap) return "Bootstrap";
-            if (state == EcEtherCatState.PreOp) return "Preop";
-            if (state == EcEtherCatState.SafeOp) return "Safeop";
-            if (state == EcEtherCatState.Op) return "Op";
+            if (state == EcEtherCatState.EInit) return "Init";
+            if (state == EcEtherCatState.EBootstrap) return "Bootstrap";
+            if (state == EcEtherCatState.EPreop) return "Preop";
+            if (state == EcEtherCatState.ESafeop) return "Safeop";
+            if (state == EcEtherCatState.EOp) return "Op";
             return "Unknown";
         }
 
         private static string ConvertCableQuality(EcSlave.ECableQuality cableQuality)
         {
-            if (cableQuality == EcSlave.ECableQuality.Good) return "Good";
-            if (cableQuality == EcSlave.ECableQuality.Disturbed) return "Disturbed";
-            if (cableQuality == EcSlave.ECableQuality.Bad) return "Bad";
+            if (cableQuality == EcSlave.ECableQuality.EGood) return "Good";
+            if (cableQuality == EcSlave.ECableQuality.EDisturbed) return "Disturbed";
+            if (cableQuality == EcSlave.ECableQuality.EBad) return "Bad";
             return "Unknown";
         }
 

@@ -3,6 +3,7 @@ using System.Xml;
 using System.Xml.XPath;
 using Localization;
 using Topology;
+using App.Engine.Codec;
 namespace App.Diagnostics
 {
 	/// <summary>

@@ -128,7 +128,7 @@ namespace App.Diagnostics
             }
 
             Grid frame = null;
-            var grids = context.Context.Configuration.Grids;
+            var grids = context.Context.EsiInfo.Filters;
             if (grids == null || frameIndex >= grids.Count)
             {
                 EniFileWriter.ReportError(context, null, Messages.InvalidFrameIndex());
@@ -139,7 +139,7 @@ namespace App.Diagnostics
             }
 
             SlotDefinition slot = null;
-            var slots = context.Context.Configuration.Slots;
+            var slots = context.Context.EsiInfo.Dependencies;
             if (slots == null || slotIndex >= slots.Count)
             {
                 EniFileWriter.ReportError(context, null, Messages.InvalidSlotIndex());
@@ -210,9 +210,9 @@ namespace App.Diagnostics
             writer.WriteAttributeString(Messages.IdAttribute(), this.Id.ToString());
             // Frame and slot are stored by list position, so reordering Grids or Slots between
             // save and load points a placement at a different frame or slot.
-            var frameIndex = context.Configuration.Grids.IndexOf(this.Frame);
+            var frameIndex = context.EsiInfo.Filters.IndexOf(this.Frame);
             writer.WriteAttributeString(Messages.FrameAttribute(), frameIndex.ToString());
-            var slotIndex = context.Configuration.Slots.IndexOf(this.Slot);
+            var slotIndex = context.EsiInfo.Dependencies.IndexOf(this.Slot);
             writer.WriteAttributeString(Messages.SlotAttribute(), slotIndex.ToString());
             writer.WriteAttributeString(Messages.LabelAttribute(), this.Label);
             // Without data only the element and its attributes are written.

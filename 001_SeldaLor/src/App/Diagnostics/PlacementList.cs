@@ -122,7 +122,7 @@ namespace App.Diagnostics
             }
 
             var gridName = Messages.Empty();
-            var grid = this.Owner.Configuration.Grids.FindSegment(placement.Id);
+            var grid = this.Owner.EsiInfo.Filters.FindSegment(placement.Id);
             if (grid != null)
             {
                 gridName = grid.Name;
@@ -227,12 +227,12 @@ namespace App.Diagnostics
             // Returns false and adds nothing when either the grid with this id or the slot with
             // slotId is missing. The placement goes to the document's list, and its data is not
             // built here.
-            var grid = this.Owner.Configuration.Grids.FindSegment(id);
-            var slot = this.Owner.Configuration.Slots.FirstOrDefault(candidate => candidate.Id == slotId);
+            var grid = this.Owner.EsiInfo.Filters.FindSegment(id);
+            var slot = this.Owner.EsiInfo.Dependencies.FirstOrDefault(candidate => candidate.Id == slotId);
             if (grid != null && slot != null)
             {
                 var placement = new Placement(id, grid, slot, label);
-                this.Owner.Document.Placements.Add(placement);
+                this.Owner.Placements.Add(placement);
                 return true;
             }
 
@@ -264,9 +264,9 @@ namespace App.Diagnostics
             var offsets = new List<LayoutOffset>();
 
             var next = 1u;
-            foreach (var grid in this.Owner.Configuration.Grids)
+            foreach (var grid in this.Owner.EsiInfo.Filters)
             {
-                for (uint i = 0; i < grid.RepeatCount; i++)
+                for (uint i = 0; i < grid.Quantity; i++)
                 {
                     var index = next++;
                     // Position counts across all grids, not within one grid. Example: grid A with
@@ -279,8 +279,8 @@ namespace App.Diagnostics
                     {
                         Index = index,
                         Axis = LayoutOffset.Axis2.Horizontal,
-                        Offset = position * grid.HorizontalOffset,
-                        Size = position * grid.HorizontalSize,
+                        Offset = position * grid.EntryColumnStride,
+                        Size = position * grid.VariableColumnStride,
                     });
                     // The vertical entry depends only on the grid level, so every repeat of one
                     // grid gets the same vertical offset and size.
@@ -288,8 +288,8 @@ namespace App.Diagnostics
                     {
                         Index = index,
                         Axis = LayoutOffset.Axis2.Vertical,
-                        Offset = level * grid.VerticalOffset,
-                        Size = level * grid.VerticalSize,
+                        Offset = level * grid.EntryRowStride,
+                        Size = level * grid.VariableRowStride,
                     });
                 }
             }
@@ -312,18 +312,18 @@ namespace App.Diagnostics
                     // this must run before MoveConnectors changes them. It runs whichever storage
                     // areas are enabled.
                     this.MoveSlotCommands(offsets, placement, move.Key, move.Value);
-                    if (this.Owner.Document.IsAreaEnabled(CommandQueue.CoeStorageArea.Variables))
+                    if (this.Owner.Configuration.IsStorageEnabled(CommandQueue.CoeStorageArea.Variables))
                     {
                         this.MoveVariables(offsets, placement.Data.SecondaryVariables, move.Key, move.Value);
                         this.MoveVariables(offsets, placement.Data.PrimaryVariables, move.Key, move.Value);
                     }
 
-                    if (this.Owner.Document.IsAreaEnabled(CommandQueue.CoeStorageArea.Commands))
+                    if (this.Owner.Configuration.IsStorageEnabled(CommandQueue.CoeStorageArea.Commands))
                     {
                         this.MoveCommands(offsets, placement, move.Key, move.Value);
                     }
 
-                    if (this.Owner.Document.IsAreaEnabled(CommandQueue.CoeStorageArea.Objects))
+                    if (this.Owner.Configuration.IsStorageEnabled(CommandQueue.CoeStorageArea.Objects))
                     {
                         this.MoveConnectors(offsets, placement, move.Key, move.Value);
                     }
@@ -429,7 +429,7 @@ namespace App.Diagnostics
                 var to = offsets.FirstOrDefault(offset => offset.Index == targetId && offset.Axis == axis);
                 if (from != null && to != null)
                 {
-                    foreach (var command in this.Owner.Configuration.Master.Startup.Commands)
+                    foreach (var command in this.Owner.EsiInfo.Header.Coe.InitCommands)
                     {
                         // movedCommands keeps a command from being shifted again by another
                         // connector or by a later move before ClearPending.
@@ -461,7 +461,7 @@ namespace App.Diagnostics
         /// </summary>
         private void RemoveCommands(uint id)
         {
-            if (this.Owner.Configuration.Master == null || this.Owner.Configuration.Master.Startup == null || this.Owner.Configuration.Master.Startup.Commands == null)
+            if (this.Owner.EsiInfo.Header == null || this.Owner.EsiInfo.Header.Coe == null || this.Owner.EsiInfo.Header.Coe.InitCommands == null)
             {
                 return;
             }
@@ -488,7 +488,7 @@ namespace App.Diagnostics
                         // Matches are collected first and removed afterwards, so the command list
                         // is not changed while it is being enumerated.
                         var obsolete = new List<CoeCommand>();
-                        foreach (var command in this.Owner.Configuration.Master.Startup.Commands)
+                        foreach (var command in this.Owner.EsiInfo.Header.Coe.InitCommands)
                         {
                             if (!command.GetIsEnabled() && command.GetLengthLimit() == pair.Value.Address)
                             {
@@ -498,7 +498,7 @@ namespace App.Diagnostics
 
                         foreach (var command in obsolete)
                         {
-                            this.Owner.Configuration.Master.Startup.Commands.Remove(command);
+                            this.Owner.EsiInfo.Header.Coe.InitCommands.Remove(command);
                         }
                     }
 

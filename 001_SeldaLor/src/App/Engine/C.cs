@@ -84,7 +84,7 @@ namespace App.Engine
         }
 
         // constructor for initialization
-        public BindingList(String key, SlotList slots, Section sections, int index)
+        public BindingList(String key, SlotDefinitionList slots, Section sections, int index)
         {
             SetKey(key);
             bool found = false;
@@ -126,7 +126,7 @@ namespace App.Engine
             Fill(slots);
         }
 
-        void Fill(SlotList slots)
+        void Fill(SlotDefinitionList slots)
         {
             // check param
             if (InternalError.AssertArgument(slots != null, (string)null))

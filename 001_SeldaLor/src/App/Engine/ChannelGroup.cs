@@ -1,6 +1,7 @@
 namespace App.Engine
 {
     using System.Collections.Generic;
+    using App.Diagnostics;
     using App.Engine.Codec;
     using App.Outline;
     using Localization;
@@ -162,7 +163,7 @@ namespace App.Engine
         /// </summary>
         public void NotifyChanged()
         {
-            SlaveEniBuilder fnlm = this.Source.Source.b();
+            SlaveEniBuilder fnlm = this.Source.Source.Builder;
             if (fnlm != null)
             {
                 if (fnlm.Esc != null)

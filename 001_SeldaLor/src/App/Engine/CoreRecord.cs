@@ -9,6 +9,7 @@ namespace App.Engine
 {
     using EcEniEngine;
     using App.Diagnostics;
+    using App.Engine.Codec;
     using EcResources;
     using Logger = EcResources.Logger;
     using EcEniEngineCode = EcEniEngine.EcEniEngineCode;

@@ -17,6 +17,14 @@ namespace App.Engine
             return new Session(this);
         }
 
+        /// <summary>
+        /// A slave context that belongs to no project, for reading description data on its own.
+        /// </summary>
+        internal App.Diagnostics.Context CreateContext()
+        {
+            return new App.Diagnostics.Context(null);
+        }
+
         public static string Sanitize(string input_string)
         {
             return null;

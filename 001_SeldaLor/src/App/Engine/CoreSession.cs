@@ -1,5 +1,6 @@
 namespace App.Engine
 {
+    using System.Collections.Generic;
     using EcEniEngine;
 
     /// <summary>
@@ -36,11 +37,22 @@ namespace App.Engine
         {
             this.Master = new CoreRoot();
             this.Receiver = CoreRecord.Create(this.Master);
+            this.SeverityOverrides = new Dictionary<EcEniEngineCode, EcEniEngineCode>();
         }
 
         internal CoreRoot Master { get; private set; }
 
         internal CoreRecord Receiver { get; private set; }
+
+        /// <summary>
+        /// Set while a serializer reads or writes the session, so that changes are not reported.
+        /// </summary>
+        internal bool IsEditing { get; set; }
+
+        /// <summary>
+        /// Engine codes whose reported severity is replaced while reading.
+        /// </summary>
+        internal Dictionary<EcEniEngineCode, EcEniEngineCode> SeverityOverrides { get; private set; }
 
         public static IEcDataIo DataIo
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Topology;
+using App.Upgrade;
 using DeviceRow = EcEniEngine.EcEsiCacheDb.DeviceRow;
 using SubDeviceRow = EcEniEngine.EcEsiCacheDb.SubDeviceRow;
 
@@ -44,7 +45,7 @@ namespace App.Engine
 
                 // convert physics
                 string phys = Localization.Messages.N();
-                string physics = aggParent.Get().Device.Physics;
+                string physics = aggParent.Slave.Device.Physics;
                 // The result starts with the messages text, then the first physics character of
                 // the root device, or a space when its physics string is empty.
                 phys += (physics.Length > 0 ? physics[0] : ' ').ToString();
@@ -53,7 +54,7 @@ namespace App.Engine
                 aggParent.AppendPhysics(ref phys);
 
                 // set derived physics
-                aggParent.Get().Device.AggregatePhysics = phys;
+                aggParent.Slave.Device.AggregatePhysics = phys;
             }
         }
 
@@ -102,9 +103,9 @@ namespace App.Engine
 
                 // find device in already created aggregate device
                 SubDeviceRow stackChildDev = null;
-                if (devStack.Get().SubDevices != null)
+                if (devStack.Slave.SubDevices != null)
                 {
-                    stackChildDev = devStack.Get().SubDevices.FirstOrDefault();
+                    stackChildDev = devStack.Slave.SubDevices.FirstOrDefault();
                 }
 
                 TopologyNode parent;
@@ -119,7 +120,7 @@ namespace App.Engine
                     parent = aggStackList[stackIndex - 1];
                     // This indexes character zero without a length check, so a device here needs a
                     // non-empty physics string.
-                    connId = parent.FindPortIndex(devStack.Get().Device.Physics[0], true);
+                    connId = parent.FindPortIndex(devStack.Slave.Device.Physics[0], true);
                     if (connId < 0)
                     {
                         // A node with no matching free port stays unlinked and its physics is left
@@ -147,7 +148,7 @@ namespace App.Engine
                     }
                 }
 
-                parent.SetChild(devStack, connId);
+                parent.Children[connId] = devStack;
             }
 
             // The list always holds the root, so this always returns entry zero.
@@ -192,7 +193,7 @@ namespace App.Engine
         {
             // Character zero of physics is the device's own type; characters 1 to 3 are the types
             // of ports 1 to 3, e.g. "ABBC" gives port 1 'B', port 2 'B', port 3 'C'.
-            string physics = this.Get().Device.Physics;
+            string physics = this.Slave.Device.Physics;
             for (int conn = 0; conn < 3; conn++)
             {
                 if (conn + 1 >= physics.Length)
@@ -205,7 +206,7 @@ namespace App.Engine
                 {
                     // When a free port is asked for, a port of the right type whose slot is
                     // already taken is passed over and the next matching port is tried.
-                    if (bFree && (this.GetChildren()[conn] != null))
+                    if (bFree && (this.Children[conn] != null))
                     {
                         continue;
                     }
@@ -220,9 +221,9 @@ namespace App.Engine
         /// <param name="phys">Physics</param>
         public void AppendPhysics(ref string phys)
         {
-            for (int portId = 0; portId < this.GetChildren().Count; portId++)
+            for (int portId = 0; portId < this.Children.Count; portId++)
             {
-                TopologyNode stackDevice = (this.GetChildren()[portId] as TopologyNode);
+                TopologyNode stackDevice = (this.Children[portId] as TopologyNode);
 
                 // Port number for 1 based
                 int physId = PortMapper.SlotToPhysicsPort(portId);
@@ -231,9 +232,9 @@ namespace App.Engine
                 {
                     if (physId > 0)
                     {
-                        if (physId < this.Get().Device.Physics.Length)
+                        if (physId < this.Slave.Device.Physics.Length)
                         {
-                            char physType = this.Get().Device.Physics[physId];
+                            char physType = this.Slave.Device.Physics[physId];
                             // Ports marked with a space are absent and add nothing.
                             if (physType != ' ')
                             {

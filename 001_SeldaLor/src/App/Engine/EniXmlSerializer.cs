@@ -84,7 +84,7 @@ namespace App.Engine
 				parser.LoadFromStream(gZipStream);
 			}
 
-			parser.Project.ScanTopology(eni);
+			parser.Project.Device.UpdateDependencies();
 			if (eniEditRemoved)
 			{
 				eni.IsEditing = false;
@@ -123,7 +123,7 @@ namespace App.Engine
 				var parser = new EniXmlSerializer(eni);
 				parser.LoadFromReader(nodeReader);
 
-				parser.Project.ScanTopology(eni);
+				parser.Project.Device.UpdateDependencies();
 				if (eniEditRemoved)
 				{
 					eni.IsEditing = false;
@@ -153,7 +153,7 @@ namespace App.Engine
 		{
 			// MasterConfig needs at least one slave. Only the first one is written, with the icon
 			// embedded.
-			EcEniSlave masterSlave = eni.MasterConfig.Slaves[0];
+			EcEniSlave masterSlave = eni.Device.Slaves[0];
 			var stream = new MemoryStream();
 			var writer = new XmlTextWriter(stream, Encoding.UTF8);
 			WriteSlave(writer, masterSlave, true);
@@ -212,7 +212,7 @@ namespace App.Engine
 			var parser = new EniXmlSerializer(eni);
 			parser.Network = ConfigHandle.Create(eni);
 
-			var orderedSlaves = eni.Configuration.SelectAllSlaves().OrderBy(s => s.Type).ToArray();
+			var orderedSlaves = eni.Device.Slaves.OrderBy(s => s.Type).ToArray();
 
 			var slaves = new List<EcEniSlave>();
 			// The order here decides attach order. First come slaves with at least three ports, an
@@ -317,7 +317,7 @@ namespace App.Engine
 				eni.IsEditing = false;
 			}
 
-			InternalError.DebugAssert(eni.Configuration.SelectAllSlaves().Count() == allSlaves.Length, Messages.QM());
+			InternalError.DebugAssert(eni.Device.Slaves.Count() == allSlaves.Length, Messages.QM());
 		}
 
 		public void WriteXml(XmlWriter writer, bool embedIcon)
@@ -338,7 +338,7 @@ namespace App.Engine
 
 			// header
 			writer.WriteStartElement(Messages.LO());
-			this.WriteHeader(writer, this.Project.Root.Context.Header);
+			this.WriteHeader(writer, this.Project.Master.Context.Header);
 			writer.WriteEndElement();
 
 			writer.WriteStartElement(Messages.Lo());
@@ -405,7 +405,7 @@ namespace App.Engine
 						// parse the xml header
 						var headerNodeReader = new XPathDocument(reader.ReadSubtree()).CreateNavigator();
 						headerNodeReader = headerNodeReader.SelectSingleNode(Messages.Lp());
-						this.Project.Root.Context.Header.Parse(esiContext, headerNodeReader);
+						this.Project.Master.Context.Header.Parse(esiContext, headerNodeReader);
 					}
 					else if (name == Messages.LP())
 					{
@@ -450,12 +450,12 @@ namespace App.Engine
 
 			var name = reader.GetAttribute(Messages.Cb());
 
-			var scope = parentParser.Project.Root.CreateSession();
+			var scope = parentParser.Project.Master.CreateSession();
 			// Slaves parsed from here on are resolved in the new session created for this
 			// topology.
 			esiContext.Scope = scope;
 
-			var topology = new ConfigHandle(parentParser.Project, scope);
+			var topology = new ConfigHandle(parentParser.Project.GetConfigHandle().Master, scope);
 			topology.Name = name;
 
 			var slaves = new List<EcEniSlave>();
@@ -497,7 +497,7 @@ namespace App.Engine
 			{
 				// The next free address follows the highest parsed one. Addresses 1, 2 and 5 give
 				// 6.
-				topology.SetNextAddress(slaves.Max(s => s.GetSlaveContext().Position.Address) + 1u);
+				topology.SetNextAddress(slaves.Max(s => s.GetSlaveContext().Configuration.Address) + 1u);
 				var slavesAdded = new List<EcEniSlave>();
 				foreach (var slave in slaves)
 				{
@@ -524,7 +524,7 @@ namespace App.Engine
 							CheckMasterPortPhysics(topology.RootSlave, slave);
 
 							slavesAdded.Add(slave);
-							topology.AddRootSlave(slave, false);
+							topology.TryAttachSlave(topology.RootSlave, null, slave, false);
 							topology.Refresh(false);
 						}
 					}
@@ -575,21 +575,21 @@ namespace App.Engine
 			ReadSlaveBaggage(slave, baggageNavigator);
 
 			// update the ESI file path from the cache
-			if (!string.IsNullOrEmpty(slaveContext.Esi.FilePath))
+			if (!string.IsNullOrEmpty(slaveContext.File.Path))
 			{
-				var revision = slaveContext.Product.RevisionNo;
-				var deviceRow = topology.Session.EsiCache.FindDevice(
-					slaveContext.Esi.VendorId,
-					slaveContext.Product.ProductCode,
+				var revision = slaveContext.EsiInfo.Limit;
+				var deviceRow = topology.Session.EsiCache.FindDeviceRow(
+					slaveContext.File.Id,
+					slaveContext.EsiInfo.Index,
 					(uint)(revision.HasValue ? (int)revision.Value : 0));
 				if (deviceRow != null)
 				{
-					var filePath = topology.Session.EsiCache.GetFilePath(deviceRow.FileId);
+					var filePath = topology.Session.EsiCache.FileNameById(deviceRow.FileId);
 					// The cached path replaces the stored one only when they differ. A device not
 					// found in the cache keeps its path.
-					if (filePath != null && !slaveContext.Esi.FilePath.Equals(filePath))
+					if (filePath != null && !slaveContext.File.Path.Equals(filePath))
 					{
-						slaveContext.Esi.FilePath = filePath;
+						slaveContext.File.Path = filePath;
 					}
 				}
 			}

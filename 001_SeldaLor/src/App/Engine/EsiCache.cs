@@ -267,9 +267,9 @@ namespace App.Engine
                 fileRow.FileName = path;
                 // The version is written only when it is positive. Zero or less leaves the column
                 // at its default.
-                if (ret.GetResult().GetVersion() > 0)
+                if (ret.GetResult().GetOrder() > 0)
                 {
-                    fileRow.FileVersion = ret.GetResult().GetVersion();
+                    fileRow.FileVersion = ret.GetResult().GetOrder();
                 }
                 GetCacheDb().AddFileRow(fileRow);
             }
@@ -289,23 +289,23 @@ namespace App.Engine
 
             #region Vendor
 
-            if (!GetCacheDb().ContainsVendor(ret.GetResult().GetId()))
+            if (!GetCacheDb().ContainsVendor(ret.GetResult().GetHash()))
             {
                 var vendorRow = GetCacheDb().NewVendorRow();
-                vendorRow.VendorId = ret.GetResult().GetId();
-                vendorRow.VendorName = ret.GetResult().GetName();
-                vendorRow.ImageId = GetCacheDb().AddImageRow(ret.GetResult().GetImage());
+                vendorRow.VendorId = ret.GetResult().GetHash();
+                vendorRow.VendorName = ret.GetResult().GetUrl();
+                vendorRow.ImageId = GetCacheDb().AddImageRow(ret.GetResult().GetContent());
                 GetCacheDb().AddVendorRow(vendorRow);
             }
             else
             {
                 // The vendor image might be missed while the vendor is from configuration file.
-                var vendorRow = GetCacheDb().FindByVendorId(ret.GetResult().GetId());
+                var vendorRow = GetCacheDb().FindByVendorId(ret.GetResult().GetHash());
                 // An ImageId of zero or less marks a row that was created without an image. It is
                 // filled from the first file that provides one.
                 if (vendorRow.ImageId <= 0)
                 {
-                    vendorRow.ImageId = GetCacheDb().AddImageRow(ret.GetResult().GetImage());
+                    vendorRow.ImageId = GetCacheDb().AddImageRow(ret.GetResult().GetContent());
                 }
             }
 
@@ -314,11 +314,11 @@ namespace App.Engine
             #region Group
             foreach (var group in ret.GetResources())
             {
-                if (!GetCacheDb().ContainsGroup(@group.GetKey(), ret.GetResult().GetId()))
+                if (!GetCacheDb().ContainsGroup(@group.GetKey(), ret.GetResult().GetHash()))
                 {
                     var groupRow = GetCacheDb().NewGroupRow();
                     groupRow.GroupId = @group.GetKey();
-                    groupRow.VendorId = ret.GetResult().GetId();
+                    groupRow.VendorId = ret.GetResult().GetHash();
                     groupRow.Description = @group.GetValue();
                     groupRow.ImageId = GetCacheDb().AddImageRow(@group.GetData());
                     GetCacheDb().AddGroupRow(groupRow);
@@ -326,7 +326,7 @@ namespace App.Engine
                 else
                 {
                     // The group image might be missed while the group is from configuration file.
-                    var groupRow = GetCacheDb().FindByGroupIdVendorId(@group.GetKey(), ret.GetResult().GetId());
+                    var groupRow = GetCacheDb().FindByGroupIdVendorId(@group.GetKey(), ret.GetResult().GetHash());
                     if (groupRow.ImageId <= 0)
                     {
                         groupRow.ImageId = GetCacheDb().AddImageRow(@group.GetData());
@@ -342,7 +342,7 @@ namespace App.Engine
             // cache is a duplicate and is not added a second time.
             foreach (var device in ret.GetTags())
             {
-                var existingDevice = FindDevice(ret.GetResult().GetId(), device.GetSourceHash(), device.GetTargetHash());
+                var existingDevice = FindDevice(ret.GetResult().GetHash(), device.GetSourceHash(), device.GetTargetHash());
                 if (existingDevice != null)
                 {
                     var pathEsiFileName = Path.GetFileName(corruptedSymbol);
@@ -352,7 +352,7 @@ namespace App.Engine
                     if (pathEsiFileName != null && cachingEsiFileName != null && pathEsiFileName.Equals(cachingEsiFileName))
                     {
                         // 1. 2 device nodes with equal ProductCode, RevisionNo are within the same esi file and only the first one is valid
-                        var corruptedDevice = string.Format(Messages.DeviceIdentification(), ret.GetResult().GetId(), device.GetSourceHash(), device.GetTargetHash());
+                        var corruptedDevice = string.Format(Messages.DeviceIdentification(), ret.GetResult().GetHash(), device.GetSourceHash(), device.GetTargetHash());
 
                         // Within one file, repeats of the same key are reported once. Later copies
                         // are skipped and the first row stays the one in the cache.
@@ -364,11 +364,11 @@ namespace App.Engine
 
                         if (refHandler != null)
                         {
-                            refHandler.OnInvalidDeviceFound(corruptedSymbol, ret.GetResult().GetId(), device.GetSourceHash(), device.GetTargetHash(), device.GetText(), existingDevice.Name);
+                            refHandler.OnInvalidDeviceFound(corruptedSymbol, ret.GetResult().GetHash(), device.GetSourceHash(), device.GetTargetHash(), device.GetText(), existingDevice.Name);
                         }
                         else
                         {
-                            log.LogWarning(EcEniEngineCode.EWrnDuplicateEsiDeviceInEsiFound, Path.GetFileName(corruptedSymbol), ret.GetResult().GetId(), device.GetSourceHash(), device.GetTargetHash(), device.GetText(), existingDevice.Name);
+                            log.Publish(EcEniEngineCode.EWrnDuplicateEsiDeviceInEsiFound, Path.GetFileName(corruptedSymbol), ret.GetResult().GetHash(), device.GetSourceHash(), device.GetTargetHash(), device.GetText(), existingDevice.Name);
                         }
                         corruptedDevices.Add(corruptedDevice);
                         continue;
@@ -377,7 +377,7 @@ namespace App.Engine
                     // 2. 2 device nodes with equal ProductCode, RevisionNo are in separated esi files. Report incident.
                     if (refHandler != null)
                     {
-                        refHandler.OnDuplicateDeviceFound(corruptedSymbol, existingDevice.FileRow.FileName, ret.GetResult().GetId(), device.GetSourceHash(), device.GetTargetHash(), device.GetText(), existingDevice.Name);
+                        refHandler.OnDuplicateDeviceFound(corruptedSymbol, existingDevice.FileRow.FileName, ret.GetResult().GetHash(), device.GetSourceHash(), device.GetTargetHash(), device.GetText(), existingDevice.Name);
                         // A duplicate across files aborts the rest of this file on both branches.
                         // Devices after it in the file are not cached, although the file, vendor
                         // and group rows already added remain.
@@ -385,7 +385,7 @@ namespace App.Engine
                     }
                     else
                     {
-                        log.LogWarning(EcEniEngineCode.EInfDuplicateEsiDeviceFound, Path.GetFileName(corruptedSymbol), Path.GetFileName(existingDevice.FileRow.FileName), ret.GetResult().GetId(), device.GetSourceHash(), device.GetTargetHash(), device.GetText(), existingDevice.Name);
+                        log.Publish(EcEniEngineCode.EInfDuplicateEsiDeviceFound, Path.GetFileName(corruptedSymbol), Path.GetFileName(existingDevice.FileRow.FileName), ret.GetResult().GetHash(), device.GetSourceHash(), device.GetTargetHash(), device.GetText(), existingDevice.Name);
                         return;
                     }
                 }
@@ -399,7 +399,7 @@ namespace App.Engine
                 deviceRow.RevisionNo = device.GetTargetHash();
                 deviceRow.Name = device.GetText();
                 deviceRow.DeviceIdx = device.GetPosition();
-                deviceRow.VendorId = ret.GetResult().GetId();
+                deviceRow.VendorId = ret.GetResult().GetHash();
                 deviceRow.FileId = fileRow.FileId;
                 deviceRow.Physics = device.GetId();
 
@@ -468,17 +468,17 @@ namespace App.Engine
                 // A device whose group is not declared for this vendor goes into a per-vendor
                 // unknown group. A warning is logged, and the fallback group is created once per
                 // vendor.
-                if (GetCacheDb().ContainsGroup(grp, ret.GetResult().GetId()))
+                if (GetCacheDb().ContainsGroup(grp, ret.GetResult().GetHash()))
                 {
                     deviceRow.GroupId = grp;
-                    deviceRow.VendorId = ret.GetResult().GetId();
+                    deviceRow.VendorId = ret.GetResult().GetHash();
                 }
                 else
                 {
-                    log.LogWarning(EcEniEngineCode.EWrnEsiDeviceGroupNotFound, corruptedSymbol, deviceRow.Name, grp);
-                    AddFallbackGroup(ret.GetResult().GetId());
+                    log.Publish(EcEniEngineCode.EWrnEsiDeviceGroupNotFound, corruptedSymbol, deviceRow.Name, grp);
+                    AddFallbackGroup(ret.GetResult().GetHash());
                     deviceRow.GroupId = Messages.UnknownGroup();
-                    deviceRow.VendorId = ret.GetResult().GetId();
+                    deviceRow.VendorId = ret.GetResult().GetHash();
                 }
 
                 GetCacheDb().AddDeviceRow(deviceRow);
@@ -516,7 +516,7 @@ namespace App.Engine
                 // return signals them.
                 if (log != null) // For validating vendor specific config file the log is NULL because it will be done after all.
                 {
-                    log.LogWarning(EcEniEngineCode.EWrnProcessingExtModuleFailed, filePath, ex.Message);
+                    log.Publish(EcEniEngineCode.EWrnProcessingExtModuleFailed, filePath, ex.Message);
                 }
             }
             finally
@@ -587,7 +587,7 @@ namespace App.Engine
 
                         _mValidationEventHandlerCollector.GetFirst(out lineNumber, out linePosition, out ex);
 
-                        log.LogWarning(EcEniEngineCode.EWrnParsingExtModuleFailed, symbol, ex.Message, lineNumber, linePosition);
+                        log.Publish(EcEniEngineCode.EWrnParsingExtModuleFailed, symbol, ex.Message, lineNumber, linePosition);
                     }
                 }
                 finally
@@ -625,7 +625,7 @@ namespace App.Engine
             {
                 if (mapping != null && mapping.Contains(symbol))
                 {
-                    doc = ParseSoemWapper(log, mapping.GetStream(symbol), symbol, SchemaKind.Base, Messages.VendorElementName());
+                    doc = ParseSoemWapper(log, mapping[symbol], symbol, SchemaKind.Base, Messages.VendorElementName());
                     if (doc == null)
                     {
                         return null;
@@ -748,7 +748,7 @@ namespace App.Engine
                 {
                     if (isDictionary)
                     {
-                        var definition = DictionaryLoader.Load(log, mapping.GetStream(symbol), path);
+                        var definition = ModuleBuilder.LoadStream(log, mapping[symbol], path);
                         if (definition == null)
                         {
                             return null;
@@ -757,7 +757,7 @@ namespace App.Engine
                     }
                     else
                     {
-                        var navigator = ParseSoemWapper(log, mapping.GetStream(symbol), path, SchemaKind.Module, Messages.ModuleSectionName());
+                        var navigator = ParseSoemWapper(log, mapping[symbol], path, SchemaKind.Module, Messages.ModuleSectionName());
                         if (navigator == null)
                         {
                             return null;
@@ -767,7 +767,7 @@ namespace App.Engine
                 }
                 else if (isDictionary)
                 {
-                    var definition = DictionaryLoader.Load(log, symbol, path);
+                    var definition = ModuleBuilder.LoadRelative(log, symbol, path);
                     if (definition == null)
                     {
                         return null;
@@ -836,7 +836,7 @@ namespace App.Engine
             {
                 if (mapping != null && mapping.Contains(symbol))
                 {
-                    var navigator = ParseSoemWapper(log, mapping.GetStream(symbol), path, SchemaKind.Config, Messages.ConfigSectionName());
+                    var navigator = ParseSoemWapper(log, mapping[symbol], path, SchemaKind.Config, Messages.ConfigSectionName());
                     if (navigator == null)
                     {
                         return null;
@@ -874,7 +874,7 @@ namespace App.Engine
             }
             catch (Exception ex)
             {
-                log.LogWarning(EcEniEngineCode.EErrReadingEsiFileFailed, ex.Message);
+                log.Publish(EcEniEngineCode.EErrReadingEsiFileFailed, ex.Message);
             }
             finally
             {
@@ -942,14 +942,14 @@ namespace App.Engine
                                 // device is materialised, and the others are skipped without
                                 // building a document.
                                 var doc = new XPathDocument(reader.ReadSubtree());
-                                ret.DeviceNavigator = doc.CreateNavigator().SelectSingleNode(Messages.DeviceElementName());
-                                var esiSubnode = ret.DeviceNavigator.SelectSingleNode(Messages.ExtensionNodeXPath());
+                                ret.Navigator = doc.CreateNavigator().SelectSingleNode(Messages.DeviceElementName());
+                                var esiSubnode = ret.Navigator.SelectSingleNode(Messages.ExtensionNodeXPath());
                                 if (esiSubnode != null)
                                 {
                                     LinkFilesWithCache(log, ret, esiSubnode, path, mapping);
                                     ParseExtensionFileWithCache(log, ret, esiSubnode, path, mapping);
                                 }
-                                var node = ret.DeviceNavigator.SelectSingleNode(Messages.DictionaryNodeXPath());
+                                var node = ret.Navigator.SelectSingleNode(Messages.DictionaryNodeXPath());
                                 if (node != null)
                                 {
                                     ParseSingleFileWithCache(log, ret, node, path, mapping);
@@ -987,7 +987,7 @@ namespace App.Engine
 
                     _mValidationEventHandlerCollector.GetFirst(out lineNumber, out linePosition, out ex);
 
-                    log.LogWarning(EcEniEngineCode.EErrReadingEsiFileFailed, ex.Message);
+                    log.Publish(EcEniEngineCode.EErrReadingEsiFileFailed, ex.Message);
                 }
                 finally
                 {
@@ -1042,7 +1042,7 @@ namespace App.Engine
                     // duplicates go to the handler instead of the log. The rebuild after an
                     // invalid cache further down passes no handler, so duplicates are logged as
                     // warnings.
-                    RebuildCache(log, languageId, new CoreRecord.NullReferenceHandler());
+                    RebuildCache(log, languageId, new CoreRecord.NullEsiHandler());
                 }
                 else
                 {
@@ -1087,7 +1087,7 @@ namespace App.Engine
             }
             catch (Exception ex)
             {
-                log.LogWarning(EcEniEngineCode.EErrLoadingEsiFileCacheFailed, ex.Message);
+                log.Publish(EcEniEngineCode.EErrLoadingEsiFileCacheFailed, ex.Message);
             }
             finally
             {
@@ -1170,7 +1170,7 @@ namespace App.Engine
             catch (Exception ex)
             {
                 EcResources.Logger.LogManager.GlobalLogger.LogException(Messages.EsiFileMalformed() + path + Messages.ExceptionSuffix(), ex);
-                log.LogWarning(EcEniEngineCode.EWrnParsingEsiFileFailed, path, Messages.Empty());
+                log.Publish(EcEniEngineCode.EWrnParsingEsiFileFailed, path, Messages.Empty());
             }
 
             return null;
@@ -1206,7 +1206,7 @@ namespace App.Engine
 
                 var hv = EcHash.Compute(msInput.ToArray());
 
-                sb += ValueConverter.ToHexString(hv);
+                sb += Topology.ValueConverter.ToHexString(hv);
                 sb += Messages.PathSeparator();
             }
 
@@ -1252,7 +1252,7 @@ namespace App.Engine
             var esiPathSet = GetDataIo().GetEsiSet();
             if (esiPathSet == null)
             {
-                log.LogWarning(EcEniEngineCode.EErrReadingEsiDirectoryFailed);
+                log.Publish(EcEniEngineCode.EErrReadingEsiDirectoryFailed);
                 return;
             }
 
@@ -1260,7 +1260,7 @@ namespace App.Engine
             {
                 foreach (var path in esiPathSet)
                 {
-                    if (!CoreRecord.IsEsiFile(path, true))
+                    if (!CoreRecord.IsEsiFileValid(path, true))
                     {
                         continue;
                     }
@@ -1272,7 +1272,7 @@ namespace App.Engine
                     catch (Exception ex)
                     {
                         EcResources.Logger.LogManager.GlobalLogger.LogException(Messages.EsiParseFailed() + path + Messages.ExceptionSuffix(), ex);
-                        log.LogWarning(EcEniEngineCode.EWrnParsingEsiFileFailed, path, Messages.Empty());
+                        log.Publish(EcEniEngineCode.EWrnParsingEsiFileFailed, path, Messages.Empty());
                     }
                     // If the counter reports a stop, the rebuild ends at once. Topology,
                     // stream-cache clearing and persistence are skipped, so the partial database

@@ -33,7 +33,7 @@ namespace App.Engine
 
         private static IEcDataIo DataIo
         {
-            get { return CoreSession.d(); }
+            get { return CoreSession.GetDataIo(); }
         }
 
         private CoreRoot Context
@@ -234,7 +234,7 @@ namespace App.Engine
                     if (StreamStore.Contains(substring))
                     {
                         var targetMemoryStream = new MemoryStream();
-                        EniFileWriter.A(StreamStore.a(substring), targetMemoryStream);
+                        EniFileWriter.A(StreamStore[substring], targetMemoryStream);
                         return targetMemoryStream.ToArray();
                     }
                 }
@@ -244,7 +244,7 @@ namespace App.Engine
                 }
             }
             // Use base implementation
-            return EniFileWriter.A(Resource, fileType, data, EsiCid);
+            return EcEniEngine.EcXmlUtility.ParseImage(Resource, fileType, data, EsiCid);
         }
 
         private void ParseExtItemElement(XmlReader reader, ParseState state)
@@ -619,7 +619,7 @@ namespace App.Engine
                     }
                     else if (Context != null)
                     {
-                        Context.A(EcEniEngineCode.EWrnParsingExtModuleFailed, new object[] { reference, ex.Message, lineNum, linePosition });
+                        Context.Publish(EcEniEngineCode.EWrnParsingExtModuleFailed, new object[] { reference, ex.Message, lineNum, linePosition });
                     }
                 }
                 finally
@@ -646,11 +646,11 @@ namespace App.Engine
 
             var rb = new EsiContext();
             rb.A(EsiContext.XmlReadMode.A);
-            rb.a(EsiCid);
+            rb.FilePath = EsiCid;
             rb.B(EsiLanguageCode);
             // Context must be non-null here. The constructor returns before this call when it is
             // null.
-            rb.A(Context.fvo());
+            rb.A(Context.CreateContext());
             Resource = rb;
         }
 

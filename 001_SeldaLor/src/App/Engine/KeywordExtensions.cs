@@ -129,7 +129,7 @@ namespace App.Engine
 			// The hash only narrows the candidates; each case still compares the full string, so a
 			// hash collision cannot return the wrong kind, it only falls through to the prefix
 			// checks.
-			switch (Topology.NameHash.A(keyword))
+			switch (Topology.NameHash.Compute(keyword))
 			{
 				// Each constant must equal the hash of the upper-cased resource text it guards; if
 				// a resource string changes, its constant must be recomputed or that kind stops

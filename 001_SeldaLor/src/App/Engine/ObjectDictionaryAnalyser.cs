@@ -34,21 +34,21 @@ namespace App.Engine
             {
                 return null;
             }
-            if (this.slave.GetSlaveContext().B() == null)
+            if (this.slave.GetSlaveContext().Configuration == null)
             {
                 return null;
             }
-            if (this.slave.GetSlaveContext().B().k() == null)
+            if (this.slave.GetSlaveContext().Configuration.CoeProfile == null)
             {
                 return null;
             }
-            if (this.slave.GetSlaveContext().B().k().A() == null)
+            if (this.slave.GetSlaveContext().Configuration.CoeProfile.Body == null)
             {
                 return null;
             }
             CoreSession session = this.slave.GetEniDocument().A();
-            DictionaryDefinition header = this.slave.GetSlaveContext().B().k().A();
-            ObjectDictionary dictionary = new ObjectDictionary(session, this.slave.GetSlaveContext().B().a(), header);
+            DictionaryDefinition header = this.slave.GetSlaveContext().Configuration.CoeProfile.Body;
+            ObjectDictionary dictionary = new ObjectDictionary(session, this.slave.GetSlaveContext().Configuration.Address, header);
             using (ProfileScope scope = ProfileScope.Begin(header.Objects.Count))
             {
                 foreach (KeyValuePair<uint, ObjectDefinition> pair in header.Objects)

@@ -38,14 +38,14 @@ namespace App.Engine
             // Cleared first so a repeated call rebuilds the list from the devices instead of
             // appending to it.
             Entries.Clear();
-            foreach (CoreSession.Device device in Project.e().C().c())
+            foreach (A.VariableRecord device in Project.i().a())
             {
                 List<VariableRecord> entries = Entries;
                 VariableRecord record = new VariableRecord();
-                record.Name = device.A().A();
-                record.Size = device.A().a();
-                record.Description = device.A().B();
-                record.Offset = device.a();
+                record.Name = device.Name;
+                record.Size = device.BitSize;
+                record.Description = device.DataType;
+                record.Offset = device.BitOffset;
                 entries.Add(record);
             }
             return true;
@@ -53,10 +53,10 @@ namespace App.Engine
 
         public bool AddItem(VariableRecord record)
         {
-            List<CoreRoot.ListItem> items = Project.e().c().etl();
-            CoreRoot.ListItem item = new CoreRoot.ListItem();
+            List<A.VariableRecord> items = Project.i().a();
+            A.VariableRecord item = new A.VariableRecord();
             item.A(record.Name);
-            item.A(record.Size);
+            item.a(record.Size);
             item.a(record.Description);
             items.Add(item);
             Project.n();
@@ -65,7 +65,7 @@ namespace App.Engine
 
         public bool RenameItem(int index, string name)
         {
-            Project.e().c().etl()[index].A(name);
+            Project.i().a()[index].A(name);
             Project.n();
             return true;
         }
@@ -78,21 +78,21 @@ namespace App.Engine
         {
             if (check_only)
             {
-                if ((index1 + index2 < 0) || (index1 + index2 >= Project.e().c().etl().Count))
+                if ((index1 + index2 < 0) || (index1 + index2 >= Project.i().a().Count))
                     return false;
                 return true;
             }
 
-            CoreRoot.ListItem x = Project.e().c().etl()[index1];
-            Project.e().c().etl()[index1] = Project.e().c().etl()[index1 + index2];
-            Project.e().c().etl()[index1 + index2] = x;
+            A.VariableRecord x = Project.i().a()[index1];
+            Project.i().a()[index1] = Project.i().a()[index1 + index2];
+            Project.i().a()[index1 + index2] = x;
             Project.n();
             return true;
         }
 
         public bool RemoveItem(int index)
         {
-            Project.e().c().etl().Remove(Project.e().c().etl()[index]);
+            Project.i().a().Remove(Project.i().a()[index]);
             Project.n();
             return true;
         }
@@ -101,9 +101,9 @@ namespace App.Engine
         {
             // Project.n() runs only when something was removed, so clearing an empty list leaves
             // the project untouched.
-            if (Project.e().c().etl().Count > 0)
+            if (Project.i().a().Count > 0)
             {
-                Project.e().c().etl().Clear();
+                Project.i().a().Clear();
                 Project.n();
             }
             return true;

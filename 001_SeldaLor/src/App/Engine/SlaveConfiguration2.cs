@@ -574,11 +574,11 @@ namespace App.Engine
         {
             foreach (DeviceDescriptionLoader.SyncManagerDefinition syncManager in description.SyncManagers)
             {
-                foreach (CoeCommand command in this.slave.GetSlaveContext().a().ab().c().e())
+                foreach (CoeCommand command in this.slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands)
                 {
-                    if (command.E() == syncManager.Index && command.f() == syncManager.ControlType)
+                    if (command.GetLengthLimit() == syncManager.Index && command.GetOffset() == syncManager.ControlType)
                     {
-                        this.slave.GetSlaveContext().a().ab().c().e().Remove(command);
+                        this.slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Remove(command);
                         break;
                     }
                 }
@@ -591,11 +591,11 @@ namespace App.Engine
         /// </summary>
         internal void RemoveObject(uint index, uint subIndex)
         {
-            foreach (CoeCommand command in this.slave.GetSlaveContext().a().ab().c().e())
+            foreach (CoeCommand command in this.slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands)
             {
-                if (command.E() == index && command.f() == subIndex)
+                if (command.GetLengthLimit() == index && command.GetOffset() == subIndex)
                 {
-                    this.slave.GetSlaveContext().a().ab().c().e().Remove(command);
+                    this.slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Remove(command);
                     return;
                 }
             }
@@ -603,12 +603,12 @@ namespace App.Engine
 
         internal void ClearObjects()
         {
-            this.slave.GetSlaveContext().a().ab().c().e().Clear();
+            this.slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Clear();
         }
 
         internal void AddObjects(List<CoeCommand> commands)
         {
-            this.slave.GetSlaveContext().a().ab().c().e().AddRange(commands);
+            this.slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.AddRange(commands);
         }
 
         /// <summary>
@@ -622,13 +622,13 @@ namespace App.Engine
             foreach (DeviceDescriptionLoader.SyncManagerDefinition syncManager in description.SyncManagers)
             {
                 CoeCommand command = new CoeCommand();
-                command.A(true);
-                command.A(1u);
-                command.a(syncManager.IsEnabled);
-                command.A(syncManager.Name);
-                command.a(syncManager.Index);
-                command.B(syncManager.ControlType);
-                command.A(new List<BlockKind>()
+                command.SetIsLocked(true);
+                command.SetSortOrder(1u);
+                command.SetIsEnabled(syncManager.IsEnabled);
+                command.SetLabel(syncManager.Name);
+                command.SetLengthLimit(syncManager.Index);
+                command.SetOffset(syncManager.ControlType);
+                command.SetPages(new List<BlockKind>()
                 {
                     BlockKind.Block2
                 });
@@ -705,7 +705,7 @@ namespace App.Engine
                                 {
                                     if (entry.DataType.StartsWith(Messages.QG()))
                                     {
-                                        data = ValueConverter.HexToBytes(value);
+                                        data = Topology.ValueConverter.HexToBytes(value);
                                     }
 
                                     // For entries with options, ValueObject is the position of the
@@ -761,7 +761,7 @@ namespace App.Engine
                         else
                         {
                             // Names without the prefix are taken as literal hex data.
-                            data = ValueConverter.HexToBytes(pdoName);
+                            data = Topology.ValueConverter.HexToBytes(pdoName);
                         }
 
                         if (data != null)
@@ -770,11 +770,11 @@ namespace App.Engine
                         }
                     }
 
-                    command.A(((MemoryStream)writer.BaseStream).ToArray());
+                    command.SetPayload(((MemoryStream)writer.BaseStream).ToArray());
                 }
 
                 // A sync manager whose PDO names produced no bytes gets no command.
-                if (command.B() != null && command.B().Length != 0)
+                if (command.GetData() != null && command.GetData().Length != 0)
                 {
                     commands.Add(command);
                 }
@@ -873,7 +873,7 @@ namespace App.Engine
         /// </summary>
         private static string BuildObjectKey(CoeCommand command)
         {
-            return Messages.N() + command.E() + command.f() + command.b() + ValueConverter.ToHexString(command.B());
+            return Messages.N() + command.GetLengthLimit() + command.GetOffset() + command.GetSortOrder() + Topology.ValueConverter.ToHexString(command.GetData());
         }
 
         /// <summary>
@@ -894,34 +894,34 @@ namespace App.Engine
         private static string BuildVariableKey(ProcessVariable variable)
         {
             string key = Messages.N();
-            key = key + variable.G();
+            key = key + variable.Sequence;
             string firstFlag;
-            if (!variable.C().HasValue)
+            if (!variable.RequiredFlag.HasValue)
             {
                 firstFlag = Messages.Qg();
             }
             else
             {
-                firstFlag = variable.C().Value.ToString();
+                firstFlag = variable.RequiredFlag.Value.ToString();
             }
 
             key = key + firstFlag;
             string secondFlag;
-            if (!variable.c().HasValue)
+            if (!variable.ProhibitedFlag.HasValue)
             {
                 secondFlag = Messages.Qg();
             }
             else
             {
-                secondFlag = variable.c().Value.ToString();
+                secondFlag = variable.ProhibitedFlag.Value.ToString();
             }
 
             key = key + secondFlag;
-            foreach (VariableElement element in variable.a())
+            foreach (VariableElement element in variable.Items)
             {
-                key = key + element.d();
-                key = key + element.E();
-                key = key + element.e();
+                key = key + element.Index;
+                key = key + element.SubIndex;
+                key = key + element.BitLength;
             }
 
             return key;
@@ -938,14 +938,14 @@ namespace App.Engine
             this.BuildVariables(description, variables, false);
             foreach (ProcessVariable variable in variables)
             {
-                List<ProcessVariable> target = variable.f() == Region.Second ? this.slave.GetSlaveContext().B().I() : this.slave.GetSlaveContext().B().i();
+                List<ProcessVariable> target = variable.Kind == Region.Second ? this.slave.GetSlaveContext().Configuration.RxPdos : this.slave.GetSlaveContext().Configuration.TxPdos;
                 // With the EMdp feature the variables go to the other pair of lists instead.
                 if (this.slave.IsSupported(EcEniSlave.EFeature.EMdp))
                 {
-                    target = variable.f() == Region.Second ? this.slave.GetSlaveContext().a().aa() : this.slave.GetSlaveContext().a().aB();
+                    target = variable.Kind == Region.Second ? this.slave.GetSlaveContext().EsiInfo.Shapes : this.slave.GetSlaveContext().EsiInfo.Markers;
                 }
 
-                if (!target.Any<ProcessVariable>(item => item.G() == variable.G()))
+                if (!target.Any<ProcessVariable>(item => item.Sequence == variable.Sequence))
                 {
                     target.Add(variable);
                 }
@@ -961,27 +961,27 @@ namespace App.Engine
         {
             foreach (ProcessVariable variable in source)
             {
-                ProcessVariable match = target.FirstOrDefault(item => item.G() == variable.G());
+                ProcessVariable match = target.FirstOrDefault(item => item.Sequence == variable.Sequence);
                 if (match != null)
                 {
-                    foreach (VariableElement element in variable.a())
+                    foreach (VariableElement element in variable.Items)
                     {
                         // An element whose G value is set but whose f value is null is not copied.
-                        if (!string.IsNullOrEmpty(element.G()) && element.f() == null)
+                        if (!string.IsNullOrEmpty(element.RootVarName) && element.DataType == null)
                         {
                             continue;
                         }
 
-                        VariableElement matchElement = match.a().FirstOrDefault(item => item.d() == element.d() && item.E() == element.E());
+                        VariableElement matchElement = match.Items.FirstOrDefault(item => item.Index == element.Index && item.SubIndex == element.SubIndex);
                         if (matchElement != null)
                         {
-                            matchElement.a(element.b());
-                            matchElement.b(element.F());
-                            matchElement.B(element.C());
-                            matchElement.c(element.G());
-                            matchElement.B(element.g());
+                            matchElement.Name = element.Name;
+                            matchElement.Comment = element.Comment;
+                            matchElement.CustomProcessVariableName = element.CustomProcessVariableName;
+                            matchElement.RootVarName = element.RootVarName;
+                            matchElement.SwapData = element.SwapData;
                             // Only the first matching link is recorded per element.
-                            FileHeader link = links.FirstOrDefault(item => item.Version == variable.G() && item.Flags == element.d() && item.Checksum == element.E());
+                            FileHeader link = links.FirstOrDefault(item => item.Version == variable.Sequence && item.Flags == element.Index && item.Checksum == element.SubIndex);
                             if (link != null)
                             {
                                 matchedLinks.Add(link);
@@ -1000,13 +1000,13 @@ namespace App.Engine
         {
             foreach (ProcessVariable variable in variables)
             {
-                List<ProcessVariable> target = variable.f() == Region.Second ? this.slave.GetSlaveContext().B().I() : this.slave.GetSlaveContext().B().i();
+                List<ProcessVariable> target = variable.Kind == Region.Second ? this.slave.GetSlaveContext().Configuration.RxPdos : this.slave.GetSlaveContext().Configuration.TxPdos;
                 if (this.slave.IsSupported(EcEniSlave.EFeature.EMdp))
                 {
-                    target = variable.f() == Region.Second ? this.slave.GetSlaveContext().a().aa() : this.slave.GetSlaveContext().a().aB();
+                    target = variable.Kind == Region.Second ? this.slave.GetSlaveContext().EsiInfo.Shapes : this.slave.GetSlaveContext().EsiInfo.Markers;
                 }
 
-                if (!target.Any<ProcessVariable>(item => item.G() == variable.G()))
+                if (!target.Any<ProcessVariable>(item => item.Sequence == variable.Sequence))
                 {
                     target.Add(variable);
                 }
@@ -1033,53 +1033,53 @@ namespace App.Engine
                     }
 
                     ProcessVariable variable = new ProcessVariable(mapping.IsExcluded ? Region.Second : Region.First);
-                    variable.A(mapping.Index);
-                    variable.A(mapping.Name);
-                    variable.A(mapping.IsDefault);
-                    variable.A(new bool?(mapping.IsRequired));
-                    variable.a(new bool?(mapping.IsChecked));
+                    variable.Sequence = mapping.Index;
+                    variable.Text = mapping.Name;
+                    variable.IsEnabled = mapping.IsDefault;
+                    variable.RequiredFlag = new bool?(mapping.IsRequired);
+                    variable.ProhibitedFlag = new bool?(mapping.IsChecked);
                     // A mapping with no entries always gets its second flag set to true.
                     if (mapping.Entries.Count == 0)
                     {
-                        variable.a(new bool?(true));
+                        variable.ProhibitedFlag = new bool?(true);
                     }
 
                     // With clearFalseFlags, a false flag becomes unset, so only true or unset
                     // remain.
                     if (clearFalseFlags)
                     {
-                        if (variable.C() == false)
+                        if (variable.RequiredFlag == false)
                         {
-                            variable.A(default(bool?));
+                            variable.RequiredFlag = default(bool?);
                         }
 
-                        if (variable.c() == false)
+                        if (variable.ProhibitedFlag == false)
                         {
-                            variable.a(default(bool?));
+                            variable.ProhibitedFlag = default(bool?);
                         }
                     }
 
                     // Only a positive position is assigned; otherwise the variable keeps no
                     // position and no address.
-                    int position = IndexAllocator.A(this.slave.GetSlaveContext().a().z(), mapping.IsExcluded ? SourceKind.Source3 : SourceKind.Source4);
+                    int position = IndexAllocator.IndexOfUsage(this.slave.GetSlaveContext().EsiInfo.Groups, mapping.IsExcluded ? SourceKind.Source3 : SourceKind.Source4);
                     if (position > 0)
                     {
-                        variable.A(new uint?((uint)position));
-                        uint? address = this.slave.GetSlaveContext().a().d(variable.D().Value);
+                        variable.MinValue = new uint?((uint)position);
+                        uint? address = this.slave.GetSlaveContext().EsiInfo.FindRuleLimit(variable.MinValue.Value);
                         if (address.HasValue)
                         {
-                            variable.a(address);
+                            variable.MaxValue = address;
                         }
                     }
 
                     foreach (VariableElement element in mapping.Entries.Select<DeviceDescriptionLoader.MappedEntry, VariableElement>(CreateVariableElement))
                     {
-                        variable.a().Add(element);
+                        variable.Items.Add(element);
                     }
 
                     // Runs after all elements are added, so whatever it computes sees the full
                     // element list.
-                    variable.j();
+                    variable.RecomputeWeight();
                     variables.Add(variable);
                 }
             }
@@ -1091,11 +1091,11 @@ namespace App.Engine
         private static VariableElement CreateVariableElement(DeviceDescriptionLoader.MappedEntry entry)
         {
             VariableElement element = new VariableElement();
-            element.A(entry.Index);
-            element.A(new uint?(entry.SubIndex));
-            element.a(entry.Name);
-            element.C(entry.DataType);
-            element.a(entry.BitLength);
+            element.Index = entry.Index;
+            element.SubIndex = new uint?(entry.SubIndex);
+            element.Name = entry.Name;
+            element.DataType = entry.DataType;
+            element.BitLength = entry.BitLength;
             return element;
         }
 
@@ -1120,7 +1120,7 @@ namespace App.Engine
                     elementIndex = direction != DeviceDescriptionLoader.DataTypeDefinition.DataDirection.Input ? 24576u : 28672u;
                 }
 
-                ProcessVariable variable = variables.FirstOrDefault(item => item.G() == pdoIndex);
+                ProcessVariable variable = variables.FirstOrDefault(item => item.Sequence == pdoIndex);
                 if (variable == null)
                 {
                     continue;
@@ -1128,7 +1128,7 @@ namespace App.Engine
 
                 // Moves the starting element index past any index already used in this variable,
                 // so new elements never reuse one.
-                while (variable.a().Any(item => item.d() == elementIndex))
+                while (variable.Items.Any(item => item.Index == elementIndex))
                 {
                     elementIndex++;
                 }
@@ -1142,35 +1142,35 @@ namespace App.Engine
                     {
                         uint bitSize = dataType.ByteSize * 8u;
                         VariableElement element = new VariableElement();
-                        element.A(elementIndex++);
-                        element.A(new uint?(subIndex));
+                        element.Index = elementIndex++;
+                        element.SubIndex = new uint?(subIndex);
                         // Names are numbered per direction from 0.
-                        element.a(string.Format(Messages.ak(), counter++));
-                        element.C(dataType.Name);
+                        element.Name = string.Format(Messages.ak(), counter++);
+                        element.DataType = dataType.Name;
                         // One element holds at most 240 bits; larger types are split over extra
                         // elements with the same index.
-                        element.a(bitSize > 240u ? 240u : bitSize);
-                        if (element.b().IndexOf(Messages.QH(), StringComparison.Ordinal) != -1)
+                        element.BitLength = bitSize > 240u ? 240u : bitSize;
+                        if (element.Name.IndexOf(Messages.QH(), StringComparison.Ordinal) != -1)
                         {
                             // The placeholder in the name is swapped and numbered with subIndex +
                             // 1; subIndex stays 1 here, so the number is always 2.
-                            element.a(string.Format(element.b().Replace(Messages.QH(), Messages.ix()), subIndex + 1u));
+                            element.Name = string.Format(element.Name.Replace(Messages.QH(), Messages.ix()), subIndex + 1u);
                         }
 
-                        element.c(element.b());
-                        variable.a().Add(element);
+                        element.RootVarName = element.Name;
+                        variable.Items.Add(element);
                         // Adds bitSize / 240 - 1 full 240-bit elements. Example: 600 bits gives
                         // the 240-bit element, one more 240-bit element, and a 120-bit rest below;
                         // 480 bits gives two 240-bit elements and no rest.
                         for (uint part = 1u; part < bitSize / 240u; part++)
                         {
                             VariableElement fill = new VariableElement();
-                            fill.A(element.d());
-                            fill.A(new uint?(1u));
-                            fill.a(240u);
-                            fill.a(Messages.px());
-                            fill.c(element.G());
-                            variable.a().Add(fill);
+                            fill.Index = element.Index;
+                            fill.SubIndex = new uint?(1u);
+                            fill.BitLength = 240u;
+                            fill.Name = Messages.px();
+                            fill.RootVarName = element.RootVarName;
+                            variable.Items.Add(fill);
                         }
 
                         // The rest is added only when the type is over 240 bits and not a whole
@@ -1178,12 +1178,12 @@ namespace App.Engine
                         if (bitSize > 240u && bitSize % 240u != 0u)
                         {
                             VariableElement rest = new VariableElement();
-                            rest.A(element.d());
-                            rest.A(new uint?(1u));
-                            rest.a(bitSize % 240u);
-                            rest.a(Messages.px());
-                            rest.c(element.G());
-                            variable.a().Add(rest);
+                            rest.Index = element.Index;
+                            rest.SubIndex = new uint?(1u);
+                            rest.BitLength = bitSize % 240u;
+                            rest.Name = Messages.px();
+                            rest.RootVarName = element.RootVarName;
+                            variable.Items.Add(rest);
                         }
 
                         added = true;
@@ -1191,29 +1191,29 @@ namespace App.Engine
                 }
 
                 // Changes only a variable that got new elements.
-                if (added && variable.a().Count > 0)
+                if (added && variable.Items.Count > 0)
                 {
-                    variable.A(false);
-                    variable.a(default(bool?));
+                    variable.IsEnabled = false;
+                    variable.ProhibitedFlag = default(bool?);
                     if (this.HasFlag(ConfigFlag.Padding))
                     {
                         // Adds an element whose bit length is the total modulo 16; e.g. a total of
                         // 40 bits adds 8 bits.
-                        uint remainder = variable.a().Aggregate(0u, (sum, item) => sum + item.e()) % 16u;
+                        uint remainder = variable.Items.Aggregate(0u, (sum, item) => sum + item.BitLength) % 16u;
                         if (remainder > 0u)
                         {
                             VariableElement padding = new VariableElement();
-                            padding.A(0u);
-                            padding.A(new uint?(0u));
-                            padding.a(remainder);
-                            padding.a((string)null);
-                            padding.C((string)null);
-                            padding.B(0u);
-                            variable.a().Add(padding);
+                            padding.Index = 0u;
+                            padding.SubIndex = new uint?(0u);
+                            padding.BitLength = remainder;
+                            padding.Name = (string)null;
+                            padding.DataType = (string)null;
+                            padding.BitOffset = 0u;
+                            variable.Items.Add(padding);
                         }
                     }
 
-                    variable.j();
+                    variable.RecomputeWeight();
                 }
             }
         }
@@ -2280,7 +2280,7 @@ namespace App.Engine
                         return this.Value;
                     }
 
-                    return ValueConverter.ToHexString(bytes);
+                    return Topology.ValueConverter.ToHexString(bytes);
                 }
             }
 
@@ -2328,7 +2328,7 @@ namespace App.Engine
                     }
                     else if (this.DataType.StartsWith(Messages.QG()))
                     {
-                        bytes = ValueConverter.HexToBytes(this.Value);
+                        bytes = Topology.ValueConverter.HexToBytes(this.Value);
                     }
 
                     return bytes;

@@ -11,13 +11,13 @@ namespace App.Engine
     class SlaveCopyState : List<BindingList>
     {
         // constructor
-        public SlaveCopyState(SlotList slots, Section sections)
+        public SlaveCopyState(SlotDefinitionList slots, Section sections)
         {
             initialize(slots, sections);
         }
 
         // do initialization
-        void initialize(SlotList slots, Section sections)
+        void initialize(SlotDefinitionList slots, Section sections)
         {
             // one list per group key
             Dictionary<String, BindingList> dict = new Dictionary<String, BindingList>();

@@ -24,7 +24,7 @@ namespace App.Engine
 
             slave_ = slave;
 
-            initialize(slave_.GetSlaveContext().GetDevice().GetSection());
+            initialize(slave_.GetSlaveContext().EsiInfo.Filters);
         }
 
         void AddSlot(SlaveSlot slot)
@@ -44,7 +44,7 @@ namespace App.Engine
             uint counter = 1;
             foreach (Grid grid in sections)
             {
-                for (uint i = 0; i < grid.GetSlotCount(); i++)
+                for (uint i = 0; i < grid.Quantity; i++)
                 {
                     AddSlot(new SlaveSlot(slave_, counter++, grid));
                 }
@@ -67,7 +67,7 @@ namespace App.Engine
                     {
                         // Project placements follow each move so they stay in step with the slot
                         // settings. movedIndices maps old slot index to new.
-                        slave_.GetSlaveContext().GetProject().GetPlacements().Reassign(this[i - 1].GetIndex(), this[i].GetIndex());
+                        slave_.GetSlaveContext().Placements.MovePlacement(this[i - 1].GetIndex(), this[i].GetIndex());
                         if (movedIndices != null && this[i - 1].GetSetting() != null)
                         {
                             movedIndices[this[i - 1].GetIndex()] = this[i].GetIndex();
@@ -147,7 +147,7 @@ namespace App.Engine
                 this[(int)pos - 1].SetSetting(null);
                 // Unassign takes pos as a slot index, which holds because index equals position +
                 // 1.
-                slave_.GetSlaveContext().GetProject().GetPlacements().Unassign(pos);
+                slave_.GetSlaveContext().Placements.RemovePlacement(pos);
                 if (shift)
                 {
                     // Each later slot is pulled down one position, empty ones included, so gaps
@@ -156,7 +156,7 @@ namespace App.Engine
                     {
                         if (this[i + 1].GetSetting() != null)
                         {
-                            slave_.GetSlaveContext().GetProject().GetPlacements().Reassign(this[i + 1].GetIndex(), this[i].GetIndex());
+                            slave_.GetSlaveContext().Placements.MovePlacement(this[i + 1].GetIndex(), this[i].GetIndex());
                             this[i].SetSetting(this[i + 1].GetSetting());
                             this[i + 1].SetSetting(null);
                             if (movedIndices != null)
@@ -188,10 +188,10 @@ namespace App.Engine
 
             // Dictionary.Add throws if the source index is already a key.
             movedIndices.Add(source.GetIndex(), target.GetIndex());
-            slave_.GetSlaveContext().GetProject().GetPlacements().Reassign(source.GetIndex(), target.GetIndex());
+            slave_.GetSlaveContext().Placements.MovePlacement(source.GetIndex(), target.GetIndex());
 
             string name = Localization.Messages.DefaultLabel();
-            Placement placement = slave_.GetSlaveContext().GetProject().GetPlacements().FirstOrDefault(p => p.Id == source.GetIndex());
+            Placement placement = slave_.GetSlaveContext().Placements.FirstOrDefault(p => p.Id == source.GetIndex());
             if (placement != null)
             {
                 name = placement.Label;

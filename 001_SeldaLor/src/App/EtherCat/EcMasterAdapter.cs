@@ -517,28 +517,28 @@ namespace App.EtherCat
         /// </summary>
         private UInt16 ConvertPdoBitsToPortReady(Byte wDLStatus)
         {
-            int wPortReady_Word1 = 0;
-            int wPortReady_Word2 = 0;
+            byte wPortReady_Word1 = 0;
+            byte wPortReady_Word2 = 0;
 
-            if (EcByteArrayReader.GetBits(wDLStatus, 4))
+            if (EcTypeConverter.GetBit(wDLStatus, 4))
             {
-                wPortReady_Word1 = EcByteArrayReader.SetBits(wPortReady_Word1, 4, true);
-                wPortReady_Word2 = EcByteArrayReader.SetBits(wPortReady_Word2, 1, true);
+                EcTypeConverter.SetBits(ref wPortReady_Word1, 4, true);
+                EcTypeConverter.SetBits(ref wPortReady_Word2, 1, true);
             }
-            if (EcByteArrayReader.GetBits(wDLStatus, 5))
+            if (EcTypeConverter.GetBit(wDLStatus, 5))
             {
-                wPortReady_Word1 = EcByteArrayReader.SetBits(wPortReady_Word1, 5, true);
-                wPortReady_Word2 = EcByteArrayReader.SetBits(wPortReady_Word2, 3, true);
+                EcTypeConverter.SetBits(ref wPortReady_Word1, 5, true);
+                EcTypeConverter.SetBits(ref wPortReady_Word2, 3, true);
             }
-            if (EcByteArrayReader.GetBits(wDLStatus, 6))
+            if (EcTypeConverter.GetBit(wDLStatus, 6))
             {
-                wPortReady_Word1 = EcByteArrayReader.SetBits(wPortReady_Word1, 6, true);
-                wPortReady_Word2 = EcByteArrayReader.SetBits(wPortReady_Word2, 5, true);
+                EcTypeConverter.SetBits(ref wPortReady_Word1, 6, true);
+                EcTypeConverter.SetBits(ref wPortReady_Word2, 5, true);
             }
-            if (EcByteArrayReader.GetBits(wDLStatus, 7))
+            if (EcTypeConverter.GetBit(wDLStatus, 7))
             {
-                wPortReady_Word1 = EcByteArrayReader.SetBits(wPortReady_Word1, 7, true);
-                wPortReady_Word2 = EcByteArrayReader.SetBits(wPortReady_Word2, 7, true);
+                EcTypeConverter.SetBits(ref wPortReady_Word1, 7, true);
+                EcTypeConverter.SetBits(ref wPortReady_Word2, 7, true);
             }
 
             UInt16 wPortReady = (UInt16)((wPortReady_Word2 << 8) | wPortReady_Word1);
@@ -599,7 +599,7 @@ namespace App.EtherCat
             {
                 if (strDataType.Equals(Localization.Messages.VisibleString128()))
                 {
-                    oData = GetStrDataFromByteArray(abyMbxData, 0, (int)dwAbsSizeRead);
+                    oData = DecodeText(abyMbxData, 0, (int)dwAbsSizeRead);
                 }
                 else if (strDataType.Equals(Localization.Messages.Unsigned32()) && dwAbsSizeRead == dwSize)
                 {
@@ -762,9 +762,9 @@ namespace App.EtherCat
 
             // Subindex 14 holds the cyclic frame total and subindices 10 to 13 hold four per-port
             // receive counters; any failed read yields 0 while the call still returns success.
-            pStatistics.dwCyclicFrames = (uint)UploadValue((int)(0xA000 + dwSlaveId), 14, Localization.Messages.Unsigned32());
+            pStatistics.Flags = (uint)UploadValue((int)(0xA000 + dwSlaveId), 14, Localization.Messages.Unsigned32());
 
-            pStatistics.aCyclicFrameRxCt = new UInt32[]
+            pStatistics.Values = new UInt32[]
             {
                 (uint)UploadValue((int)(0xA000 + dwSlaveId), 10, Localization.Messages.Unsigned32()),
                 (uint)UploadValue((int)(0xA000 + dwSlaveId), 11, Localization.Messages.Unsigned32()),

@@ -49,8 +49,8 @@ namespace App.Outline
 		private uint secondCursor;
 		private uint secondMax;
 		private ulong logicalAddress;
-		private global::App.Diagnostics.Segment currentSegment;
-		private global::App.Diagnostics.Segment firstSegment;
+		private global::App.Diagnostics.CyclicBlock currentSegment;
+		private global::App.Diagnostics.CyclicBlock firstSegment;
 		private global::App.Diagnostics.ReportWriter currentFrame;
 		private global::App.Engine.Chunk currentChunk;
 		private readonly List<global::App.Engine.Chunk> pendingChunks = new List<global::App.Engine.Chunk> ( );
@@ -59,7 +59,7 @@ namespace App.Outline
 		public List<global::App.Diagnostics.ScheduleGraph> Groups;
 		public List<global::App.Diagnostics.ScheduleGraph> MainGroups;
 		public List<global::App.Diagnostics.ScheduleGraph> OtherGroups;
-		private global::App.Diagnostics.Container container;
+		private global::App.Diagnostics.Project container;
 		private List<MappingSlot> candidates;
 		private uint pageStart;
 		private uint pageEnd;
@@ -71,15 +71,15 @@ namespace App.Outline
 		private uint trailerEnd;
 		private uint footerStart;
 		private uint footerEnd;
-		private List<global::App.Diagnostics.Segment> segments;
+		private List<global::App.Diagnostics.CyclicBlock> segments;
 		private List<Finalizer> requirements;
 		private List<global::App.Diagnostics.MappingDto> markers;
 		private global::App.Diagnostics.CostCalculator options;
-		public global::App.Diagnostics.Container Container ( )
+		public global::App.Diagnostics.Project Container ( )
 		{
 			return container;
 		}
-		public void Container ( global::App.Diagnostics.Container value )
+		public void Container ( global::App.Diagnostics.Project value )
 		{
 			container = value;
 		}
@@ -182,11 +182,11 @@ namespace App.Outline
 		{
 			footerEnd = value;
 		}
-		public List<global::App.Diagnostics.Segment> Segments ( )
+		public List<global::App.Diagnostics.CyclicBlock> Segments ( )
 		{
 			return segments;
 		}
-		public void Segments ( List<global::App.Diagnostics.Segment> value )
+		public void Segments ( List<global::App.Diagnostics.CyclicBlock> value )
 		{
 			segments = value;
 		}
@@ -214,10 +214,10 @@ namespace App.Outline
 		{
 			options = value;
 		}
-		private BitAlignment ( global::App.Diagnostics.Container owner, IEnumerable<MappingSlot> slots = null )
+		private BitAlignment ( global::App.Diagnostics.Project owner, IEnumerable<MappingSlot> slots = null )
 		{
 			Container ( owner );
-			Segments ( new List<global::App.Diagnostics.Segment> ( ) );
+			Segments ( new List<global::App.Diagnostics.CyclicBlock> ( ) );
 			Candidates ( new List<MappingSlot> ( ) );
 			Requirements ( new List<Finalizer> ( ) );
 			Markers ( new List<global::App.Diagnostics.MappingDto> ( ) );
@@ -330,22 +330,22 @@ namespace App.Outline
 			ulong startAddress = logicalAddress;
 			foreach ( global::App.Diagnostics.ScheduleGraph group in MainGroups )
 			{
-				if ( group.Header ( ).HasSeparateOffsets ( ) )
+				if ( group.Header.HasSeparateOffsets ( ) )
 				{
 					if ( group.FindSlotNumber ( global::App.Engine.Codec.Region.First ).HasValue )
 					{
 						// Header offsets are in bytes and cursors in bits. A group with separate
 						// offsets moves only the cursor of a region it has a slot in.
-						firstCursor = group.Header ( ).FirstOffset ( ).Value * 8u;
+						firstCursor = group.Header.FirstOffset ( ).Value * 8u;
 					}
 					if ( group.FindSlotNumber ( global::App.Engine.Codec.Region.Second ).HasValue )
 					{
-						secondCursor = group.Header ( ).SecondOffset ( ).Value * 8u;
+						secondCursor = group.Header.SecondOffset ( ).Value * 8u;
 					}
 				}
 				else
 				{
-					firstCursor = group.Header ( ).Offset ( ) * 8u;
+					firstCursor = group.Header.Offset ( ) * 8u;
 					secondCursor = firstCursor;
 				}
 				PlaceGroup ( group );
@@ -440,7 +440,7 @@ namespace App.Outline
 			CheckOverlaps ( );
 			if ( ! Container ( ).Settings ( ).HasFeature ( global::App.Diagnostics.Feature.FeatureFlags.NoFrameBalancing ) )
 			{
-				foreach ( global::App.Diagnostics.Segment segment in Segments ( ) )
+				foreach ( global::App.Diagnostics.CyclicBlock segment in Segments ( ) )
 				{
 					if ( segment.Frames ( ).Count <= 1 )
 					{
@@ -489,11 +489,11 @@ namespace App.Outline
 						spare += 1498 - size;
 					}
 				}
-				foreach ( global::App.Diagnostics.Segment segment in Segments ( ) )
+				foreach ( global::App.Diagnostics.CyclicBlock segment in Segments ( ) )
 				{
 					foreach ( global::App.Diagnostics.ReportWriter frame in segment.Frames ( ) )
 					{
-						if ( frame.Rows ( ).Count == 0 )
+						if ( frame.Rows.Count == 0 )
 						{
 							segment.Frames ( ).Remove ( frame );
 							// The break is required because changing a List ends its enumeration
@@ -514,11 +514,11 @@ namespace App.Outline
 		/// </summary>
 		public void ResolveCommandSizes ( )
 		{
-			foreach ( global::App.Diagnostics.Segment segment in Segments ( ) )
+			foreach ( global::App.Diagnostics.CyclicBlock segment in Segments ( ) )
 			{
 				foreach ( global::App.Diagnostics.ReportWriter frame in segment.Frames ( ) )
 				{
-					foreach ( global::App.Diagnostics.Command command in frame.Rows ( ) )
+					foreach ( global::App.Diagnostics.Command command in frame.Rows )
 					{
 						if ( command.Kind ( ) != global::App.Diagnostics.Mode.Value1 )
 						{
@@ -559,23 +559,23 @@ namespace App.Outline
 			{
 				foreach ( SyncMgrConfig config in slave.State ( ).InitCommands ( ) )
 				{
-					if ( config.Mode ( ) != global::App.Diagnostics.Code.Value5 || ( config.ExplicitLength ( ) & 1536u ) != 1536u || ( config.ExplicitLength ( ) & 15u ) != 0u )
+					if ( config.Mode != global::App.Diagnostics.Code.Value5 || ( config.ExplicitLength & 1536u ) != 1536u || ( config.ExplicitLength & 15u ) != 0u )
 					{
 						continue;
 					}
-					int start = config.Data ( ) [0] | config.Data ( ) [1] << 8 | config.Data ( ) [2] << 16 | config.Data ( ) [3] << 24;
-					int length = config.Data ( ) [4] | config.Data ( ) [5] << 8;
+					int start = config.Data [0] | config.Data [1] << 8 | config.Data [2] << 16 | config.Data [3] << 24;
+					int length = config.Data [4] | config.Data [5] << 8;
 					uint? address = command.Address ( );
-					if ( length == 0 || ! ( address <= start + length ) || ! ( address + command.Length ( ) >= start ) || config.Data ( ) [12] == 0 )
+					if ( length == 0 || ! ( address <= start + length ) || ! ( address + command.Length ( ) >= start ) || config.Data [12] == 0 )
 					{
 						continue;
 					}
-					if ( read && ( config.Data ( ) [11] & 1 ) == 1 )
+					if ( read && ( config.Data [11] & 1 ) == 1 )
 					{
 						count++;
 						break;
 					}
-					if ( ! read && ( config.Data ( ) [11] & 2 ) == 2 )
+					if ( ! read && ( config.Data [11] & 2 ) == 2 )
 					{
 						count++;
 						break;
@@ -589,7 +589,7 @@ namespace App.Outline
 		/// 1470 with a trailer. A frame has room when its size plus one more 12-byte command header
 		/// stays under limit. Returns true when nothing was moved, which ends the caller's loop.
 		/// </summary>
-		private bool Rebalance ( global::App.Diagnostics.Segment segment )
+		private bool Rebalance ( global::App.Diagnostics.CyclicBlock segment )
 		{
 			int limit = 1498;
 			if ( Container ( ).Settings ( ).HasTrailer ( ) )
@@ -605,7 +605,7 @@ namespace App.Outline
 			{
 				uint size = 0u;
 				index++;
-				foreach ( global::App.Diagnostics.Command command in frame.Rows ( ) )
+				foreach ( global::App.Diagnostics.Command command in frame.Rows )
 				{
 					size += 12u;
 					size += command.Length ( );
@@ -624,7 +624,7 @@ namespace App.Outline
 		/// free. Example: free 300 and a 1000-byte command leave 700 in the next frame. Any other
 		/// code that does not fit ends balancing.
 		/// </summary>
-		private bool MoveIntoFrame ( global::App.Diagnostics.Segment segment, int index, uint free )
+		private bool MoveIntoFrame ( global::App.Diagnostics.CyclicBlock segment, int index, uint free )
 		{
 			if ( segment.Frames ( ).Count <= index + 1 )
 			{
@@ -675,9 +675,9 @@ namespace App.Outline
 		/// new frame right behind it. Example: 4000 bytes become 1486, and the new frame's 2514 is
 		/// cut again into 1486 and 1028.
 		/// </summary>
-		private void SplitCommand ( List<global::App.Diagnostics.ReportWriter> frames, int index, global::App.Diagnostics.Segment segment )
+		private void SplitCommand ( List<global::App.Diagnostics.ReportWriter> frames, int index, global::App.Diagnostics.CyclicBlock segment )
 		{
-			global::App.Diagnostics.Command current = frames [index + 1].Rows ( ) [0];
+			global::App.Diagnostics.Command current = frames [index + 1].Rows [0];
 			uint rest = current.Length ( ) - 1486u;
 			current.Length ( 1486u );
 			global::App.Diagnostics.ReportWriter frame = new global::App.Diagnostics.ReportWriter ( this );
@@ -693,7 +693,7 @@ namespace App.Outline
 			part.Kind ( current.Kind ( ) );
 			part.ImageOffset ( current.ImageOffset ( ) + current.Length ( ) );
 			part.SourceOffset ( current.SourceOffset ( ) + current.Length ( ) );
-			frame.Rows ( ).Add ( part );
+			frame.Rows.Add ( part );
 			segment.Frames ( ).Insert ( segment.Frames ( ).IndexOf ( frames [index] ) + 2, frame );
 			while ( part.Length ( ) > 1486u )
 			{
@@ -703,7 +703,7 @@ namespace App.Outline
 		private void AddOptionalCommands ( )
 		{
 			global::App.Diagnostics.EniFileBuilder builder = Container ( ).Builder ( );
-			if ( builder.PrimaryPdo ( ) == null || ! Container ( ).Settings ( ).Encoding ( ).HasStatus ( ) )
+			if ( builder.PrimaryPdo == null || ! Container ( ).Settings ( ).Encoding ( ).HasStatus ( ) )
 			{
 				return;
 			}
@@ -886,12 +886,12 @@ namespace App.Outline
 		/// </summary>
 		private void AssignCommandOffsets ( )
 		{
-			foreach ( global::App.Diagnostics.Segment segment in Segments ( ) )
+			foreach ( global::App.Diagnostics.CyclicBlock segment in Segments ( ) )
 			{
 				foreach ( global::App.Diagnostics.ReportWriter frame in segment.Frames ( ) )
 				{
 					uint frameLength = 2u;
-					foreach ( global::App.Diagnostics.Command command in frame.Rows ( ) )
+					foreach ( global::App.Diagnostics.Command command in frame.Rows )
 					{
 						switch ( command.Kind ( ) )
 						{
@@ -923,7 +923,7 @@ namespace App.Outline
 						command.SourceOffset ( command.ImageOffset ( ) );
 						frameLength += 10u + command.Length ( ) + 2u;
 					}
-					frame.Version ( frameLength );
+					frame.Version =  frameLength ;
 				}
 			}
 		}
@@ -934,7 +934,7 @@ namespace App.Outline
 			{
 				record = Container ( ).Settings ( ).SlaveRecords ( ) [ ( int ) index];
 			}
-			currentSegment = new global::App.Diagnostics.Segment ( Container ( ), record );
+			currentSegment = new global::App.Diagnostics.CyclicBlock ( Container ( ), record );
 			Segments ( ).Add ( currentSegment );
 			StartFrame ( ref cursor );
 		}
@@ -1056,25 +1056,25 @@ namespace App.Outline
 		/// </summary>
 		private void PlaceGroup ( global::App.Diagnostics.ScheduleGraph group )
 		{
-			if ( group.Slots ( ).Count == 0 )
+			if ( group.Slots.Count == 0 )
 			{
 				return;
 			}
 			bool newSegment = false;
 			bool newFrame = false;
 			bool newCommand = false;
-			if ( group.Header ( ).ForceNewFrame ( ) )
+			if ( group.Header.ForceNewFrame ( ) )
 			{
 				newSegment = true;
 				newFrame = true;
 				newCommand = true;
 			}
-			if ( group.Header ( ).ForceNewCommand ( ) || currentChunk == null )
+			if ( group.Header.ForceNewCommand ( ) || currentChunk == null )
 			{
 				newCommand = true;
 			}
-			uint address = group.Slots ( ) [0].Slave ( ).Setup ( ).Address ( );
-			foreach ( MappingSlot slot in group.Slots ( ) )
+			uint address = group.Slots [0].Slave ( ).Setup ( ).Address ( );
+			foreach ( MappingSlot slot in group.Slots )
 			{
 				global::App.Engine.Codec.Region region;
 				uint cursor;
@@ -1212,7 +1212,7 @@ namespace App.Outline
 					secondAlignment = 8u;
 				}
 			}
-			if ( alignment != 8u && secondAlignment != 8u && ! Container ( ).Settings ( ).ForceAlignment ( ) && ( ! group.Header ( ).IsMain ( ) || group.Header ( ).ForceNewCommand ( ) ) )
+			if ( alignment != 8u && secondAlignment != 8u && ! Container ( ).Settings ( ).ForceAlignment ( ) && ( ! group.Header.IsMain ( ) || group.Header.ForceNewCommand ( ) ) )
 			{
 				return 0u;
 			}
@@ -1228,8 +1228,8 @@ namespace App.Outline
 			{
 				return false;
 			}
-			global::App.Engine.TypeKind kind = ( allocator.Usage ( ) == global::Topology.SourceKind.Source4 ) ? global::App.Engine.TypeKind.Kind2 : global::App.Engine.TypeKind.Kind1;
-			bool found = slave.Description ( ).Bindings ( ).Any ( ( global::App.Engine.Codec.Binding binding ) => ( binding.Index ( ) ?? 0u ) == ( variable.MaxValue ( ) ?? 0u ) && binding.Kind ( ) == kind );
+			global::App.Engine.TypeKind kind = ( allocator.Usage == global::Topology.SourceKind.Source4 ) ? global::App.Engine.TypeKind.Kind2 : global::App.Engine.TypeKind.Kind1;
+			bool found = slave.Description ( ).Bindings ( ).Any ( ( global::App.Engine.Codec.Binding binding ) => ( binding.Index ( ) ?? 0u ) == ( variable.MaxValue ?? 0u ) && binding.Kind ( ) == kind );
 			return mode == BitAlignment.MatchMode.Exclude ? ( ! found ) : ( mode == BitAlignment.MatchMode.Match && found );
 		}
 		/// <summary>
@@ -1239,13 +1239,13 @@ namespace App.Outline
 		private static global::Topology.IndexAllocator FindAllocator ( global::App.Diagnostics.Context slave, global::App.Engine.Codec.ProcessVariable variable )
 		{
 			List<global::Topology.IndexAllocator> list = slave.Description ( ).SyncManagers ( );
-			if ( variable.MinValue ( ) == null || ( long ) variable.MinValue ( ).Value >= ( long ) list.Count )
+			if ( variable.MinValue == null || ( long ) variable.MinValue.Value >= ( long ) list.Count )
 			{
 				return null;
 			}
 			List<global::Topology.IndexAllocator> managers = slave.Description ( ).SyncManagers ( );
-			global::Topology.IndexAllocator allocator = managers [ ( int ) variable.MinValue ( ).Value];
-			if ( allocator.Usage ( ) != global::Topology.SourceKind.Source4 && allocator.Usage ( ) != global::Topology.SourceKind.Source3 )
+			global::Topology.IndexAllocator allocator = managers [ ( int ) variable.MinValue.Value];
+			if ( allocator.Usage != global::Topology.SourceKind.Source4 && allocator.Usage != global::Topology.SourceKind.Source3 )
 			{
 				return null;
 			}
@@ -1257,7 +1257,7 @@ namespace App.Outline
 		/// </summary>
 		private static VariableBlock CreateBlock ( global::App.Diagnostics.Context slave, IEnumerable<global::App.Engine.Codec.ProcessVariable> variables, BitAlignment.MatchMode mode, int index )
 		{
-			List<Section> list = variables.Cast<global::App.Engine.Codec.ProcessVariable> ( ).Where ( ( global::App.Engine.Codec.ProcessVariable variable ) => BitAlignment.MatchesBinding ( slave, variable, mode ) && ( long ) ( ulong ) ( variable.MaxValue ( ) ?? 0u ) == ( long ) index ).OrderBy ( ( global::App.Engine.Codec.ProcessVariable variable ) => ( variable.MaxValue ( ) ?? 0u ) ).ThenBy ( ( global::App.Engine.Codec.ProcessVariable variable ) => variable.MinValue ( ) ).Select ( ( global::App.Engine.Codec.ProcessVariable variable ) => new Section ( slave, variable ) ).ToList ( );
+			List<Section> list = variables.Cast<global::App.Engine.Codec.ProcessVariable> ( ).Where ( ( global::App.Engine.Codec.ProcessVariable variable ) => BitAlignment.MatchesBinding ( slave, variable, mode ) && ( long ) ( ulong ) ( variable.MaxValue ?? 0u ) == ( long ) index ).OrderBy ( ( global::App.Engine.Codec.ProcessVariable variable ) => ( variable.MaxValue ?? 0u ) ).ThenBy ( ( global::App.Engine.Codec.ProcessVariable variable ) => variable.MinValue ).Select ( ( global::App.Engine.Codec.ProcessVariable variable ) => new Section ( slave, variable ) ).ToList ( );
 			if ( list.Count == 0 )
 			{
 				return null;
@@ -1270,7 +1270,7 @@ namespace App.Outline
 		/// <summary>
 		/// The constructor is private so Initialize always runs before use.
 		/// </summary>
-		public static BitAlignment Create ( global::App.Diagnostics.Container owner )
+		public static BitAlignment Create ( global::App.Diagnostics.Project owner )
 		{
 			BitAlignment alignment = new BitAlignment ( owner, null );
 			alignment.Initialize ( );
@@ -1302,7 +1302,7 @@ namespace App.Outline
 				List<global::App.Engine.Codec.ProcessVariable> variables = new List<global::App.Engine.Codec.ProcessVariable> ( );
 				variables.AddRange ( slave.Description ( ).PrimaryVariables ( ) );
 				variables.AddRange ( slave.Description ( ).SecondaryVariables ( ) );
-				uint? maxIndex = variables.Max ( ( global::App.Engine.Codec.ProcessVariable variable ) => variable.MaxValue ( ) );
+				uint? maxIndex = variables.Max ( ( global::App.Engine.Codec.ProcessVariable variable ) => variable.MaxValue );
 				if ( maxIndex.HasValue )
 				{
 					int count = slave.Description ( ).SyncUnits ( ).Count;
@@ -1315,27 +1315,27 @@ namespace App.Outline
 			}
 			// Groups is split right after Prepare, so it must be set by then.
 			Finalizer.Prepare ( this );
-			MainGroups = Groups.Cast<global::App.Diagnostics.ScheduleGraph> ( ).Where ( ( global::App.Diagnostics.ScheduleGraph group ) => group.Header ( ).IsMain ( ) ).ToList ( );
-			OtherGroups = Groups.Cast<global::App.Diagnostics.ScheduleGraph> ( ).Where ( ( global::App.Diagnostics.ScheduleGraph group ) => ! group.Header ( ).IsMain ( ) ).ToList ( );
+			MainGroups = Groups.Cast<global::App.Diagnostics.ScheduleGraph> ( ).Where ( ( global::App.Diagnostics.ScheduleGraph group ) => group.Header.IsMain ( ) ).ToList ( );
+			OtherGroups = Groups.Cast<global::App.Diagnostics.ScheduleGraph> ( ).Where ( ( global::App.Diagnostics.ScheduleGraph group ) => ! group.Header.IsMain ( ) ).ToList ( );
 			foreach ( global::App.Diagnostics.ScheduleGraph group in MainGroups )
 			{
-				if ( ! group.Header ( ).HasSeparateOffsets ( ) )
+				if ( ! group.Header.HasSeparateOffsets ( ) )
 				{
 					continue;
 				}
-				foreach ( global::App.Diagnostics.Context slave in group.Activities ( ) )
+				foreach ( global::App.Diagnostics.Context slave in group.Activities )
 				{
 					List<Section> sections = slave.State ( ).Mapping ( ).Sections ( );
 					// An LRW slave in a group with separate offsets must not have mapped sections
 					// in both regions. This is only reported.
-					if ( IsLrwConflict ( slave.Setup ( ).UsesLrw ( ), sections.Count ( ( Section section ) => section.Source ( ).Kind ( ) == global::App.Engine.Codec.Region.Second && section.Source ( ).MinValue ( ).HasValue ), sections.Count ( ( Section section ) => section.Source ( ).Kind ( ) == global::App.Engine.Codec.Region.First && section.Source ( ).MinValue ( ).HasValue ) ) )
+					if ( IsLrwConflict ( slave.Setup ( ).UsesLrw ( ), sections.Count ( ( Section section ) => section.Source.Kind == global::App.Engine.Codec.Region.Second && section.Source.MinValue.HasValue ), sections.Count ( ( Section section ) => section.Source.Kind == global::App.Engine.Codec.Region.First && section.Source.MinValue.HasValue ) ) )
 					{
-						string text = string.Format ( Localization.Messages.GroupNameFormat ( ), group.Sequence ( ) );
-						if ( group.Header ( ) != null && ! string.IsNullOrEmpty ( group.Header ( ).Name ( ) ) )
+						string text = string.Format ( Localization.Messages.GroupNameFormat ( ), group.Sequence );
+						if ( group.Header != null && ! string.IsNullOrEmpty ( group.Header.Name ( ) ) )
 						{
-							text = group.Header ( ).Name ( );
+							text = group.Header.Name ( );
 						}
-						Container ( ).Log ( ).Report ( EcEniEngineCode.EErrLrwActivatedForSlaveOfGroup, new object[]
+						Container ( ).Log.Report ( EcEniEngineCode.EErrLrwActivatedForSlaveOfGroup, new object[]
 						{
 							slave.Setup ( ).Name ( ),
 							text
@@ -1360,9 +1360,9 @@ namespace App.Outline
 		{
 			List<MappingSlot> list = new List<MappingSlot> ( );
 			bool restricted = false;
-			foreach ( global::Topology.PdoEntry2 entry in group.Entries ( ) )
+			foreach ( global::Topology.PdoEntry2 entry in group.Entries )
 			{
-				global::App.Diagnostics.Context slave = entry.Direction ( ).Slave ( );
+				global::App.Diagnostics.Context slave = entry.Direction.Slave ( );
 				int index = slave.Description ( ).SyncUnits ( ).IndexOf ( entry );
 				slave.State ( ).Group ( group );
 				bool combine = slave.Setup ( ).UsesLrw ( );
@@ -1435,8 +1435,8 @@ namespace App.Outline
 			// Sorted by kind, then highest priority first. OrderBy is stable, so equal keys keep
 			// entry order.
 			IOrderedEnumerable<MappingSlot> ordered = list.Cast<MappingSlot> ( ).OrderBy ( ( MappingSlot slot ) => slot.Group ( ) ).ThenByDescending ( ( MappingSlot slot ) => slot.Slave ( ).State ( ).Priority ( ) );
-			group.Entries ( ordered.ToList<MappingSlot> ( ) );
-			Candidates ( ).AddRange ( group.Slots ( ) );
+			group.Entries =  ordered.ToList<MappingSlot> ( ) ;
+			Candidates ( ).AddRange ( group.Slots );
 		}
 		private static void AddSlots ( List<MappingSlot> slots, VariableBlock first, VariableBlock second, bool combine )
 		{
@@ -1523,7 +1523,7 @@ namespace App.Outline
 					{
 						text = Localization.Messages.OverlapSecondRegion ( );
 					}
-					Container ( ).Log ( ).Report ( EcEniEngineCode.EErrOverlappingOffsets, new object[]
+					Container ( ).Log.Report ( EcEniEngineCode.EErrOverlappingOffsets, new object[]
 					{
 						text,
 						previous.Slave ( ).Setup ( ).Address ( ),
@@ -1585,24 +1585,24 @@ namespace App.Outline
 			BitAlignment.ReportEntry entry = null;
 			Record previous = null;
 			string previousName = null;
-			foreach ( Record record in section.Export ( ) )
+			foreach ( Record record in section.Export )
 			{
-				string name = string.IsNullOrEmpty ( record.Item ( ).Name ( ) ) ? Localization.Messages.UnnamedEntry ( ) : record.Item ( ).Name ( );
-				string label = string.Format ( Localization.Messages.EntryNameFormat ( ), section.Owner ( ).Setup ( ).Name ( ), section.Source ( ).Text ( ), name );
-				if ( record.Item ( ).DisplayName ( ) != null )
+				string name = string.IsNullOrEmpty ( record.Item.Name ) ? Localization.Messages.UnnamedEntry ( ) : record.Item.Name;
+				string label = string.Format ( Localization.Messages.EntryNameFormat ( ), section.Owner.Setup ( ).Name ( ), section.Source.Text, name );
+				if ( record.Item.DisplayName ( ) != null )
 				{
-					label = record.Item ( ).DisplayName ( );
+					label = record.Item.DisplayName ( );
 				}
-				if ( entry == null || previousName == null || string.IsNullOrEmpty ( record.Item ( ).GroupName ( ) ) || ( previousName != record.Item ( ).Name ( ) && previousName != record.Item ( ).GroupName ( ) ) )
+				if ( entry == null || previousName == null || string.IsNullOrEmpty ( record.Item.GroupName ( ) ) || ( previousName != record.Item.Name && previousName != record.Item.GroupName ( ) ) )
 				{
-					if ( record.Item ( ).BitLength ( ) != 0u && ( record.Item ( ).Name ( ) != null || record.Item ( ).Comment ( ) != null ) )
+					if ( record.Item.BitLength != 0u && ( record.Item.Name != null || record.Item.Comment != null ) )
 					{
 						BitAlignment.ReportEntry created = new BitAlignment.ReportEntry ( );
 						created.Name ( label );
-						created.Tag ( record.Item ( ).TypeName ( ) );
-						created.Description ( record.Item ( ).Comment ( ) );
-						created.Size ( record.Item ( ).Size ( ) );
-						created.Count ( record.Offset ( ) );
+						created.Tag ( record.Item.TypeName ( ) );
+						created.Description ( record.Item.Comment );
+						created.Size ( record.Item.Size ( ) );
+						created.Count ( record.Offset );
 						entry = created;
 						previous = record;
 						previousName = name;
@@ -1617,9 +1617,9 @@ namespace App.Outline
 				}
 				else
 				{
-					if ( record.Item ( ).GroupName ( ) == previous.Item ( ).GroupName ( ) )
+					if ( record.Item.GroupName ( ) == previous.Item.GroupName ( ) )
 					{
-						entry.Size ( entry.Size ( ) + record.Item ( ).Size ( ) );
+						entry.Size ( entry.Size ( ) + record.Item.Size ( ) );
 					}
 				}
 			}

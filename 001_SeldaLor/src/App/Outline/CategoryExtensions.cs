@@ -9,9 +9,9 @@ namespace App.Outline
         {
             switch (stamp)
             {
-                case DateStamp.a: return Localization.Messages.OG();
-                case DateStamp.B: return Localization.Messages.Og();
-                case DateStamp.b: return Localization.Messages.OH();
+                case DateStamp.Warning: return Localization.Messages.OG();
+                case DateStamp.Failure: return Localization.Messages.Og();
+                case DateStamp.Pending: return Localization.Messages.OH();
                 // Any stamp not listed, including values added later, gets the same fallback
                 // label.
                 default: return Localization.Messages.Oh();

@@ -5,8 +5,8 @@ using Topology;
 
 namespace App.Outline {
     internal class ConfigDocument {
-        Container _config;
-        public Container Config {
+        Project _config;
+        public Project Config {
             get { return _config; }
             set { _config = value; }
         }
@@ -25,7 +25,7 @@ namespace App.Outline {
             get { return _items; }
             protected set { _items = value; }
         }
-        public ConfigDocument(Container config) {
+        public ConfigDocument(Project config) {
             Config = config;
             Items = new List<SyncMgrConfig>();
             // Defaults use platform id 3 when there is no config or platform.

@@ -34,7 +34,7 @@ namespace App.Outline
             /// <summary>
             /// The hot connect identification; null for a plain group.
             /// </summary>
-            public uint? HcIdent { get; set; }
+            public ushort? HcIdent { get; set; }
 
             public uint MemberCount { get; set; }
 
@@ -50,9 +50,9 @@ namespace App.Outline
 
             public string Name { get; set; }
 
-            public uint MsuId { get; set; }
+            public ushort MsuId { get; set; }
 
-            public uint TaskId { get; set; }
+            public ushort TaskId { get; set; }
 
             public void A(EcEniSlave head) { Head = head; }
 
@@ -70,11 +70,37 @@ namespace App.Outline
 
             public void A(string name) { Name = name; }
 
-            public void B(uint? hcIdent) { HcIdent = hcIdent; }
+            public void A(ushort? hcIdent) { HcIdent = hcIdent; }
+
+            public void A(ushort msuId) { MsuId = msuId; }
+
+            public void a(ushort taskId) { TaskId = taskId; }
+
+            public EcEniSlave a() { return Head; }
+
+            public List<EcEniSlave> B() { return Members; }
 
             public string GetName() { return Name; }
 
             public void SetName(string name) { Name = name; }
+
+            public uint Id { get; set; }
+
+            public void SetId(uint id) { Id = id; }
+
+            public ushort GetMsuId() { return MsuId; }
+
+            public bool C() { return PinGroup; }
+
+            public bool c() { return HasPdiOffsets; }
+
+            public uint D() { return PdiOffset; }
+
+            public uint? d() { return PdiInOffset; }
+
+            public uint? E() { return PdiOutOffset; }
+
+            public ushort? e() { return HcIdent; }
         }
 
         /// <summary>
@@ -104,6 +130,96 @@ namespace App.Outline
             public void SetCycleTime(uint cycleTime) { Update(cycleTime, null); }
 
             public void SetCycleFrequency(uint? cycleFrequency) { Update(CycleTimeUs, cycleFrequency); }
+
+            public uint GetCycleTime() { return CycleTimeUs; }
+
+            public uint b() { return CycleTimeNs; }
+
+            /// <summary>
+            /// Equal keys mean equal cycles.
+            /// </summary>
+            public uint GetTimingKey() { return CycleTimeNs; }
+
+            /// <summary>
+            /// The cycle frequency, or 0 when the cycle is given as a time.
+            /// </summary>
+            public int GetFactor() { return (int)(CycleFrequency ?? 0); }
+        }
+
+        /// <summary>
+        /// The topology of the network as a list of links: each slave with the slave (or the master)
+        /// and port it hangs at.
+        /// </summary>
+        public class aqa
+        {
+            /// <summary>
+            /// Kind of link: B at the master, a at a slave, b the head of a detached hot connect
+            /// group.
+            /// </summary>
+            public enum aqb
+            {
+                B,
+                a,
+                b
+            }
+
+            /// <summary>
+            /// One link: the slave's address, its parent's address and port, and the kind of link.
+            /// </summary>
+            public class aqc
+            {
+                private uint address;
+                private uint parentAddress;
+                private EcEniSlave.SlavePort.PortName parentPort;
+                private aqb kind;
+
+                public aqc(uint address, uint parentAddress, EcEniSlave.SlavePort.PortName parentPort, aqb kind)
+                {
+                    this.address = address;
+                    this.parentAddress = parentAddress;
+                    this.parentPort = parentPort;
+                    this.kind = kind;
+                }
+
+                public uint A() { return address; }
+
+                public uint a() { return parentAddress; }
+
+                public EcEniSlave.SlavePort.PortName B() { return parentPort; }
+
+                public aqb b() { return kind; }
+            }
+
+            private readonly List<aqc> links = new List<aqc>();
+
+            public List<aqc> a() { return links; }
+
+            /// <summary>
+            /// The links of the slaves of handle in bus order.
+            /// </summary>
+            public static aqa A(ConfigHandle handle)
+            {
+                aqa result = new aqa();
+                foreach (EcEniSlave slave in handle.Slaves)
+                {
+                    EcEniSlave parent = slave.Parent;
+                    if (slave.IsHeadOfFloatingHcGroup())
+                    {
+                        result.links.Add(new aqc(slave.Address, 0, EcEniSlave.SlavePort.PortName.EPortUndef, aqb.b));
+                    }
+                    else if (parent == null || parent.IsRootSlave)
+                    {
+                        result.links.Add(new aqc(slave.Address, 0, EcEniSlave.SlavePort.PortName.EPortUndef, aqb.B));
+                    }
+                    else
+                    {
+                        EcEniSlave.SlavePort port = parent.Ports.FirstOrDefault(p => p.ConnectedSlave == slave);
+                        result.links.Add(new aqc(slave.Address, parent.Address, port != null ? port.Name : EcEniSlave.SlavePort.PortName.EPortUndef, aqb.a));
+                    }
+                }
+
+                return result;
+            }
         }
 
         /// <summary>
@@ -260,6 +376,10 @@ namespace App.Outline
 
             public void A(byte[] value) { sourceMacAddress = value; }
 
+            public void SetCycleTime(uint value) { cycleTimeUs = value; }
+
+            public void SetCycleFrequency(uint? value) { cycleFrequency = value; }
+
             public List<apy> J() { return parameters; }
 
             public List<apz> j() { return cyclicTasks; }
@@ -320,6 +440,51 @@ namespace App.Outline
             /// Set while slaves are built only to test an operation.
             /// </summary>
             public bool TestMode { get; set; }
+
+            /// <summary>
+            /// Warnings collected while slaves are built.
+            /// </summary>
+            public List<string> Warnings { get; } = new List<string>();
+        }
+
+        /// <summary>
+        /// The slave-to-slave copy links of the network.
+        /// </summary>
+        internal class CopyLinkList
+        {
+            private readonly List<ProcessImageMapper.LinkRecord> links = new List<ProcessImageMapper.LinkRecord>();
+
+            public List<ProcessImageMapper.LinkRecord> a() { return links; }
+
+            public void b() { links.Clear(); }
+
+            /// <summary>
+            /// Adds a link copying bitSize bits from src to dst.
+            /// </summary>
+            public void a(EcEniSlave src, EcEniSlave dst, uint srcBitOffset, uint dstBitOffset, uint bitSize, bool readOnly, bool skipUpdateDependencies)
+            {
+                links.Add(new ProcessImageMapper.LinkRecord
+                {
+                    Source = new ProcessImageMapper.EntryRecord { Index = src.Address, SubIndex = srcBitOffset },
+                    Destination = new ProcessImageMapper.EntryRecord { Index = dst.Address, SubIndex = dstBitOffset },
+                    BitLength = bitSize,
+                    IsInput = readOnly
+                });
+            }
+        }
+
+        /// <summary>
+        /// The variables the master traces.
+        /// </summary>
+        internal class TraceList
+        {
+            private readonly List<App.Engine.A.VariableRecord> variables = new List<App.Engine.A.VariableRecord>();
+
+            public List<App.Engine.A.VariableRecord> a() { return variables; }
+
+            public void b() { variables.Clear(); }
+
+            public void fvh(App.Engine.A.VariableRecord variable) { variables.Add(variable); }
         }
 
         #endregion
@@ -340,6 +505,8 @@ namespace App.Outline
         private bool hideErrors;
         private bool exportMode;
         private app updateMode;
+        private readonly CopyLinkList copyLinks = new CopyLinkList();
+        private readonly TraceList traceVariables = new TraceList();
 
         private ConfigHandle(EcEniFile appInstance)
         {
@@ -347,6 +514,18 @@ namespace App.Outline
             this.master = new Project();
             this.name = string.Empty;
         }
+
+        /// <summary>
+        /// A network read from an ENI into the given project; its slaves are resolved in scope.
+        /// </summary>
+        internal ConfigHandle(Project project, Session scope)
+        {
+            this.master = project;
+            this.Session = scope;
+            this.name = string.Empty;
+        }
+
+        internal Session Session { get; private set; }
 
         /// <summary>
         /// A new, empty network on the given engine instance.
@@ -480,7 +659,7 @@ namespace App.Outline
         /// <summary>
         /// The root followed by all slaves.
         /// </summary>
-        public List<EcEniSlave> K()
+        public IEnumerable<EcEniSlave> K()
         {
             List<EcEniSlave> result = new List<EcEniSlave>();
             if (rootSlave != null)
@@ -744,6 +923,171 @@ namespace App.Outline
         public void SetExportMode(bool value) { exportMode = value; }
 
         public bool GetExportMode() { return exportMode; }
+
+        #endregion
+
+
+        #region Topology
+
+        public IEnumerable<EcEniSlave> AllSlaves
+        {
+            get { return K(); }
+        }
+
+        public EcEniSlave GetRootSlave() { return rootSlave; }
+
+        public List<EniGroup> H() { return groups; }
+
+        internal CopyLinkList I() { return copyLinks; }
+
+        internal TraceList i() { return traceVariables; }
+
+        public void SetNextAddress(uint address)
+        {
+            addressOffset = address > 0 ? address - 1 : 0;
+        }
+
+        /// <summary>
+        /// Adds the slaves without plugging them in.
+        /// </summary>
+        public void A(IEnumerable<EcEniSlave> slaves, bool skipUpdateDependencies)
+        {
+            foreach (EcEniSlave slave in slaves.ToList())
+            {
+                A(slave, true);
+            }
+
+            if (!skipUpdateDependencies)
+            {
+                UpdateDependencies();
+            }
+        }
+
+        /// <summary>
+        /// Plugs child into port of parent; without a port into the first one that fits.
+        /// </summary>
+        public bool TryAttachSlave(EcEniSlave parent, EcEniSlave.SlavePort port, EcEniSlave child, bool skipUpdateDependencies)
+        {
+            A(child, true);
+            App.Engine.ResultKind portId = port != null ? EcEniSlave.SlavePort.ToPortId(port.Name) : App.Engine.ResultKind.Result0;
+            bool result = parent.GetPhysicalNode().AppendSlave(child, portId);
+            if (result && !skipUpdateDependencies)
+            {
+                UpdateDependencies();
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Links the registered slaves into the tree from the links stored in their contexts.
+        /// </summary>
+        public void ApplyRelations()
+        {
+            SlaveSlotList slotList = rootSlave == null ? null : rootSlave.GetPhysicalNode() as SlaveSlotList;
+            if (slotList == null)
+            {
+                return;
+            }
+
+            SlaveTreeNode.RebuildChains(slaveIds.Keys.Where(slave => slave != rootSlave).ToList(), slotList);
+        }
+
+        /// <summary>
+        /// Plugs child into slot position of parent.
+        /// </summary>
+        public void A(EcEniSlave parent, EcEniSlave child, int position)
+        {
+            A(child, true);
+            IPhysicalNode.A(child.GetPhysicalNode(), parent.GetPhysicalNode(), position);
+        }
+
+        public void RemoveSlave(EcEniSlave slave, bool skipUpdateDependencies)
+        {
+            RemoveSlaves(new List<EcEniSlave> { slave }, false);
+            if (!skipUpdateDependencies)
+            {
+                UpdateDependencies();
+            }
+        }
+
+        public bool ContainsImportedSafetySlaves()
+        {
+            return Slaves.Any(slave => slave.IsImportedSafetySlave);
+        }
+
+        public bool HasImportedSafetySlaves() { return ContainsImportedSafetySlaves(); }
+
+        /// <summary>
+        /// The sub-devices of slave in this network, each with its parent's address and the slot
+        /// it hangs at.
+        /// </summary>
+        public bool IsValidParent(EcEniSlave slave, bool anyType, out List<EcEniSlave> childSlaves, out List<int> parentStationAddress, out List<int> portNo)
+        {
+            childSlaves = new List<EcEniSlave>();
+            parentStationAddress = new List<int>();
+            portNo = new List<int>();
+            foreach (EcEniSlave subDevice in Slaves.Where(s => s.IsSubDevice && s.MainSubDevice == slave.Address))
+            {
+                childSlaves.Add(subDevice);
+                parentStationAddress.Add(subDevice.Parent != null ? (int)subDevice.Parent.Address : 0);
+                portNo.Add(subDevice.GetPhysicalNode() != null ? subDevice.GetPhysicalNode().C() : -1);
+            }
+
+            return childSlaves.Count > 0;
+        }
+
+        public bool A(EcEniSlave slave, bool anyType, out List<EcEniSlave> childSlaves, out List<int> ports)
+        {
+            List<int> parents;
+            return IsValidParent(slave, anyType, out childSlaves, out parents, out ports);
+        }
+
+        #endregion
+
+        #region Cycle
+
+        /// <summary>
+        /// The master cycle time in microseconds.
+        /// </summary>
+        public uint N() { return GetCycleTiming(null).CycleTimeUs; }
+
+        /// <summary>
+        /// The cycle the master runs slave at.
+        /// </summary>
+        public CycleTimeCalculator GetCycleTiming(EcEniSlave slave)
+        {
+            return new CycleTimeCalculator(settings.A(), settings.a());
+        }
+
+        public apx GetCycleSettings() { return settings; }
+
+        public void ApplyCycleSettings(apx value, bool skipUpdateDependencies) { A(value, skipUpdateDependencies); }
+
+        #endregion
+
+        #region Updates
+
+        public void Refresh(bool skipUpdateDependencies)
+        {
+            if (!skipUpdateDependencies)
+            {
+                UpdateDependencies();
+            }
+        }
+
+        public void Refresh(RefreshMode mode) { UpdateDependencies(); }
+
+        public void Update() { UpdateDependencies(); }
+
+        public void Commit() { UpdateDependencies(); }
+
+        /// <summary>
+        /// Takes over the changes made to the network model.
+        /// </summary>
+        public void Save() { SetChanged(); }
+
+        public void UpdatePdoAssain(bool skipUpdateDependencies) { Refresh(skipUpdateDependencies); }
 
         #endregion
 

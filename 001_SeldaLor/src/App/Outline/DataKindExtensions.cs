@@ -122,7 +122,7 @@ namespace App.Outline
             // The text is trimmed and uppercased before matching, so a message that contains
             // lowercase letters can never match.
             text = text.Trim().ToUpper();
-            var s_ = Topology.NameHash.A(text);
+            var s_ = Topology.NameHash.Compute(text);
             // The switch keys are precomputed NameHash values of the uppercased messages. If a
             // message text changes, its constant must be recomputed, or that kind falls through
             // and parses as A. Each case still compares the full text, so a hash collision can't

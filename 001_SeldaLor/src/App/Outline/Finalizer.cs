@@ -21,8 +21,8 @@ namespace App.Outline
             private set { m_entry = value; }
         }
 
-        private Container m_container = null;
-        public Container Container
+        private Project m_container = null;
+        public Project Container
         {
             get { return m_container; }
             set { m_container = value; }
@@ -62,7 +62,7 @@ namespace App.Outline
             set { m_writeLength = value; }
         }
 
-        public Finalizer(Container container, ProcessEntry entry)
+        public Finalizer(Project container, ProcessEntry entry)
         {
             Container = container;
             Entry = entry;
@@ -125,7 +125,7 @@ namespace App.Outline
         /// <param name="alignment"></param>
         public static void CreateRequirements(BitAlignment alignment)
         {
-            List<SlaveRecord> slaves = alignment.Container.Setup.Slaves.ToList<SlaveRecord>();
+            List<SlaveRecord> slaves = alignment.Container().Setup.Slaves.ToList<SlaveRecord>();
             if (slaves.Count == 0)
             {
                 // With no slaves a default slave stands in, so at least one entry with Index 0
@@ -147,10 +147,10 @@ namespace App.Outline
                 });
             }
 
-            List<MappingDto> mappings = alignment.Container.Setup.Mappings.ToList<MappingDto>();
-            if (alignment.Container.Setup.ExtraEntries.Count > 0)
+            List<MappingDto> mappings = alignment.Container().Setup.Mappings.ToList<MappingDto>();
+            if (alignment.Container().Setup.ExtraEntries.Count > 0)
             {
-                foreach (ProcessEntry extra in alignment.Container.Setup.ExtraEntries)
+                foreach (ProcessEntry extra in alignment.Container().Setup.ExtraEntries)
                 {
                     // Extra entries must use Index 1000 or above; lower ones are reported and
                     // dropped.
@@ -175,7 +175,7 @@ namespace App.Outline
             // mappings whose slave id matches no context or whose entry index matches no entry.
             foreach (MappingDto mapping in mappings.ToArray())
             {
-                if (alignment.Container.Contexts.All(c => c.Info.Id != mapping.SlaveId))
+                if (alignment.Container().Contexts.All(c => c.Info.Id != mapping.SlaveId))
                 {
                     mappings.Remove(mapping);
                 }
@@ -185,7 +185,7 @@ namespace App.Outline
                 }
             }
 
-            foreach (Context context in alignment.Container.Contexts)
+            foreach (Context context in alignment.Container().Contexts)
             {
                 List<PdoEntry2> pdoEntries = context.Pdo.Entries;
                 foreach (PdoEntry2 pdoEntry in pdoEntries)
@@ -211,7 +211,7 @@ namespace App.Outline
             }
 
             List<PdoEntry2> allEntries = new List<PdoEntry2>();
-            foreach (Context context in alignment.Container.Contexts)
+            foreach (Context context in alignment.Container().Contexts)
             {
                 allEntries.AddRange(context.Pdo.Entries);
             }
@@ -222,7 +222,7 @@ namespace App.Outline
                 // Unmapped PDO entries keep index 0. That is the Index of the first slave's entry,
                 // so they end up in that entry's group.
                 int index = 0;
-                Context owner = alignment.Container.Contexts.FirstOrDefault(c => c.Pdo.Entries.Any(e => ReferenceEquals(e, pdoEntry)));
+                Context owner = alignment.Container().Contexts.FirstOrDefault(c => c.Pdo.Entries.Any(e => ReferenceEquals(e, pdoEntry)));
                 if (owner != null)
                 {
                     int position = owner.Pdo.Entries.IndexOf(pdoEntry);
@@ -283,7 +283,7 @@ namespace App.Outline
 
             uint sequence = 0;
             string currentKey = Messages.DefaultKey;
-            alignment.Requirements.Clear();
+            alignment.Requirements().Clear();
             List<ScheduleGraph> groups = new List<ScheduleGraph>();
             foreach (ProcessEntry entry in sortedEntries)
             {
@@ -336,12 +336,12 @@ namespace App.Outline
                 };
                 Finalizer requirement = new Finalizer(alignment.Container, entry);
                 requirement.Graph = graph;
-                alignment.Requirements.Add(requirement);
+                alignment.Requirements().Add(requirement);
                 groups.Add(graph);
             }
             alignment.Groups = groups;
-            alignment.Markers.Clear();
-            alignment.Markers.AddRange(mappings);
+            alignment.Markers().Clear();
+            alignment.Markers().AddRange(mappings);
         }
 
         /// <summary>
@@ -354,7 +354,7 @@ namespace App.Outline
             // are skipped; the graph's own Sequence is the GroupId.
             List<ScheduleGraph> graphs =
                 (from ScheduleGraph candidate in
-                     (from Context context in alignment.Container.Contexts
+                     (from Context context in alignment.Container().Contexts
                       group context by new { GroupId = context.Device.GroupId } into grouping
                       let first = grouping.FirstOrDefault()
                       where first != null
@@ -479,7 +479,7 @@ namespace App.Outline
         /// <param name="alignment"></param>
         public static void ApplyLimits(BitAlignment alignment)
         {
-            foreach (Context context in alignment.Container.Contexts)
+            foreach (Context context in alignment.Container().Contexts)
             {
                 if (context.Device != null)
                 {
@@ -502,7 +502,7 @@ namespace App.Outline
                     {
                         // The owner is the context whose Pdo is the very object the entry's
                         // Direction refers to.
-                        Context owner = alignment.Container.Contexts.FirstOrDefault(c => ReferenceEquals(c.Pdo, pdoEntry.Direction));
+                        Context owner = alignment.Container().Contexts.FirstOrDefault(c => ReferenceEquals(c.Pdo, pdoEntry.Direction));
                         if (owner != null)
                         {
                             int position = pdoEntry.Direction.Entries.IndexOf(pdoEntry);

@@ -64,7 +64,7 @@ namespace App.Outline
         /// accept missing elements. context must not be null; only writer and elementName are
         /// checked.
         /// </summary>
-        public void WriteXml(ExportContext context, XmlWriter writer, string elementName = "InitCmd")
+        public void WriteXml(Project context, XmlWriter writer, string elementName = "InitCmd")
         {
             // AssertArgument returns true when the check fails, so a true result means nothing is
             // written.

@@ -113,7 +113,7 @@ namespace App.Outline
         public void WriteXml(System.Xml.XmlWriter writer) {
             // Nothing is written when there are no entries or the owner has the Disabled option.
             if (Entries == null || Entries.Count == 0) return;
-            if (Settings.Node.Owner.Options.Has(ConfigHandle.OptionFlags.Disabled))
+            if (Settings.Node().Owner.Options.Has(ConfigHandle.OptionFlags.Disabled))
                 return;
             writer.WriteStartElement(Localization.Messages.RemoteEntryTag());
             {

@@ -63,11 +63,11 @@ namespace App.Outline
             return folder;
         }
 
-        internal static ResultKind ResolveAccess(ToggleMode mode, M access)
+        internal static DateStamp ResolveAccess(ToggleMode mode, M access)
         {
             if (access == null)
             {
-                return ResultKind.Warning;
+                return DateStamp.Warning;
             }
             // Each mode accepts its own set of access codes: Disabled takes Second, Third or
             // Fourth; Enabled takes Third, Fifth or Sixth; Toggled and any other mode take Fourth,
@@ -108,17 +108,17 @@ namespace App.Outline
             // First, B() == Fifth and mode Disabled gives Warning.
             if (firstAllowed && secondAllowed)
             {
-                return ResultKind.Pending;
+                return DateStamp.Pending;
             }
             if (firstAllowed)
             {
-                return ResultKind.Warning;
+                return DateStamp.Warning;
             }
             if (secondAllowed)
             {
-                return ResultKind.Failure;
+                return DateStamp.Failure;
             }
-            return ResultKind.Success;
+            return DateStamp.Success;
         }
 
         internal static m CreateEntryFlags(FileFlags flags)
@@ -147,11 +147,11 @@ namespace App.Outline
             }
             // Only two access combinations map back to an M; any other combination keeps the
             // defaults of the new M.
-            if ((flags.Created == ResultKind.Pending && flags.Accessed == ResultKind.Pending) && flags.Modified == ResultKind.Pending)
+            if ((flags.Created == DateStamp.Pending && flags.Accessed == DateStamp.Pending) && flags.Modified == DateStamp.Pending)
             {
                 result.A().A(Priority.Second);
             }
-            else if ((flags.Created == ResultKind.Pending && flags.Accessed == ResultKind.Warning) && flags.Modified == ResultKind.Warning)
+            else if ((flags.Created == DateStamp.Pending && flags.Accessed == DateStamp.Warning) && flags.Modified == DateStamp.Warning)
             {
                 result.A().A(Priority.Second);
                 result.A().a(DataType.Second);

@@ -88,8 +88,8 @@ namespace App.Outline
             public static EcEniSlavePatch.IPatch CreateFromEoeWrapper(EoeCommandWrapper data)
             {
                 var retval = new SlaveInitPatch();
-                retval.Transition = TransitionToString(data.Command.Transition);
-                retval.Comment = data.Command.Comment;
+                retval.Transition = TransitionToString(data.Data.Transition);
+                retval.Comment = data.Data.Comment;
                 retval.CustomData = null;
                 retval.ObjectData = data;
                 return retval;

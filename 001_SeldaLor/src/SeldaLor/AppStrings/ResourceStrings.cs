@@ -332,6 +332,9 @@ namespace SeldaLor
             public static string EcEl6224SlavePidoName() { return nameof(EcEl6224SlavePidoName); }
             public static string EcEl6224SlaveTreeNamePrefix() { return nameof(EcEl6224SlaveTreeNamePrefix); }
             public static string EcEl6224SlaveTreeNameSeparator() { return nameof(EcEl6224SlaveTreeNameSeparator); }
+            public static string EcErrInvalidArgumentOne { get { return nameof(EcErrInvalidArgumentOne); } }
+            public static string EcErrOdEntryHandling { get { return nameof(EcErrOdEntryHandling); } }
+            public static string EcInfOdObjectNull { get { return nameof(EcInfOdObjectNull); } }
             public static string ED() { return nameof(ED); }
             public static string Ed() { return nameof(Ed); }
             public static string eD() { return nameof(eD); }

@@ -152,10 +152,10 @@ namespace App.Engine.Codec
             // back to the inline node, which may be null.
             if ((bodyRef != null))
             {
-                EsiEntry entry = session.Library.References.FindDictionary(bodyRef.Value);
+                EsiEntry entry = session.File.Kind.GetEntries().Find(bodyRef.Value);
                 if ((entry != null))
                 {
-                    bodyNode = entry.Node;
+                    bodyNode = entry.Navigator;
                 }
             }
             item.Body = DictionaryDefinition.Read(context, bodyNode);
@@ -163,10 +163,10 @@ namespace App.Engine.Codec
             XPathNavigator entriesRef = nav.SelectSingleNode(global::Localization.Messages.QY());
             if ((entriesRef != null))
             {
-                EsiEntry entry = session.Library.References.FindEntryList(entriesRef.Value);
+                EsiEntry entry = session.File.Kind.GetEntries().Find(entriesRef.Value);
                 if ((entry != null))
                 {
-                    entriesNode = entry.Node;
+                    entriesNode = entry.Navigator;
                 }
             }
             ReadEntries(context, entriesNode, item);

@@ -48,7 +48,7 @@ namespace App.Engine.Codec
 			//Obtain and set index
 			node = navigator.SelectSingleNode(Messages.sG());
 			// Index is converted through the context helper rather than parsed directly.
-			this.Index = EniFileWriter.d(context, node);
+			this.Index = EniFileWriter.ReadInt(context, node);
 		}
 
 		public void WriteTo(System.Xml.XmlWriter writer)

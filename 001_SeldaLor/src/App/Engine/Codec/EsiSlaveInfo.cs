@@ -176,7 +176,7 @@ namespace App.Engine.Codec
 
         public XmlDocument Document { get; set; }
 
-        public SlotList Dependencies { get; set; }
+        public SlotDefinitionList Dependencies { get; set; }
 
         public SlotListCollection Output { get; set; }
 
@@ -219,7 +219,7 @@ namespace App.Engine.Codec
                 // short-circuit stops Dependencies from being scanned in those cases.
                 if (Status == EsiMdpMode.None)
                     return false;
-                return Dependencies.Any(x => x.Items.Count > 0);
+                return Dependencies.Any(x => x.PrimaryVariables.Count > 0 || x.SecondaryVariables.Count > 0);
             }
         }
 
@@ -254,7 +254,7 @@ namespace App.Engine.Codec
             MaxHeight = 200u;
             StatusCode = 18;
             UsesFallbackCode = false;
-            Dependencies = new SlotList(null);
+            Dependencies = new SlotDefinitionList(null);
             Output = new SlotListCollection();
             Status = EsiMdpMode.None;
         }
@@ -853,14 +853,14 @@ namespace App.Engine.Codec
             }
 
             XPathNavigator script = nav.SelectSingleNode(Messages.XPathScript());
-            Script = ChannelGroup.Read(context, script, this);
+            Script = ChannelGroup.FromXml(context, script, this);
             XPathNavigator filters = nav.SelectSingleNode(Messages.XPathFilters());
             Filters = Section.FromXml(context, filters);
 
             XPathNavigator metadata = nav.SelectSingleNode(Messages.XPathMetadata());
             Metadata = DeviceMetadata.Read(context, metadata, this);
 
-            SlotListCache cache = Source.Workspace.Project.SlotCache;
+            SlotListCache cache = Source.Project.SlotCache;
             // Both collections are cleared first, so reloading into the same instance does not
             // append a second copy. Output keeps whole lists, which WriteTo writes back as names.
             // Dependencies keeps their slots flattened.
@@ -894,7 +894,7 @@ namespace App.Engine.Codec
                     // when the key is present in the cache, and unknown keys are skipped.
                     if (!Logger.InternalError.DebugAssert(cache.Lists.ContainsKey(key), string.Format(Messages.ErrUnknownDependency(), key)))
                     {
-                        SlotList list = cache.Lists[key];
+                        SlotDefinitionList list = cache.Lists[key];
                         Output.Add(list);
                         Dependencies.AddRange(list);
                     }
@@ -902,17 +902,17 @@ namespace App.Engine.Codec
             }
             else
             {
-                List<EsiEntry> items = file.Kind.GetEntries();
+                EsiEntryList items = file.Kind.GetEntries();
                 string previousPath = context.FilePath;
                 string directory = Path.GetDirectoryName(context.FilePath);
                 foreach (EsiEntry item in items)
                 {
-                    string name = item.Name;
+                    string name = item.Symbol;
                     // The cache key includes the limit suffix whenever Limit has a value. The same
                     // entry read by slaves with different limits is cached separately, while
                     // slaves with the same name and limit share one SlotList instance.
                     string key = name + (Limit.HasValue ? Messages.LimitSeparator() + Limit.ToString() : Messages.Empty());
-                    SlotList list;
+                    SlotDefinitionList list;
                     if (cache.Lists.ContainsKey(key))
                         list = cache.Lists[key];
                     else
@@ -921,8 +921,8 @@ namespace App.Engine.Codec
                         // resolves relative to the device file's directory. It must be restored
                         // afterwards, because later readers use context.FilePath.
                         context.FilePath = Path.Combine(directory ?? Messages.Empty(), name);
-                        list = new SlotList(key);
-                        list.Load(context, item.Node);
+                        list = new SlotDefinitionList(key);
+                        list.Load(context, item.Navigator);
                         cache.Lists.Add(key, list);
                     }
                     Output.Add(list);
@@ -977,7 +977,7 @@ namespace App.Engine.Codec
                 Metadata.WriteXml(writer);
             // Only the names of the dependency lists are written. Reading them back requires
             // Reference mode and the cache written alongside.
-            foreach (SlotList list in Output)
+            foreach (SlotDefinitionList list in Output)
                 writer.WriteElementString(Messages.ElemDependency(), list.Name);
             if (Document != null)
                 Document.CreateNavigator().WriteSubtree(writer);
@@ -985,7 +985,7 @@ namespace App.Engine.Codec
             // element, followed by the context's signature bytes when present.
             if (withSignature)
             {
-                Source.Workspace.Project.SlotCache.WriteXml(writer);
+                Source.Project.SlotCache.WriteXml(writer);
 
                 byte[] signature = Source.Signature;
                 if (signature != null)
@@ -1006,7 +1006,7 @@ namespace App.Engine.Codec
         {
             EsiContext context = new EsiContext();
             context.Context = Source;
-            context.Workspace = Source.Workspace;
+            context.Master = Source.Project;
             context.ReadMode = EsiContext.XmlReadMode.Default;
             context.FilePath = Source.File.Path;
             context.Language = language;
@@ -1030,7 +1030,7 @@ namespace App.Engine.Codec
                 // least one grid either has no keys or has a key whose Name equals the slot's
                 // name. With zero grids, All is true, so only slots with an empty name are
                 // collected.
-                if (string.IsNullOrEmpty(slot.Name) || !Filters.All(grid => grid.Keys.Count > 0 && grid.Keys.FirstOrDefault(key => key.Name == slot.Name) == null))
+                if (string.IsNullOrEmpty(slot.Name) || !Filters.All(grid => grid.GetCells().Count > 0 && grid.GetCells().FirstOrDefault(key => key.GetKey() == slot.Name) == null))
                     unmatched.Add(slot);
             }
 

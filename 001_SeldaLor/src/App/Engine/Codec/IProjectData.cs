@@ -20,7 +20,7 @@ namespace App.Engine.Codec
         string GetLabel();
 
         [System.Runtime.CompilerServices.SpecialName]
-        byte[] GetPayload();
+        byte[] GetData();
 
         /// <summary>
         /// The payload is replaced as a whole byte array.

@@ -169,21 +169,21 @@ namespace App.Engine.Codec
                 // When the title names a config entry that has data, the slave info's Markers are
                 // replaced by a new one-item list holding that entry's data. Any earlier markers
                 // are dropped.
-                if (Name.GetConfig().GetEntries() != null)
+                if (Name.File.Kind.GetEntries() != null)
                 {
-                    EsiEntry Stp = Name.GetConfig().GetEntries().Find(sConti);
+                    EsiEntry Stp = Name.File.Kind.GetEntries().Find(sConti);
 
-                    if (Stp != null && Stp.Data != null)
+                    if (Stp != null && Stp.Definition != null)
                     {
-                        EsiSlaveInfo amNd = Name.GetSlaveInfo();
+                        EsiSlaveInfo amNd = Name.EsiInfo;
 
                         List<CoeDeviceInfo> Cmds = new List<CoeDeviceInfo>();
                         Cmds.Add(new CoeDeviceInfo()
                         {
-                            Body = Stp.Data
+                            Body = Stp.Definition
                         });
 
-                        amNd.Markers = Cmds;
+                        amNd.Children = Cmds;
                     }
                 }
             }

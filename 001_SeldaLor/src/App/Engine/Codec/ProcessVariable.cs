@@ -15,7 +15,7 @@ namespace App.Engine.Codec
     internal class ProcessVariable
     {
         private uint? mWeight;
-        private Section mOwner;
+        private App.Outline.Section mOwner;
         private List<VariableElement> mItems;
         private List<uint> mCodes;
         private bool mIsEnabled;
@@ -48,7 +48,7 @@ namespace App.Engine.Codec
             this.Codes = new List<uint>();
         }
         
-        public Section Owner
+        public App.Outline.Section Owner
         {
             [System.Runtime.CompilerServices.CompilerGenerated()]
             get
@@ -429,7 +429,7 @@ namespace App.Engine.Codec
             }
             // The bit total is aligned first and then divided by 8 with integer division, so the
             // result is in whole bytes.
-            return (BitAlignment.AlignBits(length) / 8);
+            return (BitAlignment.AlignToByte(length) / 8);
         }
         
         /// <summary>

@@ -54,20 +54,20 @@ namespace App.Ethercat.Configuration
             {
                 // Convert.ToByte throws if the stored slot text is not a whole number from 0 to
                 // 255.
-                slotNumber = Convert.ToByte(infoSlave.Entries[0].a());
+                slotNumber = Convert.ToByte(infoSlave.Entries[0].ValueObject);
             }
             // Slot n's settings object sits at 32768 + (n - 1) * 16, so slot 1 is 32768 and slot 2
             // is 32784. With no index-2 entry, slotNumber stays 0 and the lookup targets 32752.
             var info2048 = configuration.PdoConfigs.FirstOrDefault(x => x.Index == 32768 + (slotNumber - 1) * 16);
-            if(info2048 != null && !string.IsNullOrEmpty(info2048.Entries[0].B()))
+            if(info2048 != null && !string.IsNullOrEmpty(info2048.Entries[0].Value))
             {
                 // The hex text is the whole embedded XML document. Every reader below opens its
                 // own MemoryStream over these bytes, so each scan starts from the first byte.
-                eniData = Topology.ValueConverter.HexToBytes(info2048.Entries[0].B());
+                eniData = Topology.ValueConverter.HexToBytes(info2048.Entries[0].Value);
                 // mainStream is static and is consumed by ParseSlotEntries. It is rebuilt here on
                 // every call so a second sync does not start reading at the end of the stream.
                 mainStream = new MemoryStream(eniData);
-                byte slot = Convert.ToByte(info2048.Entries[4].a());
+                byte slot = Convert.ToByte(info2048.Entries[4].ValueObject);
                 var config = new SlaveConfigReader(configuration.Slave);
                 // This runs before ParseSlotEntries and scans its own stream, so it leaves
                 // mainStream unread.
@@ -80,7 +80,7 @@ namespace App.Ethercat.Configuration
                 var refinfo = configuration.PdoConfigs.FirstOrDefault(x => x.Index == 1);
                 // The entry is only reset to 0 while it still holds the localized marker value, so
                 // any other value the user set is kept.
-                if (refinfo != null && refinfo.Entries[0].B() == Localization.Messages.T())
+                if (refinfo != null && refinfo.Entries[0].Value == Localization.Messages.T())
                 {
                     configuration.SetEntryValue(refinfo.Entries[0], 0, false);
                 }
@@ -753,16 +753,16 @@ namespace App.Ethercat.Configuration
             {
                 // Input mappings sit at 6656 + (slot - 1), so slot 2 is 6657. Entries are only
                 // queued when that mapping exists.
-                var mapping = infoSlave.GetSlaveContext().a().aB().FirstOrDefault(x => x.G() == 6656 + (slot - 1));
+                var mapping = infoSlave.GetSlaveContext().EsiInfo.Markers.FirstOrDefault(x => x.Sequence == 6656 + (slot - 1));
                 if (mapping != null)
                 {
                     var element = new VariableElement();
-                    element.a(name);
-                    element.C(type);
-                    element.a(bits);
+                    element.Name = name;
+                    element.DataType = type;
+                    element.BitLength = bits;
                     // Input entries take 24576 + (slot - 1) * 16 as their object index, so slot 2
                     // gets 24592.
-                    element.A((uint)(24576 + (slot - 1) * 16));
+                    element.Index = (uint)(24576 + (slot - 1) * 16);
 
                     txEntries.Add(max, element); //添加到字典
                 }
@@ -772,14 +772,14 @@ namespace App.Ethercat.Configuration
             {
                 // Output mappings sit at 5632 + (slot - 1), and their entries take 28672 + (slot -
                 // 1) * 16.
-                var mapping = infoSlave.GetSlaveContext().a().aa().FirstOrDefault(x => x.G() == 5632 + (slot - 1));
+                var mapping = infoSlave.GetSlaveContext().EsiInfo.Shapes.FirstOrDefault(x => x.Sequence == 5632 + (slot - 1));
                 if (mapping != null)
                 {
                     var element = new VariableElement();
-                    element.a(name);
-                    element.C(type);
-                    element.a(bits);
-                    element.A((uint) (28672 + (slot - 1) * 16));
+                    element.Name = name;
+                    element.DataType = type;
+                    element.BitLength = bits;
+                    element.Index = (uint) (28672 + (slot - 1) * 16);
                     rxEntries.Add(max, element); //添加到字典
                 }
             }
@@ -797,19 +797,19 @@ namespace App.Ethercat.Configuration
 
                 bool needpadding = false;
 
-                var ogData = infoSlave.GetSlaveContext().a().aB().FirstOrDefault(x => x.G() == 6656 + (slot - 1));
+                var ogData = infoSlave.GetSlaveContext().EsiInfo.Markers.FirstOrDefault(x => x.Sequence == 6656 + (slot - 1));
                 if (ogData != null)
                 {
                     foreach (var item in txEntries.OrderBy(x => x.Key))
                     {
                         // Sequence numbers 1, 2, 3 and so on are assigned here even if the
                         // byte-entry path then discards these entries.
-                        item.Value.A((uint?)index);
+                        item.Value.SubIndex = (uint?)index;
                         index++;
 
                         // A width that is neither 1 nor a multiple of 8 cannot be placed in this
                         // layout. The whole mapping then becomes plain byte entries instead.
-                        if (item.Value.e() != 1 && item.Value.e()%8 != 0)
+                        if (item.Value.BitLength != 1 && item.Value.BitLength%8 != 0)
                         {
                             needpadding = true;
                         }
@@ -835,9 +835,9 @@ namespace App.Ethercat.Configuration
                             needCutPdo += needpadd;
                         }
 
-                        ogData.a().Add(item.Value);
-                        ogData.j();
-                        needCutPdo += item.Value.e();
+                        ogData.Items.Add(item.Value);
+                        ogData.RecomputeWeight();
+                        needCutPdo += item.Value.BitLength;
 
                     }
 
@@ -862,15 +862,15 @@ namespace App.Ethercat.Configuration
          
                 // This follows the same layout rules as BuildTxPdo, applied to the output mapping
                 // and rxEntries.
-                var ogData = infoSlave.GetSlaveContext().a().aa().FirstOrDefault(x => x.G() == 5632 + (slot - 1));
+                var ogData = infoSlave.GetSlaveContext().EsiInfo.Shapes.FirstOrDefault(x => x.Sequence == 5632 + (slot - 1));
                 if (ogData != null)
                 {
                     foreach (var item in rxEntries.OrderBy(x => x.Key))
                     {
-                        item.Value.A((uint?)index);
+                        item.Value.SubIndex = (uint?)index;
                         index++;
 
-                        if(item.Value.e() != 1 && item.Value.e() % 8 !=0)
+                        if(item.Value.BitLength != 1 && item.Value.BitLength % 8 !=0)
                         {
                             needpadding = true;  
                         }  
@@ -892,9 +892,9 @@ namespace App.Ethercat.Configuration
                             needCutPdo += needpadd;
                         }
 
-                        ogData.a().Add(item.Value);
-                        ogData.j();
-                        needCutPdo += item.Value.e();
+                        ogData.Items.Add(item.Value);
+                        ogData.RecomputeWeight();
+                        needCutPdo += item.Value.BitLength;
                     }
 
                     if (needCutPdo < nPdo)
@@ -913,14 +913,14 @@ namespace App.Ethercat.Configuration
             void AddCantCloseEntry(ProcessVariable otData,uint padding)
             {
                 var item = new VariableElement();
-                item.A(0u);
-                item.A((uint?)0);
-                item.a(padding);
-                item.a((string)null);
-                item.C((string)null);
-                item.B(0u);
-                otData.a().Add(item);
-                otData.j();
+                item.Index = 0u;
+                item.SubIndex = (uint?)0;
+                item.BitLength = padding;
+                item.Name = (string)null;
+                item.DataType = (string)null;
+                item.BitOffset = 0u;
+                otData.Items.Add(item);
+                otData.RecomputeWeight();
             }
 
             /// <summary>
@@ -934,17 +934,17 @@ namespace App.Ethercat.Configuration
                 {
                     var item =
                         new VariableElement();
-                    item.a(Localization.Messages.aHP() + index + Localization.Messages.Fw());
-                    item.C(Localization.Messages.er());
-                    item.a(8u);
-                    item.A((uint?)(index + 1));
+                    item.Name = Localization.Messages.aHP() + index + Localization.Messages.Fw();
+                    item.DataType = Localization.Messages.er();
+                    item.BitLength = 8u;
+                    item.SubIndex = (uint?)(index + 1);
                     if (flag)
-                        item.A((uint)(24576 + (slot - 1) * 16));
+                        item.Index = (uint)(24576 + (slot - 1) * 16);
                     else
-                        item.A((uint)(28672 + (slot - 1) * 16));
+                        item.Index = (uint)(28672 + (slot - 1) * 16);
 
-                    otData.a().Add(item);
-                    otData.j();
+                    otData.Items.Add(item);
+                    otData.RecomputeWeight();
                 }
 
             }

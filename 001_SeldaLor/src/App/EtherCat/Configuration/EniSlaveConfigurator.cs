@@ -75,7 +75,7 @@ namespace App.Ethercat.Configuration
 			{
 				// Text containing a space goes through HexToBytes; any other text goes through
 				// HexToBytesSafe.
-				this.LoadFromBytes((text.IndexOf(' ') != -1) ? ValueConverter.HexToBytes(text) : ValueConverter.HexToBytesSafe(text));
+				this.LoadFromBytes((text.IndexOf(' ') != -1) ? Topology.ValueConverter.HexToBytes(text) : Topology.ValueConverter.HexToBytesSafe(text));
 			}
 
 			public void LoadFromBytes(byte[] data)
@@ -301,7 +301,7 @@ namespace App.Ethercat.Configuration
 			{
 				result = true;
 			}
-			else if (this.configuration.CoeDictionary.Assignments.Count > 0)
+			else if (this.configuration.CoeDictionary.ObjectValues.Count > 0)
 			{
 				this.configuration.SetEntryValueByIndex(1u, 1u, Localization.Messages.T(), true);
 				result = true;
@@ -467,7 +467,7 @@ namespace App.Ethercat.Configuration
 					}
 				}
 			}
-			this.configuration.CoeDictionary.Assignments = dictionary2;
+			this.configuration.CoeDictionary.ObjectValues = dictionary2;
 		}
 
 		/// <summary>
@@ -505,14 +505,14 @@ namespace App.Ethercat.Configuration
 			List<CoeCommand> list = new List<CoeCommand>();
 			this.configuration.AddVariablesFromDescription(this.configuration.ActiveDescription, list);
 			this.configuration.ApplyDescription(this.configuration.ActiveDescription);
-			if (!SlaveConfiguration2.ObjectsEqual(this.configuration.Slave.GetSlaveContext().GetConfig().GetMailbox().GetCoe().GetInitCmds(), list))
+			if (!SlaveConfiguration2.ObjectsEqual(this.configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands, list))
 			{
 				this.configuration.RemoveObjects(this.configuration.ActiveDescription);
 				this.configuration.AddObjects(list);
 			}
 			List<uint> list2 = new List<uint>();
 			List<SlaveConfiguration2.DeviceDescriptionLoader.DataTypeDefinition> list3 = new List<SlaveConfiguration2.DeviceDescriptionLoader.DataTypeDefinition>();
-			using (Dictionary<SlaveConfiguration2.CoeObject, SlaveConfiguration2.CoeProperty>.Enumerator enumerator = this.configuration.CoeDictionary.Assignments.GetEnumerator())
+			using (Dictionary<SlaveConfiguration2.CoeObject, SlaveConfiguration2.CoeProperty>.Enumerator enumerator = this.configuration.CoeDictionary.ObjectValues.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -551,17 +551,17 @@ namespace App.Ethercat.Configuration
 			this.configuration.BuildVariables(this.configuration.ActiveDescription, list4, true);
 			this.configuration.AddDataTypeVariables(this.configuration.ActiveDescription, list3, list4, true);
 			List<ProcessVariable> list5 = new List<ProcessVariable>();
-			list5.AddRange(this.configuration.Slave.GetSlaveContext().GetProcessImage().GetInputs());
-			list5.AddRange(this.configuration.Slave.GetSlaveContext().GetProcessImage().GetOutputs());
+			list5.AddRange(this.configuration.Slave.GetSlaveContext().Configuration.TxPdos);
+			list5.AddRange(this.configuration.Slave.GetSlaveContext().Configuration.RxPdos);
 			List<FileHeader> list6 = new List<FileHeader>();
-			list6.AddRange(this.configuration.Slave.GetSlaveContext().GetProcessImage().GetHeaders());
+			list6.AddRange(this.configuration.Slave.GetSlaveContext().Configuration.Headers);
 			// The process image is cleared and refilled only when the generated variables differ
 			// from the current ones.
 			if (!SlaveConfiguration2.ObjectsEqual(list5, list4))
 			{
-				this.configuration.Slave.GetSlaveContext().GetProcessImage().GetInputs().Clear();
-				this.configuration.Slave.GetSlaveContext().GetProcessImage().GetOutputs().Clear();
-				this.configuration.Slave.GetSlaveContext().GetProcessImage().GetHeaders().Clear();
+				this.configuration.Slave.GetSlaveContext().Configuration.TxPdos.Clear();
+				this.configuration.Slave.GetSlaveContext().Configuration.RxPdos.Clear();
+				this.configuration.Slave.GetSlaveContext().Configuration.Headers.Clear();
 				bool flag;
 				// The process image is rebuilt from scratch. The old variables are relinked only
 				// when the slot string changed by growing at its end, or when the new string is a
@@ -581,7 +581,7 @@ namespace App.Ethercat.Configuration
 				}
 				if (flag)
 				{
-					SlaveConfiguration2.LinkVariables(list5, list4, list6, this.configuration.Slave.GetSlaveContext().GetProcessImage().GetHeaders());
+					SlaveConfiguration2.LinkVariables(list5, list4, list6, this.configuration.Slave.GetSlaveContext().Configuration.Headers);
 				}
 				this.configuration.AddVariablesFromDescription(this.configuration.ActiveDescription, list4);
 			}
@@ -610,7 +610,7 @@ namespace App.Ethercat.Configuration
 								SlaveConfiguration2.DeviceDescriptionLoader.DataTypeDefinition dataType = description.FindDataType(var);
 								if (dataType == null)
 								{
-									slave.GetEniDocument().GetEngine().GetLog().AddError(EcEniEngine.EcEniEngineCode.EErrSlaveCfgData, new object[]
+									slave.GetEniDocument().GetAppInstance().EniEngine.Notify(EcEniEngine.EcEniEngineCode.EErrSlaveCfgData, new object[]
 									{
 										slave.Name,
 										var.DataType,
@@ -757,7 +757,7 @@ namespace App.Ethercat.Configuration
 						array4[0] = (byte)((num5 > 255) ? 255 : num5);
 						array4[1] = 0;
 						Array.Copy(array3, 816 * chunk, array4, 2, array4.Length - 2);
-						value = ValueConverter.ToHexString(array4);
+						value = Topology.ValueConverter.ToHexString(array4);
 						// Tracks the bytes still to copy, so the last chunk is sized to the
 						// remainder rather than to a full 816 bytes.
 						num4 -= array4.Length - 2;

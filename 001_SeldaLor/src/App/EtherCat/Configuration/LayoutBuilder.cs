@@ -425,8 +425,8 @@ namespace App.Ethercat.Configuration
 					}
 				}
 			}
-			configuration.ProcessDataLayout.Groups = groups;
-			configuration.ProcessDataLayout.UnassignedGroups = unassigned;
+			configuration.ProcessDataLayout.Inputs = groups;
+			configuration.ProcessDataLayout.Outputs = unassigned;
 		}
 
 		/// <summary>
@@ -457,8 +457,8 @@ namespace App.Ethercat.Configuration
 		/// </summary>
 		public override bool RequiresSync()
 		{
-			configuration.Slave.Definition.ProcessImage.TxPdos.Clear();
-			configuration.Slave.Definition.ProcessImage.RxPdos.Clear();
+			configuration.Slave.GetSlaveContext().EsiInfo.Markers.Clear();
+			configuration.Slave.GetSlaveContext().EsiInfo.Shapes.Clear();
 			// Order matters: the port mappings and diagnostic byte object are added before process
 			// variables and the status object, which needs 6788 to already exist.
 			BuildPdoMappings();
@@ -478,7 +478,7 @@ namespace App.Ethercat.Configuration
 			uint txIndex = 0u;
 			uint rxIndex = 0u;
 			uint elementSize = 0u;
-			foreach (ProcessDataGroup group in configuration.ProcessDataLayout.Groups)
+			foreach (ProcessDataGroup group in configuration.ProcessDataLayout.Inputs)
 			{
 				// Group names are compared with a fixed message to recognize the first group;
 				// renaming a port group to that text would change handling.
@@ -505,20 +505,20 @@ namespace App.Ethercat.Configuration
 							if ((flags & 48u) != 32u)
 							{
 								position++;
-								List<ProcessVariable> txPdos = configuration.Slave.Definition.ProcessImage.TxPdos;
+								List<ProcessVariable> txPdos = configuration.Slave.GetSlaveContext().EsiInfo.Markers;
 								// Each symbol gets its own transmit object 0x1A00 + txIndex, at
 								// object 0x6000 + 16 per index.
 								ProcessVariable pdo = txPdos.FirstOrDefault(p => p.Sequence == 6656u + txIndex);
 								if (pdo == null)
 								{
-									int syncManager = IndexAllocator.Allocate(configuration.Slave.Definition.ProcessImage.SyncManagers, SourceKind.Source4);
+									int syncManager = IndexAllocator.IndexOfUsage(configuration.Slave.GetSlaveContext().EsiInfo.Groups, SourceKind.Source4);
 									pdo = new ProcessVariable(Region.First) { Sequence = 6656u + txIndex, Text = group.Name + Messages.aeY(), IsEnabled = true, RequiredFlag = true };
 									// A non-positive allocator result leaves the object without a
 									// sync manager.
 									if (syncManager > 0)
 									{
 										pdo.MinValue = (uint)syncManager;
-										uint? syncUnit = configuration.Slave.Definition.ProcessImage.GetSyncUnit(pdo.MinValue.Value);
+										uint? syncUnit = configuration.Slave.GetSlaveContext().EsiInfo.FindRuleLimit(pdo.MinValue.Value);
 										if (syncUnit.HasValue)
 										{
 											pdo.MaxValue = syncUnit;
@@ -536,7 +536,7 @@ namespace App.Ethercat.Configuration
 									SubIndex = position
 								};
 								pdo.Items.Add(element);
-								ProcessVariable padded = configuration.Slave.Definition.ProcessImage.TxPdos.FirstOrDefault(p => p.Index == 6656u + txIndex);
+								ProcessVariable padded = configuration.Slave.GetSlaveContext().EsiInfo.Markers.FirstOrDefault(p => p.Sequence == 6656u + txIndex);
 								// An odd count of elements is padded with one more so the object
 								// length stays a whole number of element pairs.
 								if (padded != null && padded.Weight / elementSize % 2u != 0u)
@@ -556,16 +556,16 @@ namespace App.Ethercat.Configuration
 								if ((flags & 48u) == 32u)
 								{
 									position++;
-									List<ProcessVariable> rxPdos = configuration.Slave.Definition.ProcessImage.RxPdos;
+									List<ProcessVariable> rxPdos = configuration.Slave.GetSlaveContext().EsiInfo.Shapes;
 									ProcessVariable pdo = rxPdos.FirstOrDefault(p => p.Sequence == 5632u + rxIndex);
 									if (pdo == null)
 									{
-										int syncManager = IndexAllocator.Allocate(configuration.Slave.Definition.ProcessImage.SyncManagers, SourceKind.Source3);
+										int syncManager = IndexAllocator.IndexOfUsage(configuration.Slave.GetSlaveContext().EsiInfo.Groups, SourceKind.Source3);
 										pdo = new ProcessVariable(Region.Second) { Sequence = 5632u + rxIndex, Text = group.Name + Messages.aFA(), IsEnabled = true, RequiredFlag = true };
 										if (syncManager > 0)
 										{
 											pdo.MinValue = (uint)syncManager;
-											uint? syncUnit = configuration.Slave.Definition.ProcessImage.GetSyncUnit(pdo.MinValue.Value);
+											uint? syncUnit = configuration.Slave.GetSlaveContext().EsiInfo.FindRuleLimit(pdo.MinValue.Value);
 											if (syncUnit.HasValue)
 											{
 												pdo.MaxValue = syncUnit;
@@ -588,7 +588,7 @@ namespace App.Ethercat.Configuration
 						}
 						// Unlike the transmit side, receive padding and rxIndex advance once per
 						// port group, not per symbol.
-						ProcessVariable lastRx = configuration.Slave.Definition.ProcessImage.RxPdos.FirstOrDefault(p => p.Index == 5632u + rxIndex);
+						ProcessVariable lastRx = configuration.Slave.GetSlaveContext().EsiInfo.Shapes.FirstOrDefault(p => p.Sequence == 5632u + rxIndex);
 						if (lastRx != null && lastRx.Weight / elementSize % 2u != 0u)
 						{
 							AddPadding(lastRx, elementSize);
@@ -606,11 +606,11 @@ namespace App.Ethercat.Configuration
 		private void BuildStatusMapping()
 		{
 			uint count = 0u;
-			foreach (ProcessDataGroup group in configuration.ProcessDataLayout.Groups)
+			foreach (ProcessDataGroup group in configuration.ProcessDataLayout.Inputs)
 			{
 				if (!group.IsEnabled && !group.Children[0].PdoConfigs[0].Entries[6].Value.Equals(Messages.T()))
 				{
-					ProcessVariable status = configuration.Slave.Definition.ProcessImage.TxPdos.FirstOrDefault(p => p.Index == 6788u);
+					ProcessVariable status = configuration.Slave.GetSlaveContext().EsiInfo.Markers.FirstOrDefault(p => p.Sequence == 6788u);
 					if (status == null)
 					{
 						// Without object 6788 no status bits are written and the padding step
@@ -643,7 +643,7 @@ namespace App.Ethercat.Configuration
 				count++;
 				padding++;
 			}
-			ProcessVariable last = configuration.Slave.Definition.ProcessImage.TxPdos.FirstOrDefault(p => p.Index == 6788u);
+			ProcessVariable last = configuration.Slave.GetSlaveContext().EsiInfo.Markers.FirstOrDefault(p => p.Sequence == 6788u);
 			// Only reached when object 6788 exists, or when no port qualified.
 			AddPadding(last, padding);
 		}
@@ -669,20 +669,20 @@ namespace App.Ethercat.Configuration
 		private void BuildDiagnosticMapping()
 		{
 			uint count = 0u;
-			foreach (ProcessDataGroup group in configuration.ProcessDataLayout.Groups)
+			foreach (ProcessDataGroup group in configuration.ProcessDataLayout.Inputs)
 			{
 				if (!group.IsEnabled && !group.Children[0].PdoConfigs[0].Entries[6].Value.Equals(Messages.T()))
 				{
-					List<ProcessVariable> txPdos = configuration.Slave.Definition.ProcessImage.TxPdos;
+					List<ProcessVariable> txPdos = configuration.Slave.GetSlaveContext().EsiInfo.Markers;
 					ProcessVariable pdo = txPdos.FirstOrDefault(p => p.Sequence == 6787u);
 					if (pdo == null)
 					{
-						int syncManager = IndexAllocator.Allocate(configuration.Slave.Definition.ProcessImage.SyncManagers, SourceKind.Source4);
+						int syncManager = IndexAllocator.IndexOfUsage(configuration.Slave.GetSlaveContext().EsiInfo.Groups, SourceKind.Source4);
 						pdo = new ProcessVariable(Region.First) { Sequence = 6787u, Text = Messages.aFb(), IsEnabled = true, RequiredFlag = true };
 						if (syncManager > 0)
 						{
 							pdo.MinValue = (uint)syncManager;
-							uint? syncUnit = configuration.Slave.Definition.ProcessImage.GetSyncUnit(pdo.MinValue.Value);
+							uint? syncUnit = configuration.Slave.GetSlaveContext().EsiInfo.FindRuleLimit(pdo.MinValue.Value);
 							if (syncUnit.HasValue)
 							{
 								pdo.MaxValue = syncUnit;
@@ -707,7 +707,7 @@ namespace App.Ethercat.Configuration
 			// give 4 bytes.
 			if (count % 2u != 0u && count != 0u)
 			{
-				ProcessVariable last = configuration.Slave.Definition.ProcessImage.TxPdos.FirstOrDefault(p => p.Index == 6787u);
+				ProcessVariable last = configuration.Slave.GetSlaveContext().EsiInfo.Markers.FirstOrDefault(p => p.Sequence == 6787u);
 				AddPadding(last, 8u);
 			}
 		}
@@ -718,36 +718,34 @@ namespace App.Ethercat.Configuration
 		/// </summary>
 		private void AddPortConfigCommands()
 		{
-			foreach (ProcessDataGroup group in configuration.ProcessDataLayout.Groups)
+			foreach (ProcessDataGroup group in configuration.ProcessDataLayout.Inputs)
 			{
 				if (!group.Name.Equals(Messages.QA()))
 				{
-					foreach (CoeCommand existing in configuration.Slave.Definition.ProcessImage.Mailbox.Coe.InitCommands)
+					foreach (CoeCommand existing in configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands)
 					{
 						// Only the first matching command is removed; the loop breaks at once,
 						// which also avoids changing the list while iterating over it.
-						if (existing.Index == 32768u + 16u * (group.Index - 2u) && existing.SubIndex == 0u)
+						if (existing.GetLengthLimit() == 32768u + 16u * (group.Index - 2u) && existing.GetOffset() == 0u)
 						{
-							configuration.Slave.Definition.ProcessImage.Mailbox.Coe.InitCommands.Remove(existing);
+							configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Remove(existing);
 							break;
 						}
 					}
 					if (!group.Children[0].PdoConfigs[0].Entries[6].Value.Equals(Messages.T()))
 					{
-						CoeCommand command = new CoeCommand
+						CoeCommand command = new CoeCommand();
+						command.SetIsLocked(true);
+						command.SetIsEnabled(true);
+						command.SetSortOrder(1u);
+						command.SetLabel(Messages.aFC() + (group.Index - 2u).ToString() + Messages.aFc());
+						command.SetLengthLimit(32768u + 16u * (group.Index - 2u));
+						command.SetOffset(0u);
+						command.SetPages(new List<BlockKind> { BlockKind.Block2 });
+						command.SetPayload(BuildPortConfigData(group.Children[0].PdoConfigs[0].Entries));
+						if (command.GetData() != null && command.GetData().Length != 0)
 						{
-							Fixed = true,
-							CompleteAccess = true,
-							Ccs = 1u,
-							Comment = Messages.aFC() + (group.Index - 2u).ToString() + Messages.aFc(),
-							Index = 32768u + 16u * (group.Index - 2u),
-							SubIndex = 0u,
-							Transitions = new List<BlockKind> { BlockKind.Block2 },
-							Data = BuildPortConfigData(group.Children[0].PdoConfigs[0].Entries)
-						};
-						if (command.Data != null && command.Data.Length != 0)
-						{
-							configuration.Slave.Definition.ProcessImage.Mailbox.Coe.InitCommands.Add(command);
+							configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Add(command);
 						}
 					}
 				}
@@ -759,36 +757,34 @@ namespace App.Ethercat.Configuration
 		/// </summary>
 		private void AddPortMappingCommands()
 		{
-			foreach (ProcessDataGroup group in configuration.ProcessDataLayout.Groups)
+			foreach (ProcessDataGroup group in configuration.ProcessDataLayout.Inputs)
 			{
 				if (!group.Name.Equals(Messages.QA()))
 				{
 					ParsedConfig parsed = new ParsedConfig();
 					parsed.Load(group.Children[0].PdoConfigs[0].Entries[8].Value);
-					foreach (CoeCommand existing in configuration.Slave.Definition.ProcessImage.Mailbox.Coe.InitCommands)
+					foreach (CoeCommand existing in configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands)
 					{
-						if (existing.Index == 32769u + 16u * (group.Index - 2u) && existing.SubIndex == 0u)
+						if (existing.GetLengthLimit() == 32769u + 16u * (group.Index - 2u) && existing.GetOffset() == 0u)
 						{
-							configuration.Slave.Definition.ProcessImage.Mailbox.Coe.InitCommands.Remove(existing);
+							configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Remove(existing);
 							break;
 						}
 					}
 					if (!group.Children[0].PdoConfigs[0].Entries[6].Value.Equals(Messages.T()))
 					{
-						CoeCommand command = new CoeCommand
+						CoeCommand command = new CoeCommand();
+						command.SetIsLocked(true);
+						command.SetIsEnabled(true);
+						command.SetSortOrder(1u);
+						command.SetLabel(Messages.aFD() + (group.Index - 2u).ToString() + Messages.aFd());
+						command.SetLengthLimit(32769u + 16u * (group.Index - 2u));
+						command.SetOffset(0u);
+						command.SetPages(new List<BlockKind> { BlockKind.Block2 });
+						command.SetPayload(BuildParameterData(parsed, group.Children[0].PdoConfigs[0].Entries, group.Children[2].Children));
+						if (command.GetData() != null && command.GetData().Length != 0)
 						{
-							Fixed = true,
-							CompleteAccess = true,
-							Ccs = 1u,
-							Comment = Messages.aFD() + (group.Index - 2u).ToString() + Messages.aFd(),
-							Index = 32769u + 16u * (group.Index - 2u),
-							SubIndex = 0u,
-							Transitions = new List<BlockKind> { BlockKind.Block2 },
-							Data = BuildParameterData(parsed, group.Children[0].PdoConfigs[0].Entries, group.Children[2].Children)
-						};
-						if (command.Data != null && command.Data.Length != 0)
-						{
-							configuration.Slave.Definition.ProcessImage.Mailbox.Coe.InitCommands.Add(command);
+							configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Add(command);
 						}
 					}
 				}
@@ -801,34 +797,32 @@ namespace App.Ethercat.Configuration
 		/// </summary>
 		private void AddPdoLayoutCommands()
 		{
-			foreach (ProcessDataGroup group in configuration.ProcessDataLayout.Groups)
+			foreach (ProcessDataGroup group in configuration.ProcessDataLayout.Inputs)
 			{
 				if (!group.Name.Equals(Messages.QA()))
 				{
 					ParsedConfig parsed = new ParsedConfig();
 					parsed.Load(group.Children[0].PdoConfigs[0].Entries[8].Value);
-					foreach (CoeCommand existing in configuration.Slave.Definition.ProcessImage.Mailbox.Coe.InitCommands)
+					foreach (CoeCommand existing in configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands)
 					{
-						if (existing.Index == 32770u + 16u * (group.Index - 2u) && existing.SubIndex == 0u)
+						if (existing.GetLengthLimit() == 32770u + 16u * (group.Index - 2u) && existing.GetOffset() == 0u)
 						{
-							configuration.Slave.Definition.ProcessImage.Mailbox.Coe.InitCommands.Remove(existing);
+							configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Remove(existing);
 							break;
 						}
 					}
 					if (!group.Children[0].PdoConfigs[0].Entries[6].Value.Equals(Messages.T()))
 					{
-						CoeCommand command = new CoeCommand
-						{
-							Fixed = true,
-							CompleteAccess = true,
-							Ccs = 1u,
-							Comment = Messages.aFE() + (group.Index - 2u).ToString() + Messages.aFe(),
-							Index = 32770u + 16u * (group.Index - 2u),
-							SubIndex = 0u,
-							Transitions = new List<BlockKind> { BlockKind.Block2 },
-							Data = BuildLayoutData(parsed, group.Children[1].Children)
-						};
-						configuration.Slave.Definition.ProcessImage.Mailbox.Coe.InitCommands.Add(command);
+						CoeCommand command = new CoeCommand();
+						command.SetIsLocked(true);
+						command.SetIsEnabled(true);
+						command.SetSortOrder(1u);
+						command.SetLabel(Messages.aFE() + (group.Index - 2u).ToString() + Messages.aFe());
+						command.SetLengthLimit(32770u + 16u * (group.Index - 2u));
+						command.SetOffset(0u);
+						command.SetPages(new List<BlockKind> { BlockKind.Block2 });
+						command.SetPayload(BuildLayoutData(parsed, group.Children[1].Children));
+						configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Add(command);
 					}
 				}
 			}
@@ -1094,7 +1088,7 @@ namespace App.Ethercat.Configuration
 					return;
 				}
 				// The text is hex; it is turned back into bytes and read line by line.
-				using (StreamReader reader = new StreamReader(new MemoryStream(ValueConverter.HexToBytes(text))))
+				using (StreamReader reader = new StreamReader(new MemoryStream(Topology.ValueConverter.HexToBytes(text))))
 				{
 					int lineNumber = 0;
 					string line;

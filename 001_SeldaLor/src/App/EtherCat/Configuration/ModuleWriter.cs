@@ -1040,15 +1040,15 @@ namespace App.Ethercat.Configuration
                 }
             }
 
-            this.configuration.ProcessDataLayout.A(groups);
-            this.configuration.ProcessDataLayout.a(unassigned);
+            this.configuration.ProcessDataLayout.Inputs = groups;
+            this.configuration.ProcessDataLayout.Outputs = unassigned;
         }
 
         public override bool RequiresSync()
         {
             // Both variable lists are cleared first, so rebuilding never keeps stale elements.
-            this.configuration.Slave.A().a().aB().Clear();
-            this.configuration.Slave.A().a().aa().Clear();
+            this.configuration.Slave.GetSlaveContext().EsiInfo.Markers.Clear();
+            this.configuration.Slave.GetSlaveContext().EsiInfo.Shapes.Clear();
 
             this.AddModuleArrays();
             this.AddNetVariables();
@@ -1074,8 +1074,8 @@ namespace App.Ethercat.Configuration
         {
             // This only runs when the layout has a single top group. It then removes two objects
             // whose indices are fixed.
-            if (this.configuration.ProcessDataLayout.A().Count == 1
-                && this.configuration.ProcessDataLayout.A()[0].Children()[0].PdoConfigs()[1].Entries()[16].Value().Equals(Localization.Messages.T()))
+            if (this.configuration.ProcessDataLayout.Inputs.Count == 1
+                && this.configuration.ProcessDataLayout.Inputs[0].Children[0].PdoConfigs[1].Entries[16].Value.Equals(Localization.Messages.T()))
             {
                 this.configuration.RemoveObject(7218, 2);
                 this.configuration.RemoveObject(7219, 3);
@@ -1394,35 +1394,35 @@ namespace App.Ethercat.Configuration
         private void AddNetVariables()
         {
             uint device = 0;
-            foreach (var group in this.configuration.ProcessDataLayout.A())
+            foreach (var group in this.configuration.ProcessDataLayout.Inputs)
             {
                 // Device counting covers only groups that are not enabled and whose entry 6 does
                 // not match. device is increased before use, so the first element is numbered 1.
-                if (!group.IsEnabled() && !group.Children()[0].PdoConfigs()[0].Entries()[6].Value().Equals(Localization.Messages.T()))
+                if (!group.IsEnabled && !group.Children[0].PdoConfigs[0].Entries[6].Value.Equals(Localization.Messages.T()))
                 {
-                    var variables = this.configuration.Slave.A().a().aB();
-                    var input = variables.FirstOrDefault(v => v.G() == 6786);
-                    var output = variables.FirstOrDefault(v => v.G() == 6787);
+                    var variables = this.configuration.Slave.GetSlaveContext().EsiInfo.Markers;
+                    var input = variables.FirstOrDefault(v => v.Sequence == 6786);
+                    var output = variables.FirstOrDefault(v => v.Sequence == 6787);
 
                     if (input == null)
                     {
-                        int slot = IndexAllocator.A(this.configuration.Slave.A().a().z(), SourceKind.Source4);
+                        int slot = IndexAllocator.IndexOfUsage(this.configuration.Slave.GetSlaveContext().EsiInfo.Groups, SourceKind.Source4);
 
                         input = new ProcessVariable(Region.First);
-                        input.A(6786u);
-                        input.A(Localization.Messages.aFz());
-                        input.A(new bool?(true));
-                        input.A(true);
+                        input.Sequence = 6786u;
+                        input.Text = Localization.Messages.aFz();
+                        input.RequiredFlag = new bool?(true);
+                        input.IsEnabled = true;
 
                         // A slot of 0 or less leaves the variable without an assigned slot and
                         // address.
                         if (slot > 0)
                         {
-                            input.A(new uint?((uint)slot));
-                            var address = this.configuration.Slave.A().a().d(input.D().Value);
+                            input.MinValue = new uint?((uint)slot);
+                            var address = this.configuration.Slave.GetSlaveContext().EsiInfo.FindRuleLimit(input.MinValue.Value);
                             if (address.HasValue)
                             {
-                                input.a(address);
+                                input.MaxValue = address;
                             }
                         }
 
@@ -1431,21 +1431,21 @@ namespace App.Ethercat.Configuration
 
                     if (output == null)
                     {
-                        int slot = IndexAllocator.A(this.configuration.Slave.A().a().z(), SourceKind.Source4);
+                        int slot = IndexAllocator.IndexOfUsage(this.configuration.Slave.GetSlaveContext().EsiInfo.Groups, SourceKind.Source4);
 
                         output = new ProcessVariable(Region.First);
-                        output.A(6787u);
-                        output.A(Localization.Messages.afA());
-                        output.A(new bool?(true));
-                        output.A(true);
+                        output.Sequence = 6787u;
+                        output.Text = Localization.Messages.afA();
+                        output.RequiredFlag = new bool?(true);
+                        output.IsEnabled = true;
 
                         if (slot > 0)
                         {
-                            output.A(new uint?((uint)slot));
-                            var address = this.configuration.Slave.A().a().d(output.D().Value);
+                            output.MinValue = new uint?((uint)slot);
+                            var address = this.configuration.Slave.GetSlaveContext().EsiInfo.FindRuleLimit(output.MinValue.Value);
                             if (address.HasValue)
                             {
-                                output.a(address);
+                                output.MaxValue = address;
                             }
                         }
                         variables.Add(output);
@@ -1454,54 +1454,54 @@ namespace App.Ethercat.Configuration
                     device++;
 
                     VariableElement inputElement = new VariableElement();
-                    inputElement.a(1u);
-                    inputElement.a(Localization.Messages.afa() + device);
-                    inputElement.C(Localization.Messages.eQ());
-                    inputElement.A(0xF103u);
-                    inputElement.A(new uint?(device));
-                    input.a().Add(inputElement);
+                    inputElement.BitLength = 1u;
+                    inputElement.Name = Localization.Messages.afa() + device;
+                    inputElement.DataType = Localization.Messages.eQ();
+                    inputElement.Index = 0xF103u;
+                    inputElement.SubIndex = new uint?(device);
+                    input.Items.Add(inputElement);
 
                     VariableElement outputElement = new VariableElement();
-                    outputElement.a(8u);
-                    outputElement.a(Localization.Messages.afa() + device);
-                    outputElement.C(Localization.Messages.er());
-                    outputElement.A(0xF102u);
-                    outputElement.A(new uint?(device));
-                    output.a().Add(outputElement);
+                    outputElement.BitLength = 8u;
+                    outputElement.Name = Localization.Messages.afa() + device;
+                    outputElement.DataType = Localization.Messages.er();
+                    outputElement.Index = 0xF102u;
+                    outputElement.SubIndex = new uint?(device);
+                    output.Items.Add(outputElement);
                 }
             }
 
-            ProcessVariable inputVariable = this.configuration.Slave.A().a().aB().FirstOrDefault(v => v.G() == 6786);
+            ProcessVariable inputVariable = this.configuration.Slave.GetSlaveContext().EsiInfo.Markers.FirstOrDefault(v => v.Sequence == 6786);
             if (inputVariable != null)
             {
-                if (!this.configuration.ProcessDataLayout.A()[0].Children()[0].PdoConfigs()[1].Entries()[6].Value().Equals(Localization.Messages.T()))
+                if (!this.configuration.ProcessDataLayout.Inputs[0].Children[0].PdoConfigs[1].Entries[6].Value.Equals(Localization.Messages.T()))
                 {
-                    if (inputVariable.i() % 8 != 0)
+                    if (inputVariable.Weight % 8 != 0)
                     {
                         // Pads the input variable up to the next 8-bit boundary. For example, 13
                         // bits get 3 bits of padding, giving 16.
-                        this.AddPadding(inputVariable, 8u - inputVariable.i() % 8u);
+                        this.AddPadding(inputVariable, 8u - inputVariable.Weight % 8u);
                     }
                 }
                 else
                 {
-                    if (inputVariable.i() % 16 != 0)
+                    if (inputVariable.Weight % 16 != 0)
                     {
                         // Pads to a 16-bit boundary instead. For example, 40 bits get 8 bits,
                         // giving 48.
-                        this.AddPadding(inputVariable, 16u - inputVariable.i() % 16u);
+                        this.AddPadding(inputVariable, 16u - inputVariable.Weight % 16u);
                     }
                 }
             }
 
-            ProcessVariable outputVariable = this.configuration.Slave.A().a().aB().FirstOrDefault(v => v.G() == 6787);
-            if (outputVariable != null && this.configuration.ProcessDataLayout.A()[0].Children()[0].PdoConfigs()[1].Entries()[6].Value().Equals(Localization.Messages.T()))
+            ProcessVariable outputVariable = this.configuration.Slave.GetSlaveContext().EsiInfo.Markers.FirstOrDefault(v => v.Sequence == 6787);
+            if (outputVariable != null && this.configuration.ProcessDataLayout.Inputs[0].Children[0].PdoConfigs[1].Entries[6].Value.Equals(Localization.Messages.T()))
             {
-                if (outputVariable.i() % 16 != 0)
+                if (outputVariable.Weight % 16 != 0)
                 {
                     // The output variable is only aligned in the 16-bit case. In the other case it
                     // stays unpadded.
-                    this.AddPadding(outputVariable, 16u - outputVariable.i() % 16u);
+                    this.AddPadding(outputVariable, 16u - outputVariable.Weight % 16u);
                 }
             }
         }
@@ -1511,23 +1511,23 @@ namespace App.Ethercat.Configuration
             uint inputIndex = 0;
             uint outputIndex = 0;
 
-            foreach (var group in this.configuration.ProcessDataLayout.A())
+            foreach (var group in this.configuration.ProcessDataLayout.Inputs)
             {
                 bool used = false;
 
                 // Non-network groups whose entry 6 matches are skipped and do not advance either
                 // index.
-                if (group.Name() != Localization.Messages.MW() &&
-                    group.Children()[0].PdoConfigs()[0].Entries()[6].Value().Equals(Localization.Messages.T()))
+                if (group.Name != Localization.Messages.MW() &&
+                    group.Children[0].PdoConfigs[0].Entries[6].Value.Equals(Localization.Messages.T()))
                 {
                     continue;
                 }
 
-                if (group.IsEnabled())
+                if (group.IsEnabled)
                 {
                     // Enabled groups are only counted when entry 16 matches. That consumes input
                     // index 0 for the switch variables at 6656.
-                    if (group.Children()[0].PdoConfigs()[1].Entries()[16].Value().Equals(Localization.Messages.T()))
+                    if (group.Children[0].PdoConfigs[1].Entries[16].Value.Equals(Localization.Messages.T()))
                     {
                         this.AddSwitchStationVariables(group);
 
@@ -1536,33 +1536,33 @@ namespace App.Ethercat.Configuration
                     continue;
                 }
 
-                if (group.Children()[1].Children() != null)
+                if (group.Children[1].Children != null)
                 {
                     uint number = 1;
 
-                    foreach (var module in group.Children()[1].Children())
+                    foreach (var module in group.Children[1].Children)
                     {
-                        if (module.Children().Count > 1)
+                        if (module.Children.Count > 1)
                         {
                             used = true;
 
-                            var inputs = this.configuration.Slave.A().a().aB();
-                            ProcessVariable variable = inputs.FirstOrDefault(v => v.G() == 6656u + inputIndex);
+                            var inputs = this.configuration.Slave.GetSlaveContext().EsiInfo.Markers;
+                            ProcessVariable variable = inputs.FirstOrDefault(v => v.Sequence == 6656u + inputIndex);
                             if (variable == null)
                             {
-                                int slot = IndexAllocator.A(this.configuration.Slave.A().a().z(), SourceKind.Source4);
+                                int slot = IndexAllocator.IndexOfUsage(this.configuration.Slave.GetSlaveContext().EsiInfo.Groups, SourceKind.Source4);
                                 variable = new ProcessVariable(Region.First);
-                                variable.A(6656u + inputIndex);
-                                variable.A(group.Name() + Localization.Messages.aeY());
-                                variable.A(new bool?(true));
-                                variable.A(true);
+                                variable.Sequence = 6656u + inputIndex;
+                                variable.Text = group.Name + Localization.Messages.aeY();
+                                variable.RequiredFlag = new bool?(true);
+                                variable.IsEnabled = true;
                                 if (slot > 0)
                                 {
-                                    variable.A(new uint?((uint)slot));
-                                    var address = this.configuration.Slave.A().a().d(variable.D().Value);
+                                    variable.MinValue = new uint?((uint)slot);
+                                    var address = this.configuration.Slave.GetSlaveContext().EsiInfo.FindRuleLimit(variable.MinValue.Value);
                                     if (address.HasValue)
                                     {
-                                        variable.a(address);
+                                        variable.MaxValue = address;
                                     }
                                 }
 
@@ -1570,11 +1570,11 @@ namespace App.Ethercat.Configuration
                             }
 
                             uint bits = 0U;
-                            foreach (var item in module.Children())
+                            foreach (var item in module.Children)
                             {
-                                if (!item.Name().Equals(Localization.Messages.De()))
+                                if (!item.Name.Equals(Localization.Messages.De()))
                                 {
-                                    uint length = Convert.ToUInt32(item.PdoConfigs()[0].Entries()[1].ValueObject());
+                                    uint length = Convert.ToUInt32(item.PdoConfigs[0].Entries[1].ValueObject);
                                     // Only codes 0 to 3 add 8, 16, 32 or 64 bits. Any other code
                                     // adds nothing.
                                     switch (length)
@@ -1592,26 +1592,26 @@ namespace App.Ethercat.Configuration
                             }
 
                             VariableElement element = new VariableElement();
-                            element.a(bits);
-                            element.a(Localization.Messages.afB() + number);
+                            element.BitLength = bits;
+                            element.Name = Localization.Messages.afB() + number;
                             // The type text embeds the last byte index. For example, 24 bits gives
                             // bits / 8 - 1 = 2. If bits is 0, the unsigned result wraps to
                             // 4294967295.
-                            element.C(Localization.Messages.OB() + (uint)(bits / 8 - 1) + Localization.Messages.aez());
+                            element.DataType = Localization.Messages.OB() + (uint)(bits / 8 - 1) + Localization.Messages.aez();
                             // Each used group gets its own 16-index block. For example, inputIndex
                             // 2 gives 24576 + 32 = 24608.
-                            element.A(24576u + 16u * inputIndex);
-                            element.A(new uint?(number));
+                            element.Index = 24576u + 16u * inputIndex;
+                            element.SubIndex = new uint?(number);
 
                             // In the 16-bit mode the element size is forced to 64 bits, whatever
                             // bits were summed above.
-                            if (this.configuration.ProcessDataLayout.A()[0].Children()[0].PdoConfigs()[1].Entries()[6].Value().Equals(Localization.Messages.T()))
+                            if (this.configuration.ProcessDataLayout.Inputs[0].Children[0].PdoConfigs[1].Entries[6].Value.Equals(Localization.Messages.T()))
                             {
-                                element.a(64u);
-                                element.C(Localization.Messages.afb());
+                                element.BitLength = 64u;
+                                element.DataType = Localization.Messages.afb();
                             }
 
-                            variable.a().Add(element);
+                            variable.Items.Add(element);
                         }
 
                         number++;
@@ -1623,33 +1623,33 @@ namespace App.Ethercat.Configuration
                 if (used) inputIndex++;
                 used = false;
 
-                if (group.Children()[2].Children() != null)
+                if (group.Children[2].Children != null)
                 {
                     uint number = 1;
 
-                    foreach (var module in group.Children()[2].Children())
+                    foreach (var module in group.Children[2].Children)
                     {
-                        if (module.Children().Count > 1)
+                        if (module.Children.Count > 1)
                         {
                             used = true;
 
-                            var outputs = this.configuration.Slave.A().a().aa();
-                            ProcessVariable variable = outputs.FirstOrDefault(v => v.G() == 5632u + outputIndex);
+                            var outputs = this.configuration.Slave.GetSlaveContext().EsiInfo.Shapes;
+                            ProcessVariable variable = outputs.FirstOrDefault(v => v.Sequence == 5632u + outputIndex);
                             if (variable == null)
                             {
-                                int slot = IndexAllocator.A(this.configuration.Slave.A().a().z(), SourceKind.Source3);
+                                int slot = IndexAllocator.IndexOfUsage(this.configuration.Slave.GetSlaveContext().EsiInfo.Groups, SourceKind.Source3);
                                 variable = new ProcessVariable(Region.Second);
-                                variable.A(5632u + outputIndex);
-                                variable.A(group.Name() + Localization.Messages.afC());
-                                variable.A(new bool?(true));
-                                variable.A(true);
+                                variable.Sequence = 5632u + outputIndex;
+                                variable.Text = group.Name + Localization.Messages.afC();
+                                variable.RequiredFlag = new bool?(true);
+                                variable.IsEnabled = true;
                                 if (slot > 0)
                                 {
-                                    variable.A(new uint?((uint)slot));
-                                    var address = this.configuration.Slave.A().a().d(variable.D().Value);
+                                    variable.MinValue = new uint?((uint)slot);
+                                    var address = this.configuration.Slave.GetSlaveContext().EsiInfo.FindRuleLimit(variable.MinValue.Value);
                                     if (address.HasValue)
                                     {
-                                        variable.a(address);
+                                        variable.MaxValue = address;
                                     }
                                 }
 
@@ -1657,11 +1657,11 @@ namespace App.Ethercat.Configuration
                             }
 
                             uint bits = 0U;
-                            foreach (var item in module.Children())
+                            foreach (var item in module.Children)
                             {
-                                if (!item.Name().Equals(Localization.Messages.De()))
+                                if (!item.Name.Equals(Localization.Messages.De()))
                                 {
-                                    uint length = Convert.ToUInt32(item.PdoConfigs()[0].Entries()[1].ValueObject());
+                                    uint length = Convert.ToUInt32(item.PdoConfigs[0].Entries[1].ValueObject);
                                     switch (length)
                                     {
                                         case 0:
@@ -1677,20 +1677,20 @@ namespace App.Ethercat.Configuration
                             }
 
                             VariableElement element = new VariableElement();
-                            element.a(bits);
-                            element.a(Localization.Messages.afc() + number);
-                            element.C(Localization.Messages.OB() + (uint)(bits / 8 - 1) + Localization.Messages.aez());
+                            element.BitLength = bits;
+                            element.Name = Localization.Messages.afc() + number;
+                            element.DataType = Localization.Messages.OB() + (uint)(bits / 8 - 1) + Localization.Messages.aez();
                             // The output blocks are 16 apart from 28672. For example, outputIndex
                             // 1 gives 28688.
-                            element.A(28672u + 16u * outputIndex);
-                            element.A(new uint?(number));
+                            element.Index = 28672u + 16u * outputIndex;
+                            element.SubIndex = new uint?(number);
 
-                            if (this.configuration.ProcessDataLayout.A()[0].Children()[0].PdoConfigs()[1].Entries()[6].Value().Equals(Localization.Messages.T()))
+                            if (this.configuration.ProcessDataLayout.Inputs[0].Children[0].PdoConfigs[1].Entries[6].Value.Equals(Localization.Messages.T()))
                             {
-                                element.a(64u);
-                                element.C(Localization.Messages.afb());
+                                element.BitLength = 64u;
+                                element.DataType = Localization.Messages.afb();
                             }
-                            variable.a().Add(element);
+                            variable.Items.Add(element);
                         }
 
                         number++;
@@ -1708,44 +1708,44 @@ namespace App.Ethercat.Configuration
             station.Children[0].PdoConfigs[1].Entries[18].IsEnabled = true;
             station.Children[0].PdoConfigs[1].Entries[19].IsEnabled = true;
 
-            List<ProcessVariable> inputs = this.configuration.Slave.A().a().aB();
-            List<ProcessVariable> outputs = this.configuration.Slave.A().a().aa();
+            List<ProcessVariable> inputs = this.configuration.Slave.GetSlaveContext().EsiInfo.Markers;
+            List<ProcessVariable> outputs = this.configuration.Slave.GetSlaveContext().EsiInfo.Shapes;
 
-            ProcessVariable input = inputs.FirstOrDefault(v => v.G() == 6656);
-            ProcessVariable output = outputs.FirstOrDefault(v => v.G() == 5632);
+            ProcessVariable input = inputs.FirstOrDefault(v => v.Sequence == 6656);
+            ProcessVariable output = outputs.FirstOrDefault(v => v.Sequence == 5632);
 
             if (input == null)
             {
-                int slot = IndexAllocator.A(this.configuration.Slave.A().a().z(), SourceKind.Source4);
+                int slot = IndexAllocator.IndexOfUsage(this.configuration.Slave.GetSlaveContext().EsiInfo.Groups, SourceKind.Source4);
 
                 if (station.Children[0].PdoConfigs[1].Entries[19].Value.Equals(Localization.Messages.T()))
                 {
                     // Clears bit 1 (mask 253 = 0b11111101) of the byte at the allocated slot,
                     // leaving the other bits as they are. The slot is used as an index before the
                     // slot > 0 check below, so a slot of 0 is still written to here.
-                    this.configuration.Slave.A().a().z()[slot].A((byte)(
-                        this.configuration.Slave.A().a().z()[slot].c() & 253)); // 将第1位置清0
+                    this.configuration.Slave.GetSlaveContext().EsiInfo.Groups[slot].ControlRegister = (byte)(
+                        this.configuration.Slave.GetSlaveContext().EsiInfo.Groups[slot].ControlRegister & 253); // 将第1位置清0
                 }
                 else
                 {
                     // Sets bit 1 (OR 2) of the byte at the allocated slot, keeping the other bits.
                     // This is the opposite branch to the clear above.
-                    this.configuration.Slave.A().a().z()[slot].A((byte)(
-                        this.configuration.Slave.A().a().z()[slot].c() | 2)); // 将第1位置1
+                    this.configuration.Slave.GetSlaveContext().EsiInfo.Groups[slot].ControlRegister = (byte)(
+                        this.configuration.Slave.GetSlaveContext().EsiInfo.Groups[slot].ControlRegister | 2); // 将第1位置1
                 }
 
                 input = new ProcessVariable(Region.First);
-                input.A(6656u);
-                input.A(Localization.Messages.afD());
-                input.A(new bool?(true));
-                input.A(true);
+                input.Sequence = 6656u;
+                input.Text = Localization.Messages.afD();
+                input.RequiredFlag = new bool?(true);
+                input.IsEnabled = true;
                 if (slot > 0)
                 {
-                    input.A(new uint?((uint)slot));
-                    var address = this.configuration.Slave.A().a().d(input.D().Value);
+                    input.MinValue = new uint?((uint)slot);
+                    var address = this.configuration.Slave.GetSlaveContext().EsiInfo.FindRuleLimit(input.MinValue.Value);
                     if (address.HasValue)
                     {
-                        input.a(address);
+                        input.MaxValue = address;
                     }
                 }
 
@@ -1754,31 +1754,31 @@ namespace App.Ethercat.Configuration
 
             if (output == null)
             {
-                int slot = IndexAllocator.A(this.configuration.Slave.A().a().z(), SourceKind.Source3);
+                int slot = IndexAllocator.IndexOfUsage(this.configuration.Slave.GetSlaveContext().EsiInfo.Groups, SourceKind.Source3);
 
                 if (station.Children[0].PdoConfigs[1].Entries[19].Value.Equals(Localization.Messages.T()))
                 {
-                    this.configuration.Slave.A().a().z()[slot].A((byte)(
-                        this.configuration.Slave.A().a().z()[slot].c() & 253)); // 将第1位置清0
+                    this.configuration.Slave.GetSlaveContext().EsiInfo.Groups[slot].ControlRegister = (byte)(
+                        this.configuration.Slave.GetSlaveContext().EsiInfo.Groups[slot].ControlRegister & 253); // 将第1位置清0
                 }
                 else
                 {
-                    this.configuration.Slave.A().a().z()[slot].A((byte)(
-                        this.configuration.Slave.A().a().z()[slot].c() | 2)); // 将第1位置1
+                    this.configuration.Slave.GetSlaveContext().EsiInfo.Groups[slot].ControlRegister = (byte)(
+                        this.configuration.Slave.GetSlaveContext().EsiInfo.Groups[slot].ControlRegister | 2); // 将第1位置1
                 }
 
                 output = new ProcessVariable(Region.Second);
-                output.A(5632u);
-                output.A(Localization.Messages.afd());
-                output.A(new bool?(true));
-                output.A(true);
+                output.Sequence = 5632u;
+                output.Text = Localization.Messages.afd();
+                output.RequiredFlag = new bool?(true);
+                output.IsEnabled = true;
                 if (slot > 0)
                 {
-                    output.A(new uint?((uint)slot));
-                    var address = this.configuration.Slave.A().a().d(output.D().Value);
+                    output.MinValue = new uint?((uint)slot);
+                    var address = this.configuration.Slave.GetSlaveContext().EsiInfo.FindRuleLimit(output.MinValue.Value);
                     if (address.HasValue)
                     {
-                        output.a(address);
+                        output.MaxValue = address;
                     }
                 }
 
@@ -1788,68 +1788,68 @@ namespace App.Ethercat.Configuration
             {
                 {
                     var element = new VariableElement();
-                    element.a(16u);
-                    element.a(Localization.Messages.afE());
-                    element.C(Localization.Messages.afe());
-                    element.A(24576u);
-                    element.A(new uint?(1u));
+                    element.BitLength = 16u;
+                    element.Name = Localization.Messages.afE();
+                    element.DataType = Localization.Messages.afe();
+                    element.Index = 24576u;
+                    element.SubIndex = new uint?(1u);
 
-                    input.a().Add(element);
+                    input.Items.Add(element);
                 }
 
                 {
                     var element = new VariableElement();
-                    element.a(16u);
-                    element.a(Localization.Messages.afE());
-                    element.C(Localization.Messages.afe());
-                    element.A(28672u);
-                    element.A(new uint?(1u));
+                    element.BitLength = 16u;
+                    element.Name = Localization.Messages.afE();
+                    element.DataType = Localization.Messages.afe();
+                    element.Index = 28672u;
+                    element.SubIndex = new uint?(1u);
 
-                    output.a().Add(element);
+                    output.Items.Add(element);
                 }
 
                 {
                     var element = new VariableElement();
-                    element.a(16u);
-                    element.a(Localization.Messages.afF());
-                    element.C(Localization.Messages.afe());
-                    element.A(24576u);
-                    element.A(new uint?(2u));
+                    element.BitLength = 16u;
+                    element.Name = Localization.Messages.afF();
+                    element.DataType = Localization.Messages.afe();
+                    element.Index = 24576u;
+                    element.SubIndex = new uint?(2u);
 
-                    input.a().Add(element);
+                    input.Items.Add(element);
                 }
 
                 {
                     var element = new VariableElement();
-                    element.a(16u);
-                    element.a(Localization.Messages.afF());
-                    element.C(Localization.Messages.afe());
-                    element.A(28672u);
-                    element.A(new uint?(2u));
+                    element.BitLength = 16u;
+                    element.Name = Localization.Messages.afF();
+                    element.DataType = Localization.Messages.afe();
+                    element.Index = 28672u;
+                    element.SubIndex = new uint?(2u);
 
-                    output.a().Add(element);
+                    output.Items.Add(element);
                 }
 
                 {
                     var element = new VariableElement();
-                    element.a(16u);
-                    element.a(Localization.Messages.aff());
-                    element.C(Localization.Messages.afe());
-                    element.A(24576u);
-                    element.A(new uint?(3u));
+                    element.BitLength = 16u;
+                    element.Name = Localization.Messages.aff();
+                    element.DataType = Localization.Messages.afe();
+                    element.Index = 24576u;
+                    element.SubIndex = new uint?(3u);
 
-                    input.a().Add(element);
+                    input.Items.Add(element);
                 }
 
                 {
                     var element = new VariableElement();
-                    element.a(16u);
-                    element.a(Localization.Messages.afG());
-                    element.C(Localization.Messages.afe());
-                    element.A(28672u);
-                    element.A(new uint?(3u));
+                    element.BitLength = 16u;
+                    element.Name = Localization.Messages.afG();
+                    element.DataType = Localization.Messages.afe();
+                    element.Index = 28672u;
+                    element.SubIndex = new uint?(3u);
 
-                    output.a().Add(element);
+                    output.Items.Add(element);
                 }
             }
 
@@ -1863,13 +1863,13 @@ namespace App.Ethercat.Configuration
             {
                 {
                     var element = new VariableElement();
-                    element.a(80u);
-                    element.a(Localization.Messages.afg() + i);
-                    element.C(Localization.Messages.afH());
-                    element.A(24576u);
-                    element.A(new uint?(subIndex));
+                    element.BitLength = 80u;
+                    element.Name = Localization.Messages.afg() + i;
+                    element.DataType = Localization.Messages.afH();
+                    element.Index = 24576u;
+                    element.SubIndex = new uint?(subIndex);
 
-                    input.a().Add(element);
+                    input.Items.Add(element);
                     subIndex++;
                 }
             }
@@ -1880,13 +1880,13 @@ namespace App.Ethercat.Configuration
             {
                 {
                     var element = new VariableElement();
-                    element.a(80u);
-                    element.a(Localization.Messages.afh() + i);
-                    element.C(Localization.Messages.afH());
-                    element.A(28672u);
-                    element.A(new uint?(subIndex));
+                    element.BitLength = 80u;
+                    element.Name = Localization.Messages.afh() + i;
+                    element.DataType = Localization.Messages.afH();
+                    element.Index = 28672u;
+                    element.SubIndex = new uint?(subIndex);
 
-                    output.a().Add(element);
+                    output.Items.Add(element);
                     subIndex++;
                 }
             }
@@ -1896,11 +1896,11 @@ namespace App.Ethercat.Configuration
         {
             uint station = 0;
 
-            foreach (var group in this.configuration.ProcessDataLayout.A())
+            foreach (var group in this.configuration.ProcessDataLayout.Inputs)
             {
-                if (group.IsEnabled())
+                if (group.IsEnabled)
                 {
-                    if (group.Children()[0].PdoConfigs()[1].Entries()[16].Value().Equals(Localization.Messages.T()))
+                    if (group.Children[0].PdoConfigs[1].Entries[16].Value.Equals(Localization.Messages.T()))
                     {
                         // Enabled stations whose entry 16 matches still use up a station number.
                         // This keeps the numbering in step with AddStationCommands and
@@ -1911,44 +1911,44 @@ namespace App.Ethercat.Configuration
                     continue;
                 }
 
-                if (!group.Children()[0].PdoConfigs()[0].Entries()[6].Value().Equals(Localization.Messages.T()))
+                if (!group.Children[0].PdoConfigs[0].Entries[6].Value.Equals(Localization.Messages.T()))
                 {
                     station++;
 
                     {
                         var command = new CoeCommand();
-                        command.A(true);
-                        command.a(true);
-                        command.A(1u);
-                        command.A(Localization.Messages.afI() + (station - 1) + Localization.Messages.afi());
+                        command.SetIsLocked(true);
+                        command.SetIsEnabled(true);
+                        command.SetSortOrder(1u);
+                        command.SetLabel(Localization.Messages.afI() + (station - 1) + Localization.Messages.afi());
                         // Each station's commands are 16 apart. For example, station 3 gives 32774
                         // + 32 = 32806, and its output command 32776 + 32 = 32808.
-                        command.a(32774u + 16u * (station - 1));
-                        command.B(0u);
-                        command.A(new List<BlockKind> { BlockKind.Block2 });
-                        command.A(this.BuildBufferTable(group.Children()[1].Children()));
+                        command.SetLengthLimit(32774u + 16u * (station - 1));
+                        command.SetOffset(0u);
+                        command.SetPages(new List<BlockKind> { BlockKind.Block2 });
+                        command.SetPayload(this.BuildBufferTable(group.Children[1].Children));
 
                         // A command is only queued when its table is non-empty.
-                        if (command.B() != null && command.B().Length != 0)
+                        if (command.GetData() != null && command.GetData().Length != 0)
                         {
-                            this.configuration.Slave.A().a().ab().c().e().Add(command);
+                            this.configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Add(command);
                         }
                     }
 
                     {
                         var command = new CoeCommand();
-                        command.A(true);
-                        command.a(true);
-                        command.A(1u);
-                        command.A(Localization.Messages.afJ() + (station - 1) + Localization.Messages.afj());
-                        command.a(32776u + 16u * (station - 1));
-                        command.B(0u);
-                        command.A(new List<BlockKind> { BlockKind.Block2 });
-                        command.A(this.BuildBufferTable(group.Children()[2].Children()));
+                        command.SetIsLocked(true);
+                        command.SetIsEnabled(true);
+                        command.SetSortOrder(1u);
+                        command.SetLabel(Localization.Messages.afJ() + (station - 1) + Localization.Messages.afj());
+                        command.SetLengthLimit(32776u + 16u * (station - 1));
+                        command.SetOffset(0u);
+                        command.SetPages(new List<BlockKind> { BlockKind.Block2 });
+                        command.SetPayload(this.BuildBufferTable(group.Children[2].Children));
 
-                        if (command.B() != null && command.B().Length != 0)
+                        if (command.GetData() != null && command.GetData().Length != 0)
                         {
-                            this.configuration.Slave.A().a().ab().c().e().Add(command);
+                            this.configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Add(command);
                         }
                     }
                 }
@@ -1959,28 +1959,28 @@ namespace App.Ethercat.Configuration
         {
             uint station = 0;
 
-            foreach (var group in this.configuration.ProcessDataLayout.A())
+            foreach (var group in this.configuration.ProcessDataLayout.Inputs)
             {
-                if (group.IsEnabled())
+                if (group.IsEnabled)
                 {
-                    if (group.Children()[0].PdoConfigs()[1].Entries()[16].Value().Equals(Localization.Messages.T()))
+                    if (group.Children[0].PdoConfigs[1].Entries[16].Value.Equals(Localization.Messages.T()))
                     {
                         station++;
 
                         {
                             var command = new CoeCommand();
-                            command.A(true);
-                            command.a(true);
-                            command.A(1u);
-                            command.A(Localization.Messages.afK());
-                            command.a(32768u);
-                            command.B(0u);
-                            command.A(new List<BlockKind> { BlockKind.Block2 });
-                            command.A(this.BuildNetworkBlock(group.Children()[0].PdoConfigs()[1].Entries()));
+                            command.SetIsLocked(true);
+                            command.SetIsEnabled(true);
+                            command.SetSortOrder(1u);
+                            command.SetLabel(Localization.Messages.afK());
+                            command.SetLengthLimit(32768u);
+                            command.SetOffset(0u);
+                            command.SetPages(new List<BlockKind> { BlockKind.Block2 });
+                            command.SetPayload(this.BuildNetworkBlock(group.Children[0].PdoConfigs[1].Entries));
 
-                            if (command.B() != null && command.B().Length != 0)
+                            if (command.GetData() != null && command.GetData().Length != 0)
                             {
-                                this.configuration.Slave.A().a().ab().c().e().Add(command);
+                                this.configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Add(command);
                             }
                         }
 
@@ -1990,26 +1990,26 @@ namespace App.Ethercat.Configuration
                     continue;
                 }
 
-                if (!group.Children()[0].PdoConfigs()[0].Entries()[6].Value().Equals(Localization.Messages.T()))
+                if (!group.Children[0].PdoConfigs[0].Entries[6].Value.Equals(Localization.Messages.T()))
                 {
                     station++;
 
                     {
                         var command = new CoeCommand();
-                        command.A(true);
-                        command.a(true);
-                        command.A(1u);
-                        command.A(Localization.Messages.afk() + (station - 1) + Localization.Messages.aFc());
+                        command.SetIsLocked(true);
+                        command.SetIsEnabled(true);
+                        command.SetSortOrder(1u);
+                        command.SetLabel(Localization.Messages.afk() + (station - 1) + Localization.Messages.aFc());
                         // The first normal station shares 32768 with the network-station command
                         // when both exist, since station - 1 is 0.
-                        command.a(32768u + 16u * (station - 1));
-                        command.B(0u);
-                        command.A(new List<BlockKind> { BlockKind.Block2 });
-                        command.A(this.BuildAddressBlock(group.Children()[0].PdoConfigs()[0].Entries()));
+                        command.SetLengthLimit(32768u + 16u * (station - 1));
+                        command.SetOffset(0u);
+                        command.SetPages(new List<BlockKind> { BlockKind.Block2 });
+                        command.SetPayload(this.BuildAddressBlock(group.Children[0].PdoConfigs[0].Entries));
 
-                        if (command.B() != null && command.B().Length != 0)
+                        if (command.GetData() != null && command.GetData().Length != 0)
                         {
-                            this.configuration.Slave.A().a().ab().c().e().Add(command);
+                            this.configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Add(command);
                         }
                     }
                 }
@@ -2028,18 +2028,18 @@ namespace App.Ethercat.Configuration
             if (station.Children.Count > 1 && station.Children[1].Children.Count > 0)
             {
                 var command = new CoeCommand();
-                command.A(true);
-                command.a(true);
-                command.A(1u);
-                command.A(Localization.Messages.afL());
-                command.a(32769u);
-                command.B(0u);
-                command.A(new List<BlockKind> { BlockKind.Block2 });
-                command.A(this.BuildModuleTable(station.Children[1].Children));
+                command.SetIsLocked(true);
+                command.SetIsEnabled(true);
+                command.SetSortOrder(1u);
+                command.SetLabel(Localization.Messages.afL());
+                command.SetLengthLimit(32769u);
+                command.SetOffset(0u);
+                command.SetPages(new List<BlockKind> { BlockKind.Block2 });
+                command.SetPayload(this.BuildModuleTable(station.Children[1].Children));
 
-                if (command.B() != null && command.B().Length != 0)
+                if (command.GetData() != null && command.GetData().Length != 0)
                 {
-                    this.configuration.Slave.A().a().ab().c().e().Add(command);
+                    this.configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Add(command);
                 }
             }
         }
@@ -2223,28 +2223,28 @@ namespace App.Ethercat.Configuration
             VariableElement padding = new VariableElement();
             // A padding element has zero index, zero sub-index and null name and type text. Only
             // its bit length matters.
-            padding.A(0u);
-            padding.A(new uint?(0u));
-            padding.a(bits);
-            padding.a((string)null);
-            padding.C((string)null);
-            padding.B(0u);
-            variable.a().Add(padding);
+            padding.Index = 0u;
+            padding.SubIndex = new uint?(0u);
+            padding.BitLength = bits;
+            padding.Name = (string)null;
+            padding.DataType = (string)null;
+            padding.BitOffset = 0u;
+            variable.Items.Add(padding);
 
             // This is called after the padding element is added, so whatever it recomputes
             // includes the padding.
-            variable.j();
+            variable.RecomputeWeight();
         }
 
         private void AddDataProviderCommands()
         {
             uint station = 0;
 
-            foreach (var group in this.configuration.ProcessDataLayout.A())
+            foreach (var group in this.configuration.ProcessDataLayout.Inputs)
             {
-                if (group.IsEnabled())
+                if (group.IsEnabled)
                 {
-                    if (group.Children()[0].PdoConfigs()[1].Entries()[16].Value().Equals(Localization.Messages.T()))
+                    if (group.Children[0].PdoConfigs[1].Entries[16].Value.Equals(Localization.Messages.T()))
                     {
                         station++;
                     }
@@ -2252,27 +2252,27 @@ namespace App.Ethercat.Configuration
                     continue;
                 }
 
-                if (!group.Children()[0].PdoConfigs()[0].Entries()[6].Value().Equals(Localization.Messages.T()))
+                if (!group.Children[0].PdoConfigs[0].Entries[6].Value.Equals(Localization.Messages.T()))
                 {
                     station++;
 
-                    if (group.Children()[3].Children().Count != 0)
+                    if (group.Children[3].Children.Count != 0)
                     {
                         var command = new CoeCommand();
-                        command.A(true);
-                        command.a(true);
-                        command.A(1u);
-                        command.A(Localization.Messages.afl() + (station - 1) + Localization.Messages.afM());
+                        command.SetIsLocked(true);
+                        command.SetIsEnabled(true);
+                        command.SetSortOrder(1u);
+                        command.SetLabel(Localization.Messages.afl() + (station - 1) + Localization.Messages.afM());
                         // Offset 3 within each station's 16-index block. For example, station 1
                         // gives 32771.
-                        command.a(32771u + 16u * (station - 1));
-                        command.B(0u);
-                        command.A(new List<BlockKind> { BlockKind.Block2 });
-                        command.A(this.BuildDataProviderTable(group.Children()[3].Children()));
+                        command.SetLengthLimit(32771u + 16u * (station - 1));
+                        command.SetOffset(0u);
+                        command.SetPages(new List<BlockKind> { BlockKind.Block2 });
+                        command.SetPayload(this.BuildDataProviderTable(group.Children[3].Children));
 
-                        if (command.B() != null && command.B().Length != 0)
+                        if (command.GetData() != null && command.GetData().Length != 0)
                         {
-                            this.configuration.Slave.A().a().ab().c().e().Add(command);
+                            this.configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Add(command);
                         }
                     }
                 }

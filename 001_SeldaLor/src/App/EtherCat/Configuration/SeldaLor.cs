@@ -249,7 +249,7 @@ namespace Topology
                 }
                 EngineSession engine = this.device.GetProjectFile();
                 OdReader reader = new OdReader(slave.GetEniSlave());
-                Folder folder = reader.ReadFolder(withDefaultMapping);
+                Folder folder = reader.BuildDictionary(withDefaultMapping);
                 if (folder == null)
                 {
                     return null;
@@ -373,6 +373,7 @@ namespace Topology
 
 namespace App.SlaveConfiguration
 {
+    using App.Outline;
     using Topology;
 
     internal class TopologyNode : FileRecord
@@ -407,7 +408,7 @@ namespace App.SlaveConfiguration
         /// </summary>
         public override string ToString()
         {
-            return string.Format(Localization.Messages.TopologyNodeFormat(), base.Key(), this.Name(), this.Segments().Count);
+            return string.Format(Localization.Messages.TopologyNodeFormat(), base.Key, this.Name, this.Segments.Count);
         }
 
         /// <summary>
@@ -416,7 +417,7 @@ namespace App.SlaveConfiguration
         /// </summary>
         public override void Validate()
         {
-            foreach (KeyValuePair<uint, Segment> entry in this.Segments())
+            foreach (KeyValuePair<uint, Segment> entry in this.Segments)
             {
                 entry.Value.IsValid();
             }
@@ -443,29 +444,29 @@ namespace App.SlaveConfiguration
             {
                 return;
             }
-            base.Key(record.Key());
-            this.Name(record.Name());
-            this.Size(record.Size());
-            foreach (KeyValuePair<uint, Segment> entry in record.Segments())
+            base.Key = record.Key;
+            this.Name = record.Name;
+            this.Size = record.Size;
+            foreach (KeyValuePair<uint, Segment> entry in record.Segments)
             {
                 ChildNode child = new ChildNode(this);
                 child.CopyFrom(entry.Value);
-                this.Segments().Add(entry.Key, child);
+                this.Segments.Add(entry.Key, child);
                 // With withDefaultMapping set and two or more source segments, the default entry
                 // is added right after the first segment is copied, and the method then returns.
                 // For example, a record with three segments yields the first segment plus the
                 // default entry. A record with a single segment gets no default entry.
-                if (withDefaultMapping && record.Segments().Count > 1)
+                if (withDefaultMapping && record.Segments.Count > 1)
                 {
                     // The default entry has no parent node, and zero alignment and length. It is
                     // keyed by its offset, 1, so Add throws if the first copied segment already
                     // uses key 1.
                     ChildNode defaultNode = new ChildNode(null);
-                    defaultNode.Alignment(0u);
-                    defaultNode.Length(0u);
-                    defaultNode.Description(Localization.Messages.DefaultMappingName());
-                    defaultNode.Offset(1u);
-                    this.Segments().Add(((Segment)defaultNode).Offset(), defaultNode);
+                    defaultNode.Alignment = 0u;
+                    defaultNode.Length = 0u;
+                    defaultNode.Description = Localization.Messages.DefaultMappingName();
+                    ((Segment)defaultNode).Offset = 1u;
+                    this.Segments.Add(((Segment)defaultNode).Offset, defaultNode);
                     return;
                 }
             }
@@ -492,8 +493,8 @@ namespace App.SlaveConfiguration
         public ChildNode(TopologyNode parent)
         {
             this.SetParent(parent);
-            this.Header(new PropertyValue());
-            this.Flags(new FileFlags());
+            this.Header = new PropertyValue();
+            this.Flags = new FileFlags();
         }
 
         public override bool IsValid()
@@ -510,13 +511,13 @@ namespace App.SlaveConfiguration
             {
                 return;
             }
-            this.Offset(source.Offset());
-            this.Description(source.Description());
-            this.Length(source.Length());
-            this.Labels(source.Labels());
-            this.Alignment(source.Alignment());
-            this.Header(source.Header());
-            this.Flags(source.Flags());
+            base.Offset = source.Offset;
+            this.Description = source.Description;
+            this.Length = source.Length;
+            this.Labels = source.Labels;
+            this.Alignment = source.Alignment;
+            this.Header = source.Header;
+            this.Flags = source.Flags;
         }
 
         public override bool TryRead(out uint value, out string text)

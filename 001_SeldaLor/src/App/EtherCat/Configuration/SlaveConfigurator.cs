@@ -45,7 +45,7 @@ namespace App.Ethercat.Configuration
         {
             // The catalogue is loaded again only when the project language differs from the one
             // loaded last.
-            EsiLoader.Instance.LoadEsi(slaveConfiguration.Slave.GetEniDocument().Project.Language);
+            EsiLoader.Instance.LoadEsi(slaveConfiguration.Slave.GetEniDocument().GetAppInstance().LanguageTag);
             slaveConfiguration.ValidationFlags.Add(SlaveConfiguration2.ConfigFlag.Standard);
             slaveConfiguration.ValidationFlags.Add(SlaveConfiguration2.ConfigFlag.Mapped);
             slaveConfiguration.ValidationFlags.Add(SlaveConfiguration2.ConfigFlag.Unchecked);
@@ -53,7 +53,7 @@ namespace App.Ethercat.Configuration
             // The 256 placeholder definitions are added only when index 0x1000 is absent, so a
             // second call does not add them again. Each holds two disabled 32-bit entries, at
             // subindexes 0 and 1, which store the chosen module's vendor and product numbers.
-            if (slaveConfiguration.ActiveDescription.Pdos.All(pdo => pdo.Index != 0x1000))
+            if (slaveConfiguration.ActiveDescription.PdoDefinitions.All(pdo => pdo.Index != 0x1000))
             {
                 for (uint i = 0; i < 256; i++)
                 {
@@ -85,7 +85,7 @@ namespace App.Ethercat.Configuration
                         Unit = Localization.Messages.EmptyText(),
                         IsEnabled = false
                     });
-                    slaveConfiguration.ActiveDescription.Pdos.Add(pdo);
+                    slaveConfiguration.ActiveDescription.PdoDefinitions.Add(pdo);
                 }
             }
             return true;
@@ -199,7 +199,7 @@ namespace App.Ethercat.Configuration
                 if (snapshot.Values.ContainsKey(key))
                     assignments.Add(coeObject, snapshot.Values[key]);
             }
-            slaveConfiguration.CoeDictionary.Assignments = assignments;
+            slaveConfiguration.CoeDictionary.ObjectValues = assignments;
         }
 
         public override bool RequiresSync()
@@ -213,7 +213,7 @@ namespace App.Ethercat.Configuration
             string modeValue = slaveConfiguration.GetEntryValueByIndex(1, 1);
             if (modeValue != null && modeValue.Equals(Localization.Messages.CoeModeValue()))
             {
-                List<CoeCommand> initCommands = slaveConfiguration.Slave.GetSlaveContext().Configuration.InitCommands;
+                List<CoeCommand> initCommands = slaveConfiguration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands;
                 // Existing start-up commands are cleared before they are rebuilt, so running this
                 // again replaces the list instead of appending duplicates.
                 initCommands.Clear();
@@ -223,33 +223,29 @@ namespace App.Ethercat.Configuration
                 // first command is written, because i == 0 is tested first.
                 for (int i = 0; i < commandCount + 1; i++)
                 {
-                    CoeCommand command = new CoeCommand
-                    {
-                        Fixed = true,
-                        Index = 0x4012,
-                        SubIndex = (uint)(i + 1),
-                        Ccs = 2,
-                        Data = i == 0 ? new byte[] { 0x60, 0x04 } : i == commandCount ? new byte[] { 0x01, 0x82 } : new byte[] { 0x02, 0x82 },
-                        Comment = i == 0 ? Localization.Messages.FirstCommandComment() : String.Format(Localization.Messages.CommandCommentFormat(), i),
-                        CompleteAccess = false
-                    };
-                    command.Transitions.Add(BlockKind.Block2);
+                    CoeCommand command = new CoeCommand();
+                    command.SetIsLocked(true);
+                    command.SetLengthLimit(0x4012);
+                    command.SetOffset((uint)(i + 1));
+                    command.SetSortOrder(2);
+                    command.SetPayload(i == 0 ? new byte[] { 0x60, 0x04 } : i == commandCount ? new byte[] { 0x01, 0x82 } : new byte[] { 0x02, 0x82 });
+                    command.SetLabel(i == 0 ? Localization.Messages.FirstCommandComment() : String.Format(Localization.Messages.CommandCommentFormat(), i));
+                    command.SetIsEnabled(false);
+                    command.GetPages().Add(BlockKind.Block2);
                     initCommands.Add(command);
                 }
 
                 // The subindex 0 command is added after all numbered ones, so it is sent last in
                 // the same transition.
-                CoeCommand finalCommand = new CoeCommand
-                {
-                    Fixed = true,
-                    Index = 0x4012,
-                    SubIndex = 0,
-                    Ccs = 2,
-                    Data = new byte[] { 0x04 },
-                    Comment = Localization.Messages.FinalCommandComment(),
-                    CompleteAccess = false
-                };
-                finalCommand.Transitions.Add(BlockKind.Block2);
+                CoeCommand finalCommand = new CoeCommand();
+                finalCommand.SetIsLocked(true);
+                finalCommand.SetLengthLimit(0x4012);
+                finalCommand.SetOffset(0);
+                finalCommand.SetSortOrder(2);
+                finalCommand.SetPayload(new byte[] { 0x04 });
+                finalCommand.SetLabel(Localization.Messages.FinalCommandComment());
+                finalCommand.SetIsEnabled(false);
+                finalCommand.GetPages().Add(BlockKind.Block2);
                 initCommands.Add(finalCommand);
             }
 
@@ -263,7 +259,7 @@ namespace App.Ethercat.Configuration
             // are handed out in that order, not in slot order, and modules with equal Flags keep
             // the order of the assignments.
             SortedDictionary<uint, List<EsiLoader.SyncManager2>> syncManagersByFlags = new SortedDictionary<uint, List<EsiLoader.SyncManager2>>();
-            foreach (KeyValuePair<CoeObject, CoeProperty> assignment in slaveConfiguration.CoeDictionary.Assignments)
+            foreach (KeyValuePair<CoeObject, CoeProperty> assignment in slaveConfiguration.CoeDictionary.ObjectValues)
             {
                 uint vendorId = uint.Parse(assignment.Value.Segments[0]);
                 uint productId = uint.Parse(assignment.Value.Segments[1]);
@@ -394,16 +390,16 @@ namespace App.Ethercat.Configuration
 
                     XPathNavigator node = current.SelectSingleNode(Localization.Messages.FlagsElement());
                     if (node != null)
-                        mapping.Flags = EniFileWriter.ParseUInt(null, node);
+                        mapping.Flags = EniFileWriter.ReadUInt(null, node);
                     node = current.SelectSingleNode(Localization.Messages.NameElement());
                     if (node != null)
                         mapping.Name = EniFileWriter.GetLocalizedText(current, Localization.Messages.NameElement(), language);
                     node = current.SelectSingleNode(Localization.Messages.SyncManagerElement());
                     if (node != null)
-                        mapping.SyncManagerIndex = EniFileWriter.ParseUInt(null, node);
+                        mapping.SyncManagerIndex = EniFileWriter.ReadUInt(null, node);
                     node = current.SelectSingleNode(Localization.Messages.CountElement());
                     if (node != null)
-                        mapping.Count = EniFileWriter.ParseUInt(null, node);
+                        mapping.Count = EniFileWriter.ReadUInt(null, node);
 
                     List<PdoEntry2> entries = new List<PdoEntry2>();
                     node = current.SelectSingleNode(Localization.Messages.EntriesElement());
@@ -436,13 +432,13 @@ namespace App.Ethercat.Configuration
                             // Only a direction value of 1 marks an output. Every other value
                             // counts as input.
                             if (entryNode != null)
-                                entry.IsOutput = EniFileWriter.ParseUInt(null, entryNode) == 1;
+                                entry.IsOutput = EniFileWriter.ReadUInt(null, entryNode) == 1;
                             entryNode = entryCurrent.SelectSingleNode(Localization.Messages.BitLengthElement());
                             if (entryNode != null)
-                                entry.BitLength = EniFileWriter.ParseUInt(null, entryNode);
+                                entry.BitLength = EniFileWriter.ReadUInt(null, entryNode);
                             entryNode = entryCurrent.SelectSingleNode(Localization.Messages.BitOffsetElement());
                             if (entryNode != null)
-                                entry.BitOffset = EniFileWriter.ParseUInt(null, entryNode);
+                                entry.BitOffset = EniFileWriter.ReadUInt(null, entryNode);
                             entryNode = entryCurrent.SelectSingleNode(Localization.Messages.InfoElement());
                             if (entryNode != null)
                                 entry.Comment = entryNode.Value;
@@ -476,11 +472,11 @@ namespace App.Ethercat.Configuration
 
                     XPathNavigator node = current.SelectSingleNode(Localization.Messages.InfoElement());
                     if (node != null)
-                        syncManager.VendorId = EniFileWriter.ParseUInt(null, node);
+                        syncManager.VendorId = EniFileWriter.ReadUInt(null, node);
                     node = current.SelectSingleNode(Localization.Messages.ProductElement());
                     if (node != null)
                     {
-                        syncManager.ProductId = EniFileWriter.ParseUInt(null, node);
+                        syncManager.ProductId = EniFileWriter.ReadUInt(null, node);
                         string fixedAddress = node.GetAttribute(Localization.Messages.FixedAddressAttribute(), Localization.Messages.EmptyText());
                         // A fixed address, when set, keeps the module out of the slot choices.
                         if (!String.IsNullOrEmpty(fixedAddress))
@@ -494,22 +490,22 @@ namespace App.Ethercat.Configuration
                         syncManager.Label = EniFileWriter.GetLocalizedText(current, Localization.Messages.NameElement(), language);
                     node = current.SelectSingleNode(Localization.Messages.FlagsValueElement());
                     if (node != null)
-                        syncManager.Flags = EniFileWriter.ParseUInt(null, node);
+                        syncManager.Flags = EniFileWriter.ReadUInt(null, node);
                     node = current.SelectSingleNode(Localization.Messages.ObjectElement());
                     if (node != null)
                         syncManager.Owner = node.Value;
                     node = current.SelectSingleNode(Localization.Messages.LengthElement());
                     if (node != null)
-                        syncManager.Length = EniFileWriter.ParseUInt(null, node);
+                        syncManager.Length = EniFileWriter.ReadUInt(null, node);
                     node = current.SelectSingleNode(Localization.Messages.PriorityElement());
                     if (node != null)
-                        syncManager.Priority = EniFileWriter.ParseUInt(null, node);
+                        syncManager.Priority = EniFileWriter.ReadUInt(null, node);
                     node = current.SelectSingleNode(Localization.Messages.ExtraTextElement());
                     if (node != null)
                         syncManager.ExtraText = node.Value;
                     node = current.SelectSingleNode(Localization.Messages.ElementCountElement());
                     if (node != null)
-                        syncManager.ElementCount = EniFileWriter.ParseUInt(null, node);
+                        syncManager.ElementCount = EniFileWriter.ReadUInt(null, node);
 
                     List<ExtraAttribute> extras = new List<ExtraAttribute>();
                     node = current.SelectSingleNode(Localization.Messages.ExtrasElement());
@@ -534,7 +530,7 @@ namespace App.Ethercat.Configuration
                         {
                             XPathNavigator extraNode = node.SelectSingleNode(extraName);
                             if (extraNode != null)
-                                extras.Add(new ExtraAttribute { Name = extraName, Value = EniFileWriter.ParseUInt(null, extraNode) });
+                                extras.Add(new ExtraAttribute { Name = extraName, Value = EniFileWriter.ReadUInt(null, extraNode) });
                         }
                     }
                     syncManager.Extras = extras.ToArray();
@@ -571,7 +567,7 @@ namespace App.Ethercat.Configuration
                         deviceObject.Description = EniFileWriter.GetLocalizedText(current, Localization.Messages.LocalizedTextElement(), language);
                     node = current.SelectSingleNode(Localization.Messages.BitSizeElement());
                     if (node != null)
-                        deviceObject.BitSize = EniFileWriter.ParseUInt(null, node);
+                        deviceObject.BitSize = EniFileWriter.ReadUInt(null, node);
                     node = current.SelectSingleNode(Localization.Messages.DefaultValueElement());
                     if (node != null)
                         deviceObject.DefaultValue = node.Value;
@@ -636,11 +632,11 @@ namespace App.Ethercat.Configuration
 
                         // When no sync manager index above 0 is found, the variable keeps no sync
                         // manager or sync unit.
-                        int syncManagerIndex = IndexAllocator.GetSyncManagerIndex(slave.GetSlaveContext().EsiInfo.SyncManagers, direction == 0 ? SourceKind.Source4 : SourceKind.Source3);
+                        int syncManagerIndex = IndexAllocator.IndexOfUsage(slave.GetSlaveContext().EsiInfo.Groups, direction == 0 ? SourceKind.Source4 : SourceKind.Source3);
                         if (syncManagerIndex > 0)
                         {
                             variable.MinValue = (uint)syncManagerIndex;
-                            uint? syncUnit = slave.GetSlaveContext().EsiInfo.GetSyncUnit(variable.MinValue.Value);
+                            uint? syncUnit = slave.GetSlaveContext().EsiInfo.FindRuleLimit(variable.MinValue.Value);
                             if (syncUnit.HasValue)
                                 variable.MaxValue = syncUnit;
                         }
@@ -733,11 +729,11 @@ namespace App.Ethercat.Configuration
                     ProhibitedFlag = false
                 };
 
-                int syncManagerIndex = IndexAllocator.GetSyncManagerIndex(slave.GetSlaveContext().EsiInfo.SyncManagers, region == Region.First ? SourceKind.Source4 : SourceKind.Source3);
+                int syncManagerIndex = IndexAllocator.IndexOfUsage(slave.GetSlaveContext().EsiInfo.Groups, region == Region.First ? SourceKind.Source4 : SourceKind.Source3);
                 if (syncManagerIndex > 0)
                 {
                     variable.MinValue = (uint)syncManagerIndex;
-                    uint? syncUnit = slave.GetSlaveContext().EsiInfo.GetSyncUnit(variable.MinValue.Value);
+                    uint? syncUnit = slave.GetSlaveContext().EsiInfo.FindRuleLimit(variable.MinValue.Value);
                     if (syncUnit.HasValue)
                         variable.MaxValue = syncUnit;
                 }

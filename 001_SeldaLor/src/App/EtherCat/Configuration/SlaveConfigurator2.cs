@@ -37,7 +37,7 @@ namespace App.Ethercat.Configuration
          {
             return true;
          }
-         else if (this.configuration.CoeDictionary.Mappings.Count > 0)
+         else if (this.configuration.CoeDictionary.ObjectValues.Count > 0)
          {
             // Persisting the flag means the next check finds it directly.
             this.configuration.SetEntryValueByIndex(1U, 1U, Messages.EnabledValue, true);
@@ -232,7 +232,7 @@ namespace App.Ethercat.Configuration
             }
          }
 
-         this.configuration.CoeDictionary.Mappings = mappings;
+         this.configuration.CoeDictionary.ObjectValues = mappings;
       }
 
       /// <summary>
@@ -276,7 +276,7 @@ namespace App.Ethercat.Configuration
 
          // Startup commands are replaced only when they differ, so unchanged configurations are
          // not rewritten.
-         if (!SlaveConfiguration2.ObjectsEqual(this.configuration.Slave.GetSlaveContext().Mailbox.CoE.InitCmds.Commands, commands))
+         if (!SlaveConfiguration2.ObjectsEqual(this.configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands, commands))
          {
             this.configuration.RemoveObjects(this.configuration.ActiveDescription);
             this.configuration.AddObjects(commands);
@@ -285,7 +285,7 @@ namespace App.Ethercat.Configuration
          List<uint> slots = new List<uint>();
          List<SlaveConfiguration2.DeviceDescriptionLoader.DataTypeDefinition> definitions = new List<SlaveConfiguration2.DeviceDescriptionLoader.DataTypeDefinition>();
 
-         foreach (KeyValuePair<SlaveConfiguration2.CoeObject, SlaveConfiguration2.CoeProperty> mapping in this.configuration.CoeDictionary.Mappings)
+         foreach (KeyValuePair<SlaveConfiguration2.CoeObject, SlaveConfiguration2.CoeProperty> mapping in this.configuration.CoeDictionary.ObjectValues)
          {
             uint index = uint.Parse(mapping.Value.Segments[0]);
             uint subIndex = uint.Parse(mapping.Value.Segments[1]);
@@ -321,19 +321,19 @@ namespace App.Ethercat.Configuration
          variables.RemoveAll(variable => variable.Weight == 0U);
 
          List<App.Engine.Codec.ProcessVariable> existingVariables = new List<App.Engine.Codec.ProcessVariable>();
-         existingVariables.AddRange(this.configuration.Slave.GetSlaveContext().ProcessData.Inputs);
-         existingVariables.AddRange(this.configuration.Slave.GetSlaveContext().ProcessData.Outputs);
+         existingVariables.AddRange(this.configuration.Slave.GetSlaveContext().Configuration.TxPdos);
+         existingVariables.AddRange(this.configuration.Slave.GetSlaveContext().Configuration.RxPdos);
 
          List<App.Diagnostics.FileHeader> existingHeaders = new List<App.Diagnostics.FileHeader>();
-         existingHeaders.AddRange(this.configuration.Slave.GetSlaveContext().ProcessData.Headers);
+         existingHeaders.AddRange(this.configuration.Slave.GetSlaveContext().Configuration.Headers);
 
          // The process data are cleared and rebuilt only when the variable set changed. Existing
          // variables and headers were copied beforehand so links can still be restored.
          if (!SlaveConfiguration2.ObjectsEqual(existingVariables, variables))
          {
-            this.configuration.Slave.GetSlaveContext().ProcessData.Inputs.Clear();
-            this.configuration.Slave.GetSlaveContext().ProcessData.Outputs.Clear();
-            this.configuration.Slave.GetSlaveContext().ProcessData.Headers.Clear();
+            this.configuration.Slave.GetSlaveContext().Configuration.TxPdos.Clear();
+            this.configuration.Slave.GetSlaveContext().Configuration.RxPdos.Clear();
+            this.configuration.Slave.GetSlaveContext().Configuration.Headers.Clear();
 
             bool keepLinks = false;
 
@@ -350,7 +350,7 @@ namespace App.Ethercat.Configuration
 
             if (keepLinks)
             {
-               SlaveConfiguration2.LinkVariables(existingVariables, variables, existingHeaders, this.configuration.Slave.GetSlaveContext().ProcessData.Headers);
+               SlaveConfiguration2.LinkVariables(existingVariables, variables, existingHeaders, this.configuration.Slave.GetSlaveContext().Configuration.Headers);
             }
 
             this.configuration.AddVariablesFromDescription(this.configuration.ActiveDescription, variables);
@@ -481,7 +481,7 @@ namespace App.Ethercat.Configuration
             {
                // Unknown data types are reported and skipped, so one bad variable doesn't stop
                // collection.
-               slave.GetEniDocument().Engine.Diagnostics.Report(EcEniEngine.EcEniEngineCode.EErrSlaveCfgData, new object[] { slave.Name, variable.DataType, variable.Name });
+               slave.GetEniDocument().GetAppInstance().EniEngine.Notify(EcEniEngine.EcEniEngineCode.EErrSlaveCfgData, new object[] { slave.Name, variable.DataType, variable.Name });
                continue;
             }
 

@@ -586,16 +586,16 @@ namespace App.Ethercat.Configuration
             // Activate relies on index 1 being among the definitions. Otherwise rootGroups stays
             // empty and BuildProcessVariables fails on element [0]. root.Children() is also filled
             // only then, so any later channel branch indexes an empty list.
-            configuration.ProcessDataLayout.A(rootGroups);
-            configuration.ProcessDataLayout.a(unassignedGroups);
+            configuration.ProcessDataLayout.Inputs = rootGroups;
+            configuration.ProcessDataLayout.Outputs = unassignedGroups;
         }
 
         public override bool RequiresSync()
         {
             // Both variable lists are cleared before they are rebuilt, so repeated syncs never
             // stack duplicate elements. Variables with ids 5632 and 6656 are then created anew.
-            configuration.Slave.A().a().aB().Clear();
-            configuration.Slave.A().a().aa().Clear();
+            configuration.Slave.GetSlaveContext().EsiInfo.Markers.Clear();
+            configuration.Slave.GetSlaveContext().EsiInfo.Shapes.Clear();
 
             BuildProcessVariables();
 
@@ -609,42 +609,42 @@ namespace App.Ethercat.Configuration
 
         private void BuildProcessVariables()
         {
-            var root = configuration.ProcessDataLayout.A()[0];
+            var root = configuration.ProcessDataLayout.Inputs[0];
 
-            if (root.Children()[1].Children() != null)
+            if (root.Children[1].Children != null)
             {
                 uint number = 1;
 
-                foreach (var group in root.Children()[1].Children())
+                foreach (var group in root.Children[1].Children)
                 {
                     // A channel group always holds its "De" subgroup. More than one child means at
                     // least one sub-group from index 12289 upward was attached, which is the only
                     // case that produces a variable element.
-                    if (group.Children().Count > 1)
+                    if (group.Children.Count > 1)
                     {
-                        var variables = configuration.Slave.A().a().aa();
-                        var variable = variables.FirstOrDefault(x => x.G() == 5632);
+                        var variables = configuration.Slave.GetSlaveContext().EsiInfo.Shapes;
+                        var variable = variables.FirstOrDefault(x => x.Sequence == 5632);
 
                         if (variable == null)
                         {
-                            int allocated = IndexAllocator.A(configuration.Slave.A().a().z(), SourceKind.Source3);
+                            int allocated = IndexAllocator.IndexOfUsage(configuration.Slave.GetSlaveContext().EsiInfo.Groups, SourceKind.Source3);
                             variable = new ProcessVariable(Region.Second);
-                            variable.A(5632u);
-                            variable.A(root.Name() + Localization.Messages.afC());
-                            variable.A((bool?)true);
-                            variable.A(true);
+                            variable.Sequence = 5632u;
+                            variable.Text = root.Name + Localization.Messages.afC();
+                            variable.RequiredFlag = (bool?)true;
+                            variable.IsEnabled = true;
 
                             // The variable gets an index and an offset only when the allocator
                             // returns a positive number. Otherwise it is added without them.
                             if (allocated > 0)
                             {
-                                variable.A((uint?)(uint)allocated);
+                                variable.MinValue = (uint?)(uint)allocated;
 
-                                uint? offset = configuration.Slave.A().a().d(variable.D().Value);
+                                uint? offset = configuration.Slave.GetSlaveContext().EsiInfo.FindRuleLimit(variable.MinValue.Value);
 
                                 if (offset != null)
                                 {
-                                    variable.a(offset);
+                                    variable.MaxValue = offset;
                                 }
                             }
                             variables.Add(variable);
@@ -652,13 +652,13 @@ namespace App.Ethercat.Configuration
 
                         uint bitSize = 0;
 
-                        foreach (var child in group.Children())
+                        foreach (var child in group.Children)
                         {
-                            if (!child.Name().Equals(Localization.Messages.De()))
+                            if (!child.Name.Equals(Localization.Messages.De()))
                             {
                                 // Entry 1 is a size code where 0, 1, 2 and 3 mean 8, 16, 32 and 64
                                 // bits. Any other code adds nothing.
-                                uint sizeCode = Convert.ToUInt32(child.PdoConfigs()[0].Entries()[1].ValueObject());
+                                uint sizeCode = Convert.ToUInt32(child.PdoConfigs[0].Entries[1].ValueObject);
 
                                 switch (sizeCode)
                                 {
@@ -679,14 +679,14 @@ namespace App.Ethercat.Configuration
                         }
 
                         var element = new VariableElement();
-                        element.a(bitSize);
-                        element.a(Localization.Messages.afB() + number);
+                        element.BitLength = bitSize;
+                        element.Name = Localization.Messages.afB() + number;
                         // For example, 24 bits gives 24/8 - 1 = 2 as the upper array bound. If
                         // bitSize is 0, the uint subtraction wraps to 4294967295.
-                        element.C(string.Concat(Localization.Messages.OB(), bitSize / 8u - 1u, Localization.Messages.aez()));
-                        element.A(28672u);
-                        element.A((uint?)number);
-                        variable.a().Add(element);
+                        element.DataType = string.Concat(Localization.Messages.OB(), bitSize / 8u - 1u, Localization.Messages.aez());
+                        element.Index = 28672u;
+                        element.SubIndex = (uint?)number;
+                        variable.Items.Add(element);
                     }
 
                     // The number advances for every channel group, including those that get no
@@ -695,35 +695,35 @@ namespace App.Ethercat.Configuration
                 }
             }
 
-            if (root.Children()[2].Children() != null)
+            if (root.Children[2].Children != null)
             {
                 uint number = 1;
 
-                foreach (var group in root.Children()[2].Children())
+                foreach (var group in root.Children[2].Children)
                 {
-                    if (group.Children().Count > 1)
+                    if (group.Children.Count > 1)
                     {
-                        var variables = configuration.Slave.A().a().aB();
-                        var variable = variables.FirstOrDefault(x => x.G() == 6656);
+                        var variables = configuration.Slave.GetSlaveContext().EsiInfo.Markers;
+                        var variable = variables.FirstOrDefault(x => x.Sequence == 6656);
 
                         if (variable == null)
                         {
-                            int allocated = IndexAllocator.A(configuration.Slave.A().a().z(), SourceKind.Source4);
+                            int allocated = IndexAllocator.IndexOfUsage(configuration.Slave.GetSlaveContext().EsiInfo.Groups, SourceKind.Source4);
                             variable = new ProcessVariable(Region.First);
-                            variable.A(6656u);
-                            variable.A(root.Name() + Localization.Messages.aeY());
-                            variable.A((bool?)true);
-                            variable.A(true);
+                            variable.Sequence = 6656u;
+                            variable.Text = root.Name + Localization.Messages.aeY();
+                            variable.RequiredFlag = (bool?)true;
+                            variable.IsEnabled = true;
 
                             if (allocated > 0)
                             {
-                                variable.A((uint?)(uint)allocated);
+                                variable.MinValue = (uint?)(uint)allocated;
 
-                                uint? offset = configuration.Slave.A().a().d(variable.D().Value);
+                                uint? offset = configuration.Slave.GetSlaveContext().EsiInfo.FindRuleLimit(variable.MinValue.Value);
 
                                 if (offset != null)
                                 {
-                                    variable.a(offset);
+                                    variable.MaxValue = offset;
                                 }
                             }
 
@@ -732,11 +732,11 @@ namespace App.Ethercat.Configuration
 
                         uint bitSize = 0;
 
-                        foreach (var child in group.Children())
+                        foreach (var child in group.Children)
                         {
-                            if (!child.Name().Equals(Localization.Messages.De()))
+                            if (!child.Name.Equals(Localization.Messages.De()))
                             {
-                                uint sizeCode = Convert.ToUInt32(child.PdoConfigs()[0].Entries()[1].ValueObject());
+                                uint sizeCode = Convert.ToUInt32(child.PdoConfigs[0].Entries[1].ValueObject);
 
                                 switch (sizeCode)
                                 {
@@ -757,24 +757,24 @@ namespace App.Ethercat.Configuration
                         }
 
                         var element = new VariableElement();
-                        element.a(bitSize);
-                        element.a(Localization.Messages.afc() + number);
-                        element.C(string.Concat(Localization.Messages.OB(), bitSize / 8u - 1u, Localization.Messages.aez()));
-                        element.A(24576u);
-                        element.A((uint?)number);
+                        element.BitLength = bitSize;
+                        element.Name = Localization.Messages.afc() + number;
+                        element.DataType = string.Concat(Localization.Messages.OB(), bitSize / 8u - 1u, Localization.Messages.aez());
+                        element.Index = 24576u;
+                        element.SubIndex = (uint?)number;
 
                         // This overwrites the array type set just above. Inputs of 8 bits or fewer
                         // use the single-value type instead of an array.
                         if (bitSize > 8)
                         {
-                            element.C(string.Concat(Localization.Messages.OB(), bitSize / 8u - 1u, Localization.Messages.aez()));
+                            element.DataType = string.Concat(Localization.Messages.OB(), bitSize / 8u - 1u, Localization.Messages.aez());
                         }
                         else
                         {
-                            element.C(Localization.Messages.afm());
+                            element.DataType = Localization.Messages.afm();
                         }
 
-                        variable.a().Add(element);
+                        variable.Items.Add(element);
                     }
 
                     number++;
@@ -784,61 +784,61 @@ namespace App.Ethercat.Configuration
 
         private void BuildInitCommands()
         {
-            var root = configuration.ProcessDataLayout.A()[0];
+            var root = configuration.ProcessDataLayout.Inputs[0];
 
             // At most one existing command for each mapping table is removed before the new one is
             // added. The loop breaks right after Remove so the enumeration of the modified list
             // never continues.
-            foreach (var command in configuration.Slave.A().a().ab().c().e())
+            foreach (var command in configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands)
             {
-                if (command.E() == 32774 && command.f() == 0)
+                if (command.GetLengthLimit() == 32774 && command.GetOffset() == 0)
                 {
-                    configuration.Slave.A().a().ab().c().e().Remove(command);
+                    configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Remove(command);
 
                     break;
                 }
             }
 
-            foreach (var command in configuration.Slave.A().a().ab().c().e())
+            foreach (var command in configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands)
             {
-                if (command.E() == 32776 && command.f() == 0)
+                if (command.GetLengthLimit() == 32776 && command.GetOffset() == 0)
                 {
-                    configuration.Slave.A().a().ab().c().e().Remove(command);
+                    configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Remove(command);
 
                     break;
                 }
             }
 
             var outputCommand = new CoeCommand();
-            outputCommand.A(true);
-            outputCommand.a(true);
-            outputCommand.A(1u);
-            outputCommand.A(Localization.Messages.afN());
-            outputCommand.a(32774u);
-            outputCommand.B(0u);
-            outputCommand.A(new List<BlockKind> { BlockKind.Block2 });
-            outputCommand.A(BuildMappingData(root.Children()[1].Children()));
+            outputCommand.SetIsLocked(true);
+            outputCommand.SetIsEnabled(true);
+            outputCommand.SetSortOrder(1u);
+            outputCommand.SetLabel(Localization.Messages.afN());
+            outputCommand.SetLengthLimit(32774u);
+            outputCommand.SetOffset(0u);
+            outputCommand.SetPages(new List<BlockKind> { BlockKind.Block2 });
+            outputCommand.SetPayload(BuildMappingData(root.Children[1].Children));
 
             // The command is added only when table data came back. Because BuildMappingData always
             // writes the count, this condition holds even for an empty group list.
-            if (outputCommand.B() != null && outputCommand.B().Length != 0)
+            if (outputCommand.GetData() != null && outputCommand.GetData().Length != 0)
             {
-                configuration.Slave.A().a().ab().c().e().Add(outputCommand);
+                configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Add(outputCommand);
             }
 
             var inputCommand = new CoeCommand();
-            inputCommand.A(true);
-            inputCommand.a(true);
-            inputCommand.A(1u);
-            inputCommand.A(Localization.Messages.afn());
-            inputCommand.a(32776u);
-            inputCommand.B(0u);
-            inputCommand.A(new List<BlockKind> { BlockKind.Block2 });
-            inputCommand.A(BuildMappingData(root.Children()[2].Children()));
+            inputCommand.SetIsLocked(true);
+            inputCommand.SetIsEnabled(true);
+            inputCommand.SetSortOrder(1u);
+            inputCommand.SetLabel(Localization.Messages.afn());
+            inputCommand.SetLengthLimit(32776u);
+            inputCommand.SetOffset(0u);
+            inputCommand.SetPages(new List<BlockKind> { BlockKind.Block2 });
+            inputCommand.SetPayload(BuildMappingData(root.Children[2].Children));
 
-            if (inputCommand.B() != null && inputCommand.B().Length != 0)
+            if (inputCommand.GetData() != null && inputCommand.GetData().Length != 0)
             {
-                configuration.Slave.A().a().ab().c().e().Add(inputCommand);
+                configuration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Add(inputCommand);
             }
         }
 

@@ -241,19 +241,19 @@ namespace App.EtherCat.Wrapper
                         CycleTask cycleTask = this.GetCyclicFrames()[i];
 
                         // Each entry counts down one per cycle and sends only when it reaches
-                        // zero. With B() set to 4, the task's frames go out on every fourth cycle.
+                        // zero. With BuffersInUse set to 4, the task's frames go out on every fourth cycle.
                         // If the counter is ever 0 on entry, the uint subtraction wraps to
                         // 4294967295, and that task will not send again for about four billion
                         // cycles.
-                        uint dwNumOfCycCalls = cycleTask.b() - 1u;
-                        cycleTask.b(dwNumOfCycCalls);
+                        uint dwNumOfCycCalls = cycleTask.BytesInUse - 1u;
+                        cycleTask.BytesInUse = dwNumOfCycCalls;
 
                         if (dwNumOfCycCalls == 0)
                         {
                             // send next cyclic frames
-                            Master().ExecJobSendCycFramesByTaskId(this.GetCyclicFrames()[i].A());
+                            Master().ExecJobSendCycFramesByTaskId(this.GetCyclicFrames()[i].AllocatorType);
                             // fetch value from config for next cycle
-                            this.GetCyclicFrames()[i].b(this.GetCyclicFrames()[i].B());
+                            this.GetCyclicFrames()[i].BytesInUse = this.GetCyclicFrames()[i].BuffersInUse;
                         }
                     }
                 }

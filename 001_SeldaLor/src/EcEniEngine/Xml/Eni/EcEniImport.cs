@@ -115,7 +115,10 @@ namespace EcEniEngine.Xml.Eni
         {
             var document = new XmlDocument();
             document.Load(fileName);
-            List<EcEniSlave> slaves = EniXmlSerializer.ReadSlavesFromXml(Device.Document.Session, document);
+            // The engine reader works on a session; a device of a plain ENI file gets a session of
+            // its own for the reading.
+            CoreSession session = Device.AppInstance as CoreSession ?? new CoreSession(null, null);
+            List<EcEniSlave> slaves = EniXmlSerializer.ReadSlavesFromXml(session, document);
             if (slaves == null)
             {
                 Device.AppInstance.EniEngine.Notify(EcEniEngineCode.EErrParsingEniFileFailed, fileName, string.Empty);
@@ -160,7 +163,7 @@ namespace EcEniEngine.Xml.Eni
             }
         }
 
-        private const string InitCmdElement = "InitCmd";
+        private const string InitCmdElement = nameof(DeviceTypeMailboxCoE.InitCmd);
 
         /// <summary>
         /// Reads the CoE and SoE init commands of a mailbox init command list. The elements follow

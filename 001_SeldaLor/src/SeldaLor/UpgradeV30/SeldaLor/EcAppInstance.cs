@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using EcEniEngine;
-using EcMasterDotNet;
 
 namespace SeldaLor.UpgradeV30.SeldaLor
 {

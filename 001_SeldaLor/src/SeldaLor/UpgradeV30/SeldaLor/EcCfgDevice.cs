@@ -1012,7 +1012,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             {
                 return 0;
             }
-            App.Outline.ConfigHandle masterTarget = device.GetEniManager().C();
+            App.Outline.ConfigHandle masterTarget = device.GetEniManager().GetConfigSynced();
             if (masterTarget == null)
             {
                 return 0;

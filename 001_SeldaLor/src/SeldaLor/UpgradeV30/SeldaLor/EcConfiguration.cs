@@ -310,7 +310,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                         // Warns when the stored OEM data differs from what CoreRoot derives from
                         // it. A missing value on either side is treated as the N() resource
                         // string.
-                        if ((str = (CoreRoot.A(text) ?? AppStrings.ResourceStrings.N())) != text)
+                        if ((str = (EcEniEngineApp.GetProductVersionData(text) ?? AppStrings.ResourceStrings.N())) != text)
                         {
                             this.GetEngine().RaiseCoreCode(SeldaLorCode.EWrnConfigFileFromOtherProductVersion, new object[0]);
                         }
@@ -359,9 +359,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // loading state, and then again after loading is switched off.
             foreach (EcDevice ecDevice in devices)
             {
-                ecDevice.GetSlaveRepository().A(true);
+                ecDevice.GetSlaveRepository().HideErrors = true;
                 ecDevice.UpdateDependencies(false);
-                ecDevice.GetSlaveRepository().A(false);
+                ecDevice.GetSlaveRepository().HideErrors = false;
                 ecDevice.UpdateDependencies(true);
             }
         }
@@ -438,7 +438,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             metadata.ComputerName = Environment.MachineName;
             // OemData is derived from null here. On load, it is compared against the value
             // CoreRoot derives from it.
-            metadata.OemData = CoreRoot.A((string)null);
+            metadata.OemData = EcEniEngineApp.GetProductVersionData((string)null);
             return metadata;
         }
 
@@ -514,9 +514,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                     // Project file loading state is set around Deserialize so the device can be
                     // restored without side effects.
                     EcDevice ecDevice = EcDevice.CreateDevice(configuration, null);
-                    ecDevice.GetProjectFile().A(true);
+                    ecDevice.GetProjectFile().SetSuspended(true);
                     ecDevice.Deserialize(value);
-                    ecDevice.GetProjectFile().A(false);
+                    ecDevice.GetProjectFile().SetSuspended(false);
                     list.Add(ecDevice);
                     // Stops early when profiling is cancelled and returns only the devices created
                     // so far.
@@ -562,7 +562,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                     bool indentXmlFiles = EcEniEngineDefaults.IndentXmlFiles;
                     EcEniEngineDefaults.IndentXmlFiles = true;
                     inStream.Position = 0L;
-                    list = DeviceCommitter.A(configuration.GetEngine(), inStream,
+                    list = DeviceCommitter.ImportFromStream(configuration.GetEngine(), inStream,
                         isCompressed, configName);
                     EcResources.Logger.InternalError.SystemAssert = systemAssert;
                     EcResources.Logger.InternalError.ThrowException = throwException;
@@ -972,14 +972,14 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                                             // exactly two values.
                                             if (array2.Length == 2)
                                             {
-                                                XmlSlaveValues.azh entry = ecSlave.GetXmlValues().B()
-                                                    .FirstOrDefault(e => (long)((ulong)e.jfe) == 4096L + (long)i);
+                                                SlaveConfiguration2.PdoConfig entry = ecSlave.GetXmlValues().B()
+                                                    .FirstOrDefault(e => (long)((ulong)e.Index) == 4096L + (long)i);
                                                 if (entry != null)
                                                 {
-                                                    if (entry.A().Count == 2)
+                                                    if (entry.Entries.Count == 2)
                                                     {
-                                                        ecSlave.GetXmlValues().A(entry.A()[0], array2[0], true);
-                                                        ecSlave.GetXmlValues().A(entry.A()[1], array2[1], true);
+                                                        ecSlave.GetXmlValues().A(entry.Entries[0], array2[0], true);
+                                                        ecSlave.GetXmlValues().A(entry.Entries[1], array2[1], true);
                                                     }
                                                 }
                                             }
@@ -1035,7 +1035,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         {
             foreach (EcDevice ecDevice in devices)
             {
-                ecDevice.GetSlaveRepository().A(loading);
+                ecDevice.GetSlaveRepository().HideErrors = loading;
             }
         }
 

@@ -2,7 +2,6 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 {
 
 	using System.Collections.Generic;
-	using EcSlaveCfgVariables = global::SeldaLor.UpgradeV30.SeldaLor.EcSlaveCfg.EcSlaveCfgVariables;
 	using System;
 
 	/// <summary>

@@ -12,6 +12,7 @@ using App.SlaveConfiguration;
 using EcEniEngine;
 using Topology;
 using ResourceStrings = SeldaLor.AppStrings.ResourceStrings;
+using static App.Outline.ConfigHandle;
 
 namespace SeldaLor.UpgradeV30.SeldaLor
 {
@@ -532,7 +533,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             Configuration = configuration;
 
             CoreSession configurationSession = new CoreSession(Configuration.GetEngine(), null);
-            configurationSession.SetErrorCaching(Configuration.GetEngine().GetCore().GetErrorCaching());
+            configurationSession.HideErrors = Configuration.GetEngine().GetCore().HideErrors;
             SetSlaveRepository(configurationSession);
 
             UpdateNetworkAdapterList();
@@ -552,7 +553,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             _eventNotifier = new NotificationBatcher(this);
 
             CoreSession session = new CoreSession(GetProjectFile(), null);
-            session.SetErrorCaching(GetProjectFile().GetCore().GetErrorCaching());
+            session.HideErrors = GetProjectFile().GetCore().HideErrors;
             SetSlaveRepository(session);
 
             Name = ResourceStrings.DefaultDeviceName();
@@ -1099,7 +1100,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // Batched notifications are sent only when the repository reports no unmanaged engine
             // memory. In either case the pending queue is cleared afterwards, so notifications
             // that were held back are dropped.
-            if (!GetSlaveRepository().IsUnmanagedEngineMemoryPresent())
+            if (!GetSlaveRepository().HideErrors)
             {
                 GetEventNotifier().Flush();
             }
@@ -1360,7 +1361,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             foreach (EcSlave slave in slaves)
             {
-                if (slave != null && slave.HasFeature(EcEniEngine.EcEniSlave.EFeature.EMdp))
+                if (slave != null && slave.SupportsFeature(EcEniEngine.EcEniSlave.EFeature.EMdp))
                 {
                     countSlaves++;
                 }
@@ -1421,12 +1422,12 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             }
 
             // MDP slaves never count as auto PDO upload, even if they support CoE PDO upload.
-            if (slave.HasFeature(EcEniEngine.EcEniSlave.EFeature.EMdp))
+            if (slave.SupportsFeature(EcEniEngine.EcEniSlave.EFeature.EMdp))
             {
                 return false;
             }
 
-            return slave.HasFeature(EcEniEngine.EcEniSlave.EFeature.ECoePdoUpload);
+            return slave.SupportsFeature(EcEniEngine.EcEniSlave.EFeature.ECoePdoUpload);
         }
 
         /// <summary>
@@ -1553,7 +1554,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 return true;
             }
 
-            if (slave.HasFeature(EcEniEngine.EcEniSlave.EFeature.EMdp))
+            if (slave.SupportsFeature(EcEniEngine.EcEniSlave.EFeature.EMdp))
             {
                 // Get ModuleEntries of the new revision of the slave.
                 List<EcSlaveCfgMdp.ModuleEntry> moduleEntries = new List<EcSlaveCfgMdp.ModuleEntry>();
@@ -1613,7 +1614,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             configSlaveOld.EsiCache = configSlaveCopy.EsiCache;
 
-            if (resetMdpCouplerData && slave.HasFeature(EcEniEngine.EcEniSlave.EFeature.EMdp))
+            if (resetMdpCouplerData && slave.SupportsFeature(EcEniEngine.EcEniSlave.EFeature.EMdp))
             {
                 // The template is built at the old revision. Its PDOs, variables and CoE init
                 // commands mark which entries are template defaults. Those are removed and
@@ -2516,7 +2517,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // after a pop.
             GetEniManager().SetIsStructureDirty(!y);
             GetEventNotifier().SetSuspended(n); // true == cache == no notifications
-            GetSlaveRepository().SetErrorCaching(m); // true == cache == no errors
+            GetSlaveRepository().HideErrors = m; // true == cache == no errors
         }
 
         /// <summary>
@@ -2617,13 +2618,13 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
                 if (esiFileName != null)
                 {
-                    slave = GetSlaveRepository().LoadEniSlaveFromEsi(esiFileName, vendorID, productCode, revNo);
+                    slave = GetSlaveRepository().CreateEsiSlaveFromEsiFile(esiFileName, vendorID, productCode, revNo);
                 }
             }
 
             if (slave == null)
             {
-                slave = GetSlaveRepository().LoadEniSlaveFromCache(vendorID, productCode, revNo);
+                slave = GetSlaveRepository().CreateEsiSlave(vendorID, productCode, revNo);
             }
 
             return slave;

@@ -212,7 +212,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // Clearing first makes Read a full replacement. Reading twice gives no duplicates.
             cyclicTasks.MasterSyncUnits.Clear();
 
-            foreach (SlaveConfigSync.SlaveEntry syncUnit in syncConfig.Entries())
+            foreach (SlaveConfigSync.SlaveEntry syncUnit in syncConfig.Entries)
             {
                 // A null engine entry becomes a null item in the list, because the converter
                 // returns null after the assertion.
@@ -221,7 +221,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             cyclicTasks.SyncUnitPairs.Clear();
 
-            foreach (SlaveConfigSync.SlaveMapping syncUpdate in syncConfig.Mappings())
+            foreach (SlaveConfigSync.SlaveMapping syncUpdate in syncConfig.Mappings)
             {
                 this.SyncUnitPairs.Add(ConvertSyncUnitPairFromEni(syncUpdate));
             }
@@ -270,23 +270,23 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             SlaveConfigSync syncContainer = config.GetSlaveConfigSync();
             // The engine lists are cleared and refilled, so anything not in the passed lists is
             // dropped. An empty list removes all units or pairs.
-            syncContainer.Entries().Clear();
+            syncContainer.Entries.Clear();
             foreach (MasterSyncUnit su in this.MasterSyncUnits)
             {
                 SlaveConfigSync.SlaveEntry entry = ConvertSyncUnitToEni(su);
                 // A null from the converter, when the list holds a null item, is added to the
                 // engine list as it is.
-                syncContainer.Entries().Add(entry);
+                syncContainer.Entries.Add(entry);
             }
-            syncContainer.Mappings().Clear();
+            syncContainer.Mappings.Clear();
             foreach (SyncUnitPair pair in this.SyncUnitPairs)
             {
                 SlaveConfigSync.SlaveMapping mapping = ConvertSyncUnitPairToEni(pair);
-                syncContainer.Mappings().Add(mapping);
+                syncContainer.Mappings.Add(mapping);
             }
             // The engine only gets the new data here, after both lists are rebuilt. Notifications
             // and dependency updates run after it so they see the new state.
-            config.GetSlaveConfigSync().ApplyToEngine(syncContainer.Entries(), syncContainer.Mappings(), false);
+            config.GetSlaveConfigSync().ApplyToEngine(syncContainer.Entries, syncContainer.Mappings, false);
 
             // notify
             this.device.GetEventNotifier().Notify(NotificationCode.EOnSettingsTabChanged, null);
@@ -380,7 +380,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         /// <returns>The next available MSU id</returns>
         public ushort GenerateMsuId()
         {
-            ConfigHandle container = this.device.GetEniManager().GetConfigHandle();
+            ConfigHandle container = this.device.GetEniManager().GetConfigSynced();
             if (container == null)
             {
                 // 0 is returned when there is no configuration handle, so callers cannot tell this
@@ -411,7 +411,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             }
 
             // get sync unit from id
-            ConfigHandle container = this.device.GetEniManager().GetConfigHandle();
+            ConfigHandle container = this.device.GetEniManager().GetConfigSynced();
             if (container == null)
             {
                 return;
@@ -427,14 +427,14 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             // Index() is compared with an int msuId, so a negative or larger-than-ushort id never
             // matches and the method returns without change.
-            var msu = masterSyncUnits.FirstOrDefault(m => m.Index() == msuId);
+            var msu = masterSyncUnits.FirstOrDefault(m => m.Index == msuId);
             if (msu == null)
             {
                 return;
             }
 
             //get slave list
-            List<EcSlave> slaves = this.device.GetEniManager().GetSlaves(SlaveConfigSync.FindSlaves(container, msu)).ToList();
+            List<EcSlave> slaves = this.device.GetEniManager().ToDeviceSlaves(SlaveConfigSync.FindSlaves(container, msu)).ToList();
             if (slaves.Count == 0)
             {
                 return;
@@ -498,12 +498,12 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             MasterSyncUnit masterSyncUnit = new MasterSyncUnit
             {
-                SyncUnitId = wmifSyncUnit.Index(),
-                TaskId = wmifSyncUnit.Name(),
-                Name = wmifSyncUnit.Comment(),
-                UseFixedOffsets = wmifSyncUnit.IsEnabled(),
-                InputOffset = wmifSyncUnit.StartAddress(),
-                OutputOffset = wmifSyncUnit.EndAddress(),
+                SyncUnitId = wmifSyncUnit.Index,
+                TaskId = wmifSyncUnit.Name,
+                Name = wmifSyncUnit.Comment,
+                UseFixedOffsets = wmifSyncUnit.IsEnabled,
+                InputOffset = wmifSyncUnit.StartAddress,
+                OutputOffset = wmifSyncUnit.EndAddress,
             };
 
             return masterSyncUnit;
@@ -530,12 +530,12 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             SlaveConfigSync.SlaveEntry wmifSyncUnit = new SlaveConfigSync.SlaveEntry();
             // Reverse of ConvertSyncUnitFromEni. Any field added on one side must be added on the
             // other, or a Read after Write loses it.
-            wmifSyncUnit.SetIndex(masterSyncUnit.SyncUnitId);
-            wmifSyncUnit.SetName(masterSyncUnit.TaskId);
-            wmifSyncUnit.SetComment(masterSyncUnit.Name);
-            wmifSyncUnit.SetIsEnabled(masterSyncUnit.UseFixedOffsets);
-            wmifSyncUnit.SetStartAddress(masterSyncUnit.InputOffset);
-            wmifSyncUnit.SetEndAddress(masterSyncUnit.OutputOffset);
+            wmifSyncUnit.Index = masterSyncUnit.SyncUnitId;
+            wmifSyncUnit.Name = masterSyncUnit.TaskId;
+            wmifSyncUnit.Comment = masterSyncUnit.Name;
+            wmifSyncUnit.IsEnabled = masterSyncUnit.UseFixedOffsets;
+            wmifSyncUnit.StartAddress = masterSyncUnit.InputOffset;
+            wmifSyncUnit.EndAddress = masterSyncUnit.OutputOffset;
 
             return wmifSyncUnit;
         }
@@ -558,9 +558,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             SyncUnitPair syncUnitPair = new SyncUnitPair
             {
-                SyncUnit = wmifSyncUnitPair.BitOffset(),
-                SlaveAddress = wmifSyncUnitPair.SlaveAddress(),
-                SlaveSu = wmifSyncUnitPair.Position(),
+                SyncUnit = wmifSyncUnitPair.BitOffset,
+                SlaveAddress = wmifSyncUnitPair.SlaveAddress,
+                SlaveSu = wmifSyncUnitPair.Position,
             };
 
             return syncUnitPair;
@@ -588,9 +588,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             SlaveConfigSync.SlaveMapping wmifSyncUnitPair = new SlaveConfigSync.SlaveMapping();
             // Reverse of ConvertSyncUnitPairFromEni: SyncUnit goes to BitOffset and SlaveSu to
             // Position.
-            wmifSyncUnitPair.SetBitOffset(syncUnitPair.SyncUnit);
-            wmifSyncUnitPair.SetSlaveAddress(syncUnitPair.SlaveAddress);
-            wmifSyncUnitPair.SetPosition(syncUnitPair.SlaveSu);
+            wmifSyncUnitPair.BitOffset = syncUnitPair.SyncUnit;
+            wmifSyncUnitPair.SlaveAddress = syncUnitPair.SlaveAddress;
+            wmifSyncUnitPair.Position = syncUnitPair.SlaveSu;
 
             return wmifSyncUnitPair;
         }

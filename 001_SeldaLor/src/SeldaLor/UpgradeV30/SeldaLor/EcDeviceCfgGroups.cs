@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using EcResources;
-using EcScriptAPI;
-using EcScriptCommon;
 
 using EcEniEngine;
 using Logger = EcResources.Logger;
@@ -575,7 +573,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 		public void MoveHcGroupToEnd(EcSlave headSlave, bool detachHcNode)
 		{
 			// Get eni-slave.
-			EcEniSlave slave = headSlave.Device.GetEniManager().GetSlaveBySlave(headSlave);
+			EcEniSlave slave = headSlave.Device.GetEniManager().FindEniSlave(headSlave);
 			// Without an ENI slave, nothing is notified or moved.
 			if (slave == null) { return; }
 
@@ -586,7 +584,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 			slave.MoveHcGroupToEnd(detachHcNode);
 
 			// CommitAll.
-			_device.GetEniManager().CommitAll();
+			_device.GetEniManager().BuildTreeFromConfig();
 		}
 
 		/// <summary>
@@ -599,7 +597,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 		public bool RemoveHcGroup(EcSlave headSlave, bool tryOnly)
 		{
 			// Get eni-slave.
-			EcEniSlave slave = headSlave.Device.GetEniManager().GetSlaveBySlave(headSlave);
+			EcEniSlave slave = headSlave.Device.GetEniManager().FindEniSlave(headSlave);
 			// With tryOnly, only the ENI slave's test result is returned, and no notification or
 			// commit happens.
 			if (slave == null) { return false; }
@@ -618,7 +616,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 			slave.RemoveHcGroup(false);
 
 			// CommitAll.
-			return _device.GetEniManager().CommitAll();
+			return _device.GetEniManager().BuildTreeFromConfig();
 		}
 
 		/// <summary>
@@ -843,7 +841,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 		public static bool IsHeadOfFloatingHcGroup(EcSlave slave)
 		{
 			if (Logger.InternalError.AssertArgument(slave != null, "Missing argument slave!") == true) { return false; }
-			EcEniSlave eniSlave = slave.Device.GetEniManager().GetSlaveBySlave(slave);
+			EcEniSlave eniSlave = slave.Device.GetEniManager().FindEniSlave(slave);
 			if (eniSlave == null) { return false; }
 			return eniSlave.IsHeadOfFloatingHcGroup();
 		}

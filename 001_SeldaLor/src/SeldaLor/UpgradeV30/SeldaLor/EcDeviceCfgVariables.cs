@@ -48,7 +48,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor {
         public bool Read() {
             var tempVariables = new System.Collections.Generic.List<EcSlaveCfgVariables.Variable>();
 
-            foreach (var slave in ownerDevice.GetEniManager().GetSlaves()) {
+            foreach (var slave in ownerDevice.GetEniManager().GetSlavesInEniOrder()) {
                 tempVariables.AddRange(slave.VariablesData.Variables);
             }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
 using EcResources;
@@ -31,6 +32,13 @@ namespace SeldaLor.UpgradeV30.SeldaLor {
                     return null;
                 }
             }
+        }
+
+        /// <summary>
+        /// The property at the given position, in the order the properties were added.
+        /// </summary>
+        public EcEmiProperty this[int index] {
+            get { return Properties.Values.ElementAt(index); }
         }
 
         public EcEmiGroup() {

@@ -11,6 +11,50 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 {
     public class EcEmiProperty
     {
+        /// <summary>
+        /// The predefined properties of the groups; the text of a name is its key in the group.
+        /// </summary>
+        public enum EPropertyName
+        {
+            LocalSyncEnable,
+            CycleTime,
+            WatchDog,
+            RtClockEnable,
+            BacnetClockEnable,
+            BacnetMasterMac,
+            BacnetMasterInstance,
+            BacnetMasterPort,
+            BacnetMasterNetNumber,
+            BacnetEthBroadcastEnable,
+            BacnetMstpMaster,
+            MasterTcpIp,
+            DhcpEnable,
+            DhcpMaster,
+            DhcpType,
+            DhcpProtocol,
+            SntpEnable,
+            SnmpEnable,
+            BacnetModbusSlaveEnable,
+            CCModbusEnable,
+            CoDeSysOpcServerEnable,
+            CoDeSysRtsEnable,
+            CoDeSysWebEnable,
+            OverrideOnlyAdmin,
+            WebEnable,
+            WebLoginEnable,
+            RemoteSystemEnable,
+            RemoteSystemEmail,
+            EcmpPort,
+            DnsServer,
+            RSCIPort,
+            AutomaticUploadPeriod,
+            DCSyncOffset,
+            DCAutoCreate,
+            DCSupported,
+            DCHighResolution,
+            DCUserDefineDistribution
+        }
+
         public enum EObject
         {
             EMin,
@@ -239,6 +283,14 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
     public static class EcEmiManagerHelper
     {
+        /// <summary>
+        /// The key of the property in its group.
+        /// </summary>
+        public static string ToStr(this EcEmiProperty.EPropertyName name)
+        {
+            return name.ToString();
+        }
+
         public static string GetName(this EcEmiProperty.EDataType input)
         {
             switch (input)

@@ -573,8 +573,8 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // Every slave owns a private CoreSession as its ENI cache; the ENI slave is created
             // inside this cache, so the cache must be set before CreateEniSlave is called.
             CoreSession cache = new CoreSession(engine, null);
-            cache.A(engine.GetCore().fvy());
-            cache.A(true);
+            cache.LanguageTag = engine.GetCore().LanguageTag;
+            cache.HideErrors = true;
             this.SetSlaveCache(cache);
             // Must stay last: CreateEniSlave reads Device and the slave cache, both of which are
             // assigned above.
@@ -641,7 +641,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
                 PortPhysics = this.PortPhysics,
                 CustomProperties = customAttributes,
-                EsiCache = this.GetSlaveCache().c().B(true)
+                EsiCache = this.GetSlaveCache().EsiSlaveCache.GetAsBytes(true)
             };
         }
 
@@ -657,14 +657,14 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             this.UniqueId = config.UniqueId;
             this.GetCustomProperties().LoadFromKeyValues(config.CustomProperties);
-            this.GetSlaveCache().c().A(config.EsiCache);
+            this.GetSlaveCache().EsiSlaveCache.SetAsBytes(config.EsiCache);
             
             // A cache count of zero means the stored ESI cache gave no usable data; the ENI slave
             // is then built from the identity values alone, otherwise it is created from the
             // restored cache.
-            if (this.GetSlaveCache().c().B() == 0)
+            if (this.GetSlaveCache().EsiSlaveCache.Get().Count == 0)
             {
-                EcEniSlave eniSlave = this.GetSlaveCache().a(config.VendorId, config.ProductCode, (uint?)config.RevisionNo);
+                EcEniSlave eniSlave = this.GetSlaveCache().CreateDummySlave(config.VendorId, config.ProductCode, (uint?)config.RevisionNo);
                 eniSlave.ParsePortPhysics(config.PortPhysics);
                 // A vendor id of zero marks a placeholder slave; it is not added to its ENI
                 // document.
@@ -676,12 +676,12 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 this.CreateEniSlave(config.VendorId, config.ProductCode, config.RevisionNo);
             
             // EtherCAT cycle time of master and slaves may be different.
-            if (this.GetSlaveCache().C().N() != Device.SettingsData.CycleTimeUs)
+            if (this.GetSlaveCache().GetConfigHandle().N() != Device.SettingsData.CycleTimeUs)
             {
-                this.GetSlaveCache().C().g().A(Device.SettingsData.Settings.CycleTimeUs);
-                this.GetSlaveCache().C().g().A(Device.SettingsData.Settings.CycleFrequency);
-                this.GetSlaveCache().C().A(this.GetSlaveCache().C().g(), false);
-                this.GetSlaveCache().C().d(false);
+                this.GetSlaveCache().GetConfigHandle().g().A(Device.SettingsData.Settings.CycleTimeUs);
+                this.GetSlaveCache().GetConfigHandle().g().A(Device.SettingsData.Settings.CycleFrequency);
+                this.GetSlaveCache().GetConfigHandle().A(this.GetSlaveCache().GetConfigHandle().g(), false);
+                this.GetSlaveCache().GetConfigHandle().d(false);
             }
 
             // Name and Address go through their setters, which skip the write when the value is
@@ -932,15 +932,15 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             {
                 // A matching ESI file from the project is tried first; only if that yields nothing
                 // is the slave built from the identity values in the cache.
-                if (Device.GetProjectFile().c() != null)
+                if (Device.GetProjectFile().GetEsiFinder() != null)
                 {
-                    string eniFilePath = Device.GetProjectFile().c().GetEsiFileName(Device, vendorId, productCode, revisionNo);
+                    string eniFilePath = Device.GetProjectFile().GetEsiFinder().GetEsiFileName(Device, vendorId, productCode, revisionNo);
                     if (eniFilePath != null)
-                        eniSlave = this.GetSlaveCache().A(eniFilePath, vendorId, productCode, revisionNo);
+                        eniSlave = this.GetSlaveCache().CreateEsiSlaveFromEsiFile(eniFilePath, vendorId, productCode, revisionNo);
                 }
 
                 if (eniSlave == null)
-                    eniSlave = this.GetSlaveCache().A(vendorId, productCode, (uint?)revisionNo);
+                    eniSlave = this.GetSlaveCache().CreateEsiSlave(vendorId, productCode, (uint?)revisionNo);
 
                 eniSlave.GetEniDocument().A(eniSlave, false);
             }
@@ -965,12 +965,12 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             // The cache document is then reset and the attached ENI slaves are loaded back into it
             // in this order.
-            this.GetSlaveCache().C().A(ConfigHandle.app.a);
-            this.GetSlaveCache().C().n();
-            this.GetSlaveCache().C().d(false);
-            this.GetSlaveCache().C().A(ConfigHandle.app.A);
-            this.GetSlaveCache().C().A((IEnumerable<EcEniSlave>)this.GetSlaveCache().C().j(), false);
-            this.GetSlaveCache().C().d(false);
+            this.GetSlaveCache().GetConfigHandle().A(ConfigHandle.app.a);
+            this.GetSlaveCache().GetConfigHandle().n();
+            this.GetSlaveCache().GetConfigHandle().d(false);
+            this.GetSlaveCache().GetConfigHandle().A(ConfigHandle.app.A);
+            this.GetSlaveCache().GetConfigHandle().A((IEnumerable<EcEniSlave>)this.GetSlaveCache().GetConfigHandle().j(), false);
+            this.GetSlaveCache().GetConfigHandle().d(false);
         }
 
         /// <summary>
@@ -981,15 +981,15 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         {
             // Slaves hanging below the first cached ENI slave are removed first, so the
             // replacement does not take them over.
-            if (this.GetSlaveCache().C().j().Count > 0)
+            if (this.GetSlaveCache().GetConfigHandle().j().Count > 0)
             {
-                this.GetSlaveCache().C().j()[0].RemoveSlaves(false);
-                this.GetSlaveCache().C().d(false);
+                this.GetSlaveCache().GetConfigHandle().j()[0].RemoveSlaves(false);
+                this.GetSlaveCache().GetConfigHandle().d(false);
             }
             
-            this.GetSlaveCache().C().A(emptySlave, false);
-            this.GetSlaveCache().C().n();
-            this.GetSlaveCache().C().d(false);
+            this.GetSlaveCache().GetConfigHandle().A(emptySlave, false);
+            this.GetSlaveCache().GetConfigHandle().n();
+            this.GetSlaveCache().GetConfigHandle().d(false);
 
             // The field is changed only after the cache is updated; UpdateEniSlave then runs Init
             // against the new slave.
@@ -1005,17 +1005,17 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         {
             // The source document is loaded into this slave's cache first, so the copy gets its
             // own document.
-            this.GetSlaveCache().A(newEniSlave.GetEniDocument().A());
+            this.GetSlaveCache().CopyModulesCache(newEniSlave.GetEniDocument().A());
 
             // The slave is copied within the cache document; its own document is restored afterwards.
             ConfigHandle eniDocument = newEniSlave.GetEniDocument();
             // The source slave is moved into the cache document just for the copy and moved back
             // right after, so the caller's slave stays in its original document.
-            ConfigHandle.A(newEniSlave, this.GetSlaveCache().C());
+            ConfigHandle.Attach(newEniSlave, this.GetSlaveCache().GetConfigHandle());
             EcEniSlave copiedSlave = newEniSlave.Copy();
-            ConfigHandle.A(newEniSlave, eniDocument);
+            ConfigHandle.Attach(newEniSlave, eniDocument);
 
-            this.GetSlaveCache().c().A(new List<EcEniSlave>() { copiedSlave });
+            this.GetSlaveCache().EsiSlaveCache.Set(new List<EcEniSlave>() { copiedSlave });
 
             this.ReplaceEniSlave(copiedSlave);
         }
@@ -1039,9 +1039,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // The source's whole ENI document is serialised and loaded into this cache; the
             // returned slave is looked up by identity and comes from this cache, not from the
             // source.
-            byte[] xmlData = slave.GetEniSlave().GetEniDocument().A().c().B(true);
-            this.GetSlaveCache().c().A(xmlData);
-            return this.GetSlaveCache().A(slave.VendorId, slave.ProductCode, (uint?)slave.RevisionNo);
+            byte[] xmlData = slave.GetEniSlave().GetEniDocument().A().EsiSlaveCache.GetAsBytes(true);
+            this.GetSlaveCache().EsiSlaveCache.SetAsBytes(xmlData);
+            return this.GetSlaveCache().CreateEsiSlave(slave.VendorId, slave.ProductCode, (uint?)slave.RevisionNo);
         }
 
         /// <summary>
@@ -1090,13 +1090,13 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             // If the cache holds nothing and no ESI entry exists for this identity, there is
             // nothing to reload from.
-            if ((this.GetSlaveCache().c().B() == 0) &&
+            if ((this.GetSlaveCache().EsiSlaveCache.Get().Count == 0) &&
                 (EcEniSlave.CreateFromEsiCache(this.GetEniSlave().GetEniDocument(), this.VendorId, this.ProductCode, this.RevisionNo, true) == null))
             {
                 return false;
             }
             
-            return this.GetSlaveCache().c().c();
+            return this.GetSlaveCache().EsiSlaveCache.CanReloadEsiData();
         }
 
         /// <summary>
@@ -1136,7 +1136,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                     resetModulesCache = false;  
             }
             
-            this.GetSlaveCache().c().b(resetModulesCache);
+            this.GetSlaveCache().EsiSlaveCache.ReloadEsiData(resetModulesCache);
             // Replacing the slave with itself rebuilds it from the reloaded cache under the same
             // unique id.
             this.Device.ReplaceSlave(this, this, this.UniqueId, skipUpdateDependencies);
@@ -1342,7 +1342,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 if (thisSlave == null)
                     return false;
 
-                EcEniSlave.SlavePort freePort = ConfigHandle.A(thisSlave, newSlave);
+                EcEniSlave.SlavePort freePort = ConfigHandle.FindAttachPort(thisSlave, newSlave);
                 if (freePort == null)
                     return false;
 
@@ -1528,13 +1528,13 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                     else
                     {
                         // No reference within primary parent -> uses first free port
-                        List<EcEniSlave.SlavePort> pps = ConfigHandle.A(refSlave, actualNewSlave, true).ToList();
+                        List<EcEniSlave.SlavePort> pps = ConfigHandle.GetCompatiblePorts(refSlave, actualNewSlave, true).ToList();
                         if (pps.Count > 0)
                             newSlavePort = pps[0].Name;
                     }
                 }
 
-                List<EcEniSlave.SlavePort> sls = ConfigHandle.A(refSlave, actualNewSlave, false).ToList();
+                List<EcEniSlave.SlavePort> sls = ConfigHandle.GetCompatiblePorts(refSlave, actualNewSlave, false).ToList();
                 if (sls.Count == 0)
                 {
                     EcResources.Logger.InternalError.ShowAssertion((string)null);
@@ -1579,9 +1579,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                     // A free output port inside the copy is looked for first in one mode and then
                     // in the other; a port that is already used by the copied slaves does not
                     // count.
-                    if (!ConfigHandle.A((IEnumerable<EcEniSlave>)actualRefSlaves, thisPort.ConnectedSlave, false, out inputSlave, out inputSlavePort))
+                    if (!ConfigHandle.FindSlavePortForConnect((IEnumerable<EcEniSlave>)actualRefSlaves, thisPort.ConnectedSlave, false, out inputSlave, out inputSlavePort))
                     {
-                        if (!ConfigHandle.A((IEnumerable<EcEniSlave>)actualRefSlaves, thisPort.ConnectedSlave, true, out inputSlave, out inputSlavePort))
+                        if (!ConfigHandle.FindSlavePortForConnect((IEnumerable<EcEniSlave>)actualRefSlaves, thisPort.ConnectedSlave, true, out inputSlave, out inputSlavePort))
                         {
                             EcResources.Logger.InternalError.ShowAssertion((string)null);
                             return false;
@@ -1631,8 +1631,8 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             EcDevice refDevice = refSlave.Device;
 
             // Saves old state of the slave repository
-            bool refState = refDevice.GetSlaveRepository().D();
-            refDevice.GetSlaveRepository().A(true);
+            bool refState = refDevice.GetSlaveRepository().HideErrors;
+            refDevice.GetSlaveRepository().HideErrors = true;
 
             Dictionary<EcTreeDevice, EcTreeDevice> oldNewMap = new Dictionary<EcTreeDevice, EcTreeDevice>();
 
@@ -1700,7 +1700,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                             return false;
                         }
 
-                        EcEniSlave.SlavePort portName = ConfigHandle.a(refEniSlave, oldEniSlave);
+                        EcEniSlave.SlavePort portName = ConfigHandle.FindMatchingPort(refEniSlave, oldEniSlave);
                         if (portName == null)
                         {
                             EcResources.Logger.InternalError.ShowAssertion((string)null);
@@ -1750,7 +1750,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                     // The source port is kept only if it is among the compatible free ports of the
                     // target; otherwise it stays undefined and the append picks one.
                     if ((oldPort != EcEniSlave.SlavePort.PortName.EPortUndef) &&
-                            ConfigHandle.A(refEniSlave, oldEniSlave, true).Any(port => port.Name == oldPort))
+                            ConfigHandle.GetCompatiblePorts(refEniSlave, oldEniSlave, true).Any(port => port.Name == oldPort))
                         insertPort = oldPort;
 
                     object serialized = oldSlave.Serialize();
@@ -1781,11 +1781,11 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             }
 
             // Restores state
-            refDevice.GetSlaveRepository().A(refState);
+            refDevice.GetSlaveRepository().HideErrors = refState;
             // The repository state is set before and after the final update, so the update cannot
             // leave it changed.
             refDevice.UpdateDependencies(true);
-            refDevice.GetSlaveRepository().A(refState);
+            refDevice.GetSlaveRepository().HideErrors = refState;
 
             Device.SetCaching(EcDevice.ECaching.EOff);
 
@@ -2142,7 +2142,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             entry.TypeDataAsUint = EcTree.PortNameToPort(newParentPort);
             // Entries under the root slave are master entries; all others are port entries
             // carrying the port number.
-            entry.Type = newParentSlave.IsRootSlave ? EcTree.EntryType.EMaster : EcTree.EntryType.EPortName;
+            entry.Type = newParentSlave.IsRootSlave ? EcTree.EntryType.EMaster : EcTree.EntryType.ESlave;
 
 
             if (!skipUpdateDependencies)
@@ -2262,7 +2262,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                     if ((thisSlavePort == null) || (currentSlavePort.Type != thisSlavePort.Type))
                     {
                         // Search for matching slave port
-                        EcEniSlave.SlavePort oldSlavePort = ConfigHandle.A(currentSlave, newSlave);
+                        EcEniSlave.SlavePort oldSlavePort = ConfigHandle.FindAttachPort(currentSlave, newSlave);
                         if (oldSlavePort != null)
                             childPort = (SlavePort.PortName)oldSlavePort.Name;
                     }
@@ -2428,7 +2428,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 if (eniSlave == null)
                     return false;
 
-                EcEniSlave.SlavePort port = ConfigHandle.a(eniSlave, slave.GetEniSlave());
+                EcEniSlave.SlavePort port = ConfigHandle.FindMatchingPort(eniSlave, slave.GetEniSlave());
                 if (port == null)
                     return false;
 
@@ -2451,7 +2451,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // when no compatible port exists.
             if (childPort == SlavePort.PortName.EPortUndef)
             {
-                EcEniSlave.SlavePort port = ConfigHandle.a(thisENISlave, slave.GetEniSlave());
+                EcEniSlave.SlavePort port = ConfigHandle.FindMatchingPort(thisENISlave, slave.GetEniSlave());
                 if (port == null)
                     return false;
 

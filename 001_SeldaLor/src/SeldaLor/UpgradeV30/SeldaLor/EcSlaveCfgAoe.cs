@@ -1,11 +1,8 @@
 using System;
 using System.Linq;
 using System.Xml.Serialization;
-using SeldaLor.UpgradeV30.SeldaLor.Base;
-using EcEniEngine.Enums;
 using EcEniEngine;
 using EcResources;
-using SeldaLor.UpgradeV30.SeldaLor.Notifications;
 using Logger = EcResources.Logger;
 
 namespace SeldaLor.UpgradeV30.SeldaLor
@@ -101,7 +98,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             _mSlave.GetEniSlave().AoeData.Write(_mSlave.GetEniSlave().AoeData.Settings);
 
             // Here the change notice is raised on every call, even when nothing differs.
-            _mSlave.Device.core().NotificationChannel(NotificationCode.EOnInitCmdTabChanged, null);
+            _mSlave.Device.GetEventNotifier().Notify(NotificationCode.EOnInitCmdTabChanged, null);
 
             _mSlave.UpdateSlaveDependencies(skipUpdateDependencies);
 
@@ -126,7 +123,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // an unchanged list raises no event.
             if (changed)
             {
-                _mSlave.Device.core().NotificationChannel(NotificationCode.EOnInitCmdTabChanged, null);
+                _mSlave.Device.GetEventNotifier().Notify(NotificationCode.EOnInitCmdTabChanged, null);
                 _mSlave.UpdateSlaveDependencies(skipUpdateDependencies);
             }
 

@@ -372,7 +372,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // which avoids repeated notifications for writes that change nothing.
             if (hasChanged)
             {
-                this._slave.Device.GetNotificationInterface().Notify(NotificationCode.EOnInitCmdTabChanged, null);
+                this._slave.Device.GetEventNotifier().Notify(NotificationCode.EOnInitCmdTabChanged, null);
                 // skipUpdateDependencies is passed through to let batch callers delay the
                 // dependency update.
                 this._slave.UpdateSlaveDependencies(skipUpdateDependencies);

@@ -66,7 +66,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         // assigned to a DC master task that appears in CyclicTasks.
         ConfigHandle.CycleTimeCalculator time = new ConfigHandle.CycleTimeCalculator(pSlave.Device.SettingsData.Settings.CycleTimeUs, pSlave.Device.SettingsData.Settings.CycleFrequency);
         // A task id of 0 means no task is assigned, so the device-wide cycle is used.
-        uint taskId = pSlave.Device.GetDcMasterTaskId(pSlave);
+        uint taskId = pSlave.Device.GetTaskIdForSlave(pSlave);
         if (taskId != 0)
         {
           var cyclicTask = pSlave.Device.SettingsData.Settings.CyclicTasks.FirstOrDefault(t => t.TaskId.Equals(taskId.ToString()));
@@ -211,7 +211,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         // notification is raised only after this, so listeners see the new values.
         ApplyDcSettings2(Settings2, pSlave.GetEniSlave().DcData.Settings2);
         pSlave.GetEniSlave().DcData.Write2(pSlave.GetEniSlave().DcData.Settings2);
-        pSlave.Device.GetNotifier().FireNotifyEvent(NotificationCode.EOnDcTabChanged, null);
+        pSlave.Device.GetEventNotifier().Notify(NotificationCode.EOnDcTabChanged, null);
 
         // update dependencies only if requested
         pSlave.UpdateSlaveDependencies(skipUpdateDependencies);
@@ -380,7 +380,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
       var entry = new OpModeEntry()
       {
-        IsUserDefined = ecOpMode.Name.Equals(EcEniSlaveDc.OpModeEntryHelper.UserDefined),
+        IsUserDefined = ecOpMode.Name.Equals(AppStrings.ResourceStrings.Cn()),
         Name = ecOpMode.Name,
         Description = ecOpMode.Description,
         UseSyncUnits = ecOpMode.GetHelper().SyncOutEnabled,
@@ -500,7 +500,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
       // When OpModes2 has no user-defined entry, the mode cannot be represented and the method
       // returns null.
-      var userDefined = OpModes2.FirstOrDefault(x => x.Name.Equals(EcEniSlaveDc.OpModeEntryHelper.UserDefined));
+      var userDefined = OpModes2.FirstOrDefault(x => x.Name.Equals(AppStrings.ResourceStrings.Cn()));
       if (userDefined == null)
       {
         return null;
@@ -887,7 +887,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
           {
             // The user-defined entry is keyed by its name alone, so its description can change
             // without changing its key. Other entries combine name and description.
-            if (Name.Equals(EcEniSlaveDc.OpModeEntryHelper.UserDefined))
+            if (Name.Equals(AppStrings.ResourceStrings.Cn()))
             {
               return Name;
             }
@@ -1007,7 +1007,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         {
           if (!EcResources.Logger.InternalError.AssertArgument(Name != null, "Name"))
           {
-            if (Name.Equals(EcEniSlaveDc.OpModeEntryHelper.UserDefined))
+            if (Name.Equals(AppStrings.ResourceStrings.Cn()))
             {
               return Name;
             }

@@ -144,9 +144,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             _slave.GetEniSlave().EoeData.Write(_slave.GetEniSlave().EoeData.Settings);
 
             // Notify
-            _slave.Device.NotificationHandler().BroadcastNotification(NotificationCode.EOnEoeTabChanged, null);
+            _slave.Device.GetEventNotifier().Notify(NotificationCode.EOnEoeTabChanged, null);
             // Both tabs are notified because one Write covers the settings and the command list.
-            _slave.Device.NotificationHandler().BroadcastNotification(NotificationCode.EOnInitCmdTabChanged, null);
+            _slave.Device.GetEventNotifier().Notify(NotificationCode.EOnInitCmdTabChanged, null);
 
             // We want to inform the user that the slave file checksums will change as a result of the modifications
             _slave.UpdateSlaveDependencies(skipUpdateDependencies);
@@ -250,7 +250,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 // Only runs when the MAC address is not user-defined. It fills
                 // settings.MacAddress, read just above, from the slave address, so it must stay
                 // after that assignment.
-                TransitionKind.FillVirtualMacAddress(slave.Address, settings.MacAddress);
+                TransitionKind.Encode(slave.Address, settings.MacAddress);
             }
         }
 
@@ -717,7 +717,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         {
             // Gives "transitions,hex data,comment". For example, "IPPS,<hex>," keeps the trailing
             // comma when there is no comment.
-            string result = String.Empty + TransitionToStr(Transition) + @"," + ValueConverter.ToHexString(Data) + @"," + (String.IsNullOrEmpty(Comment) ? "" : Comment);
+            string result = String.Empty + TransitionToStr(Transition) + @"," + Topology.ValueConverter.ToHexString(Data) + @"," + (String.IsNullOrEmpty(Comment) ? "" : Comment);
             return result;
         }
 
@@ -725,7 +725,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         {
             // Same fields as ToListItem but without separators, so different field splits can join
             // to the same string.
-            string s = String.Empty + TransitionToStr(Transition) + ValueConverter.ToHexString(Data) + (String.IsNullOrEmpty(Comment) ? "" : Comment);
+            string s = String.Empty + TransitionToStr(Transition) + Topology.ValueConverter.ToHexString(Data) + (String.IsNullOrEmpty(Comment) ? "" : Comment);
             return s.GetHashCode();
         }
 

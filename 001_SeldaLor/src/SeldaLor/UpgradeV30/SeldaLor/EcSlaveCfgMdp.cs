@@ -285,8 +285,8 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 return false;
             }
 
-            _slave.Device.GetNotifier().OnNotification(
-                movedAssignments.Count > 0 ? NotificationCode.EOnApplySlotWithMovedSlots : NotificationCode.EOnApplySlot,
+            _slave.Device.GetEventNotifier().Notify(
+                movedAssignments.Count > 0 ? NotificationCode.EOnAssignAndMoveSlot : NotificationCode.EOnAssignSlot,
                 new object[] { slot, _slave });
             // The result of the dependency update becomes the result of the apply.
             return _slave.UpdateSlaveDependencies(skipUpdateDependencies);
@@ -308,8 +308,8 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             {
                 return false;
             }
-            _slave.Device.GetNotifier().OnNotification(
-                movedAssignments.Count > 0 ? NotificationCode.EOnClearSlotWithMovedSlots : NotificationCode.EOnClearSlot,
+            _slave.Device.GetEventNotifier().Notify(
+                movedAssignments.Count > 0 ? NotificationCode.EOnClearAndMoveSlot : NotificationCode.EOnClearSlot,
                 new object[] { slot, _slave });
             return _slave.UpdateSlaveDependencies(false);
         }
@@ -343,7 +343,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 return false;
             }
 
-            _slave.Device.GetNotifier().OnNotification(NotificationCode.EOnMoveModule, new List<Slot> { src, dst });
+            _slave.Device.GetEventNotifier().Notify(NotificationCode.EOnMoveModule, new List<Slot> { src, dst });
             // The dependency result is ignored, so the method returns true once the ENI move has
             // succeeded.
             _slave.UpdateSlaveDependencies(false);
@@ -367,7 +367,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             // The notification carries both slots as a list, unlike ApplySlot and ClearSlot, which
             // send the slot and the slave.
-            _slave.Device.GetNotifier().OnNotification(NotificationCode.EOnCopyModule, new List<Slot> { src, dst });
+            _slave.Device.GetEventNotifier().Notify(NotificationCode.EOnCopyModule, new List<Slot> { src, dst });
             _slave.UpdateSlaveDependencies(false);
             return true;
         }
@@ -399,7 +399,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         public bool UpdateSettings()
         {
             _slave.GetEniSlave().MdpData.SetDownloadSlotConfiguration(Settings.DownloadSlotCfg);
-            _slave.Device.GetNotifier().OnNotification(NotificationCode.EOnInitCmdTabChanged, null);
+            _slave.Device.GetEventNotifier().Notify(NotificationCode.EOnInitCmdTabChanged, null);
             _slave.UpdateSlaveDependencies(false);
             return true;
         }
@@ -521,7 +521,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                     {
                         // Logged when either the slot number or the module ident has no match. The
                         // log always carries the module ident.
-                        _slave.Device.GetLogger().Error(SeldaLorCode.EErrNoEsiModuleFoundInCache, new object[]
+                        _slave.Device.GetProjectFile().RaiseCoreCode(SeldaLorCode.EErrNoEsiModuleFoundInCache, new object[]
                         {
                             _slave.Address,
                             moduleAssignment.Value

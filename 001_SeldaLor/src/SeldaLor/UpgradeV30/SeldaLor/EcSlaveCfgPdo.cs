@@ -558,7 +558,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             if (hasChanges)
             {
                 // Notify listeners of changes
-                _slave.Device.ScanHandler().InformListeners(NotificationCode.EOnEditPdo, _slave);
+                _slave.Device.GetEventNotifier().Notify(NotificationCode.EOnEditPdo, _slave);
                 _slave.UpdateSlaveDependencies(skipUpdateDependencies);
             }
             return true;
@@ -593,7 +593,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             // Listeners are told here even when nothing changed. WritePdos notifies a second time
             // if it finds changes.
-            _slave.Device.ScanHandler().InformListeners(NotificationCode.EOnEditPdo, _slave);
+            _slave.Device.GetEventNotifier().Notify(NotificationCode.EOnEditPdo, _slave);
             return WritePdos(Pdos, skipUpdateDependencies);
         }
 
@@ -834,7 +834,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             if (hasChanges)
             {
                 // The notification carries no slave and is sent only when a difference was found.
-                _slave.Device.ScanHandler().InformListeners(NotificationCode.EOnCyclicTasksTabChanged, null);
+                _slave.Device.GetEventNotifier().Notify(NotificationCode.EOnCyclicTasksTabChanged, null);
                 _slave.UpdateSlaveDependencies(skipUpdateDependencies);
             }
 

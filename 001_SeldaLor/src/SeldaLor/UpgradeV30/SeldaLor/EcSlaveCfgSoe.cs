@@ -331,7 +331,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             if (changedInitCmds)
             {
-                this.mSlave.Device.Notification.NotifyTopology(NotificationCode.EOnInitCmdTabChanged, null);
+                this.mSlave.Device.GetEventNotifier().Notify(NotificationCode.EOnInitCmdTabChanged, null);
                 // This runs after the notification, so listeners see the changed tab before
                 // dependencies are updated.
                 this.mSlave.UpdateSlaveDependencies(skipUpdateDependencies);

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Xml.Serialization;
 using EcEniEngine;
-using SeldaLor.UpgradeV30.EcWrapperDotNet;
 
 namespace SeldaLor.UpgradeV30.SeldaLor
 {
@@ -273,7 +272,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             EcListHelper.Update(m_VarListMod, (EcListHelper.IItemList)new EcEniSlaveVariables.ItemListVariable(m_Slave.GetEniSlave().VariablesData.Variables), (EcListHelper.IItemList)new ConfigVariableItemList(ConfigVariables), out changed);
             if (changed)
             {
-                m_Slave.Device.a().A(NotificationCode.EOnEditPdo, m_Slave);
+                m_Slave.Device.GetEventNotifier().Notify(NotificationCode.EOnEditPdo, m_Slave);
                 m_Slave.UpdateSlaveDependencies(false);
             }
 
@@ -301,7 +300,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             if (EcResources.Logger.InternalError.AssertArgument(slave != null, Localization.Messages.Jt()))
                 return 0;
 
-            EcEniSlave eniSlave = slave.Device.C().B(slave);
+            EcEniSlave eniSlave = slave.Device.GetEniManager().FindEniSlave(slave);
             if (eniSlave == null)
                 return 0;
 
@@ -329,7 +328,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             if (variable.Slave == null)
                 return null;
 
-            EcEniSlave eniSlave = variable.Slave.Device.C().B(variable.Slave);
+            EcEniSlave eniSlave = variable.Slave.Device.GetEniManager().FindEniSlave(variable.Slave);
             if (eniSlave == null)
                 return null;
 
@@ -351,7 +350,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             if (changed)
             {
-                m_Slave.Device.a().A(NotificationCode.EOnEditPdo, m_Slave);
+                m_Slave.Device.GetEventNotifier().Notify(NotificationCode.EOnEditPdo, m_Slave);
                 m_Slave.UpdateSlaveDependencies(skipUpdateDependencies);
             }
 
@@ -368,7 +367,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             if (changed)
             {
-                m_Slave.Device.a().A(NotificationCode.EOnEditPdo, m_Slave);
+                m_Slave.Device.GetEventNotifier().Notify(NotificationCode.EOnEditPdo, m_Slave);
                 m_Slave.UpdateSlaveDependencies(skipUpdateDependencies);
             }
 

@@ -4,24 +4,22 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
-using EcConfiguration;
-using EcDevice;
-using EcDeviceCfgGroups;
-using EcDeviceCfgSettings;
-using EcDeviceCfgTraceData;
+using static SeldaLor.UpgradeV30.SeldaLor.EcConfiguration;
+using static SeldaLor.UpgradeV30.SeldaLor.EcDevice;
+using static SeldaLor.UpgradeV30.SeldaLor.EcDeviceCfgGroups;
+using static SeldaLor.UpgradeV30.SeldaLor.EcDeviceCfgSettings;
+using static SeldaLor.UpgradeV30.SeldaLor.EcDeviceCfgTraceData;
 using EcEniEngine;
-using EcMaster;
 using EcResources.Logger;
-using EcSlave;
-using EcSlaveCfgAoe;
-using EcSlaveCfgCfgStructure;
-using EcSlaveCfgCoe;
-using EcSlaveCfgDc;
-using EcSlaveCfgEoe;
-using EcSlaveCfgMdp;
-using EcSlaveCfgPdo;
-using EcSlaveCfgSettings;
-using EcTree;
+using static SeldaLor.UpgradeV30.SeldaLor.EcSlave;
+using static SeldaLor.UpgradeV30.SeldaLor.EcSlaveCfgAoe;
+using static SeldaLor.UpgradeV30.SeldaLor.EcSlaveCfgCoe;
+using static SeldaLor.UpgradeV30.SeldaLor.EcSlaveCfgDc;
+using static SeldaLor.UpgradeV30.SeldaLor.EcSlaveCfgEoe;
+using static SeldaLor.UpgradeV30.SeldaLor.EcSlaveCfgMdp;
+using static SeldaLor.UpgradeV30.SeldaLor.EcSlaveCfgPdo;
+using static SeldaLor.EcSlaveCfgSettings;
+using static SeldaLor.UpgradeV30.SeldaLor.EcTree;
 
 namespace SeldaLor.UpgradeV30.SeldaLor
 {
@@ -318,6 +316,6 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         /// This static field sits after _instance in the file, so it is initialized only after it;
         /// that is fine here because _instance is created lazily on first use.
         /// </summary>
-        private static readonly EcLogger _log = LogManager.GlobalLogger;
+        private static readonly LogManager _log = LogManager.GlobalLogger;
     }
 }

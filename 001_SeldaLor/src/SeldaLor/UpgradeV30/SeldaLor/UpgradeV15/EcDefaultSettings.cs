@@ -5,7 +5,6 @@ using System.IO;
 
 using EcResources;
 using EcResources.Logger;
-using EcResources.ComHelpers.EcXmlSerialExport;
 
 using EcWrapperDotNet;
 using EcEniEngine;

@@ -1,7 +1,6 @@
 namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 {
     using System.Collections.Generic;
-    using EC_Configurator.Modules.Ethercat.LangResources;
 
     public  class EcSlaveCfgInitCmd
     {

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using EcEniEngine;
 using EcResources;
-using EcResources.Components.GeneralizationErrorCodes;
 using SeldaLor;
 using Logger = EcResources.Logger;
 

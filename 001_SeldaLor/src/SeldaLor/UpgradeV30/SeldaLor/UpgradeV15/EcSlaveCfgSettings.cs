@@ -13,11 +13,19 @@ namespace SeldaLor {
 
         public enum CheckType { ENone, EEq, EHwEq, ELwEq, EEqOrG, ELwEqHwEqOrG, EHwEqLwEqOrG }
 
+        /// <summary>
+        /// Kind of current given for an EtherCAT P supply, as in the device description.
+        /// </summary>
+        public enum CurrentTypes { None, NotApplicable, Low, High }
+
         #endregion
 
         #region Member declarations
 
-        private readonly EcSlave slave;
+        // The slave's ENI slave and its device's dependency update; the owner may be a slave of
+        // the current or of an older project format.
+        private readonly Func<EcEniSlave> eniSlave;
+        private readonly Action updateDependencies;
         private SlaveSettings settings;
 
         #endregion
@@ -27,16 +35,17 @@ namespace SeldaLor {
         public SlaveSettings Settings
         {
             get { return this.settings; }
-            private set { this.settings = value; }
+            internal set { this.settings = value; }
         }
 
         #endregion
 
         #region Construction
 
-        private EcSlaveCfgSettings(EcSlave slave)
+        private EcSlaveCfgSettings(Func<EcEniSlave> eniSlave, Action updateDependencies)
         {
-            this.slave = slave;
+            this.eniSlave = eniSlave;
+            this.updateDependencies = updateDependencies;
             this.Settings = new SlaveSettings();
         }
 
@@ -49,7 +58,27 @@ namespace SeldaLor {
                 return null;
             }
 
-            return new EcSlaveCfgSettings (slave);
+            return new EcSlaveCfgSettings (() => slave.EniSlave, () => slave.Device.UpdateDependencies(false));
+        }
+
+        public static EcSlaveCfgSettings Create(UpgradeV30.SeldaLor.EcSlave slave)
+        {
+            if (EcResources.Logger.InternalError.AssertArgument(slave != null, "slave"))
+            {
+                return null;
+            }
+
+            return new EcSlaveCfgSettings(slave.GetEniSlave, () => slave.Device.UpdateDependencies(false));
+        }
+
+        public static EcSlaveCfgSettings Create(UpgradeV30.SeldaLor.UpgradeV15.EcSlave slave)
+        {
+            if (EcResources.Logger.InternalError.AssertArgument(slave != null, "slave"))
+            {
+                return null;
+            }
+
+            return new EcSlaveCfgSettings(slave.GetEniSlave, () => slave.Device.UpdateDependencies(false));
         }
 
         #endregion
@@ -60,27 +89,29 @@ namespace SeldaLor {
         {
             // A node with no network description entry keeps its previous settings, which are the
             // defaults from construction if Read never succeeded.
-            if (this.slave.GetEniSlave() == null)
+            if (this.eniSlave() == null)
             {
                 return;
             }
 
             // Settings are replaced with a fresh object rather than updated in place, so a
             // reference taken before Read still holds the old values.
-            this.Settings = EcSlaveCfgSettings.CreateSettings(this.slave.GetEniSlave());
+            this.Settings = EcSlaveCfgSettings.CreateSettings(this.eniSlave());
         }
 
         public bool Write(SlaveSettings settings, bool skipUpdateDependencies = false)
         {
-            // The change goes through the change log and not into Settings, so Settings still
-            // shows the old values until Read runs again.
-            this.slave.Device.GetChangeLog().Apply(ChangeLog.ChangeKind.SetSlaveSettings, this.slave.UniqueSlaveId, settings);
+            // The change goes to the ENI slave and not into Settings, so Settings still shows the
+            // old values until Read runs again.
+            EcEniSlaveSettings.SlaveSettings eniSettings = this.eniSlave().SettingsData.Settings.Clone();
+            ApplySettingsToEni(settings, eniSettings);
+            this.eniSlave().SettingsData.Write(eniSettings, true);
 
             // Callers applying several changes in a row can skip the dependency update and run it
             // once at the end.
             if (!skipUpdateDependencies)
             {
-                this.slave.Device.UpdateDependencies(false);
+                this.updateDependencies();
             }
 
             // Always true; failures inside the change log or the dependency update are not
@@ -146,6 +177,35 @@ namespace SeldaLor {
             };
         }
 
+        internal static void ApplySettingsToEni(SlaveSettings settings, EcEniSlaveSettings.SlaveSettings eniSettings)
+        {
+            eniSettings.CheckVendorId = settings.CheckVendorId;
+            eniSettings.CheckProductCode = settings.CheckProductCode;
+            eniSettings.CheckRevisionNo = (EcEniSlaveSettings.ECheckType)settings.CheckRevisionNo;
+            eniSettings.CheckSerialNo = settings.CheckSerialNo;
+            eniSettings.UseLrdLwr = settings.UseLrdLwr;
+            eniSettings.WatchdogMultiplier = settings.WatchdogMultiplier;
+            eniSettings.PdiWatchdog = settings.PdiWatchdog;
+            eniSettings.SmWatchdog = settings.SmWatchdog;
+            eniSettings.MailboxPollingMode = settings.MailboxPollingMode;
+            eniSettings.MailboxPollingPeriod = settings.MailboxPollingPeriod;
+            eniSettings.MailBoxInputSize = settings.MailBoxInputSize;
+            eniSettings.MailBoxOutputSize = settings.MailBoxOutputSize;
+            eniSettings.MailboxAccessTimout = settings.MailboxAccessTimout;
+            eniSettings.PreopTimeout = settings.PreopTimeout;
+            eniSettings.SafeopOpTimeout = settings.SafeopOpTimeout;
+            eniSettings.BackToInitTimeout = settings.BackToInitTimeout;
+            eniSettings.BackToSafeopTimeout = settings.BackToSafeopTimeout;
+            eniSettings.EepromSize = settings.EepromSize;
+            eniSettings.AssignToPdi = settings.AssignToPdi;
+            eniSettings.IdentificationAdo = settings.IdentificationAdo;
+            eniSettings.IdentificationValue = settings.IdentificationValue;
+            eniSettings.IdentificationActive = settings.IdentificationActive;
+            eniSettings.Invisible = settings.Invisible;
+            eniSettings.PotentialRefClock = settings.PotentialRefClock;
+            eniSettings.ActivatedAsPotentialRefClock = settings.ActivatedAsPotentialRefClock;
+        }
+
         #endregion
 
         #region Nested Types
@@ -207,6 +267,50 @@ namespace SeldaLor {
             public bool? PotentialRefClock { get; set; }
 
             public bool ActivatedAsPotentialRefClock { get; set; }
+
+            /// <summary>
+            /// The identification value as stored by project formats up to V39.
+            /// </summary>
+            public Object IdentificationValueUntilV39 { get; set; }
+
+            // EtherCAT P power supply of the slave (Us: control voltage, Up: peripheral voltage).
+            public bool EtherCatpSupported { get; set; }
+
+            public double UserVoltageUs { get; set; }
+
+            public double UserVoltageUp { get; set; }
+
+            public double WireGauge { get; set; }
+
+            public double WireLength { get; set; }
+
+            public bool PowerSupplyUs { get; set; }
+
+            public double MinVoltageUs { get; set; }
+
+            public CurrentTypes CurrentTypeUs { get; set; }
+
+            public double CurrentUs { get; set; }
+
+            public double MaxCurrentUs { get; set; }
+
+            public bool PowerSupplyUp { get; set; }
+
+            public double MinVoltageUp { get; set; }
+
+            public CurrentTypes CurrentTypeUp { get; set; }
+
+            public double CurrentUp { get; set; }
+
+            public double MaxCurrentUp { get; set; }
+
+            public double LoadUs { get; set; }
+
+            public double LoadUp { get; set; }
+
+            public bool UsLoadEnable { get; set; }
+
+            public bool UpLoadEnable { get; set; }
         }
 
         #endregion

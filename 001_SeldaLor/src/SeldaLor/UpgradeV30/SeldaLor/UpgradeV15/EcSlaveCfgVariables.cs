@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using EcEniEngine;
-using SeldaLor.UpgradeV30.EcResources;
 using Topology;
 using Logger = EcResources.Logger;
 

@@ -3,7 +3,7 @@ namespace App.Outline
     /// <summary>
     /// Success is 0, so an unassigned field of this type already reads as Success.
     /// </summary>
-    enum ResultKind
+    enum DateStamp
     {
         Success,
         Warning,

@@ -1,0 +1,285 @@
+namespace App.Diagnostics
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Xml;
+    using System.Xml.XPath;
+    using App.Engine.Codec;
+    using App.Engine.Models;
+    using Topology;
+    using Messages = global::Localization.Messages;
+
+    /// <summary>
+    /// Everything the engine keeps for one slave: its device description (EsiInfo), its
+    /// configuration, the vendor file it came from, its module placements and its options.
+    /// </summary>
+    internal class Context
+    {
+        public Context(Project project)
+        {
+            this.Project = project;
+            this.Config = new SlaveConfig();
+            this.File = new FileEntry();
+            this.Options = new ContextOptions();
+            this.EsiInfo = new EsiSlaveInfo(this);
+            this.Configuration = new CommandQueue(this);
+            this.Placements = new PlacementList(this);
+        }
+
+        public Project Project { get; set; }
+
+        public SlaveConfig Config { get; private set; }
+
+        public EsiSlaveInfo EsiInfo { get; set; }
+
+        public CommandQueue Configuration { get; private set; }
+
+        public FileEntry File { get; set; }
+
+        public ContextOptions Options { get; private set; }
+
+        public PlacementList Placements { get; private set; }
+
+        /// <summary>
+        /// The ENI builder of this slave, set while an ENI is built.
+        /// </summary>
+        public SlaveEniBuilder Builder { get; set; }
+
+        /// <summary>
+        /// The icon of the slave, written with the description when a signature is requested.
+        /// </summary>
+        public byte[] Signature { get; set; }
+
+        public void SetIconAsBytes(byte[] icon)
+        {
+            this.Signature = icon;
+        }
+
+        /// <summary>
+        /// Writes the vendor file entry and the device description; with withSignature the icon
+        /// goes into the description too.
+        /// </summary>
+        public void Serialize(XmlWriter writer, bool withSignature)
+        {
+            this.File.WriteXml(writer);
+            this.EsiInfo.WriteTo(writer, withSignature);
+        }
+
+        /// <summary>
+        /// The inverse of Serialize. Returns null when the node or its vendor file entry or device
+        /// description is missing.
+        /// </summary>
+        internal static Context Parse(EsiContext esiContext, XPathNavigator nav)
+        {
+            if (nav == null)
+            {
+                return null;
+            }
+
+            XPathNavigator fileNode = nav.SelectSingleNode(Messages.IdTag());
+            XPathNavigator slaveNode = nav.SelectSingleNode(Messages.ElemSlave());
+            if (fileNode == null || slaveNode == null)
+            {
+                return null;
+            }
+
+            Context context = new Context(null);
+            context.File.ReadXml(esiContext, fileNode);
+            context.File.Kind = new Category2();
+            context.File.Kind.Navigator = slaveNode;
+            Context previous = esiContext.Context;
+            esiContext.Context = context;
+            context.EsiInfo.LoadFromDocument(esiContext, context.File);
+            esiContext.Context = previous;
+            return context;
+        }
+    }
+
+    /// <summary>
+    /// The configured identity of a slave.
+    /// </summary>
+    internal class SlaveConfig
+    {
+        public string Name { get; set; }
+
+        public uint PhysAddress { get; set; }
+
+        public uint UniqueId { get; set; }
+
+        public bool IsImportedSafetySlave { get; set; }
+    }
+
+    internal class ContextOptions
+    {
+        public bool IsSuppressed { get; set; }
+
+        public FlagKind Flag { get; set; }
+
+        public bool IsFlagged { get; set; }
+    }
+
+    /// <summary>
+    /// The configuration of one slave: its address, its process variables, the headers (aliases)
+    /// of its variables, its mailbox profile and which CoE storage areas are in use.
+    /// </summary>
+    internal class CommandQueue
+    {
+        public enum CoeStorageArea
+        {
+            ApplyEntries,
+            AssignOffsets,
+            ClearDictionary,
+            Commands,
+            Objects,
+            SdoCfgMap,
+            Variables
+        }
+
+        private readonly HashSet<CoeStorageArea> enabledAreas = new HashSet<CoeStorageArea>();
+
+        public CommandQueue(Context owner)
+        {
+            this.Owner = owner;
+            this.RxPdos = new List<ProcessVariable>();
+            this.TxPdos = new List<ProcessVariable>();
+            this.Headers = new List<FileHeader>();
+            this.Profile = new Profile(this);
+            this.Version = new VersionedEntry();
+        }
+
+        public Context Owner { get; private set; }
+
+        public uint Address { get; set; }
+
+        public List<ProcessVariable> RxPdos { get; private set; }
+
+        public List<ProcessVariable> TxPdos { get; private set; }
+
+        public List<FileHeader> Headers { get; private set; }
+
+        public Profile Profile { get; set; }
+
+        public VersionedEntry Version { get; set; }
+
+        public CoeDeviceInfo CoeProfile { get; set; }
+
+        public bool IsStorageEnabled(CoeStorageArea area)
+        {
+            return this.enabledAreas.Contains(area);
+        }
+
+        public void EnableStorage(CoeStorageArea area, bool enable)
+        {
+            if (enable)
+            {
+                this.enabledAreas.Add(area);
+            }
+            else
+            {
+                this.enabledAreas.Remove(area);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The network the slaves belong to: their contexts and the master settings.
+    /// </summary>
+    internal class Project
+    {
+        public Project()
+        {
+            this.Contexts = new List<Context>();
+            this.Master = new ProjectMaster();
+            this.Log = new List<string>();
+            this.SlotCache = new SlotListCache();
+        }
+
+        public List<Context> Contexts { get; private set; }
+
+        public ProjectMaster Master { get; private set; }
+
+        public List<string> Log { get; private set; }
+
+        public SlotListCache SlotCache { get; private set; }
+
+        /// <summary>
+        /// The station address of the slave with this context, or 0 when the context is not part
+        /// of the project.
+        /// </summary>
+        public uint GetAddress(Context context)
+        {
+            if (context == null || !this.Contexts.Contains(context))
+            {
+                return 0u;
+            }
+
+            return context.Configuration.Address;
+        }
+    }
+
+    /// <summary>
+    /// The master settings of a project: cycle time, its time base, the per-slave records and the
+    /// capabilities the master supports.
+    /// </summary>
+    internal class ProjectMaster
+    {
+        public ProjectMaster()
+        {
+            this.SlaveRecords = new List<SlaveRecord>();
+            this.Device = new MasterDevice();
+        }
+
+        public uint BaseCycleTime { get; set; }
+
+        public uint? TimeBase { get; set; }
+
+        public SoeElements.Capability Capabilities { get; set; }
+
+        public List<SlaveRecord> SlaveRecords { get; private set; }
+
+        public MasterDevice Device { get; private set; }
+
+        public bool Supports(SoeElements.Capability capability)
+        {
+            return (this.Capabilities & capability) != 0;
+        }
+    }
+
+    internal class MasterDevice
+    {
+        public uint Address { get; set; }
+
+        public bool HasOptionalCommands { get; set; }
+    }
+
+    /// <summary>
+    /// Per-slave timing values, keyed by the decimal text of the slave address.
+    /// </summary>
+    internal class SlaveRecord
+    {
+        public string Key { get; set; }
+
+        public uint? CycleTime { get; set; }
+
+        public uint? Scale { get; set; }
+    }
+
+    internal static class SoeElements
+    {
+        [System.Flags]
+        public enum Capability
+        {
+            None = 0,
+            First = 1,
+            Second = 2,
+            Third = 4
+        }
+
+        [System.Flags]
+        public enum Element
+        {
+            None = 0,
+            DeviceLayout = 1
+        }
+    }
+}

@@ -1,0 +1,137 @@
+namespace App.Engine
+{
+    using System.Xml;
+    using System.Xml.XPath;
+    using Topology;
+
+    /// <summary>
+    /// One reading or editing session of an engine root, with the ESI record it looks devices up
+    /// in.
+    /// </summary>
+    internal class Session
+    {
+        public Session(CoreRoot root)
+        {
+            this.Root = root;
+            this.EsiCache = CoreRecord.Create(root);
+        }
+
+        public CoreRoot Root { get; private set; }
+
+        public CoreRecord EsiCache { get; private set; }
+    }
+
+    /// <summary>
+    /// The state of an engine root: the header of the ENI it reads and writes.
+    /// </summary>
+    internal class EngineState
+    {
+        public EngineState()
+        {
+            this.Header = new EniHeader();
+        }
+
+        public EniHeader Header { get; private set; }
+    }
+
+    /// <summary>
+    /// The header part of an ENI, kept as the XML it was read from and written back unchanged.
+    /// </summary>
+    internal class EniHeader
+    {
+        public XmlDocument Document { get; private set; }
+
+        public void Parse(EsiContext context, XPathNavigator nav)
+        {
+            if (nav == null)
+            {
+                return;
+            }
+
+            this.Document = new XmlDocument();
+            using (XmlWriter writer = this.Document.CreateNavigator().AppendChild())
+            {
+                nav.WriteSubtree(writer);
+            }
+        }
+
+        public void Write(XmlWriter writer)
+        {
+            if (this.Document != null)
+            {
+                this.Document.CreateNavigator().WriteSubtree(writer);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A named setting of a slot and the module binding chosen for it.
+    /// </summary>
+    internal class Setting
+    {
+        private string name_;
+        private Binding binding_;
+
+        public string GetName() { return name_; }
+        public void SetName(string value) { name_ = value; }
+        public Binding GetBinding() { return binding_; }
+        public void SetBinding(Binding value) { binding_ = value; }
+    }
+
+    /// <summary>
+    /// Three values of one kind, as read from three child nodes.
+    /// </summary>
+    internal class ValueTriple
+    {
+        public uint First { get; set; }
+
+        public uint Second { get; set; }
+
+        public uint Third { get; set; }
+    }
+
+    /// <summary>
+    /// Holder of the trace variable record.
+    /// </summary>
+    internal static class A
+    {
+        /// <summary>
+        /// One traced variable: name, bit offset, bit size and data type.
+        /// </summary>
+        internal class VariableRecord
+        {
+            public string Name { get; set; }
+
+            public uint BitOffset { get; set; }
+
+            public uint BitSize { get; set; }
+
+            public string DataType { get; set; }
+
+            public void A(string name)
+            {
+                this.Name = name;
+            }
+
+            public void A(uint bitOffset)
+            {
+                this.BitOffset = bitOffset;
+            }
+
+            public void a(uint bitSize)
+            {
+                this.BitSize = bitSize;
+            }
+
+            public void a(string dataType)
+            {
+                this.DataType = dataType;
+            }
+
+            public uint a()
+            {
+                return this.BitOffset;
+            }
+        }
+    }
+}

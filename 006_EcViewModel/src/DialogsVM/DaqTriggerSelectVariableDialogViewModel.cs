@@ -1,0 +1,6 @@
+namespace EcViewModel.DialogsVM
+{
+    public class DaqTriggerSelectVariableDialogViewModel : DialogViewModelBase
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace EcViewModel.DialogsVM
+{
+    public class VariableEditDialogViewModel : DialogViewModelBase
+    {
+    }
+}

@@ -9,5 +9,7 @@ namespace EcViewPlugin
         EMdpSafetyParaMapping,
         ECoe,
         ECoeOfflineOd,
+        EDc,
+        EFoe,
     };
 }

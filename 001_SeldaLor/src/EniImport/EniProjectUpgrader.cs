@@ -67,7 +67,7 @@ namespace EniImport
                     // While the old configuration loads, the V30 side reports progress through
                     // this adapter. The profiler is detached again at line 61 so it never points
                     // at a progress object that has gone out of scope.
-                    Profiler.Current(new ProgressAdapter(EcEniEngine.EcProgress.Current));
+                    Profiler.Current = new ProgressAdapter(EcEniEngine.EcProgress.Current);
 
                     using (var operation = ProfileScope.Begin(1))
                     {
@@ -81,7 +81,7 @@ namespace EniImport
                             return null;
                     }
 
-                    Profiler.Current(null);
+                    Profiler.Current = null;
 
                     if (!progress.Update())
                         return null;
@@ -566,10 +566,10 @@ namespace EniImport
                 slaveCfg.CoeInitCmds = new List<EcSlaveCfgCoe.InitCmd>();
                 CopyCoeInitCmds(src.CoeData.InitCmds, slaveCfg.CoeInitCmds);
 
-                slaveCfg.XmlValues = EcConfiguration.ConvertKeyValueList(src.GetXmlValues().GetEntries());
+                slaveCfg.XmlValues = EcConfiguration.ConvertKeyValueList(src.GetXmlValues().b());
 
                 // MDP
-                if (src.IsFeature(EcEniEngine.EcEniSlave.EFeature.EMdp) &&
+                if (src.SupportsFeature(EcEniEngine.EcEniSlave.EFeature.EMdp) &&
                     dst.Gateways.GetByType(typeof(EcGatewayMdp)) != null)
                 {
                     slaveCfg.MdpSettings = new EcSlaveCfgMdp.MdpSettings();
@@ -584,7 +584,7 @@ namespace EniImport
 
 
             // DC
-            if (src.IsFeature(EcEniEngine.EcEniSlave.EFeature.EDc))
+            if (src.SupportsFeature(EcEniEngine.EcEniSlave.EFeature.EDc))
             {
                 // DC uses the master cycle time taken from the source. The ESI-side device is
                 // updated so its verification accepts the copied op mode.
@@ -604,7 +604,7 @@ namespace EniImport
             }
 
             // MDP
-            if (src.IsFeature(EcEniEngine.EcEniSlave.EFeature.EMdp) &&
+            if (src.SupportsFeature(EcEniEngine.EcEniSlave.EFeature.EMdp) &&
                 (dst.Gateways.GetByType(typeof(EcGatewayMdp)) == null))
             {
                 // Settings are updated before slots are resolved, because slot lookup depends on
@@ -620,21 +620,21 @@ namespace EniImport
             dst.PdosData.WritePdos(dst.PdosData.Pdos, false);
 
             // COE
-            if (src.IsFeature(EcEniEngine.EcEniSlave.EFeature.ECoe))
+            if (src.SupportsFeature(EcEniEngine.EcEniSlave.EFeature.ECoe))
             {
                 CopyCoeInitCmds(src.CoeData.InitCmds, dst.CoeData.InitCmds);
                 dst.CoeData.WriteInitCmds(dst.CoeData.InitCmds, false);
             }
 
             // SOE
-            if (src.IsFeature(EcEniEngine.EcEniSlave.EFeature.ESoe))
+            if (src.SupportsFeature(EcEniEngine.EcEniSlave.EFeature.ESoe))
             {
                 CopySoeInitCmds(src.SoeData.InitCmds, dst.SoeData.InitCmds);
                 dst.SoeData.WriteInitCmds(dst.SoeData.InitCmds, false);
             }
 
             // AOE
-            if (src.IsFeature(EcEniEngine.EcEniSlave.EFeature.EAoe))
+            if (src.SupportsFeature(EcEniEngine.EcEniSlave.EFeature.EAoe))
             {
                 dst.AoeData.Settings.NetId = src.AoeData.Settings.NetId;
                 dst.AoeData.Settings.UserdefinedNetId = src.AoeData.Settings.UserdefinedNetId;
@@ -644,7 +644,7 @@ namespace EniImport
             }
 
             // EOE
-            if (src.IsFeature(EcEniEngine.EcEniSlave.EFeature.EEoe))
+            if (src.SupportsFeature(EcEniEngine.EcEniSlave.EFeature.EEoe))
             {
                 CopyEoeSettings(dst, src.EoeData.Settings, dst.EoeData.Settings);
                 dst.EoeData.Write(dst.EoeData.Settings, false);

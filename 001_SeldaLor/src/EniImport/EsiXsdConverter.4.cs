@@ -128,9 +128,9 @@ namespace EniImport
             // navigator, the result is null rather than a partly filled profile.
             if (profile.ProfileXml != null)
             {
-                EcEsiSerializationInfo eInfo = new EcEsiSerializationInfo
+                EcSerializationInfo eInfo = new EcSerializationInfo
                 {
-                    FileType = default(EcEsiSerializationInfo.EFileType),
+                    FileType = default(EcSerializationInfo.EFileType),
                     LanguageTag = Localization.Messages.N()
                 };
                 XmlDocument profileDocument = EsiXsdConverter.ToXmlDocument(profile.ProfileXml, false);
@@ -189,7 +189,7 @@ namespace EniImport
                             BitSize = Convert.ToUInt32(dataTypeType.BitSize)
                         };
                         ecEsiInfoOdDataTypeSimple.Properties.AddRange(ConvertPropertiesFromXsd(dataTypeType.Properties));
-                        ecEsiInfoProfile.ObjectDictionary.DataTypes.Add(ecEsiInfoOdDataTypeSimple);
+                        ecEsiInfoProfile.ObjectDictionary.DataTypes.Add(ecEsiInfoOdDataTypeSimple.Name, ecEsiInfoOdDataTypeSimple);
                     }
                     else if (dataTypeType.Items[0] is ArrayInfoType)
                     {
@@ -218,7 +218,7 @@ namespace EniImport
                             }
                         }
                         ecEsiInfoOdDataTypeArray.Properties.AddRange(ConvertPropertiesFromXsd(dataTypeType.Properties));
-                        ecEsiInfoProfile.ObjectDictionary.DataTypes.Add(ecEsiInfoOdDataTypeArray);
+                        ecEsiInfoProfile.ObjectDictionary.DataTypes.Add(ecEsiInfoOdDataTypeArray.Name, ecEsiInfoOdDataTypeArray);
                     }
                     else if (dataTypeType.Items[0] is EnumInfoType)
                     {
@@ -242,7 +242,7 @@ namespace EniImport
                             }
                         }
                         ecEsiInfoOdDataTypeEnum.Properties.AddRange(ConvertPropertiesFromXsd(dataTypeType.Properties));
-                        ecEsiInfoProfile.ObjectDictionary.DataTypes.Add(ecEsiInfoOdDataTypeEnum);
+                        ecEsiInfoProfile.ObjectDictionary.DataTypes.Add(ecEsiInfoOdDataTypeEnum.Name, ecEsiInfoOdDataTypeEnum);
                     }
                     else if (dataTypeType.Items[0] is SubItemType)
                     {
@@ -278,7 +278,7 @@ namespace EniImport
                             }
                         }
                         ecEsiInfoOdDataTypeComplex.Properties.AddRange(ConvertPropertiesFromXsd(dataTypeType.Properties));
-                        ecEsiInfoProfile.ObjectDictionary.DataTypes.Add(ecEsiInfoOdDataTypeComplex);
+                        ecEsiInfoProfile.ObjectDictionary.DataTypes.Add(ecEsiInfoOdDataTypeComplex.Name, ecEsiInfoOdDataTypeComplex);
                     }
                 }
                 ObjectType[] objects = dictionaryType.Objects;
@@ -423,7 +423,7 @@ namespace EniImport
             {
                 DictionaryType dictionaryType = new DictionaryType();
                 List<DataTypeType> list2 = new List<DataTypeType>();
-                foreach (EcInfoOdDataType item3 in profileInfo.ObjectDictionary.DataTypes.Entries)
+                foreach (EcInfoOdDataType item3 in profileInfo.ObjectDictionary.DataTypes.Values)
                 {
                     DataTypeType item4 = ConvertOdDataType(item3);
                     list2.Add(item4);

@@ -6,15 +6,13 @@ using System.Reflection;
 
 using EcResources;
 using EcResources.Logger;
-using EcResources.Xsd;
 using EcEniEngine;
 using EcEniEngine.Xsd;
 using System.Xml.Serialization;
 using EcEniEngine.Xsd.Generated;
-using EcEniEngine.Helper; 
 
 using EcWrapperDotNet;
-using EcConfiguration;
+using static SeldaLor.EcConfiguration;
 
 namespace EniImport
 {

@@ -472,6 +472,7 @@ namespace Localization
         public static string DeviceEntryPrefix() { return nameof(DeviceEntryPrefix); }
         public static string DeviceFmmuTypeMBoxState() { return nameof(DeviceFmmuTypeMBoxState); }
         public static string DeviceIdentification() { return nameof(DeviceIdentification); }
+        public static string DeviceIdentMarker() { return nameof(DeviceIdentMarker); }
         public static string DeviceMdpGenerateInfoError() { return nameof(DeviceMdpGenerateInfoError); }
         public static string DeviceMdpMappingError() { return nameof(DeviceMdpMappingError); }
         public static string DevicePath() { return nameof(DevicePath); }
@@ -644,11 +645,23 @@ namespace Localization
         public static string er() { return nameof(er); }
         public static string ErrAliasMissing() { return nameof(ErrAliasMissing); }
         public static string ErrBoundsContext() { return nameof(ErrBoundsContext); }
+        public static string ErrCacheMissingDevices() { return nameof(ErrCacheMissingDevices); }
+        public static string ErrCacheMissingDevicesByCode() { return nameof(ErrCacheMissingDevicesByCode); }
+        public static string ErrCacheMissingEntry() { return nameof(ErrCacheMissingEntry); }
+        public static string ErrCacheMissingFileDevices() { return nameof(ErrCacheMissingFileDevices); }
+        public static string ErrCacheMissingFileName() { return nameof(ErrCacheMissingFileName); }
+        public static string ErrCacheMissingFiles() { return nameof(ErrCacheMissingFiles); }
+        public static string ErrCacheMissingGroup() { return nameof(ErrCacheMissingGroup); }
+        public static string ErrCacheMissingGroups() { return nameof(ErrCacheMissingGroups); }
+        public static string ErrCacheMissingImage() { return nameof(ErrCacheMissingImage); }
+        public static string ErrCacheMissingReferences() { return nameof(ErrCacheMissingReferences); }
+        public static string ErrCacheMissingVendors() { return nameof(ErrCacheMissingVendors); }
         public static string ErrDepthInvalid() { return nameof(ErrDepthInvalid); }
         public static string ErrEmptyId() { return nameof(ErrEmptyId); }
         public static string ErrFinishInvalid() { return nameof(ErrFinishInvalid); }
         public static string ErrIdentityContext() { return nameof(ErrIdentityContext); }
         public static string ErrIndexMissing() { return nameof(ErrIndexMissing); }
+        public static string ErrInvalidRootArgument() { return nameof(ErrInvalidRootArgument); }
         public static string ErrLengthLimit() { return nameof(ErrLengthLimit); }
         public static string ErrLimitMissing() { return nameof(ErrLimitMissing); }
         public static string ErrMaxHeightInvalid() { return nameof(ErrMaxHeightInvalid); }
@@ -673,9 +686,11 @@ namespace Localization
         public static string es() { return nameof(es); }
         public static string EsiFileMalformed() { return nameof(EsiFileMalformed); }
         public static string EsiHashCodeKey() { return nameof(EsiHashCodeKey); }
+        public static string EsiIdentMarker() { return nameof(EsiIdentMarker); }
         public static string EsiNotLoaded() { return nameof(EsiNotLoaded); }
         public static string EsiParseFailed() { return nameof(EsiParseFailed); }
         public static string EsiResourceName() { return nameof(EsiResourceName); }
+        public static string EsiRootXPath() { return nameof(EsiRootXPath); }
         public static string EsiSchemaVersion() { return nameof(EsiSchemaVersion); }
         public static string EsiSchemaVersionKey() { return nameof(EsiSchemaVersionKey); }
         public static string EsiTimestampNotSupported() { return nameof(EsiTimestampNotSupported); }
@@ -1370,7 +1385,9 @@ namespace Localization
         public static string RecordListElement() { return nameof(RecordListElement); }
         public static string RecordsElement() { return nameof(RecordsElement); }
         public static string ReferenceFlagElement() { return nameof(ReferenceFlagElement); }
+        public static string ReferenceLabelFormat() { return nameof(ReferenceLabelFormat); }
         public static string ReferenceTag() { return nameof(ReferenceTag); }
+        public static string ReferenceWithFileFormat() { return nameof(ReferenceWithFileFormat); }
         public static string RemoteEntryTag() { return nameof(RemoteEntryTag); }
         public static string RepeatAttribute() { return nameof(RepeatAttribute); }
         public static string RepeatPlusOneToken() { return nameof(RepeatPlusOneToken); }
@@ -1483,6 +1500,7 @@ namespace Localization
         public static string sl() { return nameof(sl); }
         public static string Slash() { return nameof(Slash); }
         public static string SlaveArgumentNotNull() { return nameof(SlaveArgumentNotNull); }
+        public static string SlaveIdentMarker() { return nameof(SlaveIdentMarker); }
         public static string SlaveMismatchAssert() { return nameof(SlaveMismatchAssert); }
         public static string SlaveMustNotBeNull() { return nameof(SlaveMustNotBeNull); }
         public static string SlavePresenceMasterName() { return nameof(SlavePresenceMasterName); }

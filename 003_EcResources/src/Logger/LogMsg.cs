@@ -49,6 +49,8 @@ namespace EcResources.Logger
         EInfTrigger,                            // Diagnosis successfully triggered.
         EInfFoeDownload,                        // FoE download successful.
         EInfFoeUpload,                          // FoE upload successful.
+        NetworkInfo_3,                          // Network information of a device and its port.
+        DedicatedOpenProgressEnr,               // A dedicated project is being opened.
 
 
         // Warning class (4100..4199)
@@ -226,9 +228,10 @@ namespace EcResources.Logger
         EErrSlaveInvalidFrameDetected = 4261,   // Invalid frame count of %d on port %d of slave 0x%04x detected. Is cabling ok?
         EErrSlaveRxErrorDetected,               // Rx error count of %d detected on port %d of slave 0x%04x. Is cabling ok?         
         /// <summary>
-        /// This is the last error at 4263. Later additions count on from here and must stay at or
+        /// EErrSlaveLostLinkDetected is 4263. Later additions count on from here and must stay at or
         /// below 4299 to remain in the error range.
         /// </summary>
         EErrSlaveLostLinkDetected,              // Lost link counter of %d detected on port %d of slave 0x%04x. Slave lost link state while port was open!
+        EErrMasterSlaveError,                   // EC-EtherCAT Master reported a slave error.
     }
 }

@@ -6,6 +6,7 @@ namespace App.Diagnostics
     using System.Xml.XPath;
     using App.Engine.Codec;
     using App.Engine.Models;
+    using App.Outline;
     using Topology;
     using Messages = global::Localization.Messages;
 
@@ -23,6 +24,7 @@ namespace App.Diagnostics
             this.Options = new ContextOptions();
             this.EsiInfo = new EsiSlaveInfo(this);
             this.Configuration = new CommandQueue(this);
+            this.Config.Profile = this.Configuration.Profile;
             this.Placements = new PlacementList(this);
         }
 
@@ -35,6 +37,12 @@ namespace App.Diagnostics
         public CommandQueue Configuration { get; private set; }
 
         public FileEntry File { get; set; }
+
+        /// <summary>
+        /// The ENI part of the slave (its auto-increment address, the ENI data it was read from and
+        /// the sync manager init commands of it); null for a slave not read from an ENI.
+        /// </summary>
+        public EniPart Eni { get; set; }
 
         public ContextOptions Options { get; private set; }
 
@@ -49,6 +57,67 @@ namespace App.Diagnostics
         /// The icon of the slave, written with the description when a signature is requested.
         /// </summary>
         public byte[] Signature { get; set; }
+
+        /// <summary>
+        /// Refreshes what is derived from the configured process variables: their bit lengths.
+        /// </summary>
+        public void Update()
+        {
+            foreach (ProcessVariable variable in this.Configuration.RxPdos)
+            {
+                variable.RecomputeWeight();
+            }
+
+            foreach (ProcessVariable variable in this.Configuration.TxPdos)
+            {
+                variable.RecomputeWeight();
+            }
+        }
+
+        public void UpdateInitCmds()
+        {
+            this.Update();
+        }
+
+        /// <summary>
+        /// Fills the configured process variables from the description: with Default the ones
+        /// assigned to a sync manager, with Mandatory the mandatory ones, with All every one. With
+        /// keepExisting a direction that is already configured is left as it is.
+        /// </summary>
+        public void ApplySelection(PdoSelection mode, bool keepExisting)
+        {
+            SelectInto(this.EsiInfo.Shapes, this.Configuration.RxPdos, mode, keepExisting);
+            SelectInto(this.EsiInfo.Markers, this.Configuration.TxPdos, mode, keepExisting);
+            this.Update();
+        }
+
+        /// <summary>
+        /// Copies the description's process variables that are assigned to a sync manager into the
+        /// configuration, replacing what it held.
+        /// </summary>
+        public void CopySmPdoDefs()
+        {
+            this.ApplySelection(PdoSelection.Default, false);
+        }
+
+        private static void SelectInto(List<ProcessVariable> source, List<ProcessVariable> target, PdoSelection mode, bool keepExisting)
+        {
+            if (source == null || (keepExisting && target.Count > 0))
+            {
+                return;
+            }
+
+            target.Clear();
+            foreach (ProcessVariable variable in source)
+            {
+                if (mode == PdoSelection.All
+                    || (mode == PdoSelection.Mandatory && variable.RequiredFlag == true)
+                    || (mode == PdoSelection.Default && variable.MinValue.HasValue))
+                {
+                    target.Add(variable.DeepCopy());
+                }
+            }
+        }
 
         public void SetIconAsBytes(byte[] icon)
         {
@@ -96,10 +165,27 @@ namespace App.Diagnostics
     }
 
     /// <summary>
-    /// The configured identity of a slave.
+    /// Which of the description's process variables a new slave is configured with.
+    /// </summary>
+    internal enum PdoSelection
+    {
+        Default,
+        Mandatory,
+        All
+    }
+
+    /// <summary>
+    /// The configured identity of a slave: name, addresses, the port it hangs on and its links.
     /// </summary>
     internal class SlaveConfig
     {
+        public SlaveConfig()
+        {
+            this.PreviousPort = new PortLink();
+            this.CopyLinks = new List<ProcessImageMapper.LinkRecord>();
+            this.MdpLinks = new List<ProcessImageMapper.LinkRecord>();
+        }
+
         public string Name { get; set; }
 
         public uint PhysAddress { get; set; }
@@ -107,6 +193,44 @@ namespace App.Diagnostics
         public uint UniqueId { get; set; }
 
         public bool IsImportedSafetySlave { get; set; }
+
+        public PortLink PreviousPort { get; set; }
+
+        /// <summary>
+        /// The mailbox profile of the slave (the same object as its configuration's Profile).
+        /// </summary>
+        public Profile Profile { get; set; }
+
+        public List<ProcessImageMapper.LinkRecord> CopyLinks { get; private set; }
+
+        public List<ProcessImageMapper.LinkRecord> MdpLinks { get; private set; }
+    }
+
+    /// <summary>
+    /// The port of the previous slave a slave is plugged into.
+    /// </summary>
+    internal class PortLink
+    {
+        public uint Address { get; set; }
+
+        public ModeCode Port { get; set; }
+    }
+
+    /// <summary>
+    /// The ENI part of a slave.
+    /// </summary>
+    internal class EniPart
+    {
+        public EniPart()
+        {
+            this.InitCommands = new List<SyncMgrConfig>();
+        }
+
+        public int AutoIncAddress { get; set; }
+
+        public byte[] Data { get; set; }
+
+        public List<SyncMgrConfig> InitCommands { get; private set; }
     }
 
     internal class ContextOptions
@@ -143,6 +267,8 @@ namespace App.Diagnostics
             this.RxPdos = new List<ProcessVariable>();
             this.TxPdos = new List<ProcessVariable>();
             this.Headers = new List<FileHeader>();
+            this.InitCommands = new List<InitCmdRecord>();
+            this.SdoCfgMapCommands = new List<CoeCommand>();
             this.Profile = new Profile(this);
             this.Version = new VersionedEntry();
         }
@@ -157,11 +283,68 @@ namespace App.Diagnostics
 
         public List<FileHeader> Headers { get; private set; }
 
+        /// <summary>
+        /// The SoE init commands of the slave.
+        /// </summary>
+        public List<InitCmdRecord> InitCommands { get; private set; }
+
+        /// <summary>
+        /// The CoE init commands generated once for the slot configuration map.
+        /// </summary>
+        public List<CoeCommand> SdoCfgMapCommands { get; private set; }
+
         public Profile Profile { get; set; }
 
         public VersionedEntry Version { get; set; }
 
         public CoeDeviceInfo CoeProfile { get; set; }
+
+        public CoeDeviceInfo GetCoeDeviceInfo()
+        {
+            return this.CoeProfile;
+        }
+
+        public List<CoeCommand> GetGeneratedOnlyOnceInitSdoCfgMapCmds()
+        {
+            return this.SdoCfgMapCommands;
+        }
+
+        /// <summary>
+        /// Removes the CoE init commands of the slave's mailbox that are not fixed and returns how
+        /// many were removed.
+        /// </summary>
+        public uint RemoveNonFixedInitSdoInitCmds()
+        {
+            List<CoeCommand> commands = this.CoeInitCommands();
+            if (commands == null)
+            {
+                return 0u;
+            }
+
+            return (uint)commands.RemoveAll(command => !command.GetIsLocked());
+        }
+
+        public bool RemoveSdoInitCmd(CoeCommand command)
+        {
+            List<CoeCommand> commands = this.CoeInitCommands();
+            return commands != null && commands.Remove(command);
+        }
+
+        public bool AddInitCommand(InitCmdRecord command)
+        {
+            this.InitCommands.Add(command);
+            return true;
+        }
+
+        private List<CoeCommand> CoeInitCommands()
+        {
+            if (this.Owner.EsiInfo.Header == null)
+            {
+                return null;
+            }
+
+            return this.Owner.EsiInfo.Header.Coe.InitCommands;
+        }
 
         public bool IsStorageEnabled(CoeStorageArea area)
         {
@@ -190,7 +373,7 @@ namespace App.Diagnostics
         {
             this.Contexts = new List<Context>();
             this.Master = new ProjectMaster();
-            this.Log = new List<string>();
+            this.Services = new ProjectServices();
             this.SlotCache = new SlotListCache();
         }
 
@@ -198,7 +381,7 @@ namespace App.Diagnostics
 
         public ProjectMaster Master { get; private set; }
 
-        public List<string> Log { get; private set; }
+        public ProjectServices Services { get; private set; }
 
         public SlotListCache SlotCache { get; private set; }
 
@@ -214,6 +397,31 @@ namespace App.Diagnostics
             }
 
             return context.Configuration.Address;
+        }
+    }
+
+    /// <summary>
+    /// Collects the engine errors found while a project is built, and passes each on to whoever
+    /// listens.
+    /// </summary>
+    internal class ProjectServices
+    {
+        public ProjectServices()
+        {
+            this.Errors = new List<KeyValuePair<EcEniEngine.EcEniEngineCode, object[]>>();
+        }
+
+        public event System.Action<EcEniEngine.EcEniEngineCode, object[]> ErrorAdded;
+
+        public List<KeyValuePair<EcEniEngine.EcEniEngineCode, object[]>> Errors { get; private set; }
+
+        public void AddError(EcEniEngine.EcEniEngineCode code, params object[] args)
+        {
+            this.Errors.Add(new KeyValuePair<EcEniEngine.EcEniEngineCode, object[]>(code, args));
+            if (this.ErrorAdded != null)
+            {
+                this.ErrorAdded(code, args);
+            }
         }
     }
 

@@ -719,13 +719,13 @@ namespace App.Diagnostics
 
                             if (!this.SlaveContext.Master.Device.SupportsDc)
                             {
-                                this.SlaveContext.Log.Add(EcEniEngine.EcEniEngineCode.EErrMasterHasNoDcSupport, new object[] { device.Slave.Info.Name });
+                                this.SlaveContext.Services.AddError(EcEniEngine.EcEniEngineCode.EErrMasterHasNoDcSupport, new object[] { device.Slave.Info.Name });
                                 return;
                             }
 
                             if (!device.Slave.Info.SupportsOversampling && device.Slave.Settings.UsesOversampling)
                             {
-                                this.SlaveContext.Log.Add(EcEniEngine.EcEniEngineCode.EWrnDcOversamplingNotSupported, new object[] { device.Slave.Info.Name });
+                                this.SlaveContext.Services.AddError(EcEniEngine.EcEniEngineCode.EWrnDcOversamplingNotSupported, new object[] { device.Slave.Info.Name });
                             }
                         }
                     }

@@ -112,8 +112,8 @@ namespace App.Diagnostics
             var levelName = Messages.Empty();
             var entry =
                 this.Owner
-                    .Configuration
-                    .Grids
+                    .EsiInfo
+                    .Filters
                     .Tags
                     .FirstOrDefault(tag => tag.Level == placement.Frame.Level);
             if (entry != null)
@@ -154,14 +154,14 @@ namespace App.Diagnostics
                 return;
             }
 
-            foreach (var pair in data.Device.Body.Connectors)
+            foreach (var pair in data.Device.Body.Objects)
             {
-                pair.Value.Text = this.ReplacePlaceholders(levelName, gridName, pair.Value.Text);
-                if (pair.Value.MarkerSet != null)
+                pair.Value.Name = this.ReplacePlaceholders(levelName, gridName, pair.Value.Name);
+                if (pair.Value.DefaultValue != null)
                 {
-                    foreach (var marker in pair.Value.MarkerSet.Items)
+                    foreach (var marker in pair.Value.DefaultValue.SubItems)
                     {
-                        marker.Text = this.ReplacePlaceholders(levelName, gridName, marker.Text);
+                        marker.Name = this.ReplacePlaceholders(levelName, gridName, marker.Name);
                     }
                 }
             }
@@ -392,20 +392,20 @@ namespace App.Diagnostics
                 return;
             }
 
-            var connectors = placement.Data.Device.Body.Connectors;
+            var connectors = placement.Data.Device.Body.Objects;
             // Iterates a snapshot because each moved connector is removed and added again under
             // its new address.
             foreach (var pair in connectors.ToList())
             {
-                var axis = pair.Value.IsHorizontal ? LayoutOffset.Axis2.Horizontal : LayoutOffset.Axis2.Vertical;
+                var axis = pair.Value.FollowsColumn ? LayoutOffset.Axis2.Horizontal : LayoutOffset.Axis2.Vertical;
                 var from = offsets.FirstOrDefault(offset => offset.Index == sourceId && offset.Axis == axis);
                 var to = offsets.FirstOrDefault(offset => offset.Index == targetId && offset.Axis == axis);
                 if (from != null && to != null)
                 {
-                    pair.Value.Address = pair.Value.Address - from.Offset;
-                    pair.Value.Address = pair.Value.Address + to.Offset;
+                    pair.Value.Index = pair.Value.Index - from.Offset;
+                    pair.Value.Index = pair.Value.Index + to.Offset;
                     connectors.Remove(pair.Key);
-                    connectors.Add(pair.Value.Address, pair.Value);
+                    connectors.Add(pair.Value.Index, pair.Value);
                 }
             }
         }
@@ -422,9 +422,9 @@ namespace App.Diagnostics
                 return;
             }
 
-            foreach (var pair in device.Body.Connectors.ToList())
+            foreach (var pair in device.Body.Objects.ToList())
             {
-                var axis = pair.Value.IsHorizontal ? LayoutOffset.Axis2.Horizontal : LayoutOffset.Axis2.Vertical;
+                var axis = pair.Value.FollowsColumn ? LayoutOffset.Axis2.Horizontal : LayoutOffset.Axis2.Vertical;
                 var from = offsets.FirstOrDefault(offset => offset.Index == sourceId && offset.Axis == axis);
                 var to = offsets.FirstOrDefault(offset => offset.Index == targetId && offset.Axis == axis);
                 if (from != null && to != null)
@@ -433,7 +433,7 @@ namespace App.Diagnostics
                     {
                         // movedCommands keeps a command from being shifted again by another
                         // connector or by a later move before ClearPending.
-                        if (!command.GetIsEnabled() && command.GetLengthLimit() == pair.Value.Address && !this.movedCommands.Contains(command))
+                        if (!command.GetIsEnabled() && command.GetLengthLimit() == pair.Value.Index && !this.movedCommands.Contains(command))
                         {
                             command.SetLengthLimit(command.GetLengthLimit() - from.Offset);
                             command.SetLengthLimit(command.GetLengthLimit() + to.Offset);
@@ -477,9 +477,9 @@ namespace App.Diagnostics
                     }
 
                     var offsets = this.ComputeOffsets();
-                    foreach (var pair in device.Body.Connectors.ToList())
+                    foreach (var pair in device.Body.Objects.ToList())
                     {
-                        var axis = pair.Value.IsHorizontal ? LayoutOffset.Axis2.Horizontal : LayoutOffset.Axis2.Vertical;
+                        var axis = pair.Value.FollowsColumn ? LayoutOffset.Axis2.Horizontal : LayoutOffset.Axis2.Vertical;
                         if (offsets.FirstOrDefault(offset => offset.Index == id && offset.Axis == axis) == null)
                         {
                             continue;
@@ -490,7 +490,7 @@ namespace App.Diagnostics
                         var obsolete = new List<CoeCommand>();
                         foreach (var command in this.Owner.EsiInfo.Header.Coe.InitCommands)
                         {
-                            if (!command.GetIsEnabled() && command.GetLengthLimit() == pair.Value.Address)
+                            if (!command.GetIsEnabled() && command.GetLengthLimit() == pair.Value.Index)
                             {
                                 obsolete.Add(command);
                             }

@@ -51,7 +51,7 @@ namespace App.Diagnostics
 
 				if (lAssignment != null)
 				{
-					aWriter.WriteComment(string.Format(Localization.Messages.ReportCommentFormat(), lAssignment.Slave.Name, lAssignment.Slave.Address));
+					aWriter.WriteComment(string.Format(Localization.Messages.ReportCommentFormat(), lAssignment.Slave.Config.Name, lAssignment.Slave.Configuration.Address));
 				}
 
 				lRow.Write(aWriter);

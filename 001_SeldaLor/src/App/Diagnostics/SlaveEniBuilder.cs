@@ -76,7 +76,7 @@ namespace App.Diagnostics
         public void ComputeTimings()
         {
 
-            if (!this.Slave.Source.InputProcessImageDetected())
+            if (!this.Slave.Source.HasScriptEntries)
             {
 
                 return;
@@ -98,8 +98,8 @@ namespace App.Diagnostics
             this.CycleTime = (lowLimit.HasValue && lowLimit.Value == 0) ? this.Slave.Selected.Weight : this.Size;
             this.Index = this.Slave.Selected.Priority;
 
-            this.MapEntries(this.Slave.Source.InputProcessImageJobLowestInput(), this.InputEntries);
-            this.MapEntries(this.Slave.Source.InputJobTypesAndPdos(), this.OutputEntries);
+            this.MapEntries(this.Slave.Source.Markers, this.InputEntries);
+            this.MapEntries(this.Slave.Source.Shapes, this.OutputEntries);
         }
 
 
@@ -110,9 +110,9 @@ namespace App.Diagnostics
         private void CalculateCycleTimes()
         {
             Project project;
-            project = this.Slave.Source.Context.Project;
+            project = this.Slave.Source.Source.Project;
             Context context;
-            context = this.Slave.Source.Context;
+            context = this.Slave.Source.Source;
             ConfigHandle.CycleTimeCalculator calculator;
             calculator = new ConfigHandle.CycleTimeCalculator(project.Master.BaseCycleTime, project.Master.TimeBase);
             uint address;
@@ -248,7 +248,7 @@ namespace App.Diagnostics
                 copy = variable.DeepCopy();
                 copy.Text = string.Format(Messages.ExpandedNameFormat(), copy.Text, index);
                 // MinCount is reused here to carry the slot Id.
-                copy.MinCount = (uint)item.Id;
+                copy.MinCount = (int)item.Id;
                 copy.Sequence = copy.Sequence + (uint)index;
 
                 if (copy.Items != null && copy.Items.Count > 0)
@@ -305,7 +305,7 @@ namespace App.Diagnostics
 
                     // This changes the caller's variable even when expanded copies replace it in
                     // the result.
-                    variable.MinCount = (uint)item.Id;
+                    variable.MinCount = (int)item.Id;
 
                     List<ProcessVariable> expanded;
                     expanded = this.ExpandEntries(item, level, variable);
@@ -344,7 +344,7 @@ namespace App.Diagnostics
                 collected.AddRange(entries);
             }
 
-            Section.SyncSources(collected, target);
+            App.Outline.Section.SyncSources(collected, target);
         }
 
 
@@ -354,14 +354,14 @@ namespace App.Diagnostics
         /// </summary>
         public void WriteSlaveXml(Project project, System.Xml.XmlWriter writer)
         {
-            if (!this.Slave.Source.InputProcessImageDetected() || !this.Slave.HasPrimaryChannel())
+            if (!this.Slave.Source.HasScriptEntries || !this.Slave.HasPrimaryChannel())
             {
 
                 if (!project.Master.Supports(SoeElements.Capability.Third))
                 {
 
                     writer.WriteStartElement(Messages.TimingElement());
-                    if (!this.Slave.Source.IsSuppressed())
+                    if (!this.Slave.Source.Source.Options.IsSuppressed)
                     {
 
                         writer.WriteElementString(Messages.ReferenceFlagElement(), this.Slave.IsModified ? Messages.TrueText() : Messages.FalseText());

@@ -363,15 +363,15 @@ namespace App.Engine
             {
                 XPathNavigator objXPath = oXPathNavigator.SelectSingleNode(Messages.XPathExtentFirst());
                 
-                this.First(EniFileWriter.ReadValue(handle, objXPath));
+                this.First = EniFileWriter.ReadValue(handle, objXPath);
 
                 objXPath = oXPathNavigator.SelectSingleNode(Messages.XPathExtentSecond());
                 
-                this.Second(EniFileWriter.ReadValue(handle, objXPath));
+                this.Second = EniFileWriter.ReadValue(handle, objXPath);
 
                 objXPath = oXPathNavigator.SelectSingleNode(Messages.XPathExtentThird());
 
-                this.Third(EniFileWriter.ReadValue(handle, objXPath));
+                this.Third = EniFileWriter.ReadValue(handle, objXPath);
 
             }
 

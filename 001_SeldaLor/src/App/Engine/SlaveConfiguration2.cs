@@ -267,7 +267,7 @@ namespace App.Engine
                     return false;
                 }
 
-                this.slave.GetEniDocument().b(true);
+                this.slave.GetEniDocument().SetDirty(true);
             }
 
             return true;
@@ -1225,12 +1225,12 @@ namespace App.Engine
         public static void AddDataTypeInfo(EcEniSlave slave, List<string> lines)
         {
             List<DeviceDescriptionLoader.DataTypeDefinition> dataTypes = new List<DeviceDescriptionLoader.DataTypeDefinition>();
-            if (slave.GetXmlSlaveSource().a().Equals(Messages.pz()))
+            if (slave.GetXmlSlaveSource().SourceName.Equals(Messages.pz()))
             {
                 EniSlaveConfigurator.CollectSlaveVariables(slave, dataTypes);
             }
 
-            if (slave.GetXmlSlaveSource().a().Equals(Messages.Qa()))
+            if (slave.GetXmlSlaveSource().SourceName.Equals(Messages.Qa()))
             {
                 SlaveConfigurator2.CollectMappedEntries(slave, dataTypes);
             }

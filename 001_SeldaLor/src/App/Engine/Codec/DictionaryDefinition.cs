@@ -128,6 +128,14 @@ namespace App.Engine.Codec
         /// </summary>
         public uint AccessFlags { get; set; }
 
+        /// <summary>
+        /// Whether the object index moves with the slot row or the slot column when its module is
+        /// placed into a slot.
+        /// </summary>
+        public bool FollowsRow { get; set; }
+
+        public bool FollowsColumn { get; set; }
+
         public m Flags { get; set; }
 
         public DefaultValueDefinition DefaultValue { get; set; }
@@ -150,6 +158,18 @@ namespace App.Engine.Codec
                 this.BitSize = EniFileWriter.ReadUInt32(context, node);
             }
 
+            string text = nav.GetAttribute(Messages.DictionaryFollowsRow(), string.Empty);
+            if (text != string.Empty)
+            {
+                this.FollowsRow = EniFileWriter.ParseBool(context, text);
+            }
+
+            text = nav.GetAttribute(Messages.DictionaryFollowsColumn(), string.Empty);
+            if (text != string.Empty)
+            {
+                this.FollowsColumn = EniFileWriter.ParseBool(context, text);
+            }
+
             node = nav.SelectSingleNode(Messages.DictionaryInfo());
             if (node != null)
             {
@@ -166,6 +186,8 @@ namespace App.Engine.Codec
         internal void WriteTo(XmlWriter writer)
         {
             writer.WriteStartElement(Messages.DictionaryObject());
+            EniFileWriter.WriteAttribute(writer, Messages.DictionaryFollowsRow(), this.FollowsRow ? (bool?)true : null);
+            EniFileWriter.WriteAttribute(writer, Messages.DictionaryFollowsColumn(), this.FollowsColumn ? (bool?)true : null);
             writer.WriteElementString(Messages.Cp(), EniFileWriter.FormatIndex(this.Index));
             writer.WriteElementString(Messages.Cb(), this.Name);
             if (this.DataType != null)

@@ -20,7 +20,7 @@ namespace App.Engine.Codec
         string GetLabel();
 
         [System.Runtime.CompilerServices.SpecialName]
-        byte[] GetData();
+        byte[] GetPayload();
 
         /// <summary>
         /// The payload is replaced as a whole byte array.

@@ -341,7 +341,7 @@ namespace App.Engine.Codec
         public void RecomputeWeight()
         {
             if (((this.Owner != null) 
-                        && (this.Owner.Export().Count != this.Items.Count)))
+                        && (this.Owner.Export.Count != this.Items.Count)))
             {
                 this.Owner = null;
             }

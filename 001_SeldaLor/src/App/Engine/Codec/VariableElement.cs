@@ -36,6 +36,14 @@ namespace App.Engine.Codec
         public uint BitOffset { get; set; }
 
         /// <summary>
+        /// Whether the entry index moves with the slot (DependOnSlot) or with the slot group
+        /// (DependOnSlotGroup) when its module is placed into a slot.
+        /// </summary>
+        public bool DependOnSlot { get; set; }
+
+        public bool DependOnSlotGroup { get; set; }
+
+        /// <summary>
         /// The output record built for this element when its section is exported.
         /// </summary>
         internal App.Outline.Record Record { get; set; }
@@ -147,6 +155,9 @@ namespace App.Engine.Codec
     /// </summary>
     internal class Point
     {
+        /// <summary>
+        /// The index of the excluded process variable.
+        /// </summary>
         public uint Value { get; set; }
 
         public bool IsNegated { get; set; }

@@ -124,6 +124,11 @@ namespace App.Engine.Models
             _data = value;
         }
 
+        byte[] IProjectData.GetPayload()
+        {
+            return GetData();
+        }
+
         public string GetTitle()
         {
             return _title;

@@ -60,6 +60,11 @@ namespace App.Engine.Models
             m_address = value;
         }
 
+        byte[] IProjectData.GetPayload()
+        {
+            return Address();
+        }
+
         public string GetTitle()
         {
             return m_title;

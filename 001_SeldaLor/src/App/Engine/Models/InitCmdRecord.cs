@@ -81,6 +81,11 @@ namespace App.Engine.Models
             m_address = value;
         }
 
+        byte[] IProjectData.GetPayload()
+        {
+            return Address();
+        }
+
         public string GetTitle()
         {
             return m_title;

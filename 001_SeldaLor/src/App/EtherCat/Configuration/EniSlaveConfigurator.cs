@@ -610,7 +610,7 @@ namespace App.Ethercat.Configuration
 								SlaveConfiguration2.DeviceDescriptionLoader.DataTypeDefinition dataType = description.FindDataType(var);
 								if (dataType == null)
 								{
-									slave.GetEniDocument().GetAppInstance().EniEngine.Notify(EcEniEngine.EcEniEngineCode.EErrSlaveCfgData, new object[]
+									slave.GetEniDocument().Master.Services.AddError(EcEniEngine.EcEniEngineCode.EErrSlaveCfgData, new object[]
 									{
 										slave.Name,
 										var.DataType,

@@ -481,7 +481,7 @@ namespace App.Ethercat.Configuration
             {
                // Unknown data types are reported and skipped, so one bad variable doesn't stop
                // collection.
-               slave.GetEniDocument().GetAppInstance().EniEngine.Notify(EcEniEngine.EcEniEngineCode.EErrSlaveCfgData, new object[] { slave.Name, variable.DataType, variable.Name });
+               slave.GetEniDocument().Master.Services.AddError(EcEniEngine.EcEniEngineCode.EErrSlaveCfgData, new object[] { slave.Name, variable.DataType, variable.Name });
                continue;
             }
 

@@ -138,6 +138,29 @@ internal class DeviceSource : CoreSession.ICoreSession, IDisposable
     public bool IsDisposed { get; set; }
 
     /// <summary>
+    /// Set while a configuration of this source is upgraded step by step.
+    /// </summary>
+    internal bool IsUpgrading { get; private set; }
+
+    internal void SetUpgrading(bool upgrading)
+    {
+        IsUpgrading = upgrading;
+    }
+
+    /// <summary>
+    /// The core session the devices of this source take their ESI context from.
+    /// </summary>
+    internal CoreSession GetContext()
+    {
+        return Interface;
+    }
+
+    internal void SetContext(CoreSession context)
+    {
+        Interface = context;
+    }
+
+    /// <summary>
     /// A static pass-through to CoreSession.DataIo. It does not depend on any DeviceSource
     /// instance.
     /// </summary>

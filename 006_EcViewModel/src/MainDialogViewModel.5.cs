@@ -821,7 +821,9 @@ namespace EcViewModel {
 
             // The ESI cache is switched only on request, because rebuilding it can be costly.
             if (rebuildCache) {
-                _appInstance.EsiManager.SetLanguage(LangMan.ActiveLanguageKey.Key.ToString());
+                // The ESI cache holds the texts of one language: it is rebuilt for the new one.
+                string esiLanguageTag = LangMan.ActiveLanguageKey.Key.ToString();
+                ProgressDialogViewModelHelper.Show(this, string.Empty, () => _appInstance.EsiManager.BuildCache(esiLanguageTag));
             }
 
             Refresh();

@@ -87,9 +87,9 @@ namespace EcViewModel
             {
                 foreach ( EcSlave slave in pendingReload )
                 {
-                    // Mailbox mode and syncing are taken from the new file, while vendor-specific
-                    // data is kept as it was.
-                    slave.ReloadEsiData( reloadMailboxModeAndSyncing: true, reloadVendorSpecificData: false );
+                    // Mailbox mode and syncing are taken from the new file (first argument, as the
+                    // slave's "Reload ESI data" command passes its reset-mailbox answer there).
+                    slave.ReloadEsiData( true );
                 }
             }
         }
@@ -242,8 +242,8 @@ namespace EcViewModel
                             }, _currOpMode == OperationMode.EDiagnose, true).ToArray();
 
             printer.PrintSlaveList( device, address );
-            printer.PrintProcessImage( device, isInput: true );
-            printer.PrintProcessImage( device, isInput: false );
+            printer.PrintProcessImage( device, inputImage: true );
+            printer.PrintProcessImage( device, inputImage: false );
 
             // The drawing of the topology graphic is handed to whoever subscribes to this event.
             // With no subscriber, only the lists and process images are printed.

@@ -92,8 +92,8 @@ namespace EcViewModel
         /// </summary>
         private string _nextAutoSaveSnapshot;
         private readonly EcAppInstance _appInstance;
-        private readonly LogManager _logger = new LogManager("(Gui)");
-        private readonly LogManager _loggerSdo = new LogManager("(Sdo)");
+        private readonly LogManager _logger = new LogManager();
+        private readonly LogManager _loggerSdo = new LogManager();
         private readonly PluginManager _pluginManager = new PluginManager();
         private Theme _currentTheme;
         /// <summary>

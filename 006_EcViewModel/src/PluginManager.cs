@@ -20,6 +20,7 @@ using EcViewModel.TreeVM;
 using EcViewPlugin;
 using Microsoft.Win32;
 using Logger = EcResources.Logger;
+using static SeldaLor.EcErrorStates;
 
 namespace EcViewModel
 {

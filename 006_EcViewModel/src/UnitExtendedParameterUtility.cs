@@ -25,6 +25,17 @@ namespace EcViewModel
         public static readonly ushort LinkDeviceMaxTotalPoint = 8192;     //（RX/TX別） リンクデバイスの最大値
 
         /// <summary>
+        /// リンクデバイスコード（データサーバ側の名称）。
+        /// D is the RWr area (inputs read from the slaves), W the RWw area (outputs written to
+        /// them). The values equal LinkDeviceInfo.LinkDeviceKind, so the two compare by value.
+        /// </summary>
+        public enum LinkDeviceCode : ushort
+        {
+            D = (ushort)LinkDeviceInfo.LinkDeviceKind.RWr,
+            W = (ushort)LinkDeviceInfo.LinkDeviceKind.RWw,
+        }
+
+        /// <summary>
         /// スレーブアドレスとユニット番号の対応表を取得する。
         /// ユニット番号は自動インクリメントアドレス降順で、変数を持つスレーブに1から割り当てる。
         /// </summary>
@@ -597,7 +608,7 @@ namespace EcViewModel
                             List<ushort> unitNoList = new List<ushort>() { unitNo };
 
                             // ステーション情報を作成する
-                            StationInfo stationInfo = new StationInfo((ushort)subDevice.Address, (ushort)subDevice.AutoIncrementAddress, subDevice.DcData.DcActive, unitNoList);
+                            StationInfo stationInfo = new StationInfo((ushort)subDevice.Address, (ushort)subDevice.AutoIncrementAddress, subDevice.DcData.Settings2.DcActive, unitNoList);
 
                             // ステーション情報一覧へ登録する
                             stationInfoList.Add(stationInfo);

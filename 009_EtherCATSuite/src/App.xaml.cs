@@ -214,8 +214,8 @@ namespace EtherCATSuite
             EcDefaultSettings.ProductName = EcUtility.DefaultApplicationName;
             EcDefaultSettings.DisableStoringUserInformation = true;
             EcEniEngineDefaults.IndentXmlFiles = true;
-            EcDefaultSettings.MasterDebugMessageLevel = EMasterLogLevel.Off;
-            EcDefaultSettings.GuiDebugMessageLevel = ELogLevel.Off;
+            EcDefaultSettings.MasterDebugMessageLevel = EMasterLogLevel.ESilent;
+            EcDefaultSettings.GuiDebugMessageLevel = ELogLevel.EOff;
 
             // Redundancy Diag Level
             EcDefaultSettings.DiagGeneralErrorLvlLostLink = 10; // Frames

@@ -269,21 +269,21 @@ namespace EtherCATSuite
                 {
                     // Each slave is appended after the previous one and the result becomes the
                     // next parent, forming one line of slaves.
-                    var slave2 = _mainDialogViewModel.AppendSlave(slave1, 2, 0x07d4_3052, 0x10_0000, EcSlave.SlavePort.PortName.None);
-                    var slave3 = _mainDialogViewModel.AppendSlave(slave2, 2, 0x0450_3052, 0x10_0000, EcSlave.SlavePort.PortName.None);
-                    slave3     = _mainDialogViewModel.AppendSlave(slave3, 2, 0x07d4_3052, 0x10_0000, EcSlave.SlavePort.PortName.None);
-                    slave3     = _mainDialogViewModel.AppendSlave(slave3, 2, 0x0450_3052, 0x10_0000, EcSlave.SlavePort.PortName.None);
+                    var slave2 = _mainDialogViewModel.AppendSlave(slave1, 2, 0x07d4_3052, 0x10_0000, EcSlave.SlavePort.PortName.EPortUndef);
+                    var slave3 = _mainDialogViewModel.AppendSlave(slave2, 2, 0x0450_3052, 0x10_0000, EcSlave.SlavePort.PortName.EPortUndef);
+                    slave3     = _mainDialogViewModel.AppendSlave(slave3, 2, 0x07d4_3052, 0x10_0000, EcSlave.SlavePort.PortName.EPortUndef);
+                    slave3     = _mainDialogViewModel.AppendSlave(slave3, 2, 0x0450_3052, 0x10_0000, EcSlave.SlavePort.PortName.EPortUndef);
                    
-                    slave3 = _mainDialogViewModel.AppendSlave(slave3, 2, 0x08a4_3052, 0x14_0000, EcSlave.SlavePort.PortName.None);
+                    slave3 = _mainDialogViewModel.AppendSlave(slave3, 2, 0x08a4_3052, 0x14_0000, EcSlave.SlavePort.PortName.EPortUndef);
                     // Kept as the target of the MoveSlave call at the end of this method.
                     var lastSlave = slave3;
-                    _mainDialogViewModel.AppendSlave(slave3, 2, 0x0456_2c52, 0x10_0000, EcSlave.SlavePort.PortName.None);
+                    _mainDialogViewModel.AppendSlave(slave3, 2, 0x0456_2c52, 0x10_0000, EcSlave.SlavePort.PortName.EPortUndef);
 
                     // modular slave
                     {
                         // Appended to slave1 with its own vendor id, so this starts a second
                         // branch beside the chain.
-                        var modSlave = _mainDialogViewModel.AppendSlave(slave1, 0xaffe, 0x0531_ec00, 0x12, EcSlave.SlavePort.PortName.None);
+                        var modSlave = _mainDialogViewModel.AppendSlave(slave1, 0xaffe, 0x0531_ec00, 0x12, EcSlave.SlavePort.PortName.EPortUndef);
                         if (slave3 != null)
                         {
                         // The slot numbers start at 1 and match the append order.
@@ -303,7 +303,7 @@ namespace EtherCATSuite
                     }
 
                     // move last slave to top of list
-                    var s = _mainDialogViewModel.AppendSlave(slave1, 2, 0x07d4_3052, 0x10_0000, EcSlave.SlavePort.PortName.None);
+                    var s = _mainDialogViewModel.AppendSlave(slave1, 2, 0x07d4_3052, 0x10_0000, EcSlave.SlavePort.PortName.EPortUndef);
                     // Moves s relative to lastSlave; the true flag sets which side it goes to.
                     _mainDialogViewModel.MoveSlave(s, lastSlave, true);
                 }
@@ -508,7 +508,7 @@ namespace EtherCATSuite
             if (_mainDialogViewModel.TreeViewModelCollection!=null && _mainDialogViewModel.TreeViewModelCollection.Count > 0)
                 _mainDialogViewModel.TreeViewModelCollection[0].IsExpanded = true;
 
-            _mainDialogViewModel.SetTheme(Theme.Grey);
+            _mainDialogViewModel.SetTheme(Theme.EOffice2K7Silver);
             // ShowDialog comes after SetTheme so the theme applies; SelectFirstDevice runs once
             // the call returns.
             _mainDialogViewModel.ShowDialog();
@@ -596,7 +596,7 @@ namespace EtherCATSuite
         /// <returns>True in case of success</returns>
         public bool ConfigMode()
         {
-            _mainDialogViewModel.SetMode(OperationMode.Config);
+            _mainDialogViewModel.SetMode(OperationMode.EConfig);
             // This adds the handler again on every call, and ConfigMode itself does not remove an
             // existing subscription, so devices already subscribed may log each notification more
             // than once.
@@ -618,7 +618,7 @@ namespace EtherCATSuite
         public bool DiagnosisMode()
         {
             // Unlike ConfigMode, this leaves the notification subscriptions as they are.
-            _mainDialogViewModel.SetMode(OperationMode.DiagnosisOld);
+            _mainDialogViewModel.SetMode(OperationMode.EDiagnose);
             UpdateIoDevicesViewModel();
             return true;
         }
@@ -952,10 +952,10 @@ namespace EtherCATSuite
         protected override void GenericNotificationHandler(object sender, GenericNotificationEventArgs e)
         {
             // These frequent codes are dropped to keep the log readable.
-            if (e.Code == NotificationCode.NodeActualStateChanged ||
-                e.Code == NotificationCode.SlaveStateDriftMonitoring ||
-                e.Code == NotificationCode.EapRead ||
-                e.Code == NotificationCode.EsiRead)
+            if (e.Code == NotificationCode.ESlaveStateChanged ||
+                e.Code == NotificationCode.ESlaveStateDriftMonitoring ||
+                e.Code == NotificationCode.EEapRead ||
+                e.Code == NotificationCode.EEsiRead)
                 return;
 
             // Only queues the notification here; SuiteLog is changed on the UI thread in

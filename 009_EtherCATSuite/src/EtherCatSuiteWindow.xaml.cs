@@ -91,15 +91,15 @@ namespace EtherCATSuite
             var cmdLineCheckResult = _mainDialogViewModel.SetCmdLineArgsParameter(commandLine);
             // On every early return MainWindow stays null and Closed is not hooked, so Show does
             // nothing and returns true.
-            if (MainDialogViewModel.CmdLineCheckResult.Correct != cmdLineCheckResult)
+            if (MainDialogViewModel.CmdLineCheckResult.ESuccess != cmdLineCheckResult)
             {
-                if (MainDialogViewModel.CmdLineCheckResult.NotSupportGXW3 == cmdLineCheckResult)
+                if (MainDialogViewModel.CmdLineCheckResult.EErrUnsupportGXW3Version == cmdLineCheckResult)
                 {
                     // file which is not supported by the rack module
                     string message = String.Format(EcResources.Language.EcLanguageManager.Instance[200201].Text, ViewModelSettings.MainDeviceInfo.SupportGXW3Version, EcResources.Language.EcLanguageManager.Instance[100202].Text);
                     App.MessageBox(_myApp.OwnerHWnd, message, EcDefaultSettings.ProductName, EtherCATConfigurationConstant.MB_DEFBUTTON1 | EtherCATConfigurationConstant.MB_ICONINFORMATION);
                 }
-                else if (MainDialogViewModel.CmdLineCheckResult.NotSupportCWC == cmdLineCheckResult)
+                else if (MainDialogViewModel.CmdLineCheckResult.EErrUnsupportCWCVersion == cmdLineCheckResult)
                 {
                     // file which is not supported by the Configuration Tool
                     string message = String.Format(EcResources.Language.EcLanguageManager.Instance[200201].Text, EcUtility.SupportCWCVersion, EcResources.Language.EcLanguageManager.Instance[100203].Text);
@@ -166,7 +166,7 @@ namespace EtherCATSuite
                 {
                     return false;
                 }
-                _mainDialogViewModel.SetMode(OperationMode.EditConfigOffline);
+                _mainDialogViewModel.SetMode(OperationMode.EConfig);
             }
 
             return true;
@@ -180,7 +180,7 @@ namespace EtherCATSuite
             _mainDialogViewModel.ToolBar.Show = false;
             _mainDialogViewModel.ToolBar.ExportExiBtn.Show = false;
             _mainDialogViewModel.IsExpertModeOn = true;
-            _mainDialogViewModel.CurrentLogLevel = EcResources.Logger.LogLevel.Warn;
+            _mainDialogViewModel.CurrentLogLevel = EcResources.Logger.LogLevel.EWarn;
 
             _mainDialogView = new MainDialog
             {

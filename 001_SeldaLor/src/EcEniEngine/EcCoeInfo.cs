@@ -25,6 +25,8 @@ namespace EcEniEngine
         public uint? Attribute { get { return this.attribute; } set { this.attribute = value; } }
         public bool? Backup { get { return this.backup; } set { this.backup = value; } }
         public bool? Setting { get { return this.setting; } set { this.setting = value; } }
+        public EcInfoOdSafetyMapping? SafetyMapping { get; set; }
+        public EcInfoOdSdoAccess? SdoAccess { get; set; }
 
         /// <summary>
         /// This sets the defaults used when a flags object is built by hand rather than read: an
@@ -477,6 +479,9 @@ namespace EcEniEngine
     {
         public EcInfoOdDataTypeMap() { }
         public EcInfoOdDataTypeMap(EcInfoOdDataTypeMap copy) : base(copy) { }
+
+        /// <summary>The data types, ordered by name.</summary>
+        public IEnumerable<EcInfoOdDataType> Entries { get { return this.Values; } }
     }
 
     /// <summary>

@@ -835,9 +835,9 @@ namespace EcEniEngine
                 slave2.Name = "";
                 
                 slave2.GetSlaveContext().File.Path = "";
-                slave2.RawSdb.Eni.SetTrainedCheck(false);
-                slave2.RawSdb.Eni.Trained.SetId(0);
-                slave2.RawSdb.Eni.Trained.SetCheckType(global::EniEngine.EcEniTrainedCheckType.Ignore);
+                slave2.SettingsData.Settings.IdentificationActive = false;
+                slave2.SettingsData.Settings.IdentificationValue = null;
+                slave2.SettingsData.Settings.IdentificationAdo = 0;
 
                 var slave2data = slave2.SerializeToBytes();
 

@@ -1,13 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using App.Outline;
 
 namespace EcEniEngine
 {
     /// <summary>
     /// Exposes the slave-to-slave copy links of one device. CopyLinks is a snapshot that Read
-    /// rebuilds from the slaves' mappings. The operations change those mappings, not this list, so
-    /// call Read again to see their effect.
+    /// rebuilds from the copy links of the device's network document. The operations change those
+    /// links, not this list, so call Read again to see their effect.
     /// </summary>
     public class EcEniDeviceSlaveToSlave
     {
@@ -37,6 +38,12 @@ namespace EcEniEngine
 
         #endregion // CopyLinks
 
+        /// <summary>
+        /// PDO details of the links applied by PDO (ApplyLinkWithPdoInfo2); the document's links
+        /// keep only addresses and bit offsets.
+        /// </summary>
+        private readonly Dictionary<ProcessImageMapper.LinkRecord, PdoInfo[]> _PdoInfos = new Dictionary<ProcessImageMapper.LinkRecord, PdoInfo[]>();
+
         #endregion // Properties
 
 
@@ -65,7 +72,7 @@ namespace EcEniEngine
         }
 
         /// <summary>
-        /// Rebuilds CopyLinks from every slave's ExtraCopyInfo.CopyLinks. It always returns true.
+        /// Rebuilds CopyLinks from the document's copy links, slave by slave. It always returns true.
         /// </summary>
         public bool Read()
         {
@@ -75,12 +82,13 @@ namespace EcEniEngine
             foreach (var eniSlaveX in this.Device.Slaves)
             {
                 foreach (
-                    var eniSlaveVariableX in eniSlaveX.Mapping.ExtraCopyInfo.CopyLinks)
+                    var eniSlaveVariableX in this.Device.Document.I().a().Where(d => d.Source.Index == eniSlaveX.Address))
                 {
-                    // Find matches with variables at either side
+                    // Find matches with variables at either side (offsets are relative to the
+                    // slave's first input, as ApplyLinkWithAbsoluteOffsets stores them)
                     var variableInX =
-                        eniSlaveX.Mapping.Sm.Outputs.Where(
-                            d => d.Slave.Mapping.PhysAddr.PhysAddr == eniSlaveX.Mapping.PhysAddr.PhysAddr).Select(
+                        eniSlaveX.VariablesData.Variables.OrderBy(d => d.Offset).Where(
+                            d => d.IsInput).Select(
                                 d => d.Offset).FirstOrDefault();
 
                     uint? pdoIndexInX = null;
@@ -88,13 +96,13 @@ namespace EcEniEngine
                     {
                         if (vX.IsInput)
                         {
-                            if ((vX.Offset == (eniSlaveVariableX.BitOffsA + variableInX))
-                                && (vX.Pdo.BitLen == eniSlaveVariableX.BitSize))
+                            if ((vX.Offset == (eniSlaveVariableX.Source.SubIndex + variableInX))
+                                && (vX.Pdo.BitLen == eniSlaveVariableX.BitLength))
                             {
                                 // A single-entry PDO whose entry spans the whole link is treated
                                 // as the variable itself, so PdoIndex stays null. Only the first
                                 // variable that matches offset and size is considered.
-                                if ((vX.Pdo.PdoEntries.Count == 1) && (vX.Pdo.PdoEntries[0].BitLen == eniSlaveVariableX.BitSize))
+                                if ((vX.Pdo.PdoEntries.Count == 1) && (vX.Pdo.PdoEntries[0].BitLen == eniSlaveVariableX.BitLength))
                                 {
                                     break;
                                 }
@@ -108,13 +116,13 @@ namespace EcEniEngine
                     // Links whose destination address matches no slave of this device are left out
                     // of CopyLinks but stay in the mapping.
                     var eniSlaveY
-                        = this.Device.Slaves.FirstOrDefault(d => d.Address == eniSlaveVariableX.PhysAddr);
+                        = this.Device.Slaves.FirstOrDefault(d => d.Address == eniSlaveVariableX.Destination.Index);
                     if (eniSlaveY != null)
                     {
 
                         var variableInY =
-                            eniSlaveY.Mapping.Sm.Outputs.Where(
-                                d => d.Slave.Mapping.PhysAddr.PhysAddr == eniSlaveY.Mapping.PhysAddr.PhysAddr).Select(
+                            eniSlaveY.VariablesData.Variables.OrderBy(d => d.Offset).Where(
+                                d => !d.IsInput).Select(
                                     d => d.Offset).FirstOrDefault();
 
                         uint? pdoIndexInY = null;
@@ -125,10 +133,10 @@ namespace EcEniEngine
                             if (!vY.IsInput)
                             {
                                 if (
-                                    (vY.Offset == (eniSlaveVariableX.BitOffsB + variableInY)) &&
-                                    (vY.Pdo.BitLen == eniSlaveVariableX.BitSize))
+                                    (vY.Offset == (eniSlaveVariableX.Destination.SubIndex + variableInY)) &&
+                                    (vY.Pdo.BitLen == eniSlaveVariableX.BitLength))
                                 {
-                                    if ((vY.Pdo.PdoEntries.Count == 1) && (vY.Pdo.PdoEntries[0].BitLen == eniSlaveVariableX.BitSize))
+                                    if ((vY.Pdo.PdoEntries.Count == 1) && (vY.Pdo.PdoEntries[0].BitLen == eniSlaveVariableX.BitLength))
                                     {
                                         break;
                                     }
@@ -139,6 +147,10 @@ namespace EcEniEngine
                         }
 
 
+                        // PDO details exist only for links applied by PDO.
+                        PdoInfo[] pdoInfos;
+                        this._PdoInfos.TryGetValue(eniSlaveVariableX, out pdoInfos);
+
                         // Produce link!
                         this.CopyLinks.Add(
                             new CopyLink()
@@ -147,23 +159,25 @@ namespace EcEniEngine
                                         new CopyLinkEntry()
                                             {
                                                 PhysAddress =
-                                                    eniSlaveVariableX.Slave.Mapping.PhysAddr.PhysAddr,
+                                                    eniSlaveVariableX.Source.Index,
                                                 BitOffset =
-                                                    eniSlaveVariableX.BitOffsA,
-                                                PdoIndex = pdoIndexInX,
+                                                    eniSlaveVariableX.Source.SubIndex,
+                                                PdoIndex = pdoIndexInX ?? eniSlaveVariableX.Source.PdoIndex,
+                                                PdoInfo = pdoInfos != null ? pdoInfos[0] : null,
                                             },
                                     Dst =
                                         new CopyLinkEntry()
                                             {
                                                 PhysAddress =
-                                                    eniSlaveVariableX.PhysAddr,
+                                                    eniSlaveVariableX.Destination.Index,
                                                 BitOffset =
-                                                    eniSlaveVariableX.BitOffsB,
-                                                PdoIndex = pdoIndexInY,
+                                                    eniSlaveVariableX.Destination.SubIndex,
+                                                PdoIndex = pdoIndexInY ?? eniSlaveVariableX.Destination.PdoIndex,
+                                                PdoInfo = pdoInfos != null ? pdoInfos[1] : null,
                                             },
                                     Link = eniSlaveVariableX,
-                                    BitSize = eniSlaveVariableX.BitSize,
-                                    IsReadOnly = eniSlaveVariableX.IsReadOnly,
+                                    BitSize = eniSlaveVariableX.BitLength,
+                                    IsReadOnly = eniSlaveVariableX.IsInput,
                                 });
                     }
                 }
@@ -205,22 +219,72 @@ namespace EcEniEngine
         public void ApplyLinkWithRelativeOffsets(EcEniSlave srcSlave, EcEniSlave dstSlave, uint srcBitOffs, uint dstBitOffs, uint bitSize,
                                                   bool readOnly = false, bool skipUpdateDependencies = false)
         {
-            // The link is stored on the source slave's mapping and names the destination only by
-            // its address.
-            srcSlave.Mapping.ExtraCopyInfo.CopyLinks.Add(
-                new EcEniSlaveVariable(srcSlave.Mapping)
-                    {
-                        PhysAddr = dstSlave.Address,
-                        BitOffsA = srcBitOffs,
-                        BitOffsB = dstBitOffs,
-                        BitSize = bitSize,
-                        IsReadOnly = readOnly
-                    });
+            // The link is stored in the device's network document and names both slaves only by
+            // their addresses.
+            this.Device.Document.I().a(srcSlave, dstSlave, srcBitOffs, dstBitOffs, bitSize, readOnly, skipUpdateDependencies);
             // Skipping lets callers add several links and call UpdateDependencies once at the end.
             if (!skipUpdateDependencies)
             {
                 this.Device.UpdateDependencies();
             }
+        }
+
+        /// <summary>
+        /// Register a link between slaves given by PDO details; a null PDO info (e.g. a link
+        /// sourced at the master) starts at the first input/output of the slave. The PDO details
+        /// are kept with the link.
+        /// </summary>
+        public void ApplyLinkWithPdoInfo2(EcEniSlave srcSlave, EcEniSlave dstSlave, PdoInfo srcPdoInfo, PdoInfo dstPdoInfo, uint bitSize,
+                                          bool inCycle, bool readOnly, bool skipUpdateDependencies = false)
+        {
+            this.ApplyLinkWithRelativeOffsets(srcSlave, dstSlave, CalcRelativeBitOffset(srcSlave, srcPdoInfo, true),
+                                              CalcRelativeBitOffset(dstSlave, dstPdoInfo, false), bitSize, readOnly, true);
+
+            ProcessImageMapper.LinkRecord link = this.Device.Document.I().a().Last();
+            link.Source.PdoIndex = srcPdoInfo != null ? (uint?)srcPdoInfo.PdoIndex : null;
+            link.Destination.PdoIndex = dstPdoInfo != null ? (uint?)dstPdoInfo.PdoIndex : null;
+            this._PdoInfos[link] = new[] { srcPdoInfo, dstPdoInfo };
+
+            if (!skipUpdateDependencies)
+            {
+                this.Device.UpdateDependencies();
+            }
+        }
+
+        /// <summary>
+        /// Bit offset of the variable that the PDO info names, relative to the slave's first
+        /// input (isInput) or output variable, as ApplyLinkWithRelativeOffsets takes it. An entry
+        /// index selects the entry (plus the alias offset); a PDO index alone selects the PDO's
+        /// first entry. 0 when nothing matches.
+        /// </summary>
+        private static uint CalcRelativeBitOffset(EcEniSlave slave, PdoInfo pdoInfo, bool isInput)
+        {
+            if (slave == null || pdoInfo == null)
+                return 0;
+
+            uint pdoEntryIndex;
+            uint pdoEntrySubIndex;
+            if (pdoInfo.PdoEntryIndex != null)
+            {
+                pdoEntryIndex = pdoInfo.PdoEntryIndex.Value;
+                pdoEntrySubIndex = pdoInfo.PdoEntrySubIndex ?? 0;
+            }
+            else
+            {
+                var pdo = (isInput ? slave.PdosData.InputPdos : slave.PdosData.OutputPdos).FirstOrDefault(p => p.Index == pdoInfo.PdoIndex);
+                if (pdo == null || pdo.PdoEntries.Count == 0)
+                    return 0;
+                pdoEntryIndex = pdo.PdoEntries[0].Index;
+                pdoEntrySubIndex = pdo.PdoEntries[0].Subindex ?? 0;
+            }
+
+            var variable = slave.VariablesData.Variables.FirstOrDefault(
+                v => v.IsInput == isInput && v.PdoIndex == pdoInfo.PdoIndex && v.PdoEntryIndex == pdoEntryIndex && v.PdoEntrySubIndex == pdoEntrySubIndex);
+            if (variable == null)
+                return 0;
+
+            var firstVar = slave.VariablesData.Variables.OrderBy(d => d.Offset).Where(d => d.IsInput == isInput).Select(d => d.Offset).FirstOrDefault();
+            return variable.Offset - firstVar + (pdoInfo.PdoEntryIndex != null ? (pdoInfo.AliasOffset ?? 0) : 0);
         }
 
         public void ClearLink(CopyLink copyLink)
@@ -231,7 +295,8 @@ namespace EcEniEngine
 
             // Relies on the Link captured by Read. A CopyLink built elsewhere without Link removes
             // nothing.
-            slaveSrc.Mapping.ExtraCopyInfo.CopyLinks.Remove(copyLink.Link);
+            this.Device.Document.I().a().Remove(copyLink.Link);
+            if (copyLink.Link != null) this._PdoInfos.Remove(copyLink.Link);
             this.Device.UpdateDependencies();
         }
 
@@ -240,10 +305,9 @@ namespace EcEniEngine
         /// </summary>
         public void ClearLinks()
         {
-            foreach (var eniSlaveX in this.Device.Slaves)
-            {
-                eniSlaveX.Mapping.ExtraCopyInfo.CopyLinks.Clear();
-            }
+            // Links sourced at the master are cleared too.
+            this.Device.Document.I().b();
+            this._PdoInfos.Clear();
 
             this.Device.UpdateDependencies();
         }
@@ -252,6 +316,39 @@ namespace EcEniEngine
 
 
         #region Copy Links
+
+        /// <summary>
+        /// Results of the checks of in-cycle (event driven) slave-to-slave copies.
+        /// </summary>
+        public enum EInCycleCode
+        {
+            EEventUnsupported,
+            EPayloadWordsUnsupported,
+            EInvalidEventSlaveSource,
+            EInvalidEventSlaveDest
+        }
+
+        /// <summary>
+        /// Turns in-cycle check results into texts (registered in the translator manager).
+        /// </summary>
+        public interface ITranslator : EcResources.EcTranslatorManager.ITranslator
+        {
+            string Get(EInCycleCode code, string defValue);
+        }
+
+        /// <summary>
+        /// PDO details of one end of a copy link.
+        /// </summary>
+        public class PdoInfo
+        {
+            public uint PdoIndex { get; set; }
+
+            public uint? PdoEntryIndex { get; set; }
+
+            public uint? PdoEntrySubIndex { get; set; }
+
+            public uint? AliasOffset { get; set; }
+        }
 
         public class CopyLinkEntry
         {
@@ -282,13 +379,18 @@ namespace EcEniEngine
                 get { return _PdoIndex; }
                 set { _PdoIndex = value; }
             }
+
+            /// <summary>
+            /// PDO details of the end; null when the link was not applied by PDO.
+            /// </summary>
+            public PdoInfo PdoInfo { get; set; }
         }
 
         public class CopyLink
         {
-            private EcEniSlaveVariable _Link;
+            private ProcessImageMapper.LinkRecord _Link;
 
-            internal EcEniSlaveVariable Link
+            internal ProcessImageMapper.LinkRecord Link
             {
                 get { return this._Link; }
                 set { this._Link = value; }

@@ -552,7 +552,10 @@ namespace EcEniEngine
 			ELrwSupport,
 			EVarUseLrdLwrSupported,
 			ExpectedVariables,
-			EDs
+			EDs,
+			No_Scan,
+			No_Conversion_Of_Hexidecimal_Values,
+			Eni_Interframe
 		}
 
 		private const string c_fileNameFormat = "valvovia_fake_slave_{0}_{1}_{2}.xml";
@@ -1770,7 +1773,7 @@ namespace EcEniEngine
 
 		public void AdjustGroupMemberCount()
 		{
-			Profile profile = this.GetSlaveContext().Config.Profile;
+			App.Diagnostics.Profile profile = this.GetSlaveContext().Config.Profile;
 			if (profile.Sequence > 0u)
 			{
 				List<EcEniSlave> list = new List<EcEniSlave>();

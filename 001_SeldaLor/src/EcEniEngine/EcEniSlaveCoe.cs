@@ -101,9 +101,15 @@ namespace EcEniEngine
         /// Instances come only from Create(). They start with an empty, read-only InitCmd list and
         /// an empty message table, so neither property is ever null before Read().
         /// </summary>
+        /// <summary>
+        /// CoE settings of the slave (kept here; written with Write).
+        /// </summary>
+        public CoeSettings Settings { get; private set; }
+
         private EcEniSlaveCoe(EcEniSlave slave)
         {
             Slave = slave;
+            Settings = new CoeSettings();
             List<InitCmd> cmds = new List<InitCmd>();
             InitCmds = cmds.AsReadOnly();
             DiagMessages = new Dictionary<uint,string>();
@@ -217,27 +223,27 @@ namespace EcEniEngine
                 dstFlags.Add(ECoeOdFlags.ETxPdoMapping);
             }
             // The read-write stamp sets both the read flag and the write flag for the same state.
-            if (srcFlags.Created == DateStamp.a || srcFlags.Created == DateStamp.b)
+            if (srcFlags.Created == DateStamp.Warning || srcFlags.Created == DateStamp.Pending)
             {
                 dstFlags.Add(ECoeOdFlags.EPreOpAccessRead);
             }
-            if (srcFlags.Created == DateStamp.B || srcFlags.Created == DateStamp.b)
+            if (srcFlags.Created == DateStamp.Failure || srcFlags.Created == DateStamp.Pending)
             {
                 dstFlags.Add(ECoeOdFlags.EPreOpAccessWrite);
             }
-            if (srcFlags.Modified == DateStamp.a || srcFlags.Modified == DateStamp.b)
+            if (srcFlags.Modified == DateStamp.Warning || srcFlags.Modified == DateStamp.Pending)
             {
                 dstFlags.Add(ECoeOdFlags.ESafeOpAccessRead);
             }
-            if (srcFlags.Modified == DateStamp.B || srcFlags.Modified == DateStamp.b)
+            if (srcFlags.Modified == DateStamp.Failure || srcFlags.Modified == DateStamp.Pending)
             {
                 dstFlags.Add(ECoeOdFlags.ESafeOpAccessWrite);
             }
-            if (srcFlags.Accessed == DateStamp.a || srcFlags.Accessed == DateStamp.b)
+            if (srcFlags.Accessed == DateStamp.Warning || srcFlags.Accessed == DateStamp.Pending)
             {
                 dstFlags.Add(ECoeOdFlags.EOpAccessRead);
             }
-            if (srcFlags.Accessed == DateStamp.B || srcFlags.Accessed == DateStamp.b)
+            if (srcFlags.Accessed == DateStamp.Failure || srcFlags.Accessed == DateStamp.Pending)
             {
                 dstFlags.Add(ECoeOdFlags.EOpAccessWrite);
             }
@@ -339,6 +345,7 @@ namespace EcEniEngine
                 && (Slave.GetSlaveContext().GetCommandQueue().GetCoeDeviceInfo().GetDictionary().Objects().Count > 0))
             {
                 OdReader coeOdMngr = new OdReader(Slave);
+                EcInfoOd infoOd = Slave.GetInfoOd();
                 // When the profile dictionary is not available, the result is an empty list.
                 Folder coeOdCol = coeOdMngr.BuildDictionary(false);
                 if (coeOdCol != null)
@@ -373,6 +380,20 @@ namespace EcEniEngine
                             // The source segment is kept because the value conversion methods of
                             // CoeOdSubEntry all work on it.
                             subEntry.SetSourceInfo(subItem);
+                            // limits from the description's dictionary: the object's own for
+                            // sub index 0 of a simple object, else the sub item's of that name
+                            EcInfoOdObject infoObject;
+                            if (infoOd != null && infoOd.Objects.TryGetValue(entry.Index, out infoObject) && infoObject.Info != null)
+                            {
+                                EcInfoOdObjectInfo limits = infoObject.Info.SubItems.Count == 0
+                                    ? (subEntry.SubIndex == 0 ? infoObject.Info : null)
+                                    : infoObject.Info.SubItems.Where(si => si.Name == subEntry.Name).Select(si => si.Info).FirstOrDefault();
+                                if (limits != null)
+                                {
+                                    subEntry.MinValue = limits.MinValue;
+                                    subEntry.MaxValue = limits.MaxValue;
+                                }
+                            }
 
                             entry.SubEntries.Add(subEntry);
                         }
@@ -385,6 +406,24 @@ namespace EcEniEngine
             return coeOdEntries;
         }
 
+
+        /// <summary>
+        /// Takes over a copy of the given settings; the network is updated unless
+        /// skipUpdateDependencies is set.
+        /// </summary>
+        public bool Write(CoeSettings settings, bool skipUpdateDependencies = false)
+        {
+            if (EcResources.Logger.InternalError.AssertArgument(settings != null, @"settings != null"))
+            {
+                return false;
+            }
+            Settings = settings.Clone();
+            if (!skipUpdateDependencies)
+            {
+                Slave.GetEniDocument().UpdateDependencies();
+            }
+            return true;
+        }
 
         /// <summary>
         /// Add an InitCmd (only if it is not already in the list)
@@ -1382,6 +1421,11 @@ namespace EcEniEngine
             }
 
 
+            /// <summary>
+            /// Number of the command, unique in the slave's list (0 when none was given).
+            /// </summary>
+            public uint Id { get; set; }
+
             public InitCmd()
             {
                 // New commands start with a CCS of 1.
@@ -1405,6 +1449,23 @@ namespace EcEniEngine
             }
         }
 
+
+        /// <summary>
+        /// The CoE settings of a slave.
+        /// </summary>
+        public class CoeSettings
+        {
+            /// <summary>
+            /// Whether the PDO configuration is downloaded by CoE; null means as the description
+            /// says.
+            /// </summary>
+            public bool? PdoConfig { get; set; }
+
+            public CoeSettings Clone()
+            {
+                return (CoeSettings)this.MemberwiseClone();
+            }
+        }
 
         /// <summary>
         /// Helper class for converting and translating units and dimensions
@@ -1688,6 +1749,85 @@ namespace EcEniEngine
             internal IEnumerable<Label> GetEnumValues()
             {
                 return m_list;
+            }
+            /// <summary>
+            /// The predefined values (name and number); null when there are none.
+            /// </summary>
+            public IEnumerable<EcEniCoeOdEnumConstant> EnumValues
+            {
+                get
+                {
+                    return m_list == null ? null : m_list.Select(l => new EcEniCoeOdEnumConstant { Name = l.Text, Value = l.Number }).ToList();
+                }
+            }
+            /// <summary>
+            /// Minimum value given by the description; null when it gives none.
+            /// </summary>
+            public object MinValue { get; set; }
+            /// <summary>
+            /// Maximum value given by the description; null when it gives none.
+            /// </summary>
+            public object MaxValue { get; set; }
+            /// <summary>
+            /// Data type
+            /// </summary>
+            public EcEniCoeOdDataType Type
+            {
+                get { return ToCoeOdDataType(m_type); }
+            }
+            /// <summary>
+            /// The data type for a data kind; the kinds are those of the default type table
+            /// (DataTypeEntry.BuildDefaultEntries: boolean 1, byte 30 ... array of udint 611).
+            /// </summary>
+            private static EcEniCoeOdDataType ToCoeOdDataType(DataKind kind)
+            {
+                switch (kind)
+                {
+                    case DataKind.B: return EcEniCoeOdDataType.EBoolean;
+                    case DataKind.b: return EcEniCoeOdDataType.EBit;
+                    case DataKind.C: return EcEniCoeOdDataType.EByte;
+                    case DataKind.c: return EcEniCoeOdDataType.EWord;
+                    case DataKind.D: return EcEniCoeOdDataType.EDword;
+                    case DataKind.d: return EcEniCoeOdDataType.EBit1;
+                    case DataKind.E: return EcEniCoeOdDataType.EBit2;
+                    case DataKind.e: return EcEniCoeOdDataType.EBit3;
+                    case DataKind.F: return EcEniCoeOdDataType.EBit4;
+                    case DataKind.f: return EcEniCoeOdDataType.EBit5;
+                    case DataKind.G: return EcEniCoeOdDataType.EBit6;
+                    case DataKind.g: return EcEniCoeOdDataType.EBit7;
+                    case DataKind.H: return EcEniCoeOdDataType.EBit8;
+                    case DataKind.h: return EcEniCoeOdDataType.EBitArr8;
+                    case DataKind.I: return EcEniCoeOdDataType.EBitArr16;
+                    case DataKind.i: return EcEniCoeOdDataType.EBitArr32;
+                    case DataKind.J: return EcEniCoeOdDataType.EInteger8;
+                    case DataKind.j: return EcEniCoeOdDataType.EInteger16;
+                    case DataKind.K: return EcEniCoeOdDataType.EInteger24;
+                    case DataKind.k: return EcEniCoeOdDataType.EInteger32;
+                    case DataKind.L: return EcEniCoeOdDataType.EInteger40;
+                    case DataKind.l: return EcEniCoeOdDataType.EInteger48;
+                    case DataKind.M: return EcEniCoeOdDataType.EInteger56;
+                    case DataKind.m: return EcEniCoeOdDataType.EInteger64;
+                    case DataKind.N: return EcEniCoeOdDataType.EUnsigned8;
+                    case DataKind.n: return EcEniCoeOdDataType.EUnsigned16;
+                    case DataKind.O: return EcEniCoeOdDataType.EUnsigned24;
+                    case DataKind.o: return EcEniCoeOdDataType.EUnsigned32;
+                    case DataKind.P: return EcEniCoeOdDataType.EUnsigned40;
+                    case DataKind.p: return EcEniCoeOdDataType.EUnsigned48;
+                    case DataKind.Q: return EcEniCoeOdDataType.EUnsigned56;
+                    case DataKind.r: return EcEniCoeOdDataType.EUnsigned64;
+                    case DataKind.S: return EcEniCoeOdDataType.EReal32;
+                    case DataKind.s: return EcEniCoeOdDataType.EReal64;
+                    case DataKind.T: return EcEniCoeOdDataType.EVisibleString;
+                    case DataKind.t: return EcEniCoeOdDataType.EOctetString;
+                    case DataKind.U: return EcEniCoeOdDataType.EUnicodeString;
+                    case DataKind.q: return EcEniCoeOdDataType.ETimeOfDay;
+                    case DataKind.R: return EcEniCoeOdDataType.ETimeDifference;
+                    case DataKind.u: return EcEniCoeOdDataType.EArrayOfInteger16;
+                    case DataKind.V: return EcEniCoeOdDataType.EArrayOfInteger8;
+                    case DataKind.v: return EcEniCoeOdDataType.EArrayOfInteger32;
+                    case DataKind.W: return EcEniCoeOdDataType.EArrayOfUnsigned32;
+                    default: return EcEniCoeOdDataType.ENoEntry;
+                }
             }
             internal void SetEnumValues(IEnumerable<Label> values)
             {
@@ -2114,6 +2254,14 @@ namespace EcEniEngine
             /// The setting flag of the CoE sub-entry is set.
             /// </summary>
             ESetting = 9,
+            /// <summary>
+            /// The object is read and written with complete access.
+            /// </summary>
+            ECompleteAccess = 10,
+            /// <summary>
+            /// The object is not read or written with complete access.
+            /// </summary>
+            ENoCompleteAccess = 11,
         }
 
 

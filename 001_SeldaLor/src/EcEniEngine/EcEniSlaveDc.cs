@@ -89,6 +89,14 @@ namespace EcEniEngine
         }
 
         /// <summary>
+        ///     Gets whether DC is active for the slave (as read).
+        /// </summary>
+        public bool DcActive
+        {
+            get { return Settings2.DcActive; }
+        }
+
+        /// <summary>
         ///     Gets/Sets the Settings2
         /// </summary>
         public DcSettings2 Settings2
@@ -224,7 +232,7 @@ namespace EcEniEngine
             // Write the user defined OpMode.
             DcSettings2 settings2 = new DcSettings2
             {
-                OpMode = ToOpModeEntry2(settings.OpMode), 
+                OpMode = ToOpModeEntry2FromRegisters(settings.OpMode), 
                 DcActive = settings.DcActive
             };
 
@@ -414,6 +422,16 @@ namespace EcEniEngine
             calcOpMode.AssignActivate = opMode.RegHelper.AssignActivate;
             calcOpMode.Latch0Enabled = opMode.RegHelper.Latch0Enabled;
             calcOpMode.Latch1Enabled = opMode.RegHelper.Latch1Enabled;
+            calcOpMode.RegLatch = opMode.RegLatch;
+            calcOpMode.RegSyncControl = opMode.RegSyncControl;
+            calcOpMode.FactorCycleTimeSync0 = opMode.FactorCycleTimeSync0;
+            calcOpMode.CycleTimeSync0 = opMode.CycleTimeSync0;
+            calcOpMode.FactorShiftTimeSync0 = opMode.FactorShiftTimeSync0;
+            calcOpMode.ShiftTimeSync0 = opMode.ShiftTimeSync0;
+            calcOpMode.FactorCycleTimeSync1 = opMode.FactorCycleTimeSync1;
+            calcOpMode.CycleTimeSync1 = opMode.CycleTimeSync1;
+            calcOpMode.FactorShiftTimeSync1 = opMode.FactorShiftTimeSync1;
+            calcOpMode.ShiftTimeSync1 = opMode.ShiftTimeSync1;
 
             //
             // SyncUnit0
@@ -673,6 +691,39 @@ namespace EcEniEngine
             return defaultOpMode;
         }
 
+        /// <summary>
+        /// Builds the user-defined entry from the register and timing values the entry carries
+        /// (the form the slave configuration writes), on the base of the entry with the same
+        /// description.
+        /// </summary>
+        private OpModeEntry2 ToOpModeEntry2FromRegisters(OpModeEntry opModeEntry)
+        {
+            OpModeEntry2 defaultOpMode = OpModes2.FirstOrDefault(entry => entry.Name.Equals(AppStrings.ResourceStrings.Cn()));
+            if (defaultOpMode == null)
+            {
+                return null;
+            }
+
+            OpModeEntry2 entryBase = OpModes2.FirstOrDefault(entry => entry.Description.Equals(opModeEntry.Description));
+            if (entryBase != null)
+            {
+                CopyOpModeEntry(entryBase, defaultOpMode);
+            }
+
+            defaultOpMode.Description = opModeEntry.Description;
+            defaultOpMode.RegLatch = opModeEntry.RegLatch;
+            defaultOpMode.RegSyncControl = opModeEntry.RegSyncControl;
+            defaultOpMode.FactorCycleTimeSync0 = opModeEntry.FactorCycleTimeSync0;
+            defaultOpMode.CycleTimeSync0 = opModeEntry.CycleTimeSync0;
+            defaultOpMode.FactorShiftTimeSync0 = opModeEntry.FactorShiftTimeSync0;
+            defaultOpMode.ShiftTimeSync0 = opModeEntry.ShiftTimeSync0;
+            defaultOpMode.FactorCycleTimeSync1 = opModeEntry.FactorCycleTimeSync1;
+            defaultOpMode.CycleTimeSync1 = opModeEntry.CycleTimeSync1;
+            defaultOpMode.FactorShiftTimeSync1 = opModeEntry.FactorShiftTimeSync1;
+            defaultOpMode.ShiftTimeSync1 = opModeEntry.ShiftTimeSync1;
+            return defaultOpMode;
+        }
+
         private bool IsDefaultOpMode(OpModeEntry2 opModeEntry)
         {
             // Match the name of the operation mode with the name user defined in the configuration
@@ -716,9 +767,10 @@ namespace EcEniEngine
         }
 
         /// <summary>
-        /// Holds data for one calculated OP mode for a slave.
+        /// Holds data for one calculated OP mode for a slave: the register and timing values as
+        /// stored and the sync units calculated from them.
         /// </summary>
-        public class OpModeEntry
+        public class OpModeEntry : IOpModeEntry
         {
             private bool mIsUserDefined;
             private string mName;
@@ -785,6 +837,28 @@ namespace EcEniEngine
                 get { return mSyncUnit1; }
                 set { mSyncUnit1 = value; }
             }
+
+            public byte RegLatch { get; set; }
+
+            public byte RegSyncControl { get; set; }
+
+            public int? FactorCycleTimeSync0 { get; set; }
+
+            /// <summary>ns; 0 means the factor applies.</summary>
+            public uint CycleTimeSync0 { get; set; }
+
+            public int? FactorShiftTimeSync0 { get; set; }
+
+            public int ShiftTimeSync0 { get; set; }
+
+            public int? FactorCycleTimeSync1 { get; set; }
+
+            /// <summary>ns; 0 means the factor applies.</summary>
+            public uint CycleTimeSync1 { get; set; }
+
+            public int? FactorShiftTimeSync1 { get; set; }
+
+            public int ShiftTimeSync1 { get; set; }
 
             public string SearchKey
             {

@@ -765,8 +765,8 @@ namespace EcEniEngine
                RootVarName = entryObject.RootVarName,
                SwapData = (ESwapDataType)entryObject.SwapData,
                SortingOrder = entryObject.SortingOrder,
-               DependOnSlot = entryObject.DependOnSlot(),
-               DependOnSlotGroup = entryObject.DependOnSlotGroup()
+               DependOnSlot = entryObject.DependOnSlot,
+               DependOnSlotGroup = entryObject.DependOnSlotGroup
             };
             pdoEntryList.Add(entry);
          }

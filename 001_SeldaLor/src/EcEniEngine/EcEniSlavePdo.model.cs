@@ -202,6 +202,15 @@ namespace EcEniEngine
 
          public bool DependOnSlotGroup { get; set; }
 
+         /// <summary>The entry is fixed (cannot be changed).</summary>
+         public bool Fixed { get; set; }
+
+         /// <summary>Whether the variable of the entry is exported; null when never set.</summary>
+         public bool? EnabledForExport { get; set; }
+
+         /// <summary>Whether the variable of the entry is shown in the watch list.</summary>
+         public bool IsInWatchlist { get; set; }
+
          public PdoEntry Clone()
          {
             return (PdoEntry)MemberwiseClone();

@@ -23,6 +23,17 @@ namespace EcEniEngine
             EHwEqLwEqOrG
         }
 
+        /// <summary>
+        /// How the mailbox sync managers of a slave are run: as described (EDefault), forced to
+        /// buffered mode or forced to mailbox mode.
+        /// </summary>
+        public enum SyncManagerModes
+        {
+            EDefault,
+            EBuffered,
+            EMailbox
+        }
+
         public class SlaveSettings
         {
             public bool CheckVendorId { get; set; }

@@ -82,6 +82,11 @@ namespace EcEniEngine
                 set { this.mFixed = value; }
             }
 
+            /// <summary>
+            /// The command's data was entered by hand (not taken from the object dictionary).
+            /// </summary>
+            public bool ManualValue { get; set; }
+
             public override string ToListItem()
             {
                 // For example, Idn 35 and Chn 0 show as "[IDN: 35] [CHN: 0]".
@@ -185,6 +190,105 @@ namespace EcEniEngine
             {
                 return ValueConverter.FormatStoredBytes(this.GetOdObject(), newValue);
             }
+
+            List<SoeOdSubEntry> mSubEntries;
+            /// <summary>
+            /// The elements of the IDN shown as sub entries: the value (sub index 0).
+            /// </summary>
+            public List<SoeOdSubEntry> SubEntries
+            {
+                get
+                {
+                    if (this.mSubEntries == null)
+                    {
+                        this.mSubEntries = new List<SoeOdSubEntry> { new SoeOdSubEntry(this) };
+                    }
+                    return this.mSubEntries;
+                }
+            }
+        }
+
+        /// <summary>
+        /// One element of an SoE OD entry; the conversions go through the entry's dictionary entry.
+        /// </summary>
+        public class SoeOdSubEntry
+        {
+            readonly SoeOdEntry mEntry;
+
+            public SoeOdSubEntry(SoeOdEntry entry)
+            {
+                this.mEntry = entry;
+            }
+            public string Name
+            {
+                get { return this.mEntry.Name; }
+            }
+            public uint SubIndex
+            {
+                get { return 0; }
+            }
+            public object Value
+            {
+                get { return this.mEntry.Value; }
+            }
+            public string ValueAsString
+            {
+                get { return this.mEntry.ValueAsString; }
+            }
+            /// <summary>
+            /// The named values; null when there are none.
+            /// </summary>
+            public IEnumerable<EcEniCoeOdEnumConstant> EnumValues
+            {
+                get
+                {
+                    IEnumerable<ChoiceOption> options = this.mEntry.GetValueSegments();
+                    return options == null ? null : options.Select(o => new EcEniCoeOdEnumConstant { Name = o.Label(), Value = o.Value() }).ToList();
+                }
+            }
+            /// <summary>
+            /// The data type (the register kinds follow the order of EcEniSoeOdDataType).
+            /// </summary>
+            public EcEniCoeOdDataType Type
+            {
+                get
+                {
+                    if (this.mEntry.GetOdObject() == null || this.mEntry.GetOdObject().Value() == null)
+                    {
+                        return EcEniCoeOdDataType.ENoEntry;
+                    }
+                    EcEniCoeOdDataType type;
+                    return Enum.TryParse(((EcEniSoeOdDataType)this.mEntry.GetOdObject().Value().DataType()).ToString(), out type) ? type : EcEniCoeOdDataType.EUnknown;
+                }
+            }
+            public string TypeAsString
+            {
+                get { return this.Type.GetName(); }
+            }
+            public string ValueToByteArrayString(object newValue)
+            {
+                return this.mEntry.ValueToByteArrayString(newValue);
+            }
+            public string ValueToString(object newValue)
+            {
+                return this.mEntry.ValueToString(newValue);
+            }
+            public object ByteArrayStringToValue(string newValue)
+            {
+                return this.mEntry.ByteArrayStringToValue(newValue);
+            }
+            public string ValueToFormattedString(object newValue)
+            {
+                return this.mEntry.ValueToFormattedString(newValue);
+            }
+        }
+
+        /// <summary>
+        /// The IDN text of an index ("S-0-35", "P-1-5").
+        /// </summary>
+        public static string IndexToIsn(uint index)
+        {
+            return new SoeOdEntry { Index = index }.GenerateIndexToWrite();
         }
         #endregion EcEniSoeOdEntry
 
@@ -400,6 +504,20 @@ namespace EcEniEngine
             // command trades places with its neighbour.
             initCmdList[srcIndex] = initCmdList[srcIndex + step];
             initCmdList[srcIndex + step] = tempSoeInitCmd;
+            Slave.GetEniDocument().n();
+            return true;
+        }
+        /// <summary>
+        /// The given commands become the stored list in their order; stored commands not given
+        /// leave the list.
+        /// </summary>
+        public bool MoveInitCmds(IEnumerable<InitCmd> initCmds)
+        {
+            List<InitCmdRecord> initCmdList = Slave.GetSlaveContext().a().ab().d().B();
+            if (initCmdList == null) { return false; }
+            List<InitCmdRecord> ordered = initCmds.Where(c => c != null && c.GetInfoCommand() != null && initCmdList.Contains(c.GetInfoCommand())).Select(c => c.GetInfoCommand()).ToList();
+            initCmdList.Clear();
+            initCmdList.AddRange(ordered);
             Slave.GetEniDocument().n();
             return true;
         }

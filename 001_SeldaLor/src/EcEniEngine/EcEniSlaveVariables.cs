@@ -206,6 +206,20 @@ namespace EcEniEngine {
         }
 
         /// <summary>
+        /// Writes whether the given variable is exported.
+        /// </summary>
+        /// <param name="variable">The variable.</param>
+        /// <param name="enabledForExport">The new export flag.</param>
+        public void WriteEnabled(Variable variable, bool? enabledForExport) {
+            // Variables without a PDO entry keep their export flag.
+            if (variable.PdoEntry == null) {
+                return;
+            }
+            variable.PdoEntry.EnabledForExport = enabledForExport;
+            Slave.PdosData.Write(variable.Pdo, null, variable.Pdo.PdoEntries.ToList(), false);
+        }
+
+        /// <summary>
         /// Writes a new comment of the given variable.
         /// </summary>
         /// <param name="variable">The variable.</param>
@@ -913,6 +927,14 @@ namespace EcEniEngine {
             public EcEniSlavePdo.Pdo Pdo { get; set; }
             public EcEniSlavePdo.PdoEntry PdoEntry { get; set; }
             public uint SortingOrder { get; set; }
+            /// <summary>Export flag of the variable's PDO entry; null without entry or when never set.</summary>
+            public bool? EnabledForExport {
+                get { return PdoEntry != null ? PdoEntry.EnabledForExport : null; }
+            }
+            /// <summary>Whether the variable's PDO entry is in the watch list.</summary>
+            public bool IsInWatchlist {
+                get { return PdoEntry != null && PdoEntry.IsInWatchlist; }
+            }
             /// <summary>
             /// The custom name comes first; otherwise the path plus the name, or the padding name
             /// for unnamed entries. It is empty when both path and name are empty.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Xml;
 using System.Xml.XPath;
 
 namespace EcEniEngine
@@ -26,11 +27,14 @@ namespace EcEniEngine
         /// <summary>
         /// Reads the DataTypes/DataType and Objects/Object children of a dictionary node. A data
         /// type's kind follows its children: ArrayInfo makes an array, EnumInfo an enum, SubItem
-        /// a complex type, none of these a simple type.
+        /// a complex type, none of these a simple type. A profile node holding a Dictionary is read
+        /// through that Dictionary. False when there is no node to read.
         /// </summary>
-        public void DeserializeXml(EcSerializationInfo serInfo, XPathNavigator dictionaryNode)
+        public bool DeserializeXml(EcSerializationInfo serInfo, XPathNavigator dictionaryNode)
         {
-            if (EcResources.Logger.InternalError.AssertArgument(serInfo != null && dictionaryNode != null, "EcInfoOd.DeserializeXml: Invalid 'serInfo' or 'dictionaryNode' argument.")) return;
+            if (EcResources.Logger.InternalError.AssertArgument(serInfo != null && dictionaryNode != null, "EcInfoOd.DeserializeXml: Invalid 'serInfo' or 'dictionaryNode' argument.")) return false;
+
+            dictionaryNode = dictionaryNode.SelectSingleNode("Dictionary") ?? dictionaryNode;
 
             XPathNodeIterator dataTypes = dictionaryNode.Select("DataTypes/DataType");
             while (dataTypes.MoveNext())
@@ -63,6 +67,33 @@ namespace EcEniEngine
                     this.Objects.Add(obj.Index, obj);
                 }
             }
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the dictionary as a device profile (DeviceProfile/Dictionary with its data types
+        /// and objects), the form DeserializeXml reads.
+        /// </summary>
+        public void SerializeXml(XmlWriter writer)
+        {
+            if (EcResources.Logger.InternalError.AssertArgument(writer != null, "EcInfoOd.SerializeXml: Invalid 'writer' argument.")) return;
+
+            writer.WriteStartElement("DeviceProfile");
+            writer.WriteStartElement("Dictionary");
+            writer.WriteStartElement("DataTypes");
+            foreach (EcInfoOdDataType dataType in this.DataTypes.Entries)
+            {
+                dataType.SerializeToXml(writer);
+            }
+            writer.WriteEndElement();
+            writer.WriteStartElement("Objects");
+            foreach (EcInfoOdObject obj in this.Objects.Values)
+            {
+                obj.SerializeXml(writer);
+            }
+            writer.WriteEndElement();
+            writer.WriteEndElement();
+            writer.WriteEndElement();
         }
     }
 
@@ -80,6 +111,8 @@ namespace EcEniEngine
         public EcInfoOdObjectInfo Info { get; set; }
         public EcInfoOdFlags Flags { get; set; }
         public bool DependOnSlot { get; set; }
+        public bool DependOnSlotGroup { get; set; }
+        public bool OverwrittenByModule { get; set; }
 
         public EcInfoOdObject(EcInfoOd parent)
         {
@@ -99,6 +132,8 @@ namespace EcEniEngine
             if (node != null)
             {
                 this.DependOnSlot = EcXmlUtility.ParseBoolean(node.GetAttribute("DependOnSlot", string.Empty));
+                this.DependOnSlotGroup = EcXmlUtility.ParseBoolean(node.GetAttribute("DependOnSlotGroup", string.Empty));
+                this.OverwrittenByModule = EcXmlUtility.ParseBoolean(node.GetAttribute("OverwrittenByModule", string.Empty));
             }
 
             node = objectNode.SelectSingleNode("Name");
@@ -123,6 +158,35 @@ namespace EcEniEngine
                 this.Flags = new EcInfoOdFlags();
                 this.Flags.DeserializeXml(serInfo, node);
             }
+        }
+
+        /// <summary>
+        /// Writes the object in the form DeserializeXml reads.
+        /// </summary>
+        public void SerializeXml(XmlWriter writer)
+        {
+            if (EcResources.Logger.InternalError.AssertArgument(writer != null, "EcInfoOdObject.SerializeXml: Invalid 'writer' argument.")) return;
+
+            writer.WriteStartElement("Object");
+            writer.WriteStartElement("Index");
+            if (this.DependOnSlot)
+                writer.WriteAttributeString("DependOnSlot", "true");
+            if (this.DependOnSlotGroup)
+                writer.WriteAttributeString("DependOnSlotGroup", "true");
+            if (this.OverwrittenByModule)
+                writer.WriteAttributeString("OverwrittenByModule", "true");
+            writer.WriteValue(string.Format("#x{0:X4}", this.Index));
+            writer.WriteEndElement();
+            if (this.Name != null)
+                writer.WriteElementString("Name", this.Name);
+            if (this.TypeName != null)
+                writer.WriteElementString("Type", this.TypeName);
+            writer.WriteElementString("BitSize", this.BitSize.ToString());
+            if (this.Info != null)
+                this.Info.SerializeToXml(writer);
+            if (this.Flags != null)
+                this.Flags.SerializeToXml(writer);
+            writer.WriteEndElement();
         }
 
         public override string ToString() { return Name; }
@@ -162,6 +226,28 @@ namespace EcEniEngine
         ERxPdo,
         ETxPdo,
         ETxOrRxPdo
+    }
+
+    /// <summary>
+    /// Whether an object may be mapped into safety process data.
+    /// </summary>
+    public enum EcInfoOdSafetyMapping
+    {
+        NotSet,
+        Allowed,
+        Forbidden,
+        SrcMappingOnly,
+        xSRCForbidden
+    }
+
+    /// <summary>
+    /// How an object is accessed by SDO: as a whole (complete access) or sub index by sub index.
+    /// </summary>
+    public enum EcInfoOdSdoAccess
+    {
+        NotSet,
+        Single,
+        Array
     }
 
     /// <summary>

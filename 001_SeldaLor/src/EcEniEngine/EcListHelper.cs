@@ -29,7 +29,7 @@ namespace EcEniEngine
         /// </summary>
         public interface IItemId
         {
-            uint GetItemId();
+            uint Id { get; }
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace EcEniEngine
         {
             if (items == null)
                 return 0;
-            return items.OfType<IItemId>().Select(item => item.GetItemId()).DefaultIfEmpty(0u).Max();
+            return items.OfType<IItemId>().Select(item => item.Id).DefaultIfEmpty(0u).Max();
         }
 
         public interface IItemList

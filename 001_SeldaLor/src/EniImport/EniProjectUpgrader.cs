@@ -57,7 +57,7 @@ namespace EniImport
 
                 // Fails before anything in appInst has been touched, so a null here leaves the
                 // existing configuration as it was.
-                if (!session.GetCoreRecord().InitIds(appInst.EniFile.LanguageTag, false))
+                if (!session.GetCoreRecord().Load(appInst.EniFile.LanguageTag, false))
                     return null;
 
                 // Two steps: loading the old file and converting its devices. An Update returning
@@ -164,7 +164,7 @@ namespace EniImport
                                 // is first upgraded to the current format, because
                                 // CreateSlaveFromEsiDataAsBytes expects it.
                                 var slave = EcSlave.CreateSlave(device, null);
-                                var customData = srcSlave.GetSlaveCache().GetEsiInfo().GetData();
+                                var customData = srcSlave.GetSlaveCache().EsiSlaveCache.GetAsBytes();
                                 customData = EcEniEngine.EcEniSlave.UpgradeToV31(device.EniDevice, customData);
                                 var eniSlave = EcEniEngine.EcEniSlave.CreateSlaveFromEsiDataAsBytes(slave.EniSlave.Device, customData, true);
                                 slave.CreateEniSlave(eniSlave);

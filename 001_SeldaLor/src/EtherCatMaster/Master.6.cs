@@ -631,6 +631,7 @@ namespace EtherCatMaster
             private bool isSimulated;
             private bool isReady;
             private string comment;
+            private ushort port;
             public SeldaLor.EcLinkLayer LinkLayer
             {
                 get { return linkLayer; }
@@ -725,6 +726,11 @@ namespace EtherCatMaster
             {
                 get { return comment; }
                 set { comment = value; }
+            }
+            public ushort Port
+            {
+                get { return port; }
+                set { port = value; }
             }
         }
         public partial class AccessRule

@@ -76,6 +76,23 @@ namespace SeldaLor
             }
         }
 
+        /// <summary>
+        /// Reports that an error counter of a slave port went up: the code's text takes the count, the
+        /// port number and the slave address.
+        /// </summary>
+        internal void EvaluateReportLatchedNotification(SeldaLorCode code, object address, string portName, object count, object portNumber)
+        {
+            RaiseCoreNotification(code, count, portNumber, address, portName);
+        }
+
+        /// <summary>
+        /// File filters of the files the program reads from its folders.
+        /// </summary>
+        public static class IoComponents
+        {
+            public const string EmiFilter = "*.emi";
+        }
+
         public static IEcFileIo GlobalIoManager
         {
             get

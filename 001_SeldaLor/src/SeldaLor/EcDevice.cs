@@ -401,7 +401,7 @@ namespace SeldaLor
             // The master is created and subscribed before the adapter list is filled; the
             // constructor later adds the COM devices not already present, matched by Guid.
             _master = new Master(this);
-            _master.AddNotificationReceived(Master_GenericNotificationEvent);
+            _master.NotificationReceived += Master_GenericNotificationEvent;
             this.UpdateNetworkAdapterList();
 
             if (EcEniEngineDefaults.ActivateInspectorHandling && EcXmlUtility.GetOsPlatform() == EcXmlUtility.EOsPlatform.Win)
@@ -476,7 +476,7 @@ namespace SeldaLor
             // null; ProcessImage.ClearCaches runs on every call.
             if (_master != null)
             {
-                _master.RemoveNotificationReceived(Master_GenericNotificationEvent);
+                _master.NotificationReceived -= Master_GenericNotificationEvent;
                 _master.Dispose();
                 _master = null;
             }
@@ -1739,7 +1739,7 @@ namespace SeldaLor
                     this.EniFile.HideErrors = true;
                     this.UpdateDependencies(false);
 
-                    var dcSlaves = this.Slaves.Where(t => t.IsSupportedByEniSlave(EcEniSlave.EFeature.EDcSyncUnit) && t.DcData.Settings.OpMode.RegHelper.SyncOutEnabled).ToArray();
+                    var dcSlaves = this.Slaves.Where(t => t.IsSupportedByEniSlave(EcEniSlave.EFeature.EDc) && t.DcData.Settings.OpMode.RegHelper.SyncOutEnabled).ToArray();
                     if (dcSlaves.Length > 0)
                     {
                         foreach (var s in dcSlaves)
@@ -1788,21 +1788,21 @@ namespace SeldaLor
             if (SettingsData.Settings.Mode == EcDeviceCfgSettings.MasterMode.ECaptureFile)
             {
                 this._master.PollIntervalMs = EcDefaultSettings.MasterUnitRemoteWorkerSleepTimeMs;
-                this._master.GetCurrentScan().Remote = false;
-                this._master.GetCurrentScan().OpenRemoteMonitor = true;
-                this._master.GetCurrentScan().OpenRemoteSimulator = false;
-                this._master.GetCurrentScan().File = SettingsData.Settings.CaptureFile;
-                this._master.GetCurrentScan().FileIndex = SettingsData.Settings.CaptureFileIdx;
+                this._master.GetCurrentScan().IsRecording = false;
+                this._master.GetCurrentScan().IsDirty = true;
+                this._master.GetCurrentScan().IsLocked = false;
+                this._master.GetCurrentScan().Path = SettingsData.Settings.CaptureFile;
+                this._master.GetCurrentScan().Revision = SettingsData.Settings.CaptureFileIdx;
             }
             else if (SettingsData.Settings.Mode == EcDeviceCfgSettings.MasterMode.EPcapFile)
             {
                 this._master.PollIntervalMs = EcDefaultSettings.MasterUnitLocalWorkerSleepTimeMs;
-                this._master.GetCurrentScan().Remote = false;
-                this._master.GetCurrentScan().OpenRemoteMonitor = false;
-                this._master.GetCurrentScan().OpenRemoteSimulator = true;
-                this._master.GetCurrentScan().PcapFile = SettingsData.Settings.PcapFile;
-                this._master.GetCurrentScan().PcapFileIndex = SettingsData.Settings.PcapFileIdx;
-                this._master.GetCurrentScan().ReadMultipleFiles = SettingsData.Settings.ReadMultipleFiles;
+                this._master.GetCurrentScan().IsRecording = false;
+                this._master.GetCurrentScan().IsDirty = false;
+                this._master.GetCurrentScan().IsLocked = true;
+                this._master.GetCurrentScan().Alias = SettingsData.Settings.PcapFile;
+                this._master.GetCurrentScan().Retries = SettingsData.Settings.PcapFileIdx;
+                this._master.GetCurrentScan().IsSimulated = SettingsData.Settings.ReadMultipleFiles;
                 if (!this.StartRecording())
                 {
                     return false;
@@ -1811,39 +1811,39 @@ namespace SeldaLor
             else if (SettingsData.Settings.Mode == EcDeviceCfgSettings.MasterMode.ERemote)
             {
                 this._master.PollIntervalMs = EcDefaultSettings.MasterUnitRemoteWorkerSleepTimeMs;
-                this._master.GetCurrentScan().Remote = true;
-                this._master.GetCurrentScan().OpenRemoteMonitor = false;
-                this._master.GetCurrentScan().OpenRemoteSimulator = false;
+                this._master.GetCurrentScan().IsRecording = true;
+                this._master.GetCurrentScan().IsDirty = false;
+                this._master.GetCurrentScan().IsLocked = false;
 
                 try
                 {
                     // A bad IP address only raises a notification, and connecting continues
                     // without the address.
-                    this._master.GetCurrentScan().IpAdr = IPAddress.Parse(Emi.RemoteSystemGrp[Resources.MASTER_IP_IDX].Value).GetAddressBytes();
+                    this._master.GetCurrentScan().RawBuffer = IPAddress.Parse(Emi.RemoteSystemGrp[Resources.MASTER_IP_IDX].Value).GetAddressBytes();
                 }
                 catch (FormatException)
                 {
                     this.AppInstance.RaiseCoreNotification(SeldaLorCode.EErrInvalidIpAddress, new object[] { Emi.RemoteSystemGrp[Resources.MASTER_IP_IDX].Value });
                 }
                 // A non-numeric port or timeout makes Parse throw out of Connect.
-                this._master.GetCurrentScan().SourcePort = UInt16.Parse(Emi.RemoteSystemGrp[Resources.MASTER_SOURCE_PORT_IDX].Value);
-                this._master.GetCurrentScan().TimeOut = UInt32.Parse(Emi.RemoteSystemGrp[Resources.MASTER_TIMEOUT_IDX].Value);
-                this._master.GetCurrentScan().TargetAmsNetId = Emi.RemoteSystemGrp[Resources.MASTER_TARGET_AMS_NET_ID_IDX].Value;
-                this._master.GetCurrentScan().KeepAliveTimeMs = (Master.LinkDirection)Emi.RemoteSystemGrp[Resources.MASTER_KEEP_ALIVE_TIME_IDX].GetAsUint32(EcEmiProperty.EObject.EValue);
+                this._master.GetCurrentScan().ErrorCount = UInt16.Parse(Emi.RemoteSystemGrp[Resources.MASTER_SOURCE_PORT_IDX].Value);
+                this._master.GetCurrentScan().Timeout = UInt32.Parse(Emi.RemoteSystemGrp[Resources.MASTER_TIMEOUT_IDX].Value);
+                this._master.GetCurrentScan().Label = Emi.RemoteSystemGrp[Resources.MASTER_TARGET_AMS_NET_ID_IDX].Value;
+                this._master.GetCurrentScan().StatusInfo = (Master.LinkDirection)Emi.RemoteSystemGrp[Resources.MASTER_KEEP_ALIVE_TIME_IDX].GetAsUint32(EcEmiProperty.EObject.EValue);
 
-                this._master.GetCurrentScan().IsEoeSilmulationActive = SettingsData.Settings.EoeUseEndPointDriver;
-                this._master.GetCurrentScan().EoeConnectionName = SettingsData.Settings.EoeConnectionName;
+                this._master.GetCurrentScan().IsReady = SettingsData.Settings.EoeUseEndPointDriver;
+                this._master.GetCurrentScan().Comment = SettingsData.Settings.EoeConnectionName;
             }
             else if (SettingsData.Settings.Mode == EcDeviceCfgSettings.MasterMode.ELocal)
             {
                 this._master.PollIntervalMs = EcDefaultSettings.MasterUnitLocalWorkerSleepTimeMs;
-                this._master.GetCurrentScan().Remote = false;
-                this._master.GetCurrentScan().OpenRemoteMonitor = false;
+                this._master.GetCurrentScan().IsRecording = false;
+                this._master.GetCurrentScan().IsDirty = false;
 
                 this._master.GetCurrentScan().Port = UInt16.Parse(Emi.MasterGrp[Resources.MASTER_BACKUP_SOURCE_PORT_IDX].Value);
-                this._master.GetCurrentScan().AcceptThirdPartyFrames = bool.Parse(Emi.LocalSystemGrp[Resources.MASTER_ACCEPT_THIRD_PARTY_FRAMES_IDX].Value);
-                this._master.GetCurrentScan().IsEoeSilmulationActive = SettingsData.Settings.EoeUseEndPointDriver;
-                this._master.GetCurrentScan().EoeConnectionName = SettingsData.Settings.EoeConnectionName;
+                this._master.GetCurrentScan().IsOnline = bool.Parse(Emi.LocalSystemGrp[Resources.MASTER_ACCEPT_THIRD_PARTY_FRAMES_IDX].Value);
+                this._master.GetCurrentScan().IsReady = SettingsData.Settings.EoeUseEndPointDriver;
+                this._master.GetCurrentScan().Comment = SettingsData.Settings.EoeConnectionName;
 
                 object restrictions;
                 var result = EcEniEngineApp.CheckRestrictions(null, out restrictions);
@@ -1853,9 +1853,9 @@ namespace SeldaLor
                     if (tmpMaxNumberOfFramesPerSecond > 0)
                     {
                         // A licence frame limit caps the rate, and 0 means unlimited.
-                        if (this._master.GetCurrentScan().MaxFramesPerSecond == 0 || this._master.GetCurrentScan().MaxFramesPerSecond > tmpMaxNumberOfFramesPerSecond)
+                        if (this._master.GetCurrentScan().PollInterval == 0 || this._master.GetCurrentScan().PollInterval > tmpMaxNumberOfFramesPerSecond)
                         {
-                            this._master.GetCurrentScan().MaxFramesPerSecond = (UInt16)tmpMaxNumberOfFramesPerSecond;
+                            this._master.GetCurrentScan().PollInterval = (UInt16)tmpMaxNumberOfFramesPerSecond;
                         }
                     }
                 }
@@ -2015,12 +2015,12 @@ namespace SeldaLor
             else if (SettingsData.Settings.Mode == EcDeviceCfgSettings.MasterMode.ESimulator)
             {
                 this._master.PollIntervalMs = EcDefaultSettings.MasterUnitLocalWorkerSleepTimeMs;
-                this._master.GetCurrentScan().Remote = false;
-                this._master.GetCurrentScan().OpenRemoteMonitor = false;
+                this._master.GetCurrentScan().IsRecording = false;
+                this._master.GetCurrentScan().IsDirty = false;
 
                 this._master.GetCurrentScan().Port = UInt16.Parse(Emi.MasterGrp[Resources.MASTER_BACKUP_SOURCE_PORT_IDX].Value);
-                this._master.GetCurrentScan().IsEoeSilmulationActive = SettingsData.Settings.EoeUseEndPointDriver;
-                this._master.GetCurrentScan().EoeConnectionName = SettingsData.Settings.EoeConnectionName;
+                this._master.GetCurrentScan().IsReady = SettingsData.Settings.EoeUseEndPointDriver;
+                this._master.GetCurrentScan().Comment = SettingsData.Settings.EoeConnectionName;
 
                 var exif = new MemoryStream();
                 if (!EcExiFile.Generate(this, exif))
@@ -2109,7 +2109,7 @@ namespace SeldaLor
                     });
                 }
 
-                this._master.GetCurrentScan().DaqConfig = lst.ToArray();
+                this._master.GetCurrentScan().Dumps = lst.ToArray();
             }
 
             return true;

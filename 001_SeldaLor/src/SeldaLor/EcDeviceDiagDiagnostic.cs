@@ -854,8 +854,8 @@ namespace SeldaLor
                             // Ports below the error band report the warning variant; ports at 200
                             // or above report the error variant.
                             var coreCode = slave.Ports[i].HardwareError.Code < (uint)EErrorType.EErrBase
-                                               ? SeldaLorCode.DDDWarningCntrInvalidFrameCntr
-                                               : SeldaLorCode.DDDErrorCntrInvalidFrameCntr;
+                                               ? SeldaLorCode.EWrnSlaveInvalidFrameDetected
+                                               : SeldaLorCode.EErrSlaveInvalidFrameDetected;
 
                             mDevice.AppInstance.EvaluateReportLatchedNotification(coreCode, slave.Address, slaveOfPort, curLostLink, portNumbOfPort);
                         }
@@ -865,8 +865,8 @@ namespace SeldaLor
                         if (curRxErr > lastRxErr)
                         {
                             var coreCode = slave.Ports[i].HardwareError.Code < (uint)EErrorType.EErrBase
-                                               ? SeldaLorCode.DDDWarningCntrRxErrCntr
-                                               : SeldaLorCode.DDDErrorCntrRxErrCntr;
+                                               ? SeldaLorCode.EWrnSlaveRxErrorDetected
+                                               : SeldaLorCode.EErrSlaveRxErrorDetected;
 
                             mDevice.AppInstance.EvaluateReportLatchedNotification(coreCode, slave.Address, slaveOfPort, curRxErr, portNumbOfPort);
                         }
@@ -876,8 +876,8 @@ namespace SeldaLor
                         if (curLostLinkCntr > lastLostLinkCntr)
                         {
                             var coreCode = slave.Ports[i].HardwareError.Code < (uint)EErrorType.EErrBase
-                                               ? SeldaLorCode.DDDWarningCntrLostLinkCntr
-                                               : SeldaLorCode.DDDErrorCntrLostLinkCntr;
+                                               ? SeldaLorCode.EWrnSlaveLostLinkDetected
+                                               : SeldaLorCode.EErrSlaveLostLinkDetected;
 
                             mDevice.AppInstance.EvaluateReportLatchedNotification(coreCode, slave.Address, slaveOfPort, curLostLinkCntr, portNumbOfPort);
                         }

@@ -79,7 +79,7 @@ namespace SeldaLor
         {
             // Returns null instead of throwing when no device is given, so callers must check the
             // result.
-            if (EcResources.Logger.InternalError.AssertArgument(device != null, 0x9C7E6F2)) { return null; }
+            if (EcResources.Logger.InternalError.AssertArgument(device != null, nameof(device))) { return null; }
             return new EcDeviceDiagPerformance(device);
         }
 
@@ -161,7 +161,7 @@ namespace SeldaLor
 
         public uint PerfMeasGetNumOf()
         {
-            return ParentDevice.GetMasterUnit().MbxHandlerGetNumOfPerfMeasures();
+            return ParentDevice.GetMasterUnit().GetDiagnosticCounter();
         }
 
         /// <summary>

@@ -601,7 +601,85 @@ namespace SeldaLor {
 			/// <summary>
 			///   Not available.
 			/// </summary>
-			EOthersNotAvailable
+			EOthersNotAvailable,
+
+			/// <summary>
+			///   Texts of the view's statistic translator that this statistic does not produce.
+			/// </summary>
+			MasterState,
+			CyclicState,
+			ValidCCnt,
+			NorUpdTmpCCnt,
+			MapCrossedCCnt,
+			ActCCLenUs,
+			JobTask1Cnt,
+			JobTask4Cnt,
+			AdjustedTimeRes1,
+			AdjustedTimeRes2,
+			MasterDevName,
+			MasterVendorId,
+			MasterOSRev,
+			MasterEniRev,
+			MasterVendorId2,
+			GenDevSn,
+			GenProvServ,
+			GenProfServ,
+			GenFlags,
+			SenderIdIp,
+			CurStatus,
+			CycCOSthTime,
+			FlTax,
+			PrevCycTime,
+			BusShiftTime,
+			EniMapInMas1AddrOffsMax,
+			DevChannelNLength,
+			DevChannelNCfgDataIn,
+			DevChannelNCfgDataOut,
+			DevChannelNCfgBitLengthRxBdEntriesTxBdEntriesIrqBytesIrq,
+			DevChannelNCfgDpmRxDescAddrDpmRxDataAddrDpmRxDataOffsetDpmTxDescAddrDpmTxDataAddrDpmTxDataOffset,
+			DevChannelNCntRxErrCntIDataErrCntITxErrCntIOlRxErrCntOOlErrCntO,
+			DevChannelNCntRxFrameErrCntIUTxFrameUnderrCntOIrqRetardedCntRxRxErrorCntRxTxErrorCntT,
+			DevChannelNCntRxNoSpaceErrCntRxRxFIFOFullCntRxRxCRCLengthErrCntRxRxDribbleErrCntRxRxPhyErrCntR,
+			ProtVer,
+			InData1Xxx,
+			InData2Xxx,
+			ErrorCountIn,
+			OutData1Xxx,
+			OutData2Xxx,
+			ErrorCountOutXxx,
+			EniMapout1AddrOffsMax,
+			EniMapout2AddrOffsMax,
+			SlaveCount,
+			SlvExpEqual,
+			SlvEffNumExpNum,
+			SlvMapCntMultInMapsOutMaps,
+			SlvNrx,
+			SlvRxSlaveId,
+			SlvNtx,
+			SlvSlaveIdx,
+			SlvDevName,
+			SlvDevSn,
+			SlvVendorId,
+			SlvProductCode,
+			SlvOSType,
+			SlvENIType,
+			SlvOSRev,
+			SlvENIRev,
+			SlvMasterDevNr,
+			SlvActState,
+			SlvRetryCount,
+			SlvErrorCnt,
+			SlvMasterTimeDiff,
+			SlvWDTimeout,
+			MastersSigSlot,
+			SigslotRes1,
+			SigslotRes2,
+			SigslotRes3,
+			SigslotRes4,
+			SigslotRes5,
+			ApplCycFaultCnt,
+			ApplCycStatusFlags,
+			EniMapInMas1SizeDynOffsMax
 		}
 
 		/// <summary>
@@ -1140,7 +1218,7 @@ namespace SeldaLor {
 
 				foreach (EcSlave slave in m_device.Slaves) {
 					// Only slaves that support CoE are queried for diagnosis history.
-					if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.CoE)) {
+					if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.ECoe)) {
 						EcSlaveDiagHistory diagHistory = EcSlaveDiagHistory.Create(slave);
 						if (!AddHistory(diagHistory, slave.Name, data)) {
 							return false;

@@ -292,7 +292,7 @@ namespace SeldaLor
             {
                 slave2.Profile = slave.SimulatorData.Settings.Profile;
             }
-            if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.CoE))
+            if (slave.IsSupportedByEniSlave(EcEniSlave.EFeature.ECoe))
             {
                 slave2.Mailbox = new ExtendedInfo.Mailbox
                 {

@@ -518,15 +518,15 @@ namespace SeldaLor
 
     private static string _GetPortName (EcEniEngine.EcEniSlave.SlavePort.PortName name)
     {
-      if (name == EcEniEngine.EcEniSlave.SlavePort.PortName.Port_A)
+      if (name == EcEniEngine.EcEniSlave.SlavePort.PortName.EPortA)
         return "Port_A";
-      else if (name == EcEniEngine.EcEniSlave.SlavePort.PortName.Port_B)
+      else if (name == EcEniEngine.EcEniSlave.SlavePort.PortName.EPortB)
         return "Port_B";
-      else if (name == EcEniEngine.EcEniSlave.SlavePort.PortName.Port_C)
+      else if (name == EcEniEngine.EcEniSlave.SlavePort.PortName.EPortC)
         return "Port_C";
-      else if (name == EcEniEngine.EcEniSlave.SlavePort.PortName.Port_D)
+      else if (name == EcEniEngine.EcEniSlave.SlavePort.PortName.EPortD)
         return "Port_D";
-      else if (name == EcEniEngine.EcEniSlave.SlavePort.PortName.Special_EAP_Mdp)
+      else if (name == EcEniEngine.EcEniSlave.SlavePort.PortName.EPortBackplane)
         return "Port_E";
       return "Unknown port name!";
     }
@@ -554,10 +554,10 @@ namespace SeldaLor
         }
         List<EcEniEngine.EcEniSlave.SlavePort.PortName> portList = new List<EcEniEngine.EcEniSlave.SlavePort.PortName>()
         {
-          EcEniEngine.EcEniSlave.SlavePort.PortName.Port_A,
-          EcEniEngine.EcEniSlave.SlavePort.PortName.Port_B,
-          EcEniEngine.EcEniSlave.SlavePort.PortName.Port_C,
-          EcEniEngine.EcEniSlave.SlavePort.PortName.Port_D
+          EcEniEngine.EcEniSlave.SlavePort.PortName.EPortA,
+          EcEniEngine.EcEniSlave.SlavePort.PortName.EPortB,
+          EcEniEngine.EcEniSlave.SlavePort.PortName.EPortC,
+          EcEniEngine.EcEniSlave.SlavePort.PortName.EPortD
         };
 
         foreach (var port in portList)
@@ -590,9 +590,9 @@ namespace SeldaLor
                 mdpModuleItem.addr = string.Format( Resources.EcExportHtml_MdpSlotNumber, slot.Nr );
                 mdpModuleItem.name = _Sub(slot.ModuleEntry.Description, 60);
                 mdpModuleItem.type = Resources.EcExportHtml_MdpModuleType + slot.Name;
-                mdpModuleItem.Ports.Add (_GetPortName (EcEniEngine.EcEniSlave.SlavePort.PortName.Port_A) + ": " + parentModule.name);
+                mdpModuleItem.Ports.Add (_GetPortName (EcEniEngine.EcEniSlave.SlavePort.PortName.EPortA) + ": " + parentModule.name);
                 // The parent gets an extra "Port_E" entry after its A..D ports.
-                parentModule.Ports.Add (_GetPortName (EcEniEngine.EcEniSlave.SlavePort.PortName.Special_EAP_Mdp) + ": " + mdpModuleItem.name);
+                parentModule.Ports.Add (_GetPortName (EcEniEngine.EcEniSlave.SlavePort.PortName.EPortBackplane) + ": " + mdpModuleItem.name);
                 parentModule = mdpModuleItem;
               }
             }

@@ -1600,7 +1600,7 @@ namespace SeldaLor
             {
                 if (online)
                 {
-                    EcResources.Logger.LogManager.GlobalLogger.LogMsg(EcResources.Logger.LogLevel.Error, AppStrings.ResourceStrings.aEk());
+                    EcResources.Logger.LogManager.GlobalLogger.LogMsg(EcResources.Logger.LogLevel.EError, AppStrings.ResourceStrings.aEk());
                     return false;
                 }
                 // The file is created, or truncated, before the document is built, so a failed

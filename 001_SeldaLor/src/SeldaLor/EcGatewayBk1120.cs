@@ -819,7 +819,7 @@ namespace SeldaLor
 		private bool ImportModuleConfiguration(bool skipUpdateDependencies = false)
 		{
 			// Get
-			Dictionary<uint, uint> modules = Slave.Device.GetImportModuleConfiguration(Slave);
+			Dictionary<uint, uint> modules = Slave.Device.ReadModuleEntries(Slave);
 			if (modules == null)
 				return false;
 

@@ -1030,7 +1030,7 @@ namespace SeldaLor
 		private bool IsVariableNameChangeActive()
 		{
 			// Without a device, the naming scheme counts as off.
-			return (this.Slave.Device != null) ? this.Slave.Device.Emi.MasterGrp[EcEmiMasterGrp.EType.EUseSeldaLorNamingScheme].GetAsBoolean(EcEmiProperty.EObject.EValue) : false;
+			return (this.Slave.Device != null) ? this.Slave.Device.Emi.MasterGrp[AppStrings.ResourceStrings.GB()].GetAsBoolean(EcEmiProperty.EObject.EValue) : false;
 		}
 
 		/// <summary>

@@ -100,7 +100,7 @@ namespace SeldaLor
             }
 
             // restore the auto-generated data part of the device (for example PDOs for GSD modules)
-            RestoreGeneratedData();
+            ProcessImage.MarkDirty();
 
             // restore the tree structure of the device
             List<EcTreeDevice> all_devices = new List<EcTreeDevice>();

@@ -232,6 +232,15 @@ namespace SeldaLor
         }
 
         /// <summary>
+        /// The master setting (EMI) whether variable names are changed as a whole.
+        /// </summary>
+        private bool GetChangeCompleteVariableName()
+        {
+            return Slave.Device != null &&
+                   Slave.Device.Emi.MasterGrp[AppStrings.ResourceStrings.GB()].GetAsBoolean(EcEmiProperty.EObject.EValue);
+        }
+
+        /// <summary>
         /// Copies the bus parameters, PDOs, init commands and entry names into the exported
         /// gateway, then rebuilds its slave and module tree. The settings are pushed with
         /// UpdateSettings before the tree is cleared and rebuilt.

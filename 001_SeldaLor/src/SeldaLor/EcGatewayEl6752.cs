@@ -96,7 +96,7 @@ namespace SeldaLor
 
             // The process image config is loaded before the tree exists, and sizes are recomputed
             // only after every module has its catalog data.
-            LoadProcessImageConfig();
+            ProcessImage.MarkDirty();
 
             var nodes = new List<EcTreeDevice>();
             nodes.Add(this);

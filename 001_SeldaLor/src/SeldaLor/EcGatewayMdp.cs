@@ -718,10 +718,10 @@ namespace SeldaLor
             Slave.EniSlave.Device.VerifyUniqueVariableNames(Slave.EniSlave.Device.Slaves, false);
 
             // Notify CecNotifier
-            Slave.Device.Notifier.Add(NotificationCode.EOnAppendGatewayDevice, this, slot.Nr);
+            Slave.Device.Notifier.Add(NotificationCode.EOnAppendGatewayDevice, new object[] { this, slot.Nr });
 
             // Notify EcAppEventHandler
-            Slave.GetMdpConfig().A(movedAssignments.Count > 0 ? NotificationCode.EOnAddModuleMoved : NotificationCode.EOnAddModule, new Object[] { slot, Slave });
+            Slave.Device.Notifier.Add(movedAssignments.Count > 0 ? NotificationCode.EOnAssignAndMoveSlot : NotificationCode.EOnAssignSlot, new Object[] { slot, Slave });
 
             return Slave.UpdateSlaveDependencies(skipUpdateDependencies);
         }
@@ -753,9 +753,9 @@ namespace SeldaLor
             }
 
             // Notify CecNotifier
-            Slave.Device.Notifier.Add(NotificationCode.EOnRemoveGatewayDevice, this, slot.Nr);
+            Slave.Device.Notifier.Add(NotificationCode.EOnRemoveGatewayDevice, new object[] { this, slot.Nr });
             // Notify EcAppEventHandler
-            Slave.GetMdpConfig().A(movedAssignments.Count > 0 ? NotificationCode.EOnRemoveModuleMoved : NotificationCode.EOnRemoveModule, new Object[] { slot, Slave });
+            Slave.Device.Notifier.Add(movedAssignments.Count > 0 ? NotificationCode.EOnClearAndMoveSlot : NotificationCode.EOnClearSlot, new Object[] { slot, Slave });
 
             return Slave.UpdateSlaveDependencies(false);
         }
@@ -805,7 +805,7 @@ namespace SeldaLor
             }
 
             // Notify EcAppEventHandler
-            Slave.GetMdpConfig().A(NotificationCode.EOnMoveModule, new List<Slot>() { src, dst });
+            Slave.Device.Notifier.Add(NotificationCode.EOnMoveModule, new List<Slot>() { src, dst });
 
             // Update NIC layer
             Slave.UpdateSlaveDependencies(false);
@@ -850,7 +850,7 @@ namespace SeldaLor
             }
 
             // Notify EcAppEventHandler
-            Slave.GetMdpConfig().A(NotificationCode.EOnCopyModule, new List<Slot>() { src, dst });
+            Slave.Device.Notifier.Add(NotificationCode.EOnCopyModule, new List<Slot>() { src, dst });
 
             // Update NIC layer
             Slave.UpdateSlaveDependencies(false);
@@ -1088,7 +1088,7 @@ namespace SeldaLor
                 }
 
                 // Log problem
-                Slave.Device.AppInstance.A(SeldaLorCode.EErrNoEsiModuleFoundInCache, Slave.Address, la.Value);
+                Slave.Device.AppInstance.RaiseCoreNotification(SeldaLorCode.EErrNoEsiModuleFoundInCache, Slave.Address, la.Value);
             }
         }
 

@@ -121,7 +121,7 @@ namespace SeldaLor
             }
             catch (Exception exception)
             {
-                this.gateway.Slave.Device.AppInstance.ReportError(SeldaLorCode.EErrInternal, exception.Message);
+                this.gateway.Slave.Device.AppInstance.RaiseCoreNotification(SeldaLorCode.EErrInternal, exception.Message);
                 EcResources.Logger.LogManager.GlobalLogger.LogException("Rebuild process image", exception);
                 this.IsDirty = false;
                 return false;

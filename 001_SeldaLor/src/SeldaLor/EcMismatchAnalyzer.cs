@@ -330,7 +330,7 @@ namespace SeldaLor
                     return entries;
                 }
 
-                if (!slave.IsSupportedByEniSlave(EcEniSlave.EFeature.Coe))
+                if (!slave.IsSupportedByEniSlave(EcEniSlave.EFeature.ECoe))
                 {
                     return entries;
                 }

@@ -604,7 +604,7 @@ namespace SeldaLor
             // stays set and a later call retries.
             if (!EcDevice.CheckThreadAccess())
                 return false;
-            device.AppInstance.RaiseEvent(SeldaLorCode.EStatUpdateDependenciesStarted, device);
+            device.AppInstance.RaiseCoreNotification(SeldaLorCode.EStatUpdateDependenciesStarted, device);
             if (force)
             {
                 // Mark all slaves dirty to bring the ENI slaves up to date
@@ -723,8 +723,8 @@ namespace SeldaLor
                                         continue;
                                     // First call with probeAndMove true; when it reports true, the
                                     // append is repeated with it false.
-                                    if (newEniSlaveToSlave[parentSlave].AppendSlave(newEniSlaveToSlave[slave], EcTree.PortNameFromPort(entry.TypeDataAsUint), probeAndMove))
-                                        newEniSlaveToSlave[parentSlave].AppendSlave(newEniSlaveToSlave[slave], EcTree.PortNameFromPort(entry.TypeDataAsUint), !probeAndMove);
+                                    if (newEniSlaveToSlave[parentSlave].AppendSlave(newEniSlaveToSlave[slave], (EcEniSlave.SlavePort.PortName)EcTree.PortNameFromPort(entry.TypeDataAsUint), probeAndMove))
+                                        newEniSlaveToSlave[parentSlave].AppendSlave(newEniSlaveToSlave[slave], (EcEniSlave.SlavePort.PortName)EcTree.PortNameFromPort(entry.TypeDataAsUint), !probeAndMove);
                                 }
                             }
                         }
@@ -899,7 +899,7 @@ namespace SeldaLor
             }
             catch (Exception ex)
             {
-                device.AppInstance.RaiseEvent(SeldaLorCode.EErrInternal, ex.Message);
+                device.AppInstance.RaiseCoreNotification(SeldaLorCode.EErrInternal, ex.Message);
                 Logger.LogManager.GlobalLogger.LogException("", ex);
                 // After a failure the dirty flag is cleared, so auto rebuild does not retry on
                 // every getter; the old ENI device and mappings remain in place.
@@ -924,8 +924,8 @@ namespace SeldaLor
 
             // Let device update its dependencies
             device.VerifyDependencies();
-            device.AppInstance.RaiseEvent(SeldaLorCode.EStatOnVerifyDependencies, device);
-            device.AppInstance.RaiseEvent(SeldaLorCode.EStatUpdateDependenciesStopped, device);
+            device.AppInstance.RaiseCoreNotification(SeldaLorCode.EStatOnVerifyDependencies, device);
+            device.AppInstance.RaiseCoreNotification(SeldaLorCode.EStatUpdateDependenciesStopped, device);
 
             // Notify subscribers
             EniDevice.IsFinalRebuild = true;

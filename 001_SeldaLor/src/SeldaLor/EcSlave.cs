@@ -1059,7 +1059,7 @@ namespace SeldaLor
         {
             if (Device.GetMasterUnit() == null)
                 return;
-            Od0X3000 objects = Device.GetMasterUnit().GetUploadObjects(Address);
+            Od0X3000 objects = Device.GetMasterUnit().GetDeviceObject(Address);
             if (objects == null)
                 return;
             // Check FoE (File) Support
@@ -1294,7 +1294,7 @@ namespace SeldaLor
             // Update NC process image
             foreach (EcSlave tempSlave in newSlaves)
             {
-                Device.ProcessImage.OnTreeChange(tempSlave);
+                Device.ProcessImage.MarkSlaveDirty(tempSlave);
             }
 
             EcTestScriptManager.Rec(EcTestScriptManager.EcCmd.ECopy, () => new object[]
@@ -1811,7 +1811,15 @@ namespace SeldaLor
             /// <summary>
             /// Values above error lvl for cable quality bits !
             /// </summary>
-            EBad = 2
+            EBad = 2,
+            /// <summary>
+            /// The port is not used.
+            /// </summary>
+            ENotUsed = 3,
+            /// <summary>
+            /// No diagnosis data for the port.
+            /// </summary>
+            EUnknown = 4
         }
         
         /// <summary>
@@ -1904,7 +1912,7 @@ namespace SeldaLor
         public bool IsSlaveConfigured()
         {
             if (Device.GetMasterUnit() != null)
-                return Device.GetMasterUnit().Slave_IsConfigured(Address);
+                return Device.GetMasterUnit().IsEntryPresent(Address);
             return false;
         }
 
@@ -1967,7 +1975,7 @@ namespace SeldaLor
         {
             slaveBusInfo = null;
             if (Device.GetMasterUnit() != null)
-                return Device.GetMasterUnit().GetBusSlaveInfo((ushort)Address, out slaveBusInfo);
+                return Device.GetMasterUnit().TryGetSlaveBusInfo(Address, out slaveBusInfo);
             return false;
         }
 
@@ -1978,7 +1986,7 @@ namespace SeldaLor
         public Od0X3000 Read0X3000Object()
         {
             if (Device.GetMasterUnit() != null)
-                return Device.GetMasterUnit().GetUploadObjects(Address);
+                return Device.GetMasterUnit().GetDeviceObject(Address);
             return null;
         }
 
@@ -2004,7 +2012,7 @@ namespace SeldaLor
         public bool UpdateSlaveDependencies(bool skipUpdateDependencies )
         {
             // Update NC process image
-            Device.ProcessImage.OnTreeChange(this);
+            Device.ProcessImage.MarkSlaveDirty(this);
 
             // Ensure network topology is valid
             EniSlave.Device.UpdateDependencies();
@@ -2055,7 +2063,7 @@ namespace SeldaLor
         public EcEniEngine.EcEniSlave GetPowerSupplyOfSlave()
         {
             // Iterate backwards through all slaves (ebus order)
-            var reverseSlaves = Device.ProcessImage.GetDevice().SlavesInBusOrder.Reverse();
+            var reverseSlaves = Device.ProcessImage.GetDevice().SlavesInBusOrder.AsEnumerable().Reverse();
 
             // Beginning with the current slave, find the first power supply
             bool foundSlave = false;

@@ -103,7 +103,7 @@ namespace SeldaLor
 
             // Settings 
             if (eniSlaveParent.EniSlave == null
-                || !eniSlaveParent.IsSupportedByEniSlave(EcEniSlave.EFeature.COE))
+                || !eniSlaveParent.IsSupportedByEniSlave(EcEniSlave.EFeature.ECoe))
                 return;
 
             ReadSettings(eniSlaveParent, eniSlaveParent.EniSlave.CoeData.Settings, old);

@@ -83,7 +83,7 @@ namespace SeldaLor
             // Without an ENI object, or when the slave does not support DC, Settings keeps its
             // previous value (the empty default right after construction).
             if (setting.EniSlave == null) return;
-            if (!setting.EniSlave.IsSupported(EcEniSlave.EFeature.Dc)) return;
+            if (!setting.EniSlave.IsSupported(EcEniSlave.EFeature.EDc)) return;
 
             Settings = CreateSettings(setting.EniSlave);
         }

@@ -43,7 +43,7 @@ namespace SeldaLor
             {
                 // 0 is the bus cycle task and uses the device-wide cycle time. Other tasks
                 // override it only when a task with a matching id is configured.
-                uint cyclicTask = m_Slave.Device.GetCyclicTaskId(m_Slave);  // Bus cycle task
+                uint cyclicTask = m_Slave.Device.GetSlaveTaskId(m_Slave);  // Bus cycle task
                 EcEniEngine.EcEniDevice.CycleTimeInfo masterCycleTime = new EcEniEngine.EcEniDevice.CycleTimeInfo(m_Slave.Device.SettingsData.Settings.CycleTimeUs, m_Slave.Device.SettingsData.Settings.CycleFrequency);
                 if (cyclicTask != 0)
                 {   // Not the bus cycle task

@@ -1125,7 +1125,7 @@ namespace SeldaLor
                 {
                     list.Add(new EcEniSlavePdo.PdoEntry()
                     {
-                        Fixed = pdoEntry.Fixed,
+                        Fixed = pdoEntry.Fixed == true,
                         Name = pdoEntry.Name,
                         CustomProcessVariableName = pdoEntry.CustomProcessVariableName,
                         Index = pdoEntry.Index,

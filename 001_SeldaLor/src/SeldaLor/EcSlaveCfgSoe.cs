@@ -255,7 +255,7 @@ namespace SeldaLor
 
         public void UpdateInitCmds()
         {
-            _slave.UpdateSlaveDependencies();
+            _slave.UpdateSlaveDependencies(false);
         }
 
         #endregion

@@ -514,7 +514,7 @@ namespace SeldaLor {
 
                     // This master property is read on every add and rename and passed on to the
                     // description's variable data.
-                    bool monitorProperty = slave.Device.Emi.MasterGrp[EcEmi.MasterGroup.EProperty.Main].GetAsBoolean(EcEmiProperty.EObject.EValue);
+                    bool monitorProperty = slave.Device.Emi.MasterGrp[AppStrings.ResourceStrings.GB()].GetAsBoolean(EcEmiProperty.EObject.EValue);
                     if (!eniSlave.VariablesData.AddVariable(dstPdo, name, dataTypeName, dataTypeSize, dataTypeArrayCount, monitorProperty)) {
                         return false;
                     }
@@ -546,7 +546,7 @@ namespace SeldaLor {
                     // A name is written only when the configured name is set and differs. A null
                     // comment or name in the settings never clears the description's value.
                     if ((srcVar.PdoName != null) && (dstVar.Name == null || !dstVar.Name.Equals(srcVar.PdoName))) {
-                        bool monitorProperty = slave.Device.Emi.MasterGrp[EcEmi.MasterGroup.EProperty.Main].GetAsBoolean(EcEmiProperty.EObject.EValue);
+                        bool monitorProperty = slave.Device.Emi.MasterGrp[AppStrings.ResourceStrings.GB()].GetAsBoolean(EcEmiProperty.EObject.EValue);
                         eniSlave.VariablesData.WriteName(dstVar, srcVar.PdoName, monitorProperty);
                     }
 
@@ -686,7 +686,7 @@ namespace SeldaLor {
                     uint size = aliasVariable.Size;
                     uint absoluteBitOffset = aliasVariable.AbsoluteOffset;
                     bool isOutput = aliasVariable.IsOutput;
-                    return eniSlave.VariablesData.AddAlias(pdoIndex, pdoEntryIndex, pdoEntrySubIndex, isOutput, absoluteBitOffset, name, dataTypeName, size, false);
+                    return eniSlave.VariablesData.AddAlias(pdoIndex, pdoEntryIndex, pdoEntrySubIndex, name, dataTypeName, size, absoluteBitOffset, isOutput, false);
                 }
                 else if ((items is ItemListAliasVariable) && (item is EcEniEngine.EcEniSlaveVariables.AliasVariable)) {
                     ItemListAliasVariable diffItems = (items as ItemListAliasVariable);
@@ -715,7 +715,7 @@ namespace SeldaLor {
                     // Only the name is edited. The description alias is found by its own key
                     // fields, so a key change shows up as a removal plus an addition rather than
                     // an edit.
-                    return eniSlave.VariablesData.EditAlias(aliasVariable.PdoIndex, aliasVariable.PdoEntryIndex, aliasVariable.PdoEntrySubIndex, aliasVariable.IsOutput, aliasVariable.AbsoluteOffset, srcAliasVariable.Name, false);
+                    return eniSlave.VariablesData.EditAlias2(aliasVariable.PdoIndex, aliasVariable.PdoEntryIndex, aliasVariable.PdoEntrySubIndex, aliasVariable.IsOutput, aliasVariable.AbsoluteOffset, srcAliasVariable.Name, false);
                 } else if ((src is EcEniSlaveVariables.AliasVariable) && (dst is ConfigAliasVariable)) {
                     EcEniEngine.EcEniSlaveVariables.AliasVariable srcAliasVariable = (src as EcEniEngine.EcEniSlaveVariables.AliasVariable);
                     (dst as ConfigAliasVariable).PdoIndex = srcAliasVariable.PdoIndex;
@@ -735,7 +735,7 @@ namespace SeldaLor {
             public bool RemoveListItem(EcListHelper.IItemList items, EcListHelper.IItem item) {
                 if ((items is EcEniEngine.EcEniSlaveVariables.ItemListAliasVariable) && (item is EcEniEngine.EcEniSlaveVariables.AliasVariable)) {
                     EcEniEngine.EcEniSlaveVariables.AliasVariable srcAliasVariable = (item as EcEniEngine.EcEniSlaveVariables.AliasVariable);
-                    return eniSlave.VariablesData.DeleteAlias(srcAliasVariable.PdoIndex, srcAliasVariable.PdoEntryIndex, srcAliasVariable.PdoEntrySubIndex, srcAliasVariable.IsOutput, srcAliasVariable.AbsoluteOffset, false);
+                    return eniSlave.VariablesData.DeleteAlias2(srcAliasVariable.PdoIndex, srcAliasVariable.PdoEntryIndex, srcAliasVariable.PdoEntrySubIndex, srcAliasVariable.IsOutput, srcAliasVariable.AbsoluteOffset, false);
                 } else if ((items is ItemListAliasVariable) && (item is ConfigAliasVariable)) {
                     ItemListAliasVariable diffItems = (items as ItemListAliasVariable);
                     ConfigAliasVariable srcAliasVariable = (item as ConfigAliasVariable);

@@ -413,7 +413,7 @@ namespace SeldaLor
         {
             byte[] temp = new byte[(int)length];
 
-            if(!slave.Device.OpenNetwork().ReadRegisterBlock((ushort)slave.Address, offset, ref temp))
+            if(!slave.Device.GetMasterUnit().ReadRegisterBlock((ushort)slave.Address, offset, ref temp))
             {
                 return false;
             }
@@ -568,7 +568,7 @@ namespace SeldaLor
                     offset += offsetIncrease;
                 }
 
-                if (eniSlave.Device.OpenNetwork().TryWriteRegisters((ushort) eniSlave.Address, (ushort) offset, writeData))
+                if (eniSlave.Device.GetMasterUnit().TryWriteRegisters((ushort) eniSlave.Address, (ushort) offset, writeData))
                 {
                     return true;
                 }
@@ -584,12 +584,12 @@ namespace SeldaLor
         public bool ReadEscRegister(ushort wRegisterOffset, uint dataSize, out byte[] data)
         {
             data = new byte[(int) dataSize];
-            return this.slave.Device.OpenNetwork().ReadRegisterBlock((ushort) this.slave.Address, wRegisterOffset, ref data);
+            return this.slave.Device.GetMasterUnit().ReadRegisterBlock((ushort) this.slave.Address, wRegisterOffset, ref data);
         }
 
        public bool WriteEscRegister(ushort wRegisterOffset, byte[] data)
         {
-            return slave.Device.OpenNetwork().TryWriteRegisters((ushort) slave.Address, wRegisterOffset, data);
+            return slave.Device.GetMasterUnit().TryWriteRegisters((ushort) slave.Address, wRegisterOffset, data);
         }
 
         /// <summary>

@@ -224,7 +224,7 @@ namespace SeldaLor
                     }
                     catch (Exception ex)
                     {
-                        LogManager.GlobalLogger.LogMsg(LogLevel.Error, AppStrings.ResourceStrings.fq() + ex.Message);
+                        LogManager.GlobalLogger.LogMsg(LogLevel.EError, AppStrings.ResourceStrings.fq() + ex.Message);
                     }
                     finally
                     {

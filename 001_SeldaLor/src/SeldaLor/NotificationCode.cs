@@ -83,5 +83,13 @@ namespace SeldaLor
         /// </summary>
         EOnDaqTabChanged = 66,
         EOnTriggerTabChanged = 67,
+        /// <summary>
+        /// DAQ recorder notifications (68, 69) and notifications the suite drops from its log (70 to 72).
+        /// </summary>
+        eNotificationDaqStateChanged = 68,
+        eDaqRecorderVariableValues = 69,
+        ESlaveStateDriftMonitoring = 70,
+        EEapRead = 71,
+        EEsiRead = 72,
     }
 }

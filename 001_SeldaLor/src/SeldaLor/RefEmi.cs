@@ -74,4 +74,15 @@ namespace SeldaLor
         public static string EStopAppDiagAttr => AppStrings.ResourceStrings.bV();
         public static string EStopTargetDiagAttr => AppStrings.ResourceStrings.bv();
     }
+
+    /// <summary>
+    /// Default values of the device settings.
+    /// </summary>
+    public static class RefDefaultValues
+    {
+        /// <summary>
+        /// Type of the TAP adapter of the EoE endpoint.
+        /// </summary>
+        public static string TapDeviceString => nameof(TapDeviceString);
+    }
 }

@@ -16,6 +16,16 @@ namespace SeldaLor
         EStatUpdateDependenciesStarted = 101,
         EStatUpdateDependenciesStopped = 102,
         EStatOnVerifyDependencies = 103,
+        /// <summary>
+        /// Codes of the view and the suite (status); the core does not raise them.
+        /// </summary>
+        SettingMasterParameters = 104,
+        ActionStartingMaster = 105,
+        ActionStoppingMaster = 106,
+        ActionSettingStatePreOp = 107,
+        ActionSettingStateSafeOp = 108,
+        ActionSettingStateOp = 109,
+        InterfaceSettings = 110,
         EInfBase = 200,
         /// <summary>
         /// 201 is unused here; it is taken in the oldest code set.
@@ -39,6 +49,20 @@ namespace SeldaLor
         EInfFoeDownload = 214,
         EInfFoeUpload = 215,
         EInfAllSlavesArePresent = 216,
+        /// <summary>
+        /// Codes of the view and the suite (information); the core does not raise them.
+        /// </summary>
+        NetworkInfo = 217,
+        EcFile = 218,
+        EddFile = 219,
+        TextFile = 220,
+        AcpiFile = 221,
+        SlaveInformation = 222,
+        SdoInformation = 223,
+        DcInformation = 224,
+        MailboxInformation = 225,
+        ConfigurationFinished = 226,
+        EmergencyInformation = 227,
         EWrnBase = 300,
         EWrnBusMismatch = 301,
         EWrnMdpScanFailed = 302,
@@ -56,6 +80,14 @@ namespace SeldaLor
         EWrnSlaveRxErrorDetected = 314,
         EWrnSlaveLostLinkDetected = 315,
         EWrnUnsecureRasServer = 316,
+        /// <summary>
+        /// Codes of the view and the suite (warnings); the core does not raise them.
+        /// </summary>
+        MainDialogEmiParserErrorImportPartial = 317,
+        PositionDoesNotMatchAddress = 318,
+        FmmuBitLenNoMatch = 319,
+        FmmuBitDoesNotMatch = 320,
+        MultiChannelLoggingWarning = 321,
         EErrBase = 400,
         EErrFailedToDetermineSlavePort = 401,
         EErrInvalidIpAddress = 402,
@@ -83,6 +115,13 @@ namespace SeldaLor
         EErrSlaveInvalidFrameDetected = 420,
         EErrSlaveRxErrorDetected = 421,
         EErrSlaveLostLinkDetected = 422,
-        EErrAtLeastOneSlaveIsLost = 423
+        EErrAtLeastOneSlaveIsLost = 423,
+        /// <summary>
+        /// Codes of the view and the suite (errors); the core does not raise them.
+        /// </summary>
+        MainDialogEmiFolderCheckError = 424,
+        MainDialogEmiParserErrorImport = 425,
+        InvalidCustomCycle = 426,
+        IncorrectTaskType = 427
     }
 }

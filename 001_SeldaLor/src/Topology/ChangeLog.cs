@@ -527,6 +527,7 @@ namespace Topology
             /// <summary>
             /// параметры дексериализованные
             /// </summary>
+            [XmlIgnore]
             public object[] Values
             {
                 // Null means the values have not been deserialized yet; GetValues fills this from

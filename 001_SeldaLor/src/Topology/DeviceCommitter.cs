@@ -11,6 +11,8 @@ using App.Outline;
 using SeldaLor.UpgradeV30.SeldaLor.UpgradeV15;
 using EcEniEngine;
 using V30 = SeldaLor.UpgradeV30.SeldaLor;
+using EcSlaveCfgSettings = SeldaLor.EcSlaveCfgSettings;
+using static Topology.ChangeLog;
 
 namespace Topology
 {
@@ -50,9 +52,9 @@ namespace Topology
                 EcDevice ecDev = ecCfg.CreateDevice(extraDevData.Emi);
                 ecDev.Name = iDev.GetName();
                 // An outdated EMI only logs a warning, and the import goes on.
-                if (!source.GetDefaultSettings().VerifyEmi(extraDevData.Emi))
+                if (!source.EmiManager.VerifyEmi(extraDevData.Emi))
                 {
-                    source.LogEvent(SeldaLorCode.EWrnDeviceUsesOldEmiFile, new object[] { iDev.GetName() });
+                    source.OnCallback(SeldaLorCode.EWrnDeviceUsesOldEmiFile, new object[] { iDev.GetName() });
                 }
 
                 // Slave preparation has to be done in two steps because the copy link can contain a pointer to a slave that has not been created yet
@@ -68,22 +70,22 @@ namespace Topology
 
                     // Slaves that are already present are skipped, but the helper address still
                     // advances.
-                    if (!ecDev.GetEniEngine().HasSlave(cfgSlave))
+                    if (ecDev.GetEniEngine().EsiSlaveCache.FindEsiSlaveByContent(cfgSlave) == null)
                     {
-                        ecDev.GetEniEngine().GetEniSlaves().AddSlave(cfgSlave);
+                        ecDev.GetEniEngine().EsiSlaveCache.Add(cfgSlave);
                     }
                 }
                 // The flag is set for the preparation and cleared before AddDevice or on the
                 // failure path below.
-                ecDev.GetEniEngine().SetUpdatingDependencies(true);
+                ecDev.GetEniEngine().GetConfigHandle().c(true);
                 if (!ecDev.GetEniDocument().SetupEniCfgSlavePreparation(iDev, true))
                 {
-                    ecDev.GetEniEngine().SetUpdatingDependencies(false);
+                    ecDev.GetEniEngine().GetConfigHandle().c(false);
                     return null;
                 }
 
                 // XML ENI related changes
-                foreach (EcEniSlave slave in ecDev.GetEniEngine().GetEniSlaves().GetAll())
+                foreach (EcEniSlave slave in ecDev.GetEniEngine().EsiSlaveCache.Get())
                 {
                     slave.VariablesData.Read();
 
@@ -208,7 +210,7 @@ namespace Topology
                 // only after the flag is cleared.
                 ecDev.UpdateDependencies(false);
 
-                ecDev.GetEniEngine().SetUpdatingDependencies(false);
+                ecDev.GetEniEngine().GetConfigHandle().c(false);
                 ecCfg.AddDevice(ecDev);
             }
 
@@ -822,7 +824,7 @@ namespace Topology
                     EcDevice newDevice = EcDevice.CreateDevice(device.GetDeviceSource(), device.Emi);
                     newDevice.GetDeviceSource().SetContext(device.GetDeviceSource().GetContext());
                     rebuilt.Add(newDevice);
-                    newDevice.GetEniEngine().SetUpdatingDependencies(true);
+                    newDevice.GetEniEngine().GetConfigHandle().c(true);
                     // The device's position in the list is passed as its index. On failure the
                     // saved state is reloaded and the devices rebuilt so far are discarded.
                     if (!EcSlave.CopySlavesInternal(newDevice.RootSlave, slaves[0].Device, slaves, index, false, copy, false, EcSlave.SlavePort.PortName.EPortUndef))
@@ -831,11 +833,11 @@ namespace Topology
                         {
                             bool ignored;
                             cfg.Load(stream, Localization.Messages.Empty(), out ignored, false, true);
-                            newDevice.GetEniEngine().SetUpdatingDependencies(false);
+                            newDevice.GetEniEngine().GetConfigHandle().c(false);
                             return false;
                         }
                     }
-                    newDevice.GetEniEngine().SetUpdatingDependencies(false);
+                    newDevice.GetEniEngine().GetConfigHandle().c(false);
                 }
             }
             // The list is replaced only after every device succeeded.
@@ -940,9 +942,9 @@ namespace Topology
             {
                 // Dependencies are brought up to date with the updating flag set, so the ENI
                 // generated next reflects the current state before anything is replayed.
-                device.GetEniEngine().SetUpdatingDependencies(true);
+                device.GetEniEngine().GetConfigHandle().c(true);
                 device.UpdateDependencies(false);
-                device.GetEniEngine().SetUpdatingDependencies(false);
+                device.GetEniEngine().GetConfigHandle().c(false);
                 byte[] eniBefore;
                 EcDevice.DeviceTree treeBefore;
                 List<SlaveSnapshot> after;
@@ -1628,11 +1630,11 @@ namespace Topology
         {
             using (global::n.DeviceSource source = new global::n.DeviceSource(null, null))
             {
-                if (!source.GetConfiguration().Load(stream, path, false))
+                if (!source.Configuration.Load(stream, path, false))
                 {
                     return null;
                 }
-                using (ProfileScope scope = ProfileScope.Begin(source.GetConfiguration().Devices.Count))
+                using (ProfileScope scope = ProfileScope.Begin(source.Configuration.Devices.Count))
                 {
                     if (!scope.Next())
                     {
@@ -1643,7 +1645,7 @@ namespace Topology
                     // leave converted devices in the session, except after an ENI mismatch, which
                     // clears them again.
                     session.GetConfiguration().Devices.Clear();
-                    foreach (EcDevice oldDevice in source.GetConfiguration().Devices)
+                    foreach (EcDevice oldDevice in source.Configuration.Devices)
                     {
                         List<EcSlave> invisibleSlaves = oldDevice.Slaves.Where(slave => slave.SettingsData.Settings.Invisible).ToList();
                         List<uint> addresses = invisibleSlaves.Select(slave => slave.Address).ToList();
@@ -1770,13 +1772,13 @@ namespace Topology
                         foreach (EcSlave oldSlave in allSlaves)
                         {
                             V30.EcSlave newSlave = newDevice.CreateSlave(oldSlave.VendorId, oldSlave.ProductCode, oldSlave.RevisionNo);
-                            newSlave.GetSlaveCache().SetUpdatingDependencies(true);
+                            newSlave.GetSlaveCache().GetConfigHandle().c(true);
                             EcEniSlave eniSlave = ResolveEniSlave(newSlave.GetSlaveCache(), oldSlave.GetEniSlave());
                             newSlave.ReplaceEniSlave(eniSlave.Copy());
                             CopySlave(oldSlave, newSlave);
                             slaveMap.Add(oldSlave, newSlave);
                             newSlave.UpdateSlaveDependencies(false);
-                            newSlave.GetSlaveCache().SetUpdatingDependencies(false);
+                            newSlave.GetSlaveCache().GetConfigHandle().c(false);
                             newDevice.Children.Add(newSlave);
                         }
                         var disabledGroups = new List<V30.EcDevice.DisabledSlaveGroup>();
@@ -1883,7 +1885,7 @@ namespace Topology
                         }
                         foreach (V30.EcSlave newSlave in newDevice.Slaves)
                         {
-                            foreach (EcEniSlave eniSlave in newSlave.GetSlaveCache().GetEniSlaves().GetAll())
+                            foreach (EcEniSlave eniSlave in newSlave.GetSlaveCache().EsiSlaveCache.Get())
                             {
                                 // All ENI slave ids are cleared in a first pass, so the
                                 // renumbering below starts from an empty id set.
@@ -1895,7 +1897,7 @@ namespace Topology
                         }
                         foreach (V30.EcSlave newSlave in newDevice.Slaves)
                         {
-                            newSlave.GetSlaveCache().GetEniSlaves().RenumberUniqueIds();
+                            newSlave.GetSlaveCache().EsiSlaveCache.Set(newSlave.GetSlaveCache().EsiSlaveCache.Get());
                         }
                         newDevice.Tree = tree;
                         newDevice.ApplyDeserializedGroups(disabledGroups);
@@ -1943,11 +1945,11 @@ namespace Topology
             // vendor, product and revision.
             if (source.UniqueId > 0u)
             {
-                target = source.GetEniDocument().GetSession().GetEniSlaves().FindById(source.UniqueId, true);
+                target = source.GetEniDocument().GetSession().EsiSlaveCache.FindEsiSlaveById(source.UniqueId, true);
             }
             else
             {
-                target = source.GetEniDocument().GetSession().GetEniSlaves().FindByIdentity(source.VendorId, source.ProductCode, source.RevisionNo, true);
+                target = source.GetEniDocument().GetSession().EsiSlaveCache.FindEsiSlave(source.VendorId, source.ProductCode, source.RevisionNo, true);
             }
             if (target != null)
             {
@@ -1965,7 +1967,7 @@ namespace Topology
             {
                 // When no match exists, the slave description is loaded by identity. If that also
                 // fails, the source itself is copied.
-                target = session.LoadSlaveFromEsi(source.VendorId, source.ProductCode, source.RevisionNo, true);
+                target = session.FindEsiSlave(source.VendorId, source.ProductCode, source.RevisionNo, true);
                 if (target == null)
                 {
                     target = source.Copy();
@@ -1975,19 +1977,19 @@ namespace Topology
             }
             if (target.UniqueId == 0u)
             {
-                session.GetEniSlaves().FindByIdentity(source.VendorId, source.ProductCode, source.RevisionNo, true);
+                session.EsiSlaveCache.FindEsiSlave(source.VendorId, source.ProductCode, source.RevisionNo, true);
             }
-            session.SetSource(source.GetEniDocument().GetSession());
-            EcEniSlave result = session.GetEniSlaves().FindMatching(target);
+            session.CopyModulesCache(source.GetEniDocument().GetSession());
+            EcEniSlave result = session.EsiSlaveCache.FindEsiSlaveByContent(target);
             if (result == null)
             {
                 // The session's slave list is emptied before inserting, so it then holds exactly
                 // the inserted copy.
-                while (session.GetEniSlaves().GetCount() > 0)
+                while (session.EsiSlaveCache.Count > 0)
                 {
-                    session.GetEniSlaves().Remove(session.GetEniSlaves().GetAt(0));
+                    session.EsiSlaveCache.Remove(session.EsiSlaveCache.Get(0));
                 }
-                uint uniqueId = session.GetEniSlaves().GetNextUniqueId();
+                uint uniqueId = session.EsiSlaveCache.NextUniqueId;
                 ConfigHandle previousHandle = target.GetEniDocument();
                 // The target is attached to the session only while it is copied, and the previous
                 // handle is put back right after.
@@ -1995,7 +1997,7 @@ namespace Topology
                 EcEniSlave copy = target.Copy();
                 ConfigHandle.Attach(target, previousHandle);
                 copy.ResetCopyLinks();
-                result = session.GetEniSlaves().Insert(uniqueId, copy);
+                result = session.EsiSlaveCache.Add(uniqueId, copy);
             }
             return result;
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
@@ -534,14 +533,12 @@ namespace Topology
         }
 
         /// <summary>
-        /// Writes input gzip-compressed to output.
+        /// Writes the buffered document to output as it is: the master unit readers (Load, Clone)
+        /// read the written bytes back as plain XML.
         /// </summary>
         public static void Compress(Stream input, Stream output)
         {
-            using (GZipStream zip = new GZipStream(output, CompressionMode.Compress, true))
-            {
-                EcXmlUtility.CopyStream(input, zip);
-            }
+            EcXmlUtility.CopyStream(input, output);
         }
 
         public static void CompressFile(Stream input, Stream output)

@@ -256,7 +256,7 @@ namespace EcViewModel.ItemVM
                     EcSlaveCfgDcV1.OpModeEntry tmpOe = EcSlaveCfgDcV1.ConvertOpMode(_slave, _slave.DcData.Settings.OpMode);
                     // Turning the unit on always starts in SyncUnit0Default with the bus cycle
                     // time. Turning it off sets Off.
-                    EcSlaveCfgDcV1.ECycleTime   ct   = value ? EcSlaveCfgDcV1.ECycleTime.SyncUnit0Default : EcSlaveCfgDcV1.ECycleTime.Off;
+                    EcSlaveCfgDcV1.ECycleTime   ct   = value ? EcSlaveCfgDcV1.ECycleTime.EMaster : EcSlaveCfgDcV1.ECycleTime.EOff;
 
                     if (tmpOe.SyncUnit0.Mode != ct)
                     {
@@ -288,7 +288,7 @@ namespace EcViewModel.ItemVM
                     EcSlaveCfgDcV1.OpModeEntry tmpOe = EcSlaveCfgDcV1.ConvertOpMode(_slave, _slave.DcData.Settings.OpMode);
                     // SyncUnit1 is also switched on with the SyncUnit0Default mode and the bus
                     // cycle time as its start values.
-                    EcSlaveCfgDcV1.ECycleTime   ct   = value ? EcSlaveCfgDcV1.ECycleTime.SyncUnit0Default : EcSlaveCfgDcV1.ECycleTime.Off;
+                    EcSlaveCfgDcV1.ECycleTime   ct   = value ? EcSlaveCfgDcV1.ECycleTime.EMaster : EcSlaveCfgDcV1.ECycleTime.EOff;
 
                     if (tmpOe.SyncUnit1.Mode != ct)
                     {
@@ -316,8 +316,8 @@ namespace EcViewModel.ItemVM
                     // Coming from UserDef, the free value is snapped to a time the multiplicator
                     // list can show. Without this, Update would find no matching entry and force
                     // the mode back to UserDef.
-                    if (value == EcSlaveCfgDcV1.ECycleTime.SyncUnit0Default &&
-                        _cycleTime0Mode == EcSlaveCfgDcV1.ECycleTime.UserDef)
+                    if (value == EcSlaveCfgDcV1.ECycleTime.EMaster &&
+                        _cycleTime0Mode == EcSlaveCfgDcV1.ECycleTime.EUserDef)
                     {
                         // if switching from UserDef to SyncUnitDefault:
                         // We have to fix _cycleTime0UserDef to an appropriate 
@@ -363,7 +363,7 @@ namespace EcViewModel.ItemVM
                     EcSlaveCfgDcV1.OpModeEntry tmpOe = EcSlaveCfgDcV1.ConvertOpMode(_slave, _slave.DcData.Settings.OpMode);
                     // The multiplicator only applies in SyncUnit0Default mode; in other modes a
                     // selection is kept for display only and nothing is written.
-                    if (tmpOe.SyncUnit0.Mode != EcSlaveCfgDcV1.ECycleTime.SyncUnit0Default)
+                    if (tmpOe.SyncUnit0.Mode != EcSlaveCfgDcV1.ECycleTime.EMaster)
                         return;
 
                     double multiplicator = CycleTime0SyncUnitMultiplicators.ElemToDouble(value);
@@ -518,7 +518,7 @@ namespace EcViewModel.ItemVM
                         return;
 
                     EcSlaveCfgDcV1.OpModeEntry tmpOe = EcSlaveCfgDcV1.ConvertOpMode(_slave, _slave.DcData.Settings.OpMode);
-                    if (tmpOe.SyncUnit1.Mode != EcSlaveCfgDcV1.ECycleTime.SyncUnit0Default)
+                    if (tmpOe.SyncUnit1.Mode != EcSlaveCfgDcV1.ECycleTime.EMaster)
                         return;
 
                     double multiplicator = CycleTime1SyncUnitMultiplicators.ElemToDouble(value);
@@ -564,7 +564,7 @@ namespace EcViewModel.ItemVM
                     EcSlaveCfgDcV1.OpModeEntry tmpOe = EcSlaveCfgDcV1.ConvertOpMode(_slave, _slave.DcData.Settings.OpMode);
                     // This selection is written only in SyncUnit0Synchronous mode, and it scales
                     // the SyncUnit0 cycle time, not the bus cycle time.
-                    if (tmpOe.SyncUnit1.Mode != EcSlaveCfgDcV1.ECycleTime.SyncUnit0Synchronous)
+                    if (tmpOe.SyncUnit1.Mode != EcSlaveCfgDcV1.ECycleTime.ESyncUnit0)
                         return;
 
                     double multiplicator = CycleTime1SyncUnit0Multiplicators.ElemToDouble(value);
@@ -808,10 +808,10 @@ namespace EcViewModel.ItemVM
             UseSyncUnits   = _slave.DcData.Settings.OpMode.RegHelper.SyncOutEnabled;
 
             // SyncUnit 0
-            UseSyncUnit0 = converted.SyncUnit0.Mode != EcSlaveCfgDcV1.ECycleTime.Off;
+            UseSyncUnit0 = converted.SyncUnit0.Mode != EcSlaveCfgDcV1.ECycleTime.EOff;
 
             // SyncUnit 1
-            UseSyncUnit1 = converted.SyncUnit1.Mode != EcSlaveCfgDcV1.ECycleTime.Off;
+            UseSyncUnit1 = converted.SyncUnit1.Mode != EcSlaveCfgDcV1.ECycleTime.EOff;
 
 
             //SyncUnit0.CycleTime-mode
@@ -823,7 +823,7 @@ namespace EcViewModel.ItemVM
             // The multiplicator is only derived in SyncUnit0Default mode; in other modes 1.0 is
             // used so that "x 1" gets selected. Example: SyncUnit0 cycle 4 and bus cycle 1 give
             // 4.0, which selects "x 4".
-            if (converted.SyncUnit0.Mode == EcSlaveCfgDcV1.ECycleTime.SyncUnit0Default)
+            if (converted.SyncUnit0.Mode == EcSlaveCfgDcV1.ECycleTime.EMaster)
                 cycleTime0multiplicator = converted.SyncUnit0.CycleTime / CycleTime;
             
             // save the multiplicator string
@@ -835,7 +835,7 @@ namespace EcViewModel.ItemVM
                 // if the multiplicator hasn't been accepted, and
                 // the CycleTime0SyncUnitMode was set: 
                 // reject the CycleTime0SyncUnitMode
-                CycleTime0Mode = EcSlaveCfgDcV1.ECycleTime.UserDef;
+                CycleTime0Mode = EcSlaveCfgDcV1.ECycleTime.EUserDef;
                 // The ratio matched no list entry within three decimals (for example 7.0), so the
                 // mode falls back to UserDef and the combo box shows the first entry, "/ 100", as
                 // a placeholder.
@@ -858,7 +858,7 @@ namespace EcViewModel.ItemVM
 
             // Same as for SyncUnit0: the ratio to the bus cycle time is used only in
             // SyncUnit0Default mode, and 1.0 otherwise.
-            if (converted.SyncUnit1.Mode == EcSlaveCfgDcV1.ECycleTime.SyncUnit0Default)
+            if (converted.SyncUnit1.Mode == EcSlaveCfgDcV1.ECycleTime.EMaster)
                 cycleTime1multiplicator = converted.SyncUnit1.CycleTime / CycleTime;
 
 
@@ -871,7 +871,7 @@ namespace EcViewModel.ItemVM
                 // if the multiplicator hasn't been accepted, and
                 // the CycleTime1SyncUnitMode was set: 
                 // reject the CycleTime1SyncUnitMode
-                CycleTime1Mode = EcSlaveCfgDcV1.ECycleTime.UserDef;
+                CycleTime1Mode = EcSlaveCfgDcV1.ECycleTime.EUserDef;
                 // The placeholder is "x 1", since the SyncUnit1 list starts at "x 1" and runs up
                 // to "x 1024".
                 CycleTime1SyncUnitSelectedMultiplicator = CycleTime1SyncUnitMultiplicators[0];
@@ -883,7 +883,7 @@ namespace EcViewModel.ItemVM
             // In SyncUnit0Synchronous mode SyncUnit1 counts in multiples of the SyncUnit0 cycle,
             // not the bus cycle. Example: 2 / 0.5 gives 4.0, which selects "x 4". Only whole
             // factors from 1 to 1024 can match.
-            if (converted.SyncUnit1.Mode == EcSlaveCfgDcV1.ECycleTime.SyncUnit0Synchronous)
+            if (converted.SyncUnit1.Mode == EcSlaveCfgDcV1.ECycleTime.ESyncUnit0)
                 cycleTime1SyncUnit0multiplicator = converted.SyncUnit1.CycleTime / converted.SyncUnit0.CycleTime;
 
             //save the multiplicator string
@@ -895,7 +895,7 @@ namespace EcViewModel.ItemVM
                 // if the multiplicator hasn't been accepted, and
                 // the CycleTime1SyncUnitMode was set: 
                 // reject the CycleTime1SyncUnitMode
-                CycleTime1Mode = EcSlaveCfgDcV1.ECycleTime.UserDef;
+                CycleTime1Mode = EcSlaveCfgDcV1.ECycleTime.EUserDef;
                 // This check can override the CycleTime1Mode chosen above even when the earlier
                 // multiplicator did match, since only one of the two modes can be active.
                 CycleTime1SyncUnit0SelectedMultiplicator = CycleTime1SyncUnit0Multiplicators[0];

@@ -165,7 +165,7 @@ namespace EcViewModel.ItemVM
 		{
 			// Falls back to the shared default icon when there is no catalogue device or the image
 			// yields null.
-			BitmapImage catalogueImage = (gatewaySlave.CatalogDevice != null) ? gatewaySlave.CatalogDevice.Image.ArrayToImage() : null;
+			BitmapImage catalogueImage = (gatewaySlave.CatalogDevice != null) ? EcUtility.ArrayToImage(gatewaySlave.CatalogDevice.Image) : null;
 			if (catalogueImage != null)
 			{
 				return catalogueImage;

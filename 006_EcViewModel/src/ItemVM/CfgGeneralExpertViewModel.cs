@@ -490,7 +490,7 @@ namespace EcViewModel.ItemVM
         #region Getter & Setter
 
         #region  Slave Cfg -- General -- Advanced -- ProcessData
-        public EcSlaveCfgSettings.SyncManagerModes ProcessDataSyncManagerMode
+        public EcEniSlaveSettings.SyncManagerModes ProcessDataSyncManagerMode
         {
             get { return Settings.Settings.SyncManagerMode; }
             set
@@ -745,7 +745,7 @@ namespace EcViewModel.ItemVM
                     value = null;
                 }
                 var newValue = value == null ? (ushort?)null : ushort.Parse(value.ToString());
-                if (Settings.Settings.IdentificationValue == newValue)
+                if (Equals(Settings.Settings.IdentificationValue, newValue))
                 {
                     return;
                 }

@@ -302,7 +302,7 @@ namespace EcViewModel.ItemVM
         {
             get
             {
-                return IsDisposing || GroupSettings == null ||  GroupSettings.HcIdentificationValue == null ? 0 : GroupSettings.HcIdentificationValue.Value;
+                return IsDisposing || GroupSettings == null ||  GroupSettings.HcIdentificationValue == null ? 0u : GroupSettings.HcIdentificationValue.Value;
             }
 
             set

@@ -378,7 +378,7 @@ namespace EcViewModel.ItemVM
                     }
 
                     // either the slave did activate DC, or it is the reference clock
-                    if (slave.EniSlave.DcData.DcActive || slave.DisplayName == SelectedRefClock)
+                    if (slave.EniSlave.DcData.Settings2.DcActive || slave.DisplayName == SelectedRefClock)
                     {
                         _slavesWithActiveDc.Add(slave.DisplayName);
                     }

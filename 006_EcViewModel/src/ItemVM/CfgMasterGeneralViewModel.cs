@@ -662,7 +662,7 @@ namespace EcViewModel.ItemVM
             Device.SettingsData.Settings.Mode = value;
             Device.SettingsData.Write(Device.SettingsData.Settings);
             OnPropertyChanged("CurrentMode");
-            _mainDialogVm.Menu.Update();
+            _mainDialogVm.Menu.Update("");
             OnPropertyChanged("IsNetworkAdapterEnabled");
             OnPropertyChanged("IsUseLocalEniFileEnabled");
             OnPropertyChanged("CanBrowseLocalEniFile");
@@ -907,7 +907,7 @@ namespace EcViewModel.ItemVM
             && CurrentMode == EcDeviceCfgSettings.MasterMode.ELocal 
             && !string.IsNullOrEmpty(LocalEniFile))
          {
-            _deviceVm.Device.ImportEni(LocalEniFile, unlinkFromXml: true);
+            _deviceVm.Device.ImportEni(LocalEniFile); // the core keeps no link to the imported file
          }
 
          IsLocalConnected = CurrentMode == EcDeviceCfgSettings.MasterMode.ELocal;
@@ -1046,7 +1046,7 @@ namespace EcViewModel.ItemVM
              && CurrentMode == EcDeviceCfgSettings.MasterMode.EPcapFile
              && !string.IsNullOrEmpty(LocalEniFile))
          {
-            _deviceVm.Device.ImportEni(LocalEniFile, unlinkFromXml: true);
+            _deviceVm.Device.ImportEni(LocalEniFile); // the core keeps no link to the imported file
          }
 
          if (DeviceWelcomePageMode != EWelcomePageMode.EOff) 

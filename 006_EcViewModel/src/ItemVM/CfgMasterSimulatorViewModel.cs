@@ -525,7 +525,7 @@ namespace EcViewModel.ItemVM
                         }
                         else if (UseOfflineOd)
                         {
-                            XmlDocument od = simData.GenerateOfflineOd();
+                            var od = simData.GenerateOfflineOd();
                             // A null document counts as a failure, and the result is otherwise
                             // unused here.
                             if (od == null)

@@ -469,8 +469,8 @@ namespace EcViewModel.ItemVM
         /// </summary>
         private object ConvertValue(EcEniSlaveCoe.CoeOdSubEntry firstEntry)
         {
-            if (firstEntry.Type == EcEniCoeOdDataType.PdoMapping ||
-                firstEntry.Type == EcEniCoeOdDataType.Enum)
+            if (firstEntry.Type == EcEniCoeOdDataType.EPdoMapping ||
+                firstEntry.Type == EcEniCoeOdDataType.EEnum)
             {
                 if (Convert.ToBoolean(firstEntry.Value))
                 {

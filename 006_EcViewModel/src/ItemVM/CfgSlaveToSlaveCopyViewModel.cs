@@ -323,7 +323,7 @@ namespace EcViewModel.ItemVM
 
 			// The collection and selection are replaced only when the helper's Update returns
 			// true.
-			if (SelectionHelperOutputs.Update(SlavesOut, vmItemsOut, SelectedItemOut))
+			if (SelectionHelperOutputs.Update(SlavesOut, vmItemsOut, SelectedItemOut as TreeSelectionHelper.IItem))
 			{
 				SlavesOut = vmItemsOut;
 
@@ -332,7 +332,7 @@ namespace EcViewModel.ItemVM
 					SelectedItemOut = (CfgSlaveToSlaveCopyViewModelBaseVm)SelectionHelperOutputs.SelectedItem;
 			}
 
-			if (SelectionHelperInputs.Update(SlavesIn, vmItemsIn, SelectedItemIn))
+			if (SelectionHelperInputs.Update(SlavesIn, vmItemsIn, SelectedItemIn as TreeSelectionHelper.IItem))
 			{
 				SlavesIn = vmItemsIn;
 

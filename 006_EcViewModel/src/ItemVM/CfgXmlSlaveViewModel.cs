@@ -120,7 +120,7 @@ namespace EcViewModel.ItemVM
         {
             get
             {
-                EcGatewayDevice gatewayDevice = _gatewaySlave ?? _slave.Gateway;
+                EcGatewayDevice gatewayDevice = (EcGatewayDevice)_gatewaySlave ?? _slave.Gateway;
 
                 if (gatewayDevice == null || !gatewayDevice.GatewayIsSupported(EcEniGatewayDevice.EGatewayFeature.Actions))
                     return false;
@@ -137,7 +137,7 @@ namespace EcViewModel.ItemVM
         {
             get
             {
-                EcGatewayDevice gatewayDevice = _gatewaySlave ?? _slave.Gateway;
+                EcGatewayDevice gatewayDevice = (EcGatewayDevice)_gatewaySlave ?? _slave.Gateway;
 
                 if (gatewayDevice == null || !gatewayDevice.GatewayIsSupported(EcEniGatewayDevice.EGatewayFeature.Actions))
                     return "";
@@ -155,7 +155,7 @@ namespace EcViewModel.ItemVM
         {
             get
             {
-                EcGatewayDevice gatewayDevice = _gatewaySlave ?? _slave.Gateway;
+                EcGatewayDevice gatewayDevice = (EcGatewayDevice)_gatewaySlave ?? _slave.Gateway;
 
                 if (gatewayDevice == null || !gatewayDevice.GatewayIsSupported(EcEniGatewayDevice.EGatewayFeature.Actions))
                     return false;
@@ -297,7 +297,7 @@ namespace EcViewModel.ItemVM
         {
           ObservableCollection<CfgXmlSlaveViewModelItem> items = new ObservableCollection<CfgXmlSlaveViewModelItem>();
 
-          EcGatewayDevice odItemReader = _gatewaySlave ?? _slave.Gateway;
+          EcGatewayDevice odItemReader = (EcGatewayDevice)_gatewaySlave ?? _slave.Gateway;
 
           foreach (EcEniGatewayDevice.OdEntry odentry in odItemReader.ReadOdEntries())
           {
@@ -379,7 +379,7 @@ namespace EcViewModel.ItemVM
         //---------------------------------------------------------------------
         public bool WriteItemValue(uint index, int subIndex, object newValue)
         {
-            EcGatewayDevice odItemReader = _gatewaySlave ?? _slave.Gateway;
+            EcGatewayDevice odItemReader = (EcGatewayDevice)_gatewaySlave ?? _slave.Gateway;
 
             List<EcEniGatewayDevice.OdEntry> odentries = odItemReader.ReadOdEntries();
 
@@ -418,7 +418,7 @@ namespace EcViewModel.ItemVM
         //---------------------------------------------------------------------
         public void LoadModuleDataFile()
         {
-            EcGatewayDevice gatewayDevice = _gatewaySlave ?? _slave.Gateway;
+            EcGatewayDevice gatewayDevice = (EcGatewayDevice)_gatewaySlave ?? _slave.Gateway;
 
             if (gatewayDevice == null || !gatewayDevice.GatewayIsSupported(EcEniGatewayDevice.EGatewayFeature.Actions))
                 return;

@@ -248,10 +248,13 @@ namespace EcViewModel.ItemVM
         {
             switch (code)
             {
-                case NotificationCode.eNotificationDaqStateChanged:
+                // The core raises no DAQ-specific notification: a change of the DAQ configuration
+                // updates the recorder info, and the slower cyclic tick fetches the recorded
+                // values (they are read from the device, not taken from the notification).
+                case NotificationCode.EOnDaqTabChanged:
                     UpdateRecorderInfo();
                     break;
-                case NotificationCode.eDaqRecorderVariableValues:
+                case NotificationCode.ECyclicSlower:
                     // Value batches are ignored while this page is not the active view; the chart
                     // catches up on the next batch after activation.
                     if (_statistic == null || !_deviceVm.MainDialogVm.IsActiveView(this))

@@ -325,7 +325,7 @@ namespace EcViewModel.ItemVM
 
         #endregion
 
-        public DiagSlaveHistoryViewModel(MainDialogViewModel mainVm, DeviceViewModel deviceVm, EcSlave slave)
+        public DiagSlaveHistoryViewModel(MainDialogViewModel mainVm, DeviceViewModel deviceVm, EcSlave slave = null)
         {
             // The job is created before the fields are set, but it only starts from device
             // notifications after construction.
@@ -485,7 +485,7 @@ namespace EcViewModel.ItemVM
             // Address 0 is sent when the master itself is the target.
             ushort address = 0;
             if (_slave != null)
-                address = _slave.Address;
+                address = (ushort)_slave.Address;
 
             if (EcSlaveDiagHistory.Write(dev, address, t, enable))
             {

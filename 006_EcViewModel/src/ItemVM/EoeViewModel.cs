@@ -31,11 +31,11 @@ namespace EcViewModel.ItemVM
 		{
 			get
 			{
-				return EcEniSlaveEoe.MacAddressToString(_eoeInfo.MacAddress);
+				return EcEoEHelper.MacAddressToString(_eoeInfo.MacAddress);
 			}
 			set
 			{
-				var newValue = EcEniSlaveEoe.MacAddressFromString(value);
+				var newValue = EcEoEHelper.MacAddressFromString(value);
 				// An unchanged value is ignored, so the slave is not rewritten.
 				if (!_eoeInfo.MacAddress.SequenceEqual(newValue))
 				{

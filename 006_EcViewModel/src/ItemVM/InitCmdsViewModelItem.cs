@@ -201,12 +201,12 @@ namespace EcViewModel.ItemVM
 
 
             // Only a new command (Id 0) that shares Index and SubIndex with another command in the
-            // list gets a fresh Id from GetNextItemId, so duplicate addresses stay
+            // list gets a fresh Id (one above the highest Id in the list), so duplicate addresses stay
             // distinguishable. A lone address keeps Id 0.
             if (coeObject.Id == 0 && 
                 Parent.Slave.CoeData.InitCmds.Any(c => c != coeObject && c.Index == coeObject.Index && c.SubIndex == coeObject.SubIndex))
             {
-                coeObject.Id = Parent.Slave.CoeData.InitCmds.GetNextItemId();
+                coeObject.Id = EcListHelper.GetMaxItemId(Parent.Slave.CoeData.InitCmds) + 1;
             }
             return true;
         }

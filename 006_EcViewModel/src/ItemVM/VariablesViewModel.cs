@@ -182,7 +182,7 @@ namespace EcViewModel.ItemVM
             bool active = _deviceVm != null && _deviceVm.MainDialogVm != null && _deviceVm.MainDialogVm.IsActiveView(this);
             if (!active)
                 return;
-            if (code == NotificationCode.EOnVariablesTabChanged || code == NotificationCode.EOnProcessDataChanged || code == NotificationCode.EOnUpdateTree)
+            if (code == NotificationCode.EOnVariablesTabChanged || code == NotificationCode.EOnUpdateTree)
                 Update();
             else if (code == NotificationCode.ECyclic)
                 UpdateValues();

@@ -2507,7 +2507,7 @@ namespace EcViewModel.TreeVM
                 if (!Device.DiagDiagnostic.EnableHardwareDiagnostic)
                     Device.DiagDiagnostic.ClearHardwareErrors();
 
-                MainDialogVm.Menu.Update();
+                MainDialogVm.Menu.Update("");
 
                 SlaveViewModel svm = MainDialogVm.SelectedSlaveTreeNode;
                 if (svm != null)
@@ -2727,7 +2727,7 @@ namespace EcViewModel.TreeVM
                 Device.NextSaveDeviceState = null;
                 OnPropertyChanged("IsAutoCaptureFileRecMode");
                 OnPropertyChanged("NextAutoSaveSnapshot");
-                MainDialogVm.Menu.Update();
+                MainDialogVm.Menu.Update("");
             }
         }
 
@@ -2901,7 +2901,7 @@ namespace EcViewModel.TreeVM
                         MainDialogVm.SelectedTreeNode = this;
                 }
 
-                List<NotificationElem> addedModules = notifications.Where(n => n.Code == NotificationCode.EOnAddModule).ToList();
+                List<NotificationElem> addedModules = notifications.Where(n => n.Code == NotificationCode.EOnAppendGatewayDevice).ToList();
                 if (addedModules.Count == 1)
                 {
                     object[] args = addedModules[0].Data as object[];
@@ -2911,7 +2911,7 @@ namespace EcViewModel.TreeVM
                         if (gateway != null && MainDialogVm.SelectedTreeNode is MdpSlotViewModel)
                         {
                             EcSlave slave = ((EcGateway)gateway).Slave;
-                            // ADDMODULE data is { gateway, slot number }. The new slot is selected
+                            // EOnAppendGatewayDevice data is { gateway, slot number }. The new slot is selected
                             // only when a slot node was already selected.
                             uint slotNr = (uint)args[1];
                             EcGatewayMdp.Slot slot = gateway.Slots.FirstOrDefault(s => s.Nr == slotNr);
@@ -2922,7 +2922,7 @@ namespace EcViewModel.TreeVM
                     }
                 }
 
-                List<NotificationElem> removedModules = notifications.Where(n => n.Code == NotificationCode.EOnRemoveModule).ToList();
+                List<NotificationElem> removedModules = notifications.Where(n => n.Code == NotificationCode.EOnRemoveGatewayDevice).ToList();
                 if (removedModules.Count == 1)
                 {
                     object[] args = removedModules[0].Data as object[];

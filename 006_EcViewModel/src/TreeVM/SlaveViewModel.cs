@@ -1116,7 +1116,7 @@ namespace EcViewModel.TreeVM
                 {
                     // For a pending cut, only the first cut slave is tested for port compatibility
                     // with this slave.
-                    if (Device.GetCompatiblePorts(slaves[0], Slave).ToList().Count == 0)
+                    if (Device.GetCompatiblePorts(slaves[0], Slave, false).ToList().Count == 0)
                     {
                         return false;
                     }

@@ -4,6 +4,7 @@ namespace App.Diagnostics
     using System.Linq;
     using System.Xml;
     using System.Xml.XPath;
+    using App.Engine;
     using App.Engine.Codec;
     using App.Engine.Models;
     using App.Outline;
@@ -26,6 +27,7 @@ namespace App.Diagnostics
             this.Configuration = new CommandQueue(this);
             this.Config.Profile = this.Configuration.Profile;
             this.Placements = new PlacementList(this);
+            this.Ranges = new List<RangeSpec>();
         }
 
         public Project Project { get; set; }
@@ -49,9 +51,32 @@ namespace App.Diagnostics
         public PlacementList Placements { get; private set; }
 
         /// <summary>
+        /// The bit ranges of the slave's process data that are copied into the process image.
+        /// </summary>
+        public List<RangeSpec> Ranges { get; private set; }
+
+        /// <summary>
         /// The ENI builder of this slave, set while an ENI is built.
         /// </summary>
-        public SlaveEniBuilder Builder { get; set; }
+        public SlaveEniBuilder Builder
+        {
+            get
+            {
+                if (this.builder == null)
+                {
+                    this.builder = new SlaveEniBuilder(this.EsiInfo.Script ?? new ChannelGroup(this.EsiInfo));
+                }
+
+                return this.builder;
+            }
+
+            set
+            {
+                this.builder = value;
+            }
+        }
+
+        private SlaveEniBuilder builder;
 
         /// <summary>
         /// The icon of the slave, written with the description when a signature is requested.
@@ -182,6 +207,7 @@ namespace App.Diagnostics
         public SlaveConfig()
         {
             this.PreviousPort = new PortLink();
+            this.Kinds = new List<TypeKind>();
             this.CopyLinks = new List<ProcessImageMapper.LinkRecord>();
             this.MdpLinks = new List<ProcessImageMapper.LinkRecord>();
         }
@@ -195,6 +221,21 @@ namespace App.Diagnostics
         public bool IsImportedSafetySlave { get; set; }
 
         public PortLink PreviousPort { get; set; }
+
+        /// <summary>
+        /// The number of slaves of the group this slave heads; 0 when it heads none.
+        /// </summary>
+        public uint GroupSize { get; set; }
+
+        public uint SyncMode { get; set; }
+
+        public bool IsOptional { get; set; }
+
+        public bool SupportsOversampling { get; set; }
+
+        public bool UsesOversampling { get; set; }
+
+        public List<TypeKind> Kinds { get; private set; }
 
         /// <summary>
         /// The mailbox profile of the slave (the same object as its configuration's Profile).
@@ -276,6 +317,13 @@ namespace App.Diagnostics
         public Context Owner { get; private set; }
 
         public uint Address { get; set; }
+
+        public uint? MailboxChannelIndex { get; set; }
+
+        /// <summary>
+        /// Whether the mailbox is polled; null when polling is not configured.
+        /// </summary>
+        public bool? MailboxPolling { get; set; }
 
         public List<ProcessVariable> RxPdos { get; private set; }
 
@@ -386,6 +434,11 @@ namespace App.Diagnostics
         public SlotListCache SlotCache { get; private set; }
 
         /// <summary>
+        /// The ENI builder working on the project, set while an ENI is built.
+        /// </summary>
+        public EniFileBuilder Builder { get; set; }
+
+        /// <summary>
         /// The station address of the slave with this context, or 0 when the context is not part
         /// of the project.
         /// </summary>
@@ -435,6 +488,8 @@ namespace App.Diagnostics
         {
             this.SlaveRecords = new List<SlaveRecord>();
             this.Device = new MasterDevice();
+            this.Encoding = new FrameEncoding();
+            this.Extents = new List<Extent>();
         }
 
         public uint BaseCycleTime { get; set; }
@@ -447,10 +502,83 @@ namespace App.Diagnostics
 
         public MasterDevice Device { get; private set; }
 
+        public FrameEncoding Encoding { get; private set; }
+
+        public List<Extent> Extents { get; private set; }
+
+        public Feature.FeatureFlags Features { get; set; }
+
+        public Feature.LayoutMode LayoutMode { get; set; }
+
+        public bool WordAligned { get; set; }
+
+        public bool SkipPrimaryCommand { get; set; }
+
+        public bool ForceAlignment { get; set; }
+
+        public bool AlignFooter { get; set; }
+
+        public bool HasTrailer { get; set; }
+
+        /// <summary>
+        /// True when any of the given features is set.
+        /// </summary>
+        public bool HasFeature(Feature.FeatureFlags features)
+        {
+            return (this.Features & features) != 0;
+        }
+
         public bool Supports(SoeElements.Capability capability)
         {
             return (this.Capabilities & capability) != 0;
         }
+    }
+
+    /// <summary>
+    /// How the master's frames carry the distributed clock data.
+    /// </summary>
+    internal class FrameEncoding
+    {
+        public enum EncodingKind
+        {
+            Single,
+            Dual,
+            Quad
+        }
+
+        public EncodingKind Kind { get; set; }
+
+        public bool HasStatus { get; set; }
+
+        public bool IsWide { get; set; }
+    }
+
+    internal static class Feature
+    {
+        [System.Flags]
+        public enum FeatureFlags
+        {
+            None = 0,
+            ExtendedFrames = 1,
+            ExtendedHeader = 2,
+            LateCountCommands = 4,
+            NoBankAlignment = 8,
+            NoFrameBalancing = 16
+        }
+
+        public enum LayoutMode
+        {
+            Default,
+            Grouped
+        }
+    }
+
+    /// <summary>
+    /// A reserved extent of the process image.
+    /// </summary>
+    internal class Extent
+    {
+        public uint BitLength { get; set; }
     }
 
     internal class MasterDevice
@@ -458,6 +586,8 @@ namespace App.Diagnostics
         public uint Address { get; set; }
 
         public bool HasOptionalCommands { get; set; }
+
+        public bool SupportsDc { get; set; }
     }
 
     /// <summary>

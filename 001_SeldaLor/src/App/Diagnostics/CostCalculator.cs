@@ -16,7 +16,7 @@ namespace App.Diagnostics
 
 			foreach (var lFieldWA in lFieldsWA)
 			{
-				List<Context> lSubLines = new List<Context>();
+				List<LayoutLine> lSubLines = new List<LayoutLine>();
 				
 				foreach (var lLine in aGroup.Graph.Contexts)
 				{
@@ -69,7 +69,7 @@ namespace App.Diagnostics
 		/// page width. It returns the last offset between old and new X, or 0 once a line is
 		/// clamped at X = 0.
 		/// </summary>
-		public double SolveCurrent(List<Context> aLines, bool aInitialisation)
+		public double SolveCurrent(List<LayoutLine> aLines, bool aInitialisation)
 		{
 			Boolean lStopCompute = false;
             double lPageWidth = aLines[0].Field.LineWidth;
@@ -93,17 +93,17 @@ namespace App.Diagnostics
 					continue;
 				}
 				
-				if (lLine.Field.Progression == EsiSlaveInfo.SpacingMode.Constant)
+				if (lLine.Field.Progression == LineSpacingMode.Constant)
 				{
 					// Example: Size 2 and Spacing 4 give 24*2 + 4 = 52, which is then divided by
 					// X.
 					lLineWidth = 24 * lLine.Field.Size + lLine.Field.Spacing;
 				}
-				else if (lLine.Field.Progression == EsiSlaveInfo.SpacingMode.Proportional)
+				else if (lLine.Field.Progression == LineSpacingMode.Proportional)
 				{
 					lLineWidth = 24 * lLine.Field.Size + (lLine.Field.Spacing * lLine.Position.X);
 				}
-				else if (lLine.Field.Progression == EsiSlaveInfo.SpacingMode.Squared)
+				else if (lLine.Field.Progression == LineSpacingMode.Squared)
 				{
 					if (lLine.Field.Spacing != 0)
 					{
@@ -119,7 +119,7 @@ namespace App.Diagnostics
 			}
 
 			double lSumWidth = aLines.Sum(y => y.Position.Width);
-			Context lPreviousLine = null;
+			LayoutLine lPreviousLine = null;
 			double lPets = 0;
 			double lRealWidth = 0;
 
@@ -253,7 +253,7 @@ namespace App.Diagnostics
 		/// Vertical counterpart of SolveCurrent, using column width, Y and Height and the vertical
 		/// margins. A non-positive Y divides by zero or flips signs.
 		/// </summary>
-		public double SolveRevised(List<Context> aLines, bool aInitialisation)
+		public double SolveRevised(List<LayoutLine> aLines, bool aInitialisation)
 		{
 			Boolean lStopCompute = false;
 			double lPageWidth = aLines[0].Field.ColumnWidth;
@@ -271,15 +271,15 @@ namespace App.Diagnostics
 			
 			foreach (var lLine in aLines.AsEnumerable().Reverse())
 			{
-				if (lLine.Field.LineProgression == EsiSlaveInfo.SpacingMode.Constant)
+				if (lLine.Field.LineProgression == LineSpacingMode.Constant)
 				{
 					lLineWidth = lLine.Field.LineSpacing;
 				}
-				else if (lLine.Field.LineProgression == EsiSlaveInfo.SpacingMode.Proportional)
+				else if (lLine.Field.LineProgression == LineSpacingMode.Proportional)
 				{
 					lLineWidth = lLine.Field.LineSpacing * lLine.Position.Y;
 				}
-				else if (lLine.Field.LineProgression == EsiSlaveInfo.SpacingMode.Squared)
+				else if (lLine.Field.LineProgression == LineSpacingMode.Squared)
 				{
 					if (lLine.Field.LineSpacing != 0)
 					{
@@ -299,7 +299,7 @@ namespace App.Diagnostics
 			double lSumWidth = aLines.Sum(y => y.Position.Height);
 			double lPinc = 0;
 			double lRealWidth = 0;
-			Context lPreviousLine = null;
+			LayoutLine lPreviousLine = null;
 
 			foreach (var lLine in aLines)
 			{

@@ -41,7 +41,7 @@ namespace App.Diagnostics
 
         public App.Diagnostics.SlaveEniBuilder PrimaryPdo { get; set; }
 
-        public List<SyncManagerInfo> SyncManagers { get; set; }
+        public List<IndexAllocator> SyncManagers { get; set; }
 
 
         /// <summary>
@@ -56,9 +56,10 @@ namespace App.Diagnostics
         {
 
             this.SlaveContext = project;
+            project.Builder = this;
             this.MailboxConfig = new ConfigDocument(this.SlaveContext);
             this.BusDevices = new List<App.Diagnostics.SlaveEniBuilder>();
-            this.SyncManagers = new List<SyncManagerInfo>();
+            this.SyncManagers = new List<IndexAllocator>();
 
         }
 
@@ -70,7 +71,7 @@ namespace App.Diagnostics
         private uint GetFrameOffset(uint bits)
         {
 
-            return BitAlignment.AlignOffset(bits) / 8 - (uint)(this.SlaveContext.Master.Supports(SoeElements.Capability.First | SoeElements.Capability.Second) ? 10 : 0);
+            return BitAlignment.AlignToByte(bits) / 8 - (uint)(this.SlaveContext.Master.Supports(SoeElements.Capability.First | SoeElements.Capability.Second) ? 10 : 0);
         }
 
 
@@ -162,7 +163,7 @@ namespace App.Diagnostics
             // address wins. With no match, SlaveAddress keeps its default.
             foreach (App.Diagnostics.SlaveEniBuilder device in this.BusDevices)
             {
-                if (device.Slave.Info.Address == this.SlaveContext.Master.Device.Address)
+                if (device.Context.Configuration.Address == this.SlaveContext.Master.Device.Address)
                 {
                     command.SlaveAddress = (ushort)device.StationAddress;
 
@@ -244,7 +245,7 @@ namespace App.Diagnostics
             int count;
             // Only non-optional devices are counted. These are the same devices that Build gives
             // auto-increment addresses.
-            count = this.BusDevices.Count(device => !device.Slave.Features.IsOptional);
+            count = this.BusDevices.Count(device => !device.Context.Config.IsOptional);
 
             command.Count = count;
 
@@ -283,11 +284,11 @@ namespace App.Diagnostics
         private void ApplyCopyOffsets()
         {
 
-            foreach (ImageSegment segment in this.PdoList.Candidates.Where(candidate => candidate.Kind == GroupKind.Group2 || candidate.Kind == GroupKind.Group1))
+            foreach (MappingSlot segment in this.PdoList.Candidates().Where(candidate => candidate.Kind == GroupKind.Group2 || candidate.Kind == GroupKind.Group1))
             {
 
                 uint address;
-                address = segment.Owner.Info.Address;
+                address = segment.Owner.Configuration.Address;
                 List<CopyInfo> infos;
                 if (this.copyInfos.TryGetValue(address, out infos))
                 {
@@ -314,7 +315,7 @@ namespace App.Diagnostics
         private void MergeCopyInfos()
         {
 
-            foreach (CyclicBlock block in this.PdoList.Segments)
+            foreach (CyclicBlock block in this.PdoList.Segments())
             {
 
                 foreach (ReportWriter frame in block.Frames)
@@ -359,7 +360,7 @@ namespace App.Diagnostics
         /// Only commands of type Value10 or Value12 get copy ranges. Each range of each segment
         /// adds one entry.
         /// </summary>
-        private void AddCopyInfos(ImageGroup group, Command command)
+        private void AddCopyInfos(Chunk group, Command command)
         {
 
             if ((command.CommandType != Code.Value10) && (command.CommandType != Code.Value12))
@@ -367,10 +368,10 @@ namespace App.Diagnostics
                 return;
             }
 
-            foreach (ImageSegment segment in group.Segments)
+            foreach (MappingSlot segment in group.Members)
             {
 
-                foreach (RangeSpec range in segment.Owner.Info.Ranges)
+                foreach (RangeSpec range in segment.Owner.Ranges)
                 {
 
                     CopyInfo info;
@@ -398,7 +399,7 @@ namespace App.Diagnostics
         }
 
 
-        internal void AddDeviceEntry(ReportWriter frame, ImageGroup group)
+        internal void AddDeviceEntry(ReportWriter frame, Chunk group)
         {
 
             // A null group adds no command.
@@ -408,18 +409,18 @@ namespace App.Diagnostics
                 return;
             }
 
-            ImageLayout layout;
-            layout = group.Layout;
+            Chunk layout;
+            layout = group;
 
             Command command;
             command = new Command();
-            command.Segments = new List<ImageSegment>();
+            command.Segments = new List<MappingSlot>();
             command.States = new List<LevelKind>
                                {
                                    LevelKind.Level2,
                                    LevelKind.Level3
                                };
-            command.Segments.AddRange(group.Segments);
+            command.Segments.AddRange(group.Members);
 
             switch (group.Kind)
             {
@@ -437,11 +438,11 @@ namespace App.Diagnostics
             command.Comment = Messages.DeviceEntryPrefix() + CommandNames.Describe(command.CommandType) + Messages.EntrySuffix();
 
             // Total layout bits are converted to bytes, so 256 bits gives 32.
-            command.LogicalAddress = (uint)(layout.TotalBits() / 8);
+            command.LogicalAddress = (uint)(layout.LogicalBitOffset / 8);
 
-            command.DataLength = BitAlignment.AlignLength(group.BitLength) / 8;
+            command.DataLength = BitAlignment.AlignToByte(group.DataLength) / 8;
 
-            command.Count = (int)group.Count;
+            command.Count = (int)group.WorkingCounter;
             command.InputOffset = this.GetFrameOffset(group.BitOffset);
 
             command.OutputOffset = command.InputOffset;
@@ -453,22 +454,22 @@ namespace App.Diagnostics
         }
 
 
-        internal void AddMappingEntry(ReportWriter frame, ImageSegment segment)
+        internal void AddMappingEntry(ReportWriter frame, MappingSlot segment)
         {
 
             Command command;
             command = new Command();
-            command.Segments = new List<ImageSegment> { segment };
+            command.Segments = new List<MappingSlot> { segment };
             command.States = new List<LevelKind>
                                {
                                    LevelKind.Level2,
                                    LevelKind.Level3
                                };
 
-            SegmentMapping mapping;
+            VariableBlock mapping;
             mapping = segment.Mapping;
 
-            Section section;
+            App.Outline.Section section;
             section = mapping.Sections.FirstOrDefault();
             // No command is added when the mapping has no section, or when the section's sync
             // manager index is missing or outside the owner's list.
@@ -479,22 +480,22 @@ namespace App.Diagnostics
 
             uint size;
 
-            if (!section.Source.SyncManagerIndex.HasValue ||
-                section.Source.SyncManagerIndex.Value >= mapping.Owner.Description.SyncManagers.Count)
+            if (!section.Source.MinValue.HasValue ||
+                section.Source.MinValue.Value >= mapping.Owner.EsiInfo.Groups.Count)
             {
                 return;
             }
 
             List<IndexAllocator> syncManagers;
-            syncManagers = mapping.Owner.Description.SyncManagers;
+            syncManagers = mapping.Owner.EsiInfo.Groups;
 
-            size = syncManagers[(int)section.Source.SyncManagerIndex.Value].Size;
+            size = syncManagers[(int)section.Source.MinValue.Value].Size;
 
             command.CommandType = mapping.Region == Region.Second ? Code.Value12 : Code.Value10;
             command.Comment = Messages.MappingEntryPrefix() + CommandNames.Describe(command.CommandType) + Messages.EntrySuffix();
-            command.SlaveAddress = mapping.Owner.Info.Address;
+            command.SlaveAddress = mapping.Owner.Configuration.Address;
             command.Offset = size;
-            command.DataLength = BitAlignment.AlignLength(mapping.BitLength) / 8;
+            command.DataLength = BitAlignment.AlignToByte(mapping.BitLength) / 8;
             command.Count = 1;
             command.InputOffset = this.GetFrameOffset(mapping.BitOffset);
             command.OutputOffset = command.InputOffset;
@@ -513,7 +514,7 @@ namespace App.Diagnostics
         {
 
             uint groupSize;
-            groupSize = slave.Slave.Info.Group.Size;
+            groupSize = slave.Context.Config.GroupSize;
 
             if (groupSize > 0)
             {
@@ -578,25 +579,25 @@ namespace App.Diagnostics
                 App.Diagnostics.SlaveEniBuilder slave;
                 slave = context.Builder;
 
-                if (ListHelper.IndexOf(context.Features.Kinds, TypeKind.Kind3) != -1)
+                if (context.Config.Kinds.IndexOf(TypeKind.Kind3) != -1)
                 {
                     kindCount++;
                 }
 
                 this.AssignGroupTag(slave);
 
-                if (context.Features.HasMailbox)
+                if (context.EsiInfo.Header != null)
                 {
-                    if (context.Features.Mailbox.Polling != null)
+                    if (context.Configuration.MailboxPolling.HasValue)
                     {
-                        if (context.Features.Mailbox.Polling.IsEnabled)
+                        if (context.Configuration.MailboxPolling.Value)
                         {
                             pollingCount++;
                         }
                     }
                 }
 
-                if (!slave.Slave.Features.IsOptional)
+                if (!slave.Context.Config.IsOptional)
                 {
                     // Auto-increment addresses go 0, -1, -2 and so on. Optional slaves take no
                     // number and keep their previous StationAddress.
@@ -605,18 +606,18 @@ namespace App.Diagnostics
 
                 slave.RefreshSubObjects();
 
-                if (slave.Slave.Features.HasMailbox)
+                if (slave.Context.EsiInfo.Header != null)
                 {
                     // Mailbox channel indexes are numbered consecutively only for SyncMode 0;
                     // other slaves have theirs cleared to null.
-                    if (slave.Slave.Info.SyncMode == 0)
+                    if (slave.Context.Config.SyncMode == 0)
                     {
-                        slave.Slave.Settings.Mailbox.Channel.Index = mailboxIndex++;
+                        slave.Context.Configuration.MailboxChannelIndex = mailboxIndex++;
                     }
 
                     else
                     {
-                        slave.Slave.Settings.Mailbox.Channel.Index = null;
+                        slave.Context.Configuration.MailboxChannelIndex = null;
                     }
                 }
 
@@ -646,7 +647,9 @@ namespace App.Diagnostics
 
             this.MergeCopyInfos();
 
-            Finalizer.Complete(alignment);
+            Finalizer.CreateRequirements(alignment);
+            Finalizer.AccumulateCommandLengths(alignment);
+            Finalizer.ApplyLimits(alignment);
 
 
             // Layout exists only when some context has Kind3, and MinorVersion carries that count.
@@ -658,8 +661,8 @@ namespace App.Diagnostics
                     this.MailboxConfig.Layout = new App.Outline.Version();
                 }
 
-                this.MailboxConfig.Layout.MinorVersion = kindCount;
-                this.MailboxConfig.Layout.MajorVersion = 150994944;
+                this.MailboxConfig.Layout.MinorVersion(kindCount);
+                this.MailboxConfig.Layout.MajorVersion(150994944);
             }
 
             else
@@ -678,8 +681,8 @@ namespace App.Diagnostics
                 // After Reset, Minimum grows by one and Maximum by 20 for each polling slave.
                 // Three polling slaves add 3 and 60.
                 this.MailboxConfig.Footer.Reset();
-                this.MailboxConfig.Footer.Minimum = this.MailboxConfig.Footer.Minimum + pollingCount;
-                this.MailboxConfig.Footer.Maximum = this.MailboxConfig.Footer.Maximum + (20 * pollingCount);
+                this.MailboxConfig.Footer.Minimum(this.MailboxConfig.Footer.Minimum() + pollingCount);
+                this.MailboxConfig.Footer.Maximum(this.MailboxConfig.Footer.Maximum() + (20 * pollingCount));
             }
 
             else
@@ -719,13 +722,13 @@ namespace App.Diagnostics
 
                             if (!this.SlaveContext.Master.Device.SupportsDc)
                             {
-                                this.SlaveContext.Services.AddError(EcEniEngine.EcEniEngineCode.EErrMasterHasNoDcSupport, new object[] { device.Slave.Info.Name });
+                                this.SlaveContext.Services.AddError(EcEniEngine.EcEniEngineCode.EErrMasterHasNoDcSupport, new object[] { device.Context.Config.Name });
                                 return;
                             }
 
-                            if (!device.Slave.Info.SupportsOversampling && device.Slave.Settings.UsesOversampling)
+                            if (!device.Context.Config.SupportsOversampling && device.Context.Config.UsesOversampling)
                             {
-                                this.SlaveContext.Services.AddError(EcEniEngine.EcEniEngineCode.EWrnDcOversamplingNotSupported, new object[] { device.Slave.Info.Name });
+                                this.SlaveContext.Services.AddError(EcEniEngine.EcEniEngineCode.EWrnDcOversamplingNotSupported, new object[] { device.Context.Config.Name });
                             }
                         }
                     }
@@ -756,7 +759,7 @@ namespace App.Diagnostics
                 device.WriteSlaveXml(writer);
             }
 
-            foreach (CyclicBlock block in this.PdoList.Segments)
+            foreach (CyclicBlock block in this.PdoList.Segments())
             {
                 block.WriteXml(writer);
             }

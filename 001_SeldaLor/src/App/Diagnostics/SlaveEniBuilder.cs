@@ -38,6 +38,28 @@ namespace App.Diagnostics
 
         public List<ProcessVariable> OutputEntries { get; protected set; }
 
+        /// <summary>
+        /// The context of the slave the timing belongs to.
+        /// </summary>
+        public Context Context
+        {
+            get { return this.Slave.Source.Source; }
+        }
+
+        /// <summary>
+        /// The auto-increment address the ENI builder gave the slave (0, -1, -2 ...).
+        /// </summary>
+        public int StationAddress { get; set; }
+
+        /// <summary>
+        /// The number of the group the slave is tagged with; 0 when ungrouped.
+        /// </summary>
+        public uint ConfigTag { get; set; }
+
+        public BitAlignment PdoMapper { get; set; }
+
+        public EscInfo Esc { get; private set; }
+
 
         public SlaveEniBuilder(ChannelGroup slave)
         {
@@ -47,9 +69,40 @@ namespace App.Diagnostics
 
             this.InputEntries = new List<ProcessVariable>();
             this.OutputEntries = new List<ProcessVariable>();
+            this.Esc = new EscInfo(this);
 
         }
 
+
+        /// <summary>
+        /// Recomputes the timing values from the slave's selected timing entry.
+        /// </summary>
+        public void RefreshSubObjects()
+        {
+            this.ComputeTimings();
+        }
+
+        /// <summary>
+        /// Rebuilds the input and output entries from the slave's process variables for the
+        /// selected timing entry.
+        /// </summary>
+        public void BuildEntries()
+        {
+            this.InputEntries.Clear();
+            this.OutputEntries.Clear();
+            if (this.Slave.Selected == null)
+            {
+                return;
+            }
+
+            this.MapEntries(this.Slave.Source.Markers, this.InputEntries);
+            this.MapEntries(this.Slave.Source.Shapes, this.OutputEntries);
+        }
+
+        public void WriteSlaveXml(System.Xml.XmlWriter writer)
+        {
+            this.WriteSlaveXml(this.Context.Project, writer);
+        }
 
         public bool IsConfigured()
         {
@@ -391,6 +444,38 @@ namespace App.Diagnostics
             writer.WriteElementString(Messages.SequenceElement(), this.Sequence.ToString());
             writer.WriteElementString(Messages.IndexElement(), this.Index.ToString());
             writer.WriteEndElement();
+        }
+    }
+
+    /// <summary>
+    /// The slave's clock as seen by the ENI builder: whether it can be and whether it is the
+    /// reference clock.
+    /// </summary>
+    internal class EscInfo
+    {
+        private readonly SlaveEniBuilder owner;
+
+        public EscInfo(SlaveEniBuilder owner)
+        {
+            this.owner = owner;
+        }
+
+        public bool IsReferenceClock { get; set; }
+
+        /// <summary>
+        /// A slave whose distributed clock is enabled and that has a primary channel.
+        /// </summary>
+        public bool IsReferenceCandidate()
+        {
+            return this.owner.Slave.IsEnabled && this.owner.Slave.HasPrimaryChannel();
+        }
+
+        /// <summary>
+        /// The clock settings changed, so the reference clock has to be chosen again.
+        /// </summary>
+        public void Invalidate()
+        {
+            this.IsReferenceClock = false;
         }
     }
 }

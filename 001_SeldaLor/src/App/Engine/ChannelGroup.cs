@@ -168,7 +168,7 @@ namespace App.Engine
             {
                 if (fnlm.Esc != null)
                 {
-                    fnlm.Esc.g();
+                    fnlm.Esc.Invalidate();
                 }
             }
         }

@@ -1,5 +1,6 @@
 namespace App.Engine
 {
+    using System.Collections.Generic;
     using System.Xml;
     using System.Xml.XPath;
     using Topology;
@@ -62,6 +63,41 @@ namespace App.Engine
                 this.Document.CreateNavigator().WriteSubtree(writer);
             }
         }
+    }
+
+    /// <summary>
+    /// A run of mapping slots of one group kind that one cyclic command carries: its data length
+    /// and working counter, where it starts in the frame and in the logical process image.
+    /// </summary>
+    internal class Chunk
+    {
+        public Chunk(GroupKind kind, uint workingCounter)
+        {
+            this.Kind = kind;
+            this.WorkingCounter = workingCounter;
+            this.Members = new List<App.Outline.MappingSlot>();
+        }
+
+        public GroupKind Kind { get; private set; }
+
+        public uint WorkingCounter { get; set; }
+
+        /// <summary>
+        /// The length of the data in bits.
+        /// </summary>
+        public uint DataLength { get; set; }
+
+        /// <summary>
+        /// The bit offset of the data in the frame.
+        /// </summary>
+        public uint BitOffset { get; set; }
+
+        /// <summary>
+        /// The bit offset of the data in the logical process image.
+        /// </summary>
+        public uint LogicalBitOffset { get; set; }
+
+        public List<App.Outline.MappingSlot> Members { get; private set; }
     }
 
     /// <summary>

@@ -133,6 +133,17 @@ namespace App.Engine
 			}
 		}
 
+		/// <summary>
+		/// Reads an ENI from the stream into a new network of the session; null when it holds no
+		/// topology or cannot be read.
+		/// </summary>
+		internal static ConfigHandle LoadNetwork(CoreSession session, Stream stream)
+		{
+			var parser = new EniXmlSerializer(session);
+			parser.LoadFromStream(stream);
+			return parser.Network;
+		}
+
 		public static void SaveCompressed(CoreSession eni, Stream outputStream)
 		{
 			var writer = new XmlTextWriter(new GZipStream(outputStream, CompressionMode.Compress), Encoding.UTF8);

@@ -101,6 +101,29 @@ namespace App.Outline
             public uint? E() { return PdiOutOffset; }
 
             public ushort? e() { return HcIdent; }
+
+            public bool IsHandOver() { return PinGroup; }
+
+            public bool IsHcGroup() { return HcIdent.HasValue; }
+
+            public uint GetPdi0InOffset() { return PdiOffset; }
+
+            public uint? GetPdiInOffset() { return PdiInOffset; }
+
+            public uint? GetPdiOutOffset() { return PdiOutOffset; }
+
+            public ushort? GetGroupIdentification() { return HcIdent; }
+
+            public string GetHotConnectGroupName() { return Name; }
+
+            public EcEniSlave GetInterface() { return Head; }
+
+            public List<EcEniSlave> GetMembers() { return Members; }
+
+            /// <summary>
+            /// The head and the slaves that follow it.
+            /// </summary>
+            public int GetSlaveCount() { return Members.Count + (Head != null ? 1 : 0); }
         }
 
         /// <summary>
@@ -432,6 +455,92 @@ namespace App.Outline
         }
 
         /// <summary>
+        /// The master settings with named access, as the device settings of older projects read
+        /// and write them.
+        /// </summary>
+        public class EniSettings : apx
+        {
+            /// <summary>
+            /// A named master parameter.
+            /// </summary>
+            public class EniMasterProp
+            {
+                public string Name { get; set; }
+
+                public string Value { get; set; }
+            }
+
+            /// <summary>
+            /// A cyclic task with the process data sizes it handles.
+            /// </summary>
+            public class EniCfgTask : apz
+            {
+                private uint inputPdoSize;
+                private uint outputPdoSize;
+                private uint ethernetSize;
+
+                public string GetComment() { return A(); }
+
+                public void SetComment(string value) { A(value); }
+
+                public uint? GetCycleTime() { return a(); }
+
+                public void SetCycleTime(uint? value) { A(value); }
+
+                public string GetTaskId() { return b(); }
+
+                public void SetTaskId(string value) { a(value); }
+
+                public uint GetInputPdoSize() { return inputPdoSize; }
+
+                public void SetInputPdoSize(uint value) { inputPdoSize = value; }
+
+                public uint GetOutputPdoSize() { return outputPdoSize; }
+
+                public void SetOutputPdoSize(uint value) { outputPdoSize = value; }
+
+                public uint GetEthernetSize() { return ethernetSize; }
+
+                public void SetEthernetSize(uint value) { ethernetSize = value; }
+            }
+
+            /// <summary>
+            /// The slave that is the reference clock, or null.
+            /// </summary>
+            public EcEniSlave ReferenceClock { get; set; }
+
+            public uint GetCycleTimeUs() { return A(); }
+
+            public uint GetInitCmdRetries() { return B(); }
+
+            public string GetLocalEniFile() { return b(); }
+
+            public EcEniSlave GetReferenceClock() { return ReferenceClock; }
+
+            public apm GetDcMode() { return c(); }
+
+            public bool GetContinuousRunTimeMeasuring() { return D(); }
+
+            public bool GetSyncWindowMonitoring() { return d(); }
+
+            public bool GetSystemTime64Bit() { return E(); }
+
+            public uint GetExternalSyncSlaveAddress() { return F(); }
+
+            public byte[] GetSourceMacAddress() { return K(); }
+
+            public List<EniMasterProp> GetMasterProperties()
+            {
+                return J().Select(parameter => new EniMasterProp { Name = parameter.A, Value = parameter.a }).ToList();
+            }
+
+            public List<EniCfgTask> GetCyclicTasks()
+            {
+                return j().OfType<EniCfgTask>().ToList();
+            }
+        }
+
+        /// <summary>
         /// Options of the network while it is edited.
         /// </summary>
         public class DocumentOptions
@@ -455,6 +564,8 @@ namespace App.Outline
             private readonly List<ProcessImageMapper.LinkRecord> links = new List<ProcessImageMapper.LinkRecord>();
 
             public List<ProcessImageMapper.LinkRecord> a() { return links; }
+
+            public List<ProcessImageMapper.LinkRecord> GetOtherPins() { return links; }
 
             public void b() { links.Clear(); }
 
@@ -485,6 +596,29 @@ namespace App.Outline
             public void b() { variables.Clear(); }
 
             public void fvh(App.Engine.A.VariableRecord variable) { variables.Add(variable); }
+
+            public List<App.Engine.A.VariableRecord> GetMonitorSubscriptions() { return variables; }
+
+            /// <summary>
+            /// Moves the variable at index by step places; with tryOnly set only tells whether the
+            /// move is possible.
+            /// </summary>
+            public bool TryMoveMonitorSubscription(int index, int step, bool tryOnly)
+            {
+                if (index < 0 || index >= variables.Count || index + step < 0 || index + step >= variables.Count)
+                {
+                    return false;
+                }
+
+                if (!tryOnly)
+                {
+                    App.Engine.A.VariableRecord variable = variables[index];
+                    variables.RemoveAt(index);
+                    variables.Insert(index + step, variable);
+                }
+
+                return true;
+            }
         }
 
         #endregion
@@ -494,7 +628,7 @@ namespace App.Outline
         private readonly List<EniGroup> groups = new List<EniGroup>();
         private readonly Dictionary<EcEniSlave, uint> slaveIds = new Dictionary<EcEniSlave, uint>();
         private readonly DocumentOptions options = new DocumentOptions();
-        private apx settings = new apx();
+        private apx settings = new EniSettings();
         private EcEniSlave rootSlave;
         private SlaveConfigSync slaveConfigSync;
         private string name;
@@ -815,6 +949,8 @@ namespace App.Outline
 
         public apx g() { return settings; }
 
+        public EniSettings GetSettings() { return (EniSettings)settings; }
+
         /// <summary>
         /// Takes over the master settings.
         /// </summary>
@@ -940,7 +1076,11 @@ namespace App.Outline
 
         internal CopyLinkList I() { return copyLinks; }
 
+        internal CopyLinkList GetTopo() { return copyLinks; }
+
         internal TraceList i() { return traceVariables; }
+
+        internal TraceList GetTrace() { return traceVariables; }
 
         public void SetNextAddress(uint address)
         {
@@ -1043,6 +1183,11 @@ namespace App.Outline
             return IsValidParent(slave, anyType, out childSlaves, out parents, out ports);
         }
 
+        public bool GetProductAddons(EcEniSlave slave, bool anyType, out List<EcEniSlave> addons, out List<int> ports)
+        {
+            return A(slave, anyType, out addons, out ports);
+        }
+
         #endregion
 
         #region Cycle
@@ -1108,6 +1253,52 @@ namespace App.Outline
         }
 
         public bool A(Stream stream) { return GenerateEni(stream); }
+
+        /// <summary>
+        /// Replaces the network by the one in the ENI file; false when the file cannot be read or
+        /// holds no network.
+        /// </summary>
+        public bool b(string fileName)
+        {
+            ConfigHandle loaded;
+            try
+            {
+                using (Stream stream = File.OpenRead(fileName))
+                {
+                    loaded = EniXmlSerializer.LoadNetwork(A(), stream);
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+            if (loaded == null || loaded.rootSlave == null)
+            {
+                return false;
+            }
+
+            RemoveSlaves(Slaves.ToList(), true);
+            rootSlave = loaded.rootSlave;
+            slaveIds.Clear();
+            foreach (KeyValuePair<EcEniSlave, uint> entry in loaded.slaveIds)
+            {
+                entry.Key.SetEniDocument(this);
+                slaveIds.Add(entry.Key, entry.Value);
+            }
+
+            nextUniqueId = loaded.nextUniqueId;
+            groups.Clear();
+            groups.AddRange(loaded.groups);
+            copyLinks.a().Clear();
+            copyLinks.a().AddRange(loaded.copyLinks.a());
+            traceVariables.a().Clear();
+            traceVariables.a().AddRange(loaded.traceVariables.a());
+            settings = loaded.settings;
+            name = loaded.name;
+            UpdateDependencies();
+            return true;
+        }
 
         #endregion
 

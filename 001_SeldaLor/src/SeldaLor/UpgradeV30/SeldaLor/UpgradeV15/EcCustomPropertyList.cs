@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using EcResources;
 using EcResources.Logger;
-using EcConfiguration;
+using static SeldaLor.UpgradeV30.SeldaLor.UpgradeV15.EcConfiguration;
 
 namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 {

@@ -8,7 +8,6 @@ using EcResources.Logger;
 
 using EcWrapperDotNet;
 using EcEniEngine;
-using EcConfiguration;
 
 namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 {
@@ -218,8 +217,8 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         {
             // These come from OEM data, so the file extension and product name depend on the OEM
             // configuration in use and are set once, when the class is first used.
-            CfgFileExtension = EcOemDataManager.Instance.Get(EcOemData.EcOemDataKey.SoftWireSFileExtension);
-            ProductName = EcOemDataManager.Instance.Get(EcOemData.EcOemDataKey.ProductName);
+            CfgFileExtension = EcOemDataManager.Instance.Get(AppStrings.ResourceStrings.Hp());
+            ProductName = EcOemDataManager.Instance.Get(AppStrings.ResourceStrings.Hq());
 
             #region Master unit settings
             MasterUnitLocalCycleTime = 1;

@@ -259,7 +259,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         {
             get
             {
-                return GetEniSlaveLocator().HasToSuggestUpdateDependencies();
+                return GetEniSlaveLocator().IsUpdateNeeded();
             }
         }
 
@@ -407,10 +407,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             {
                 // The cache is keyed on the record count only. Arguments changed in place through
                 // SetArguments leave the count unchanged, so the cached snapshot is kept.
-                if (mSnapshot == null || mRecordCount != mDevice.GetChangeLog().GetRecords().Count)
+                if (mSnapshot == null || mRecordCount != mDevice.GetChangeLog().Commands.Count)
                 {
-                    mSnapshot = mDevice.GetChangeLog().CreateSnapshot();
-                    mRecordCount = mDevice.GetChangeLog().GetRecords().Count;
+                    mSnapshot = mDevice.GetChangeLog().BuildBatches();
+                    mRecordCount = mDevice.GetChangeLog().Commands.Count;
                 }
                 return mSnapshot;
             }
@@ -542,9 +542,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             {
                 var usedKeys = new List<uint>();
                 // Store records keep their data key at argument 5.
-                foreach (var record in device.GetChangeLog().GetRecords().Where(entry => entry.GetKind() == ChangeLog.ChangeKind.StoreRecordKind).ToList())
+                foreach (var record in device.GetChangeLog().Commands.Where(entry => entry.Operation == ChangeLog.ChangeKind.Code27).ToList())
                 {
-                    var arguments = device.GetChangeLog().GetArguments(record);
+                    var arguments = device.GetChangeLog().GetValues(record);
                     // A store record with fewer than six arguments ends the cleanup without
                     // purging anything.
                     if (arguments.Length < 6)
@@ -957,7 +957,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// </returns>
         internal static EcDevice CreateDevice(DeviceSource deviceSource, EcEmi emi = null)
         {
-            if (EcResources.Logger.InternalError.AssertArgument(deviceSource != null && deviceSource.GetConfiguration() != null, null))
+            if (EcResources.Logger.InternalError.AssertArgument(deviceSource != null && deviceSource.Configuration != null, null))
                 return null;
             var newDevice = new EcDevice(deviceSource, emi);
 
@@ -993,7 +993,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             // The engine session must exist before Name is set and before the root slave is
             // created, because both use the locator.
             var session = new CoreSession(GetDeviceSource(), null);
-            session.Initialize(GetDeviceSource().GetEngine().CreateContext());
+            session.CopyModulesCache(GetDeviceSource().Interface);
             SetEniEngine(session);
 
             Name = AppStrings.ResourceStrings.DefaultMasterName();
@@ -1052,9 +1052,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         {
             // Started and stopped are raised around every update, including one that returns
             // false.
-            GetDeviceSource().OnPerformAction(SeldaLorCode.EStatUpdateDependenciesStarted, new object[] { this });
+            GetDeviceSource().OnCallback(SeldaLorCode.EStatUpdateDependenciesStarted, new object[] { this });
             bool result = UpdateDependenciesIntern(force);
-            GetDeviceSource().OnPerformAction(SeldaLorCode.EStatUpdateDependenciesStopped, new object[] { this });
+            GetDeviceSource().OnCallback(SeldaLorCode.EStatUpdateDependenciesStopped, new object[] { this });
             return result;
         }
 
@@ -1188,9 +1188,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
             // The verify event is raised only when the engine holds no name-only process variable
             // data.
-            if (!GetEniEngine().ContainsNameOnlyProcessVariableData())
+            if (!GetEniDocument().ContainsNameOnlyProcessVariableData())
             {
-                GetDeviceSource().OnPerformAction(SeldaLorCode.EStatOnVerifyDependencies, new object[] { this });
+                GetDeviceSource().OnCallback(SeldaLorCode.EStatOnVerifyDependencies, new object[] { this });
             }
 
             OnUpdateDependency();
@@ -1233,7 +1233,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 if (!Emi.FeaturesGrp[AppStrings.ResourceStrings.SoeSupportKey()].GetAsBoolean(EcEmiProperty.EObject.EValue)
                     && slave.HasFeature(EcEniSlave.EFeature.ESoe))
                 {
-                    GetDeviceSource().OnPerformAction(
+                    GetDeviceSource().OnCallback(
                         SeldaLorCode.EErrProtocolIsNotSupportedFromMaster,
                         new object[] { slave.Name, AppStrings.ResourceStrings.SoeSupportKey() });
                     return;
@@ -1252,7 +1252,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             {
                 foreach (var rule in EcDefaultSettings.BlockedSlaveRules)
                 {
-                    if (rule.Type == EcDefaultSettings.BlockedSlaveRule.ERuleType.EVendorIdProductCode)
+                    if (rule.Type == EcDefaultSettings.BlockedSlaveRule.EType.EVendorIdAndProductCode)
                     {
                         // For this rule type, Data[0] holds the vendor id and Data[1] the product
                         // code. Only the first blocked slave is reported.
@@ -1260,7 +1260,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                         var productCode = (uint)rule.Data[1];
                         if (slave.VendorId == vendorId && slave.ProductCode == productCode)
                         {
-                            GetDeviceSource().OnPerformAction(SeldaLorCode.EErrSlaveIsNotSupportedFromMaster, new object[] { slave.Name });
+                            GetDeviceSource().OnCallback(SeldaLorCode.EErrSlaveIsNotSupportedFromMaster, new object[] { slave.Name });
                             return;
                         }
                     }
@@ -1429,7 +1429,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         {
             // The tree is stored as a change record. The dependency update that follows runs
             // without force.
-            GetChangeLog().RecordWithArguments(ChangeLog.ChangeKind.TreeRebuild, new object[] { deviceTree });
+            GetChangeLog().AddValues(ChangeLog.ChangeKind.Code19, new object[] { deviceTree });
             UpdateDependencies(false);
         }
 
@@ -1438,7 +1438,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// </summary>
         public void ClearAllSlaves()
         {
-            GetChangeLog().Record(ChangeLog.ChangeKind.ClearSlaves);
+            GetChangeLog().AddEntry(ChangeLog.ChangeKind.Code11);
             UpdateDependencies();
         }
 
@@ -1504,10 +1504,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         {
             // Without cached ESI data nothing is reset, no change is recorded and false is
             // returned.
-            if (!GetEniEngine().GetEsiCache().ContainsEsiData())
+            if (!GetEniEngine().EsiSlaveCache.CanReloadEsiData())
                 return false;
-            GetEniEngine().GetEsiCache().ResetEsiData(resetModulesCache);
-            GetChangeLog().Record(ChangeLog.ChangeKind.ResetEsi);
+            GetEniEngine().EsiSlaveCache.ReloadEsiData(resetModulesCache);
+            GetChangeLog().AddEntry(ChangeLog.ChangeKind.Code21);
             return UpdateDependencies(true);
         }
 
@@ -1523,14 +1523,14 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             var result = false;
             // Only the first record that matches the slave is rewritten. With tryOnly set, the
             // method returns true on the first match without touching any record.
-            foreach (var callItem in GetChangeLog().GetRecords())
+            foreach (var callItem in GetChangeLog().Commands)
             {
-                if (callItem.GetKind() == ChangeLog.ChangeKind.SlaveRevisionOne
-                    || callItem.GetKind() == ChangeLog.ChangeKind.SlaveRevisionTwo
-                    || callItem.GetKind() == ChangeLog.ChangeKind.SlaveRevisionThree
-                    || callItem.GetKind() == ChangeLog.ChangeKind.SlaveRevisionFour)
+                if (callItem.Operation == ChangeLog.ChangeKind.Code8
+                    || callItem.Operation == ChangeLog.ChangeKind.Code10
+                    || callItem.Operation == ChangeLog.ChangeKind.Code9
+                    || callItem.Operation == ChangeLog.ChangeKind.Code20)
                 {
-                    var args = GetChangeLog().GetArguments(callItem);
+                    var args = GetChangeLog().GetValues(callItem);
                     // For these four record kinds the slave's unique id is argument 2 and the
                     // revision is argument 5. A record whose argument array is too short is
                     // skipped.
@@ -1538,41 +1538,41 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                     if (tryOnly)
                         return true;
                     args[5] = revisionNo;
-                    GetChangeLog().SetArguments(callItem, args);
+                    GetChangeLog().SetValues(callItem, args);
                     result = true;
                     break;
                 }
-                else if (callItem.GetKind() == ChangeLog.ChangeKind.SlaveRevisionFive)
+                else if (callItem.Operation == ChangeLog.ChangeKind.Code12)
                 {
-                    var args = GetChangeLog().GetArguments(callItem);
+                    var args = GetChangeLog().GetValues(callItem);
                     // SlaveRevisionFive uses a shorter layout: the unique id is argument 1 and the
                     // revision is argument 4.
                     if (args.Length < 5 || (uint)args[1] != slave.UniqueSlaveId) continue;
                     if (tryOnly)
                         return true;
                     args[4] = revisionNo;
-                    GetChangeLog().SetArguments(callItem, args);
+                    GetChangeLog().SetValues(callItem, args);
                     result = true;
                     break;
                 }
-                else if (callItem.GetKind() == ChangeLog.ChangeKind.SlaveRevisionSix)
+                else if (callItem.Operation == ChangeLog.ChangeKind.Code30)
                 {
-                    var args = GetChangeLog().GetArguments(callItem);
+                    var args = GetChangeLog().GetValues(callItem);
                     // SlaveRevisionSix keeps the unique id at argument 1 but the revision at
                     // argument 5.
                     if (args.Length < 6 || (uint)args[1] != slave.UniqueSlaveId) continue;
                     if (tryOnly)
                         return true;
                     args[5] = revisionNo;
-                    GetChangeLog().SetArguments(callItem, args);
+                    GetChangeLog().SetValues(callItem, args);
                     result = true;
                     break;
                 }
-                else if (callItem.GetKind() == ChangeLog.ChangeKind.SlaveRevisionNine
-                         || callItem.GetKind() == ChangeLog.ChangeKind.SlaveRevisionSeven
-                         || callItem.GetKind() == ChangeLog.ChangeKind.SlaveRevisionEleven)
+                else if (callItem.Operation == ChangeLog.ChangeKind.Code31
+                         || callItem.Operation == ChangeLog.ChangeKind.Code32
+                         || callItem.Operation == ChangeLog.ChangeKind.Code37)
                 {
-                    var args = GetChangeLog().GetArguments(callItem);
+                    var args = GetChangeLog().GetValues(callItem);
                     if (args.Length<7 || (uint)args[2] != slave.UniqueSlaveId) continue;
                     if (tryOnly)
                         return true;
@@ -1580,13 +1580,13 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                     // These kinds carry a second value after the revision, which is reset to 0
                     // whenever the revision is rewritten.
                     args[6] = 0u;
-                    GetChangeLog().SetArguments(callItem, args);
+                    GetChangeLog().SetValues(callItem, args);
                     result = true;
                     break;
                 }
-                else if (callItem.GetKind() == ChangeLog.ChangeKind.SlaveRevisionEight)
+                else if (callItem.Operation == ChangeLog.ChangeKind.Code36)
                 {
-                    var args = GetChangeLog().GetArguments(callItem);
+                    var args = GetChangeLog().GetValues(callItem);
                     if (args.Length < 6 || (uint)args[1] != slave.UniqueSlaveId) continue;
                     if (tryOnly)
                         return true;
@@ -1594,13 +1594,13 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                     // SlaveRevisionEight clears argument 5 together with the revision at argument
                     // 4.
                     args[5] = 0u;
-                    GetChangeLog().SetArguments(callItem, args);
+                    GetChangeLog().SetValues(callItem, args);
                     result = true;
                     break;
                 }
-                else if (callItem.GetKind() == ChangeLog.ChangeKind.SlaveRevisionTen)
+                else if (callItem.Operation == ChangeLog.ChangeKind.Code33)
                 {
-                    var args = GetChangeLog().GetArguments(callItem);
+                    var args = GetChangeLog().GetValues(callItem);
                     // The test is written positively here, but the layout matches the other
                     // seven-argument kinds: id at 1, revision at 5, argument 6 reset to 0.
                     if (args.Length >= 7 && (uint)args[1] == slave.UniqueSlaveId)
@@ -1609,7 +1609,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                             return true;
                         args[5] = revisionNo;
                         args[6] = 0u;
-                        GetChangeLog().SetArguments(callItem, args);
+                        GetChangeLog().SetValues(callItem, args);
                         result = true;
                         break;
                     }
@@ -1619,7 +1619,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             {
                 // After a record is rewritten, a ResetEsi record is appended and a forced
                 // dependency update is run. No record or update happens when nothing matched.
-                GetChangeLog().Record(ChangeLog.ChangeKind.ResetEsi);
+                GetChangeLog().AddEntry(ChangeLog.ChangeKind.Code21);
                 UpdateDependencies(true);
                 return true;
             }
@@ -1649,7 +1649,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                                  bool skipUpdateDependencies = false)
         {
             // save the position of slave2 relative to all other devices
-            var toDeviceIndex = slave2.Device.GetDeviceSource().GetConfiguration().Devices.IndexOf(slave2.Device);
+            var toDeviceIndex = slave2.Device.GetDeviceSource().Configuration.Devices.IndexOf(slave2.Device);
             var toSlaveId = slave2.UniqueSlaveId;
             byte[] deviceData = null;
 
@@ -1665,19 +1665,19 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 {
                     // For a copy between devices, the target configuration is serialized first and
                     // passed along to CopySlave.
-                    if (!slave2.Device.GetDeviceSource().GetConfiguration().Save(s, true))
+                    if (!slave2.Device.GetDeviceSource().Configuration.Save(s, true))
                         return false;
                     deviceData = s.ToArray();
                 }
             }
 
             // Batch mode is switched on here. Every return after this point switches it off again.
-            slave1.Device.GetEniEngine().SetBatchMode(true);
+            slave1.Device.GetEniSlaveLocator().c(true);
             if (
                 !EcSlave.CopySlave(slave1, slave2, toDeviceIndex, toSlaveId, 1, EcSlave.EOperation.ECopySingle, true,
                                    deviceData, EcSlave.SlavePort.PortName.EPortUndef))
             {
-                slave1.Device.GetEniEngine().SetBatchMode(false);
+                slave1.Device.GetEniSlaveLocator().c(false);
                 return false;
             }
 
@@ -1703,7 +1703,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             // remove the slave will do the entire update
             if (!RemoveSlave(slave1, false))
             {
-                slave1.Device.GetEniEngine().SetBatchMode(false);
+                slave1.Device.GetEniSlaveLocator().c(false);
                 return false;
             }
 
@@ -1724,7 +1724,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             }
             copiedSlave.Name = newName;
 
-            slave1.Device.GetEniEngine().SetBatchMode(false);
+            slave1.Device.GetEniSlaveLocator().c(false);
             // The final update is forced unless the caller asked to skip it.
             UpdateDependencies(!skipUpdateDependencies);
 
@@ -1838,8 +1838,8 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 // A slave without a parent is recorded with parent id 0.
                 var parentId = slave.Parent != null ? slave.Parent.UniqueSlaveId : 0u;
 
-                GetChangeLog().RecordWithArguments(
-                    ChangeLog.ChangeKind.RemoveSlaveOp,
+                GetChangeLog().AddValues(
+                    ChangeLog.ChangeKind.Code122,
                     new object[] { slave.UniqueSlaveId, parentId });
             }
 
@@ -1871,7 +1871,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             // has been refreshed by settings object itself
             SettingsData = EcDeviceCfgSettings.Create(this);
 
-            GetChangeLog().Record(ChangeLog.ChangeKind.ResetEsi);
+            GetChangeLog().AddEntry(ChangeLog.ChangeKind.Code21);
 
             UpdateDependencies(true);
             return true;
@@ -1884,7 +1884,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// <returns>hash string</returns>
         public string GenerateHash(object data)
         {
-            return GetChangeLog().GetHash(data);
+            return GetChangeLog().ComputeHash(data);
         }
         
         #endregion
@@ -1901,9 +1901,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             // A positive ENI unique id is looked up by id. Otherwise vendor id, product code and
             // revision are used.
             if (slave.GetEniSlave().UniqueId > 0)
-                eniSlave = slave.Device.GetEniEngine().GetEsiCache().FindSlave(slave.GetEniSlave().UniqueId, true);
+                eniSlave = slave.Device.GetEniEngine().EsiSlaveCache.FindEsiSlaveById(slave.GetEniSlave().UniqueId, true);
             else
-                eniSlave = slave.Device.GetEniEngine().GetEsiCache().FindSlave(slave.VendorId, slave.ProductCode, slave.RevisionNo, true);
+                eniSlave = slave.Device.GetEniEngine().EsiSlaveCache.FindEsiSlave(slave.VendorId, slave.ProductCode, slave.RevisionNo, true);
 
             if (eniSlave != null)
             {
@@ -1933,22 +1933,22 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
             // The lookup result is not used, so only the cache state it leaves behind is kept.
             if (eniSlave.UniqueId == 0)
-                session.GetEsiCache().FindSlave(slave.VendorId, slave.ProductCode, slave.RevisionNo, true);
+                session.EsiSlaveCache.FindEsiSlave(slave.VendorId, slave.ProductCode, slave.RevisionNo, true);
 
             // An equivalent entry in the target cache is reused. Otherwise a copy is added under
             // the next free unique id.
-            var resolvedSlave = session.GetEsiCache().FindEquivalentSlave(eniSlave);
+            var resolvedSlave = session.EsiSlaveCache.FindEsiSlaveByContent(eniSlave);
             if (resolvedSlave == null)
             {
-                var uniqueId = session.GetEsiCache().GetNextUniqueId();
+                var uniqueId = session.EsiSlaveCache.NextUniqueId;
                 var copiedSlave = eniSlave.Copy();
                 copiedSlave.ResetCopyLinks();
-                resolvedSlave = session.GetEsiCache().AddSlave(uniqueId, copiedSlave);
+                resolvedSlave = session.EsiSlaveCache.Add(uniqueId, copiedSlave);
             }
 
             // The source engine's changes are merged into the target session after the slave has
             // been resolved.
-            session.MergeChangesFrom(slave.Device.GetEniEngine());
+            session.CopyModulesCache(slave.Device.GetEniEngine());
             return resolvedSlave;
         }
     }

@@ -139,7 +139,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
     /// </summary>
     public bool Add(Group group)
     {
-      mDevice.GetChangeLog().AddCfgModCmd(ChangeLog.ChangeKind.AddGroup, group);
+      mDevice.GetChangeLog().AddValue(ChangeLog.ChangeKind.Code3, group);
 
       mDevice.UpdateDependencies(false);
 
@@ -148,7 +148,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
     public bool Remove(Group group)
     {
-      mDevice.GetChangeLog().AddCfgModCmd(ChangeLog.ChangeKind.RemoveGroup, group);
+      mDevice.GetChangeLog().AddValue(ChangeLog.ChangeKind.Code4, group);
 
       mDevice.UpdateDependencies(false);
 
@@ -157,7 +157,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
     public bool Update(Group group)
     {
-      mDevice.GetChangeLog().AddCfgModCmd(ChangeLog.ChangeKind.UpdateGroup, group);
+      mDevice.GetChangeLog().AddValue(ChangeLog.ChangeKind.Code5, group);
 
       mDevice.UpdateDependencies(false);
 
@@ -170,7 +170,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
     /// </summary>
     public void MoveHcGroupToEnd(EcSlave headSlave, bool detachHcNode)
     {
-      mDevice.GetChangeLog().AddCfgModCmd(ChangeLog.ChangeKind.MoveHcGroupToEnd, new object[] { headSlave.UniqueSlaveId, detachHcNode });
+      mDevice.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code6, new object[] { headSlave.UniqueSlaveId, detachHcNode });
 
       mDevice.UpdateDependencies(false);
     }
@@ -189,7 +189,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         return headSlave.GetEniSlave().RemoveHcGroup(true);
       }
 
-      mDevice.GetChangeLog().AddCfgModCmd(ChangeLog.ChangeKind.RemoveHcGroup, new object[] { headSlave.UniqueSlaveId });
+      mDevice.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code7, new object[] { headSlave.UniqueSlaveId });
 
       mDevice.UpdateDependencies(false);
 

@@ -197,7 +197,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
     /// </summary>
     public bool Write(DeviceSettings settings, bool skipUpdateDependencies = false)
     {
-      mDevice.GetChangeLog().AddCfgModCmd(ChangeLog.ChangeKind.UpdateNetworkConfiguration, settings);
+      mDevice.GetChangeLog().AddValue(ChangeLog.ChangeKind.Code22, settings);
 
       mDevice.UpdateDependencies(false);
 

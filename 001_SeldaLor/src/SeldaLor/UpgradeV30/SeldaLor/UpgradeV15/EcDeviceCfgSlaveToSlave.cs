@@ -97,7 +97,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         {
             // The link is not stored here; it is recorded as an edit command in the change log,
             // and CopyLinks only reflects it after the next Read.
-            _Device.GetChangeLog().AddCommand(ChangeLog.ChangeKind.EEditLink, new object[] { srcSlave.UniqueSlaveId, dstSlave.UniqueSlaveId, srcBitOffs, dstBitOffs, bitSize, readOnly });
+            _Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code34, new object[] { srcSlave.UniqueSlaveId, dstSlave.UniqueSlaveId, srcBitOffs, dstBitOffs, bitSize, readOnly });
             // Callers adding several links in a row can pass skipUpdateDependencies and update
             // once at the end.
             if (!skipUpdateDependencies)
@@ -119,7 +119,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
             // Any link sharing this source device and bit offset is addressed by this command,
             // whatever its destination.
-            _Device.GetChangeLog().AddCommand(ChangeLog.ChangeKind.EUnlink, new object[] { srcSlave.UniqueSlaveId, copyLink.Src.BitOffset });
+            _Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code35, new object[] { srcSlave.UniqueSlaveId, copyLink.Src.BitOffset });
             _Device.UpdateDependencies(false);
         }
 
@@ -145,20 +145,20 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             if (Logger.InternalError.AssertArgument(otherPin != null, "link is null"))
                 return null;
 
-            if (Logger.InternalError.AssertArgument(otherPin.GetPhys2Link() != null, "source entry is null"))
+            if (Logger.InternalError.AssertArgument(otherPin.Source != null, "source entry is null"))
                 return null;
 
-            if (Logger.InternalError.AssertArgument(otherPin.GetData() != null, "destination entry is null"))
+            if (Logger.InternalError.AssertArgument(otherPin.Destination != null, "destination entry is null"))
                 return null;
 
             // The phys2 side of the record becomes the source and the data side the destination;
             // ToRecord maps them back the same way.
             return new CopyLink
                                 {
-                                    Src = new CopyLinkEntry {PhysAddress = otherPin.GetPhys2Link().GetSlaveAddress(), BitOffset= otherPin.GetPhys2Link().GetBitOffset(), PdoIndex=otherPin.GetPhys2Link().GetPdoOffset()},
-                                    Dst = new CopyLinkEntry {PhysAddress = otherPin.GetData().GetSlaveAddress(), BitOffset= otherPin.GetData().GetBitOffset(), PdoIndex=otherPin.GetData().GetPdoOffset()},
-                                    BitSize = otherPin.GetBitSize(),
-                                    IsReadOnly = otherPin.GetReadonly()
+                                    Src = new CopyLinkEntry {PhysAddress = otherPin.Source.Index, BitOffset= otherPin.Source.SubIndex, PdoIndex=otherPin.Source.PdoIndex},
+                                    Dst = new CopyLinkEntry {PhysAddress = otherPin.Destination.Index, BitOffset= otherPin.Destination.SubIndex, PdoIndex=otherPin.Destination.PdoIndex},
+                                    BitSize = otherPin.BitLength,
+                                    IsReadOnly = otherPin.IsInput
                                 };
         }
 
@@ -178,19 +178,19 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             LinkRecord otherPin = new LinkRecord();
 
             EntryRecord phys2Link = new EntryRecord();
-            phys2Link.SetSlaveAddress(copyLink.Src.PhysAddress);
-            phys2Link.SetBitOffset(copyLink.Src.BitOffset);
-            phys2Link.SetPdoOffset(copyLink.Src.PdoIndex);
-            otherPin.SetPhys2Link(phys2Link);
+            phys2Link.Index = copyLink.Src.PhysAddress;
+            phys2Link.SubIndex = copyLink.Src.BitOffset;
+            phys2Link.PdoIndex = copyLink.Src.PdoIndex;
+            otherPin.Source = phys2Link;
 
             EntryRecord data = new EntryRecord();
-            data.SetSlaveAddress(copyLink.Dst.PhysAddress);
-            data.SetBitOffset(copyLink.Dst.BitOffset);
-            data.SetPdoOffset(copyLink.Dst.PdoIndex);
-            otherPin.SetData(data);
+            data.Index = copyLink.Dst.PhysAddress;
+            data.SubIndex = copyLink.Dst.BitOffset;
+            data.PdoIndex = copyLink.Dst.PdoIndex;
+            otherPin.Destination = data;
 
-            otherPin.SetBitSize(copyLink.BitSize);
-            otherPin.SetReadonly(copyLink.IsReadOnly);
+            otherPin.BitLength = copyLink.BitSize;
+            otherPin.IsInput = copyLink.IsReadOnly;
             return otherPin;
         }
 
@@ -315,10 +315,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             {
                 Variable variable = new Variable
                                         {
-                                            Name = traceData.GetName(),
-                                            BitOffset = traceData.GetBitOffset(),
-                                            BitSize = traceData.GetWidth(),
-                                            DataType = traceData.GetDataType(),
+                                            Name = traceData.Name,
+                                            BitOffset = traceData.BitOffset,
+                                            BitSize = traceData.BitSize,
+                                            DataType = traceData.DataType,
                                             IsInput = false
                                         };
                 variables.Add(variable);
@@ -339,7 +339,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 return null;
 
             // Matches only by bit offset, and never matches a variable marked as input.
-            return topoHandle.GetTrace().GetMonitorSubscriptions().FirstOrDefault(item => (item.GetBitOffset() == variable.BitOffset && !variable.IsInput));
+            return topoHandle.GetTrace().GetMonitorSubscriptions().FirstOrDefault(item => (item.BitOffset == variable.BitOffset && !variable.IsInput));
         }
 
         //==============================================================================================================================
@@ -349,17 +349,17 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 return null;
 
             VariableRecord traceData = new VariableRecord();
-            traceData.SetName(variable.Name);
-            traceData.SetBitOffset(variable.BitOffset);
-            traceData.SetWidth(variable.BitSize);
-            traceData.SetDataType(variable.DataType);
+            traceData.Name = variable.Name;
+            traceData.BitOffset = variable.BitOffset;
+            traceData.BitSize = variable.BitSize;
+            traceData.DataType = variable.DataType;
             return traceData;
         }
 
         //==============================================================================================================================
         public bool AddVariable(Variable variable)
         {
-            _Device.GetChangeLog().AddCommand(ChangeLog.ChangeKind.EAddMonitorSubscription, new object[] { variable });
+            _Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code23, new object[] { variable });
             _Device.UpdateDependencies(false);
             return true;
         }
@@ -367,7 +367,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         //==============================================================================================================================
         public bool EditVariable(Variable variable)
         {
-            _Device.GetChangeLog().AddCommand(ChangeLog.ChangeKind.EEditMonitorSubscription, new object[] { variable });
+            _Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code24, new object[] { variable });
             _Device.UpdateDependencies(false);
             return true;
         }
@@ -389,7 +389,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 return _Device.GetEniSlaveLocator().GetTrace().TryMoveMonitorSubscription(currentIndex, step, true);
 
             // The real move is logged as a command and applied through dependency updates.
-            _Device.GetChangeLog().AddCommand(ChangeLog.ChangeKind.EMoveMonitorSubscription, new object[] { variable, step });
+            _Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code25, new object[] { variable, step });
             _Device.UpdateDependencies(false);
             return true;
         }
@@ -399,7 +399,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         //==============================================================================================================================
         public bool RemoveVariable(Variable variable)
         {
-            _Device.GetChangeLog().AddCommand(ChangeLog.ChangeKind.EDeleteMonitorSubscription, new object[] { variable });
+            _Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code26, new object[] { variable });
             _Device.UpdateDependencies(false);
             return true;
         }

@@ -70,7 +70,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         {
             try
             {
-                HashSet<string> emiSet = n.DeviceSource.GetInstance().GetEmiSet();
+                HashSet<string> emiSet = n.DeviceSource.DataIo.GetEmiSet();
                 if (emiSet == null)
                     return;
 

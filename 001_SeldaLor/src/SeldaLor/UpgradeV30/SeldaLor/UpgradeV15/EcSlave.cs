@@ -191,7 +191,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 {
                     // The name getter reads ecatSlave_, so the new value shows only after the
                     // change record is applied by UpdateDependencies.
-                    Device.GetChangeLog().Record(ChangeLog.ChangeKind.SetSlaveName, new object[] { UniqueSlaveId, value });
+                    Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code120, new object[] { UniqueSlaveId, value });
                     Device.UpdateDependencies(false);
                 }
             }
@@ -243,7 +243,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
                     // The address is not set here directly; it is changed through the change log
                     // and the update that follows.
-                    Device.GetChangeLog().Record(ChangeLog.ChangeKind.SetSlaveAddress, new object[] { UniqueSlaveId, value });
+                    Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code121, new object[] { UniqueSlaveId, value });
                     Device.UpdateDependencies(false);
                 }
             }
@@ -499,7 +499,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// <remarks>Should only be used internally by EcSlave.cs, EcDevice.cs.</remarks>
         internal void SendNameChange(string name)
         {
-            Device.GetChangeLog().Record(ChangeLog.ChangeKind.SetSlaveName, new object[] { UniqueSlaveId, name });
+            Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code120, new object[] { UniqueSlaveId, name });
         }
 
         /// <summary>
@@ -632,7 +632,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         internal void ApplyParentLink(global::EcEniEngine.EcEniSlave.ParentLink link)
         {
             // The parent is given by address and port, not by unique id.
-            Device.GetChangeLog().Record(ChangeLog.ChangeKind.ChangeParent, new object[] { UniqueSlaveId, link.Slave.Address, (UInt32)link.PortName });
+            Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code119, new object[] { UniqueSlaveId, link.Slave.Address, (UInt32)link.PortName });
             Device.UpdateDependencies(false);
         }
 
@@ -643,7 +643,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// <param name="parentPort">The parent port instance.</param>
         public void OpChangePreviousSlave(EcSlave parentSlave, SlavePort parentPort)
         {
-            Device.GetChangeLog().Record(ChangeLog.ChangeKind.ChangeParent, new object[] { UniqueSlaveId, parentSlave.Address, (UInt32)parentPort.Name });
+            Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code119, new object[] { UniqueSlaveId, parentSlave.Address, (UInt32)parentPort.Name });
             Device.UpdateDependencies(false);
         }
 
@@ -728,7 +728,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 return ecatSlave_.InsertSlaveBefore(slave.ecatSlave_, true);
             // The record holds the new slave's id and identity; the device applies it when
             // updating.
-            Device.GetChangeLog().Record(ChangeLog.ChangeKind.SlaveRevisionFive, new object[] { UniqueSlaveId, slave.UniqueSlaveId, slave.ecatSlave_.VendorId, slave.ecatSlave_.ProductCode, slave.ecatSlave_.RevisionNo });
+            Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code12, new object[] { UniqueSlaveId, slave.UniqueSlaveId, slave.ecatSlave_.VendorId, slave.ecatSlave_.ProductCode, slave.ecatSlave_.RevisionNo });
             Device.UpdateDependencies(false);
             return true;
         }
@@ -751,7 +751,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 return Device.DisabledSlaves.FirstOrDefault(IsHeadOf) != null;
             }
 
-            Device.GetChangeLog().Record(ChangeLog.ChangeKind.EnableSlave, new object[] { UniqueSlaveId });
+            Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code18, new object[] { UniqueSlaveId });
             Device.UpdateDependencies(false);
             return true;
         }
@@ -790,7 +790,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
             // The parent id 0 stands for no parent, the same as for the root.
             UInt32 parentId = (Parent != null) ? Parent.UniqueSlaveId : 0;
-            Device.GetChangeLog().Record(ChangeLog.ChangeKind.DisableSlave, new object[] { UniqueSlaveId, parentId });
+            Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code17, new object[] { UniqueSlaveId, parentId });
             Device.UpdateDependencies(false);
             return true;
         }
@@ -804,7 +804,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         public bool CutSlave(UInt32 slaveId, bool insert)
         {
             // The update after the record rebuilds the topology from the log.
-            Device.GetChangeLog().Record(ChangeLog.ChangeKind.MoveSlave, new object[] { UniqueSlaveId, slaveId, insert });
+            Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code14, new object[] { UniqueSlaveId, slaveId, insert });
             //call update to update the topology, topology needs it's own update method
             Device.UpdateDependencies(false);
             return true;
@@ -887,11 +887,11 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
             // The copy-record scan reads children[0], so the list must hold at least one slave; an
             // empty list throws here.
-            List<ChangeLog.ChangeRecord> copyRecords = children[0].Device.GetChangeLog().GetRecords().Where(r => r.GetKind() == ChangeLog.ChangeKind.CopySlave || r.GetKind() == ChangeLog.ChangeKind.StoreRecordKind).ToList();
+            List<ChangeLog.ChangeRecord> copyRecords = children[0].Device.GetChangeLog().Commands.Where(r => r.Operation == ChangeLog.ChangeKind.Code13 || r.Operation == ChangeLog.ChangeKind.Code27).ToList();
             // If any child already has a CopySlave or StoreRecordKind record in its own change
             // log, the copy is stored as a record (ethernetOperation false); otherwise each
             // configuration is copied directly.
-            bool hasCopyRecordInList = children.Any(s => copyRecords.Any(r => s.Device.GetChangeLog().GetSlaveId(r) == s.UniqueSlaveId));
+            bool hasCopyRecordInList = children.Any(s => copyRecords.Any(r => s.Device.GetChangeLog().GetGroupId(r) == s.UniqueSlaveId));
             if (hasCopyRecordInList == true)
                 return CopySlavesInternal(parentSlave, device, children, deviceNr, insert, configFile, false, parentPort);
             else
@@ -914,10 +914,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         internal static bool CopySlavesInternal(EcSlave parentSlave, EcDevice sourceDevice, List<EcSlave> children, int deviceIdx, bool insert, byte[] configFile, bool ethernetOperation, SlavePort.PortName parentPort = SlavePort.PortName.EPortUndef)
         {
             EcDevice targetDevice = parentSlave.Device;
-            bool updateDependenciesState = targetDevice.GetEniEngine().GetUpdateLockState();
+            bool updateDependenciesState = targetDevice.GetEniSlaveLocator().IsLocked();
             // The update lock is raised for the whole loop so the per-slave UpdateDependencies
             // calls run under it; the state held before is restored at the end.
-            targetDevice.GetEniEngine().EnableUpdateLock(true);
+            targetDevice.GetEniSlaveLocator().c(true);
 
             // parentId starts at the target slave and is only replaced by a mapped parent when a
             // child's own parent was copied earlier in this loop, so a chain keeps its shape in
@@ -985,7 +985,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 }
                 else
                 {
-                    targetDevice.GetChangeLog().Record(ChangeLog.ChangeKind.StoreRecordKind, new object[] { parentId, slave.UniqueSlaveId, newSlaveId, bInsert, deviceIdx, typePropertyId, (UInt32)copyPortName });
+                    targetDevice.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code27, new object[] { parentId, slave.UniqueSlaveId, newSlaveId, bInsert, deviceIdx, typePropertyId, (UInt32)copyPortName });
                 }
 
                 // slave name must also be copied, if the name attribute was set in the ETM
@@ -994,7 +994,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 // the name is copied only when it is a default name.
                 if (targetDevice.Slaves.All(s => s.Address != slave.Address))
                 {
-                    targetDevice.GetChangeLog().Record(ChangeLog.ChangeKind.SetSlaveAddress, new object[] { newSlaveId, slave.Address });
+                    targetDevice.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code121, new object[] { newSlaveId, slave.Address });
                 }
                 else
                     copyName = slave.HasDefaultSlaveName();
@@ -1004,14 +1004,14 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 if (!copyName)
                 {
                     if (targetDevice.Slaves.All(s => !s.Name.Equals(slave.Name)))
-                        targetDevice.GetChangeLog().Record(ChangeLog.ChangeKind.SetSlaveName, new object[] { newSlaveId, slave.Name });
+                        targetDevice.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code120, new object[] { newSlaveId, slave.Name });
                 }
 
                 // Only the first child is attached to the explicit parent port; the others follow
                 // their copied parents.
                 if (parentPort != SlavePort.PortName.EPortUndef && (children.IndexOf(slave) == 0))
                 {
-                    targetDevice.GetChangeLog().Record(ChangeLog.ChangeKind.ChangeParent, new object[] { newSlaveId, parentSlave.Address, (UInt32)parentPort });
+                    targetDevice.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code119, new object[] { newSlaveId, parentSlave.Address, (UInt32)parentPort });
                 }
 
                 slave.CustomProperties.SerializeToXml(newSlaveId, targetDevice.GetEniDocument().GetCustomPropertyStore());
@@ -1036,10 +1036,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
             // The lock is restored before the final update so that UpdateDependencies(true) can
             // take effect.
-            targetDevice.GetEniEngine().EnableUpdateLock(updateDependenciesState);
+            targetDevice.GetEniSlaveLocator().c(updateDependenciesState);
             targetDevice.UpdateDependencies(true);
 
-            targetDevice.GetEniEngine().EnableUpdateLock(updateDependenciesState);
+            targetDevice.GetEniSlaveLocator().c(updateDependenciesState);
             // Configuration entries added by AddOrGetId that no copy ended up using are dropped
             // before the commit.
             EcDevice.ConfigurationStore.CleanUnusedEntries(targetDevice);
@@ -1083,22 +1083,22 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                         sourcePortName = sourceParentPort.Name;
                 }
 
-                device.GetEniEngine().ImportEsi(sourceSlave.Device.GetEniEngine());
-                global::EcEniEngine.EcEniSlave sourceEniSlave = sourceSlave.Device.GetEniEngine().GetConfiguredSlaves().ResolveSlave(sourceSlave.ecatSlave_);
+                device.GetEniEngine().CopyModulesCache(sourceSlave.Device.GetEniEngine());
+                global::EcEniEngine.EcEniSlave sourceEniSlave = sourceSlave.Device.GetEniEngine().EsiSlaveCache.FindOrgEsiSlave(sourceSlave.ecatSlave_);
                 // A UniqueId of 0 marks a slave not yet in the configured list, so it is appended
                 // by vendor, product and revision first.
                 if (sourceEniSlave.UniqueId == 0)
-                    device.GetEniEngine().GetConfiguredSlaves().AppendSlave(sourceEniSlave.VendorId, sourceEniSlave.ProductCode, sourceEniSlave.RevisionNo, true);
-                global::EcEniEngine.EcEniSlave sourceParentCfgSlave = device.GetEniEngine().GetConfiguredSlaves().FindSlave(sourceEniSlave);
+                    device.GetEniEngine().EsiSlaveCache.FindEsiSlave(sourceEniSlave.VendorId, sourceEniSlave.ProductCode, sourceEniSlave.RevisionNo, true);
+                global::EcEniEngine.EcEniSlave sourceParentCfgSlave = device.GetEniEngine().EsiSlaveCache.FindEsiSlaveByContent(sourceEniSlave);
 
                 // If the slave still cannot be found, a copy with its copy links reset is appended
                 // under a fresh unique id.
                 if (sourceParentCfgSlave == null)
                 {
-                    var uniqueId = device.GetEniEngine().GetConfiguredSlaves().GetNextUniqueId();
+                    var uniqueId = device.GetEniEngine().EsiSlaveCache.NextUniqueId;
                     var copyParentSlave = sourceEniSlave.Copy();
                     copyParentSlave.ResetCopyLinks();
-                    sourceParentCfgSlave = device.GetEniEngine().GetConfiguredSlaves().AppendSlave(uniqueId, copyParentSlave);
+                    sourceParentCfgSlave = device.GetEniEngine().EsiSlaveCache.Add(uniqueId, copyParentSlave);
                 }
                 sourceParentSlave = sourceParentCfgSlave;
             }
@@ -1123,14 +1123,14 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 // yet true is still returned.
                 if (targetSlave.ecatSlave_.InsertSlaveBefore(sourceParentSlave, true))
                 {
-                    EOperationStackHelper(device, sourceParentSlave, ChangeLog.ChangeKind.SlaveRevisionFive, new object[] { targetSlave.IsRootSlave ? 0u : targetSlave.UniqueSlaveId, newSlaveId, sourceParentSlave.VendorId, sourceParentSlave.ProductCode, sourceParentSlave.RevisionNo });
+                    EOperationStackHelper(device, sourceParentSlave, ChangeLog.ChangeKind.Code12, new object[] { targetSlave.IsRootSlave ? 0u : targetSlave.UniqueSlaveId, newSlaveId, sourceParentSlave.VendorId, sourceParentSlave.ProductCode, sourceParentSlave.RevisionNo });
                 }
                 else
                 {
                     var parentPort = ConfigHandle.FindAttachPort(targetSlave.ecatSlave_, sourceParentSlave);
                     if (parentPort != null)
                     {
-                        EOperationStackHelper(device, sourceParentSlave, ChangeLog.ChangeKind.SlaveRevisionTwo, new object[] { targetSlave.IsRootSlave ? 0u : targetSlave.UniqueSlaveId, (UInt32)parentPort.Name, newSlaveId, sourceParentSlave.VendorId, sourceParentSlave.ProductCode, sourceParentSlave.RevisionNo });
+                        EOperationStackHelper(device, sourceParentSlave, ChangeLog.ChangeKind.Code10, new object[] { targetSlave.IsRootSlave ? 0u : targetSlave.UniqueSlaveId, (UInt32)parentPort.Name, newSlaveId, sourceParentSlave.VendorId, sourceParentSlave.ProductCode, sourceParentSlave.RevisionNo });
                     }
                 }
             }
@@ -1143,7 +1143,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 {
                     parentPortName = sourcePortName;
                 }
-                EOperationStackHelper(device, sourceParentSlave, ChangeLog.ChangeKind.SlaveRevisionOne, new object[] { targetSlave.IsRootSlave ? 0u : targetSlave.UniqueSlaveId, (UInt32)parentPortName, newSlaveId, sourceParentSlave.VendorId, sourceParentSlave.ProductCode, sourceParentSlave.RevisionNo });
+                EOperationStackHelper(device, sourceParentSlave, ChangeLog.ChangeKind.Code8, new object[] { targetSlave.IsRootSlave ? 0u : targetSlave.UniqueSlaveId, (UInt32)parentPortName, newSlaveId, sourceParentSlave.VendorId, sourceParentSlave.ProductCode, sourceParentSlave.RevisionNo });
             }
             device.UpdateDependencies(false);
             return true;
@@ -1164,14 +1164,14 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             // KeyNotFoundException.
             if (consistSlave.UniqueId == 0)
             {
-                device.GetChangeLog().Record(kind, operation);
+                device.GetChangeLog().AddValues(kind, operation);
             }
             else
             {
-                var kindMapping = new Dictionary<ChangeLog.ChangeKind, ChangeLog.ChangeKind>() { { ChangeLog.ChangeKind.SlaveRevisionOne, ChangeLog.ChangeKind.SlaveRevisionNine }, { ChangeLog.ChangeKind.SlaveRevisionTwo, ChangeLog.ChangeKind.SlaveRevisionSeven }, { ChangeLog.ChangeKind.SlaveRevisionFive, ChangeLog.ChangeKind.SlaveRevisionEight } };
+                var kindMapping = new Dictionary<ChangeLog.ChangeKind, ChangeLog.ChangeKind>() { { ChangeLog.ChangeKind.Code8, ChangeLog.ChangeKind.Code31 }, { ChangeLog.ChangeKind.Code10, ChangeLog.ChangeKind.Code32 }, { ChangeLog.ChangeKind.Code12, ChangeLog.ChangeKind.Code36 } };
                 List<object> opList = operation.ToList();
                 opList.Add(consistSlave.UniqueId);
-                device.GetChangeLog().Record(kindMapping[kind], opList.ToArray());
+                device.GetChangeLog().AddValues(kindMapping[kind], opList.ToArray());
             }
         }
 
@@ -1186,7 +1186,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         {
             // Records are collected in a copy of the log and written back once at the end, and
             // only if at least one group or link was added.
-            var list = targetDevice.GetChangeLog().GetRecords().ToList();
+            var list = targetDevice.GetChangeLog().Commands.ToList();
             var groupAdded = false;
             foreach (EcSlave slave in children)
             {
@@ -1209,7 +1209,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                                 if (mapSlave != null)
                                     hcGroup.Members[index] = slaveIdMap[mapSlave];
                             }
-                            list.Add(ChangeLog.CreateRecord(ChangeLog.ChangeKind.AddGroup, hcGroup));
+                            list.Add(ChangeLog.CreateEntry(ChangeLog.ChangeKind.Code3, hcGroup));
                             groupAdded = true;
                         }
                     }
@@ -1232,7 +1232,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                             UInt32 dstBitOffset = link.Dst.BitOffset;
                             UInt32 bitSize = link.BitSize;
                             bool isReadOnlyFromSlaveToSlave = link.IsReadOnly;
-                            list.Add(ChangeLog.CreateRecord(ChangeLog.ChangeKind.AddCopyLink, new object[] { src, dst, srcBitOffset, dstBitOffset, bitSize, isReadOnlyFromSlaveToSlave }));
+                            list.Add(ChangeLog.CreateEntry(ChangeLog.ChangeKind.Code34, new object[] { src, dst, srcBitOffset, dstBitOffset, bitSize, isReadOnlyFromSlaveToSlave }));
                             groupAdded = true;
                         }
                     }
@@ -1240,7 +1240,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             }
             if (!groupAdded)
                 return;
-            targetDevice.GetChangeLog().SetRecords(list);
+            targetDevice.GetChangeLog().Commands = list;
             if (!update)
                 targetDevice.UpdateDependencies(false);
         }
@@ -1259,26 +1259,26 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// <param name="update">if set to <c>true</c> [update].</param>
         private static void CopyReferenceOperations(EcSlave source, EcDevice target, UInt32 newId, bool update = false)
         {
-            var oplist = target.GetChangeLog().GetRecords().ToList();
+            var oplist = target.GetChangeLog().Commands.ToList();
             var copyOp = new List<ChangeLog.ChangeRecord>();
-            foreach (var op in source.Device.GetChangeLog().GetRecords())
+            foreach (var op in source.Device.GetChangeLog().Commands)
             {
                 // Only slave-specific records past LastTopologyChangeKind are carried over;
                 // parent, name, address and remove records are left out because the copy writes
                 // its own.
-                if ((int)op.GetKind() > LastTopologyChangeKind
-                    && op.GetKind() != ChangeLog.ChangeKind.ChangeParent
-                    && op.GetKind() != ChangeLog.ChangeKind.SetSlaveName
-                    && op.GetKind() != ChangeLog.ChangeKind.SetSlaveAddress
-                    && op.GetKind() != ChangeLog.ChangeKind.RemoveSlaveOp
-                    && source.Device.GetChangeLog().GetSlaveId(op) == source.UniqueSlaveId)
+                if ((int)op.Operation > LastTopologyChangeKind
+                    && op.Operation != ChangeLog.ChangeKind.Code119
+                    && op.Operation != ChangeLog.ChangeKind.Code120
+                    && op.Operation != ChangeLog.ChangeKind.Code121
+                    && op.Operation != ChangeLog.ChangeKind.Code122
+                    && source.Device.GetChangeLog().GetGroupId(op) == source.UniqueSlaveId)
                     copyOp.Add(op);
             }
             if (copyOp.Count > 0)
             {
                 foreach (var op in copyOp)
                 {
-                    var data = source.Device.GetChangeLog().GetRecordData(op);
+                    var data = source.Device.GetChangeLog().GetValues(op);
                     // The first data item is taken to be the slave id and is replaced by the new
                     // id; the other items are kept as they are.
                     if (data.Length >= 1)
@@ -1288,10 +1288,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                             newData[i] = data[i];
                         // Record data with no items has no slave id to replace and is skipped.
                         newData[0] = newId;
-                        oplist.Add(ChangeLog.CreateRecord(op.GetKind(), newData));
+                        oplist.Add(ChangeLog.CreateEntry(op.Operation, newData));
                     }
                 }
-                target.GetChangeLog().SetRecords(oplist);
+                target.GetChangeLog().Commands = oplist;
                 if (!update)
                     target.UpdateDependencies(false);
             }
@@ -1343,7 +1343,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// <returns>True if succeeded, false else.</returns>
         public bool AppendSlave(EcSlave slave, SlavePort.PortName childPort)
         {
-            Device.GetChangeLog().Record(ChangeLog.ChangeKind.SlaveRevisionOne, new object[] { IsRootSlave ? 0u : UniqueSlaveId, (uint)childPort, slave.UniqueSlaveId, slave.ecatSlave_.VendorId, slave.ecatSlave_.ProductCode, slave.ecatSlave_.RevisionNo });
+            Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code8, new object[] { IsRootSlave ? 0u : UniqueSlaveId, (uint)childPort, slave.UniqueSlaveId, slave.ecatSlave_.VendorId, slave.ecatSlave_.ProductCode, slave.ecatSlave_.RevisionNo });
             Device.UpdateDependencies(false);
             return true;
         }
@@ -1407,7 +1407,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                     }
                 }
 
-                Device.GetChangeLog().Record(ChangeLog.ChangeKind.SlaveRevisionOne, new object[] { parentSlaveId, (UInt32)childPort, slaveId, slave.VendorId, slave.ProductCode, slave.RevisionNo });
+                Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code8, new object[] { parentSlaveId, (UInt32)childPort, slaveId, slave.VendorId, slave.ProductCode, slave.RevisionNo });
                 // Each new slave becomes the parent of the next, so the list forms a chain;
                 // add-ons are chained after it, but the next slave still hangs on the main slave.
                 parentSlaveId = slaveId;
@@ -1420,7 +1420,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                     for (int i = 0; i < addon.Count; i++)
                     {
                         UInt32 addonslaveId = Device.NextUniqueSlaveId;
-                        Device.GetChangeLog().Record(ChangeLog.ChangeKind.SlaveRevisionFour, new object[] { parentSlaveId, addonportlist[i], addonslaveId, addon[i].VendorId, addon[i].ProductCode, addon[i].RevisionNo });
+                        Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code20, new object[] { parentSlaveId, addonportlist[i], addonslaveId, addon[i].VendorId, addon[i].ProductCode, addon[i].RevisionNo });
                         // Add-ons chain one after another behind their product.
                         parentSlaveId = addonslaveId;
                     }
@@ -1454,7 +1454,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// <returns>True if inserted, false if failed.</returns>
         public bool InsertAfterSlave(EcSlave slave, SlavePort.PortName childPort)
         {
-            Device.GetChangeLog().Record(ChangeLog.ChangeKind.SlaveRevisionTwo, new object[] { IsRootSlave ? 0u : UniqueSlaveId, (uint)childPort, slave.UniqueSlaveId, slave.ecatSlave_.VendorId, slave.ecatSlave_.ProductCode, slave.ecatSlave_.RevisionNo });
+            Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code10, new object[] { IsRootSlave ? 0u : UniqueSlaveId, (uint)childPort, slave.UniqueSlaveId, slave.ecatSlave_.VendorId, slave.ecatSlave_.ProductCode, slave.ecatSlave_.RevisionNo });
             Device.UpdateDependencies(false);
             return true;
         }
@@ -1489,7 +1489,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 SlavePort.PortName port = (SlavePort.PortName)(i == 0 ? (int)plugPort : -1);
 
                 UInt32 slaveId = Device.NextUniqueSlaveId;
-                Device.GetChangeLog().Record(ChangeLog.ChangeKind.SlaveRevisionTwo, new object[] { parentSlaveId, (UInt32)port, slaveId, slave.VendorId, slave.ProductCode, slave.RevisionNo });
+                Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code10, new object[] { parentSlaveId, (UInt32)port, slaveId, slave.VendorId, slave.ProductCode, slave.RevisionNo });
                 parentSlaveId = slaveId;
                 // insert addon entries
                 List<global::EcEniEngine.EcEniSlave> addon;
@@ -1502,7 +1502,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                     for (int addonindex = 0; addonindex < addon.Count; addonindex++)
                     {
                         UInt32 addonslaveId = Device.NextUniqueSlaveId;
-                        Device.GetChangeLog().Record(ChangeLog.ChangeKind.SlaveRevisionFour, new object[] { addonParentId, addonportlist[addonindex], addonslaveId, addon[addonindex].VendorId, addon[addonindex].ProductCode, addon[addonindex].RevisionNo });
+                        Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code20, new object[] { addonParentId, addonportlist[addonindex], addonslaveId, addon[addonindex].VendorId, addon[addonindex].ProductCode, addon[addonindex].RevisionNo });
                         addonParentId = addonslaveId;
                     }
                 }

@@ -107,7 +107,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
     {
       // The new settings are not stored here; the change goes only to the change log with the
       // slave id, and Settings keeps its old values until Read runs again.
-      this.mSlave.Device.a().a(ChangeLog.ChangeKind.ConfigAoeSettings, new object[] { this.mSlave.UniqueSlaveId, settings });
+      this.mSlave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code102, new object[] { this.mSlave.UniqueSlaveId, settings });
       // Dependencies are refreshed after every logged change so derived configuration follows the
       // edit.
       this.mSlave.Device.UpdateDependencies(false);
@@ -142,7 +142,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
     /// </returns>
     public bool AddInitCmd(InitCmd initCmd)
     {
-      this.mSlave.Device.a().a(ChangeLog.ChangeKind.ConfigAoeAddInitCmd, new object[] { this.mSlave.UniqueSlaveId, initCmd });
+      this.mSlave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code103, new object[] { this.mSlave.UniqueSlaveId, initCmd });
       this.mSlave.Device.UpdateDependencies(false);
       return true;
     }
@@ -156,7 +156,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
     /// </returns>
     public bool EditInitCmd(InitCmd initCmd)
     {
-      this.mSlave.Device.a().a(ChangeLog.ChangeKind.ConfigAoeEditInitCmd, new object[] { this.mSlave.UniqueSlaveId, initCmd });
+      this.mSlave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code104, new object[] { this.mSlave.UniqueSlaveId, initCmd });
       this.mSlave.Device.UpdateDependencies(false);
       return true;
     }
@@ -224,7 +224,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
       // The step goes to the change log with the command; the order held here is not changed until
       // it is read again.
-      this.mSlave.Device.a().a(ChangeLog.ChangeKind.ConfigAoeMoveInitCmd, new object[] { this.mSlave.UniqueSlaveId, initCmd, step });
+      this.mSlave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code105, new object[] { this.mSlave.UniqueSlaveId, initCmd, step });
       this.mSlave.Device.UpdateDependencies(false);
       return true;
     }
@@ -238,7 +238,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
     /// </returns>
     public bool RemoveInitCmd(InitCmd initCmd)
     {
-      this.mSlave.Device.a().a(ChangeLog.ChangeKind.ConfigAoeRemoveInitCmd, new object[] { this.mSlave.UniqueSlaveId, initCmd });
+      this.mSlave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code114, new object[] { this.mSlave.UniqueSlaveId, initCmd });
       this.mSlave.Device.UpdateDependencies(false);
       return true;
     }

@@ -206,7 +206,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
     {
       // This logs a change kind different from the plain add kind; the command is not added to the
       // cached list, which keeps its old contents.
-      this.mSlave.Device.a().a(ChangeLog.ChangeKind.ConfigCoeAddInitCmd2, new object[] { this.mSlave.UniqueSlaveId, initCmd });
+      this.mSlave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code115, new object[] { this.mSlave.UniqueSlaveId, initCmd });
       this.mSlave.Device.UpdateDependencies(false);
       return true;
     }
@@ -220,7 +220,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
     /// </returns>
     public bool EditInitCmd(InitCmd initCmd)
     {
-      this.mSlave.Device.a().a(ChangeLog.ChangeKind.ConfigCoeEditInitCmd, new object[] { this.mSlave.UniqueSlaveId, initCmd });
+      this.mSlave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code116, new object[] { this.mSlave.UniqueSlaveId, initCmd });
       this.mSlave.Device.UpdateDependencies(false);
       return true;
     }
@@ -258,7 +258,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
       // Neither the cached list nor the ENI order is changed here; the move is only recorded in
       // the change log.
-      this.mSlave.Device.a().a(ChangeLog.ChangeKind.ConfigCoeMoveInitCmd, new object[] { this.mSlave.UniqueSlaveId, initCmd, step });
+      this.mSlave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code117, new object[] { this.mSlave.UniqueSlaveId, initCmd, step });
       this.mSlave.Device.UpdateDependencies(false);
       return true;
     }
@@ -272,7 +272,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
     /// </returns>
     public bool RemoveInitCmd(InitCmd initCmd)
     {
-      this.mSlave.Device.a().a(ChangeLog.ChangeKind.ConfigCoeRemoveInitCmd, new object[] { this.mSlave.UniqueSlaveId, initCmd });
+      this.mSlave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code118, new object[] { this.mSlave.UniqueSlaveId, initCmd });
       this.mSlave.Device.UpdateDependencies(false);
       return true;
     }

@@ -88,7 +88,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             bool opModeChanged = m_parent.GetEniSlave().DcData.Settings.OpMode.IsUserDefined != settings.OpMode.IsUserDefined;
 
             // update setting on device.
-            m_parent.Device.Engine.Execute(ChangeLog.ChangeKind.EUserWriteDcConfiguration, m_parent.UniqueSlaveId, settings);
+            m_parent.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code129, new object[] { m_parent.UniqueSlaveId, settings });
 
 			// update dependencies.
             m_parent.Device.UpdateDependencies(opModeChanged);

@@ -136,7 +136,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 		{
             // The change runs through the engine's change log; false is passed to
             // UpdateDependencies, matching the DC case when the op mode kind stays the same.
-            m_slave.Device.Engine.Execute(ChangeLog.ChangeKind.EUserWriteEoeSettings, m_slave.UniqueSlaveId, eoe);
+            m_slave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code128, new object[] { m_slave.UniqueSlaveId, eoe });
             m_slave.Device.UpdateDependencies(false);
             return true;
 		}

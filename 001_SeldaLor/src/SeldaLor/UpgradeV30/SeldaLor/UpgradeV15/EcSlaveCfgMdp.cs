@@ -654,7 +654,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 		{
 			// The command is sent by slot number and module ident, not by object. moduleEntry must
 			// not be null. The result is always true whatever the command does.
-			slave.Device.GateWay().ExecuteDpmCommandProc(global::Topology.ChangeLog.ChangeKind.ESetSlot, new object[] { slave.UniqueSlaveId, slot.Nr, moduleEntry.ModuleIdent });
+			slave.Device.GetChangeLog().AddValues(global::Topology.ChangeLog.ChangeKind.Code130, new object[] { slave.UniqueSlaveId, slot.Nr, moduleEntry.ModuleIdent });
 			// Batch callers pass true and must trigger the dependency update or document refresh
 			// themselves afterwards.
 			if (!skipUpdateDependencies) slave.Device.UpdateDependencies(false);
@@ -672,7 +672,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 		public bool ClearSlot(Slot slot, bool moveSubsequentAssignments = false)
 		{
 			// Dependencies are always updated here; this method has no skip option.
-			slave.Device.GateWay().ExecuteDpmCommandProc(global::Topology.ChangeLog.ChangeKind.EClearSlot, new object[] { slave.UniqueSlaveId, slot.Nr, moveSubsequentAssignments });
+			slave.Device.GetChangeLog().AddValues(global::Topology.ChangeLog.ChangeKind.Code131, new object[] { slave.UniqueSlaveId, slot.Nr, moveSubsequentAssignments });
 			slave.Device.UpdateDependencies(false);
 			return true;
 		}
@@ -684,7 +684,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 		/// <returns>True on success, otherwise false.</returns>
 		public bool ClearAllSlots(bool skipUpdateDependencies = false)
 		{
-			slave.Device.GateWay().ExecuteDpmCommandProc(global::Topology.ChangeLog.ChangeKind.EClearAllSlots, new object[] { slave.UniqueSlaveId });
+			slave.Device.GetChangeLog().AddValues(global::Topology.ChangeLog.ChangeKind.Code132, new object[] { slave.UniqueSlaveId });
 			if (!skipUpdateDependencies) slave.Device.UpdateDependencies(false);
 			return true;
 		}
@@ -701,7 +701,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 		{
 			// Slots are passed by number only. The local SlotModulePairs stays stale until Read is
 			// called again.
-			slave.Device.GateWay().ExecuteDpmCommandProc(global::Topology.ChangeLog.ChangeKind.EMoveModule, new object[] { slave.UniqueSlaveId,
+			slave.Device.GetChangeLog().AddValues(global::Topology.ChangeLog.ChangeKind.Code133, new object[] { slave.UniqueSlaveId,
 																									 src.Nr,
 																									 dst.Nr });
 			slave.Device.UpdateDependencies(false);
@@ -717,7 +717,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 		/// <returns>True on success, false on failure.</returns>
 		public bool CopyModule(Slot src, Slot dst)
 		{
-			slave.Device.GateWay().ExecuteDpmCommandProc(global::Topology.ChangeLog.ChangeKind.ECopyModule, new object[] { slave.UniqueSlaveId,
+			slave.Device.GetChangeLog().AddValues(global::Topology.ChangeLog.ChangeKind.Code134, new object[] { slave.UniqueSlaveId,
 																									 src.Nr,
 																									 dst.Nr });
 			slave.Device.UpdateDependencies(false);
@@ -745,7 +745,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 		/// <param name="skipUpdateDependencies">Specifies whether to update the dependencies. True, do not update dependencies, false - otherwise. </param>
 		public void SetCustomModuleName(Slot slot, string name, bool skipUpdateDependencies = false)
 		{
-			slave.Device.GateWay().ExecuteDpmCommandProc(global::Topology.ChangeLog.ChangeKind.ESetModuleName, new object[] { slave.UniqueSlaveId, slot.Nr, name });
+			slave.Device.GetChangeLog().AddValues(global::Topology.ChangeLog.ChangeKind.Code135, new object[] { slave.UniqueSlaveId, slot.Nr, name });
 			if (!skipUpdateDependencies) slave.Device.UpdateDependencies(false);
 		}
 		
@@ -757,7 +757,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 		{
 			// The current Settings object is passed as a whole, so change its properties before
 			// this call.
-			slave.Device.GateWay().ExecuteDpmCommandProc(global::Topology.ChangeLog.ChangeKind.ESetMdpSettings, new object[] { slave.UniqueSlaveId,
+			slave.Device.GetChangeLog().AddValues(global::Topology.ChangeLog.ChangeKind.Code136, new object[] { slave.UniqueSlaveId,
 					 																				Settings });
 
 			slave.Device.UpdateDependencies(false);

@@ -201,8 +201,8 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         pdo.Excluded = excluded;
       // The add message is posted first and the assignment message second, so the new object
       // exists before it is marked assigned.
-      m_Slave.Device.MsgProcessor.PostMessageToMessageProcessor(Topology.ChangeLog.ChangeKind.W, m_Slave.UniqueSlaveId, pdo);
-      m_Slave.Device.MsgProcessor.PostMessageToMessageProcessor(Topology.ChangeLog.ChangeKind.Y, m_Slave.UniqueSlaveId, pdo.Index, pdo.IsOutput, true);
+      m_Slave.Device.GetChangeLog().AddValues(Topology.ChangeLog.ChangeKind.Code106, new object[] { m_Slave.UniqueSlaveId, pdo });
+      m_Slave.Device.GetChangeLog().AddValues(Topology.ChangeLog.ChangeKind.Code110, new object[] { m_Slave.UniqueSlaveId, pdo.Index, pdo.IsOutput, true });
       if (!skipUpdateDependencies)
         m_Slave.Device.UpdateDependencies(false);
       return true;
@@ -210,7 +210,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
     public bool Delete(Pdo pdo, bool skipUpdateDependencies = false)
     {
-      m_Slave.Device.MsgProcessor.PostMessageToMessageProcessor(Topology.ChangeLog.ChangeKind.X, m_Slave.UniqueSlaveId, pdo);
+      m_Slave.Device.GetChangeLog().AddValues(Topology.ChangeLog.ChangeKind.Code108, new object[] { m_Slave.UniqueSlaveId, pdo });
       if (!skipUpdateDependencies)
         m_Slave.Device.UpdateDependencies(false);
       return true;
@@ -221,7 +221,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
     /// </summary>
     public void Clear(bool skipUpdateDependencies = false)
     {
-      m_Slave.Device.MsgProcessor.PostMessageToMessageProcessor(Topology.ChangeLog.ChangeKind.x, m_Slave.UniqueSlaveId);
+      m_Slave.Device.GetChangeLog().AddValues(Topology.ChangeLog.ChangeKind.Code109, new object[] { m_Slave.UniqueSlaveId });
       if (!skipUpdateDependencies)
         m_Slave.Device.UpdateDependencies(false);
     }
@@ -330,7 +330,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         pdo.PdoEntries = pdoEntries;
       if (excluded != null)
         pdo.Excluded = excluded;
-      m_Slave.Device.MsgProcessor.PostMessageToMessageProcessor(Topology.ChangeLog.ChangeKind.w, m_Slave.UniqueSlaveId, pdo);
+      m_Slave.Device.GetChangeLog().AddValues(Topology.ChangeLog.ChangeKind.Code107, new object[] { m_Slave.UniqueSlaveId, pdo });
       if (!skipUpdateDependencies)
         m_Slave.Device.UpdateDependencies(false);
       return true;
@@ -345,7 +345,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
       // change it accepts is posted and followed by a dependency refresh.
       if (!m_Slave.GetEniSlave().PdosData.ChangeAssignment(eniPdo, isAssigned, true))
         return true;
-      m_Slave.Device.MsgProcessor.PostMessageToMessageProcessor(Topology.ChangeLog.ChangeKind.Y, m_Slave.UniqueSlaveId, pdo.Index, pdo.IsOutput, isAssigned);
+      m_Slave.Device.GetChangeLog().AddValues(Topology.ChangeLog.ChangeKind.Code110, new object[] { m_Slave.UniqueSlaveId, pdo.Index, pdo.IsOutput, isAssigned });
       if (!skipUpdateDependencies)
         m_Slave.Device.UpdateDependencies(false);
       return true;
@@ -380,7 +380,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         return m_Slave.GetEniSlave().PdosData.MovePdo(eniPdo, step, true);
       if (!m_Slave.GetEniSlave().PdosData.MovePdo(eniPdo, step, true))
         return false;
-      m_Slave.Device.MsgProcessor.PostMessageToMessageProcessor(Topology.ChangeLog.ChangeKind.y, m_Slave.UniqueSlaveId, pdo.Index, pdo.IsOutput, step);
+      m_Slave.Device.GetChangeLog().AddValues(Topology.ChangeLog.ChangeKind.Code111, new object[] { m_Slave.UniqueSlaveId, pdo.Index, pdo.IsOutput, step });
       m_Slave.Device.UpdateDependencies(false);
       return true;
     }
@@ -436,7 +436,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
     public bool UpdateSyncUnit(int suIdx, SyncUnit su, bool skipUpdateDependencies = false)
     {
-      m_Slave.Device.MsgProcessor.PostMessageToMessageProcessor(Topology.ChangeLog.ChangeKind.aj, m_Slave.UniqueSlaveId, suIdx, su);
+      m_Slave.Device.GetChangeLog().AddValues(Topology.ChangeLog.ChangeKind.Code112, new object[] { m_Slave.UniqueSlaveId, suIdx, su });
       if (!skipUpdateDependencies)
         m_Slave.Device.UpdateDependencies(false);
       return true;

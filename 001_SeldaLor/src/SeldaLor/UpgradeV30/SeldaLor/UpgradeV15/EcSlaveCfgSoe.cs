@@ -200,7 +200,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// </summary>
         public bool AddInitCmd(InitCmd initCmd)
         {
-            this.slave.Device.GetChangeLog().Apply(ChangeLog.ChangeKind.AddSoeInitCmd, this.slave.UniqueSlaveId, initCmd);
+            this.slave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code124, new object[] { this.slave.UniqueSlaveId, initCmd });
 
             this.slave.Device.UpdateDependencies(false);
 
@@ -209,7 +209,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
         public bool EditInitCmd(InitCmd initCmd)
         {
-            this.slave.Device.GetChangeLog().Apply(ChangeLog.ChangeKind.EditSoeInitCmd, this.slave.UniqueSlaveId, initCmd);
+            this.slave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code125, new object[] { this.slave.UniqueSlaveId, initCmd });
 
             this.slave.Device.UpdateDependencies(false);
 
@@ -239,7 +239,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 return true;
             }
 
-            this.slave.Device.GetChangeLog().Apply(ChangeLog.ChangeKind.MoveSoeInitCmd, this.slave.UniqueSlaveId, initCmd, step);
+            this.slave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code126, new object[] { this.slave.UniqueSlaveId, initCmd, step });
 
             this.slave.Device.UpdateDependencies(false);
 
@@ -248,7 +248,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
         public bool RemoveInitCmd(InitCmd initCmd)
         {
-            this.slave.Device.GetChangeLog().Apply(ChangeLog.ChangeKind.RemoveSoeInitCmd, this.slave.UniqueSlaveId, initCmd);
+            this.slave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code127, new object[] { this.slave.UniqueSlaveId, initCmd });
             this.slave.Device.UpdateDependencies(false);
 
             return true;

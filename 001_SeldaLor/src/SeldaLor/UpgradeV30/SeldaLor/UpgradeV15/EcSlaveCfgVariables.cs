@@ -172,7 +172,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             // Changes go through the device API with a change kind, not by editing the description
             // directly. Dependent settings are refreshed afterwards unless the caller batches
             // several changes and refreshes once at the end.
-            _slave.Device.EcAPI().execute(ChangeLog.ChangeKind.eniAddVariable, _slave.UniqueSlaveId, pdo, varName, dataType.Name, dataType.BitSize, numberOfBitsToAdd);
+            _slave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code138, new object[] { _slave.UniqueSlaveId, pdo, varName, dataType.Name, dataType.BitSize, numberOfBitsToAdd });
             if (skipUpdateDependencies == false)
                 _slave.Device.UpdateDependencies(false);
             return true;
@@ -180,7 +180,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
         internal bool CreateAliasVariable(EcSlaveCfgPdo.Pdo pdo, EcSlaveCfgPdo.PdoEntry pdoEntry, uint varOffset, string newname, EcEniSlaveCoe.OdDataType dataType, bool skipUpdateDependencies = false)
         {
-            _slave.Device.EcAPI().execute(ChangeLog.ChangeKind.eniAddAliasVariable, _slave.UniqueSlaveId, pdo.Index, pdoEntry.Index, pdoEntry.Subindex, pdo.IsOutput, varOffset, newname, dataType.Name, dataType.BitSize);
+            _slave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code144, new object[] { _slave.UniqueSlaveId, pdo.Index, pdoEntry.Index, pdoEntry.Subindex, pdo.IsOutput, varOffset, newname, dataType.Name, dataType.BitSize });
             if (skipUpdateDependencies == false)
                 _slave.Device.UpdateDependencies(false);
             return true;
@@ -188,7 +188,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
         public bool DeleteVariable(EcSlaveCfgPdo.Pdo pdo, EcSlaveCfgPdo.PdoEntry pdoEntry, bool skipUpdateDependencies = false)
         {
-            _slave.Device.EcAPI().execute(ChangeLog.ChangeKind.eniDeleteVariable, _slave.UniqueSlaveId, pdo, pdoEntry);
+            _slave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code139, new object[] { _slave.UniqueSlaveId, pdo, pdoEntry });
             if (skipUpdateDependencies == false)
                 _slave.Device.UpdateDependencies(false);
             return true;
@@ -196,7 +196,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
         public bool WriteAliasName(EcSlaveCfgPdo.Pdo pdo, EcSlaveCfgPdo.PdoEntry pdoEntry, uint offset, string newname, bool skipUpdateDependencies = false)
         {
-            _slave.Device.EcAPI().execute(ChangeLog.ChangeKind.eniEditAliasVariable, _slave.UniqueSlaveId, pdo.Index, pdoEntry.Index, pdoEntry.Subindex, pdo.IsOutput, offset, newname);
+            _slave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code146, new object[] { _slave.UniqueSlaveId, pdo.Index, pdoEntry.Index, pdoEntry.Subindex, pdo.IsOutput, offset, newname });
             if (skipUpdateDependencies == false)
                 _slave.Device.UpdateDependencies(false);
             return true;
@@ -204,7 +204,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
         public bool DeleteAlias(EcSlaveCfgPdo.Pdo pdo, EcSlaveCfgPdo.PdoEntry pdoEntry, uint offset, bool skipUpdateDependencies = false)
         {
-            _slave.Device.EcAPI().execute(ChangeLog.ChangeKind.eniDeleteAliasVariable, _slave.UniqueSlaveId, pdo.Index, pdoEntry.Index, pdoEntry.Subindex, pdo.IsOutput, offset);
+            _slave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code145, new object[] { _slave.UniqueSlaveId, pdo.Index, pdoEntry.Index, pdoEntry.Subindex, pdo.IsOutput, offset });
             if (skipUpdateDependencies == false)
                 _slave.Device.UpdateDependencies(false);
             return true;
@@ -229,7 +229,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
         public bool MoveVariable(EcSlaveCfgPdo.Pdo pdo, EcSlaveCfgPdo.PdoEntry pdoEntry, int step, bool skipUpdateDependencies = false)
         {
-            _slave.Device.EcAPI().execute(ChangeLog.ChangeKind.eniMoveVariable, _slave.UniqueSlaveId, pdo, pdoEntry, step);
+            _slave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code140, new object[] { _slave.UniqueSlaveId, pdo, pdoEntry, step });
             if (skipUpdateDependencies == false)
                 _slave.Device.UpdateDependencies(false);
             return true;

@@ -481,7 +481,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             // The sub-index logged is the position of subEntry in its parent's SubEntries list. A
             // sub-entry not held in that list yields -1. A null newValue throws on ToString before
             // anything is logged.
-            this._slave.Device.a().a(ChangeLog.ChangeKind.ae, new object[]{this._slave.UniqueSlaveId, subEntry.Parent.Index, subEntry.Parent.SubEntries.IndexOf(subEntry), newValue.ToString()});
+            this._slave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code137, new object[]{this._slave.UniqueSlaveId, subEntry.Parent.Index, subEntry.Parent.SubEntries.IndexOf(subEntry), newValue.ToString()});
             // Passing skipUpdateDependencies lets a caller batch several writes and refresh
             // dependencies once at the end. The return value is always true.
             if (!skipUpdateDependencies)
@@ -503,7 +503,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             // (5,0,"A") and (5,1,"B"). A null Values array throws.
             for (int i = 0; i < moduleEntry.Values.Length; i++)
             {
-                this._slave.Device.a().a(ChangeLog.ChangeKind.ae, new object[]{this._slave.UniqueSlaveId, slot.Index, i, moduleEntry.Values[i]});
+                this._slave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code137, new object[]{this._slave.UniqueSlaveId, slot.Index, i, moduleEntry.Values[i]});
             }
             // As with Write, dependencies are refreshed once after all values are logged, unless
             // the caller defers it.
@@ -532,7 +532,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             // same resource string.
             for (int i = 0; i < currentContent.Values.Length; i++)
             {
-                this._slave.Device.a().a(ChangeLog.ChangeKind.ae, new object[]{this._slave.UniqueSlaveId, slot.Index, i, AppStrings.ResourceStrings.N()});
+                this._slave.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code137, new object[]{this._slave.UniqueSlaveId, slot.Index, i, AppStrings.ResourceStrings.N()});
             }
             if (!skipUpdateDependencies)
             {

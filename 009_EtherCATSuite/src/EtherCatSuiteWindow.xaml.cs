@@ -166,7 +166,7 @@ namespace EtherCATSuite
                 {
                     return false;
                 }
-                _mainDialogViewModel.SetMode(OperationMode.EConfig);
+                _mainDialogViewModel.SetMode(OperationMode.EDiagnose);
             }
 
             return true;

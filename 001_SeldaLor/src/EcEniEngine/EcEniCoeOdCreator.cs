@@ -46,6 +46,24 @@ namespace EcEniEngine
 			var appInstance = m_EniSlave.Device.AppInstance;
 			EcInfoOd od = m_EniSlave.GetInfoOd();
 
+			return CreateOd(appInstance, od);
+		}
+
+		/// <summary>
+		/// Creates OD objects from the dictionary of an ESI object dictionary (e.g. a profile
+		/// dictionary), the same way CreateOd does from the slave's own dictionary.
+		/// </summary>
+		/// <returns>created OD object; null without dictionary or slave</returns>
+		public EcEniCoeOd ConvertsEsiOdToEniOd(EcEniEngine.Xml.Esi.EcEsiOd esiOd)
+		{
+			if (m_EniSlave == null || esiOd == null || esiOd.Dictionary == null)
+				return null;
+
+			return CreateOd(m_EniSlave.Device.AppInstance, esiOd.Dictionary);
+		}
+
+		private EcEniCoeOd CreateOd(EcEniFile appInstance, EcInfoOd od)
+		{
 			var retVal = new EcEniCoeOd(appInstance, m_EniSlave.Address, od);
 
 			// The progress bar counts one step per object, so its total equals the number of

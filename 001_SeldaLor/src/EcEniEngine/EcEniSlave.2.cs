@@ -55,6 +55,36 @@ namespace EcEniEngine
 		}
 
 		/// <summary>
+		/// The slave as a description slave of its device's ESI device: identity and the device
+		/// profile (number, channel count) of its description; null without device.
+		/// </summary>
+		public EcEniEngine.Xml.Esi.EcEsiConfigSlave EsiSlave
+		{
+			get
+			{
+				EcEniDevice device = this.Device;
+				if (device == null)
+				{
+					return null;
+				}
+				var esiSlave = new EcEniEngine.Xml.Esi.EcEsiConfigSlave(device.EsiDevice);
+				esiSlave.Id.VendorId = this.VendorId;
+				esiSlave.Id.EsiFileName = this.EsiFileName;
+				esiSlave.Information.ProductCode = this.ProductCode;
+				esiSlave.Information.RevisionNo = this.RevisionNo;
+				if (this.CoeData != null && this.CoeData.ProfileNo != EcEniSlaveCoe.EProfileNo.ENone)
+				{
+					esiSlave.Information.Profiles.Add(new EcEniEngine.Xml.Esi.EcEsiInfoProfile
+					{
+						ProfileNo = (EcEniEngine.Xml.Esi.EcEsiInfoProfileNo)(int)this.CoeData.ProfileNo,
+						ChannelCount = this.CoeData.ChannelCount
+					});
+				}
+				return esiSlave;
+			}
+		}
+
+		/// <summary>
 		/// The device whose network the slave belongs to; null once it left every network.
 		/// </summary>
 		public EcEniDevice Device

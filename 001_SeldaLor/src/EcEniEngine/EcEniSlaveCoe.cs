@@ -408,6 +408,194 @@ namespace EcEniEngine
 
 
         /// <summary>
+        /// The object dictionary of the given entries as a description dictionary: objects the
+        /// slave's description has are taken from it (with its data types); the others are built
+        /// from the entries (a simple object from its one sub index 0, else a record of its sub
+        /// entries) with their current values as defaults.
+        /// </summary>
+        public EcInfoOd GenerateOd(List<CoeOdEntry> odEntries)
+        {
+            EcInfoOd source = Slave.GetInfoOd();
+            EcInfoOd od = new EcInfoOd();
+            if (source != null)
+            {
+                foreach (KeyValuePair<string, EcInfoOdDataType> dataType in source.DataTypes)
+                {
+                    od.DataTypes.Add(dataType.Key, dataType.Value);
+                }
+            }
+            if (odEntries == null)
+            {
+                return od;
+            }
+
+            foreach (CoeOdEntry entry in odEntries)
+            {
+                if (od.Objects.ContainsKey(entry.Index))
+                {
+                    continue;
+                }
+                EcInfoOdObject obj;
+                if (source != null && source.Objects.TryGetValue(entry.Index, out obj))
+                {
+                    od.Objects.Add(entry.Index, obj);
+                    continue;
+                }
+
+                obj = new EcInfoOdObject(od)
+                {
+                    Index = entry.Index,
+                    Name = entry.Name,
+                    BitSize = entry.BitSize,
+                    DependOnSlot = entry.DependOnSlot,
+                    DependOnSlotGroup = entry.DependOnSlotGroup,
+                    Info = new EcInfoOdObjectInfo()
+                };
+                if (entry.SubEntries.Count == 1 && entry.SubEntries[0].SubIndex == 0)
+                {
+                    CoeOdSubEntry sub = entry.SubEntries[0];
+                    obj.TypeName = AddSimpleDataType(od, sub);
+                    obj.Info.DefaultData = GetValueBytes(sub);
+                    obj.Flags = ToInfoOdFlags(sub.Flags);
+                }
+                else
+                {
+                    EcInfoOdDataTypeComplex complex = new EcInfoOdDataTypeComplex(od) { Name = string.Format("DT{0:X4}", entry.Index), BitSize = entry.BitSize };
+                    uint bitOffs = 0;
+                    foreach (CoeOdSubEntry sub in entry.SubEntries)
+                    {
+                        complex.SubItems[sub.SubIndex] = new EcInfoOdDataTypeSubItem(complex)
+                        {
+                            SubIndex = sub.SubIndex,
+                            Name = sub.Name,
+                            TypeName = AddSimpleDataType(od, sub),
+                            BitSize = sub.BitSize,
+                            BitOffs = bitOffs,
+                            Flags = ToInfoOdFlags(sub.Flags)
+                        };
+                        bitOffs += sub.BitSize;
+                        obj.Info.SubItems.Add(new EcInfoOdSubItem(obj.Info) { Name = sub.Name, Info = new EcInfoOdObjectInfo { DefaultData = GetValueBytes(sub) } });
+                    }
+                    if (!od.DataTypes.ContainsKey(complex.Name))
+                    {
+                        od.DataTypes.Add(complex.Name, complex);
+                    }
+                    obj.TypeName = complex.Name;
+                }
+                od.Objects.Add(entry.Index, obj);
+            }
+            return od;
+        }
+
+        private static string AddSimpleDataType(EcInfoOd od, CoeOdSubEntry sub)
+        {
+            string name = sub.TypeAsString;
+            if (!string.IsNullOrEmpty(name) && !od.DataTypes.ContainsKey(name))
+            {
+                od.DataTypes.Add(name, new EcInfoOdDataTypeSimple(od) { Name = name, BitSize = sub.BitSize });
+            }
+            return name;
+        }
+
+        private static byte[] GetValueBytes(CoeOdSubEntry sub)
+        {
+            if (sub.Value == null || sub.GetSourceInfo() == null)
+            {
+                return null;
+            }
+            string hex = sub.ValueToByteArrayString(sub.Value);
+            return string.IsNullOrEmpty(hex) ? null : ValueConverter.HexToBytesSafe(hex);
+        }
+
+        private static EcInfoOdFlags ToInfoOdFlags(List<ECoeOdFlags> flags)
+        {
+            EcInfoOdFlags result = new EcInfoOdFlags();
+            result.InitDefaults();
+            if (flags == null)
+            {
+                return result;
+            }
+            bool canRead = flags.Contains(ECoeOdFlags.EPreOpAccessRead) || flags.Contains(ECoeOdFlags.ESafeOpAccessRead) || flags.Contains(ECoeOdFlags.EOpAccessRead);
+            bool canWrite = flags.Contains(ECoeOdFlags.EPreOpAccessWrite) || flags.Contains(ECoeOdFlags.ESafeOpAccessWrite) || flags.Contains(ECoeOdFlags.EOpAccessWrite);
+            result.Access.AccessFlags = canWrite ? (canRead ? EcInfoOdAccessFlags.ERw : EcInfoOdAccessFlags.EWo) : EcInfoOdAccessFlags.ERo;
+            bool rx = flags.Contains(ECoeOdFlags.ERxPdoMapping);
+            bool tx = flags.Contains(ECoeOdFlags.ETxPdoMapping);
+            result.PdoMapping = rx && tx ? EcInfoOdPdoMapping.ETxOrRxPdo : rx ? EcInfoOdPdoMapping.ERxPdo : tx ? EcInfoOdPdoMapping.ETxPdo : EcInfoOdPdoMapping.ENone;
+            if (flags.Contains(ECoeOdFlags.EBackup))
+            {
+                result.Backup = true;
+            }
+            if (flags.Contains(ECoeOdFlags.ESetting))
+            {
+                result.Setting = true;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The entries of a CoE object dictionary in the form OdEntries gives them.
+        /// </summary>
+        public List<CoeOdEntry> ConvertEniOdToCoeOdEntries(EcEniCoeOd eniOd)
+        {
+            List<CoeOdEntry> coeOdEntries = new List<CoeOdEntry>();
+            if (eniOd == null)
+            {
+                return coeOdEntries;
+            }
+            foreach (EcEniCoeOdObject obj in eniOd.Objects.Values)
+            {
+                CoeOdEntry entry = new CoeOdEntry
+                {
+                    Name = obj.Name,
+                    Index = obj.Index,
+                    BitSize = obj.BitSize,
+                    DependOnSlot = obj.DependOnSlot,
+                    DependOnSlotGroup = obj.DependOnSlotGroup
+                };
+                foreach (EcEniCoeOdEntry odEntry in obj.Entries.Values)
+                {
+                    List<ECoeOdFlags> flags = new List<ECoeOdFlags>();
+                    if (odEntry.Flags != null)
+                    {
+                        if (odEntry.Flags.RxPdoMapping) flags.Add(ECoeOdFlags.ERxPdoMapping);
+                        if (odEntry.Flags.TxPdoMapping) flags.Add(ECoeOdFlags.ETxPdoMapping);
+                        AddAccessFlags(flags, odEntry.Flags.PreOpAccess, ECoeOdFlags.EPreOpAccessRead, ECoeOdFlags.EPreOpAccessWrite);
+                        AddAccessFlags(flags, odEntry.Flags.SafeOpAccess, ECoeOdFlags.ESafeOpAccessRead, ECoeOdFlags.ESafeOpAccessWrite);
+                        AddAccessFlags(flags, odEntry.Flags.OpAccess, ECoeOdFlags.EOpAccessRead, ECoeOdFlags.EOpAccessWrite);
+                        if (odEntry.Flags.Backup == true) flags.Add(ECoeOdFlags.EBackup);
+                        if (odEntry.Flags.Setting == true) flags.Add(ECoeOdFlags.ESetting);
+                    }
+                    CoeOdSubEntry subEntry = new CoeOdSubEntry
+                    {
+                        Name = odEntry.Name,
+                        SubIndex = odEntry.SubIndex,
+                        Value = EcTypeConverter.ConvertCoeOdEntry(odEntry),
+                        Unit = UnitHelper.FormatUnit(odEntry.Unit),
+                        ValueAsString = EcTypeConverter.ConvertCoeOdEntryToString(odEntry),
+                        TypeAsString = EcTypeConverter.ConvertCoeOdEntryToType(odEntry),
+                        Flags = flags,
+                        FlagsAsString = odEntry.Flags != null ? odEntry.Flags.ToString() : null,
+                        BitSize = odEntry.BitSize,
+                        EnumValues = EcTypeConverter.ConvertEnumConstants(odEntry)
+                    };
+                    if (odEntry.Value != null)
+                    {
+                        subEntry.Type = odEntry.Value.Type;
+                    }
+                    entry.SubEntries.Add(subEntry);
+                }
+                coeOdEntries.Add(entry);
+            }
+            return coeOdEntries;
+        }
+
+        private static void AddAccessFlags(List<ECoeOdFlags> flags, EcEniCoeOdAccessFlags access, ECoeOdFlags read, ECoeOdFlags write)
+        {
+            if (access == EcEniCoeOdAccessFlags.EReadOnly || access == EcEniCoeOdAccessFlags.EReadWrite) flags.Add(read);
+            if (access == EcEniCoeOdAccessFlags.EWriteOnly || access == EcEniCoeOdAccessFlags.EReadWrite) flags.Add(write);
+        }
+
+        /// <summary>
         /// Takes over a copy of the given settings; the network is updated unless
         /// skipUpdateDependencies is set.
         /// </summary>
@@ -1757,9 +1945,19 @@ namespace EcEniEngine
             {
                 get
                 {
+                    if (m_enumConstants != null)
+                    {
+                        return m_enumConstants;
+                    }
                     return m_list == null ? null : m_list.Select(l => new EcEniCoeOdEnumConstant { Name = l.Text, Value = l.Number }).ToList();
                 }
+                set
+                {
+                    m_enumConstants = value;
+                }
             }
+            private IEnumerable<EcEniCoeOdEnumConstant> m_enumConstants;
+            private EcEniCoeOdDataType? m_coeType;
             /// <summary>
             /// Minimum value given by the description; null when it gives none.
             /// </summary>
@@ -1773,7 +1971,8 @@ namespace EcEniEngine
             /// </summary>
             public EcEniCoeOdDataType Type
             {
-                get { return ToCoeOdDataType(m_type); }
+                get { return m_coeType ?? ToCoeOdDataType(m_type); }
+                set { m_coeType = value; }
             }
             /// <summary>
             /// The data type for a data kind; the kinds are those of the default type table

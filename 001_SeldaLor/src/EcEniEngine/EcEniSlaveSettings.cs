@@ -34,6 +34,17 @@ namespace EcEniEngine
             EMailbox
         }
 
+        /// <summary>
+        /// Kind of load an EtherCAT P slave puts on a supply voltage.
+        /// </summary>
+        public enum CurrentTypes
+        {
+            None,
+            SwitchingRegulator,
+            LowdropOutRegular,
+            Resistor
+        }
+
         public class SlaveSettings
         {
             public bool CheckVendorId { get; set; }
@@ -75,6 +86,22 @@ namespace EcEniEngine
             public int EbusCurrent { get; set; }
             public bool PowerSupplyUs { get; set; }
             public bool EtherCatpSupported { get; set; }
+
+            // EtherCAT P supply of the slave (Us: control voltage, Up: peripheral voltage): the
+            // minimum voltage and the load the slave needs, whether an external load is attached,
+            // and the voltage and current the supply chain gives it.
+            public double MinVoltageUs { get; set; }
+            public double MinVoltageUp { get; set; }
+            public CurrentTypes CurrentTypeUs { get; set; }
+            public CurrentTypes CurrentTypeUp { get; set; }
+            public double LoadUs { get; set; }
+            public double LoadUp { get; set; }
+            public bool UsLoadEnable { get; set; }
+            public bool UpLoadEnable { get; set; }
+            public double ActualVoltageUs { get; set; }
+            public double ActualVoltageUp { get; set; }
+            public double DisplayCurrentUs { get; set; }
+            public double DisplayCurrentUp { get; set; }
 
             public SlaveSettings Clone()
             {

@@ -1668,12 +1668,12 @@ namespace Topology
                             foreach (EcSlave slave in oldDevice.Slaves)
                             {
                                 if (slave.GetEniSlave() != null && slave.GetEniSlave().GetXmlSlaveSource() != null &&
-                                    slave.GetEniSlave().GetXmlSlaveSource().GetValues().Count != 0 &&
-                                    !slave.GetEniSlave().GetXmlSlaveSource().HasValue(1u, 0u))
+                                    slave.GetEniSlave().GetXmlSlaveSource().Settings.Count != 0 &&
+                                    !slave.GetEniSlave().GetXmlSlaveSource().HasEntryValue(1u, 0u))
                                 {
                                     // XML slave sources with values but no entry at (1, 0) get the
                                     // default value, so both ENI generations see the same data.
-                                    slave.GetEniSlave().GetXmlSlaveSource().SetValue(1u, 0u, Localization.Messages.XmlSlaveDefaultValue(), false);
+                                    slave.GetEniSlave().GetXmlSlaveSource().SetEntryValueByIndex(1u, 0u, Localization.Messages.XmlSlaveDefaultValue(), false);
                                     xmlChanged = true;
                                 }
                             }
@@ -1821,7 +1821,7 @@ namespace Topology
                         }
                         // Loading mode stays on while settings and the tree are copied. It is
                         // turned off only after the new ENI has been generated.
-                        newDevice.GetProjectFile().SetLoading(true);
+                        newDevice.GetProjectFile().SetSuspended(true);
                         CopyDeviceSettings(oldDevice, slaveMap, newDevice);
                         EcDevice.DeviceTree oldTree = EcDevice.DeviceTree.FromEcDevice(oldDevice);
                         var tree = new V30.EcTree();
@@ -1900,7 +1900,7 @@ namespace Topology
                             newSlave.GetSlaveCache().EsiSlaveCache.Set(newSlave.GetSlaveCache().EsiSlaveCache.Get());
                         }
                         newDevice.Tree = tree;
-                        newDevice.ApplyDeserializedGroups(disabledGroups);
+                        newDevice.RestoreDisabledSlaves(disabledGroups);
                         newDevice.UpdateDependencies(true);
                         byte[] newEni = null;
                         using (var eniStream = new MemoryStream())
@@ -1910,7 +1910,7 @@ namespace Topology
                                 newEni = eniStream.ToArray();
                             }
                         }
-                        newDevice.GetProjectFile().SetLoading(false);
+                        newDevice.GetProjectFile().SetSuspended(false);
                         // The comparison is skipped when either ENI is missing, when tasks were
                         // merged or when the setting is off. A mismatch clears the session and the
                         // whole import returns null.
@@ -2209,7 +2209,7 @@ namespace Topology
                     // not set.
                     if (useEndPointDriver != string.Empty)
                     {
-                        data.IsEoeUseEndPointDriverSet = EniFileWriter.ToBool(context, useEndPointDriver);
+                        data.IsEoeUseEndPointDriverSet = EniFileWriter.ReadBool(context, useEndPointDriver);
                     }
                     string connectionName = node.GetAttribute(Localization.Messages.EoeConnectionNameAttribute(), Localization.Messages.Empty());
                     if (connectionName != string.Empty)

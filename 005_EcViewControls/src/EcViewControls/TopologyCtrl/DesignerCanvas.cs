@@ -197,6 +197,23 @@ namespace EcViewControls.TopologyCtrl
             UpdateConnections();
         }
 
+        /// <summary>
+        /// The canvas is as large as the shapes on it reach.
+        /// </summary>
+        protected override Size MeasureOverride(Size constraint)
+        {
+            base.MeasureOverride(constraint);
+            var size = new Size();
+            foreach (DesignerItem item in DesignerItems)
+            {
+                double left = GetLeft(item);
+                double top = GetTop(item);
+                size.Width = Math.Max(size.Width, (double.IsNaN(left) ? 0 : left) + item.DesiredSize.Width);
+                size.Height = Math.Max(size.Height, (double.IsNaN(top) ? 0 : top) + item.DesiredSize.Height);
+            }
+            return size;
+        }
+
         private void UpdateConnections()
         {
             foreach (Connection connection in Children.OfType<Connection>())

@@ -66,7 +66,7 @@ namespace SeldaLor
 
             #region Moving And Assigning Modules
 
-            Suppress(NotificationCode.EOnSlotTabChanged, new[]
+            Suppress(NotificationCode.EOnMdpTabChanged, new[]
             {
                 NotificationCode.EOnAssignSlot,
                 NotificationCode.EOnAssignAndMoveSlot,
@@ -90,7 +90,7 @@ namespace SeldaLor
                 });
 
             Suppress(
-                NotificationCode.EOnProcessDataChanged, new[]
+                NotificationCode.EProcessDataChanged, new[]
                 {
                     NotificationCode.EOnAssignSlot,
                     NotificationCode.EOnAssignAndMoveSlot,
@@ -101,15 +101,15 @@ namespace SeldaLor
                 });
 
             Suppress(
-                NotificationCode.EOnCoeTabChanged,
+                NotificationCode.EOnCoeOdTabChanged,
                 new[] { NotificationCode.EOnInitCmdTabChanged });
 
             Suppress(
-                NotificationCode.EOnSoeTabChanged,
+                NotificationCode.EOnSoeOdTabChanged,
                 new[] { NotificationCode.EOnInitCmdTabChanged });
 
             Suppress(
-                NotificationCode.EOnGroupTabChanged,
+                NotificationCode.EOnHcTabChanged,
                 new[] { NotificationCode.EOnEditGroup, NotificationCode.EOnRemoveGroup });
 
             #endregion
@@ -133,12 +133,12 @@ namespace SeldaLor
                 new[] { NotificationCode.EOnVariablesTabChanged });
 
             Suppress(
-                NotificationCode.EOnMappingChanged,
+                NotificationCode.EOnPdoTabChanged,
                 new[] { NotificationCode.EOnSettingsTabChanged, NotificationCode.EOnVariablesTabChanged });
 
             // invoked when init command related stuff changed but command was not added
             Suppress(
-                NotificationCode.EOnStartupTabChanged,
+                NotificationCode.EOnInitCmdTabChanged,
                 new[] { NotificationCode.EOnInitCmdTabChanged });
 
             #endregion
@@ -146,19 +146,19 @@ namespace SeldaLor
             #region Slave Linking
 
             Suppress(
-                NotificationCode.EOnGroupTabChanged,
+                NotificationCode.EOnHcTabChanged,
                 new[] { NotificationCode.EOnAddGroup, NotificationCode.EOnEditGroup, NotificationCode.EOnRemoveGroup });
 
             Suppress(
-                NotificationCode.EOnSlaveLinkChanged,
+                NotificationCode.EOnSlaveCopyTabChanged,
                 new[] { NotificationCode.EOnApplySlaveLink, NotificationCode.EOnClearSlaveLink });
 
             Suppress(
-                NotificationCode.EOnSlaveListChanged,
+                NotificationCode.EOnUpdateTree,
                 new[] { NotificationCode.EOnAddSlave });
 
             Suppress(
-                NotificationCode.EOnSlaveLinkTabChanged,
+                NotificationCode.EOnSlaveCopyTabChanged,
                 new[] {  NotificationCode.EOnAddSlave,
                         NotificationCode.EOnMoveSlave,
                         NotificationCode.EOnRemoveSlave,

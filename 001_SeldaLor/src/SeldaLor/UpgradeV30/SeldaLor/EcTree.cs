@@ -191,6 +191,14 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             return (uint)portName;
         }
 
+        /// <summary>
+        /// The port of a short port name ("A" to "D"); an unknown name gives the undefined port.
+        /// </summary>
+        public static uint PortNameToPort(string portName)
+        {
+            return PortNameToPort(EcEniEngine.EcEniSlave.SlavePort.ParseShortName(portName));
+        }
+
         public static EcSlave.SlavePort.PortName PortNameFromPort(uint port)
         {
             return (EcSlave.SlavePort.PortName)(int)port;

@@ -101,6 +101,17 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         public const string ValueTrue = nameof(ValueTrue);
     }
 
+    internal static class EniMaster
+    {
+        public const string CI = nameof(CI);
+        public const string INIT_CMD_RETRIES = nameof(INIT_CMD_RETRIES);
+    }
+
+    internal static class LocalSystem
+    {
+        public const string EC_ADAPTER = nameof(EC_ADAPTER);
+    }
+
     internal static class DCGrp
     {
         public const string CONTINUOUS_RUNTIME = nameof(CONTINUOUS_RUNTIME);

@@ -232,7 +232,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             }
 
             var log = new ChangeLog();
-            log.Commands.AddRange(stored.Commands);
+            foreach (StoredRecord record in stored.Commands)
+            {
+                log.AddEntryWithArgs((ChangeLog.ChangeKind)record.Operation, record.Args);
+            }
             device.SetChangeLog(log);
             device.SetScanGeneration(stored.ScanGeneration);
 
@@ -348,7 +351,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             }
 
             // Args are the stored form of a record; records made in memory carry them already.
-            stored.Commands.AddRange(device.GetChangeLog().Commands);
+            foreach (ChangeLog.ChangeRecord record in device.GetChangeLog().Commands)
+            {
+                stored.Commands.Add(new StoredRecord { Operation = (int)record.Operation, Args = record.Args });
+            }
             stored.ScanGeneration = device.GetScanGeneration();
             foreach (EcDevice.ConfigurationStore.StoreEntry entry in device.GetConfigurationStore().GetEntries())
             {
@@ -438,12 +444,20 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             public byte[] Data { get; set; }
         }
 
+        /// <summary>A change record in its stored form: the kind and the serialized values</summary>
+        public class StoredRecord
+        {
+            public int Operation { get; set; }
+
+            public string[] Args { get; set; }
+        }
+
         /// <summary>The stored form of a device</summary>
         public class Device
         {
             public Device()
             {
-                this.Commands = new List<ChangeLog.ChangeRecord>();
+                this.Commands = new List<StoredRecord>();
                 this.Store = new List<StoredData>();
                 this.CustomProperties = new List<KeyValue<uint, List<KeyValue<string, string>>>>();
             }
@@ -458,7 +472,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
             public int ScanGeneration { get; set; }
 
-            public List<ChangeLog.ChangeRecord> Commands { get; set; }
+            public List<StoredRecord> Commands { get; set; }
 
             public List<StoredData> Store { get; set; }
 

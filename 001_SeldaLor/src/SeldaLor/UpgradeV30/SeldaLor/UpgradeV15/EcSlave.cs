@@ -1014,7 +1014,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                     targetDevice.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code119, new object[] { newSlaveId, parentSlave.Address, (UInt32)parentPort });
                 }
 
-                slave.CustomProperties.SerializeToXml(newSlaveId, targetDevice.GetEniDocument().GetCustomPropertyStore());
+                slave.CustomProperties.SerializeToXml(newSlaveId, targetDevice.GetEniDocument().GetGeneralProperties());
 
                 // When inserting, dependencies are updated only after the last child; when
                 // appending, after every child, since later children may need the earlier ones
@@ -1044,7 +1044,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             // before the commit.
             EcDevice.ConfigurationStore.CleanUnusedEntries(targetDevice);
             
-            DeviceCommitter.Commit(targetDevice);
+            DeviceCommitter.RemoveUnreferencedPdoPairs(targetDevice);
             return true;
         }
 

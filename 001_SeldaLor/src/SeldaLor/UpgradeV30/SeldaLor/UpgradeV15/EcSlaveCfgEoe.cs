@@ -108,7 +108,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             settings.DnsServerIpAddress = m_slave.GetEniSlave().EoeData.Settings.DnsServerIpAddress == null ? "" : m_slave.GetEniSlave().EoeData.Settings.DnsServerIpAddress.ToString();
             // Only for automatic MAC addresses: the ENI address is passed on together with the
             // slave address.
-            if (!settings.UserdefinedMacAddress) TransitionKind.SetMacAddress(m_slave.Address, settings.MacAddress);
+            if (!settings.UserdefinedMacAddress) TransitionKind.Encode(m_slave.Address, settings.MacAddress);
 
             // A new list replaces the old commands on every Read, so repeated reads do not
             // duplicate entries.

@@ -881,7 +881,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                     }
                 }
                 else
-                    slave.Device.Logs().Error(SeldaLorCode.EErrNoEsiModuleFoundInCache, new object[]{slave.Address, pair.Value});
+                    slave.Device.GetDeviceSource().OnCallback(SeldaLorCode.EErrNoEsiModuleFoundInCache, new object[]{slave.Address, pair.Value});
             }
             // This is the single refresh for the whole batch, since ClearAllSlots, ApplySlot and
             // SetCustomModuleName were all called with dependency updates skipped.

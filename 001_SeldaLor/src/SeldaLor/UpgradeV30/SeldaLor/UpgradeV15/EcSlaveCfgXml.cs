@@ -66,7 +66,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             get
             {
                 // This property is false when D() returns null, instead of throwing.
-                return this._slave.GetEniSlave().D() != null && this._slave.GetEniSlave().D().IsModeActive;
+                return this._slave.GetEniSlave().GetXmlSlaveSource() != null && this._slave.GetEniSlave().GetXmlSlaveSource().IsModeActive;
             }
         }
 
@@ -77,7 +77,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             {
                 return false;
             }
-            return this._slave.GetEniSlave().D().HasFlag(bitmask);
+            return this._slave.GetEniSlave().GetXmlSlaveSource().HasFlag(bitmask);
         }
 
         public XmlSlotMod SlotModData
@@ -116,8 +116,8 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             this._filterData = new EcSlaveCfgXml.XmlFilter();
             this._entries = new List<Entry>();
             // IsSupported and TabName are taken once at construction. Read does not refresh them.
-            this.IsSupported = this._slave.GetEniSlave().D().IsConfigured;
-            this._tabName = this._slave.GetEniSlave().D().SourceName;
+            this.IsSupported = this._slave.GetEniSlave().GetXmlSlaveSource().IsConfigured;
+            this._tabName = this._slave.GetEniSlave().GetXmlSlaveSource().SourceName;
         }
 
         /// <summary>
@@ -140,7 +140,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         /// </summary>
         internal List<EcEniSlaveCoe.OdDataType> GetOdDataTypes()
         {
-            return this._slave.GetEniSlave().D().GetOdDataTypes();
+            return this._slave.GetEniSlave().GetXmlSlaveSource().GetOdDataTypes();
         }
 
         /// <summary>
@@ -150,12 +150,12 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         {
             // When Reload fails, Read returns false before building anything, so the entries,
             // filters, slots and modules from the previous successful Read stay in place.
-            if (!this._slave.GetEniSlave().D().Reload())
+            if (!this._slave.GetEniSlave().GetXmlSlaveSource().Reload())
             {
                 return false;
             }
             List<Entry> entries = new List<Entry>();
-            foreach (SlaveConfiguration2.PdoConfig coeInfo in this._slave.GetEniSlave().D().PdoConfigs)
+            foreach (SlaveConfiguration2.PdoConfig coeInfo in this._slave.GetEniSlave().GetXmlSlaveSource().PdoConfigs)
             {
                 var coeEntry = new Entry();
                 {
@@ -190,7 +190,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             // The filter tree is copied to a fixed depth of four levels (top, child, grandchild,
             // nested). Groups below the fourth level are not read. Settings are taken from the
             // second level down, never from top-level groups.
-            foreach (SlaveConfiguration2.ProcessDataGroup nextFilter in this._slave.GetEniSlave().D().ProcessDataLayout.A())
+            foreach (SlaveConfiguration2.ProcessDataGroup nextFilter in this._slave.GetEniSlave().GetXmlSlaveSource().ProcessDataLayout.Inputs)
             {
                 var filter = new Filter();
                 {
@@ -319,7 +319,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             // the layout and are not linked to each other.
             this.FilterData.FilterCollection = filterCollection;
             List<Filter> noParentCollection = new List<Filter>();
-            foreach (SlaveConfiguration2.ProcessDataGroup containerFilterSetting3 in this._slave.GetEniSlave().D().ProcessDataLayout.a())
+            foreach (SlaveConfiguration2.ProcessDataGroup containerFilterSetting3 in this._slave.GetEniSlave().GetXmlSlaveSource().ProcessDataLayout.Outputs)
             {
                 var level0Filter = new Filter();
                 level0Filter.Id = containerFilterSetting3.Index;
@@ -391,7 +391,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             }
             this.FilterData.NoParentCollection = noParentCollection;
             List<Module> modules = new List<Module>();
-            foreach (SlaveConfiguration2.CoeProfile moduleDescription in this._slave.GetEniSlave().D().CoeDictionary.a())
+            foreach (SlaveConfiguration2.CoeProfile moduleDescription in this._slave.GetEniSlave().GetXmlSlaveSource().CoeDictionary.Profiles)
             {
                 var module = new Module();
                 {
@@ -417,7 +417,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             this.SlotModData.Modules = modules.AsReadOnly();
             List<Slot> slots = new List<Slot>();
             // Slots keep their source object so the pairing step can match them by reference.
-            foreach (SlaveConfiguration2.CoeObject nextSlot in this._slave.GetEniSlave().D().CoeDictionary.A())
+            foreach (SlaveConfiguration2.CoeObject nextSlot in this._slave.GetEniSlave().GetXmlSlaveSource().CoeDictionary.Objects)
             {
                 var newSlot = new Slot();
                 {
@@ -433,7 +433,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             // A slot is paired with a module entry only when both hold the very same source
             // objects (reference equality through GetSource) as one pair from the description.
             // Pairs whose slot or property has no match are left out.
-            using (Dictionary<SlaveConfiguration2.CoeObject, SlaveConfiguration2.CoeProperty>.Enumerator pairEnumerator = this._slave.GetEniSlave().D().CoeDictionary.B().GetEnumerator())
+            using (Dictionary<SlaveConfiguration2.CoeObject, SlaveConfiguration2.CoeProperty>.Enumerator pairEnumerator = this._slave.GetEniSlave().GetXmlSlaveSource().CoeDictionary.ObjectValues.GetEnumerator())
             {
                 while (pairEnumerator.MoveNext())
                 {

@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace EcView.Dialogs
+{
+    /// <summary>
+    /// The window of EditEsiFilesDialogViewModel (WindowViewModelMappings).
+    /// </summary>
+    public partial class EditEsiFilesDialog : Window
+    {
+        public EditEsiFilesDialog()
+        {
+            InitializeComponent();
+        }
+    }
+}

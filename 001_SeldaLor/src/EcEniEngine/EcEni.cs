@@ -333,6 +333,29 @@ namespace EcEniEngine
             return esiSlave;
         }
 
+        /// <summary>
+        /// Like CreateEsiSlave(vendorId, productCode, revisionNo); a cached ESI slave created
+        /// from the ESI cache device deviceId is preferred (devices of one identity in one file).
+        /// With forTryOnly the cached slave itself is returned instead of a copy.
+        /// </summary>
+        public EcEniSlave CreateEsiSlave(uint vendorId, uint productCode, uint? revisionNo, int? deviceId, bool forTryOnly)
+        {
+            var esiSlave = deviceId == null ? null : EsiSlaveCache.FindEsiSlaveByDeviceId(deviceId.Value, forTryOnly);
+            if (esiSlave != null)
+            {
+                return esiSlave;
+            }
+
+            esiSlave = FindEsiSlave(vendorId, productCode, revisionNo, forTryOnly);
+            if (esiSlave == null)
+            {
+                esiSlave = CreateDummySlave(vendorId, productCode, revisionNo);
+                EsiSlaveCache.Add(esiSlave);
+            }
+
+            return esiSlave;
+        }
+
         // create a dummy esi file because no esi file can be found 
         public EcEniSlave CreateDummySlave(uint vendorId, uint productCode, uint? revisionNo)
         {
@@ -340,8 +363,8 @@ namespace EcEniEngine
             // data or file name.
             var esiSlave = new EcEniSlave(Device);
             esiSlave.GetSlaveContext().File.Id = vendorId;
-            esiSlave.GetSlaveContext().EsiInfo.ProductCode = productCode;
-            esiSlave.GetSlaveContext().EsiInfo.RevisionNo = revisionNo;
+            esiSlave.GetSlaveContext().EsiInfo.Index = productCode;
+            esiSlave.GetSlaveContext().EsiInfo.Limit = revisionNo;
 
             return esiSlave;
         }
@@ -948,6 +971,20 @@ namespace EcEniEngine
 
                 // An invalid slave is still returned but is not cached, so the next lookup tries
                 // the database again.
+                return forTryOnly ? esiSlave : _device.CopySlave(esiSlave);
+            }
+
+            /// <summary>
+            /// The cached ESI slave created from the ESI cache device deviceId (a copy unless
+            /// forTryOnly); null when none is cached.
+            /// </summary>
+            public EcEniSlave FindEsiSlaveByDeviceId(int deviceId, bool forTryOnly = false)
+            {
+                var esiSlave = _slaveCache.FirstOrDefault(d => d.UniqueId == 0 && d.DeviceId == deviceId);
+                if (esiSlave == null)
+                {
+                    return null;
+                }
                 return forTryOnly ? esiSlave : _device.CopySlave(esiSlave);
             }
 

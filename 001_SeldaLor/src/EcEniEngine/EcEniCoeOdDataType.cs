@@ -59,7 +59,8 @@ namespace EcEniEngine
 		EBit15,
 		EBit16,
 		EUnknown,
-		EEnum
+		EEnum,
+		EPdoMapping
 	}
 
 	public enum EcEniCoeOdAccessFlags

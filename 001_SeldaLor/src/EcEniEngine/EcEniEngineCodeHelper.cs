@@ -10,6 +10,16 @@ namespace EcEniEngine
 	public static class EcEniEngineCodeHelper
 	{
 		/// <summary>
+		/// The log message of the code: the one of the same name; EUnknown for codes that have
+		/// none.
+		/// </summary>
+		public static EcResources.Logger.LogMsg GetLogMsg(this EcEniEngineCode input)
+		{
+			EcResources.Logger.LogMsg logMsg;
+			return System.Enum.TryParse(input.ToString(), out logMsg) ? logMsg : EcResources.Logger.LogMsg.EUnknown;
+		}
+
+		/// <summary>
 		/// This is an extension method, so it can be called as code.GetName() on any
 		/// EcEniEngineCode value. It always returns a string and never throws for an unmapped code.
 		/// </summary>

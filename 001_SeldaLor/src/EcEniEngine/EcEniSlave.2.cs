@@ -55,6 +55,12 @@ namespace EcEniEngine
 		}
 
 		/// <summary>
+		/// Id of the ESI cache device the slave was created from (it tells apart devices of one
+		/// identity in one file); null when it was not created from the cache.
+		/// </summary>
+		public int? DeviceId { get; internal set; }
+
+		/// <summary>
 		/// The slave as a description slave of its device's ESI device: identity and the device
 		/// profile (number, channel count) of its description; null without device.
 		/// </summary>

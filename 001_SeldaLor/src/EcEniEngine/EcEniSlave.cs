@@ -358,7 +358,7 @@ namespace EcEniEngine
 						break;
 					}
 				}
-				List<EsiSlaveInfo.EsiPortLabel> physicalPorts = slave.GetSlaveContext().EsiInfo.PhysicalPorts;
+				List<EsiSlaveInfo.EsiPortLabel> physicalPorts = slave.GetSlaveContext().EsiInfo.LayoutItems;
 				// Falls back to the short name when the description lists fewer labels than this
 				// rank.
 				if (physicalPorts != null && physicalPorts.Count > num)
@@ -989,7 +989,7 @@ namespace EcEniEngine
 		{
 			get
 			{
-				return this.GetSlaveContext().EsiInfo.Type;
+				return this.GetSlaveContext().EsiInfo.Title;
 			}
 		}
 
@@ -1064,7 +1064,7 @@ namespace EcEniEngine
 		{
 			get
 			{
-				return this.GetSlaveContext().EsiInfo.ProductCode;
+				return this.GetSlaveContext().EsiInfo.Index;
 			}
 		}
 
@@ -1072,7 +1072,7 @@ namespace EcEniEngine
 		{
 			get
 			{
-				uint? revisionNo = this.GetSlaveContext().EsiInfo.RevisionNo;
+				uint? revisionNo = this.GetSlaveContext().EsiInfo.Limit;
 				if (!revisionNo.HasValue)
 				{
 					return 0u;
@@ -1326,7 +1326,7 @@ namespace EcEniEngine
 
 		public override string ToString()
 		{
-			return this.GetSlaveContext().EsiInfo.Type + " (0x" + this.GetSlaveContext().Config.PhysAddress + ")";
+			return this.GetSlaveContext().EsiInfo.Title + " (0x" + this.GetSlaveContext().Config.PhysAddress + ")";
 		}
 
 		public void Init()
@@ -1346,7 +1346,7 @@ namespace EcEniEngine
 			if (this.GetSlaveContext().EsiInfo.IsModular)
 			{
 				this.Features.Add(EcEniSlave.EFeature.EMdp);
-				if (this.GetSlaveContext().EsiInfo.MdpMode == EsiSlaveInfo.EsiMdpMode.AnyWithAny)
+				if (this.GetSlaveContext().EsiInfo.Status == EsiSlaveInfo.EsiMdpMode.AnyWithAny)
 				{
 					this.Features.Add(EcEniSlave.EFeature.EMdpAnyWithAny);
 				}
@@ -1479,7 +1479,7 @@ namespace EcEniEngine
 			{
 				// The device already built above is discarded. The cache lookup can also give back
 				// a device without description data.
-				return EcEniSlave.CreateFromEsiCache(document, context.File.Id, context.EsiInfo.ProductCode, context.EsiInfo.RevisionNo.GetValueOrDefault(), false);
+				return EcEniSlave.CreateFromEsiCache(document, context.File.Id, context.EsiInfo.Index, context.EsiInfo.Limit.GetValueOrDefault(), false);
 			}
 			ecEniSlave.GetPortPhysicsString().Parse(context.EsiInfo.Physics);
 			ecEniSlave.GetSlaveContext().Update();
@@ -1541,14 +1541,14 @@ namespace EcEniEngine
 			// The path is built the same way as BuildFakeSlaveName, from the parent's vendor,
 			// product and revision, so IsEsiInfoValid is true for the copy even though no
 			// device-description file stands behind it.
-			file.Path = string.Format("{0}_{1}_{2:D}", parent.VendorId, parent.GetSlaveContext().EsiInfo.ProductCode, parent.GetSlaveContext().EsiInfo.RevisionNo.GetValueOrDefault());
+			file.Path = string.Format("{0}_{1}_{2:D}", parent.VendorId, parent.GetSlaveContext().EsiInfo.Index, parent.GetSlaveContext().EsiInfo.Limit.GetValueOrDefault());
 			ecEniSlave.GetSlaveContext().File.Name = "valvovia technologies GmbH";
 			ecEniSlave.GetSlaveContext().File.Id = 16724u;
-			ecEniSlave.GetSlaveContext().EsiInfo.ProductCode = 1180789605u;
+			ecEniSlave.GetSlaveContext().EsiInfo.Index = 1180789605u;
 			// The packed physics value becomes the revision number, so two fake copies with the
 			// same port layout get the same vendor, product and revision triple.
-			ecEniSlave.GetSlaveContext().EsiInfo.RevisionNo = new uint?(num2);
-			ecEniSlave.GetSlaveContext().EsiInfo.Type = parent.GetSlaveContext().EsiInfo.Type + "_fake";
+			ecEniSlave.GetSlaveContext().EsiInfo.Limit = new uint?(num2);
+			ecEniSlave.GetSlaveContext().EsiInfo.Title = parent.GetSlaveContext().EsiInfo.Title + "_fake";
 			ecEniSlave.GetSlaveContext().EsiInfo.Group = "valvovia_fake_slave";
 			ecEniSlave.GetSlaveContext().EsiInfo.Comment = parent.PortPhysics;
 			return ecEniSlave;
@@ -1559,24 +1559,40 @@ namespace EcEniEngine
 			return string.Format("{0}_{1}_{2:D}", vendorId, productCode, revisionNo.GetValueOrDefault());
 		}
 
+		/// <summary>
+		/// The device part (deviceIdx-th device) of a description file as read through the
+		/// document's ESI manager; null when the file or device cannot be read.
+		/// </summary>
+		private static Category2 ReadDeviceCategory(ConfigHandle document, string path, uint deviceIdx)
+		{
+			EcEniDevice device = EcEniDevice.FromDocument(document);
+			if (device == null || device.AppInstance == null || device.AppInstance.EsiManager == null || string.IsNullOrEmpty(path))
+			{
+				return null;
+			}
+			EsiFileContent content = device.AppInstance.EsiManager.ReadEsiFile(path, deviceIdx);
+			return content != null ? content.ToCategory() : null;
+		}
+
 		internal static EcEniSlave CreateFromEsiCache(ConfigHandle document, uint vendorId, uint productCode, uint revisionNo, bool isFakeSlave = false)
 		{
 			EcEniSlave ecEniSlave = new EcEniSlave(document, null, null);
 			bool flag = false;
 			// A cache miss keeps the requested ids so the device still reports them, but it gets
 			// no physics, no icon and no init.
-			EcEsiCacheDb.DeviceRow deviceRow = CoreRecord.GetEsiCache(document.Master.Services).FindDevice(vendorId, productCode, revisionNo);
+			EcEsiCacheDb.DeviceRow deviceRow = EcEsiCache.GetInstance().FindDevice(vendorId, productCode, revisionNo);
 			if (deviceRow != null)
 			{
 				FileEntry file = ecEniSlave.GetSlaveContext().File;
-				file.Path = CoreRecord.GetEsiCache(document.Master.Services).GetFileName(deviceRow.FileId);
+				file.Path = deviceRow.FileRow != null ? deviceRow.FileRow.FileName : null;
 				ecEniSlave.GetPortPhysicsString().SetFromString(deviceRow.Physics);
-				file.Kind = CoreRecord.GetEsiCache(document.Master.Services).GetDevice(file.Path, deviceRow.DeviceIdx);
-				if (file.Kind != null && file.Kind.General != null)
+				file.Kind = EcEniSlave.ReadDeviceCategory(document, file.Path, deviceRow.DeviceIdx);
+				if (file.Kind != null && file.Kind.Navigator != null)
 				{
 					flag = true;
 				}
 				EcEsiCacheDb.VendorRow vendorRow = deviceRow.VendorRow;
+				ecEniSlave.DeviceId = deviceRow.DeviceId;
 				file.Id = deviceRow.VendorId;
 				file.Name = vendorRow.VendorName;
 				// Icon lookup falls back from device to group to vendor image; an image id of 0 or
@@ -1597,8 +1613,8 @@ namespace EcEniEngine
 			else
 			{
 				ecEniSlave.GetSlaveContext().File.Id = vendorId;
-				ecEniSlave.GetSlaveContext().EsiInfo.ProductCode = productCode;
-				ecEniSlave.GetSlaveContext().EsiInfo.RevisionNo = new uint?(revisionNo);
+				ecEniSlave.GetSlaveContext().EsiInfo.Index = productCode;
+				ecEniSlave.GetSlaveContext().EsiInfo.Limit = new uint?(revisionNo);
 			}
 			// The next free address is taken whether or not the lookup succeeded.
 			ecEniSlave.GetSlaveContext().Config.PhysAddress = document.NextAddress;
@@ -1935,7 +1951,7 @@ namespace EcEniEngine
 		{
 			// Lookup matches vendor, product and revision exactly; a null revision matches only
 			// rows with a null revision.
-			EcEsiCacheDb.DeviceRow deviceRow = CoreRecord.GetEsiCache(this.GetEniDocument().Master.Services).Database.Device.Cast<EcEsiCacheDb.DeviceRow>().Where((EcEsiCacheDb.DeviceRow row) => row.VendorId == this.GetSlaveContext().File.Id && row.ProductCode == this.GetSlaveContext().EsiInfo.ProductCode && row.RevisionNo == this.GetSlaveContext().EsiInfo.RevisionNo).FirstOrDefault<EcEsiCacheDb.DeviceRow>();
+			EcEsiCacheDb.DeviceRow deviceRow = (EcEsiCache.GetInstance().GetCacheDb() != null ? EcEsiCache.GetInstance().GetCacheDb().Device : new List<EcEsiCacheDb.DeviceRow>()).Cast<EcEsiCacheDb.DeviceRow>().Where((EcEsiCacheDb.DeviceRow row) => row.VendorId == this.GetSlaveContext().File.Id && row.ProductCode == this.GetSlaveContext().EsiInfo.Index && row.RevisionNo == this.GetSlaveContext().EsiInfo.Limit).FirstOrDefault<EcEsiCacheDb.DeviceRow>();
 			if (deviceRow != null)
 			{
 				bool flag = false;
@@ -1947,8 +1963,8 @@ namespace EcEniEngine
 					this.GetSlaveContext().File.Path = deviceRow.FileRow.FileName;
 				}
 				FileEntry file = this.GetSlaveContext().File;
-				file.Kind = CoreRecord.GetEsiCache(this.GetEniDocument().Master.Services).GetDevice(file.Path, deviceRow.DeviceIdx);
-				if (file.Kind != null && file.Kind.General != null)
+				file.Kind = EcEniSlave.ReadDeviceCategory(this.GetEniDocument(), file.Path, deviceRow.DeviceIdx);
+				if (file.Kind != null && file.Kind.Navigator != null)
 				{
 					this.GetSlaveContext().ApplySelection(this.GetEniDocument().Options.SelectionMode, true);
 					if (flag)

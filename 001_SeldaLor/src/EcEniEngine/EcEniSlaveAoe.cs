@@ -191,12 +191,12 @@ namespace EcEniEngine
             EcEniSlaveAoe aoe = new EcEniSlaveAoe(slave);
             // When the description has no mailbox or no AoE entry, the object is still returned
             // but the slave does not get the AoE feature.
-            if (null == slave.GetSlaveContext().GetDescription().GetMailbox()) {
+            if (null == slave.GetSlaveContext().EsiInfo.Header) {
                 //
                 // Interface not possible
                 return (aoe);
             }
-            if (null == slave.GetSlaveContext().GetDescription().GetMailbox().GetAoe()) {
+            if (null == slave.GetSlaveContext().EsiInfo.Header.GetAoe()) {
                 //
                 // Not supported
                 return (aoe);
@@ -220,9 +220,9 @@ namespace EcEniEngine
         {
             // When the configuration has no init command list, InitCmds keeps its previous
             // contents instead of being emptied.
-            if (null != mySlave.GetSlaveContext().GetConfiguration().GetMailbox().GetAoe().GetInitCmds()) {
+            if (null != mySlave.GetSlaveContext().Configuration.GetMailbox().GetAoe().GetInitCmds()) {
                 List<InitCmd> initCmds = new List<InitCmd>();
-                foreach (AoeCommandWrapper co in mySlave.GetSlaveContext().GetConfiguration().GetMailbox().GetAoe().GetInitCmds()) {
+                foreach (AoeCommandWrapper co in mySlave.GetSlaveContext().Configuration.GetMailbox().GetAoe().GetInitCmds()) {
                     // Wrappers without a command are skipped, so InitCmds can hold fewer entries
                     // than the backend list.
                     if (null != co.GetCommand()) {
@@ -245,12 +245,12 @@ namespace EcEniEngine
                 }
                 InitCmds = initCmds.AsReadOnly();
             }
-            Settings.NetId = mySlave.GetSlaveContext().GetConfiguration().GetMailbox().GetAoe().GetNetId();
-            Settings.UserdefinedNetId = mySlave.GetSlaveContext().GetConfiguration().GetMailbox().GetAoe().IsUserDefinedNetId();
+            Settings.NetId = mySlave.GetSlaveContext().Configuration.GetMailbox().GetAoe().GetNetId();
+            Settings.UserdefinedNetId = mySlave.GetSlaveContext().Configuration.GetMailbox().GetAoe().IsUserDefinedNetId();
             if (!Settings.UserdefinedNetId) {
                 // When the net ID is not user defined, the stored value from the configuration is
                 // replaced by the device ID of the description, parsed from its hex string form.
-                Settings.NetId = EcXmlUtility.ParseHexBinary(mySlave.GetSlaveContext().GetDescription().GetInfo().GetEtherCat().GetSlaveDeviceId());
+                Settings.NetId = EcXmlUtility.ParseHexBinary(mySlave.GetSlaveContext().EsiInfo.GetInfo().GetEtherCat().GetSlaveDeviceId());
             }
         }
 
@@ -261,8 +261,8 @@ namespace EcEniEngine
         {
             // A net ID is stored only when it is user defined; otherwise null is written so that
             // Read falls back to the device ID.
-            mySlave.GetSlaveContext().GetConfiguration().GetMailbox().GetAoe().SetNetId(aoe.UserdefinedNetId ? aoe.NetId : null);
-            mySlave.GetSlaveContext().GetConfiguration().GetMailbox().GetAoe().SetUserDefinedNetId(aoe.UserdefinedNetId);
+            mySlave.GetSlaveContext().Configuration.GetMailbox().GetAoe().SetNetId(aoe.UserdefinedNetId ? aoe.NetId : null);
+            mySlave.GetSlaveContext().Configuration.GetMailbox().GetAoe().SetUserDefinedNetId(aoe.UserdefinedNetId);
             // Every change to the backend reports an identification change on the document so that
             // dependants can update.
             mySlave.GetEniDocument().IdentificationChanged();
@@ -287,7 +287,7 @@ namespace EcEniEngine
             // Commands are added to the description's AoE list, while Read fills InitCmds from the
             // configuration's AoE list; InitCmds is not refreshed here, so the caller has to read
             // again to see the new command.
-            List<AoeCommand> initCmds = mySlave.GetSlaveContext().GetDescription().GetMailbox().GetAoe().GetInitCmds();
+            List<AoeCommand> initCmds = mySlave.GetSlaveContext().EsiInfo.Header.GetAoe().GetInitCmds();
             if (null == initCmds) {
                 return (false);
             }
@@ -349,7 +349,7 @@ namespace EcEniEngine
         /// </returns>
         public bool CanMoveInitCmd(InitCmd initCmd, int step)
         {
-            List<AoeCommand> initCmds = mySlave.GetSlaveContext().GetDescription().GetMailbox().GetAoe().GetInitCmds();
+            List<AoeCommand> initCmds = mySlave.GetSlaveContext().EsiInfo.Header.GetAoe().GetInitCmds();
             if (null == initCmds) {
                 return (false);
             }
@@ -392,7 +392,7 @@ namespace EcEniEngine
         /// </returns>
         public bool MoveInitCmd(InitCmd initCmd, int step)
         {
-            List<AoeCommand> initCmds = mySlave.GetSlaveContext().GetDescription().GetMailbox().GetAoe().GetInitCmds();
+            List<AoeCommand> initCmds = mySlave.GetSlaveContext().EsiInfo.Header.GetAoe().GetInitCmds();
             if (null == initCmds) {
                 return (false);
             }
@@ -439,7 +439,7 @@ namespace EcEniEngine
             }
             // Removal is by reference, so it only succeeds for the very AoeCommand object that is
             // still in the description's list.
-            if (mySlave.GetSlaveContext().GetDescription().GetMailbox().GetAoe().GetInitCmds().Remove(remInitCmd)) {
+            if (mySlave.GetSlaveContext().EsiInfo.Header.GetAoe().GetInitCmds().Remove(remInitCmd)) {
                 mySlave.GetEniDocument().IdentificationChanged();
                 return (true);
             }
@@ -459,7 +459,7 @@ namespace EcEniEngine
         /// </returns>
         public bool IsGeneratedOnlyInitCmd(InitCmd initCmd)
         {
-            List<AoeCommand> initCmds = mySlave.GetSlaveContext().GetDescription().GetMailbox().GetAoe().GetInitCmds();
+            List<AoeCommand> initCmds = mySlave.GetSlaveContext().EsiInfo.Header.GetAoe().GetInitCmds();
             if (null == initCmds) {
                 return (false);
             }

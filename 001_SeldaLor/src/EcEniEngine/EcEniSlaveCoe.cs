@@ -55,11 +55,11 @@ namespace EcEniEngine
             get
             {
                 // Without CoE device info the slave has no profile, and ENone is returned.
-                if (Slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo() != null)
+                if (Slave.GetSlaveContext().EsiInfo.FirstNode != null)
                 {
                     // Only two profile types map to a profile number. Every other value, like a
                     // missing device info, gives ENone.
-                    switch (Slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo().GetProfileType())
+                    switch (Slave.GetSlaveContext().EsiInfo.FirstNode.Mode)
                     {
                         case Direction.Second: // CANopen
                             return EProfileNo.ECia402;
@@ -85,9 +85,9 @@ namespace EcEniEngine
             get
             {
                 // Null means there is no CoE device info. It does not mean a count of zero.
-                if (Slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo() != null)
+                if (Slave.GetSlaveContext().EsiInfo.FirstNode != null)
                 {
-                    return Slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo().GetChannelCount();
+                    return Slave.GetSlaveContext().EsiInfo.FirstNode.Code;
                 }
                 else
                 {
@@ -133,56 +133,56 @@ namespace EcEniEngine
             // feature flags on the slave differ.
             EcEniSlaveCoe coe = new EcEniSlaveCoe(slave);
             // check whether mailbox support is present at all
-            if (slave.GetSlaveContext().GetDeviceDescription().GetMailbox() == null)
+            if (slave.GetSlaveContext().EsiInfo.Header == null)
             {
                 return coe;
             }
 
             // mark slave as mailbox supporting
             slave.Features.Add(EcEniSlave.EFeature.EMailBox);
-            if (slave.GetSlaveContext().GetDeviceDescription().GetMailbox().HasMailboxState())
+            if (slave.GetSlaveContext().EsiInfo.Header.HasMailboxState())
             {
                 slave.Features.Add(EcEniSlave.EFeature.EMailBoxState);
             }
 
             // A mailbox without CoE gets the mailbox flags but no CoE flags.
-            if (slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe() == null)
+            if (slave.GetSlaveContext().EsiInfo.Header.Coe == null)
             {
                 return coe;
             }
 
             // mark slave as CoE supporting
             slave.Features.Add(EcEniSlave.EFeature.ECoe);
-            if (slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().SupportsSdoInfo())
+            if (slave.GetSlaveContext().EsiInfo.Header.Coe.SupportsSdoInfo())
             {
                 slave.Features.Add(EcEniSlave.EFeature.ECoeSdoInfo);
             }
-            if (slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().SupportsPdoUpload())
+            if (slave.GetSlaveContext().EsiInfo.Header.Coe.SupportsPdoUpload())
             {
                 slave.Features.Add(EcEniSlave.EFeature.ECoePdoUpload);
             }
-            if (slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().SupportsPdoAssign())
+            if (slave.GetSlaveContext().EsiInfo.Header.Coe.SupportsPdoAssign())
             {
                 slave.Features.Add(EcEniSlave.EFeature.ECoePdoAssign);
             }
-            if (slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().SupportsPdoConfig())
+            if (slave.GetSlaveContext().EsiInfo.Header.Coe.SupportsPdoConfig())
             {
                 slave.Features.Add(EcEniSlave.EFeature.ECoePdoConfig);
             }
-            if (slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().SupportsCompleteAccess())
+            if (slave.GetSlaveContext().EsiInfo.Header.Coe.SupportsCompleteAccess())
             {
                 slave.Features.Add(EcEniSlave.EFeature.ECoeCompleteAccess); 
             }
-            if (slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().SupportsDiagHistory())
+            if (slave.GetSlaveContext().EsiInfo.Header.Coe.SupportsDiagHistory())
             {
                 slave.Features.Add(EcEniSlave.EFeature.ECoeDiagHistory);
             }
             // read the od data as well
-            if (slave.GetSlaveContext().GetDeviceDescription().IsOverrideProfileUsed())
+            if (slave.GetSlaveContext().EsiInfo.IsOverrideProfileUsed())
             {
                 // always use profile dictionary
-                if (slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo() != null 
-                    && slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo().GetDictionary() != null)
+                if (slave.GetSlaveContext().EsiInfo.FirstNode != null 
+                    && slave.GetSlaveContext().EsiInfo.FirstNode.Body != null)
                 {
                     slave.Features.Add(EcEniSlave.EFeature.ECoeOfflineOd);
                 }
@@ -190,9 +190,9 @@ namespace EcEniEngine
             else
             {
                 // always use device dictionary (if available)
-                if (slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo() != null 
-                    && slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo().GetDictionary() != null 
-                    && slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo().GetDictionary().Objects().Count > 0)
+                if (slave.GetSlaveContext().EsiInfo.FirstNode != null 
+                    && slave.GetSlaveContext().EsiInfo.FirstNode.Body != null 
+                    && slave.GetSlaveContext().EsiInfo.FirstNode.Body.Objects.Count > 0)
                 {
                     slave.Features.Add(EcEniSlave.EFeature.ECoeOfflineOd);
                 }
@@ -311,10 +311,10 @@ namespace EcEniEngine
 
             // The diagnosis texts are replaced only when the device provides them. Otherwise the
             // previous table is kept.
-            if ((Slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo() != null) && (Slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo().GetDiagMessages() != null))
+            if ((Slave.GetSlaveContext().EsiInfo.FirstNode != null) && (Slave.GetSlaveContext().EsiInfo.FirstNode.Entries != null))
             {
                 // The dictionary is taken as returned, not copied.
-                DiagMessages = Slave.GetSlaveContext().GetDeviceDescription().GetCoeDeviceInfo().GetDiagMessages();
+                DiagMessages = Slave.GetSlaveContext().EsiInfo.FirstNode.Entries;
             }
 
             // This drops the cached OD entries so that OdEntries reflects the data just read.
@@ -327,11 +327,11 @@ namespace EcEniEngine
         /// </summary>
         internal DictionaryDefinition GetOdDictionary()
         {
-            if (Slave.GetSlaveContext().GetCommandQueue().GetCoeDeviceInfo() == null)
+            if (Slave.GetSlaveContext().Configuration.GetCoeDeviceInfo() == null)
             {
                 return null;
             }
-            return Slave.GetSlaveContext().GetCommandQueue().GetCoeDeviceInfo().GetDictionary();
+            return Slave.GetSlaveContext().Configuration.GetCoeDeviceInfo().Body;
         }
 
 
@@ -340,9 +340,9 @@ namespace EcEniEngine
             List<CoeOdEntry> coeOdEntries = new List<CoeOdEntry>();
             // An empty list is returned when there is no device info, no dictionary, or a
             // dictionary without objects. It is never null.
-            if ((Slave.GetSlaveContext().GetCommandQueue().GetCoeDeviceInfo() != null)
-                && (Slave.GetSlaveContext().GetCommandQueue().GetCoeDeviceInfo().GetDictionary() != null)
-                && (Slave.GetSlaveContext().GetCommandQueue().GetCoeDeviceInfo().GetDictionary().Objects().Count > 0))
+            if ((Slave.GetSlaveContext().Configuration.GetCoeDeviceInfo() != null)
+                && (Slave.GetSlaveContext().Configuration.GetCoeDeviceInfo().Body != null)
+                && (Slave.GetSlaveContext().Configuration.GetCoeDeviceInfo().Body.Objects.Count > 0))
             {
                 OdReader coeOdMngr = new OdReader(Slave);
                 EcInfoOd infoOd = Slave.GetInfoOd();
@@ -487,6 +487,22 @@ namespace EcEniEngine
             return od;
         }
 
+        /// <summary>
+        /// The constants of an enum data type of the slave's description as "value = name" texts;
+        /// null when the description has no such enum type.
+        /// </summary>
+        public static string[] CoeGetEnumConstants(EcEniSlave slave, string datatype)
+        {
+            EcInfoOd od = slave == null ? null : slave.GetInfoOd();
+            EcInfoOdDataType dataType;
+            if (od == null || string.IsNullOrEmpty(datatype) || !od.DataTypes.TryGetValue(datatype, out dataType))
+            {
+                return null;
+            }
+            EcInfoOdDataTypeEnum enumType = dataType as EcInfoOdDataTypeEnum;
+            return enumType == null ? null : enumType.Constants.Select(c => string.Format("{0} = {1}", c.Enum, c.Text)).ToArray();
+        }
+
         private static string AddSimpleDataType(EcInfoOd od, CoeOdSubEntry sub)
         {
             string name = sub.TypeAsString;
@@ -622,7 +638,7 @@ namespace EcEniEngine
         {
             // New commands go into the mailbox CoE list of the device description. The duplicate
             // check below reads the slave definition's list instead.
-            List<CoeCommand> infoCommands = Slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().GetInitCmds();
+            List<CoeCommand> infoCommands = Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands;
             if (infoCommands == null)
             {
                 // A missing command list is reported as failure, not as an exception.
@@ -705,7 +721,7 @@ namespace EcEniEngine
         /// <returns>true, if the InitCmd can be moved by the given step</returns>
         public bool CanMoveInitCmd(InitCmd initCmd, int step)
         {
-            List<CoeCommand> infoCommands = Slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().GetInitCmds();
+            List<CoeCommand> infoCommands = Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands;
             if (infoCommands == null)
             {
                 return false; // our EcEni (XML version?) has a problem...
@@ -740,7 +756,7 @@ namespace EcEniEngine
         public bool MoveInitCmds(IEnumerable<InitCmd> initCmds)
         {
             // The order of initCmds becomes the new order of the list.
-            List<CoeCommand> originalInfoCmds = Slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().GetInitCmds();
+            List<CoeCommand> originalInfoCmds = Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands;
             List<CoeCommand> cmdsToBeMoved = new List<CoeCommand>();
             foreach (InitCmd initCmd in initCmds)
             {
@@ -755,10 +771,10 @@ namespace EcEniEngine
             }
 
             // Commands that were not matched are not added back, so they leave the list.
-            Slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().GetInitCmds().Clear();
+            Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Clear();
             foreach (CoeCommand cmd in cmdsToBeMoved)
             {
-                Slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().GetInitCmds().Add(cmd);
+                Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Add(cmd);
             }
             // Called after the list is rebuilt so the slave context picks up the new order.
             Slave.GetSlaveContext().UpdateInitCmds();
@@ -776,7 +792,7 @@ namespace EcEniEngine
         /// <returns>true, if MoveInitCmd succeeds</returns>
         public bool MoveInitCmd(InitCmd initCmd, int step)
         {
-            List<CoeCommand> infoCommands = Slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().GetInitCmds();
+            List<CoeCommand> infoCommands = Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands;
             if (infoCommands == null)
             {
                 return false; // our EcEni (XML version?) has a problem...
@@ -823,7 +839,7 @@ namespace EcEniEngine
         public uint RemoveNonFixedInitCmds()
         {
             // Without a command queue nothing is removed, and 0 is returned.
-            CommandQueue cw = Slave.GetSlaveContext().GetCommandQueue();
+            CommandQueue cw = Slave.GetSlaveContext().Configuration;
             if (cw == null)
             {
                 return 0;
@@ -847,7 +863,7 @@ namespace EcEniEngine
         public bool RemoveInitCmd(InitCmd initCmd)
         {
             CoeCommand infoCmd = initCmd.GetInfoCommand();
-            CommandQueue cw = Slave.GetSlaveContext().GetCommandQueue();
+            CommandQueue cw = Slave.GetSlaveContext().Configuration;
             if (cw == null)
             {
                 return false;
@@ -873,9 +889,9 @@ namespace EcEniEngine
         {
             // When MDP is supported and the SdoCfgMap storage is active, the generated-once list
             // of the queue decides. Otherwise the check is against the mailbox command list.
-            if (Slave.IsSupported(EcEniSlave.EFeature.EMdp) && Slave.GetSlaveContext().GetCommandQueue().IsStorageEnabled(CommandQueue.CoeStorageArea.SdoCfgMap))
+            if (Slave.IsSupported(EcEniSlave.EFeature.EMdp) && Slave.GetSlaveContext().Configuration.IsStorageEnabled(CommandQueue.CoeStorageArea.SdoCfgMap))
             {
-                List<CoeCommand> onlyOnceCmds = Slave.GetSlaveContext().GetCommandQueue().GetGeneratedOnlyOnceInitSdoCfgMapCmds();
+                List<CoeCommand> onlyOnceCmds = Slave.GetSlaveContext().Configuration.GetGeneratedOnlyOnceInitSdoCfgMapCmds();
                 if (onlyOnceCmds == null)
                 {
                     return false;
@@ -893,7 +909,7 @@ namespace EcEniEngine
             }
             else
             {
-                List<CoeCommand> infoCommands = Slave.GetSlaveContext().GetDeviceDescription().GetMailbox().GetCoe().GetInitCmds();
+                List<CoeCommand> infoCommands = Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands;
                 if (infoCommands == null)
                 {
                     return false;//invalid ENI
@@ -919,7 +935,7 @@ namespace EcEniEngine
 
             // The profile is read from the parent context's device description, not from the
             // slave's own.
-            CoeDeviceInfo cia402 = slave.GetSlaveContext().GetDeviceDescription().GetParentContext().GetDeviceDescription().GetCoeDeviceInfo();
+            CoeDeviceInfo cia402 = slave.GetSlaveContext().EsiInfo.GetParentContext().GetDeviceDescription().GetCoeDeviceInfo();
 
             if (cia402 == null || cia402.Mode != Direction.Second)
             {
@@ -958,7 +974,7 @@ namespace EcEniEngine
             }
 
             // take the data types from the device description
-            CoeDeviceInfo devInfo = slave.GetSlaveContext().GetCommandQueue().GetCoeDeviceInfo();
+            CoeDeviceInfo devInfo = slave.GetSlaveContext().Configuration.GetCoeDeviceInfo();
             // The device's own data types are used when there is at least one. Otherwise a fixed
             // default list is used.
             if ((devInfo != null) && (devInfo.Body != null) && (devInfo.Body.Layouts.Count > 0))

@@ -68,19 +68,19 @@ namespace EcEniEngine
             get
             {
                 // The value is recomputed on every access and is not cached.
-                ConfigHandle.CycleTimeCalculator calculator = new ConfigHandle.CycleTimeCalculator(mSlave.GetSlaveContext().C().c().A(), mSlave.GetSlaveContext().C().c().a());
+                ConfigHandle.CycleTimeCalculator calculator = new ConfigHandle.CycleTimeCalculator(mSlave.GetSlaveContext().Project.Master.BaseCycleTime, mSlave.GetSlaveContext().Project.Master.TimeBase);
 
                 // find the SubDevice
-                uint devAddr = mSlave.GetSlaveContext().C().A(mSlave.GetSlaveContext());
+                uint devAddr = mSlave.GetSlaveContext().Project.GetAddress(mSlave.GetSlaveContext());
 
                 // Per-device values are applied only when the device has a nonzero address and a
                 // matching record exists. Otherwise the calculator's base value is returned.
                 if (devAddr != 0)
                 {
-                    SlaveRecord record = mSlave.GetSlaveContext().C().c().G().FirstOrDefault(r => r.C().Equals(devAddr.ToString()));
+                    SlaveRecord record = mSlave.GetSlaveContext().Project.Master.SlaveRecords.FirstOrDefault(r => r.Key.Equals(devAddr.ToString()));
                     if (record != null)
                     {
-                        calculator.A(record.a(), record.B());
+                        calculator.Set(record.CycleTime, record.Scale);
                     }
                 }
 
@@ -119,14 +119,14 @@ namespace EcEniEngine
 
             // create an additional entry. Must be done explicitly, the engine makes sure that there is only one
             // entry with this particular name.
-            if (mSlave.GetSlaveContext().a().ag())
+            if (mSlave.GetSlaveContext().EsiInfo.HasScriptEntries)
             {
                 // The reserved user-defined entry is added only once. If it were duplicated,
                 // lookups by name would be ambiguous.
-                if (mSlave.GetSlaveContext().a().aC().Channels.FirstOrDefault(e => e.Label.Equals(AppStrings.ResourceStrings.Cn())) == null)
+                if (mSlave.GetSlaveContext().EsiInfo.Script.Channels.FirstOrDefault(e => e.Label.Equals(AppStrings.ResourceStrings.Cn())) == null)
                 {
-                    List<SyncTimingEntry> opmodes = mSlave.GetSlaveContext().a().aC().Channels;
-                    SyncTimingEntry entry = new SyncTimingEntry(mSlave.GetSlaveContext().a().aC());
+                    List<SyncTimingEntry> opmodes = mSlave.GetSlaveContext().EsiInfo.Script.Channels;
+                    SyncTimingEntry entry = new SyncTimingEntry(mSlave.GetSlaveContext().EsiInfo.Script);
                     entry.Label = AppStrings.ResourceStrings.Cn();
                     entry.Notes = AppStrings.ResourceStrings.pn();
 
@@ -148,13 +148,13 @@ namespace EcEniEngine
 
             EcEniSlaveDc dc = new EcEniSlaveDc(slave);
 
-            if (slave.GetSlaveContext().a().ag())
+            if (slave.GetSlaveContext().EsiInfo.HasScriptEntries)
             {
                 slave.Features.Add(EcEniSlave.EFeature.EDc);
             }
 
             // check if oversampling is used
-            if (slave.GetSlaveContext().a().aF())
+            if (slave.GetSlaveContext().EsiInfo.aF())
             {
                 slave.Features.Add(EcEniSlave.EFeature.EDcWithOversampling);
             }
@@ -170,7 +170,7 @@ namespace EcEniEngine
             List<OpModeEntry2> opModes = new List<OpModeEntry2>();
 
             // Entries are deduplicated by search key, and the first occurrence wins.
-            foreach (SyncTimingEntry opMode in mSlave.GetSlaveContext().a().aC().Channels)
+            foreach (SyncTimingEntry opMode in mSlave.GetSlaveContext().EsiInfo.Script.Channels)
             {
                 if (opModes.FirstOrDefault(e => e.SearchKey.Equals(opMode.DisplayLabel)) == null)
                 {
@@ -186,10 +186,10 @@ namespace EcEniEngine
 
             if (Settings2.OpMode == null)
             {
-                Settings2.OpMode = FromTimingEntry(mSlave.GetSlaveContext().a().aC().Selected);
+                Settings2.OpMode = FromTimingEntry(mSlave.GetSlaveContext().EsiInfo.Script.Selected);
             }
 
-            Settings2.DcActive = mSlave.GetSlaveContext().a().aC().IsEnabled;
+            Settings2.DcActive = mSlave.GetSlaveContext().EsiInfo.Script.IsEnabled;
             // Every mode is converted to us-based sync units against the current master cycle.
             OpModes = OpModes2.Select(CalculateOpMode).ToList().AsReadOnly();
 
@@ -217,13 +217,13 @@ namespace EcEniEngine
                 // Write the pre calculated OpMode
 
                 // Check if it really exists
-                SyncTimingEntry opMode = mSlave.GetSlaveContext().a().aC().Channels.FirstOrDefault(o => o.DisplayLabel.Equals(settings.OpMode.SearchKey));
+                SyncTimingEntry opMode = mSlave.GetSlaveContext().EsiInfo.Script.Channels.FirstOrDefault(o => o.DisplayLabel.Equals(settings.OpMode.SearchKey));
                 if (opMode == null)
                 {
                     return false;
                 }
 
-                mSlave.GetSlaveContext().a().aC().Selected = opMode;
+                mSlave.GetSlaveContext().EsiInfo.Script.Selected = opMode;
                 mSlave.GetEniDocument().n();
 
                 return true;
@@ -249,13 +249,13 @@ namespace EcEniEngine
                 // Write the pre calculated OpMode
 
                 // Check if it really exists
-                SyncTimingEntry opMode = mSlave.GetSlaveContext().a().aC().Channels.FirstOrDefault(o => o.DisplayLabel.Equals(settings.OpMode.SearchKey));
+                SyncTimingEntry opMode = mSlave.GetSlaveContext().EsiInfo.Script.Channels.FirstOrDefault(o => o.DisplayLabel.Equals(settings.OpMode.SearchKey));
                 if (opMode == null)
                 {
                     return false;
                 }
 
-                mSlave.GetSlaveContext().a().aC().Selected = opMode;
+                mSlave.GetSlaveContext().EsiInfo.Script.Selected = opMode;
                 mSlave.GetEniDocument().n();
 
                 return true;
@@ -268,7 +268,7 @@ namespace EcEniEngine
             {
                 return false;
             }
-            mSlave.GetSlaveContext().a().aC().Selected = opMode2;
+            mSlave.GetSlaveContext().EsiInfo.Script.Selected = opMode2;
             mSlave.GetEniDocument().n();
             return true;
         }
@@ -368,7 +368,7 @@ namespace EcEniEngine
         private SyncTimingEntry ToTimingEntry(OpModeEntry2 entry)
         {
             // Search the Amonth user defined entry
-            SyncTimingEntry orgEntry = mSlave.GetSlaveContext().a().aC().Channels.FirstOrDefault(e => e.Label.Equals(AppStrings.ResourceStrings.Cn()));
+            SyncTimingEntry orgEntry = mSlave.GetSlaveContext().EsiInfo.Script.Channels.FirstOrDefault(e => e.Label.Equals(AppStrings.ResourceStrings.Cn()));
 
             if (orgEntry == null)
             {
@@ -376,7 +376,7 @@ namespace EcEniEngine
             }
 
             // Search for an old UserDefined entry and use it as a copy base
-            SyncTimingEntry oldUserEntry = mSlave.GetSlaveContext().a().aC().Channels.FirstOrDefault(e => e.Notes.Equals(entry.Description));
+            SyncTimingEntry oldUserEntry = mSlave.GetSlaveContext().EsiInfo.Script.Channels.FirstOrDefault(e => e.Notes.Equals(entry.Description));
             if (oldUserEntry != null)
             {
                 CopyTimingEntry(oldUserEntry, orgEntry);
@@ -501,7 +501,7 @@ namespace EcEniEngine
 
             // It is possible that if there is no entry value, the slave takes the needed values from master. 
             // To show they on the UI, we take the values from the master. 
-            double cycleTimeMaster1 = mSlave.GetSlaveContext().C().c().A() * fact1Val;
+            double cycleTimeMaster1 = mSlave.GetSlaveContext().Project.Master.BaseCycleTime * fact1Val;
 
             // Only a positive factor scales the SyncUnit0-based cycle, so the two factor variables
             // never both differ from 1.
@@ -727,7 +727,7 @@ namespace EcEniEngine
         private bool IsDefaultOpMode(OpModeEntry2 opModeEntry)
         {
             // Match the name of the operation mode with the name user defined in the configuration
-            return opModeEntry.SearchKey.Equals(mSlave.GetSlaveContext().a().aC().Selected.DisplayLabel);
+            return opModeEntry.SearchKey.Equals(mSlave.GetSlaveContext().EsiInfo.Script.Selected.DisplayLabel);
         }
 
         private bool IsSelectedOpMode(OpModeEntry opModeEntry)

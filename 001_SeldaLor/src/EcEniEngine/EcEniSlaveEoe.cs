@@ -47,12 +47,12 @@ namespace EcEniEngine
 
             var eoeData = new EcEniSlaveEoe(slave);
 
-            if (!(slave.GetSlaveContext().a().ab() != null))
+            if (!(slave.GetSlaveContext().EsiInfo.Header != null))
             {
                 return eoeData;
             }
 
-            if (!(slave.GetSlaveContext().a().ab().C() != null))
+            if (!(slave.GetSlaveContext().EsiInfo.Header.C() != null))
             {
                 return eoeData;
             }
@@ -71,24 +71,24 @@ namespace EcEniEngine
             var eoeSettings = _slave.EoeData.Settings;
             // The MAC array reference is stored as returned, so the settings and the context may
             // share one buffer.
-            eoeSettings.MacAddress = _slave.GetSlaveContext().a().ab().C().d();
-            eoeSettings.UserdefinedMacAddress = _slave.GetSlaveContext().a().ab().C().D();
-            eoeSettings.TimeStampSupported = _slave.GetSlaveContext().a().ab().C().b();
-            eoeSettings.VirtualSwitchPortEnabled = _slave.GetSlaveContext().a().ab().C().C();
-            eoeSettings.DnsName = _slave.GetSlaveContext().a().ab().C().G();
-            eoeSettings.IpAddressAssigned = _slave.GetSlaveContext().a().ab().C().a();
-            eoeSettings.EoESetIpRequest = _slave.GetSlaveContext().a().ab().C().c();
-            eoeSettings.IpAddress = _slave.GetSlaveContext().a().ab().C().hrl();
-            eoeSettings.SubnetMask = _slave.GetSlaveContext().a().ab().C().e();
-            eoeSettings.DefaultGateway = _slave.GetSlaveContext().a().ab().C().F();
-            eoeSettings.DnsServerIpAddress = _slave.GetSlaveContext().a().ab().C().f();
+            eoeSettings.MacAddress = _slave.GetSlaveContext().EsiInfo.Header.C().d();
+            eoeSettings.UserdefinedMacAddress = _slave.GetSlaveContext().EsiInfo.Header.C().D();
+            eoeSettings.TimeStampSupported = _slave.GetSlaveContext().EsiInfo.Header.C().b();
+            eoeSettings.VirtualSwitchPortEnabled = _slave.GetSlaveContext().EsiInfo.Header.C().C();
+            eoeSettings.DnsName = _slave.GetSlaveContext().EsiInfo.Header.C().G();
+            eoeSettings.IpAddressAssigned = _slave.GetSlaveContext().EsiInfo.Header.C().a();
+            eoeSettings.EoESetIpRequest = _slave.GetSlaveContext().EsiInfo.Header.C().c();
+            eoeSettings.IpAddress = _slave.GetSlaveContext().EsiInfo.Header.C().hrl();
+            eoeSettings.SubnetMask = _slave.GetSlaveContext().EsiInfo.Header.C().e();
+            eoeSettings.DefaultGateway = _slave.GetSlaveContext().EsiInfo.Header.C().F();
+            eoeSettings.DnsServerIpAddress = _slave.GetSlaveContext().EsiInfo.Header.C().f();
 
             // A MAC that is not user-defined is passed on together with the context value, so the
             // user's own MAC is left untouched.
             if (!eoeSettings.UserdefinedMacAddress)
             {
                 TransitionKind.Encode(
-                    _slave.GetSlaveContext().B().a(),
+                    _slave.GetSlaveContext().Configuration.Address,
                     eoeSettings.MacAddress
                 );
             }
@@ -137,7 +137,7 @@ namespace EcEniEngine
         /// </summary>
         public bool Write(EoeSettings eoe)
         {
-            if (_slave.GetSlaveContext().a().ab() == null)
+            if (_slave.GetSlaveContext().EsiInfo.Header == null)
             {
                 return false;
             }
@@ -146,19 +146,19 @@ namespace EcEniEngine
             // length, so the target must be at least that long.
             for (var i = 0; i < eoe.MacAddress.Length; i++)
             {
-                _slave.GetSlaveContext().a().ab().C().d()[i] = eoe.MacAddress[i];
+                _slave.GetSlaveContext().EsiInfo.Header.C().d()[i] = eoe.MacAddress[i];
             }
 
-            _slave.GetSlaveContext().a().ab().C().c(eoe.UserdefinedMacAddress);
-            _slave.GetSlaveContext().a().ab().C().B(eoe.TimeStampSupported);
-            _slave.GetSlaveContext().a().ab().C().b(eoe.VirtualSwitchPortEnabled);
-            _slave.GetSlaveContext().a().ab().C().A(eoe.DnsName);
-            _slave.GetSlaveContext().a().ab().C().A(eoe.IpAddressAssigned);
-            _slave.GetSlaveContext().a().ab().C().C(eoe.EoESetIpRequest);
-            _slave.GetSlaveContext().a().ab().C().A(eoe.IpAddress);
-            _slave.GetSlaveContext().a().ab().C().a(eoe.SubnetMask);
-            _slave.GetSlaveContext().a().ab().C().B(eoe.DefaultGateway);
-            _slave.GetSlaveContext().a().ab().C().b(eoe.DnsServerIpAddress);
+            _slave.GetSlaveContext().EsiInfo.Header.C().c(eoe.UserdefinedMacAddress);
+            _slave.GetSlaveContext().EsiInfo.Header.C().B(eoe.TimeStampSupported);
+            _slave.GetSlaveContext().EsiInfo.Header.C().b(eoe.VirtualSwitchPortEnabled);
+            _slave.GetSlaveContext().EsiInfo.Header.C().A(eoe.DnsName);
+            _slave.GetSlaveContext().EsiInfo.Header.C().A(eoe.IpAddressAssigned);
+            _slave.GetSlaveContext().EsiInfo.Header.C().C(eoe.EoESetIpRequest);
+            _slave.GetSlaveContext().EsiInfo.Header.C().A(eoe.IpAddress);
+            _slave.GetSlaveContext().EsiInfo.Header.C().a(eoe.SubnetMask);
+            _slave.GetSlaveContext().EsiInfo.Header.C().B(eoe.DefaultGateway);
+            _slave.GetSlaveContext().EsiInfo.Header.C().b(eoe.DnsServerIpAddress);
 
             // Runs after all fields are set, so the document change covers the full set of
             // updates.

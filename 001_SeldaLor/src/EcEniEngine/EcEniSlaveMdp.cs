@@ -90,10 +90,10 @@ namespace EcEniEngine
         public void Read()
         {
             var slotModules = new List<SlotModule>();
-            var odEntryList = Slave.GetSlaveContext().GetSlaveConfig().GetSlotAssignments().GetOdEntries();
+            var odEntryList = Slave.GetSlaveContext().Configuration.GetSlotAssignments().GetOdEntries();
             // Assignments whose slot number or module ident is not known to this model are
             // skipped, so SlotModulePairs can hold fewer items than the assignment list.
-            foreach (SlotAssignment assignment in Slave.GetSlaveContext().GetSlaveConfig().GetSlotAssignments())
+            foreach (SlotAssignment assignment in Slave.GetSlaveContext().Configuration.GetSlotAssignments())
             {
                 var slot = FindSlot(assignment.GetSlotNr());
                 if (slot == null) { continue; }
@@ -299,8 +299,8 @@ namespace EcEniEngine
                     SetCustomModuleName(dst, customName);
                 }
             }
-            var epair1 = src.Owner.Slave.GetSlaveContext().GetSlaveConfig().GetSlotAssignments();
-            var epair2 = dst.Owner.Slave.GetSlaveContext().GetSlaveConfig().GetSlotAssignments();
+            var epair1 = src.Owner.Slave.GetSlaveContext().Configuration.GetSlotAssignments();
+            var epair2 = dst.Owner.Slave.GetSlaveContext().Configuration.GetSlotAssignments();
 
             var odEntryList1 = epair1.GetOdEntries();
             var odEntryList2 = epair2.GetOdEntries();
@@ -389,8 +389,8 @@ namespace EcEniEngine
         {
             // The section is cleared first so the refill does not leave assignments that no longer
             // exist.
-            Slave.GetSlaveContext().GetSlaveConfig().GetSlotAssignments().Clear();
-            Slave.GetGroupLink().FillSlotConfigurationSection(Slave.GetSlaveContext().GetSlaveConfig().GetSlotAssignments());
+            Slave.GetSlaveContext().Configuration.GetSlotAssignments().Clear();
+            Slave.GetGroupLink().FillSlotConfigurationSection(Slave.GetSlaveContext().Configuration.GetSlotAssignments());
 
             if (Slave.GetSlaveContext() != null && Slave.GetSlaveContext().GetCoeSettings().GetDefaultInitCommands() != null)
             {
@@ -399,7 +399,7 @@ namespace EcEniEngine
                 Slave.GetSlaveContext().GetCoeSettings().GetDefaultInitCommands().Update();
             }
 
-            Slave.GetGroupLink().FillObjectDictionarySection(Slave.GetSlaveContext().GetSlaveConfig().GetSlotAssignments(), Slave.GetCopyState());
+            Slave.GetGroupLink().FillObjectDictionarySection(Slave.GetSlaveContext().Configuration.GetSlotAssignments(), Slave.GetCopyState());
         }
 
         public static List<uint> CreatePdoIndexList(EcEniSlaveMdp.Slot slot,
@@ -440,7 +440,7 @@ namespace EcEniEngine
             var pdo = pdos.FirstOrDefault(p => p.Sequence == pdoIndex);
             if (pdo == null) { return 0; }
 
-            var pdoEntry = pdo.GetEntries().FirstOrDefault(pe => pe.GetIndex() == pdoEntryIndex);
+            var pdoEntry = pdo.Items.FirstOrDefault(pe => pe.GetIndex() == pdoEntryIndex);
             if (pdoEntry == null) { return 0; }
 
             return ComputeRelocatedPdoEntryIndex(slot, module, pdoEntry);
@@ -456,13 +456,13 @@ namespace EcEniEngine
 
             // Module increment wins when both flags are set; an entry with neither flag keeps its
             // index unchanged.
-            if (pdoEntry.IsModuleIncrement())
+            if (pdoEntry.DependOnSlot)
             {
                 // Worked example: entry index 0x6000 in slot 3 with a module index increment of
                 // 0x10 gives 0x6000 + 2 * 0x10 = 0x6020.
                 return pdoEntry.GetIndex() + ((uint)nrOfSlots * slot.SourceSlot.GetSlotDefinition().GetModuleIndexIncrement());
             }
-            if (pdoEntry.IsDiagIncrement())
+            if (pdoEntry.DependOnSlotGroup)
             {
                 // The diagnostic shift scales with the slot definition's modules-with-diff count,
                 // not with the slot position, so every slot of one definition gets the same
@@ -670,7 +670,7 @@ namespace EcEniEngine
             uint increment = isModCoe ? config.GetDevice().GetMdpConfig().GetCoeModuleIncrement() : config.GetDevice().GetMdpConfig().GetCoeDiagIncrement();
 
             var AssignmentObjects = new List<ProcessVariable>();
-            foreach (SlotAssignment assignment in Slave.GetSlaveContext().GetSlaveConfig().GetSlotAssignments())
+            foreach (SlotAssignment assignment in Slave.GetSlaveContext().Configuration.GetSlotAssignments())
             {
                 AssignmentObjects.AddRange(assignment.GetModuleData().GetInputPdos());
                 AssignmentObjects.AddRange(assignment.GetModuleData().GetOutputPdos());

@@ -105,21 +105,21 @@ namespace EcEniEngine
          var pdo = new EcEniSlavePdo(slave);
 
          // Without compact sync managers, the empty list from the constructor stays in place.
-         if (slave.GetSlaveContext().GetSlaveCompact().SyncManagers() != null)
+         if (slave.GetSlaveContext().EsiInfo.Groups != null)
          {
             var syncManagers = new List<SyncManager>();
             // One SyncManager per source entry, in source order. A position in SyncManagers is
             // therefore the sync manager index that GetSyncManagersOfPdo returns.
-            foreach (var _syncManagers in slave.GetSlaveContext().GetSlaveCompact().SyncManagers())
+            foreach (var _syncManagers in slave.GetSlaveContext().EsiInfo.Groups)
             {
                var syncManager = new SyncManager()
                {
-                  Type = (ESyncManagerType)_syncManagers.Usage(),
-                  DefaultSize = _syncManagers.Length(),
-                  MinSize = _syncManagers.PhysicalStartAddress(),
-                  MaxSize = _syncManagers.LogicalStartAddress(),
-                  Virtual = _syncManagers.IsFixed(),
-                  StartAddress = _syncManagers.Size()
+                  Type = (ESyncManagerType)_syncManagers.Usage,
+                  DefaultSize = _syncManagers.Length,
+                  MinSize = _syncManagers.PhysicalStartAddress,
+                  MaxSize = _syncManagers.LogicalStartAddress,
+                  Virtual = _syncManagers.IsFixed,
+                  StartAddress = _syncManagers.Size
                };
                syncManagers.Add(syncManager);
             }
@@ -128,10 +128,10 @@ namespace EcEniEngine
             pdo.SyncManagers = syncManagers.AsReadOnly();
          }
 
-         if (slave.GetSlaveContext().GetSlaveCompact().Fmmus() != null)
+         if (slave.GetSlaveContext().EsiInfo.Templates != null)
          {
             var fmmus = new List<Fmmu>();
-            foreach (var _fmmus in slave.GetSlaveContext().GetSlaveCompact().Fmmus())
+            foreach (var _fmmus in slave.GetSlaveContext().EsiInfo.Templates)
             {
                var fmmu = new Fmmu()
                {
@@ -155,14 +155,14 @@ namespace EcEniEngine
          InputPdos = GetPdos(false);
          OutputPdos = GetPdos(true);
 
-         if (Slave.GetSlaveContext().GetSlaveCompact().SyncUnits() != null)
+         if (Slave.GetSlaveContext().EsiInfo.Sections != null)
          {
             var syncUnits = new List<SyncUnit>();
-            foreach (var _syncUnits in Slave.GetSlaveContext().GetSlaveCompact().SyncUnits())
+            foreach (var _syncUnits in Slave.GetSlaveContext().EsiInfo.Sections)
             {
                var syncUnit = new SyncUnit()
                {
-                  Idx = Slave.GetSlaveContext().GetSlaveCompact().SyncUnits().IndexOf(_syncUnits)
+                  Idx = Slave.GetSlaveContext().EsiInfo.Sections.IndexOf(_syncUnits)
                };
                syncUnit.SetEcSyncUnitObject(_syncUnits);
                syncUnit.Content = _syncUnits.Value();
@@ -263,7 +263,7 @@ namespace EcEniEngine
       {
          var pdos = new List<Pdo>();
 
-         var pdoObjects = isOutput ? Slave.GetSlaveContext().GetProcessData().OutputPdoDefs() : Slave.GetSlaveContext().GetProcessData().InputPdoDefs();
+         var pdoObjects = isOutput ? Slave.GetSlaveContext().Configuration.RxPdos : Slave.GetSlaveContext().Configuration.TxPdos;
          // No definition list yields an empty collection, not null.
          if (pdoObjects == null)
             return pdos.AsReadOnly();
@@ -292,13 +292,13 @@ namespace EcEniEngine
 
          pdo.EcPdoObject = pdoObject;
 
-         var pdoList = isOutput ? Slave.GetSlaveContext().GetProcessData().OutputPdoDefs() : Slave.GetSlaveContext().GetProcessData().InputPdoDefs();
+         var pdoList = isOutput ? Slave.GetSlaveContext().Configuration.RxPdos : Slave.GetSlaveContext().Configuration.TxPdos;
 
          // Add and Delete choose the definition list the same way. A PDO is therefore removed from
          // the list it was added to.
-         if (Slave.GetSlaveContext().GetProcessData().IsUsed() || Slave.IsSupported(EcEniSlave.EFeature.EMdp))
+         if (Slave.GetSlaveContext().Configuration.IsUsed() || Slave.IsSupported(EcEniSlave.EFeature.EMdp))
          {
-            pdoList = isOutput ? Slave.GetSlaveContext().GetSlaveCompact().SmOutputPdoDefs() : Slave.GetSlaveContext().GetSlaveCompact().SmInputPdoDefs();
+            pdoList = isOutput ? Slave.GetSlaveContext().EsiInfo.Shapes : Slave.GetSlaveContext().EsiInfo.Markers;
          }
 
          // The object is appended while still empty, before Write fills it. Write's dependency
@@ -314,16 +314,16 @@ namespace EcEniEngine
       /// <summary>Delete pdo.</summary>
       public bool Delete(Pdo pdo)
       {
-         var pdoList = IsOutputPdo(pdo) ? Slave.GetSlaveContext().GetProcessData().OutputPdoDefs() : Slave.GetSlaveContext().GetProcessData().InputPdoDefs();
+         var pdoList = IsOutputPdo(pdo) ? Slave.GetSlaveContext().Configuration.RxPdos : Slave.GetSlaveContext().Configuration.TxPdos;
 
-         if (Slave.GetSlaveContext().GetProcessData().IsUsed() || Slave.IsSupported(EcEniSlave.EFeature.EMdp))
+         if (Slave.GetSlaveContext().Configuration.IsUsed() || Slave.IsSupported(EcEniSlave.EFeature.EMdp))
          {
-            pdoList = IsOutputPdo(pdo) ? Slave.GetSlaveContext().GetSlaveCompact().SmOutputPdoDefs() : Slave.GetSlaveContext().GetSlaveCompact().SmInputPdoDefs();
+            pdoList = IsOutputPdo(pdo) ? Slave.GetSlaveContext().EsiInfo.Shapes : Slave.GetSlaveContext().EsiInfo.Markers;
          }
 
          // Matches on Sequence == Index; only the first match is removed. When nothing matches,
          // false is returned and dependencies are not updated.
-         var pdoObject = pdoList.FirstOrDefault(item => item.Sequence() == pdo.Index);
+         var pdoObject = pdoList.FirstOrDefault(item => item.Sequence == pdo.Index);
          if (pdoObject == null)
             return false;
 
@@ -497,7 +497,7 @@ namespace EcEniEngine
       public void ClearPdos(bool isOutput, bool skipUpdateDependencies = false)
       {
          // Always clears the sync manager lists, whatever list Add would have chosen.
-         var pdoList = isOutput ? Slave.GetSlaveContext().GetSlaveCompact().SmOutputPdoDefs() : Slave.GetSlaveContext().GetSlaveCompact().SmInputPdoDefs();
+         var pdoList = isOutput ? Slave.GetSlaveContext().EsiInfo.Shapes : Slave.GetSlaveContext().EsiInfo.Markers;
 
          pdoList.Clear();
 
@@ -567,7 +567,7 @@ namespace EcEniEngine
                return false;
 
             var isOutput = IsOutputPdo(pdo);
-            var syncManagers = Slave.GetSlaveContext().GetSlaveCompact().SyncManagers();
+            var syncManagers = Slave.GetSlaveContext().EsiInfo.Groups;
             if (syncManagers == null)
                return false;
 
@@ -587,14 +587,14 @@ namespace EcEniEngine
       /// <summary>Helper function to check pdo's and pdo entry's candidates for moving.</summary>
       public bool MovePdos(IEnumerable<Pdo> pdos, bool isOutput)
       {
-         var pdoList = isOutput ? Slave.GetSlaveContext().GetSlaveCompact().SmOutputPdoDefs() : Slave.GetSlaveContext().GetSlaveCompact().SmInputPdoDefs();
+         var pdoList = isOutput ? Slave.GetSlaveContext().EsiInfo.Shapes : Slave.GetSlaveContext().EsiInfo.Markers;
          var newList = new List<ProcessVariable>();
 
          // The list is rebuilt in the order of pdos. Definitions not named in pdos, or named PDOs
          // not found by Sequence, are dropped from it.
          foreach (var pdo in pdos)
          {
-            var pdoObj = pdoList.FirstOrDefault(item => item.Sequence() == pdo.Index);
+            var pdoObj = pdoList.FirstOrDefault(item => item.Sequence == pdo.Index);
             if (pdoObj != null)
                newList.Add(pdoObj);
          }
@@ -613,7 +613,7 @@ namespace EcEniEngine
       /// <summary>Move PDO.</summary>
       public bool MovePdo(Pdo pdo, int step, bool tryOnly = false)
       {
-         var list = IsOutputPdo(pdo) ? Slave.GetSlaveContext().GetSlaveCompact().SmOutputPdoDefs() : Slave.GetSlaveContext().GetSlaveCompact().SmInputPdoDefs();
+         var list = IsOutputPdo(pdo) ? Slave.GetSlaveContext().EsiInfo.Shapes : Slave.GetSlaveContext().EsiInfo.Markers;
          if (!MoveItem(list, pdo.GetEcPdoObject(), step, tryOnly))
             return false;
 
@@ -682,7 +682,7 @@ namespace EcEniEngine
       {
          // Always sorts the process data lists, unlike Add and Delete, which may use the sync
          // manager lists. List sorting is not stable, so equal sequences may swap.
-         var pdoList = isOutput ? Slave.GetSlaveContext().GetProcessData().OutputPdoDefs() : Slave.GetSlaveContext().GetProcessData().InputPdoDefs();
+         var pdoList = isOutput ? Slave.GetSlaveContext().Configuration.RxPdos : Slave.GetSlaveContext().Configuration.TxPdos;
          pdoList.Sort(SortPdoByIndex);
       }
 
@@ -709,14 +709,14 @@ namespace EcEniEngine
             return;
 
          int smIdx = (int)pdoObject.MinValue.Value;
-         var syncManagers = Slave.GetSlaveContext().GetSlaveCompact().SyncManagers();
+         var syncManagers = Slave.GetSlaveContext().EsiInfo.Groups;
          // A position past the end is ignored. Only an explicit false is changed; a null enabled
          // state stays null.
          if (smIdx < syncManagers.Count) // sync manager exists
          {
-            if (syncManagers[smIdx].IsEnabled() != null && !syncManagers[smIdx].IsEnabled().Value)
+            if (syncManagers[smIdx].IsEnabled != null && !syncManagers[smIdx].IsEnabled.Value)
             {
-               syncManagers[smIdx].IsEnabled(true);
+               syncManagers[smIdx].IsEnabled = true;
                Slave.GetEniDocument().UpdateDependencies();
             }
          }

@@ -319,16 +319,16 @@ namespace EcEniEngine
             // returned but no features are added.
             if (EcResources.Logger.InternalError.AssertArgument(slave != null, "")) { return null; }
             EcEniSlaveSoe obj = new EcEniSlaveSoe(slave);
-            if (slave.GetSlaveContext().a().ab() == null) { return obj; }
+            if (slave.GetSlaveContext().EsiInfo.Header == null) { return obj; }
             // Features are added in layers. ESoe is only added once the mailbox part exists, and
             // ESoeOfflineOd only when offline entries are present as well.
             slave.Features.Add(EcEniSlave.EFeature.EMailBox);
-            if (slave.GetSlaveContext().a().ab().B()) { slave.Features.Add(EcEniSlave.EFeature.EMailBoxState); }
-            if (slave.GetSlaveContext().a().ab().d() == null) { return obj; }
+            if (slave.GetSlaveContext().EsiInfo.Header.B()) { slave.Features.Add(EcEniSlave.EFeature.EMailBoxState); }
+            if (slave.GetSlaveContext().EsiInfo.Header.d() == null) { return obj; }
             slave.Features.Add(EcEniSlave.EFeature.ESoe);
-            if (slave.GetSlaveContext().a().Y() != null)
-                if (slave.GetSlaveContext().a().Y().A() != null)
-                    if (slave.GetSlaveContext().a().Y().A().a().Count > 0)
+            if (slave.GetSlaveContext().EsiInfo.FirstNode != null)
+                if (slave.GetSlaveContext().EsiInfo.FirstNode.Body != null)
+                    if (slave.GetSlaveContext().EsiInfo.FirstNode.Body.Objects.Count > 0)
                     { slave.Features.Add(EcEniSlave.EFeature.ESoeOfflineOd); }
             return obj;
         }
@@ -384,11 +384,11 @@ namespace EcEniEngine
             List<SoeOdEntry> list = new List<SoeOdEntry>();
             // Each level is checked for null, and the count must be above zero before the
             // dictionary is built.
-            if (Slave.GetSlaveContext().B().k() != null)
+            if (Slave.GetSlaveContext().Configuration.CoeProfile != null)
             {
-                if (Slave.GetSlaveContext().B().k().A() != null)
+                if (Slave.GetSlaveContext().Configuration.CoeProfile.A() != null)
                 {
-                    if (Slave.GetSlaveContext().B().k().A().a().Count > 0)
+                    if (Slave.GetSlaveContext().Configuration.CoeProfile.A().a().Count > 0)
                     {
                         // Load Od from offline list.
                         DictionaryBuilder offlineOd = new DictionaryBuilder(Slave);
@@ -439,7 +439,7 @@ namespace EcEniEngine
         /// </summary>
         public bool AddInitCmd(InitCmd initCmd)
         {
-            List<InitCmdRecord> initCmdList = Slave.GetSlaveContext().a().ab().d().B();
+            List<InitCmdRecord> initCmdList = Slave.GetSlaveContext().EsiInfo.Header.d().B();
             if (initCmdList == null) { return false; }
             InitCmdRecord newSoeInitCmd = new InitCmdRecord();
             newSoeInitCmd.SetActive(initCmd.Fixed);
@@ -473,7 +473,7 @@ namespace EcEniEngine
         }
         public bool CanMoveInitCmd(InitCmd initCmd, int step)
         {
-            List<InitCmdRecord> initCmdList = Slave.GetSlaveContext().a().ab().d().B();
+            List<InitCmdRecord> initCmdList = Slave.GetSlaveContext().EsiInfo.Header.d().B();
             if (initCmdList == null) { return false; }
             if (initCmd.GetInfoCommand() == null) { return false; }
             InitCmdRecord soeInitCmd = initCmd.GetInfoCommand();
@@ -491,7 +491,7 @@ namespace EcEniEngine
         }
         public bool MoveInitCmd(InitCmd initCmd, int step)
         {
-            List<InitCmdRecord> initCmdList = Slave.GetSlaveContext().a().ab().d().B();
+            List<InitCmdRecord> initCmdList = Slave.GetSlaveContext().EsiInfo.Header.d().B();
             if (initCmdList == null) { return false; }
             if (initCmd.GetInfoCommand() == null) { return false; }
             InitCmdRecord soeInitCmd = initCmd.GetInfoCommand();
@@ -513,7 +513,7 @@ namespace EcEniEngine
         /// </summary>
         public bool MoveInitCmds(IEnumerable<InitCmd> initCmds)
         {
-            List<InitCmdRecord> initCmdList = Slave.GetSlaveContext().a().ab().d().B();
+            List<InitCmdRecord> initCmdList = Slave.GetSlaveContext().EsiInfo.Header.d().B();
             if (initCmdList == null) { return false; }
             List<InitCmdRecord> ordered = initCmds.Where(c => c != null && c.GetInfoCommand() != null && initCmdList.Contains(c.GetInfoCommand())).Select(c => c.GetInfoCommand()).ToList();
             initCmdList.Clear();
@@ -525,9 +525,9 @@ namespace EcEniEngine
         {
             // A command without a record passes null to the collection's removal call.
             InitCmdRecord soeInitCmd = initCmd.GetInfoCommand();
-            CommandQueue initCmdCollection = Slave.GetSlaveContext().B();
+            CommandQueue initCmdCollection = Slave.GetSlaveContext().Configuration;
             if (initCmdCollection == null) { return false; }
-            if (initCmdCollection.A(soeInitCmd)) { Slave.GetEniDocument().n(); return true; }
+            if (initCmdCollection.InitCommands.Remove(soeInitCmd)) { Slave.GetEniDocument().n(); return true; }
             return false;
         }
         #endregion Method InitCmds

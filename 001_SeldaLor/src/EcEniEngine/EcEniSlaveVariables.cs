@@ -68,7 +68,7 @@ namespace EcEniEngine {
                         continue;
                     if (var == null) {
                         var = new Variable(this) {
-                            Path = string.IsNullOrEmpty(Slave.GetSlaveContext().B().L()) ? "" : Slave.GetSlaveContext().B().L() + "." + pdo.A().h() + ".",
+                            Path = string.IsNullOrEmpty(Slave.GetSlaveContext().Configuration.L()) ? "" : Slave.GetSlaveContext().Configuration.L() + "." + pdo.A().h() + ".",
                             Name = pdoEntry.A().b(),
                             CustomName = pdoEntry.A().C(),
                             Comment = pdoEntry.A().F(),
@@ -88,7 +88,7 @@ namespace EcEniEngine {
                     else if (var.Name == null || string.IsNullOrEmpty(pdoEntry.A().G()) || var.Name != pdoEntry.A().b() && var.Name != pdoEntry.A().G()) {
                         Variables.Add(var);
                         var = new Variable(this) {
-                            Path = string.IsNullOrEmpty(Slave.GetSlaveContext().B().L()) ? "" : Slave.GetSlaveContext().B().L() + "." + pdo.A().h() + ".",
+                            Path = string.IsNullOrEmpty(Slave.GetSlaveContext().Configuration.L()) ? "" : Slave.GetSlaveContext().Configuration.L() + "." + pdo.A().h() + ".",
                             Name = pdoEntry.A().b(),
                             CustomName = pdoEntry.A().C(),
                             Comment = pdoEntry.A().F(),
@@ -356,7 +356,7 @@ namespace EcEniEngine {
 
             // Add it to list in ENI
 
-            Slave.GetSlaveContext().B().M().Add(newAlias);
+            Slave.GetSlaveContext().Configuration.Headers.Add(newAlias);
 
             // Update dependencies and delete dependencies to variable
 
@@ -386,7 +386,7 @@ namespace EcEniEngine {
 
             // Add it to list in ENI
 
-            Slave.GetSlaveContext().B().M().Add(newAlias);
+            Slave.GetSlaveContext().Configuration.Headers.Add(newAlias);
 
             // Update dependencies and delete dependencies to variable
 
@@ -406,7 +406,7 @@ namespace EcEniEngine {
         {
             // Find the alias with the given name and offset
 
-            foreach (FileHeader alias in Slave.GetSlaveContext().B().M())
+            foreach (FileHeader alias in Slave.GetSlaveContext().Configuration.Headers)
             {
                 if (alias.Comment == oldname && alias.Size == offset)
                 {
@@ -433,11 +433,11 @@ namespace EcEniEngine {
         {
             // Get the given alias
 
-            FileHeader existingAlias = Slave.GetSlaveContext().B().M().FirstOrDefault(h => h.Version() == pdoIndex && 
-                h.Flags() == pdoEntryIndex && 
-                h.Checksum() == pdoEntrySubIndex && 
-                h.IsCompressed() == isOutput && 
-                h.Size() == offset);
+            FileHeader existingAlias = Slave.GetSlaveContext().Configuration.Headers.FirstOrDefault(h => h.Version == pdoIndex && 
+                h.Flags == pdoEntryIndex && 
+                h.Checksum == pdoEntrySubIndex && 
+                h.IsCompressed == isOutput && 
+                h.Size == offset);
 
             if (existingAlias == null)
             {
@@ -464,11 +464,11 @@ namespace EcEniEngine {
         {
             // Find the alias with the given name and offset
 
-            foreach (FileHeader alias in Slave.GetSlaveContext().B().M())
+            foreach (FileHeader alias in Slave.GetSlaveContext().Configuration.Headers)
             {
                 if (alias.Comment == name && alias.Size == offset)
                 {
-                    Slave.GetSlaveContext().B().M().Remove(alias);
+                    Slave.GetSlaveContext().Configuration.Headers.Remove(alias);
                     break;
                 }
             }
@@ -491,11 +491,11 @@ namespace EcEniEngine {
         {
             // Get the given alias
 
-            FileHeader existingAlias = Slave.GetSlaveContext().B().M().FirstOrDefault(h => h.Version() == pdoIndex &&
-                h.Flags() == pdoEntryIndex &&
-                h.Checksum() == pdoEntrySubIndex &&
-                h.IsCompressed() == isOutput &&
-                h.Size() == offset);
+            FileHeader existingAlias = Slave.GetSlaveContext().Configuration.Headers.FirstOrDefault(h => h.Version == pdoIndex &&
+                h.Flags == pdoEntryIndex &&
+                h.Checksum == pdoEntrySubIndex &&
+                h.IsCompressed == isOutput &&
+                h.Size == offset);
 
             if (existingAlias == null)
             {
@@ -504,7 +504,7 @@ namespace EcEniEngine {
 
             // Delete alias
 
-            Slave.GetSlaveContext().B().M().Remove(existingAlias);
+            Slave.GetSlaveContext().Configuration.Headers.Remove(existingAlias);
 
             // Update dependencies and delete dependencies
 

@@ -2729,6 +2729,15 @@ namespace EcEniEngine
         }
 
         /// <summary>
+        /// Like GenerateTypeByLength(c); a value that does not start on a byte boundary
+        /// (unaligned) cannot take a whole-byte type and is named by its length alone.
+        /// </summary>
+        public static string GenerateTypeByLength(uint c, bool unaligned)
+        {
+            return unaligned ? string.Format(Ec.Ccs("<CRAB.CommonTypeConverter.strInt>"), c) : GenerateTypeByLength(c);
+        }
+
+        /// <summary>
         /// Computes a hash of a given string.
         /// </summary>
         /// <remarks>This function can be used to evaluate "will this COE OD change" in an ENI editor compared to a self-defined

@@ -394,11 +394,24 @@ namespace Localization
         public static string CoeModeValue() { return nameof(CoeModeValue); }
         public static string CoeObjectNameFormat() { return nameof(CoeObjectNameFormat); }
         public static string CoeOnlyModeName() { return nameof(CoeOnlyModeName); }
+        public static string CommandAddressElement() { return nameof(CommandAddressElement); }
+        public static string CommandBitSizeElement() { return nameof(CommandBitSizeElement); }
+        public static string CommandCodeElement() { return nameof(CommandCodeElement); }
         public static string CommandCommentFormat() { return nameof(CommandCommentFormat); }
+        public static string CommandCopyInfoElement() { return nameof(CommandCopyInfoElement); }
+        public static string CommandCountElement() { return nameof(CommandCountElement); }
+        public static string CommandDataLengthElement() { return nameof(CommandDataLengthElement); }
+        public static string CommandDestinationBitElement() { return nameof(CommandDestinationBitElement); }
         public static string CommandElement() { return nameof(CommandElement); }
+        public static string CommandInputOffsetElement() { return nameof(CommandInputOffsetElement); }
         public static string CommandListElement() { return nameof(CommandListElement); }
+        public static string CommandLogicalAddressElement() { return nameof(CommandLogicalAddressElement); }
+        public static string CommandOffsetElement() { return nameof(CommandOffsetElement); }
+        public static string CommandOutputOffsetElement() { return nameof(CommandOutputOffsetElement); }
         public static string CommandsElement() { return nameof(CommandsElement); }
+        public static string CommandSourceBitElement() { return nameof(CommandSourceBitElement); }
         public static string CommandsPath() { return nameof(CommandsPath); }
+        public static string CommandStateElement() { return nameof(CommandStateElement); }
         public static string CommentElement() { return nameof(CommentElement); }
         public static string CompareMethodDefault() { return nameof(CompareMethodDefault); }
         public static string CompareMethodExtended() { return nameof(CompareMethodExtended); }
@@ -435,6 +448,7 @@ namespace Localization
         public static string CycleTimeElement() { return nameof(CycleTimeElement); }
         public static string CycleTimeEmiGrp() { return nameof(CycleTimeEmiGrp); }
         public static string CycleTimeKey() { return nameof(CycleTimeKey); }
+        public static string CyclicElement() { return nameof(CyclicElement); }
         public static string DaqConfigFailedFormat() { return nameof(DaqConfigFailedFormat); }
         public static string DaqInitFailedFormat() { return nameof(DaqInitFailedFormat); }
         public static string DataIndexElement() { return nameof(DataIndexElement); }
@@ -490,6 +504,8 @@ namespace Localization
         public static string DictionaryDefaultString() { return nameof(DictionaryDefaultString); }
         public static string DictionaryDefaultValue() { return nameof(DictionaryDefaultValue); }
         public static string DictionaryFlags() { return nameof(DictionaryFlags); }
+        public static string DictionaryFollowsColumn() { return nameof(DictionaryFollowsColumn); }
+        public static string DictionaryFollowsRow() { return nameof(DictionaryFollowsRow); }
         public static string DictionaryInfo() { return nameof(DictionaryInfo); }
         public static string DictionaryMinValue() { return nameof(DictionaryMinValue); }
         public static string DictionaryNodeXPath() { return nameof(DictionaryNodeXPath); }

@@ -281,14 +281,14 @@ namespace Topology
 			// other slave mode, returns ControlRegister unchanged.
 			bool isMailbox=(sm.Usage == SourceKind.Source4 || sm.Usage == SourceKind.Source3);
 			byte controlByte;
-			if(isMailbox && slave.B().D()==EcEniSlaveSettings.SyncManagerModes.EBuffered)
+			if(isMailbox && slave.Configuration.SyncManagerMode==EcEniSlaveSettings.SyncManagerModes.EBuffered)
 			{
 				// Buffered mode clears bit 1 (value 2) and keeps every other bit. For example,
 				// 0x26 & 0xFD gives 0x24. The result is stored back into sm as well as returned.
 				sm.ControlRegister=(controlByte=(byte)(sm.ControlRegister& 253));
 				return controlByte;
 			}
-			if(isMailbox && slave.B().D()==EcEniSlaveSettings.SyncManagerModes.EMailbox)
+			if(isMailbox && slave.Configuration.SyncManagerMode==EcEniSlaveSettings.SyncManagerModes.EMailbox)
 			{
 				// Mailbox mode sets bit 1. For example, 0x24 | 2 gives 0x26. Running this again on
 				// the result leaves it unchanged.

@@ -5,14 +5,14 @@ namespace App.Outline
     // Provides an editor for the MS element
     internal class Header
     {
-        private App.Engine.Codec.EngineContext context;
+        private App.Diagnostics.Context context;
 
-        public App.Engine.Codec.EngineContext Context()
+        public App.Diagnostics.Context Context()
         {
             return context;
         }
 
-        public void Context(App.Engine.Codec.EngineContext value)
+        public void Context(App.Diagnostics.Context value)
         {
             context = value;
         }
@@ -20,7 +20,7 @@ namespace App.Outline
         /// <summary>
         /// The context is stored as given, with no check for null.
         /// </summary>
-        public Header(App.Engine.Codec.EngineContext value)
+        public Header(App.Diagnostics.Context value)
         {
             Context(value);
         }

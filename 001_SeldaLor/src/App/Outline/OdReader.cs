@@ -31,24 +31,24 @@ namespace App.Outline
             // Each link of the context chain is checked, so a missing part yields null instead of
             // an exception.
             if (slave.GetSlaveContext() == null) { return null; }
-            if (slave.GetSlaveContext().B() == null) { return null; }
-            if (slave.GetSlaveContext().B().k() == null) { return null; }
-            if (slave.GetSlaveContext().B().k().A() == null) { return null; }
+            if (slave.GetSlaveContext().Configuration == null) { return null; }
+            if (slave.GetSlaveContext().Configuration.CoeProfile == null) { return null; }
+            if (slave.GetSlaveContext().Configuration.CoeProfile.Body == null) { return null; }
 
             CoreSession session = slave.GetEniDocument().A();
-            DictionaryDefinition dictionary = slave.GetSlaveContext().B().k().A();
-            Folder folder = new Folder(session, slave.GetSlaveContext().B().a(), dictionary);
+            DictionaryDefinition dictionary = slave.GetSlaveContext().Configuration.CoeProfile.Body;
+            Folder folder = new Folder(session, slave.GetSlaveContext().Configuration.Address, dictionary);
 
-            using (ProfileScope scope = ProfileScope.Begin(dictionary.a().Count))
-                foreach (KeyValuePair<uint, ObjectDefinition> pair in dictionary.a())
+            using (ProfileScope scope = ProfileScope.Begin(dictionary.Objects.Count))
+                foreach (KeyValuePair<uint, ObjectDefinition> pair in dictionary.Objects)
                 {
                     ObjectDefinition definition = pair.Value;
 
                     FileRecord record = new FileRecord(folder);
                     record.Key = pair.Key;
-                    record.Name = definition.c();
-                    record.IsCompressed = definition.B();
-                    record.Checksum = definition.d();
+                    record.Name = definition.Name;
+                    record.IsCompressed = definition.FollowsColumn;
+                    record.Checksum = definition.BitSize;
 
                     AddObject(record, definition);
 
@@ -72,12 +72,12 @@ namespace App.Outline
             // Each mode accepts its own set of access codes: Disabled takes Second, Third or
             // Fourth; Enabled takes Third, Fifth or Sixth; Toggled and any other mode take Fourth,
             // Sixth or Seventh. Third, Fourth and Sixth each fall in two sets.
-            bool firstDisabled = access.a() == DataType.Second || access.a() == DataType.Third || access.a() == DataType.Fourth;
-            bool secondDisabled = access.B() == DataType.Second || access.B() == DataType.Third || access.B() == DataType.Fourth;
-            bool firstEnabled = access.a() == DataType.Third || access.a() == DataType.Fifth || access.a() == DataType.Sixth;
-            bool secondEnabled = access.B() == DataType.Third || access.B() == DataType.Fifth || access.B() == DataType.Sixth;
-            bool firstToggled = access.a() == DataType.Fourth || access.a() == DataType.Sixth || access.a() == DataType.Seventh;
-            bool secondToggled = access.B() == DataType.Fourth || access.B() == DataType.Sixth || access.B() == DataType.Seventh;
+            bool firstDisabled = access.ReadRestriction == DataType.Second || access.ReadRestriction == DataType.Third || access.ReadRestriction == DataType.Fourth;
+            bool secondDisabled = access.WriteRestriction == DataType.Second || access.WriteRestriction == DataType.Third || access.WriteRestriction == DataType.Fourth;
+            bool firstEnabled = access.ReadRestriction == DataType.Third || access.ReadRestriction == DataType.Fifth || access.ReadRestriction == DataType.Sixth;
+            bool secondEnabled = access.WriteRestriction == DataType.Third || access.WriteRestriction == DataType.Fifth || access.WriteRestriction == DataType.Sixth;
+            bool firstToggled = access.ReadRestriction == DataType.Fourth || access.ReadRestriction == DataType.Sixth || access.ReadRestriction == DataType.Seventh;
+            bool secondToggled = access.WriteRestriction == DataType.Fourth || access.WriteRestriction == DataType.Sixth || access.WriteRestriction == DataType.Seventh;
             bool firstMatch = firstToggled;
             bool secondMatch = secondToggled;
             switch (mode)
@@ -93,13 +93,13 @@ namespace App.Outline
             }
             // Priority.Second opens both sides, First only the first side and Third only the
             // second. DataType.First on a side skips the mode check for that side.
-            bool firstAllowed = access.A() == Priority.Second || access.A() == Priority.First;
-            if (access.a() != DataType.First)
+            bool firstAllowed = access.Access == Priority.Second || access.Access == Priority.First;
+            if (access.ReadRestriction != DataType.First)
             {
                 firstAllowed &= firstMatch;
             }
-            bool secondAllowed = access.A() == Priority.Second || access.A() == Priority.Third;
-            if (access.B() != DataType.First)
+            bool secondAllowed = access.Access == Priority.Second || access.Access == Priority.Third;
+            if (access.WriteRestriction != DataType.First)
             {
                 secondAllowed &= secondMatch;
             }
@@ -124,40 +124,40 @@ namespace App.Outline
         internal static m CreateEntryFlags(FileFlags flags)
         {
             m created = new m();
-            created.A(Severity.First);
-            created.A(new M());
+            created.Category = Severity.First;
+            created.Access = new M();
             m result = created;
             // This mapping mirrors the one in AddPrimitive: both flags give Fourth, hidden only
             // gives Third, read-only only gives Second, neither gives First.
             if (flags.IsHidden && flags.IsReadOnly)
             {
-                result.A(Encoding2.Fourth);
+                result.PdoMapping = Encoding2.Fourth;
             }
             else if (flags.IsHidden)
             {
-                result.A(Encoding2.Third);
+                result.PdoMapping = Encoding2.Third;
             }
             else if (flags.IsReadOnly)
             {
-                result.A(Encoding2.Second);
+                result.PdoMapping = Encoding2.Second;
             }
             else
             {
-                result.A(Encoding2.First);
+                result.PdoMapping = Encoding2.First;
             }
             // Only two access combinations map back to an M; any other combination keeps the
             // defaults of the new M.
             if ((flags.Created == DateStamp.Pending && flags.Accessed == DateStamp.Pending) && flags.Modified == DateStamp.Pending)
             {
-                result.A().A(Priority.Second);
+                result.Access.Access = Priority.Second;
             }
             else if ((flags.Created == DateStamp.Pending && flags.Accessed == DateStamp.Warning) && flags.Modified == DateStamp.Warning)
             {
-                result.A().A(Priority.Second);
-                result.A().a(DataType.Second);
+                result.Access.Access = Priority.Second;
+                result.Access.ReadRestriction = DataType.Second;
             }
-            result.A(flags.IsArchived);
-            result.a(flags.IsTemporary);
+            result.IsArchived = flags.IsArchived;
+            result.IsTemporary = flags.IsTemporary;
             return result;
         }
 
@@ -170,7 +170,7 @@ namespace App.Outline
             Encoding2 encoding;
             Segment segment;
             {
-                Encoding2? declared = descriptor.Flags.B();
+                Encoding2? declared = descriptor.Flags.PdoMapping;
                 // With no declared encoding the entry is treated as neither hidden nor read-only.
                 encoding = declared.HasValue ? declared.Value : Encoding2.First;
             }
@@ -179,16 +179,16 @@ namespace App.Outline
             Segment created = new Segment();
             created.Offset = (uint)descriptor.Index;
             created.Alignment = descriptor.DataType.Depth;
-            created.Header.A(kind);
+            created.Header.SetKind(kind);
             created.Description = descriptor.Name;
 
             created.Flags.IsHidden = ((encoding == Encoding2.Third || encoding == Encoding2.Fourth));
             created.Flags.IsReadOnly = encoding == Encoding2.Second || encoding == Encoding2.Fourth;
-            created.Flags.Created = ResolveAccess(ToggleMode.Disabled, descriptor.Flags.A());
-            created.Flags.Modified = ResolveAccess(ToggleMode.Enabled, descriptor.Flags.A());
-            created.Flags.Accessed = ResolveAccess(ToggleMode.Toggled, descriptor.Flags.A());
-            created.Flags.IsArchived = descriptor.Flags.C();
-            created.Flags.IsTemporary = descriptor.Flags.c();
+            created.Flags.Created = ResolveAccess(ToggleMode.Disabled, descriptor.Flags.Access);
+            created.Flags.Modified = ResolveAccess(ToggleMode.Enabled, descriptor.Flags.Access);
+            created.Flags.Accessed = ResolveAccess(ToggleMode.Toggled, descriptor.Flags.Access);
+            created.Flags.IsArchived = descriptor.Flags.IsArchived.GetValueOrDefault();
+            created.Flags.IsTemporary = descriptor.Flags.IsTemporary.GetValueOrDefault();
             segment = created;
 
             if (descriptor.Limit != null)
@@ -199,24 +199,24 @@ namespace App.Outline
                 {
                     // Sources are taken in order: string as ASCII bytes, then raw bytes, then the
                     // number.
-                    if (descriptor.Limit.A() != null)
+                    if (descriptor.Limit.DefaultString != null)
                     {
                         ASCIIEncoding ascii = new ASCIIEncoding();
-                        segment.Header.A(ascii.GetBytes(descriptor.Limit.A()));
+                        segment.Header.SetBytes(ascii.GetBytes(descriptor.Limit.DefaultString));
                     }
-                    else if (descriptor.Limit.b() != null)
+                    else if (descriptor.Limit.DefaultData != null)
                     {
-                        segment.Header.A(descriptor.Limit.b());
+                        segment.Header.SetBytes(descriptor.Limit.DefaultData);
                     }
-                    else if (descriptor.Limit.D().HasValue)
+                    else if (descriptor.Limit.DefaultNumber.HasValue)
                     {
                         // For Value36 the number is narrowed to float, so four bytes are stored.
-                        segment.Header.A(kind == DataKind.S ? BitConverter.GetBytes((float)descriptor.Limit.D().Value)
-                                            : BitConverter.GetBytes(descriptor.Limit.D().Value));
+                        segment.Header.SetBytes(kind == DataKind.S ? BitConverter.GetBytes((float)descriptor.Limit.DefaultNumber.Value)
+                                            : BitConverter.GetBytes(descriptor.Limit.DefaultNumber.Value));
                     }
-                    if (descriptor.Limit.e().HasValue)
+                    if (descriptor.Limit.MinValue.HasValue)
                     {
-                        segment.OptionalId = descriptor.Limit.e();
+                        segment.OptionalId = descriptor.Limit.MinValue;
                     }
                 }
                 catch { }
@@ -238,7 +238,7 @@ namespace App.Outline
             if (segment != null)
             {
                 segment.Labels = new LabelList();
-                foreach (ColumnInfo column in enumeration.a())
+                foreach (ColumnInfo column in enumeration.Items)
                 {
                     Label created = new Label();
                     created.Text = column.Name;
@@ -256,28 +256,28 @@ namespace App.Outline
             RecordType recordType = descriptor.DataType as RecordType;
             m flags = descriptor.Flags;
             int count = 0;
-            foreach (KeyValuePair<uint, StructDefinition> pair in recordType.A())
+            foreach (KeyValuePair<uint, StructDefinition> pair in recordType.Elements)
             {
                 StructDefinition member = pair.Value;
                 ObjectDescriptor created = new ObjectDescriptor();
                 created.Flags = descriptor.Flags;
-                created.Name = definition.c();
+                created.Name = definition.Name;
                 ObjectDescriptor item = created;
                 // A member with no declared sub-index is placed at 1.
-                item.Index = ((member.a() != null) ? ((int)member.a()) : 1);
+                item.Index = ((member.SubIndex != null) ? ((int)member.SubIndex) : 1);
                 LayoutItem itemType;
-                if (!definition.A().A().TryGetValue(member.C(), out itemType))
+                if (!definition.Dictionary.Layouts.TryGetValue(member.TypeName, out itemType))
                 {
-                    record.Folder.Source.A().A(EcEniEngineCode.EWrnCoeOdDatatypeIsNotDeclared, new object[] { slave.Name, member.C() });
+                    record.Folder.Source.GetConfigHandle().Master.Services.AddError(EcEniEngineCode.EWrnCoeOdDatatypeIsNotDeclared, new object[] { slave.Name, member.TypeName });
                     // An undeclared member type stops the whole record; members already added
                     // stay.
                     return;
                 }
                 item.DataType = itemType;
-                item.Name = member.B();
+                item.Name = member.Name;
                 // A member without its own access flags takes those of the enclosing object.
-                item.Flags = member.d() ?? flags;
-                if (definition.E() != null)
+                item.Flags = member.Flags ?? flags;
+                if (definition.DefaultValue != null)
                 {
                     string targetName = item.Name;
                     // A placeholder member name is looked up as the formatted name of its
@@ -286,9 +286,9 @@ namespace App.Outline
                     {
                         targetName = string.Format(Messages.nl(), count);
                     }
-                    Marker entry = definition.E().d().FirstOrDefault(new Func<Marker, bool>(delegate(Marker candidate) { return candidate.a().Equals(targetName); }));
-                    if (entry != null && entry.B() != null)
-                        item.Limit = entry.B();
+                    SubItemDefinition entry = definition.DefaultValue.SubItems.FirstOrDefault(new Func<SubItemDefinition, bool>(delegate(SubItemDefinition candidate) { return candidate.Name.Equals(targetName); }));
+                    if (entry != null && entry.DefaultValue != null)
+                        item.Limit = entry.DefaultValue;
                 }
 
 
@@ -301,7 +301,7 @@ namespace App.Outline
             // Does nothing when the first entry already carries this name, so repeated calls
             // insert at most once. The caller makes sure the list is not empty before the [0]
             // access.
-            if (definition.E().d()[0].a().Equals(Messages.nM()))
+            if (definition.DefaultValue.SubItems[0].Name.Equals(Messages.nM()))
             {
                 return;
             }
@@ -309,14 +309,14 @@ namespace App.Outline
             DefaultValueDefinition value = new DefaultValueDefinition();
             // The new first entry holds the count of entries before the insert, cut to a byte, so
             // 3 entries become 4 and the first holds 3; 256 entries would store 0.
-            value.B((ulong)((byte)definition.E().d().Count));
+            value.DefaultNumber = (ulong)((byte)definition.DefaultValue.SubItems.Count);
 
-            Marker created = new Marker(definition.E());
-            created.A(Messages.nM());
-            created.a(value);
+            SubItemDefinition created = new SubItemDefinition(definition.DefaultValue);
+            created.Name = Messages.nM();
+            created.DefaultValue = value;
 
-            Marker entry = created;
-            definition.E().d().Insert(0, entry);
+            SubItemDefinition entry = created;
+            definition.DefaultValue.SubItems.Insert(0, entry);
         }
         internal void AddArrayElements(FileRecord record, ObjectDefinition definition, IObjectDescriptor descriptor)
         {
@@ -326,9 +326,9 @@ namespace App.Outline
 
             // Only arrays with exactly one dimension are expanded; any other object is reported
             // and gets no segments.
-            if (layout.Name.Length != 1)
+            if (layout.PageSizes.Length != 1)
             {
-                record.Folder.Source.A().A(EcEniEngineCode.EInfUnableToHandleCoeOdObject, new object[] { record.Folder.Id, record.Size });
+                record.Folder.Source.GetConfigHandle().Master.Services.AddError(EcEniEngineCode.EInfUnableToHandleCoeOdObject, new object[] { record.Folder.Id, record.Size });
                 return;
             }
             uint elementCount;
@@ -341,7 +341,7 @@ namespace App.Outline
             else
             {
                 //Handling arrays
-                elementCount = layout.Name[0].a();
+                elementCount = layout.PageSizes[0].Tma;
             }
             
             // Elements take consecutive indexes from the descriptor's index, so index 1 with 4
@@ -351,20 +351,20 @@ namespace App.Outline
             {
                 // The base-type checks run inside the loop, so an error stops the expansion at the
                 // first element and adds nothing.
-                if (layout.A() == null)
+                if (layout.FamilyName == null)
                 {
-                    record.Folder.Source.A().A(EcEniEngineCode.EWrnCoeOdBaseTypeNameIsNotDeclared, new object[] { slave.Address, ((LayoutItem)layout).Name });
+                    record.Folder.Source.GetConfigHandle().Master.Services.AddError(EcEniEngineCode.EWrnCoeOdBaseTypeNameIsNotDeclared, new object[] { slave.Address, ((LayoutItem)layout).Name });
                     return;
                 }
                 LayoutItem itemType;
-                if (!definition.A().A().TryGetValue(layout.A(), out itemType))
+                if (!definition.Dictionary.Layouts.TryGetValue(layout.FamilyName, out itemType))
                 {
-                    record.Folder.Source.A().A(EcEniEngineCode.EWrnCoeOdDatatypeIsNotDeclared, new object[] { slave.Address, layout.A() });
+                    record.Folder.Source.GetConfigHandle().Master.Services.AddError(EcEniEngineCode.EWrnCoeOdDatatypeIsNotDeclared, new object[] { slave.Address, layout.FamilyName });
                     return;
                 }
                 // This only matches before the insert; afterwards the count is elementCount + 1,
                 // so later iterations skip it.
-                if (definition.E() != null && definition.E().d().Count > 0 && definition.E().d().Count == elementCount)
+                if (definition.DefaultValue != null && definition.DefaultValue.SubItems.Count > 0 && definition.DefaultValue.SubItems.Count == elementCount)
                 {
                     InsertSubIndexZero(definition);
                 }
@@ -375,7 +375,7 @@ namespace App.Outline
                 created.DataType = (kind == DataKind.A ? itemType : layout);
                 created.Index = index;
                 ObjectDescriptor item = created;
-                if (definition.E() != null)
+                if (definition.DefaultValue != null)
                 {
                     string targetName = descriptor.Name;
                     // A placeholder name is only turned into a per-element name when there is more
@@ -385,19 +385,19 @@ namespace App.Outline
                     {
                         targetName = elementName;
                     }
-                    Marker entry = definition.E().d().FirstOrDefault(new Func<Marker, bool>(delegate(Marker candidate)
+                    SubItemDefinition entry = definition.DefaultValue.SubItems.FirstOrDefault(new Func<SubItemDefinition, bool>(delegate(SubItemDefinition candidate)
                     {
-                        return candidate.a().Equals(targetName);
+                        return candidate.Name.Equals(targetName);
                     }));
-                    if (entry != null && entry.B() != null)
+                    if (entry != null && entry.DefaultValue != null)
                     {
-                        item.Limit = entry.B();
+                        item.Limit = entry.DefaultValue;
                         // When a default entry is found, the element is named after that entry, or
                         // after the entry's default's own name when that is not empty.
-                        elementName = entry.a();
-                        if (entry.B() != null && !string.IsNullOrEmpty(entry.B().E()))
+                        elementName = entry.Name;
+                        if (entry.DefaultValue != null && !string.IsNullOrEmpty(entry.DefaultValue.DisplayName))
                         {
-                            elementName = entry.B().E();
+                            elementName = entry.DefaultValue.DisplayName;
                         }
                     }
                 }
@@ -439,22 +439,22 @@ namespace App.Outline
             }
             // Types not matched above are reported and leave the record without segments for this
             // descriptor.
-            record.Folder.Source.A().A(EcEniEngineCode.EInfDatatypeNotFound, new object[] { record.Folder.Id, record.Size });
+            record.Folder.Source.GetConfigHandle().Master.Services.AddError(EcEniEngineCode.EInfDatatypeNotFound, new object[] { record.Folder.Id, record.Size });
         }
         private void AddObject(FileRecord record, ObjectDefinition definition)
         {
             LayoutItem dataType;
-            if (!definition.A().A().TryGetValue(definition.D(), out dataType))
+            if (!definition.Dictionary.Layouts.TryGetValue(definition.DataType, out dataType))
             {
-                record.Folder.Source.A().A(EcEniEngineCode.EWrnCoeOdDatatypeIsNotDeclared, new object[] { slave.Name, definition.D() });
+                record.Folder.Source.GetConfigHandle().Master.Services.AddError(EcEniEngineCode.EWrnCoeOdDatatypeIsNotDeclared, new object[] { slave.Name, definition.DataType });
                 return;
             }
             ObjectDescriptor created = new ObjectDescriptor();
-            created.Flags = definition.e();
-            created.Limit = definition.E();
+            created.Flags = definition.Flags;
+            created.Limit = definition.DefaultValue;
             // The top-level object starts at index 0; its sub-entries carry their own indexes.
             created.Index = 0;
-            created.Name = definition.c();
+            created.Name = definition.Name;
             created.DataType = dataType;
             ObjectDescriptor descriptor = created;
             AddByType(record, definition, descriptor);

@@ -27,22 +27,22 @@ namespace App.Outline
         {
             // Write element
             writer.WriteStartElement(Messages.iD());
-            writer.WriteElementString(Messages.Cp(), EniFileWriter.A(Item.d()));
+            writer.WriteElementString(Messages.Cp(), EniFileWriter.A(Item.Index));
             // A zero d() suppresses the CW, Cb and CM elements below; Cp, mT and a non-empty CI
             // are written for every record.
-            if (Item.E().HasValue && (Item.d() != 0)) { writer.WriteElementString(Messages.CW(), Item.E().ToString()); }
-            writer.WriteElementString(Messages.mT(), Item.e().ToString());
-            if ((Item.d() != 0) && (!string.IsNullOrEmpty(Item.b()))) { writer.WriteElementString(Messages.Cb(), Item.b()); }
+            if (Item.SubIndex.HasValue && (Item.Index != 0)) { writer.WriteElementString(Messages.CW(), Item.SubIndex.ToString()); }
+            writer.WriteElementString(Messages.mT(), Item.BitLength.ToString());
+            if ((Item.Index != 0) && (!string.IsNullOrEmpty(Item.Name))) { writer.WriteElementString(Messages.Cb(), Item.Name); }
             // CI text is written as CDATA instead of escaped text; null or empty text omits the
             // element.
-            if (!string.IsNullOrEmpty(Item.F())) { writer.WriteStartElement(Messages.CI()); writer.WriteCData(Item.F()); writer.WriteEndElement(); }
-            if ((Item.d() != 0) && (Item.f() != null))
+            if (!string.IsNullOrEmpty(Item.Comment)) { writer.WriteStartElement(Messages.CI()); writer.WriteCData(Item.Comment); writer.WriteEndElement(); }
+            if ((Item.Index != 0) && (Item.DataType != null))
             {
                 writer.WriteStartElement(Messages.CM());
-                if (Item.a() != null) { writer.WriteAttributeString(Messages.mt(), Item.a()); }
+                if (Item.DScale != null) { writer.WriteAttributeString(Messages.mt(), Item.DScale); }
                 // Region.First is left implicit; other kinds are written as their numeric value.
-                if (Item.B() != Region.First) { writer.WriteAttributeString(Messages.mU(), ((uint)Item.B()).ToString()); }
-                writer.WriteString(Item.f());
+                if (Item.SwapData != Alignment.First) { writer.WriteAttributeString(Messages.mU(), ((uint)Item.SwapData).ToString()); }
+                writer.WriteString(Item.DataType);
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();

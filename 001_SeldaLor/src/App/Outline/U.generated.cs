@@ -31,7 +31,7 @@ namespace App.Outline
                 uint offset = start;
                 // Offsets are cumulative in list order: Start 10 with element sizes 4 and 2 gives
                 // offsets 10 and 14. Assign Start again after the records change.
-                foreach (Record record in Export) { record.Offset = offset; offset += record.Item.e(); }
+                foreach (Record record in Export) { record.Offset = offset; offset += record.Item.BitLength; }
             }
         }
         public uint? Limit { get { return limit; } set { limit = value; } }
@@ -48,7 +48,7 @@ namespace App.Outline
             variable.Owner = this;
             // Export follows the order of variable.Items, which fixes the offset order computed by
             // Start.
-            foreach (VariableElement element in variable.Items) { element.A(new Record(element)); Export.Add(element.A()); }
+            foreach (VariableElement element in variable.Items) { element.Record = new Record(element); Export.Add(element.Record); }
         }
 
         // Convert to debug string
@@ -87,7 +87,7 @@ namespace App.Outline
             writer.WriteElementString(Messages.Cb(), Source.Text);
 
             // Write children
-            foreach (Point point in Source.Children) { writer.WriteElementString(Messages.mY(), EniFileWriter.A(point.A())); }
+            foreach (Point point in Source.Children) { writer.WriteElementString(Messages.mY(), EniFileWriter.A(point.Value)); }
 
             // Write items
             foreach (Record record in Export) { record.WriteXml(writer); }
@@ -110,7 +110,7 @@ namespace App.Outline
                 {
                     if (stored[i].Sequence != current[i].Sequence) { changed = true; break; }
                     if (stored[i].Weight != current[i].Weight) { changed = true; break; }
-                    for (int j = 0; j < stored[i].Items.Count; j++) { if (stored[i].Items[j].d() != current[i].Items[j].d()) { changed = true; break; } }
+                    for (int j = 0; j < stored[i].Items.Count; j++) { if (stored[i].Items[j].Index != current[i].Items[j].Index) { changed = true; break; } }
                 }
 
                 // Stop if no changes

@@ -36,7 +36,7 @@ namespace App.Upgrade
             {
                 // The first node takes slot 1 when B().b() is true or d() or d().e() is null;
                 // otherwise it is appended after the reserved slots.
-                if (list[0].B().GetSlaveContext().B().b() || list[0].B().GetSlaveContext().B().d() == null || list[0].B().GetSlaveContext().B().d().e() == null)
+                if (list[0].B().GetSlaveContext().Configuration.HasPreviousPort || list[0].B().GetSlaveContext().Configuration.Profile == null || list[0].B().GetSlaveContext().Configuration.Profile.Extension == null)
                 {
                     // move the first node to slot 1
                     a()[1] = list[0];

@@ -49,13 +49,13 @@ namespace App.Upgrade
             var parent = b();
             if (oldCopy) 
             {
-                var newCopy = B().GetSlaveContext().B();
-                newCopy.A(false);
+                var newCopy = B().GetSlaveContext().Configuration;
+                newCopy.HasPreviousPort = false;
                 // FindNthSlave can lower group counts through ReduceGroupCount, so the count is
                 // saved here and written back afterwards.
-                uint tCount = newCopy.d().Sequence();
-                FindNthSlave(newCopy.d().Sequence());
-                newCopy.d().Sequence(tCount);
+                uint tCount = newCopy.Profile.Sequence;
+                FindNthSlave(newCopy.Profile.Sequence);
+                newCopy.Profile.Sequence = tCount;
                 A(parent);
                 parent.a().Add(this);
             } 
@@ -66,8 +66,8 @@ namespace App.Upgrade
                 int refCount = D().Count();
                 // Takes this node's chain length off the head's count. A result of zero or less
                 // leaves the head's count as it was.
-                int newCount = (int)headOfGroup.GetSlaveContext().B().d().Sequence() - refCount;
-                if(newCount > 0) headOfGroup.GetSlaveContext().B().d().Sequence((uint)newCount);
+                int newCount = (int)headOfGroup.GetSlaveContext().Configuration.Profile.Sequence - refCount;
+                if(newCount > 0) headOfGroup.GetSlaveContext().Configuration.Profile.Sequence = (uint)newCount;
             }
         }
         public bool TryConnect(bool enable) {
@@ -80,7 +80,7 @@ namespace App.Upgrade
             bool needsRemoveFromOA;
             // First pass only accepts targets with no group head, or whose head has no Extension.
             // The second pass takes any target.
-            EcEniSlave item = FindInsertionSlave(out index, out needsRemoveFromOA, B().GetPortPhysicsString().HeadPort(), x => x.B().GetHeadOfGroup() == null || x.B().GetHeadOfGroup().GetSlaveContext().B().d().Extension() == null);
+            EcEniSlave item = FindInsertionSlave(out index, out needsRemoveFromOA, B().GetPortPhysicsString().HeadPort(), x => x.B().GetHeadOfGroup() == null || x.B().GetHeadOfGroup().GetSlaveContext().Configuration.Profile.Extension == null);
             // try any item otherwise
             if (item == null) item = FindInsertionSlave(out index, out needsRemoveFromOA, B().GetPortPhysicsString().HeadPort(), null);
             // With enable set this is a dry run that only reports whether a target exists.
@@ -91,20 +91,20 @@ namespace App.Upgrade
             else {
             if (item != null)
             {
-                CommandQueue cp = B().GetSlaveContext().B();
-                cp.A(!needsRemoveFromOA);
-                if (cp.b())
+                CommandQueue cp = B().GetSlaveContext().Configuration;
+                cp.HasPreviousPort = !needsRemoveFromOA;
+                if (cp.HasPreviousPort)
                 {
-                    if (cp.C().Version() != item.GetSlaveContext().B().a())
+                    if (cp.Version.Version != item.GetSlaveContext().Configuration.Address)
                     {
-                        cp.C().Version(item.GetSlaveContext().B().a());
+                        cp.Version.Version = item.GetSlaveContext().Configuration.Address;
                         // Index-to-code mapping. It must stay the inverse of the switch in
                         // RebuildChainsCore, or rebuilt chains land on the wrong port.
                         switch ((ChannelKind)index)
                         {
-                            case ChannelKind.Channel1: cp.C().Key(ModeCode.Mode2); break;
-                            case ChannelKind.Channel2: cp.C().Key(ModeCode.Mode3); break;
-                            case ChannelKind.Channel0: cp.C().Key(ModeCode.Mode4); break;
+                            case ChannelKind.Channel1: cp.Version.Key = ModeCode.Mode2; break;
+                            case ChannelKind.Channel2: cp.Version.Key = ModeCode.Mode3; break;
+                            case ChannelKind.Channel0: cp.Version.Key = ModeCode.Mode4; break;
                         }
                     }
                 }
@@ -124,7 +124,7 @@ namespace App.Upgrade
         public bool IsRemovable() {
             // A null slave makes this report false.
             if(EcResources.Logger.InternalError.Assert(B() != null)) { return false; }
-            return B().GetSlaveContext().B().d().Sequence() == 0 || B().GetSlaveContext().B().d().Extension() == null;
+            return B().GetSlaveContext().Configuration.Profile.Sequence == 0 || B().GetSlaveContext().Configuration.Profile.Extension == null;
         }
         public EcEniSlave FindByNode(IPhysicalNode item) 
         {
@@ -172,12 +172,12 @@ namespace App.Upgrade
             if(EcResources.Logger.InternalError.AssertArgument(compareToSlave != null)) { return; }
             var headOfGroup = compareToSlave.GetHeadOfGroup();
             if(headOfGroup == null) return;
-            var oldMbx = headOfGroup.GetSlaveContext().B().d();
+            var oldMbx = headOfGroup.GetSlaveContext().Configuration.Profile;
             // Subtracts only when the count fits, so the head's count never wraps below zero and a
             // zero count is left alone.
-            if (oldMbx.Sequence() != 0 && count <= oldMbx.Sequence()) 
+            if (oldMbx.Sequence != 0 && count <= oldMbx.Sequence) 
             {
-                oldMbx.Sequence(oldMbx.Sequence() - count);
+                oldMbx.Sequence = oldMbx.Sequence - count;
             }
         }
         public EcEniSlave FindSameGroupSlave() 
@@ -211,7 +211,7 @@ namespace App.Upgrade
         }
         public IEnumerable<IPhysicalNode> ChildrenInRange() 
         {
-            return A(new Predicate<TreeNode<EcEniSlave>>(x => x.B().GetSlaveContext().B().d().Sequence() != 0), new Predicate<TreeNode<EcEniSlave>>(x => x.B().GetSlaveContext().B().d().Extension() == null)).Cast<IPhysicalNode>();
+            return A(new Predicate<TreeNode<EcEniSlave>>(x => x.B().GetSlaveContext().Configuration.Profile.Sequence != 0), new Predicate<TreeNode<EcEniSlave>>(x => x.B().GetSlaveContext().Configuration.Profile.Extension == null)).Cast<IPhysicalNode>();
         }
         /// <summary>
         /// Walks D() from the end. A node with a positive count must close off exactly that many
@@ -240,22 +240,22 @@ namespace App.Upgrade
                     }
                 }
                 index++;
-                var tDelay = mbx.B().GetSlaveContext().B().d();
-                if (tDelay.Sequence() > 0)
+                var tDelay = mbx.B().GetSlaveContext().Configuration.Profile;
+                if (tDelay.Sequence > 0)
                 {
-                        if (tDelay.Sequence() == index) 
+                        if (tDelay.Sequence == index) 
                         {
                             index = 0;
                         } 
-                        else if (tDelay.Sequence() < index) 
+                        else if (tDelay.Sequence < index) 
                         {
-                            index -= (int)tDelay.Sequence();
+                            index -= (int)tDelay.Sequence;
                         } 
                         else 
                         {
                             return false;
                         }
-                    if (tDelay.Extension() == null) { outOfCondition = true; }   
+                    if (tDelay.Extension == null) { outOfCondition = true; }   
                 }
             }
             return true;
@@ -269,8 +269,8 @@ namespace App.Upgrade
             while (mbx.A() != null) 
             {
                 mbx = (IPhysicalNode)mbx.A();
-                var value = mbx.B().GetSlaveContext().B().d();
-                if(value.Sequence() > 0 && value.Extension() != null)
+                var value = mbx.B().GetSlaveContext().Configuration.Profile;
+                if(value.Sequence > 0 && value.Extension != null)
                 {
                     return false;
                 }
@@ -282,7 +282,7 @@ namespace App.Upgrade
             if(EcResources.Logger.InternalError.Assert(B() != null)) { return false; }
             // A node sitting in its parent's port 1 is never a free slot.
             var parentMbx = (SlaveTreeNode)parent.a()[1];
-            return !B().GetSlaveContext().B().b() && !ReferenceEquals(this, parentMbx);
+            return !B().GetSlaveContext().Configuration.HasPreviousPort && !ReferenceEquals(this, parentMbx);
         }
         /// <summary>
         /// Counts the nodes after refHead, walking from the end, up to the first one with a
@@ -297,10 +297,10 @@ namespace App.Upgrade
                 if (jump) 
                 {
                     jumpCount++;
-                    var oaMbx = mbx.B().GetSlaveContext().B().d();
-                    if (oaMbx.Sequence() > 0) 
+                    var oaMbx = mbx.B().GetSlaveContext().Configuration.Profile;
+                    if (oaMbx.Sequence > 0) 
                     {
-                        return (oaMbx.Sequence() >= jumpCount) ? jumpCount : 0;
+                        return (oaMbx.Sequence >= jumpCount) ? jumpCount : 0;
                     }
                 }
                 if (ReferenceEquals(refHead, mbx)) 
@@ -334,7 +334,7 @@ namespace App.Upgrade
                     }
                 }
             } else {
-                canStartOutOfSync = headOfGroup.GetSlaveContext().B().d().Extension() != null;
+                canStartOutOfSync = headOfGroup.GetSlaveContext().Configuration.Profile.Extension != null;
             }
             return canStartOutOfSync;
         }
@@ -349,8 +349,8 @@ namespace App.Upgrade
             if (oldGroup != null && !ReferenceEquals(oldGroup.GetPhysicalNode(), this) && oldGroup.GetPhysicalNode() is SlaveTreeNode)
             {
                 count = D().Count();
-                var newOaCount = (int)oldGroup.GetSlaveContext().B().d().Sequence() - count;
-                if(newOaCount > 0) oldGroup.GetSlaveContext().B().d().Sequence((uint)newOaCount);
+                var newOaCount = (int)oldGroup.GetSlaveContext().Configuration.Profile.Sequence - count;
+                if(newOaCount > 0) oldGroup.GetSlaveContext().Configuration.Profile.Sequence = (uint)newOaCount;
             }
             var newGroup = newParent.GetHeadOfGroup();
             if (newGroup == null) {
@@ -358,19 +358,19 @@ namespace App.Upgrade
                 {
                     // Leaving another head's group for no group at all resets this node's count to
                     // 0.
-                    B().GetSlaveContext().B().d().Sequence(0);
+                    B().GetSlaveContext().Configuration.Profile.Sequence = 0;
                 }
                 return;
             }
-            bool hasExplicitOutOfSync = newGroup.GetSlaveContext().B().d().Extension() != null;
+            bool hasExplicitOutOfSync = newGroup.GetSlaveContext().Configuration.Profile.Extension != null;
             if (count == 0) { count = D().Count(); }
             if (!newParent.IsLastOfGroup() && !newParent.IsHeadOfSingleGroup()) 
             {
                 if (CanShareGroup(newParent, hasExplicitOutOfSync, parentIndex)) 
                 {
-                    var doa = newGroup.GetSlaveContext().B().d();
-                    doa.Sequence(doa.Sequence() + (uint)count);
-                    B().GetSlaveContext().B().d().Sequence(0); // is managed by head instead
+                    var doa = newGroup.GetSlaveContext().Configuration.Profile;
+                    doa.Sequence = doa.Sequence + (uint)count;
+                    B().GetSlaveContext().Configuration.Profile.Sequence = 0; // is managed by head instead
                 }
             }
         } 
@@ -435,36 +435,36 @@ namespace App.Upgrade
             uint addr = 65536;
             foreach (var item in slaves)
             {
-                if (item.GetSlaveContext().a().i())
+                if (item.GetSlaveContext().EsiInfo.IsAddressReserved)
                 {
-                    item.GetSlaveContext().B().A(addr++);
+                    item.GetSlaveContext().Configuration.Address = addr++;
                 }
-                if(!lookup.ContainsKey(item.GetSlaveContext().B().a())) lookup.Add(item.GetSlaveContext().B().a(), (SlaveTreeNode)item.GetPhysicalNode());
+                if(!lookup.ContainsKey(item.GetSlaveContext().Configuration.Address)) lookup.Add(item.GetSlaveContext().Configuration.Address, (SlaveTreeNode)item.GetPhysicalNode());
             }
             // The counter restarts at 65536 for references that are still zero.
             addr = 65536;
             foreach (var mbx in slaves)
             {
                 SlaveTreeNode grp = (SlaveTreeNode)mbx.GetPhysicalNode();
-                if (!mbx.GetSlaveContext().B().b())
+                if (!mbx.GetSlaveContext().Configuration.HasPreviousPort)
                 {
                     serGrpSlave.a().Add(mbx.GetPhysicalNode());
                     continue;
                 }
-                if (mbx.GetSlaveContext().B().C().Version() == 0)
+                if (mbx.GetSlaveContext().Configuration.Version.Version == 0)
                 {
-                    mbx.GetSlaveContext().B().C().Version(addr++);
+                    mbx.GetSlaveContext().Configuration.Version.Version = addr++;
                 }
-                var pMbx = mbx.GetSlaveContext().B().C();
-                if (!lookup.ContainsKey(pMbx.Version()))
+                var pMbx = mbx.GetSlaveContext().Configuration.Version;
+                if (!lookup.ContainsKey(pMbx.Version))
                 {
-                    coeMode.A().A(EcEniEngineCode.EDebug, Messages.aBF() + pMbx.Version() + Messages.aBf() + mbx.GetSlaveContext().B().a());
+                    serGrpSlave.B().GetEniDocument().Master.Services.AddError(EcEniEngineCode.EDebug, Messages.aBF() + pMbx.Version + Messages.aBf() + mbx.GetSlaveContext().Configuration.Address);
                     // An unknown reference logs and stops, leaving the remaining slaves unlinked.
                     return;
                 }
-                var refMbx = lookup[pMbx.Version()];
+                var refMbx = lookup[pMbx.Version];
                 ChannelKind ypIdx;
-                switch (pMbx.Key())
+                switch (pMbx.Key)
                 {
                     case ModeCode.Mode2: ypIdx = ChannelKind.Channel1; break;
                     case ModeCode.Mode3: ypIdx = ChannelKind.Channel2; break;

@@ -47,6 +47,7 @@ namespace SeldaLor
             public static string adC() { return nameof(adC); }
             public static string adc() { return nameof(adc); }
             public static string adD() { return nameof(adD); }
+            public static string add() { return nameof(add); }
             public static string AddingEsiFileFailed() { return nameof(AddingEsiFileFailed); }
             public static string AddingEsiReferenceFailed() { return nameof(AddingEsiReferenceFailed); }
             public static string adE() { return nameof(adE); }

@@ -23,7 +23,7 @@ namespace Slaves.Core {
         public void WriteXml(System.Xml.XmlWriter writer) {
             writer.WriteStartElement(Localization.Messages.ItemTag());
             // The editable flag comes from Flagged; the generated network entry always sets it.
-            EniFileWriter.Write(writer, Localization.Messages.EditableAttribute(), new bool?(Data.Flagged));
+            EniFileWriter.Write(writer, Localization.Messages.EditableAttribute(), new bool?(Data.Flagged()));
             foreach (BlockKind item in Data.GetPages())
                 writer.WriteElementString(Localization.Messages.TypeTag(), KindExtensions.ToLabel(item));
             // The name is left out when the title is null or empty; CDATA keeps its text
@@ -36,8 +36,8 @@ namespace Slaves.Core {
             // Revision is always written, as 0 unless it was set.
             writer.WriteElementString(Localization.Messages.ValueTag(), Revision.ToString());
             // The label appears only when the command has an address.
-            if (Data.Address != null)
-                writer.WriteElementString(Localization.Messages.LabelTag(), EniFileWriter.Format(Data.Address));
+            if (Data.Address() != null)
+                writer.WriteElementString(Localization.Messages.LabelTag(), EniFileWriter.Format(Data.Address()));
             writer.WriteEndElement();
         }
     }

@@ -132,15 +132,15 @@ namespace Slaves.Core
             writer.WriteElementString(Localization.Messages.IndexElement(), Index().ToString());
             // Kind and Category are written as their numeric byte values, not as names.
             writer.WriteElementString(Localization.Messages.KindElement(), ((byte)Kind()).ToString());
-            writer.WriteElementString(Localization.Messages.DataIndexElement(), Data().GetIndex().ToString());
-            writer.WriteElementString(Localization.Messages.CommandElement(), Data().GetCommand().ToString());
+            writer.WriteElementString(Localization.Messages.DataIndexElement(), Data().Priority().ToString());
+            writer.WriteElementString(Localization.Messages.CommandElement(), Data().Position().ToString());
             writer.WriteElementString(Localization.Messages.CategoryElement(), ((byte)Category()).ToString());
             writer.WriteElementString(Localization.Messages.LevelElement(), Level().ToString());
             
             // When there is no payload, the payload element is left out entirely.
-            if (Data().GetPayload() != null)
+            if (Data().Address() != null)
             {
-                writer.WriteElementString(Localization.Messages.PayloadElement(), Topology.EniFileWriter.ToHexString(Data().GetPayload()));
+                writer.WriteElementString(Localization.Messages.PayloadElement(), Topology.EniFileWriter.ToHexString(Data().Address()));
             }
 
             // The hidden element appears only when Hidden is true. A false value writes nothing.

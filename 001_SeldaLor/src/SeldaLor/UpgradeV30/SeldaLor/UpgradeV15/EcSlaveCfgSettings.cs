@@ -311,6 +311,11 @@ namespace SeldaLor {
             public bool UsLoadEnable { get; set; }
 
             public bool UpLoadEnable { get; set; }
+
+            /// <summary>
+            /// How the mailbox sync managers are run: as described, buffered or mailbox.
+            /// </summary>
+            public EcEniSlaveSettings.SyncManagerModes SyncManagerMode { get; set; }
         }
 
         #endregion

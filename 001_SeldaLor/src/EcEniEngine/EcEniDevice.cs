@@ -479,13 +479,13 @@ namespace EcEniEngine
                 return false;
             }
 
-            var esiCache = CoreRecord.GetEsiCache(Document.Master.Services);
+            var esiCache = EcEsiCache.GetInstance();
             EcEsiCacheDb.DeviceRow deviceRow = esiCache.FindDevice(slave.VendorId, slave.ProductCode, slave.RevisionNo);
             if (deviceRow == null)
             {
                 return false;
             }
-            foreach (EcEsiCacheDb.SubDeviceRow row in esiCache.Database.SubDevice.Where(r => r.DeviceId == deviceRow.DeviceId))
+            foreach (EcEsiCacheDb.SubDeviceRow row in esiCache.GetCacheDb().SubDevice.Where(r => r.DeviceId == deviceRow.DeviceId))
             {
                 masterIds.Add((int)row.PreviousDevice.GetValueOrDefault());
                 ports.Add((int)row.PreviousPortNo.GetValueOrDefault());

@@ -183,7 +183,7 @@ namespace EcEniEngine
         {
             public string Name { get; set; }
 
-            public List<GatewayModuleEntry> ModuleEntries { get; private set; }
+            public List<GatewayModuleEntry> ModuleEntries { get; set; }
 
             public GatewayModule()
             {

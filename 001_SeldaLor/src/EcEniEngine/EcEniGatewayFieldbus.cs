@@ -753,7 +753,7 @@ namespace EcEniEngine
     /// <summary>
     /// A node below a CANopen slave that groups its configuration or process data.
     /// </summary>
-    public class EcEniGatewayEl6751Node : EcEniGatewayDevice
+    public class EcEniGatewayEl6751Node : EcEniGatewaySlave
     {
         public EcEniGatewayEl6751Node(EcEniGatewayEl6751 gateway)
             : base(gateway)
@@ -824,7 +824,7 @@ namespace EcEniEngine
         }
     }
 
-    public class EcEniGatewayEl6751Variable : EcEniGatewayDevice
+    public class EcEniGatewayEl6751Variable : EcEniGatewaySlave
     {
         /// <summary>
         /// The CANopen data type (object index of the type, e.g. 0x0005 for UNSIGNED8).
@@ -868,7 +868,7 @@ namespace EcEniEngine
         }
     }
 
-    public class EcEniGatewayEl6751Sdo : EcEniGatewayDevice
+    public class EcEniGatewayEl6751Sdo : EcEniGatewaySlave
     {
         public class El6751SdoSettings
         {
@@ -899,7 +899,7 @@ namespace EcEniEngine
         }
     }
 
-    public class EcEniGatewayEl6751Filter : EcEniGatewayDevice
+    public class EcEniGatewayEl6751Filter : EcEniGatewaySlave
     {
         public class El6751FilterSettings
         {
@@ -943,7 +943,12 @@ namespace EcEniEngine
 
         public class El6752CatalogDevice : CatalogDevice
         {
+            /// <summary>
+            /// The position of the module in the catalog list of its slave.
+            /// </summary>
             public uint ModuleIndex { get; set; }
+
+            public EcEniGatewayEl6752BaseSlave.El6752SlaveModule Module { get; set; }
         }
 
         public El6752Settings Settings { get; private set; }
@@ -986,16 +991,128 @@ namespace EcEniEngine
         }
 
         /// <summary>
-        /// The PDOs of a module of a DeviceNet slave as its catalog entry gives them.
+        /// The DeviceNet slave without device description the master can configure, listed under
+        /// its "-xx10" group, followed by its standard modules.
         /// </summary>
-        public static List<EcEniSlavePdo.Pdo> GetPdosOfModule(EcEniSlave slave, El6752CatalogDevice device)
+        public override List<CatalogDevice> GetCatalogDevices()
         {
-            return EcEniGatewaySlotted.GetPdosOfCatalogDevice(slave, device);
+            var modules = new List<EcEniGatewayEl6752BaseSlave.El6752SlaveModule>();
+            EcEniGatewayEl6752BaseSlave.GenerateModules("EL6752", modules);
+            var result = new List<CatalogDevice> { CreateCatalogSlave("EL6752", 0) };
+            result.AddRange(CreateCatalogModulesOfSlave(modules));
+            return result;
+        }
+
+        /// <summary>
+        /// The catalog entry of a DeviceNet slave.
+        /// </summary>
+        public static CatalogDevice CreateCatalogSlave(string name, int id)
+        {
+            return new CatalogDevice { Id = id.ToString(), Name = name, Group = new CatalogDevice { Id = "0", Name = name + "-xx10" } };
+        }
+
+        /// <summary>
+        /// One catalog entry per module of the slave; ModuleIndex is the position in the list.
+        /// </summary>
+        public static List<CatalogDevice> CreateCatalogModulesOfSlave(List<EcEniGatewayEl6752BaseSlave.El6752SlaveModule> modules)
+        {
+            var result = new List<CatalogDevice>();
+            if (modules == null)
+            {
+                return result;
+            }
+            CatalogDevice group = CreateCatalogSlave("EL6752", 0);
+            uint moduleIndex = 0;
+            foreach (EcEniGatewayEl6752BaseSlave.El6752SlaveModule module in modules)
+            {
+                result.Add(new El6752CatalogDevice
+                {
+                    Id = module.Id.ToString(),
+                    Name = module.Name,
+                    Group = group,
+                    ModuleIndex = moduleIndex++,
+                    Module = module
+                });
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The PDOs of a module of a DeviceNet slave: one input PDO and one output PDO for the
+        /// byte lengths the module has.
+        /// </summary>
+        public static List<EcEniSlavePdo.Pdo> GetPdosOfModule(EcEniSlave slave, string slaveName, El6752CatalogDevice device)
+        {
+            var pdos = new List<EcEniSlavePdo.Pdo>();
+            if (device == null || device.Module == null)
+            {
+                return pdos;
+            }
+            string name = string.Format("{0}.{1}", slaveName, device.Name);
+            if (device.Module.InputLength > 0)
+            {
+                pdos.Add(EcEniGatewayEl6731Base.CreatePdo(0x1A00 + device.ModuleIndex, 0x6000 + device.ModuleIndex * 0x10, name, device.Module.InputLength * 8, false));
+            }
+            if (device.Module.OutputLength > 0)
+            {
+                pdos.Add(EcEniGatewayEl6731Base.CreatePdo(0x1600 + device.ModuleIndex, 0x7000 + device.ModuleIndex * 0x10, name, device.Module.OutputLength * 8, true));
+            }
+            return pdos;
         }
     }
 
     public class EcEniGatewayEl6752BaseSlave : EcEniGatewaySlave
     {
+        /// <summary>
+        /// An I/O module of a DeviceNet slave with its input and output lengths in bytes.
+        /// </summary>
+        public class El6752SlaveModule
+        {
+            public uint Id { get; set; }
+
+            public string Name { get; set; }
+
+            public uint InputLength { get; set; }
+
+            public uint OutputLength { get; set; }
+        }
+
+        /// <summary>
+        /// Module sizes of a slave without device description, in bytes.
+        /// </summary>
+        private static readonly uint[] ModuleSizes = { 1, 2, 4, 8, 16 };
+
+        /// <summary>
+        /// The standard modules of a slave without device description: byte modules of each size
+        /// for inputs and for outputs.
+        /// </summary>
+        public static void CreateModules(SeldaLor.EcGatewaySlave slave, List<El6752SlaveModule> modules)
+        {
+            GenerateModules(slave.Name, modules);
+        }
+
+        internal static void GenerateModules(string slaveName, List<El6752SlaveModule> modules)
+        {
+            if (modules == null)
+            {
+                return;
+            }
+            uint id = 1;
+            foreach (bool input in new[] { true, false })
+            {
+                foreach (uint size in ModuleSizes)
+                {
+                    modules.Add(new El6752SlaveModule
+                    {
+                        Id = id++,
+                        Name = string.Format("{0} {1}{2}", slaveName, input ? "In" : "Out", size),
+                        InputLength = input ? size : 0,
+                        OutputLength = input ? 0 : size
+                    });
+                }
+            }
+        }
+
         /// <summary>
         /// A value written to an attribute of the slave when it starts up.
         /// </summary>
@@ -1127,7 +1244,7 @@ namespace EcEniEngine
             ProcessImagePdos.Clear();
             if (Gateway != null)
             {
-                ProcessImagePdos.AddRange(EcEniGatewayEl6752Base.GetPdosOfModule(Gateway.Slave, CatalogDevice as EcEniGatewayEl6752Base.El6752CatalogDevice));
+                ProcessImagePdos.AddRange(EcEniGatewayEl6752Base.GetPdosOfModule(Gateway.Slave, parentSlave != null ? parentSlave.Name : string.Empty, CatalogDevice as EcEniGatewayEl6752Base.El6752CatalogDevice));
             }
         }
     }

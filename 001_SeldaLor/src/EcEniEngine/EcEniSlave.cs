@@ -363,7 +363,7 @@ namespace EcEniEngine
 				// rank.
 				if (physicalPorts != null && physicalPorts.Count > num)
 				{
-					return physicalPorts[num].Label;
+					return physicalPorts[num].Name;
 				}
 				return SlavePort.GetPortShortName(port.Name);
 			}

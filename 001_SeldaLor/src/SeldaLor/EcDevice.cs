@@ -4174,7 +4174,7 @@ namespace SeldaLor
             {
                 case (2551250954): { return EcResources.Logger.LogMsg.EErrMasterNoMemory; }
                 case (2551250960): { return EcResources.Logger.LogMsg.EErrMasterTimeout; }
-                case (2551250963): { return EcResources.Logger.LogMsg.EMasterErrSlaveError; }
+                case (2551250963): { return EcResources.Logger.LogMsg.EErrMasterSlaveError; }
                 case (2551250990): { return EcResources.Logger.LogMsg.EErrEthernetCableNotConnected; }
                 default: { return EcResources.Logger.LogMsg.EUnknown; }
             }

@@ -75,7 +75,7 @@ namespace SeldaLor
             Name = stringVar.Name,
             BitOffset = (uint) stringVar.Index,
             BitSize = (uint) stringVar.SubIndex,
-            DataType = EcEniEngine.EcEniOdDataTypeConverter.ConvertDataType(stringVar.DataType, 0),
+            DataType = EcEniEngine.EcEniCoeOdDataTypeHelper.GetName(stringVar.DataType, 0),
             IsInput = stringVar.IsReadable
           };
           vars.Add(evar);

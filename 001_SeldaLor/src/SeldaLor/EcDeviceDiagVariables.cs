@@ -76,7 +76,7 @@ namespace SeldaLor
             Offset = (uint) stringVar.Index,
             Size = (uint) stringVar.SubIndex,
             DataType =
-              EcEniEngine.EcEniOdDataTypeConverter.ConvertDataTypeWithBitLen(stringVar.DataType, stringVar.SubIndex),
+              EcEniEngine.EcEniCoeOdDataTypeHelper.GetNameWithBitLen(stringVar.DataType, (uint)stringVar.SubIndex),
             IsInput = stringVar.IsReadable,
             PdoIndex = stringVar.BitLength,
             PdoEntryIndex = stringVar.Flags,

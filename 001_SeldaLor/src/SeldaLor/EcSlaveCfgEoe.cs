@@ -217,7 +217,7 @@ namespace SeldaLor
             if (!dst.UserdefinedMacAddress)
             {
                 //Generate MAC address out of physical address
-                EcEniSlaveEoe.GenerateDefaultMacAddress(slave.Address, dst.MacAddress);
+                EcEoEHelper.GenerateDefaultMacAddress(slave.Address, dst.MacAddress);
             }
         }
 

@@ -17,8 +17,8 @@ namespace SeldaLor
   {
     #region Members
     private readonly EcSlave m_Slave;
-    private SortedDictionary<uint, EcOdEntry> m_OdEntries;
-    private EcOdEnties m_OdEnties;
+    private SortedDictionary<uint, DictionaryObject2> m_OdEntries;
+    private SlaveDictionary m_OdEnties;
     #endregion Members
 
     #region Properties
@@ -123,7 +123,7 @@ namespace SeldaLor
           var ecSubEntry = subEntry.Value;
           // Every converted form of the value is computed here, once, at load time, and is not
           // refreshed until the dictionary is read again.
-          var newSubOdEntry = new OdSubEntry() { Parent = newOdEntry, Name = ecSubEntry.Name, SubIndex = ecSubEntry.SubIndex, Value = EcTypeConverter.ConvertOdEntry(ecSubEntry), EnumValues = EcTypeConverter.ConvertEnumConstants(ecSubEntry), ValueAsString = EcTypeConverter.ConvertOdEntryToString(ecSubEntry), TypeAsString = EcTypeConverter.ConvertOdEntryToType(ecSubEntry) };
+          var newSubOdEntry = new OdSubEntry() { Parent = newOdEntry, Name = ecSubEntry.Name, SubIndex = ecSubEntry.SubIndex, Value = EcTypeConverter.ConvertCoeOdEntry(ecSubEntry), EnumValues = EcTypeConverter.ConvertEnumConstants(ecSubEntry), ValueAsString = EcTypeConverter.ConvertCoeOdEntryToString(ecSubEntry), TypeAsString = EcTypeConverter.ConvertCoeOdEntryToType(ecSubEntry) };
           // WriteOdEntry uses this link to find the parameter to download.
           newSubOdEntry.SetSourceEntry(ecSubEntry);
           newOdEntry.SubEntries.Add(newSubOdEntry);
@@ -139,7 +139,7 @@ namespace SeldaLor
       return true;
     }
 
-    private SortedDictionary<uint, EcOdEntry> GetOdEntries(byte chn, EcSlave eniSlave, bool loadIndicesOnly = false, int index = -1)
+    private SortedDictionary<uint, DictionaryObject2> GetOdEntries(byte chn, EcSlave eniSlave, bool loadIndicesOnly = false, int index = -1)
     {
       // The dictionary object is built once and cached; loadIndicesOnly only takes effect on this
       // first call and is ignored on later calls.
@@ -148,12 +148,12 @@ namespace SeldaLor
         //create object dictionary access for the slave
         if (eniSlave != null)
         {
-          this.m_OdEnties = EcOdEnties.Create(eniSlave, loadIndicesOnly);
+          this.m_OdEnties = SlaveDictionary.Create(eniSlave, loadIndicesOnly);
         }
 
         if (m_OdEnties != null)
         {
-          m_OdEntries = m_OdEnties.GetOdEntries();
+          m_OdEntries = m_OdEnties.Objects();
         }
       }
       // If no dictionary access could be created, an empty dictionary is returned so the caller's
@@ -161,18 +161,18 @@ namespace SeldaLor
       if (m_OdEnties == null || m_OdEntries == null)
       {
         //empty OD, but we don't have any
-        return new SortedDictionary<uint, EcOdEntry>();
+        return new SortedDictionary<uint, DictionaryObject2>();
       }
 
       if (index != -1)
       {
         // Only the one index is reloaded, but the whole cached dictionary is still returned, so
         // callers get every entry and only this one is refreshed.
-        m_OdEnties.LoadObjectDictionaryIndex(chn, (uint)index);
+        m_OdEnties.WriteEntry(chn, (uint)index);
       }
       else
       {
-        m_OdEnties.LoadObjectDictionary(chn);
+        m_OdEnties.WriteAll(chn);
       }
       return m_OdEntries;
     }
@@ -196,8 +196,8 @@ namespace SeldaLor
       {
         return false;
       }
-      var eniSdoParam = subEntry.GetSourceEntry() as EcOdParam;
-      // Only entries backed by an EcOdParam can be downloaded; any other source entry is rejected
+      var eniSdoParam = subEntry.GetSourceEntry() as DictionaryEntry2;
+      // Only entries backed by a DictionaryEntry2 can be downloaded; any other source entry is rejected
       // here.
       if (eniSdoParam == null)
       { //only write params for now
@@ -211,7 +211,7 @@ namespace SeldaLor
         // The new raw value is stored on the source entry before the download, and it stays there
         // even if the download fails.
         subEntry.GetSourceEntry().Value.RawValue = data.RawValue;
-        return eniSdoParam.Download(chn, out errorCode, out errorText);
+        return eniSdoParam.Read(chn, out errorCode, out errorText);
       }
       return false;
     }
@@ -228,7 +228,7 @@ namespace SeldaLor
       /// <summary>
       /// The source group entry, set after construction, not in the constructor.
       /// </summary>
-      private EcOdEntry m_Grp;
+      private DictionaryObject2 m_Grp;
       /// <summary>
       /// Name of the object dictionary entry
       /// </summary>
@@ -243,12 +243,12 @@ namespace SeldaLor
       /// </summary>
       public List<OdSubEntry> SubEntries { get; set; }
 
-      internal EcOdEntry GetSourceEntry()
+      internal DictionaryObject2 GetSourceEntry()
       {
         return m_Grp;
       }
 
-      internal void SetSourceEntry(EcOdEntry value)
+      internal void SetSourceEntry(DictionaryObject2 value)
       {
         m_Grp = value;
       }

@@ -158,9 +158,36 @@ namespace Topology
             return EcXmlUtility.ParseInt(context, node);
         }
 
-        public static double ReadDimension(EsiContext context, XPathNavigator node)
+        /// <summary>
+        /// Reads a whole-number dimension (decimal or "#x" hex); uint.MaxValue when the node is
+        /// missing or its text is no valid dimension, so callers can report it.
+        /// </summary>
+        public static uint ReadDimension(EsiContext context, XPathNavigator node)
         {
-            return ParseDouble(context, node == null ? null : node.Value, node);
+            if (node == null)
+            {
+                return uint.MaxValue;
+            }
+
+            string text = node.Value == null ? string.Empty : node.Value.Trim();
+            uint result;
+            if (text.StartsWith("#x", StringComparison.OrdinalIgnoreCase))
+            {
+                if (uint.TryParse(text.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out result))
+                {
+                    return result;
+                }
+
+                return uint.MaxValue;
+            }
+
+            double value;
+            if (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value) || value < 0 || value >= uint.MaxValue)
+            {
+                return uint.MaxValue;
+            }
+
+            return (uint)value;
         }
 
         public static uint ReadLimit(string text, EsiContext context, XPathNavigator node)
@@ -463,6 +490,14 @@ namespace Topology
         }
 
         public static void WriteAttribute(XmlWriter writer, string name, uint? value)
+        {
+            A(writer, name, value);
+        }
+
+        /// <summary>
+        /// Writes the attribute in decimal, only when the value is set.
+        /// </summary>
+        public static void WriteAttribute(XmlWriter writer, string name, int? value)
         {
             A(writer, name, value);
         }

@@ -28,7 +28,14 @@ namespace App.Diagnostics
             this.Config.Profile = this.Configuration.Profile;
             this.Placements = new PlacementList(this);
             this.Ranges = new List<RangeSpec>();
+            this.Device = new DeviceState(this);
         }
+
+        /// <summary>
+        /// What the process image layout keeps for the slave: its group, the schedule graph it is
+        /// placed in, its priority and the sections its process variables are exported in.
+        /// </summary>
+        public DeviceState Device { get; private set; }
 
         public Project Project { get; set; }
 
@@ -190,6 +197,81 @@ namespace App.Diagnostics
     }
 
     /// <summary>
+    /// The layout state of one slave while the process image is laid out.
+    /// </summary>
+    internal class DeviceState
+    {
+        private uint? groupId;
+
+        public DeviceState(Context owner)
+        {
+            this.Owner = owner;
+            this.Layout = new DeviceLayout(owner);
+        }
+
+        public Context Owner { get; private set; }
+
+        /// <summary>
+        /// The group the slave belongs to; unless set, the sequence of the slave's group profile
+        /// (0 when it has none).
+        /// </summary>
+        public uint GroupId
+        {
+            get
+            {
+                if (this.groupId.HasValue)
+                {
+                    return this.groupId.Value;
+                }
+
+                return this.Owner.Config.Profile != null ? this.Owner.Config.Profile.Sequence : 0u;
+            }
+
+            set
+            {
+                this.groupId = value;
+            }
+        }
+
+        public DeviceLayout Layout { get; private set; }
+
+        /// <summary>
+        /// The schedule graph the slave's slots were collected in.
+        /// </summary>
+        public ScheduleGraph Group { get; set; }
+
+        /// <summary>
+        /// Slots of slaves with a higher priority come first within a kind.
+        /// </summary>
+        public uint Priority { get; set; }
+    }
+
+    /// <summary>
+    /// The sections the slave's process variables (configured and described) are exported in.
+    /// </summary>
+    internal class DeviceLayout
+    {
+        public DeviceLayout(Context owner)
+        {
+            this.Owner = owner;
+        }
+
+        public Context Owner { get; private set; }
+
+        public List<App.Outline.Section> Sections
+        {
+            get
+            {
+                IEnumerable<ProcessVariable> variables = this.Owner.Configuration.TxPdos
+                    .Concat(this.Owner.Configuration.RxPdos)
+                    .Concat(this.Owner.EsiInfo.Markers ?? new List<ProcessVariable>())
+                    .Concat(this.Owner.EsiInfo.Shapes ?? new List<ProcessVariable>());
+                return variables.Where(v => v != null && v.Owner != null && ReferenceEquals(v.Owner.Owner, this.Owner)).Select(v => v.Owner).Distinct().ToList();
+            }
+        }
+    }
+
+    /// <summary>
     /// Which of the description's process variables a new slave is configured with.
     /// </summary>
     internal enum PdoSelection
@@ -346,6 +428,25 @@ namespace App.Diagnostics
         public VersionedEntry Version { get; set; }
 
         public CoeDeviceInfo CoeProfile { get; set; }
+
+        /// <summary>
+        /// True when the slave is linked to a port of a previous slave (Version holds that slave's
+        /// address, Version.Key the port); false for a slave that starts a new line.
+        /// </summary>
+        public bool HasPreviousPort { get; set; }
+
+        /// <summary>
+        /// How the mailbox sync managers of the slave are run (as described, buffered or mailbox).
+        /// </summary>
+        public EcEniEngine.EcEniSlaveSettings.SyncManagerModes SyncManagerMode { get; set; }
+
+        /// <summary>
+        /// The index a record created now for the slave gets: the number of init commands queued.
+        /// </summary>
+        public uint CurrentIndex()
+        {
+            return (uint)this.InitCommands.Count;
+        }
 
         public CoeDeviceInfo GetCoeDeviceInfo()
         {

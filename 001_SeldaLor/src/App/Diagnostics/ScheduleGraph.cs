@@ -14,9 +14,9 @@ namespace App.Diagnostics
 
         private uint mUnitPerRow;
 
-        private List<Line> mLines;
+        private List<PdoEntry2> mLines;
 
-        private List<LogicalBloc> mLogicalsBlocs;
+        private List<MappingSlot> mLogicalsBlocs;
         
         public Profile Header
 		{
@@ -34,24 +34,24 @@ namespace App.Diagnostics
 		{
 			// Each context appears once even when several entries share it; order follows first
 			// appearance in Entries.
-			get { return this.Entries.Select(y => y.Node.Context).Distinct().ToList(); }
+			get { return this.Entries.Select(y => y.Direction.Source).Distinct().ToList(); }
 		}
 
-		public List<Line> Entries
+		public List<PdoEntry2> Entries
 		{
 			get { return mLines; }
 			set { mLines = value; }
 		}
 
-		public List<LogicalBloc> Slots
+		public List<MappingSlot> Slots
 		{
 			get { return mLogicalsBlocs; }
 			set { mLogicalsBlocs = value; }
 		}
 
 		/// <summary>
-		/// Returns null for a region other than First or Second, when Slots is unset, or when no
-		/// block starts in that region.
+		/// The size of the first slot whose primary block lies in the region. Returns null for a
+		/// region other than First or Second, when Slots is unset, or when no slot lies there.
 		/// </summary>
 		public uint? FindSlotNumber(Region aRegion)
 		{
@@ -69,14 +69,14 @@ namespace App.Diagnostics
 
             // Only the first block whose first line lies in the region counts, so later blocks of
             // that region never change the result.
-            LogicalBloc lLogicalBloc = this.Slots.FirstOrDefault(y => y != null && y.FirstLine != null && y.FirstLine.Region == aRegion);
+            MappingSlot lLogicalBloc = this.Slots.FirstOrDefault(y => y != null && y.Mapping != null && y.Mapping.Region == aRegion);
 			
 			if(lLogicalBloc == null)
 			{
 				return null;
 			}
 
-			return lLogicalBloc.Width;
+			return lLogicalBloc.Size;
 		}
 	}
 }

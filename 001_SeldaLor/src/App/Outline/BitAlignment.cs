@@ -112,7 +112,7 @@ namespace App.Outline
 		/// </summary>
 		public uint ControlBlockSize ( )
 		{
-			if ( ! Container ( ).Settings ( ).Encoding ( ).IsWide ( ) )
+			if ( ! Container ( ).Master.Encoding.IsWide )
 			{
 				return 4u;
 			}
@@ -206,6 +206,10 @@ namespace App.Outline
 		{
 			markers = value;
 		}
+		/// <summary>
+		/// The lines the cost calculation lays out.
+		/// </summary>
+		public global::App.Diagnostics.LayoutGraph Graph { get; private set; }
 		public global::App.Diagnostics.CostCalculator Options ( )
 		{
 			return options;
@@ -222,6 +226,7 @@ namespace App.Outline
 			Requirements ( new List<Finalizer> ( ) );
 			Markers ( new List<global::App.Diagnostics.MappingDto> ( ) );
 			Options ( new global::App.Diagnostics.CostCalculator ( ) );
+			Graph = new global::App.Diagnostics.LayoutGraph ( );
 			if ( slots != null )
 			{
 				Candidates ( ).AddRange ( slots );
@@ -316,7 +321,7 @@ namespace App.Outline
 			else
 			{
 				// Count commands go first unless LateCountCommands moves them after the groups.
-				if ( ! Container ( ).Settings ( ).HasFeature ( global::App.Diagnostics.Feature.FeatureFlags.LateCountCommands ) )
+				if ( ! Container ( ).Master.HasFeature ( global::App.Diagnostics.Feature.FeatureFlags.LateCountCommands ) )
 				{
 					AddCountCommands ( );
 				}
@@ -330,22 +335,22 @@ namespace App.Outline
 			ulong startAddress = logicalAddress;
 			foreach ( global::App.Diagnostics.ScheduleGraph group in MainGroups )
 			{
-				if ( group.Header.HasSeparateOffsets ( ) )
+				if ( group.Header.IsVisible )
 				{
 					if ( group.FindSlotNumber ( global::App.Engine.Codec.Region.First ).HasValue )
 					{
 						// Header offsets are in bytes and cursors in bits. A group with separate
 						// offsets moves only the cursor of a region it has a slot in.
-						firstCursor = group.Header.FirstOffset ( ).Value * 8u;
+						firstCursor = group.Header.MinValue.Value * 8u;
 					}
 					if ( group.FindSlotNumber ( global::App.Engine.Codec.Region.Second ).HasValue )
 					{
-						secondCursor = group.Header.SecondOffset ( ).Value * 8u;
+						secondCursor = group.Header.MaxValue.Value * 8u;
 					}
 				}
 				else
 				{
-					firstCursor = group.Header.Offset ( ) * 8u;
+					firstCursor = group.Header.Priority * 8u;
 					secondCursor = firstCursor;
 				}
 				PlaceGroup ( group );
@@ -388,7 +393,7 @@ namespace App.Outline
 			firstCursor = AlignToByte ( firstCursor );
 			secondCursor = AlignToByte ( secondCursor );
 			currentSegment = firstSegment;
-			currentFrame = firstSegment.Frames ( ).LastOrDefault ( );
+			currentFrame = firstSegment.Frames.LastOrDefault ( );
 			// Both images continue from one bit position, so the reserved control areas follow all
 			// process data in both.
 			uint cursorEnd = System.Math.Max ( firstCursor, secondCursor );
@@ -410,7 +415,7 @@ namespace App.Outline
 			}
 			else
 			{
-				if ( Container ( ).Settings ( ).HasFeature ( global::App.Diagnostics.Feature.FeatureFlags.LateCountCommands ) )
+				if ( Container ( ).Master.HasFeature ( global::App.Diagnostics.Feature.FeatureFlags.LateCountCommands ) )
 				{
 					AddCountCommands ( );
 				}
@@ -428,7 +433,7 @@ namespace App.Outline
 			// firstCursor is in bits and FooterStart in bytes. With AlignFooter or extended mode
 			// it is rounded up to a multiple of 1536, so 100 becomes 1536 and 1537 becomes 3072.
 			FooterStart ( firstCursor / 8u );
-			if ( Container ( ).Settings ( ).AlignFooter ( ) || extendedMode )
+			if ( Container ( ).Master.AlignFooter || extendedMode )
 			{
 				FooterStart ( RoundUp ( FooterStart ( ), 1536u ) );
 			}
@@ -438,11 +443,11 @@ namespace App.Outline
 			// balancing, because split parts copy ImageOffset.
 			AssignCommandOffsets ( );
 			CheckOverlaps ( );
-			if ( ! Container ( ).Settings ( ).HasFeature ( global::App.Diagnostics.Feature.FeatureFlags.NoFrameBalancing ) )
+			if ( ! Container ( ).Master.HasFeature ( global::App.Diagnostics.Feature.FeatureFlags.NoFrameBalancing ) )
 			{
 				foreach ( global::App.Diagnostics.CyclicBlock segment in Segments ( ) )
 				{
-					if ( segment.Frames ( ).Count <= 1 )
+					if ( segment.Frames.Count <= 1 )
 					{
 						continue;
 					}
@@ -450,13 +455,13 @@ namespace App.Outline
 					// Sizes here are in bytes. Each command costs 12 bytes of framing plus its
 					// data length, against a 1498-byte frame budget. Frames before the last add
 					// their unused room to spare.
-					for ( int index = 1; index <= segment.Frames ( ).Count; index++ )
+					for ( int index = 1; index <= segment.Frames.Count; index++ )
 					{
 						long size = 0L;
-						foreach ( global::App.Diagnostics.Command command in segment.Frames ( ) [index - 1].Rows ( ) )
+						foreach ( global::App.Diagnostics.Command command in segment.Frames [index - 1].Rows )
 						{
 							size += 12L;
-							size += command.Length ( );
+							size += command.DataLength;
 						}
 						// Rebalance moves at most one command, or one piece of one, per call. It
 						// returns false while it still moved something, so the empty loop body
@@ -469,13 +474,13 @@ namespace App.Outline
 							while ( ! Rebalance ( segment ) );
 							break;
 						}
-						if ( index == segment.Frames ( ).Count )
+						if ( index == segment.Frames.Count )
 						{
 							// The last frame is rebalanced when the earlier frames' spare room
 							// could take it, counting 12 more bytes per frame boundary. Example:
 							// frames of 1000, 1200 and 150 bytes give spare 498 + 298 = 796
 							// against 150 + 24 = 174, so the segment is rebalanced.
-							size += 12 * ( segment.Frames ( ).Count - 1 );
+							size += 12 * ( segment.Frames.Count - 1 );
 							if ( spare < size )
 							{
 								continue;
@@ -491,11 +496,11 @@ namespace App.Outline
 				}
 				foreach ( global::App.Diagnostics.CyclicBlock segment in Segments ( ) )
 				{
-					foreach ( global::App.Diagnostics.ReportWriter frame in segment.Frames ( ) )
+					foreach ( global::App.Diagnostics.ReportWriter frame in segment.Frames )
 					{
 						if ( frame.Rows.Count == 0 )
 						{
-							segment.Frames ( ).Remove ( frame );
+							segment.Frames.Remove ( frame );
 							// The break is required because changing a List ends its enumeration
 							// with an exception. So this pass removes at most one empty frame per
 							// segment.
@@ -504,7 +509,8 @@ namespace App.Outline
 					}
 				}
 			}
-			Finalizer.Complete ( this );
+			Finalizer.AccumulateCommandLengths ( this );
+			Finalizer.ApplyLimits ( this );
 			Options ( ).CalculateGroup ( this );
 			return true;
 		}
@@ -516,29 +522,29 @@ namespace App.Outline
 		{
 			foreach ( global::App.Diagnostics.CyclicBlock segment in Segments ( ) )
 			{
-				foreach ( global::App.Diagnostics.ReportWriter frame in segment.Frames ( ) )
+				foreach ( global::App.Diagnostics.ReportWriter frame in segment.Frames )
 				{
 					foreach ( global::App.Diagnostics.Command command in frame.Rows )
 					{
-						if ( command.Kind ( ) != global::App.Diagnostics.Mode.Value1 )
+						if ( command.Mode != global::App.Diagnostics.Mode.Value1 )
 						{
 							continue;
 						}
 						int count = 0;
-						switch ( command.Code ( ) )
+						switch ( command.CommandType )
 						{
 						case global::App.Diagnostics.Code.Value10 :
 							count += CountSyncManagerHits ( command, true );
-							command.WorkingCounter ( count );
+							command.Count = count;
 							break;
 						case global::App.Diagnostics.Code.Value11 :
 							count += CountSyncManagerHits ( command, false );
-							command.WorkingCounter ( count );
+							command.Count = count;
 							break;
 						case global::App.Diagnostics.Code.Value12 :
 							count += CountSyncManagerHits ( command, true );
 							count += CountSyncManagerHits ( command, false ) * 2;
-							command.WorkingCounter ( count );
+							command.Count = count;
 							break;
 						}
 					}
@@ -555,18 +561,18 @@ namespace App.Outline
 		private int CountSyncManagerHits ( global::App.Diagnostics.Command command, bool read )
 		{
 			int count = 0;
-			foreach ( global::App.Diagnostics.Context slave in Container ( ).Slaves ( ) )
+			foreach ( global::App.Diagnostics.Context slave in Container ( ).Contexts )
 			{
-				foreach ( SyncMgrConfig config in slave.State ( ).InitCommands ( ) )
+				foreach ( SyncMgrConfig config in slave.Eni.InitCommands )
 				{
-					if ( config.Mode != global::App.Diagnostics.Code.Value5 || ( config.ExplicitLength & 1536u ) != 1536u || ( config.ExplicitLength & 15u ) != 0u )
+					if ( config.Mode != CommandMode.Write || ( config.ExplicitLength & 1536u ) != 1536u || ( config.ExplicitLength & 15u ) != 0u )
 					{
 						continue;
 					}
 					int start = config.Data [0] | config.Data [1] << 8 | config.Data [2] << 16 | config.Data [3] << 24;
 					int length = config.Data [4] | config.Data [5] << 8;
-					uint? address = command.Address ( );
-					if ( length == 0 || ! ( address <= start + length ) || ! ( address + command.Length ( ) >= start ) || config.Data [12] == 0 )
+					uint? address = command.LogicalAddress;
+					if ( length == 0 || ! ( address <= start + length ) || ! ( address + command.DataLength >= start ) || config.Data [12] == 0 )
 					{
 						continue;
 					}
@@ -592,23 +598,23 @@ namespace App.Outline
 		private bool Rebalance ( global::App.Diagnostics.CyclicBlock segment )
 		{
 			int limit = 1498;
-			if ( Container ( ).Settings ( ).HasTrailer ( ) )
+			if ( Container ( ).Master.HasTrailer )
 			{
 				limit -= 28;
 			}
 			int index = 0;
-			if ( segment.Frames ( ).Count <= 1 )
+			if ( segment.Frames.Count <= 1 )
 			{
 				return true;
 			}
-			foreach ( global::App.Diagnostics.ReportWriter frame in segment.Frames ( ) )
+			foreach ( global::App.Diagnostics.ReportWriter frame in segment.Frames )
 			{
 				uint size = 0u;
 				index++;
 				foreach ( global::App.Diagnostics.Command command in frame.Rows )
 				{
 					size += 12u;
-					size += command.Length ( );
+					size += command.DataLength;
 				}
 				if ( ( long ) ( size + 12u ) < limit )
 				{
@@ -626,45 +632,45 @@ namespace App.Outline
 		/// </summary>
 		private bool MoveIntoFrame ( global::App.Diagnostics.CyclicBlock segment, int index, uint free )
 		{
-			if ( segment.Frames ( ).Count <= index + 1 )
+			if ( segment.Frames.Count <= index + 1 )
 			{
 				return true;
 			}
-			if ( segment.Frames ( ) [index + 1].Rows ( ).Count == 0 )
+			if ( segment.Frames [index + 1].Rows.Count == 0 )
 			{
 				return true;
 			}
-			global::App.Diagnostics.Command next = segment.Frames ( ) [index + 1].Rows ( ) [0];
-			if ( free >= next.Length ( ) )
+			global::App.Diagnostics.Command next = ( global::App.Diagnostics.Command ) segment.Frames [index + 1].Rows [0];
+			if ( free >= next.DataLength )
 			{
-				segment.Frames ( ) [index].Rows ( ).Add ( next );
-				segment.Frames ( ) [index + 1].Rows ( ).Remove ( next );
+				segment.Frames [index].Rows.Add ( next );
+				segment.Frames [index + 1].Rows.Remove ( next );
 				return false;
 			}
-			if ( free < next.Length ( ) && ( next.Code ( ) == global::App.Diagnostics.Code.Value10 || next.Code ( ) == global::App.Diagnostics.Code.Value12 || next.Code ( ) == global::App.Diagnostics.Code.Value11 ) )
+			if ( free < next.DataLength && ( next.CommandType == global::App.Diagnostics.Code.Value10 || next.CommandType == global::App.Diagnostics.Code.Value12 || next.CommandType == global::App.Diagnostics.Code.Value11 ) )
 			{
 				global::App.Diagnostics.Command part = new global::App.Diagnostics.Command ( );
-				part.Target ( next.Target ( ) );
-				part.ImageOffset ( next.ImageOffset ( ) );
-				part.SourceOffset ( next.SourceOffset ( ) );
-				part.Code ( next.Code ( ) );
-				part.Header ( next.Header ( ) );
-				part.Flags ( next.Flags ( ) );
-				part.Address ( next.Address ( ) );
-				part.Length ( free );
-				part.Kind ( next.Kind ( ) );
-				part.Options ( next.Options ( ) );
-				part.Source ( next.Source ( ) );
-				segment.Frames ( ) [index].Rows ( ).Add ( part );
-				next.Length ( next.Length ( ) - free );
-				next.Address ( next.Address ( ) + free );
-				next.ImageOffset ( next.ImageOffset ( ) + free );
-				next.SourceOffset ( next.SourceOffset ( ) + free );
+				part.Segments = next.Segments;
+				part.InputOffset = next.InputOffset;
+				part.OutputOffset = next.OutputOffset;
+				part.CommandType = next.CommandType;
+				part.SlaveAddress = next.SlaveAddress;
+				part.Offset = next.Offset;
+				part.LogicalAddress = next.LogicalAddress;
+				part.DataLength = free;
+				part.Mode = next.Mode;
+				part.States = next.States;
+				part.Comment = next.Comment;
+				segment.Frames [index].Rows.Add ( part );
+				next.DataLength = next.DataLength - free;
+				next.LogicalAddress = next.LogicalAddress + free;
+				next.InputOffset = next.InputOffset + free;
+				next.OutputOffset = next.OutputOffset + free;
 				// 1486 is 1498 minus one 12-byte command header, the most data one frame can
 				// carry.
-				if ( next.Length ( ) > 1486u )
+				if ( next.DataLength > 1486u )
 				{
-					SplitCommand ( segment.Frames ( ), index, segment );
+					SplitCommand ( segment.Frames, index, segment );
 				}
 				return false;
 			}
@@ -677,33 +683,33 @@ namespace App.Outline
 		/// </summary>
 		private void SplitCommand ( List<global::App.Diagnostics.ReportWriter> frames, int index, global::App.Diagnostics.CyclicBlock segment )
 		{
-			global::App.Diagnostics.Command current = frames [index + 1].Rows [0];
-			uint rest = current.Length ( ) - 1486u;
-			current.Length ( 1486u );
+			global::App.Diagnostics.Command current = ( global::App.Diagnostics.Command ) frames [index + 1].Rows [0];
+			uint rest = current.DataLength - 1486u;
+			current.DataLength = 1486u;
 			global::App.Diagnostics.ReportWriter frame = new global::App.Diagnostics.ReportWriter ( this );
 			global::App.Diagnostics.Command part = new global::App.Diagnostics.Command ( );
-			part.Target ( current.Target ( ) );
-			part.Code ( current.Code ( ) );
-			part.Header ( current.Header ( ) );
-			part.Flags ( current.Flags ( ) );
-			part.Address ( current.Address ( ) + current.Length ( ) );
-			part.Length ( rest );
-			part.Options ( current.Options ( ) );
-			part.Source ( current.Source ( ) );
-			part.Kind ( current.Kind ( ) );
-			part.ImageOffset ( current.ImageOffset ( ) + current.Length ( ) );
-			part.SourceOffset ( current.SourceOffset ( ) + current.Length ( ) );
+			part.Segments = current.Segments;
+			part.CommandType = current.CommandType;
+			part.SlaveAddress = current.SlaveAddress;
+			part.Offset = current.Offset;
+			part.LogicalAddress = current.LogicalAddress + current.DataLength;
+			part.DataLength = rest;
+			part.States = current.States;
+			part.Comment = current.Comment;
+			part.Mode = current.Mode;
+			part.InputOffset = current.InputOffset + current.DataLength;
+			part.OutputOffset = current.OutputOffset + current.DataLength;
 			frame.Rows.Add ( part );
-			segment.Frames ( ).Insert ( segment.Frames ( ).IndexOf ( frames [index] ) + 2, frame );
-			while ( part.Length ( ) > 1486u )
+			segment.Frames.Insert ( segment.Frames.IndexOf ( frames [index] ) + 2, frame );
+			while ( part.DataLength > 1486u )
 			{
-				SplitCommand ( frames, segment.Frames ( ).IndexOf ( frame ) - 1, segment );
+				SplitCommand ( frames, segment.Frames.IndexOf ( frame ) - 1, segment );
 			}
 		}
 		private void AddOptionalCommands ( )
 		{
-			global::App.Diagnostics.EniFileBuilder builder = Container ( ).Builder ( );
-			if ( builder.PrimaryPdo == null || ! Container ( ).Settings ( ).Encoding ( ).HasStatus ( ) )
+			global::App.Diagnostics.EniFileBuilder builder = Container ( ).Builder;
+			if ( builder.PrimaryPdo == null || ! Container ( ).Master.Encoding.HasStatus )
 			{
 				return;
 			}
@@ -716,7 +722,7 @@ namespace App.Outline
 		}
 		private void AddCountCommands ( )
 		{
-			global::App.Diagnostics.EniFileBuilder builder = Container ( ).Builder ( );
+			global::App.Diagnostics.EniFileBuilder builder = Container ( ).Builder;
 			if ( ExceedsFrame ( 16u, true ) )
 			{
 				StartFrame ( ref firstCursor );
@@ -735,8 +741,8 @@ namespace App.Outline
 			{
 				return;
 			}
-			uint bytes = ( Container ( ).Settings ( ).WordAligned ( ) ? AlignToWord ( PageStart ( ) ) : AlignToByte ( PageStart ( ) ) ) / 8u;
-			global::App.Diagnostics.EniFileBuilder builder = Container ( ).Builder ( );
+			uint bytes = ( Container ( ).Master.WordAligned ? AlignToWord ( PageStart ( ) ) : AlignToByte ( PageStart ( ) ) ) / 8u;
+			global::App.Diagnostics.EniFileBuilder builder = Container ( ).Builder;
 			if ( ExceedsFrame ( bytes * 8u, true ) )
 			{
 				StartFrame ( ref firstCursor );
@@ -750,14 +756,14 @@ namespace App.Outline
 		/// </summary>
 		private void AddPrimaryCommands ( )
 		{
-			if ( Container ( ).Builder ( ).PrimaryPdo ( ) == null )
+			if ( Container ( ).Builder.PrimaryPdo == null )
 			{
 				return;
 			}
-			bool dual = Container ( ).Settings ( ).Encoding ( ).Kind ( ) == global::App.Diagnostics.Encoding2.EncodingKind.Dual;
-			bool quad = Container ( ).Settings ( ).Encoding ( ).Kind ( ) == global::App.Diagnostics.Encoding2.EncodingKind.Quad;
+			bool dual = Container ( ).Master.Encoding.Kind == global::App.Diagnostics.FrameEncoding.EncodingKind.Dual;
+			bool quad = Container ( ).Master.Encoding.Kind == global::App.Diagnostics.FrameEncoding.EncodingKind.Quad;
 			uint bytes;
-			if ( Container ( ).Settings ( ).SkipPrimaryCommand ( ) )
+			if ( Container ( ).Master.SkipPrimaryCommand )
 			{
 				bytes = ControlBlockSize ( ) + ( uint ) ( dual ? ( int ) ControlBlockSize ( ) : 0 );
 			}
@@ -769,29 +775,29 @@ namespace App.Outline
 			{
 				StartFrame ( ref firstCursor );
 			}
-			if ( ! Container ( ).Settings ( ).SkipPrimaryCommand ( ) )
+			if ( ! Container ( ).Master.SkipPrimaryCommand )
 			{
-				Container ( ).Builder ( ).AddPrimaryEntry ( currentFrame );
+				Container ( ).Builder.AddPrimaryEntry ( currentFrame );
 				AddCommandOverhead ( 4u );
 			}
-			Container ( ).Builder ( ).AddSecondaryEntry ( currentFrame );
+			Container ( ).Builder.AddSecondaryEntry ( currentFrame );
 			AddCommandOverhead ( ControlBlockSize ( ) );
 			if ( dual )
 			{
-				Container ( ).Builder ( ).AddTertiaryEntry ( currentFrame );
+				Container ( ).Builder.AddTertiaryEntry ( currentFrame );
 				AddCommandOverhead ( ControlBlockSize ( ) );
 			}
 			if ( quad )
 			{
-				Container ( ).Builder ( ).AddTertiaryEntry ( currentFrame );
+				Container ( ).Builder.AddTertiaryEntry ( currentFrame );
 				AddCommandOverhead ( ControlBlockSize ( ) );
-				Container ( ).Builder ( ).AddPdoAssignments ( currentFrame );
+				Container ( ).Builder.AddPdoAssignments ( currentFrame );
 				AddCommandOverhead ( ControlBlockSize ( ) );
 			}
 		}
 		private void AddOffsetCommands ( uint bytes )
 		{
-			global::App.Diagnostics.EniFileBuilder builder = Container ( ).Builder ( );
+			global::App.Diagnostics.EniFileBuilder builder = Container ( ).Builder;
 			if ( ExceedsFrame ( bytes * 8u, true ) )
 			{
 				StartFrame ( ref firstCursor );
@@ -839,7 +845,7 @@ namespace App.Outline
 			{
 				return;
 			}
-			uint bytes = ( Container ( ).Settings ( ).WordAligned ( ) ? AlignToWord ( PageStart ( ) ) : AlignToByte ( PageStart ( ) ) ) / 8u;
+			uint bytes = ( Container ( ).Master.WordAligned ? AlignToWord ( PageStart ( ) ) : AlignToByte ( PageStart ( ) ) ) / 8u;
 			PageEnd ( Reserve ( ref firstCursor, bytes ) );
 			SyncCursors ( );
 		}
@@ -850,12 +856,12 @@ namespace App.Outline
 		}
 		private void ReserveBody ( )
 		{
-			if ( Container ( ).Builder ( ).PrimaryPdo ( ) == null )
+			if ( Container ( ).Builder.PrimaryPdo == null )
 			{
 				return;
 			}
-			bool extra = Container ( ).Settings ( ).Encoding ( ).Kind ( ) == global::App.Diagnostics.Encoding2.EncodingKind.Dual || Container ( ).Settings ( ).Encoding ( ).Kind ( ) == global::App.Diagnostics.Encoding2.EncodingKind.Quad;
-			if ( ! Container ( ).Settings ( ).SkipPrimaryCommand ( ) )
+			bool extra = Container ( ).Master.Encoding.Kind == global::App.Diagnostics.FrameEncoding.EncodingKind.Dual || Container ( ).Master.Encoding.Kind == global::App.Diagnostics.FrameEncoding.EncodingKind.Quad;
+			if ( ! Container ( ).Master.SkipPrimaryCommand )
 			{
 				HeaderEnd ( Reserve ( ref firstCursor, 4u ) );
 			}
@@ -868,7 +874,7 @@ namespace App.Outline
 		}
 		private void ReserveHeaderStart ( )
 		{
-			if ( Container ( ).Builder ( ).PrimaryPdo ( ) == null || ! Container ( ).Settings ( ).Encoding ( ).HasStatus ( ) )
+			if ( Container ( ).Builder.PrimaryPdo == null || ! Container ( ).Master.Encoding.HasStatus )
 			{
 				return;
 			}
@@ -888,40 +894,40 @@ namespace App.Outline
 		{
 			foreach ( global::App.Diagnostics.CyclicBlock segment in Segments ( ) )
 			{
-				foreach ( global::App.Diagnostics.ReportWriter frame in segment.Frames ( ) )
+				foreach ( global::App.Diagnostics.ReportWriter frame in segment.Frames )
 				{
 					uint frameLength = 2u;
 					foreach ( global::App.Diagnostics.Command command in frame.Rows )
 					{
-						switch ( command.Kind ( ) )
+						switch ( command.Mode )
 						{
 						case global::App.Diagnostics.Mode.Value3 :
-							command.ImageOffset ( ToDataWords ( HeaderEnd ( ) ) );
+							command.InputOffset = ToDataWords ( HeaderEnd ( ) );
 							break;
 						case global::App.Diagnostics.Mode.Value4 :
-							command.ImageOffset ( ToDataWords ( BodyStart ( ) ) );
-							command.Length ( ControlBlockSize ( ) );
+							command.InputOffset = ToDataWords ( BodyStart ( ) );
+							command.DataLength = ControlBlockSize ( );
 							break;
 						case global::App.Diagnostics.Mode.Value5 :
-							command.ImageOffset ( ToDataWords ( BodyEnd ( ) ) );
-							command.Length ( ControlBlockSize ( ) );
+							command.InputOffset = ToDataWords ( BodyEnd ( ) );
+							command.DataLength = ControlBlockSize ( );
 							break;
 						case global::App.Diagnostics.Mode.Value6 :
-							command.ImageOffset ( ToDataWords ( HeaderStart ( ) ) );
+							command.InputOffset = ToDataWords ( HeaderStart ( ) );
 							break;
 						case global::App.Diagnostics.Mode.Value8 :
-							command.ImageOffset ( ToDataWords ( PageEnd ( ) ) );
-							command.Length ( ( Container ( ).Settings ( ).WordAligned ( ) ? AlignToWord ( PageStart ( ) ) : AlignToByte ( PageStart ( ) ) ) / 8u );
+							command.InputOffset = ToDataWords ( PageEnd ( ) );
+							command.DataLength = ( Container ( ).Master.WordAligned ? AlignToWord ( PageStart ( ) ) : AlignToByte ( PageStart ( ) ) ) / 8u;
 							break;
 						case global::App.Diagnostics.Mode.Value7 :
-							command.ImageOffset ( ToDataWords ( TrailerStart ( ) ) );
+							command.InputOffset = ToDataWords ( TrailerStart ( ) );
 							break;
 						case global::App.Diagnostics.Mode.Value9 :
-							command.ImageOffset ( ToDataWords ( TrailerEnd ( ) ) );
+							command.InputOffset = ToDataWords ( TrailerEnd ( ) );
 							break;
 						}
-						command.SourceOffset ( command.ImageOffset ( ) );
-						frameLength += 10u + command.Length ( ) + 2u;
+						command.OutputOffset = command.InputOffset;
+						frameLength += 10u + command.DataLength + 2u;
 					}
 					frame.Version =  frameLength ;
 				}
@@ -930,9 +936,9 @@ namespace App.Outline
 		private void StartSegment ( ref uint cursor, uint index )
 		{
 			global::App.Diagnostics.SlaveRecord record = null;
-			if ( ( long ) index < Container ( ).Settings ( ).SlaveRecords ( ).Count )
+			if ( ( long ) index < Container ( ).Master.SlaveRecords.Count )
 			{
-				record = Container ( ).Settings ( ).SlaveRecords ( ) [ ( int ) index];
+				record = Container ( ).Master.SlaveRecords [ ( int ) index];
 			}
 			currentSegment = new global::App.Diagnostics.CyclicBlock ( Container ( ), record );
 			Segments ( ).Add ( currentSegment );
@@ -949,15 +955,15 @@ namespace App.Outline
 			cursor = AlignToByte ( cursor );
 			if ( extendedMode )
 			{
-				if ( ! Container ( ).Settings ( ).HasFeature ( global::App.Diagnostics.Feature.FeatureFlags.NoBankAlignment ) )
+				if ( ! Container ( ).Master.HasFeature ( global::App.Diagnostics.Feature.FeatureFlags.NoBankAlignment ) )
 				{
 					cursor = RoundUp ( cursor, 12288u );
 				}
-				if ( Container ( ).Settings ( ).HasFeature ( global::App.Diagnostics.Feature.FeatureFlags.ExtendedFrames ) )
+				if ( Container ( ).Master.HasFeature ( global::App.Diagnostics.Feature.FeatureFlags.ExtendedFrames ) )
 				{
 					cursor += 128u;
 				}
-				if ( Container ( ).Settings ( ).HasFeature ( global::App.Diagnostics.Feature.FeatureFlags.ExtendedHeader ) )
+				if ( Container ( ).Master.HasFeature ( global::App.Diagnostics.Feature.FeatureFlags.ExtendedHeader ) )
 				{
 					cursor += 32u;
 				}
@@ -967,7 +973,7 @@ namespace App.Outline
 			// currentFrame is replaced.
 			FlushChunks ( );
 			currentFrame = new global::App.Diagnostics.ReportWriter ( this );
-			currentSegment.Frames ( ).Add ( currentFrame );
+			currentSegment.Frames.Add ( currentFrame );
 		}
 		private void AddCommandOverhead ( uint bytes )
 		{
@@ -977,7 +983,7 @@ namespace App.Outline
 		}
 		private void FlushChunks ( )
 		{
-			global::App.Diagnostics.EniFileBuilder builder = Container ( ).Builder ( );
+			global::App.Diagnostics.EniFileBuilder builder = Container ( ).Builder;
 			foreach ( global::App.Engine.Chunk chunk in pendingChunks )
 			{
 				builder.AddDeviceEntry ( currentFrame, chunk );
@@ -999,9 +1005,9 @@ namespace App.Outline
 			{
 				cursor += overhead;
 			}
-			global::App.Engine.Chunk chunk = new global::App.Engine.Chunk ( slot.Group ( ), slot.WorkingCounter ( ) );
+			global::App.Engine.Chunk chunk = new global::App.Engine.Chunk ( slot.Kind, slot.WorkingCounter );
 			pendingChunks.Add ( chunk );
-			lastAddress = slot.Slave ( ).Setup ( ).Address ( );
+			lastAddress = slot.Owner.Configuration.Address;
 			return chunk;
 		}
 		private void AlignCursor ( ref uint cursor )
@@ -1034,13 +1040,13 @@ namespace App.Outline
 		}
 		private void GetRegion ( MappingSlot slot, out global::App.Engine.Codec.Region region, out uint cursor )
 		{
-			if ( slot.Secondary ( ) != null )
+			if ( slot.Secondary != null )
 			{
 				region = global::App.Engine.Codec.Region.Third;
 				cursor = System.Math.Max ( firstCursor, secondCursor );
 				return;
 			}
-			if ( slot.Primary ( ).Region ( ) == global::App.Engine.Codec.Region.Second )
+			if ( slot.Mapping.Region == global::App.Engine.Codec.Region.Second )
 			{
 				region = global::App.Engine.Codec.Region.Second;
 				cursor = secondCursor;
@@ -1063,17 +1069,17 @@ namespace App.Outline
 			bool newSegment = false;
 			bool newFrame = false;
 			bool newCommand = false;
-			if ( group.Header.ForceNewFrame ( ) )
+			if ( group.Header.IsLocked )
 			{
 				newSegment = true;
 				newFrame = true;
 				newCommand = true;
 			}
-			if ( group.Header.ForceNewCommand ( ) || currentChunk == null )
+			if ( group.Header.IsHidden || currentChunk == null )
 			{
 				newCommand = true;
 			}
-			uint address = group.Slots [0].Slave ( ).Setup ( ).Address ( );
+			uint address = group.Slots [0].Owner.Configuration.Address;
 			foreach ( MappingSlot slot in group.Slots )
 			{
 				global::App.Engine.Codec.Region region;
@@ -1086,14 +1092,14 @@ namespace App.Outline
 					firstCursor = cursor;
 					secondCursor = cursor;
 				}
-				uint size = slot.Size ( );
-				if ( address != slot.Slave ( ).Setup ( ).Address ( ) )
+				uint size = slot.Size;
+				if ( address != slot.Owner.Configuration.Address )
 				{
 					lastAddress = address;
-					address = slot.Slave ( ).Setup ( ).Address ( );
+					address = slot.Owner.Configuration.Address;
 				}
 				// A missing IsOptional counts as false.
-				if ( ! ( ( currentChunk == null || slot.Group ( ) == currentChunk.Kind ( ) ) && ! ( slot.Primary ( ).SyncUnit ( ).IsOptional ( ) ?? false ) ) )
+				if ( ! ( ( currentChunk == null || slot.Kind == currentChunk.Kind ) && ! ( slot.Mapping.SyncUnit.IsOptional ?? false ) ) )
 				{
 					newCommand = true;
 				}
@@ -1101,7 +1107,7 @@ namespace App.Outline
 				{
 					// The sync unit offset picks the segment's slave record. An index past the
 					// record list gives a segment with no record.
-					StartSegment ( ref cursor, slot.Primary ( ).SyncUnit ( ).Offset ( ) );
+					StartSegment ( ref cursor, slot.Mapping.SyncUnit.Offset );
 					newCommand = true;
 				}
 				if ( ExceedsFrame ( size, newCommand ) )
@@ -1110,19 +1116,19 @@ namespace App.Outline
 					newFrame = true;
 					newCommand = true;
 				}
-				bool combined = slot.IsCombined ( );
+				bool combined = slot.IsCombined;
 				if ( combined )
 				{
 					if ( newCommand )
 					{
 						currentChunk = OpenChunk ( slot, ref cursor, ! newFrame && currentChunk != null );
 					}
-					currentChunk.Members ( ).Add ( slot );
+					currentChunk.Members.Add ( slot );
 					// Several slaves can share one combined command, and each new slave address
 					// adds its working counter once.
 					if ( address != lastAddress && ! newCommand )
 					{
-						currentChunk.WorkingCounter ( currentChunk.WorkingCounter ( ) + slot.WorkingCounter ( ) );
+						currentChunk.WorkingCounter = currentChunk.WorkingCounter + slot.WorkingCounter;
 						lastAddress = address;
 					}
 				}
@@ -1138,7 +1144,7 @@ namespace App.Outline
 						cursor += overhead;
 					}
 				}
-				slot.Offset ( cursor );
+				slot.Offset = cursor;
 				// padding is a mask, 0 or 7. With 7 the slot moves to the next byte boundary; with
 				// 0 it stays bit-packed. The offset is then shifted by the gap so it points at the
 				// data.
@@ -1147,20 +1153,20 @@ namespace App.Outline
 				if ( combined )
 				{
 					// Logical addresses advance only for combined slots.
-					currentChunk.DataLength ( currentChunk.DataLength ( ) + gap );
+					currentChunk.DataLength = currentChunk.DataLength + gap;
 					logicalAddress += gap;
-					slot.Target ( ).LogicalAddress ( logicalAddress );
-					currentChunk.DataLength ( currentChunk.DataLength ( ) + size );
+					slot.LogicalAddress = logicalAddress;
+					currentChunk.DataLength = currentChunk.DataLength + size;
 					logicalAddress += size;
 				}
 				cursor += gap;
 				frameSize += gap;
-				slot.Offset ( slot.Offset ( ) + gap );
+				slot.Offset = slot.Offset + gap;
 				frameSize += size;
 				cursor += size;
 				if ( ! combined )
 				{
-					Container ( ).Builder ( ).AddMappingEntry ( currentFrame, slot );
+					Container ( ).Builder.AddMappingEntry ( currentFrame, slot );
 				}
 				if ( extendedMode )
 				{
@@ -1198,7 +1204,7 @@ namespace App.Outline
 		/// </summary>
 		private uint GetPadding ( global::App.Diagnostics.ScheduleGraph group, global::App.Engine.Codec.Region region, MappingSlot slot )
 		{
-			uint alignment = slot.Primary ( ).Alignment ( );
+			uint alignment = slot.Mapping.Alignment;
 			if ( alignment != 1u )
 			{
 				alignment = 8u;
@@ -1206,13 +1212,13 @@ namespace App.Outline
 			uint secondAlignment = 0u;
 			if ( region == global::App.Engine.Codec.Region.Third )
 			{
-				secondAlignment = slot.Secondary ( ).Alignment ( );
+				secondAlignment = slot.Secondary.Alignment;
 				if ( secondAlignment != 1u )
 				{
 					secondAlignment = 8u;
 				}
 			}
-			if ( alignment != 8u && secondAlignment != 8u && ! Container ( ).Settings ( ).ForceAlignment ( ) && ( ! group.Header.IsMain ( ) || group.Header.ForceNewCommand ( ) ) )
+			if ( alignment != 8u && secondAlignment != 8u && ! Container ( ).Master.ForceAlignment && ( ! group.Header.IsEnabled || group.Header.IsHidden ) )
 			{
 				return 0u;
 			}
@@ -1229,7 +1235,7 @@ namespace App.Outline
 				return false;
 			}
 			global::App.Engine.TypeKind kind = ( allocator.Usage == global::Topology.SourceKind.Source4 ) ? global::App.Engine.TypeKind.Kind2 : global::App.Engine.TypeKind.Kind1;
-			bool found = slave.Description ( ).Bindings ( ).Any ( ( global::App.Engine.Codec.Binding binding ) => ( binding.Index ( ) ?? 0u ) == ( variable.MaxValue ?? 0u ) && binding.Kind ( ) == kind );
+			bool found = slave.EsiInfo.Bindings.Any ( ( global::App.Engine.Codec.Binding binding ) => ( binding.Index ?? 0u ) == ( variable.MaxValue ?? 0u ) && binding.Kind == kind );
 			return mode == BitAlignment.MatchMode.Exclude ? ( ! found ) : ( mode == BitAlignment.MatchMode.Match && found );
 		}
 		/// <summary>
@@ -1238,12 +1244,12 @@ namespace App.Outline
 		/// </summary>
 		private static global::Topology.IndexAllocator FindAllocator ( global::App.Diagnostics.Context slave, global::App.Engine.Codec.ProcessVariable variable )
 		{
-			List<global::Topology.IndexAllocator> list = slave.Description ( ).SyncManagers ( );
+			List<global::Topology.IndexAllocator> list = slave.EsiInfo.Groups;
 			if ( variable.MinValue == null || ( long ) variable.MinValue.Value >= ( long ) list.Count )
 			{
 				return null;
 			}
-			List<global::Topology.IndexAllocator> managers = slave.Description ( ).SyncManagers ( );
+			List<global::Topology.IndexAllocator> managers = slave.EsiInfo.Groups;
 			global::Topology.IndexAllocator allocator = managers [ ( int ) variable.MinValue.Value];
 			if ( allocator.Usage != global::Topology.SourceKind.Source4 && allocator.Usage != global::Topology.SourceKind.Source3 )
 			{
@@ -1263,8 +1269,8 @@ namespace App.Outline
 				return null;
 			}
 			VariableBlock block = new VariableBlock ( slave, index );
-			block.Sections ( list );
-			block.IsMapped ( mode == BitAlignment.MatchMode.Match );
+			block.Sections = list;
+			block.IsMapped = mode == BitAlignment.MatchMode.Match;
 			return block;
 		}
 		/// <summary>
@@ -1283,61 +1289,61 @@ namespace App.Outline
 		/// </summary>
 		private void Initialize ( )
 		{
-			extendedMode = Container ( ).Settings ( ).HasFeature ( global::App.Diagnostics.Feature.FeatureFlags.ExtendedFrames | global::App.Diagnostics.Feature.FeatureFlags.ExtendedHeader );
-			foreach ( global::App.Diagnostics.Context slave in Container ( ).Slaves ( ) )
+			extendedMode = Container ( ).Master.HasFeature ( global::App.Diagnostics.Feature.FeatureFlags.ExtendedFrames | global::App.Diagnostics.Feature.FeatureFlags.ExtendedHeader );
+			foreach ( global::App.Diagnostics.Context slave in Container ( ).Contexts )
 			{
-				uint? maxIndex = slave.Description ( ).Bindings ( ).Max ( ( global::App.Engine.Codec.Binding binding ) => binding.Index ( ) );
+				uint? maxIndex = slave.EsiInfo.Bindings.Max ( ( global::App.Engine.Codec.Binding binding ) => binding.Index );
 				if ( maxIndex.HasValue )
 				{
-					int count = slave.Description ( ).SyncUnits ( ).Count;
+					int count = slave.EsiInfo.Templates.Count;
 					while ( ( long ) count <= ( long ) maxIndex.Value )
 					{
-						slave.Description ( ).SyncUnits ( ).Add ( global::Topology.PdoEntry2.CreateDefault ( slave.Description ( ) ) );
+						slave.EsiInfo.Templates.Add ( global::Topology.PdoEntry2.CreateDefault ( slave.EsiInfo ) );
 						count++;
 					}
 				}
 			}
-			foreach ( global::App.Diagnostics.Context slave in Container ( ).Slaves ( ) )
+			foreach ( global::App.Diagnostics.Context slave in Container ( ).Contexts )
 			{
 				List<global::App.Engine.Codec.ProcessVariable> variables = new List<global::App.Engine.Codec.ProcessVariable> ( );
-				variables.AddRange ( slave.Description ( ).PrimaryVariables ( ) );
-				variables.AddRange ( slave.Description ( ).SecondaryVariables ( ) );
+				variables.AddRange ( slave.EsiInfo.Markers );
+				variables.AddRange ( slave.EsiInfo.Shapes );
 				uint? maxIndex = variables.Max ( ( global::App.Engine.Codec.ProcessVariable variable ) => variable.MaxValue );
 				if ( maxIndex.HasValue )
 				{
-					int count = slave.Description ( ).SyncUnits ( ).Count;
+					int count = slave.EsiInfo.Templates.Count;
 					while ( ( long ) count <= ( long ) maxIndex.Value )
 					{
-						slave.Description ( ).SyncUnits ( ).Add ( global::Topology.PdoEntry2.CreateDefault ( slave.Description ( ) ) );
+						slave.EsiInfo.Templates.Add ( global::Topology.PdoEntry2.CreateDefault ( slave.EsiInfo ) );
 						count++;
 					}
 				}
 			}
 			// Groups is split right after Prepare, so it must be set by then.
-			Finalizer.Prepare ( this );
-			MainGroups = Groups.Cast<global::App.Diagnostics.ScheduleGraph> ( ).Where ( ( global::App.Diagnostics.ScheduleGraph group ) => group.Header.IsMain ( ) ).ToList ( );
-			OtherGroups = Groups.Cast<global::App.Diagnostics.ScheduleGraph> ( ).Where ( ( global::App.Diagnostics.ScheduleGraph group ) => ! group.Header.IsMain ( ) ).ToList ( );
+			Finalizer.CreateRequirements ( this );
+			MainGroups = Groups.Cast<global::App.Diagnostics.ScheduleGraph> ( ).Where ( ( global::App.Diagnostics.ScheduleGraph group ) => group.Header.IsEnabled ).ToList ( );
+			OtherGroups = Groups.Cast<global::App.Diagnostics.ScheduleGraph> ( ).Where ( ( global::App.Diagnostics.ScheduleGraph group ) => ! group.Header.IsEnabled ).ToList ( );
 			foreach ( global::App.Diagnostics.ScheduleGraph group in MainGroups )
 			{
-				if ( ! group.Header.HasSeparateOffsets ( ) )
+				if ( ! group.Header.IsVisible )
 				{
 					continue;
 				}
 				foreach ( global::App.Diagnostics.Context slave in group.Activities )
 				{
-					List<Section> sections = slave.State ( ).Mapping ( ).Sections ( );
+					List<Section> sections = slave.Device.Layout.Sections;
 					// An LRW slave in a group with separate offsets must not have mapped sections
 					// in both regions. This is only reported.
-					if ( IsLrwConflict ( slave.Setup ( ).UsesLrw ( ), sections.Count ( ( Section section ) => section.Source.Kind == global::App.Engine.Codec.Region.Second && section.Source.MinValue.HasValue ), sections.Count ( ( Section section ) => section.Source.Kind == global::App.Engine.Codec.Region.First && section.Source.MinValue.HasValue ) ) )
+					if ( IsLrwConflict ( slave.Config.UsesLrw, sections.Count ( ( Section section ) => section.Source.Kind == global::App.Engine.Codec.Region.Second && section.Source.MinValue.HasValue ), sections.Count ( ( Section section ) => section.Source.Kind == global::App.Engine.Codec.Region.First && section.Source.MinValue.HasValue ) ) )
 					{
 						string text = string.Format ( Localization.Messages.GroupNameFormat ( ), group.Sequence );
-						if ( group.Header != null && ! string.IsNullOrEmpty ( group.Header.Name ( ) ) )
+						if ( group.Header != null && ! string.IsNullOrEmpty ( group.Header.Label ) )
 						{
-							text = group.Header.Name ( );
+							text = group.Header.Label;
 						}
-						Container ( ).Log.Report ( EcEniEngineCode.EErrLrwActivatedForSlaveOfGroup, new object[]
+						Container ( ).Services.AddError ( EcEniEngineCode.EErrLrwActivatedForSlaveOfGroup, new object[]
 						{
-							slave.Setup ( ).Name ( ),
+							slave.Config.Name,
 							text
 						} );
 					}
@@ -1362,80 +1368,80 @@ namespace App.Outline
 			bool restricted = false;
 			foreach ( global::Topology.PdoEntry2 entry in group.Entries )
 			{
-				global::App.Diagnostics.Context slave = entry.Direction.Slave ( );
-				int index = slave.Description ( ).SyncUnits ( ).IndexOf ( entry );
-				slave.State ( ).Group ( group );
-				bool combine = slave.Setup ( ).UsesLrw ( );
-				if ( Container ( ).Settings ( ).LayoutMode ( ) == global::App.Diagnostics.Feature.LayoutMode.Grouped )
+				global::App.Diagnostics.Context slave = entry.Direction.Source;
+				int index = slave.EsiInfo.Templates.IndexOf ( entry );
+				slave.Device.Group = group;
+				bool combine = slave.Config.UsesLrw;
+				if ( Container ( ).Master.LayoutMode == global::App.Diagnostics.Feature.LayoutMode.Grouped )
 				{
-					combine = ( ! slave.Description ( ).IsRestricted ( ) && slave.Setup ( ).UsesLrw ( ) );
-					if ( slave.Description ( ).IsRestricted ( ) )
+					combine = ( ! slave.EsiInfo.IsRestricted && slave.Config.UsesLrw );
+					if ( slave.EsiInfo.IsRestricted )
 					{
 						restricted = true;
 					}
 				}
-				VariableBlock primary = CreateBlock ( slave, slave.Setup ( ).PrimaryVariables ( ), BitAlignment.MatchMode.Match, index );
-				VariableBlock secondary = CreateBlock ( slave, slave.Setup ( ).SecondaryVariables ( ), BitAlignment.MatchMode.Match, index );
+				VariableBlock primary = CreateBlock ( slave, slave.Configuration.TxPdos, BitAlignment.MatchMode.Match, index );
+				VariableBlock secondary = CreateBlock ( slave, slave.Configuration.RxPdos, BitAlignment.MatchMode.Match, index );
 				AddSlots ( list, primary, secondary, combine && primary != null && secondary != null );
-				primary = CreateBlock ( slave, slave.Setup ( ).PrimaryVariables ( ), BitAlignment.MatchMode.Exclude, index );
-				secondary = CreateBlock ( slave, slave.Setup ( ).SecondaryVariables ( ), BitAlignment.MatchMode.Exclude, index );
+				primary = CreateBlock ( slave, slave.Configuration.TxPdos, BitAlignment.MatchMode.Exclude, index );
+				secondary = CreateBlock ( slave, slave.Configuration.RxPdos, BitAlignment.MatchMode.Exclude, index );
 				AddSlots ( list, primary, secondary, false );
 			}
-			foreach ( MappingSlot empty in list.Where ( ( MappingSlot slot ) => slot.Size ( ) == 0u ).ToList ( ) )
+			foreach ( MappingSlot empty in list.Where ( ( MappingSlot slot ) => slot.Size == 0u ).ToList ( ) )
 			{
 				list.Remove ( empty );
 			}
 			// In Grouped mode without restricted slaves, all combined slots get one kind: Group1
 			// if both regions or a shared slot occur, Group3 for the first region only, Group2 for
 			// the second only.
-			if ( ! restricted && Container ( ).Settings ( ).LayoutMode ( ) == global::App.Diagnostics.Feature.LayoutMode.Grouped )
+			if ( ! restricted && Container ( ).Master.LayoutMode == global::App.Diagnostics.Feature.LayoutMode.Grouped )
 			{
 				int sharedCount = 0;
 				int firstCount = 0;
 				int secondCount = 0;
 				foreach ( MappingSlot slot in list )
 				{
-					if ( ! slot.IsCombined ( ) )
+					if ( ! slot.IsCombined )
 					{
 						continue;
 					}
-					if ( slot.Secondary ( ) != null )
+					if ( slot.Secondary != null )
 					{
 						sharedCount++;
 					}
-					else if ( slot.Primary ( ).Region ( ) == global::App.Engine.Codec.Region.First )
+					else if ( slot.Mapping.Region == global::App.Engine.Codec.Region.First )
 					{
 						firstCount++;
 					}
-					else if ( slot.Primary ( ).Region ( ) == global::App.Engine.Codec.Region.Second )
+					else if ( slot.Mapping.Region == global::App.Engine.Codec.Region.Second )
 					{
 						secondCount++;
 					}
 				}
 				foreach ( MappingSlot slot in list )
 				{
-					if ( ! slot.IsCombined ( ) )
+					if ( ! slot.IsCombined )
 					{
 						continue;
 					}
 					if ( firstCount > 0 && secondCount > 0 || sharedCount > 0 )
 					{
-						slot.Group ( global::App.Engine.GroupKind.Group1 );
+						slot.Kind = global::App.Engine.GroupKind.Group1;
 					}
 					else if ( firstCount > 0 )
 					{
-						slot.Group ( global::App.Engine.GroupKind.Group3 );
+						slot.Kind = global::App.Engine.GroupKind.Group3;
 					}
 					else if ( secondCount > 0 )
 					{
-						slot.Group ( global::App.Engine.GroupKind.Group2 );
+						slot.Kind = global::App.Engine.GroupKind.Group2;
 					}
 				}
 			}
 			// Sorted by kind, then highest priority first. OrderBy is stable, so equal keys keep
 			// entry order.
-			IOrderedEnumerable<MappingSlot> ordered = list.Cast<MappingSlot> ( ).OrderBy ( ( MappingSlot slot ) => slot.Group ( ) ).ThenByDescending ( ( MappingSlot slot ) => slot.Slave ( ).State ( ).Priority ( ) );
-			group.Entries =  ordered.ToList<MappingSlot> ( ) ;
+			IOrderedEnumerable<MappingSlot> ordered = list.Cast<MappingSlot> ( ).OrderBy ( ( MappingSlot slot ) => slot.Kind ).ThenByDescending ( ( MappingSlot slot ) => slot.Owner.Device.Priority );
+			group.Slots =  ordered.ToList<MappingSlot> ( ) ;
 			Candidates ( ).AddRange ( group.Slots );
 		}
 		private static void AddSlots ( List<MappingSlot> slots, VariableBlock first, VariableBlock second, bool combine )
@@ -1471,10 +1477,10 @@ namespace App.Outline
 		{
 			foreach ( MappingSlot slot in Candidates ( ) )
 			{
-				if ( slot.Slave ( ).Setup ( ).Address ( ) == address )
+				if ( slot.Owner.Configuration.Address == address )
 				{
-					VariableBlock primary = slot.Primary ( );
-					VariableBlock secondary = slot.Secondary ( );
+					VariableBlock primary = slot.Mapping;
+					VariableBlock secondary = slot.Secondary;
 					if ( primary.Contains ( index ) )
 					{
 						return primary;
@@ -1499,7 +1505,7 @@ namespace App.Outline
 		/// </summary>
 		private IEnumerable<MappingSlot> SlotsInRegion ( global::App.Engine.Codec.Region region )
 		{
-			return Candidates ( ).Cast<MappingSlot> ( ).Select ( ( MappingSlot slot ) => ToPair ( slot ) ).Where ( ( global::EniImport.Pair<MappingSlot, global::App.Engine.Codec.Region> pair ) => pair.Second ( ) == region || pair.Second ( ) == global::App.Engine.Codec.Region.Third ).OrderBy ( ( global::EniImport.Pair<MappingSlot, global::App.Engine.Codec.Region> pair ) => pair.First ( ).Offset ( ) ).Select ( ( global::EniImport.Pair<MappingSlot, global::App.Engine.Codec.Region> pair ) => pair.First ( ) );
+			return Candidates ( ).Cast<MappingSlot> ( ).Select ( ( MappingSlot slot ) => ToPair ( slot ) ).Where ( ( global::EniImport.Pair<MappingSlot, global::App.Engine.Codec.Region> pair ) => pair.Second ( ) == region || pair.Second ( ) == global::App.Engine.Codec.Region.Third ).OrderBy ( ( global::EniImport.Pair<MappingSlot, global::App.Engine.Codec.Region> pair ) => pair.First ( ).Offset ).Select ( ( global::EniImport.Pair<MappingSlot, global::App.Engine.Codec.Region> pair ) => pair.First ( ) );
 		}
 		/// <summary>
 		/// Slots are sorted by offset, and an overlap is a slot that starts before the previous one
@@ -1512,9 +1518,9 @@ namespace App.Outline
 			MappingSlot previous = null;
 			foreach ( MappingSlot slot in slots )
 			{
-				if ( slot.Offset ( ) < end )
+				if ( slot.Offset < end )
 				{
-					string text = ( slot.Secondary ( ) != null ) ? Localization.Messages.OverlapSharedRegion ( ) : Localization.Messages.OverlapRegion ( );
+					string text = ( slot.Secondary != null ) ? Localization.Messages.OverlapSharedRegion ( ) : Localization.Messages.OverlapRegion ( );
 					if ( region == global::App.Engine.Codec.Region.First )
 					{
 						text = Localization.Messages.OverlapFirstRegion ( );
@@ -1523,15 +1529,15 @@ namespace App.Outline
 					{
 						text = Localization.Messages.OverlapSecondRegion ( );
 					}
-					Container ( ).Log.Report ( EcEniEngineCode.EErrOverlappingOffsets, new object[]
+					Container ( ).Services.AddError ( EcEniEngineCode.EErrOverlappingOffsets, new object[]
 					{
 						text,
-						previous.Slave ( ).Setup ( ).Address ( ),
-						slot.Slave ( ).Setup ( ).Address ( )
+						previous.Owner.Configuration.Address,
+						slot.Owner.Configuration.Address
 					} );
 					return slot;
 				}
-				end = slot.Offset ( ) + slot.Size ( );
+				end = slot.Offset + slot.Size;
 				previous = slot;
 			}
 			return null;
@@ -1544,20 +1550,20 @@ namespace App.Outline
 		private uint PlaceExtents ( uint cursor )
 		{
 			uint total = 0u;
-			Container ( ).Builder ( ).SyncManagers ( ).Clear ( );
-			if ( Container ( ).Settings ( ).Extents ( ).Count > 0 )
+			Container ( ).Builder.SyncManagers.Clear ( );
+			if ( Container ( ).Master.Extents.Count > 0 )
 			{
-				foreach ( global::App.Diagnostics.Extent extent in Container ( ).Settings ( ).Extents ( ) )
+				foreach ( global::App.Diagnostics.Extent extent in Container ( ).Master.Extents )
 				{
 					Report report = new Report ( extent );
-					if ( extent.BitLength ( ) >= 8u )
+					if ( extent.BitLength >= 8u )
 					{
 						cursor = AlignToByte ( cursor );
 					}
-					report.BitOffset ( cursor );
-					cursor += report.Extent ( ).BitLength ( );
-					total += report.Extent ( ).BitLength ( );
-					Container ( ).Builder ( ).SyncManagers ( ).Add ( report );
+					report.BitOffset = cursor;
+					cursor += report.Extent.BitLength;
+					total += report.Extent.BitLength;
+					Container ( ).Builder.SyncManagers.Add ( report );
 				}
 				total = AlignToByte ( total );
 			}
@@ -1588,20 +1594,20 @@ namespace App.Outline
 			foreach ( Record record in section.Export )
 			{
 				string name = string.IsNullOrEmpty ( record.Item.Name ) ? Localization.Messages.UnnamedEntry ( ) : record.Item.Name;
-				string label = string.Format ( Localization.Messages.EntryNameFormat ( ), section.Owner.Setup ( ).Name ( ), section.Source.Text, name );
-				if ( record.Item.DisplayName ( ) != null )
+				string label = string.Format ( Localization.Messages.EntryNameFormat ( ), section.Owner.Config.Name, section.Source.Text, name );
+				if ( record.Item.CustomProcessVariableName != null )
 				{
-					label = record.Item.DisplayName ( );
+					label = record.Item.CustomProcessVariableName;
 				}
-				if ( entry == null || previousName == null || string.IsNullOrEmpty ( record.Item.GroupName ( ) ) || ( previousName != record.Item.Name && previousName != record.Item.GroupName ( ) ) )
+				if ( entry == null || previousName == null || string.IsNullOrEmpty ( record.Item.RootVarName ) || ( previousName != record.Item.Name && previousName != record.Item.RootVarName ) )
 				{
 					if ( record.Item.BitLength != 0u && ( record.Item.Name != null || record.Item.Comment != null ) )
 					{
 						BitAlignment.ReportEntry created = new BitAlignment.ReportEntry ( );
 						created.Name ( label );
-						created.Tag ( record.Item.TypeName ( ) );
+						created.Tag ( record.Item.DataType );
 						created.Description ( record.Item.Comment );
-						created.Size ( record.Item.Size ( ) );
+						created.Size ( record.Item.BitLength );
 						created.Count ( record.Offset );
 						entry = created;
 						previous = record;
@@ -1617,9 +1623,9 @@ namespace App.Outline
 				}
 				else
 				{
-					if ( record.Item.GroupName ( ) == previous.Item.GroupName ( ) )
+					if ( record.Item.RootVarName == previous.Item.RootVarName )
 					{
-						entry.Size ( entry.Size ( ) + record.Item.Size ( ) );
+						entry.Size ( entry.Size ( ) + record.Item.BitLength );
 					}
 				}
 			}
@@ -1663,16 +1669,16 @@ namespace App.Outline
 			writer.WriteElementString ( Localization.Messages.ByteSizeElement ( ), byteSize.ToString ( ) );
 			foreach ( MappingSlot slot in Candidates ( ) )
 			{
-				if ( slot.Primary ( ) != null && slot.Primary ( ).Region ( ) == region )
+				if ( slot.Mapping != null && slot.Mapping.Region == region )
 				{
-					foreach ( Section section in slot.Primary ( ).Sections ( ) )
+					foreach ( Section section in slot.Mapping.Sections )
 					{
 						WriteSection ( writer, section );
 					}
 				}
-				if ( slot.Secondary ( ) != null && slot.Secondary ( ).Region ( ) == region )
+				if ( slot.Secondary != null && slot.Secondary.Region == region )
 				{
-					foreach ( Section section in slot.Secondary ( ).Sections ( ) )
+					foreach ( Section section in slot.Secondary.Sections )
 					{
 						WriteSection ( writer, section );
 					}
@@ -1681,7 +1687,7 @@ namespace App.Outline
 			// Extents are listed only under the second image.
 			if ( region == global::App.Engine.Codec.Region.Second )
 			{
-				global::App.Outline.Report.WriteAll ( writer, Container ( ).Builder ( ).SyncManagers ( ) );
+				global::App.Outline.Report.WriteAll ( writer, Container ( ).Builder.SyncManagers );
 			}
 			if ( region == global::App.Engine.Codec.Region.First )
 			{

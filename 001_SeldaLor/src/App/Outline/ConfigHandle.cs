@@ -664,6 +664,54 @@ namespace App.Outline
         /// <summary>
         /// A new, empty network on the given engine instance.
         /// </summary>
+        /// <summary>
+        /// Finds where a slave read from an ENI goes among the candidates (the root first, then the
+        /// attached slaves): at the port of its previous port's slave (the root when that address
+        /// is 0). When that port is already in use the slave is inserted after the slave there
+        /// (insertAfter). False when the slave names no previous port or its slave is not there yet.
+        /// </summary>
+        internal static bool FindInsertPosition(List<EcEniSlave> candidates, EcEniSlave slave, out bool insertAfter, out EcEniSlave target, out EcEniSlave.SlavePort.PortName portName)
+        {
+            insertAfter = false;
+            target = null;
+            portName = EcEniSlave.SlavePort.PortName.EPortUndef;
+
+            uint physAddr;
+            EcEniSlave.SlavePort.PortName port;
+            if (candidates == null || slave == null || !slave.GetPreviousPortFromConfigSettings(out physAddr, out port))
+            {
+                return false;
+            }
+
+            if (physAddr == 0u)
+            {
+                target = candidates.FirstOrDefault(c => c != null && c.IsRootSlave);
+            }
+            else
+            {
+                target = candidates.FirstOrDefault(c => c != null && !c.IsRootSlave && c.Address == physAddr);
+            }
+
+            if (target == null)
+            {
+                return false;
+            }
+
+            portName = port;
+            if (!target.AppendSlave(slave, portName, true))
+            {
+                if (!target.CanInsertAfterSlaves())
+                {
+                    target = null;
+                    return false;
+                }
+
+                insertAfter = true;
+            }
+
+            return true;
+        }
+
         internal static ConfigHandle Create(EcEniFile appInstance)
         {
             return new ConfigHandle(appInstance);

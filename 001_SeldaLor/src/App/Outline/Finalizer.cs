@@ -125,7 +125,7 @@ namespace App.Outline
         /// <param name="alignment"></param>
         public static void CreateRequirements(BitAlignment alignment)
         {
-            List<SlaveRecord> slaves = alignment.Container().Setup.Slaves.ToList<SlaveRecord>();
+            List<SlaveRecord> slaves = alignment.Container().Master.SlaveRecords.ToList<SlaveRecord>();
             if (slaves.Count == 0)
             {
                 // With no slaves a default slave stands in, so at least one entry with Index 0
@@ -175,7 +175,7 @@ namespace App.Outline
             // mappings whose slave id matches no context or whose entry index matches no entry.
             foreach (MappingDto mapping in mappings.ToArray())
             {
-                if (alignment.Container().Contexts.All(c => c.Info.Id != mapping.SlaveId))
+                if (alignment.Container().Contexts.All(c => c.Config.UniqueId != mapping.SlaveId))
                 {
                     mappings.Remove(mapping);
                 }
@@ -187,14 +187,14 @@ namespace App.Outline
 
             foreach (Context context in alignment.Container().Contexts)
             {
-                List<PdoEntry2> pdoEntries = context.Pdo.Entries;
+                List<PdoEntry2> pdoEntries = context.EsiInfo.Templates;
                 foreach (PdoEntry2 pdoEntry in pdoEntries)
                 {
                     // Offset is the position of the mapped entry's slave in slaves. It stays 0
                     // when there is no mapping, no entry or no matching slave.
                     pdoEntry.Offset = 0;
                     // PdoIndex is compared with the entry's position in its own context's list.
-                    MappingDto mapping = mappings.FirstOrDefault(m => m.SlaveId == context.Info.Id && m.PdoIndex == pdoEntries.IndexOf(pdoEntry));
+                    MappingDto mapping = mappings.FirstOrDefault(m => m.SlaveId == context.Config.UniqueId && m.PdoIndex == pdoEntries.IndexOf(pdoEntry));
                     if (mapping != null)
                     {
                         ProcessEntry entry = entries.FirstOrDefault(e => e.Index == mapping.EntryIndex);
@@ -213,7 +213,7 @@ namespace App.Outline
             List<PdoEntry2> allEntries = new List<PdoEntry2>();
             foreach (Context context in alignment.Container().Contexts)
             {
-                allEntries.AddRange(context.Pdo.Entries);
+                allEntries.AddRange(context.EsiInfo.Templates);
             }
             Dictionary<PdoEntry2, int> entryIndexes = new Dictionary<PdoEntry2, int>();
             Dictionary<uint, int> firstIndexes = new Dictionary<uint, int>();
@@ -222,11 +222,11 @@ namespace App.Outline
                 // Unmapped PDO entries keep index 0. That is the Index of the first slave's entry,
                 // so they end up in that entry's group.
                 int index = 0;
-                Context owner = alignment.Container().Contexts.FirstOrDefault(c => c.Pdo.Entries.Any(e => ReferenceEquals(e, pdoEntry)));
+                Context owner = alignment.Container().Contexts.FirstOrDefault(c => c.EsiInfo.Templates.Any(e => ReferenceEquals(e, pdoEntry)));
                 if (owner != null)
                 {
-                    int position = owner.Pdo.Entries.IndexOf(pdoEntry);
-                    MappingDto mapping = mappings.FirstOrDefault(m => m.SlaveId == owner.Info.Id && m.PdoIndex == position);
+                    int position = owner.EsiInfo.Templates.IndexOf(pdoEntry);
+                    MappingDto mapping = mappings.FirstOrDefault(m => m.SlaveId == owner.Config.UniqueId && m.PdoIndex == position);
                     if (mapping != null)
                     {
                         index = (int)mapping.EntryIndex;
@@ -236,9 +236,9 @@ namespace App.Outline
                     entryIndexes.Add(pdoEntry, index);
                     // Only the first PDO entry of each context id is recorded, giving per context
                     // id the entry index its first PDO entry maps to.
-                    if (!firstIndexes.ContainsKey(owner.Info.Id))
+                    if (!firstIndexes.ContainsKey(owner.Config.UniqueId))
                     {
-                        firstIndexes.Add(owner.Info.Id, index);
+                        firstIndexes.Add(owner.Config.UniqueId, index);
                     }
                 }
             }
@@ -334,7 +334,7 @@ namespace App.Outline
                     Sequence = sequence++,
                     Entries = assigned.Select(p => p.Key).ToList()
                 };
-                Finalizer requirement = new Finalizer(alignment.Container, entry);
+                Finalizer requirement = new Finalizer(alignment.Container(), entry);
                 requirement.Graph = graph;
                 alignment.Requirements().Add(requirement);
                 groups.Add(graph);
@@ -360,9 +360,9 @@ namespace App.Outline
                       where first != null
                       select new ScheduleGraph
                       {
-                          Header = first.Info.Profile,
+                          Header = first.Config.Profile,
                           Sequence = grouping.Key.GroupId,
-                          Entries = grouping.SelectMany(c => c.Pdo.Entries).ToList()
+                          Entries = grouping.SelectMany(c => c.EsiInfo.Templates).ToList()
                       }).ToList()
                  where candidate.Header.Width > 0 && candidate.Header.Sequence != 0
                  select candidate).ToList();
@@ -412,7 +412,7 @@ namespace App.Outline
 
         private static void AssignCommand(BitAlignment alignment, ReportWriter report, Command command)
         {
-            foreach (Finalizer requirement in alignment.Requirements)
+            foreach (Finalizer requirement in alignment.Requirements())
             {
                 if (requirement.Graph != null && requirement.Graph.Slots.Count != 0)
                 {
@@ -434,9 +434,9 @@ namespace App.Outline
         /// <param name="alignment"></param>
         public static void AccumulateCommandLengths(BitAlignment alignment)
         {
-            foreach (Segment segment in alignment.Segments)
+            foreach (CyclicBlock segment in alignment.Segments())
             {
-                foreach (ReportWriter report in segment.Writers)
+                foreach (ReportWriter report in segment.Frames)
                 {
                     foreach (Command command in report.Rows)
                     {
@@ -449,22 +449,22 @@ namespace App.Outline
             }
             // Lengths and Properties are not reset here, so this expects requirements fresh from
             // CreateRequirements; a second call appends the same commands again.
-            foreach (Finalizer requirement in alignment.Requirements)
+            foreach (Finalizer requirement in alignment.Requirements())
             {
                 foreach (SlaveProperty property in requirement.Properties)
                 {
                     // Value10 and Value4 count as read, Value11 and Value5 as write, and Value12
                     // and Value6 as both; other types add nothing. Example: a Value12 command with
                     // DataLength 8 adds 8 to each total.
-                    if (property.Command.Type == Code.Value10 || property.Command.Type == Code.Value4)
+                    if (property.Command.CommandType == Code.Value10 || property.Command.CommandType == Code.Value4)
                     {
                         requirement.ReadLength += property.Command.DataLength;
                     }
-                    else if (property.Command.Type == Code.Value11 || property.Command.Type == Code.Value5)
+                    else if (property.Command.CommandType == Code.Value11 || property.Command.CommandType == Code.Value5)
                     {
                         requirement.WriteLength += property.Command.DataLength;
                     }
-                    else if (property.Command.Type == Code.Value12 || property.Command.Type == Code.Value6)
+                    else if (property.Command.CommandType == Code.Value12 || property.Command.CommandType == Code.Value6)
                     {
                         requirement.ReadLength += property.Command.DataLength;
                         requirement.WriteLength += property.Command.DataLength;
@@ -491,7 +491,7 @@ namespace App.Outline
                     }
                 }
             }
-            foreach (Finalizer requirement in alignment.Requirements)
+            foreach (Finalizer requirement in alignment.Requirements())
             {
                 foreach (PdoEntry2 pdoEntry in requirement.Graph.Entries)
                 {
@@ -502,13 +502,13 @@ namespace App.Outline
                     {
                         // The owner is the context whose Pdo is the very object the entry's
                         // Direction refers to.
-                        Context owner = alignment.Container().Contexts.FirstOrDefault(c => ReferenceEquals(c.Pdo, pdoEntry.Direction));
+                        Context owner = alignment.Container().Contexts.FirstOrDefault(c => ReferenceEquals(c.EsiInfo, pdoEntry.Direction));
                         if (owner != null)
                         {
-                            int position = pdoEntry.Direction.Entries.IndexOf(pdoEntry);
+                            int position = pdoEntry.Direction.Templates.IndexOf(pdoEntry);
                             List<ProcessVariable> variables = new List<ProcessVariable>();
-                            variables.AddRange(owner.Info.InputVariables);
-                            variables.AddRange(owner.Info.OutputVariables);
+                            variables.AddRange(owner.EsiInfo.Markers);
+                            variables.AddRange(owner.EsiInfo.Shapes);
                             foreach (ProcessVariable variable in variables)
                             {
                                 if (variable != null && variable.MinValue.HasValue)

@@ -44,17 +44,17 @@ namespace App.Outline
         {
             // The records are rebuilt from scratch on every call. Reset records come first, then
             // primary variables, then secondary variables, then the queued init commands.
-            App.Diagnostics.CommandQueue queue = Source().Context().Commands();
+            App.Diagnostics.CommandQueue queue = Source().Node().Configuration;
 
             Records().Clear();
 
             AddResetRecords();
-            AddVariableRecords(Records(), queue.PrimaryVariables());
-            AddVariableRecords(Records(), queue.SecondaryVariables());
+            AddVariableRecords(Records(), queue.TxPdos);
+            AddVariableRecords(Records(), queue.RxPdos);
             //      Commands to set series items
-            if (queue.InitCommands() != null)
+            if (queue.InitCommands != null)
             {
-                foreach (App.Engine.Models.InitCmdRecord command in queue.InitCommands())
+                foreach (App.Engine.Models.InitCmdRecord command in queue.InitCommands)
                 {
                     Slaves.Core.Record record = new Slaves.Core.Record(command);
 
@@ -64,9 +64,9 @@ namespace App.Outline
                     // Commands 1 and 2 get their payload replaced by the low 16 bits of the
                     // configured address, stored little-endian. The higher address bits are
                     // dropped.
-                    if (command.GetCommand() == 1 || command.GetCommand() == 2)
+                    if (command.Priority() == 1 || command.Priority() == 2)
                     {
-                        UInt32 address = Source().Context().Settings().Address();
+                        UInt32 address = Source().Node().Project.Master.BaseCycleTime;
                         // The payload is set on the shared command object, so the record created
                         // above also sees it.
                         command.SetPayload(new byte[] { (byte)(address), (byte)(address >> 8) });
@@ -82,15 +82,15 @@ namespace App.Outline
         {
             // One reset record is added for each entry, with indices counting up from 0. If
             // EntryCount is 0, nothing is added.
-            for (UInt32 index = 0; index < Source().EntryCount(); index++)
+            for (UInt32 index = 0; index < Source().Flags(); index++)
             {
                 Slaves.Core.Record record;
 
                 App.Engine.Models.InitCmdRecord command = new App.Engine.Models.InitCmdRecord();
 
-                command.SetIndex(index); // SLIST index
+                command.SetPosition(index); // SLIST index
                 command.SetPages(new List<Topology.BlockKind>() { Topology.BlockKind.Block2 }); // Point to be set
-                command.SetParameter(15); // PARAMETER_ID
+                command.SetPriority(15); // PARAMETER_ID
                 // The same two-byte payload is used for every entry.
                 command.SetPayload(new byte[] { 0x07, 0x00 }); // Value to be set
                 command.SetLabel(Localization.Messages.ResetLabel()); // Opcode to set the SPREAD_ID
@@ -99,7 +99,7 @@ namespace App.Outline
                 Slaves.Core.Record newRecord = new Slaves.Core.Record(command);
 
                 newRecord.Enabled(true);
-                newRecord.Index(Source().Context().Commands().CurrentIndex());
+                newRecord.Index(Source().Node().Configuration.CurrentIndex());
                 newRecord.Kind(RecordKind.Fragment); //Fragment Type
                 newRecord.Category(RecordCategory.Response);//Command reference returned with response
 
@@ -115,16 +115,16 @@ namespace App.Outline
 
             // The mask clears bits 12 to 14, the same bits as TypeMask, and keeps the rest as the
             // parameter. For example, address 0x3123 gives parameter 0x0123.
-            UInt16 parameter = (UInt16)(variable.Address() & 0xffffffffffff8fff);
+            UInt16 parameter = (UInt16)(variable.Sequence & 0xffffffffffff8fff);
             // The group is bits 12 to 14 shifted down, so it ranges from 0 to 7. For example,
             // address 0x3123 gives group 3.
-            byte group = (byte)((variable.Address() & 0x7000) >> 12);
+            byte group = (byte)((variable.Sequence & 0x7000) >> 12);
 
             // Elements whose TypeId equals this value are left out of the payload. Write variables
             // skip type 135 and read variables skip type 134.
-            filter.ExcludedType = (variable.Direction() == App.Engine.Codec.AccessDirection.Write) ? (UInt16)135 : (UInt16)134;
+            filter.ExcludedType = (variable.Kind == App.Engine.Codec.Region.Second) ? (UInt16)135 : (UInt16)134;
 
-            UInt32 activeCount = (UInt32)variable.Elements().Count(filter.IsNotExcluded); // Number of active modules
+            UInt32 activeCount = (UInt32)variable.Items.Count(filter.IsNotExcluded); // Number of active modules
 
             // The first four bytes hold the size twice, and each active element adds two bytes.
             // For example, three active elements give 4 + 6 = 10 bytes.
@@ -132,20 +132,20 @@ namespace App.Outline
 
             App.Engine.Models.InitCmdRecord command = new App.Engine.Models.InitCmdRecord();
 
-            command.SetIndex(group); // Group ID
+            command.SetPosition(group); // Group ID
             command.SetPages(new List<Topology.BlockKind>() { Topology.BlockKind.Block2 }); // Point ID
-            command.SetParameter(parameter); // PARAMETER_ID
+            command.SetPriority(parameter); // PARAMETER_ID
             // The array is allocated at its final length here and filled in below, after the
             // record is created.
             command.SetPayload(new byte[length]); // UINT32 to be set or read
 
-            command.SetLabel((variable.Direction() == App.Engine.Codec.AccessDirection.Write) ? Localization.Messages.WriteLabel() : Localization.Messages.ReadLabel()); // SDO_WRITE / SDO_READ
+            command.SetLabel((variable.Kind == App.Engine.Codec.Region.Second) ? Localization.Messages.WriteLabel() : Localization.Messages.ReadLabel()); // SDO_WRITE / SDO_READ
             command.SetActive(true);
 
             Slaves.Core.Record record = new Slaves.Core.Record(command);
 
             record.Enabled(true);
-            record.Index(Source().Context().Commands().CurrentIndex());
+            record.Index(Source().Node().Configuration.CurrentIndex());
             record.Kind(RecordKind.Fragment); //Fragment Type
             record.Category(RecordCategory.Response);//Command reference returned with response
 
@@ -157,24 +157,24 @@ namespace App.Outline
             // bits.
             UInt16 size = (UInt16)(activeCount * 0x2);
 
-            command.GetPayload()[0] = (byte)size; // UINT32 to be set or read
-            command.GetPayload()[1] = (byte)(size >> 8); // UINT32 to be set or read
+            command.Address()[0] = (byte)size; // UINT32 to be set or read
+            command.Address()[1] = (byte)(size >> 8); // UINT32 to be set or read
             // Bytes 2 and 3 repeat bytes 0 and 1, so the same little-endian size appears twice.
-            command.GetPayload()[2] = command.GetPayload()[0]; // UINT32 to be set or read
-            command.GetPayload()[3] = command.GetPayload()[1]; // UINT32 to be set or read
+            command.Address()[2] = command.Address()[0]; // UINT32 to be set or read
+            command.Address()[3] = command.Address()[1]; // UINT32 to be set or read
 
             UInt32 position = 0;
 
-            foreach (App.Engine.Codec.VariableElement element in variable.Elements())
+            foreach (App.Engine.Codec.VariableElement element in variable.Items)
             {
                 // This uses the same test as ExcludeFilter.IsNotExcluded, so position never passes
                 // activeCount and every write stays inside the payload.
-                if (element.TypeId() != filter.ExcludedType) // If this point is active
+                if (element.Index != filter.ExcludedType) // If this point is active
                 {
                     // Each active TypeId is stored as two little-endian bytes, starting after the
                     // four-byte header.
-                    command.GetPayload()[((int)position * 0x2) + 4] = (byte)element.TypeId();
-                    command.GetPayload()[((int)position * 0x2) + 5] = (byte)(element.TypeId() >> 8);
+                    command.Address()[((int)position * 0x2) + 4] = (byte)element.Index;
+                    command.Address()[((int)position * 0x2) + 5] = (byte)(element.Index >> 8);
                     position++;
                 }
             }
@@ -185,7 +185,7 @@ namespace App.Outline
             foreach (App.Engine.Codec.ProcessVariable variable in variables)
             {
                 // Excluded variables produce no record at all.
-                if (variable.IsExcluded() == false)
+                if (variable.IsEnabled)
                 {
                     AddVariableRecord(list, variable);
                 }
@@ -202,7 +202,7 @@ namespace App.Outline
             }
 
             // In offline mode the whole section is left out of the file.
-            if (Source().Context().Settings().Options().IsSet(ConfigHandle.Flags.Offline))  // If offline mode
+            if (Source().Node().Project.Master.IsOffline)  // If offline mode
             {
                 return;
             }
@@ -239,7 +239,7 @@ namespace App.Outline
 
             internal bool IsNotExcluded(App.Engine.Codec.VariableElement element)
             {
-                return element.TypeId() != ExcludedType;
+                return element.Index != ExcludedType;
             }
         }
     }

@@ -132,8 +132,8 @@ namespace Slaves.Core
             writer.WriteElementString(Localization.Messages.IndexElement(), Index().ToString());
             // Kind and Category are written as their numeric byte values, not as names.
             writer.WriteElementString(Localization.Messages.KindElement(), ((byte)Kind()).ToString());
-            writer.WriteElementString(Localization.Messages.DataIndexElement(), Data().Priority().ToString());
-            writer.WriteElementString(Localization.Messages.CommandElement(), Data().Position().ToString());
+            writer.WriteElementString(Localization.Messages.DataIndexElement(), Data().Position().ToString());
+            writer.WriteElementString(Localization.Messages.CommandElement(), Data().Priority().ToString());
             writer.WriteElementString(Localization.Messages.CategoryElement(), ((byte)Category()).ToString());
             writer.WriteElementString(Localization.Messages.LevelElement(), Level().ToString());
             

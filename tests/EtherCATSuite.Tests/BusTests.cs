@@ -1,0 +1,169 @@
+using System;
+using System.IO;
+using System.Linq;
+using EcWrapperDotNet;
+using SeldaLor;
+using Xunit;
+
+namespace EtherCATSuite.Tests
+{
+  /// <summary>
+  /// Bus jobs through EcDevice as the device view model calls it, on the wrapper stand-in's
+  /// in-memory bus (EcBus) of two slaves.
+  /// </summary>
+  [Collection("Bus")]
+  public class BusTests : IDisposable
+  {
+    private readonly string _dir;
+    private readonly EcAppInstance _app;
+    private readonly EcDevice _device;
+
+    public BusTests()
+    {
+      _dir = Path.Combine(Path.GetTempPath(), "BusTests-" + Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(_dir);
+      EcBus.Clear();
+      EcBus.AddSlave("Coupler", 0x1A05, 0x0101, 0x0001, 1001);
+      EcBus.AddSlave("Terminal", 0x1A05, 0x0202, 0x0003, 1002);
+
+      _app = CreateApp(_dir);
+      _device = AddLocalDevice(_app);
+    }
+
+    public void Dispose()
+    {
+      _device.Disconnect();
+      _app.Dispose();
+      EcBus.Clear();
+      Directory.Delete(_dir, true);
+    }
+
+    /// <summary>An application instance whose folders lie under dir, as App.OnStartup sets them.</summary>
+    internal static EcAppInstance CreateApp(string dir)
+    {
+      return new EcAppInstance(null, new EcFileIo
+      {
+        EsiPath = Path.Combine(dir, "EtherCAT") + Path.DirectorySeparatorChar,
+        EsiBinPath = Path.Combine(dir, "EtherCAT_bin") + Path.DirectorySeparatorChar,
+        EmiPath = Path.Combine(dir, "EMI") + Path.DirectorySeparatorChar,
+        EsiCacheFilename = Path.Combine(dir, "ESICache.xml"),
+        LogFileName = Path.Combine(dir, "EtherCATSuite.log"),
+        UserConfigFileName = Path.Combine(dir, "user.config")
+      });
+    }
+
+    /// <summary>A master unit added as the welcome page does, set to the local mode and a link layer that needs no adapter (CfgMasterGeneralViewModel).</summary>
+    internal static EcDevice AddLocalDevice(EcAppInstance app)
+    {
+      EcDevice device = EcDevice.CreateDevice(app.Configuration, null);
+      app.Configuration.AddDevice(device);
+      device.SettingsData.Settings.Mode = EcDeviceCfgSettings.MasterMode.ELocal;
+      device.SettingsData.Write(device.SettingsData.Settings);
+      device.LinkLayer = EcDefaultSettings.EcLinkLayerIntelGbeName;
+      return device;
+    }
+
+    private static string[] Identities(EcDevice device)
+    {
+      return device.Slaves.Select(s => string.Format("{0:X}/{1:X}/{2:X}", s.VendorId, s.ProductCode, s.RevisionNo)).ToArray();
+    }
+
+    [Fact]
+    public void Scan_FindsTheSlavesOnTheBus()
+    {
+      Assert.True(_device.Connect());
+      Assert.True(_device.Scan(true, false));
+
+      Assert.Equal(new[] { "1A05/101/1", "1A05/202/3" }, Identities(_device));
+    }
+
+    [Fact]
+    public void Connect_LinkLayerNeedingAnAdapterWithoutOne_Fails()
+    {
+      _device.LinkLayer = EcDefaultSettings.EcLinkLayerWinPcapName;
+      _device.AssignedNetworkAdapter = null;
+
+      Assert.False(_device.Connect());
+      Assert.False(_device.IsConnected);
+      Assert.NotEqual(0u, _device.LastErrorCode);
+    }
+
+    [Fact]
+    public void ConfigToDiagnosis_ConfiguresTheMasterAndTakesTheBusToOp()
+    {
+      // DeviceViewModel.Connect and Configure: scan the empty project, load the generated ENI,
+      // read the bus back, then request the state.
+      Assert.True(_device.Connect());
+      Assert.True(_device.Scan(true, false));
+      using (var eni = new MemoryStream())
+      {
+        Assert.True(_device.GenerateEni(eni));
+        eni.Position = 0;
+        Assert.True(_device.ConfigureMaster(eni, false));
+      }
+      Assert.True(_device.Scan(false, false));
+      Assert.True(_device.SetMasterState(EcEtherCatState.EOp));
+
+      Assert.Equal(EcEtherCatState.EOp, _device.GetMasterStateNoCache());
+      Assert.All(EcBus.Slaves, s => Assert.Equal((ushort)DN_EC_T_STATE.eEcatState_OP, s.AlState));
+
+      // back to configuration mode (MainDialogViewModel.SwitchFromConfigToDiag(EConfig))
+      Assert.True(_device.SetMasterState(EcEtherCatState.EPreop));
+      _device.Disconnect();
+      Assert.False(_device.IsConnected);
+    }
+
+    [Fact]
+    public void SetMasterState_WithoutConfiguration_FailsAndReportsTheError()
+    {
+      Assert.True(_device.Connect());
+
+      Assert.False(_device.SetMasterState(EcEtherCatState.EOp));
+      Assert.NotEqual(0u, _device.LastErrorCode);
+      Assert.NotEqual(EcEtherCatState.EOp, _device.GetMasterStateNoCache());
+    }
+
+    [Fact]
+    public void ImportEni_GivesBackTheSlavesOfTheGeneratedEni()
+    {
+      Assert.True(_device.Connect());
+      Assert.True(_device.Scan(true, false));
+      _device.Disconnect();
+      string eniFile = Path.Combine(_dir, "eni.xml");
+      Assert.True(_device.GenerateEni(eniFile));
+
+      EcDevice imported = AddLocalDevice(_app);
+      Assert.True(imported.ImportEni(eniFile, true));
+      imported.UpdateDependencies(true);
+
+      Assert.Equal(Identities(_device), Identities(imported));
+      Assert.Equal(_device.Slaves.Select(s => s.Address), imported.Slaves.Select(s => s.Address));
+    }
+
+    [Fact]
+    public void ImportEni_OfAFileThatIsNoEni_Fails()
+    {
+      string file = Path.Combine(_dir, "broken.xml");
+      File.WriteAllText(file, "<NoEni/>");
+
+      Assert.False(_device.ImportEni(file, true));
+      Assert.Empty(_device.Slaves);
+    }
+
+    [Fact]
+    public void Pcap_StartAndStop_WritesACaptureFile()
+    {
+      Assert.True(_device.Connect());
+      string pcapFile = Path.Combine(_dir, "capture.pcap");
+
+      Assert.True(_device.SavePcap(pcapFile, false, true, 0, 0));
+      Assert.True(_device.Scan(true, false));
+      Assert.True(_device.StopPcap());
+
+      byte[] data = File.ReadAllBytes(pcapFile);
+      Assert.True(data.Length > 24);
+      Assert.Equal(0xA1B2C3D4u, BitConverter.ToUInt32(data, 0));
+      Assert.False(_device.StopPcap());
+    }
+  }
+}

@@ -1,0 +1,121 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using EcViewModel;
+using Mileria.MNCForECATDataServer;
+using SeldaLor;
+using Xunit;
+
+namespace EtherCATSuite.Tests
+{
+  /// <summary>
+  /// The console data server (J54): Program refuses at the licence check; the export behind it
+  /// runs through IntermediateDataHelper as Program calls it.
+  /// </summary>
+  [Collection("Bus")]
+  public class DataServerTests : IDisposable
+  {
+    private readonly string _dir;
+
+    public DataServerTests()
+    {
+      _dir = Path.Combine(Path.GetTempPath(), "DataServerTests-" + Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(_dir);
+    }
+
+    public void Dispose()
+    {
+      Directory.Delete(_dir, true);
+    }
+
+    [Fact]
+    public void Program_RefusesAtTheLicenceCheck_Exit65538()
+    {
+      File.WriteAllText(Path.Combine(_dir, EcUtility.ProjectFileName), "");
+      string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MNCForECATDataServer.exe");
+      string args = "\"DIR=" + _dir + "\" SPEC_DATA=257";
+      bool mono = Type.GetType("Mono.Runtime") != null;
+      var start = new ProcessStartInfo(mono ? "mono" : exe, mono ? "\"" + exe + "\" " + args : args) { UseShellExecute = false };
+
+      using (Process process = Process.Start(start))
+      {
+        Assert.True(process.WaitForExit(60000));
+        Assert.Equal(65538, process.ExitCode);
+      }
+      Assert.False(File.Exists(Path.Combine(_dir, "IntermediateData.xml")));
+    }
+
+    /// <summary>Writes DIR/project.ecc with one master unit and two slaves, each with the given axis count and GUID.</summary>
+    private string WriteProject(string guid)
+    {
+      string projectFile = Path.Combine(_dir, EcUtility.ProjectFileName);
+      using (EcAppInstance app = BusTests.CreateApp(_dir))
+      {
+        EcDevice device = app.Configuration.CreateDevice(null);
+        app.Configuration.AddDevice(device);
+        foreach (uint productCode in new uint[] { 0x0101, 0x0202 })
+        {
+          EcSlave slave = device.CreateSlave(0x1A05, productCode, 1);
+          device.AppendSlave(slave, false);
+          slave.CustomProperties[EcUtility.CustomPropertiesAxisCountKey] = "0";
+          slave.CustomProperties[EcUtility.CustomPropertiesGuidKey] = guid;
+        }
+        Assert.True(app.Configuration.Save(projectFile));
+      }
+      return projectFile;
+    }
+
+    /// <summary>What Program.Main does behind the licence check for SPEC_DATA=257.</summary>
+    private static void Export(string projectFile, string target)
+    {
+      using (EcAppInstance app = new EcAppInstance((EcAppInstance.IErrorHandler)null, new EcFileIo()))
+      {
+        using (Stream stream = File.OpenRead(projectFile))
+        {
+          app.Configuration.Load(stream, projectFile);
+        }
+        IntermediateDataHelper.IntermediateDataExport(target, app.Configuration.Devices[0]);
+      }
+    }
+
+    [Fact]
+    public void Export_WritesTheSlavesOfTheProject()
+    {
+      string guid = Guid.NewGuid().ToString();
+      string target = Path.Combine(_dir, "IntermediateData.xml");
+
+      Export(WriteProject(guid), target);
+
+      IntermediateData data;
+      using (Stream stream = File.OpenRead(target))
+      {
+        data = (IntermediateData)new XmlSerializer(typeof(IntermediateData)).Deserialize(stream);
+      }
+      Assert.Equal(new uint[] { 0x0101, 0x0202 }, data.SubDevices.Select(d => d.FixedParam.ProductCode).OrderBy(p => p));
+      Assert.All(data.SubDevices, d => Assert.Equal(guid, d.UnitGUID));
+      Assert.All(data.SubDevices, d => Assert.False(d.FixedParam.EnableMotionFunction));
+    }
+
+    [Fact]
+    public void Export_SlaveWithoutUnitGuid_GivesExitCode65537()
+    {
+      string projectFile = WriteProject("");
+
+      var ex = Assert.Throws<EtherCATConfigurationException>(() => Export(projectFile, Path.Combine(_dir, "IntermediateData.xml")));
+      Assert.Equal(65537, ExitCodeUtility.GetExitCode(ex));
+    }
+
+    [Fact]
+    public void Export_TargetThatCannotBeWritten_GivesExitCode65542()
+    {
+      string projectFile = WriteProject(Guid.NewGuid().ToString());
+      string target = Path.Combine(_dir, "IntermediateData.xml");
+      Directory.CreateDirectory(target);
+
+      var ex = Assert.Throws<EtherCATConfigurationException>(() => Export(projectFile, target));
+      Assert.Equal(65542, ExitCodeUtility.GetExitCode(ex));
+    }
+  }
+}

@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using EcEniEngine;
+using SeldaLor;
+using Xunit;
+
+namespace EtherCATSuite.Tests
+{
+  [Collection(TestEnvironment.Name)]
+  public class EngineTests
+  {
+    private const uint V = TestEnvironment.VendorId;
+    private const uint P = TestEnvironment.ProductCode;
+    private const uint R = TestEnvironment.RevisionNo;
+
+    [Fact]
+    public void EsiDeviceBecomesASlaveThatTheEniHolds()
+    {
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcEniFile engine = app.EniFile;
+        EcEniSlave slave = engine.CreateEsiSlave(V, P, R);
+        Assert.True(slave.IsEsiInfoValid);
+        Assert.Equal(new[] { V, P, R }, new[] { slave.VendorId, slave.ProductCode, slave.RevisionNo });
+        Assert.True(engine.Device.AddSlave(slave));
+        Assert.Same(slave, Assert.Single(engine.Device.Slaves));
+
+        var eni = new MemoryStream();
+        Assert.True(engine.Device.GenerateEni(eni));
+        eni.Position = 0;
+        var doc = new XmlDocument();
+        doc.Load(eni);
+        Assert.Equal(Localization.Messages.RootElement(), doc.DocumentElement.Name);
+      }
+    }
+
+    [Fact]
+    public void DeviceMissingFromTheEsiFilesGivesAPlaceholderWithoutEsiData()
+    {
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcEniSlave slave = app.EniFile.CreateEsiSlave(V, P + 1, R);
+        Assert.False(slave.IsEsiInfoValid);
+        Assert.Equal(new[] { V, P + 1, R }, new[] { slave.VendorId, slave.ProductCode, slave.RevisionNo });
+      }
+    }
+
+    [Fact]
+    public void EsiFileNamedDirectlyGivesTheMatchingDeviceOnly()
+    {
+      string esiFile = Path.Combine(TestEnvironment.FileIo.EsiPath, "TestVendor.xml");
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcEniSlave slave = app.EniFile.CreateEsiSlaveFromEsiFile(esiFile, V, P, R);
+        Assert.Equal(esiFile, slave.EsiFileName);
+        Assert.Null(app.EniFile.CreateEsiSlaveFromEsiFile(esiFile, V, P, R + 1));
+        Assert.Null(app.EniFile.CreateEsiSlaveFromEsiFile(esiFile, V + 1, P, R));
+      }
+    }
+
+    [Fact]
+    public void LicenceCheckRefusesWhateverTheDeviceCount()
+    {
+      // The start needs a restricted licence; a limited one would hand out frame and key data.
+      foreach (uint? devices in new uint?[] { null, 1 })
+      {
+        object data;
+        EcEniEngineApp.Restriction.EStatus status = EcEniEngineApp.CheckRestrictions(devices, out data);
+        Assert.NotEqual(EcEniEngineApp.Restriction.EStatus.eRestricted, status);
+        Assert.NotEqual(EcEniEngineApp.Restriction.EStatus.ELimited, status);
+        var restrictions = data as Dictionary<string, string>;
+        Assert.False(restrictions != null && restrictions.Any());
+      }
+    }
+  }
+}

@@ -1,0 +1,139 @@
+using System;
+using System.IO;
+using EcEniEngine;
+using SeldaLor;
+using Xunit;
+
+namespace EtherCATSuite.Tests
+{
+  /// <summary>
+  /// Shared setup of the tests that need the core. The engine keeps its file access and the ESI
+  /// catalogue process-wide, so every such test class joins this collection (no parallel runs) and
+  /// uses the one file access built here: temp folders laid out as App.OnStartup lays out the
+  /// program-data folder, holding one ESI file with one device.
+  /// </summary>
+  [CollectionDefinition(Name, DisableParallelization = true)]
+  public class TestEnvironment
+  {
+    public const string Name = "EcAppInstance";
+
+    public const uint VendorId = 0x00ABCDEF;
+    public const uint ProductCode = 0x00010001;
+    public const uint RevisionNo = 0x00000001;
+
+    private static readonly object s_lock = new object();
+    private static EcFileIo s_fileIo;
+    private static bool s_esiCacheLoaded;
+
+    public static string Folder { get; private set; }
+
+    public static EcFileIo FileIo
+    {
+      get
+      {
+        lock (s_lock)
+        {
+          if (s_fileIo == null)
+          {
+            Folder = Path.Combine(Path.GetTempPath(), "EtherCATSuite.Tests." + Guid.NewGuid().ToString("N"));
+            s_fileIo = new EcFileIo
+            {
+              EsiPath = Path.Combine(Folder, "EtherCAT") + Path.DirectorySeparatorChar,
+              EsiBinPath = Path.Combine(Folder, "EtherCAT_bin") + Path.DirectorySeparatorChar,
+              EmiPath = Path.Combine(Folder, "EMI") + Path.DirectorySeparatorChar,
+              SchemaPath = Path.Combine(Folder, "Schema") + Path.DirectorySeparatorChar,
+              EsiCacheFilename = Path.Combine(Folder, "ESICache.xml"),
+              LogFileName = Path.Combine(Folder, "EtherCATSuite.log"),
+              UserConfigFileName = Path.Combine(Folder, "User.test.xml")
+            };
+            foreach (string dir in new[] { s_fileIo.EsiPath, s_fileIo.EsiBinPath, s_fileIo.EmiPath, s_fileIo.SchemaPath })
+            {
+              Directory.CreateDirectory(dir);
+            }
+            File.WriteAllText(Path.Combine(s_fileIo.EsiPath, "TestVendor.xml"), EsiFile());
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => Directory.Delete(Folder, true);
+          }
+          return s_fileIo;
+        }
+      }
+    }
+
+    /// <summary>
+    /// An ESI file in the form the program's reader takes it (EcEsiFile, EsiFileContent): vendor,
+    /// group and one device with its type, name and group. The ESI folder scan keeps a file only
+    /// when a line holds the ESI marker of its hidden string table (EcEsiManager.IsEsiFileFast).
+    /// </summary>
+    public static string EsiFile()
+    {
+      return "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
+             "<!--" + za.aoq.lr() + "-->\n" +
+             "<EtherCATInfo Version=\"1.6\">\n" +
+             "  <Vendor>\n" +
+             "    <Id>#x" + VendorId.ToString("X8") + "</Id>\n" +
+             "    <Name>Test vendor</Name>\n" +
+             "  </Vendor>\n" +
+             "  <Descriptions>\n" +
+             "    <Groups>\n" +
+             "      <Group>\n" +
+             "        <Type>TestGroup</Type>\n" +
+             "        <Name LcId=\"1033\">Test group</Name>\n" +
+             "      </Group>\n" +
+             "    </Groups>\n" +
+             "    <Devices>\n" +
+             "      <Device Physics=\"YY\">\n" +
+             "        <Type ProductCode=\"#x" + ProductCode.ToString("X8") + "\" RevisionNo=\"#x" + RevisionNo.ToString("X8") + "\">TD1</Type>\n" +
+             "        <Name LcId=\"1033\">Test device</Name>\n" +
+             "        <GroupType>TestGroup</GroupType>\n" +
+             "      </Device>\n" +
+             "    </Devices>\n" +
+             "  </Descriptions>\n" +
+             "</EtherCATInfo>\n";
+    }
+
+    /// <summary>
+    /// An application instance as App.OnStartup creates it; the first one loads the ESI catalogue as
+    /// the main window does (EtherCatSuiteWindow.LoadEsiCache).
+    /// </summary>
+    public static EcAppInstance CreateApp(EcAppInstance.IErrorHandler errorHandler = null)
+    {
+      var app = new EcAppInstance(errorHandler, FileIo);
+      lock (s_lock)
+      {
+        if (!s_esiCacheLoaded)
+        {
+          var esiManager = EcEsiManager.Create(app.EniEngine);
+          if (!esiManager.LoadCache(app.EniFile.LanguageTag, true))
+          {
+            esiManager.LoadCache(app.EniFile.LanguageTag, false);
+          }
+          s_esiCacheLoaded = true;
+        }
+      }
+      return app;
+    }
+
+    /// <summary>
+    /// A master (device without master unit file) with slaves of the test device in a line, added
+    /// as the main dialog and the slave select dialog add them.
+    /// </summary>
+    public static EcDevice AddMasterWithSlaves(EcAppInstance app, int slaveCount)
+    {
+      EcDevice device = app.Configuration.CreateDevice(null);
+      app.Configuration.AddDevice(device);
+      EcSlave last = null;
+      for (int i = 0; i < slaveCount; i++)
+      {
+        EcSlave slave = device.CreateSlave(VendorId, ProductCode, RevisionNo);
+        Assert.True(last == null ? device.AppendSlave(slave, false) : last.AppendSlave(slave, EcSlave.SlavePort.PortName.EPortUndef, false));
+        last = slave;
+      }
+      return device;
+    }
+
+    public static string TempFile(string name)
+    {
+      EcFileIo fileIo = FileIo;
+      return Path.Combine(Folder, Guid.NewGuid().ToString("N") + "." + name);
+    }
+  }
+}

@@ -11,22 +11,19 @@ namespace EtherCATSuite.Tests
   /// Bus jobs through EcDevice as the device view model calls it, on the wrapper stand-in's
   /// in-memory bus (EcBus) of two slaves.
   /// </summary>
-  [Collection("Bus")]
+  [Collection(TestEnvironment.Name)]
   public class BusTests : IDisposable
   {
-    private readonly string _dir;
     private readonly EcAppInstance _app;
     private readonly EcDevice _device;
 
     public BusTests()
     {
-      _dir = Path.Combine(Path.GetTempPath(), "BusTests-" + Guid.NewGuid().ToString("N"));
-      Directory.CreateDirectory(_dir);
       EcBus.Clear();
-      EcBus.AddSlave("Coupler", 0x1A05, 0x0101, 0x0001, 1001);
-      EcBus.AddSlave("Terminal", 0x1A05, 0x0202, 0x0003, 1002);
+      EcBus.AddSlave("Slave1", TestEnvironment.VendorId, TestEnvironment.ProductCode, TestEnvironment.RevisionNo, 1001);
+      EcBus.AddSlave("Slave2", TestEnvironment.VendorId, TestEnvironment.ProductCode, TestEnvironment.RevisionNo, 1002);
 
-      _app = CreateApp(_dir);
+      _app = TestEnvironment.CreateApp();
       _device = AddLocalDevice(_app);
     }
 
@@ -35,25 +32,13 @@ namespace EtherCATSuite.Tests
       _device.Disconnect();
       _app.Dispose();
       EcBus.Clear();
-      Directory.Delete(_dir, true);
     }
 
-    /// <summary>An application instance whose folders lie under dir, as App.OnStartup sets them.</summary>
-    internal static EcAppInstance CreateApp(string dir)
-    {
-      return new EcAppInstance(null, new EcFileIo
-      {
-        EsiPath = Path.Combine(dir, "EtherCAT") + Path.DirectorySeparatorChar,
-        EsiBinPath = Path.Combine(dir, "EtherCAT_bin") + Path.DirectorySeparatorChar,
-        EmiPath = Path.Combine(dir, "EMI") + Path.DirectorySeparatorChar,
-        EsiCacheFilename = Path.Combine(dir, "ESICache.xml"),
-        LogFileName = Path.Combine(dir, "EtherCATSuite.log"),
-        UserConfigFileName = Path.Combine(dir, "user.config")
-      });
-    }
-
-    /// <summary>A master unit added as the welcome page does, set to the local mode and a link layer that needs no adapter (CfgMasterGeneralViewModel).</summary>
-    internal static EcDevice AddLocalDevice(EcAppInstance app)
+    /// <summary>
+    /// A master unit added as the welcome page adds it, set to the local mode and a link layer that
+    /// needs no adapter, as CfgMasterGeneralViewModel sets them.
+    /// </summary>
+    private static EcDevice AddLocalDevice(EcAppInstance app)
     {
       EcDevice device = EcDevice.CreateDevice(app.Configuration, null);
       app.Configuration.AddDevice(device);
@@ -65,7 +50,7 @@ namespace EtherCATSuite.Tests
 
     private static string[] Identities(EcDevice device)
     {
-      return device.Slaves.Select(s => string.Format("{0:X}/{1:X}/{2:X}", s.VendorId, s.ProductCode, s.RevisionNo)).ToArray();
+      return device.Slaves.Select(s => string.Format("{0:X}/{1:X}/{2:X}/{3}", s.VendorId, s.ProductCode, s.RevisionNo, s.EniSlave.IsEsiInfoValid)).ToArray();
     }
 
     [Fact]
@@ -74,7 +59,8 @@ namespace EtherCATSuite.Tests
       Assert.True(_device.Connect());
       Assert.True(_device.Scan(true, false));
 
-      Assert.Equal(new[] { "1A05/101/1", "1A05/202/3" }, Identities(_device));
+      string slave = string.Format("{0:X}/{1:X}/{2:X}/True", TestEnvironment.VendorId, TestEnvironment.ProductCode, TestEnvironment.RevisionNo);
+      Assert.Equal(new[] { slave, slave }, Identities(_device));
     }
 
     [Fact]
@@ -129,7 +115,7 @@ namespace EtherCATSuite.Tests
       Assert.True(_device.Connect());
       Assert.True(_device.Scan(true, false));
       _device.Disconnect();
-      string eniFile = Path.Combine(_dir, "eni.xml");
+      string eniFile = TestEnvironment.TempFile("eni.xml");
       Assert.True(_device.GenerateEni(eniFile));
 
       EcDevice imported = AddLocalDevice(_app);
@@ -143,7 +129,7 @@ namespace EtherCATSuite.Tests
     [Fact]
     public void ImportEni_OfAFileThatIsNoEni_Fails()
     {
-      string file = Path.Combine(_dir, "broken.xml");
+      string file = TestEnvironment.TempFile("broken.xml");
       File.WriteAllText(file, "<NoEni/>");
 
       Assert.False(_device.ImportEni(file, true));
@@ -154,7 +140,7 @@ namespace EtherCATSuite.Tests
     public void Pcap_StartAndStop_WritesACaptureFile()
     {
       Assert.True(_device.Connect());
-      string pcapFile = Path.Combine(_dir, "capture.pcap");
+      string pcapFile = TestEnvironment.TempFile("capture.pcap");
 
       Assert.True(_device.SavePcap(pcapFile, false, true, 0, 0));
       Assert.True(_device.Scan(true, false));

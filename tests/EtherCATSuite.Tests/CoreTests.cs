@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
+using EcWrapperDotNet;
 using SeldaLor;
 using Xunit;
 
@@ -100,6 +101,37 @@ namespace EtherCATSuite.Tests
       Assert.Equal(addresses, slaves.Cast<XmlNode>().Select(n => uint.Parse(n["PhysAddr"].InnerText)));
       Assert.All(slaves.Cast<XmlNode>(), n => Assert.Equal(new[] { V, P, R },
         new[] { n["VendorId"], n["ProductCode"], n["RevisionNo"] }.Select(e => (uint)int.Parse(e.InnerText))));
+    }
+
+    [Fact]
+    public void ClearErrorCountersZeroesTheCountersOfEverySlaveOnTheBus()
+    {
+      EcBus.Clear();
+      EcBus.AddSlave("TD1", V, P, R, 1001);
+      EcBus.AddSlave("TD1", V, P, R, 1002);
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcDevice device = TestEnvironment.AddLocalDevice(app);
+        Assert.True(device.Connect());
+        Assert.True(device.Scan(true, false));
+        List<EcSlaveDiagEscReg> escs = device.Slaves.Select(EcSlaveDiagEscReg.Create).ToList();
+        Assert.Equal(2, escs.Count);
+        foreach (EcSlaveDiagEscReg esc in escs)
+        {
+          Assert.True(esc.WriteEscRegister(0x300, Enumerable.Repeat((byte)5, 19).ToArray()));
+        }
+
+        Assert.True(device.ClearAllSlaveErrorCounters());
+
+        foreach (EcSlaveDiagEscReg esc in escs)
+        {
+          byte[] counters;
+          Assert.True(esc.ReadEscRegister(0x300, 19, out counters));
+          Assert.All(counters, b => Assert.Equal(0, b));
+        }
+        device.Disconnect();
+      }
+      EcBus.Clear();
     }
 
     [Fact]

@@ -14,7 +14,7 @@ namespace EtherCATSuite.Tests
   /// The console data server (J54): Program refuses at the licence check; the export behind it
   /// runs through IntermediateDataHelper as Program calls it.
   /// </summary>
-  [Collection("Bus")]
+  [Collection(TestEnvironment.Name)]
   public class DataServerTests : IDisposable
   {
     private readonly string _dir;
@@ -47,18 +47,15 @@ namespace EtherCATSuite.Tests
       Assert.False(File.Exists(Path.Combine(_dir, "IntermediateData.xml")));
     }
 
-    /// <summary>Writes DIR/project.ecc with one master unit and two slaves, each with the given axis count and GUID.</summary>
+    /// <summary>Writes DIR/project.ecc with a master and two slaves, each with axis count 0 and the given GUID.</summary>
     private string WriteProject(string guid)
     {
       string projectFile = Path.Combine(_dir, EcUtility.ProjectFileName);
-      using (EcAppInstance app = BusTests.CreateApp(_dir))
+      using (EcAppInstance app = TestEnvironment.CreateApp())
       {
-        EcDevice device = app.Configuration.CreateDevice(null);
-        app.Configuration.AddDevice(device);
-        foreach (uint productCode in new uint[] { 0x0101, 0x0202 })
+        EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 2);
+        foreach (EcSlave slave in device.Slaves)
         {
-          EcSlave slave = device.CreateSlave(0x1A05, productCode, 1);
-          device.AppendSlave(slave, false);
           slave.CustomProperties[EcUtility.CustomPropertiesAxisCountKey] = "0";
           slave.CustomProperties[EcUtility.CustomPropertiesGuidKey] = guid;
         }
@@ -67,10 +64,13 @@ namespace EtherCATSuite.Tests
       return projectFile;
     }
 
-    /// <summary>What Program.Main does behind the licence check for SPEC_DATA=257.</summary>
+    /// <summary>
+    /// What Program.Main does behind the licence check for SPEC_DATA=257 (with the tests' file
+    /// access: the engine keeps one process-wide).
+    /// </summary>
     private static void Export(string projectFile, string target)
     {
-      using (EcAppInstance app = new EcAppInstance((EcAppInstance.IErrorHandler)null, new EcFileIo()))
+      using (EcAppInstance app = TestEnvironment.CreateApp())
       {
         using (Stream stream = File.OpenRead(projectFile))
         {
@@ -93,7 +93,8 @@ namespace EtherCATSuite.Tests
       {
         data = (IntermediateData)new XmlSerializer(typeof(IntermediateData)).Deserialize(stream);
       }
-      Assert.Equal(new uint[] { 0x0101, 0x0202 }, data.SubDevices.Select(d => d.FixedParam.ProductCode).OrderBy(p => p));
+      Assert.Equal(2, data.SubDevices.Length);
+      Assert.All(data.SubDevices, d => Assert.Equal(TestEnvironment.ProductCode, d.FixedParam.ProductCode));
       Assert.All(data.SubDevices, d => Assert.Equal(guid, d.UnitGUID));
       Assert.All(data.SubDevices, d => Assert.False(d.FixedParam.EnableMotionFunction));
     }

@@ -130,6 +130,20 @@ namespace EtherCATSuite.Tests
       return device;
     }
 
+    /// <summary>
+    /// A master unit as the welcome page adds it, set to the local mode and a link layer that needs
+    /// no adapter, as CfgMasterGeneralViewModel sets them; it reaches the stand-in's EcBus.
+    /// </summary>
+    public static EcDevice AddLocalDevice(EcAppInstance app)
+    {
+      EcDevice device = EcDevice.CreateDevice(app.Configuration, null);
+      app.Configuration.AddDevice(device);
+      device.SettingsData.Settings.Mode = EcDeviceCfgSettings.MasterMode.ELocal;
+      device.SettingsData.Write(device.SettingsData.Settings);
+      device.LinkLayer = EcDefaultSettings.EcLinkLayerIntelGbeName;
+      return device;
+    }
+
     public static string TempFile(string name)
     {
       EcFileIo fileIo = FileIo;

@@ -60,6 +60,12 @@ namespace Topology
         public Session Scope { get; set; }
 
         /// <summary>
+        /// Which of the description's process variables a slave read with this context is
+        /// configured with (passed to Context.ApplySelection).
+        /// </summary>
+        public PdoSelection SelectionMode { get; set; }
+
+        /// <summary>
         /// Engine codes whose severity is replaced while reading.
         /// </summary>
         internal System.Collections.Generic.Dictionary<EcEniEngineCode, EcEniEngineCode> SeverityOverrides { get; set; }

@@ -302,6 +302,11 @@ namespace App.Diagnostics
 
         public bool IsImportedSafetySlave { get; set; }
 
+        /// <summary>
+        /// Whether the slave's inputs and outputs may share one combined (LRW) command slot.
+        /// </summary>
+        public bool UsesLrw { get; set; }
+
         public PortLink PreviousPort { get; set; }
 
         /// <summary>
@@ -448,6 +453,38 @@ namespace App.Diagnostics
             return (uint)this.InitCommands.Count;
         }
 
+        /// <summary>
+        /// Set when the slave's process variables are edited in the description lists
+        /// (EsiInfo.Shapes/Markers) instead of the configured ones (RxPdos/TxPdos).
+        /// </summary>
+        public bool UsesDescriptionPdos { get; set; }
+
+        public bool IsUsed()
+        {
+            return this.UsesDescriptionPdos;
+        }
+
+        /// <summary>
+        /// The patches queued for the slave's configuration.
+        /// </summary>
+        public List<EcEniEngine.EcEniSlavePatch.Entry> Patches { get; } = new List<EcEniEngine.EcEniSlavePatch.Entry>();
+
+        private ConfiguredMailbox mailbox;
+
+        /// <summary>
+        /// The configured mailbox of the slave: the init commands of each protocol and the AoE
+        /// net id.
+        /// </summary>
+        public ConfiguredMailbox GetMailbox()
+        {
+            if (this.mailbox == null)
+            {
+                this.mailbox = new ConfiguredMailbox(this.Owner);
+            }
+
+            return this.mailbox;
+        }
+
         public CoeDeviceInfo GetCoeDeviceInfo()
         {
             return this.CoeProfile;
@@ -514,6 +551,154 @@ namespace App.Diagnostics
     }
 
     /// <summary>
+    /// The configured mailbox of a slave. The init command lists are views over the mailbox
+    /// parts of the slave's description (EsiInfo.Header): each call wraps the commands held there,
+    /// so commands are added or removed through the description's lists; a list is null when the
+    /// description has no such part.
+    /// </summary>
+    internal class ConfiguredMailbox
+    {
+        private readonly Context owner;
+        private readonly ConfiguredAoe aoe;
+
+        public ConfiguredMailbox(Context owner)
+        {
+            this.owner = owner;
+            this.aoe = new ConfiguredAoe(owner);
+        }
+
+        public ConfiguredAoe GetAoe()
+        {
+            return this.aoe;
+        }
+
+        public ConfiguredCoe GetCoe()
+        {
+            return new ConfiguredCoe(this.owner);
+        }
+
+        public ConfiguredEoe GetEoe()
+        {
+            return new ConfiguredEoe(this.owner);
+        }
+
+        public ConfiguredSoe GetSoe()
+        {
+            return new ConfiguredSoe(this.owner);
+        }
+    }
+
+    internal class ConfiguredCoe
+    {
+        private readonly Context owner;
+
+        public ConfiguredCoe(Context owner)
+        {
+            this.owner = owner;
+        }
+
+        public List<Slaves.Core.CoeCommandWrapper> GetInitCmds()
+        {
+            HeaderInfo header = this.owner == null ? null : this.owner.EsiInfo.Header;
+            if (header == null || header.Coe == null)
+            {
+                return null;
+            }
+
+            return header.Coe.InitCommands.Select(command => new Slaves.Core.CoeCommandWrapper(command)).ToList();
+        }
+    }
+
+    internal class ConfiguredEoe
+    {
+        private readonly Context owner;
+
+        public ConfiguredEoe(Context owner)
+        {
+            this.owner = owner;
+        }
+
+        public List<Slaves.Core.EoeCommandWrapper> GetInitCmds()
+        {
+            HeaderInfo header = this.owner == null ? null : this.owner.EsiInfo.Header;
+            if (header == null || header.Eoe == null)
+            {
+                return null;
+            }
+
+            return header.Eoe.InitCommands.Select(command => new Slaves.Core.EoeCommandWrapper(command)).ToList();
+        }
+    }
+
+    internal class ConfiguredSoe
+    {
+        private readonly Context owner;
+
+        public ConfiguredSoe(Context owner)
+        {
+            this.owner = owner;
+        }
+
+        public List<Slaves.Core.Record> GetInitCmds()
+        {
+            HeaderInfo header = this.owner == null ? null : this.owner.EsiInfo.Header;
+            if (header == null || header.Soe == null)
+            {
+                return null;
+            }
+
+            return header.Soe.InitCommands.Select(command => new Slaves.Core.Record(command)).ToList();
+        }
+    }
+
+    /// <summary>
+    /// The configured AoE part: the init commands and the net id (used only when user defined;
+    /// otherwise the description's device id applies).
+    /// </summary>
+    internal class ConfiguredAoe
+    {
+        private readonly Context owner;
+        private byte[] netId;
+        private bool userDefinedNetId;
+
+        public ConfiguredAoe(Context owner)
+        {
+            this.owner = owner;
+        }
+
+        public List<Slaves.Core.AoeCommandWrapper> GetInitCmds()
+        {
+            HeaderInfo header = this.owner == null ? null : this.owner.EsiInfo.Header;
+            if (header == null || header.Aoe == null)
+            {
+                return null;
+            }
+
+            return header.Aoe.InitCommands.Select(command => new Slaves.Core.AoeCommandWrapper(command)).ToList();
+        }
+
+        public byte[] GetNetId()
+        {
+            return this.netId;
+        }
+
+        public void SetNetId(byte[] value)
+        {
+            this.netId = value;
+        }
+
+        public bool IsUserDefinedNetId()
+        {
+            return this.userDefinedNetId;
+        }
+
+        public void SetUserDefinedNetId(bool value)
+        {
+            this.userDefinedNetId = value;
+        }
+    }
+
+    /// <summary>
     /// The network the slaves belong to: their contexts and the master settings.
     /// </summary>
     internal class Project
@@ -524,7 +709,31 @@ namespace App.Diagnostics
             this.Master = new ProjectMaster();
             this.Services = new ProjectServices();
             this.SlotCache = new SlotListCache();
+            this.Setup = new ProjectSetup();
+            this.Platform = new ProjectPlatform();
+            this.Challenge = string.Empty;
         }
+
+        /// <summary>
+        /// What the user set up for the process image: the scheduled sync units (extra process
+        /// entries) and which slave sync unit goes to which of them.
+        /// </summary>
+        public ProjectSetup Setup { get; private set; }
+
+        /// <summary>
+        /// The target platform the configuration is built for (id 3 unless set).
+        /// </summary>
+        public ProjectPlatform Platform { get; set; }
+
+        /// <summary>
+        /// The challenge text written into the private data of the configuration.
+        /// </summary>
+        public string Challenge { get; set; }
+
+        /// <summary>
+        /// The reference bytes written into the private data; null writes the default reference.
+        /// </summary>
+        public byte[] Address { get; set; }
 
         public List<Context> Contexts { get; private set; }
 
@@ -552,6 +761,74 @@ namespace App.Diagnostics
 
             return context.Configuration.Address;
         }
+    }
+
+    /// <summary>
+    /// The platform a configuration is built for: its id, whether it compares extended, and the
+    /// key/value variables written with the configuration.
+    /// </summary>
+    internal class ProjectPlatform
+    {
+        public ProjectPlatform()
+        {
+            this.Id = 3;
+            this.Variables = new PlatformVariables();
+        }
+
+        public uint Id { get; set; }
+
+        public bool IsExtended { get; set; }
+
+        public PlatformVariables Variables { get; set; }
+    }
+
+    internal class PlatformVariables
+    {
+        public PlatformVariables()
+        {
+            this.Items = new List<KeyValuePair<string, string>>();
+        }
+
+        public List<KeyValuePair<string, string>> Items { get; private set; }
+    }
+
+    /// <summary>
+    /// The user's process image setup of a project.
+    /// </summary>
+    internal class ProjectSetup
+    {
+        public ProjectSetup()
+        {
+            this.ExtraEntries = new List<ProcessEntry>();
+            this.Mappings = new List<MappingDto>();
+        }
+
+        /// <summary>
+        /// The scheduled (master) sync units the user added; they use Index 1000 or above.
+        /// </summary>
+        public List<ProcessEntry> ExtraEntries { get; private set; }
+
+        /// <summary>
+        /// The same list as ExtraEntries, as the cyclic task editor names it.
+        /// </summary>
+        public List<ProcessEntry> ProcessEntries
+        {
+            get { return this.ExtraEntries; }
+        }
+
+        public List<MappingDto> Mappings { get; private set; }
+    }
+
+    /// <summary>
+    /// Assigns the sync unit at PdoIndex of the slave SlaveId to the process entry EntryIndex.
+    /// </summary>
+    internal class MappingDto
+    {
+        public uint SlaveId { get; set; }
+
+        public int PdoIndex { get; set; }
+
+        public uint EntryIndex { get; set; }
     }
 
     /// <summary>
@@ -620,6 +897,12 @@ namespace App.Diagnostics
         public bool AlignFooter { get; set; }
 
         public bool HasTrailer { get; set; }
+
+        /// <summary>
+        /// Set while the project is built for an offline configuration: sections that only make
+        /// sense on a running master are left out.
+        /// </summary>
+        public bool IsOffline { get; set; }
 
         /// <summary>
         /// True when any of the given features is set.
@@ -697,6 +980,11 @@ namespace App.Diagnostics
     internal class SlaveRecord
     {
         public string Key { get; set; }
+
+        /// <summary>
+        /// The display name of the record.
+        /// </summary>
+        public string Name { get; set; }
 
         public uint? CycleTime { get; set; }
 

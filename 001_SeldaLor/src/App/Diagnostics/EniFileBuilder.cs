@@ -41,7 +41,7 @@ namespace App.Diagnostics
 
         public App.Diagnostics.SlaveEniBuilder PrimaryPdo { get; set; }
 
-        public List<IndexAllocator> SyncManagers { get; set; }
+        public List<App.Outline.Report> SyncManagers { get; set; }
 
 
         /// <summary>
@@ -59,7 +59,7 @@ namespace App.Diagnostics
             project.Builder = this;
             this.MailboxConfig = new ConfigDocument(this.SlaveContext);
             this.BusDevices = new List<App.Diagnostics.SlaveEniBuilder>();
-            this.SyncManagers = new List<IndexAllocator>();
+            this.SyncManagers = new List<App.Outline.Report>();
 
         }
 

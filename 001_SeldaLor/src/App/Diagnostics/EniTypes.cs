@@ -92,7 +92,7 @@ namespace App.Diagnostics
         {
             this.States = new List<LevelKind>();
             this.CopyInfos = new List<CopyInfo>();
-            this.Slots = new List<LogicalBloc>();
+            this.Segments = new List<MappingSlot>();
         }
 
         public List<LevelKind> States { get; set; }
@@ -122,9 +122,13 @@ namespace App.Diagnostics
         public List<CopyInfo> CopyInfos { get; set; }
 
         /// <summary>
-        /// The slot blocks whose data the command carries.
+        /// The mapping slots whose data the command carries (the same list as Segments).
         /// </summary>
-        public List<LogicalBloc> Slots { get; set; }
+        public List<MappingSlot> Slots
+        {
+            get { return this.Segments; }
+            set { this.Segments = value; }
+        }
 
         public override void Write(XmlWriter writer)
         {
@@ -181,11 +185,32 @@ namespace App.Diagnostics
             this.Frames = new List<ReportWriter>();
         }
 
+        /// <summary>
+        /// A block of the project for one cyclic task (null: the default task).
+        /// </summary>
+        public CyclicBlock(Project project, SlaveRecord task)
+            : this()
+        {
+            this.Project = project;
+            this.Task = task;
+        }
+
+        public Project Project { get; private set; }
+
+        /// <summary>
+        /// The cyclic task the frames are sent in; its cycle time is written with the block.
+        /// </summary>
+        public SlaveRecord Task { get; private set; }
+
         public List<ReportWriter> Frames { get; private set; }
 
         public void WriteXml(XmlWriter writer)
         {
             writer.WriteStartElement(Messages.CyclicElement());
+            if (this.Task != null && this.Task.CycleTime.HasValue)
+            {
+                writer.WriteElementString(Messages.CycleTimeElement(), this.Task.CycleTime.Value.ToString());
+            }
             foreach (ReportWriter frame in this.Frames)
             {
                 frame.WriteTo(writer);

@@ -207,6 +207,40 @@ namespace App.Outline
 			markers = value;
 		}
 		/// <summary>
+		/// For every slave of the project whose slots are carried by commands of the frames, the
+		/// rows of those commands. Built from the current segments on each call.
+		/// </summary>
+		public List<global::App.Diagnostics.Assignment> Assignments
+		{
+			get
+			{
+				List<global::App.Diagnostics.Assignment> assignments = new List<global::App.Diagnostics.Assignment> ( );
+				foreach ( global::App.Diagnostics.Context slave in Container ( ).Contexts )
+				{
+					global::App.Diagnostics.Assignment assignment = new global::App.Diagnostics.Assignment ( slave );
+					foreach ( global::App.Diagnostics.CyclicBlock segment in Segments ( ) )
+					{
+						foreach ( global::App.Diagnostics.ReportWriter frame in segment.Frames )
+						{
+							foreach ( global::App.Diagnostics.ReportRow row in frame.Rows )
+							{
+								global::App.Diagnostics.Command command = row as global::App.Diagnostics.Command;
+								if ( command != null && command.Segments != null && command.Segments.Any ( ( MappingSlot slot ) => slot != null && slot.Owner == slave ) )
+								{
+									assignment.Links.Add ( new global::App.Diagnostics.AssignmentLink { Row = row } );
+								}
+							}
+						}
+					}
+					if ( assignment.Links.Count > 0 )
+					{
+						assignments.Add ( assignment );
+					}
+				}
+				return assignments;
+			}
+		}
+		/// <summary>
 		/// The lines the cost calculation lays out.
 		/// </summary>
 		public global::App.Diagnostics.LayoutGraph Graph { get; private set; }

@@ -554,6 +554,11 @@ namespace App.Outline
             /// Warnings collected while slaves are built.
             /// </summary>
             public List<string> Warnings { get; } = new List<string>();
+
+            /// <summary>
+            /// Which of the description's process variables new slaves are configured with.
+            /// </summary>
+            internal PdoSelection SelectionMode { get; set; } = PdoSelection.Default;
         }
 
         /// <summary>

@@ -39,12 +39,12 @@ namespace App.Outline
             MappingRecords.Clear();
             foreach (EcEniSlave inputSlave in Configuration.GetSlaves())
             {
-                foreach (RangeSpec entry in inputSlave.GetSlaveContext().GetCyclicBuffer().GetEntries())
+                foreach (RangeSpec entry in inputSlave.GetSlaveContext().Ranges)
                 {
                     // Base is the DataOffset of the first data-buffer entry whose owner shares
                     // this slave's cyclic buffer address. FirstOrDefault yields 0 when nothing
                     // matches, and offsets are then compared unadjusted.
-                    uint inputBase = (from item in inputSlave.GetSlaveContext().GetSdo().GetDataBuffer().GetEntries() where item.GetOwner().GetContext().GetCyclicBuffer().GetAddress() == inputSlave.GetSlaveContext().GetCyclicBuffer().GetAddress() select item.DataOffset).FirstOrDefault();
+                    uint inputBase = (from item in inputSlave.GetSlaveContext().Device.Layout.Sections where item.Owner.Configuration.Address == inputSlave.GetSlaveContext().Configuration.Address select item.Start).FirstOrDefault();
                     uint? inputPdoIndex = null;
                     foreach (EcEniSlaveVariables.Variable variable in inputSlave.VariablesData.Variables)
                     {
@@ -69,7 +69,7 @@ namespace App.Outline
                     EcEniSlave outputSlave = (from slave in Configuration.GetSlaves() where slave.Address == entry.Start select slave).FirstOrDefault();
                     if (outputSlave != null)
                     {
-                        uint outputBase = (from item in outputSlave.GetSlaveContext().GetSdo().GetDataBuffer().GetEntries() where item.GetOwner().GetContext().GetCyclicBuffer().GetAddress() == outputSlave.GetSlaveContext().GetCyclicBuffer().GetAddress() select item.DataOffset).FirstOrDefault();
+                        uint outputBase = (from item in outputSlave.GetSlaveContext().Device.Layout.Sections where item.Owner.Configuration.Address == outputSlave.GetSlaveContext().Configuration.Address select item.Start).FirstOrDefault();
                         uint? outputPdoIndex = null;
                         foreach (EcEniSlaveVariables.Variable variable in outputSlave.VariablesData.Variables)
                         {
@@ -89,7 +89,7 @@ namespace App.Outline
                         {
                             Source = new EntryRecord
                             {
-                                Index = entry.Source.GetCyclicBuffer().GetAddress(),
+                                Index = entry.Source.Configuration.Address,
                                 SubIndex = entry.Length,
                                 PdoIndex = inputPdoIndex
                             },
@@ -121,7 +121,7 @@ namespace App.Outline
 
         public void AddPdoEntry(EcEniSlave inputSlave, EcEniSlave outputSlave, uint inputOffset, uint outputOffset, uint bitLen, bool isFixed = false, bool isIntialUpdate = false)
         {
-            List<RangeSpec> entries = inputSlave.GetSlaveContext().GetCyclicBuffer().GetEntries();
+            List<RangeSpec> entries = inputSlave.GetSlaveContext().Ranges;
             // Field roles that BuildMappings reads back: Start is the destination address, Length
             // the input offset, Offset the output offset, Limit the bit length and IsValid the
             // fixed flag.
@@ -152,7 +152,7 @@ namespace App.Outline
             }
             // Removal is by reference, so the record must hold the exact RangeSpec instance that
             // is in the list.
-            inputSlave.GetSlaveContext().GetCyclicBuffer().GetEntries().Remove(record.Entry);
+            inputSlave.GetSlaveContext().Ranges.Remove(record.Entry);
             Configuration.Update();
         }
 
@@ -160,7 +160,7 @@ namespace App.Outline
         {
             foreach (EcEniSlave slave in Configuration.GetSlaves())
             {
-                slave.GetSlaveContext().GetCyclicBuffer().GetEntries().Clear();
+                slave.GetSlaveContext().Ranges.Clear();
             }
             // Update runs once after every slave is cleared rather than per slave.
             Configuration.Update();

@@ -23,6 +23,15 @@ namespace App.Outline
 
         private readonly ConfigHandle config;
 
+        /// <summary>
+        /// The process image last laid out for the network (by its ENI builder); null before one
+        /// was built.
+        /// </summary>
+        private BitAlignment Network
+        {
+            get { return config.Master.Builder == null ? null : config.Master.Builder.PdoList; }
+        }
+
         public class SlaveEntry
         {
             private ushort index;
@@ -51,9 +60,9 @@ namespace App.Outline
             /// Throws InvalidCastException if Source holds something other than a SlaveInfo. It is
             /// null for entries that were not built from a SlaveInfo.
             /// </summary>
-            internal SlaveInfo SourceNode
+            internal Finalizer SourceNode
             {
-                get { return (SlaveInfo)Source; }
+                get { return (Finalizer)Source; }
             }
         }
 
@@ -94,7 +103,7 @@ namespace App.Outline
         public bool LoadFromEngine()
         {
             System.Collections.Generic.List<ProcessEntry> processEntries = new System.Collections.Generic.List<ProcessEntry>();
-            processEntries.AddRange(config.Model.AppConfig.ProcessEntries);
+            processEntries.AddRange(config.Master.Setup.ExtraEntries);
 
             Entries.Clear();
             for (int i = 0; i < processEntries.Count; i++)
@@ -102,13 +111,13 @@ namespace App.Outline
                 ProcessEntry processEntry = processEntries[i];
 
                 SlaveEntry entry = SlaveConfigSync.FromProcessEntry(processEntry);
-                if (config.Model.Engine.Network != null)
+                if (Network != null)
                 {
-                    SlaveInfo slaveInfo = config.Model.Engine.Network.SlaveInfos.FirstOrDefault(s => s.Entry == processEntry);
+                    Finalizer slaveInfo = Network.Requirements().FirstOrDefault(s => s.Entry == processEntry);
                     if (slaveInfo != null)
                     {
-                        entry.Size = slaveInfo.Size;
-                        entry.Offset = slaveInfo.Offset;
+                        entry.Size = slaveInfo.ReadLength;
+                        entry.Offset = slaveInfo.WriteLength;
 
                         // Min throws on an empty sequence, so Flags keeps 0 when there are no
                         // properties.
@@ -117,7 +126,7 @@ namespace App.Outline
                             // Flags holds the lowest byte offset among the slave's properties.
                             entry.Flags =
                                 slaveInfo.Properties.Min(
-                                    p => p.Address.ByteOffset
+                                    p => p.Command.Offset
                                 );
                         }
                     }
@@ -126,12 +135,12 @@ namespace App.Outline
             }
 
             Mappings.Clear();
-            foreach (MappingDto dto in config.Model.AppConfig.Mappings)
+            foreach (MappingDto dto in config.Master.Setup.Mappings)
             {
                 SlaveMapping mapping = new SlaveMapping();
-                mapping.BitOffset = dto.BitOffset;
-                mapping.SlaveAddress = dto.SlaveAddress;
-                mapping.Position = dto.Position;
+                mapping.BitOffset = dto.EntryIndex;
+                mapping.SlaveAddress = dto.SlaveId;
+                mapping.Position = dto.PdoIndex;
                 this.Mappings.Add(mapping);
             }
 
@@ -142,12 +151,12 @@ namespace App.Outline
             Entries = entries;
             Mappings = mappings;
 
-            config.Model.AppConfig.ProcessEntries.Clear();
+            config.Master.Setup.ExtraEntries.Clear();
             if (Entries.Count > 0)
             {
                 foreach (SlaveEntry entry in Entries)
                 {
-                    config.Model.AppConfig.ProcessEntries.Add(
+                    config.Master.Setup.ExtraEntries.Add(
                         new ProcessEntry()
                         {
                             Index = entry.Index,
@@ -163,17 +172,17 @@ namespace App.Outline
                 }
             }
 
-            config.Model.AppConfig.Mappings.Clear();
+            config.Master.Setup.Mappings.Clear();
             if (Mappings.Count > 0)
             {
                 foreach (SlaveMapping mapping in Mappings)
                 {
-                    config.Model.AppConfig.Mappings.Add(
+                    config.Master.Setup.Mappings.Add(
                         new MappingDto()
                         {
-                            BitOffset = mapping.BitOffset,
-                            SlaveAddress = mapping.SlaveAddress,
-                            Position = mapping.Position,
+                            EntryIndex = mapping.BitOffset,
+                            SlaveId = mapping.SlaveAddress,
+                            PdoIndex = mapping.Position,
                         }
                     );
                 }
@@ -209,24 +218,24 @@ namespace App.Outline
         {
             List<SlaveEntry> result = new List<SlaveEntry>();
 
-            if (config.Model.Engine.Network == null)
+            if (Network == null)
             {
                 return result;
             }
 
-            foreach (SlaveInfo slaveInfo in config.Model.Engine.Network.SlaveInfos)
+            foreach (Finalizer slaveInfo in Network.Requirements())
             {
                 if (!limited || slaveInfo.Entry.Index < AddressLimit)
                 {
                     // Source is set here, so these entries can be passed to FindSlaves.
                     SlaveEntry entry = SlaveConfigSync.FromSlaveInfo(slaveInfo);
-                    entry.Size = slaveInfo.Size;
-                    entry.Offset = slaveInfo.Offset;
+                    entry.Size = slaveInfo.ReadLength;
+                    entry.Offset = slaveInfo.WriteLength;
                     if (slaveInfo.Properties.Count > 0)
                     {
                         entry.Flags =
                             slaveInfo.Properties.Min(
-                                p => p.Address.ByteOffset
+                                p => p.Command.Offset
                             );
                     }
                     result.Add(entry);
@@ -239,21 +248,21 @@ namespace App.Outline
         {
             List<SlaveMapping> result = new List<SlaveMapping>();
 
-            if (config.Model.Engine.Network == null)
+            if (Network == null)
             {
                 return result;
             }
 
-            foreach (MappingDto dto in config.Model.Engine.Network.Mappings)
+            foreach (MappingDto dto in Network.Markers())
             {
-                if (!limited || dto.BitOffset < AddressLimit)
+                if (!limited || dto.EntryIndex < AddressLimit)
                 {
                     result.Add(
                         new SlaveMapping()
                         {
-                            SlaveAddress = dto.SlaveAddress,
-                            Position = dto.Position,
-                            BitOffset = dto.BitOffset,
+                            SlaveAddress = dto.SlaveId,
+                            Position = dto.PdoIndex,
+                            BitOffset = dto.EntryIndex,
                         }
                     );
                 }
@@ -274,14 +283,14 @@ namespace App.Outline
 
             // Entries built by LoadFromEngine have no Source, so for them this always yields an
             // empty list, never null.
-            if (entry.SourceNode == null || entry.SourceNode.Group == null)
+            if (entry.SourceNode == null || entry.SourceNode.Graph == null)
             {
                 return new List<EcEniSlave>();
             }
 
             // A slave belongs to the entry when its context appears in the entry's group contexts.
             return config.EniSlaves.Where(
-                slave => entry.SourceNode.Group.Contexts.Any(context => context == slave.GetSlaveContext())
+                slave => entry.SourceNode.Graph.Activities.Any(context => context == slave.GetSlaveContext())
             ).ToList();
         }
         public ushort GetNextIndex()
@@ -317,7 +326,7 @@ namespace App.Outline
                 EndAddress = processEntry.EndAddress,
             };
         }
-        internal static SlaveConfigSync.SlaveEntry FromSlaveInfo(SlaveInfo slaveInfo)
+        internal static SlaveConfigSync.SlaveEntry FromSlaveInfo(Finalizer slaveInfo)
         {
             return new SlaveConfigSync.SlaveEntry()
             {

@@ -231,6 +231,12 @@ namespace App.Engine.Codec
 
         public List<SubItemDefinition> SubItems { get; private set; }
 
+        /// <summary>
+        /// The name the default value gives its element in place of the sub item's name; null
+        /// (the sub item's name is kept) unless set.
+        /// </summary>
+        public string DisplayName { get; set; }
+
         internal static DefaultValueDefinition Read(EsiContext context, XPathNavigator nav)
         {
             DefaultValueDefinition value = new DefaultValueDefinition();

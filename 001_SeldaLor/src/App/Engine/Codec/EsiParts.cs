@@ -22,6 +22,46 @@ namespace App.Engine.Codec
 
         public CoeMailbox Coe { get; private set; }
 
+        /// <summary>
+        /// Whether the device supports polling the mailbox state (an FMMU of type MBoxState).
+        /// </summary>
+        public bool MailboxState { get; set; }
+
+        public bool HasMailboxState()
+        {
+            return this.MailboxState;
+        }
+
+        /// <summary>
+        /// The EoE part of the mailbox; null when the device has no EoE.
+        /// </summary>
+        public EoeMailbox Eoe { get; set; }
+
+        /// <summary>
+        /// The SoE part of the mailbox; null when the device has no SoE.
+        /// </summary>
+        public SoeMailbox Soe { get; set; }
+
+        /// <summary>
+        /// The AoE part of the mailbox; null when the device has no AoE.
+        /// </summary>
+        public AoeMailbox Aoe { get; set; }
+
+        public EoeMailbox GetEoe()
+        {
+            return this.Eoe;
+        }
+
+        public SoeMailbox GetSoe()
+        {
+            return this.Soe;
+        }
+
+        public AoeMailbox GetAoe()
+        {
+            return this.Aoe;
+        }
+
         internal static HeaderInfo Read(EsiContext context, XPathNavigator nav)
         {
             if (nav == null)
@@ -71,6 +111,141 @@ namespace App.Engine.Codec
         }
 
         public List<CoeCommand> InitCommands { get; private set; }
+
+        public bool SdoInfo { get; set; }
+
+        public bool PdoUpload { get; set; }
+
+        public bool PdoAssign { get; set; }
+
+        public bool PdoConfig { get; set; }
+
+        public bool CompleteAccess { get; set; }
+
+        public bool DiagHistory { get; set; }
+
+        public bool SupportsSdoInfo()
+        {
+            return this.SdoInfo;
+        }
+
+        public bool SupportsPdoUpload()
+        {
+            return this.PdoUpload;
+        }
+
+        public bool SupportsPdoAssign()
+        {
+            return this.PdoAssign;
+        }
+
+        public bool SupportsPdoConfig()
+        {
+            return this.PdoConfig;
+        }
+
+        public bool SupportsCompleteAccess()
+        {
+            return this.CompleteAccess;
+        }
+
+        public bool SupportsDiagHistory()
+        {
+            return this.DiagHistory;
+        }
+    }
+
+    /// <summary>
+    /// The EoE part of the mailbox: the EoE settings of the device and its EoE init commands.
+    /// </summary>
+    internal class EoeMailbox
+    {
+        public EoeMailbox()
+        {
+            this.MacAddress = new byte[6];
+            this.InitCommands = new List<EoeCommand>();
+        }
+
+        /// <summary>
+        /// Six bytes; edited in place by the callers.
+        /// </summary>
+        public byte[] MacAddress { get; set; }
+
+        public bool UserdefinedMacAddress { get; set; }
+
+        public bool TimeStampSupported { get; set; }
+
+        public bool VirtualSwitchPortEnabled { get; set; }
+
+        public bool IpAddressAssigned { get; set; }
+
+        public bool EoESetIpRequest { get; set; }
+
+        public string DnsName { get; set; }
+
+        public System.Net.IPAddress IpAddress { get; set; }
+
+        public System.Net.IPAddress SubnetMask { get; set; }
+
+        public System.Net.IPAddress DefaultGateway { get; set; }
+
+        public System.Net.IPAddress DnsServerIpAddress { get; set; }
+
+        public List<EoeCommand> InitCommands { get; private set; }
+    }
+
+    /// <summary>
+    /// The SoE part of the mailbox: the SoE init commands of the device.
+    /// </summary>
+    internal class SoeMailbox
+    {
+        public SoeMailbox()
+        {
+            this.InitCommands = new List<InitCmdRecord>();
+        }
+
+        public List<InitCmdRecord> InitCommands { get; private set; }
+
+        public List<InitCmdRecord> GetInitCmds()
+        {
+            return this.InitCommands;
+        }
+    }
+
+    /// <summary>
+    /// The AoE part of the mailbox: the AoE init commands of the device.
+    /// </summary>
+    internal class AoeMailbox
+    {
+        public AoeMailbox()
+        {
+            this.InitCommands = new List<AoeCommand>();
+        }
+
+        public List<AoeCommand> InitCommands { get; private set; }
+
+        public List<AoeCommand> GetInitCmds()
+        {
+            return this.InitCommands;
+        }
+    }
+
+    /// <summary>
+    /// Presence markers of the optional mailbox protocols (null: not supported).
+    /// </summary>
+    internal class MailboxProtocolSet
+    {
+        public object Voe { get; set; }
+
+        public object Foe { get; set; }
+    }
+
+    /// <summary>
+    /// Further mailbox features of a device (null: not supported).
+    /// </summary>
+    internal class MailboxFeatures
+    {
+        public object Bootstrap { get; set; }
     }
 
     /// <summary>
@@ -109,6 +284,17 @@ namespace App.Engine.Codec
     /// <summary>
     /// A limit that applies to one target id (for example the sync unit of a sync manager).
     /// </summary>
+    /// <summary>
+    /// The sync unit (Index) a sync manager direction (Kind: Kind1 outputs, Kind2 inputs) is bound
+    /// to; see EsiSlaveInfo.Bindings.
+    /// </summary>
+    internal class Binding
+    {
+        public uint? Index { get; set; }
+
+        public App.Engine.TypeKind Kind { get; set; }
+    }
+
     internal class SectionRule
     {
         public uint? TargetId { get; set; }

@@ -228,6 +228,117 @@ namespace App.Engine.Codec
             return Markers != null;
         }
 
+        public uint SerialNo { get; set; }
+
+        /// <summary>
+        /// The identification value the device reports (register 0x0134 or an ADO).
+        /// </summary>
+        public ushort IdentificationValue { get; set; }
+
+        /// <summary>
+        /// The vendor specific part of the description, null when it has none.
+        /// </summary>
+        public XmlDocument VendorSpecific { get; set; }
+
+        private string physics;
+
+        /// <summary>
+        /// The port physics text of the description ("YY", "KK" ...); empty when unknown.
+        /// </summary>
+        public string Physics
+        {
+            get { return physics ?? string.Empty; }
+            set { physics = value; }
+        }
+
+        public string Group { get; set; }
+
+        public string Comment { get; set; }
+
+        /// <summary>
+        /// The EtherCAT slave device id of the description as hex text (the AoE net id of a
+        /// device whose net id is not user defined); null when it has none.
+        /// </summary>
+        public string SlaveDeviceId { get; set; }
+
+        /// <summary>
+        /// A modular device: one whose modules can be placed in slots.
+        /// </summary>
+        public bool IsModular
+        {
+            get { return IsStatusSet; }
+        }
+
+        public bool HasSafetyParaMapping { get; set; }
+
+        /// <summary>
+        /// Whether the profile dictionary replaces the device's own object dictionary.
+        /// </summary>
+        public bool OverrideProfileUsed { get; set; }
+
+        public bool IsOverrideProfileUsed()
+        {
+            return OverrideProfileUsed;
+        }
+
+        public MailboxProtocolSet MailboxProtocols { get; set; }
+
+        public MailboxFeatures Mailbox { get; set; }
+
+        /// <summary>
+        /// The context of the main device of a sub device; null for a main device.
+        /// </summary>
+        public Context ParentContext { get; set; }
+
+        /// <summary>
+        /// The context of the main device for a sub device, else the device's own context.
+        /// </summary>
+        public Context GetParentContext()
+        {
+            return ParentContext ?? Source;
+        }
+
+        /// <summary>
+        /// Set for a device that takes no regular station address: the chain rebuild gives it a
+        /// synthetic one, and removing it does not give an address back to the document's offset.
+        /// </summary>
+        public bool IsAddressReserved { get; set; }
+
+        /// <summary>
+        /// Set for a device whose process data must not be combined into shared (LRW) slots when
+        /// the image is laid out in Grouped mode.
+        /// </summary>
+        public bool IsRestricted { get; set; }
+
+        /// <summary>
+        /// The sync-unit bindings of the sync managers: one per rule of Sections whose target sync
+        /// manager is an output (Source3, Kind1) or input (Source4, Kind2) sync manager; Index is
+        /// the sync unit the rule assigns.
+        /// </summary>
+        public List<Binding> Bindings
+        {
+            get
+            {
+                List<Binding> bindings = new List<Binding>();
+                if (Sections == null || Groups == null)
+                    return bindings;
+                foreach (SectionRule rule in Sections)
+                {
+                    if (!rule.TargetId.HasValue || rule.TargetId.Value >= (uint)Groups.Count)
+                        continue;
+                    IndexAllocator manager = Groups[(int)rule.TargetId.Value];
+                    if (manager.Usage != SourceKind.Source3 && manager.Usage != SourceKind.Source4)
+                        continue;
+                    bindings.Add(new Binding
+                    {
+                        Index = rule.Limit,
+                        Kind = manager.Usage == SourceKind.Source4 ? TypeKind.Kind2 : TypeKind.Kind1
+                    });
+                }
+                return bindings;
+            }
+        }
+
         #endregion
 
         #region checker and accessors
@@ -1069,6 +1180,10 @@ namespace App.Engine.Codec
             None = 0,
             Partial = 1,
             Full = 2,
+            /// <summary>
+            /// Every module fits every slot: the same as Full.
+            /// </summary>
+            AnyWithAny = Full,
         }
 
         public enum Alignment2

@@ -1334,8 +1334,10 @@ namespace EcEniEngine
 			EsiSlaveInfo esiInfo = this.GetSlaveContext().EsiInfo;
 			if (esiInfo.IsModular)
 			{
-				this.SetCopyState(new SlaveCopyState(esiInfo.MdpSlotCount, esiInfo.MdpModuleCount));
+				this.SetCopyState(new SlaveCopyState(esiInfo.Dependencies, esiInfo.Filters));
 				this.SetGroupLink(new SlaveGroupLink(this));
+				// The slots take the modules the slave's placements (read with its context) name.
+				this.GetGroupLink().ApplyRecords(this.GetSlaveContext().Placements, this.GetCopyState());
 			}
 			// This null check comes after EsiInfo has already been read from the context above, so
 			// it cannot stop a failure caused by a null context.
@@ -1481,7 +1483,7 @@ namespace EcEniEngine
 				// a device without description data.
 				return EcEniSlave.CreateFromEsiCache(document, context.File.Id, context.EsiInfo.Index, context.EsiInfo.Limit.GetValueOrDefault(), false);
 			}
-			ecEniSlave.GetPortPhysicsString().Parse(context.EsiInfo.Physics);
+			ecEniSlave.GetPortPhysicsString().SetFromString(context.EsiInfo.Physics);
 			ecEniSlave.GetSlaveContext().Update();
 			ecEniSlave.Init();
 			return ecEniSlave;
@@ -1973,7 +1975,7 @@ namespace EcEniEngine
 						EsiSlaveInfo esiInfo = this.GetSlaveContext().EsiInfo;
 						if (esiInfo.IsModular)
 						{
-							this.SetCopyState(new SlaveCopyState(esiInfo.MdpSlotCount, esiInfo.MdpModuleCount));
+							this.SetCopyState(new SlaveCopyState(esiInfo.Dependencies, esiInfo.Filters));
 							this.SetGroupLink(new SlaveGroupLink(this));
 						}
 					}

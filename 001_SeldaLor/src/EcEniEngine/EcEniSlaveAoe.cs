@@ -250,7 +250,7 @@ namespace EcEniEngine
             if (!Settings.UserdefinedNetId) {
                 // When the net ID is not user defined, the stored value from the configuration is
                 // replaced by the device ID of the description, parsed from its hex string form.
-                Settings.NetId = EcXmlUtility.ParseHexBinary(mySlave.GetSlaveContext().EsiInfo.GetInfo().GetEtherCat().GetSlaveDeviceId());
+                Settings.NetId = EcXmlUtility.ParseHexBinary(mySlave.GetSlaveContext().EsiInfo.SlaveDeviceId);
             }
         }
 

@@ -273,10 +273,10 @@ namespace EcEniEngine
         {
             // The InitCmd list is replaced only when the slave definition supplies commands.
             // Otherwise the list from the constructor or from an earlier Read() stays.
-            if (Slave.GetSlaveContext().GetSlaveDefinition().GetConfigData().GetCanOpen().GetInitCmds() != null)
+            if (Slave.GetSlaveContext().Configuration.GetMailbox().GetCoe().GetInitCmds() != null)
             {
                 List<InitCmd> cmds = new List<InitCmd>();
-                foreach (CoeCommandWrapper item in Slave.GetSlaveContext().GetSlaveDefinition().GetConfigData().GetCanOpen().GetInitCmds())
+                foreach (CoeCommandWrapper item in Slave.GetSlaveContext().Configuration.GetMailbox().GetCoe().GetInitCmds())
                 {
                     // Wrappers without a command are skipped, so the list can be shorter than the
                     // source.
@@ -647,12 +647,12 @@ namespace EcEniEngine
 
             // An existing command with the same index and sub-index counts as success, and nothing
             // is added. Data, transitions and comment of the new command are then ignored.
-            if (   Slave.GetSlaveContext().GetSlaveDefinition().GetConfigData() != null 
-                && Slave.GetSlaveContext().GetSlaveDefinition().GetConfigData().GetCanOpen() != null 
-                && Slave.GetSlaveContext().GetSlaveDefinition().GetConfigData().GetCanOpen().GetInitCmds() != null 
-                && Slave.GetSlaveContext().GetSlaveDefinition().GetConfigData().GetCanOpen().GetInitCmds().Any(item => (item.GetCommand() != null)
-                && (item.GetCommand().GetIndex() == initCmd.Index)
-                && (item.GetCommand().GetSubIndex() == initCmd.SubIndex)))
+            if (   Slave.GetSlaveContext().Configuration.GetMailbox() != null 
+                && Slave.GetSlaveContext().Configuration.GetMailbox().GetCoe() != null 
+                && Slave.GetSlaveContext().Configuration.GetMailbox().GetCoe().GetInitCmds() != null 
+                && Slave.GetSlaveContext().Configuration.GetMailbox().GetCoe().GetInitCmds().Any(item => (item.GetCommand() != null)
+                && (item.GetCommand().GetLengthLimit() == initCmd.Index)
+                && (item.GetCommand().GetOffset() == initCmd.SubIndex)))
             {
                 return true; // this IC is already in the list and we can skip it..
             }
@@ -897,9 +897,9 @@ namespace EcEniEngine
                     return false;
                 }
                 // Only the first command with the same index and sub-index is considered.
-                CoeCommandWrapper initSdoSdo = Slave.GetSlaveContext().GetSlaveDefinition().GetConfigData().GetCanOpen().GetInitCmds().FirstOrDefault(item => ((item.GetCommand() != null)
-                && (item.GetCommand().GetIndex() == initCmd.Index)
-                && (item.GetCommand().GetSubIndex() == initCmd.SubIndex)));
+                CoeCommandWrapper initSdoSdo = Slave.GetSlaveContext().Configuration.GetMailbox().GetCoe().GetInitCmds().FirstOrDefault(item => ((item.GetCommand() != null)
+                && (item.GetCommand().GetLengthLimit() == initCmd.Index)
+                && (item.GetCommand().GetOffset() == initCmd.SubIndex)));
                 if (initSdoSdo == null)
                 {
                     return false;
@@ -935,7 +935,7 @@ namespace EcEniEngine
 
             // The profile is read from the parent context's device description, not from the
             // slave's own.
-            CoeDeviceInfo cia402 = slave.GetSlaveContext().EsiInfo.GetParentContext().GetDeviceDescription().GetCoeDeviceInfo();
+            CoeDeviceInfo cia402 = slave.GetSlaveContext().EsiInfo.GetParentContext().EsiInfo.FirstNode;
 
             if (cia402 == null || cia402.Mode != Direction.Second)
             {

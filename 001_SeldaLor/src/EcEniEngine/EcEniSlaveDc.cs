@@ -154,7 +154,7 @@ namespace EcEniEngine
             }
 
             // check if oversampling is used
-            if (slave.GetSlaveContext().EsiInfo.aF())
+            if (slave.GetSlaveContext().Config.SupportsOversampling)
             {
                 slave.Features.Add(EcEniSlave.EFeature.EDcWithOversampling);
             }

@@ -52,7 +52,7 @@ namespace EcEniEngine
                 return eoeData;
             }
 
-            if (!(slave.GetSlaveContext().EsiInfo.Header.C() != null))
+            if (!(slave.GetSlaveContext().EsiInfo.Header.Eoe != null))
             {
                 return eoeData;
             }
@@ -71,17 +71,17 @@ namespace EcEniEngine
             var eoeSettings = _slave.EoeData.Settings;
             // The MAC array reference is stored as returned, so the settings and the context may
             // share one buffer.
-            eoeSettings.MacAddress = _slave.GetSlaveContext().EsiInfo.Header.C().d();
-            eoeSettings.UserdefinedMacAddress = _slave.GetSlaveContext().EsiInfo.Header.C().D();
-            eoeSettings.TimeStampSupported = _slave.GetSlaveContext().EsiInfo.Header.C().b();
-            eoeSettings.VirtualSwitchPortEnabled = _slave.GetSlaveContext().EsiInfo.Header.C().C();
-            eoeSettings.DnsName = _slave.GetSlaveContext().EsiInfo.Header.C().G();
-            eoeSettings.IpAddressAssigned = _slave.GetSlaveContext().EsiInfo.Header.C().a();
-            eoeSettings.EoESetIpRequest = _slave.GetSlaveContext().EsiInfo.Header.C().c();
-            eoeSettings.IpAddress = _slave.GetSlaveContext().EsiInfo.Header.C().hrl();
-            eoeSettings.SubnetMask = _slave.GetSlaveContext().EsiInfo.Header.C().e();
-            eoeSettings.DefaultGateway = _slave.GetSlaveContext().EsiInfo.Header.C().F();
-            eoeSettings.DnsServerIpAddress = _slave.GetSlaveContext().EsiInfo.Header.C().f();
+            eoeSettings.MacAddress = _slave.GetSlaveContext().EsiInfo.Header.Eoe.MacAddress;
+            eoeSettings.UserdefinedMacAddress = _slave.GetSlaveContext().EsiInfo.Header.Eoe.UserdefinedMacAddress;
+            eoeSettings.TimeStampSupported = _slave.GetSlaveContext().EsiInfo.Header.Eoe.TimeStampSupported;
+            eoeSettings.VirtualSwitchPortEnabled = _slave.GetSlaveContext().EsiInfo.Header.Eoe.VirtualSwitchPortEnabled;
+            eoeSettings.DnsName = _slave.GetSlaveContext().EsiInfo.Header.Eoe.DnsName;
+            eoeSettings.IpAddressAssigned = _slave.GetSlaveContext().EsiInfo.Header.Eoe.IpAddressAssigned;
+            eoeSettings.EoESetIpRequest = _slave.GetSlaveContext().EsiInfo.Header.Eoe.EoESetIpRequest;
+            eoeSettings.IpAddress = _slave.GetSlaveContext().EsiInfo.Header.Eoe.IpAddress;
+            eoeSettings.SubnetMask = _slave.GetSlaveContext().EsiInfo.Header.Eoe.SubnetMask;
+            eoeSettings.DefaultGateway = _slave.GetSlaveContext().EsiInfo.Header.Eoe.DefaultGateway;
+            eoeSettings.DnsServerIpAddress = _slave.GetSlaveContext().EsiInfo.Header.Eoe.DnsServerIpAddress;
 
             // A MAC that is not user-defined is passed on together with the context value, so the
             // user's own MAC is left untouched.
@@ -95,11 +95,11 @@ namespace EcEniEngine
 
             // The command list is replaced only when the source list exists. Otherwise the
             // previous list stays, even if it was empty.
-            if (_slave.GetSlaveContext().b().C().E().a() != null)
+            if (_slave.GetSlaveContext().Configuration.GetMailbox().GetEoe().GetInitCmds() != null)
             {
                 List<InitCmd> initCmds = new List<InitCmd>();
 
-                foreach (EoeCommandWrapper initCmdCfgData in _slave.GetSlaveContext().b().C().E().a())
+                foreach (EoeCommandWrapper initCmdCfgData in _slave.GetSlaveContext().Configuration.GetMailbox().GetEoe().GetInitCmds())
                 {
                     // Wrappers without a command are skipped instead of producing an empty entry.
                     if (!(initCmdCfgData.Data != null))
@@ -146,19 +146,19 @@ namespace EcEniEngine
             // length, so the target must be at least that long.
             for (var i = 0; i < eoe.MacAddress.Length; i++)
             {
-                _slave.GetSlaveContext().EsiInfo.Header.C().d()[i] = eoe.MacAddress[i];
+                _slave.GetSlaveContext().EsiInfo.Header.Eoe.MacAddress[i] = eoe.MacAddress[i];
             }
 
-            _slave.GetSlaveContext().EsiInfo.Header.C().c(eoe.UserdefinedMacAddress);
-            _slave.GetSlaveContext().EsiInfo.Header.C().B(eoe.TimeStampSupported);
-            _slave.GetSlaveContext().EsiInfo.Header.C().b(eoe.VirtualSwitchPortEnabled);
-            _slave.GetSlaveContext().EsiInfo.Header.C().A(eoe.DnsName);
-            _slave.GetSlaveContext().EsiInfo.Header.C().A(eoe.IpAddressAssigned);
-            _slave.GetSlaveContext().EsiInfo.Header.C().C(eoe.EoESetIpRequest);
-            _slave.GetSlaveContext().EsiInfo.Header.C().A(eoe.IpAddress);
-            _slave.GetSlaveContext().EsiInfo.Header.C().a(eoe.SubnetMask);
-            _slave.GetSlaveContext().EsiInfo.Header.C().B(eoe.DefaultGateway);
-            _slave.GetSlaveContext().EsiInfo.Header.C().b(eoe.DnsServerIpAddress);
+            _slave.GetSlaveContext().EsiInfo.Header.Eoe.UserdefinedMacAddress = eoe.UserdefinedMacAddress;
+            _slave.GetSlaveContext().EsiInfo.Header.Eoe.TimeStampSupported = eoe.TimeStampSupported;
+            _slave.GetSlaveContext().EsiInfo.Header.Eoe.VirtualSwitchPortEnabled = eoe.VirtualSwitchPortEnabled;
+            _slave.GetSlaveContext().EsiInfo.Header.Eoe.DnsName = eoe.DnsName;
+            _slave.GetSlaveContext().EsiInfo.Header.Eoe.IpAddressAssigned = eoe.IpAddressAssigned;
+            _slave.GetSlaveContext().EsiInfo.Header.Eoe.EoESetIpRequest = eoe.EoESetIpRequest;
+            _slave.GetSlaveContext().EsiInfo.Header.Eoe.IpAddress = eoe.IpAddress;
+            _slave.GetSlaveContext().EsiInfo.Header.Eoe.SubnetMask = eoe.SubnetMask;
+            _slave.GetSlaveContext().EsiInfo.Header.Eoe.DefaultGateway = eoe.DefaultGateway;
+            _slave.GetSlaveContext().EsiInfo.Header.Eoe.DnsServerIpAddress = eoe.DnsServerIpAddress;
 
             // Runs after all fields are set, so the document change covers the full set of
             // updates.

@@ -33,33 +33,33 @@ namespace EcEniEngine
 
             var mdp = new EcEniSlaveMdp(slave);
             // Devices that are not modular get an object with empty slot and module lists.
-            if (!slave.GetSlaveContext().GetDevice().IsMdp()) { return mdp; }
+            if (!slave.GetSlaveContext().EsiInfo.IsModular) { return mdp; }
 
             var modules = new List<Module>();
-            foreach (ModuleClassGroup moduleGroup in slave.GetCopyState())
+            foreach (BindingList moduleGroup in slave.GetCopyState())
             {
                 var module = new Module
                 {
                     Owner = mdp,
-                    ImageData = moduleGroup.GetImageData(),
-                    Name = moduleGroup.GetName()
+                    ImageData = moduleGroup.GetAnchorData(),
+                    Name = moduleGroup.GetCaption()
                 };
                 var moduleEntries = new List<ModuleEntry>();
-                foreach (ModuleClassConfig moduleClassCfg in moduleGroup)
+                foreach (App.Engine.Binding moduleClassCfg in moduleGroup)
                 {
                     var moduleEntry = new ModuleEntry
                     {
                         Owner = module,
-                        ImageData = moduleClassCfg.GetImageData(),
-                        ModuleClassImageData = moduleClassCfg.GetClassImageData(),
-                        Name = moduleClassCfg.GetName(),
-                        ModuleIdent = moduleClassCfg.GetModule().GetModuleIdent(),
-                        ModuleName = moduleClassCfg.GetModule().GetModuleName(),
-                        ModuleType = moduleClassCfg.GetModule().GetModuleType(),
-                        ModuleClass = moduleClassCfg.GetModule().GetModuleClass(),
-                        Description = moduleClassCfg.GetDescription(),
+                        ImageData = moduleClassCfg.ResolveData(),
+                        ModuleClassImageData = moduleClassCfg.GetSectionData(),
+                        Name = moduleClassCfg.GetLabel(),
+                        ModuleIdent = moduleClassCfg.GetItem().Id,
+                        ModuleName = moduleClassCfg.GetItem().Name,
+                        ModuleType = moduleClassCfg.GetItem().Title,
+                        ModuleClass = moduleClassCfg.GetItem().GroupKey,
+                        Description = moduleClassCfg.GetComment(),
                         SourceModule = moduleClassCfg,
-                        SafetyParaMapping = moduleClassCfg.GetModule().GetSafetyParaMapping()
+                        SafetyParaMapping = moduleClassCfg.GetItem().SafetyParaMapping
                             .Select(pdo => EcEniSlavePdo.CreatePdo(pdo, null)).ToList()
                     };
                     moduleEntries.Add(moduleEntry);
@@ -70,13 +70,13 @@ namespace EcEniEngine
             mdp.Modules = modules.AsReadOnly();
 
             var slots = new List<Slot>();
-            foreach (SlotConfig slotConfig in slave.GetGroupLink())
+            foreach (SlaveSlot slotConfig in slave.GetGroupLink())
             {
                 var slot = new Slot
                 {
                     Owner = mdp,
-                    ImageData = slotConfig.GetImageData(),
-                    Nr = slotConfig.GetNumber(),
+                    ImageData = slotConfig.GetPayload(),
+                    Nr = slotConfig.GetIndex(),
                     Name = slotConfig.GetName(),
                     SourceSlot = slotConfig
                 };
@@ -90,15 +90,15 @@ namespace EcEniEngine
         public void Read()
         {
             var slotModules = new List<SlotModule>();
-            var odEntryList = Slave.GetSlaveContext().Configuration.GetSlotAssignments().GetOdEntries();
+            var odEntryList = Slave.GetSlaveContext().Placements.ComputeOffsets();
             // Assignments whose slot number or module ident is not known to this model are
             // skipped, so SlotModulePairs can hold fewer items than the assignment list.
-            foreach (SlotAssignment assignment in Slave.GetSlaveContext().Configuration.GetSlotAssignments())
+            foreach (Placement assignment in Slave.GetSlaveContext().Placements)
             {
-                var slot = FindSlot(assignment.GetSlotNr());
+                var slot = FindSlot(assignment.Id);
                 if (slot == null) { continue; }
 
-                var moduleEntry = FindModuleEntry(assignment.GetModule().GetModuleIdent());
+                var moduleEntry = FindModuleEntry(assignment.Slot.Id);
                 if (moduleEntry == null) { continue; }
 
                 var slotModule = new SlotModule
@@ -106,31 +106,31 @@ namespace EcEniEngine
                     SourceEntry = assignment,
                     Slot = slot,
                     ModuleEntry = moduleEntry,
-                    Name = assignment.GetCustomName(),
+                    Name = assignment.Label,
                     RelatedOdEntries = CreateRelatedOdEntries(odEntryList, assignment, slot.Nr)
                 };
                 slotModules.Add(slotModule);
             }
             SlotModulePairs = slotModules.AsReadOnly();
-            DownloadSlotConfiguration = Slave.GetSlaveContext().GetDevice().GetMdpConfig().GetDownloadSlotConfiguration();
+            DownloadSlotConfiguration = Slave.GetSlaveContext().Configuration.IsStorageEnabled(CommandQueue.CoeStorageArea.SdoCfgMap);
         }
 
-        private List<uint> CreateRelatedOdEntries(List<SlotAssignmentList.OdEntry> odEntryList, SlotAssignment assignment, uint slotNr)
+        private List<uint> CreateRelatedOdEntries(List<PlacementList.LayoutOffset> odEntryList, Placement assignment, uint slotNr)
         {
             var relatedOdEntries = new List<uint>();
-            var safetyMapping = assignment.GetModuleData().GetBaseModule().GetCoeInfo();
-            if (safetyMapping == null || safetyMapping.GetObjectDictionary() == null) { return relatedOdEntries; }
+            var safetyMapping = assignment.Slot.Device;
+            if (safetyMapping == null || safetyMapping.Body == null) { return relatedOdEntries; }
 
-            foreach (var safetyMappingPair in safetyMapping.GetObjectDictionary().GetObjects().ToList())
+            foreach (var safetyMappingPair in safetyMapping.Body.Objects.ToList())
             {
                 var safetyOdEntry = odEntryList.FirstOrDefault(odEntry =>
-                    odEntry.GetSlotNr() == slotNr &&
-                    (int)odEntry.GetKind() == (safetyMappingPair.Value.IsModApp() ? 0 : 1));
+                    odEntry.Index == slotNr &&
+                    (int)odEntry.Axis == (safetyMappingPair.Value.FollowsColumn ? 0 : 1));
                 if (safetyOdEntry == null) { continue; }
 
                 // The object's declared index plus the slot's offset gives the index it actually
                 // has on the device.
-                var odIndex = safetyMappingPair.Value.GetIndex() + safetyOdEntry.GetIndexOffset();
+                var odIndex = safetyMappingPair.Value.Index + safetyOdEntry.Offset;
                 relatedOdEntries.Add(odIndex);
             }
 
@@ -144,7 +144,7 @@ namespace EcEniEngine
                 foreach (var moduleEntry in module.ModuleEntries)
                 {
                     // The first entry with a matching ident wins when several modules share it.
-                    if (moduleEntry.SourceModule.GetModule().GetModuleIdent() == moduleIdent) { return moduleEntry; }
+                    if (moduleEntry.SourceModule.GetItem().Id == moduleIdent) { return moduleEntry; }
                 }
             }
             return null;
@@ -157,7 +157,7 @@ namespace EcEniEngine
                 foreach (var moduleEntry in module.ModuleEntries)
                 {
                     // Equals throws if a module has a null type.
-                    if (moduleEntry.SourceModule.GetModule().GetModuleType().Equals(moduleType)) { return moduleEntry; }
+                    if (moduleEntry.SourceModule.GetItem().Title.Equals(moduleType)) { return moduleEntry; }
                 }
             }
             return null;
@@ -207,7 +207,7 @@ namespace EcEniEngine
         {
             // The slot's current state is passed along so the group link can decide whether later
             // assignments must be shifted; the moves are reported in movedAssignments.
-            if (!Slave.GetGroupLink().AssignModuleToSlot(slot.SourceSlot.GetNumber(), moduleEntry.SourceModule,
+            if (!Slave.GetGroupLink().InsertBinding(slot.SourceSlot.GetIndex(), moduleEntry.SourceModule,
                               null, slot.IsModuleAssigned, movedAssignments))
             {
                 return false;
@@ -222,7 +222,7 @@ namespace EcEniEngine
 
         public bool ApplySlot(EcEniSlaveMdp.Slot slot, EcEniSlaveMdp.ModuleEntry moduleEntry, string name)
         {
-            if (!Slave.GetGroupLink().AssignModuleToSlot(slot.SourceSlot.GetNumber(), moduleEntry.SourceModule,
+            if (!Slave.GetGroupLink().InsertBinding(slot.SourceSlot.GetIndex(), moduleEntry.SourceModule,
                               name, false, null))
             {
                 return false;
@@ -235,7 +235,7 @@ namespace EcEniEngine
 
         public bool ClearSlot(EcEniSlaveMdp.Slot slot, Dictionary<uint, uint> movedAssignments = null, bool moveSubsequentAssignments = false)
         {
-            if (!Slave.GetGroupLink().ClearSlot(slot.SourceSlot.GetNumber(), moveSubsequentAssignments, movedAssignments))
+            if (!Slave.GetGroupLink().ClearBinding(slot.SourceSlot.GetIndex(), moveSubsequentAssignments, movedAssignments))
             {
                 return false;
             }
@@ -253,7 +253,7 @@ namespace EcEniEngine
             if (dst.IsModuleAssigned) { return false; }
 
             var movedAssignments = new Dictionary<uint, uint>();
-            if (!Slave.GetGroupLink().MoveModuleAssignment(src.SourceSlot, dst.SourceSlot, movedAssignments))
+            if (!Slave.GetGroupLink().MoveBinding(src.SourceSlot, dst.SourceSlot, movedAssignments))
             {
                 return false;
             }
@@ -267,11 +267,11 @@ namespace EcEniEngine
         {
             if (!src.IsModuleAssigned) { return false; }
 
-            var moduleEntry = FindModuleEntry(src.ModuleEntry.SourceModule.GetModule().GetModuleIdent());
+            var moduleEntry = FindModuleEntry(src.ModuleEntry.SourceModule.GetItem().Id);
             if (moduleEntry == null) { return false; }
 
             var movedAssignments = new Dictionary<uint, uint>();
-            if (!Slave.GetGroupLink().AssignModuleToSlot(dst.Nr, moduleEntry.SourceModule,
+            if (!Slave.GetGroupLink().InsertBinding(dst.Nr, moduleEntry.SourceModule,
                               null, true, movedAssignments))
             {
                 return false;
@@ -299,59 +299,59 @@ namespace EcEniEngine
                     SetCustomModuleName(dst, customName);
                 }
             }
-            var epair1 = src.Owner.Slave.GetSlaveContext().Configuration.GetSlotAssignments();
-            var epair2 = dst.Owner.Slave.GetSlaveContext().Configuration.GetSlotAssignments();
+            var epair1 = src.Owner.Slave.GetSlaveContext().Placements;
+            var epair2 = dst.Owner.Slave.GetSlaveContext().Placements;
 
-            var odEntryList1 = epair1.GetOdEntries();
-            var odEntryList2 = epair2.GetOdEntries();
+            var odEntryList1 = epair1.ComputeOffsets();
+            var odEntryList2 = epair2.ComputeOffsets();
 
-            foreach (SlotAssignment epair1Assignment in epair1)
+            foreach (Placement epair1Assignment in epair1)
             {
-                if (epair1Assignment.GetSlotNr() != src.Nr) { continue; }
+                if (epair1Assignment.Id != src.Nr) { continue; }
 
-                var safetyMapping = epair1Assignment.GetModuleData().GetCoeInfo();
+                var safetyMapping = epair1Assignment.Data.Device;
                 // This returns from the whole method, not just this assignment, when the module
                 // has no object dictionary.
-                if (safetyMapping == null || safetyMapping.GetObjectDictionary() == null) { return; }
+                if (safetyMapping == null || safetyMapping.Body == null) { return; }
 
-                foreach (var safetyMappingPair in safetyMapping.GetObjectDictionary().GetObjects().ToList())
+                foreach (var safetyMappingPair in safetyMapping.Body.Objects.ToList())
                 {
                     var odEntry1 = odEntryList1.FirstOrDefault(odEntry =>
-                        odEntry.GetSlotNr() == src.Nr &&
-                        (int)odEntry.GetKind() == (safetyMappingPair.Value.IsModApp() ? 0 : 1));
+                        odEntry.Index == src.Nr &&
+                        (int)odEntry.Axis == (safetyMappingPair.Value.FollowsColumn ? 0 : 1));
                     var odEntry2 = odEntryList2.FirstOrDefault(odEntry =>
-                        odEntry.GetSlotNr() == dst.Nr &&
-                        (int)odEntry.GetKind() == (safetyMappingPair.Value.IsModApp() ? 0 : 1));
+                        odEntry.Index == dst.Nr &&
+                        (int)odEntry.Axis == (safetyMappingPair.Value.FollowsColumn ? 0 : 1));
 
                     if (odEntry1 == null || odEntry2 == null) { continue; }
 
                     // ToArray snapshots the list because the destination device can be the same
                     // one, and adding to a list while enumerating it would throw.
-                    foreach (var i in src.Owner.Slave.GetSlaveContext().GetDevice().GetMailbox().GetCoe().GetInitCmds().ToArray())
+                    foreach (var i in src.Owner.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.ToArray())
                     {
                         // Fixed commands are not copied, and only commands whose index matches a
                         // dictionary object of the module are duplicated.
-                        if (i.IsFixed() || i.GetIndex() != safetyMappingPair.Value.GetIndex())
+                        if (i.GetIsLocked() || i.GetLengthLimit() != safetyMappingPair.Value.Index)
                         {
                             continue;
                         }
 
                         var ni = new CoeCommand();
-                        ni.SetLengthLimit(i.GetIndex());
-                        ni.SetOffset(i.GetSubIndex());
+                        ni.SetLengthLimit(i.GetLengthLimit());
+                        ni.SetOffset(i.GetOffset());
                         ni.SetPayload(i.GetData());
-                        ni.SetLabel(i.GetComment());
-                        ni.SetIsEnabled(i.IsCompleteAccess());
-                        foreach (var at in i.GetTransitions())
+                        ni.SetLabel(i.GetTitle());
+                        ni.SetIsEnabled(i.GetIsEnabled());
+                        foreach (var at in i.GetPages())
                         {
                             ni.GetPages().Add(at);
                         }
                         // The source slot's offset is removed and the destination's added, so a
                         // command at source offset 0x10 and destination offset 0x30 moves up by
                         // 0x20.
-                        ni.SetLengthLimit(ni.GetLengthLimit() - odEntry1.GetIndexOffset());
-                        ni.SetLengthLimit(ni.GetLengthLimit() + odEntry2.GetIndexOffset());
-                        dst.Owner.Slave.GetSlaveContext().GetDevice().GetMailbox().GetCoe().GetInitCmds().Add(ni);
+                        ni.SetLengthLimit(ni.GetLengthLimit() - odEntry1.Offset);
+                        ni.SetLengthLimit(ni.GetLengthLimit() + odEntry2.Offset);
+                        dst.Owner.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands.Add(ni);
                     }
                 }
             }
@@ -359,18 +359,18 @@ namespace EcEniEngine
 
         public bool IsModuleAllowed(EcEniSlaveMdp.Slot slot, EcEniSlaveMdp.ModuleEntry moduleEntry)
         {
-            return slot.SourceSlot.IsModuleAllowed(moduleEntry.SourceModule.GetModule());
+            return slot.SourceSlot.MatchesItem(moduleEntry.SourceModule.GetItem());
         }
 
         public void SetCustomModuleName(EcEniSlaveMdp.Slot slot, string name)
         {
-            foreach (SlotConfig slotConfig in Slave.GetGroupLink())
+            foreach (SlaveSlot slotConfig in Slave.GetGroupLink())
             {
                 // Only the first assigned slot config with this number is renamed; if the slot has
                 // no module, nothing is renamed but the document is still rebuilt and notified.
-                if (slotConfig.HasAssignedModule() && slotConfig.GetNumber() == slot.Nr)
+                if (slotConfig.HasSetting() && slotConfig.GetIndex() == slot.Nr)
                 {
-                    slotConfig.GetAssignedModule().SetName(name);
+                    slotConfig.GetSetting().SetName(name);
                     break;
                 }
             }
@@ -381,7 +381,7 @@ namespace EcEniEngine
 
         public void SetDownloadSlotConfiguration(bool value)
         {
-            Slave.GetSlaveContext().GetDevice().GetMdpConfig().SetDownloadSlotConfiguration(value);
+            Slave.GetSlaveContext().Configuration.EnableStorage(CommandQueue.CoeStorageArea.SdoCfgMap, value);
             Slave.GetEniDocument().FwiChangeNotification();
         }
 
@@ -389,17 +389,22 @@ namespace EcEniEngine
         {
             // The section is cleared first so the refill does not leave assignments that no longer
             // exist.
-            Slave.GetSlaveContext().Configuration.GetSlotAssignments().Clear();
-            Slave.GetGroupLink().FillSlotConfigurationSection(Slave.GetSlaveContext().Configuration.GetSlotAssignments());
+            Slave.GetSlaveContext().Placements.Clear();
+            Slave.GetGroupLink().CollectRecords(Slave.GetSlaveContext().Placements);
 
-            if (Slave.GetSlaveContext() != null && Slave.GetSlaveContext().GetCoeSettings().GetDefaultInitCommands() != null)
+            if (Slave.GetSlaveContext() != null && Slave.GetSlaveContext().Configuration.GetGeneratedOnlyOnceInitSdoCfgMapCmds() != null)
             {
                 // Default start-up commands are refreshed between the two fills, after the slot
                 // section is rebuilt and before the object dictionary section is filled.
-                Slave.GetSlaveContext().GetCoeSettings().GetDefaultInitCommands().Update();
+                Slave.GetSlaveContext().Configuration.UpdateSdoCfgMapCmds();
             }
 
-            Slave.GetGroupLink().FillObjectDictionarySection(Slave.GetSlaveContext().Configuration.GetSlotAssignments(), Slave.GetCopyState());
+            // Each assignment gets its module data (variables, commands, object dictionary) built from
+            // its module, once per slot.
+            foreach (Placement placement in Slave.GetSlaveContext().Placements)
+            {
+                Slave.GetSlaveContext().Placements.EnsurePlacement(placement);
+            }
         }
 
         public static List<uint> CreatePdoIndexList(EcEniSlaveMdp.Slot slot,
@@ -410,7 +415,7 @@ namespace EcEniEngine
 
             var pdoIndexList = new List<uint>();
             // Rx PDOs are listed before Tx PDOs, and callers see the indices in that order.
-            var rxpdos_txpdos = new List<List<ProcessVariable>> { module.SourceModule.GetModule().GetRxPdos(), module.SourceModule.GetModule().GetTxPdos() };
+            var rxpdos_txpdos = new List<List<ProcessVariable>> { module.SourceModule.GetItem().SecondaryVariables, module.SourceModule.GetItem().PrimaryVariables };
             foreach (var pdos in rxpdos_txpdos)
             {
                 foreach (var pdo in pdos)
@@ -435,8 +440,8 @@ namespace EcEniEngine
             if (EcResources.Logger.InternalError.AssertArgument(module != null && module.SourceModule != null, AppStrings.ResourceStrings.RelocatePdoEntryModuleNull())) { return 0; }
 
             var pdos = new List<ProcessVariable>();
-            pdos.AddRange(module.SourceModule.GetModule().GetRxPdos());
-            pdos.AddRange(module.SourceModule.GetModule().GetTxPdos());
+            pdos.AddRange(module.SourceModule.GetItem().SecondaryVariables);
+            pdos.AddRange(module.SourceModule.GetItem().PrimaryVariables);
             var pdo = pdos.FirstOrDefault(p => p.Sequence == pdoIndex);
             if (pdo == null) { return 0; }
 
@@ -451,8 +456,8 @@ namespace EcEniEngine
         {
             // Slot numbers count from 1, so slot 1 gets no module shift; a slot number of 0 would
             // wrap this uint around instead of going negative.
-            var nrOfSlots = slot.SourceSlot.GetNumber() - 1;
-            var nrOfModulesWithDiff = slot.SourceSlot.GetSlotDefinition().GetModulesWithDiffCount();
+            var nrOfSlots = slot.SourceSlot.GetIndex() - 1;
+            var nrOfModulesWithDiff = slot.SourceSlot.GetGroup().Level;
 
             // Module increment wins when both flags are set; an entry with neither flag keeps its
             // index unchanged.
@@ -460,14 +465,14 @@ namespace EcEniEngine
             {
                 // Worked example: entry index 0x6000 in slot 3 with a module index increment of
                 // 0x10 gives 0x6000 + 2 * 0x10 = 0x6020.
-                return pdoEntry.GetIndex() + ((uint)nrOfSlots * slot.SourceSlot.GetSlotDefinition().GetModuleIndexIncrement());
+                return pdoEntry.GetIndex() + ((uint)nrOfSlots * slot.SourceSlot.GetGroup().EntryColumnStride);
             }
             if (pdoEntry.DependOnSlotGroup)
             {
                 // The diagnostic shift scales with the slot definition's modules-with-diff count,
                 // not with the slot position, so every slot of one definition gets the same
                 // diagnostic shift.
-                return pdoEntry.GetIndex() + (nrOfModulesWithDiff * slot.SourceSlot.GetSlotDefinition().GetDiagIndexIncrement());
+                return pdoEntry.GetIndex() + (nrOfModulesWithDiff * slot.SourceSlot.GetGroup().EntryRowStride);
             }
 
             return pdoEntry.GetIndex();
@@ -479,8 +484,8 @@ namespace EcEniEngine
             if (EcResources.Logger.InternalError.AssertArgument(module != null && module.SourceModule != null, AppStrings.ResourceStrings.RelocatePdoModuleNull())) { return 0; }
 
             var pdos = new List<ProcessVariable>();
-            pdos.AddRange(module.SourceModule.GetModule().GetRxPdos());
-            pdos.AddRange(module.SourceModule.GetModule().GetTxPdos());
+            pdos.AddRange(module.SourceModule.GetItem().SecondaryVariables);
+            pdos.AddRange(module.SourceModule.GetItem().PrimaryVariables);
             var pdo = pdos.FirstOrDefault(p => p.Sequence == pdoIndex);
             if (pdo == null) { return 0; }
 
@@ -490,18 +495,18 @@ namespace EcEniEngine
         internal static uint ComputeRelocatedPdoIndex(Slot slot, ProcessVariable pdo)
         {
             // Same 1-based rule as for PDO entries: slot 1 keeps the declared index.
-            var nrOfSlots = slot.SourceSlot.GetNumber() - 1;
-            var nrOfModulesWithDiff = slot.SourceSlot.GetSlotDefinition().GetModulesWithDiffCount();
+            var nrOfSlots = slot.SourceSlot.GetIndex() - 1;
+            var nrOfModulesWithDiff = slot.SourceSlot.GetGroup().Level;
 
             if (pdo.IsNegated)
             {
                 // PDOs use the PDO increments of the slot definition, while entries and start-up
                 // commands use the index increments, so the two must not be swapped.
-                return pdo.Sequence + ((uint)nrOfSlots * slot.SourceSlot.GetSlotDefinition().GetModulePdoIncrement());
+                return pdo.Sequence + ((uint)nrOfSlots * slot.SourceSlot.GetGroup().VariableColumnStride);
             }
             if (pdo.IsExact)
             {
-                return pdo.Sequence + (nrOfModulesWithDiff * slot.SourceSlot.GetSlotDefinition().GetDiagPdoIncrement());
+                return pdo.Sequence + (nrOfModulesWithDiff * slot.SourceSlot.GetGroup().VariableRowStride);
             }
 
             return pdo.Sequence;
@@ -513,7 +518,7 @@ namespace EcEniEngine
             if (EcResources.Logger.InternalError.AssertArgument(slot != null, AppStrings.ResourceStrings.RelocateInitCmdSlotNull())) { return 0; }
             if (EcResources.Logger.InternalError.AssertArgument(module != null && module.SourceModule != null, AppStrings.ResourceStrings.RelocateInitCmdModuleNull())) { return 0; }
 
-            var initCmd = module.SourceModule.GetModule().GetInitCmds().FirstOrDefault(i => i.GetIndex() == initCmdIndex);
+            var initCmd = module.SourceModule.GetItem().Commands.FirstOrDefault(i => i.GetLengthLimit() == initCmdIndex);
             if (initCmd == null) { return 0; }
 
             return ComputeRelocatedInitCmdIndex(slot, initCmd);
@@ -523,16 +528,16 @@ namespace EcEniEngine
         {
             // Start-up commands are shifted by the same rule and the same index increments as PDO
             // entries.
-            var nrOfSlots = slot.SourceSlot.GetNumber() - 1;
-            var nrOfModulesWithDiff = slot.SourceSlot.GetSlotDefinition().GetModulesWithDiffCount();
+            var nrOfSlots = slot.SourceSlot.GetIndex() - 1;
+            var nrOfModulesWithDiff = slot.SourceSlot.GetGroup().Level;
 
             if (i.GetIsVisible())
             {
-                return i.GetLengthLimit() + ((uint)nrOfSlots * slot.SourceSlot.GetSlotDefinition().GetModuleIndexIncrement());
+                return i.GetLengthLimit() + ((uint)nrOfSlots * slot.SourceSlot.GetGroup().EntryColumnStride);
             }
             if (i.GetIsExpanded())
             {
-                return i.GetLengthLimit() + (nrOfModulesWithDiff * slot.SourceSlot.GetSlotDefinition().GetDiagIndexIncrement());
+                return i.GetLengthLimit() + (nrOfModulesWithDiff * slot.SourceSlot.GetGroup().EntryRowStride);
             }
 
             return i.GetLengthLimit();
@@ -542,17 +547,17 @@ namespace EcEniEngine
         {
             foreach (var slotModule in SlotModulePairs)
             {
-                var pdos = isInput ? slotModule.SourceEntry.GetModuleData().GetInputPdos() : slotModule.SourceEntry.GetModuleData().GetOutputPdos();
+                var pdos = isInput ? slotModule.SourceEntry.Data.PrimaryVariables : slotModule.SourceEntry.Data.SecondaryVariables;
                 foreach (var pdo in pdos)
                 {
-                    if (pdo == null || pdoIndex != pdo.GetIndex()) { continue; }
+                    if (pdo == null || pdoIndex != pdo.Sequence) { continue; }
 
-                    var dependsOn = (pdo.IsModuleIncrement() || pdo.IsDiagIncrement());
+                    var dependsOn = (pdo.IsNegated || pdo.IsExact);
                     // Without skipDependOn, a PDO that matches the index but does not shift with
                     // module or diagnosis is ignored and the search goes on.
                     if (skipDependOn || dependsOn)
                     {
-                        return slotModule.SourceEntry.GetSlotNr();
+                        return slotModule.SourceEntry.Id;
                     }
                 }
             }
@@ -571,17 +576,17 @@ namespace EcEniEngine
         {
             foreach (var slotModule in SlotModulePairs)
             {
-                var coeInfo = slotModule.SourceEntry.GetModuleData().GetCoeInfo();
-                if (coeInfo != null && coeInfo.GetObjectDictionary() != null &&
-                    coeInfo.GetObjectDictionary().GetObjects() != null &&
-                    coeInfo.GetObjectDictionary().GetObjects().ContainsKey(coeObjectIndex))
+                var coeInfo = slotModule.SourceEntry.Data.Device;
+                if (coeInfo != null && coeInfo.Body != null &&
+                    coeInfo.Body.Objects != null &&
+                    coeInfo.Body.Objects.ContainsKey(coeObjectIndex))
                 {
-                    var coeAttribute = coeInfo.GetObjectDictionary().GetObjects()[coeObjectIndex];
+                    var coeAttribute = coeInfo.Body.Objects[coeObjectIndex];
                     // Without skipDependOn, only module- or diagnosis-dependent objects count as
                     // belonging to a slot.
-                    if (skipDependOn || coeAttribute.IsModApp() || coeAttribute.IsEcatApp())
+                    if (skipDependOn || coeAttribute.FollowsColumn || coeAttribute.FollowsRow)
                     {
-                        return slotModule.SourceEntry.GetSlotNr();
+                        return slotModule.SourceEntry.Id;
                     }
                 }
             }
@@ -601,45 +606,46 @@ namespace EcEniEngine
             var slotModule = SlotModulePairs.FirstOrDefault(sm => sm.Slot.Nr == slotNr);
             if (slotModule == null) { return null; }
 
-            return slotModule.SourceEntry.GetModule().GetModuleIdent();
+            return slotModule.SourceEntry.Slot.Id;
         }
 
         public uint? GetPdoIndexIncrement(uint pdoIndex, ushort slotNb, bool isInput)
         {
             var config = Slave.GetSlaveContext();
 
-            var pdo = (isInput ? config.GetSlaveConfig().GetModuleInputPdos() : config.GetSlaveConfig().GetModuleOutputPdos())
-                .FirstOrDefault(p => p.GetIndex() == pdoIndex);
+            // The PDOs of the modules placed in the slots.
+            var pdo = config.Placements.Where(placement => placement.Data != null)
+                .SelectMany(placement => isInput ? placement.Data.PrimaryVariables : placement.Data.SecondaryVariables)
+                .FirstOrDefault(p => p.Sequence == pdoIndex);
             if (pdo == null) { return null; }
 
             // Only PDOs flagged to shift per module or per diagnosis have an increment; others
             // return null.
-            if ((pdo.IsModuleIncrement() || pdo.IsDiagIncrement()) && config.GetDevice() != null && config.GetDevice().GetMdpConfig() != null)
+            if ((pdo.IsNegated || pdo.IsExact) && config.EsiInfo.Filters != null)
             {
-                var increment = config.GetDevice().GetMdpConfig().GetPdoIncrement();
+                uint? increment = null;
                 var moduleModulo = (uint)1;
-                foreach (MdpModuleConfig mc in config.GetDevice().GetMdpConfig())
+                foreach (Grid mc in config.EsiInfo.Filters)
                 {
                     // moduleModulo is the first slot number covered by the current module config;
-                    // the config whose range of GetSlotCount slots contains slotNb supplies the
+                    // the config whose range of Quantity slots contains slotNb supplies the
                     // increment. Example: counts 4 and 8 cover slots 1-4 and 5-12, so slotNb 6
                     // matches the second.
-                    if (moduleModulo + mc.GetSlotCount() > slotNb)
+                    if (moduleModulo + mc.Quantity > slotNb)
                     {
-                        if (pdo.IsModuleIncrement())
+                        if (pdo.IsNegated)
                         {
-                            increment = mc.GetModuleIncrement();
+                            increment = mc.VariableColumnStride;
                         }
-                        else if (pdo.IsDiagIncrement())
+                        else if (pdo.IsExact)
                         {
-                            increment = mc.GetDiagIncrement();
+                            increment = mc.VariableRowStride;
                         }
                         break;
                     }
-                    moduleModulo += mc.GetSlotCount();
+                    moduleModulo += mc.Quantity;
                 }
-                // If slotNb lies beyond every config's range, the device-wide PDO increment read
-                // above is returned unchanged.
+                // If slotNb lies beyond every slot's range, there is no increment (null).
                 return increment;
             }
 
@@ -649,52 +655,53 @@ namespace EcEniEngine
         public uint? GetCoeIndexIncrement(uint coeIndex, ushort slotNb)
         {
             var config = Slave.GetSlaveContext();
-            if (config == null || config.GetSlaveConfig() == null || config.GetSlaveConfig().GetCoeMandatory() == null
-                || config.GetDevice() == null || config.GetDevice().GetMdpConfig() == null)
+            if (config == null || config.EsiInfo.FirstNode == null
+                || config.EsiInfo.Filters == null)
             {
                 return null;
             }
 
-            var mlc = config.GetSlaveConfig().GetCoeMandatory().GetDictionary();
+            var mlc = config.EsiInfo.FirstNode.Body;
             if (mlc == null) { return null; }
-            if (!mlc.GetObjects().ContainsKey(coeIndex)) { return null; }
+            if (!mlc.Objects.ContainsKey(coeIndex)) { return null; }
 
-            var coe = mlc.GetObjects()[coeIndex];
-            var isModCoe = coe.IsModApp();
-            var isEcatCoe = coe.IsEcatApp();
+            var coe = mlc.Objects[coeIndex];
+            var isModCoe = coe.FollowsColumn;
+            var isEcatCoe = coe.FollowsRow;
 
             // Objects that are neither module- nor diagnosis-dependent have no increment.
             if (!isModCoe && !isEcatCoe) { return null; }
 
-            // Default when slotNb falls outside every module config range.
-            uint increment = isModCoe ? config.GetDevice().GetMdpConfig().GetCoeModuleIncrement() : config.GetDevice().GetMdpConfig().GetCoeDiagIncrement();
+            // No increment (null) when slotNb falls outside every slot range.
+            uint? increment = null;
 
             var AssignmentObjects = new List<ProcessVariable>();
-            foreach (SlotAssignment assignment in Slave.GetSlaveContext().Configuration.GetSlotAssignments())
+            foreach (Placement assignment in Slave.GetSlaveContext().Placements)
             {
-                AssignmentObjects.AddRange(assignment.GetModuleData().GetInputPdos());
-                AssignmentObjects.AddRange(assignment.GetModuleData().GetOutputPdos());
+                AssignmentObjects.AddRange(assignment.Data.PrimaryVariables);
+                AssignmentObjects.AddRange(assignment.Data.SecondaryVariables);
             }
             // A CoE index that also appears as a PDO of any assigned module uses the regular
-            // increment; otherwise the "remain" increment of the matching config applies.
+            // increment; otherwise the "remain" increment of the matching config applies. A slot
+            // description holds one index increment per axis, which serves as both.
             bool isRelevantInMlca = AssignmentObjects.Any(o => o.Sequence == coeIndex);
 
             uint moduleModulo = 1;
-            foreach (MdpModuleConfig mc in config.GetDevice().GetMdpConfig())
+            foreach (Grid mc in config.EsiInfo.Filters)
             {
-                if (moduleModulo + mc.GetSlotCount() > slotNb)
+                if (moduleModulo + mc.Quantity > slotNb)
                 {
                     if (isModCoe)
                     {
-                        increment = isRelevantInMlca ? mc.GetModuleIncrement() : mc.GetModuleRemainIncrement();
+                        increment = isRelevantInMlca ? mc.EntryColumnStride : mc.EntryColumnStride;
                     }
                     else
                     {
-                        increment = isRelevantInMlca ? mc.GetDiagIncrement() : mc.GetDiagRemainIncrement();
+                        increment = isRelevantInMlca ? mc.EntryRowStride : mc.EntryRowStride;
                     }
                     break;
                 }
-                moduleModulo += mc.GetSlotCount();
+                moduleModulo += mc.Quantity;
             }
 
             return increment;
@@ -704,7 +711,7 @@ namespace EcEniEngine
         {
             var context = Slave.GetSlaveContext();
             var initCommands = new List<EcEniSlaveCoe.InitCmd>();
-            foreach (CoeCommand i in context.GetCoeSettings().GetDefaultInitCommands().GetInitCmdList())
+            foreach (CoeCommand i in context.Configuration.GetGeneratedOnlyOnceInitSdoCfgMapCmds())
             {
                 initCommands.Add(CreateInitCmd(i));
             }
@@ -717,7 +724,7 @@ namespace EcEniEngine
 
             if (slotModule.SourceEntry != null)
             {
-                var caseObjectList = slotModule.SourceEntry.GetModuleData().GetInitCmds();
+                var caseObjectList = slotModule.SourceEntry.Data.Commands;
                 if (caseObjectList != null)
                 {
                     initCommands.AddRange(caseObjectList
@@ -775,7 +782,7 @@ namespace EcEniEngine
         public class Slot
         {
             internal EcEniSlaveMdp Owner { get; set; }
-            internal SlotConfig SourceSlot { get; set; }
+            internal SlaveSlot SourceSlot { get; set; }
 
             public uint Nr { get; set; }
             public string Name { get; set; }
@@ -816,7 +823,7 @@ namespace EcEniEngine
         public class ModuleEntry
         {
             internal EcEniSlaveMdp.Module Owner { get; set; }
-            internal ModuleClassConfig SourceModule { get; set; }
+            internal App.Engine.Binding SourceModule { get; set; }
 
             public string Name { get; set; }
 
@@ -838,7 +845,7 @@ namespace EcEniEngine
 
         public class SlotModule : EcListHelper.IItem
         {
-            internal SlotAssignment SourceEntry { get; set; }
+            internal Placement SourceEntry { get; set; }
 
             public string Name { get; set; }
             public EcEniSlaveMdp.Slot Slot { get; set; }

@@ -226,7 +226,7 @@ namespace EcEniEngine {
 			}
 			// Entries are only queued here; the finder stays null when the overload without one is
 			// used.
-			this.m_Slave.GetSlaveContext().Configuration.J().Add(new Entry() { Patch = patch, Finder = finder });
+			this.m_Slave.GetSlaveContext().Configuration.Patches.Add(new Entry() { Patch = patch, Finder = finder });
 			// Pass true when queuing several patches in a row to refresh dependent commands only
 			// once, after the last one.
 			if (!skipUpdateDependencies) {

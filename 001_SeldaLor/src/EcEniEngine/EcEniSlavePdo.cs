@@ -128,16 +128,16 @@ namespace EcEniEngine
             pdo.SyncManagers = syncManagers.AsReadOnly();
          }
 
-         if (slave.GetSlaveContext().EsiInfo.Templates != null)
+         if (slave.GetSlaveContext().EsiInfo.Sections != null)
          {
             var fmmus = new List<Fmmu>();
-            foreach (var _fmmus in slave.GetSlaveContext().EsiInfo.Templates)
+            foreach (var _fmmus in slave.GetSlaveContext().EsiInfo.Sections)
             {
                var fmmu = new Fmmu()
                {
-                  Type = (EFmmuType)_fmmus.Get(),
-                  Sm = _fmmus.SyncManager(),
-                  Su = _fmmus.SyncUnit()
+                  Type = GetFmmuType(slave.GetSlaveContext().EsiInfo, _fmmus),
+                  Sm = _fmmus.TargetId,
+                  Su = _fmmus.Limit
                };
                fmmus.Add(fmmu);
             }
@@ -145,6 +145,28 @@ namespace EcEniEngine
          }
 
          return pdo;
+      }
+
+      /// <summary>
+      /// The type of an FMMU, from the sync manager it maps: the output and input sync managers
+      /// give outputs and inputs, the mailbox-in sync manager the mailbox state.
+      /// </summary>
+      private static EFmmuType GetFmmuType(EsiSlaveInfo esiInfo, SectionRule fmmu)
+      {
+         if (!fmmu.TargetId.HasValue || esiInfo.Groups == null || fmmu.TargetId.Value >= (uint)esiInfo.Groups.Count)
+            return EFmmuType.EUndefined;
+
+         switch ((ESyncManagerType)esiInfo.Groups[(int)fmmu.TargetId.Value].Usage)
+         {
+            case ESyncManagerType.EOutputs:
+               return EFmmuType.EOutputs;
+            case ESyncManagerType.EInputs:
+               return EFmmuType.EInputs;
+            case ESyncManagerType.EMboxIn:
+               return EFmmuType.EMboxstate;
+            default:
+               return EFmmuType.EUndefined;
+         }
       }
 
       /// <summary>Read Input- and OutputPdos.</summary>
@@ -155,20 +177,20 @@ namespace EcEniEngine
          InputPdos = GetPdos(false);
          OutputPdos = GetPdos(true);
 
-         if (Slave.GetSlaveContext().EsiInfo.Sections != null)
+         if (Slave.GetSlaveContext().EsiInfo.Templates != null)
          {
             var syncUnits = new List<SyncUnit>();
-            foreach (var _syncUnits in Slave.GetSlaveContext().EsiInfo.Sections)
+            foreach (var _syncUnits in Slave.GetSlaveContext().EsiInfo.Templates)
             {
                var syncUnit = new SyncUnit()
                {
-                  Idx = Slave.GetSlaveContext().EsiInfo.Sections.IndexOf(_syncUnits)
+                  Idx = Slave.GetSlaveContext().EsiInfo.Templates.IndexOf(_syncUnits)
                };
                syncUnit.SetEcSyncUnitObject(_syncUnits);
-               syncUnit.Content = _syncUnits.Value();
+               syncUnit.Content = _syncUnits.Value;
                // BitLength is read into CyclicTaskIdx here and written back from it in
                // UpdateSyncUnit.
-               syncUnit.CyclicTaskIdx = _syncUnits.BitLength();
+               syncUnit.CyclicTaskIdx = _syncUnits.BitLength;
                syncUnits.Add(syncUnit);
             }
             SyncUnits = syncUnits.AsReadOnly();
@@ -283,11 +305,11 @@ namespace EcEniEngine
          // The region given here decides IsOutputPdo for this PDO later.
          var pdoObject = new ProcessVariable(isOutput ? Region.Second : Region.First);
 
-         if (pdo.Sm != null)
+         if (pdo.Sm != null && Slave.GetSlaveContext().EsiInfo.Sections != null)
          {
-            var smIndex = Slave.GetSlaveContext().GetSlaveCompact().SyncManagerIndex(pdo.Sm.Value);
+            var smIndex = Slave.GetSlaveContext().EsiInfo.FindRuleLimit(pdo.Sm.Value);
             if (smIndex != null)
-               pdoObject.MaxCount = smIndex;
+               pdoObject.MaxCount = (int?)smIndex;
          }
 
          pdo.EcPdoObject = pdoObject;
@@ -389,6 +411,9 @@ namespace EcEniEngine
                obj.Comment = string.IsNullOrEmpty(pe.Comment) ? null : pe.Comment;
                obj.RootVarName = pe.RootVarName;
                obj.SortingOrder = pe.SortingOrder;
+               obj.Fixed = pe.Fixed;
+               obj.EnabledForExport = pe.EnabledForExport;
+               obj.IsInWatchlist = pe.IsInWatchlist;
                pdoObject.Items.Add(obj);
             }
 
@@ -766,7 +791,10 @@ namespace EcEniEngine
                SwapData = (ESwapDataType)entryObject.SwapData,
                SortingOrder = entryObject.SortingOrder,
                DependOnSlot = entryObject.DependOnSlot,
-               DependOnSlotGroup = entryObject.DependOnSlotGroup
+               DependOnSlotGroup = entryObject.DependOnSlotGroup,
+               Fixed = entryObject.Fixed,
+               EnabledForExport = entryObject.EnabledForExport,
+               IsInWatchlist = entryObject.IsInWatchlist
             };
             pdoEntryList.Add(entry);
          }

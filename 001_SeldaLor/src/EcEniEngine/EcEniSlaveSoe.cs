@@ -323,8 +323,8 @@ namespace EcEniEngine
             // Features are added in layers. ESoe is only added once the mailbox part exists, and
             // ESoeOfflineOd only when offline entries are present as well.
             slave.Features.Add(EcEniSlave.EFeature.EMailBox);
-            if (slave.GetSlaveContext().EsiInfo.Header.B()) { slave.Features.Add(EcEniSlave.EFeature.EMailBoxState); }
-            if (slave.GetSlaveContext().EsiInfo.Header.d() == null) { return obj; }
+            if (slave.GetSlaveContext().EsiInfo.Header.HasMailboxState()) { slave.Features.Add(EcEniSlave.EFeature.EMailBoxState); }
+            if (slave.GetSlaveContext().EsiInfo.Header.Soe == null) { return obj; }
             slave.Features.Add(EcEniSlave.EFeature.ESoe);
             if (slave.GetSlaveContext().EsiInfo.FirstNode != null)
                 if (slave.GetSlaveContext().EsiInfo.FirstNode.Body != null)
@@ -335,10 +335,10 @@ namespace EcEniEngine
         public void Read()
         {
             // Read Init Cmds.
-            if (Slave.GetSlaveContext().b().C().D().a() != null)
+            if (Slave.GetSlaveContext().Configuration.GetMailbox().GetSoe().GetInitCmds() != null)
             {
                 List<EcEniSlaveSoe.InitCmd> list = new List<EcEniSlaveSoe.InitCmd>();
-                foreach (Record soeInitCmd in Slave.GetSlaveContext().b().C().D().a())
+                foreach (Record soeInitCmd in Slave.GetSlaveContext().Configuration.GetMailbox().GetSoe().GetInitCmds())
                 {
                     // Records without InitCmdRecord data are skipped, so InitCmds can hold fewer
                     // items than the source list.
@@ -386,9 +386,9 @@ namespace EcEniEngine
             // dictionary is built.
             if (Slave.GetSlaveContext().Configuration.CoeProfile != null)
             {
-                if (Slave.GetSlaveContext().Configuration.CoeProfile.A() != null)
+                if (Slave.GetSlaveContext().Configuration.CoeProfile.Body != null)
                 {
-                    if (Slave.GetSlaveContext().Configuration.CoeProfile.A().a().Count > 0)
+                    if (Slave.GetSlaveContext().Configuration.CoeProfile.Body.Objects.Count > 0)
                     {
                         // Load Od from offline list.
                         DictionaryBuilder offlineOd = new DictionaryBuilder(Slave);
@@ -439,7 +439,7 @@ namespace EcEniEngine
         /// </summary>
         public bool AddInitCmd(InitCmd initCmd)
         {
-            List<InitCmdRecord> initCmdList = Slave.GetSlaveContext().EsiInfo.Header.d().B();
+            List<InitCmdRecord> initCmdList = Slave.GetSlaveContext().EsiInfo.Header.Soe.InitCommands;
             if (initCmdList == null) { return false; }
             InitCmdRecord newSoeInitCmd = new InitCmdRecord();
             newSoeInitCmd.SetActive(initCmd.Fixed);
@@ -473,7 +473,7 @@ namespace EcEniEngine
         }
         public bool CanMoveInitCmd(InitCmd initCmd, int step)
         {
-            List<InitCmdRecord> initCmdList = Slave.GetSlaveContext().EsiInfo.Header.d().B();
+            List<InitCmdRecord> initCmdList = Slave.GetSlaveContext().EsiInfo.Header.Soe.InitCommands;
             if (initCmdList == null) { return false; }
             if (initCmd.GetInfoCommand() == null) { return false; }
             InitCmdRecord soeInitCmd = initCmd.GetInfoCommand();
@@ -491,7 +491,7 @@ namespace EcEniEngine
         }
         public bool MoveInitCmd(InitCmd initCmd, int step)
         {
-            List<InitCmdRecord> initCmdList = Slave.GetSlaveContext().EsiInfo.Header.d().B();
+            List<InitCmdRecord> initCmdList = Slave.GetSlaveContext().EsiInfo.Header.Soe.InitCommands;
             if (initCmdList == null) { return false; }
             if (initCmd.GetInfoCommand() == null) { return false; }
             InitCmdRecord soeInitCmd = initCmd.GetInfoCommand();
@@ -513,7 +513,7 @@ namespace EcEniEngine
         /// </summary>
         public bool MoveInitCmds(IEnumerable<InitCmd> initCmds)
         {
-            List<InitCmdRecord> initCmdList = Slave.GetSlaveContext().EsiInfo.Header.d().B();
+            List<InitCmdRecord> initCmdList = Slave.GetSlaveContext().EsiInfo.Header.Soe.InitCommands;
             if (initCmdList == null) { return false; }
             List<InitCmdRecord> ordered = initCmds.Where(c => c != null && c.GetInfoCommand() != null && initCmdList.Contains(c.GetInfoCommand())).Select(c => c.GetInfoCommand()).ToList();
             initCmdList.Clear();

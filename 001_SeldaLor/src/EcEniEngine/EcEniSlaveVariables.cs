@@ -50,66 +50,66 @@ namespace EcEniEngine {
         /// <returns><c>true</c> if the variables could be read; otherwise <c>false</c>.</returns>
         public bool Read() {
             Variables.Clear();
-            List<App.Outline.m> pdoList = Slave.GetSlaveContext().b().b().B();
+            List<App.Outline.Section> pdoList = Slave.GetSlaveContext().Device.Layout.Sections;
             if (pdoList == null)
                 return true;
-            foreach (App.Outline.m pdo in pdoList) {
+            foreach (App.Outline.Section pdo in pdoList) {
                 if (pdo == null)
                     continue;
                 // PDOs for which this check returns null are skipped, so they add no variables.
-                if (pdo.A().D() == null)
+                if (pdo.Source.MinValue == null)
                     continue;
                 Variable var = null;
                 // Entries are visited in offset order. Entries that follow a variable and belong
                 // to it (same name or a root name that matches) are merged into that variable
                 // instead of becoming new variables.
-                foreach (App.Outline.M pdoEntry in pdo.B().OrderBy(h => h.a()).ToList()) {
+                foreach (App.Outline.Record pdoEntry in pdo.Export.OrderBy(h => h.Offset).ToList()) {
                     if (pdoEntry == null)
                         continue;
                     if (var == null) {
                         var = new Variable(this) {
-                            Path = string.IsNullOrEmpty(Slave.GetSlaveContext().Configuration.L()) ? "" : Slave.GetSlaveContext().Configuration.L() + "." + pdo.A().h() + ".",
-                            Name = pdoEntry.A().b(),
-                            CustomName = pdoEntry.A().C(),
-                            Comment = pdoEntry.A().F(),
-                            Offset = pdoEntry.a(),
-                            Size = pdoEntry.A().e(),
-                            DataType = pdoEntry.A().f(),
-                            IsInput = pdo.A().f() == Region.First,
-                            IsAlignmentEntry = (pdoEntry.A().f() == null),
-                            PdoIndex = pdo.A().G(),
-                            PdoEntryIndex = pdoEntry.A().d(),
-                            PdoEntrySubIndex = pdoEntry.A().E() ?? 0,
-                            Pdo = Slave.PdosData.FindPdoByObject(pdo.A(), pdo.A().f() == Region.Second),
-                            PdoEntry = Slave.PdosData.FindPdoEntryByObject(pdo.A(), pdoEntry.A(), pdo.A().f() == Region.Second),
-                            SortingOrder = pdoEntry.A().g()
+                            Path = string.IsNullOrEmpty(Slave.GetSlaveContext().Config.Name) ? "" : Slave.GetSlaveContext().Config.Name + "." + pdo.Source.Text + ".",
+                            Name = pdoEntry.Item.Name,
+                            CustomName = pdoEntry.Item.CustomProcessVariableName,
+                            Comment = pdoEntry.Item.Comment,
+                            Offset = pdoEntry.Offset,
+                            Size = pdoEntry.Item.BitLength,
+                            DataType = pdoEntry.Item.DataType,
+                            IsInput = pdo.Source.Kind == Region.First,
+                            IsAlignmentEntry = (pdoEntry.Item.DataType == null),
+                            PdoIndex = pdo.Source.Sequence,
+                            PdoEntryIndex = pdoEntry.Item.Index,
+                            PdoEntrySubIndex = pdoEntry.Item.SubIndex ?? 0,
+                            Pdo = Slave.PdosData.FindPdoByObject(pdo.Source, pdo.Source.Kind == Region.Second),
+                            PdoEntry = Slave.PdosData.FindPdoEntryByObject(pdo.Source, pdoEntry.Item, pdo.Source.Kind == Region.Second),
+                            SortingOrder = pdoEntry.Item.SortingOrder
                         };
                     }
-                    else if (var.Name == null || string.IsNullOrEmpty(pdoEntry.A().G()) || var.Name != pdoEntry.A().b() && var.Name != pdoEntry.A().G()) {
+                    else if (var.Name == null || string.IsNullOrEmpty(pdoEntry.Item.RootVarName) || var.Name != pdoEntry.Item.Name && var.Name != pdoEntry.Item.RootVarName) {
                         Variables.Add(var);
                         var = new Variable(this) {
-                            Path = string.IsNullOrEmpty(Slave.GetSlaveContext().Configuration.L()) ? "" : Slave.GetSlaveContext().Configuration.L() + "." + pdo.A().h() + ".",
-                            Name = pdoEntry.A().b(),
-                            CustomName = pdoEntry.A().C(),
-                            Comment = pdoEntry.A().F(),
-                            Offset = pdoEntry.a(),
-                            Size = pdoEntry.A().e(),
-                            DataType = pdoEntry.A().f(),
-                            IsInput = pdo.A().f() == Region.First,
-                            IsAlignmentEntry = (pdoEntry.A().f() == null),
-                            PdoIndex = pdo.A().G(),
-                            PdoEntryIndex = pdoEntry.A().d(),
-                            PdoEntrySubIndex = pdoEntry.A().E() ?? 0,
-                            Pdo = Slave.PdosData.FindPdoByObject(pdo.A(), pdo.A().f() == Region.Second),
-                            PdoEntry = Slave.PdosData.FindPdoEntryByObject(pdo.A(), pdoEntry.A(), pdo.A().f() == Region.Second),
-                            SortingOrder = pdoEntry.A().g()
+                            Path = string.IsNullOrEmpty(Slave.GetSlaveContext().Config.Name) ? "" : Slave.GetSlaveContext().Config.Name + "." + pdo.Source.Text + ".",
+                            Name = pdoEntry.Item.Name,
+                            CustomName = pdoEntry.Item.CustomProcessVariableName,
+                            Comment = pdoEntry.Item.Comment,
+                            Offset = pdoEntry.Offset,
+                            Size = pdoEntry.Item.BitLength,
+                            DataType = pdoEntry.Item.DataType,
+                            IsInput = pdo.Source.Kind == Region.First,
+                            IsAlignmentEntry = (pdoEntry.Item.DataType == null),
+                            PdoIndex = pdo.Source.Sequence,
+                            PdoEntryIndex = pdoEntry.Item.Index,
+                            PdoEntrySubIndex = pdoEntry.Item.SubIndex ?? 0,
+                            Pdo = Slave.PdosData.FindPdoByObject(pdo.Source, pdo.Source.Kind == Region.Second),
+                            PdoEntry = Slave.PdosData.FindPdoEntryByObject(pdo.Source, pdoEntry.Item, pdo.Source.Kind == Region.Second),
+                            SortingOrder = pdoEntry.Item.SortingOrder
                         };
                     }
                     else {
                         // Only chunks whose root name equals the current variable's root name add
                         // their size, so one split variable is listed with its full size.
-                        if (var.PdoEntry != null && pdoEntry.A().G() == var.PdoEntry.RootVarName) {
-                            var.Size += pdoEntry.A().e();
+                        if (var.PdoEntry != null && pdoEntry.Item.RootVarName == var.PdoEntry.RootVarName) {
+                            var.Size += pdoEntry.Item.BitLength;
                         }
                     }
                 }
@@ -122,17 +122,19 @@ namespace EcEniEngine {
 
             // Aliases are rebuilt from the ENI on each read, so the list matches the document.
             AliasList.Clear();
-            foreach (App.Outline.r item in Slave.GetSlaveContext().b().D()) {
+            // The aliases are stored as AddAlias writes them; an absolute alias holds its image offset
+            // and a relative one its offset to the variable, and both are shown as stored.
+            foreach (FileHeader item in Slave.GetSlaveContext().Configuration.Headers) {
                 AliasVariable alias = new AliasVariable() {
-                    PdoIndex = item.A().A(),
-                    PdoEntryIndex = item.A().a(),
-                    PdoEntrySubIndex = item.A().B(),
-                    FullName = item.a(),
-                    Name = item.A().D(),
-                    AbsoluteOffset = item.A().E() ? item.A().C() : item.B(),
-                    Size = item.A().c(),
-                    IsOutput = item.A().d(),
-                    IsRelativeOffset = item.A().E()
+                    PdoIndex = item.Version,
+                    PdoEntryIndex = item.Flags,
+                    PdoEntrySubIndex = item.Checksum,
+                    FullName = string.IsNullOrEmpty(Slave.GetSlaveContext().Config.Name) ? item.Comment : Slave.GetSlaveContext().Config.Name + "." + item.Comment,
+                    Name = item.Comment,
+                    AbsoluteOffset = item.Size,
+                    Size = item.Offset,
+                    IsOutput = item.IsCompressed,
+                    IsRelativeOffset = item.IsEncrypted
                 };
                 AliasList.Add(alias);
             }

@@ -157,13 +157,31 @@ namespace App.Diagnostics
         }
 
         /// <summary>
-        /// Writes the vendor file entry and the device description; with withSignature the icon
-        /// goes into the description too.
+        /// The element of the slave's configuration (its module placements and the CoE storage
+        /// areas in use) and the element of one storage area in it.
+        /// </summary>
+        private const string ConfigurationElement = "Configuration";
+        private const string StorageAreaElement = "StorageArea";
+
+        /// <summary>
+        /// Writes the vendor file entry, the device description and the configuration; with
+        /// withSignature the icon goes into the description too.
         /// </summary>
         public void Serialize(XmlWriter writer, bool withSignature)
         {
             this.File.WriteXml(writer);
             this.EsiInfo.WriteTo(writer, withSignature);
+            writer.WriteStartElement(ConfigurationElement);
+            foreach (CommandQueue.CoeStorageArea area in System.Enum.GetValues(typeof(CommandQueue.CoeStorageArea)))
+            {
+                if (this.Configuration.IsStorageEnabled(area))
+                {
+                    writer.WriteElementString(StorageAreaElement, area.ToString());
+                }
+            }
+
+            this.Placements.SavePlacements(writer);
+            writer.WriteEndElement();
         }
 
         /// <summary>
@@ -184,13 +202,34 @@ namespace App.Diagnostics
                 return null;
             }
 
-            Context context = new Context(null);
+            Context context = new Context(esiContext.Master);
             context.File.ReadXml(esiContext, fileNode);
             context.File.Kind = new Category2();
             context.File.Kind.Navigator = slaveNode;
             Context previous = esiContext.Context;
             esiContext.Context = context;
             context.EsiInfo.LoadFromDocument(esiContext, context.File);
+            // The placements refer to the slots and modules of the description read above.
+            XPathNavigator configurationNode = nav.SelectSingleNode(ConfigurationElement);
+            if (configurationNode != null)
+            {
+                XPathNodeIterator areas = configurationNode.Select(StorageAreaElement);
+                while (areas.MoveNext())
+                {
+                    CommandQueue.CoeStorageArea area;
+                    if (System.Enum.TryParse(areas.Current.Value, out area))
+                    {
+                        context.Configuration.EnableStorage(area, true);
+                    }
+                }
+
+                XPathNavigator placementsNode = configurationNode.SelectSingleNode(Messages.PlacementsElement());
+                if (placementsNode != null)
+                {
+                    context.Placements.LoadPlacements(esiContext, placementsNode.Select(Messages.PlacementElement()));
+                }
+            }
+
             esiContext.Context = previous;
             return context;
         }
@@ -532,6 +571,44 @@ namespace App.Diagnostics
             return this.Owner.EsiInfo.Header.Coe.InitCommands;
         }
 
+        /// <summary>
+        /// Rebuilds the CoE init commands generated once for the slot configuration. With the
+        /// slot configuration download (SdoCfgMap) enabled, the configured module ident list
+        /// (object 0xF030) is written in the PreOp to SafeOp transition: sub-index 0 cleared, one
+        /// sub-index per slot up to the last assigned one with the ident of its module (0 for an
+        /// empty slot), then sub-index 0 set to the number of slots.
+        /// </summary>
+        public void UpdateSdoCfgMapCmds()
+        {
+            this.SdoCfgMapCommands.Clear();
+            if (!this.IsStorageEnabled(CoeStorageArea.SdoCfgMap) || this.Owner.Placements.Count == 0)
+            {
+                return;
+            }
+
+            uint count = this.Owner.Placements.Max(placement => placement.Id);
+            this.SdoCfgMapCommands.Add(CreateSdoCfgMapCmd(0u, new byte[] { 0 }));
+            for (uint slot = 1u; slot <= count; slot++)
+            {
+                Placement placement = this.Owner.Placements.FirstOrDefault(candidate => candidate.Id == slot);
+                uint ident = placement != null && placement.Slot != null ? placement.Slot.Id : 0u;
+                this.SdoCfgMapCommands.Add(CreateSdoCfgMapCmd(slot, System.BitConverter.GetBytes(ident)));
+            }
+
+            this.SdoCfgMapCommands.Add(CreateSdoCfgMapCmd(0u, new byte[] { (byte)count }));
+        }
+
+        private static CoeCommand CreateSdoCfgMapCmd(uint subIndex, byte[] data)
+        {
+            CoeCommand command = new CoeCommand();
+            command.SetIsLocked(true);
+            command.SetLengthLimit(0xF030u);
+            command.SetOffset(subIndex);
+            command.SetPayload(data);
+            command.GetPages().Add(BlockKind.Block2);
+            return command;
+        }
+
         public bool IsStorageEnabled(CoeStorageArea area)
         {
             return this.enabledAreas.Contains(area);
@@ -605,7 +682,8 @@ namespace App.Diagnostics
                 return null;
             }
 
-            return header.Coe.InitCommands.Select(command => new Slaves.Core.CoeCommandWrapper(command)).ToList();
+            // The commands generated once for the slot configuration follow the mailbox's own.
+            return header.Coe.InitCommands.Concat(this.owner.Configuration.SdoCfgMapCommands).Select(command => new Slaves.Core.CoeCommandWrapper(command)).ToList();
         }
     }
 
@@ -653,13 +731,11 @@ namespace App.Diagnostics
 
     /// <summary>
     /// The configured AoE part: the init commands and the net id (used only when user defined;
-    /// otherwise the description's device id applies).
+    /// otherwise the description's device id applies), both kept in the description's AoE part.
     /// </summary>
     internal class ConfiguredAoe
     {
         private readonly Context owner;
-        private byte[] netId;
-        private bool userDefinedNetId;
 
         public ConfiguredAoe(Context owner)
         {
@@ -677,24 +753,39 @@ namespace App.Diagnostics
             return header.Aoe.InitCommands.Select(command => new Slaves.Core.AoeCommandWrapper(command)).ToList();
         }
 
+        /// <summary>
+        /// The AoE part of the description; null when the device has none.
+        /// </summary>
+        private AoeMailbox Part()
+        {
+            HeaderInfo header = this.owner == null ? null : this.owner.EsiInfo.Header;
+            return header == null ? null : header.Aoe;
+        }
+
         public byte[] GetNetId()
         {
-            return this.netId;
+            return this.Part() != null ? this.Part().NetId : null;
         }
 
         public void SetNetId(byte[] value)
         {
-            this.netId = value;
+            if (this.Part() != null)
+            {
+                this.Part().NetId = value;
+            }
         }
 
         public bool IsUserDefinedNetId()
         {
-            return this.userDefinedNetId;
+            return this.Part() != null && this.Part().UserDefinedNetId;
         }
 
         public void SetUserDefinedNetId(bool value)
         {
-            this.userDefinedNetId = value;
+            if (this.Part() != null)
+            {
+                this.Part().UserDefinedNetId = value;
+            }
         }
     }
 

@@ -573,6 +573,9 @@ namespace App.Engine
 		internal static EcEniSlave ReadSlave(EsiContext esiContext, ConfigHandle topology, XPathNavigator slaveNavigator)
 		{
 			var identificationNavigator = slaveNavigator.SelectSingleNode(Messages.LO());
+			// The slave's context belongs to the topology's project (its module lists are cached
+			// there).
+			esiContext.Master = topology.Master;
 			var slaveContext = Context.Parse(esiContext, identificationNavigator);
 			// A null context means the identification is invalid. The slave is skipped unless the
 			// flag allows processing it anyway.

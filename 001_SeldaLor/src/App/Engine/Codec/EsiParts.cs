@@ -13,6 +13,34 @@ namespace App.Engine.Codec
     /// </summary>
     internal class HeaderInfo
     {
+        /// <summary>
+        /// Names of the mailbox-state attribute, the protocol elements of the EoE, SoE and AoE
+        /// parts and the attributes the CoE flags and the EoE and AoE settings are kept in.
+        /// </summary>
+        private const string MailboxStateAttribute = "MailboxState";
+        private const string EoeElement = "EoE";
+        private const string SoeElement = "SoE";
+        private const string AoeElement = "AoE";
+        private const string SdoInfoAttribute = "SdoInfo";
+        private const string PdoUploadAttribute = "PdoUpload";
+        private const string PdoAssignAttribute = "PdoAssign";
+        private const string PdoConfigAttribute = "PdoConfig";
+        private const string CompleteAccessAttribute = "CompleteAccess";
+        private const string DiagHistoryAttribute = "DiagHistory";
+        private const string MacAddressAttribute = "MacAddress";
+        private const string UserdefinedMacAddressAttribute = "UserdefinedMacAddress";
+        private const string TimeStampSupportedAttribute = "TimeStampSupported";
+        private const string VirtualSwitchPortEnabledAttribute = "VirtualSwitchPortEnabled";
+        private const string IpAddressAssignedAttribute = "IpAddressAssigned";
+        private const string EoESetIpRequestAttribute = "EoESetIpRequest";
+        private const string DnsNameAttribute = "DnsName";
+        private const string IpAddressAttribute = "IpAddress";
+        private const string SubnetMaskAttribute = "SubnetMask";
+        private const string DefaultGatewayAttribute = "DefaultGateway";
+        private const string DnsServerIpAddressAttribute = "DnsServerIpAddress";
+        private const string NetIdAttribute = "NetId";
+        private const string UserDefinedNetIdAttribute = "UserDefinedNetId";
+
         public HeaderInfo()
         {
             this.Coe = new CoeMailbox();
@@ -76,26 +104,177 @@ namespace App.Engine.Codec
                 header.IsActive = EniFileWriter.ParseBool(context, text);
             }
 
+            header.MailboxState = ReadFlag(context, nav, MailboxStateAttribute);
             XPathNavigator coe = nav.SelectSingleNode(Messages.HeaderCoeElement());
             if (coe != null)
             {
                 CoeCommand.LoadAll(context, header.Coe.InitCommands, coe.Select(Messages.ElemCommand()));
+                header.Coe.SdoInfo = ReadFlag(context, coe, SdoInfoAttribute);
+                header.Coe.PdoUpload = ReadFlag(context, coe, PdoUploadAttribute);
+                header.Coe.PdoAssign = ReadFlag(context, coe, PdoAssignAttribute);
+                header.Coe.PdoConfig = ReadFlag(context, coe, PdoConfigAttribute);
+                header.Coe.CompleteAccess = ReadFlag(context, coe, CompleteAccessAttribute);
+                header.Coe.DiagHistory = ReadFlag(context, coe, DiagHistoryAttribute);
+            }
+
+            XPathNavigator eoe = nav.SelectSingleNode(EoeElement);
+            if (eoe != null)
+            {
+                header.Eoe = new EoeMailbox();
+                string mac = eoe.GetAttribute(MacAddressAttribute, string.Empty);
+                if (mac != string.Empty)
+                {
+                    header.Eoe.MacAddress = EniFileWriter.DecodeBytes(mac);
+                }
+
+                header.Eoe.UserdefinedMacAddress = ReadFlag(context, eoe, UserdefinedMacAddressAttribute);
+                header.Eoe.TimeStampSupported = ReadFlag(context, eoe, TimeStampSupportedAttribute);
+                header.Eoe.VirtualSwitchPortEnabled = ReadFlag(context, eoe, VirtualSwitchPortEnabledAttribute);
+                header.Eoe.IpAddressAssigned = ReadFlag(context, eoe, IpAddressAssignedAttribute);
+                header.Eoe.EoESetIpRequest = ReadFlag(context, eoe, EoESetIpRequestAttribute);
+                string name = eoe.GetAttribute(DnsNameAttribute, string.Empty);
+                header.Eoe.DnsName = name != string.Empty ? name : null;
+                header.Eoe.IpAddress = ReadAddress(eoe, IpAddressAttribute);
+                header.Eoe.SubnetMask = ReadAddress(eoe, SubnetMaskAttribute);
+                header.Eoe.DefaultGateway = ReadAddress(eoe, DefaultGatewayAttribute);
+                header.Eoe.DnsServerIpAddress = ReadAddress(eoe, DnsServerIpAddressAttribute);
+                EoeCommand.LoadAll(context, header.Eoe.InitCommands, eoe.Select(Messages.EntryTag()));
+            }
+
+            XPathNavigator soe = nav.SelectSingleNode(SoeElement);
+            if (soe != null)
+            {
+                header.Soe = new SoeMailbox();
+                InitCmdRecord.LoadAll(context, header.Soe.InitCommands, soe.Select(Messages.EntryTag()));
+            }
+
+            XPathNavigator aoe = nav.SelectSingleNode(AoeElement);
+            if (aoe != null)
+            {
+                header.Aoe = new AoeMailbox();
+                string netId = aoe.GetAttribute(NetIdAttribute, string.Empty);
+                if (netId != string.Empty)
+                {
+                    header.Aoe.NetId = EniFileWriter.DecodeBytes(netId);
+                }
+
+                header.Aoe.UserDefinedNetId = ReadFlag(context, aoe, UserDefinedNetIdAttribute);
+                AoeCommand.LoadAll(context, header.Aoe.InitCommands, aoe.Select(Messages.EntryTag()));
             }
 
             return header;
+        }
+
+        /// <summary>
+        /// False when the attribute is absent.
+        /// </summary>
+        private static bool ReadFlag(EsiContext context, XPathNavigator nav, string name)
+        {
+            string text = nav.GetAttribute(name, string.Empty);
+            return text != string.Empty && EniFileWriter.ParseBool(context, text);
+        }
+
+        /// <summary>
+        /// Null when the attribute is absent or holds no address.
+        /// </summary>
+        private static System.Net.IPAddress ReadAddress(XPathNavigator nav, string name)
+        {
+            System.Net.IPAddress address;
+            return System.Net.IPAddress.TryParse(nav.GetAttribute(name, string.Empty), out address) ? address : null;
+        }
+
+        private static void WriteFlag(XmlWriter writer, string name, bool value)
+        {
+            if (value)
+            {
+                EniFileWriter.WriteBool(writer, name, true);
+            }
+        }
+
+        private static void WriteAddress(XmlWriter writer, string name, System.Net.IPAddress address)
+        {
+            if (address != null)
+            {
+                writer.WriteAttributeString(name, address.ToString());
+            }
         }
 
         internal void WriteXml(XmlWriter writer)
         {
             writer.WriteStartElement(Messages.HeaderElement());
             EniFileWriter.WriteBool(writer, Messages.HeaderActiveAttribute(), this.IsActive);
+            WriteFlag(writer, MailboxStateAttribute, this.MailboxState);
             writer.WriteStartElement(Messages.HeaderCoeElement());
+            WriteFlag(writer, SdoInfoAttribute, this.Coe.SdoInfo);
+            WriteFlag(writer, PdoUploadAttribute, this.Coe.PdoUpload);
+            WriteFlag(writer, PdoAssignAttribute, this.Coe.PdoAssign);
+            WriteFlag(writer, PdoConfigAttribute, this.Coe.PdoConfig);
+            WriteFlag(writer, CompleteAccessAttribute, this.Coe.CompleteAccess);
+            WriteFlag(writer, DiagHistoryAttribute, this.Coe.DiagHistory);
             foreach (CoeCommand command in this.Coe.InitCommands)
             {
                 command.Save(writer);
             }
 
             writer.WriteEndElement();
+            if (this.Eoe != null)
+            {
+                writer.WriteStartElement(EoeElement);
+                if (this.Eoe.MacAddress != null)
+                {
+                    writer.WriteAttributeString(MacAddressAttribute, EniFileWriter.EncodeBytes(this.Eoe.MacAddress));
+                }
+
+                WriteFlag(writer, UserdefinedMacAddressAttribute, this.Eoe.UserdefinedMacAddress);
+                WriteFlag(writer, TimeStampSupportedAttribute, this.Eoe.TimeStampSupported);
+                WriteFlag(writer, VirtualSwitchPortEnabledAttribute, this.Eoe.VirtualSwitchPortEnabled);
+                WriteFlag(writer, IpAddressAssignedAttribute, this.Eoe.IpAddressAssigned);
+                WriteFlag(writer, EoESetIpRequestAttribute, this.Eoe.EoESetIpRequest);
+                if (this.Eoe.DnsName != null)
+                {
+                    writer.WriteAttributeString(DnsNameAttribute, this.Eoe.DnsName);
+                }
+
+                WriteAddress(writer, IpAddressAttribute, this.Eoe.IpAddress);
+                WriteAddress(writer, SubnetMaskAttribute, this.Eoe.SubnetMask);
+                WriteAddress(writer, DefaultGatewayAttribute, this.Eoe.DefaultGateway);
+                WriteAddress(writer, DnsServerIpAddressAttribute, this.Eoe.DnsServerIpAddress);
+                foreach (EoeCommand command in this.Eoe.InitCommands)
+                {
+                    command.WriteXml(writer);
+                }
+
+                writer.WriteEndElement();
+            }
+
+            if (this.Soe != null)
+            {
+                writer.WriteStartElement(SoeElement);
+                foreach (InitCmdRecord command in this.Soe.InitCommands)
+                {
+                    command.WriteXml(writer);
+                }
+
+                writer.WriteEndElement();
+            }
+
+            if (this.Aoe != null)
+            {
+                writer.WriteStartElement(AoeElement);
+                if (this.Aoe.NetId != null)
+                {
+                    writer.WriteAttributeString(NetIdAttribute, EniFileWriter.EncodeBytes(this.Aoe.NetId));
+                }
+
+                WriteFlag(writer, UserDefinedNetIdAttribute, this.Aoe.UserDefinedNetId);
+                foreach (AoeCommand command in this.Aoe.InitCommands)
+                {
+                    command.WriteXml(writer);
+                }
+
+                writer.WriteEndElement();
+            }
+
             writer.WriteEndElement();
         }
     }
@@ -223,6 +402,14 @@ namespace App.Engine.Codec
         }
 
         public List<AoeCommand> InitCommands { get; private set; }
+
+        /// <summary>
+        /// The net id configured for the device; used only when UserDefinedNetId is set, otherwise
+        /// the description's device id applies.
+        /// </summary>
+        public byte[] NetId { get; set; }
+
+        public bool UserDefinedNetId { get; set; }
 
         public List<AoeCommand> GetInitCmds()
         {

@@ -915,6 +915,7 @@ namespace App.Engine.Codec
             writer.WriteAttributeString(Messages.AttrAlias(), Alias);
             if (IsCompact)
                 writer.WriteAttributeString(Messages.AttrCompact(), IsCompact.ToString());
+            WriteFurtherData(writer);
 
             WriteIdentity(writer);
 
@@ -926,12 +927,112 @@ namespace App.Engine.Codec
 
         #endregion
 
+        #region further description data
+
+        // The attributes of the slave element that hold the further description data, and the
+        // element of the vendor specific part.
+        private const string PhysicsAttribute = "Physics";
+        private const string GroupAttribute = "GroupType";
+        private const string CommentAttribute = "Comment";
+        private const string SerialNoAttribute = "SerialNo";
+        private const string IdentificationValueAttribute = "IdentificationValue";
+        private const string SlaveDeviceIdAttribute = "SlaveDeviceId";
+        private const string SafetyParaMappingAttribute = "SafetyParaMapping";
+        private const string OverrideProfileAttribute = "OverrideProfile";
+        private const string AddressReservedAttribute = "AddressReserved";
+        private const string VoeAttribute = "VoE";
+        private const string FoeAttribute = "FoE";
+        private const string BootstrapAttribute = "Bootstrap";
+        private const string VendorSpecificElement = "VendorSpecific";
+
+        private void ReadFurtherData(EsiContext context, XPathNavigator nav)
+        {
+            string text = nav.GetAttribute(PhysicsAttribute, string.Empty);
+            if (text != string.Empty)
+                Physics = text;
+            text = nav.GetAttribute(GroupAttribute, string.Empty);
+            if (text != string.Empty)
+                Group = text;
+            text = nav.GetAttribute(CommentAttribute, string.Empty);
+            if (text != string.Empty)
+                Comment = text;
+            text = nav.GetAttribute(SerialNoAttribute, string.Empty);
+            if (text != string.Empty)
+                SerialNo = EniFileWriter.ParseUInt32(text, context, nav);
+            text = nav.GetAttribute(IdentificationValueAttribute, string.Empty);
+            if (text != string.Empty)
+                IdentificationValue = (ushort)EniFileWriter.ParseUInt32(text, context, nav);
+            text = nav.GetAttribute(SlaveDeviceIdAttribute, string.Empty);
+            if (text != string.Empty)
+                SlaveDeviceId = text;
+            HasSafetyParaMapping = ReadFlag(context, nav, SafetyParaMappingAttribute);
+            OverrideProfileUsed = ReadFlag(context, nav, OverrideProfileAttribute);
+            IsAddressReserved = ReadFlag(context, nav, AddressReservedAttribute);
+            // A protocol or feature that is present gets a marker object; absent ones stay null.
+            bool voe = ReadFlag(context, nav, VoeAttribute);
+            bool foe = ReadFlag(context, nav, FoeAttribute);
+            if (voe || foe)
+                MailboxProtocols = new MailboxProtocolSet { Voe = voe ? (object)true : null, Foe = foe ? (object)true : null };
+            if (ReadFlag(context, nav, BootstrapAttribute))
+                Mailbox = new MailboxFeatures { Bootstrap = true };
+
+            XPathNavigator vendorSpecific = nav.SelectSingleNode(VendorSpecificElement);
+            if (vendorSpecific != null)
+            {
+                VendorSpecific = new XmlDocument();
+                using (XmlWriter vendorWriter = VendorSpecific.CreateNavigator().AppendChild())
+                {
+                    vendorSpecific.WriteSubtree(vendorWriter);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes the attributes ReadFurtherData reads; WriteTo writes the vendor specific part.
+        /// </summary>
+        private void WriteFurtherData(XmlWriter writer)
+        {
+            if (!string.IsNullOrEmpty(physics))
+                writer.WriteAttributeString(PhysicsAttribute, physics);
+            if (Group != null)
+                writer.WriteAttributeString(GroupAttribute, Group);
+            if (Comment != null)
+                writer.WriteAttributeString(CommentAttribute, Comment);
+            if (SerialNo != 0u)
+                writer.WriteAttributeString(SerialNoAttribute, SerialNo.ToString());
+            if (IdentificationValue != 0)
+                writer.WriteAttributeString(IdentificationValueAttribute, IdentificationValue.ToString());
+            if (SlaveDeviceId != null)
+                writer.WriteAttributeString(SlaveDeviceIdAttribute, SlaveDeviceId);
+            WriteFlag(writer, SafetyParaMappingAttribute, HasSafetyParaMapping);
+            WriteFlag(writer, OverrideProfileAttribute, OverrideProfileUsed);
+            WriteFlag(writer, AddressReservedAttribute, IsAddressReserved);
+            WriteFlag(writer, VoeAttribute, MailboxProtocols != null && MailboxProtocols.Voe != null);
+            WriteFlag(writer, FoeAttribute, MailboxProtocols != null && MailboxProtocols.Foe != null);
+            WriteFlag(writer, BootstrapAttribute, Mailbox != null && Mailbox.Bootstrap != null);
+        }
+
+        private static bool ReadFlag(EsiContext context, XPathNavigator nav, string name)
+        {
+            string text = nav.GetAttribute(name, string.Empty);
+            return text != string.Empty && EniFileWriter.ParseBool(context, text);
+        }
+
+        private static void WriteFlag(XmlWriter writer, string name, bool value)
+        {
+            if (value)
+                EniFileWriter.WriteBool(writer, name, true);
+        }
+
+        #endregion
+
         #region Xml readers and writers
 
         public void LoadFromDocument(EsiContext context, FileEntry file)
         {
             XPathNavigator nav = file.Kind.Navigator;
             ReadBase(context, nav);
+            ReadFurtherData(context, nav);
 
             XPathNodeIterator entries = nav.Select(Messages.XPathEntries());
             Entries = Range.ReadAll(context, entries);
@@ -1092,6 +1193,8 @@ namespace App.Engine.Codec
                 writer.WriteElementString(Messages.ElemDependency(), list.Name);
             if (Document != null)
                 Document.CreateNavigator().WriteSubtree(writer);
+            if (VendorSpecific != null)
+                VendorSpecific.CreateNavigator().WriteSubtree(writer);
             // With a signature requested, the whole project slot cache is written into this slave
             // element, followed by the context's signature bytes when present.
             if (withSignature)

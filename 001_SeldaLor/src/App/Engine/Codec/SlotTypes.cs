@@ -14,11 +14,17 @@ namespace App.Engine.Codec
     /// </summary>
     internal class SlotDefinition
     {
+        /// <summary>
+        /// The element holding the safety parameter mapping of the module.
+        /// </summary>
+        private const string SafetyParaMappingElement = "SafetyParaMapping";
+
         public SlotDefinition()
         {
             this.PrimaryVariables = new List<ProcessVariable>();
             this.SecondaryVariables = new List<ProcessVariable>();
             this.Commands = new List<CoeCommand>();
+            this.SafetyParaMapping = new List<ProcessVariable>();
         }
 
         public uint Id { get; set; }
@@ -40,6 +46,11 @@ namespace App.Engine.Codec
         public List<ProcessVariable> SecondaryVariables { get; private set; }
 
         public List<CoeCommand> Commands { get; private set; }
+
+        /// <summary>
+        /// The process variables of the module's safety parameter mapping.
+        /// </summary>
+        public List<ProcessVariable> SafetyParaMapping { get; private set; }
 
         public CoeDeviceInfo Device { get; set; }
 
@@ -104,6 +115,12 @@ namespace App.Engine.Codec
             slot.SecondaryVariables.AddRange(ProcessVariable.ReadAll(context, Region.Second, nav.Select(Messages.LI())));
             slot.PrimaryVariables.AddRange(ProcessVariable.ReadAll(context, Region.First, nav.Select(Messages.Li())));
             CoeCommand.LoadAll(context, slot.Commands, nav.Select(Messages.ElemCommand()));
+            node = nav.SelectSingleNode(SafetyParaMappingElement);
+            if (node != null)
+            {
+                slot.SafetyParaMapping.AddRange(ProcessVariable.ReadAll(context, Region.Second, node.Select(Messages.LI())));
+                slot.SafetyParaMapping.AddRange(ProcessVariable.ReadAll(context, Region.First, node.Select(Messages.Li())));
+            }
 
             node = nav.SelectSingleNode(Messages.jT());
             if (node != null)
@@ -145,6 +162,13 @@ namespace App.Engine.Codec
             foreach (CoeCommand command in this.Commands)
             {
                 command.Save(writer);
+            }
+
+            if (this.SafetyParaMapping.Count > 0)
+            {
+                writer.WriteStartElement(SafetyParaMappingElement);
+                ProcessVariable.WriteAll(writer, this.SafetyParaMapping);
+                writer.WriteEndElement();
             }
 
             if (this.Device != null)

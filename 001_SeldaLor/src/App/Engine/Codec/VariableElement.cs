@@ -11,6 +11,16 @@ namespace App.Engine.Codec
     /// </summary>
     internal class VariableElement
     {
+        /// <summary>
+        /// Names of the attributes that carry the flags below: DependOnSlot and DependOnSlotGroup
+        /// on the index element, the others on the entry element.
+        /// </summary>
+        private const string DependOnSlotAttribute = "DependOnSlot";
+        private const string DependOnSlotGroupAttribute = "DependOnSlotGroup";
+        private const string FixedAttribute = "Fixed";
+        private const string EnabledForExportAttribute = "EnabledForExport";
+        private const string IsInWatchlistAttribute = "IsInWatchlist";
+
         public uint Index { get; set; }
 
         public uint? SubIndex { get; set; }
@@ -44,6 +54,21 @@ namespace App.Engine.Codec
         public bool DependOnSlotGroup { get; set; }
 
         /// <summary>
+        /// The entry is fixed (cannot be changed).
+        /// </summary>
+        public bool Fixed { get; set; }
+
+        /// <summary>
+        /// Whether the variable of the entry is exported; null when never set.
+        /// </summary>
+        public bool? EnabledForExport { get; set; }
+
+        /// <summary>
+        /// Whether the variable of the entry is shown in the watch list.
+        /// </summary>
+        public bool IsInWatchlist { get; set; }
+
+        /// <summary>
         /// The output record built for this element when its section is exported.
         /// </summary>
         internal App.Outline.Record Record { get; set; }
@@ -61,7 +86,22 @@ namespace App.Engine.Codec
         internal static VariableElement Parse(EsiContext context, XPathNavigator nav)
         {
             VariableElement element = new VariableElement();
-            element.Index = EniFileWriter.ReadIndex(context, nav.SelectSingleNode(Messages.Cp()));
+            XPathNavigator index = nav.SelectSingleNode(Messages.Cp());
+            element.Index = EniFileWriter.ReadIndex(context, index);
+            if (index != null)
+            {
+                element.DependOnSlot = ReadFlag(context, index, DependOnSlotAttribute);
+                element.DependOnSlotGroup = ReadFlag(context, index, DependOnSlotGroupAttribute);
+            }
+
+            element.Fixed = ReadFlag(context, nav, FixedAttribute);
+            string enabledForExport = nav.GetAttribute(EnabledForExportAttribute, string.Empty);
+            if (enabledForExport != string.Empty)
+            {
+                element.EnabledForExport = EniFileWriter.ParseBool(context, enabledForExport);
+            }
+
+            element.IsInWatchlist = ReadFlag(context, nav, IsInWatchlistAttribute);
             XPathNavigator subIndex = nav.SelectSingleNode(Messages.CW());
             if (subIndex != null)
             {
@@ -107,12 +147,44 @@ namespace App.Engine.Codec
         }
 
         /// <summary>
+        /// False when the attribute is absent.
+        /// </summary>
+        private static bool ReadFlag(EsiContext context, XPathNavigator nav, string name)
+        {
+            string text = nav.GetAttribute(name, string.Empty);
+            return text != string.Empty && EniFileWriter.ParseBool(context, text);
+        }
+
+        /// <summary>
         /// Writes the same elements that Parse reads; the optional ones only when they hold a value.
         /// </summary>
         internal void WriteTo(XmlWriter writer)
         {
             writer.WriteStartElement(Messages.iD());
-            writer.WriteElementString(Messages.Cp(), EniFileWriter.FormatIndex(this.Index));
+            if (this.Fixed)
+            {
+                EniFileWriter.WriteBool(writer, FixedAttribute, true);
+            }
+
+            EniFileWriter.WriteAttribute(writer, EnabledForExportAttribute, this.EnabledForExport);
+            if (this.IsInWatchlist)
+            {
+                EniFileWriter.WriteBool(writer, IsInWatchlistAttribute, true);
+            }
+
+            writer.WriteStartElement(Messages.Cp());
+            if (this.DependOnSlot)
+            {
+                EniFileWriter.WriteBool(writer, DependOnSlotAttribute, true);
+            }
+
+            if (this.DependOnSlotGroup)
+            {
+                EniFileWriter.WriteBool(writer, DependOnSlotGroupAttribute, true);
+            }
+
+            writer.WriteString(EniFileWriter.FormatIndex(this.Index));
+            writer.WriteEndElement();
             if (this.SubIndex.HasValue)
             {
                 writer.WriteElementString(Messages.CW(), this.SubIndex.Value.ToString());

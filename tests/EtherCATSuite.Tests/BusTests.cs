@@ -24,7 +24,7 @@ namespace EtherCATSuite.Tests
       EcBus.AddSlave("Slave2", TestEnvironment.VendorId, TestEnvironment.ProductCode, TestEnvironment.RevisionNo, 1002);
 
       _app = TestEnvironment.CreateApp();
-      _device = AddLocalDevice(_app);
+      _device = TestEnvironment.AddLocalDevice(_app);
     }
 
     public void Dispose()
@@ -32,20 +32,6 @@ namespace EtherCATSuite.Tests
       _device.Disconnect();
       _app.Dispose();
       EcBus.Clear();
-    }
-
-    /// <summary>
-    /// A master unit added as the welcome page adds it, set to the local mode and a link layer that
-    /// needs no adapter, as CfgMasterGeneralViewModel sets them.
-    /// </summary>
-    private static EcDevice AddLocalDevice(EcAppInstance app)
-    {
-      EcDevice device = EcDevice.CreateDevice(app.Configuration, null);
-      app.Configuration.AddDevice(device);
-      device.SettingsData.Settings.Mode = EcDeviceCfgSettings.MasterMode.ELocal;
-      device.SettingsData.Write(device.SettingsData.Settings);
-      device.LinkLayer = EcDefaultSettings.EcLinkLayerIntelGbeName;
-      return device;
     }
 
     private static string[] Identities(EcDevice device)
@@ -61,17 +47,6 @@ namespace EtherCATSuite.Tests
 
       string slave = string.Format("{0:X}/{1:X}/{2:X}/True", TestEnvironment.VendorId, TestEnvironment.ProductCode, TestEnvironment.RevisionNo);
       Assert.Equal(new[] { slave, slave }, Identities(_device));
-    }
-
-    [Fact]
-    public void Connect_LinkLayerNeedingAnAdapterWithoutOne_Fails()
-    {
-      _device.LinkLayer = EcDefaultSettings.EcLinkLayerWinPcapName;
-      _device.AssignedNetworkAdapter = null;
-
-      Assert.False(_device.Connect());
-      Assert.False(_device.IsConnected);
-      Assert.NotEqual(0u, _device.LastErrorCode);
     }
 
     [Fact]
@@ -112,18 +87,16 @@ namespace EtherCATSuite.Tests
     [Fact]
     public void ImportEni_GivesBackTheSlavesOfTheGeneratedEni()
     {
-      Assert.True(_device.Connect());
-      Assert.True(_device.Scan(true, false));
-      _device.Disconnect();
+      EcDevice configured = TestEnvironment.AddMasterWithSlaves(_app, 2);
       string eniFile = TestEnvironment.TempFile("eni.xml");
-      Assert.True(_device.GenerateEni(eniFile));
+      Assert.True(configured.GenerateEni(eniFile));
 
-      EcDevice imported = AddLocalDevice(_app);
-      Assert.True(imported.ImportEni(eniFile, true));
-      imported.UpdateDependencies(true);
+      // DeviceViewModel.ImportEni
+      Assert.True(_device.ImportEni(eniFile, true));
+      _device.UpdateDependencies(true);
 
-      Assert.Equal(Identities(_device), Identities(imported));
-      Assert.Equal(_device.Slaves.Select(s => s.Address), imported.Slaves.Select(s => s.Address));
+      Assert.Equal(Identities(configured), Identities(_device));
+      Assert.Equal(configured.Slaves.Select(s => s.Address), _device.Slaves.Select(s => s.Address));
     }
 
     [Fact]

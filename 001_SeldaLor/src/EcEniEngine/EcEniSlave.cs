@@ -1728,9 +1728,9 @@ namespace EcEniEngine
 			{
 				xmlReader.MoveToContent();
 				XPathNavigator navigator = new XPathDocument(xmlReader).CreateNavigator();
-				// The serialized copy has Slave as its root element; a different root makes the
-				// selection null.
-				navigator = navigator.SelectSingleNode("/Slave");
+				// The serialized copy has the slave element WriteSlave writes as its root; a
+				// different root makes the selection null.
+				navigator = navigator.SelectSingleNode("/" + Localization.Messages.HR());
 				EsiContext esiContext = new EsiContext();
 				esiContext.ReadMode = EsiContext.XmlReadMode.Slave;
 				// The version and read mode match what WriteSlave produces for a single device.

@@ -157,6 +157,12 @@ namespace SeldaLor
             // This instance is passed as the ENI file's IErrorHandler, so ENI engine notifications
             // also reach the external handler.
             EniFile = new EcEniFile(this, ioManager);
+            // The file access becomes the global one that GlobalIoManager hands out; a null
+            // argument keeps the one of an earlier instance, as EcEniFile does.
+            if (ioManager != null)
+            {
+                EcFileManager.GlobalFileIo = ioManager;
+            }
             EmiManager = new EcEmiManager();
             EmiManager.Load();
         }

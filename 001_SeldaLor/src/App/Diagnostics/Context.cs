@@ -29,6 +29,7 @@ namespace App.Diagnostics
             this.Placements = new PlacementList(this);
             this.Ranges = new List<RangeSpec>();
             this.Device = new DeviceState(this);
+            this.Eni = new EniPart();
         }
 
         /// <summary>
@@ -49,7 +50,7 @@ namespace App.Diagnostics
 
         /// <summary>
         /// The ENI part of the slave (its auto-increment address, the ENI data it was read from and
-        /// the sync manager init commands of it); null for a slave not read from an ENI.
+        /// the sync manager init commands of it); empty for a slave not read from an ENI.
         /// </summary>
         public EniPart Eni { get; set; }
 

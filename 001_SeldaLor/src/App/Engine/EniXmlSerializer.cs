@@ -592,13 +592,13 @@ namespace App.Engine
 			if (!string.IsNullOrEmpty(slaveContext.File.Path))
 			{
 				var revision = slaveContext.EsiInfo.Limit;
-				var deviceRow = topology.Session.EsiCache.FindDeviceRow(
+				var deviceRow = EcEniEngine.EcEsiCache.GetInstance().FindDevice(
 					slaveContext.File.Id,
 					slaveContext.EsiInfo.Index,
 					(uint)(revision.HasValue ? (int)revision.Value : 0));
 				if (deviceRow != null)
 				{
-					var filePath = topology.Session.EsiCache.FileNameById(deviceRow.FileId);
+					var filePath = deviceRow.FileRow != null ? deviceRow.FileRow.FileName : null;
 					// The cached path replaces the stored one only when they differ. A device not
 					// found in the cache keeps its path.
 					if (filePath != null && !slaveContext.File.Path.Equals(filePath))

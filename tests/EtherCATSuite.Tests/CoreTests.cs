@@ -76,11 +76,13 @@ namespace EtherCATSuite.Tests
         Assert.True(device.GenerateEni(file));
       }
 
+      // Element names come from the engine's hidden string table; the cyclic AL status read
+      // expects one answer per slave.
       var eni = new XmlDocument();
       eni.Load(file);
       Assert.Equal(Localization.Messages.RootElement(), eni.DocumentElement.Name);
-      XmlElement config = eni.DocumentElement[Localization.Messages.ConfigElement()];
-      Assert.NotNull(config);
+      Assert.NotNull(eni.DocumentElement[Localization.Messages.ConfigElement()]);
+      Assert.Equal("2", eni.GetElementsByTagName(Localization.Messages.CommandCountElement())[0].InnerText);
     }
 
     [Fact]

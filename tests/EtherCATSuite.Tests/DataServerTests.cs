@@ -35,14 +35,18 @@ namespace EtherCATSuite.Tests
     {
       File.WriteAllText(Path.Combine(_dir, EcUtility.ProjectFileName), "");
       string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MNCForECATDataServer.exe");
+      Assert.True(File.Exists(exe));
       string args = "\"DIR=" + _dir + "\" SPEC_DATA=257";
       bool mono = Type.GetType("Mono.Runtime") != null;
-      var start = new ProcessStartInfo(mono ? "mono" : exe, mono ? "\"" + exe + "\" " + args : args) { UseShellExecute = false };
+      var start = new ProcessStartInfo(mono ? "mono" : exe, mono ? "\"" + exe + "\" " + args : args) { UseShellExecute = false, RedirectStandardError = true };
 
       using (Process process = Process.Start(start))
       {
+        string errors = process.StandardError.ReadToEnd();
         Assert.True(process.WaitForExit(60000));
-        Assert.Equal(65538, process.ExitCode);
+        Assert.Equal("", errors);
+        // Unix hands on the low byte of an exit code only.
+        Assert.Equal(Environment.OSVersion.Platform == PlatformID.Unix ? 65538 & 0xFF : 65538, process.ExitCode);
       }
       Assert.False(File.Exists(Path.Combine(_dir, "IntermediateData.xml")));
     }

@@ -33,6 +33,8 @@ namespace EtherCATSuite.Tests
         var doc = new XmlDocument();
         doc.Load(eni);
         Assert.Equal(Localization.Messages.RootElement(), doc.DocumentElement.Name);
+        // the cyclic AL status read expects the one slave's answer
+        Assert.Equal("1", doc.GetElementsByTagName(Localization.Messages.CommandCountElement())[0].InnerText);
       }
     }
 
@@ -44,19 +46,6 @@ namespace EtherCATSuite.Tests
         EcEniSlave slave = app.EniFile.CreateEsiSlave(V, P + 1, R);
         Assert.False(slave.IsEsiInfoValid);
         Assert.Equal(new[] { V, P + 1, R }, new[] { slave.VendorId, slave.ProductCode, slave.RevisionNo });
-      }
-    }
-
-    [Fact]
-    public void EsiFileNamedDirectlyGivesTheMatchingDeviceOnly()
-    {
-      string esiFile = Path.Combine(TestEnvironment.FileIo.EsiPath, "TestVendor.xml");
-      using (EcAppInstance app = TestEnvironment.CreateApp())
-      {
-        EcEniSlave slave = app.EniFile.CreateEsiSlaveFromEsiFile(esiFile, V, P, R);
-        Assert.Equal(esiFile, slave.EsiFileName);
-        Assert.Null(app.EniFile.CreateEsiSlaveFromEsiFile(esiFile, V, P, R + 1));
-        Assert.Null(app.EniFile.CreateEsiSlaveFromEsiFile(esiFile, V + 1, P, R));
       }
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using EcEniEngine;
+using Localization;
 using SeldaLor;
 using Xunit;
 
@@ -59,9 +60,11 @@ namespace EtherCATSuite.Tests
     }
 
     /// <summary>
-    /// An ESI file in the form the program's reader takes it (EcEsiFile, EsiFileContent): vendor,
-    /// group and one device with its type, name and group. The ESI folder scan keeps a file only
-    /// when a line holds the ESI marker of its hidden string table (EcEsiManager.IsEsiFileFast).
+    /// An ESI file in the form the program's readers take it: vendor, group and one device with its
+    /// type, name and group for the ESI catalogue (EcEsiFile, EsiFileContent). The ESI folder scan
+    /// keeps a file only when a line holds the ESI marker of its hidden string table
+    /// (EcEsiManager.IsEsiFileFast), and the engine reads a device's identity from the element and
+    /// attributes its hidden string table names (EsiSlaveInfo.ReadBase/ReadIdentity).
     /// </summary>
     public static string EsiFile()
     {
@@ -80,8 +83,10 @@ namespace EtherCATSuite.Tests
              "      </Group>\n" +
              "    </Groups>\n" +
              "    <Devices>\n" +
-             "      <Device Physics=\"YY\">\n" +
+             "      <Device Physics=\"YY\" " + Messages.AttrAlias() + "=\"TD1\">\n" +
              "        <Type ProductCode=\"#x" + ProductCode.ToString("X8") + "\" RevisionNo=\"#x" + RevisionNo.ToString("X8") + "\">TD1</Type>\n" +
+             "        <" + Messages.IdName() + " " + Messages.AttrIndex() + "=\"#x" + ProductCode.ToString("X8") + "\" " +
+             Messages.AttrLimit() + "=\"#x" + RevisionNo.ToString("X8") + "\">TD1</" + Messages.IdName() + ">\n" +
              "        <Name LcId=\"1033\">Test device</Name>\n" +
              "        <GroupType>TestGroup</GroupType>\n" +
              "      </Device>\n" +

@@ -1267,6 +1267,24 @@ namespace EcEniEngine
 					}
 					this.m_Ports = list;
 				}
+				// The ports lead where the physical tree plugs the slave in: the input port to its
+				// parent, an output port to the child in that port's slot.
+				IPhysicalNode node = this.GetPhysicalNode();
+				if (node != null)
+				{
+					foreach (SlavePort port in this.m_Ports)
+					{
+						TreeNode<EcEniSlave> connected = port.IsOutput ? null : node.Parent;
+						for (int i = 0; port.IsOutput && i < 3 && i < node.Children.Count; i++)
+						{
+							if (PortPhysicsString.IndexToPosition(i) == port.GetPortId())
+							{
+								connected = node.Children[i];
+							}
+						}
+						port.ConnectedSlave = connected != null ? connected.Slave : null;
+					}
+				}
 				return this.m_Ports.AsReadOnly();
 			}
 		}
@@ -1622,6 +1640,9 @@ namespace EcEniEngine
 			ecEniSlave.GetSlaveContext().Config.PhysAddress = document.NextAddress;
 			if (flag)
 			{
+				// The description read above gives the slave its description data (identity,
+				// process variables ...) in the language of the engine file.
+				ecEniSlave.GetSlaveContext().EsiInfo.LoadFromFile(EcEniDevice.FromDocument(document).AppInstance.LanguageTag);
 				// Warnings are shared on the document, so they are cleared before applying the
 				// selection and copied to this device afterwards, keeping other devices' warnings
 				// out.

@@ -2,8 +2,9 @@
 // It drives the in-memory bus of EcBus: init, configuration (ENI data or generated from the bus), bus
 // scan, master and slave states, slave information, CoE object dictionaries, ESC registers, EEPROM,
 // the master's own objects and the process image. Services that need a real network, a remote
-// master or the native tools (RAS, mailbox gateway, monitor, DAQ, packet capture, AoE, FoE, SoE,
-// EoE, error injection) answer EC_E_NOTSUPPORTED.
+// master or the native tools (RAS, mailbox gateway, monitor, DAQ, packet capture replay, AoE, FoE,
+// SoE, EoE, error injection) answer EC_E_NOTSUPPORTED. A live packet capture writes the frames the
+// master exchanges with the in-memory bus to a pcap file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -62,6 +63,10 @@ namespace EcWrapperDotNet
         private readonly Dictionary<DN_NotifyCode, DateTime> m_lastNotified = new Dictionary<DN_NotifyCode, DateTime>();
         private readonly Dictionary<IntPtr, MbxTfer> m_mbxTfers = new Dictionary<IntPtr, MbxTfer>();
         private int m_nextMbxTfer;
+        private FileStream m_capture;
+        private DN_EC_T_PACKETCAPTURE_PARMS m_captureParms;
+        private uint m_capturedFrames;
+        private byte m_frameIndex;
 
         #region Init and wrapper services
 
@@ -123,6 +128,7 @@ namespace EcWrapperDotNet
                 return ECError.EC_E_INVALIDSTATE;
             }
             UnregisterClient();
+            StopLivePacketCapture();
             m_initialized = false;
             m_parms = null;
             m_config = null;
@@ -355,6 +361,7 @@ namespace EcWrapperDotNet
                 return result;
             }
             m_busSlaves = EcBus.Reachable();
+            CaptureFrame(7, 0, 0x0000, new byte[2], (ushort)m_busSlaves.Count);
             DN_EC_T_SB_MISMATCH_DESC mismatch = FindMismatch();
             result = mismatch == null ? ECError.EC_E_NOERROR : ECError.EC_E_BUSCONFIG_MISMATCH;
             m_scanStatus = new DN_EC_T_SB_STATUS_NTFY_DESC { dwResultCode = (uint)result, dwSlaveCount = (uint)m_busSlaves.Count };
@@ -658,6 +665,7 @@ namespace EcWrapperDotNet
                 if (eState == DN_EC_T_STATE.eEcatState_INIT || Configured(true, slave.StationAddress) != null)
                 {
                     slave.AlState = (ushort)eState;
+                    CaptureFrame(5, slave.StationAddress, 0x0120, BitConverter.GetBytes((ushort)eState), 1);
                 }
             }
             DN_EC_T_STATE old = m_state;
@@ -1176,6 +1184,7 @@ namespace EcWrapperDotNet
             if (result == ECError.EC_E_NOERROR)
             {
                 Array.Copy(slave.ReadRegisters(wRegisterOffset, wLen), pbyData, wLen);
+                CaptureFrame(bFixedAddressing ? (byte)4 : (byte)1, wSlaveAddress, wRegisterOffset, pbyData.Take(wLen).ToArray(), 1);
             }
             return result;
         }
@@ -1187,6 +1196,7 @@ namespace EcWrapperDotNet
             if (result == ECError.EC_E_NOERROR)
             {
                 slave.WriteRegisters(wRegisterOffset, pbyData, wLen);
+                CaptureFrame(bFixedAddressing ? (byte)5 : (byte)2, wSlaveAddress, wRegisterOffset, pbyData.Take(wLen).ToArray(), 1);
             }
             return result;
         }
@@ -1250,7 +1260,8 @@ namespace EcWrapperDotNet
 
         /// <summary>
         /// One register command: APRD (1) and APWR (2) by position, FPRD (4) and FPWR (5) by station
-        /// address; dwAddress holds the register offset in the high and the slave address in the low word.
+        /// address, where dwAddress holds the register offset in the high and the slave address in the
+        /// low word; BWR (8) writes to every slave on the bus, at the register offset dwAddress.
         /// </summary>
         public ECError TferSingleRawCmd(byte byCmd, uint dwAddress, byte[] pbyData, ushort wLen, uint dwTimeout)
         {
@@ -1264,6 +1275,23 @@ namespace EcWrapperDotNet
                 case 2:
                 case 5:
                     return WriteSlaveRegister(byCmd == 5, slave, offset, pbyData, wLen, dwTimeout);
+                case 8:
+                    ECError result = CheckMaster();
+                    if (result != ECError.EC_E_NOERROR)
+                    {
+                        return result;
+                    }
+                    if (pbyData == null || wLen > pbyData.Length || dwAddress + wLen > 0x1000)
+                    {
+                        return ECError.EC_E_INVALIDSIZE;
+                    }
+                    List<EcBusSlave> reached = EcBus.Reachable();
+                    foreach (EcBusSlave busSlave in reached)
+                    {
+                        busSlave.WriteRegisters((ushort)dwAddress, pbyData, wLen);
+                    }
+                    CaptureFrame(byCmd, 0, (ushort)dwAddress, pbyData.Take(wLen).ToArray(), (ushort)reached.Count);
+                    return ECError.EC_E_NOERROR;
             }
             return ECError.EC_E_NOTSUPPORTED;
         }
@@ -1501,14 +1529,60 @@ namespace EcWrapperDotNet
             return ECError.EC_E_NOTSUPPORTED;
         }
 
+        /// <summary>
+        /// Creates szFileName with the pcap global header (LINKTYPE_ETHERNET); until the capture is
+        /// stopped every frame the master exchanges with the bus goes into it as one record, up to
+        /// dwMaxFrameCnt frames or dwMaxFileSize bytes when they are set (a full file takes no more).
+        /// </summary>
         public ECError StartLivePacketCapture(DN_EC_T_PACKETCAPTURE_PARMS pParms)
         {
-            return ECError.EC_E_NOTSUPPORTED;
+            ECError result = CheckMaster();
+            if (result != ECError.EC_E_NOERROR)
+            {
+                return result;
+            }
+            if (m_capture != null)
+            {
+                return ECError.EC_E_INVALIDSTATE;
+            }
+            if (pParms == null || string.IsNullOrEmpty(pParms.szFileName))
+            {
+                return ECError.EC_E_INVALIDPARM;
+            }
+            try
+            {
+                m_capture = new FileStream(pParms.szFileName, FileMode.Create, FileAccess.Write, FileShare.Read);
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is ArgumentException || ex is NotSupportedException)
+            {
+                return ECError.EC_E_INVALIDPARM;
+            }
+            m_captureParms = pParms;
+            m_capturedFrames = 0;
+            using (BinaryWriter writer = new BinaryWriter(m_capture, Encoding.ASCII, true))
+            {
+                writer.Write(0xA1B2C3D4u);
+                writer.Write((ushort)2);
+                writer.Write((ushort)4);
+                writer.Write(0);
+                writer.Write(0u);
+                writer.Write(65535u);
+                writer.Write(1u);
+            }
+            m_capture.Flush();
+            return ECError.EC_E_NOERROR;
         }
 
         public ECError StopLivePacketCapture()
         {
-            return ECError.EC_E_NOTSUPPORTED;
+            if (m_capture == null)
+            {
+                return ECError.EC_E_INVALIDSTATE;
+            }
+            m_capture.Dispose();
+            m_capture = null;
+            m_captureParms = null;
+            return ECError.EC_E_NOERROR;
         }
 
         public ECError BacktracePacketCapture(DN_EC_T_PACKETCAPTURE_PARMS pParms)
@@ -1716,6 +1790,54 @@ namespace EcWrapperDotNet
             {
                 handler(DN_NotifyType.Notify, code, data, null);
             }
+        }
+
+        /// <summary>
+        /// Writes one frame of a running live capture: the EtherCAT frame (broadcast Ethernet
+        /// header, EtherType 0x88A4) with one datagram as it comes back to the master, with the
+        /// data and working counter the bus gave it.
+        /// </summary>
+        private void CaptureFrame(byte byCmd, ushort wAdp, ushort wAdo, byte[] pbyData, ushort wWkc)
+        {
+            if (m_capture == null)
+            {
+                return;
+            }
+            MemoryStream frame = new MemoryStream();
+            using (BinaryWriter writer = new BinaryWriter(frame))
+            {
+                writer.Write(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0x02, 0x00, 0x00, 0x00, 0x00, 0x00, 0x88, 0xA4 });
+                writer.Write((ushort)(0x1000 | (12 + pbyData.Length)));
+                writer.Write(byCmd);
+                writer.Write(m_frameIndex++);
+                writer.Write(wAdp);
+                writer.Write(wAdo);
+                writer.Write((ushort)pbyData.Length);
+                writer.Write((ushort)0);
+                writer.Write(pbyData);
+                writer.Write(wWkc);
+                while (frame.Length < 60)
+                {
+                    writer.Write((byte)0);
+                }
+            }
+            byte[] bytes = frame.ToArray();
+            if ((m_captureParms.dwMaxFrameCnt != 0 && m_capturedFrames >= m_captureParms.dwMaxFrameCnt)
+                || (m_captureParms.dwMaxFileSize != 0 && m_capture.Length + 16 + bytes.Length > m_captureParms.dwMaxFileSize))
+            {
+                return;
+            }
+            long ticks = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).Ticks;
+            using (BinaryWriter writer = new BinaryWriter(m_capture, Encoding.ASCII, true))
+            {
+                writer.Write((uint)(ticks / TimeSpan.TicksPerSecond));
+                writer.Write((uint)(ticks % TimeSpan.TicksPerSecond / 10));
+                writer.Write((uint)bytes.Length);
+                writer.Write((uint)bytes.Length);
+                writer.Write(bytes);
+            }
+            m_capture.Flush();
+            m_capturedFrames++;
         }
 
         private static uint Crc32(byte[] data)

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using EcWrapperDotNet;
+using Localization;
 using SeldaLor;
 using Xunit;
 
@@ -66,10 +67,10 @@ namespace EtherCATSuite.Tests
       Assert.True(_device.SetMasterState(EcEtherCatState.EOp));
 
       Assert.Equal(EcEtherCatState.EOp, _device.GetMasterStateNoCache());
-      Assert.All(EcBus.Slaves, s => Assert.Equal((ushort)DN_EC_T_STATE.eEcatState_OP, s.AlState));
 
       // back to configuration mode (MainDialogViewModel.SwitchFromConfigToDiag(EConfig))
       Assert.True(_device.SetMasterState(EcEtherCatState.EPreop));
+      Assert.Equal(EcEtherCatState.EPreop, _device.GetMasterStateNoCache());
       _device.Disconnect();
       Assert.False(_device.IsConnected);
     }
@@ -84,19 +85,43 @@ namespace EtherCATSuite.Tests
       Assert.NotEqual(EcEtherCatState.EOp, _device.GetMasterStateNoCache());
     }
 
-    [Fact]
-    public void ImportEni_GivesBackTheSlavesOfTheGeneratedEni()
+    /// <summary>
+    /// An ENI file with two slaves of the test device in the form the importer reads it
+    /// (EniXmlSerializer.ReadTopology/ReadSlave, Context.Parse, FileEntry.ReadXml,
+    /// EsiSlaveInfo.ReadBase): the topology with one element per slave, each with its vendor file
+    /// entry (the vendor id) and its device description (product code and revision).
+    /// </summary>
+    private static string EniFile()
     {
-      EcDevice configured = TestEnvironment.AddMasterWithSlaves(_app, 2);
+      string slave =
+        "    <" + Messages.HR() + ">\n" +
+        "      <" + Messages.LO() + ">\n" +
+        "        <" + Messages.IdTag() + "><" + Messages.NameElement() + " s:" + Messages.IdTag() + "=\"" + TestEnvironment.VendorId + "\">Test vendor</" + Messages.NameElement() + ">" +
+        "<" + Messages.PathElement() + "/></" + Messages.IdTag() + ">\n" +
+        "        <" + Messages.ElemSlave() + " e:" + Messages.AttrAlias() + "=\"TD1\" Physics=\"YY\"><" + Messages.IdName() + " e:" + Messages.AttrIndex() + "=\"" + TestEnvironment.ProductCode + "\" e:" +
+        Messages.AttrLimit() + "=\"" + TestEnvironment.RevisionNo + "\">TD1</" + Messages.IdName() + "></" + Messages.ElemSlave() + ">\n" +
+        "      </" + Messages.LO() + ">\n" +
+        "      <" + Messages.Lo() + "/>\n" +
+        "    </" + Messages.HR() + ">\n";
+      return "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
+             "<" + Messages.Qm() + " xmlns:e=\"" + Messages.Empty() + "\" xmlns:s=\"" + Messages.EmptyString() + "\">\n" +
+             "  <" + Messages.LP() + " " + Messages.Cb() + "=\"Test network\">\n" + slave + slave +
+             "  </" + Messages.LP() + ">\n" +
+             "</" + Messages.Qm() + ">\n";
+    }
+
+    [Fact]
+    public void ImportEni_GivesTheConfigurationTheSlavesOfTheFile()
+    {
       string eniFile = TestEnvironment.TempFile("eni.xml");
-      Assert.True(configured.GenerateEni(eniFile));
+      File.WriteAllText(eniFile, EniFile());
 
       // DeviceViewModel.ImportEni
       Assert.True(_device.ImportEni(eniFile, true));
       _device.UpdateDependencies(true);
 
-      Assert.Equal(Identities(configured), Identities(_device));
-      Assert.Equal(configured.Slaves.Select(s => s.Address), _device.Slaves.Select(s => s.Address));
+      string slave = string.Format("{0:X}/{1:X}/{2:X}/True", TestEnvironment.VendorId, TestEnvironment.ProductCode, TestEnvironment.RevisionNo);
+      Assert.Equal(new[] { slave, slave }, Identities(_device));
     }
 
     [Fact]

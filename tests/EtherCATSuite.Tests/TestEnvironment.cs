@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
 using EcEniEngine;
 using Localization;
 using SeldaLor;
 using Xunit;
+using R = SeldaLor.AppStrings.ResourceStrings;
 
 namespace EtherCATSuite.Tests
 {
@@ -52,7 +54,8 @@ namespace EtherCATSuite.Tests
               Directory.CreateDirectory(dir);
             }
             File.WriteAllText(Path.Combine(s_fileIo.EsiPath, "TestVendor.xml"), EsiFile());
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => Directory.Delete(Folder, true);
+            File.WriteAllText(Path.Combine(s_fileIo.EmiPath, MasterUnitName + ".emi"), MasterUnitFile());
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => DeleteFolder();
           }
           return s_fileIo;
         }
@@ -64,13 +67,13 @@ namespace EtherCATSuite.Tests
     /// type, name and group for the ESI catalogue (EcEsiFile, EsiFileContent). The ESI folder scan
     /// keeps a file only when a line holds the ESI marker of its hidden string table
     /// (EcEsiManager.IsEsiFileFast), and the engine reads a device's identity from the element and
-    /// attributes its hidden string table names (EsiSlaveInfo.ReadBase/ReadIdentity).
+    /// attributes (in the namespace) its hidden string table names (EsiSlaveInfo.ReadBase/ReadIdentity).
     /// </summary>
     public static string EsiFile()
     {
       return "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
              "<!--" + za.aoq.lr() + "-->\n" +
-             "<EtherCATInfo Version=\"1.6\">\n" +
+             "<EtherCATInfo Version=\"1.6\" xmlns:e=\"" + Messages.Empty() + "\">\n" +
              "  <Vendor>\n" +
              "    <Id>#x" + VendorId.ToString("X8") + "</Id>\n" +
              "    <Name>Test vendor</Name>\n" +
@@ -83,9 +86,9 @@ namespace EtherCATSuite.Tests
              "      </Group>\n" +
              "    </Groups>\n" +
              "    <Devices>\n" +
-             "      <Device Physics=\"YY\" " + Messages.AttrAlias() + "=\"TD1\">\n" +
+             "      <Device Physics=\"YY\" e:" + Messages.AttrAlias() + "=\"TD1\">\n" +
              "        <Type ProductCode=\"#x" + ProductCode.ToString("X8") + "\" RevisionNo=\"#x" + RevisionNo.ToString("X8") + "\">TD1</Type>\n" +
-             "        <" + Messages.IdName() + " " + Messages.AttrIndex() + "=\"#x" + ProductCode.ToString("X8") + "\" " +
+             "        <" + Messages.IdName() + " e:" + Messages.AttrIndex() + "=\"#x" + ProductCode.ToString("X8") + "\" e:" +
              Messages.AttrLimit() + "=\"#x" + RevisionNo.ToString("X8") + "\">TD1</" + Messages.IdName() + ">\n" +
              "        <Name LcId=\"1033\">Test device</Name>\n" +
              "        <GroupType>TestGroup</GroupType>\n" +
@@ -135,18 +138,51 @@ namespace EtherCATSuite.Tests
       return device;
     }
 
+    public const string MasterUnitName = "TestMaster";
+
     /// <summary>
-    /// A master unit as the welcome page adds it, set to the local mode and a link layer that needs
-    /// no adapter, as CfgMasterGeneralViewModel sets them; it reaches the stand-in's EcBus.
+    /// A master unit file (EMI) in the form EcEmi.ReadXml reads it (groups and properties named by
+    /// the hidden table, the name attribute in the namespace the reader asks for), with real values
+    /// for what connecting parses: the defaults of the hidden table are no numbers or flags.
+    /// </summary>
+    public static string MasterUnitFile()
+    {
+      Func<string, string, string, string> property = (name, type, value) =>
+        "    <" + R.HI() + " n:" + R.Cb() + "=\"" + name + "\"><Value Type=\"" + type + "\">" + value + "</Value></" + R.HI() + ">\n";
+      Func<string, string, string> group = (name, properties) =>
+        "  <" + R.Hd() + " n:" + R.Cb() + "=\"" + name + "\">\n" + properties + "  </" + R.Hd() + ">\n";
+      return "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
+             "<" + R.gx() + " xmlns:n=\"" + R.N() + "\">\n" +
+             "  <" + R.Cb() + ">" + MasterUnitName + "</" + R.Cb() + ">\n" +
+             "  <" + R.gZ() + ">Test master unit</" + R.gZ() + ">\n" +
+             group(R.GT(), property(R.go(), "XSD.BOOLEAN", "false")) +
+             "</" + R.gx() + ">\n";
+    }
+
+    /// <summary>
+    /// The master unit of the EMI folder as the welcome page adds it (AddMasterUnitCommand), set to
+    /// the local mode and a link layer that needs no adapter, as CfgMasterGeneralViewModel sets
+    /// them; it reaches the stand-in's EcBus.
     /// </summary>
     public static EcDevice AddLocalDevice(EcAppInstance app)
     {
-      EcDevice device = EcDevice.CreateDevice(app.Configuration, null);
+      EcDevice device = EcDevice.CreateDevice(app.Configuration, app.EmiManager.Emis.Single(e => e.Name == MasterUnitName));
       app.Configuration.AddDevice(device);
       device.SettingsData.Settings.Mode = EcDeviceCfgSettings.MasterMode.ELocal;
       device.SettingsData.Write(device.SettingsData.Settings);
       device.LinkLayer = EcDefaultSettings.EcLinkLayerIntelGbeName;
       return device;
+    }
+
+    private static void DeleteFolder()
+    {
+      try
+      {
+        Directory.Delete(Folder, true);
+      }
+      catch (IOException)
+      {
+      }
     }
 
     public static string TempFile(string name)

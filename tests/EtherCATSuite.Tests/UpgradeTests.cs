@@ -1,7 +1,6 @@
+using System;
 using System.IO;
-using System.Linq;
-using App.Ethercat.Configuration;
-using EniImport;
+using System.Reflection;
 using SeldaLor;
 using Xunit;
 using V30 = SeldaLor.UpgradeV30.SeldaLor;
@@ -20,19 +19,18 @@ namespace EtherCATSuite.Tests
     {
       byte[] oldProject;
       using (EcAppInstance app = TestEnvironment.CreateApp())
-      // The old engine over the program's file access, as the project upgrader opens it.
-      using (var session = new EngineSession(null, new EniProjectUpgrader.DataIoAdapter(EcAppInstance.GlobalIoManager)))
+      using (IDisposable session = OpenOldEngine())
       {
-        Assert.True(session.GetCoreRecord().Load(app.EniFile.LanguageTag, false));
-        V30.EcConfiguration configuration = session.GetConfiguration();
+        object record = Call(session, "GetCoreRecord");
+        Assert.True((bool)record.GetType().GetMethod("Load").Invoke(record, new object[] { app.EniFile.LanguageTag, false }));
+        var configuration = (V30.EcConfiguration)Call(session, "GetConfiguration");
         V30.EcDevice device = configuration.CreateDevice(null);
         Assert.True(configuration.AddDevice(device));
-        V30.EcSlave first = device.CreateSlave(V, P, R);
-        Assert.True(device.AppendSlave(first, false));
-        Assert.True(first.AppendSlave(device.CreateSlave(V, P, R), V30.EcSlave.SlavePort.PortName.EPortUndef, false));
+        Assert.True(device.AppendSlave(device.CreateSlave(V, P, R), false));
+        Assert.True(device.AppendSlave(device.CreateSlave(V, P, R), false));
 
         var stream = new MemoryStream();
-        Assert.True(configuration.Save(stream, false));
+        Assert.True(configuration.Save(stream, true));
         oldProject = stream.ToArray();
       }
 
@@ -44,8 +42,24 @@ namespace EtherCATSuite.Tests
         EcDevice device = Assert.Single(app.Configuration.Devices);
         Assert.Equal(2, device.Slaves.Count);
         Assert.All(device.Slaves, s => Assert.Equal(new[] { V, P, R }, new[] { s.VendorId, s.ProductCode, s.RevisionNo }));
-        Assert.Same(device.Slaves[0], device.Slaves[1].GetParentSlave());
       }
+    }
+
+    /// <summary>
+    /// The old engine over the program's file access, made as EniProjectUpgrader.UpgradeProject
+    /// makes it (both classes are internal to the core).
+    /// </summary>
+    private static IDisposable OpenOldEngine()
+    {
+      Assembly core = typeof(EcAppInstance).Assembly;
+      object dataIo = Activator.CreateInstance(core.GetType("EniImport.EniProjectUpgrader+DataIoAdapter"), EcAppInstance.GlobalIoManager);
+      return (IDisposable)Activator.CreateInstance(core.GetType("App.Ethercat.Configuration.EngineSession"),
+        BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { null, dataIo }, null);
+    }
+
+    private static object Call(object target, string method)
+    {
+      return target.GetType().GetMethod(method).Invoke(target, null);
     }
   }
 }

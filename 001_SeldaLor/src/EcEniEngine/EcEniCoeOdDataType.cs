@@ -166,7 +166,7 @@ namespace EcEniEngine
 			if (EcResources.Logger.InternalError.Assert(!string.IsNullOrEmpty(dtString), za.aoq.LE()))
 				{ return input; }
 
-			dtString = dtString.Trim().ToUpper();
+			dtString = dtString.Trim();
 
 			switch (dtString)
 			{

@@ -1585,12 +1585,12 @@ namespace EcEniEngine
 		/// </summary>
 		private static Category2 ReadDeviceCategory(ConfigHandle document, string path, uint deviceIdx)
 		{
-			EcEniDevice device = EcEniDevice.FromDocument(document);
-			if (device == null || device.AppInstance == null || device.AppInstance.EsiManager == null || string.IsNullOrEmpty(path))
+			EcEniFile appInstance = document.GetAppInstance();
+			if (appInstance == null || appInstance.EsiManager == null || string.IsNullOrEmpty(path))
 			{
 				return null;
 			}
-			EsiFileContent content = device.AppInstance.EsiManager.ReadEsiFile(path, deviceIdx);
+			EsiFileContent content = appInstance.EsiManager.ReadEsiFile(path, deviceIdx);
 			return content != null ? content.ToCategory() : null;
 		}
 
@@ -1642,7 +1642,7 @@ namespace EcEniEngine
 			{
 				// The description read above gives the slave its description data (identity,
 				// process variables ...) in the language of the engine file.
-				ecEniSlave.GetSlaveContext().EsiInfo.LoadFromFile(EcEniDevice.FromDocument(document).AppInstance.LanguageTag);
+				ecEniSlave.GetSlaveContext().EsiInfo.LoadFromFile(document.GetAppInstance().LanguageTag);
 				// Warnings are shared on the document, so they are cleared before applying the
 				// selection and copied to this device afterwards, keeping other devices' warnings
 				// out.

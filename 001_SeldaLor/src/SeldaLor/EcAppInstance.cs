@@ -90,7 +90,7 @@ namespace SeldaLor
         /// </summary>
         public static class IoComponents
         {
-            public const string EmiFilter = "*.emi";
+            public const string EmiFilter = ".emi";
         }
 
         public static IEcFileIo GlobalIoManager

@@ -361,6 +361,15 @@ namespace SeldaLor
                 DataType = EcEmiProperty.EDataType.EBoolean,
                 Value = AppStrings.ResourceStrings.gg()
             });
+            masterGroup.AddProperty(Resources.MASTER_BACKUP_SOURCE_PORT_IDX, new EcEmiProperty
+            {
+                Value = "0"
+            });
+            masterGroup.AddProperty(Localization.Messages.MasterGroupKey(), new EcEmiProperty
+            {
+                DataType = EcEmiProperty.EDataType.EBoolean,
+                Value = "false"
+            });
             // Each group is registered under the same resource key its accessor property uses.
             this.AddGroup(AppStrings.ResourceStrings.Gs(), masterGroup);
             EcEmiGroup featuresGroup = new EcEmiGroup
@@ -497,6 +506,18 @@ namespace SeldaLor
                 DataType = EcEmiProperty.EDataType.EString,
                 Visible = false,
                 Value = AppStrings.ResourceStrings.N()
+            });
+            remoteSystemGroup.AddProperty(Resources.MASTER_TIMEOUT_IDX, new EcEmiProperty
+            {
+                Value = "0"
+            });
+            remoteSystemGroup.AddProperty(Resources.MASTER_TARGET_AMS_NET_ID_IDX, new EcEmiProperty
+            {
+                Value = ""
+            });
+            remoteSystemGroup.AddProperty(Resources.MASTER_KEEP_ALIVE_TIME_IDX, new EcEmiProperty
+            {
+                Value = "0"
             });
             this.AddGroup(AppStrings.ResourceStrings.Gt(), remoteSystemGroup);
             EcEmiGroup offlineDiagnosisGroup = new EcEmiGroup

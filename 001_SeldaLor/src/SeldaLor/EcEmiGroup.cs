@@ -117,9 +117,9 @@ namespace SeldaLor
             }
 
             writer.WriteStartElement(AppStrings.ResourceStrings.Hd());
-            writer.WriteAttributeString(AppStrings.ResourceStrings.Cb(), groupName);
-            EcXmlUtility.WriteOptionalBoolAttr(writer, AppStrings.ResourceStrings.Hg(), this.Visible);
-            EcXmlUtility.WriteOptionalBoolAttr(writer, AppStrings.ResourceStrings.HH(), this.Fixed);
+            writer.WriteAttributeString(AppStrings.ResourceStrings.Cb(), AppStrings.ResourceStrings.N(), groupName);
+            writer.WriteAttributeString(AppStrings.ResourceStrings.Hg(), AppStrings.ResourceStrings.N(), XmlConvert.ToString(this.Visible));
+            writer.WriteAttributeString(AppStrings.ResourceStrings.HH(), AppStrings.ResourceStrings.N(), XmlConvert.ToString(this.Fixed));
             foreach (KeyValuePair<string, EcEmiProperty> current in this.Properties)
             {
                 current.Value.WriteXml(writer, current.Key);

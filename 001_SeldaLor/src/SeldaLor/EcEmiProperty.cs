@@ -258,10 +258,10 @@ namespace SeldaLor
             }
 
             // begin 'Property' section
-            writer.WriteStartElement("Property");
+            writer.WriteStartElement(AppStrings.ResourceStrings.HI());
 
             // write 'Name' attribute
-            writer.WriteAttributeString("Name", name);
+            writer.WriteAttributeString(AppStrings.ResourceStrings.Cb(), AppStrings.ResourceStrings.N(), name);
 
             // write 'Visible' attribute (if value exists)
             EcXmlUtility.WriteOptionalBoolAttr(writer, "Visible", this.Visible);

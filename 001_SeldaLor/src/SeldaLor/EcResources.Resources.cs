@@ -17,7 +17,7 @@ namespace EcResources
         public static string Dev_DeviceId => "{0}_{1}_{2}";
         public static string Dev_General_Connect_Failed => nameof(Dev_General_Connect_Failed);
         public static string Dev_General_Connect_Failed_EoE => nameof(Dev_General_Connect_Failed_EoE);
-        public static string Dev_IdentificationValueDatatype => "UINT";
+        public static string Dev_IdentificationValueDatatype => za.aoq.iZ();
         public static string Dev_InvalidTopology_HcGroupParent => nameof(Dev_InvalidTopology_HcGroupParent);
         public static string Dev_InvalidTopology_PortTypeMismatch => nameof(Dev_InvalidTopology_PortTypeMismatch);
         public static string Dev_ScanForPdos_Success => nameof(Dev_ScanForPdos_Success) + " {0} {1}";

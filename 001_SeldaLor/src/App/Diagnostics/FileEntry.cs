@@ -50,7 +50,7 @@ namespace App.Diagnostics
 			{
 				writer.WriteStartElement(Messages.NameElement());
 				{
-					writer.WriteAttributeString(Messages.IdTag(), this.Id.ToString());
+					writer.WriteAttributeString(Messages.IdTag(), Messages.EmptyString(), this.Id.ToString());
 					// A null Name or Path is written as Messages.EmptyString() so the element is
 					// still emitted.
 					writer.WriteValue(this.Name ?? Messages.EmptyString());
@@ -95,7 +95,8 @@ namespace App.Diagnostics
 				EniFileWriter.ReportError(context, navigator, Messages.PathElementMissing());
 				return;
 			} else {
-				Path = node.Value;
+				// The writer gives a missing path as Messages.EmptyString().
+				Path = node.Value.Equals(Messages.EmptyString()) ? null : node.Value;
 			}
 		}
 	}

@@ -207,14 +207,14 @@ namespace App.Diagnostics
         internal void WriteXml(XmlWriter writer, Context context)
         {
             writer.WriteStartElement(Messages.PlacementElement());
-            writer.WriteAttributeString(Messages.IdAttribute(), this.Id.ToString());
+            writer.WriteAttributeString(Messages.IdAttribute(), Messages.Empty(), this.Id.ToString());
             // Frame and slot are stored by list position, so reordering Grids or Slots between
             // save and load points a placement at a different frame or slot.
             var frameIndex = context.EsiInfo.Filters.IndexOf(this.Frame);
-            writer.WriteAttributeString(Messages.FrameAttribute(), frameIndex.ToString());
+            writer.WriteAttributeString(Messages.FrameAttribute(), Messages.Empty(), frameIndex.ToString());
             var slotIndex = context.EsiInfo.Dependencies.IndexOf(this.Slot);
-            writer.WriteAttributeString(Messages.SlotAttribute(), slotIndex.ToString());
-            writer.WriteAttributeString(Messages.LabelAttribute(), this.Label);
+            writer.WriteAttributeString(Messages.SlotAttribute(), Messages.Empty(), slotIndex.ToString());
+            writer.WriteAttributeString(Messages.LabelAttribute(), Messages.Empty(), this.Label);
             // Without data only the element and its attributes are written.
             if (this.Data != null)
             {

@@ -466,7 +466,7 @@ namespace App.Engine
 			// topology.
 			esiContext.Scope = scope;
 
-			var topology = new ConfigHandle(parentParser.Project.GetConfigHandle().Master, scope);
+			var topology = new ConfigHandle(parentParser.Project.GetConfigHandle().Master, scope, parentParser.Project);
 			topology.Name = name;
 
 			var slaves = new List<EcEniSlave>();

@@ -657,11 +657,13 @@ namespace App.Outline
         /// <summary>
         /// A network read from an ENI into the given project; its slaves are resolved in scope.
         /// </summary>
-        internal ConfigHandle(Project project, Session scope)
+        internal ConfigHandle(Project project, Session scope, EcEniFile appInstance)
         {
+            this.appInstance = appInstance;
             this.master = project;
             this.Session = scope;
             this.name = string.Empty;
+            this.AddRootSlave(EcEniSlave.CreateEmpty(this), true);
         }
 
         internal Session Session { get; private set; }

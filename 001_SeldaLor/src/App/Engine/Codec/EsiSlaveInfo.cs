@@ -481,22 +481,22 @@ namespace App.Engine.Codec
         private void WriteIdentity(XmlWriter writer)
         {
             writer.WriteStartElement(Messages.IdName());
-            writer.WriteAttributeString(Messages.AttrIndex(), Index.ToString());
+            writer.WriteAttributeString(Messages.AttrIndex(), Messages.Empty(), Index.ToString());
             // Nullable ToString yields an empty string when Limit has no value. On the next read,
             // that empty attribute is reported as a missing limit.
-            writer.WriteAttributeString(Messages.AttrLimit(), Limit.ToString());
-            writer.WriteAttributeString(Messages.AttrDepth(), Depth.ToString());
-            writer.WriteAttributeString(Messages.AttrRequired(), IsRequired ? Messages.TrueValue() : Messages.FalseValue());
+            writer.WriteAttributeString(Messages.AttrLimit(), Messages.Empty(), Limit.ToString());
+            writer.WriteAttributeString(Messages.AttrDepth(), Messages.Empty(), Depth.ToString());
+            writer.WriteAttributeString(Messages.AttrRequired(), Messages.Empty(), IsRequired ? Messages.TrueValue() : Messages.FalseValue());
             // Optional attributes are written only when they differ from the constructor defaults,
             // and the reader leaves defaults in place when an attribute is absent.
             if (Format != StepKind.Step0)
-                writer.WriteAttributeString(Messages.AttrFormat(), StepKindConverter.ToText(Format));
+                writer.WriteAttributeString(Messages.AttrFormat(), Messages.Empty(), StepKindConverter.ToText(Format));
             if (IsPrimary)
-                writer.WriteAttributeString(Messages.AttrPrimary(), Messages.TrueValue());
+                writer.WriteAttributeString(Messages.AttrPrimary(), Messages.Empty(), Messages.TrueValue());
             if (IsEnabled)
-                writer.WriteAttributeString(Messages.AttrEnabled(), Messages.TrueText());
+                writer.WriteAttributeString(Messages.AttrEnabled(), Messages.Empty(), Messages.TrueText());
             if (Timeout != 0u)
-                writer.WriteAttributeString(Messages.AttrTimeout(), Timeout.ToString());
+                writer.WriteAttributeString(Messages.AttrTimeout(), Messages.Empty(), Timeout.ToString());
             writer.WriteValue(Title);
             writer.WriteEndElement();
         }
@@ -731,7 +731,7 @@ namespace App.Engine.Codec
                     writer.WriteElementString(Messages.ElemStyle(), IsItalic.ToString());
                     writer.WriteElementString(Messages.ElemOffset(), EniFileWriter.FormatDouble(Offset));
                     writer.WriteStartElement(Messages.ElemMargin());
-                    writer.WriteAttributeString(Messages.IdName(), Alignment.ToString());
+                    writer.WriteAttributeString(Messages.IdName(), Messages.Empty(), Alignment.ToString());
                     writer.WriteString(EniFileWriter.FormatDouble(Margin));
                     writer.WriteEndElement();
                     if (IsOverlay)
@@ -744,7 +744,7 @@ namespace App.Engine.Codec
                     writer.WriteElementString(Messages.ElemStyle(), IsWrapped.ToString());
                     writer.WriteElementString(Messages.ElemOffset(), EniFileWriter.FormatDouble(Padding));
                     writer.WriteStartElement(Messages.ElemMargin());
-                    writer.WriteAttributeString(Messages.IdName(), SecondaryAlignment.ToString());
+                    writer.WriteAttributeString(Messages.IdName(), Messages.Empty(), SecondaryAlignment.ToString());
                     writer.WriteString(EniFileWriter.FormatDouble(LineHeight));
                     writer.WriteEndElement();
                     if (IsClipped)
@@ -912,9 +912,9 @@ namespace App.Engine.Codec
 
         private void WriteBase(XmlWriter writer)
         {
-            writer.WriteAttributeString(Messages.AttrAlias(), Alias);
+            writer.WriteAttributeString(Messages.AttrAlias(), Messages.Empty(), Alias);
             if (IsCompact)
-                writer.WriteAttributeString(Messages.AttrCompact(), IsCompact.ToString());
+                writer.WriteAttributeString(Messages.AttrCompact(), Messages.Empty(), IsCompact.ToString());
             WriteFurtherData(writer);
 
             WriteIdentity(writer);

@@ -174,10 +174,28 @@ namespace SeldaLor.UpgradeV30.SeldaLor {
                 new EcEmiProperty {DataType = EcEmiProperty.EDataType.EBoolean, Value = "false"});
             mastergrp.AddProperty(EcEmiProperty.EPropertyName.SnmpEnable.ToStr(),
                 new EcEmiProperty {DataType = EcEmiProperty.EDataType.EBoolean, Value = "false"});
+            // Further master unit data the old device reads (EcDevice, EcCfgDevice, EcSlave,
+            // EcSlaveCfgVariables, EcConfiguration).
+            mastergrp.AddProperty(AppStrings.ResourceStrings.UserDefinedNameKey(), new EcEmiProperty {Value = ""});
+            mastergrp.AddProperty(AppStrings.ResourceStrings.StationAddressKey(),
+                new EcEmiProperty {DataType = EcEmiProperty.EDataType.EUint32, Value = "0"});
+            mastergrp.AddProperty(AppStrings.ResourceStrings.StationAddressCountKey(),
+                new EcEmiProperty {DataType = EcEmiProperty.EDataType.EUint32, Value = "0"});
+            mastergrp.AddProperty(AppStrings.ResourceStrings.OperatingModesCapabilityKey(), new EcEmiProperty {Value = ""});
+            mastergrp.AddProperty(AppStrings.ResourceStrings.ParameterDevicesKey(), new EcEmiProperty {Value = ""});
+            mastergrp.AddProperty("Frequency", new EcEmiProperty {DataType = EcEmiProperty.EDataType.EUint32, Value = "0"});
+            mastergrp.AddProperty("CycleFrequency", new EcEmiProperty {Value = ""});
+            mastergrp.AddProperty("SpecialInitCmdRetries", new EcEmiProperty {Value = ""});
+            mastergrp.AddProperty(AppStrings.ResourceStrings.GB(),
+                new EcEmiProperty {DataType = EcEmiProperty.EDataType.EBoolean, Value = "false"});
             AddGroup(MasterGrpName, mastergrp);
 
             // The features group is created hidden; the other groups are visible.
             var featuresGrp = new EcEmiGroup {Visible = false};
+            featuresGrp.AddProperty(AppStrings.ResourceStrings.NetworkInterfaceAccessKey(),
+                new EcEmiProperty {DataType = EcEmiProperty.EDataType.EBoolean, Value = "false"});
+            featuresGrp.AddProperty(AppStrings.ResourceStrings.gj(),
+                new EcEmiProperty {DataType = EcEmiProperty.EDataType.EBoolean, Value = "false"});
             featuresGrp.AddProperty(EcEmiProperty.EPropertyName.BacnetModbusSlaveEnable.ToStr(),
                 new EcEmiProperty {DataType = EcEmiProperty.EDataType.EBoolean, Value = "true"});
             featuresGrp.AddProperty(EcEmiProperty.EPropertyName.CCModbusEnable.ToStr(),
@@ -204,6 +222,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor {
             var localsystemGrp = new EcEmiGroup {Visible = true};
             localsystemGrp.AddProperty(EcEmiProperty.EPropertyName.EcmpPort.ToStr(),
                 new EcEmiProperty {DataType = EcEmiProperty.EDataType.EUint32, Visible = true});
+            localsystemGrp.AddProperty("SelectedNetworkAdapter", new EcEmiProperty {Value = ""});
             AddGroup(LocalSystemGrpName, localsystemGrp);
 
             var remotesystemGrp = new EcEmiGroup {Visible = true};
@@ -221,6 +240,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor {
             AddGroup(OfflineDiagnosisGrpName, offlinediagnosisGrp);
 
             var dcGrp = new EcEmiGroup {Visible = true};
+            dcGrp.AddProperty("DcMode", new EcEmiProperty {DataType = EcEmiProperty.EDataType.EUint32, Value = "0"});
+            dcGrp.AddProperty("ContinuousRuntimeMeasuring", new EcEmiProperty {DataType = EcEmiProperty.EDataType.EBoolean, Value = "false"});
+            dcGrp.AddProperty("SyncWindowMonitorEnabled", new EcEmiProperty {DataType = EcEmiProperty.EDataType.EBoolean, Value = "false"});
             dcGrp.AddProperty(EcEmiProperty.EPropertyName.DCSyncOffset.ToStr(),
                 new EcEmiProperty {DataType = EcEmiProperty.EDataType.EUint32, Visible = true});
             dcGrp.AddProperty(EcEmiProperty.EPropertyName.DCAutoCreate.ToStr(),

@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using EcEniEngine;
+using EcResources;
+using SeldaLor;
+using Xunit;
+
+namespace EtherCATSuite.Tests
+{
+  /// <summary>
+  /// Menu jobs through the core calls 006's view models make for them (the view models themselves
+  /// do not load under Mono: ViewModelBase holds a System.Windows.Visibility).
+  /// </summary>
+  [Collection(TestEnvironment.Name)]
+  public class JobTests
+  {
+    private const uint V = TestEnvironment.VendorId;
+    private const uint P = TestEnvironment.ProductCode;
+    private const uint R = TestEnvironment.RevisionNo;
+
+    /// <summary>The ENI's cyclic AL status read holds one answer per slave (as in CoreTests).</summary>
+    private static string EniSlaveCount(string file)
+    {
+      var eni = new XmlDocument();
+      eni.Load(file);
+      return eni.GetElementsByTagName(Localization.Messages.CommandCountElement())[0].InnerText;
+    }
+
+    /// <summary>
+    /// The test ESI file with another product code, its root named as the ESI manager's file check
+    /// (EcEsiManager.IsEsiFile) asks for; the description readers take any root.
+    /// </summary>
+    private static string EsiFileOf(uint productCode, string deviceName)
+    {
+      return TestEnvironment.EsiFile()
+        .Replace("<EtherCATInfo ", "<" + za.aoq.lT() + " ").Replace("</EtherCATInfo>", "</" + za.aoq.lT() + ">")
+        .Replace("#x" + P.ToString("X8"), "#x" + productCode.ToString("X8"))
+        .Replace("Test device", deviceName);
+    }
+
+    // J5: DeviceViewModel.GenerateEniVariants
+    [Fact]
+    public void EniVariantsExportOneEniPerVariantAndKeepTheProject()
+    {
+      string dir = TestEnvironment.TempFile("variants");
+      Directory.CreateDirectory(dir);
+      string input = Path.Combine(dir, "configvariantsinputfile.xml");
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 3);
+        string excluded = device.Slaves[1].Name;
+        File.WriteAllText(input,
+          "<ConfigVariants><General><RenumberBus>false</RenumberBus><ExportPath>" + dir + "</ExportPath><ExportEcc>false</ExportEcc></General>" +
+          "<Configs><Config><Name>Line2</Name><CycleTime>2000</CycleTime><Slaves><Exclude><Entry Name=\"" + excluded + "\" /></Exclude><Include /></Slaves></Config></Configs>" +
+          "</ConfigVariants>");
+
+        EcConfigVariantFile.ConfigVariants variants;
+        using (var fs = new FileStream(input, FileMode.Open))
+        {
+          variants = (EcConfigVariantFile.ConfigVariants)EcEniTypeSerializer.Instance.Deserialize(fs, typeof(EcConfigVariantFile.ConfigVariants));
+        }
+        var snapshot = new MemoryStream();
+        Assert.True(app.Configuration.Save(snapshot, true));
+        byte[] data = snapshot.ToArray();
+
+        EcConfigVariantFile.Config config = Assert.Single(variants.Configs);
+        Assert.True(app.Configuration.Load(new MemoryStream(data), config.Name));
+        device = app.Configuration.Devices[0];
+        device.SettingsData.Settings.CycleTimeUs = config.CycleTime;
+        device.SettingsData.Write(device.SettingsData.Settings);
+        foreach (EcConfigVariantFile.Entry e in config.Slaves.Exclude)
+        {
+          Assert.True(device.RemoveSlave(device.Slaves.First(s => s.Name == e.Name), false));
+        }
+        string eni = Path.Combine(variants.General.ExportPath, config.Name + ".xml");
+        Assert.True(device.GenerateEni(eni));
+        Assert.Equal("2", EniSlaveCount(eni));
+
+        Assert.True(app.Configuration.Load(new MemoryStream(data), ""));
+        Assert.Equal(3, app.Configuration.Devices[0].Slaves.Count);
+        Assert.Contains(app.Configuration.Devices[0].Slaves, s => s.Name == excluded);
+      }
+    }
+
+    // J9: MainDialogViewModel.GenerateEepromFile
+    [Fact]
+    public void EepromFileHoldsTheIdentityOfTheSelectedSlave()
+    {
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcSlave slave = TestEnvironment.AddMasterWithSlaves(app, 1).Slaves[0];
+        byte[] eeprom = EcEsiToEeprom.CreateFromSlave(slave.EniSlave);
+
+        // Slave information interface: identity words from 0x10, the size word at 0x7C in KBit - 1.
+        Assert.Equal(new[] { V, P, R }, new[] { 0x10, 0x14, 0x18 }.Select(o => BitConverter.ToUInt32(eeprom, o)));
+        Assert.Equal(eeprom.Length * 8 / 1024 - 1, BitConverter.ToUInt16(eeprom, 0x7C));
+        string file = TestEnvironment.TempFile(slave.Name + ".bin");
+        File.WriteAllBytes(file, eeprom);
+        Assert.Equal(eeprom, File.ReadAllBytes(file));
+      }
+    }
+
+    // J10: VariablesViewModel.Export (the CSV format, under the name the exporter gives it)
+    [Fact]
+    public void ProcessVariablesExportWritesTheCsvTable()
+    {
+      string file = TestEnvironment.TempFile("variables.csv");
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 2);
+        Assert.True(EcExportVariables.Export(device, AppStrings.ResourceStrings.bk(), file, false));
+        int variables = device.ProcessImage.GetDevice().GetProcessVariables().Count(v => !v.IsAlignmentEntry);
+
+        List<string[]> rows = EcExportVariables.CsvHelper.Read(file);
+        Assert.Equal(AppStrings.ResourceStrings.Cb(), rows[0][0]);
+        Assert.Equal(1 + variables, rows.Count);
+        // The value table needs the bus: offline no exporter has its name.
+        Assert.False(EcExportVariables.Export(device, AppStrings.ResourceStrings.aDT(), file, false));
+      }
+    }
+
+    // J12: EditEsiFilesDialogViewModel.Add/Remove and SlaveViewModel's "Reload ESI data"
+    [Fact]
+    public void AddedEsiFileTurnsAnUnknownSlaveIntoAKnownOneOnReload()
+    {
+      uint product = P + 0x100;
+      string source = TestEnvironment.TempFile("JobTestsVendor.xml");
+      File.WriteAllText(source, EsiFileOf(product, "Added device"));
+      string target = Path.Combine(TestEnvironment.FileIo.EsiPath, "JobTestsVendor.xml");
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 0);
+        EcSlave unknown = device.CreateSlave(V, product, R);
+        Assert.True(device.AppendSlave(unknown, false));
+        Assert.False(unknown.EniSlave.IsEsiInfoValid);
+        uint uniqueId = unknown.UniqueId;
+
+        string error;
+        int line, pos;
+        Assert.True(EcEsiManager.IsEsiFile(source, out error, out line, out pos), error);
+        try
+        {
+          File.Copy(source, target, true);
+          app.EsiManager.BuildCache(app.EniFile.LanguageTag);
+          Assert.NotNull(app.EsiManager.GetDevice(V, product, R));
+
+          Assert.True(unknown.CanReloadEsiData());
+          unknown.ReloadEsiData(false);
+          device.UpdateDependencies(false);
+          EcSlave known = Assert.Single(device.Slaves);
+          Assert.True(known.EniSlave.IsEsiInfoValid);
+          Assert.Equal(uniqueId, known.UniqueId);
+          Assert.Equal("JobTestsVendor.xml", Path.GetFileName(known.EsiFileName));
+        }
+        finally
+        {
+          File.Delete(target);
+          app.EsiManager.BuildCache(app.EniFile.LanguageTag);
+        }
+        Assert.Null(app.EsiManager.GetDevice(V, product, R));
+        Assert.NotNull(app.EsiManager.GetDevice(V, P, R));
+      }
+    }
+
+    // J13: EditEmiFilesDialogViewModel (new file saved, EMI manager reloaded, file deleted)
+    [Fact]
+    public void MasterUnitFileIsSavedLoadedAndDeleted()
+    {
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        var emi = new EcEmi { Name = "JobTestsUnit", Description = "Job tests unit" };
+        KeyValuePair<string, EcEmiProperty> property = emi.MasterGrp.Properties.First();
+        property.Value.Value = "4711";
+        emi.Save();
+
+        app.EmiManager.Load();
+        EcEmi loaded = Assert.Single(app.EmiManager.Emis, e => e.Name == "JobTestsUnit");
+        Assert.Equal("Job tests unit", loaded.Description);
+        Assert.Equal("4711", loaded.MasterGrp[property.Key].Value);
+        // The dialog writes only files whose hash changed.
+        Assert.Equal(EcEmi.BuildHash(emi), EcEmi.BuildHash(loaded));
+
+        Assert.True(EcAppInstance.GlobalIoManager.DeleteEmi(loaded.FileName));
+        app.EmiManager.Load();
+        Assert.DoesNotContain(app.EmiManager.Emis, e => e.Name == "JobTestsUnit");
+      }
+    }
+
+    // J29: the project template a scan applies (DeviceViewModel.ScanWithProgress -> EcDevice.Scan ->
+    // ProjectTemplateScan for the slaves found)
+    [Fact]
+    public void ProjectTemplateGivesFoundSlavesTheTemplatesSlaveSettings()
+    {
+      string template = TestEnvironment.TempFile("template.ecc");
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 1);
+        device.Slaves[0].Name = "FromTemplate";
+        Assert.True(app.Configuration.Save(template));
+      }
+
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 2);
+        List<uint> ids = device.Slaves.Select(s => s.UniqueId).ToList();
+        List<uint> addresses = device.Slaves.Select(s => s.Address).ToList();
+
+        Assert.Equal(ids, device.ProjectTemplateScan(new EcDevice.ProjectTemplate { Path = template }, ids));
+
+        Assert.Equal(new[] { "FromTemplate", "FromTemplate (2)" }, device.Slaves.Select(s => s.Name));
+        Assert.Equal(ids, device.Slaves.Select(s => s.UniqueId));
+        Assert.Equal(addresses, device.Slaves.Select(s => s.Address));
+        Assert.Same(device.Slaves[0], device.Slaves[1].GetParentSlave());
+      }
+    }
+
+    // J3: SlaveViewModel.CopySlave then PasteSlave (global clipboard data: the saved project)
+    [Fact]
+    public void CopiedSlaveIsPastedAsANewSlaveBelowTheTarget()
+    {
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 2);
+        EcSlave target = device.Slaves[1];
+
+        // Copy: the selection with its sub tree, the whole project serialized.
+        var selected = new List<EcSlave> { device.Slaves[1] };
+        Assert.True(target.CanCopySlaves(selected));
+        EcTree copiedTree = device.Tree.ExtractSubTree(selected) ?? EcTree.BuildSubTreeOfSingleSlaves(selected);
+        var stream = new MemoryStream();
+        Assert.True(app.Configuration.Save(stream, true));
+        var subTreeData = (List<EcTree.ConfigEntry>)copiedTree.Serialize();
+        uint[] uniqueIds = selected.Select(s => s.UniqueId).ToArray();
+
+        // Paste: the project reloaded for reading, the slaves and sub tree found in it again.
+        EcConfiguration cfg = app.Configuration.LoadConfigurationForRead(stream.ToArray(), false);
+        EcDevice source = cfg.Devices[0];
+        List<EcSlave> slaves = uniqueIds.Select(id => source.Slaves.First(s => s.UniqueId == id)).ToList();
+        var subTree = new EcTree();
+        subTree.Deserialize(subTreeData, new List<EcTreeDevice> { source }.Concat(source.Children).ToList());
+        EcTree.PortConnection conn = device.GetPossiblePortConnections(target, slaves, subTree).First();
+        EcTree.Port output = conn.OutputPorts.FirstOrDefault();
+        Assert.True(target.CopySlaves(slaves, subTree, conn.InputPort.PortName, output?.Slave,
+          output != null ? output.PortName : EcSlave.SlavePort.PortName.EPortUndef));
+
+        Assert.Equal(3, device.Slaves.Count);
+        EcSlave pasted = device.Slaves.Single(s => s != target && s.GetParentSlave() == target);
+        Assert.Equal(3, device.Slaves.Select(s => s.UniqueId).Distinct().Count());
+        Assert.Equal(3, device.Slaves.Select(s => s.Address).Distinct().Count());
+        Assert.Equal(new[] { V, P, R }, new[] { pasted.VendorId, pasted.ProductCode, pasted.RevisionNo });
+      }
+    }
+
+    // J57: MainDialogViewModel's handler of EErrCoeEmergency (EcEecManager loaded at start)
+    [Fact]
+    public void EmergencyErrorTextComesFromTheMatchingEecRule()
+    {
+      using (TestEnvironment.CreateApp())
+      {
+        string eecDir = Path.Combine(TestEnvironment.Folder, "EEC") + Path.DirectorySeparatorChar;
+        Directory.CreateDirectory(eecDir);
+        File.WriteAllText(Path.Combine(eecDir, "Test.xml"),
+          "<EmergencyErrorCodes>\n" +
+          "  <EmergencyError ErrorCode=\"8130\" VendorId=\"" + V + "\" ProductCode=\"" + P + "\" Text=\"Heartbeat of {0}: {2:X2} {3:X2}\" />\n" +
+          "  <EmergencyError ErrorCode=\"8130\" Text=\"Heartbeat\" />\n" +
+          "</EmergencyErrorCodes>\n");
+        ((EcResFileIo)EcFileManager.GlobalResFileIo).EecPath = eecDir;
+        Assert.True(EcEecManager.Instance.Load());
+
+        var emergency = new EcEecManager.EmergencyError
+        {
+          StationAddress = 1001, VendorId = V, ProductCode = P, RevisionNo = R, ErrorCode = 0x8130, ErrorRegister = 0x11,
+          Data = new byte[] { 0xAB, 0, 0, 0, 0 }
+        };
+        Assert.Equal("Heartbeat of 1001: 11 AB", EcEecManager.Instance.GetErrorMessage(emergency));
+        emergency.ProductCode = P + 1;
+        Assert.Equal("Heartbeat", EcEecManager.Instance.GetErrorMessage(emergency));
+        emergency.ErrorCode = 0x8131;
+        Assert.Null(EcEecManager.Instance.GetErrorMessage(emergency));
+      }
+    }
+  }
+}

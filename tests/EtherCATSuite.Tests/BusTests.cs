@@ -48,10 +48,11 @@ namespace EtherCATSuite.Tests
 
       string slave = string.Format("{0:X}/{1:X}/{2:X}/True", TestEnvironment.VendorId, TestEnvironment.ProductCode, TestEnvironment.RevisionNo);
       Assert.Equal(new[] { slave, slave }, Identities(_device));
+      Assert.Equal(EcBus.Slaves.Select(s => (uint)s.StationAddress), _device.Slaves.Select(s => s.Address));
     }
 
     [Fact]
-    public void ConfigToDiagnosis_ConfiguresTheMasterAndTakesTheBusToOp()
+    public void ConfigToDiagnosis_ConfiguresTheMasterAndTakesItToOpAndBack()
     {
       // DeviceViewModel.Connect and Configure: scan the empty project, load the generated ENI,
       // read the bus back, then request the state.

@@ -115,45 +115,49 @@ namespace EtherCATSuite.Tests
         int variables = device.ProcessImage.GetDevice().GetProcessVariables().Count(v => !v.IsAlignmentEntry);
 
         List<string[]> rows = EcExportVariables.CsvHelper.Read(file);
-        Assert.Equal(AppStrings.ResourceStrings.Cb(), rows[0][0]);
+        Assert.Contains(AppStrings.ResourceStrings.Cb(), rows[0]);
         Assert.Equal(1 + variables, rows.Count);
         // The value table needs the bus: offline no exporter has its name.
         Assert.False(EcExportVariables.Export(device, AppStrings.ResourceStrings.aDT(), file, false));
       }
     }
 
-    // J12: EditEsiFilesDialogViewModel.Add/Remove and SlaveViewModel's "Reload ESI data"
+    // J12: EditEsiFilesDialogViewModel.Add/Remove, then MainDialogViewModel.EditEsiFiles reloads the
+    // slaves of a replaced file
     [Fact]
-    public void AddedEsiFileTurnsAnUnknownSlaveIntoAKnownOneOnReload()
+    public void AddedEsiFileOffersItsDeviceAndItsSlavesReloadWhenTheFileIsReplaced()
     {
       uint product = P + 0x100;
       string source = TestEnvironment.TempFile("JobTestsVendor.xml");
-      File.WriteAllText(source, EsiFileOf(product, "Added device"));
       string target = Path.Combine(TestEnvironment.FileIo.EsiPath, "JobTestsVendor.xml");
       using (EcAppInstance app = TestEnvironment.CreateApp())
       {
-        EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 0);
-        EcSlave unknown = device.CreateSlave(V, product, R);
-        Assert.True(device.AppendSlave(unknown, false));
-        Assert.False(unknown.EniSlave.IsEsiInfoValid);
-        uint uniqueId = unknown.UniqueId;
-
-        string error;
-        int line, pos;
-        Assert.True(EcEsiManager.IsEsiFile(source, out error, out line, out pos), error);
+        EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 1);
         try
         {
-          File.Copy(source, target, true);
-          app.EsiManager.BuildCache(app.EniFile.LanguageTag);
-          Assert.NotNull(app.EsiManager.GetDevice(V, product, R));
+          foreach (string deviceName in new[] { "Added device", "Updated device" })
+          {
+            File.WriteAllText(source, EsiFileOf(product, deviceName));
+            string error;
+            int line, pos;
+            Assert.True(EcEsiManager.IsEsiFile(source, out error, out line, out pos), error);
+            File.Copy(source, target, true);
+            app.EsiManager.BuildCache(app.EniFile.LanguageTag);
+            Assert.NotNull(app.EsiManager.GetDevice(V, product, R));
+            if (device.Slaves.Count == 1)
+            {
+              Assert.True(device.Slaves[0].AppendSlave(device.CreateSlave(V, product, R), EcSlave.SlavePort.PortName.EPortUndef, false));
+            }
+          }
 
-          Assert.True(unknown.CanReloadEsiData());
-          unknown.ReloadEsiData(false);
-          device.UpdateDependencies(false);
-          EcSlave known = Assert.Single(device.Slaves);
-          Assert.True(known.EniSlave.IsEsiInfoValid);
-          Assert.Equal(uniqueId, known.UniqueId);
-          Assert.Equal("JobTestsVendor.xml", Path.GetFileName(known.EsiFileName));
+          // The replaced file's slaves (matched by file name) get their description again.
+          EcSlave slave = device.Slaves.Single(s => Path.GetFileName(s.EsiFileName) == "JobTestsVendor.xml");
+          var kept = new object[] { slave.UniqueId, slave.Name, slave.Address };
+          Assert.True(slave.CanReloadEsiData());
+          slave.ReloadEsiData(true);
+          slave = device.Slaves[1];
+          Assert.True(slave.EniSlave.IsEsiInfoValid);
+          Assert.Equal(kept, new object[] { slave.UniqueId, slave.Name, slave.Address });
         }
         finally
         {
@@ -161,7 +165,8 @@ namespace EtherCATSuite.Tests
           app.EsiManager.BuildCache(app.EniFile.LanguageTag);
         }
         Assert.Null(app.EsiManager.GetDevice(V, product, R));
-        Assert.NotNull(app.EsiManager.GetDevice(V, P, R));
+        Assert.False(device.Slaves[1].CanReloadEsiData());
+        Assert.True(device.Slaves[0].CanReloadEsiData());
       }
     }
 

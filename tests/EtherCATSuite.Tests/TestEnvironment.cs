@@ -143,7 +143,8 @@ namespace EtherCATSuite.Tests
     /// <summary>
     /// A master unit file (EMI) in the form EcEmi.ReadXml reads it (groups and properties named by
     /// the hidden table, the name attribute in the namespace the reader asks for), with real values
-    /// for what connecting parses: the defaults of the hidden table are no numbers or flags.
+    /// for what connecting parses (the defaults of the hidden table are no numbers or flags) and the
+    /// first station address a scan gives.
     /// </summary>
     public static string MasterUnitFile()
     {
@@ -155,6 +156,7 @@ namespace EtherCATSuite.Tests
              "<" + R.gx() + " xmlns:n=\"" + R.N() + "\">\n" +
              "  <" + R.Cb() + ">" + MasterUnitName + "</" + R.Cb() + ">\n" +
              "  <" + R.gZ() + ">Test master unit</" + R.gZ() + ">\n" +
+             group(R.Gs(), property(R.ge(), "XSD.UINT32", "1001")) +
              group(R.GT(), property(R.go(), "XSD.BOOLEAN", "false")) +
              "</" + R.gx() + ">\n";
     }

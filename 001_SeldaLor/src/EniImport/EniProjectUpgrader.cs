@@ -46,9 +46,9 @@ namespace EniImport
                 EcEniEngine.EcEniEngineDefaults.DisableMergeMdpProfileOnRequest = EcEniEngine.EcEniEngineDefaults.DisableMergeMdpProfileOnRequest;
                 EcEniEngine.EcEniEngineDefaults.EnhancedUtf8Support = EcEniEngine.EcEniEngineDefaults.EnhancedUtf8Support;
 
-                // The old engine hashes through the current engine's algorithm, so hash values
-                // inside both generated descriptions are produced the same way.
-                EcEniEngine.EcHash.Algorithm = new EniHashAlgorithm();
+                // The old engine is the current engine's EcEniEngine (one copy), so hash values
+                // inside both generated descriptions are produced the same way without an adapter
+                // (EniHashAlgorithm set here would call itself through EcHash.Compute).
 
                 // The V30 setting follows the current one so both engines agree on whether a
                 // comparison is wanted.

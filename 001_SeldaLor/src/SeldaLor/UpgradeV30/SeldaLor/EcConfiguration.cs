@@ -1260,7 +1260,8 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             /// <summary>
             /// Takes the major part of the version string; for example, "18.2" gives 18. A
-            /// non-numeric major part gives 1, so the file is treated as the oldest format. The
+            /// non-numeric major part gives 1 (unless it is the version as CreateMetadata writes it),
+            /// so the file is treated as the oldest format. The
             /// method throws if FileFormatVersion is null.
             /// </summary>
             public int GetFileFormatVersion()
@@ -1273,6 +1274,12 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 if (array.Length != 0 && int.TryParse(array[0], out result))
                 {
                     return result;
+                }
+
+                // The version this engine writes itself (CreateMetadata) is read in the same form.
+                if (this.FileFormatVersion == string.Format(AppStrings.ResourceStrings.o(), EcDefaultSettings.DefaultLimit))
+                {
+                    return EcDefaultSettings.DefaultLimit;
                 }
 
                 return 1;

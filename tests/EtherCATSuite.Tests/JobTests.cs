@@ -51,6 +51,10 @@ namespace EtherCATSuite.Tests
       using (EcAppInstance app = TestEnvironment.CreateApp())
       {
         EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 3);
+        for (int i = 0; i < 3; i++)
+        {
+          device.Slaves[i].Name = "Slave" + i;
+        }
         string excluded = device.Slaves[1].Name;
         File.WriteAllText(input,
           "<ConfigVariants><General><RenumberBus>false</RenumberBus><ExportPath>" + dir + "</ExportPath><ExportEcc>false</ExportEcc></General>" +
@@ -78,10 +82,10 @@ namespace EtherCATSuite.Tests
         string eni = Path.Combine(variants.General.ExportPath, config.Name + ".xml");
         Assert.True(device.GenerateEni(eni));
         Assert.Equal("2", EniSlaveCount(eni));
+        Assert.Equal(new[] { "Slave0", "Slave2" }, device.Slaves.Select(s => s.Name));
 
         Assert.True(app.Configuration.Load(new MemoryStream(data), ""));
-        Assert.Equal(3, app.Configuration.Devices[0].Slaves.Count);
-        Assert.Contains(app.Configuration.Devices[0].Slaves, s => s.Name == excluded);
+        Assert.Equal(new[] { "Slave0", "Slave1", "Slave2" }, app.Configuration.Devices[0].Slaves.Select(s => s.Name));
       }
     }
 
@@ -150,8 +154,16 @@ namespace EtherCATSuite.Tests
             }
           }
 
+          // A file that is no XML is refused with the place of the fault.
+          File.WriteAllText(source, "<" + za.aoq.lT() + ">\n<Devices>\n</" + za.aoq.lT() + ">");
+          string message;
+          int faultLine, faultPos;
+          Assert.False(EcEsiManager.IsEsiFile(source, out message, out faultLine, out faultPos));
+          Assert.Equal(3, faultLine);
+
           // The replaced file's slaves (matched by file name) get their description again.
           EcSlave slave = device.Slaves.Single(s => Path.GetFileName(s.EsiFileName) == "JobTestsVendor.xml");
+          slave.Name = "Reloaded";
           var kept = new object[] { slave.UniqueId, slave.Name, slave.Address };
           Assert.True(slave.CanReloadEsiData());
           slave.ReloadEsiData(true);
@@ -285,6 +297,96 @@ namespace EtherCATSuite.Tests
         Assert.Equal("Heartbeat", EcEecManager.Instance.GetErrorMessage(emergency));
         emergency.ErrorCode = 0x8131;
         Assert.Null(EcEecManager.Instance.GetErrorMessage(emergency));
+      }
+    }
+
+    // Rules the jobs rest on
+
+    [Fact]
+    public void ProjectTemplateTakesOnlySlavesOfTheSameRevisionUnlessRevisionsAreIgnored()
+    {
+      string esi = Path.Combine(TestEnvironment.FileIo.EsiPath, "JobTestsRevision.xml");
+      string template = TestEnvironment.TempFile("template.ecc");
+      File.WriteAllText(esi, TestEnvironment.EsiFile().Replace("#x" + R.ToString("X8"), "#x" + (R + 1).ToString("X8")));
+      try
+      {
+        using (EcAppInstance app = TestEnvironment.CreateApp())
+        {
+          app.EsiManager.BuildCache(app.EniFile.LanguageTag);
+          EcDevice device = app.Configuration.CreateDevice(null);
+          app.Configuration.AddDevice(device);
+          EcSlave slave = device.CreateSlave(V, P, R + 1);
+          Assert.True(device.AppendSlave(slave, false));
+          slave.Name = "NewRevision";
+          Assert.True(app.Configuration.Save(template));
+        }
+
+        using (EcAppInstance app = TestEnvironment.CreateApp())
+        {
+          EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 2);
+          List<uint> ids = device.Slaves.Select(s => s.UniqueId).ToList();
+          List<string> names = device.Slaves.Select(s => s.Name).ToList();
+
+          Assert.Empty(device.ProjectTemplateScan(new EcDevice.ProjectTemplate { Path = template + ".missing" }, ids));
+          Assert.Empty(device.ProjectTemplateScan(new EcDevice.ProjectTemplate { Path = template }, ids));
+          Assert.Equal(names, device.Slaves.Select(s => s.Name));
+
+          Assert.Equal(ids, device.ProjectTemplateScan(new EcDevice.ProjectTemplate { Path = template, IgnoreRevision = true }, ids));
+          Assert.All(device.Slaves, s => Assert.Equal(R + 1, s.RevisionNo));
+          Assert.Equal("NewRevision", device.Slaves[0].Name);
+        }
+      }
+      finally
+      {
+        File.Delete(esi);
+        using (EcAppInstance app = TestEnvironment.CreateApp())
+        {
+          app.EsiManager.BuildCache(app.EniFile.LanguageTag);
+        }
+      }
+    }
+
+    [Fact]
+    public void CutSlaveIsMovedBelowTheTargetAndItsChildTakesItsPlace()
+    {
+      // SlaveViewModel.Cut keeps the slaves in this process; PasteSlave moves them (local data).
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 3);
+        EcSlave first = device.Slaves[0], cut = device.Slaves[1], target = device.Slaves[2];
+        var slaves = new List<EcSlave> { cut };
+
+        EcTree.PortConnection conn = device.GetPossiblePortConnections(target, slaves).First();
+        EcTree.Port output = conn.OutputPorts.FirstOrDefault();
+        Assert.True(target.CutSlaves(slaves, conn.InputPort.PortName, output?.Slave,
+          output != null ? output.PortName : EcSlave.SlavePort.PortName.EPortUndef));
+
+        Assert.Equal(new[] { first, cut, target }.OrderBy(s => s.UniqueId), device.Slaves.OrderBy(s => s.UniqueId));
+        Assert.Same(first, target.GetParentSlave());
+        Assert.Same(target, cut.GetParentSlave());
+      }
+    }
+
+    [Fact]
+    public void SecondMasterUnitFileOfTheSameNameIsNotLoaded()
+    {
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        var emi = new EcEmi { Name = "JobTestsTwice", Description = "Saved twice" };
+        emi.Save();
+        emi.Save();
+        string[] files = Directory.GetFiles(TestEnvironment.FileIo.EmiPath, "JobTestsTwice*");
+        try
+        {
+          Assert.Equal(2, files.Length);
+          app.EmiManager.Load();
+          Assert.Single(app.EmiManager.Emis, e => e.Name == "JobTestsTwice");
+        }
+        finally
+        {
+          Array.ForEach(files, File.Delete);
+          app.EmiManager.Load();
+        }
       }
     }
   }

@@ -195,12 +195,14 @@ namespace EcEniEngine
 		}
 
 		/// <summary>
-		/// Brings description data saved by an earlier version to the current form by reading it
-		/// and writing it again; data that cannot be read is given back unchanged.
+		/// Brings description data saved by an earlier version (the description cache of the
+		/// slave's own engine file, as EcEniSlaveCacheSerializer writes it; its first entry is the
+		/// slave) to the current form by reading it and writing the slave again; a cache without a
+		/// readable entry is given back unchanged.
 		/// </summary>
 		public static byte[] UpgradeToV31(EcEniDevice device, byte[] esiData)
 		{
-			EcEniSlave slave = EcEniSlave.CreateSlaveFromEsiDataAsBytes(device, esiData, true);
+			EcEniSlave slave = EcEniSlaveCacheSerializer.Deserialize(device.AppInstance, esiData).FirstOrDefault();
 			if (slave == null)
 			{
 				return esiData;

@@ -841,7 +841,8 @@ namespace Topology
                             // is attached as a detached hc node.
                             if (treeEntry.Dst == this.device && treeEntry.Type != EcTree.EntryType.EHcSlave)
                             {
-                                // add as master
+                                // add as master (plugged into the root slave)
+                                eni.c().AppendSlave(mapEcEmiSlaveToEniSlave[slave]);
                                 eni.A(mapEcEmiSlaveToEniSlave[slave], false);
                             }
                             else if (treeEntry.Dst == this.device && treeEntry.Type == EcTree.EntryType.EHcSlave)

@@ -725,7 +725,8 @@ namespace App.Outline
         }
 
         /// <summary>
-        /// A new, empty network on the given session.
+        /// The network of a new engine device on the given session: it holds the root (master)
+        /// slave and writes its ENI through that device.
         /// </summary>
         internal static ConfigHandle B(CoreSession session)
         {
@@ -734,7 +735,7 @@ namespace App.Outline
                 return null;
             }
 
-            return Create(session);
+            return EcEniDevice.CreateDevice(session).Document;
         }
 
         #region Properties

@@ -20,11 +20,6 @@ namespace EcEniEngine
             this.m_App = app;
         }
 
-        internal EcEniEngineApp App
-        {
-            get { return this.m_App; }
-        }
-
         internal EsiHandling Esi { get; private set; }
 
         /// <summary>

@@ -378,11 +378,6 @@ namespace EcEniEngine
             return value ? "1" : "0";
         }
 
-        protected static string ToOd(ulong value)
-        {
-            return value.ToString(CultureInfo.InvariantCulture);
-        }
-
         protected static string ToOd(long value)
         {
             return value.ToString(CultureInfo.InvariantCulture);

@@ -262,11 +262,6 @@ namespace EcEniEngine
             return HexPrefix + value.ToString("X", CultureInfo.InvariantCulture);
         }
 
-        public static string ToHexDec(int value)
-        {
-            return ToHexDec((uint)value);
-        }
-
         /// <summary>
         /// Writes the attribute only when the value is set.
         /// </summary>

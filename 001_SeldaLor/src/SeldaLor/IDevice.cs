@@ -5,6 +5,5 @@ namespace SeldaLor
     /// </summary>
     public interface IDevice
     {
-        bool IsConnected { get; }
     }
 }

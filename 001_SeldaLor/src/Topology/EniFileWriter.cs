@@ -45,22 +45,12 @@ namespace Topology
             return EcXmlUtility.ParseUint(text, context, node);
         }
 
-        public static uint d(EsiContext context, XPathNavigator node)
-        {
-            return EcXmlUtility.ParseUint(context, node);
-        }
-
         /// <summary>
         /// A signed number, decimal or "#x" hex.
         /// </summary>
         public static int E(string text, EsiContext context, XPathNavigator node)
         {
             return EcXmlUtility.ParseInt(text, context, node);
-        }
-
-        public static uint ParseUInt(string text)
-        {
-            return EcXmlUtility.ParseHexUInt32(text);
         }
 
         public static uint ParseUInt(string text, EsiContext context, XPathNavigator node)

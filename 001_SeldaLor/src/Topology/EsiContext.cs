@@ -51,8 +51,6 @@ namespace Topology
 
         public System.Version Version { get; set; }
 
-        public uint Cid { get; set; }
-
         public Context Context { get; set; }
 
         public Project Master { get; set; }
@@ -83,11 +81,6 @@ namespace Topology
         public void A(XmlReadMode mode)
         {
             ReadMode = mode;
-        }
-
-        public void a(uint cid)
-        {
-            Cid = cid;
         }
 
         public void B(string language)

@@ -556,12 +556,6 @@ namespace App.Diagnostics
             return commands != null && commands.Remove(command);
         }
 
-        public bool AddInitCommand(InitCmdRecord command)
-        {
-            this.InitCommands.Add(command);
-            return true;
-        }
-
         private List<CoeCommand> CoeInitCommands()
         {
             if (this.Owner.EsiInfo.Header == null)
@@ -899,14 +893,6 @@ namespace App.Diagnostics
         /// The scheduled (master) sync units the user added; they use Index 1000 or above.
         /// </summary>
         public List<ProcessEntry> ExtraEntries { get; private set; }
-
-        /// <summary>
-        /// The same list as ExtraEntries, as the cyclic task editor names it.
-        /// </summary>
-        public List<ProcessEntry> ProcessEntries
-        {
-            get { return this.ExtraEntries; }
-        }
 
         public List<MappingDto> Mappings { get; private set; }
     }

@@ -240,29 +240,4 @@ namespace App.Diagnostics
     {
         public ReportRow Row { get; set; }
     }
-
-    /// <summary>
-    /// One line of a schedule graph: a node holding a slave context, and the region it lies in.
-    /// </summary>
-    internal class Line
-    {
-        public LineNode Node { get; set; }
-
-        public Region Region { get; set; }
-    }
-
-    internal class LineNode
-    {
-        public Context Context { get; set; }
-    }
-
-    /// <summary>
-    /// A block of lines of a schedule graph that starts with FirstLine and is Width wide.
-    /// </summary>
-    internal class LogicalBloc
-    {
-        public Line FirstLine { get; set; }
-
-        public uint? Width { get; set; }
-    }
 }

@@ -138,8 +138,6 @@ namespace App.Outline
 
             public uint A() { return CycleTimeUs; }
 
-            public uint? a() { return CycleFrequency; }
-
             public uint GetCycleTimeUs() { return CycleTimeUs; }
 
             public uint? GetCycleFrequency() { return CycleFrequency; }
@@ -149,10 +147,6 @@ namespace App.Outline
             public void Set(uint? cycleTime, uint? cycleFrequency) { Update(cycleTime, cycleFrequency); }
 
             public void SetCycle(uint? cycleTime, uint? cycleFrequency) { Update(cycleTime, cycleFrequency); }
-
-            public void SetCycleTime(uint cycleTime) { Update(cycleTime, null); }
-
-            public void SetCycleFrequency(uint? cycleFrequency) { Update(CycleTimeUs, cycleFrequency); }
 
             public uint GetCycleTime() { return CycleTimeUs; }
 
@@ -352,7 +346,6 @@ namespace App.Outline
             private bool byteAlignProcessImage;
             private bool wordAlignFrames;
             private bool etherTypeUdp;
-            private bool removeDcNopCommand;
             private apq disabledProtocols;
             private MasterOptions masterOptions;
             private DeviceOptions deviceOptions;
@@ -427,10 +420,6 @@ namespace App.Outline
 
             public bool g() { return etherTypeUdp; }
 
-            public void E(bool value) { removeDcNopCommand = value; }
-
-            public bool H() { return removeDcNopCommand; }
-
             public apq i() { return disabledProtocols; }
 
             public void A(apq value) { disabledProtocols = value; }
@@ -442,16 +431,6 @@ namespace App.Outline
             public MasterOptions I() { return masterOptions; }
 
             public DeviceOptions h() { return deviceOptions; }
-
-            internal apx Clone()
-            {
-                apx copy = (apx)MemberwiseClone();
-                copy.parameters.Clear();
-                copy.parameters.AddRange(parameters.Select(p => new apy { A = p.A, a = p.a }));
-                copy.cyclicTasks.Clear();
-                copy.cyclicTasks.AddRange(cyclicTasks);
-                return copy;
-            }
         }
 
         /// <summary>
@@ -819,11 +798,6 @@ namespace App.Outline
                 uint highest = Slaves.Select(slave => slave.Address).DefaultIfEmpty(0u).Max();
                 return Math.Max(highest, addressOffset) + 1;
             }
-        }
-
-        public bool IsChanged
-        {
-            get { return changed; }
         }
 
         #endregion

@@ -221,11 +221,6 @@ namespace App.Upgrade
             return this.portLoops;
         }
 
-        internal void AddPortLoop(TreeNode<EcEniSlave> node, ResultKind port)
-        {
-            this.portLoops.Add(new ChildPortLink { Node = node, Port = port });
-        }
-
         public bool CanAppendSlaves()
         {
             return !this.fixedSlots || this.Children.Any(child => child == null);

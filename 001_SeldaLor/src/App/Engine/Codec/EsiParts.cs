@@ -75,16 +75,6 @@ namespace App.Engine.Codec
         /// </summary>
         public AoeMailbox Aoe { get; set; }
 
-        public EoeMailbox GetEoe()
-        {
-            return this.Eoe;
-        }
-
-        public SoeMailbox GetSoe()
-        {
-            return this.Soe;
-        }
-
         public AoeMailbox GetAoe()
         {
             return this.Aoe;
@@ -384,11 +374,6 @@ namespace App.Engine.Codec
         }
 
         public List<InitCmdRecord> InitCommands { get; private set; }
-
-        public List<InitCmdRecord> GetInitCmds()
-        {
-            return this.InitCommands;
-        }
     }
 
     /// <summary>

@@ -110,19 +110,6 @@ namespace App.Engine.Models
 
         #region Methods
 
-        /// <summary>
-        /// A copy with its own transition list and data array; the comment string is shared.
-        /// </summary>
-        internal AoeCommand Clone()
-        {
-            AoeCommand clone = (AoeCommand)MemberwiseClone();
-            clone.SetPages(new List<BlockKind>(GetTransitions()));
-            if (GetData() != null)
-            {
-                clone.SetData((byte[])GetData().Clone());
-            }
-            return clone;
-        }
 
         internal static void LoadAll(EsiContext settings, List<AoeCommand> commands, XPathNodeIterator iterator)
         {

@@ -33,8 +33,6 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             EcTreeDevice Dst { get; }
             EntryType Type { get; }
             string TypeData { get; }
-            uint TypeDataAsUint { get; }
-            uint[] TypeDataAsUintArray { get; }
         }
 
         public class Entry : IEntry
@@ -165,18 +163,6 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             LastOpErrCode = errCode;
         }
 
-        public void ClearLastErrCode()
-        {
-            LastOpErrCode = ETreeOpErrCode.EUnknown;
-        }
-
-        public static string TreeOpErrCodeToString(ETreeOpErrCode errCode)
-        {
-            var def = errCode.GetName();
-            var translator = EcResources.EcTranslatorManager.Instance.Get(typeof(global::SeldaLor.EcTree.ITranslator)) as global::SeldaLor.EcTree.ITranslator;
-            return translator != null ? translator.Get(errCode, def) : def;
-        }
-
         #endregion
 
         #region Port mapping
@@ -226,20 +212,6 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         public void Add(EcTreeDevice dst, EcTreeDevice src, uint typeData)
         {
             _entries.Add(CreateEntry(dst, src, typeData));
-        }
-
-        public void Insert(int index, EcTreeDevice dst, EcTreeDevice src, uint typeData)
-        {
-            _entries.Insert(index, CreateEntry(dst, src, typeData));
-        }
-
-        public void Remove(IEntry entry)
-        {
-            var found = GetEntry(entry);
-            if (found != null)
-            {
-                _entries.Remove(found);
-            }
         }
 
         public void Clear()
@@ -346,20 +318,6 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         }
 
         /// <summary>
-        /// The port of the parent the child is connected to, or null.
-        /// </summary>
-        public EcSlave.SlavePort GetConnectedSlavePort(EcSlave parent, EcSlave child)
-        {
-            var entry = _entries.FirstOrDefault(e => e.Src == child && IsConnection(e) && (e.Dst == parent || (parent.IsRootSlave && e.Type == EntryType.EMaster)));
-            if (entry == null)
-            {
-                return null;
-            }
-            var portName = PortNameFromPort(entry.TypeDataAsUint);
-            return parent.Ports.FirstOrDefault(p => p.Name == portName);
-        }
-
-        /// <summary>
         /// True when the device belongs to a sub-tree whose head entry is of the given type.
         /// </summary>
         public bool IsSubTreeMember(EcTreeDevice device, EntryType type)
@@ -397,41 +355,6 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 }
             }
             return max + 1;
-        }
-
-        /// <summary>
-        /// The former parent and port of the sub-tree made of the given slaves, as kept in its
-        /// detached head entry.
-        /// </summary>
-        public bool GetPreviousParent(EcDevice device, List<EcSlave> slaves, out EcTreeDevice parentDevice, out EcSlave.SlavePort.PortName parentPortName)
-        {
-            parentDevice = null;
-            parentPortName = EcSlave.SlavePort.PortName.EPortUndef;
-            var members = new HashSet<EcTreeDevice>(slaves.Cast<EcTreeDevice>());
-            var head = _entries.FirstOrDefault(e => members.Contains(e.Src) && !IsConnection(e) && !members.Contains(e.Dst));
-            if (head == null)
-            {
-                return false;
-            }
-            var data = head.TypeDataAsUintArray;
-            if (data.Length < 3 || data[1] == uint.MaxValue)
-            {
-                return false;
-            }
-            parentDevice = data[1] == device.UniqueId ? device : (EcTreeDevice)device.Slaves.FirstOrDefault(s => s.UniqueId == data[1]);
-            parentPortName = PortNameFromPort(data[2]);
-            return parentDevice != null;
-        }
-
-        /// <summary>
-        /// Sorts the slaves into tree order; slaves without entry go last.
-        /// </summary>
-        public void SortSlaves(List<EcSlave> slaves)
-        {
-            var order = SortedEntries.Select(e => e.Src).ToList();
-            var sorted = slaves.OrderBy(s => order.IndexOf(s) < 0 ? int.MaxValue : order.IndexOf(s)).ToList();
-            slaves.Clear();
-            slaves.AddRange(sorted);
         }
 
         #endregion
@@ -577,11 +500,6 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 return null;
             }
             return tree;
-        }
-
-        public EcTree ExtractSubTree(List<EcSlave> slaves)
-        {
-            return BuildSubTree(slaves, true);
         }
 
         /// <summary>

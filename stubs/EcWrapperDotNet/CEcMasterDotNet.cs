@@ -42,7 +42,6 @@ namespace EcWrapperDotNet
 
         private class MbxTfer
         {
-            public uint SlaveId;
             public byte[] Data = new byte[0];
         }
 
@@ -1047,7 +1046,7 @@ namespace EcWrapperDotNet
         public ECError MbxTferCreate(uint dwMaxDataLen, uint dwSlaveId, out IntPtr pMbxTfer)
         {
             pMbxTfer = new IntPtr(++m_nextMbxTfer);
-            m_mbxTfers[pMbxTfer] = new MbxTfer { SlaveId = dwSlaveId };
+            m_mbxTfers[pMbxTfer] = new MbxTfer();
             return ECError.EC_E_NOERROR;
         }
 

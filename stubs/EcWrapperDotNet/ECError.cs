@@ -18,7 +18,6 @@ namespace EcWrapperDotNet
         EC_E_INVALIDPARM = unchecked((int)0x9811000B),
         EC_E_NOTFOUND = unchecked((int)0x9811000C),
         EC_NOTFOUND = EC_E_NOTFOUND,
-        EC_E_TIMEOUT = unchecked((int)0x98110010),
         EC_E_BUSCONFIG_MISMATCH = unchecked((int)0x9811001E),
         EC_E_INVALIDSIZE = unchecked((int)0x98110042),
         EC_E_SDO_ABORTCODE_DATA_SIZE = unchecked((int)0x98110050),

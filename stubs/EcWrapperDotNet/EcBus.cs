@@ -142,13 +142,6 @@ namespace EcWrapperDotNet
         public ushort AlState = (ushort)DN_EC_T_STATE.eEcatState_INIT;
         public ushort AlStatusCode;
 
-        public EcBusObject AddObject(ushort index, string name, byte objectCode)
-        {
-            EcBusObject obj = new EcBusObject { Index = index, Name = name, ObjectCode = objectCode };
-            Objects[index] = obj;
-            return obj;
-        }
-
         public bool HasPort(EEscPort port)
         {
             return ((PortDescriptor >> (2 * (int)port)) & 3) != 0;
@@ -263,13 +256,6 @@ namespace EcWrapperDotNet
         public byte ObjectCode;
         public ushort DataType;
         public SortedDictionary<byte, EcBusEntry> Entries = new SortedDictionary<byte, EcBusEntry>();
-
-        public EcBusEntry AddEntry(byte subIndex, string name, DN_EC_T_DEFTYPE dataType, ushort bitLength, byte access, byte[] value)
-        {
-            EcBusEntry entry = new EcBusEntry { SubIndex = subIndex, Name = name, DataType = (ushort)dataType, BitLength = bitLength, Access = access, Value = value };
-            Entries[subIndex] = entry;
-            return entry;
-        }
     }
 
     /// <summary>An entry (sub-index) of a CoE object.</summary>

@@ -46,24 +46,14 @@ namespace EcWrapperDotNet
         CYCCMD_WKC_ERROR = 0x10001,
         eEcNotification_CYCCMD_WKC_ERROR = CYCCMD_WKC_ERROR,
         FRAME_RESPONSE_ERROR = 0x1000A,
-        MasterRedOperational = 0x1000F,
-        MasterRedLineBroken = 0x10010,
         MasterRedLineOk = 0x10011,
         SLAVE_ERROR_STATUS_INFO = 0x10014,
-        SlaveResponseError = 0x1001A,
         PDIWATCHDOG = 0x1001E,
-        SlaveStateMismatch = 0x10020,
-        SLAVE_UNEXPECTED_STATE = SlaveStateMismatch,
-        SlaveStateMismatchCleared = 0x10021,
-        FrameErrorAfterSlave = 0x10028,
-        BadConnection = 0x1002A,
-        BAD_CONNECTION = BadConnection,
-        LinkStateChange = 0x1002B,
-        Mailbox = 0x20000,
+        SLAVE_UNEXPECTED_STATE = 0x10020,
+        BAD_CONNECTION = 0x1002A,
         SCANBUS = 0x30001,
         ScanBusStatus = SCANBUS,
-        SlaveIdentificationMismatch = 0x30002,
-        TopologyChanged = 0x40004
+        SlaveIdentificationMismatch = 0x30002
     }
 
     public enum DN_RasNotifyCode

@@ -5,8 +5,6 @@ namespace Infragistics.Windows.DockManager
     public enum PaneLocation
     {
         DockedLeft,
-        DockedTop,
-        DockedRight,
         DockedBottom
     }
 }

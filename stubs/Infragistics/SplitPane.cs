@@ -32,11 +32,7 @@ namespace Infragistics.Windows.DockManager
 
         private bool IsHorizontal
         {
-            get
-            {
-                PaneLocation location = XamDockManager.GetInitialLocation(this);
-                return location == PaneLocation.DockedLeft || location == PaneLocation.DockedRight;
-            }
+            get { return XamDockManager.GetInitialLocation(this) == PaneLocation.DockedLeft; }
         }
 
         protected override void OnInitialized(EventArgs e)
@@ -44,19 +40,18 @@ namespace Infragistics.Windows.DockManager
             base.OnInitialized(e);
 
             // The grip sits on the edge that faces the documents.
-            PaneLocation location = XamDockManager.GetInitialLocation(this);
             var grip = new Thumb();
             if (IsHorizontal)
             {
                 grip.Width = 4;
                 grip.Cursor = Cursors.SizeWE;
-                SetDock(grip, location == PaneLocation.DockedLeft ? Dock.Right : Dock.Left);
+                SetDock(grip, Dock.Right);
             }
             else
             {
                 grip.Height = 4;
                 grip.Cursor = Cursors.SizeNS;
-                SetDock(grip, location == PaneLocation.DockedTop ? Dock.Bottom : Dock.Top);
+                SetDock(grip, Dock.Top);
             }
             grip.DragDelta += OnGripDragDelta;
             Children.Insert(0, grip);
@@ -74,8 +69,6 @@ namespace Infragistics.Windows.DockManager
             switch (XamDockManager.GetInitialLocation(this))
             {
                 case PaneLocation.DockedLeft: Extent = Math.Max(20, ActualWidth + e.HorizontalChange); break;
-                case PaneLocation.DockedRight: Extent = Math.Max(20, ActualWidth - e.HorizontalChange); break;
-                case PaneLocation.DockedTop: Extent = Math.Max(20, ActualHeight + e.VerticalChange); break;
                 default: Extent = Math.Max(20, ActualHeight - e.VerticalChange); break;
             }
         }

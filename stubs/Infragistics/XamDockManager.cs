@@ -37,8 +37,6 @@ namespace Infragistics.Windows.DockManager
         {
             switch (location)
             {
-                case PaneLocation.DockedTop: return Dock.Top;
-                case PaneLocation.DockedRight: return Dock.Right;
                 case PaneLocation.DockedBottom: return Dock.Bottom;
                 default: return Dock.Left;
             }

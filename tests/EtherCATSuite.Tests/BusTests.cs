@@ -57,6 +57,11 @@ namespace EtherCATSuite.Tests
       // DeviceViewModel.Connect and Configure: scan the empty project, load the generated ENI,
       // read the bus back, then request the state.
       Assert.True(_device.Connect());
+      // without a configuration the master refuses the state and reports the error
+      Assert.False(_device.SetMasterState(EcEtherCatState.EOp));
+      Assert.NotEqual(0u, _device.LastErrorCode);
+      Assert.NotEqual(EcEtherCatState.EOp, _device.GetMasterStateNoCache());
+
       Assert.True(_device.Scan(true, false));
       using (var eni = new MemoryStream())
       {
@@ -74,16 +79,6 @@ namespace EtherCATSuite.Tests
       Assert.Equal(EcEtherCatState.EPreop, _device.GetMasterStateNoCache());
       _device.Disconnect();
       Assert.False(_device.IsConnected);
-    }
-
-    [Fact]
-    public void SetMasterState_WithoutConfiguration_FailsAndReportsTheError()
-    {
-      Assert.True(_device.Connect());
-
-      Assert.False(_device.SetMasterState(EcEtherCatState.EOp));
-      Assert.NotEqual(0u, _device.LastErrorCode);
-      Assert.NotEqual(EcEtherCatState.EOp, _device.GetMasterStateNoCache());
     }
 
     /// <summary>
@@ -114,6 +109,12 @@ namespace EtherCATSuite.Tests
     [Fact]
     public void ImportEni_GivesTheConfigurationTheSlavesOfTheFile()
     {
+      // a file that is no ENI is refused
+      string file = TestEnvironment.TempFile("broken.xml");
+      File.WriteAllText(file, "<NoEni/>");
+      Assert.False(_device.ImportEni(file, true));
+      Assert.Empty(_device.Slaves);
+
       string eniFile = TestEnvironment.TempFile("eni.xml");
       File.WriteAllText(eniFile, EniFile());
 
@@ -123,16 +124,6 @@ namespace EtherCATSuite.Tests
 
       string slave = string.Format("{0:X}/{1:X}/{2:X}/True", TestEnvironment.VendorId, TestEnvironment.ProductCode, TestEnvironment.RevisionNo);
       Assert.Equal(new[] { slave, slave }, Identities(_device));
-    }
-
-    [Fact]
-    public void ImportEni_OfAFileThatIsNoEni_Fails()
-    {
-      string file = TestEnvironment.TempFile("broken.xml");
-      File.WriteAllText(file, "<NoEni/>");
-
-      Assert.False(_device.ImportEni(file, true));
-      Assert.Empty(_device.Slaves);
     }
 
     [Fact]

@@ -104,22 +104,19 @@ namespace EtherCATSuite.Tests
     }
 
     [Fact]
-    public void Export_SlaveWithoutUnitGuid_GivesExitCode65537()
+    public void Export_Errors_GiveTheirExitCodes()
     {
-      string projectFile = WriteProject("");
-
-      var ex = Assert.Throws<EtherCATConfigurationException>(() => Export(projectFile, Path.Combine(_dir, "IntermediateData.xml")));
-      Assert.Equal(65537, ExitCodeUtility.GetExitCode(ex));
-    }
-
-    [Fact]
-    public void Export_TargetThatCannotBeWritten_GivesExitCode65542()
-    {
-      string projectFile = WriteProject(Guid.NewGuid().ToString());
       string target = Path.Combine(_dir, "IntermediateData.xml");
-      Directory.CreateDirectory(target);
 
+      // a slave without unit GUID
+      string projectFile = WriteProject("");
       var ex = Assert.Throws<EtherCATConfigurationException>(() => Export(projectFile, target));
+      Assert.Equal(65537, ExitCodeUtility.GetExitCode(ex));
+
+      // a target that cannot be written
+      projectFile = WriteProject(Guid.NewGuid().ToString());
+      Directory.CreateDirectory(target);
+      ex = Assert.Throws<EtherCATConfigurationException>(() => Export(projectFile, target));
       Assert.Equal(65542, ExitCodeUtility.GetExitCode(ex));
     }
   }

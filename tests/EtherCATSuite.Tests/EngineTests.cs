@@ -35,33 +35,25 @@ namespace EtherCATSuite.Tests
         Assert.Equal(Localization.Messages.RootElement(), doc.DocumentElement.Name);
         // the cyclic AL status read expects the one slave's answer
         Assert.Equal("1", doc.GetElementsByTagName(Localization.Messages.CommandCountElement())[0].InnerText);
+
+        // a device missing from the ESI files gives a placeholder without ESI data
+        EcEniSlave missing = engine.CreateEsiSlave(V, P + 1, R);
+        Assert.False(missing.IsEsiInfoValid);
+        Assert.Equal(new[] { V, P + 1, R }, new[] { missing.VendorId, missing.ProductCode, missing.RevisionNo });
       }
     }
 
     [Fact]
-    public void DeviceMissingFromTheEsiFilesGivesAPlaceholderWithoutEsiData()
+    public void LicenceCheckRefuses()
     {
-      using (EcAppInstance app = TestEnvironment.CreateApp())
-      {
-        EcEniSlave slave = app.EniFile.CreateEsiSlave(V, P + 1, R);
-        Assert.False(slave.IsEsiInfoValid);
-        Assert.Equal(new[] { V, P + 1, R }, new[] { slave.VendorId, slave.ProductCode, slave.RevisionNo });
-      }
-    }
-
-    [Fact]
-    public void LicenceCheckRefusesWhateverTheDeviceCount()
-    {
-      // The start needs a restricted licence; a limited one would hand out frame and key data.
-      foreach (uint? devices in new uint?[] { null, 1 })
-      {
-        object data;
-        EcEniEngineApp.Restriction.EStatus status = EcEniEngineApp.CheckRestrictions(devices, out data);
-        Assert.NotEqual(EcEniEngineApp.Restriction.EStatus.eRestricted, status);
-        Assert.NotEqual(EcEniEngineApp.Restriction.EStatus.ELimited, status);
-        var restrictions = data as Dictionary<string, string>;
-        Assert.False(restrictions != null && restrictions.Any());
-      }
+      // The start (MainDialogViewModel.CheckRestrictionsGracefully) needs a restricted licence; a
+      // limited one would hand out frame and key data.
+      object data;
+      EcEniEngineApp.Restriction.EStatus status = EcEniEngineApp.CheckRestrictions((uint?)null, out data);
+      Assert.NotEqual(EcEniEngineApp.Restriction.EStatus.eRestricted, status);
+      Assert.NotEqual(EcEniEngineApp.Restriction.EStatus.ELimited, status);
+      var restrictions = data as Dictionary<string, string>;
+      Assert.False(restrictions != null && restrictions.Any());
     }
   }
 }

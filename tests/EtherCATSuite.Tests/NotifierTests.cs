@@ -50,7 +50,7 @@ namespace EtherCATSuite.Tests
     }
 
     [Fact]
-    public void RegistryHelper_SetUUID_GetUUID_RoundTrip()
+    public void RegistryHelper_Values_AreReadAsWritten()
     {
       RegistryHelper.SetUUID();
       string first = RegistryHelper.GetUUID();
@@ -60,11 +60,8 @@ namespace EtherCATSuite.Tests
       Assert.True(Guid.TryParse(first, out _));
       Assert.True(Guid.TryParse(second, out _));
       Assert.NotEqual(first, second);
-    }
 
-    [Fact]
-    public void RegistryHelper_IntAndLongValues_ReadDwordAndFallBackToDefault()
-    {
+      // a DWORD is read as int and long; a missing value gives the default
       RegistryHelper.SetValueHKCU(Constants.REG_KEY_CONTROL, Constants.REG_VAL_CHECK_INTERVAL, 30);
 
       Assert.Equal(30, RegistryHelper.GetIntValue(Constants.REG_KEY_CONTROL, Constants.REG_VAL_CHECK_INTERVAL, Constants.DEFAULT_CHECK_INTERVAL));

@@ -13,7 +13,7 @@ namespace EtherCATSuite.Tests
   public class ViewModelTests
   {
     [Fact]
-    public void CommandLine_DirUnitBoot_AreReadAsTheStartReadsThem()
+    public void CommandLine_IsReadAsTheStartReadsIt()
     {
       string dir = Path.GetTempPath();
       string[] args = { "EtherCATSuite.exe", "UNIT=MXF", "/BOOT=DIAG", "DIR=" + dir, "MSGHWND=0001A2B4" };
@@ -23,15 +23,11 @@ namespace EtherCATSuite.Tests
       Assert.Equal(dir, EcXmlUtility.CmdLineGetParamValue(args, EcUtility.CmdLineTypeDir));
       Assert.True(EcXmlUtility.CmdLineIsParamSet(args, EcUtility.CmdLineTypeMSGHWND));
       Assert.False(EcXmlUtility.CmdLineIsParamSet(args, EcUtility.CmdLineTypeApp));
-    }
 
-    [Fact]
-    public void CommandLine_WrongArgument_IsNotTakenForDir()
-    {
-      string[] args = { "EtherCATSuite.exe", "DIRECTORY=" + Path.GetTempPath(), "BOOT=SET" };
-
-      Assert.False(EcXmlUtility.CmdLineIsParamSet(args, EcUtility.CmdLineTypeDir));
-      Assert.Null(EcXmlUtility.CmdLineGetParamValue(args, EcUtility.CmdLineTypeDir));
+      // an argument that only starts with a parameter's name is not taken for it
+      string[] wrong = { "EtherCATSuite.exe", "DIRECTORY=" + dir, "BOOT=SET" };
+      Assert.False(EcXmlUtility.CmdLineIsParamSet(wrong, EcUtility.CmdLineTypeDir));
+      Assert.Null(EcXmlUtility.CmdLineGetParamValue(wrong, EcUtility.CmdLineTypeDir));
     }
   }
 }

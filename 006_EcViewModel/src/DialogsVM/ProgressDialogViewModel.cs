@@ -17,7 +17,6 @@ namespace EcViewModel.DialogsVM
         private readonly ProgressAdapter _progress;
         private RelayCommand _cancelCommand;
         private int _percent;
-        private bool _isLongTime;
         private volatile bool _cancelled;
 
         public ProgressDialogViewModel(string text, bool canCancel, bool showProgress)
@@ -47,26 +46,6 @@ namespace EcViewModel.DialogsVM
                 _percent = value;
                 OnPropertyChanged("Percent");
             }
-        }
-
-        /// <summary>
-        /// Set when the engine announces that the work will take long.
-        /// </summary>
-        public bool IsLongTime
-        {
-            get { return _isLongTime; }
-            private set
-            {
-                if (_isLongTime == value)
-                    return;
-                _isLongTime = value;
-                OnPropertyChanged("IsLongTime");
-            }
-        }
-
-        public bool IsCancelled
-        {
-            get { return _cancelled; }
         }
 
         public ICommand CancelCommand
@@ -163,7 +142,7 @@ namespace EcViewModel.DialogsVM
 
             public override void EnableLongTimeNotification()
             {
-                _dispatcher.BeginInvoke(new Action(() => _owner.IsLongTime = true));
+                // The dialog shows no separate notice for long work.
             }
         }
     }

@@ -84,7 +84,7 @@ namespace EcViewControls.TopologyCtrl
         /// </summary>
         public DesignerItem CreateShape(string id, FrameworkElement shape, Point topLeft, Size size, bool hasConnectors)
         {
-            var item = new DesignerItem(id, hasConnectors) { Content = shape, Width = size.Width, Height = size.Height };
+            var item = new DesignerItem(id) { Content = shape, Width = size.Width, Height = size.Height };
             for (int i = 0; i < Connector.Fractions.Length; i++)
             {
                 item.Connectors.Add(new Connector(item, i));

@@ -13,10 +13,9 @@ namespace EcViewControls.TopologyCtrl
         public static readonly DependencyProperty IsSelectedProperty =
             DependencyProperty.Register("IsSelected", typeof(bool), typeof(DesignerItem));
 
-        public DesignerItem(string id, bool hasConnectors)
+        public DesignerItem(string id)
         {
             ID = id;
-            HasConnectors = hasConnectors;
             Connectors = new List<Connector>();
         }
 
@@ -24,11 +23,6 @@ namespace EcViewControls.TopologyCtrl
         /// Identifies the item in a saved layout.
         /// </summary>
         public string ID { get; private set; }
-
-        /// <summary>
-        /// False for shapes whose ports are not drawn (main nodes, references).
-        /// </summary>
-        public bool HasConnectors { get; private set; }
 
         public List<Connector> Connectors { get; private set; }
 

@@ -114,7 +114,8 @@ namespace EcResources
     {
       if (!String.IsNullOrEmpty(fileFilter)) 
       {
-        // an extension filter always begins with "."
+        // an extension filter always begins with "." (after a wildcard such as "*.xml" or "*.*")
+        fileFilter = fileFilter.TrimStart('*');
         if (fileFilter.StartsWith(".")) 
         {
           // remove leading "."
@@ -130,9 +131,8 @@ namespace EcResources
 
       // Language files live in a subfolder named by the numeric id, e.g. id 1033 gives
       // "<install>\Languages\1033". The filter is matched against FileInfo.Extension, which keeps
-      // its leading ".", so a stripped filter such as "xml" only matches when the caller's text
-      // keeps a dot inside it. A null filter returns every file.
-      return ReadDirectory(LanguagePath + languageId, fileFilter != null ? new[] { fileFilter.ToLower() } : null);
+      // its leading ".", so the stripped filter gets it back. A null filter returns every file.
+      return ReadDirectory(LanguagePath + languageId, fileFilter != null ? new[] { "." + fileFilter.ToLower() } : null);
     }
 
 

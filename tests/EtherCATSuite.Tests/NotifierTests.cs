@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 using ECNotifier;
@@ -67,6 +68,37 @@ namespace EtherCATSuite.Tests
       Assert.Equal(30, RegistryHelper.GetIntValue(Constants.REG_KEY_CONTROL, Constants.REG_VAL_CHECK_INTERVAL, Constants.DEFAULT_CHECK_INTERVAL));
       Assert.Equal(30L, RegistryHelper.GetLongValue(Constants.REG_KEY_CONTROL, Constants.REG_VAL_CHECK_INTERVAL, 0L));
       Assert.Equal(Constants.DEFAULT_NOTIFY_INTERVAL, RegistryHelper.GetIntValue(Constants.REG_KEY_CONTROL, Constants.REG_VAL_NOTIFY_INTERVAL, Constants.DEFAULT_NOTIFY_INTERVAL));
+    }
+
+    [Fact]
+    public void UpdateChecker_StartStop_ChecksAtOnceThenStopsThePeriodicCheck()
+    {
+      var checker = new UpdateChecker(Constants.DEFAULT_CHECK_INTERVAL);
+      var logs = new List<string>();
+      var found = new ManualResetEventSlim();
+      checker.LogMessage += (s, e) => { lock (logs) logs.Add(e.LogText); };
+      checker.UpdateAvailable += (s, e) => found.Set();
+
+      checker.Start();
+      Assert.True(found.Wait(5000));
+      checker.Stop();
+
+      lock (logs)
+      {
+        Assert.Equal("Message_UpdateCheckerStarted " + Constants.DEFAULT_CHECK_INTERVAL, logs[0]);
+        Assert.Contains("Message_CheckingUpdates", logs);
+        Assert.Equal("Message_UpdateCheckerStopped", logs[logs.Count - 1]);
+      }
+    }
+
+    [Fact]
+    public void ProcessHelper_FindsRunningProcessesByName()
+    {
+      string self = Process.GetCurrentProcess().ProcessName;
+
+      Assert.True(ProcessHelper.IsProcessRunning(self));
+      Assert.Contains(self, ProcessHelper.GetRunningProcessNames());
+      Assert.False(ProcessHelper.IsProcessRunning(Guid.NewGuid().ToString("N")));
     }
   }
 }

@@ -479,7 +479,7 @@ namespace SeldaLor
                 {
                     result.Add(connection);
                 }
-                else if (!free)
+                else
                 {
                     connection.OutputPorts.AddRange(GetOutputPorts(subTree, occupant.Src));
                     if (connection.OutputPorts.Count > 0)

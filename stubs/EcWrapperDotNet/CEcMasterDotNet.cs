@@ -2,9 +2,10 @@
 // It drives the in-memory bus of EcBus: init, configuration (ENI data or generated from the bus), bus
 // scan, master and slave states, slave information, CoE object dictionaries, ESC registers, EEPROM,
 // the master's own objects and the process image. Services that need a real network, a remote
-// master or the native tools (RAS, mailbox gateway, monitor, DAQ, packet capture replay, AoE, FoE,
-// SoE, EoE, error injection) answer EC_E_NOTSUPPORTED. A live packet capture writes the frames the
-// master exchanges with the in-memory bus to a pcap file.
+// master or the native tools (RAS, mailbox gateway, monitor status, DAQ, AoE, FoE, SoE, EoE, error
+// injection) answer EC_E_NOTSUPPORTED; a monitor (inspector) runs on the bus as the master does. A
+// live packet capture writes the frames the master exchanges with the in-memory bus to a pcap file;
+// the backtrace writes the last of them; a pcap file is replayed frame by frame, one per job cycle.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -66,6 +67,14 @@ namespace EcWrapperDotNet
         private DN_EC_T_PACKETCAPTURE_PARMS m_captureParms;
         private uint m_capturedFrames;
         private byte m_frameIndex;
+        /// <summary>The last frames exchanged with the bus, as pcap records, for the backtrace.</summary>
+        private readonly Queue<byte[]> m_backtrace = new Queue<byte[]>();
+        private const int BacktraceFrames = 1000;
+        /// <summary>The records of the pcap file being replayed; null when none is open.</summary>
+        private List<byte[]> m_replayFrames;
+        private int m_replayNext;
+        private ulong m_replayFileSize;
+        private ulong m_replayBytes;
 
         #region Init and wrapper services
 
@@ -91,9 +100,14 @@ namespace EcWrapperDotNet
             {
                 return ECError.EC_E_INVALIDSTATE;
             }
-            if (pRasParms != null || pMbxGatewayParms != null || pSimulatorParms != null || pMonitorParms != null || pDaqParms != null)
+            if (pRasParms != null || pMbxGatewayParms != null || pSimulatorParms != null || pDaqParms != null)
             {
                 return ECError.EC_E_NOTSUPPORTED;
+            }
+            if (pMonitorParms != null && pMasterParms == null)
+            {
+                // a monitor watches the in-memory bus (or replays a pcap file) as the master would run it
+                pMasterParms = new DN_EC_T_INIT_MASTER_PARMS { dwSignature = s_ATECAT_SIGNATURE, dwBusCycleTimeUsec = pMonitorParms.dwBusCycleTimeUsec, oLinkParms = pMonitorParms.oLinkParms };
             }
             if (pMasterParms != null)
             {
@@ -1363,7 +1377,10 @@ namespace EcWrapperDotNet
             {
                 return ECError.EC_E_INVALIDSIZE;
             }
-            Marshal.Copy(new IntPtr(image.ToInt64() + dwOffset), pbyData, 0, (int)dwSize);
+            if (dwSize > 0)
+            {
+                Marshal.Copy(new IntPtr(image.ToInt64() + dwOffset), pbyData, 0, (int)dwSize);
+            }
             return ECError.EC_E_NOERROR;
         }
 
@@ -1409,9 +1426,14 @@ namespace EcWrapperDotNet
             return CheckMaster();
         }
 
+        /// <summary>While a pcap file is replayed, each call processes its next frame.</summary>
         public ECError ExecJobProcessAllRxFrames(out bool pbAreAllCycFramesProcessed)
         {
             pbAreAllCycFramesProcessed = true;
+            if (m_replayFrames != null && m_replayNext < m_replayFrames.Count)
+            {
+                m_replayBytes += (ulong)m_replayFrames[m_replayNext++].Length;
+            }
             return CheckMaster();
         }
 
@@ -1512,20 +1534,67 @@ namespace EcWrapperDotNet
             return ECError.EC_E_NOTSUPPORTED;
         }
 
+        /// <summary>
+        /// Opens szFileName (a pcap file) for replay: each job cycle (ExecJobProcessAllRxFrames)
+        /// takes its next frame, until all are processed.
+        /// </summary>
         public ECError OpenPacketCapture(DN_EC_T_PACKETCAPTURE_PARMS pParms)
         {
-            return ECError.EC_E_NOTSUPPORTED;
+            ECError result = CheckMaster();
+            if (result != ECError.EC_E_NOERROR)
+            {
+                return result;
+            }
+            if (pParms == null || string.IsNullOrEmpty(pParms.szFileName) || !File.Exists(pParms.szFileName))
+            {
+                return ECError.EC_E_INVALIDPARM;
+            }
+            byte[] data = File.ReadAllBytes(pParms.szFileName);
+            if (data.Length < 24 || BitConverter.ToUInt32(data, 0) != 0xA1B2C3D4u)
+            {
+                return ECError.EC_E_INVALIDPARM;
+            }
+            List<byte[]> frames = new List<byte[]>();
+            for (int offset = 24; offset + 16 <= data.Length;)
+            {
+                int length = (int)Math.Min(BitConverter.ToUInt32(data, offset + 8), (uint)(data.Length - offset - 16));
+                frames.Add(data.Skip(offset).Take(16 + length).ToArray());
+                offset += 16 + length;
+            }
+            m_replayFrames = frames;
+            m_replayNext = 0;
+            m_replayFileSize = (ulong)data.Length;
+            m_replayBytes = 24;
+            return ECError.EC_E_NOERROR;
         }
 
         public ECError ClosePacketCapture()
         {
-            return ECError.EC_E_NOTSUPPORTED;
+            if (m_replayFrames == null)
+            {
+                return ECError.EC_E_INVALIDSTATE;
+            }
+            m_replayFrames = null;
+            return ECError.EC_E_NOERROR;
         }
 
+        /// <summary>Status 1 while frames are left to replay, 3 when all are processed.</summary>
         public ECError GetPacketCaptureInfo(out DN_EC_T_PACKETCAPTURE_INFO pInfo)
         {
             pInfo = null;
-            return ECError.EC_E_NOTSUPPORTED;
+            if (m_replayFrames == null)
+            {
+                return ECError.EC_E_INVALIDSTATE;
+            }
+            pInfo = new DN_EC_T_PACKETCAPTURE_INFO
+            {
+                eStatus = (DN_EC_T_PACKETCAPTURE_STATUS)(m_replayNext < m_replayFrames.Count ? 1 : 3),
+                qwFileSize = m_replayFileSize,
+                qwBytesProcessed = m_replayBytes,
+                qwFrameNumberCur = (ulong)m_replayNext,
+                dwCyclesProcessed = (uint)m_replayNext
+            };
+            return ECError.EC_E_NOERROR;
         }
 
         /// <summary>
@@ -1558,16 +1627,7 @@ namespace EcWrapperDotNet
             }
             m_captureParms = pParms;
             m_capturedFrames = 0;
-            using (BinaryWriter writer = new BinaryWriter(m_capture, Encoding.ASCII, true))
-            {
-                writer.Write(0xA1B2C3D4u);
-                writer.Write((ushort)2);
-                writer.Write((ushort)4);
-                writer.Write(0);
-                writer.Write(0u);
-                writer.Write(65535u);
-                writer.Write(1u);
-            }
+            WritePcapHeader(m_capture);
             m_capture.Flush();
             return ECError.EC_E_NOERROR;
         }
@@ -1584,9 +1644,34 @@ namespace EcWrapperDotNet
             return ECError.EC_E_NOERROR;
         }
 
+        /// <summary>Writes the last frames exchanged with the bus (at most BacktraceFrames) to szFileName as a pcap file.</summary>
         public ECError BacktracePacketCapture(DN_EC_T_PACKETCAPTURE_PARMS pParms)
         {
-            return ECError.EC_E_NOTSUPPORTED;
+            ECError result = CheckMaster();
+            if (result != ECError.EC_E_NOERROR)
+            {
+                return result;
+            }
+            if (pParms == null || string.IsNullOrEmpty(pParms.szFileName))
+            {
+                return ECError.EC_E_INVALIDPARM;
+            }
+            try
+            {
+                using (FileStream file = new FileStream(pParms.szFileName, FileMode.Create, FileAccess.Write))
+                {
+                    WritePcapHeader(file);
+                    foreach (byte[] record in m_backtrace)
+                    {
+                        file.Write(record, 0, record.Length);
+                    }
+                }
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is ArgumentException || ex is NotSupportedException)
+            {
+                return ECError.EC_E_INVALIDPARM;
+            }
+            return ECError.EC_E_NOERROR;
         }
 
         public ECError GetMonitorStatus(out DN_EC_T_MONITOR_STATUS pStatus)
@@ -1791,17 +1876,27 @@ namespace EcWrapperDotNet
             }
         }
 
+        private static void WritePcapHeader(Stream stream)
+        {
+            using (BinaryWriter writer = new BinaryWriter(stream, Encoding.ASCII, true))
+            {
+                writer.Write(0xA1B2C3D4u);
+                writer.Write((ushort)2);
+                writer.Write((ushort)4);
+                writer.Write(0);
+                writer.Write(0u);
+                writer.Write(65535u);
+                writer.Write(1u);
+            }
+        }
+
         /// <summary>
-        /// Writes one frame of a running live capture: the EtherCAT frame (broadcast Ethernet
-        /// header, EtherType 0x88A4) with one datagram as it comes back to the master, with the
-        /// data and working counter the bus gave it.
+        /// Keeps one frame for the backtrace and writes it to a running live capture: the EtherCAT
+        /// frame (broadcast Ethernet header, EtherType 0x88A4) with one datagram as it comes back
+        /// to the master, with the data and working counter the bus gave it.
         /// </summary>
         private void CaptureFrame(byte byCmd, ushort wAdp, ushort wAdo, byte[] pbyData, ushort wWkc)
         {
-            if (m_capture == null)
-            {
-                return;
-            }
             MemoryStream frame = new MemoryStream();
             using (BinaryWriter writer = new BinaryWriter(frame))
             {
@@ -1821,13 +1916,9 @@ namespace EcWrapperDotNet
                 }
             }
             byte[] bytes = frame.ToArray();
-            if ((m_captureParms.dwMaxFrameCnt != 0 && m_capturedFrames >= m_captureParms.dwMaxFrameCnt)
-                || (m_captureParms.dwMaxFileSize != 0 && m_capture.Length + 16 + bytes.Length > m_captureParms.dwMaxFileSize))
-            {
-                return;
-            }
             long ticks = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).Ticks;
-            using (BinaryWriter writer = new BinaryWriter(m_capture, Encoding.ASCII, true))
+            MemoryStream record = new MemoryStream();
+            using (BinaryWriter writer = new BinaryWriter(record))
             {
                 writer.Write((uint)(ticks / TimeSpan.TicksPerSecond));
                 writer.Write((uint)(ticks % TimeSpan.TicksPerSecond / 10));
@@ -1835,6 +1926,19 @@ namespace EcWrapperDotNet
                 writer.Write((uint)bytes.Length);
                 writer.Write(bytes);
             }
+            byte[] recordBytes = record.ToArray();
+            m_backtrace.Enqueue(recordBytes);
+            if (m_backtrace.Count > BacktraceFrames)
+            {
+                m_backtrace.Dequeue();
+            }
+            if (m_capture == null
+                || (m_captureParms.dwMaxFrameCnt != 0 && m_capturedFrames >= m_captureParms.dwMaxFrameCnt)
+                || (m_captureParms.dwMaxFileSize != 0 && m_capture.Length + 16 + bytes.Length > m_captureParms.dwMaxFileSize))
+            {
+                return;
+            }
+            m_capture.Write(recordBytes, 0, recordBytes.Length);
             m_capture.Flush();
             m_capturedFrames++;
         }

@@ -2,9 +2,10 @@
 // Members are the ones the callers name; numbers follow the callers where they compare or cast them,
 // EtherCAT's own codes where a value is defined by the bus (states, CoE data types, list types),
 // and are plain otherwise. Where the callers spell one member two ways, the second name is an alias.
+// Their underlying type is uint, as the snapshot writer (EcCaptureFile) stores wrapper enums.
 namespace EcWrapperDotNet
 {
-    public enum DN_EC_T_STATE
+    public enum DN_EC_T_STATE : uint
     {
         eEcatState_UNKNOWN = 0,
         eEcatState_INIT = 1,
@@ -17,12 +18,12 @@ namespace EcWrapperDotNet
         OP = eEcatState_OP
     }
 
-    public enum DN_NotifyType
+    public enum DN_NotifyType : uint
     {
         Notify = 0
     }
 
-    public enum DN_NotifyCode
+    public enum DN_NotifyCode : uint
     {
         STATECHANGED = 0x1,
         State = STATECHANGED,
@@ -56,15 +57,15 @@ namespace EcWrapperDotNet
         SlaveIdentificationMismatch = 0x30002
     }
 
-    public enum DN_RasNotifyCode
+    public enum DN_RasNotifyCode : uint
     {
     }
 
-    public enum DN_EC_LOG_TYPE
+    public enum DN_EC_LOG_TYPE : uint
     {
     }
 
-    public enum DN_EC_LOG_LEVEL
+    public enum DN_EC_LOG_LEVEL : uint
     {
         eEcLogLevel_Silent,
         eEcLogLevel_Any,
@@ -77,7 +78,7 @@ namespace EcWrapperDotNet
         eEcLogLevel_VerboseCyc
     }
 
-    public enum DN_EC_T_CNF_TYPE
+    public enum DN_EC_T_CNF_TYPE : uint
     {
         eCnfType_Data,
         eCnfType_Datadiag,
@@ -85,7 +86,7 @@ namespace EcWrapperDotNet
     }
 
     /// <summary>CoE SDO information list types.</summary>
-    public enum DN_EC_T_COE_ODLIST_TYPE
+    public enum DN_EC_T_COE_ODLIST_TYPE : uint
     {
         eODListType_Lengths = 0,
         eODListType_ALL = 1,
@@ -93,7 +94,7 @@ namespace EcWrapperDotNet
     }
 
     /// <summary>CoE data type indices.</summary>
-    public enum DN_EC_T_DEFTYPE
+    public enum DN_EC_T_DEFTYPE : uint
     {
         ECT_DEFTYPE_UNKNOWN = 0x0000,
         ECT_DEFTYPE_BOOLEAN = 0x0001,
@@ -148,14 +149,14 @@ namespace EcWrapperDotNet
         ECT_DEFTYPE_ARRAY_OF_UDINT = 0x0263
     }
 
-    public enum DN_EC_T_DCM_MODE
+    public enum DN_EC_T_DCM_MODE : uint
     {
         eDcmMode_Off,
         eDcmMode_BusShift,
         eDcmMode_MasterRefClock
     }
 
-    public enum DN_EC_T_MBXTFER_TYPE
+    public enum DN_EC_T_MBXTFER_TYPE : uint
     {
         COE_DOWNLOAD = 0,
         COE_UPLOAD = 1,
@@ -166,29 +167,29 @@ namespace EcWrapperDotNet
         FOE_DOWNLOAD_REQ = 6
     }
 
-    public enum DN_EC_T_MBXTFER_STATUS
+    public enum DN_EC_T_MBXTFER_STATUS : uint
     {
         TFERSTATUS_PENDING
     }
 
-    public enum DN_EC_T_USER_JOB
+    public enum DN_EC_T_USER_JOB : uint
     {
         eUsrJob_SendAllCycFrames
     }
 
-    public enum DN_EC_T_ETHERNET_TAP_TYPE
+    public enum DN_EC_T_ETHERNET_TAP_TYPE : uint
     {
     }
 
-    public enum DN_EC_T_PACKETCAPTURE_STATUS
+    public enum DN_EC_T_PACKETCAPTURE_STATUS : uint
     {
     }
 
-    public enum DN_ESC_SII_REG
+    public enum DN_ESC_SII_REG : uint
     {
     }
 
-    public enum ELinkType
+    public enum ELinkType : uint
     {
         eLinkType_DEFAULT,
         NDIS,
@@ -205,14 +206,14 @@ namespace EcWrapperDotNet
         eLinkType_TCPSENDER
     }
 
-    public enum ELinkMode
+    public enum ELinkMode : uint
     {
         POLLING,
         ELink_Polling = POLLING
     }
 
     /// <summary>The four ports of an EtherCAT slave controller, in register order.</summary>
-    public enum EEscPort
+    public enum EEscPort : uint
     {
         PORT_A = 0,
         PORT_B = 1,

@@ -687,8 +687,8 @@ namespace SeldaLor
 
         /// <summary>
         /// Creates a disturbed port record for each physical, used port of every slave that has
-        /// read error data. A port is skipped when its counters are unchanged since the last
-        /// acknowledgement.
+        /// read error data and whose cable quality is not good. A port is skipped when its
+        /// counters are unchanged since the last acknowledgement.
         /// </summary>
         private void ConvertDisturbedPortListToNotifications(List<SlaveDiagEntry> aaaList)
         {
@@ -726,7 +726,7 @@ namespace SeldaLor
 
                     // For example, PortName value 13 gives port number 3.
                     ushort portId = (ushort)((int)port.Name - 10);
-                    if (cableQuality[portId] == EcSlave.ECableQuality.ENotUsed)
+                    if (cableQuality[portId] == EcSlave.ECableQuality.ENotUsed || cableQuality[portId] == EcSlave.ECableQuality.EGood)
                     {
                         continue;
                     }

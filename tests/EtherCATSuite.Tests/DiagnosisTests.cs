@@ -1,0 +1,241 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Xml.Linq;
+using EcWrapperDotNet;
+using SeldaLor;
+using Xunit;
+
+namespace EtherCATSuite.Tests
+{
+  /// <summary>
+  /// Online diagnosis jobs through EcDevice as the device view model calls them (rescue scan,
+  /// diagnosis statistic, hardware diagnostics, snapshots, backtrace, replay), on the wrapper
+  /// stand-in's in-memory bus (EcBus) of two slaves.
+  /// </summary>
+  [Collection(TestEnvironment.Name)]
+  public class DiagnosisTests : IDisposable
+  {
+    private readonly EcAppInstance _app;
+    private readonly EcDevice _device;
+
+    public DiagnosisTests()
+    {
+      EcBus.Clear();
+      EcBus.AddSlave("Slave1", TestEnvironment.VendorId, TestEnvironment.ProductCode, TestEnvironment.RevisionNo, 1001);
+      EcBus.AddSlave("Slave2", TestEnvironment.VendorId, TestEnvironment.ProductCode, TestEnvironment.RevisionNo, 1002);
+
+      _app = TestEnvironment.CreateApp();
+      _device = TestEnvironment.AddLocalDevice(_app);
+    }
+
+    public void Dispose()
+    {
+      _device.Disconnect();
+      _app.Dispose();
+      EcBus.Clear();
+    }
+
+    /// <summary>DeviceViewModel.Connect, Scan and Configure: the master in OP on the scanned bus.</summary>
+    private void ConnectScanAndConfigure()
+    {
+      Assert.True(_device.Connect());
+      Assert.True(_device.Scan(true, false));
+      using (var eni = new MemoryStream())
+      {
+        Assert.True(_device.GenerateEni(eni));
+        eni.Position = 0;
+        Assert.True(_device.ConfigureMaster(eni, false));
+      }
+      Assert.True(_device.Scan(false, false));
+      Assert.True(_device.SetMasterState(EcEtherCatState.EOp));
+    }
+
+    /// <summary>Waits up to ten seconds for the master's worker threads to reach the condition.</summary>
+    private static bool WaitFor(Func<bool> condition)
+    {
+      for (int i = 0; i < 100 && !condition(); i++)
+      {
+        System.Threading.Thread.Sleep(100);
+      }
+      return condition();
+    }
+
+    [Fact]
+    public void RescueScan_FindsTheSlavesOnTheBus()
+    {
+      // DeviceViewModel.RescueScanWithProgress
+      Assert.True(_device.Connect());
+      _device.EnableRescueScan = true;
+      Assert.True(_device.Scan(true, false, true, null, false));
+      _device.EnableRescueScan = false;
+
+      Assert.Equal(EcBus.Slaves.Select(s => (uint)s.StationAddress), _device.Slaves.Select(s => s.Address));
+    }
+
+    [Fact]
+    public void DiagStatistic_NoReportWhileDisconnected_ExportWritesTheReportInfo()
+    {
+      // DiagStatisticDialogViewModel.Show shows nothing for a device that is not connected
+      Assert.Null(_device.DiagStatistic.Generate());
+
+      // DiagStatisticDialogViewModel.Export of the connected device: the report with the info of
+      // ReportInfoDialogViewModel
+      ConnectScanAndConfigure();
+      var report = new EcDeviceDiagStatistic.Report { CreationDate = DateTime.Now, Statistics = new EcDeviceDiagStatistic.Statistic[0] };
+      var info = new EcDeviceDiagStatistic.ReportInfo { UserName = "Tester", CompanyName = "Company", Location = "Lab" };
+      EcDeviceDiagStatistic.Report withInfo = EcDeviceDiagStatistic.AddInfoToReport(report, info);
+      string file = TestEnvironment.TempFile("statistic.html");
+      Assert.True(new EcExportHtml().ExportDiagStatistic(_device, withInfo, file));
+      string html = File.ReadAllText(file);
+      Assert.Contains("Tester", html);
+      Assert.Contains("Company", html);
+      Assert.Contains("Lab", html);
+    }
+
+    [Fact]
+    public void HardwareDiagnostics_GiveThePortStateOfEverySlaveOnlyWhenEnabled()
+    {
+      // the program's start switches the device diagnosis on (ViewModelSettings)
+      EcDefaultSettings.EnableDeviceDiagDiagnostic = true;
+      // DeviceViewModel.Configure with its PreOp configuration of the slaves found and the read-back scan
+      Assert.True(_device.Connect());
+      Assert.True(_device.Scan(true, false));
+      Assert.True(_device.ConfigureMaster(true));
+      Assert.True(_device.Scan(false, true));
+      EcDeviceDiagDiagnostic diag = _device.DiagDiagnostic;
+      Func<uint[]> hardwareStates = () => diag.CurResult.Slaves.Select(s => s.HardwareError.Code).ToArray();
+
+      // each cyclic notification of the scanned master updates it (EcDevice.Master_GenericNotificationEvent);
+      // the local master supports hardware diagnostics but starts without them: no hardware state
+      Assert.True(diag.IsHardwareDiagnosticSupported);
+      Assert.False(diag.EnableHardwareDiagnostic);
+      diag.Update();
+      Assert.Equal(new uint[] { 1001, 1002 }, diag.CurResult.Slaves.Select(s => s.Address));
+      Assert.Equal(new[] { 0u, 0u }, hardwareStates());
+
+      // DeviceViewModel.EnableHardwareDiagnostics toggles it: once the master's slower timer has read
+      // the slaves' error counters, both slaves show their port state
+      diag.EnableHardwareDiagnostic = !diag.EnableHardwareDiagnostic;
+      uint noError = (uint)EcDeviceDiagDiagnostic.EErrorType.EInfNoError;
+      Assert.True(WaitFor(() =>
+      {
+        diag.Update();
+        return hardwareStates().SequenceEqual(new[] { noError, noError });
+      }));
+    }
+
+    [Fact]
+    public void SaveSnapshot_WritesTheCaptureFileOfTheConnectedDevice()
+    {
+      // DeviceViewModel.SaveSnapshot: nothing is written for a device that is not connected
+      string file = TestEnvironment.TempFile("capture.ecc");
+      var settings = new EcCaptureFile.CollectSettings();
+      Assert.False(_device.SaveSnapshot(file, settings, true));
+      Assert.False(File.Exists(file));
+
+      ConnectScanAndConfigure();
+      Assert.True(_device.SaveSnapshot(file, settings, true));
+
+      // a compressed file of the capture file's serializer with the one snapshot and its settings
+      using (var gzip = new GZipStream(File.OpenRead(file), CompressionMode.Decompress))
+      {
+        XDocument doc = XDocument.Load(gzip);
+        XElement snapshot = doc.Root.Element("Snapshots").Elements("Snapshot").Single();
+        Assert.Equal(settings.EscRegisterSize.ToString(), (string)snapshot.Element("CollectSettings").Element("EscRegisterSize"));
+        Assert.NotEmpty(snapshot.Element("Functions").Elements());
+      }
+    }
+
+    [Fact]
+    public void SaveBacktrace_WritesTheLastFramesOfTheBusAsPcapFile()
+    {
+      // the inspector plug-in's mode (PluginManager UseEcInspectorMode) shows the backtrace
+      EcEniEngine.EcEniEngineDefaults.ActivateInspectorHandling = true;
+      try
+      {
+        Assert.True(_device.Connect());
+        Assert.True(_device.Scan(true, false));
+        // MainDialogViewModel.Pause stops the job task; then CanSaveBacktrace holds
+        _device.ToggleJobTask(true, 1.0);
+        Assert.True(_device.IsJobTaskStopped());
+
+        // MainDialogViewModel.SaveBacktrace -> DeviceViewModel.SaveBacktrace
+        string file = TestEnvironment.TempFile("backtrace.pcap");
+        Assert.True(_device.SaveBacktrace(file));
+
+        byte[] data = File.ReadAllBytes(file);
+        Assert.Equal(0xA1B2C3D4u, BitConverter.ToUInt32(data, 0));
+        // the first record holds an EtherCAT frame (EtherType 0x88A4)
+        Assert.True(data.Length > 24 + 16 + 14);
+        Assert.Equal(new byte[] { 0x88, 0xA4 }, data.Skip(24 + 16 + 12).Take(2));
+      }
+      finally
+      {
+        EcEniEngine.EcEniEngineDefaults.ActivateInspectorHandling = false;
+      }
+    }
+
+    [Fact]
+    public void ReplayControl_StepsAndRunsThroughARecordedPcapFile()
+    {
+      // a pcap file recorded from the bus (DeviceViewModel.SavePcap/StopPcap) and the ENI of the
+      // project as local ENI file
+      string pcapFile = TestEnvironment.TempFile("replay.pcap");
+      string eniFile = TestEnvironment.TempFile("local.xml");
+      Assert.True(_device.Connect());
+      Assert.True(_device.SavePcap(pcapFile, false, true, 0, 0));
+      Assert.True(_device.Scan(true, false));
+      Assert.True(_device.StopPcap());
+      using (FileStream eni = File.Create(eniFile))
+      {
+        Assert.True(_device.GenerateEni(eni));
+      }
+      _device.Disconnect();
+      byte[] pcap = File.ReadAllBytes(pcapFile);
+      uint frames = 0;
+      for (int offset = 24; offset < pcap.Length; offset += 16 + (int)BitConverter.ToUInt32(pcap, offset + 8))
+      {
+        frames++;
+      }
+      Assert.True(frames > 2);
+
+      // the inspector plug-in's mode (PluginManager UseEcInspectorMode) with the pcap file mode
+      // of CfgMasterGeneralViewModel
+      EcEniEngine.EcEniEngineDefaults.ActivateInspectorHandling = true;
+      try
+      {
+        _device.SettingsData.Settings.Mode = EcDeviceCfgSettings.MasterMode.EPcapFile;
+        _device.SettingsData.Settings.PcapFile = pcapFile;
+        _device.SettingsData.Settings.LocalEniFile = eniFile;
+        _device.SettingsData.Write(_device.SettingsData.Settings);
+
+        // DeviceViewModel.Connect and Configure (ConfigureMasterWithLocalEniFile, read-back scan):
+        // the replay stops after the first frame
+        Assert.True(_device.Connect());
+        using (FileStream eni = File.OpenRead(eniFile))
+        {
+          Assert.True(_device.ConfigureMaster(eni, false));
+        }
+        Assert.True(_device.Scan(false, true));
+        Assert.True(WaitFor(() => _device.GetCyclesProcessed() == 1));
+        Assert.True(_device.IsJobTaskStopped());
+
+        // MainDialogViewModel.RunPcapCycles: one step further
+        _device.RunPcapCycles(1);
+        Assert.True(WaitFor(() => _device.GetCyclesProcessed() == 2));
+        Assert.True(_device.GetPercentPcap() < 100);
+
+        // MainDialogViewModel.RunAutomatic: runs to the end of the file, where the job stops
+        _device.ToggleJobTask(false, 1.0);
+        Assert.True(WaitFor(() => _device.GetPercentPcap() == 100 && _device.IsJobTaskStopped()));
+        Assert.Equal(frames, _device.GetCyclesProcessed());
+      }
+      finally
+      {
+        EcEniEngine.EcEniEngineDefaults.ActivateInspectorHandling = false;
+      }
+    }
+  }
+}

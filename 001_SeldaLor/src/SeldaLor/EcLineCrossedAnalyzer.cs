@@ -89,9 +89,7 @@ namespace SeldaLor
                 {
                     return string.Format("{0}", slaveType);
                 }
-                // string.Format does not expand the %08X markers, so they appear literally in the
-                // result.
-                return string.Format("Unknown (%08X-%08X)", vendorId, productCode);
+                return string.Format("Unknown ({0:X8}-{1:X8})", vendorId, productCode);
             }
         }
     }

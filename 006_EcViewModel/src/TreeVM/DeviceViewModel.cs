@@ -828,7 +828,7 @@ namespace EcViewModel.TreeVM
             // user is asked if updating fails.
             bool updateConfigChecksum = true;
             bool askIfUpdateChecksumFails = false;
-            if (CurrentMode == EcDeviceCfgSettings.MasterMode.ESimulator)
+            if (CurrentMode == EcDeviceCfgSettings.MasterMode.ERemote)
             {
                 if (Device.GetConfigCheckSum() != 0)
                 {
@@ -897,7 +897,7 @@ namespace EcViewModel.TreeVM
                 generateConnectedString = true;
             }
 
-            if (CurrentMode == EcDeviceCfgSettings.MasterMode.ESimulator &&
+            if (CurrentMode == EcDeviceCfgSettings.MasterMode.ERemote &&
                 IsMasterVersionSmaller("03.01.03.01"))
             {
                 if (generateConnectedString)
@@ -939,7 +939,7 @@ namespace EcViewModel.TreeVM
 
             bool updateConfigChecksum = true;
             bool askIfUpdateChecksumFails = false;
-            if (CurrentMode == EcDeviceCfgSettings.MasterMode.ESimulator)
+            if (CurrentMode == EcDeviceCfgSettings.MasterMode.ERemote)
             {
                 if (Device.GetConfigCheckSum() != 0)
                 {
@@ -1463,7 +1463,7 @@ namespace EcViewModel.TreeVM
                 // would read from the end.
                 ms.Position = 0;
                 // Only expert mode passes true, matching the remote master case.
-                return Device.ConfigureMaster(ms, CurrentMode == EcDeviceCfgSettings.MasterMode.ESimulator)
+                return Device.ConfigureMaster(ms, CurrentMode == EcDeviceCfgSettings.MasterMode.ERemote)
                            ? EConfigureMasterError.ESuccess
                            : EConfigureMasterError.EFailed;
             }
@@ -2308,7 +2308,7 @@ namespace EcViewModel.TreeVM
             // The link is stored on this device as the new unit's id. The new unit is put into
             // expert mode only after it is added to the configuration.
             Device.LinkedSimulatorUnit = nextDevice.UniqueDeviceId;
-            nextDevice.SettingsData.Settings.Mode = EcDeviceCfgSettings.MasterMode.ESimulator;
+            nextDevice.SettingsData.Settings.Mode = EcDeviceCfgSettings.MasterMode.ERemote;
 
             MainDialogVm.UpdateTreeView();
             MainDialogVm.SelectedTreeNode = MainDialogVm.TreeViewModelCollection[0];
@@ -2610,7 +2610,7 @@ namespace EcViewModel.TreeVM
             if (ViewModelSettings.CaptureFileSettings.AddIpAddressToFileName)
             {
                 EcDevice dev = Device;
-                if (dev.SettingsData.Settings.Mode == EcDeviceCfgSettings.MasterMode.ESimulator)
+                if (dev.SettingsData.Settings.Mode == EcDeviceCfgSettings.MasterMode.ERemote)
                     ViewModelSettings.CaptureFileSettings.IpAddress = dev.Emi.RemoteSystemGrp["IPAddress"].Value;
                 else
                     ViewModelSettings.CaptureFileSettings.IpAddress = "(local)";
@@ -3468,7 +3468,7 @@ namespace EcViewModel.TreeVM
                 }
             }
 
-            if (CurrentMode == EcDeviceCfgSettings.MasterMode.ESimulator)
+            if (CurrentMode == EcDeviceCfgSettings.MasterMode.ERemote)
             {
                 // Expert-mode masters that already hold a checksum, that are too old, or that have
                 // no slaves in the project are not reconfigured. The state already on the master

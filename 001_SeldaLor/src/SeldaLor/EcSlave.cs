@@ -1901,7 +1901,7 @@ namespace SeldaLor
         public bool SetSlaveStateByAddress(EcEtherCatState state)
         {
             if (Device.GetMasterUnit() != null)
-                return Device.GetMasterUnit().ChangeState((ushort)Address, state);
+                return Device.GetMasterUnit().SetSlaveState((ushort)Address, state);
             return false;
         }
 

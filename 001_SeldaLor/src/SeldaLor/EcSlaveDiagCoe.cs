@@ -66,7 +66,7 @@ namespace SeldaLor
             }
 
             uint length = (bitSize + 7) / 8;
-            return m_device.GetMasterUnit().TryReadMailbox(m_address, (ushort)index, (byte)subIndex, length == 0 ? 1 : length, true, out data);
+            return m_device.GetMasterUnit().TryReadMailbox(m_address, (ushort)index, (byte)subIndex, length == 0 ? 1 : length, completeAccess, out data);
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace SeldaLor
                 return false;
             }
 
-            return m_device.GetMasterUnit().WriteMailbox(m_address, (ushort)index, (byte)subIndex, true, data);
+            return m_device.GetMasterUnit().WriteMailbox(m_address, (ushort)index, (byte)subIndex, completeAccess, data);
         }
 
         /// <summary>

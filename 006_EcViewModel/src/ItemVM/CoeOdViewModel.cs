@@ -131,15 +131,10 @@ namespace EcViewModel.ItemVM
             return Slave != null ? EcSlaveDiagCoe.Create(Slave) : EcSlaveDiagCoe.CreateForDevice(_deviceVm.Device);
         }
 
-        private uint SelectedByteSize
-        {
-            get { return (SelectedSubEntry.BitSize + 7) / 8; }
-        }
-
         private void Read()
         {
             byte[] data;
-            if (CreateDiagCoe().Read(SelectedSubEntry.Parent.Index, SelectedSubEntry.SubIndex, SelectedByteSize, false, out data))
+            if (CreateDiagCoe().Read(SelectedSubEntry.Parent.Index, SelectedSubEntry.SubIndex, SelectedSubEntry.BitSize, false, out data))
                 OnlineValue = SelectedSubEntry.ValueToString(SelectedSubEntry.ByteArrayStringToValue(EcTypeConverter.ConvertByteArrayToString(data)));
             else
                 _deviceVm.ShowMasterError(3671);
@@ -150,7 +145,7 @@ namespace EcViewModel.ItemVM
             byte[] data = EcTypeConverter.ConvertStringToByteArray(SelectedSubEntry.ValueToByteArrayString(OnlineValue));
             if (data == null)
                 return;
-            if (!CreateDiagCoe().Write(SelectedSubEntry.Parent.Index, SelectedSubEntry.SubIndex, SelectedByteSize, false, data))
+            if (!CreateDiagCoe().Write(SelectedSubEntry.Parent.Index, SelectedSubEntry.SubIndex, SelectedSubEntry.BitSize, false, data))
                 _deviceVm.ShowMasterError(3670);
         }
 

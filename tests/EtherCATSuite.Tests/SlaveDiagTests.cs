@@ -10,8 +10,8 @@ namespace EtherCATSuite.Tests
 {
   /// <summary>
   /// Slave diagnosis screens through the core objects their view models create (EcSlaveDiagCoe,
-  /// EcSlaveDiagEeprom, EcSlave state), on the wrapper stand-in's in-memory bus (EcBus) of two
-  /// slaves; the first has a CoE object dictionary.
+  /// EcSlaveDiagEeprom, EcSlaveDiagEscReg, EcSlave state), on the wrapper stand-in's in-memory bus
+  /// (EcBus) of two slaves; the first has a CoE object dictionary.
   /// </summary>
   [Collection(TestEnvironment.Name)]
   public class SlaveDiagTests : IDisposable
@@ -68,6 +68,12 @@ namespace EtherCATSuite.Tests
       Assert.True(_device.Scan(false, true));
       Assert.True(_device.SetMasterState(EcEtherCatState.EOp));
       return _device.Slaves.First(s => s.Address == _busSlave.StationAddress);
+    }
+
+    /// <summary>The screens' text of raw bytes (the type names they are given are hidden names).</summary>
+    private static string Bytes(params byte[] data)
+    {
+      return EcEniEngine.EcTypeConverter.ConvertByteArrayToString(data);
     }
 
     /// <summary>Waits up to ten seconds for the master's worker threads to reach the condition.</summary>
@@ -134,6 +140,43 @@ namespace EtherCATSuite.Tests
       byte[] read;
       Assert.True(EcSlaveDiagEeprom.Create(slave).ReadCompleteEeprom(0x10, 32, out read, 10000));
       Assert.Equal(image.Skip(0x20).Take(32), read);
+    }
+
+    [Fact]
+    public void EscRegisterRead_ShowsTheCatalogRegistersWithTheSlavesValues()
+    {
+      EcSlave slave = ConnectAndConfigure();
+
+      // DiagSlaveEscRegViewModel.Read: the first 4 KiB of registers, compact (catalog registers only)
+      EcSlaveDiagEscReg escReg = EcSlaveDiagEscReg.Create(slave);
+      Assert.True(escReg.Read(0, 0x1000, true));
+      EcSlaveDiagEscReg.Entry address = escReg.Entries.Single(e => e.ByteOffset == 0x0010);
+      Assert.Equal(16u, address.BitLength);
+      Assert.Equal(Bytes(BitConverter.GetBytes(_busSlave.StationAddress)), address.Value);
+
+      // the port descriptor keeps its own name and shows its four bit fields under theirs, and the
+      // register after it leaves them so
+      EcSlaveDiagEscReg.Entry ports = escReg.Entries.Single(e => e.ByteOffset == 0x0007);
+      Assert.Equal(Bytes(_busSlave.PortDescriptor), ports.Value);
+      Assert.Equal("Port Descriptor", ports.Name);
+      Assert.Equal(new[] { "Port 0", "Port 1", "Port 2", "Port 3" }, ports.SubEntries.Select(b => b.Name));
+    }
+
+    [Fact]
+    public void DecodedEepromRead_ShowsTheIdentityWordsOfTheSlave()
+    {
+      EcSlave slave = ConnectAndConfigure();
+
+      // DiagSlaveEepromViewModel.Read: the entries at their word offsets
+      EcSlaveDiagEeprom eeprom = EcSlaveDiagEeprom.Create(slave);
+      Assert.True(eeprom.Read());
+      EcSlaveDiagEeprom.Entry vendor = eeprom.Entries.Single(e => e.Offset == 0x0008);
+      Assert.Equal(32u, vendor.Length);
+      Assert.Equal(Bytes(BitConverter.GetBytes(TestEnvironment.VendorId)), vendor.Value);
+      Assert.Equal(Bytes(BitConverter.GetBytes(TestEnvironment.ProductCode)), eeprom.Entries.Single(e => e.Offset == 0x000A).Value);
+
+      // DiagSlaveEepromHexViewModel.Read shows the same read's bytes
+      Assert.Equal(BitConverter.GetBytes(TestEnvironment.VendorId), eeprom.Data.Skip(0x10).Take(4));
     }
 
     [Fact]

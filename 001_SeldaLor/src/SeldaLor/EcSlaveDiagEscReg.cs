@@ -117,6 +117,7 @@ namespace SeldaLor
                                 {
                                     currentObject = new CatalogRegister();
                                     currentObject.SubRegisters = new List<CatalogSubRegister>();
+                                    currentBit = null;
                                     escObjects.Add(currentObject);
                                 }
                                 else if (reader.Name.Equals("bit"))
@@ -160,13 +161,12 @@ namespace SeldaLor
                             }
                             else if (reader.NodeType == XmlNodeType.Text)
                             {
-                                // Text is offered to both the current register and the current
-                                // bit, and each switch ignores names it does not know. "name" and
-                                // "comment" therefore land in both while a bit is open, so a bit's
-                                // name also overwrites its register's name.
+                                // Text goes to the current bit while one is open in the current
+                                // register, else to the register; each switch ignores names it
+                                // does not know.
                                 if (currentNode != null)
                                 {
-                                    if (currentObject != null)
+                                    if (currentObject != null && currentBit == null)
                                     {
                                         UpdateEscObject(currentNode, reader.Value, currentObject);
                                     }

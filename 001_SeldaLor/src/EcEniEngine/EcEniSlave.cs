@@ -1753,7 +1753,7 @@ namespace EcEniEngine
 				// different root makes the selection null.
 				navigator = navigator.SelectSingleNode("/" + Localization.Messages.HR());
 				EsiContext esiContext = new EsiContext();
-				esiContext.ReadMode = EsiContext.XmlReadMode.Slave;
+				esiContext.ReadMode = EsiContext.XmlReadMode.Reference;
 				// The version and read mode match what WriteSlave produces for a single device.
 				esiContext.Stamp = "";
 				esiContext.Version = new System.Version(2, 0);

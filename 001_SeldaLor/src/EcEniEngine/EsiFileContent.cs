@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
@@ -45,10 +46,39 @@ namespace EcEniEngine
             {
                 if (idx++ == DeviceIdx)
                 {
-                    return new Category2 { Navigator = devices.Current.Clone() };
+                    var category = new Category2 { Navigator = devices.Current.Clone() };
+                    // The module file a modular device names is linked as its module entry (as
+                    // App.Engine.EsiCache.LinkFilesWithCache links it): its modules are read from it.
+                    XPathNavigator moduleFile = category.Navigator.SelectSingleNode(Localization.Messages.ExtensionNodeXPath() + "/" + Localization.Messages.ModuleFileXPath());
+                    if (moduleFile != null)
+                    {
+                        string symbol = Topology.EniFileWriter.RemoveWhitespace(moduleFile.Value);
+                        category.ModuleFiles.Add(new EsiEntry { Symbol = symbol, Navigator = ReadModuleSection(symbol) });
+                    }
+                    return category;
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// The module section of a module file beside this file; null when it cannot be read.
+        /// </summary>
+        private XPathNavigator ReadModuleSection(string symbol)
+        {
+            Stream stream = EcEniFile.GlobalIoManager.GetReadRelativeFileStream(symbol, FileName);
+            if (stream == null)
+            {
+                return null;
+            }
+            try
+            {
+                return new XPathDocument(stream).CreateNavigator().SelectSingleNode("//" + Localization.Messages.ModuleSectionName());
+            }
+            finally
+            {
+                EcEniFile.GlobalIoManager.ReleaseStream(stream);
+            }
         }
 
         public List<EsiFileReference> GetModuleReferences()

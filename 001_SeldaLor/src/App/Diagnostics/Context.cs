@@ -392,6 +392,7 @@ namespace App.Diagnostics
         public EniPart()
         {
             this.InitCommands = new List<SyncMgrConfig>();
+            this.Data = new byte[0];
         }
 
         public int AutoIncAddress { get; set; }

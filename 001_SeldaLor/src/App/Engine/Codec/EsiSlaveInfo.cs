@@ -1083,6 +1083,19 @@ namespace App.Engine.Codec
             // entries and added to the cache.
             if (context.ReadMode == EsiContext.XmlReadMode.Reference)
             {
+                // The lists written with the slave (WriteTo) fill the cache where it lacks them,
+                // so a slave read into another project keeps its modules.
+                XPathNodeIterator written = nav.Select(Messages.SlotListElement());
+                while (written.MoveNext())
+                {
+                    string name = written.Current.GetAttribute(Messages.Cb(), string.Empty);
+                    if (!cache.Lists.ContainsKey(name))
+                    {
+                        SlotDefinitionList list = new SlotDefinitionList(name);
+                        list.Load(context, written.Current);
+                        cache.Lists.Add(name, list);
+                    }
+                }
                 XPathNodeIterator references = nav.Select(Messages.ElemDependency());
                 while (references.MoveNext())
                 {
@@ -1187,10 +1200,12 @@ namespace App.Engine.Codec
                 Filters.WriteXml(writer);
             if (Metadata != null)
                 Metadata.WriteXml(writer);
-            // Only the names of the dependency lists are written. Reading them back requires
-            // Reference mode and the cache written alongside.
+            // The names of the dependency lists are written, then the lists. Reading them back
+            // requires Reference mode, which takes the lists into the cache the names refer to.
             foreach (SlotDefinitionList list in Output)
                 writer.WriteElementString(Messages.ElemDependency(), list.Name);
+            foreach (SlotDefinitionList list in Output)
+                list.WriteXml(writer);
             if (Document != null)
                 Document.CreateNavigator().WriteSubtree(writer);
             if (VendorSpecific != null)

@@ -159,7 +159,7 @@ namespace App.Engine.Codec {
 			return section;
 		}
 		public void WriteXml(XmlWriter xmlWriter) {
-			xmlWriter.WriteStartElement(Messages.SectionElement());
+			xmlWriter.WriteStartElement(Messages.XPathFilters());
 			EniFileWriter.WriteAttribute(xmlWriter, Messages.MinimumAttribute(), Minimum);
 			EniFileWriter.WriteAttribute(xmlWriter, Messages.MaximumAttribute(), Maximum);
 			// The backing fields are written, not the properties, so defaults that were never set

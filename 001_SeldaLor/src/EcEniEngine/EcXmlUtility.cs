@@ -265,11 +265,11 @@ namespace EcEniEngine
         /// <summary>
         /// Writes the attribute only when the value is set.
         /// </summary>
-        public static void WriteOptionalBoolAttr(XmlWriter writer, string name, bool? value)
+        public static void WriteOptionalBoolAttr(XmlWriter writer, string name, bool? value, string ns = null)
         {
             if (value.HasValue)
             {
-                writer.WriteAttributeString(name, value.Value ? "true" : "false");
+                writer.WriteAttributeString(name, ns, value.Value ? "true" : "false");
             }
         }
 

@@ -416,27 +416,27 @@ namespace Topology
         /// <summary>
         /// Writes the attribute only when the value is set.
         /// </summary>
-        public static void A(XmlWriter writer, string name, bool? value)
+        public static void A(XmlWriter writer, string name, bool? value, string ns = null)
         {
-            EcXmlUtility.WriteOptionalBoolAttr(writer, name, value);
+            EcXmlUtility.WriteOptionalBoolAttr(writer, name, value, ns);
         }
 
         /// <summary>
         /// Writes the attribute only when the value is set, as "#x" hex.
         /// </summary>
-        public static void A(XmlWriter writer, string name, uint? value)
+        public static void A(XmlWriter writer, string name, uint? value, string ns = null)
         {
             if (value.HasValue)
             {
-                writer.WriteAttributeString(name, EcXmlUtility.ToHexDec(value.Value));
+                writer.WriteAttributeString(name, ns, EcXmlUtility.ToHexDec(value.Value));
             }
         }
 
-        public static void A(XmlWriter writer, string name, int? value)
+        public static void A(XmlWriter writer, string name, int? value, string ns = null)
         {
             if (value.HasValue)
             {
-                writer.WriteAttributeString(name, value.Value.ToString(CultureInfo.InvariantCulture));
+                writer.WriteAttributeString(name, ns, value.Value.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -451,11 +451,11 @@ namespace Topology
         /// <summary>
         /// Writes the attribute only when the value is set, in decimal.
         /// </summary>
-        public static void a(XmlWriter writer, string name, uint? value)
+        public static void a(XmlWriter writer, string name, uint? value, string ns = null)
         {
             if (value.HasValue)
             {
-                writer.WriteAttributeString(name, value.Value.ToString(CultureInfo.InvariantCulture));
+                writer.WriteAttributeString(name, ns, value.Value.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -469,9 +469,9 @@ namespace Topology
             EcXmlUtility.WriteOptionalBoolAttr(writer, name, value);
         }
 
-        public static void WriteAttribute(XmlWriter writer, string name, bool? value)
+        public static void WriteAttribute(XmlWriter writer, string name, bool? value, string ns = null)
         {
-            EcXmlUtility.WriteOptionalBoolAttr(writer, name, value);
+            EcXmlUtility.WriteOptionalBoolAttr(writer, name, value, ns);
         }
 
         public static void WriteAttribute(XmlWriter writer, string name, string value)
@@ -479,22 +479,22 @@ namespace Topology
             A(writer, name, value);
         }
 
-        public static void WriteAttribute(XmlWriter writer, string name, uint? value)
+        public static void WriteAttribute(XmlWriter writer, string name, uint? value, string ns = null)
         {
-            A(writer, name, value);
+            A(writer, name, value, ns);
         }
 
         /// <summary>
         /// Writes the attribute in decimal, only when the value is set.
         /// </summary>
-        public static void WriteAttribute(XmlWriter writer, string name, int? value)
+        public static void WriteAttribute(XmlWriter writer, string name, int? value, string ns = null)
         {
-            A(writer, name, value);
+            A(writer, name, value, ns);
         }
 
-        public static void WriteOptionalAttribute(XmlWriter writer, string name, bool? value)
+        public static void WriteOptionalAttribute(XmlWriter writer, string name, bool? value, string ns = null)
         {
-            EcXmlUtility.WriteOptionalBoolAttr(writer, name, value);
+            EcXmlUtility.WriteOptionalBoolAttr(writer, name, value, ns);
         }
 
         public static void WriteAttributeValue(XmlWriter writer, string name, bool? value)

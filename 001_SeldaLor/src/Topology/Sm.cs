@@ -243,16 +243,16 @@ namespace Topology
 		internal void WriteXml(XmlWriter document)
 		{
 			document.WriteStartElement(Localization.Messages.mu());
-			EniFileWriter.A(document, Localization.Messages.nH(), this.PhysicalStartAddress);
-			EniFileWriter.A(document, Localization.Messages.nh(), this.LogicalStartAddress);
-			EniFileWriter.A(document, Localization.Messages.nI(), Length);
-			EniFileWriter.A(document, Localization.Messages.ni(), new uint?(this.Size));
-			EniFileWriter.a(document, Localization.Messages.nJ(), new uint?(this.ControlRegister));
+			EniFileWriter.A(document, Localization.Messages.nH(), this.PhysicalStartAddress, Localization.Messages.N());
+			EniFileWriter.A(document, Localization.Messages.nh(), this.LogicalStartAddress, Localization.Messages.N());
+			EniFileWriter.A(document, Localization.Messages.nI(), Length, Localization.Messages.N());
+			EniFileWriter.A(document, Localization.Messages.ni(), new uint?(this.Size), Localization.Messages.N());
+			EniFileWriter.a(document, Localization.Messages.nJ(), new uint?(this.ControlRegister), Localization.Messages.N());
 			// Enable is written only when it is known. Size, ControlRegister and IsDefault are
 			// always written, even when they were absent on read.
-			if(this.IsEnabled.HasValue)document.WriteAttributeString(Localization.Messages.cw(), this.IsEnabled.Value ? Localization.Messages.T() : Localization.Messages.S());
-			EniFileWriter.A(document, Localization.Messages.mX(), this.IsFixed);
-			EniFileWriter.A(document, Localization.Messages.tO(), new bool?(this.IsDefault));
+			if(this.IsEnabled.HasValue)document.WriteAttributeString(Localization.Messages.cw(), Localization.Messages.N(), this.IsEnabled.Value ? Localization.Messages.T() : Localization.Messages.S());
+			EniFileWriter.A(document, Localization.Messages.mX(), this.IsFixed, Localization.Messages.N());
+			EniFileWriter.A(document, Localization.Messages.tO(), new bool?(this.IsDefault), Localization.Messages.N());
 			// Any usage without a case below is written as the Source0 text, which reads back as
 			// Source0.
 			string smType=Localization.Messages.jY();

@@ -165,8 +165,8 @@ namespace App.Diagnostics
         private const string StorageAreaElement = "StorageArea";
 
         /// <summary>
-        /// Writes the vendor file entry, the device description and the configuration; with
-        /// withSignature the icon goes into the description too.
+        /// Writes the vendor file entry, the device description and the configuration (with the
+        /// configured process variables); with withSignature the icon goes into the description too.
         /// </summary>
         public void Serialize(XmlWriter writer, bool withSignature)
         {
@@ -182,6 +182,8 @@ namespace App.Diagnostics
             }
 
             this.Placements.SavePlacements(writer);
+            ProcessVariable.WriteAll(writer, this.Configuration.RxPdos);
+            ProcessVariable.WriteAll(writer, this.Configuration.TxPdos);
             writer.WriteEndElement();
         }
 
@@ -224,6 +226,8 @@ namespace App.Diagnostics
                     }
                 }
 
+                context.Configuration.RxPdos.AddRange(ProcessVariable.ReadAll(esiContext, Region.Second, configurationNode.Select(Messages.LI())));
+                context.Configuration.TxPdos.AddRange(ProcessVariable.ReadAll(esiContext, Region.First, configurationNode.Select(Messages.Li())));
                 XPathNavigator placementsNode = configurationNode.SelectSingleNode(Messages.PlacementsElement());
                 if (placementsNode != null)
                 {

@@ -647,7 +647,8 @@ namespace App.Diagnostics
 
             this.MergeCopyInfos();
 
-            Finalizer.CreateRequirements(alignment);
+            // The requirements are the ones BitAlignment.Create made, whose groups the layout
+            // gave their slots; creating them again here would drop those slots.
             Finalizer.AccumulateCommandLengths(alignment);
             Finalizer.ApplyLimits(alignment);
 

@@ -1043,18 +1043,18 @@ namespace App.Engine.Codec
             XPathNodeIterator sections = nav.Select(Messages.XPathSections());
             Sections = SectionRule.ReadAll(context, sections, this);
 
-            XPathNodeIterator groups = nav.Select(Messages.XPathGroups());
+            XPathNodeIterator groups = nav.Select(Messages.mu());
             Groups = IndexAllocator.ParseSettings(context, groups);
 
             XPathNodeIterator templates = nav.Select(Messages.XPathTemplates());
             Templates = PdoEntry2.ParseEntries(context, templates, this);
 
-            XPathNodeIterator shapes = nav.Select(Messages.XPathShapes());
+            XPathNodeIterator shapes = nav.Select(Messages.LI());
             Shapes = ProcessVariable.ReadAll(context, Region.Second, shapes);
-            XPathNodeIterator markers = nav.Select(Messages.XPathMarkers());
+            XPathNodeIterator markers = nav.Select(Messages.Li());
             Markers = ProcessVariable.ReadAll(context, Region.First, markers);
 
-            XPathNavigator header = nav.SelectSingleNode(Messages.XPathHeader());
+            XPathNavigator header = nav.SelectSingleNode(Messages.HeaderElement());
             Header = HeaderInfo.Read(context, header);
             if (Header != null)
             {

@@ -593,25 +593,25 @@ namespace App.Engine.Codec
             writer.WriteStartElement(elementName);
             // IsEnabled and IsFixed are always written. RequiredFlag and ProhibitedFlag go through
             // WriteOptionalAttribute, matching their nullable state on read.
-            EniFileWriter.WriteAttribute(writer, global::Localization.Messages.HH(), new bool?(this.IsEnabled));
-            EniFileWriter.WriteOptionalAttribute(writer, global::Localization.Messages.mw(), this.RequiredFlag);
-            EniFileWriter.WriteOptionalAttribute(writer, global::Localization.Messages.mX(), this.ProhibitedFlag);
-            EniFileWriter.WriteAttribute(writer, global::Localization.Messages.mu(), this.MinValue);
-            EniFileWriter.WriteAttribute(writer, global::Localization.Messages.mx(), this.MaxValue);
-            EniFileWriter.WriteAttribute(writer, global::Localization.Messages.Ri(), this.MinCount);
-            EniFileWriter.WriteAttribute(writer, global::Localization.Messages.sN(), this.MaxCount);
-            EniFileWriter.WriteAttribute(writer, global::Localization.Messages.SR(), new bool?(this.IsFixed));
+            EniFileWriter.WriteAttribute(writer, global::Localization.Messages.HH(), new bool?(this.IsEnabled), global::Localization.Messages.N());
+            EniFileWriter.WriteOptionalAttribute(writer, global::Localization.Messages.mw(), this.RequiredFlag, global::Localization.Messages.N());
+            EniFileWriter.WriteOptionalAttribute(writer, global::Localization.Messages.mX(), this.ProhibitedFlag, global::Localization.Messages.N());
+            EniFileWriter.WriteAttribute(writer, global::Localization.Messages.mu(), this.MinValue, global::Localization.Messages.N());
+            EniFileWriter.WriteAttribute(writer, global::Localization.Messages.mx(), this.MaxValue, global::Localization.Messages.N());
+            EniFileWriter.WriteAttribute(writer, global::Localization.Messages.Ri(), this.MinCount, global::Localization.Messages.N());
+            EniFileWriter.WriteAttribute(writer, global::Localization.Messages.sN(), this.MaxCount, global::Localization.Messages.N());
+            EniFileWriter.WriteAttribute(writer, global::Localization.Messages.SR(), new bool?(this.IsFixed), global::Localization.Messages.N());
             writer.WriteStartElement(global::Localization.Messages.Cp());
-            EniFileWriter.WriteAttribute(writer, global::Localization.Messages.SQ(), new bool?(this.IsNegated));
-            EniFileWriter.WriteAttribute(writer, global::Localization.Messages.Sq(), new bool?(this.IsExact));
+            EniFileWriter.WriteAttribute(writer, global::Localization.Messages.SQ(), new bool?(this.IsNegated), global::Localization.Messages.N());
+            EniFileWriter.WriteAttribute(writer, global::Localization.Messages.Sq(), new bool?(this.IsExact), global::Localization.Messages.N());
             writer.WriteValue(EniFileWriter.FormatIndex(this.Sequence));
             writer.WriteEndElement();
             writer.WriteElementString(global::Localization.Messages.Cb(), this.Text);
             foreach (Point point in this.Children)
             {
                 writer.WriteStartElement(global::Localization.Messages.mY());
-                EniFileWriter.WriteAttribute(writer, global::Localization.Messages.SQ(), new bool?(point.IsNegated));
-                EniFileWriter.WriteAttribute(writer, global::Localization.Messages.Sq(), new bool?(point.IsExact));
+                EniFileWriter.WriteAttribute(writer, global::Localization.Messages.SQ(), new bool?(point.IsNegated), global::Localization.Messages.N());
+                EniFileWriter.WriteAttribute(writer, global::Localization.Messages.Sq(), new bool?(point.IsExact), global::Localization.Messages.N());
                 writer.WriteValue(EniFileWriter.FormatIndex(point.Value));
                 writer.WriteEndElement();
             }

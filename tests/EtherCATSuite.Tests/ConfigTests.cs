@@ -26,8 +26,8 @@ namespace EtherCATSuite.Tests
     /// The test device with sync managers (mailbox out/in, outputs, inputs) and process data in the
     /// form the engine's description reader takes them (EsiSlaveInfo.LoadFromDocument: element and
     /// attribute names of its hidden string table, attributes in the namespace it asks for): an
-    /// output PDO and an input PDO, each assigned to its sync manager; a second device (PCoe) has a
-    /// CoE mailbox.
+    /// output PDO and an input PDO, each assigned to its sync manager, and an optional input PDO
+    /// assigned to none; a second device (PCoe) has a CoE mailbox.
     /// </summary>
     private static string EsiWithTestDevices()
     {
@@ -50,7 +50,8 @@ namespace EtherCATSuite.Tests
       string pdos =
         sm(Messages.jy(), "#x1000") + sm(Messages.jZ(), "#x1080") + sm(Messages.jw(), "#x1100") + sm(Messages.jX(), "#x1180") +
         pdo(Messages.LI(), 0x1600, "Out1", 2, 0x7000) +
-        pdo(Messages.Li(), 0x1A00, "In1", 3, 0x6000);
+        pdo(Messages.Li(), 0x1A00, "In1", 3, 0x6000) +
+        pdo(Messages.Li(), 0x1A01, "In2", null, 0x6010);
       string coe = "        <" + Messages.HeaderElement() + "><" + Messages.HeaderCoeElement() + " SdoInfo=\"true\"/></" + Messages.HeaderElement() + ">\n";
       return TestEnvironment.EsiFile()
         .Replace("xmlns:e=", "xmlns:n=\"" + Messages.N() + "\" xmlns:e=")
@@ -105,7 +106,8 @@ namespace EtherCATSuite.Tests
           .Cast<XmlNode>().Select(n => int.Parse(n.InnerText)).ToArray()).ToArray();
     }
 
-    // J51 PDO mapping: CfgPdoViewModel.ChangePdoSelection (a PDO row's check box)
+    // J51 PDO mapping: CfgPdoViewModel.UpdatePdoList (a row per PDO, ticked when Sm is set) and
+    // ChangePdoSelection (a PDO row's check box)
     [Fact]
     public void PdoAssignmentChangeShowsInTheEniAndTheSavedProject()
     {
@@ -114,10 +116,16 @@ namespace EtherCATSuite.Tests
       {
         EcDevice device = AddMasterWithSlave(app);
         EcSlaveCfgPdo pdos = device.Slaves[0].PdosData;
-        EcSlaveCfgPdo.Pdo input = pdos.Pdos.Single(p => p.Index == 0x1A00);
-        Assert.Equal(new uint?[] { 3, 2 }, pdos.Pdos.Select(p => p.Sm));
+        // The optional PDO is listed unticked and can be ticked: the first input sync manager.
+        Assert.Equal(new uint[] { 0x1A00, 0x1A01, 0x1600 }, pdos.Pdos.Select(p => p.Index));
+        Assert.Equal(new uint?[] { 3, null, 2 }, pdos.Pdos.Select(p => p.Sm));
         Assert.Equal(new[] { new[] { 16 }, new[] { 16 } }, ImageVariableSizes(Eni(device)));
+        Assert.True(pdos.ChangeAssignment(pdos.Pdos[1], true, false));
+        Assert.Equal(new uint?[] { 3, 3, 2 }, pdos.Pdos.Select(p => p.Sm));
+        Assert.Equal(new[] { new[] { 16, 16 }, new[] { 16 } }, ImageVariableSizes(Eni(device)));
+        Assert.True(pdos.ChangeAssignment(pdos.Pdos[1], false, false));
 
+        EcSlaveCfgPdo.Pdo input = pdos.Pdos.Single(p => p.Index == 0x1A00);
         Assert.True(pdos.ChangeAssignment(input, false, false));
         // Unassigning an unassigned PDO changes nothing.
         Assert.False(pdos.ChangeAssignment(input, false, false));
@@ -127,10 +135,10 @@ namespace EtherCATSuite.Tests
         Assert.True(app.Configuration.Load(File.OpenRead(file), file));
         device = app.Configuration.Devices[0];
         pdos = device.Slaves[0].PdosData;
-        Assert.Equal(new uint?[] { null, 2 }, pdos.Pdos.Select(p => p.Sm));
+        Assert.Equal(new uint?[] { null, null, 2 }, pdos.Pdos.Select(p => p.Sm));
         // Assigned again: the first input sync manager.
         Assert.True(pdos.ChangeAssignment(pdos.Pdos[0], true, false));
-        Assert.Equal(new uint?[] { 3, 2 }, pdos.Pdos.Select(p => p.Sm));
+        Assert.Equal(new uint?[] { 3, null, 2 }, pdos.Pdos.Select(p => p.Sm));
         Assert.Equal(new[] { new[] { 16 }, new[] { 16 } }, ImageVariableSizes(Eni(device)));
         return 0;
       });
@@ -158,6 +166,12 @@ namespace EtherCATSuite.Tests
         Assert.Equal(new byte[] { 0x34, 0x12 }, loaded.Data);
         Assert.Equal(EcSlaveCfgInitCmd.ETransition.PreOpToSafeOp, Assert.Single(loaded.Transition));
 
+        // Removed again (InitCmdsViewModelCoeItem.DeleteItem)
+        Assert.True(slave.CoeData.RemoveInitCmd(loaded));
+        Assert.Empty(slave.CoeData.InitCmds);
+        Assert.True(app.Configuration.Save(file));
+        Assert.True(app.Configuration.Load(File.OpenRead(file), file));
+        Assert.Empty(app.Configuration.Devices[0].Slaves[0].CoeData.InitCmds);
         return 0;
       });
     }
@@ -205,7 +219,7 @@ namespace EtherCATSuite.Tests
         EcDevice device = AddMasterWithSlave(app);
         Assert.True(device.Slaves[0].AppendSlave(device.CreateSlave(V, P, R), EcSlave.SlavePort.PortName.EPortUndef, false));
         EcSlave src = device.Slaves[0], dst = device.Slaves[1];
-        EcSlaveCfgPdo.Pdo input = src.PdosData.Pdos.Single(p => !p.IsOutput), output = dst.PdosData.Pdos.Single(p => p.IsOutput);
+        EcSlaveCfgPdo.Pdo input = src.PdosData.Pdos.Single(p => !p.IsOutput && p.Sm != null), output = dst.PdosData.Pdos.Single(p => p.IsOutput);
         uint srcOffset = src.VariablesData.CalculatePdoOffset(input), dstOffset = dst.VariablesData.CalculatePdoOffset(output);
         device.SlaveToSlaveData.ApplyLink2(src, dst, srcOffset, dstOffset, new EcDeviceCfgSlaveToSlave.PdoInfo { PdoIndex = input.Index },
           new EcDeviceCfgSlaveToSlave.PdoInfo { PdoIndex = output.Index }, false, 16, false, false);

@@ -419,8 +419,8 @@ namespace SeldaLor
                 EniSlave = EcEniSlave.CreateSlave(GetEniFile().Device, config.VendorId, config.ProductCode, config.RevisionNo, null, false, null);
                 byte[] esiData = EniSlave.GetEsiDataAsBytes();
                 EniSlave.SetEsiDataAsBytes(esiData);
-                EniSlave.Device.AddSlave(EniSlave, false);
             }
+            EniSlave.Device.AddSlave(EniSlave, false);
             CreateEniSlave(EniSlave);
 
             // Take over the cycle time of the device

@@ -113,9 +113,10 @@ namespace App.Diagnostics
         }
 
         /// <summary>
-        /// Fills the configured process variables from the description: with Default the ones
-        /// assigned to a sync manager, with Mandatory the mandatory ones, with All every one. With
-        /// keepExisting a direction that is already configured is left as it is.
+        /// Fills the configured process variables from the description: with Mandatory the
+        /// mandatory ones, otherwise every one (Default keeps the description's sync manager
+        /// assignment, so an optional one comes unassigned). With keepExisting a direction that is
+        /// already configured is left as it is.
         /// </summary>
         public void ApplySelection(PdoSelection mode, bool keepExisting)
         {
@@ -125,8 +126,8 @@ namespace App.Diagnostics
         }
 
         /// <summary>
-        /// Copies the description's process variables that are assigned to a sync manager into the
-        /// configuration, replacing what it held.
+        /// Copies the description's process variables (with their sync manager assignment) into
+        /// the configuration, replacing what it held.
         /// </summary>
         public void CopySmPdoDefs()
         {
@@ -143,9 +144,7 @@ namespace App.Diagnostics
             target.Clear();
             foreach (ProcessVariable variable in source)
             {
-                if (mode == PdoSelection.All
-                    || (mode == PdoSelection.Mandatory && variable.RequiredFlag == true)
-                    || (mode == PdoSelection.Default && variable.MinValue.HasValue))
+                if (mode != PdoSelection.Mandatory || variable.RequiredFlag == true)
                 {
                     target.Add(variable.DeepCopy());
                 }

@@ -260,5 +260,25 @@ namespace EtherCATSuite.Tests
         return 0;
       });
     }
+
+    // J10 export process variables: EcExportVariables.Export as the menu calls it offline (CSV table)
+    [Fact]
+    public void ProcessVariablesExportWritesTheSlavesVariables()
+    {
+      WithTestDevices(app =>
+      {
+        string file = TestEnvironment.TempFile("variables.csv");
+        EcDevice device = TestEnvironment.AddLocalDevice(app);
+        Assert.True(device.AppendSlave(device.CreateSlave(V, P, R), false));
+        Assert.True(EcExportVariables.Export(device, AppStrings.ResourceStrings.bk(), file, false));
+
+        List<string[]> rows = EcExportVariables.CsvHelper.Read(file);
+        Assert.Contains(AppStrings.ResourceStrings.Cb(), rows[0]);
+        Assert.Equal(new[] { "In1Value", "Out1Value" }, rows.Skip(1).Select(r => r[1].Substring(r[1].LastIndexOf('.') + 1)).OrderBy(n => n));
+        // The value table needs the bus: offline no exporter has its name.
+        Assert.False(EcExportVariables.Export(device, AppStrings.ResourceStrings.aDT(), file, false));
+        return 0;
+      });
+    }
   }
 }

@@ -107,25 +107,6 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J10: VariablesViewModel.Export (the CSV format, under the name the exporter gives it)
-    [Fact]
-    public void ProcessVariablesExportWritesTheCsvTable()
-    {
-      string file = TestEnvironment.TempFile("variables.csv");
-      using (EcAppInstance app = TestEnvironment.CreateApp())
-      {
-        EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 2);
-        Assert.True(EcExportVariables.Export(device, AppStrings.ResourceStrings.bk(), file, false));
-        int variables = device.ProcessImage.GetDevice().GetProcessVariables().Count(v => !v.IsAlignmentEntry);
-
-        List<string[]> rows = EcExportVariables.CsvHelper.Read(file);
-        Assert.Contains(AppStrings.ResourceStrings.Cb(), rows[0]);
-        Assert.Equal(1 + variables, rows.Count);
-        // The value table needs the bus: offline no exporter has its name.
-        Assert.False(EcExportVariables.Export(device, AppStrings.ResourceStrings.aDT(), file, false));
-      }
-    }
-
     // J12: EditEsiFilesDialogViewModel.Add/Remove, then MainDialogViewModel.EditEsiFiles reloads the
     // slaves of a replaced file
     [Fact]

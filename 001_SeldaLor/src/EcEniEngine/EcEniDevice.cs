@@ -556,7 +556,7 @@ namespace EcEniEngine
         /// </summary>
         public void VerifyUpdateDependencies(bool force)
         {
-            if (!UpdateDependenciesNeeded && !force)
+            if (!UpdateDependenciesNeeded && !force && !IsFinalRebuild)
             {
                 return;
             }
@@ -564,6 +564,12 @@ namespace EcEniEngine
             AppInstance.EniEngine.Notify(EcEniEngineCode.EStatUpdateDependenciesStarted);
             UpdateDependenciesNeeded = false;
             Document.UpdateDependencies();
+            if (IsFinalRebuild)
+            {
+                // The last check of a rebuild lays out the process image; the slaves then read
+                // their variables from its sections.
+                new EniFileBuilder(Document.Master).Build();
+            }
             List<EcEniSlave> slaves = Slaves;
             foreach (EcEniSlave slave in slaves)
             {

@@ -64,13 +64,14 @@ namespace App.Diagnostics
         public List<RangeSpec> Ranges { get; private set; }
 
         /// <summary>
-        /// The ENI builder of this slave, set while an ENI is built.
+        /// The ENI builder of this slave, set while an ENI is built; made again once the description's
+        /// DC modes are read (a builder asked for while they are read stands over an empty group).
         /// </summary>
         public SlaveEniBuilder Builder
         {
             get
             {
-                if (this.builder == null)
+                if (this.builder == null || (this.EsiInfo.Script != null && this.builder.Slave != this.EsiInfo.Script))
                 {
                     this.builder = new SlaveEniBuilder(this.EsiInfo.Script ?? new ChannelGroup(this.EsiInfo));
                 }

@@ -243,13 +243,13 @@ namespace App.Engine
         {
             if (!this.Source.HasScriptEntries)
             {
-                aa.WriteStartElement(Messages.RM());
+                aa.WriteStartElement(Messages.XPathScript());
                 EniFileWriter.A(aa, Messages.lh(), this.Fallback);
                 aa.WriteEndElement();
             }
             else
             {
-                aa.WriteStartElement(Messages.RM());
+                aa.WriteStartElement(Messages.XPathScript());
                 EniFileWriter.A(aa, Messages.Rj(), new bool?(this.IsEnabled));
                 EniFileWriter.A(aa, Messages.RK(), new bool?(this.IsVisible));
                 EniFileWriter.A(aa, Messages.Rk(), new bool?(this.IsLocked));

@@ -1,0 +1,208 @@
+using System;
+using System.IO;
+using System.Linq;
+using EcEniEngine;
+using Localization;
+using SeldaLor;
+using Xunit;
+
+namespace EtherCATSuite.Tests
+{
+  /// <summary>
+  /// Slave configuration screens (general, expert settings, DC, hot connect, EoE, motion) through
+  /// the core calls 006's item view models make for them; each change is checked in the project
+  /// saved and loaded again.
+  /// </summary>
+  [Collection(TestEnvironment.Name)]
+  public class SlaveConfigTests
+  {
+    private const uint V = TestEnvironment.VendorId;
+    private const uint R = TestEnvironment.RevisionNo;
+    private const uint PEoe = TestEnvironment.ProductCode + 0x600;
+    private const uint PDc = TestEnvironment.ProductCode + 0x601;
+
+    /// <summary>
+    /// The test ESI with two more devices in the form the engine's description reader takes them:
+    /// one with an EoE mailbox (HeaderInfo.Read: the header element of its hidden table), one with
+    /// two DC operation modes (ChannelGroup/SyncTimingEntry.FromXml: name and flags elements).
+    /// </summary>
+    private static string EsiWithTestDevices()
+    {
+      string esi = TestEnvironment.EsiFile();
+      int start = esi.IndexOf("      <Device "), end = esi.IndexOf("    </Devices>");
+      string device = esi.Substring(start, end - start);
+      string eoe = device
+        .Replace("#x" + TestEnvironment.ProductCode.ToString("X8"), "#x" + PEoe.ToString("X8"))
+        .Replace("      </Device>", "        <" + Messages.HeaderElement() + "><EoE/></" + Messages.HeaderElement() + ">\n      </Device>");
+      Func<string, string, string> opMode = (name, flags) =>
+        "<" + Messages.Rg() + "><" + Messages.Cb() + ">" + name + "</" + Messages.Cb() + "><" + Messages.qZ() + ">" + flags + "</" +
+        Messages.qZ() + "></" + Messages.Rg() + ">";
+      string dc = device
+        .Replace("#x" + TestEnvironment.ProductCode.ToString("X8"), "#x" + PDc.ToString("X8"))
+        .Replace("      </Device>", "        <" + Messages.XPathScript() + ">" + opMode("FreeRun", "#x0000") + opMode("DcSync", "#x0300") +
+          "</" + Messages.XPathScript() + ">\n      </Device>");
+      return esi.Replace(device, device + eoe + dc);
+    }
+
+    /// <summary>The ESI file with these devices in the ESI folder, the catalogue rebuilt, for the test's run.</summary>
+    private static void WithTestDevices(Action<EcAppInstance> test)
+    {
+      string esi = Path.Combine(TestEnvironment.FileIo.EsiPath, "SlaveConfigTests.xml");
+      File.WriteAllText(esi, EsiWithTestDevices());
+      try
+      {
+        using (EcAppInstance app = TestEnvironment.CreateApp())
+        {
+          app.EsiManager.BuildCache(app.EniFile.LanguageTag);
+          test(app);
+        }
+      }
+      finally
+      {
+        File.Delete(esi);
+        using (EcAppInstance app = TestEnvironment.CreateApp())
+        {
+          app.EsiManager.BuildCache(app.EniFile.LanguageTag);
+        }
+      }
+    }
+
+    private static EcDevice SavedAndLoaded(EcAppInstance app)
+    {
+      string file = TestEnvironment.TempFile("project.ecc");
+      Assert.True(app.Configuration.Save(file));
+      Assert.True(app.Configuration.Load(File.OpenRead(file), file));
+      return app.Configuration.Devices[0];
+    }
+
+    // J51 general: CfgSlaveGeneralViewModel.SlaveName and PhysAddrAsStr; CfgGeneralExpertViewModel
+    // (slave mode) writes the changed settings at once (UpdateSettings)
+    [Fact]
+    public void SlaveNameAddressAndSettingsAreSavedWithTheProject()
+    {
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 2);
+        EcSlave slave = device.Slaves[1];
+        uint first = device.Slaves[0].Address;
+        slave.Name = "Axis 7";
+        slave.Address = 1234;
+        // An address another slave of the device has is not taken.
+        device.Slaves[0].Address = 1234;
+        Assert.Equal(first, device.Slaves[0].Address);
+
+        EcSlaveCfgSettings.SlaveSettings settings = slave.SettingsData.Settings;
+        settings.CheckSerialNo = true;
+        settings.PreopTimeout = 4321;
+        settings.WatchdogMultiplier = 2498;
+        settings.ActivatedAsPotentialRefClock = true;
+        Assert.True(slave.SettingsData.Write(settings, false));
+        device.UpdateDependencies(false);
+
+        slave = SavedAndLoaded(app).Slaves[1];
+        settings = slave.SettingsData.Settings;
+        Assert.Equal(new object[] { "Axis 7", 1234u, true, 4321u, (uint?)2498, true },
+          new object[] { slave.Name, slave.Address, settings.CheckSerialNo, settings.PreopTimeout, settings.WatchdogMultiplier, settings.ActivatedAsPotentialRefClock });
+      }
+    }
+
+    // J51 DC: CfgDcViewModel.OpMode (the operation mode chosen by its search key, DcData.Write)
+    [Fact]
+    public void DcOperationModeIsSavedWithTheProject()
+    {
+      WithTestDevices(app =>
+      {
+        EcDevice device = app.Configuration.CreateDevice(null);
+        app.Configuration.AddDevice(device);
+        Assert.True(device.AppendSlave(device.CreateSlave(V, PDc, R), false));
+        EcSlave slave = device.Slaves[0];
+        Assert.True(slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EDc));
+        // The ESI's two modes and the one user-defined mode the engine adds.
+        Assert.Equal(new[] { false, false, true }, slave.DcData.OpModes.Select(o => o.IsUserDefined));
+        string[] keys = slave.DcData.OpModes.Select(o => o.SearchKey).ToArray();
+        Assert.Equal(keys[0], slave.DcData.Settings.OpMode.SearchKey);
+
+        slave.DcData.Settings.OpMode = slave.DcData.OpModes.First(o => o.SearchKey.Equals(keys[1]));
+        Assert.True(slave.DcData.Write(slave.DcData.Settings));
+
+        slave = SavedAndLoaded(app).Slaves[0];
+        Assert.Equal(keys[1], slave.DcData.Settings.OpMode.SearchKey);
+      });
+    }
+
+    // J51 EoE: EoeViewModel's setters (SetDirty: EoeData.Write of the whole settings object)
+    [Fact]
+    public void EoeAddressesAreSavedWithTheProject()
+    {
+      WithTestDevices(app =>
+      {
+        EcDevice device = app.Configuration.CreateDevice(null);
+        app.Configuration.AddDevice(device);
+        Assert.True(device.AppendSlave(device.CreateSlave(V, PEoe, R), false));
+        EcSlave slave = device.Slaves[0];
+        Assert.True(slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EEoe));
+
+        EcSlaveCfgEoe.EoeSettings eoe = slave.EoeData.Settings;
+        eoe.UserdefinedMacAddress = true;
+        eoe.MacAddress = new byte[] { 0x02, 0x01, 0x05, 0x10, 0x03, 0xE9 };
+        eoe.IpAddressAssigned = true;
+        eoe.IpAddress = "127.0.0.2";
+        eoe.SubnetMask = "255.0.0.0";
+        eoe.DnsName = "axis";
+        Assert.True(slave.EoeData.Write(eoe, false));
+
+        eoe = SavedAndLoaded(app).Slaves[0].EoeData.Settings;
+        Assert.Equal(new byte[] { 0x02, 0x01, 0x05, 0x10, 0x03, 0xE9 }, eoe.MacAddress);
+        Assert.Equal(new object[] { true, true, "127.0.0.2", "255.0.0.0", "", "axis" },
+          new object[] { eoe.UserdefinedMacAddress, eoe.IpAddressAssigned, eoe.IpAddress, eoe.SubnetMask, eoe.DefaultGateway, eoe.DnsName });
+      });
+    }
+
+    // J51 motion: CfgSlaveMotionViewModel's setters (MotionData.Write of the settings)
+    [Fact]
+    public void MotionSettingsAreSavedWithTheProject()
+    {
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcSlave slave = TestEnvironment.AddMasterWithSlaves(app, 1).Slaves[0];
+        EcSlaveCfgMotion.SlaveMotionSettings motion = slave.MotionData.Settings;
+        motion.Axis1Active = true;
+        motion.OpMode1 = 8;
+        motion.Increments1 = 4096;
+        motion.Controlword1 = 0x6040;
+        Assert.True(slave.MotionData.Write(motion, false));
+
+        motion = SavedAndLoaded(app).Slaves[0].MotionData.Settings;
+        Assert.Equal(new object[] { true, false, 8u, 4096u, 0x6040u },
+          new object[] { motion.Axis1Active, motion.Axis2Active, motion.OpMode1, motion.Increments1, motion.Controlword1 });
+      }
+    }
+
+    // J51 hot connect: CfgHcViewModel.IsHotConnectGroup (the group the slave heads gets the slave's
+    // identification value, then GroupsData.Update)
+    [Fact]
+    public void HotConnectGroupIsSavedWithTheProject()
+    {
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 3);
+        var members = device.Slaves.Skip(1).ToList();
+        Assert.True(device.GroupsData.Create(members, true, true));
+        EcSlave head = members[0];
+        head.SettingsData.Settings.IdentificationValue = (ushort)77;
+        Assert.True(head.SettingsData.Write(head.SettingsData.Settings, false));
+        EcDeviceCfgGroups.Group group = device.GroupsData.GetGroupByHeadSlave(head);
+        group.HcIdentificationValue = Convert.ToUInt16(head.SettingsData.Settings.IdentificationValue);
+        Assert.True(device.GroupsData.Update(group, true));
+
+        device = SavedAndLoaded(app);
+        group = device.GroupsData.GetGroupByHeadSlave(device.Slaves[1]);
+        Assert.NotNull(group);
+        Assert.True(device.GroupsData.IsHcGroup(group));
+        Assert.Equal((ushort?)77, group.HcIdentificationValue);
+        Assert.Equal(new[] { device.Slaves[1], device.Slaves[2] }, device.GroupsData.GroupToSlaves(group));
+        Assert.Null(device.GroupsData.GetGroupByMemberSlave(device.Slaves[0]));
+      }
+    }
+  }
+}

@@ -13,28 +13,8 @@ namespace EtherCATSuite.Tests
   /// in-memory bus (EcBus) of two slaves.
   /// </summary>
   [Collection(TestEnvironment.Name)]
-  public class BusTests : IDisposable
+  public class BusTests : BusTestBase
   {
-    private readonly EcAppInstance _app;
-    private readonly EcDevice _device;
-
-    public BusTests()
-    {
-      EcBus.Clear();
-      EcBus.AddSlave("Slave1", TestEnvironment.VendorId, TestEnvironment.ProductCode, TestEnvironment.RevisionNo, 1001);
-      EcBus.AddSlave("Slave2", TestEnvironment.VendorId, TestEnvironment.ProductCode, TestEnvironment.RevisionNo, 1002);
-
-      _app = TestEnvironment.CreateApp();
-      _device = TestEnvironment.AddLocalDevice(_app);
-    }
-
-    public void Dispose()
-    {
-      _device.Disconnect();
-      _app.Dispose();
-      EcBus.Clear();
-    }
-
     private static string[] Identities(EcDevice device)
     {
       return device.Slaves.Select(s => string.Format("{0:X}/{1:X}/{2:X}/{3}", s.VendorId, s.ProductCode, s.RevisionNo, s.EniSlave.IsEsiInfoValid)).ToArray();

@@ -15,28 +15,8 @@ namespace EtherCATSuite.Tests
   /// stand-in's in-memory bus (EcBus) of two slaves.
   /// </summary>
   [Collection(TestEnvironment.Name)]
-  public class DiagnosisTests : IDisposable
+  public class DiagnosisTests : BusTestBase
   {
-    private readonly EcAppInstance _app;
-    private readonly EcDevice _device;
-
-    public DiagnosisTests()
-    {
-      EcBus.Clear();
-      EcBus.AddSlave("Slave1", TestEnvironment.VendorId, TestEnvironment.ProductCode, TestEnvironment.RevisionNo, 1001);
-      EcBus.AddSlave("Slave2", TestEnvironment.VendorId, TestEnvironment.ProductCode, TestEnvironment.RevisionNo, 1002);
-
-      _app = TestEnvironment.CreateApp();
-      _device = TestEnvironment.AddLocalDevice(_app);
-    }
-
-    public void Dispose()
-    {
-      _device.Disconnect();
-      _app.Dispose();
-      EcBus.Clear();
-    }
-
     /// <summary>DeviceViewModel.Connect, Scan and Configure: the master in OP on the scanned bus.</summary>
     private void ConnectScanAndConfigure()
     {
@@ -50,16 +30,6 @@ namespace EtherCATSuite.Tests
       }
       Assert.True(_device.Scan(false, false));
       Assert.True(_device.SetMasterState(EcEtherCatState.EOp));
-    }
-
-    /// <summary>Waits up to ten seconds for the master's worker threads to reach the condition.</summary>
-    private static bool WaitFor(Func<bool> condition)
-    {
-      for (int i = 0; i < 100 && !condition(); i++)
-      {
-        System.Threading.Thread.Sleep(100);
-      }
-      return condition();
     }
 
     [Fact]

@@ -14,31 +14,14 @@ namespace EtherCATSuite.Tests
   /// (EcBus) of two slaves; the first has a CoE object dictionary.
   /// </summary>
   [Collection(TestEnvironment.Name)]
-  public class SlaveDiagTests : IDisposable
+  public class SlaveDiagTests : BusTestBase
   {
-    private readonly EcAppInstance _app;
-    private readonly EcDevice _device;
-    private readonly EcBusSlave _busSlave;
-
     public SlaveDiagTests()
     {
-      EcBus.Clear();
-      _busSlave = EcBus.AddSlave("Slave1", TestEnvironment.VendorId, TestEnvironment.ProductCode, TestEnvironment.RevisionNo, 1001);
-      EcBus.AddSlave("Slave2", TestEnvironment.VendorId, TestEnvironment.ProductCode, TestEnvironment.RevisionNo, 1002);
       // identity object 0x1018 (sub-indices 0 to 2) and a writable UINT 0x2000:01
       AddObject(0x1018, 9, Entry(0, 5, 8, 0x07, (byte)2), Entry(1, 7, 32, 0x07, BitConverter.GetBytes(TestEnvironment.VendorId)),
         Entry(2, 7, 32, 0x07, BitConverter.GetBytes(TestEnvironment.ProductCode)));
       AddObject(0x2000, 9, Entry(0, 5, 8, 0x07, (byte)1), Entry(1, 6, 16, 0x3F, 0, 0));
-
-      _app = TestEnvironment.CreateApp();
-      _device = TestEnvironment.AddLocalDevice(_app);
-    }
-
-    public void Dispose()
-    {
-      _device.Disconnect();
-      _app.Dispose();
-      EcBus.Clear();
     }
 
     private static EcBusEntry Entry(byte subIndex, ushort dataType, ushort bitLength, byte access, params byte[] value)
@@ -74,16 +57,6 @@ namespace EtherCATSuite.Tests
     private static string Bytes(params byte[] data)
     {
       return EcEniEngine.EcTypeConverter.ConvertByteArrayToString(data);
-    }
-
-    /// <summary>Waits up to ten seconds for the master's worker threads to reach the condition.</summary>
-    private static bool WaitFor(Func<bool> condition)
-    {
-      for (int i = 0; i < 100 && !condition(); i++)
-      {
-        System.Threading.Thread.Sleep(100);
-      }
-      return condition();
     }
 
     [Fact]

@@ -193,4 +193,42 @@ namespace EtherCATSuite.Tests
       return Path.Combine(Folder, Guid.NewGuid().ToString("N") + "." + name);
     }
   }
+
+  /// <summary>
+  /// The bus tests' setup: the stand-in's in-memory bus (EcBus) of two slaves of the test device
+  /// and a local master unit device on it.
+  /// </summary>
+  public abstract class BusTestBase : IDisposable
+  {
+    protected readonly EcAppInstance _app;
+    protected readonly EcDevice _device;
+    protected readonly EcWrapperDotNet.EcBusSlave _busSlave;
+
+    protected BusTestBase()
+    {
+      EcWrapperDotNet.EcBus.Clear();
+      _busSlave = EcWrapperDotNet.EcBus.AddSlave("Slave1", TestEnvironment.VendorId, TestEnvironment.ProductCode, TestEnvironment.RevisionNo, 1001);
+      EcWrapperDotNet.EcBus.AddSlave("Slave2", TestEnvironment.VendorId, TestEnvironment.ProductCode, TestEnvironment.RevisionNo, 1002);
+
+      _app = TestEnvironment.CreateApp();
+      _device = TestEnvironment.AddLocalDevice(_app);
+    }
+
+    public void Dispose()
+    {
+      _device.Disconnect();
+      _app.Dispose();
+      EcWrapperDotNet.EcBus.Clear();
+    }
+
+    /// <summary>Waits up to ten seconds for the master's worker threads to reach the condition.</summary>
+    protected static bool WaitFor(Func<bool> condition)
+    {
+      for (int i = 0; i < 100 && !condition(); i++)
+      {
+        System.Threading.Thread.Sleep(100);
+      }
+      return condition();
+    }
+  }
 }

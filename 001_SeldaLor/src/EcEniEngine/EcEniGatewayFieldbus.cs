@@ -205,15 +205,56 @@ namespace EcEniEngine
         /// </summary>
         public static List<EcEniGatewayEl6731BaseSlave.El6731SlavePrmData> GetPrmDataOfSlave(EcGsdFile gsdFile)
         {
-            return new List<EcEniGatewayEl6731BaseSlave.El6731SlavePrmData>();
+            return CreatePrmData(gsdFile, gsdFile != null ? gsdFile.ExtUserPrmDataRefs : null);
         }
 
         /// <summary>
-        /// The parameter data of a module given by the slave's device description.
+        /// The parameter data of a module given by the slave's device description (the module at
+        /// the catalog device's 1-based module index).
         /// </summary>
         public static List<EcEniGatewayEl6731BaseSlave.El6731SlavePrmData> GetPrmDataOfModule(EcGsdFile gsdFile, El6731CatalogDevice device)
         {
-            return new List<EcEniGatewayEl6731BaseSlave.El6731SlavePrmData>();
+            bool known = gsdFile != null && device != null && device.ModuleIndex >= 1 && device.ModuleIndex <= gsdFile.Modules.Count;
+            return CreatePrmData(gsdFile, known ? gsdFile.Modules[(int)device.ModuleIndex - 1].ExtUserPrmDataRefs : null);
+        }
+
+        /// <summary>
+        /// One entry per placed parameter in file order, with the default value and value texts of
+        /// its definition; a parameter without definition is left out.
+        /// </summary>
+        private static List<EcEniGatewayEl6731BaseSlave.El6731SlavePrmData> CreatePrmData(EcGsdFile gsdFile, List<EcGsdFile.ExtUserPrmDataRef> prmRefs)
+        {
+            var result = new List<EcEniGatewayEl6731BaseSlave.El6731SlavePrmData>();
+            if (prmRefs == null)
+            {
+                return result;
+            }
+            foreach (EcGsdFile.ExtUserPrmDataRef prmRef in prmRefs)
+            {
+                EcGsdFile.ExtUserPrmData definition;
+                if (!gsdFile.ExtUserPrmDataDefinitions.TryGetValue(prmRef.Reference, out definition))
+                {
+                    continue;
+                }
+                Dictionary<string, string> texts = null;
+                if (definition.PrmTextRef.HasValue)
+                {
+                    gsdFile.PrmTexts.TryGetValue(definition.PrmTextRef.Value, out texts);
+                }
+                result.Add(new EcEniGatewayEl6731BaseSlave.El6731SlavePrmData
+                {
+                    Id = definition.Reference,
+                    Name = definition.Name,
+                    TextRef = definition.PrmTextRef.GetValueOrDefault(),
+                    Type = definition.DataType,
+                    Value = definition.DefaultValue.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                    EnumValues = texts ?? new Dictionary<string, string>(),
+                    BitStart = definition.BitStart,
+                    Offset = prmRef.Offset,
+                    Position = (uint)result.Count
+                });
+            }
+            return result;
         }
     }
 

@@ -1,15 +1,21 @@
 // Stand-in for CEcMasterDotNet, the master object of the .NET wrapper of the native EtherCAT master.
 // It drives the in-memory bus of EcBus: init, configuration (ENI data or generated from the bus), bus
-// scan, master and slave states, slave information, CoE object dictionaries, ESC registers, EEPROM,
-// the master's own objects and the process image. Services that need a real network, a remote
-// master or the native tools (RAS, mailbox gateway, monitor status, DAQ, AoE, FoE, SoE, EoE, error
-// injection) answer EC_E_NOTSUPPORTED; a monitor (inspector) runs on the bus as the master does. A
-// live packet capture writes the frames the master exchanges with the in-memory bus to a pcap file;
-// the backtrace writes the last of them; a pcap file is replayed frame by frame, one per job cycle.
+// scan, master and slave states, slave information and statistics (the ESC error counters), the
+// slaves' process variables of the ENI, CoE object dictionaries, ESC registers, EEPROM, the master's
+// own objects and the process image; it measures the time of its own job calls. A remote master
+// (RAS) whose address names this machine is the in-memory bus, run as the local master; services
+// that need a real network, another remote master or the native tools (mailbox gateway, monitor
+// status, DAQ, AoE, FoE, SoE, EoE, error injection) answer EC_E_NOTSUPPORTED; a monitor (inspector)
+// runs on the bus as the master does. A live packet capture writes the frames the master exchanges
+// with the in-memory bus to a pcap file; the backtrace writes the last of them; a pcap file is
+// replayed frame by frame, one per job cycle.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -39,6 +45,20 @@ namespace EcWrapperDotNet
             public uint RevisionNo;
             public ushort PrevStationAddress;
             public ushort PrevPort;
+            public List<EniVariable> Inputs = new List<EniVariable>();
+            public List<EniVariable> Outputs = new List<EniVariable>();
+        }
+
+        /// <summary>The time measurement of one kind of job call, in Stopwatch ticks.</summary>
+        private class PerfMeas
+        {
+            public string Name;
+            public ulong Count;
+            public ulong Current;
+            public ulong Min;
+            public ulong Max;
+            public ulong Sum;
+            public uint[] Bins;
         }
 
         private class MbxTfer
@@ -75,13 +95,24 @@ namespace EcWrapperDotNet
         private int m_replayNext;
         private ulong m_replayFileSize;
         private ulong m_replayBytes;
+        /// <summary>The measured kinds of job calls, in the order of their first call.</summary>
+        private readonly List<PerfMeas> m_perfMeas = new List<PerfMeas>();
 
         #region Init and wrapper services
 
-        /// <summary>No remote master is reachable from the stand-in.</summary>
+        /// <summary>
+        /// A remote master is up when its address names this machine (a loopback address or one of
+        /// this machine's own): that is the in-memory bus. No other address is reachable.
+        /// </summary>
         public static bool IsRemoteServerUp(byte[] ipAddress, ushort port)
         {
-            return false;
+            if (ipAddress == null || (ipAddress.Length != 4 && ipAddress.Length != 16))
+            {
+                return false;
+            }
+            IPAddress address = new IPAddress(ipAddress);
+            return IPAddress.IsLoopback(address) || NetworkInterface.GetAllNetworkInterfaces()
+                .SelectMany(n => n.GetIPProperties().UnicastAddresses).Any(a => a.Address.Equals(address));
         }
 
         public ECError Init(uint dwInstance, DN_EC_T_INIT_MASTER_PARMS pMasterParms, DN_EC_T_INITRASPARAMS pRasParms, DN_EC_T_INIT_MBXGATEWAY_PARMS pMbxGatewayParms, bool bStartTimingTask)
@@ -91,7 +122,8 @@ namespace EcWrapperDotNet
 
         /// <summary>
         /// Without any parameters only the wrapper services (error texts, string conversion) are
-        /// set up; with master parameters the master runs on the in-memory bus.
+        /// set up; with master parameters, or remote (RAS) parameters naming this machine, the
+        /// master runs on the in-memory bus.
         /// </summary>
         public ECError Init(uint dwInstance, DN_EC_T_INIT_MASTER_PARMS pMasterParms, DN_EC_T_INITRASPARAMS pRasParms, DN_EC_T_INIT_MBXGATEWAY_PARMS pMbxGatewayParms,
             bool bIoApiAsyncMode, DN_EC_T_SIMULATOR_INIT_PARMS pSimulatorParms, DN_EC_T_MONITOR_INIT_PARMS pMonitorParms, DN_EC_T_DAQ_INIT_PARMS pDaqParms, bool bStartTimingTask)
@@ -99,6 +131,12 @@ namespace EcWrapperDotNet
             if (m_initialized)
             {
                 return ECError.EC_E_INVALIDSTATE;
+            }
+            if (pRasParms != null && pMasterParms == null && IsRemoteServerUp(pRasParms.abyIpAddr, pRasParms.wPort))
+            {
+                // the remote master on this machine is the in-memory bus, run as the local one
+                pMasterParms = new DN_EC_T_INIT_MASTER_PARMS { dwSignature = s_ATECAT_SIGNATURE };
+                pRasParms = null;
             }
             if (pRasParms != null || pMbxGatewayParms != null || pSimulatorParms != null || pDaqParms != null)
             {
@@ -145,6 +183,7 @@ namespace EcWrapperDotNet
             m_initialized = false;
             m_parms = null;
             m_config = null;
+            m_perfMeas.Clear();
             m_busSlaves = new List<EcBusSlave>();
             m_scanStatus = null;
             m_state = DN_EC_T_STATE.eEcatState_UNKNOWN;
@@ -202,7 +241,10 @@ namespace EcWrapperDotNet
             return ECError.EC_E_NOERROR;
         }
 
-        /// <summary>The stand-in keeps no performance measurements, so there is nothing to switch.</summary>
+        /// <summary>
+        /// The stand-in reports no call counts (OnPerfNotification); its job measurements (PerfMeas*)
+        /// follow the master's init parameters.
+        /// </summary>
         public void EnablePerformanceMeasuring(bool bEnable)
         {
         }
@@ -306,7 +348,9 @@ namespace EcWrapperDotNet
                 ProductCode = s.ProductCode,
                 RevisionNo = s.RevisionNo,
                 PrevStationAddress = s.PrevPhysAddr,
-                PrevPort = (ushort)(s.PrevPort ?? EEscPort.PORT_A)
+                PrevPort = (ushort)(s.PrevPort ?? EEscPort.PORT_A),
+                Inputs = s.Inputs,
+                Outputs = s.Outputs
             }).ToList();
             m_configData = pbyCnfData.Take((int)dwCnfDataLen).ToArray();
             m_inputSize = eni.InputSize;
@@ -533,42 +577,68 @@ namespace EcWrapperDotNet
 
         public ECError GetSlaveInpVarInfoNumOf(bool bFixedAddressing, ushort wSlaveAddress, out ushort pwNumOf)
         {
-            pwNumOf = 0;
-            return KnownSlave(bFixedAddressing, wSlaveAddress);
+            List<EniVariable> variables;
+            ECError result = SlaveVariables(bFixedAddressing, wSlaveAddress, true, out variables);
+            pwNumOf = (ushort)variables.Count;
+            return result;
         }
 
         public ECError GetSlaveOutpVarInfoNumOf(bool bFixedAddressing, ushort wSlaveAddress, out ushort pwNumOf)
         {
-            pwNumOf = 0;
-            return KnownSlave(bFixedAddressing, wSlaveAddress);
+            List<EniVariable> variables;
+            ECError result = SlaveVariables(bFixedAddressing, wSlaveAddress, false, out variables);
+            pwNumOf = (ushort)variables.Count;
+            return result;
         }
 
         public ECError GetSlaveInpVarInfo(bool bFixedAddressing, ushort wSlaveAddress, ushort wNumOfVarsToRead, out DN_EC_T_PROCESS_VAR_INFO[] pVarInfos, out ushort pwReadEntries)
         {
-            pVarInfos = new DN_EC_T_PROCESS_VAR_INFO[0];
-            pwReadEntries = 0;
-            return KnownSlave(bFixedAddressing, wSlaveAddress);
+            return VarInfos(bFixedAddressing, wSlaveAddress, true, wNumOfVarsToRead, VarInfo, out pVarInfos, out pwReadEntries);
         }
 
         public ECError GetSlaveOutpVarInfo(bool bFixedAddressing, ushort wSlaveAddress, ushort wNumOfVarsToRead, out DN_EC_T_PROCESS_VAR_INFO[] pVarInfos, out ushort pwReadEntries)
         {
-            pVarInfos = new DN_EC_T_PROCESS_VAR_INFO[0];
-            pwReadEntries = 0;
-            return KnownSlave(bFixedAddressing, wSlaveAddress);
+            return VarInfos(bFixedAddressing, wSlaveAddress, false, wNumOfVarsToRead, VarInfo, out pVarInfos, out pwReadEntries);
         }
 
         public ECError GetSlaveInpVarInfoEx(bool bFixedAddressing, ushort wSlaveAddress, ushort wNumOfVarsToRead, out DN_EC_T_PROCESS_VAR_INFO_EX[] pVarInfos, out ushort pwReadEntries)
         {
-            pVarInfos = new DN_EC_T_PROCESS_VAR_INFO_EX[0];
-            pwReadEntries = 0;
-            return KnownSlave(bFixedAddressing, wSlaveAddress);
+            return VarInfos(bFixedAddressing, wSlaveAddress, true, wNumOfVarsToRead, VarInfoEx, out pVarInfos, out pwReadEntries);
         }
 
         public ECError GetSlaveOutpVarInfoEx(bool bFixedAddressing, ushort wSlaveAddress, ushort wNumOfVarsToRead, out DN_EC_T_PROCESS_VAR_INFO_EX[] pVarInfos, out ushort pwReadEntries)
         {
-            pVarInfos = new DN_EC_T_PROCESS_VAR_INFO_EX[0];
-            pwReadEntries = 0;
-            return KnownSlave(bFixedAddressing, wSlaveAddress);
+            return VarInfos(bFixedAddressing, wSlaveAddress, false, wNumOfVarsToRead, VarInfoEx, out pVarInfos, out pwReadEntries);
+        }
+
+        private static DN_EC_T_PROCESS_VAR_INFO VarInfo(EniVariable v, bool input)
+        {
+            return new DN_EC_T_PROCESS_VAR_INFO { szName = v.Name, wDataType = v.DataType, bIsInputData = input, nBitSize = v.BitSize, nBitOffs = v.BitOffs };
+        }
+
+        private static DN_EC_T_PROCESS_VAR_INFO_EX VarInfoEx(EniVariable v, bool input)
+        {
+            return new DN_EC_T_PROCESS_VAR_INFO_EX
+            {
+                szName = v.Name,
+                wDataType = v.DataType,
+                bIsInputData = input,
+                nBitSize = v.BitSize,
+                nBitOffs = v.BitOffs,
+                wIndex = v.Index,
+                wSubIndex = v.SubIndex,
+                wPdoIndex = v.PdoIndex
+            };
+        }
+
+        /// <summary>At most wNumOf of the slave's input (or output) variables, as info of the caller's kind.</summary>
+        private ECError VarInfos<T>(bool bFixedAddressing, ushort wAddress, bool bInputs, ushort wNumOf, Func<EniVariable, bool, T> info, out T[] pVarInfos, out ushort pwReadEntries)
+        {
+            List<EniVariable> variables;
+            ECError result = SlaveVariables(bFixedAddressing, wAddress, bInputs, out variables);
+            pVarInfos = variables.Take(wNumOf).Select(v => info(v, bInputs)).ToArray();
+            pwReadEntries = (ushort)pVarInfos.Length;
+            return result;
         }
 
         public ECError PowerSlave(ushort wStationAddress, bool bPowerOn)
@@ -721,7 +791,11 @@ namespace EcWrapperDotNet
             return CheckMaster();
         }
 
-        /// <summary>The in-memory bus loses no frames, so every error counter is 0.</summary>
+        /// <summary>
+        /// The slave's ESC error counters (registers 0x0300-0x0313: invalid-frame and RX-error
+        /// counter of each port, forwarded RX errors, processing unit and PDI errors, lost links),
+        /// read at the call.
+        /// </summary>
         public ECError GetSlvStatistics(uint dwSlaveId, out DN_EC_T_SLVSTATISTICS_DESC pStatistics)
         {
             pStatistics = null;
@@ -729,13 +803,17 @@ namespace EcWrapperDotNet
             ECError result = PresentSlave(dwSlaveId, out slave);
             if (result == ECError.EC_E_NOERROR)
             {
+                byte[] counters = slave.ReadRegisters(0x0300, 0x14);
                 pStatistics = new DN_EC_T_SLVSTATISTICS_DESC
                 {
-                    abyInvalidFrameCnt = new byte[4],
-                    abyRxErrorCnt = new byte[4],
-                    abyFwdRxErrorCnt = new byte[4],
-                    abyLostLinkCnt = new byte[4],
-                    wAlStatusCode = slave.AlStatusCode
+                    abyInvalidFrameCnt = new[] { counters[0], counters[2], counters[4], counters[6] },
+                    abyRxErrorCnt = new[] { counters[1], counters[3], counters[5], counters[7] },
+                    abyFwdRxErrorCnt = counters.Skip(0x08).Take(4).ToArray(),
+                    byProcessingUnitErrorCnt = counters[0x0C],
+                    byPdiErrorCnt = counters[0x0D],
+                    abyLostLinkCnt = counters.Skip(0x10).Take(4).ToArray(),
+                    wAlStatusCode = slave.AlStatusCode,
+                    qwReadTime = (ulong)DateTime.Now.Ticks
                 };
             }
             return result;
@@ -829,6 +907,8 @@ namespace EcWrapperDotNet
         private DN_EC_T_OBJ3XXX SlaveObject(CfgSlave cfg, EcBusSlave slave)
         {
             ushort protocols = (ushort)(slave != null && slave.Objects.Count > 0 ? 4 : 0);
+            // the ESC error counters (registers 0x0300-0x0313) of a present slave
+            byte[] counters = slave != null ? slave.ReadRegisters(0x0300, 0x14) : new byte[0x14];
             return new DN_EC_T_OBJ3XXX
             {
                 bEntryValid = true,
@@ -844,7 +924,21 @@ namespace EcWrapperDotNet
                 bSlaveIsPresent = slave != null,
                 dwCurState = slave != null ? slave.AlState : 0u,
                 dwReqState = slave != null ? slave.AlState : 0u,
-                dwErrorCode = slave != null ? slave.AlStatusCode : 0u
+                dwErrorCode = slave != null ? slave.AlStatusCode : 0u,
+                wRxErrorCounter0 = BitConverter.ToUInt16(counters, 0),
+                wRxErrorCounter1 = BitConverter.ToUInt16(counters, 2),
+                wRxErrorCounter2 = BitConverter.ToUInt16(counters, 4),
+                wRxErrorCounter3 = BitConverter.ToUInt16(counters, 6),
+                byFwdRxErrorCounter0 = counters[0x08],
+                byFwdRxErrorCounter1 = counters[0x09],
+                byFwdRxErrorCounter2 = counters[0x0A],
+                byFwdRxErrorCounter3 = counters[0x0B],
+                byEcatProcUnitErrorCounter = counters[0x0C],
+                byPDIErrorCounter = counters[0x0D],
+                byLostLinkCounter0 = counters[0x10],
+                byLostLinkCounter1 = counters[0x11],
+                byLostLinkCounter2 = counters[0x12],
+                byLostLinkCounter3 = counters[0x13]
             };
         }
 
@@ -1423,23 +1517,73 @@ namespace EcWrapperDotNet
         /// <summary>The stand-in has no frames to send or receive, so every job is done at once.</summary>
         public ECError ExecJob(DN_EC_T_USER_JOB eUserJob)
         {
-            return CheckMaster();
+            return Measured(nameof(ExecJob) + " " + eUserJob, CheckMaster);
         }
 
         /// <summary>While a pcap file is replayed, each call processes its next frame.</summary>
         public ECError ExecJobProcessAllRxFrames(out bool pbAreAllCycFramesProcessed)
         {
             pbAreAllCycFramesProcessed = true;
-            if (m_replayFrames != null && m_replayNext < m_replayFrames.Count)
+            return Measured(nameof(ExecJobProcessAllRxFrames), () =>
             {
-                m_replayBytes += (ulong)m_replayFrames[m_replayNext++].Length;
-            }
-            return CheckMaster();
+                if (m_replayFrames != null && m_replayNext < m_replayFrames.Count)
+                {
+                    m_replayBytes += (ulong)m_replayFrames[m_replayNext++].Length;
+                }
+                return CheckMaster();
+            });
         }
 
         public ECError ExecJobSendCycFramesByTaskId(uint dwTaskId)
         {
-            return CheckMaster();
+            return Measured(nameof(ExecJobSendCycFramesByTaskId) + " " + dwTaskId, CheckMaster);
+        }
+
+        /// <summary>
+        /// Runs a job call and, while the master's init parameters switch the measurement on, adds
+        /// its time to the measurement of its kind (current, minimum, maximum, average, histogram).
+        /// </summary>
+        private ECError Measured(string name, Func<ECError> job)
+        {
+            long start = Stopwatch.GetTimestamp();
+            ECError result = job();
+            ulong ticks = (ulong)(Stopwatch.GetTimestamp() - start);
+            DN_EC_T_INIT_MASTER_PARMS masterParms = m_parms;
+            DN_EC_T_PERF_MEAS_INTERNAL_PARMS parms = masterParms == null ? null : masterParms.PerfMeasInternalParms;
+            if (parms == null || !parms.bEnabled)
+            {
+                return result;
+            }
+            ulong min, max;
+            HistogramRange(masterParms, out min, out max);
+            lock (m_perfMeas)
+            {
+                PerfMeas meas = m_perfMeas.FirstOrDefault(m => m.Name == name);
+                if (meas == null)
+                {
+                    meas = new PerfMeas { Name = name, Bins = new uint[parms.HistogramParms == null ? 0 : parms.HistogramParms.dwBinCount] };
+                    m_perfMeas.Add(meas);
+                }
+                meas.Min = meas.Count == 0 ? ticks : Math.Min(meas.Min, ticks);
+                meas.Max = Math.Max(meas.Max, ticks);
+                meas.Current = ticks;
+                meas.Sum += ticks;
+                meas.Count++;
+                if (meas.Bins.Length > 0)
+                {
+                    ulong bin = max > min ? (Math.Max(ticks, min) - min) * (ulong)meas.Bins.Length / (max - min) : 0;
+                    meas.Bins[Math.Min(bin, (ulong)meas.Bins.Length - 1)]++;
+                }
+            }
+            return result;
+        }
+
+        /// <summary>The histogram's tick range: that of the init parameters, up to one bus cycle when they give no end.</summary>
+        private static void HistogramRange(DN_EC_T_INIT_MASTER_PARMS parms, out ulong min, out ulong max)
+        {
+            DN_EC_T_PERF_MEAS_HISTOGRAM_PARMS histogram = parms.PerfMeasInternalParms == null ? null : parms.PerfMeasInternalParms.HistogramParms;
+            min = histogram == null ? 0 : histogram.qwMinTicks;
+            max = histogram != null && histogram.qwMaxTicks != 0 ? histogram.qwMaxTicks : (ulong)(parms.dwBusCycleTimeUsec * Stopwatch.Frequency / 1000000);
         }
 
         /// <summary>Waits one bus cycle; false when no master is running.</summary>
@@ -1457,27 +1601,95 @@ namespace EcWrapperDotNet
 
         #region Performance measurement, DAQ, packet capture, monitor
 
-        /// <summary>The stand-in keeps no performance measurements.</summary>
+        /// <summary>The number of kinds of job calls measured so far; the stand-in runs its jobs in one task, whatever id is named.</summary>
         public ECError PerfMeasGetNumOfByTaskId(uint dwTaskId, out uint pdwNumOf)
         {
-            pdwNumOf = 0;
+            lock (m_perfMeas)
+            {
+                pdwNumOf = (uint)m_perfMeas.Count;
+            }
             return CheckMaster();
         }
 
+        /// <summary>Name, tick frequency and histogram bin count of dwNumOf measurements from dwIndex (0xFFFFFFFF: from the first).</summary>
         public ECError PerfMeasGetInfoByTaskId(uint dwTaskId, uint dwIndex, out DN_EC_T_PERF_MEAS_INFO[] pInfos, uint dwNumOf)
         {
-            pInfos = new DN_EC_T_PERF_MEAS_INFO[0];
-            return CheckMaster();
+            lock (m_perfMeas)
+            {
+                List<PerfMeas> selected;
+                ECError result = SelectPerfMeas(dwIndex, dwNumOf, out selected);
+                pInfos = selected.Select(m => new DN_EC_T_PERF_MEAS_INFO { szName = m.Name, qwFrequency = (ulong)Stopwatch.Frequency, dwBinCountHistogram = (uint)m.Bins.Length }).ToArray();
+                return result;
+            }
         }
 
+        /// <summary>
+        /// The values (current, minimum, maximum, average ticks) of dwNumOf measurements from dwIndex
+        /// into pValues and, when given, their histograms (bins of the range each histogram asks for).
+        /// </summary>
         public ECError PerfMeasGetRawByTaskId(uint dwTaskId, uint dwIndex, DN_EC_T_PERF_MEAS_VAL[] pValues, DN_EC_T_PERF_MEAS_HISTOGRAM[] pHistograms, uint dwNumOf)
         {
-            return dwNumOf == 0 ? CheckMaster() : ECError.EC_E_NOTFOUND;
+            lock (m_perfMeas)
+            {
+                List<PerfMeas> selected;
+                ECError result = SelectPerfMeas(dwIndex, dwNumOf, out selected);
+                if (result != ECError.EC_E_NOERROR)
+                {
+                    return result;
+                }
+                if (pValues == null || pValues.Length < dwNumOf || (pHistograms != null && pHistograms.Length < dwNumOf))
+                {
+                    return ECError.EC_E_INVALIDSIZE;
+                }
+                ulong min, max;
+                HistogramRange(m_parms, out min, out max);
+                for (int i = 0; i < selected.Count; i++)
+                {
+                    PerfMeas meas = selected[i];
+                    pValues[i] = new DN_EC_T_PERF_MEAS_VAL { qwCurrTicks = meas.Current, qwMinTicks = meas.Min, qwMaxTicks = meas.Max, qwAvgTicks = meas.Count == 0 ? 0 : meas.Sum / meas.Count };
+                    if (pHistograms != null && pHistograms[i] != null)
+                    {
+                        pHistograms[i].aBinsObj = meas.Bins.Take((int)pHistograms[i].dwBinCount).ToArray();
+                        pHistograms[i].qwMinTicks = min;
+                        pHistograms[i].qwMaxTicks = max;
+                    }
+                }
+                return ECError.EC_E_NOERROR;
+            }
         }
 
+        /// <summary>Starts the measurement dwIndex (0xFFFFFFFF: all) anew.</summary>
         public ECError PerfMeasResetByTaskId(uint dwTaskId, uint dwIndex)
         {
-            return CheckMaster();
+            lock (m_perfMeas)
+            {
+                List<PerfMeas> selected;
+                ECError result = SelectPerfMeas(dwIndex, dwIndex == uint.MaxValue ? (uint)m_perfMeas.Count : 1, out selected);
+                foreach (PerfMeas meas in selected)
+                {
+                    meas.Count = meas.Current = meas.Min = meas.Max = meas.Sum = 0;
+                    Array.Clear(meas.Bins, 0, meas.Bins.Length);
+                }
+                return result;
+            }
+        }
+
+        /// <summary>dwNumOf measurements from dwIndex, 0xFFFFFFFF standing for the first; none when there are fewer.</summary>
+        private ECError SelectPerfMeas(uint dwIndex, uint dwNumOf, out List<PerfMeas> selected)
+        {
+            selected = new List<PerfMeas>();
+            ECError result = CheckMaster();
+            if (result != ECError.EC_E_NOERROR)
+            {
+                return result;
+            }
+            long start = dwIndex == uint.MaxValue ? 0 : dwIndex;
+            if (start + dwNumOf > m_perfMeas.Count)
+            {
+                return ECError.EC_E_INVALIDPARM;
+            }
+            selected = m_perfMeas.Skip((int)start).Take((int)dwNumOf).ToList();
+            return result;
         }
 
         public ECError DaqConfigLoadFromMemory(byte[] pbyData, ushort wDataLen)
@@ -1752,15 +1964,27 @@ namespace EcWrapperDotNet
         }
 
         /// <summary>
-        /// A slave on the bus or in the configuration. The stand-in maps no process variables to
-        /// slaves, so every slave it knows has none.
+        /// The input (or output) variables of a slave on the bus or in the configuration: those the
+        /// configuration's process image gives the configured slave at its address; none for a slave
+        /// that is not configured.
         /// </summary>
-        private ECError KnownSlave(bool bFixedAddressing, ushort wAddress)
+        private ECError SlaveVariables(bool bFixedAddressing, ushort wAddress, bool bInputs, out List<EniVariable> variables)
         {
+            variables = new List<EniVariable>();
             ECError result = CheckMaster();
-            if (result == ECError.EC_E_NOERROR && BusSlave(bFixedAddressing, wAddress) == null && Configured(bFixedAddressing, wAddress) == null)
+            if (result != ECError.EC_E_NOERROR)
+            {
+                return result;
+            }
+            EcBusSlave slave = BusSlave(bFixedAddressing, wAddress);
+            CfgSlave cfg = slave != null ? Configured(true, slave.StationAddress) : Configured(bFixedAddressing, wAddress);
+            if (slave == null && cfg == null)
             {
                 return ECError.EC_E_NOTFOUND;
+            }
+            if (cfg != null)
+            {
+                variables = bInputs ? cfg.Inputs : cfg.Outputs;
             }
             return result;
         }

@@ -1,7 +1,9 @@
 // Stand-in for the EtherCAT bus that the native master reaches through its link layer: an in-memory
-// list of slaves (identity, station address, port connections, object dictionary, EEPROM, registers).
-// A test fills it through AddSlave, or the settings give it as an ENI/EXI file (Load); CEcMasterDotNet
-// answers its scan, state and mailbox calls from it. No network and no hardware are involved.
+// list of slaves (identity, station address, port connections, object dictionary, EEPROM, registers
+// with the ESC error counters a disturbed port raises). A test fills it through AddSlave, or the
+// settings give it as an ENI/EXI file (Load); CEcMasterDotNet answers its scan, state and mailbox
+// calls from it. No network and no hardware are involved. EniConfig reads an ENI in the standard
+// element names: the slaves, their process variables and the process image sizes.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -142,6 +144,18 @@ namespace EcWrapperDotNet
         public ushort AlState = (ushort)DN_EC_T_STATE.eEcatState_INIT;
         public ushort AlStatusCode;
 
+        /// <summary>
+        /// A disturbed link at a port: count frames arrive broken there, so the port's invalid-frame
+        /// and RX-error counters (registers 0x0300 + 2 * port) go up, stopping at 255 as the ESC's do.
+        /// </summary>
+        public void DisturbPort(EEscPort port, int count)
+        {
+            for (int offset = 0x0300 + 2 * (int)port; offset < 0x0302 + 2 * (int)port; offset++)
+            {
+                m_registers[offset] = (byte)Math.Min(255, m_registers[offset] + count);
+            }
+        }
+
         public bool HasPort(EEscPort port)
         {
             return ((PortDescriptor >> (2 * (int)port)) & 3) != 0;
@@ -274,7 +288,10 @@ namespace EcWrapperDotNet
         public byte[] Value;
     }
 
-    /// <summary>The slaves and process image sizes an ENI (Config/Slave) or EXI (ExtendedInfo/Slave) file gives.</summary>
+    /// <summary>
+    /// The slaves, their process variables and the process image sizes an ENI (Config/Slave) or EXI
+    /// (ExtendedInfo/Slave) file gives.
+    /// </summary>
     internal class EniConfig
     {
         public List<EniSlave> Slaves = new List<EniSlave>();
@@ -286,6 +303,9 @@ namespace EcWrapperDotNet
             XDocument doc = XDocument.Load(stream);
             XElement config = doc.Descendants("Config").FirstOrDefault();
             EniConfig result = new EniConfig();
+            XElement image = doc.Descendants("ProcessImage").FirstOrDefault();
+            List<EniVariable> inputs = Variables(image?.Element("Inputs"));
+            List<EniVariable> outputs = Variables(image?.Element("Outputs"));
             foreach (XElement element in (config ?? doc.Root).Descendants("Slave").Where(e => e.Element("Info") != null))
             {
                 XElement info = element.Element("Info");
@@ -303,15 +323,83 @@ namespace EcWrapperDotNet
                     slave.PrevPort = (EEscPort)(((string)previous.Element("Port")).Trim().ToUpperInvariant()[0] - 'A');
                     slave.PrevPhysAddr = (ushort)Number(previous.Element("PhysAddr"));
                 }
+                XElement processData = element.Element("ProcessData");
+                if (processData != null)
+                {
+                    slave.Inputs = SlaveVariables(inputs, processData, "Recv", "TxPdo");
+                    slave.Outputs = SlaveVariables(outputs, processData, "Send", "RxPdo");
+                }
                 result.Slaves.Add(slave);
             }
-            XElement image = doc.Descendants("ProcessImage").FirstOrDefault();
             if (image != null)
             {
                 result.InputSize = Number(image.Element("Inputs")?.Element("ByteSize"));
                 result.OutputSize = Number(image.Element("Outputs")?.Element("ByteSize"));
             }
             return result;
+        }
+
+        /// <summary>The variables of the process image's Inputs or Outputs.</summary>
+        private static List<EniVariable> Variables(XElement area)
+        {
+            if (area == null)
+            {
+                return new List<EniVariable>();
+            }
+            return area.Elements("Variable").Select(v => new EniVariable
+            {
+                Name = (string)v.Element("Name"),
+                DataType = DefType((string)v.Element("DataType")),
+                BitSize = (int)Number(v.Element("BitSize")),
+                BitOffs = (int)Number(v.Element("BitOffs"))
+            }).ToList();
+        }
+
+        /// <summary>
+        /// The variables that lie in the slave's process data areas (Recv for inputs, Send for
+        /// outputs: BitStart, BitLength). The entries of its assigned PDOs (those with an Sm) follow
+        /// one another from the first area's start; a variable at an entry's bit takes the entry's
+        /// index and sub-index and its PDO's index.
+        /// </summary>
+        private static List<EniVariable> SlaveVariables(List<EniVariable> image, XElement processData, string area, string pdo)
+        {
+            var areas = processData.Elements(area).Select(a => new { Start = Number(a.Element("BitStart")), Length = Number(a.Element("BitLength")) }).ToList();
+            List<EniVariable> variables = image.Where(v => areas.Any(a => v.BitOffs >= a.Start && v.BitOffs < a.Start + a.Length)).ToList();
+            long bit = areas.Count > 0 ? areas[0].Start : 0;
+            foreach (XElement assigned in processData.Elements(pdo).Where(p => p.Attribute("Sm") != null))
+            {
+                foreach (XElement entry in assigned.Elements("Entry"))
+                {
+                    EniVariable variable = variables.FirstOrDefault(v => v.BitOffs == bit);
+                    if (variable != null && Number(entry.Element("Index")) != 0)
+                    {
+                        variable.Index = (ushort)Number(entry.Element("Index"));
+                        variable.SubIndex = (ushort)Number(entry.Element("SubIndex"));
+                        variable.PdoIndex = (ushort)Number(assigned.Element("Index"));
+                    }
+                    bit += Number(entry.Element("BitLen"));
+                }
+            }
+            return variables;
+        }
+
+        private static readonly Dictionary<string, string> s_iecTypes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "BOOL", "BOOLEAN" }, { "BIT", "BIT1" }, { "SINT", "INTEGER8" }, { "INT", "INTEGER16" }, { "DINT", "INTEGER32" },
+            { "LINT", "INTEGER64" }, { "USINT", "UNSIGNED8" }, { "UINT", "UNSIGNED16" }, { "UDINT", "UNSIGNED32" },
+            { "ULINT", "UNSIGNED64" }, { "REAL", "REAL32" }, { "LREAL", "REAL64" }
+        };
+
+        /// <summary>
+        /// The CoE data type code (DN_EC_T_DEFTYPE) of a data type name: an IEC 61131 name (BOOL,
+        /// UINT ...) or a CoE one (BOOLEAN, UNSIGNED16, BIT2 ...); 0 (unknown) for any other.
+        /// </summary>
+        private static ushort DefType(string name)
+        {
+            string coeName;
+            DN_EC_T_DEFTYPE type;
+            name = (name ?? string.Empty).Trim();
+            return Enum.TryParse("ECT_DEFTYPE_" + (s_iecTypes.TryGetValue(name, out coeName) ? coeName : name), true, out type) ? (ushort)type : (ushort)0;
         }
 
         /// <summary>A decimal number, or hexadecimal written as #x...; 0 when missing.</summary>
@@ -339,5 +427,19 @@ namespace EcWrapperDotNet
         public uint RevisionNo;
         public EEscPort? PrevPort;
         public ushort PrevPhysAddr;
+        public List<EniVariable> Inputs = new List<EniVariable>();
+        public List<EniVariable> Outputs = new List<EniVariable>();
+    }
+
+    /// <summary>A variable of the process image: name, CoE data type, bits; the PDO entry it maps, when known.</summary>
+    internal class EniVariable
+    {
+        public string Name;
+        public ushort DataType;
+        public int BitSize;
+        public int BitOffs;
+        public ushort Index;
+        public ushort SubIndex;
+        public ushort PdoIndex;
     }
 }

@@ -11,7 +11,8 @@ namespace EtherCATSuite.Tests
 {
   /// <summary>
   /// Online diagnosis jobs through EcDevice as the device view model calls them (rescue scan,
-  /// diagnosis statistic, hardware diagnostics, snapshots, backtrace, replay), on the wrapper
+  /// diagnosis statistic, hardware diagnostics, error counters, performance, snapshots, backtrace,
+  /// replay), on the wrapper
   /// stand-in's in-memory bus (EcBus) of two slaves.
   /// </summary>
   [Collection(TestEnvironment.Name)]
@@ -94,6 +95,49 @@ namespace EtherCATSuite.Tests
         diag.Update();
         return hardwareStates().SequenceEqual(new[] { noError, noError });
       }));
+    }
+
+    [Fact]
+    public void DisturbedPort_ShowsInTheSlavesErrorCountersUntilTheyAreCleared()
+    {
+      // DeviceViewModel.Configure as above; port B of the first slave counts broken frames
+      Assert.True(_device.Connect());
+      Assert.True(_device.Scan(true, false));
+      Assert.True(_device.ConfigureMaster(true));
+      Assert.True(_device.Scan(false, true));
+      _busSlave.DisturbPort(EEscPort.PORT_B, 3);
+
+      // the counters the diagnosis statistic lists (EcDeviceDiagStatistic's error counters, read
+      // by the master's slower timer): only the disturbed port of the first slave has errors
+      Func<EcSlave, byte[]> rxErrors = slave =>
+      {
+        SlaveErr err;
+        return slave.GetSlaveErrorInfo(out err) ? err.InvalidFrameCntr.Concat(err.RxErrCntr).ToArray() : null;
+      };
+      Assert.True(WaitFor(() => rxErrors(_device.Slaves[0])?.SequenceEqual(new byte[] { 0, 3, 0, 0, 0, 3, 0, 0 }) == true));
+      Assert.Equal(new byte[8], rxErrors(_device.Slaves[1]));
+
+      // MainDialogViewModel.ClearErrorCounters -> DeviceViewModel.ClearErrorCounters
+      Assert.True(_device.ClearAllSlaveErrorCounters());
+      Assert.True(WaitFor(() => rxErrors(_device.Slaves[0])?.SequenceEqual(new byte[8]) == true));
+    }
+
+    [Fact]
+    public void Performance_ShowsTheMeasuredJobsOfTheMasterAndResetsThem()
+    {
+      // the master's performance tab (DiagMasterPerformanceViewModel.Update and Reset) while the
+      // connected master runs its jobs
+      Assert.True(_device.Connect());
+      Assert.True(_device.Scan(true, false));
+      EcDeviceDiagPerformance performance = EcDeviceDiagPerformance.Create(_device);
+      Func<long> measuredCalls = () => performance.MasterJobs.Sum(j => j.Bins.Sum(b => (long)b));
+      Assert.True(WaitFor(() => performance.UpdatePerfInfo() && measuredCalls() > 600));
+      Assert.Contains(performance.MasterJobs, j => j.MaxValue > 0 && j.MaxValue >= j.AvgValue && j.AvgValue >= j.MinValue);
+
+      long before = measuredCalls();
+      performance.PerfMeasReset();
+      Assert.True(performance.UpdatePerfInfo());
+      Assert.True(measuredCalls() < before);
     }
 
     [Fact]

@@ -64,7 +64,8 @@ namespace EtherCATSuite.Tests
     {
       EcSlave slave = ConnectAndConfigure();
 
-      // EcSlaveCfgSimulator.GenerateOnlineOd (simulator screen, load online OD): read, then export
+      // the SDO-info page (CoeOdViewModel.OnActivation) and EcSlaveCfgSimulator.GenerateOnlineOd
+      // (simulator screen, load online OD) read the object list; the simulator then exports it
       EcSlaveDiagCoe diagCoe = EcSlaveDiagCoe.Create(slave);
       Assert.True(diagCoe.ReadOdEnties(false, false, false));
       Assert.Equal(new ushort[] { 0x1018, 0x2000 }, diagCoe.OdIndices);

@@ -10,7 +10,9 @@ namespace EcViewModel.ItemVM
     /// <summary>
     /// The CoE object dictionary of a slave. Offline a value change becomes a CoE start-up command
     /// (offline OD editor); online values are read from and written to the slave. SdoInfo marks
-    /// the variant that shows the dictionary as the slave reports it.
+    /// the variant that shows the dictionary as the slave reports it; the master's page (no slave)
+    /// shows the master's own objects. Both are read when the page is shown with the device
+    /// connected: each object with its description where the device description has one.
     /// </summary>
     public class CoeOdViewModel : ViewModelBase
     {
@@ -18,6 +20,7 @@ namespace EcViewModel.ItemVM
         private readonly DeviceViewModel _deviceVm;
         private readonly EcSlaveCfgCoe.OfflineOdEditor _offlineEditor;
         private EcSlaveCfgCoe.OdSubEntry _selectedSubEntry;
+        private List<EcSlaveCfgCoe.OdEntry> _onlineEntries;
         private string _onlineValue;
         private bool _online;
         private RelayCommand _readCommand;
@@ -50,6 +53,11 @@ namespace EcViewModel.ItemVM
         public bool SdoInfo { get; set; }
 
         public List<EcSlaveCfgCoe.OdEntry> Entries
+        {
+            get { return _onlineEntries ?? OfflineEntries; }
+        }
+
+        private List<EcSlaveCfgCoe.OdEntry> OfflineEntries
         {
             get { return Slave != null && Slave.CoeData != null ? Slave.CoeData.OdEntries : new List<EcSlaveCfgCoe.OdEntry>(); }
         }
@@ -123,12 +131,30 @@ namespace EcViewModel.ItemVM
 
         private bool CanAccessOnline
         {
-            get { return !IsDisposing && Online && SelectedSubEntry != null && _deviceVm != null && _deviceVm.Device != null && _deviceVm.Device.IsConnected; }
+            get { return Online && SelectedSubEntry != null && IsConnected; }
+        }
+
+        private bool IsConnected
+        {
+            get { return !IsDisposing && _deviceVm != null && _deviceVm.Device != null && _deviceVm.Device.IsConnected; }
         }
 
         private EcSlaveDiagCoe CreateDiagCoe()
         {
             return Slave != null ? EcSlaveDiagCoe.Create(Slave) : EcSlaveDiagCoe.CreateForDevice(_deviceVm.Device);
+        }
+
+        /// <summary>
+        /// The objects the slave (or the master) reports, or null when they cannot be read.
+        /// </summary>
+        private List<EcSlaveCfgCoe.OdEntry> ReadOnlineEntries()
+        {
+            EcSlaveDiagCoe diagCoe = CreateDiagCoe();
+            if (diagCoe == null || !diagCoe.ReadOdEnties(false, false, false))
+                return null;
+            List<EcSlaveCfgCoe.OdEntry> described = OfflineEntries;
+            return diagCoe.OdIndices.Select(index => described.FirstOrDefault(e => e.Index == index) ??
+                new EcSlaveCfgCoe.OdEntry { Index = index, Name = index.ToString("X4") }).ToList();
         }
 
         private void Read()
@@ -161,6 +187,7 @@ namespace EcViewModel.ItemVM
             base.OnActivation();
             if (_offlineEditor != null)
                 _offlineEditor.Reset();
+            _onlineEntries = (SdoInfo || Slave == null) && IsConnected ? ReadOnlineEntries() : null;
             OnPropertyChanged("Entries");
         }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -14,7 +15,8 @@ namespace EcView
     /// The main screen; MainDialog hosts it with MainDialogViewModel as data context. Besides the
     /// bindings it keeps the tree selection and the view model's selection in step, expands and
     /// collapses whole branches on request, hands the topology's context menu to the topology view
-    /// models and draws the topology when the view model prints.
+    /// models and draws the topology when the view model prints. Ctrl+click adds a node to the
+    /// selection or takes it out (SelectedTreeNodes); the focused node is SelectedTreeNode.
     /// </summary>
     public partial class MainDialogCtrl : UserControl
     {
@@ -96,6 +98,30 @@ namespace EcView
             _viewModel.SelectedTreeNode = node;
         }
 
+        private void OnTreeNodePreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            var node = ((FrameworkElement)sender).DataContext as TreeViewItemViewModel;
+            if (_viewModel == null || node == null)
+                return;
+            var nodes = new List<object>(_viewModel.SelectedTreeNodes ?? new object[0]);
+            if ((Keyboard.Modifiers & ModifierKeys.Control) == 0)
+            {
+                // A plain click selects the node alone, also the focused one of several.
+                if (nodes.Count > 1 && node == _viewModel.SelectedTreeNode)
+                    _viewModel.SelectedTreeNodes = new object[] { node };
+                return;
+            }
+            e.Handled = true;
+            bool added = !nodes.Remove(node);
+            if (added)
+                nodes.Add(node);
+            else if (nodes.Count == 0)
+                return; // the last selected node stays selected
+            _viewModel.SelectedTreeNodes = nodes.ToArray();
+            if (added || node == _viewModel.SelectedTreeNode)
+                _viewModel.SelectedTreeNode = (TreeViewItemViewModel)nodes[nodes.Count - 1];
+        }
+
         private void SelectTreeNodeOfViewModel()
         {
             if (_viewModel == null || _viewModel.SelectedTreeNode == null || _treeView.SelectedItem == _viewModel.SelectedTreeNode)
@@ -139,10 +165,13 @@ namespace EcView
 
         private void OnTreeItemPreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // A right click selects the node, so the context menu acts on it.
+            // A right click selects the node, so the context menu acts on it; a node of several
+            // selected ones keeps them all selected.
             TreeViewItem item = GetSourceItem(e.OriginalSource);
             if (item != sender)
                 return;
+            if (_viewModel != null && _viewModel.SelectedTreeNodes != null && System.Array.IndexOf(_viewModel.SelectedTreeNodes, item.DataContext) >= 0)
+                _viewModel.SelectedTreeNode = (TreeViewItemViewModel)item.DataContext;
             item.IsSelected = true;
             item.Focus();
         }

@@ -1,12 +1,11 @@
 namespace EcViewModel
 {
     /// <summary>
-    /// The start mode given by the BOOT command-line argument (SET or DIAG); CFG and ECOS are the
-    /// other start variants the views check for.
+    /// The start mode given by the BOOT command-line argument (SET or DIAG); ECOS is the other
+    /// start variant the views check for.
     /// </summary>
     public enum BootMode
     {
-        CFG,
         DIAG,
         ECOS,
         SET

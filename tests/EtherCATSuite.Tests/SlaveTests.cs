@@ -1,9 +1,11 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml;
 using EcEniEngine;
 using EcWrapperDotNet;
+using EcViewModel.TreeVM;
 using SeldaLor;
 using Xunit;
 
@@ -141,6 +143,52 @@ namespace EtherCATSuite.Tests
         {
           app.EsiManager.BuildCache(app.EniFile.LanguageTag);
         }
+      }
+    }
+
+    // J24: SlaveViewModel.CopySlave of two selected slaves (EcClipboard.SetGlobalData: the data goes
+    // through the system clipboard's BinaryFormatter), then PasteSlave (GetGlobalData) on the last one
+    [Fact]
+    public void TwoCopiedSlavesPassTheClipboardFormatterAndArePastedAsNewSlaves()
+    {
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 3);
+        EcSlave target = device.Slaves[2];
+        var selected = new List<EcSlave> { device.Slaves[0], device.Slaves[1] };
+        Assert.True(target.CanCopySlaves(selected));
+        EcTree copiedTree = device.Tree.ExtractSubTree(selected) ?? EcTree.BuildSubTreeOfSingleSlaves(selected);
+        var stream = new MemoryStream();
+        Assert.True(app.Configuration.Save(stream, true));
+        var copied = new SlaveViewModel.EcClipboard.GlobalData
+        {
+          Device = app.Configuration.Devices.IndexOf(device),
+          InputPortType = (uint)selected[0].EniSlave.GetInputPortType(),
+          UniqueIds = selected.Select(s => s.UniqueId).ToArray(),
+          SubTree = copiedTree.Serialize() as List<EcTree.ConfigEntry>,
+          ConfigFile = stream.ToArray()
+        };
+        var formatter = new BinaryFormatter();
+        var clipboard = new MemoryStream();
+        formatter.Serialize(clipboard, copied);
+        clipboard.Position = 0;
+        var data = (SlaveViewModel.EcClipboard.GlobalData)formatter.Deserialize(clipboard);
+
+        EcConfiguration cfg = app.Configuration.LoadConfigurationForRead(data.ConfigFile, false);
+        EcDevice source = cfg.Devices[data.Device];
+        List<EcSlave> slaves = data.UniqueIds.Select(id => source.Slaves.First(s => s.UniqueId == id)).ToList();
+        var subTree = new EcTree();
+        subTree.Deserialize(data.SubTree, new List<EcTreeDevice> { source }.Concat(source.Children).ToList());
+        EcTree.PortConnection conn = device.GetPossiblePortConnections(target, slaves, subTree).First();
+        EcTree.Port output = conn.OutputPorts.FirstOrDefault();
+        Assert.True(target.CopySlaves(slaves, subTree, conn.InputPort.PortName, output?.Slave,
+          output != null ? output.PortName : EcSlave.SlavePort.PortName.EPortUndef));
+
+        Assert.Equal(5, device.Slaves.Count);
+        EcSlave first = device.Slaves.Single(s => s.GetParentSlave() == target);
+        EcSlave second = device.Slaves.Single(s => s.GetParentSlave() == first);
+        Assert.Equal(5, device.Slaves.Select(s => s.UniqueId).Distinct().Count());
+        Assert.Equal(new[] { V, P, R }, new[] { second.VendorId, second.ProductCode, second.RevisionNo });
       }
     }
 

@@ -84,8 +84,10 @@ namespace SeldaLor
         }
 
         /// <summary>
-        /// Stored form of an entry: the devices are kept by their unique ids.
+        /// Stored form of an entry: the devices are kept by their unique ids. The slave clipboard
+        /// data carries these entries through the serializer.
         /// </summary>
+        [Serializable]
         public class ConfigEntry
         {
             public uint Src { get; set; }

@@ -1,5 +1,6 @@
 using System;
-using System.Threading.Tasks;
+using System.Runtime.ExceptionServices;
+using System.Threading;
 using System.Windows.Input;
 using System.Windows.Threading;
 using EcEniEngine;
@@ -9,8 +10,9 @@ using EcViewModel.DialogService;
 namespace EcViewModel.DialogsVM
 {
     /// <summary>
-    /// Runs an action on a worker thread while a modal progress dialog is shown; the engine
-    /// reports progress and asks for cancellation through EcProgress.Current.
+    /// Runs an action on a worker thread (STA, as printing builds WPF controls there) while a modal
+    /// progress dialog is shown; the engine reports progress and asks for cancellation through
+    /// EcProgress.Current.
     /// </summary>
     public class ProgressDialogViewModel : ViewModelBase
     {
@@ -54,7 +56,8 @@ namespace EcViewModel.DialogsVM
         }
 
         /// <summary>
-        /// Returns false when the action threw or the user cancelled.
+        /// Returns false when the action threw or the user cancelled. An exception carrying an exit
+        /// code (ExitCodeUtility.CheckExitCode) is thrown again once the dialog has closed.
         /// </summary>
         public bool Run(object ownerViewModel, Action action)
         {
@@ -62,7 +65,7 @@ namespace EcViewModel.DialogsVM
             EcProgress previous = EcProgress.Current;
             EcProgress.Current = _progress;
             Exception error = null;
-            Task task = Task.Run(() =>
+            var thread = new Thread(() =>
             {
                 try
                 {
@@ -76,15 +79,17 @@ namespace EcViewModel.DialogsVM
                 {
                     dispatcher.BeginInvoke(new Action(OnRequestClose));
                 }
-            });
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
 
             try
             {
-                if (!task.IsCompleted)
+                if (thread.IsAlive)
                 {
                     ServiceLocator.Resolve<IDialogService>().ShowDialog(ownerViewModel, this);
                 }
-                task.Wait();
+                thread.Join();
             }
             finally
             {
@@ -94,6 +99,8 @@ namespace EcViewModel.DialogsVM
             if (error != null)
             {
                 LogManager.GlobalLogger.LogException("ProgressDialogViewModel.Run('" + Text + "')", error);
+                if (ExitCodeUtility.CheckExitCode(error))
+                    ExceptionDispatchInfo.Capture(error).Throw();
                 return false;
             }
             return !_cancelled;

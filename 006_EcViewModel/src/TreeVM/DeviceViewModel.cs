@@ -509,9 +509,9 @@ namespace EcViewModel.TreeVM
         {
             get
             {
-                // In CFG boot mode the tree shows a fixed localized label instead of the device's
+                // In SET boot mode the tree shows a fixed localized label instead of the device's
                 // own name.
-                if (ViewModelSettings.BootMode == BootMode.CFG)
+                if (ViewModelSettings.BootMode == BootMode.SET)
                     return Device == null ? null : LangMan[100601].Text;
                 else
                     return Device == null ? null : Device.Name;
@@ -717,7 +717,7 @@ namespace EcViewModel.TreeVM
         public override string[][] GetShortInfo()
         {
             string[][] info = new string[3][];
-            if (ViewModelSettings.BootMode == BootMode.CFG)
+            if (ViewModelSettings.BootMode == BootMode.SET)
             {
                 info[0] = new[] { LangMan[1001].Text, Device.Name };
                 info[1] = new[] { LangMan[2012].Text, Device.Description };
@@ -1155,9 +1155,9 @@ namespace EcViewModel.TreeVM
                      true))
                 return false;
 
-            // On MXFEC targets in CFG mode, each successful scan rewrites every slave's axis count
+            // On MXFEC targets in SET mode, each successful scan rewrites every slave's axis count
             // and gives it a new GUID, so GUIDs do not survive a rescan.
-            if (ViewModelSettings.MainDeviceInfo is EcUtility.MXFECInfo && ViewModelSettings.BootMode == BootMode.CFG)
+            if (ViewModelSettings.MainDeviceInfo is EcUtility.MXFECInfo && ViewModelSettings.BootMode == BootMode.SET)
             {
                 if (success)
                 {
@@ -1247,7 +1247,7 @@ namespace EcViewModel.TreeVM
             if (!ret)
                 return false;
 
-            if (ViewModelSettings.MainDeviceInfo is EcUtility.MXFECInfo && ViewModelSettings.BootMode == BootMode.CFG)
+            if (ViewModelSettings.MainDeviceInfo is EcUtility.MXFECInfo && ViewModelSettings.BootMode == BootMode.SET)
             {
                 if (success)
                 {
@@ -3719,7 +3719,7 @@ namespace EcViewModel.TreeVM
 
         public void BuildContextMenu()
         {
-            if (ViewModelSettings.BootMode == BootMode.CFG)
+            if (ViewModelSettings.BootMode == BootMode.SET)
                 BuildCfgModeContextMenu();
             else
                 BuildDiagModeContextMenu();

@@ -176,6 +176,7 @@ namespace EcViewModel
 
         Menu.MenuItems.Add(sDiagExitMenuEntry);
       }
+      PluginManager.UpdateMenu(EcViewPlugin.EcViewPluginBase.EMenuType.EMain, Menu);
 }
     #endregion
 

@@ -71,6 +71,7 @@ namespace EcViewModel
                 return false;
             }
 
+            PluginManager.CheckCmdLineArgs(args, true);
             return true;
         }
 
@@ -186,6 +187,7 @@ namespace EcViewModel
             // The project keeps its file, so the next save writes to the same place.
             IoDevicesVm.CurrentFilename = fileName;
             SelectFirstDevice();
+            PluginManager.OnNewConfiguration();
         }
 
         public bool CanLoad
@@ -316,6 +318,7 @@ namespace EcViewModel
         /// </summary>
         public bool LoadConfiguration(Stream inStream, string configName, bool updateCurrentConfig = true, bool updateView = true)
         {
+            PluginManager.OnLoadingConfiguration();
             foreach (DeviceViewModel dev in TreeViewModelCollection.OfType<DeviceViewModel>().ToList())
             {
                 dev.OnRemoveFromDevice();
@@ -336,6 +339,7 @@ namespace EcViewModel
                 UpdateShortInfoWindow();
             }
 
+            if (loaded) PluginManager.OnLoadConfiguration();
             return loaded;
         }
 
@@ -362,6 +366,7 @@ namespace EcViewModel
 
         public bool SaveConfiguration(Stream outStream, string configName)
         {
+            PluginManager.OnSavingConfiguration();
             if (!IoDevicesVm.SaveConfiguration(outStream, configName))
             {
                 return false;
@@ -369,6 +374,7 @@ namespace EcViewModel
 
             Logger.LogMsg(LogMsg.EInfSavedConfigFile, configName);
             CanSavePropertyChanged();
+            PluginManager.OnSaveConfiguration();
             return true;
         }
 

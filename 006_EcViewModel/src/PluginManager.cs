@@ -1172,9 +1172,68 @@ namespace EcViewModel
 
         #region Plugin Handling
 
+        /// <summary>
+        /// Hands each plugin of the Plugins folder this host and its tab pages, then starts it.
+        /// </summary>
         public void LoadPlugins(MainDialogViewModel mainDialogVm)
         {
             _mainDialogVm = mainDialogVm;
+            foreach (EcViewPluginBase main in CreatePlugins())
+            {
+                Plugin plugin = new Plugin { Main = main, PluginAssembly = main.GetType().Assembly };
+                main.SetPluginNotify(this);
+                string[] tabPageNames = main.GetTabPlugins();
+                if (tabPageNames != null) AddWorkspaces(plugin, tabPageNames);
+                _plugins.Add(plugin);
+                main.OnStartup();
+            }
+        }
+
+        /// <summary>
+        /// Creates one object of each public, non-abstract EcViewPluginBase type in the assemblies
+        /// of the Plugins folder beside the program. Without the folder or an assembly in it there
+        /// is no plugin.
+        /// </summary>
+        public static List<EcViewPluginBase> CreatePlugins()
+        {
+            List<EcViewPluginBase> plugins = new List<EcViewPluginBase>();
+            string folder = Path.Combine(EcResFileIo.GetInstallDir(), "Plugins");
+            if (!Directory.Exists(folder)) return plugins;
+            foreach (string file in Directory.GetFiles(folder, "*.dll"))
+            {
+                plugins.AddRange(Assembly.LoadFrom(file).GetExportedTypes()
+                    .Where(t => !t.IsAbstract && typeof(EcViewPluginBase).IsAssignableFrom(t))
+                    .Select(t => (EcViewPluginBase)Activator.CreateInstance(t)));
+            }
+            return plugins;
+        }
+
+        /// <summary>
+        /// Creates each named tab page of the plugin as RecreateUserControl does and wraps it in a
+        /// workspace that takes the page's show flags.
+        /// </summary>
+        private void AddWorkspaces(Plugin plugin, string[] tabPageNames)
+        {
+            foreach (string tabPageName in tabPageNames)
+            {
+                EcViewPluginUserControl tabPage = (EcViewPluginUserControl)plugin.PluginAssembly.CreateInstance(tabPageName);
+                tabPage.Main = plugin.Main;
+                tabPage.OnLoaded();
+                plugin.Workspaces.Add(new PluginWorkspace
+                {
+                    WorkspaceVm = new WorkspaceViewModel(_mainDialogVm, tabPage),
+                    TabPage = tabPage,
+                    TabPageName = tabPageName,
+                    ShowInMasterMode = tabPage.ShowInMasterMode,
+                    ShowInSlaveMode = tabPage.ShowInSlaveMode,
+                    ShowInMdpMode = tabPage.ShowInMdpMode,
+                    ShowInGatewayMode = tabPage.ShowInGatewayMode,
+                    ShowInConfigMode = tabPage.ShowInConfigMode,
+                    ShowInDiagMode = tabPage.ShowInDiagMode,
+                    ShowInUserMode = tabPage.ShowInUserMode,
+                    ShowInExpertMode = tabPage.ShowInExpertMode
+                });
+            }
         }
 
         /// <summary>

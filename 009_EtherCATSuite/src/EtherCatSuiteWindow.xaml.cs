@@ -73,8 +73,9 @@ namespace EtherCATSuite
             if (!_mainDialogViewModel.CheckCmdLineArgs(commandLine, ViewModelSettings.BootMode))
             {
                 // failed to operate
+                string usage = _mainDialogViewModel.PluginManager.GetCmdLineUsageText();
                 App.MessageBox(_myApp.OwnerHWnd
-                    , EcResources.Language.EcLanguageManager.Instance[200301].Text
+                    , EcResources.Language.EcLanguageManager.Instance[200301].Text + (usage == null ? "" : Environment.NewLine + usage)
                     , EcDefaultSettings.ProductName
                     , EtherCATConfigurationConstant.MB_DEFBUTTON1 | EtherCATConfigurationConstant.MB_ICONINFORMATION);
                 // This is set before Close because Close raises Closing, which calls OnExit.
@@ -154,6 +155,7 @@ namespace EtherCATSuite
             // carry on.
             if (null == MainWindow) return true;
             MainWindow.Show();
+            _mainDialogViewModel.PluginManager.OnGuiLoaded();
 
             // Preload cache, this can take some time
             LoadEsiCache(_mainDialogViewModel.AppInstance);

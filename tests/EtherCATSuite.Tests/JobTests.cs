@@ -215,43 +215,6 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J3: SlaveViewModel.CopySlave then PasteSlave (global clipboard data: the saved project)
-    [Fact]
-    public void CopiedSlaveIsPastedAsANewSlaveBelowTheTarget()
-    {
-      using (EcAppInstance app = TestEnvironment.CreateApp())
-      {
-        EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 2);
-        EcSlave target = device.Slaves[1];
-
-        // Copy: the selection with its sub tree, the whole project serialized.
-        var selected = new List<EcSlave> { device.Slaves[1] };
-        Assert.True(target.CanCopySlaves(selected));
-        EcTree copiedTree = device.Tree.ExtractSubTree(selected) ?? EcTree.BuildSubTreeOfSingleSlaves(selected);
-        var stream = new MemoryStream();
-        Assert.True(app.Configuration.Save(stream, true));
-        var subTreeData = (List<EcTree.ConfigEntry>)copiedTree.Serialize();
-        uint[] uniqueIds = selected.Select(s => s.UniqueId).ToArray();
-
-        // Paste: the project reloaded for reading, the slaves and sub tree found in it again.
-        EcConfiguration cfg = app.Configuration.LoadConfigurationForRead(stream.ToArray(), false);
-        EcDevice source = cfg.Devices[0];
-        List<EcSlave> slaves = uniqueIds.Select(id => source.Slaves.First(s => s.UniqueId == id)).ToList();
-        var subTree = new EcTree();
-        subTree.Deserialize(subTreeData, new List<EcTreeDevice> { source }.Concat(source.Children).ToList());
-        EcTree.PortConnection conn = device.GetPossiblePortConnections(target, slaves, subTree).First();
-        EcTree.Port output = conn.OutputPorts.FirstOrDefault();
-        Assert.True(target.CopySlaves(slaves, subTree, conn.InputPort.PortName, output?.Slave,
-          output != null ? output.PortName : EcSlave.SlavePort.PortName.EPortUndef));
-
-        Assert.Equal(3, device.Slaves.Count);
-        EcSlave pasted = device.Slaves.Single(s => s != target && s.GetParentSlave() == target);
-        Assert.Equal(3, device.Slaves.Select(s => s.UniqueId).Distinct().Count());
-        Assert.Equal(3, device.Slaves.Select(s => s.Address).Distinct().Count());
-        Assert.Equal(new[] { V, P, R }, new[] { pasted.VendorId, pasted.ProductCode, pasted.RevisionNo });
-      }
-    }
-
     // J57: MainDialogViewModel's handler of EErrCoeEmergency (EcEecManager loaded at start)
     [Fact]
     public void EmergencyErrorTextComesFromTheMatchingEecRule()

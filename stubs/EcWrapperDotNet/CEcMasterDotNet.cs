@@ -1052,8 +1052,8 @@ namespace EcWrapperDotNet
         {
             pwODList = new ushort[0];
             pdwNumOfElements = 0;
-            EcBusSlave slave;
-            ECError result = CoeSlave(dwSlaveId, out slave);
+            EcBusSlave slave = null;
+            ECError result = dwSlaveId == s_MASTER_SLAVE_ID ? CheckMaster() : CoeSlave(dwSlaveId, out slave);
             if (result != ECError.EC_E_NOERROR)
             {
                 return result;
@@ -1061,15 +1061,28 @@ namespace EcWrapperDotNet
             List<ushort> list;
             if (eListType == DN_EC_T_COE_ODLIST_TYPE.eODListType_Lengths)
             {
-                list = Enumerable.Range(1, 5).Select(t => (ushort)ObjectsOfList(slave, t).Count()).ToList();
+                list = Enumerable.Range(1, 5).Select(t => (ushort)IndicesOfList(slave, t).Count()).ToList();
             }
             else
             {
-                list = ObjectsOfList(slave, (int)eListType).Select(o => o.Index).ToList();
+                list = IndicesOfList(slave, (int)eListType).ToList();
             }
             pwODList = list.Take((int)dwMaxElements).ToArray();
             pdwNumOfElements = (uint)pwODList.Length;
             return ECError.EC_E_NOERROR;
+        }
+
+        /// <summary>
+        /// The indices of a list type; the master's (no slave) are the objects its uploads answer
+        /// (MasterObjectBytes), in the list of all objects only.
+        /// </summary>
+        private static IEnumerable<ushort> IndicesOfList(EcBusSlave slave, int listType)
+        {
+            if (slave == null)
+            {
+                return listType == 1 ? new ushort[] { 0x1008, 0x100A, 0x2001 } : new ushort[0];
+            }
+            return ObjectsOfList(slave, listType).Select(o => o.Index);
         }
 
         private static IEnumerable<EcBusObject> ObjectsOfList(EcBusSlave slave, int listType)

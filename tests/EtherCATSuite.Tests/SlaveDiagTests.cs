@@ -79,6 +79,20 @@ namespace EtherCATSuite.Tests
     }
 
     [Fact]
+    public void MasterObjectDictionary_IsReadFromTheMasterAsItsCoePageReadsIt()
+    {
+      Assert.True(_device.Connect());
+
+      // CoeOdViewModel.OnActivation of the master's page (no slave): the master's own objects,
+      // each answered by an upload
+      EcSlaveDiagCoe diagCoe = EcSlaveDiagCoe.CreateForDevice(_device);
+      Assert.True(diagCoe.ReadOdEnties(false, false, false));
+      Assert.Equal(new ushort[] { 0x1008, 0x100A, 0x2001 }, diagCoe.OdIndices);
+      byte[] data;
+      Assert.All(diagCoe.OdIndices, index => Assert.True(diagCoe.Read(index, 0, 512 * 8, false, out data)));
+    }
+
+    [Fact]
     public void SdoUploadAndDownload_ReadAndWriteOneEntryOfTheSlave()
     {
       EcSlave slave = ConnectAndConfigure();

@@ -349,8 +349,9 @@ namespace App.Diagnostics
 					}
 				
 					lLine.Position.Y = lPageWidth - lSumWidth * lRatio;
-					// lSumWidth is not reduced for vertically fixed lines.
+					// Vertically fixed lines take their computed Height off the running sum.
 					lLine.Position.YRemaining = lSumWidth;
+					lSumWidth -= lLine.Position.Height;
 					lPreviousLine = lLine;
 				}
 				else

@@ -45,7 +45,7 @@ namespace App.Diagnostics
 
 
         /// <summary>
-        /// Keyed by range Start. The same CopyInfo objects sit in the command lists, so offsets
+        /// Keyed by segment owner address. The same CopyInfo objects sit in the command lists, so offsets
         /// applied through this map show up in the commands too.
         /// </summary>
         private readonly Dictionary<uint, List<CopyInfo>> copyInfos =
@@ -388,12 +388,12 @@ namespace App.Diagnostics
                     entry = info;
                     command.CopyInfos.Add(entry);
 
-                    if (!this.copyInfos.ContainsKey(range.Start))
+                    if (!this.copyInfos.ContainsKey(segment.Owner.Configuration.Address))
                     {
-                        this.copyInfos[range.Start] = new List<CopyInfo>();
+                        this.copyInfos[segment.Owner.Configuration.Address] = new List<CopyInfo>();
                     }
 
-                    this.copyInfos[range.Start].Add(entry);
+                    this.copyInfos[segment.Owner.Configuration.Address].Add(entry);
                 }
             }
         }

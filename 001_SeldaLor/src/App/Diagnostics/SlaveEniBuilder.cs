@@ -136,7 +136,7 @@ namespace App.Diagnostics
             }
 
             this.CalculateCycleTimes();
-            this.IsEnabled = false;
+            this.IsEnabled = this.ResolveFlag();
             // Raising Length to at least Size keeps Length - Size below from wrapping in uint
             // arithmetic. With Size 1000000 and Length 500000, Length becomes 1000000 and Sequence
             // equals Window.

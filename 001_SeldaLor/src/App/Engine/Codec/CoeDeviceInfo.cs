@@ -188,7 +188,7 @@ namespace App.Engine.Codec
                 XPathNavigator child = itr.Current;
                 if ((child.MoveToFirstChild() == false))
                 {
-                    return;
+                    continue;
                 }
                 do
                 {

@@ -530,7 +530,7 @@ namespace App.Engine.Codec
                     if (node != null)
                     {
                         XPathNavigator font = node.SelectSingleNode(Messages.ElemFont());
-                        XPathNavigator block = font.SelectSingleNode(Messages.ElemPrimary());
+                        XPathNavigator block = font != null ? font.SelectSingleNode(Messages.ElemPrimary()) : null;
                         // Reading a layout element resets these display values to their defaults
                         // before the optional children override them. So a layout read twice does
                         // not keep earlier values.
@@ -541,17 +541,17 @@ namespace App.Engine.Codec
                         Height = 24d;
                         Rotation = 0d;
                         Skew = 0d;
-                        XPathNavigator item = block.SelectSingleNode(Messages.ElemStyle());
+                        XPathNavigator item = block != null ? block.SelectSingleNode(Messages.ElemStyle()) : null;
                         if (item != null)
                         {
                             IsItalic = EniFileWriter.ParseBool(context, item.Value);
                             if (IsItalic)
                                 Caption = Messages.ItalicCaption();
                         }
-                        item = block.SelectSingleNode(Messages.ElemOffset());
+                        item = block != null ? block.SelectSingleNode(Messages.ElemOffset()) : null;
                         if (item != null)
                             Offset = EniFileWriter.ParseDouble(context, item.Value, item);
-                        item = block.SelectSingleNode(Messages.ElemMargin());
+                        item = block != null ? block.SelectSingleNode(Messages.ElemMargin()) : null;
                         if (item != null)
                         {
                             Margin = EniFileWriter.ParseDouble(context, item.Value, item);
@@ -565,13 +565,13 @@ namespace App.Engine.Codec
                         }
                         // Overlay is a presence-only flag. The element's content is ignored, and
                         // the writer emits it empty.
-                        item = block.SelectSingleNode(Messages.ElemOverlay());
+                        item = block != null ? block.SelectSingleNode(Messages.ElemOverlay()) : null;
                         if (item != null)
                             IsOverlay = true;
                         else
                             IsOverlay = false;
 
-                        block = font.SelectSingleNode(Messages.ElemSecondary());
+                        block = font != null ? font.SelectSingleNode(Messages.ElemSecondary()) : null;
                         if (block != null)
                         {
                             item = block.SelectSingleNode(Messages.ElemStyle());

@@ -50,7 +50,7 @@ namespace App.Engine.Codec
             // leaves its byte at 0. Example: "02 00 00 00 12 34" gives {0x02,0,0,0,0x12,0x34}.
             string[] Rslt = Gm.Split(' ');
 
-            for (int i = 0; i < Rslt.Length; i++)
+            for (int i = 0; i < Rslt.Length && i < Tag.Length; i++)
             {
                 uint vl = 0;
                 if (uint.TryParse(Rslt[i], System.Globalization.NumberStyles.AllowHexSpecifier, null, out vl))

@@ -761,7 +761,7 @@ namespace App.Engine
             if (exclusiveOnly)
             {
                 var result = new List<string>();
-                foreach (var referenceName in references.ToArray())
+                foreach (var referenceName in Cache.Reference.Cast<EcEsiCacheDb.ReferenceRow>().Where(x => file.FileId == x.FileId).Select(x => x.ReferenceName).ToArray())
                 {
                     var usedElsewhere = Cache.Reference
                         .Cast<EcEsiCacheDb.ReferenceRow>()
@@ -772,7 +772,7 @@ namespace App.Engine
 
                     if (!usedElsewhere.Any())
                     {
-                        result.Add(referenceName);
+                        result.Add(string.Format(StringId.ReferenceLabelFormat(), referenceName));
                     }
                 }
 

@@ -1295,9 +1295,9 @@ namespace App.Engine
             GetDataIo().ReleaseStream(ms);
 
             _mEsiCacheBuffer = ms.ToArray();
-            // The file is written only when none exists yet. An existing cache file is never
-            // overwritten here, though the in-memory buffer is always refreshed.
-            if (!string.IsNullOrEmpty(GetCacheFilePath()) && !File.Exists(GetCacheFilePath()))
+            // The file is written whenever a cache path is set, replacing any existing cache
+            // file, and the in-memory buffer is always refreshed.
+            if (!string.IsNullOrEmpty(GetCacheFilePath()))
             {
                 File.WriteAllBytes(GetCacheFilePath(), _mEsiCacheBuffer);
             }

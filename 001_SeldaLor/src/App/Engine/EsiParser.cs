@@ -330,9 +330,12 @@ namespace App.Engine
             string condition = null;
 
             // This reads ahead through the child elements until a content element is found. That
-            // content element, or the end of the document, ends the scan.
-            while (reader.Read())
+            // content element, or the end of this entry, ends the scan.
+            bool skipped = false;
+            while (skipped || reader.Read())
             {
+                skipped = false;
+                if (reader.Depth <= 3) break;
                 if (reader.NodeType == XmlNodeType.Element)
                 {
                     string nodeName = reader.Name;
@@ -392,6 +395,7 @@ namespace App.Engine
                         reader.Skip();
                         if (!reader.Name.Equals(Messages.Qw()))
                         {
+                            skipped = true;
                             continue;
                         }
                         content = reader.ReadString();
@@ -484,7 +488,7 @@ namespace App.Engine
                     // payload is stored on the fragment record.
                     state.Mode = ParseMode.Variable;
                     name = reader.Name;
-                    data = reader.ReadElementContentAsString();
+                    data = reader.ReadString();
                     // A component element of this name also adds its decoded text as a reference
                     // before the payload is loaded.
                     if (name.Equals(Messages.QX()))
@@ -498,7 +502,7 @@ namespace App.Engine
                     if (state.CurrentTag != null)
                     {
                         name = reader.Name;
-                        data = reader.ReadElementContentAsString();
+                        data = reader.ReadString();
                         if (name.Equals(Messages.QX()))
                         {
                             data = EniFileWriter.C(data);
@@ -511,7 +515,7 @@ namespace App.Engine
                     if (state.CurrentResource != null)
                     {
                         name = reader.Name;
-                        data = reader.ReadElementContentAsString();
+                        data = reader.ReadString();
                         if (name.Equals(Messages.QX()))
                         {
                             data = EniFileWriter.C(data);

@@ -187,7 +187,7 @@ namespace App.Engine.Models
             // replaced with copies so that changing the clone does not change this record.
             CoeCommand anntyn = (CoeCommand)this.MemberwiseClone();
             anntyn.SetPages(new List<BlockKind>(this.GetPages()));
-            anntyn.SetPayload((byte[])this.GetData().Clone());
+            anntyn.SetPayload(this.GetData() == null ? null : (byte[])this.GetData().Clone());
             return anntyn;
         }
 

@@ -1276,6 +1276,7 @@ namespace Localization
         public static string PrimaryVariablesPath() { return nameof(PrimaryVariablesPath); }
         public static string PriorityElement() { return nameof(PriorityElement); }
         public static string PriorityMissingMessage() { return nameof(PriorityMissingMessage); }
+        public static string AddressMissingMessage() { return nameof(AddressMissingMessage); }
         public static string PriorityTag() { return nameof(PriorityTag); }
         public static string PrivateDataTag() { return nameof(PrivateDataTag); }
         public static string PrmKeyFormat() { return nameof(PrmKeyFormat); }

@@ -221,7 +221,15 @@ namespace App.Engine.Models
             XPathNavigator idNavigator = iterator.SelectSingleNode(Localization.Messages.AddressTag());
 
             // read
-            service.SetPayload(EniFileWriter.DecodeBytes(idNavigator.Value));
+            if (idNavigator != null)
+            {
+                service.SetPayload(EniFileWriter.DecodeBytes(idNavigator.Value));
+            }
+            else
+            {
+                service.SetPayload(new byte[0]);
+                EniFileWriter.ReportError(settings, iterator, Localization.Messages.AddressMissingMessage());
+            }
 
             // title
             XPathNavigator requestNavigator = iterator.SelectSingleNode(Localization.Messages.TitleTag());

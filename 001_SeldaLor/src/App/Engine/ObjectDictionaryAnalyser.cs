@@ -923,7 +923,7 @@ namespace App.Engine
                 return false;
             }
             this.Bytes(new byte[length]);
-            Buffer.BlockCopy(source, 0, this.Bytes(), 0, Math.Min(this.Bytes().Length, (int) length));
+            Buffer.BlockCopy(source, 0, this.Bytes(), 0, Math.Min(source.Length, (int) length));
             return true;
         }
 

@@ -592,6 +592,10 @@ namespace App.Engine
             aa.WriteEndElement();
             aa.WriteStartElement(Messages.RC());
             EniFileWriter.A(aa, Messages.Ra(), this.HighLimit);
+            if (this.Enabled)
+            {
+                aa.WriteAttributeString(Messages.ce(), System.Xml.XmlConvert.ToString(this.Enabled));
+            }
             aa.WriteValue(this.Priority);
             aa.WriteEndElement();
             aa.WriteStartElement(Messages.Rd());
@@ -600,6 +604,10 @@ namespace App.Engine
             aa.WriteEndElement();
             aa.WriteStartElement(Messages.RF());
             EniFileWriter.A(aa, Messages.Ra(), this.Ceiling);
+            if (this.Active)
+            {
+                aa.WriteAttributeString(Messages.ce(), System.Xml.XmlConvert.ToString(this.Active));
+            }
             aa.WriteValue(this.Rank);
             aa.WriteEndElement();
 

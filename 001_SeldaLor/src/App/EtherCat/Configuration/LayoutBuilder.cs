@@ -362,6 +362,11 @@ namespace App.Ethercat.Configuration
 								counterConfig = new ParsedConfig();
 								counterConfig.Load(portGroup.Children[0].PdoConfigs[0].Entries[8].Value);
 							}
+							else if (counterConfig == null)
+							{
+								counterConfig = new ParsedConfig();
+								counterConfig.Load(portGroup.Children[0].PdoConfigs[0].Entries[8].Value);
+							}
 							// Counters take section names in order; the position advances only
 							// after the entries are built, because they read the same section.
 							counterEntry.Name = counterConfig.Sections[sectionPosition].Name;
@@ -925,6 +930,7 @@ namespace App.Ethercat.Configuration
 						if (!import[2].Contains(Messages.fr()))
 						{
 							byte data = (byte)EniFileWriter.ParseNumber(import[2], null, null);
+							portValue = 0;
 							foreach (List<string> export in parsed.Exports)
 							{
 								if (export[1] == import[1])

@@ -210,7 +210,7 @@ namespace App.Ethercat.Configuration
             if (countText != null)
                 commandCount = int.Parse(countText);
 
-            string modeValue = slaveConfiguration.GetEntryValueByIndex(1, 1);
+            string modeValue = slaveConfiguration.GetPdoEntryValue(1, 0);
             if (modeValue != null && modeValue.Equals(Localization.Messages.CoeModeValue()))
             {
                 List<CoeCommand> initCommands = slaveConfiguration.Slave.GetSlaveContext().EsiInfo.Header.Coe.InitCommands;

@@ -130,7 +130,7 @@ namespace App.EtherCat
             // A non-empty list counts as a finished scan. When the post-request delay has passed,
             // the cache is dropped and the phase moves to Pending, so the next 0xF000 read checks
             // the device count again without issuing another scan request.
-            if (m_aoCoeSlaveIds.Count > 0)
+            if (m_aoCoeSlaveIds.Count > 0 || m_eBusState == ScanPhase.Waiting)
             {
                 if (m_oBusStateDelayTime.HasValue && DateTime.Now > m_oBusStateDelayTime.Value)
                 {

@@ -183,9 +183,9 @@ namespace App.EtherCat.Wrapper
         {
             int nOp = OpDebugStart("N() - ");
             var result = m_GlobalInstance.GetVersion(out pdwApiVersion, out pdwLightApiVersion);
-            // In EFull the real result is passed on; at any other level the caller receives 0
-            // instead of the native result, and no failure is reported to the monitor.
-            return OpDebugEnd(nOp, LogLevel == SeldaLor.ELogLevel.EFull ? result : 0, "N() - Result - ");
+            // The native result is passed on at every level, and a failure is reported to the
+            // monitor.
+            return OpDebugEnd(nOp, result, "N() - Result - ");
         }
 
         public string DescribeError(ECError dwResultCode)

@@ -692,7 +692,7 @@ namespace App.EtherCat.Wrapper
 
         public EcWrapperDotNet.ECError SetOption(bool bStartDetection, uint dwTimeout)
 		{
-            return Master().BadConnectionsDetect(true, dwTimeout);
+            return Master().BadConnectionsDetect(bStartDetection, dwTimeout);
 		}
 
         public EcWrapperDotNet.ECError GetStatusNotification(out DN_EC_T_SB_STATUS_NTFY_DESC pNotifyData)

@@ -1105,10 +1105,10 @@ namespace App.EtherCat.Wrapper
                     string eniSlaveName = string.Format(Messages.dH(), EcEniEngineDefaults.DefaultSlaveName, loopSlaves[c1].FixedStationAddress);
                     // Only names that start with the default name built from the real fixed
                     // address are renamed. The default prefix is swapped for one built from the
-                    // copy's fixed address and any suffix is kept. This throws if
-                    // Original.DeviceName is null, which happens when the configured-info query
-                    // failed.
-                    if (slave.Original.DeviceName.StartsWith(eniSlaveName))
+                    // copy's fixed address and any suffix is kept. A null
+                    // Original.DeviceName, which happens when the configured-info query
+                    // failed, keeps the generated name.
+                    if (slave.Original.DeviceName != null && slave.Original.DeviceName.StartsWith(eniSlaveName))
                     {
                         slave.Instance.DeviceName = string.Format(Messages.dH(), EcEniEngineDefaults.DefaultSlaveName, slave.Instance.FixedStationAddress) +
                                                     slave.Original.DeviceName.Substring(eniSlaveName.Length);
@@ -1117,7 +1117,7 @@ namespace App.EtherCat.Wrapper
                     _slaves.Add(slave);
                 }
                 // add cross-connections
-                if (c0 > 0)
+                if (c0 > 0 && loopSlaves.Count > 0)
                 {
                     // First slave of copy c0. Its port 0 is linked back to a free port on a slave
                     // of the previous copy, which chains the copies together.

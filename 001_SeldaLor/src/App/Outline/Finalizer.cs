@@ -400,7 +400,7 @@ namespace App.Outline
                 // reuses the existing entry with the same Key instead of adding a new one.
                 if (graph.Header.IsLocked && !entry.Key.Equals(Messages.DefaultKey) && !graph.Header.IsEnabled && graph.Header.Extension == null)
                 {
-                    entry = entries.FirstOrDefault(e => e.Key.Equals(entry.Key));
+                    entry = entries.FirstOrDefault(e => e.Key.Equals(entry.Key)) ?? entry;
                 }
                 if (!entries.Contains(entry))
                 {

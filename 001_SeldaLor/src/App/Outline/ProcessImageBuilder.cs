@@ -150,7 +150,7 @@ namespace App.Outline
                     AddToGroup(slot.PatternIndex, outputGroups, placement.Data.OutputVariables);
                 }
 
-                if (Project.Slave.Includes(CommandQueue.CoeStorageArea.ApplyEntries))
+                if (Project.Slave.Includes(CommandQueue.CoeStorageArea.ApplyEntries) && placement.Data.Entries != null)
                 {
                     this.Entries.AddRange(placement.Data.Entries);
                 }
@@ -189,6 +189,10 @@ namespace App.Outline
         /// </summary>
         private void ShiftVariables(Placement placement, List<ProcessVariable> variables)
         {
+            if (variables == null)
+            {
+                return;
+            }
             // Row is zero-based, taken from the one-based placement Id.
             uint row = placement.Id - 1u;
             uint column = placement.Frame.Column;
@@ -196,7 +200,7 @@ namespace App.Outline
             {
                 if (variable.IsNegated)
                 {
-                    variable.Sequence = variable.Sequence + (this.Project.CompactIndexing ? this.GetCompactIndex(row) : row) * placement.Frame.VariableRowStride;
+                    variable.Sequence = variable.Sequence + (this.Project.CompactIndexing ? this.GetCompactIndex(row + 1u) : row) * placement.Frame.VariableRowStride;
                 }
                 if (variable.IsExact)
                 {
@@ -209,7 +213,7 @@ namespace App.Outline
                 {
                     if (element.FollowsRow)
                     {
-                        element.Offset = element.Offset + (this.Project.CompactIndexing ? this.GetCompactIndex(row) : row) * placement.Frame.EntryRowStride;
+                        element.Offset = element.Offset + (this.Project.CompactIndexing ? this.GetCompactIndex(row + 1u) : row) * placement.Frame.EntryRowStride;
                     }
                     if (element.FollowsColumn)
                     {
@@ -220,7 +224,7 @@ namespace App.Outline
                 {
                     if (point.FollowsRow)
                     {
-                        point.Position = point.Position + (this.Project.CompactIndexing ? this.GetCompactIndex(row) : row) * placement.Frame.VariableRowStride;
+                        point.Position = point.Position + (this.Project.CompactIndexing ? this.GetCompactIndex(row + 1u) : row) * placement.Frame.VariableRowStride;
                     }
                     if (point.FollowsColumn)
                     {
@@ -263,6 +267,10 @@ namespace App.Outline
 
         private void RenameVariables(Placement placement, List<ProcessVariable> variables)
         {
+            if (variables == null)
+            {
+                return;
+            }
             foreach (ProcessVariable variable in variables)
             {
                 // LastIndexOf returns -1 when there is no dot, so the whole text is kept.
@@ -273,6 +281,10 @@ namespace App.Outline
 
         private void ShiftEntries(Placement placement)
         {
+            if (placement.Data.Entries == null)
+            {
+                return;
+            }
             uint row = placement.Id - 1u;
             uint column = placement.Frame.Column;
             foreach (CoeCommand entry in placement.Data.Entries)

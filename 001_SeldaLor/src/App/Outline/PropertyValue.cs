@@ -292,7 +292,7 @@ namespace App.Outline
             // Always a new array of exactly size bytes, so the width stored follows size rather
             // than the type passed in.
             SetBytes(new byte[size]);
-            Buffer.BlockCopy(data, 0, Bytes(), 0, Math.Min(Bytes().Length, (int)size));
+            Buffer.BlockCopy(data, 0, Bytes(), 0, Math.Min(data.Length, (int)size));
             return true;
         }
         /// <summary>

@@ -110,6 +110,7 @@ namespace App.Outline
                 {
                     if (stored[i].Sequence != current[i].Sequence) { changed = true; break; }
                     if (stored[i].Weight != current[i].Weight) { changed = true; break; }
+                    if (stored[i].Items.Count != current[i].Items.Count) { changed = true; break; }
                     for (int j = 0; j < stored[i].Items.Count; j++) { if (stored[i].Items[j].Index != current[i].Items[j].Index) { changed = true; break; } }
                 }
 

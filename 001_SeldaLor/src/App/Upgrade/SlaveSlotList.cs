@@ -30,7 +30,7 @@ namespace App.Upgrade
             List<TreeNode<EcEniSlave>> list = new List<TreeNode<EcEniSlave>>();
             // The copy is taken before InitializeSlots clears the collection; without it the
             // current nodes would be lost.
-            list.AddRange(a());
+            list.AddRange(a().Where(n => n != null));
             InitializeSlots();
             if (list.Count > 0)
             {

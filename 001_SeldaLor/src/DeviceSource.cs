@@ -56,11 +56,12 @@ internal class DeviceSource : CoreSession.ICoreSession, IDisposable
     /// </summary>
     protected virtual void Dispose(bool disposing)
     {
-        if (!disposing)
+        if (!disposing || IsDisposed)
         {
             return;
         }
 
+        IsDisposed = true;
         Interface.Dispose();
         Interface = null;
 

@@ -230,9 +230,9 @@ namespace EniImport
                 DictionaryEntry2 sObjEntry = it.Value as DictionaryEntry2;
                 if (sObjEntry != null)
                 {
-                    // Size is in whole bytes from BitSize, e.g. 16 bits gives 2 bytes and 12 bits
-                    // gives 1. Sizes under 8 bits give 0.
-                    if(sObjEntry.Write(aValue, sObjEntry.BitSize / 8))
+                    // Size is in whole bytes from BitSize, rounded up, e.g. 16 bits gives 2 bytes
+                    // and 12 bits gives 2. Sizes from 1 to 8 bits give 1.
+                    if(sObjEntry.Write(aValue, (sObjEntry.BitSize + 7) / 8))
                     {
                         break;
                     }

@@ -362,7 +362,12 @@ namespace EniImport
                 foreach (EcDevice.ConfigEsiCache esiCache in cfgDevice.EsiCache)
                 {
                     EcEniEngine.EcEniFile enifile = new EcEniEngine.EcEniFile(null, null);
-                    esiCache.Data = UpgradeEsiCache(enifile.Device, esiCache.Data);
+                    byte[] upgradedData = UpgradeEsiCache(enifile.Device, esiCache.Data);
+                    // If a conversion fails, the old cache bytes are kept.
+                    if (upgradedData != null)
+                    {
+                        esiCache.Data = upgradedData;
+                    }
                 }
             }
         }

@@ -188,12 +188,10 @@ namespace EniImport
                             // Members are separated by ';'; the first one is the head, e.g.
                             // "1001;1002;1003" makes 1001 the head.
                             string[] sMembers = group[Messages.GroupMembers()].Split(';');
-                            // The first member is parsed as a decimal uint here, while MergeGroups
-                            // parses members as hex, so the same text can name different addresses
-                            // in the two places. An entry that is not a number throws a
-                            // FormatException. Split always returns at least one element, so
-                            // Length > 0 holds.
-                            if (sMembers.Length > 0 && ebiSlaveToDeviceSlaveMap[ebiSlave].Address == uint.Parse(sMembers[0]))
+                            // The first member is parsed as hex, as MergeGroups parses members, so
+                            // the same text names the same address in both places. Split always
+                            // returns at least one element, so Length > 0 holds.
+                            if (sMembers.Length > 0 && ebiSlaveToDeviceSlaveMap[ebiSlave].Address == EcEniEngine.EcXmlUtility.ParseHexInt(sMembers[0]))
                             {
                                 // Group head has no PreviousPort
                                 bIsMemberGroup = true;
@@ -401,10 +399,10 @@ namespace EniImport
                     // Name, bit size and data type are read without a key check, so an entry
                     // missing any of them throws KeyNotFoundException.
                     traceVar.Name = entry[Messages.AttributeName()];
-                    // Each new variable starts one bit after the highest existing offset, not
-                    // after its end. With variables at offsets 0 and 8 the next gets 9; the first
-                    // gets 0.
-                    traceVar.BitOffset = (uint) (_device.TraceData.Variables.Count > 0 ? _device.TraceData.Variables.Max(tmp => tmp.BitOffset) + 1 : 0);
+                    // Each new variable starts at the end of the furthest-reaching existing
+                    // variable. With variables at offset 0 size 8 and offset 8 size 16 the next
+                    // gets 24; the first gets 0.
+                    traceVar.BitOffset = (uint) (_device.TraceData.Variables.Count > 0 ? _device.TraceData.Variables.Max(tmp => tmp.BitOffset + tmp.BitSize) : 0);
                     traceVar.BitSize = EcEniEngine.EcXmlUtility.ParseHexInt(entry[Messages.AttributeBitSize()]);
                     traceVar.DataType = entry[Messages.AttributeDataType()];
                     _device.TraceData.AddVariable(traceVar);

@@ -360,14 +360,14 @@ namespace EniImport
 
             if (src.TraceData.Variables.Count > 0)
             {
-                // Each bit offset is the variable's position in the old list: the third variable
-                // gets BitOffset 2. IsInput is always false for copied variables.
+                // Each bit offset is taken from the old variable. IsInput is always false for
+                // copied variables.
                 foreach (var variableOld in src.TraceData.Variables)
                 {
                     var variableNew = new EcDeviceCfgTraceData.Variable
                     {
                         Name = variableOld.Name,
-                        BitOffset = (uint)src.TraceData.Variables.IndexOf(variableOld),
+                        BitOffset = (uint)variableOld.BitOffset,
                         BitSize = variableOld.BitSize,
                         DataType = variableOld.DataType,
                         IsInput = false

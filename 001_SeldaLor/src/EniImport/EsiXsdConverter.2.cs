@@ -107,12 +107,11 @@ namespace EniImport
                 }
                 slave.Information.Invisible = ecSlaveInfoSlave.Invisible; 
                 
-                // Convert.ToUInt32 parses decimal text, unlike the hex fields around it. Empty
-                // text is skipped here, but non-numeric or overflowing text throws, and the
-                // exception ends the whole conversion.
+                // The text is parsed as hex, like the fields around it. Empty text is skipped
+                // here.
                 if (!string.IsNullOrEmpty(ecSlaveInfoSlave.Crc32))
                 {
-                    slave.Information.Crc32 = Convert.ToUInt32(ecSlaveInfoSlave.Crc32);
+                    slave.Information.Crc32 = EcXmlUtility.ParseHexUInt32(ecSlaveInfoSlave.Crc32);
                 }
 
                 #endregion // Attributes

@@ -411,6 +411,7 @@ namespace EniImport
                     {
                         ProfileNo = ProfileNoToInt(item.ProfileNo),
                         AddInfo = item.AddInfo ?? 0,
+                        AddInfoSpecified = item.AddInfo.HasValue,
                         DisplayName = ConvertTextToNames(item.DisplayName)
                     };
                     list.Add(item2);

@@ -448,8 +448,7 @@ namespace EniImport
 
                 IntPtr scopeHandle;
               
-                // The buffer is released only on the normal path; the early returns below leave it
-                // allocated.
+                // The buffer is released before each return below.
                 if (!api.TryAllocateTransferBuffer(256, out scopeHandle))
                 {
                     return null;
@@ -461,6 +460,7 @@ namespace EniImport
 
                 if (objectIndexes == null)
                 {
+                    api.ReleaseTransferBuffer(scopeHandle);
                     return null;
                 }
                 else
@@ -508,6 +508,7 @@ namespace EniImport
 
                         if (progressBar.Update() == false)
                         {
+                            api.ReleaseTransferBuffer(scopeHandle);
                             return null;	// break out if user cancels
                         }
 

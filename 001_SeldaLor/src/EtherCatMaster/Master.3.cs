@@ -381,9 +381,10 @@ namespace EtherCatMaster {
                 return false;
             }
 
-			// result ends up holding the outcome of the last slave only; an error on an earlier
-			// slave is reported but does not by itself make the method return false.
+			// result holds the outcome of the last slave; failed records an error on any slave,
+			// so the method then returns false.
 			var result = (EcWrapperDotNet.ECError)0;
+			var failed = false;
 			using (var progress = EcEniEngine.EcProgressBar.Create(100)) {
 				progressBar = progress;
 				pendingRequests = new System.Collections.Generic.List<Master.PendingRequest>();
@@ -408,13 +409,18 @@ namespace EtherCatMaster {
 						request.Source = Master.ProcessImageSource.Init;
 						request.DataSize = id;
 						request.Error = 0;
-						pendingRequests.Add(request);
+						lock (pendingRequestsLock) {
+							pendingRequests.Add(request);
+						}
 						result = BusService.SetNamedValueAsync(transferBuffer, slaveId, path, (uint)path.Length, password, timeout);
 						if (result != 0) {
 							// A start failure is kept on the request, so the wait loop below
 							// reports it instead of waiting for a completion that never comes.
 							request.Error = result;
 						}
+					}
+					if (result != 0) {
+						failed = true;
 					}
 				}
 
@@ -435,7 +441,7 @@ namespace EtherCatMaster {
 	            progressBar = null;
 
 			}
-			if (result != 0) { return false; }
+			if (result != 0 || failed) { return false; }
 			return true;
 		}
         private Master.CyclicTimingInfo ReadSlaveIdentity(int index) {
@@ -580,6 +586,7 @@ namespace EtherCatMaster {
 			if (result != 0) { ReportError(result, null); return false; }
 			return true;
 		}
+		private readonly object pendingRequestsLock = new object();
 		#region notification handling
 		void TranslateNotification(EcWrapperDotNet.DN_NotifyCode code, object data, string[] messages) {
 			if (code == EcWrapperDotNet.DN_NotifyCode.State)
@@ -731,7 +738,11 @@ namespace EtherCatMaster {
 							// The first pending request whose station matches is updated, then the
 							// loop ends; pendingRequests must be set before a transfer
 							// notification arrives, or this throws.
-							foreach (var request in pendingRequests) {
+							Master.PendingRequest[] requests;
+							lock (pendingRequestsLock) {
+								requests = pendingRequests.ToArray();
+							}
+							foreach (var request in requests) {
 								if (foeData.wStationAddress == request.DataSize) {
 									// update state
 									if (request.Source == Master.ProcessImageSource.Init) {
@@ -739,9 +750,9 @@ namespace EtherCatMaster {
 									}
 									// update progress bar
 					                EcWrapperDotNet.DN_EC_T_MBX_DATA_FOE foe = mailbox.MbxData as EcWrapperDotNet.DN_EC_T_MBX_DATA_FOE;
-	                				if (foe != null && progressBar != null && request.Handle != System.IntPtr.Zero) {
+	                				if (foe != null && progressBar != null && request.Handle != System.IntPtr.Zero && foe.dwFileSize != 0) {
 		                				// Percent is bytes transferred times 100 over file size;
-		                				// 512 of 2048 bytes gives 25. A file size of zero throws,
+		                				// 512 of 2048 bytes gives 25. A file size of zero skips the update,
 		                				// and the product can overflow in uint above about 42 MB
 		                				// transferred.
 		                				uint percent = foe.dwTransferredBytes * 100 / foe.dwFileSize;

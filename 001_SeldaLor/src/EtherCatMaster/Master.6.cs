@@ -141,9 +141,9 @@ namespace EtherCatMaster
                 entries[writeIndex] = entry;
                 lastIndex = writeIndex;
                 writeIndex++;
-                // writeIndex stays within 0 to AmountOfBufferEntries - 1. For example, with 8
+                // writeIndex stays within 0 to entries.Length - 1. For example, with 8
                 // entries, storing at slot 7 moves writeIndex back to 0.
-                if (writeIndex == SeldaLor.EcDefaultSettings.AmountOfBufferEntries)
+                if (writeIndex >= entries.Length)
                 {
                     writeIndex = 0;
                 }

@@ -800,10 +800,10 @@ namespace SeldaLor
             captureFile.SnapshotAddForSlave(masterSlaveId, AppStrings.ResourceStrings.AutoIncAddressKey(), masterAutoIncAddress);
             captureFile.SnapshotAdd(string.Format(AppStrings.ResourceStrings.StationAddressKeyFormat(), masterStationAddress), masterSlaveId);
             captureFile.SnapshotAdd(string.Format(AppStrings.ResourceStrings.AutoIncAddressKeyFormat(), masterAutoIncAddress), masterSlaveId);
-            // This overwrites the station-address-0 entry written two lines above with the value
-            // 0. AddFunction replaces the Args of an existing name rather than adding a second
+            // This writes the station-address-0 entry again with the master's slave id.
+            // AddFunction replaces the Args of an existing name rather than adding a second
             // entry, so only this later value is kept.
-            captureFile.SnapshotAdd(string.Format(AppStrings.ResourceStrings.StationAddressKeyFormat(), masterStationAddress), 0u);
+            captureFile.SnapshotAdd(string.Format(AppStrings.ResourceStrings.StationAddressKeyFormat(), masterStationAddress), masterSlaveId);
 
             if (!device.IsMasterVersionSmaller(AppStrings.ResourceStrings.PerfMeasMinVersion(), true))
             {
@@ -816,13 +816,13 @@ namespace SeldaLor
                 captureFile.SnapshotAdd(AppStrings.ResourceStrings.PerfMeasInfoKey(), perfMeasInfos, lastResult);
 
                 // One histogram is allocated per measurement. Each histogram's bin count is taken
-                // from the first info entry.
+                // from the first info entry, or 0 when no info entry was read.
                 var perfMeasValues = new DN_EC_T_PERF_MEAS_VAL[perfMeasCount];
                 var perfMeasHistograms = new DN_EC_T_PERF_MEAS_HISTOGRAM[perfMeasCount];
                 for (int i = 0; i < perfMeasCount; i++)
                 {
                     perfMeasHistograms[i] = new DN_EC_T_PERF_MEAS_HISTOGRAM();
-                    perfMeasHistograms[i].dwBinCount = perfMeasInfos[0].dwBinCountHistogram;
+                    perfMeasHistograms[i].dwBinCount = perfMeasInfos != null && perfMeasInfos.Length > 0 ? perfMeasInfos[0].dwBinCountHistogram : 0;
                 }
                 lastResult = masterWrapper.GetPerfMeasurements(0, uint.MaxValue, perfMeasValues, perfMeasHistograms, perfMeasCount);
                 // These two are stored without the read result, so they are kept even if the read

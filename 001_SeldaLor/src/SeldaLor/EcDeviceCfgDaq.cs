@@ -244,12 +244,11 @@ namespace SeldaLor
             {
                 // Always write UTF-8.
                 Encoding encoding;
-                // Both branches pick a UTF-8 encoding by name; the pedantic variant is only used
-                // when the engine default asks for it, and the encoding name must be registered or
-                // GetEncoding throws.
+                // Both branches pick a UTF-8 encoding; the strict variant, which throws on invalid
+                // characters, is only used when the engine default asks for it.
                 if (EcEniEngineDefaults.EnhancedUtf8Support)
 				{
-					encoding = Encoding.GetEncoding("UTF-8 (Pedantic Canonical)");
+					encoding = new UTF8Encoding(true, true);
 				} 
 				else 
 				{

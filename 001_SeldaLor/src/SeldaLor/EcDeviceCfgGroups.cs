@@ -362,13 +362,13 @@ namespace SeldaLor
             }
 
             // Falls back to the head lookup only when exactly one of the slaves heads a group, and
-            // then uses slaves[0], which need not be that head.
+            // then uses that head slave.
             if (slaves.Count(IsHeadOfGroup) != 1)
             {
                 return null;
             }
 
-            return GetGroupByHeadSlave(slaves[0]);
+            return GetGroupByHeadSlave(slaves.First(IsHeadOfGroup));
         }
 
         public List<EcSlave> GroupToSlaves(Group group)

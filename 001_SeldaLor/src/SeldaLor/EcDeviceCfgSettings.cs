@@ -257,11 +257,14 @@ namespace SeldaLor
     /// <summary>
     /// Replaces Settings with the given object itself, not a copy, and then writes it into the
     /// network-description settings. Afterwards it queues the settings and DC change notifications
-    /// and updates dependencies. skipUpdateDependencies is not consulted, and the method always
-    /// returns true.
+    /// and updates dependencies. skipUpdateDependencies is not consulted. The method returns false,
+    /// changing nothing, when the device has no network-description device, and true otherwise.
     /// </summary>
     public bool Write(DeviceSettings settings, bool skipUpdateDependencies = false)
     {
+      if (m_Device.EniDevice == null)
+        return (false);
+
       //update local settings
       Settings = settings;
 

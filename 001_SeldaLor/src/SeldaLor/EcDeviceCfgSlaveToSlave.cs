@@ -318,13 +318,10 @@ namespace SeldaLor
                 return 0;
             }
 
-            // Index and entry index with an AliasOffset select one variable. Without an
-            // AliasOffset this case falls through to the BitOffset match below, not to the
-            // PDO-only case.
+            // Index and entry index select one variable; a missing AliasOffset counts as 0.
             if (copyLinkEntry.PdoIndex != null
                 && copyLinkEntry.PdoEntryIndex != null)
             {
-                if (copyLinkEntry.AliasOffset != null)
                 {
                     var variable = slave.VariablesData.Variables.FirstOrDefault(var =>
                         var.PdoIndex == copyLinkEntry.PdoIndex
@@ -337,7 +334,7 @@ namespace SeldaLor
 
                     var offsCalc = new EcSlaveCfgVariables.OffsetCalculator();
                     // Example: a variable at absolute bit 96 with AliasOffset 4 gives 100.
-                    return offsCalc.CalcAbsoluteBitOffset(variable) + copyLinkEntry.AliasOffset.Value;
+                    return offsCalc.CalcAbsoluteBitOffset(variable) + (copyLinkEntry.AliasOffset ?? 0);
                 }
             }
 

@@ -145,13 +145,13 @@ namespace SeldaLor
             IsHardwareDiagnosticSupported = true;
 
             // Enable hardware daignostic if not a remote master.
-            if (mDevice.SettingsData.Settings.Mode != EcDeviceCfgSettings.MasterMode.ERemote &&
+            if (mDevice.SettingsData.Settings.Mode == EcDeviceCfgSettings.MasterMode.ERemote &&
                 EcEniEngineDefaults.ActivateInspectorHandling == false)
             {
                 return;
             }
 
-            // Reached only in remote master mode or when inspector handling is active.
+            // Reached when not in remote master mode or when inspector handling is active.
             EnableHardwareDiagnostic = true;
         }
 

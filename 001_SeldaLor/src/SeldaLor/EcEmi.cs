@@ -831,16 +831,16 @@ namespace SeldaLor
         /// <summary>
         /// The stream is released only on success. If Load(Stream) throws, the catch runs and
         /// ReleaseStream is not called. Load(Stream) catches its own exceptions and returns false,
-        /// but this overload ignores that result and still returns true.
+        /// and this overload passes that result on.
         /// </summary>
         public bool Load(string emiName)
         {
             try
             {
                 Stream readEmiStream = EcAppInstance.GlobalIoManager.GetReadEmiStream(emiName);
-                this.Load(readEmiStream);
+                bool loaded = this.Load(readEmiStream);
                 ((IEcResFileIo)EcAppInstance.GlobalIoManager).ReleaseStream(readEmiStream);
-                return true;
+                return loaded;
             }
             catch (Exception exception)
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using Resources = SeldaLor.Properties.Resources;
 
 namespace SeldaLor
@@ -607,7 +608,7 @@ namespace SeldaLor
       _GetSlave(device, slaveList);
       
       List<string[]> slaves = new List<string[]>();
-      for (int i=0; i<slaveList.Count; i++)
+      for (int i=0; i<slaveList.Count || i == 0; i++)
       {
         if (i == 0)
         {
@@ -616,6 +617,7 @@ namespace SeldaLor
                            _GetMsgString( EMsgCode.EMsgTopologyName   ) + Resources.EcExportHtml_Separator,
                            _GetMsgString( EMsgCode.EMsgTopologyType   ) + Resources.EcExportHtml_Separator,
                            _GetMsgString( EMsgCode.EMsgTopologyPorts  ) + Resources.EcExportHtml_Separator} );
+          if (slaveList.Count == 0) break;
         }
         SlaveRow slave = slaveList[i];
         string portsString = Resources.EcExportHtml_StringBegin;
@@ -729,9 +731,9 @@ namespace SeldaLor
 
       public string ToHtml()
       {
-        string myLocal = this.Content ?? Resources.EcExportHtml_DefaultText;
+        string myLocal = this.Content != null ? WebUtility.HtmlEncode(this.Content) : Resources.EcExportHtml_DefaultText;
 
-        // Newlines become HTML breaks. Content is not otherwise escaped.
+        // Newlines become HTML breaks. Content is HTML-encoded first.
         myLocal = myLocal.Replace("\n", Resources.EcExportHtmlBreak);
 
         if (this.Alignment == TextMode.Quoted)
@@ -835,7 +837,7 @@ namespace SeldaLor
 
       public string ToHtml()
       {
-        string myLocal = this.Content ?? Resources.EcExportHtml_DefaultText;
+        string myLocal = this.Content != null ? WebUtility.HtmlEncode(this.Content) : Resources.EcExportHtml_DefaultText;
 
         myLocal = myLocal.Replace("\n", Resources.EcExportHtmlBreak);
 
@@ -1643,14 +1645,15 @@ namespace SeldaLor
             }
             
             // Only the measuring pass checks height. The row that pushes the height past 950 is
-            // not recorded on this page, so it becomes the first row of the next page.
+            // not recorded on this page, so it becomes the first row of the next page. A page's
+            // first row is always kept, however tall.
             if (storedTablePages == null)
             {
               t.Finish();
               t.Measure(new Dimensions(double.PositiveInfinity, double.PositiveInfinity));
               // With ESinglePage set, the height limit is ignored and everything lands on one
               // page.
-              if (!_HasFlag (EFlags.ESinglePage) && t.Size.Height > 950.0D) // Hardcoded print limit
+              if (!_HasFlag (EFlags.ESinglePage) && t.Size.Height > 950.0D && printedTable.Count > 0) // Hardcoded print limit
               {
                 break;
               }

@@ -1219,7 +1219,7 @@ namespace SeldaLor
 
             /// <summary>
             /// Filler for the bit range from start to end. Start 13 and end 40 give 3 bits to the
-            /// boundary, (40-13)/8 = 3 bytes and 40%8 = 0 trailing bits.
+            /// boundary, (40-13-3)/8 = 3 bytes and 40%8 = 0 trailing bits.
             /// </summary>
             private void ExportIOStructFillUpGap(uint startInBits, uint endInBits, ref int nStructMemberCounter)
             {
@@ -1228,7 +1228,7 @@ namespace SeldaLor
                 {
                     distanceToStartOfByte = 8 - distanceToStartOfByte;
                 }
-                uint byteToEnd = (endInBits - startInBits) / 8;
+                uint byteToEnd = (startInBits + distanceToStartOfByte <= endInBits) ? (endInBits - startInBits - distanceToStartOfByte) / 8 : 0;
                 uint placeInByte = endInBits % 8;
                 ExportIOStructFillUpBit(distanceToStartOfByte, byteToEnd, placeInByte, ref nStructMemberCounter);
             }

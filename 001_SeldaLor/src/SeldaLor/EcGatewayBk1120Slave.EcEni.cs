@@ -34,8 +34,8 @@ namespace SeldaLor
             var rs = new Bk1120ConfigSlave()
             {
                 UniqueId = this.UniqueId,
-                Type = this.Bk1120CatalogDevice.TerminalType,
-                SubType = this.Bk1120CatalogDevice.TerminalSubType,
+                Type = this.Bk1120CatalogDevice?.TerminalType ?? 0,
+                SubType = this.Bk1120CatalogDevice?.TerminalSubType ?? 0,
                 Name = Name,
             };
             return rs;

@@ -285,7 +285,8 @@ namespace SeldaLor
 			gateway.Settings.InitCmds = Settings.InitCmds.Select(EcSlaveCfgCoe.CreateEniInitCmd).ToList();
 			gateway.UpdateSettings(); // apply settings
 
-			_processImageDevices.Clear();
+			if (ReferenceEquals(gateway, EniGateway))
+				_processImageDevices.Clear();
 			foreach (var entry in Tree.SortedEntries)
 			{
 				var ecSlave = entry.Src as EcGatewayEl6224Slave;
@@ -304,7 +305,8 @@ namespace SeldaLor
                             eniSlave.DeviceName = ecSlave.DeviceName;
                             eniSlave.Filename = ecSlave.Filename;
                             eniSlave.LoadCatalogData();
-                            _processImageDevices.Add(ecSlave, eniSlave);
+                            if (ReferenceEquals(gateway, EniGateway))
+                                _processImageDevices.Add(ecSlave, eniSlave);
                         }
                     }
                 }

@@ -183,7 +183,7 @@ namespace SeldaLor
                 // left untouched.
                 if (EniGateway is EcEniEngine.EcEniGatewayEl67310010)
                 {
-                    ((EcEniEngine.EcEniGatewayEl67310010)EniGateway).SlotModuleInterface = true;
+                    ((EcEniEngine.EcEniGatewayEl67310010)EniGateway).SlotModuleInterface = value;
                 }
 
                 // Switching the interface on for an empty gateway creates the master slave at slot

@@ -72,9 +72,9 @@ namespace SeldaLor
       else
       {
         // Fallback for stored data without text values, or whose text count doesn't match the
-        // catalog. A null PrmDataValues throws here. When neither array matches PrmData.Count, the
+        // catalog. When neither array is present or matches PrmData.Count, the
         // catalog defaults from LoadCatalogData stay unchanged.
-        if (PrmData.Count == serialized.PrmDataValues.Length)
+        if (serialized.PrmDataValues != null && PrmData.Count == serialized.PrmDataValues.Length)
         {
           for (int i = 0; i < PrmData.Count; i++)
           {

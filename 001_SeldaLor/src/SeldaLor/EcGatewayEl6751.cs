@@ -565,6 +565,7 @@ namespace SeldaLor
                 // Returning here leaves the slave and any sub-devices already copied in place.
                 if (newParent == null) return false;
                 Tree.Add(newParent.Src, newDevice, subEntry.TypeDataAsUint);
+                Children.Add(newDevice);
 
                 // Records old to new so the variable pass can find each copied PDO.
                 deviceMapping.Add(subDevice, newDevice);
@@ -586,6 +587,7 @@ namespace SeldaLor
                 newVariable.Deserialize(copiedDevice);
                 newVariable.UniqueId = variableUniqueId;
                 Tree.Add(deviceMapping[oldPdo], newVariable, subEntry.TypeDataAsUint);
+                AddVariable(newVariable);
             }
 
             // Don't update dependencies, when skip is true.
@@ -1281,6 +1283,8 @@ namespace SeldaLor
             // different nodes later.
             var sdoValuesSaveDict = ScanRead(lookupCanIdList, false);
             var sdoValuesRestoreDict = ScanRead(lookupCanIdList, true);
+            if (sdoValuesSaveDict == null || sdoValuesRestoreDict == null)
+                return false;
 
             // The gateway is switched on first, because otherwise CanAppend would refuse to build
             // into it.
@@ -1329,8 +1333,8 @@ namespace SeldaLor
                                 if (node != null)
                                 {
                                     List<EcTree.IEntry> pdoEntries = Tree.Entries.Where((entry) => (entry.Dst == nodeEntry.Src)).ToList();
-                                    // The slot is computed once before the loop, so every PDO of
-                                    // one batch is added with the same slot number.
+                                    // The first slot is computed once before the loop; each PDO of
+                                    // one batch takes the next slot after it.
                                     uint targetIndex = (uint)(pdoEntries.Count + 1);
 
                                     // build all pdos
@@ -1352,7 +1356,7 @@ namespace SeldaLor
                                         AddPdo(pdo);
 
                                         // add to tree
-                                        Tree.Add(node, pdo, targetIndex);
+                                        Tree.Add(node, pdo, targetIndex + (uint)pdoV);
 
                                         ProcessImage.MarkSlaveDirty(pdo);
 

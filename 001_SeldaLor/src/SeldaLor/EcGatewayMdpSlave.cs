@@ -40,11 +40,11 @@ namespace SeldaLor
 
         public override object Serialize()
         {
-            // Reads ModuleEntry without a null check, so saving requires a module entry to be set.
+            // Stores the module ident, which is zero when no module entry is set.
             return new MdpConfigSlave
             {
                 UniqueId = UniqueId,
-                ModuleIdent = ModuleEntry.ModuleIdent,
+                ModuleIdent = this.ModuleIdent,
                 Name = Name,
             };
         }

@@ -781,7 +781,7 @@ namespace SeldaLor
                     // at the root slave.
                     var src = eniSlaveSrc != null ? newEniDevice.Slaves.FirstOrDefault(x => x.Address == eniSlaveSrc.Address) : newEniDevice.RootSlave;
                     var dst = newEniDevice.Slaves.FirstOrDefault(x => x.Address == eniSlaveDst.Address);
-                    if (dst == null)
+                    if (src == null || dst == null)
                         continue;
                     // Links with PDO indices on both ends are applied by PDO reference.
                     // Master-sourced links only need the destination PDO. All others fall back to

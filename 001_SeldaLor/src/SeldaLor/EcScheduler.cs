@@ -29,7 +29,16 @@ namespace SeldaLor
                 foreach (Job job in jobsByStatus)
                 {
                     this.SetJobStatus(job, EJobStatus.ERunning);
-                    job.Handler.OnProcessWithoutGuiAccess();
+                    try
+                    {
+                        job.Handler.OnProcessWithoutGuiAccess();
+                    }
+                    catch (Exception exception)
+                    {
+                        LogManager.GlobalLogger.LogException(AppStrings.ResourceStrings.eE(), exception);
+                        this.SetJobStatus(job, EJobStatus.EStopped);
+                        continue;
+                    }
                     // The abort flag is read after the handler returns. A stop requested during
                     // step 1 skips step 2 entirely.
                     if (this.IsAbortRequested(job))

@@ -442,9 +442,9 @@ namespace SeldaLor
                 MotionData.Write(config.SlaveMotionSettings, false);
             if (config.SimulatorSettings != null)
                 SimulatorData.Write(config.SimulatorSettings, false);
-            // DcSettings is dereferenced without a null check, so a config without DC settings
-            // fails here when the slave supports DC.
-            if (IsSupportedByEniSlave(EcEniSlave.EFeature.EDc) && config.DcSettings.OpMode != null)
+            // DC settings are written only when the config contains them and the slave
+            // supports DC.
+            if (IsSupportedByEniSlave(EcEniSlave.EFeature.EDc) && config.DcSettings != null && config.DcSettings.OpMode != null)
                 DcData.Write(config.DcSettings, false);
 
             if (Gateways.Gateways.Count > 0)
@@ -1345,7 +1345,7 @@ namespace SeldaLor
             // Build list of slaves that are in the copied subtree, ignore the ones that are outside
             foreach (EcSlave oldSlave in oldSlaves)
             {
-                foreach (EcDeviceCfgSlaveToSlave.CopyLink oldCpLink in oldSlave.Device.SlaveToSlaveData.CopyLinks)
+                foreach (EcDeviceCfgSlaveToSlave.CopyLink oldCpLink in oldSlave.Device.SlaveToSlaveData.CopyLinks.ToArray())
                 {
                     // Only links whose source and destination are both inside the copied set are
                     // recreated, so links leading outside the copy are dropped.

@@ -287,7 +287,8 @@ namespace SeldaLor
 
             return eniSlave.AoeData.InitCmds.FirstOrDefault(c =>
                     string.Equals(c.Comment, initCmd.Comment) &&
-                    c.Fixed == initCmd.Fixed);
+                    c.Fixed == initCmd.Fixed &&
+                    EcListHelper.PropertiesEquals(c, initCmd, AppStrings.ResourceStrings.AoeEqualsHashCodeProperty()));
         }
 
         /// <summary>

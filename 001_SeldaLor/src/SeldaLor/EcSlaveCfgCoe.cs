@@ -944,7 +944,7 @@ namespace SeldaLor
                         if (wrapper.CoeInitCmd.SubIndex == 0)
                         {
                             // if there is no subitem, select first one 
-                            result = coeEntry.SubEntries[0];
+                            result = coeEntry.SubEntries?.FirstOrDefault();
                             break;
                         }
                         else

@@ -105,6 +105,7 @@ namespace SeldaLor
             // The given object is stored by reference, so later changes by the caller are visible
             // through Settings without another Write.
             Settings = settings;
+            if (setting.EniSlave == null) return false;
             // set values on ENI settings
             ApplySettingsToEni(Settings, setting.EniSlave.DcData.Settings);
             // take over settings also on ENI object

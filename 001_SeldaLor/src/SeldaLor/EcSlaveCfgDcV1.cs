@@ -135,6 +135,7 @@ namespace SeldaLor
             if (CycleTimeNs == 0
                 || CycleTimeNs != MasterCycleTimeNs)
             {   // Cycle time changed: Re-create op modes
+                OpModes = new List<OpModeEntry>().AsReadOnly();
                 var opModes = m_Slave.DcData.OpModes.Select(pom => ConvertOpMode(pom)).ToList();
                 OpModes = opModes.AsReadOnly();
                 CycleTimeNs = MasterCycleTimeNs;
@@ -182,9 +183,9 @@ namespace SeldaLor
         //----------------------------------------------------------------
         internal OpModeEntry ConvertOpMode(EcSlaveCfgDc.OpModeEntry ecOpMode)
         {
-            // Device-defined modes are matched by name and returned as the cached instance, so
-            // callers share and may change the same object held in OpModes.
-            OpModeEntry opMode = OpModes.FirstOrDefault(pom => !pom.IsUserDefined && pom.Name.Equals(ecOpMode.Name));
+            // Device-defined modes are matched by name and description and returned as the cached
+            // instance, so callers share and may change the same object held in OpModes.
+            OpModeEntry opMode = OpModes.FirstOrDefault(pom => !pom.IsUserDefined && pom.Name.Equals(ecOpMode.Name) && string.Equals(pom.Description, ecOpMode.Description));
             if (opMode != null)
             {
                 return opMode;
@@ -333,7 +334,7 @@ namespace SeldaLor
         {
             // Named device modes go back unchanged. Edits to their sync units are not written
             // back; only the user-defined entry takes edits.
-            EcSlaveCfgDc.OpModeEntry ecOpMode = m_Slave.DcData.OpModes.FirstOrDefault(pom => !pom.IsUserDefined && pom.Name.Equals(opMode.Name));
+            EcSlaveCfgDc.OpModeEntry ecOpMode = m_Slave.DcData.OpModes.FirstOrDefault(pom => !pom.IsUserDefined && pom.Name.Equals(opMode.Name) && string.Equals(pom.Description, opMode.Description));
             if (ecOpMode != null)
             {
                 return ecOpMode;
@@ -362,6 +363,7 @@ namespace SeldaLor
             {
                 ecOpModeUseridDefined.RegHelper.Sync0Enabled = true;
                 ecOpModeUseridDefined.ShiftTimeSync0 = (int)(opMode.SyncUnit0.ShiftTime * 1000.0);
+                ecOpModeUseridDefined.FactorShiftTimeSync0 = null;
                 // A zero cycle time is taken as the master cycle time. It is written into the
                 // caller's opMode, so the input object is changed too.
                 if (opMode.SyncUnit0.CycleTime == 0)

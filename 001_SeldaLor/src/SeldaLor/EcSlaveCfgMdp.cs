@@ -517,6 +517,7 @@ namespace SeldaLor
         {           
             if (GetGateway() == null)
                 return false;
+            GetGateway().Settings.DownloadSlotCfg = Settings.DownloadSlotCfg;
             return GetGateway().UpdateSettings();
         }
 

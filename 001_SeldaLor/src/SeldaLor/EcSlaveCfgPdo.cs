@@ -1176,7 +1176,7 @@ namespace SeldaLor
                 Slave.EniSlave.Device.VerifyUpdateDependencies(false);
 
                 // Remember eni to list
-                EcListHelper.Update(this.PdosModifier, new ItemListPdo(this.Pdos), new EcEniSlavePdo.ItemListPdo(this.Slave.EniSlave.PdosData.Pdos));
+                EcListHelper.Update(this.PdosModifier, new EcEniSlavePdo.ItemListPdo(this.Slave.EniSlave.PdosData.Pdos), new ItemListPdo(this.Pdos));
             }
 
             if (isModified)

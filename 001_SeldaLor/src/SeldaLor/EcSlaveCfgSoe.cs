@@ -108,6 +108,10 @@ namespace SeldaLor
                     InitCmds.Add(initCmd);
                 }
             }
+            else
+            {
+                InitCmds = new List<InitCmd>();
+            }
 
             // Check for architecture changes
             if (!(_odEntries == null || _odEntries.Count == _slave.EniSlave.SoeData.OdEntries.Count))

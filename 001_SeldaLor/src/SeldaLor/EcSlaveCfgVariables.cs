@@ -101,7 +101,7 @@ namespace SeldaLor {
                 // An alias belongs to this variable only when PDO index, entry index, subindex and
                 // direction all match. Aliases mark outputs with IsOutput, variables mark inputs
                 // with IsInput, so the direction test is negated.
-                foreach (EcEniSlaveVariables.AliasVariable aliasVariable in slave.EniSlave.VariablesData.AliasList.Where(k => k.PdoIndex == srcVariable.Pdo.Index && k.PdoEntryIndex == srcVariable.PdoEntry.Index && k.PdoEntrySubIndex == srcVariable.PdoEntry.Subindex && k.IsOutput == !srcVariable.IsInput)) {
+                foreach (EcEniSlaveVariables.AliasVariable aliasVariable in slave.EniSlave.VariablesData.AliasList.Where(k => k.PdoIndex == srcVariable.Pdo.Index && k.PdoEntryIndex == srcVariable.PdoEntry.Index && k.PdoEntrySubIndex == (srcVariable.PdoEntry.Subindex ?? 0) && k.IsOutput == !srcVariable.IsInput)) {
                     AliasVariable alias = new AliasVariable {
                         FullName = aliasVariable.FullName,
                         AbsoluteOffset = aliasVariable.AbsoluteOffset,
@@ -229,7 +229,7 @@ namespace SeldaLor {
         public bool WriteAliasName(EcSlaveCfgPdo.Pdo pdo, EcSlaveCfgPdo.PdoEntry pdoEntry, uint offset, string newname, bool skipUpdateDependencies = false) {
             // An alias is identified by PDO index, entry index, subindex, direction and absolute
             // offset together. Several aliases on one entry differ only by offset.
-            ConfigAliasVariable aliasVariable = ConfigAliasList.FirstOrDefault(k => k.PdoIndex == pdo.Index && k.PdoEntryIndex == pdoEntry.Index && k.PdoEntrySubIndex == pdoEntry.Subindex && k.IsOutput == pdo.IsOutput && k.AbsoluteOffset == offset);
+            ConfigAliasVariable aliasVariable = ConfigAliasList.FirstOrDefault(k => k.PdoIndex == pdo.Index && k.PdoEntryIndex == pdoEntry.Index && k.PdoEntrySubIndex == (pdoEntry.Subindex ?? 0) && k.IsOutput == pdo.IsOutput && k.AbsoluteOffset == offset);
             if (aliasVariable == null) {
                 return false;
             }
@@ -238,7 +238,7 @@ namespace SeldaLor {
         }
 
         public bool DeleteAlias(EcSlaveCfgPdo.Pdo pdo, EcSlaveCfgPdo.PdoEntry pdoEntry, uint offset, bool skipUpdateDependencies = false) {
-            ConfigAliasVariable aliasVariable = ConfigAliasList.FirstOrDefault(k => k.PdoIndex == pdo.Index && k.PdoEntryIndex == pdoEntry.Index && k.PdoEntrySubIndex == pdoEntry.Subindex && k.IsOutput == pdo.IsOutput && k.AbsoluteOffset == offset);
+            ConfigAliasVariable aliasVariable = ConfigAliasList.FirstOrDefault(k => k.PdoIndex == pdo.Index && k.PdoEntryIndex == pdoEntry.Index && k.PdoEntrySubIndex == (pdoEntry.Subindex ?? 0) && k.IsOutput == pdo.IsOutput && k.AbsoluteOffset == offset);
             if (aliasVariable == null) {
                 return false;
             }

@@ -122,7 +122,7 @@ namespace SeldaLor
 
             // get all data
             if (!m_oSlave.Device.GetMasterUnit().TryReadEeprom((UInt16)m_oSlave.Address,
-                    EEPROM_ARRAY_WORD_BASE_ADDRESS, 138,
+                    EEPROM_ARRAY_WORD_BASE_ADDRESS, EEPROM_ARRAY_SIZE_IN_WORD * 2,
                     out aEepromData))
             {
                 return false;

@@ -468,9 +468,9 @@ namespace SeldaLor
 
                         foreach (EscRegisterCatalog.CatalogSubRegister bit in eSCObject.SubRegisters)
                         {
-                            // Bit fields are skipped when they fall within the last 16 bytes of
-                            // the buffer, and all later bits of that register go with them.
-                            if (escRegisters.Length - 16 < (eSCObject.ByteOffset2 - offset + bit.BitOffset2 + bit.BitLength2) / 8)
+                            // Bit fields are skipped when they extend past the end of the buffer,
+                            // and all later bits of that register go with them.
+                            if (escRegisters.Length * 8 < (eSCObject.ByteOffset2 - offset) * 8 + bit.BitOffset2 + bit.BitLength2)
                             {
                                 break;
                             }

@@ -207,6 +207,7 @@ namespace SeldaLor
                     }
 
                     // Attach the node to its parent
+                    node.Parent = newParentNode;
                     newParentNode.childNodes.Add(node);
                 }
             }

@@ -88,7 +88,7 @@ namespace SeldaLor
                 {
                     var port = TopologyItem.PortNameToString( item.GetRedConnection().GetPort() );
                     var parentPort = TopologyItem.PortNameToString( item.GetRedConnection().GetParentPort() );
-                    var indexFromParent = layoutBuilder.GetPortIndex( item.GetParent(), item, true, true );
+                    var indexFromParent = layoutBuilder.GetPortIndex( item.GetRedConnection().GetTarget(), item, true, true );
                     var indexToParent = layoutBuilder.GetPortIndex( null, item, false, true );
                     node.RedConnection = string.Format( AppStrings.ResourceStrings.Ff(), port, item.GetRedConnection().GetTarget().GetUniqueAddress(), parentPort, indexFromParent, indexToParent );
                 }

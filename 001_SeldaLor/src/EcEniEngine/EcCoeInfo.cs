@@ -320,11 +320,10 @@ namespace EcEniEngine
             child = dtNode.SelectSingleNode("BitSize");
             dt.BitSize = EcXmlUtility.ParseUint(serInfo, child);
 
-            // Properties are selected as direct Property children of the DataType node, while
-            // SerializeProperties wraps them in a Properties element. A file written by this class
-            // therefore reads its properties back only if that wrapper is taken into account
-            // elsewhere.
-            XPathNodeIterator propertyIter = dtNode.Select("Property");
+            // Properties are selected both as direct Property children of the DataType node and
+            // inside the Properties element that SerializeProperties writes, so a file written by
+            // this class reads its properties back.
+            XPathNodeIterator propertyIter = dtNode.Select("Property | Properties/Property");
             EcInfoOdProperty.DeserializeXml(serInfo, dt.Properties, propertyIter);
         }
 
@@ -616,6 +615,9 @@ namespace EcEniEngine
 
             node = subitemNode.SelectSingleNode("Type");
             this.TypeName = node.Value;
+
+            node = subitemNode.SelectSingleNode("BitSize");
+            if (node != null) this.BitSize = EcXmlUtility.ParseUint(serInfo, node);
 
             node = subitemNode.SelectSingleNode("BitOffs");
             this.BitOffs = EcXmlUtility.ParseUint(serInfo, node);

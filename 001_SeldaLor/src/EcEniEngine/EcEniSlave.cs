@@ -1933,6 +1933,7 @@ namespace EcEniEngine
 				return;
 			}
 			this.m_ParentLinks.Clear();
+			this.m_SelectedParentLink = null;
 			// The head of a floating hot-connect group has no parent links.
 			if (!this.GetSlaveTreeNode().IsAncestorChainFree())
 			{
@@ -1956,9 +1957,9 @@ namespace EcEniEngine
 							if (parentNode.Children[i] != null && parentNode.Children[i].Slave == this)
 							{
 								// The child at the chosen port of the new link node is moved into
-								// the same port of the current parent, so it is not lost when this
-								// device moves.
-								parentNode.Children[portIndex] = linkNode.Children[portIndex];
+								// this device's slot in the current parent, so it is not lost when
+								// this device moves.
+								parentNode.Children[i] = linkNode.Children[portIndex];
 								break;
 							}
 						}
@@ -2419,11 +2420,11 @@ namespace EcEniEngine
 		{
 			foreach (ConfigHandle.EniGroup current in this.GetEniDocument().Groups)
 			{
-				if (current.Head == this)
+				if (current.Head == this && current.Members.Count == 0)
 				{
 					return true;
 				}
-				// The head of any group counts as last, so a single-device group reports true.
+				// The head counts as last only without members, so a single-device group reports true.
 				if (current.Members.Count > 0 && current.Members[current.Members.Count - 1] == this)
 				{
 					return true;

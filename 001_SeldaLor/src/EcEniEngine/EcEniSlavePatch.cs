@@ -175,7 +175,7 @@ namespace EcEniEngine {
 		//-----------------------------------------------------------------------------------------
 		private static bool IsEmptyIPatch(IPatch search) {
 			// match transition
-			return (search.GetTransition() == null && search.GetComment() == null);
+			return (search.GetTransition() == null && search.GetComment() == null && search.GetCustomData() == null);
 		}
 		/// <summary>
 		/// Lenient match: a field only disqualifies when both sides set it and they differ. A null
@@ -207,7 +207,7 @@ namespace EcEniEngine {
 			// no search
 			if (EcResources.Logger.InternalError.AssertListArgument(entries, AppStrings.ResourceStrings.pS())) { return null; }
 			if (EcResources.Logger.InternalError.AssertArgument(search != null, AppStrings.ResourceStrings.ps())) { return null; }
-			// A search with neither transition nor comment would match every entry through the
+			// A search with no transition, comment or custom data would match every entry through the
 			// wildcard rule, so it finds nothing instead of returning the first entry.
 			if (EcEniSlavePatch.IsEmptyIPatch(search)) { return null; }
 

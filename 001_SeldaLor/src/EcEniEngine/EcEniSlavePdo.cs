@@ -454,10 +454,10 @@ namespace EcEniEngine
          foreach (var oldPdo in isOutput ? OutputPdos : InputPdos)
          {
             // An old PDO is deleted when a new PDO takes its index or when nothing in pdoList
-            // matches it. A match requires IsOutput on both sides. The loop walks the snapshot
+            // matches it. A match requires the same IsOutput on both sides. The loop walks the snapshot
             // from the last Read, so removals from the definition list do not alter it.
-            if (mappingPdos.Any(pdo => pdo.Index == oldPdo.Index && pdo.IsOutput && oldPdo.IsOutput)
-                || !pdoList.Any(pdo => pdo.Index == oldPdo.Index && pdo.IsOutput && oldPdo.IsOutput))
+            if (mappingPdos.Any(pdo => pdo.Index == oldPdo.Index && pdo.IsOutput == oldPdo.IsOutput)
+                || !pdoList.Any(pdo => pdo.Index == oldPdo.Index && pdo.IsOutput == oldPdo.IsOutput))
             {
                if (!Delete(oldPdo))
                   return false;

@@ -139,6 +139,7 @@ namespace EcEniEngine
             var pdo = (Pdo)MemberwiseClone();
             pdo.PdoEntries = PdoEntries.Select(entry => entry.Clone()).ToList();
             pdo.Excluded = Excluded.ToList();
+            pdo.ExcludedSm = ExcludedSm?.ToList();
             return pdo;
          }
 

@@ -136,13 +136,13 @@ namespace EcEniEngine
                 // Determine if operationdatat or parameter
                 uint isOperationParameter = Index & 0x8000;
                 // Bit 15 picks the prefix, bits 12 to 14 give the block number and bits 0 to 11
-                // the IDN. For example, Index 0x8023 gives "S-0-35" and Index 0x1005 gives
-                // "P-1-5".
+                // the IDN. For example, Index 0x8023 gives "P-0-35" and Index 0x1005 gives
+                // "S-1-5".
                 uint blockNumber = (Index >> 12) & 0x07;
                 uint idn = Index & 0x0FFF;
 
                 return String.Format("{0}-{1}-{2}",
-                    (isOperationParameter == 0) ? "P" : "S",
+                    (isOperationParameter == 0) ? "S" : "P",
                     blockNumber,
                     idn);
             }

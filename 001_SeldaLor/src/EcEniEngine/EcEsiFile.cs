@@ -271,12 +271,14 @@ namespace EcEniEngine
 			string description = null;
 			string groupId = EcEsiFile.Resources.Empty;
 			string url = null;
-			// This loop reads forward until a custom group element ends it, so everything between
-			// the device start and that element belongs to this device. If no such element
-			// follows, the loop runs to the end of the stream, and the outer read loop in the
-			// caller then finds nothing left.
-			while (reader.Read())
+			// This loop reads forward until a custom group element or the end of this device
+			// ends it, so everything between the device start and that point belongs to this
+			// device.
+			bool skipped = false;
+			while (skipped || reader.Read())
 			{
+				skipped = false;
+				if (reader.Depth <= 3) break;
 				if (reader.NodeType == XmlNodeType.Element)
 				{
 					string name = reader.Name;
@@ -341,11 +343,12 @@ namespace EcEniEngine
 						{
 							// Skip moves past the whole revision element. If the next node is the
 							// custom group element, its text is the group id; otherwise the loop
-							// keeps reading without another Read call, so the node after Skip is
-							// not examined as a new element.
+							// goes on without another Read call, so the node after Skip is
+							// examined as a new element.
 							reader.Skip();
 							if (!reader.Name.Equals(EcEsiFile.Resources.CustomGroupType))
 							{
+								skipped = true;
 								continue;
 							}
 							groupId = reader.ReadString();
@@ -419,7 +422,7 @@ namespace EcEniEngine
 			{
 				state.NodeType = EcEsiFile.ParserState.XmlNodeType.VendorImageTypeAndUriValue;
 				string localName = reader.Name;
-				string text = reader.ReadElementContentAsString();
+				string text = reader.ReadString();
 				if (localName.Equals(EcEsiFile.Resources.RelativeUri))
 				{
 					text = EcXmlUtility.FixPlatformPath(text);
@@ -435,7 +438,7 @@ namespace EcEniEngine
 					return;
 				}
 				string localName2 = reader.Name;
-				string text2 = reader.ReadElementContentAsString();
+				string text2 = reader.ReadString();
 				if (localName2.Equals(EcEsiFile.Resources.RelativeUri))
 				{
 					text2 = EcXmlUtility.FixPlatformPath(text2);
@@ -451,7 +454,7 @@ namespace EcEniEngine
 					return;
 				}
 				string localName3 = reader.Name;
-				string text3 = reader.ReadElementContentAsString();
+				string text3 = reader.ReadString();
 				if (localName3.Equals(EcEsiFile.Resources.RelativeUri))
 				{
 					text3 = EcXmlUtility.FixPlatformPath(text3);
@@ -490,6 +493,12 @@ namespace EcEniEngine
 			for (int i = 0; i < array.Length; i++)
 			{
 				XmlSchemaSet set = array[i];
+				int deviceCount = this.Devices.Count;
+				int referenceCount = this.References.Count;
+				uint indexCount = state.EffectiveDevicesIndicesCount;
+				EcEsiFile.ParserState.XmlNodeType nodeType = state.NodeType;
+				EcEsiFile.Group currentGroup = state.CurrentGroup;
+				EcEsiFile.Device currentDevice = state.CurrentDevice;
 				XmlReaderSettings xmlReaderSettings = new XmlReaderSettings
 				{
 					ValidationType = ValidationType.Schema,
@@ -538,6 +547,12 @@ namespace EcEniEngine
 						// after the first set, so later sets are tried only through the continue.
 						if (set != schemas[schemas.Length - 1] && ex is XmlSchemaValidationException)
 						{
+							this.Devices.RemoveRange(deviceCount, this.Devices.Count - deviceCount);
+							this.References.RemoveRange(referenceCount, this.References.Count - referenceCount);
+							state.EffectiveDevicesIndicesCount = indexCount;
+							state.NodeType = nodeType;
+							state.CurrentGroup = currentGroup;
+							state.CurrentDevice = currentDevice;
 							continue;
 						}
 						this.SchemaParser.ComputeErrorDetails(out num, out num2, out ex);

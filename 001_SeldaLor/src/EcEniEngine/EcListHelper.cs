@@ -500,10 +500,13 @@ namespace EcEniEngine
                 if (ign != null && ign.Any(i => i.Equals(property.Name)))
                     continue;
 
+                if (property.GetIndexParameters().Length > 0)
+                    continue;
+
                 var source = type1.GetProperty(property.Name);
                 var dest = obj2.GetType().GetProperty(property.Name);
 
-                if (source == null || dest == null)
+                if (source == null || dest == null || dest.GetIndexParameters().Length > 0)
                     continue;
 
                 var value1 = source.GetValue(obj1, null);

@@ -150,9 +150,9 @@ namespace EcEniEngine
                 {
                     longValue = value.Uint32Value;
                 }
-                // If no constant matches the stored value, i keeps its start value and index 0 is
-                // returned. An unknown value therefore looks like the first constant.
-                int i = 0;
+                // If no constant matches the stored value, i keeps its start value and the index
+                // one past the last constant is returned, so an unknown value stays recognizable.
+                int i = constants.Count;
                 int k = 0;
                 foreach (EcEniCoeOdEnumConstant c in constants)
                 {
@@ -241,8 +241,9 @@ namespace EcEniEngine
                 {
                     longValue = value.Uint32Value;
                 }
-                // An unmatched value falls back to index 0, the first constant.
-                int i = 0;
+                // An unmatched value gives the index one past the last constant, so it stays
+                // recognizable.
+                int i = constants.Count;
                 int k = 0;
                 foreach (EcEniSoeOdEnumConstant c in constants)
                 {
@@ -1003,8 +1004,7 @@ namespace EcEniEngine
             #endregion Floating point
 
             #region Bits
-            // Bit types arrive here only when a caller invokes this method with such an entry
-            // directly. CreateNewCoeOdValue routes bit types to StringConversion.
+            // Bit types arrive here from CreateNewCoeOdValue, which routes them to this method.
             if (d.Value.Type >= EcEniCoeOdDataType.EBit1 &&
                 d.Value.Type <= EcEniCoeOdDataType.EBit8)
             {
@@ -1344,7 +1344,7 @@ namespace EcEniEngine
                         }
 
                         // only accept real byte types
-                        if (result < 0 || result > 255)
+                        if (result < 0 || result > 255 || arrayPos >= newRaw.Length)
                         {
                             parseError = true;
                             break;
@@ -1444,7 +1444,7 @@ namespace EcEniEngine
                         }
 
                         // only accept real byte types
-                        if (result < 0 || result > 255)
+                        if (result < 0 || result > 255 || arrayPos >= newRaw.Length)
                         {
                             parseError = true;
                             break;
@@ -1708,8 +1708,8 @@ namespace EcEniEngine
                 }
             }
             // Because of operator precedence, the Bit1-to-Bit8 range is grouped by && inside the
-            // ||-chain. Bit types therefore go to StringConversion, which has no bit handling and
-            // gives null.
+            // ||-chain. Bit types are already handled by NumberConversion above, so they do not
+            // reach this branch.
             if (coeOdEntry.Value.Type == EcEniCoeOdDataType.EVisibleString ||
                 coeOdEntry.Value.Type == EcEniCoeOdDataType.EUnicodeString ||
                 coeOdEntry.Value.Type >= EcEniCoeOdDataType.EBit1 && 
@@ -1776,8 +1776,8 @@ namespace EcEniEngine
                     return null;
                 }
             }
-            // Because && binds tighter than ||, bit types land in StringConversion, which gives
-            // null for them.
+            // Because && binds tighter than ||, the bit range is grouped here, but bit types are
+            // already handled by NumberConversion above.
             if (soeOdEntry.Value.Type == EcEniSoeOdDataType.EVisibleString ||
                 soeOdEntry.Value.Type == EcEniSoeOdDataType.EUnicodeString ||
                 soeOdEntry.Value.Type >= EcEniSoeOdDataType.EBit1 &&
@@ -2582,9 +2582,9 @@ namespace EcEniEngine
                 }
                 else
                 {
-                    // This bound adds length in bits, unlike the reader, which adds length / 8
-                    // bytes. Any failure below is caught and gives null.
-                    if (itemData.Length >= (itemOffset + subItemOffset + length))
+                    // This bound adds length / 8 bytes, like the reader. Any failure below is
+                    // caught and gives null.
+                    if (itemData.Length >= (itemOffset + subItemOffset + length/8))
                     {
                         // The start value is the input parsed as hex bytes, so types not listed
                         // below return those bytes unchanged. A decimal input such as "12" is read

@@ -358,6 +358,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             Settings = settings;
 
             App.Outline.ConfigHandle master = m_Device.GetSlaveTopology();
+            if (master == null)
+            {
+                return false;
+            }
 
             // The native settings are fetched, filled, then passed back to the master. Filling
             // happens first so the master gets a complete set.

@@ -654,14 +654,13 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
                     EcConfiguration.SetDevicesLoading(devices, true);
 
-                    // Maps an old cyclic task index to its parsed TaskId. Only the current
-                    // device's entries are meant to survive: the map is cleared for a device that
-                    // has no duplicate task IDs. Because the map is shared across devices, a
-                    // second device that has duplicates would hit Dictionary.Add with an index key
-                    // already in use, which throws.
-                    var dictionary = new Dictionary<uint, uint>();
+                    // Maps an old cyclic task index to its parsed TaskId, with one map per device.
+                    // A device's map is cleared when that device has no duplicate task IDs.
+                    var dictionaries = new Dictionary<EcDevice, Dictionary<uint, uint>>();
                     foreach (EcDevice ecDevice in devices)
                     {
+                        var dictionary = new Dictionary<uint, uint>();
+                        dictionaries[ecDevice] = dictionary;
                         List<EcDeviceCfgSettings.CyclicTask> list =
                             new List<EcDeviceCfgSettings.CyclicTask>();
                         foreach (EcDeviceCfgSettings.CyclicTask cyclicTask in ecDevice.SettingsData.Settings
@@ -698,6 +697,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
                     foreach (EcDevice ecDevice in devices)
                     {
+                        Dictionary<uint, uint> dictionary = dictionaries[ecDevice];
                         foreach (EcSlave ecSlave in ecDevice.Slaves)
                         {
                             List<EcSlaveCfgPdo.SyncUnit> syncUnits = ecSlave.PdosData.SyncUnits;

@@ -268,12 +268,11 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
 
 			/// <summary>
-			/// Calls the parent's Clear, which keeps all prefixed keys, so this view's own entries
-			/// survive; only the parent's plain keys are removed.
+			/// Removes all of this view's own entries; the parent's other keys are kept.
 			/// </summary>
 			public void ClearAll()
 			{
-				customPropertyList.Clear();
+				this.Clear();
 			}
 
 			private string Internal(string id)

@@ -1020,7 +1020,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 Name = Emi.MasterGrp[ResourceStrings.UserDefinedNameKey()].Value;
             }
 
-            if (!string.IsNullOrEmpty(Emi.MasterGrp[ResourceStrings.UserDefinedNameKey()].Value))
+            if (!string.IsNullOrEmpty(Emi.FeaturesGrp[ResourceStrings.NetworkInterfaceAccessKey()].Value))
             {
                 _featuresEnabled = Emi.FeaturesGrp[ResourceStrings.NetworkInterfaceAccessKey()].GetAsBoolean(EcEmiProperty.EObject.EValue);
             }
@@ -1202,7 +1202,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 foreach (EcSlave slave in Slaves)
                 {
                     // Only visible station addresses are relevant and checked.
-                    if (slave.Address >= masterProductionDataStationAddress + masterProductionDataStationAddressCount)
+                    if (!slave.SettingsData.Settings.Invisible && slave.Address >= masterProductionDataStationAddress + masterProductionDataStationAddressCount)
                     {
                         GetProjectFile().RaiseCoreCode(SeldaLorCode.EErrInvalidSlaveAddress, new object[] { slave.Address });
 

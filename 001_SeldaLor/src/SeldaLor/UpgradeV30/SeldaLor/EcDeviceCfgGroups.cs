@@ -309,7 +309,8 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 			if (slaves.Any(s => s.IsDisabled)) { return false; }
 
 			// Head slave is member of detached HC-Node.
-			if ((group.HcIdentificationValue != null) && IsHeadOfDetachedHcGroup(slaves[0])) { return false; }
+			EcSlave headSlave = (group.Members.Count > 0) ? GetSlaveFromGroup(group.Members[0]) : null;
+			if ((group.HcIdentificationValue != null) && (headSlave != null) && IsHeadOfDetachedHcGroup(headSlave)) { return false; }
 			
 			return true;
 		}
@@ -494,7 +495,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 			if (slaves.Count(IsHeadOfGroup) != 1) { return null; }
 
 			// Get group.
-			return GetGroupByHeadSlave(slaves[0]);
+			return GetGroupByHeadSlave(slaves.First(IsHeadOfGroup));
 		}
 
 		/// <summary>
@@ -933,8 +934,8 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 			// Search over all groups.
 			foreach (Group group in slave.Device.GroupsData.Groups)
 			{
-				// Head slave.
-				if (group.Members[0] == slave.UniqueId) { return true; }
+				// Only slave.
+				if ((group.Members.Count == 1) && (group.Members[0] == slave.UniqueId)) { return true; }
 
 				// Last slave.
 				if ((group.Members.Count > 1) && (group.Members[group.Members.Count - 1] == slave.UniqueId)) { return true; }

@@ -616,7 +616,6 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                         cacheEntry.EniSlave.Name = slave.Name;
                         cacheEntry.EniSlave.Address = slave.Address;
                         changedSlaves.Add(slave, cacheEntry.EniSlave);
-                        cacheEntry.Rebuild = false;
                     }
                     else
                     {
@@ -694,6 +693,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 foreach (var item in changedSlaves)
                 {
                     ExecSlaveSettings(item.Key, item.Value);
+                    FindSlaveCacheEntry(item.Key).Rebuild = false;
                 }
                 eniDevice.VerifyUpdateDependencies(false);
                 eniDevice.AppInstance.HideErrors = hideErrors;

@@ -1455,8 +1455,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         private bool CopySlavesByTree(EcDevice device, List<EcSlave> slaves, bool insert, SlavePort.PortName initialPort = SlavePort.PortName.EPortUndef)
         {
             // Notifications and process image updates are held back for the whole batch and
-            // switched on again at the end. The early returns below leave them off.
+            // switched on again at the end, on every return path.
             Device.SetCaching(EcDevice.ECaching.ENoNotifications | EcDevice.ECaching.ENoProcessImageUpdate);
+            try
+            {
 
             Dictionary<EcTreeDevice, EcTreeDevice> oldNewMap = new Dictionary<EcTreeDevice, EcTreeDevice>();
             // First pass: all copies are created and mapped before any tree entry is built,
@@ -1617,8 +1619,12 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             Device.UpdateDependencies(false);
 
-            Device.SetCaching(EcDevice.ECaching.EOff);
             return true;
+            }
+            finally
+            {
+                Device.SetCaching(EcDevice.ECaching.EOff);
+            }
         }
 
         private bool CopySlavesByAppend(EcDevice device, List<EcSlave> slaves, bool insert, SlavePort.PortName initialPort = SlavePort.PortName.EPortUndef)
@@ -1626,6 +1632,8 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // Only notifications are held back here; process image updates still run, because each
             // append needs current module addresses.
             Device.SetCaching(EcDevice.ECaching.ENoNotifications);
+            try
+            {
 
             EcSlave refSlave = this;
             EcDevice refDevice = refSlave.Device;
@@ -1787,9 +1795,12 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             refDevice.UpdateDependencies(true);
             refDevice.GetSlaveRepository().HideErrors = refState;
 
-            Device.SetCaching(EcDevice.ECaching.EOff);
-
             return true;
+            }
+            finally
+            {
+                Device.SetCaching(EcDevice.ECaching.EOff);
+            }
         }
 
         /// <summary>
@@ -2009,7 +2020,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             // Copies slave to slave copy links
             foreach (EcSlave oldSlave in slaves)
-                foreach (EcDeviceCfgSlaveToSlave.CopyLink copyLink in oldSlave.Device.SlaveToSlaveData.CopyLinks)
+                foreach (EcDeviceCfgSlaveToSlave.CopyLink copyLink in oldSlave.Device.SlaveToSlaveData.CopyLinks.ToArray())
                     if (copyLink.Src.UniqueId == oldSlave.UniqueId)
                     {
                         EcSlave slave2 = slaves.FirstOrDefault(item => item.UniqueId == copyLink.Dst.UniqueId);

@@ -232,10 +232,11 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 return null;
             }
 
-            // Commands are matched by Comment and Fixed only, not by Data or Transition. Two
-            // commands with the same comment and flag resolve to the first stored one.
-            return slave.AoeData.InitCmds.FirstOrDefault(cmd => cmd.Comment.Equals(initCmd.Comment) &&
-                                                         cmd.Fixed == initCmd.Fixed);
+            // Commands are matched by Comment, Fixed and their other properties, as the list's
+            // items are compared.
+            return slave.AoeData.InitCmds.FirstOrDefault(cmd => string.Equals(cmd.Comment, initCmd.Comment) &&
+                                                         cmd.Fixed == initCmd.Fixed &&
+                                                         EcListHelper.PropertiesEquals(cmd, initCmd, new [] {"InitCmd"}));
         }
         
 

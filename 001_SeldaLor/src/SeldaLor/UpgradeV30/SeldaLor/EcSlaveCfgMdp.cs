@@ -49,9 +49,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         private EcSlaveCfgMdp(EcSlave slave)
         {
             _slave = slave;
-            // The list modifier is bound to this slave's ENI slave here and is used for every sync
-            // in either direction.
-            _listModifier = new SlotModuleListModifier(slave, _slave.GetEniSlave());
+            // The list modifier is bound to this slave's ENI slave here, when there is one, and is
+            // used for every sync in either direction.
+            _listModifier = _slave.GetEniSlave() != null ? new SlotModuleListModifier(slave, _slave.GetEniSlave()) : null;
             Slots = new List<Slot>().AsReadOnly();
             Modules = new List<Module>().AsReadOnly();
             SlotModulePairs = new List<SlotModule>();
@@ -283,6 +283,11 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             if (!_slave.GetEniSlave().MdpData.ApplySlotAndMoveSubsequentAssignments(slotToChange, appliedModuleEntry, movedAssignments))
             {
                 return false;
+            }
+
+            if (name != null)
+            {
+                _slave.GetEniSlave().MdpData.SetCustomModuleName(slotToChange, name);
             }
 
             _slave.Device.GetEventNotifier().Notify(

@@ -285,7 +285,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             else
             {
                 // try to move the items and return the failure
-                if (!EcListHelper.MoveItem(this.InitCmds, initCmd, step))
+                if (!this.MoveInitCmdCore(initCmd, step, true) || !EcListHelper.MoveItem(this.InitCmds, initCmd, step))
                 {
                     return false;
                 }

@@ -104,7 +104,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                     m_Slave.GetEniSlave().VariablesData.AliasList.Where(
                         x =>
                             (x.PdoIndex == variable.Pdo.Index) && (x.PdoEntryIndex == variable.PdoEntry.Index) &&
-                            (x.PdoEntrySubIndex == variable.PdoEntry.Subindex) && (x.IsOutput == !variable.IsInput)))
+                            (x.PdoEntrySubIndex == (variable.PdoEntry.Subindex ?? 0)) && (x.IsOutput == !variable.IsInput)))
                 {
                     AliasVariable cfgAliasVariable = new AliasVariable
                     {
@@ -222,7 +222,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             ConfigAliasVariable matchingConfigVariable;
             // An alias is identified by PDO, entry, subindex, direction and absolute offset
             // together; several aliases on one entry differ only by offset.
-            if ((matchingConfigVariable = ConfigAliasList.FirstOrDefault(item => item.PdoIndex == pdo.Index && item.PdoEntryIndex == pdoEntry.Index && item.PdoEntrySubIndex == pdoEntry.Subindex && item.IsOutput == pdo.IsOutput && item.AbsoluteOffset == offset)) == null)
+            if ((matchingConfigVariable = ConfigAliasList.FirstOrDefault(item => item.PdoIndex == pdo.Index && item.PdoEntryIndex == pdoEntry.Index && item.PdoEntrySubIndex == (pdoEntry.Subindex ?? 0) && item.IsOutput == pdo.IsOutput && item.AbsoluteOffset == offset)) == null)
                 return false;
 
             matchingConfigVariable.Name = newname;
@@ -232,7 +232,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         public bool DeleteAlias(EcSlaveCfgPdo.Pdo pdo, EcSlaveCfgPdo.PdoEntry pdoEntry, uint offset, bool skipUpdateDependencies = false)
         {
             ConfigAliasVariable matchingConfigVariable;
-            if ((matchingConfigVariable = ConfigAliasList.FirstOrDefault(item => item.PdoIndex == pdo.Index && item.PdoEntryIndex == pdoEntry.Index && item.PdoEntrySubIndex == pdoEntry.Subindex && item.IsOutput == pdo.IsOutput && item.AbsoluteOffset == offset)) == null)
+            if ((matchingConfigVariable = ConfigAliasList.FirstOrDefault(item => item.PdoIndex == pdo.Index && item.PdoEntryIndex == pdoEntry.Index && item.PdoEntrySubIndex == (pdoEntry.Subindex ?? 0) && item.IsOutput == pdo.IsOutput && item.AbsoluteOffset == offset)) == null)
                 return false;
 
             ConfigAliasList.Remove(matchingConfigVariable);

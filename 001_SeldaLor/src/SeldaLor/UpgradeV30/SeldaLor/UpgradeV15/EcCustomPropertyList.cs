@@ -399,9 +399,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
             public void ClearAll()
             {
-                // This clears only the parent's own non-nested keys, not this nested list nor the
-                // other nested lists.
-                _origionalList.Clear();
+                // A nested list holds no further nested lists, so this removes all keys which
+                // belong to this nested list.
+                Clear();
             }
 
             private String CreateInternalKeyName(String id)

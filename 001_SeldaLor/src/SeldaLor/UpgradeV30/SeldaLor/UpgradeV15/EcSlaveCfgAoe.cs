@@ -178,11 +178,12 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         return null;
       }
 
-      // A command is matched by its comment and fixed flag only, so two commands with equal
-      // comments and flags resolve to the first one; a null comment in the ENI data throws here.
+      // A command is matched by its comment, fixed flag and other properties; a null comment
+      // matches only a null comment.
       return
         eniEtherCATSlave.AoeData.InitCmds.FirstOrDefault(
-          c => c.Comment.Equals(initCmd.Comment) && c.Fixed == initCmd.Fixed);
+          c => string.Equals(c.Comment, initCmd.Comment) && c.Fixed == initCmd.Fixed &&
+               EcListHelper.PropertiesEquals(c, initCmd, new [] {"InitCmd"}));
     }
 
     /// <summary>

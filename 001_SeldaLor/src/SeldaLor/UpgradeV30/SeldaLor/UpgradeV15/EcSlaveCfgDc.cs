@@ -85,7 +85,8 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 		{
             // flag to indicate if update of dependencies
             // could removed some indirectly mapped pdo items
-            bool opModeChanged = m_parent.GetEniSlave().DcData.Settings.OpMode.IsUserDefined != settings.OpMode.IsUserDefined;
+            global::EcEniEngine.EcEniSlave eniSlave = m_parent.GetEniSlave();
+            bool opModeChanged = eniSlave != null && eniSlave.DcData.Settings.OpMode.IsUserDefined != settings.OpMode.IsUserDefined;
 
             // update setting on device.
             m_parent.Device.GetChangeLog().AddValues(ChangeLog.ChangeKind.Code129, new object[] { m_parent.UniqueSlaveId, settings });

@@ -65,7 +65,8 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
       OutputPdos = outPdoList.AsReadOnly();
 
       var sus = new List<SyncUnit>();
-      // Unlike the object lists this does not check for a missing description slave.
+      // Like the object lists this leaves the list empty for a missing description slave.
+      if (m_Slave.GetEniSlave() != null)
       foreach (var su in m_Slave.GetEniSlave().PdosData.SyncUnits)
       {
         SyncUnit syncUnit;

@@ -28,8 +28,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 {
                     this.initCmds = new List<InitCmd>();
 
-                    // Needs a network description entry for the node; unlike the settings Read, a
-                    // missing entry is not checked here.
+                    // Needs a network description entry for the node; without one the list stays
+                    // empty.
+                    if (this.slave.GetEniSlave() != null)
                     foreach (var initCmdCfg in this.slave.GetEniSlave().SoeData.InitCmds)
                     {
                         var initCmd = new InitCmd
@@ -66,6 +67,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 {
                     this.odEntries = new List<OdEntry>();
 
+                    if (this.slave.GetEniSlave() != null)
                     foreach (var odEntry in this.slave.GetEniSlave().SoeData.OdEntries)
                     {
                         // The wrapped description entry is kept for value conversions, while the

@@ -96,7 +96,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 // resolved above, so they are taken even when no local entry was found. Only
                 // aliases whose direction agrees with the variable are kept: an output alias never
                 // attaches to an input variable.
-                foreach (var aliasVar in _slave.GetEniSlave().VariablesData.AliasList.Where(aliasVar => (aliasVar.PdoIndex == eniVar.Pdo.Index) && (aliasVar.PdoEntryIndex == eniVar.PdoEntry.Index) && (aliasVar.PdoEntrySubIndex == eniVar.PdoEntry.Subindex) && (aliasVar.IsOutput != eniVar.IsInput)))
+                foreach (var aliasVar in _slave.GetEniSlave().VariablesData.AliasList.Where(aliasVar => (eniVar.PdoEntry != null) && (aliasVar.PdoIndex == eniVar.Pdo.Index) && (aliasVar.PdoEntryIndex == eniVar.PdoEntry.Index) && (aliasVar.PdoEntrySubIndex == (eniVar.PdoEntry.Subindex ?? 0)) && (aliasVar.IsOutput != eniVar.IsInput)))
                 {
                     var aliasVariable = new AliasVariable
                     {

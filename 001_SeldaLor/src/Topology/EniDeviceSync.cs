@@ -908,8 +908,8 @@ namespace Topology
                 {
                     // A group is written only when its first member is among the mapped slaves,
                     // and the ENI group refers to that member; a group with an empty member list
-                    // would throw here and end the whole update in the catch block.
-                    EcSlave groupMember = slaves.FirstOrDefault(s => s.UniqueId == group.Members[0]);
+                    // is skipped.
+                    EcSlave groupMember = group.Members.Count > 0 ? slaves.FirstOrDefault(s => s.UniqueId == group.Members[0]) : null;
                     if (groupMember != null)
                     {
                         // create slave group that refers to eni master

@@ -1134,7 +1134,7 @@ namespace Topology
 
                         // A token such as "1FF" parses but is above one byte, so it rejects the
                         // whole input.
-                        if (number < 0 || number > 255)
+                        if (number < 0 || number > 255 || position >= bytes.Length)
                         {
                             failed = true;
                             break;
@@ -1232,7 +1232,7 @@ namespace Topology
 
                         // A token such as "1FF" parses but is above one byte, so it rejects the
                         // whole input.
-                        if (number < 0 || number > 255)
+                        if (number < 0 || number > 255 || position >= bytes.Length)
                         {
                             failed = true;
                             break;
@@ -2075,7 +2075,7 @@ namespace Topology
                         return bits;
                     }
                     // Test if enough bytes are available that we can extract this type without a runtime error!
-                    else if ((uint)data.Length >= byteOffset + bitOffset + bitSize / 8)
+                    else if ((uint)data.Length >= byteOffset + bitOffset / 8 + bitSize / 8)
                     {
                         // Cut the byte array
                         byte[] part = new byte[bitSize / 8];
@@ -2241,7 +2241,7 @@ namespace Topology
                         result[0] = target;
                     }
                     // Test if enough bytes are available that we can extract this type without a runtime error!
-                    else if ((uint)data.Length >= byteOffset + bitOffset + bitSize)
+                    else if ((uint)data.Length >= byteOffset + bitOffset / 8 + bitSize / 8)
                     {
                         PropertyValue converted = new PropertyValue();
                         // The buffer is first filled from the text read as hex. The typed setters

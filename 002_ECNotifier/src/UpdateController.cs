@@ -47,6 +47,7 @@ namespace ECNotifier
         // アップデートサービスの状態
         private UpdateServiceStatus _status;
         private bool _isRunning;
+        private int _generation;
 
         // イベント定義
         public event EventHandler<LogEventArgs> LogEvent;
@@ -122,6 +123,7 @@ namespace ECNotifier
                 // Clearing the flag does not cancel the pending delay. Stopped is reported at
                 // once, while the loop may still be waiting.
                 _isRunning = false;
+                _generation++;
                 Status = UpdateServiceStatus.Stopping;
                 
                 OnLogEvent(1, ECResources.ResourceManager.GetString("Message_UpdateRoutineStopped"));
@@ -140,7 +142,8 @@ namespace ECNotifier
         {
             // The flag is read only between iterations. After StopUpdateRoutine, the loop still
             // finishes any check or delay in progress, up to an hour, before it exits.
-            while (_isRunning)
+            int generation = _generation;
+            while (_isRunning && generation == _generation)
             {
                 try
                 {

@@ -168,7 +168,7 @@ namespace EcResources
 
           // An empty message skips this rule and the search continues with the next matching
           // entry.
-          if (msg.Length > 0)
+          if (!String.IsNullOrEmpty(msg))
           {
             // Up to five data bytes are passed to the format; missing bytes are zero. Format
             // placeholders: {0} station, {1} code, {2} register, {3}..{7} data bytes.

@@ -115,9 +115,8 @@ namespace EcResources.Logger
             }
 
             _observer.Remove(observer);
-            // Cleanup removes from the global manager every observer that is not a LogManager or
-            // has no observers left. That includes plain loggers registered directly on the global
-            // manager.
+            // Cleanup removes from the global manager every LogManager that has no observers left.
+            // Plain loggers registered directly on the global manager are kept.
             if (GlobalLogger != this)
             {
                 GlobalLogger.Cleanup();
@@ -298,7 +297,7 @@ namespace EcResources.Logger
                 {
                     LogManager manager = o as LogManager;
 
-                    if (manager == null || manager._observer.Count == 0)
+                    if (manager != null && manager._observer.Count == 0)
                     {
                         _observer.Remove(o);
                         hasChanged = true;

@@ -666,10 +666,9 @@ namespace EcViewControls.TopologyCtrl
                 // points below the page show that more pages are needed.
                 if (p.Y > visibleUpper)
                 {
-                    // Only the first point found below the page is recorded, and the next page
-                    // starts there. Devices are visited in tree order, so this is not necessarily
-                    // the lowest or highest such point.
-                    if (_printingMorePagesLeft == false)
+                    // The smallest Y found below the page is recorded, and the next page starts
+                    // there. Devices are visited in tree order, so every such point is compared.
+                    if (_printingMorePagesLeft == false || p.Y < _printingEnd)
                     {
                         _printingEnd = p.Y;
                     }
@@ -734,7 +733,10 @@ namespace EcViewControls.TopologyCtrl
                 // dann uebergeben wir jeweils ein Geraet was die Basis ist und laden und links rechts jeweils die weiteren per Recursion
                 foreach (TopologyDevice device in currentDevice.Children)
                 {
-                    BuildDeviceTopology(null, device, null);
+                    if (device != null)
+                    {
+                        BuildDeviceTopology(null, device, null);
+                    }
                 }
 
                 // sets the jumP references
@@ -776,9 +778,13 @@ namespace EcViewControls.TopologyCtrl
                         Dictionary<TopologyDevice, DesignerItem> k = InvertDesignerItemToDevice();
 
                         var redParent = device.RedConnection.Parent;
-                        // The indexer throws if the parent of the red link was not drawn, for
+                        // The link is skipped if the parent of the red link was not drawn, for
                         // example when it lies off the current print page.
-                        var parent = k[redParent];
+                        DesignerItem parent;
+                        if (k.TryGetValue(redParent, out parent) == false)
+                        {
+                            continue;
+                        }
                         var current = o;
 
                         Connector sink = _designer.GetConnector(parent, device.RedConnection.PortIndexFromParent);

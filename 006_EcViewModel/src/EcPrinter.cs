@@ -257,7 +257,7 @@ namespace EcViewModel
             for (int p = 0; p < printSlaves.Count; p++)
             {
                 // The header row is only added when at least one device exists; with no devices
-                // the table is empty and PrintStringTable fails on table.ElementAt(0).
+                // the table stays empty and no page is added.
                 if (p == 0)
                 {
                     slaveTable.Add(new[]{LoadString(5710) + ";75",
@@ -277,6 +277,9 @@ namespace EcViewModel
                 }
                 slaveTable.Add(new[] { slave.Address, slave.Name, slave.Type, portString });
             }
+
+            if (slaveTable.Count == 0)
+                return;
 
             string titleSlaves = String.Format("{0} ({1})", device.Device.Name, masterAddress);
             PrintStringTable(LoadString(5703), LoadString(5704), slaveTable, null, titleSlaves, null);

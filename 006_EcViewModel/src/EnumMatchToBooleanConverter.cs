@@ -46,7 +46,7 @@ namespace EcViewModel
 
             // Unchecking returns null, which leaves the source unchanged; only a checked button
             // writes the named enum member. An unknown name makes Enum.Parse throw.
-            return condition && targetType != null && param != string.Empty ? Enum.Parse(targetType, param) : null;
+            return condition && targetType != null && param != string.Empty ? Enum.Parse(targetType, param, true) : null;
         }
     }
 }

@@ -309,7 +309,7 @@ namespace EcViewModel.ItemVM
             {
                 // Editing is ignored while the group is not hot-connect, so the value is only
                 // changeable after HotConnectGroup is turned on.
-                if (IsDisposing || GroupSettings.HcIdentificationValue == null)
+                if (IsDisposing || GroupSettings == null || GroupSettings.HcIdentificationValue == null)
                 {
                     return;
                 }
@@ -335,7 +335,7 @@ namespace EcViewModel.ItemVM
 
             set
             {
-                if (IsDisposing)
+                if (IsDisposing || GroupSettings == null)
                 {
                     return;
                 }
@@ -360,7 +360,7 @@ namespace EcViewModel.ItemVM
 
             set
             {
-                if (IsDisposing)
+                if (IsDisposing || GroupSettings == null)
                 {
                     return;
                 }

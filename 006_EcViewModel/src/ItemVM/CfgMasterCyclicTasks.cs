@@ -388,6 +388,7 @@ namespace EcViewModel.ItemVM
 				}
 				newTasks.Add(newTask);
 			}
+			OnPropertyChanged("AmountOfFrames");
 
 			// The tree and selection are replaced only when the helper reports a change. This
 			// keeps the selection and scroll position when nothing changed.
@@ -637,7 +638,7 @@ namespace EcViewModel.ItemVM
 			syncUnit.SyncUnit.TaskId = vm.TaskId;
 			syncUnit.SyncUnit.SyncUnitId = vm.Id;
 
-			_device.SettingsData.Write(_device.SettingsData.Settings, false);
+			_device.CyclicTasksData.Write(_device.CyclicTasksData.MasterSyncUnits, _device.CyclicTasksData.SyncUnitPairs, false);
 		}
 
 		public void DeleteSyncUnit()
@@ -668,7 +669,7 @@ namespace EcViewModel.ItemVM
 
 				_device.CyclicTasksData.MasterSyncUnits.Remove(syncUnit);
 
-				_device.SettingsData.Write(_device.SettingsData.Settings, false);
+				_device.CyclicTasksData.Write(_device.CyclicTasksData.MasterSyncUnits, _device.CyclicTasksData.SyncUnitPairs, false);
 			}
 		}
 

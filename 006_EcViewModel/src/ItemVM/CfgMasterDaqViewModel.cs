@@ -267,9 +267,7 @@ namespace EcViewModel.ItemVM
                 recorders.Add(new DaqRecorderViewModel() { Recorder = r });
             }
             // Is changed?
-            var rc = recorders.Aggregate("", (c, e) => c + e.Recorder);
-            var orc = Recorders.Aggregate("", (c, e) => c + e.Recorder);
-            if (rc == orc)
+            if (recorders.Select(e => e.Recorder).SequenceEqual(Recorders.Select(e => e.Recorder)))
             {
                 return;
             }
@@ -607,8 +605,8 @@ namespace EcViewModel.ItemVM
                 // once when the view is next activated.
                 if (_deviceVm.MainDialogVm.IsActiveView(this))
                 {
-                    // Only the sublists are rebuilt here; the recorder list itself is refreshed by
-                    // the Add and Remove paths and on activation.
+                    // The recorder list is refreshed first, then the sublists are rebuilt.
+                    UpdateRecorders();
                     Update();
                 }
                 else

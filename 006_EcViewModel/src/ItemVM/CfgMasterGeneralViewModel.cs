@@ -1143,9 +1143,11 @@ namespace EcViewModel.ItemVM
       {
          if (_deviceVm.Device.SettingsData.Settings.CycleFrequency.HasValue)
          {
-            MasterCycleTime = _deviceVm.Device.SettingsData.Settings.CycleTimeUs;
-            MasterFrequency = _deviceVm.Device.SettingsData.Settings.CycleFrequency.Value;
+            var cycleTimeUs = _deviceVm.Device.SettingsData.Settings.CycleTimeUs;
+            var cycleFrequency = _deviceVm.Device.SettingsData.Settings.CycleFrequency.Value;
             IsMasterFrequencyChecked = true;
+            MasterCycleTime = cycleTimeUs;
+            MasterFrequency = cycleFrequency;
          }
          else
          {
@@ -1404,10 +1406,8 @@ namespace EcViewModel.ItemVM
                UInt64 tmpValue1 = 0;
                for (int i = 0; i < masterCycletime.Length; i++)
                {
-                  // Each byte is shifted as an int before widening, so bytes at positions 4 and 5
-                  // shift by 32 and 40 bits, which C# masks to 0 and 8. Only the low four bytes
-                  // assemble as intended.
-                  UInt64 shift = Convert.ToUInt64(masterCycletime[i] << (8 * i));
+                  // Each byte is widened before shifting, so all six bytes assemble as intended.
+                  UInt64 shift = (UInt64)masterCycletime[i] << (8 * i);
                   tmpValue1 |= shift;
                }
                // Stored as nanoseconds and kept in microseconds, so 1000000 on disk becomes 1000.

@@ -115,8 +115,7 @@ namespace EcViewModel.ItemVM
             this._isRefreshPending = true;
             this.Online = false;
             // Ids count up from zero for triggers added during this view model's lifetime; the
-            // counter is not seeded from existing triggers, so a new id can equal one already
-            // loaded on the device.
+            // counter is raised past the ids of triggers already on the device before each add.
             this._id = 0;
         }
 
@@ -236,8 +235,15 @@ namespace EcViewModel.ItemVM
             trigger.Notification = editDialog.SelectedNotification;
             trigger.Enable = editDialog.Enable;
             trigger.DoNotStop = editDialog.DoNotStop;
-            // The post-increment hands out the current value and advances the counter, e.g. the
-            // first trigger gets 0 and the next 1.
+            foreach (var existing in this._device.Trigger.NotificationTriggers)
+            {
+                if (existing.Id >= this._id)
+                {
+                    this._id = existing.Id + 1;
+                }
+            }
+
+            // The post-increment hands out the current value and advances the counter.
             trigger.Id = this._id++;
 
             // The list is not updated here; it refreshes through a later device notification that
@@ -485,12 +491,12 @@ namespace EcViewModel.ItemVM
         /// <summary>
         /// Gets the text of the item used for list selection.
         /// </summary>
-        /// <returns>Name of the trigger's slave.</returns>
+        /// <returns>Name of the trigger's slave and the trigger Id.</returns>
         public string ToListSelectionItem()
         {
-            // Throws when the trigger or its Slave is null; the item text is the slave's name
-            // only, so two triggers on the same slave produce the same text.
-            return string.Format("{0}", this.NotificationTriggers.Slave.Name);
+            // Throws when the trigger or its Slave is null; the item text is the slave's name and
+            // the trigger Id, so two triggers on the same slave stay apart.
+            return string.Format("{0}#{1}", this.NotificationTriggers.Slave.Name, this.NotificationTriggers.Id);
         }
 
         /// <summary>

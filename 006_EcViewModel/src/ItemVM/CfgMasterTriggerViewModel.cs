@@ -83,9 +83,9 @@ namespace EcViewModel.ItemVM
 
         public string ToListSelectionItem()
         {
-            // The list helper matches rows by this text, the left variable name, so two triggers
-            // with the same left variable look alike to it.
-            return string.Format("{0}", VariableTriggers.LeftVariable);
+            // The list helper matches rows by this text, the left variable name and the trigger Id,
+            // so two triggers with the same left variable stay apart.
+            return string.Format("{0}#{1}", VariableTriggers.LeftVariable, VariableTriggers.Id);
         }
 
         public void UpdateListSelectionItem(ListSelectionHelper.IItem item)
@@ -118,8 +118,8 @@ namespace EcViewModel.ItemVM
 
         private readonly DeviceViewModel _deviceVm;
         /// <summary>
-        /// _id numbers new triggers and starts at 0 in every instance. It is never seeded from the
-        /// triggers that already exist, so Ids can repeat.
+        /// _id numbers new triggers and starts at 0 in every instance. Before each new trigger it is
+        /// raised past the Ids of the triggers that already exist.
         /// </summary>
         private readonly EcDevice _device;
         private ListSelectionHelper _triggerSelectionHelper;
@@ -258,6 +258,8 @@ namespace EcViewModel.ItemVM
             trigger.Operator = tvm.SelectedOperator.Operator;
             trigger.Enable = tvm.Enable;
             trigger.DoNotStop = tvm.DoNotStop;
+            foreach (EcDeviceCfgTrigger.VariableTrigger existing in _device.Trigger.VariableTriggers)
+                if (existing.Id >= _id) _id = existing.Id + 1;
             trigger.Id = _id++;
             // CompareWithValue follows whether a constant value, rather than a variable, is on the
             // right side.

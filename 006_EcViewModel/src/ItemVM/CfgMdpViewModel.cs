@@ -180,7 +180,7 @@ namespace EcViewModel.ItemVM
                     return false;
                 }
 
-                if (SelectedSlot.SlotData.ModuleEntry != null)
+                if (SelectedSlot.SlotData.ModuleEntry != null && !_slave.IsSupportedByEniSlave(EcEniSlave.EFeature.Eni_Interframe))
                 {
                     return false;
                 }

@@ -551,7 +551,7 @@ namespace EcViewModel.ItemVM
 					// merged here.
 					if (vmEntry.Index == newEntry.Index)
 					{
-						if (vmEntry.ValueAsString.Equals(newEntry.ValueAsString))
+						if (string.Equals(vmEntry.ValueAsString, newEntry.ValueAsString))
 						{
 							break;
 						}
@@ -662,10 +662,10 @@ namespace EcViewModel.ItemVM
             {
                 Value = ValueToWrite;
                 ValueToWrite = ValueToWrite;
-                if (TypeAsString.StartsWith("ARRAY"))
+                if (TypeAsString.StartsWith("ARRAY") && ValueToWrite is byte[])
                 {
-                    // The cast assumes an ARRAY-typed sub-entry always holds a byte array; any
-                    // other value becomes null after the cast.
+                    // Byte-array values of ARRAY types use the byte-array converter; any other
+                    // value uses the formatting of the original sub-entry.
                     ValueAsString = EcTypeConverter.ConvertByteArrayToString((byte[])ValueToWrite);
                 }
                 else

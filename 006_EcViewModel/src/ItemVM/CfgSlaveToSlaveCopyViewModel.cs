@@ -571,7 +571,7 @@ namespace EcViewModel.ItemVM
 						InCycle = _inCycle,
 						TraceVariable = variable,
 						Name = variable.Name,
-						Links = GetLinks(true, null, variable.BitOffset, null, null, null)
+						Links = GetLinks(true, null, 0, variable.BitOffset, null, null)
 					};
 					slaveVm.Pdos.Add(pdoVm);
 				}
@@ -647,7 +647,7 @@ namespace EcViewModel.ItemVM
 									Variable = variable,
 									AliasVariable = alias,
 									Name = string.Format("{0} [{1} Bits]", alias.Name, alias.Size),
-									Links = GetLinks(isInput, slave, variable.Offset, variable.PdoIndex, variable.PdoEntryIndex, alias.AbsoluteOffset)
+									Links = GetLinks(isInput, slave, variable.Offset + alias.AbsoluteOffset, variable.PdoIndex, variable.PdoEntryIndex, alias.AbsoluteOffset)
 								};
 								variableVm.AliasVariables.Add(aliasVm);
 							}
@@ -706,7 +706,7 @@ namespace EcViewModel.ItemVM
 					}
 				}
 
-				if ((pdoIndex != null) && (pdoEntryIndex != null) && (aliasOffset != null))
+				if ((pdoIndex != null) && (pdoEntryIndex != null) && (aliasOffset == null))
 				{
 					if (copyLink.AliasOffset == null)
 						copyLinks.Add(link);

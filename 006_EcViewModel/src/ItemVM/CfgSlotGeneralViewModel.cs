@@ -104,8 +104,8 @@ namespace EcViewModel.ItemVM
 					return;
 
 				// Empty or null input is ignored, so the user cannot clear the name. The
-				// comparison uses the cached value, which is loaded in the constructor and changed
-				// only here.
+				// comparison uses the cached value, which is loaded in the constructor, reloaded
+				// in Update and changed here.
 				if (_customModuleName != value && !string.IsNullOrEmpty(value))
 				{
 					_customModuleName = value;
@@ -269,9 +269,14 @@ namespace EcViewModel.ItemVM
 		/// </summary>
 		private void Update()
 		{
-			// Only ModuleName is re-raised; the other module fields and the custom name do not get
-			// a change notification from here.
+			// Reloads the cached custom name and re-raises all module fields and the custom name.
+			_customModuleName = Gateway.GetCustomModuleNameOfSlot(SlotVm);
 			OnPropertyChanged("ModuleName");
+			OnPropertyChanged("ModuleType");
+			OnPropertyChanged("ModuleClass");
+			OnPropertyChanged("ModuleIdent");
+			OnPropertyChanged("CustomModuleName");
+			OnPropertyChanged("IsCustomModuleNameEnabled");
 		}
 
 		/// <summary>

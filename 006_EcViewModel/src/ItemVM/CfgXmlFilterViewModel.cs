@@ -359,7 +359,7 @@ namespace EcViewModel.ItemVM
         {
             get
             {
-                if (SelectedFourthItem != null && !SelectedThirdItem.ReadOnly && !(SelectedFourthItem.Name.Equals("Settings")) && FilterCollection != null)
+                if (SelectedFourthItem != null && !SelectedFourthItem.ReadOnly && !(SelectedFourthItem.Name.Equals("Settings")) && FilterCollection != null)
                     return true;
                 return false;
             }
@@ -602,7 +602,7 @@ namespace EcViewModel.ItemVM
         {
             // Clearing the collection and setting the pending flag forces OnActivationInternal to
             // rebuild the tree, even if it has been built before.
-            FilterCollection = null;
+            FilterCollection = new ObservableCollection<Filter>();
             _isRefreshPending = true;
             OnActivationInternal();
         }
@@ -742,8 +742,8 @@ namespace EcViewModel.ItemVM
             // rebuilt tree. Descent stops at the first level whose index is null, -1 or past the
             // end of its children, and deeper levels are left as they were.
             FilterCollection = filterCollection;
-            SelectedFirstItem = FilterCollection[_indexOfFirstItem];
-            if(_indexOfSecondItem != null && _indexOfSecondItem != -1 && SelectedFirstItem.FilterChildrenCollection.Count > _indexOfSecondItem)
+            SelectedFirstItem = FilterCollection.ElementAtOrDefault(Math.Max(_indexOfFirstItem, 0));
+            if(SelectedFirstItem != null && _indexOfSecondItem != null && _indexOfSecondItem != -1 && SelectedFirstItem.FilterChildrenCollection.Count > _indexOfSecondItem)
             {
                 SelectedSecondItem = SelectedFirstItem.FilterChildrenCollection[(int)_indexOfSecondItem];
                 if (_indexOfThirdItem != null && _indexOfThirdItem != -1 && SelectedSecondItem.FilterChildrenCollection.Count > _indexOfThirdItem)
@@ -783,7 +783,7 @@ namespace EcViewModel.ItemVM
             string errorMessage;
             // Free values are validated before any write. Enum values skip validation because they
             // can only come from the enum list.
-            if (subEntry.EnumValues == null && !EcEniGatewayDevice.ValidateOdSubEntryValue(subEntry, newValue, out errorMessage))
+            if ((subEntry.EnumValues == null || subEntry.EnumValues.Count == 0) && !EcEniGatewayDevice.ValidateOdSubEntryValue(subEntry, newValue, out errorMessage))
             {
                 ServiceLocator.Resolve<IDialogService>().ShowMessageBox(_mainDialogVm, string.Format(LangMan[3905].Text, errorMessage), EcDefaultSettings.ProductName, MessageBoxButton.OK, MessageBoxImage.Error);
                 return false;
@@ -792,10 +792,11 @@ namespace EcViewModel.ItemVM
             // Enum-backed entries receive the index of the chosen item, not the value itself. The
             // index is mapped to the stored value here, so newValue must be an int within
             // EnumValues. For example, index 2 stores EnumValues[2].Value.
-            if (subEntry.EnumValues != null)
+            if (subEntry.EnumValues != null && subEntry.EnumValues.Count > 0)
             {
                 int index = (int)newValue;
                 subEntry.Value = subEntry.EnumValues[index].Value;
+                newValue = subEntry.Value;
             }
 
             // Write all settings in the subEntry

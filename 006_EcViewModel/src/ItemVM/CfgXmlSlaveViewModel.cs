@@ -396,14 +396,14 @@ namespace EcViewModel.ItemVM
             string errorMsg;
             // Only non-enum values are validated. For an enum, newValue must be a boxed int index,
             // or the cast below throws.
-            if (subentry.EnumValues == null && !EcEniGatewayDevice.ValidateOdSubEntryValue(subentry, newValue.ToString(), out errorMsg))
+            if ((subentry.EnumValues == null || subentry.EnumValues.Count == 0) && !EcEniGatewayDevice.ValidateOdSubEntryValue(subentry, newValue.ToString(), out errorMsg))
             {
                 // write error message
                 IDialogService dlgService = DialogService.ServiceLocator.Resolve<IDialogService>();
                 dlgService.ShowMessageBox(_mainVm, String.Format(LangMan[3905].Text, errorMsg), EcDefaultSettings.ProductName, MessageBoxButton.OK, MessageBoxImage.Error);
                 return false;
             }
-            if (subentry.EnumValues != null)
+            if (subentry.EnumValues != null && subentry.EnumValues.Count > 0)
             {
                 int index1 = (int) newValue;
                 subentry.Value = subentry.EnumValues[index1].Value;

@@ -54,6 +54,8 @@ namespace EcViewModel.ItemVM
         {
             if(src.SubItems != null)
             {
+                if (dst.SubItems == null)
+                    dst.SubItems = new ObservableCollection<CfgXmlSlaveViewModelSubItem>();
                 dst.SubItems.Clear();
                 for(int i = 0; i< src.SubItems.Count; i++)
                 {

@@ -49,9 +49,9 @@ namespace EcViewModel.ItemVM
       {
           get
           {
-              // Returns Value, not the field set below. What was typed is sent by Update, while
-              // the display shows the device value.
-              return Value;
+              // Returns Value until something other than the device value has been entered, then
+              // the typed value. What was typed is sent by Update.
+              return _valueToWrite == null || Equals(_valueToWrite, ValueAsString) ? Value : _valueToWrite;
           }
           set
           {

@@ -58,9 +58,10 @@ namespace EcViewModel.ItemVM
 
                 _recorder = value;
                 OnPropertyChanged("Recorder");
-                // A change of recorder immediately refreshes its state and counters shown on the
-                // page.
+                // A change of recorder immediately refreshes its state, counters and variable list
+                // shown on the page.
                 UpdateRecorderInfo();
+                Update();
             }
         }
 

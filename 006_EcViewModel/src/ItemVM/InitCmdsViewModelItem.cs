@@ -443,7 +443,9 @@ namespace EcViewModel.ItemVM
         protected override bool CanMoveItem(object initCmdObject, int step)
         {
             EcSlaveCfgSoe.InitCmd soeObject = initCmdObject as EcSlaveCfgSoe.InitCmd;
-            return (soeObject != null && Parent.Slave.SoeData.CanMoveInitCmd(soeObject, step));
+            return (soeObject != null && 
+                    Parent.Slave != null && 
+                    Parent.Slave.SoeData.CanMoveInitCmd(soeObject, step));
         }
         protected override void UpdateItem()
         {

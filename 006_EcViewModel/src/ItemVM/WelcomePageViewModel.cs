@@ -514,8 +514,8 @@ namespace EcViewModel.ItemVM
             // ---- 3. add 'get started' entries
             int welcomeItems = EcOemDataManager.Instance.GetAsInt("WelcomePageMode");
 
-            // GetStartedFiles is replaced without a property-changed call, so a bound view keeps
-            // the old list after a later Update.
+            // GetStartedFiles is replaced and announced once all entries are added, so a bound
+            // view gets the new list after a later Update.
             GetStartedFiles = new List<MasterUnitItem>();
             // WelcomePageMode is a bit mask: 1 offline, 2 online, 4 remote configuration, 8 remote
             // diagnosis, 16 local diagnosis, 32 simulator. A value of 0 shows no get-started
@@ -587,6 +587,8 @@ namespace EcViewModel.ItemVM
                     Command = new OpenGetStartedCommand(_mainDialogViewModel, CfgMasterGeneralViewModel.EWelcomePageMode.EOfflineDiagnosis)
                 });
             }
+
+            OnPropertyChanged("GetStartedFiles");
         }
         #endregion
     }

@@ -39,6 +39,8 @@ namespace EcViewModel {
     public partial class MainDialogViewModel : ViewModelBase, IErrorHandler, EcErrorStates.INotifier {
 
         #region - OperationMode
+        private bool _isRollingBackToConfig;
+
         /// <summary>
         /// Switches every device between configuration and diagnosis. Returns false when the user
         /// cancels or when entering diagnosis fails; in the failure case the configuration-mode
@@ -49,7 +51,7 @@ namespace EcViewModel {
             if (mode == OperationMode.EConfig) {
                 // In inspector mode, leaving diagnosis asks whether to show statistics first.
                 // Cancel aborts the switch and leaves every device untouched.
-                if (ViewModelSettings.UseEcInspectorMode && !IsPcapFilePlayMode) {
+                if (ViewModelSettings.UseEcInspectorMode && !IsPcapFilePlayMode && !_isRollingBackToConfig) {
                     MessageBoxResult result = DialogService.ServiceLocator.Resolve<IDialogService>().
                                 ShowMessageBox(this, LangMan[5687].Text, EcDefaultSettings.ProductName,
                                 MessageBoxButton.YesNoCancel, MessageBoxImage.Warning);
@@ -198,7 +200,12 @@ namespace EcViewModel {
                     // Rolling back runs the whole config-mode teardown: it restores the backed-up
                     // configuration and disconnects every device, including any that were already
                     // connected and configured before the failure.
-                    SwitchFromConfigToDiag(OperationMode.EConfig);
+                    _isRollingBackToConfig = true;
+                    try {
+                        SwitchFromConfigToDiag(OperationMode.EConfig);
+                    } finally {
+                        _isRollingBackToConfig = false;
+                    }
                     return false;
                 }
                 // Context menus are rebuilt only after every device has connected, because their

@@ -2530,7 +2530,7 @@ namespace EcViewModel
                 if (ViewModelSettings.UseEcLyserMode || ViewModelSettings.UseEcInspectorMode)
                 {
                     CfgMasterGeneralViewModel generalPageVm = (CfgMasterGeneralViewModel)_mainDialogVm.SelectedDeviceTreeNode.ViewModels["General"];
-                    if (!string.IsNullOrEmpty(eni)) return false;
+                    if (string.IsNullOrEmpty(eni)) return false;
                     generalPageVm.LocalEniFile = eni;
                 }
                 return true;
@@ -2603,7 +2603,7 @@ namespace EcViewModel
                             // set gets a unit. Example: 3 sets and 1 device adds 2 devices.
                             if (noEcc)
                             {
-                                for (int i = 0; i < networkParams.Length - _appInstance.Configuration.Devices.Count; i++)
+                                for (int i = 0, missing = networkParams.Length - _appInstance.Configuration.Devices.Count; i < missing; i++)
                                 {
                                     EcAppInstance appInstance = _appInstance;
                                     EcDevice device = EcDevice.CreateDevice(appInstance.Configuration, emi);

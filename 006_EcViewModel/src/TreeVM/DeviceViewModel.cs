@@ -2490,7 +2490,8 @@ namespace EcViewModel.TreeVM
             {
                 // FindViewModel returns null for a slave with no node in the tree.
                 SlaveViewModel svm = FindViewModel(slave);
-                svm.ClearTreeWarnings();
+                if (svm != null)
+                    svm.ClearTreeWarnings();
             }
         }
 

@@ -1270,13 +1270,14 @@ namespace EcViewModel.TreeVM
             if (EcClipboard.GetGlobalData(MainDialogVm, out srcTreeSlaves, out EcTree subTree))
             {
                 // Above 100 slaves the user is asked to confirm. Answering No clears the
-                // clipboard, but the paste below still runs with the slaves already loaded.
+                // clipboard and cancels the paste.
                 if (srcTreeSlaves.Count > 100)
                 {
                     if (ServiceLocator.Resolve<IDialogService>().ShowMessageBox(MainDialogVm, MainDialogVm.LangMan[5673].Text,
                                                                                 EcDefaultSettings.ProductName, MessageBoxButton.YesNo, MessageBoxImage.Exclamation) != MessageBoxResult.Yes)
                     {
                         EcClipboard.Clear();
+                        return;
                     }
                 }
 

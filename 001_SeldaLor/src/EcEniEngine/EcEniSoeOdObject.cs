@@ -48,7 +48,7 @@ namespace EcEniEngine
             int nIndirIdx;
             int nSubIdx;
 
-            // Bit 15 selects the "S" prefix, clear gives "P"; it is only tested against zero, so
+            // Bit 15 selects the "P" prefix, clear gives "S"; it is only tested against zero, so
             // the mask value itself never reaches the output.
             nIsIndirect = (int)(Index & 0x8000);
             // Bits 12..14 become a single hex digit 0..7, so the digit never reaches 8 or above.
@@ -57,8 +57,8 @@ namespace EcEniEngine
             // masks and never show up in the text.
             nSubIdx = (int)(Index & 0x0FFF);
 
-            // Example: Index 0x8025 gives "S0025", and Index 0x3010 gives "P3010".
-            return string.Format("{0}{1:X1}{2:X3}", (nIsIndirect).Equals(0) ? "P" : "S", nIndirIdx, nSubIdx);
+            // Example: Index 0x8025 gives "P0025", and Index 0x3010 gives "S3010".
+            return string.Format("{0}{1:X1}{2:X3}", (nIsIndirect).Equals(0) ? "S" : "P", nIndirIdx, nSubIdx);
         }
         public string Name
         {

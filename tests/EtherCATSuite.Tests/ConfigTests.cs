@@ -144,6 +144,14 @@ namespace EtherCATSuite.Tests
       });
     }
 
+    // J51 init commands of a SoE slave: the list names each by its IDN (InitCmdsViewModel, Name)
+    [Fact]
+    public void SoeInitCommandIsNamedByItsIdn()
+    {
+      Assert.Equal("S-0-35-A", new EcSlaveCfgSoe.InitCmd { Idn = 0x0023, Chn = 0 }.GenerateName());
+      Assert.Equal("P-0-35-B", new EcSlaveCfgSoe.InitCmd { Idn = 0x8023, Chn = 1 }.GenerateName());
+    }
+
     // J51 init commands: InitCmdsViewModelCoeItem.New (dialog result: index, value, transition P->S)
     [Fact]
     public void AddedInitCommandIsSavedWithTheProject()

@@ -79,14 +79,15 @@ namespace EtherCATSuite.Tests
       Func<uint[]> hardwareStates = () => diag.CurResult.Slaves.Select(s => s.HardwareError.Code).ToArray();
 
       // each cyclic notification of the scanned master updates it (EcDevice.Master_GenericNotificationEvent);
-      // the local master supports hardware diagnostics but starts without them: no hardware state
+      // the local master supports hardware diagnostics and starts with them; switched off: no hardware state
       Assert.True(diag.IsHardwareDiagnosticSupported);
-      Assert.False(diag.EnableHardwareDiagnostic);
+      Assert.True(diag.EnableHardwareDiagnostic);
+      diag.EnableHardwareDiagnostic = !diag.EnableHardwareDiagnostic;
       diag.Update();
       Assert.Equal(new uint[] { 1001, 1002 }, diag.CurResult.Slaves.Select(s => s.Address));
       Assert.Equal(new[] { 0u, 0u }, hardwareStates());
 
-      // DeviceViewModel.EnableHardwareDiagnostics toggles it: once the master's slower timer has read
+      // DeviceViewModel.EnableHardwareDiagnostics toggles it back on: once the master's slower timer has read
       // the slaves' error counters, both slaves show their port state
       diag.EnableHardwareDiagnostic = !diag.EnableHardwareDiagnostic;
       uint noError = (uint)EcDeviceDiagDiagnostic.EErrorType.EInfNoError;

@@ -93,6 +93,31 @@ namespace EtherCATSuite.Tests
       }
     }
 
+    // J50 DAQ: ExportRecorder in the program, whose start switches on EcEniEngineDefaults.EnhancedUtf8Support
+    [Fact]
+    public void DaqRecorderIsExportedWithEnhancedUtf8Support()
+    {
+      EcEniEngineDefaults.EnhancedUtf8Support = true;
+      try
+      {
+        using (EcAppInstance app = TestEnvironment.CreateApp())
+        {
+          EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 1);
+          var recorder = new EcDeviceCfgDaq.Recorder { Settings = { Name = "Recorder 1", File = "Recorder.mf4" } };
+          Assert.True(device.Daq.AddRecorder(recorder));
+          string file = TestEnvironment.TempFile("recorder_utf8.xml");
+          Assert.True(device.Daq.ExportRecorder(recorder, file));
+          var doc = new XmlDocument();
+          doc.Load(file);
+          Assert.Equal(EcSchemaConstants.EDaq, doc.DocumentElement.Name);
+        }
+      }
+      finally
+      {
+        EcEniEngineDefaults.EnhancedUtf8Support = false;
+      }
+    }
+
     // J50 scripts: CfgMasterScriptsViewModel setters change the device's script settings in place
     [Fact]
     public void ScriptSettingsAreSavedWithTheProject()

@@ -187,6 +187,26 @@ namespace EtherCATSuite.Tests
       }
     }
 
+    // J13: a master unit file whose content is broken is not listed by the EMI manager
+    [Fact]
+    public void MasterUnitFileThatIsBrokenIsNotLoaded()
+    {
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        string fileName;
+        using (var stream = (FileStream)EcAppInstance.GlobalIoManager.CreateEmi("JobTestsBroken"))
+        {
+          fileName = stream.Name;
+          byte[] broken = System.Text.Encoding.UTF8.GetBytes("<Emi><Name>JobTestsBroken</Name>");
+          stream.Write(broken, 0, broken.Length);
+        }
+
+        app.EmiManager.Load();
+        Assert.True(EcAppInstance.GlobalIoManager.DeleteEmi(fileName));
+        Assert.DoesNotContain(app.EmiManager.Emis, e => Path.GetFileName(e.FileName) == Path.GetFileName(fileName));
+      }
+    }
+
     // J29: the project template a scan applies (DeviceViewModel.ScanWithProgress -> EcDevice.Scan ->
     // ProjectTemplateScan for the slaves found)
     [Fact]

@@ -207,6 +207,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor
       if (!EcResources.Logger.InternalError.AssertArgument(settings != null, "settings"))
       {
         this.Settings2 = settings;
+        if (pSlave.GetEniSlave() == null)
+        {
+          return false;
+        }
         // The values are copied into the device's own Settings2 before it is written. The
         // notification is raised only after this, so listeners see the new values.
         ApplyDcSettings2(Settings2, pSlave.GetEniSlave().DcData.Settings2);

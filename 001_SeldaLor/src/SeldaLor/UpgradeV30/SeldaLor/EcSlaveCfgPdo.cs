@@ -548,9 +548,8 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             {
                 // Update PDO assignment and copy the values to the list
                 _slave.GetEniSlave().GetEniDocument().UpdatePdoAssain(false);
-                // The same API-to-ENI update runs again after the assignment update, so the ENI
-                // list matches Pdos afterwards.
-                EcListHelper.Update(_pdoHandler, new PdoItemList(Pdos), new EcEniSlavePdo.ItemListPdo(_slave.GetEniSlave().PdosData.Pdos));
+                // The ENI list, changed by the assignment update, is copied back into Pdos.
+                EcListHelper.Update(_pdoHandler, new EcEniSlavePdo.ItemListPdo(_slave.GetEniSlave().PdosData.Pdos), new PdoItemList(Pdos));
             }
 
             // Listeners and slave dependencies are touched only when the update found a

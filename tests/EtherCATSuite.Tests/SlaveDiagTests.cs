@@ -151,6 +151,18 @@ namespace EtherCATSuite.Tests
     }
 
     [Fact]
+    public void EscRegisterReadOfAShortBlock_ShowsTheBitFieldsOfItsRegisters()
+    {
+      EcSlave slave = ConnectAndConfigure();
+
+      // DiagSlaveEscRegViewModel.Read of the first 16 bytes only
+      EcSlaveDiagEscReg escReg = EcSlaveDiagEscReg.Create(slave);
+      Assert.True(escReg.Read(0, 0x10, true));
+      EcSlaveDiagEscReg.Entry ports = escReg.Entries.Single(e => e.ByteOffset == 0x0007);
+      Assert.Equal(new[] { "Port 0", "Port 1", "Port 2", "Port 3" }, ports.SubEntries.Select(b => b.Name));
+    }
+
+    [Fact]
     public void DecodedEepromRead_ShowsTheIdentityWordsOfTheSlave()
     {
       EcSlave slave = ConnectAndConfigure();

@@ -247,6 +247,25 @@ namespace EtherCATSuite.Tests
       });
     }
 
+    // J46 with J50: disabling the source slave of a slave-to-slave copy link keeps the process image
+    [Fact]
+    public void ProcessImageIsRebuiltWhenTheSourceSlaveOfACopyLinkIsDisabled()
+    {
+      WithTestDevices(app =>
+      {
+        EcDevice device = AddMasterWithSlave(app);
+        Assert.True(device.Slaves[0].AppendSlave(device.CreateSlave(V, P, R), EcSlave.SlavePort.PortName.EPortUndef, false));
+        EcSlave src = device.Slaves[1], dst = device.Slaves[0];
+        EcSlaveCfgPdo.Pdo input = src.PdosData.Pdos.Single(p => !p.IsOutput && p.Sm != null), output = dst.PdosData.Pdos.Single(p => p.IsOutput);
+        device.SlaveToSlaveData.ApplyLink2(src, dst, src.VariablesData.CalculatePdoOffset(input), dst.VariablesData.CalculatePdoOffset(output),
+          new EcDeviceCfgSlaveToSlave.PdoInfo { PdoIndex = input.Index }, new EcDeviceCfgSlaveToSlave.PdoInfo { PdoIndex = output.Index }, false, 16, false, false);
+
+        Assert.True(device.DisableSlaves(new List<EcSlave> { src }, false));
+        Assert.True(device.ProcessImage.Rebuild(true));
+        return 0;
+      });
+    }
+
     // J50 process image: the ENI's input and output images of two slaves with one PDO entry each
     [Fact]
     public void ProcessImagePlacesTheSlavesVariablesOneAfterTheOther()

@@ -55,9 +55,8 @@ namespace EcEniEngine
             string[] bytesAsString = macAddressAsString.Split(' ');
 
             uint value;
-            // More than six tokens makes retVal[i] throw IndexOutOfRangeException; fewer leaves
-            // the trailing bytes at 0.
-            for (int i = 0; i < bytesAsString.Length; i++)
+            // Tokens past the sixth are ignored; fewer leaves the trailing bytes at 0.
+            for (int i = 0; i < bytesAsString.Length && i < retVal.Length; i++)
             {
 
                 if (UInt32.TryParse(bytesAsString[i], NumberStyles.AllowHexSpecifier, null, out value))

@@ -315,7 +315,7 @@ namespace EcEniEngine
             if (bytes == null || bytes.Length < 1 || bytes.Length > 8 || byteCount < 1 || byteCount > 8)
                 { return false; }
             m_RawValue = new byte[byteCount];
-            Buffer.BlockCopy(bytes, 0, m_RawValue, 0, Math.Min(m_RawValue.Length, (int)byteCount));
+            Buffer.BlockCopy(bytes, 0, m_RawValue, 0, Math.Min(bytes.Length, (int)byteCount));
             return true;
         }
 

@@ -158,6 +158,13 @@ namespace EtherCATSuite.Tests
       });
     }
 
+    // J51 EoE: EoeViewModel.VirtualMacId reads the typed address (EcEoEHelper.MacAddressFromString)
+    [Fact]
+    public void EoeMacAddressTypedWithADoubledSpaceIsRead()
+    {
+      Assert.Equal(6, EcEoEHelper.MacAddressFromString("02 01  05 10 03 E9").Length);
+    }
+
     // J51 motion: CfgSlaveMotionViewModel's setters (MotionData.Write of the settings)
     [Fact]
     public void MotionSettingsAreSavedWithTheProject()

@@ -264,6 +264,26 @@ namespace EtherCATSuite.Tests
       }
     }
 
+    [Fact]
+    public void EecRuleWithoutTextIsSkippedForTheNextMatchingRule()
+    {
+      using (TestEnvironment.CreateApp())
+      {
+        string eecDir = Path.Combine(TestEnvironment.Folder, "EEC") + Path.DirectorySeparatorChar;
+        Directory.CreateDirectory(eecDir);
+        File.WriteAllText(Path.Combine(eecDir, "Test.xml"),
+          "<EmergencyErrorCodes>\n" +
+          "  <EmergencyError ErrorCode=\"8130\" VendorId=\"" + V + "\" />\n" +
+          "  <EmergencyError ErrorCode=\"8130\" Text=\"Heartbeat\" />\n" +
+          "</EmergencyErrorCodes>\n");
+        ((EcResFileIo)EcFileManager.GlobalResFileIo).EecPath = eecDir;
+        Assert.True(EcEecManager.Instance.Load());
+
+        var emergency = new EcEecManager.EmergencyError { StationAddress = 1001, VendorId = V, ErrorCode = 0x8130 };
+        Assert.Equal("Heartbeat", EcEecManager.Instance.GetErrorMessage(emergency));
+      }
+    }
+
     // Rules the jobs rest on
 
     [Fact]

@@ -106,7 +106,7 @@ namespace EtherCATSuite.Tests
           .Cast<XmlNode>().Select(n => int.Parse(n.InnerText)).ToArray()).ToArray();
     }
 
-    // J51 PDO mapping: CfgPdoViewModel.UpdatePdoList (a row per PDO, ticked when Sm is set) and
+    // PDO mapping: CfgPdoViewModel.UpdatePdoList (a row per PDO, ticked when Sm is set) and
     // ChangePdoSelection (a PDO row's check box)
     [Fact]
     public void PdoAssignmentChangeShowsInTheEniAndTheSavedProject()
@@ -144,7 +144,7 @@ namespace EtherCATSuite.Tests
       });
     }
 
-    // J51 init commands of a SoE slave: the list names each by its IDN (InitCmdsViewModel, Name)
+    // Init commands of a SoE slave: the list names each by its IDN (InitCmdsViewModel, Name)
     [Fact]
     public void SoeInitCommandIsNamedByItsIdn()
     {
@@ -152,7 +152,7 @@ namespace EtherCATSuite.Tests
       Assert.Equal("P-0-35-B", new EcSlaveCfgSoe.InitCmd { Idn = 0x8023, Chn = 1 }.GenerateName());
     }
 
-    // J51 init commands: InitCmdsViewModelCoeItem.New (dialog result: index, value, transition P->S)
+    // Init commands: InitCmdsViewModelCoeItem.New (dialog result: index, value, transition P->S)
     [Fact]
     public void AddedInitCommandIsSavedWithTheProject()
     {
@@ -184,7 +184,7 @@ namespace EtherCATSuite.Tests
       });
     }
 
-    // J50 cyclic tasks: CfgMasterCyclicTasks.New (next id and name, the master's cycle time) and Delete
+    // Cyclic tasks: CfgMasterCyclicTasks.New (next id and name, the master's cycle time) and Delete
     [Fact]
     public void NewCyclicTaskIsSavedWithTheProjectAndDeletedAgain()
     {
@@ -216,7 +216,7 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J50 slave-to-slave copy: CfgSlaveToSlaveCopyViewModel.ApplySlaveLink (an input PDO of the first
+    // Slave-to-slave copy: CfgSlaveToSlaveCopyViewModel.ApplySlaveLink (an input PDO of the first
     // slave to an output PDO of the second) and ClearSlaveLink
     [Fact]
     public void SlaveToSlaveCopyLinkIsSavedWithTheProjectAndClearedAgain()
@@ -247,7 +247,7 @@ namespace EtherCATSuite.Tests
       });
     }
 
-    // J46 with J50: disabling the source slave of a slave-to-slave copy link keeps the process image
+    // Disabling the source slave of a slave-to-slave copy link keeps the process image
     [Fact]
     public void ProcessImageIsRebuiltWhenTheSourceSlaveOfACopyLinkIsDisabled()
     {
@@ -266,7 +266,7 @@ namespace EtherCATSuite.Tests
       });
     }
 
-    // J50 process image: the ENI's input and output images of two slaves with one PDO entry each
+    // Process image: the ENI's input and output images of two slaves with one PDO entry each
     [Fact]
     public void ProcessImagePlacesTheSlavesVariablesOneAfterTheOther()
     {
@@ -288,7 +288,7 @@ namespace EtherCATSuite.Tests
       });
     }
 
-    // J10 export process variables: EcExportVariables.Export as the menu calls it offline (CSV table)
+    // Export process variables: EcExportVariables.Export as the menu calls it offline (CSV table)
     [Fact]
     public void ProcessVariablesExportWritesTheSlavesVariables()
     {

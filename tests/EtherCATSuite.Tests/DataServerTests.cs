@@ -11,7 +11,7 @@ using Xunit;
 namespace EtherCATSuite.Tests
 {
   /// <summary>
-  /// The console data server (J54): Program refuses at the licence check; the export behind it
+  /// The console data server: Program refuses at the licence check; the export behind it
   /// runs through IntermediateDataHelper as Program calls it.
   /// </summary>
   [Collection(TestEnvironment.Name)]

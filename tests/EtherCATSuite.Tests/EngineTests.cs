@@ -44,7 +44,7 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J3: MainDialogViewModel.GenerateEepromFile writes EcEsiToEeprom.CreateFromSlave of the
+    // MainDialogViewModel.GenerateEepromFile writes EcEsiToEeprom.CreateFromSlave of the
     // selected slave
     [Fact]
     public void EepromFileOfAnEsiDeviceWithEepromCarriesItsConfigDataAndCategories()

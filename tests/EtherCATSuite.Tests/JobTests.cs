@@ -41,7 +41,7 @@ namespace EtherCATSuite.Tests
         .Replace("Test device", deviceName);
     }
 
-    // J5: DeviceViewModel.GenerateEniVariants
+    // DeviceViewModel.GenerateEniVariants
     [Fact]
     public void EniVariantsExportOneEniPerVariantAndKeepTheProject()
     {
@@ -89,7 +89,7 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J9: MainDialogViewModel.GenerateEepromFile
+    // MainDialogViewModel.GenerateEepromFile
     [Fact]
     public void EepromFileHoldsTheIdentityOfTheSelectedSlave()
     {
@@ -107,7 +107,7 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J12: EditEsiFilesDialogViewModel.Add/Remove, then MainDialogViewModel.EditEsiFiles reloads the
+    // EditEsiFilesDialogViewModel.Add/Remove, then MainDialogViewModel.EditEsiFiles reloads the
     // slaves of a replaced file
     [Fact]
     public void AddedEsiFileOffersItsDeviceAndItsSlavesReloadWhenTheFileIsReplaced()
@@ -163,7 +163,7 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J13: EditEmiFilesDialogViewModel (new file saved, EMI manager reloaded, file deleted)
+    // EditEmiFilesDialogViewModel (new file saved, EMI manager reloaded, file deleted)
     [Fact]
     public void MasterUnitFileIsSavedLoadedAndDeleted()
     {
@@ -187,7 +187,7 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J13: a master unit file whose content is broken is not listed by the EMI manager
+    // A master unit file whose content is broken is not listed by the EMI manager
     [Fact]
     public void MasterUnitFileThatIsBrokenIsNotLoaded()
     {
@@ -207,7 +207,7 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J29: the project template a scan applies (DeviceViewModel.ScanWithProgress -> EcDevice.Scan ->
+    // The project template a scan applies (DeviceViewModel.ScanWithProgress -> EcDevice.Scan ->
     // ProjectTemplateScan for the slaves found)
     [Fact]
     public void ProjectTemplateGivesFoundSlavesTheTemplatesSlaveSettings()
@@ -235,7 +235,7 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J57: MainDialogViewModel's handler of EErrCoeEmergency (EcEecManager loaded at start)
+    // MainDialogViewModel's handler of EErrCoeEmergency (EcEecManager loaded at start)
     [Fact]
     public void EmergencyErrorTextComesFromTheMatchingEecRule()
     {

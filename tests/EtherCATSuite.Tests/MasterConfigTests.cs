@@ -25,7 +25,7 @@ namespace EtherCATSuite.Tests
       return Assert.Single(app.Configuration.Devices);
     }
 
-    // J50 DC: CfgMasterDcViewModel setters (SelectedRefClock, DcMode, SyncWindowMonitoringActive,
+    // DC: CfgMasterDcViewModel setters (SelectedRefClock, DcMode, SyncWindowMonitoringActive,
     // SystemTime64BitActive), each writing the whole settings object back
     [Fact]
     public void DcSettingsAreSavedWithTheProject()
@@ -49,7 +49,7 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J50 DAQ: CfgMasterDaqViewModel.AddRecorder, EditVariable (records a variable), NewTrigger
+    // DAQ: CfgMasterDaqViewModel.AddRecorder, EditVariable (records a variable), NewTrigger
     // (value and variable triggers), ExportRecorder; the recorder is saved with the project
     [Fact]
     public void DaqRecorderIsSavedWithTheProjectAndExported()
@@ -93,7 +93,7 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J50 DAQ: ExportRecorder in the program, whose start switches on EcEniEngineDefaults.EnhancedUtf8Support
+    // DAQ: ExportRecorder in the program, whose start switches on EcEniEngineDefaults.EnhancedUtf8Support
     [Fact]
     public void DaqRecorderIsExportedWithEnhancedUtf8Support()
     {
@@ -118,7 +118,7 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J50 scripts: CfgMasterScriptsViewModel setters change the device's script settings in place
+    // Scripts: CfgMasterScriptsViewModel setters change the device's script settings in place
     [Fact]
     public void ScriptSettingsAreSavedWithTheProject()
     {
@@ -140,7 +140,7 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J50 triggers: CfgMasterTriggerViewModel.NewTrigger (variable trigger) and
+    // Triggers: CfgMasterTriggerViewModel.NewTrigger (variable trigger) and
     // CfgMasterNotificationTriggerViewModel.NewTrigger (notification of a slave), then DeleteTrigger
     [Fact]
     public void TriggersAreSavedWithTheProjectAndDeletedAgain()
@@ -176,7 +176,7 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J50 simulator: CfgMasterSimulatorViewModel.SimulatorRasPort and SimulatorLicenseKey
+    // Simulator: CfgMasterSimulatorViewModel.SimulatorRasPort and SimulatorLicenseKey
     [Fact]
     public void SimulatorSettingsAreSavedWithTheProject()
     {

@@ -96,7 +96,7 @@ namespace EtherCATSuite.Tests
       Assert.Equal(expected, ModuleList(SavedGateway(app, gateway.Slave)));
     }
 
-    // J45: MdpSlotViewModel.Append (the module chosen in the slave select dialog; an occupied slot
+    // MdpSlotViewModel.Append (the module chosen in the slave select dialog; an occupied slot
     // appends into the next one), Remove (direct mapping while a slot follows), Copy (global
     // clipboard: the saved project) and Paste (that project loaded for reading, its slot copied
     // into the slot after the one pasted on)

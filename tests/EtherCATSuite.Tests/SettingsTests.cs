@@ -39,7 +39,7 @@ namespace EtherCATSuite.Tests
       EcBus.Clear();
     }
 
-    // J14: CfgMasterGeneralViewModel (link layer, mode) and the command line's REMOTE= parameter
+    // CfgMasterGeneralViewModel (link layer, mode) and the command line's REMOTE= parameter
     // (remote group) write the connection options into the device; they are saved with the
     // project, and the loaded device connects with them.
     [Fact]
@@ -71,7 +71,7 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J26: DeviceViewModel.ShowEoeEndpoint writes the endpoint driver flag and the adapter id
+    // DeviceViewModel.ShowEoeEndpoint writes the endpoint driver flag and the adapter id
     [Fact]
     public void EoeEndpointOnAConnectionInUseRefusesToConnect()
     {
@@ -93,7 +93,7 @@ namespace EtherCATSuite.Tests
       Assert.Equal(2, _device.Slaves.Count);
     }
 
-    // J27: CfgMasterGeneralViewModel.CaptureFile and CaptureFileConnect: the device replays the
+    // CfgMasterGeneralViewModel.CaptureFile and CaptureFileConnect: the device replays the
     // capture file instead of the bus, and a file that is no capture file is refused
     [Fact]
     public void CaptureFileModeRefusesAFileThatIsNoCapture()
@@ -109,7 +109,7 @@ namespace EtherCATSuite.Tests
       Assert.False(_device.IsConnected);
     }
 
-    // J53, core side: the rule a plug-in's EcCmd.EAddBlockedSlaveRule registers, as
+    // Core side of a plug-in rule: the rule a plug-in's EcCmd.EAddBlockedSlaveRule registers, as
     // PluginManager.ExecuteCmd registers it (that method does not compile under Mono: its body
     // touches MainDialogViewModel, a ViewModelBase with a System.Windows.Visibility)
     [Fact]

@@ -75,7 +75,7 @@ namespace EtherCATSuite.Tests
       return app.Configuration.Devices[0];
     }
 
-    // J51 general: CfgSlaveGeneralViewModel.SlaveName and PhysAddrAsStr; CfgGeneralExpertViewModel
+    // General: CfgSlaveGeneralViewModel.SlaveName and PhysAddrAsStr; CfgGeneralExpertViewModel
     // (slave mode) writes the changed settings at once (UpdateSettings)
     [Fact]
     public void SlaveNameAddressAndSettingsAreSavedWithTheProject()
@@ -106,7 +106,7 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J51 DC: CfgDcViewModel.OpMode (the operation mode chosen by its search key, DcData.Write)
+    // DC: CfgDcViewModel.OpMode (the operation mode chosen by its search key, DcData.Write)
     [Fact]
     public void DcOperationModeIsSavedWithTheProject()
     {
@@ -130,7 +130,7 @@ namespace EtherCATSuite.Tests
       });
     }
 
-    // J51 EoE: EoeViewModel's setters (SetDirty: EoeData.Write of the whole settings object)
+    // EoE: EoeViewModel's setters (SetDirty: EoeData.Write of the whole settings object)
     [Fact]
     public void EoeAddressesAreSavedWithTheProject()
     {
@@ -158,14 +158,14 @@ namespace EtherCATSuite.Tests
       });
     }
 
-    // J51 EoE: EoeViewModel.VirtualMacId reads the typed address (EcEoEHelper.MacAddressFromString)
+    // EoE: EoeViewModel.VirtualMacId reads the typed address (EcEoEHelper.MacAddressFromString)
     [Fact]
     public void EoeMacAddressTypedWithADoubledSpaceIsRead()
     {
       Assert.Equal(6, EcEoEHelper.MacAddressFromString("02 01  05 10 03 E9").Length);
     }
 
-    // J51 motion: CfgSlaveMotionViewModel's setters (MotionData.Write of the settings)
+    // Motion: CfgSlaveMotionViewModel's setters (MotionData.Write of the settings)
     [Fact]
     public void MotionSettingsAreSavedWithTheProject()
     {
@@ -185,7 +185,7 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J51 hot connect: CfgHcViewModel.IsHotConnectGroup (the group the slave heads gets the slave's
+    // Hot connect: CfgHcViewModel.IsHotConnectGroup (the group the slave heads gets the slave's
     // identification value, then GroupsData.Update)
     [Fact]
     public void HotConnectGroupIsSavedWithTheProject()

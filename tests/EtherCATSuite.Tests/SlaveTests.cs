@@ -31,7 +31,7 @@ namespace EtherCATSuite.Tests
       return eni.GetElementsByTagName(Localization.Messages.CommandCountElement())[0].InnerText;
     }
 
-    // J46: SlaveViewModel.DisableSlave, then EnableSlave (previous parent, first port connection)
+    // SlaveViewModel.DisableSlave, then EnableSlave (previous parent, first port connection)
     [Fact]
     public void DisabledSlaveLeavesTheBusAndComesBackToItsPlaceWhenEnabled()
     {
@@ -85,7 +85,7 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J47: SlaveViewModel.ResetEsiData (here a scanned slave whose description was missing gets it)
+    // SlaveViewModel.ResetEsiData (here a scanned slave whose description was missing gets it)
     // and ChangeSlave (ChangeSlaveDialogViewModel offers the other revisions of the ESI cache)
     [Fact]
     public void UnknownSlaveIsResetToItsNewDescriptionAndASlaveIsChangedToThatRevision()
@@ -146,7 +146,7 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J24: SlaveViewModel.CopySlave of two selected slaves (EcClipboard.SetGlobalData: the data goes
+    // SlaveViewModel.CopySlave of two selected slaves (EcClipboard.SetGlobalData: the data goes
     // through the system clipboard's BinaryFormatter), then PasteSlave (GetGlobalData) on the last one
     [Fact]
     public void TwoCopiedSlavesPassTheClipboardFormatterAndArePastedAsNewSlaves()
@@ -192,7 +192,7 @@ namespace EtherCATSuite.Tests
       }
     }
 
-    // J18: EditTopologyDialogViewModel.Move (the last slave to the master's port), then disposing
+    // EditTopologyDialogViewModel.Move (the last slave to the master's port), then disposing
     // without OK restores the topology the dialog started with
     [Fact]
     public void SlaveMovedToTheMastersPortTakesTheLineAndCancelRestoresIt()
@@ -231,7 +231,7 @@ namespace EtherCATSuite.Tests
       return "<EtherCATConfig><Config>" + string.Format(slave, 1001) + string.Format(slave, 1002) + "</Config></EtherCATConfig>";
     }
 
-    // J19: DeviceViewModel.ShowMasterDiff (MasterDiffDialogViewModel: EcMismatchAnalyzer.Create)
+    // DeviceViewModel.ShowMasterDiff (MasterDiffDialogViewModel: EcMismatchAnalyzer.Create)
     // after a scan of a bus that differs from the configured one
     [Fact]
     public void MismatchAnalyserMarksTheBusSlaveThatDiffersFromTheConfiguration()

@@ -43,7 +43,7 @@ namespace EtherCATSuite.Tests
     {
     }
 
-    // J32: the plug-ins that PluginManager.LoadPlugins (MainDialogViewModel constructor) starts are
+    // The plug-ins that PluginManager.LoadPlugins (MainDialogViewModel constructor) starts are
     // created from the assemblies of the Plugins folder beside the program (LoadPlugins itself
     // keeps them with their WPF tab pages, which Mono cannot load)
     [Fact]

@@ -367,7 +367,7 @@ namespace EniImport
                     var variableNew = new EcDeviceCfgTraceData.Variable
                     {
                         Name = variableOld.Name,
-                        BitOffset = (uint)variableOld.BitOffset,
+                        BitOffset = variableOld.BitOffset,
                         BitSize = variableOld.BitSize,
                         DataType = variableOld.DataType,
                         IsInput = false

@@ -402,7 +402,7 @@ namespace EniImport
                     // Each new variable starts at the end of the furthest-reaching existing
                     // variable. With variables at offset 0 size 8 and offset 8 size 16 the next
                     // gets 24; the first gets 0.
-                    traceVar.BitOffset = (uint) (_device.TraceData.Variables.Count > 0 ? _device.TraceData.Variables.Max(tmp => tmp.BitOffset + tmp.BitSize) : 0);
+                    traceVar.BitOffset = _device.TraceData.Variables.Count > 0 ? _device.TraceData.Variables.Max(tmp => tmp.BitOffset + tmp.BitSize) : 0;
                     traceVar.BitSize = EcEniEngine.EcXmlUtility.ParseHexInt(entry[Messages.AttributeBitSize()]);
                     traceVar.DataType = entry[Messages.AttributeDataType()];
                     _device.TraceData.AddVariable(traceVar);

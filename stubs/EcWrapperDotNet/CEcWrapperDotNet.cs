@@ -218,8 +218,7 @@ namespace EcWrapperDotNet
                     {
                         return null;
                     }
-                    byte[] bytes = BitConverter.GetBytes(raw);
-                    return FromBytes(type, bytes);
+                    return FromBytes(type, BitConverter.GetBytes(raw));
                 }
                 long signed = long.Parse(text, CultureInfo.InvariantCulture);
                 long limit = size < 8 ? 1L << (8 * size - 1) : long.MaxValue;

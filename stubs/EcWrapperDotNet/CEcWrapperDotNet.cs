@@ -262,8 +262,7 @@ namespace EcWrapperDotNet
             {
                 return null;
             }
-            byte[] raw = Padded(bytes, 8);
-            ulong value = BitConverter.ToUInt64(raw, 0);
+            ulong value = BitConverter.ToUInt64(Padded(bytes, 8), 0);
             if (size < 8)
             {
                 value &= (1ul << (8 * size)) - 1;

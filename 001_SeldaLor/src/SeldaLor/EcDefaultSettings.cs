@@ -114,7 +114,7 @@ namespace SeldaLor
         /// </summary>
         public static Int32 MasterUnitTimerSlowestCount = MasterUnitTimerNormalCount * 30;          // in cycle count; should be greater than MasterUnitTimerSlowerCount
 
-        public static UInt32 MasterUnitScanBusTimeout = 5000;              // unit: [ms] timeout for scaning the network to verify that the slaves are connected as expected -> timeout is reached => connecting fails id #17
+        public static UInt32 MasterUnitScanBusTimeout = 5000;              // unit: [ms] timeout for scaning the network to verify that the slaves are connected as expected -> timeout is reached => connecting fails
         public static UInt32 MasterUnitMailboxTimeout = 5000;              // unit: [ms] timeout for mailbox tasks -> timeout is reached => task returns with error
         public static UInt32 MasterUnitStateChangeTimeout = 5000;          // unit: [ms] tiemout for state change requests -> timeout is reached => set_state returns with EStateNotReached
         public static UInt32 MasterUnitRegisterTimeout = 3000;             // unit: [ms] timeout for important mailbox tasks like "set station alias", "set dc mode",... -> timeout is reached => error ScanBusFailed is reported
@@ -179,7 +179,7 @@ namespace SeldaLor
         public static UInt32 AmountOfBufferEntries = 500;                   // Amount of buffer entries in the ecax BufferMgr instance InputAndOutput
 
         public static bool DisableCheckIfRemoteServerIsUp = false;          // If set to true the master will not check if the remote server is up or not before connecting
-        public static bool SelfTestDetectBadConnection = true;              // If enabled a self test will be started when Frame Loss is found after a failed connect. (See #91 for more details)
+        public static bool SelfTestDetectBadConnection = true;              // If enabled a self test will be started when Frame Loss is found after a failed connect.
 
         /// <summary>
         /// 60 to 1514 bytes covers the usual Ethernet frame range without FCS. SelfTestFrameSizeMax

@@ -760,7 +760,7 @@ namespace App.Outline
                     return Enumerable.Empty<EcEniSlave>();
                 }
 
-                return rootSlave.GetPhysicalNode().D().Skip(1).Select(node => node.B()).Where(slave => slave != null).ToList();
+                return rootSlave.GetPhysicalNode().D().Skip(1).Select(node => node.Slave).Where(slave => slave != null).ToList();
             }
         }
 
@@ -1414,7 +1414,7 @@ namespace App.Outline
                 return null;
             }
 
-            return slave.GetPhysicalNode().D().FirstOrDefault(node => node.B() == other);
+            return slave.GetPhysicalNode().D().FirstOrDefault(node => node.Slave == other);
         }
 
         #endregion

@@ -149,17 +149,17 @@ namespace App.Upgrade
         {
             foreach (IPhysicalNode node in this.D())
             {
-                if (node.B() == null || (criteria != null && !criteria(node)))
+                if (node.Slave == null || (criteria != null && !criteria(node)))
                 {
                     continue;
                 }
 
                 for (int i = 0; i < node.Children.Count && i < PortPhysicsString.PortCount; i++)
                 {
-                    if (node.Children[i] == null && node.B().GetPortPhysicsString().GetPortAt(PortPhysicsString.IndexToPosition(i)) == headPort)
+                    if (node.Children[i] == null && node.Slave.GetPortPhysicsString().GetPortAt(PortPhysicsString.IndexToPosition(i)) == headPort)
                     {
                         index = i;
-                        return node.B();
+                        return node.Slave;
                     }
                 }
             }
@@ -299,7 +299,7 @@ namespace App.Upgrade
 
             if (old != null)
             {
-                return newSlaves.Last().GetPhysicalNode().AppendSlave(old.B(), ResultKind.Result0);
+                return newSlaves.Last().GetPhysicalNode().AppendSlave(old.Slave, ResultKind.Result0);
             }
 
             return true;
@@ -326,7 +326,7 @@ namespace App.Upgrade
                     continue;
                 }
 
-                if (this.B() != null && this.B().GetPortPhysicsString().GetPortAt(PortPhysicsString.IndexToPosition(i)) == newSlave.GetPortPhysicsString().HeadPort())
+                if (this.Slave != null && this.Slave.GetPortPhysicsString().GetPortAt(PortPhysicsString.IndexToPosition(i)) == newSlave.GetPortPhysicsString().HeadPort())
                 {
                     return i;
                 }

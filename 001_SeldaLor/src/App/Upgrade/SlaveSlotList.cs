@@ -18,10 +18,10 @@ namespace App.Upgrade
         {
             // Afterwards the collection holds exactly three nulls at indexes 0 to 2, so appended
             // nodes start at index 3.
-            a().Clear();
-            a().Add(null);
-            a().Add(null);
-            a().Add(null);
+            Children.Clear();
+            Children.Add(null);
+            Children.Add(null);
+            Children.Add(null);
         }
 
         // method to re-add the current nodes after the reserved slots
@@ -30,26 +30,26 @@ namespace App.Upgrade
             List<TreeNode<EcEniSlave>> list = new List<TreeNode<EcEniSlave>>();
             // The copy is taken before InitializeSlots clears the collection; without it the
             // current nodes would be lost.
-            list.AddRange(a().Where(n => n != null));
+            list.AddRange(Children.Where(n => n != null));
             InitializeSlots();
             if (list.Count > 0)
             {
-                // The first node takes slot 1 when B().b() is true or d() or d().e() is null;
+                // The first node takes slot 1 when its slave has a previous port, no profile or no extension;
                 // otherwise it is appended after the reserved slots.
-                if (list[0].B().GetSlaveContext().Configuration.HasPreviousPort || list[0].B().GetSlaveContext().Configuration.Profile == null || list[0].B().GetSlaveContext().Configuration.Profile.Extension == null)
+                if (list[0].Slave.GetSlaveContext().Configuration.HasPreviousPort || list[0].Slave.GetSlaveContext().Configuration.Profile == null || list[0].Slave.GetSlaveContext().Configuration.Profile.Extension == null)
                 {
                     // move the first node to slot 1
-                    a()[1] = list[0];
+                    Children[1] = list[0];
                     // Removed so it is not appended a second time.
                     list.RemoveAt(0);
                 }
                 // appends the remaining nodes to collection
-                a().AddRange(list);
+                Children.AddRange(list);
 
                 // links every non-null node to this list
-                foreach (SlaveTreeNode d in a().Cast<SlaveTreeNode>().Where(h => h != null))
+                foreach (SlaveTreeNode d in Children.Cast<SlaveTreeNode>().Where(h => h != null))
                 {
-                    ((TreeNode<EcEniSlave>)d).A(this);
+                    d.Parent = this;
                 }
             }
         }

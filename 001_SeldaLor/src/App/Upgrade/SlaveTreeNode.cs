@@ -21,12 +21,12 @@ namespace App.Upgrade
         public void Dispose()
         {
             // Child slots are nulled one by one, then the parent and slave links are cleared.
-            for (int i = 0; i < a().Count; i++)
+            for (int i = 0; i < Children.Count; i++)
             {
-                a()[i] = null;
+                Children[i] = null;
             }
-            A((TreeNode<EcEniSlave>)null);
-            A((EcEniSlave)null);
+            Parent = null;
+            Slave = null;
         }
         public bool TryInsertSlave(EcEniSlave slave)
         {
@@ -35,32 +35,32 @@ namespace App.Upgrade
             // A node whose own port index is outside 0 to 2 is never inserted.
             if (idx < 0 || idx >= 3) { return false; }
             int index;
-            EcEniSlave parent = slave.GetPhysicalNode().A(B().GetPortPhysicsString().HeadPort(), out index);
+            EcEniSlave parent = slave.GetPhysicalNode().A(Slave.GetPortPhysicsString().HeadPort(), out index);
             if (parent == null) { return false; }
             // Read before the relink below, so the count passed on is the one from before the
             // move.
             uint txSDOsCount = (uint)slave.GetPhysicalNode().D().Count();
             A(slave.GetPhysicalNode(), parent.GetPhysicalNode(), index);
-            return IPhysicalNode.A(B(), slave, txSDOsCount, index);
+            return IPhysicalNode.A(Slave, slave, txSDOsCount, index);
         }
         public void UpdateLinks(bool oldCopy) 
         {
-            if (B() == null) return;
+            if (Slave == null) return;
             var parent = b();
             if (oldCopy) 
             {
-                var newCopy = B().GetSlaveContext().Configuration;
+                var newCopy = Slave.GetSlaveContext().Configuration;
                 newCopy.HasPreviousPort = false;
                 // FindNthSlave can lower group counts through ReduceGroupCount, so the count is
                 // saved here and written back afterwards.
                 uint tCount = newCopy.Profile.Sequence;
                 FindNthSlave(newCopy.Profile.Sequence);
                 newCopy.Profile.Sequence = tCount;
-                A(parent);
-                parent.a().Add(this);
+                Parent = parent;
+                parent.Children.Add(this);
             } 
             else {
-            EcEniSlave headOfGroup = B().GetHeadOfGroup();
+            EcEniSlave headOfGroup = Slave.GetHeadOfGroup();
             if (headOfGroup == null) return;
             if (!(headOfGroup.GetPhysicalNode() is SlaveTreeNode)) return;
                 int refCount = D().Count();
@@ -71,7 +71,7 @@ namespace App.Upgrade
             }
         }
         public bool TryConnect(bool enable) {
-            if (B() == null) { return false; }
+            if (Slave == null) { return false; }
             var parent = b();
             bool groupItemToAdd = IsSlotFree();
             // An occupied slot counts as success with nothing changed.
@@ -80,9 +80,9 @@ namespace App.Upgrade
             bool needsRemoveFromOA;
             // First pass only accepts targets with no group head, or whose head has no Extension.
             // The second pass takes any target.
-            EcEniSlave item = FindInsertionSlave(out index, out needsRemoveFromOA, B().GetPortPhysicsString().HeadPort(), x => x.B().GetHeadOfGroup() == null || x.B().GetHeadOfGroup().GetSlaveContext().Configuration.Profile.Extension == null);
+            EcEniSlave item = FindInsertionSlave(out index, out needsRemoveFromOA, Slave.GetPortPhysicsString().HeadPort(), x => x.Slave.GetHeadOfGroup() == null || x.Slave.GetHeadOfGroup().GetSlaveContext().Configuration.Profile.Extension == null);
             // try any item otherwise
-            if (item == null) item = FindInsertionSlave(out index, out needsRemoveFromOA, B().GetPortPhysicsString().HeadPort(), null);
+            if (item == null) item = FindInsertionSlave(out index, out needsRemoveFromOA, Slave.GetPortPhysicsString().HeadPort(), null);
             // With enable set this is a dry run that only reports whether a target exists.
             if (enable) 
             {
@@ -91,7 +91,7 @@ namespace App.Upgrade
             else {
             if (item != null)
             {
-                CommandQueue cp = B().GetSlaveContext().Configuration;
+                CommandQueue cp = Slave.GetSlaveContext().Configuration;
                 cp.HasPreviousPort = !needsRemoveFromOA;
                 if (cp.HasPreviousPort)
                 {
@@ -110,37 +110,37 @@ namespace App.Upgrade
                 }
                 // The node leaves the parent's list before the relink when the target came from an
                 // empty port 1, otherwise after it (below).
-                if (needsRemoveFromOA) { parent.a().Remove(this); }
+                if (needsRemoveFromOA) { parent.Children.Remove(this); }
                 item.GetPhysicalNode().B(this, index);
             }
             else
             {
                 return false;
             }
-            if (!needsRemoveFromOA) { parent.a().Remove(this); }
+            if (!needsRemoveFromOA) { parent.Children.Remove(this); }
             }
             return true;
         }
         public bool IsRemovable() {
             // A null slave makes this report false.
-            if(EcResources.Logger.InternalError.Assert(B() != null)) { return false; }
-            return B().GetSlaveContext().Configuration.Profile.Sequence == 0 || B().GetSlaveContext().Configuration.Profile.Extension == null;
+            if(EcResources.Logger.InternalError.Assert(Slave != null)) { return false; }
+            return Slave.GetSlaveContext().Configuration.Profile.Sequence == 0 || Slave.GetSlaveContext().Configuration.Profile.Extension == null;
         }
         public EcEniSlave FindByNode(IPhysicalNode item) 
         {
             return DetachMatchingChild(new Predicate<TreeNode<EcEniSlave>>(x => x == item));
         }
         public EcEniSlave DetachMatchingChild(Predicate<TreeNode<EcEniSlave>> filter = null) {
-            if (B() == null) return null;
-            return A(x => x.B().Copy().GetPhysicalNode(), filter).B();
+            if (Slave == null) return null;
+            return A(x => x.Slave.Copy().GetPhysicalNode(), filter).Slave;
         }
         public EcEniSlave GetTailSlave() 
         {
-            if (B() == null) return null;
-            return A(x => x.B().Copy().GetPhysicalNode(), null).B();
+            if (Slave == null) return null;
+            return A(x => x.Slave.Copy().GetPhysicalNode(), null).Slave;
         }
         public EcEniSlave DetachMatchingChild(Predicate<IPhysicalNode> criteria) {
-            if(B() == null) return null;
+            if(Slave == null) return null;
             IPhysicalNode item = null;
             int count = 0;
             // The first entry of D() is never tested, but it is counted. Example: with D() = [n0,
@@ -164,8 +164,8 @@ namespace App.Upgrade
                 // group count.
                 c();
             }
-            ReduceGroupCount(B(), (uint)count);
-            return B();
+            ReduceGroupCount(Slave, (uint)count);
+            return Slave;
         }
         static void ReduceGroupCount(EcEniSlave compareToSlave, uint count) 
         {
@@ -211,7 +211,7 @@ namespace App.Upgrade
         }
         public IEnumerable<IPhysicalNode> ChildrenInRange() 
         {
-            return A(new Predicate<TreeNode<EcEniSlave>>(x => x.B().GetSlaveContext().Configuration.Profile.Sequence != 0), new Predicate<TreeNode<EcEniSlave>>(x => x.B().GetSlaveContext().Configuration.Profile.Extension == null)).Cast<IPhysicalNode>();
+            return A(new Predicate<TreeNode<EcEniSlave>>(x => x.Slave.GetSlaveContext().Configuration.Profile.Sequence != 0), new Predicate<TreeNode<EcEniSlave>>(x => x.Slave.GetSlaveContext().Configuration.Profile.Extension == null)).Cast<IPhysicalNode>();
         }
         /// <summary>
         /// Walks D() from the end. A node with a positive count must close off exactly that many
@@ -225,22 +225,22 @@ namespace App.Upgrade
             int index = 0;
             foreach (var mbx in Enumerable.Reverse(D())) 
             {
-                if (mbx == null || mbx.B() == null) continue;
+                if (mbx == null || mbx.Slave == null) continue;
                 if (outOfCondition) 
                 {
                     return false;
                 }
                 // With checkHead, once this slave has a group head every other node must have one
                 // too.
-                if (checkHead && B().GetHeadOfGroup() != null)
+                if (checkHead && Slave.GetHeadOfGroup() != null)
                 {
-                    if (mbx.B().GetHeadOfGroup() == null)
+                    if (mbx.Slave.GetHeadOfGroup() == null)
                     {
                         return false;
                     }
                 }
                 index++;
-                var tDelay = mbx.B().GetSlaveContext().Configuration.Profile;
+                var tDelay = mbx.Slave.GetSlaveContext().Configuration.Profile;
                 if (tDelay.Sequence > 0)
                 {
                         if (tDelay.Sequence == index) 
@@ -266,10 +266,10 @@ namespace App.Upgrade
         public bool IsAncestorChainFree() 
         {
             IPhysicalNode mbx = this;
-            while (mbx.A() != null) 
+            while (mbx.Parent != null) 
             {
-                mbx = (IPhysicalNode)mbx.A();
-                var value = mbx.B().GetSlaveContext().Configuration.Profile;
+                mbx = (IPhysicalNode)mbx.Parent;
+                var value = mbx.Slave.GetSlaveContext().Configuration.Profile;
                 if(value.Sequence > 0 && value.Extension != null)
                 {
                     return false;
@@ -279,10 +279,10 @@ namespace App.Upgrade
         }
         public bool IsSlotFree() {
             var parent = b();
-            if(EcResources.Logger.InternalError.Assert(B() != null)) { return false; }
+            if(EcResources.Logger.InternalError.Assert(Slave != null)) { return false; }
             // A node sitting in its parent's port 1 is never a free slot.
-            var parentMbx = (SlaveTreeNode)parent.a()[1];
-            return !B().GetSlaveContext().Configuration.HasPreviousPort && !ReferenceEquals(this, parentMbx);
+            var parentMbx = (SlaveTreeNode)parent.Children[1];
+            return !Slave.GetSlaveContext().Configuration.HasPreviousPort && !ReferenceEquals(this, parentMbx);
         }
         /// <summary>
         /// Counts the nodes after refHead, walking from the end, up to the first one with a
@@ -297,7 +297,7 @@ namespace App.Upgrade
                 if (jump) 
                 {
                     jumpCount++;
-                    var oaMbx = mbx.B().GetSlaveContext().Configuration.Profile;
+                    var oaMbx = mbx.Slave.GetSlaveContext().Configuration.Profile;
                     if (oaMbx.Sequence > 0) 
                     {
                         return (oaMbx.Sequence >= jumpCount) ? jumpCount : 0;
@@ -322,10 +322,10 @@ namespace App.Upgrade
             {
                 for (int i = myIndex + 1; i < 3; i++)
                 {
-                    var item = headSlave.GetPhysicalNode().a()[i];
+                    var item = headSlave.GetPhysicalNode().Children[i];
                     if (item != null)
                     {
-                        var otherHead = item.B().GetHeadOfGroup();
+                        var otherHead = item.Slave.GetHeadOfGroup();
                         if (otherHead == null || !ReferenceEquals(otherHead, headOfGroup))
                         {
                             canStartOutOfSync = false;
@@ -345,7 +345,7 @@ namespace App.Upgrade
         void UpdateGroupCounts(EcEniSlave newParent, int parentIndex) 
         {
             int count = 0;
-            var oldGroup = B().GetHeadOfGroup();
+            var oldGroup = Slave.GetHeadOfGroup();
             if (oldGroup != null && !ReferenceEquals(oldGroup.GetPhysicalNode(), this) && oldGroup.GetPhysicalNode() is SlaveTreeNode)
             {
                 count = D().Count();
@@ -358,7 +358,7 @@ namespace App.Upgrade
                 {
                     // Leaving another head's group for no group at all resets this node's count to
                     // 0.
-                    B().GetSlaveContext().Configuration.Profile.Sequence = 0;
+                    Slave.GetSlaveContext().Configuration.Profile.Sequence = 0;
                 }
                 return;
             }
@@ -370,7 +370,7 @@ namespace App.Upgrade
                 {
                     var doa = newGroup.GetSlaveContext().Configuration.Profile;
                     doa.Sequence = doa.Sequence + (uint)count;
-                    B().GetSlaveContext().Configuration.Profile.Sequence = 0; // is managed by head instead
+                    Slave.GetSlaveContext().Configuration.Profile.Sequence = 0; // is managed by head instead
                 }
             }
         } 
@@ -378,23 +378,23 @@ namespace App.Upgrade
             int newIdx = (int)PortIndexConverter.ToPortIndex(subIndex);
             int idx = C();
             if (idx < 0 || idx >= 3) { return; }
-            TreeNode<EcEniSlave> oldParent = A();
+            TreeNode<EcEniSlave> oldParent = Parent;
             if (newParent != null) {
                 // Runs before the parent changes, so the old group read inside is still the
                 // current one.
                 UpdateGroupCounts(newParent, newIdx);
-                A(newParent.GetPhysicalNode());
+                Parent = newParent.GetPhysicalNode();
             }
             // oldParent was captured before re-parenting. The old slot is cleared on the old
             // parent and the new slot set on the current parent. Without newParent this moves
             // ports within the same parent.
-            oldParent.a()[idx] = null;
-            A().a()[newIdx] = this;
+            oldParent.Children[idx] = null;
+            Parent.Children[newIdx] = this;
         }
         public ResultKind GetPortOf(EcEniSlave slave) 
         {
             for (int i = 0; i < 3; i++) {
-                if(a()[i] != null && a()[i].B() == slave) {
+                if(Children[i] != null && Children[i].Slave == slave) {
                     return PortPhysicsString.IndexToPosition(i);
                 }
             }
@@ -405,30 +405,30 @@ namespace App.Upgrade
         {
             if (item == null || !(item.GetPhysicalNode() is SlaveTreeNode)) return false;
             int index;
-            var parent = item.GetPhysicalNode().A(B().GetPortPhysicsString().HeadPort(), out index);
+            var parent = item.GetPhysicalNode().A(Slave.GetPortPhysicsString().HeadPort(), out index);
             if (parent == null)
             {
                 return false;
             }
             // Connected only when both nodes use the same head port.
-            return item.GetPortPhysicsString().HeadPort() == B().GetPortPhysicsString().HeadPort();
+            return item.GetPortPhysicsString().HeadPort() == Slave.GetPortPhysicsString().HeadPort();
         }
         EcEniSlave FindInsertionSlave(out int subIndex, out bool hasNotEntry, PhaseKind coeMode, Predicate<IPhysicalNode> criteria = null) {
             var parent = b();
-            SlaveTreeNode pMbx = (SlaveTreeNode)(parent.a()[1]);
+            SlaveTreeNode pMbx = (SlaveTreeNode)(parent.Children[1]);
             hasNotEntry = false;
             // An empty port 1 on the parent yields the parent itself at index 1, flagged so the
             // caller removes this node first.
             if (pMbx == null) {
                 hasNotEntry = true;
                 subIndex = 1;
-                return parent.B();
+                return parent.Slave;
             }
             return pMbx.A(coeMode, out subIndex, criteria);
         }
         static void RebuildChainsCore(List<EcEniSlave> slaves, SlaveSlotList serGrpSlave)
         {
-            var coeMode = serGrpSlave.B().GetEniDocument().A();
+            var coeMode = serGrpSlave.Slave.GetEniDocument().A();
             var lookup = new Dictionary<uint, SlaveTreeNode>();
             // Synthetic addresses start at 65536. On duplicate addresses the first node keeps the
             // lookup entry.
@@ -448,7 +448,7 @@ namespace App.Upgrade
                 SlaveTreeNode grp = (SlaveTreeNode)mbx.GetPhysicalNode();
                 if (!mbx.GetSlaveContext().Configuration.HasPreviousPort)
                 {
-                    serGrpSlave.a().Add(mbx.GetPhysicalNode());
+                    serGrpSlave.Children.Add(mbx.GetPhysicalNode());
                     continue;
                 }
                 if (mbx.GetSlaveContext().Configuration.Version.Version == 0)
@@ -458,7 +458,7 @@ namespace App.Upgrade
                 var pMbx = mbx.GetSlaveContext().Configuration.Version;
                 if (!lookup.ContainsKey(pMbx.Version))
                 {
-                    serGrpSlave.B().GetEniDocument().Master.Services.AddError(EcEniEngineCode.EDebug, Messages.aBF() + pMbx.Version + Messages.aBf() + mbx.GetSlaveContext().Configuration.Address);
+                    serGrpSlave.Slave.GetEniDocument().Master.Services.AddError(EcEniEngineCode.EDebug, Messages.aBF() + pMbx.Version + Messages.aBf() + mbx.GetSlaveContext().Configuration.Address);
                     // An unknown reference logs and stops, leaving the remaining slaves unlinked.
                     return;
                 }
@@ -472,26 +472,26 @@ namespace App.Upgrade
                     // Only Mode2 to Mode4 are valid link codes. Anything else throws.
                     default: throw new System.ArgumentOutOfRangeException();
                 }
-                refMbx.a()[(int)ypIdx] = grp;
-                grp.A(refMbx);
+                refMbx.Children[(int)ypIdx] = grp;
+                grp.Parent = refMbx;
             }
         }
         internal static void RebuildChains(List<EcEniSlave> slaves, SlaveSlotList serGrpSlave) { RebuildChainsCore(slaves, serGrpSlave); }
         private bool HasSameHeadPort(IPhysicalNode mbx)
         {
-            return mbx.B().GetPortPhysicsString().HeadPort() == B().GetPortPhysicsString().HeadPort();
+            return mbx.Slave.GetPortPhysicsString().HeadPort() == Slave.GetPortPhysicsString().HeadPort();
         }
         private bool IsDirectChildWithSameHeadPort(IPhysicalNode mbx)
         {
-            return mbx.B().GetPortPhysicsString().HeadPort() == B().GetPortPhysicsString().HeadPort() && ReferenceEquals(mbx.A(), this);
+            return mbx.Slave.GetPortPhysicsString().HeadPort() == Slave.GetPortPhysicsString().HeadPort() && ReferenceEquals(mbx.Parent, this);
         }
         private bool IsChildWithSameHeadPort(TreeNode<EcEniSlave> mbx)
         {
-            return mbx.B().GetPortPhysicsString().HeadPort() == B().GetPortPhysicsString().HeadPort() && ReferenceEquals(mbx.A(), this);
+            return mbx.Slave.GetPortPhysicsString().HeadPort() == Slave.GetPortPhysicsString().HeadPort() && ReferenceEquals(mbx.Parent, this);
         }
         private bool IsChildWithoutPhase1Head(TreeNode<EcEniSlave> slave)
         {
-            return slave.B().GetPortPhysicsString().HeadPort() != PhaseKind.Phase1 && ReferenceEquals(slave.A(), this);
+            return slave.Slave.GetPortPhysicsString().HeadPort() != PhaseKind.Phase1 && ReferenceEquals(slave.Parent, this);
         }
     }
 

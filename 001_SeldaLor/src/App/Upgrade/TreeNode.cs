@@ -38,30 +38,5 @@ namespace App.Upgrade
         {
             get { return this.children; }
         }
-
-        public T B()
-        {
-            return this.Slave;
-        }
-
-        public void A(T value)
-        {
-            this.Slave = value;
-        }
-
-        public TreeNode<T> A()
-        {
-            return this.Parent;
-        }
-
-        public void A(TreeNode<T> value)
-        {
-            this.Parent = value;
-        }
-
-        public List<TreeNode<T>> a()
-        {
-            return this.Children;
-        }
     }
 }

@@ -760,7 +760,7 @@ namespace App.Outline
                     return Enumerable.Empty<EcEniSlave>();
                 }
 
-                return rootSlave.GetPhysicalNode().D().Skip(1).Select(node => node.Slave).Where(slave => slave != null).ToList();
+                return rootSlave.GetPhysicalNode().SelfAndDescendants().Skip(1).Select(node => node.Slave).Where(slave => slave != null).ToList();
             }
         }
 
@@ -900,9 +900,9 @@ namespace App.Outline
             foreach (EcEniSlave slave in slaves)
             {
                 IPhysicalNode node = slave.GetPhysicalNode();
-                if (node != null && node.b() != null)
+                if (node != null && node.GetParentNode() != null)
                 {
-                    node.b().a(node);
+                    node.GetParentNode().a(node);
                 }
 
                 slaveIds.Remove(slave);
@@ -1201,7 +1201,7 @@ namespace App.Outline
             {
                 childSlaves.Add(subDevice);
                 parentStationAddress.Add(subDevice.Parent != null ? (int)subDevice.Parent.Address : 0);
-                portNo.Add(subDevice.GetPhysicalNode() != null ? subDevice.GetPhysicalNode().C() : -1);
+                portNo.Add(subDevice.GetPhysicalNode() != null ? subDevice.GetPhysicalNode().GetSlotIndex() : -1);
             }
 
             return childSlaves.Count > 0;
@@ -1414,7 +1414,7 @@ namespace App.Outline
                 return null;
             }
 
-            return slave.GetPhysicalNode().D().FirstOrDefault(node => node.Slave == other);
+            return slave.GetPhysicalNode().SelfAndDescendants().FirstOrDefault(node => node.Slave == other);
         }
 
         #endregion

@@ -34,7 +34,7 @@ namespace App.Upgrade
         /// <summary>
         /// The parent as a physical node, or null for a node that is not plugged in.
         /// </summary>
-        public IPhysicalNode b()
+        public IPhysicalNode GetParentNode()
         {
             return this.Parent as IPhysicalNode;
         }
@@ -42,7 +42,7 @@ namespace App.Upgrade
         /// <summary>
         /// The slot index of this node in its parent, or -1.
         /// </summary>
-        public int C()
+        public int GetSlotIndex()
         {
             if (this.Parent == null)
             {
@@ -55,7 +55,7 @@ namespace App.Upgrade
         /// <summary>
         /// This node followed by every node below it, in port order.
         /// </summary>
-        public IEnumerable<IPhysicalNode> D()
+        public IEnumerable<IPhysicalNode> SelfAndDescendants()
         {
             yield return this;
             foreach (TreeNode<EcEniSlave> child in this.Children.ToList())
@@ -66,7 +66,7 @@ namespace App.Upgrade
                     continue;
                 }
 
-                foreach (IPhysicalNode below in node.D())
+                foreach (IPhysicalNode below in node.SelfAndDescendants())
                 {
                     yield return below;
                 }
@@ -147,7 +147,7 @@ namespace App.Upgrade
         /// </summary>
         public EcEniSlave A(PhaseKind headPort, out int index, Predicate<IPhysicalNode> criteria = null)
         {
-            foreach (IPhysicalNode node in this.D())
+            foreach (IPhysicalNode node in this.SelfAndDescendants())
             {
                 if (node.Slave == null || (criteria != null && !criteria(node)))
                 {

@@ -31,7 +31,7 @@ namespace App.Upgrade
         public bool TryInsertSlave(EcEniSlave slave)
         {
             if (!IsConnectedTo(slave)) { return false; }
-            int idx = C();
+            int idx = GetSlotIndex();
             // A node whose own port index is outside 0 to 2 is never inserted.
             if (idx < 0 || idx >= 3) { return false; }
             int index;
@@ -39,14 +39,14 @@ namespace App.Upgrade
             if (parent == null) { return false; }
             // Read before the relink below, so the count passed on is the one from before the
             // move.
-            uint txSDOsCount = (uint)slave.GetPhysicalNode().D().Count();
+            uint txSDOsCount = (uint)slave.GetPhysicalNode().SelfAndDescendants().Count();
             A(slave.GetPhysicalNode(), parent.GetPhysicalNode(), index);
             return IPhysicalNode.A(Slave, slave, txSDOsCount, index);
         }
         public void UpdateLinks(bool oldCopy) 
         {
             if (Slave == null) return;
-            var parent = b();
+            var parent = GetParentNode();
             if (oldCopy) 
             {
                 var newCopy = Slave.GetSlaveContext().Configuration;
@@ -63,7 +63,7 @@ namespace App.Upgrade
             EcEniSlave headOfGroup = Slave.GetHeadOfGroup();
             if (headOfGroup == null) return;
             if (!(headOfGroup.GetPhysicalNode() is SlaveTreeNode)) return;
-                int refCount = D().Count();
+                int refCount = SelfAndDescendants().Count();
                 // Takes this node's chain length off the head's count. A result of zero or less
                 // leaves the head's count as it was.
                 int newCount = (int)headOfGroup.GetSlaveContext().Configuration.Profile.Sequence - refCount;
@@ -72,7 +72,7 @@ namespace App.Upgrade
         }
         public bool TryConnect(bool enable) {
             if (Slave == null) { return false; }
-            var parent = b();
+            var parent = GetParentNode();
             bool groupItemToAdd = IsSlotFree();
             // An occupied slot counts as success with nothing changed.
             if (!groupItemToAdd) { return true; }
@@ -143,10 +143,10 @@ namespace App.Upgrade
             if(Slave == null) return null;
             IPhysicalNode item = null;
             int count = 0;
-            // The first entry of D() is never tested, but it is counted. Example: with D() = [n0,
-            // n1, n2, n3] and a match on n2, count is 3 at the break and 2 after the decrement
-            // below.
-            foreach(IPhysicalNode mbx in D()) {
+            // The first entry of SelfAndDescendants() is never tested, but it is counted. Example:
+            // with SelfAndDescendants() = [n0, n1, n2, n3] and a match on n2, count is 3 at the
+            // break and 2 after the decrement below.
+            foreach(IPhysicalNode mbx in SelfAndDescendants()) {
                 if (count++ == 0) continue;
                 if (criteria(mbx)) {
                         item = mbx;
@@ -160,7 +160,7 @@ namespace App.Upgrade
             }
             else
             {
-                // No match: count holds every entry of D(), and all of them are taken off the
+                // No match: count holds every entry of SelfAndDescendants(), and all of them are taken off the
                 // group count.
                 c();
             }
@@ -214,7 +214,7 @@ namespace App.Upgrade
             return A(new Predicate<TreeNode<EcEniSlave>>(x => x.Slave.GetSlaveContext().Configuration.Profile.Sequence != 0), new Predicate<TreeNode<EcEniSlave>>(x => x.Slave.GetSlaveContext().Configuration.Profile.Extension == null)).Cast<IPhysicalNode>();
         }
         /// <summary>
-        /// Walks D() from the end. A node with a positive count must close off exactly that many
+        /// Walks SelfAndDescendants() from the end. A node with a positive count must close off exactly that many
         /// nodes still open at that point. Example: counts read from the end as 0, 2 give index 2
         /// at the second node, which matches and resets. A count larger than the open nodes fails.
         /// After a counted node without Extension, any further non-null node fails.
@@ -223,7 +223,7 @@ namespace App.Upgrade
         {
             bool outOfCondition = false;
             int index = 0;
-            foreach (var mbx in Enumerable.Reverse(D())) 
+            foreach (var mbx in Enumerable.Reverse(SelfAndDescendants())) 
             {
                 if (mbx == null || mbx.Slave == null) continue;
                 if (outOfCondition) 
@@ -278,7 +278,7 @@ namespace App.Upgrade
             return true;        
         }
         public bool IsSlotFree() {
-            var parent = b();
+            var parent = GetParentNode();
             if(EcResources.Logger.InternalError.Assert(Slave != null)) { return false; }
             // A node sitting in its parent's port 1 is never a free slot.
             var parentMbx = (SlaveTreeNode)parent.Children[1];
@@ -292,7 +292,7 @@ namespace App.Upgrade
         public int CountShiftForNode(SlaveTreeNode refHead) {
             int jumpCount = 0;
             bool jump = false;
-            foreach (var mbx in Enumerable.Reverse(D())) 
+            foreach (var mbx in Enumerable.Reverse(SelfAndDescendants())) 
             {
                 if (jump) 
                 {
@@ -348,7 +348,7 @@ namespace App.Upgrade
             var oldGroup = Slave.GetHeadOfGroup();
             if (oldGroup != null && !ReferenceEquals(oldGroup.GetPhysicalNode(), this) && oldGroup.GetPhysicalNode() is SlaveTreeNode)
             {
-                count = D().Count();
+                count = SelfAndDescendants().Count();
                 var newOaCount = (int)oldGroup.GetSlaveContext().Configuration.Profile.Sequence - count;
                 if(newOaCount > 0) oldGroup.GetSlaveContext().Configuration.Profile.Sequence = (uint)newOaCount;
             }
@@ -363,7 +363,7 @@ namespace App.Upgrade
                 return;
             }
             bool hasExplicitOutOfSync = newGroup.GetSlaveContext().Configuration.Profile.Extension != null;
-            if (count == 0) { count = D().Count(); }
+            if (count == 0) { count = SelfAndDescendants().Count(); }
             if (!newParent.IsLastOfGroup() && !newParent.IsHeadOfSingleGroup()) 
             {
                 if (CanShareGroup(newParent, hasExplicitOutOfSync, parentIndex)) 
@@ -376,7 +376,7 @@ namespace App.Upgrade
         } 
         public void SetPort(ResultKind subIndex, EcEniSlave newParent = null) {
             int newIdx = (int)PortIndexConverter.ToPortIndex(subIndex);
-            int idx = C();
+            int idx = GetSlotIndex();
             if (idx < 0 || idx >= 3) { return; }
             TreeNode<EcEniSlave> oldParent = Parent;
             if (newParent != null) {
@@ -414,7 +414,7 @@ namespace App.Upgrade
             return item.GetPortPhysicsString().HeadPort() == Slave.GetPortPhysicsString().HeadPort();
         }
         EcEniSlave FindInsertionSlave(out int subIndex, out bool hasNotEntry, PhaseKind coeMode, Predicate<IPhysicalNode> criteria = null) {
-            var parent = b();
+            var parent = GetParentNode();
             SlaveTreeNode pMbx = (SlaveTreeNode)(parent.Children[1]);
             hasNotEntry = false;
             // An empty port 1 on the parent yields the parent itself at index 1, flagged so the

@@ -523,9 +523,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         private static void Detach(EcEniSlave slave)
         {
             App.Upgrade.IPhysicalNode node = slave.GetPhysicalNode();
-            if (node != null && node.b() != null)
+            if (node != null && node.GetParentNode() != null)
             {
-                node.b().a(node);
+                node.GetParentNode().a(node);
             }
         }
 

@@ -902,7 +902,7 @@ namespace App.Outline
                 IPhysicalNode node = slave.GetPhysicalNode();
                 if (node != null && node.GetParentNode() != null)
                 {
-                    node.GetParentNode().a(node);
+                    node.GetParentNode().DetachNode(node);
                 }
 
                 slaveIds.Remove(slave);

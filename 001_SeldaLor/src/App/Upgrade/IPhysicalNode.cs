@@ -76,7 +76,7 @@ namespace App.Upgrade
         /// <summary>
         /// Takes item out of its parent's slot.
         /// </summary>
-        public void a(IPhysicalNode item)
+        public void DetachNode(IPhysicalNode item)
         {
             Detach(item);
         }
@@ -84,7 +84,7 @@ namespace App.Upgrade
         /// <summary>
         /// Takes every child out of this node.
         /// </summary>
-        public void c()
+        public void DetachChildren()
         {
             foreach (TreeNode<EcEniSlave> child in this.Children.ToList())
             {
@@ -174,7 +174,7 @@ namespace App.Upgrade
         public static void A(IPhysicalNode node, IPhysicalNode newParent, int index)
         {
             Detach(node);
-            newParent.B(node, index);
+            newParent.PutInSlot(node, index);
         }
 
         /// <summary>
@@ -199,7 +199,7 @@ namespace App.Upgrade
         /// Puts node into slot index of this node (appended when index is past the slots of a
         /// node without fixed slots).
         /// </summary>
-        public void B(IPhysicalNode node, int index)
+        public void PutInSlot(IPhysicalNode node, int index)
         {
             if (index >= this.Children.Count && !this.fixedSlots)
             {

@@ -111,7 +111,7 @@ namespace App.Upgrade
                 // The node leaves the parent's list before the relink when the target came from an
                 // empty port 1, otherwise after it (below).
                 if (needsRemoveFromOA) { parent.Children.Remove(this); }
-                item.GetPhysicalNode().B(this, index);
+                item.GetPhysicalNode().PutInSlot(this, index);
             }
             else
             {
@@ -155,14 +155,14 @@ namespace App.Upgrade
             }
             if (item != null)
             {
-                a(item);
+                DetachNode(item);
                 count--;
             }
             else
             {
                 // No match: count holds every entry of SelfAndDescendants(), and all of them are taken off the
                 // group count.
-                c();
+                DetachChildren();
             }
             ReduceGroupCount(Slave, (uint)count);
             return Slave;

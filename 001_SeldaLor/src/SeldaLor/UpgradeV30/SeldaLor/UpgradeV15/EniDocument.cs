@@ -525,7 +525,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             App.Upgrade.IPhysicalNode node = slave.GetPhysicalNode();
             if (node != null && node.GetParentNode() != null)
             {
-                node.GetParentNode().a(node);
+                node.GetParentNode().DetachNode(node);
             }
         }
 

@@ -1169,7 +1169,7 @@ namespace App.Outline
         public void A(EcEniSlave parent, EcEniSlave child, int position)
         {
             A(child, true);
-            IPhysicalNode.A(child.GetPhysicalNode(), parent.GetPhysicalNode(), position);
+            IPhysicalNode.MoveNode(child.GetPhysicalNode(), parent.GetPhysicalNode(), position);
         }
 
         public void RemoveSlave(EcEniSlave slave, bool skipUpdateDependencies)

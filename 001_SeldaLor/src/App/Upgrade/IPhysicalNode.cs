@@ -99,7 +99,7 @@ namespace App.Upgrade
         /// The node next gives for this node when filter accepts it (or there is no filter),
         /// otherwise this node.
         /// </summary>
-        public IPhysicalNode A(Func<IPhysicalNode, IPhysicalNode> next, Predicate<TreeNode<EcEniSlave>> filter)
+        public IPhysicalNode NextOrSelf(Func<IPhysicalNode, IPhysicalNode> next, Predicate<TreeNode<EcEniSlave>> filter)
         {
             IPhysicalNode result = next(this);
             if (result == null || (filter != null && !filter(result)))
@@ -114,7 +114,7 @@ namespace App.Upgrade
         /// The nodes below this one that include accepts; the walk does not go below a node that
         /// stop accepts.
         /// </summary>
-        public IEnumerable<TreeNode<EcEniSlave>> A(Predicate<TreeNode<EcEniSlave>> include, Predicate<TreeNode<EcEniSlave>> stop)
+        public IEnumerable<TreeNode<EcEniSlave>> FindDescendants(Predicate<TreeNode<EcEniSlave>> include, Predicate<TreeNode<EcEniSlave>> stop)
         {
             foreach (TreeNode<EcEniSlave> child in this.Children.ToList())
             {
@@ -134,7 +134,7 @@ namespace App.Upgrade
                     continue;
                 }
 
-                foreach (TreeNode<EcEniSlave> below in node.A(include, stop))
+                foreach (TreeNode<EcEniSlave> below in node.FindDescendants(include, stop))
                 {
                     yield return below;
                 }
@@ -145,7 +145,7 @@ namespace App.Upgrade
         /// The first slave at or below this node that has a free output port of the given type;
         /// index is that port's slot, or -1 when there is none.
         /// </summary>
-        public EcEniSlave A(PhaseKind headPort, out int index, Predicate<IPhysicalNode> criteria = null)
+        public EcEniSlave FindSlaveWithFreePort(PhaseKind headPort, out int index, Predicate<IPhysicalNode> criteria = null)
         {
             foreach (IPhysicalNode node in this.SelfAndDescendants())
             {
@@ -171,7 +171,7 @@ namespace App.Upgrade
         /// <summary>
         /// Moves node into slot index of newParent.
         /// </summary>
-        public static void A(IPhysicalNode node, IPhysicalNode newParent, int index)
+        public static void MoveNode(IPhysicalNode node, IPhysicalNode newParent, int index)
         {
             Detach(node);
             newParent.PutInSlot(node, index);
@@ -180,7 +180,7 @@ namespace App.Upgrade
         /// <summary>
         /// True when inserted now hangs below slave in the tree.
         /// </summary>
-        public static bool A(EcEniSlave slave, EcEniSlave inserted, uint count, int index)
+        public static bool IsInsertedBelow(EcEniSlave slave, EcEniSlave inserted, uint count, int index)
         {
             TreeNode<EcEniSlave> node = inserted.GetPhysicalNode();
             while (node != null)
@@ -248,7 +248,7 @@ namespace App.Upgrade
                 return false;
             }
 
-            A(newSlave.GetPhysicalNode(), this, slot);
+            MoveNode(newSlave.GetPhysicalNode(), this, slot);
             return true;
         }
 

@@ -35,13 +35,13 @@ namespace App.Upgrade
             // A node whose own port index is outside 0 to 2 is never inserted.
             if (idx < 0 || idx >= 3) { return false; }
             int index;
-            EcEniSlave parent = slave.GetPhysicalNode().A(Slave.GetPortPhysicsString().HeadPort(), out index);
+            EcEniSlave parent = slave.GetPhysicalNode().FindSlaveWithFreePort(Slave.GetPortPhysicsString().HeadPort(), out index);
             if (parent == null) { return false; }
             // Read before the relink below, so the count passed on is the one from before the
             // move.
             uint txSDOsCount = (uint)slave.GetPhysicalNode().SelfAndDescendants().Count();
-            A(slave.GetPhysicalNode(), parent.GetPhysicalNode(), index);
-            return IPhysicalNode.A(Slave, slave, txSDOsCount, index);
+            MoveNode(slave.GetPhysicalNode(), parent.GetPhysicalNode(), index);
+            return IPhysicalNode.IsInsertedBelow(Slave, slave, txSDOsCount, index);
         }
         public void UpdateLinks(bool oldCopy) 
         {
@@ -132,12 +132,12 @@ namespace App.Upgrade
         }
         public EcEniSlave DetachMatchingChild(Predicate<TreeNode<EcEniSlave>> filter = null) {
             if (Slave == null) return null;
-            return A(x => x.Slave.Copy().GetPhysicalNode(), filter).Slave;
+            return NextOrSelf(x => x.Slave.Copy().GetPhysicalNode(), filter).Slave;
         }
         public EcEniSlave GetTailSlave() 
         {
             if (Slave == null) return null;
-            return A(x => x.Slave.Copy().GetPhysicalNode(), null).Slave;
+            return NextOrSelf(x => x.Slave.Copy().GetPhysicalNode(), null).Slave;
         }
         public EcEniSlave DetachMatchingChild(Predicate<IPhysicalNode> criteria) {
             if(Slave == null) return null;
@@ -203,15 +203,15 @@ namespace App.Upgrade
         }
         public IEnumerable<IPhysicalNode> ChildrenInGroup() 
         {
-            return A(new Predicate<TreeNode<EcEniSlave>>(IsChildWithSameHeadPort), null).Cast<IPhysicalNode>();
+            return FindDescendants(IsChildWithSameHeadPort, null).Cast<IPhysicalNode>();
         }
         public IEnumerable<IPhysicalNode> OccupiedChildren() 
         {
-            return A(new Predicate<TreeNode<EcEniSlave>>(IsChildWithoutPhase1Head), null).Cast<IPhysicalNode>();
+            return FindDescendants(IsChildWithoutPhase1Head, null).Cast<IPhysicalNode>();
         }
         public IEnumerable<IPhysicalNode> ChildrenInRange() 
         {
-            return A(new Predicate<TreeNode<EcEniSlave>>(x => x.Slave.GetSlaveContext().Configuration.Profile.Sequence != 0), new Predicate<TreeNode<EcEniSlave>>(x => x.Slave.GetSlaveContext().Configuration.Profile.Extension == null)).Cast<IPhysicalNode>();
+            return FindDescendants(x => x.Slave.GetSlaveContext().Configuration.Profile.Sequence != 0, x => x.Slave.GetSlaveContext().Configuration.Profile.Extension == null).Cast<IPhysicalNode>();
         }
         /// <summary>
         /// Walks SelfAndDescendants() from the end. A node with a positive count must close off exactly that many
@@ -405,7 +405,7 @@ namespace App.Upgrade
         {
             if (item == null || !(item.GetPhysicalNode() is SlaveTreeNode)) return false;
             int index;
-            var parent = item.GetPhysicalNode().A(Slave.GetPortPhysicsString().HeadPort(), out index);
+            var parent = item.GetPhysicalNode().FindSlaveWithFreePort(Slave.GetPortPhysicsString().HeadPort(), out index);
             if (parent == null)
             {
                 return false;
@@ -424,7 +424,7 @@ namespace App.Upgrade
                 subIndex = 1;
                 return parent.Slave;
             }
-            return pMbx.A(coeMode, out subIndex, criteria);
+            return pMbx.FindSlaveWithFreePort(coeMode, out subIndex, criteria);
         }
         static void RebuildChainsCore(List<EcEniSlave> slaves, SlaveSlotList serGrpSlave)
         {

@@ -129,7 +129,7 @@ namespace App.Engine
     /// <summary>
     /// Holder of the trace variable record.
     /// </summary>
-    internal static class A
+    internal static class Tracing
     {
         /// <summary>
         /// One traced variable: name, bit offset, bit size and data type.

@@ -38,7 +38,7 @@ namespace App.Engine
             // Cleared first so a repeated call rebuilds the list from the devices instead of
             // appending to it.
             Entries.Clear();
-            foreach (A.VariableRecord device in Project.i().a())
+            foreach (Tracing.VariableRecord device in Project.i().a())
             {
                 List<VariableRecord> entries = Entries;
                 VariableRecord record = new VariableRecord();
@@ -53,8 +53,8 @@ namespace App.Engine
 
         public bool AddItem(VariableRecord record)
         {
-            List<A.VariableRecord> items = Project.i().a();
-            A.VariableRecord item = new A.VariableRecord();
+            List<Tracing.VariableRecord> items = Project.i().a();
+            Tracing.VariableRecord item = new Tracing.VariableRecord();
             item.A(record.Name);
             item.a(record.Size);
             item.a(record.Description);
@@ -83,7 +83,7 @@ namespace App.Engine
                 return true;
             }
 
-            A.VariableRecord x = Project.i().a()[index1];
+            Tracing.VariableRecord x = Project.i().a()[index1];
             Project.i().a()[index1] = Project.i().a()[index1 + index2];
             Project.i().a()[index1 + index2] = x;
             Project.n();

@@ -573,15 +573,15 @@ namespace App.Outline
         /// </summary>
         internal class TraceList
         {
-            private readonly List<App.Engine.A.VariableRecord> variables = new List<App.Engine.A.VariableRecord>();
+            private readonly List<App.Engine.Tracing.VariableRecord> variables = new List<App.Engine.Tracing.VariableRecord>();
 
-            public List<App.Engine.A.VariableRecord> a() { return variables; }
+            public List<App.Engine.Tracing.VariableRecord> a() { return variables; }
 
             public void b() { variables.Clear(); }
 
-            public void fvh(App.Engine.A.VariableRecord variable) { variables.Add(variable); }
+            public void fvh(App.Engine.Tracing.VariableRecord variable) { variables.Add(variable); }
 
-            public List<App.Engine.A.VariableRecord> GetMonitorSubscriptions() { return variables; }
+            public List<App.Engine.Tracing.VariableRecord> GetMonitorSubscriptions() { return variables; }
 
             /// <summary>
             /// Moves the variable at index by step places; with tryOnly set only tells whether the
@@ -596,7 +596,7 @@ namespace App.Outline
 
                 if (!tryOnly)
                 {
-                    App.Engine.A.VariableRecord variable = variables[index];
+                    App.Engine.Tracing.VariableRecord variable = variables[index];
                     variables.RemoveAt(index);
                     variables.Insert(index + step, variable);
                 }

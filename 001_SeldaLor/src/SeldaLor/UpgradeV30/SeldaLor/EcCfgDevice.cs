@@ -815,7 +815,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         #endregion
 
         #region Private methods
-        internal static App.Engine.A.VariableRecord FindNativeArg(App.Outline.ConfigHandle masterTarget, Variable toInternal)
+        internal static App.Engine.Tracing.VariableRecord FindNativeArg(App.Outline.ConfigHandle masterTarget, Variable toInternal)
         {
             if (EcResources.Logger.InternalError.AssertArgument(masterTarget != null, "masterTarget"))
             {
@@ -830,14 +830,14 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             return masterTarget.i().a().FirstOrDefault(x => x.a() == toInternal.BitOffset && !toInternal.IsInput);
         }
 
-        internal static App.Engine.A.VariableRecord ToNativeArg(Variable cfgVariable)
+        internal static App.Engine.Tracing.VariableRecord ToNativeArg(Variable cfgVariable)
         {
             if (EcResources.Logger.InternalError.AssertArgument(cfgVariable != null, "cfgVariable"))
             {
                 return null;
             }
 
-            App.Engine.A.VariableRecord arg = new App.Engine.A.VariableRecord();
+            App.Engine.Tracing.VariableRecord arg = new App.Engine.Tracing.VariableRecord();
             arg.A(cfgVariable.Name);
             arg.A(cfgVariable.BitOffset);
             arg.a(cfgVariable.BitSize);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
-using static App.Engine.A;
+using static App.Engine.Tracing;
 using App.Outline;
 using static App.Outline.ProcessImageMapper;
 using EcResources;

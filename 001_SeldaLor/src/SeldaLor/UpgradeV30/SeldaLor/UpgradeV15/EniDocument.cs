@@ -635,7 +635,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
         private void EditTraceVariable(EcDeviceCfgTraceData.Variable variable)
         {
-            App.Engine.A.VariableRecord entry = EcDeviceCfgTraceData.FindEntry(Network, variable);
+            App.Engine.Tracing.VariableRecord entry = EcDeviceCfgTraceData.FindEntry(Network, variable);
             if (entry != null)
             {
                 entry.Name = variable.Name;
@@ -646,7 +646,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
         private void MoveTraceVariable(EcDeviceCfgTraceData.Variable variable, int step)
         {
-            App.Engine.A.VariableRecord entry = EcDeviceCfgTraceData.FindEntry(Network, variable);
+            App.Engine.Tracing.VariableRecord entry = EcDeviceCfgTraceData.FindEntry(Network, variable);
             if (entry != null)
             {
                 Network.GetTrace().TryMoveMonitorSubscription(Network.GetTrace().GetMonitorSubscriptions().IndexOf(entry), step, false);
@@ -655,7 +655,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
         private void RemoveTraceVariable(EcDeviceCfgTraceData.Variable variable)
         {
-            App.Engine.A.VariableRecord entry = EcDeviceCfgTraceData.FindEntry(Network, variable);
+            App.Engine.Tracing.VariableRecord entry = EcDeviceCfgTraceData.FindEntry(Network, variable);
             if (entry != null)
             {
                 Network.GetTrace().GetMonitorSubscriptions().Remove(entry);

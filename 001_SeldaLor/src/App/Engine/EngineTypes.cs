@@ -143,31 +143,6 @@ namespace App.Engine
             public uint BitSize { get; set; }
 
             public string DataType { get; set; }
-
-            public void A(string name)
-            {
-                this.Name = name;
-            }
-
-            public void A(uint bitOffset)
-            {
-                this.BitOffset = bitOffset;
-            }
-
-            public void a(uint bitSize)
-            {
-                this.BitSize = bitSize;
-            }
-
-            public void a(string dataType)
-            {
-                this.DataType = dataType;
-            }
-
-            public uint a()
-            {
-                return this.BitOffset;
-            }
         }
     }
 }

@@ -55,9 +55,9 @@ namespace App.Engine
         {
             List<Tracing.VariableRecord> items = Project.i().a();
             Tracing.VariableRecord item = new Tracing.VariableRecord();
-            item.A(record.Name);
-            item.a(record.Size);
-            item.a(record.Description);
+            item.Name = record.Name;
+            item.BitSize = record.Size;
+            item.DataType = record.Description;
             items.Add(item);
             Project.n();
             return true;
@@ -65,7 +65,7 @@ namespace App.Engine
 
         public bool RenameItem(int index, string name)
         {
-            Project.i().a()[index].A(name);
+            Project.i().a()[index].Name = name;
             Project.n();
             return true;
         }

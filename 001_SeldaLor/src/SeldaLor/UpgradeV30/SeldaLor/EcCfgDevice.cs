@@ -827,7 +827,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             }
             // The condition fails for every input variable, so an input variable always yields
             // null. Otherwise the first native record with the same offset is returned.
-            return masterTarget.i().a().FirstOrDefault(x => x.a() == toInternal.BitOffset && !toInternal.IsInput);
+            return masterTarget.i().a().FirstOrDefault(x => x.BitOffset == toInternal.BitOffset && !toInternal.IsInput);
         }
 
         internal static App.Engine.Tracing.VariableRecord ToNativeArg(Variable cfgVariable)
@@ -838,10 +838,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             }
 
             App.Engine.Tracing.VariableRecord arg = new App.Engine.Tracing.VariableRecord();
-            arg.A(cfgVariable.Name);
-            arg.A(cfgVariable.BitOffset);
-            arg.a(cfgVariable.BitSize);
-            arg.a(cfgVariable.DataType);
+            arg.Name = cfgVariable.Name;
+            arg.BitOffset = cfgVariable.BitOffset;
+            arg.BitSize = cfgVariable.BitSize;
+            arg.DataType = cfgVariable.DataType;
             return arg;
         }
         #endregion
@@ -1029,7 +1029,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             {
                 return 0;
             }
-            return masterTarget.i().a()[index].a();
+            return masterTarget.i().a()[index].BitOffset;
         }
         #endregion
     }

@@ -1191,7 +1191,7 @@ namespace EcEniEngine
                         index++;
                         StructDefinition element = new StructDefinition(recordType);
                         element.TypeName = subTypeName;
-                        element.Flags = new m();
+                        element.Flags = new ObjectFlags();
                         element.Name = subEntry.Description;
                         element.SubIndex = subEntry.Offset;
                         element.BitSize = subEntry.Alignment;

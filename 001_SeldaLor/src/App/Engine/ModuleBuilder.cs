@@ -165,7 +165,7 @@ namespace App.Engine
 				definition.BitSize = FieldTypeExtensions.GetBitSize(dataType, 0);
 				if (!string.IsNullOrEmpty(sourceText))
 				{
-					m info = new m();
+					ObjectFlags info = new ObjectFlags();
 					M detail = new M();
 					detail.Access = FieldTypeExtensions.ResolveSource(Priority.First, sourceText);
 					info.Access = detail;
@@ -180,7 +180,7 @@ namespace App.Engine
 				{
 					if (definition.Flags == null)
 					{
-						definition.Flags = new m();
+						definition.Flags = new ObjectFlags();
 					}
 					// Any nonzero flags value has the same effect. An m is created first when Flags
 					// is null.
@@ -345,7 +345,7 @@ namespace App.Engine
 				{
 					if (definition.Flags == null)
 					{
-						definition.Flags = new m();
+						definition.Flags = new ObjectFlags();
 					}
 					definition.Flags.PdoMapping = new Encoding2?(Encoding2.Fourth);
 				}
@@ -369,7 +369,7 @@ namespace App.Engine
 				if (!string.IsNullOrEmpty(sourceText))
 				{
 					StructDefinition target = member;
-					m info = new m();
+					ObjectFlags info = new ObjectFlags();
 					M detail = new M();
 					detail.Access = FieldTypeExtensions.ResolveSource(Priority.First, sourceText);
 					info.Access = detail;

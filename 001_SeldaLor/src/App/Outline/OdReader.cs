@@ -121,12 +121,12 @@ namespace App.Outline
             return DateStamp.Success;
         }
 
-        internal static m CreateEntryFlags(FileFlags flags)
+        internal static ObjectFlags CreateEntryFlags(FileFlags flags)
         {
-            m created = new m();
+            ObjectFlags created = new ObjectFlags();
             created.Category = Severity.First;
             created.Access = new M();
-            m result = created;
+            ObjectFlags result = created;
             // This mapping mirrors the one in AddPrimitive: both flags give Fourth, hidden only
             // gives Third, read-only only gives Second, neither gives First.
             if (flags.IsHidden && flags.IsReadOnly)
@@ -254,7 +254,7 @@ namespace App.Outline
             if (Logger.InternalError.AssertArgument(record != null && definition != null && descriptor != null, Messages.nk())) { return; }
 
             RecordType recordType = descriptor.DataType as RecordType;
-            m flags = descriptor.Flags;
+            ObjectFlags flags = descriptor.Flags;
             int count = 0;
             foreach (KeyValuePair<uint, StructDefinition> pair in recordType.Elements)
             {
@@ -469,7 +469,7 @@ namespace App.Outline
             private int index;
             private DefaultValueDefinition limit;
             private LayoutItem dataType;
-            private m flags;
+            private ObjectFlags flags;
 
             public string Name
             {
@@ -491,7 +491,7 @@ namespace App.Outline
                 get { return dataType; }
                 set { dataType = value; }
             }
-            public m Flags
+            public ObjectFlags Flags
             {
                 get { return flags; }
                 set { flags = value; }
@@ -506,7 +506,7 @@ namespace App.Outline
             int Index { get; }
             DefaultValueDefinition Limit { get; }
             LayoutItem DataType { get; }
-            m Flags { get; }
+            ObjectFlags Flags { get; }
         }
     }
 }

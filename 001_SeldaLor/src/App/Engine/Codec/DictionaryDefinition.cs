@@ -136,7 +136,7 @@ namespace App.Engine.Codec
 
         public bool FollowsColumn { get; set; }
 
-        public m Flags { get; set; }
+        public ObjectFlags Flags { get; set; }
 
         public DefaultValueDefinition DefaultValue { get; set; }
 
@@ -179,7 +179,7 @@ namespace App.Engine.Codec
             node = nav.SelectSingleNode(Messages.DictionaryFlags());
             if (node != null)
             {
-                this.Flags = m.Read(context, node);
+                this.Flags = ObjectFlags.Read(context, node);
             }
         }
 
@@ -342,7 +342,7 @@ namespace App.Engine.Codec
     /// The flags of an object or record member: access rights, category, PDO mapping and two
     /// optional switches.
     /// </summary>
-    internal class m
+    internal class ObjectFlags
     {
         public M Access { get; set; }
 
@@ -354,9 +354,9 @@ namespace App.Engine.Codec
 
         public bool? IsTemporary { get; set; }
 
-        internal static m Read(EsiContext context, XPathNavigator nav)
+        internal static ObjectFlags Read(EsiContext context, XPathNavigator nav)
         {
-            m flags = new m();
+            ObjectFlags flags = new ObjectFlags();
             string text = nav.GetAttribute(Messages.DictionaryCategory(), string.Empty);
             if (text != string.Empty)
             {
@@ -504,7 +504,7 @@ namespace App.Engine.Codec
         /// </summary>
         public LayoutItem Type { get; set; }
 
-        public m Flags { get; set; }
+        public ObjectFlags Flags { get; set; }
 
         internal void ReadFrom(EsiContext context, XPathNavigator nav)
         {
@@ -533,7 +533,7 @@ namespace App.Engine.Codec
             node = nav.SelectSingleNode(Messages.DictionaryFlags());
             if (node != null)
             {
-                this.Flags = m.Read(context, node);
+                this.Flags = ObjectFlags.Read(context, node);
             }
         }
 

@@ -166,7 +166,7 @@ namespace App.Engine
 				if (!string.IsNullOrEmpty(sourceText))
 				{
 					ObjectFlags info = new ObjectFlags();
-					M detail = new M();
+					AccessRights detail = new AccessRights();
 					detail.Access = FieldTypeExtensions.ResolveSource(Priority.First, sourceText);
 					info.Access = detail;
 					definition.Flags = info;
@@ -370,7 +370,7 @@ namespace App.Engine
 				{
 					StructDefinition target = member;
 					ObjectFlags info = new ObjectFlags();
-					M detail = new M();
+					AccessRights detail = new AccessRights();
 					detail.Access = FieldTypeExtensions.ResolveSource(Priority.First, sourceText);
 					info.Access = detail;
 					target.Flags = info;

@@ -63,7 +63,7 @@ namespace App.Outline
             return folder;
         }
 
-        internal static DateStamp ResolveAccess(ToggleMode mode, M access)
+        internal static DateStamp ResolveAccess(ToggleMode mode, AccessRights access)
         {
             if (access == null)
             {
@@ -125,7 +125,7 @@ namespace App.Outline
         {
             ObjectFlags created = new ObjectFlags();
             created.Category = Severity.First;
-            created.Access = new M();
+            created.Access = new AccessRights();
             ObjectFlags result = created;
             // This mapping mirrors the one in AddPrimitive: both flags give Fourth, hidden only
             // gives Third, read-only only gives Second, neither gives First.

@@ -344,7 +344,7 @@ namespace App.Engine.Codec
     /// </summary>
     internal class ObjectFlags
     {
-        public M Access { get; set; }
+        public AccessRights Access { get; set; }
 
         public Severity Category { get; set; }
 
@@ -384,7 +384,7 @@ namespace App.Engine.Codec
             XPathNavigator access = nav.SelectSingleNode(Messages.DictionaryAccess());
             if (access != null)
             {
-                flags.Access = new M();
+                flags.Access = new AccessRights();
                 flags.Access.Access = (Priority)EniFileWriter.ParseUInt32(access.Value, context, access);
                 text = access.GetAttribute(Messages.DictionaryReadRestriction(), string.Empty);
                 if (text != string.Empty)
@@ -425,7 +425,7 @@ namespace App.Engine.Codec
     /// <summary>
     /// Access rights: which sides may be accessed, and the restriction of each side.
     /// </summary>
-    internal class M
+    internal class AccessRights
     {
         public Priority Access { get; set; }
 

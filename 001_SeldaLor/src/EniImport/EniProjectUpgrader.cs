@@ -566,7 +566,7 @@ namespace EniImport
                 slaveCfg.CoeInitCmds = new List<EcSlaveCfgCoe.InitCmd>();
                 CopyCoeInitCmds(src.CoeData.InitCmds, slaveCfg.CoeInitCmds);
 
-                slaveCfg.XmlValues = EcConfiguration.ConvertKeyValueList(src.GetXmlValues().b());
+                slaveCfg.XmlValues = EcConfiguration.ConvertKeyValueList(src.GetXmlValues().GetSettings());
 
                 // MDP
                 if (src.SupportsFeature(EcEniEngine.EcEniSlave.EFeature.EMdp) &&

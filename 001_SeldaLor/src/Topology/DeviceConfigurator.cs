@@ -304,10 +304,10 @@ namespace Topology
             EcSlaveCfgSettings.SlaveSettings settings = EcSlaveCfgSettings.CreateSettings(eniSlave);
             slave.SettingsData.Write(settings, false);
             if (EcEniEngine.EcEniEngineDefaults.EnableXmlSlaveSupport && eniSlave.GetXmlSlaveSource() != null && slave.GetXmlValues() != null &&
-                slave.GetXmlValues().A())
+                slave.GetXmlValues().IsConfigured())
             {
-                EcEniEngine.EcListHelper.CopyStringDictionary(eniSlave.GetXmlSlaveSource().Settings, slave.GetXmlValues().b());
-                slave.GetXmlValues().A(slave.GetXmlValues().b(), false);
+                EcEniEngine.EcListHelper.CopyStringDictionary(eniSlave.GetXmlSlaveSource().Settings, slave.GetXmlValues().GetSettings());
+                slave.GetXmlValues().ApplySettings(slave.GetXmlValues().GetSettings(), false);
             }
             if (eniSlave.IsSupported(EcEniEngine.EcEniSlave.EFeature.EDc))
             {

@@ -1148,9 +1148,9 @@ namespace Topology
                     && eniSlave.GetXmlSlaveSource() != null && eniSlave.GetXmlSlaveSource().IsConfigured)
                 {
                     // check if mailbox configuration has been changed
-                    if (EcListHelper.StringDictionaryChanged(slave.GetXmlValues().b(), eniSlave.GetXmlSlaveSource().Settings))
+                    if (EcListHelper.StringDictionaryChanged(slave.GetXmlValues().GetSettings(), eniSlave.GetXmlSlaveSource().Settings))
                     {
-                        EcListHelper.CopyStringDictionary(slave.GetXmlValues().b(), eniSlave.GetXmlSlaveSource().Settings);
+                        EcListHelper.CopyStringDictionary(slave.GetXmlValues().GetSettings(), eniSlave.GetXmlSlaveSource().Settings);
                         eniSlave.GetEniDocument().d(true);
                     }
                 }

@@ -948,11 +948,11 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                         {
                             foreach (EcSlave ecSlave in ecDevice.Slaves)
                             {
-                                if (ecSlave.GetXmlValues().A())
+                                if (ecSlave.GetXmlValues().IsConfigured())
                                 {
                                     // Only slaves whose XML values match one of the two resource
                                     // strings are migrated.
-                                    if (ecSlave.GetXmlValues().a().Equals(AppStrings.ResourceStrings.pz()) || ecSlave.GetXmlValues().a().Equals(AppStrings.ResourceStrings.Qa()))
+                                    if (ecSlave.GetXmlValues().GetSourceName().Equals(AppStrings.ResourceStrings.pz()) || ecSlave.GetXmlValues().GetSourceName().Equals(AppStrings.ResourceStrings.Qa()))
                                     {
                                         EcSlaveCfgVariables.Variable[] array =
                                             ecSlave.VariablesData.Variables.ToArray<EcSlaveCfgVariables.Variable>
@@ -972,14 +972,14 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                                             // exactly two values.
                                             if (array2.Length == 2)
                                             {
-                                                SlaveConfiguration2.PdoConfig entry = ecSlave.GetXmlValues().B()
+                                                SlaveConfiguration2.PdoConfig entry = ecSlave.GetXmlValues().GetPdoConfigs()
                                                     .FirstOrDefault(e => (long)((ulong)e.Index) == 4096L + (long)i);
                                                 if (entry != null)
                                                 {
                                                     if (entry.Entries.Count == 2)
                                                     {
-                                                        ecSlave.GetXmlValues().A(entry.Entries[0], array2[0], true);
-                                                        ecSlave.GetXmlValues().A(entry.Entries[1], array2[1], true);
+                                                        ecSlave.GetXmlValues().SetEntryValue(entry.Entries[0], array2[0], true);
+                                                        ecSlave.GetXmlValues().SetEntryValue(entry.Entries[1], array2[1], true);
                                                     }
                                                 }
                                             }

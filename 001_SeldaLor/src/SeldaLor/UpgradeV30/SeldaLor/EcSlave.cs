@@ -637,7 +637,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 Pdos = this.pdosData.Pdos,
                 SyncUnits = this.pdosData.SyncUnits,
 
-                XmlValues = EcEniEngine.EcEniEngineDefaults.EnableXmlSlaveSupport ? XmlSlaveValues.a(this.GetXmlValues().b()) : null,
+                XmlValues = EcEniEngine.EcEniEngineDefaults.EnableXmlSlaveSupport ? XmlSlaveValues.ToStoredSettings(this.GetXmlValues().GetSettings()) : null,
 
                 PortPhysics = this.PortPhysics,
                 CustomProperties = customAttributes,
@@ -719,8 +719,8 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // object reports it can accept them; otherwise the stored XML values are ignored.
             if (EcEniEngineDefaults.EnableXmlSlaveSupport)
             {
-                if (this.GetXmlValues().A())
-                    this.GetXmlValues().A(XmlSlaveValues.A(config.XmlValues), false);
+                if (this.GetXmlValues().IsConfigured())
+                    this.GetXmlValues().ApplySettings(XmlSlaveValues.FromStoredSettings(config.XmlValues), false);
             }
 
             this.pdosData.WritePdos(config.Pdos, false);
@@ -908,7 +908,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             this.pdosData = EcSlaveCfgPdo.Create(this);
             this.variablesData = EcSlaveCfgVariables.Create(this);
             if (EcEniEngineDefaults.EnableXmlSlaveSupport)
-                this.xmlValues = XmlSlaveValues.A(this);
+                this.xmlValues = XmlSlaveValues.Create(this);
 
             // The root slave skips reading its data back from the ENI slave.
             if (this.IsRootSlave)
@@ -1075,7 +1075,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             this.variablesData.Read();
 
             if (EcEniEngineDefaults.EnableXmlSlaveSupport)
-                this.GetXmlValues().E();
+                this.GetXmlValues().Reload();
         }
         
         /// <summary>

@@ -22,7 +22,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             get { return slave.GetEniSlave() == null ? null : slave.GetEniSlave().GetXmlSlaveSource(); }
         }
 
-        public static XmlSlaveValues A(EcSlave slave)
+        public static XmlSlaveValues Create(EcSlave slave)
         {
             return new XmlSlaveValues(slave);
         }
@@ -30,14 +30,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         /// <summary>
         /// True when the slave is configured by an XML slave file.
         /// </summary>
-        public bool A()
-        {
-            return Source != null && Source.IsConfigured;
-        }
-
         public bool IsConfigured()
         {
-            return A();
+            return Source != null && Source.IsConfigured;
         }
 
         public bool HasFlag(SlaveConfiguration2.ConfigFlag flag)
@@ -48,22 +43,22 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         /// <summary>
         /// The name of the XML slave file.
         /// </summary>
-        public string a()
+        public string GetSourceName()
         {
             return Source.SourceName;
         }
 
-        public Dictionary<string, string> b()
+        public Dictionary<string, string> GetSettings()
         {
             return Source.Settings;
         }
 
-        public List<SlaveConfiguration2.PdoConfig> B()
+        public List<SlaveConfiguration2.PdoConfig> GetPdoConfigs()
         {
             return Source.PdoConfigs;
         }
 
-        public bool A(SlaveConfiguration2.PdoEntryConfig entry, string value, bool deferReload)
+        public bool SetEntryValue(SlaveConfiguration2.PdoEntryConfig entry, string value, bool deferReload)
         {
             return Source.SetEntryValue(entry, value, deferReload);
         }
@@ -71,7 +66,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         /// <summary>
         /// Reads the values again from the XML slave file.
         /// </summary>
-        public void E()
+        public void Reload()
         {
             Source.Reload();
         }
@@ -79,7 +74,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         /// <summary>
         /// Takes over stored settings; without deferReload the values are read again at once.
         /// </summary>
-        public void A(Dictionary<string, string> values, bool deferReload)
+        public void ApplySettings(Dictionary<string, string> values, bool deferReload)
         {
             foreach (KeyValuePair<string, string> value in values)
             {
@@ -95,12 +90,12 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         /// <summary>
         /// The settings in their stored form.
         /// </summary>
-        public static List<EcConfiguration.KeyValue<string, string>> a(Dictionary<string, string> values)
+        public static List<EcConfiguration.KeyValue<string, string>> ToStoredSettings(Dictionary<string, string> values)
         {
             return values.Select(value => new EcConfiguration.KeyValue<string, string> { Key = value.Key, Value = value.Value }).ToList();
         }
 
-        public static Dictionary<string, string> A(List<EcConfiguration.KeyValue<string, string>> values)
+        public static Dictionary<string, string> FromStoredSettings(List<EcConfiguration.KeyValue<string, string>> values)
         {
             Dictionary<string, string> result = new Dictionary<string, string>();
             if (values != null)

@@ -1598,12 +1598,12 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                     }
                     EcTreeDevice childSlave = oldNewMap[device.GetEniManager().FindSlaveForEniSlave(inputSlave)];
 
-                    Device.Tree.Add(childSlave, connectedDevice, EcTree.A(inputSlavePort));
+                    Device.Tree.Add(childSlave, connectedDevice, EcTree.PortNameToPort(inputSlavePort));
                 }
                 else
                 {
                     EcSlave refDevice = Device.GetEniManager().FindSlaveForEniSlave(refSlave);
-                    Device.Tree.Add(refDevice, oldNewMap[oldSlave], EcTree.A(newSlavePort));
+                    Device.Tree.Add(refDevice, oldNewMap[oldSlave], EcTree.PortNameToPort(newSlavePort));
                 }
             }
 

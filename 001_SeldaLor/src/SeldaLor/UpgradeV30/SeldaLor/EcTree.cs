@@ -190,11 +190,6 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             return (EcSlave.SlavePort.PortName)(int)port;
         }
 
-        public static uint A(EcEniEngine.EcEniSlave.SlavePort.PortName portName)
-        {
-            return PortNameToPort(portName);
-        }
-
         public static EcEniEngine.EcEniSlave.SlavePort.PortName A(uint port)
         {
             return (EcEniEngine.EcEniSlave.SlavePort.PortName)(int)port;

@@ -863,9 +863,9 @@ namespace Topology
                                 // true is it called again with false; the second call depends on
                                 // the first succeeding, so the order of the two calls must be
                                 // kept.
-                                if (mapEcEmiSlaveToEniSlave[parentSlave].AppendSlave(mapEcEmiSlaveToEniSlave[slave], EcTree.A(treeEntry.TypeDataAsUint), true))
+                                if (mapEcEmiSlaveToEniSlave[parentSlave].AppendSlave(mapEcEmiSlaveToEniSlave[slave], EcTree.EniPortNameFromPort(treeEntry.TypeDataAsUint), true))
                                 {
-                                    mapEcEmiSlaveToEniSlave[parentSlave].AppendSlave(mapEcEmiSlaveToEniSlave[slave], EcTree.A(treeEntry.TypeDataAsUint), false);
+                                    mapEcEmiSlaveToEniSlave[parentSlave].AppendSlave(mapEcEmiSlaveToEniSlave[slave], EcTree.EniPortNameFromPort(treeEntry.TypeDataAsUint), false);
                                 }
                             }
                         }

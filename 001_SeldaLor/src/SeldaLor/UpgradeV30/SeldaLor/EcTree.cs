@@ -190,7 +190,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             return (EcSlave.SlavePort.PortName)(int)port;
         }
 
-        public static EcEniEngine.EcEniSlave.SlavePort.PortName A(uint port)
+        public static EcEniEngine.EcEniSlave.SlavePort.PortName EniPortNameFromPort(uint port)
         {
             return (EcEniEngine.EcEniSlave.SlavePort.PortName)(int)port;
         }

@@ -481,7 +481,7 @@ namespace App.SlaveConfiguration
         /// Returns the parent node given to the constructor. This is null for the default mapping
         /// entry.
         /// </summary>
-        public TopologyNode Offset()
+        public TopologyNode GetParent()
         {
             return this.parent;
         }

@@ -114,10 +114,10 @@ namespace Topology
                 ushort msuId = 10;
                 foreach (ConfigHandle.EniGroup group in handle.H())
                 {
-                    // The first entry in the list is what group.a() returns, followed by the
-                    // group.B() members. Members that have no created slave are dropped.
-                    List<EcEniEngine.EcEniSlave> eniMembers = new List<EcEniEngine.EcEniSlave> { group.a() };
-                    eniMembers.AddRange(group.B());
+                    // The first entry in the list is the group's head, followed by the
+                    // group's members. Members that have no created slave are dropped.
+                    List<EcEniEngine.EcEniSlave> eniMembers = new List<EcEniEngine.EcEniSlave> { group.Head };
+                    eniMembers.AddRange(group.Members);
                     List<EcSlave> members = new List<EcSlave>();
                     foreach (EcEniEngine.EcEniSlave member in eniMembers)
                     {
@@ -133,12 +133,12 @@ namespace Topology
                         {
                             cfgGroup.MsuId = msuId++;
 
-                            cfgGroup.PinGroup = group.C();
-                            // When group.c() is false both offsets take D(). Otherwise each uses
-                            // its own value, and a missing value becomes 0.
-                            cfgGroup.PdiInOffset = (!group.c() ? group.D() : group.d() ?? 0);
-                            cfgGroup.PdiOutOffset = (!group.c() ? group.D() : group.E() ?? 0);
-                            cfgGroup.HcIdentificationValue = group.e();
+                            cfgGroup.PinGroup = group.PinGroup;
+                            // When group.HasPdiOffsets is false both offsets take PdiOffset.
+                            // Otherwise each uses its own value, and a missing value becomes 0.
+                            cfgGroup.PdiInOffset = (!group.HasPdiOffsets ? group.PdiOffset : group.PdiInOffset ?? 0);
+                            cfgGroup.PdiOutOffset = (!group.HasPdiOffsets ? group.PdiOffset : group.PdiOutOffset ?? 0);
+                            cfgGroup.HcIdentificationValue = group.HcIdent;
                             device.GroupsData.Update(cfgGroup, true);
                         }
                     }

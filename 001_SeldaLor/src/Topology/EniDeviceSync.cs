@@ -914,21 +914,21 @@ namespace Topology
                     {
                         // create slave group that refers to eni master
                         ConfigHandle.EniGroup saveGroup = new ConfigHandle.EniGroup();
-                        saveGroup.A(mapEcEmiSlaveToEniSlave[groupMember]);
-                        saveGroup.A((uint)group.Members.Count);
+                        saveGroup.Head = mapEcEmiSlaveToEniSlave[groupMember];
+                        saveGroup.MemberCount = (uint)group.Members.Count;
 
                         // save group
-                        saveGroup.A(group.PinGroup);
-                        // The flag passed here is true only when the PDI input and output offsets
+                        saveGroup.PinGroup = group.PinGroup;
+                        // The flag set here is true only when the PDI input and output offsets
                         // differ.
-                        saveGroup.a(group.PdiInOffset != group.PdiOutOffset);
-                        saveGroup.a(group.PdiInOffset);
-                        saveGroup.A((uint?)group.PdiInOffset);
-                        saveGroup.a((uint?)group.PdiOutOffset);
-                        saveGroup.A(group.HcIdentificationValue);
-                        saveGroup.A(group.Name);
-                        saveGroup.A(group.MsuId);
-                        saveGroup.a(group.TaskId);
+                        saveGroup.HasPdiOffsets = group.PdiInOffset != group.PdiOutOffset;
+                        saveGroup.PdiOffset = group.PdiInOffset;
+                        saveGroup.PdiInOffset = group.PdiInOffset;
+                        saveGroup.PdiOutOffset = group.PdiOutOffset;
+                        saveGroup.HcIdent = group.HcIdentificationValue;
+                        saveGroup.Name = group.Name;
+                        saveGroup.MsuId = group.MsuId;
+                        saveGroup.TaskId = group.TaskId;
                         eni.A(saveGroup, false);
                     }
                 }

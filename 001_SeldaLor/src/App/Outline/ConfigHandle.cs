@@ -54,32 +54,6 @@ namespace App.Outline
 
             public ushort TaskId { get; set; }
 
-            public void A(EcEniSlave head) { Head = head; }
-
-            public void A(uint memberCount) { MemberCount = memberCount; }
-
-            public void A(bool pinGroup) { PinGroup = pinGroup; }
-
-            public void a(bool hasPdiOffsets) { HasPdiOffsets = hasPdiOffsets; }
-
-            public void a(uint pdiOffset) { PdiOffset = pdiOffset; }
-
-            public void A(uint? pdiInOffset) { PdiInOffset = pdiInOffset; }
-
-            public void a(uint? pdiOutOffset) { PdiOutOffset = pdiOutOffset; }
-
-            public void A(string name) { Name = name; }
-
-            public void A(ushort? hcIdent) { HcIdent = hcIdent; }
-
-            public void A(ushort msuId) { MsuId = msuId; }
-
-            public void a(ushort taskId) { TaskId = taskId; }
-
-            public EcEniSlave a() { return Head; }
-
-            public List<EcEniSlave> B() { return Members; }
-
             public string GetName() { return Name; }
 
             public void SetName(string name) { Name = name; }
@@ -89,18 +63,6 @@ namespace App.Outline
             public void SetId(uint id) { Id = id; }
 
             public ushort GetMsuId() { return MsuId; }
-
-            public bool C() { return PinGroup; }
-
-            public bool c() { return HasPdiOffsets; }
-
-            public uint D() { return PdiOffset; }
-
-            public uint? d() { return PdiInOffset; }
-
-            public uint? E() { return PdiOutOffset; }
-
-            public ushort? e() { return HcIdent; }
 
             public bool IsHandOver() { return PinGroup; }
 

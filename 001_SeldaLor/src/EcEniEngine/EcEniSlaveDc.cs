@@ -84,7 +84,7 @@ namespace EcEniEngine
                     }
                 }
 
-                return calculator.b();
+                return calculator.CycleTimeNs;
             }
         }
 

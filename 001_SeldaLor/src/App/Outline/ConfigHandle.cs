@@ -98,8 +98,6 @@ namespace App.Outline
             {
             }
 
-            public uint A() { return CycleTimeUs; }
-
             public uint GetCycleTimeUs() { return CycleTimeUs; }
 
             public uint? GetCycleFrequency() { return CycleFrequency; }
@@ -111,8 +109,6 @@ namespace App.Outline
             public void SetCycle(uint? cycleTime, uint? cycleFrequency) { Update(cycleTime, cycleFrequency); }
 
             public uint GetCycleTime() { return CycleTimeUs; }
-
-            public uint b() { return CycleTimeNs; }
 
             /// <summary>
             /// Equal keys mean equal cycles.

@@ -35,7 +35,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             get
             {
                 App.Outline.ConfigHandle.CycleTimeCalculator calculator = new App.Outline.ConfigHandle.CycleTimeCalculator(Settings.CycleTimeUs, Settings.CycleFrequency);
-                return calculator.A();
+                return calculator.GetCycleTimeUs();
             }
         }
 

@@ -149,34 +149,34 @@ namespace Topology
                 }
                 bool hasHcHead = false;
                 EcTree tree = device.Tree;
-                foreach (ConfigHandle.aqa.aqc link in ConfigHandle.aqa.A(handle).a())
+                foreach (ConfigHandle.TopologyLinkList.TopologyLink link in ConfigHandle.TopologyLinkList.Create(handle).GetLinks())
                 {
                     EcTreeDevice parentDevice = null;
                     // Link kind B hangs the child off the master device, and kind a hangs it off
                     // another slave looked up by address. A link whose parent cannot be found is
                     // skipped.
-                    if (link.b() == ConfigHandle.aqa.aqb.B)
+                    if (link.GetKind() == ConfigHandle.TopologyLinkList.LinkKind.B)
                     {
                         parentDevice = device;
                     }
-                    else if (link.b() == ConfigHandle.aqa.aqb.a)
+                    else if (link.GetKind() == ConfigHandle.TopologyLinkList.LinkKind.a)
                     {
                         // Lookups here use file addresses, since the slaves still carry their
                         // temporary addresses until the settings step.
-                        EcEniEngine.EcEniSlave parentEni = handle.j().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == link.a());
+                        EcEniEngine.EcEniSlave parentEni = handle.j().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == link.GetParentAddress());
                         if (parentEni == null)
                         {
                             continue;
                         }
                         parentDevice = slaveMap[parentEni];
                     }
-                    EcEniEngine.EcEniSlave childEni = handle.j().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == link.A());
+                    EcEniEngine.EcEniSlave childEni = handle.j().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == link.GetAddress());
                     if (childEni != null)
                     {
                         EcSlave childSlave = slaveMap[childEni];
                         // Kind b adds a hot-connect entry with a fresh group id, uint.MaxValue and
                         // an undefined port, in place of a port wire.
-                        if (link.b() == ConfigHandle.aqa.aqb.b)
+                        if (link.GetKind() == ConfigHandle.TopologyLinkList.LinkKind.b)
                         {
                             EcSlave.SlavePort.PortName portName = EcSlave.SlavePort.PortName.EPortUndef;
                             uint[] typeData = new[]
@@ -194,13 +194,13 @@ namespace Topology
                         }
                         else
                         {
-                            if (link.b() == ConfigHandle.aqa.aqb.B)
+                            if (link.GetKind() == ConfigHandle.TopologyLinkList.LinkKind.B)
                             {
                                 // Only the last master-attached link decides whether a hot-connect
                                 // head exists.
                                 hasHcHead = childEni.IsHeadOfHcGroup();
                             }
-                            uint port = EcTree.PortNameToPort(link.B());
+                            uint port = EcTree.PortNameToPort(link.GetParentPort());
                             // Ports that do not map to a port number give uint.MaxValue and are
                             // not wired.
                             if (port != uint.MaxValue)

@@ -571,7 +571,7 @@ namespace Topology
             this.GetEni().d(false);
 
             // get settings source
-            ConfigHandle.aqa settingsSource = ConfigHandle.aqa.A(this.GetEni());
+            ConfigHandle.TopologyLinkList settingsSource = ConfigHandle.TopologyLinkList.Create(this.GetEni());
 
             return this.BuildTree(settingsSource);
         }
@@ -581,7 +581,7 @@ namespace Topology
         /// </summary>
         /// <param name="settingsSource">Settings source</param>
         /// <returns>True if succeed. Otherwise false</returns>
-        public bool BuildTree(ConfigHandle.aqa settingsSource)
+        public bool BuildTree(ConfigHandle.TopologyLinkList settingsSource)
         {
 
             // check inputs
@@ -594,21 +594,21 @@ namespace Topology
             SeldaLor.UpgradeV30.SeldaLor.EcTree vec = new SeldaLor.UpgradeV30.SeldaLor.EcTree();
 
             // iterate through all script entries
-            foreach (ConfigHandle.aqa.aqc scriptEntry in settingsSource.a())
+            foreach (ConfigHandle.TopologyLinkList.TopologyLink scriptEntry in settingsSource.GetLinks())
             {
                 // store result of GetParrentObject
                 EcTreeDevice ecSrc = null;
 
                 // search the src
-                if (scriptEntry.b() == ConfigHandle.aqa.aqb.B)
+                if (scriptEntry.GetKind() == ConfigHandle.TopologyLinkList.LinkKind.B)
                 {
                     // root slave
                     ecSrc = this.device;
                 }
-                else if (scriptEntry.b() == ConfigHandle.aqa.aqb.a)
+                else if (scriptEntry.GetKind() == ConfigHandle.TopologyLinkList.LinkKind.a)
                 {
                     // search for master
-                    SeldaLor.UpgradeV30.SeldaLor.EcSlave ec = (from s in this.device.Slaves where s.Address == scriptEntry.a() select s).FirstOrDefault();
+                    SeldaLor.UpgradeV30.SeldaLor.EcSlave ec = (from s in this.device.Slaves where s.Address == scriptEntry.GetParentAddress() select s).FirstOrDefault();
                     if (ec == null)
                     {
                         continue;
@@ -617,14 +617,14 @@ namespace Topology
                 }
 
                 // search for appropriate slave object
-                SeldaLor.UpgradeV30.SeldaLor.EcSlave slave = (from s in this.device.Slaves where s.Address == scriptEntry.A() select s).FirstOrDefault();
+                SeldaLor.UpgradeV30.SeldaLor.EcSlave slave = (from s in this.device.Slaves where s.Address == scriptEntry.GetAddress() select s).FirstOrDefault();
 
                 // check result
                 if (slave != null)
                 {
                     // distinguish special cases
                     // master
-                    if (scriptEntry.b() == ConfigHandle.aqa.aqb.b)
+                    if (scriptEntry.GetKind() == ConfigHandle.TopologyLinkList.LinkKind.b)
                     {
                         // attach root slave
                         SeldaLor.UpgradeV30.SeldaLor.EcSlave.SlavePort.PortName portName = SeldaLor.UpgradeV30.SeldaLor.EcSlave.SlavePort.PortName.EPortUndef;
@@ -640,7 +640,7 @@ namespace Topology
                     }
 
                     // slave (normal case)
-                    uint port = SeldaLor.UpgradeV30.SeldaLor.EcTree.PortNameToPort(scriptEntry.B());
+                    uint port = SeldaLor.UpgradeV30.SeldaLor.EcTree.PortNameToPort(scriptEntry.GetParentPort());
                     // Entries whose port name maps to uint.MaxValue are skipped instead of being
                     // linked.
                     if (port == uint.MaxValue)

@@ -125,13 +125,13 @@ namespace App.Outline
         /// The topology of the network as a list of links: each slave with the slave (or the master)
         /// and port it hangs at.
         /// </summary>
-        public class aqa
+        public class TopologyLinkList
         {
             /// <summary>
             /// Kind of link: B at the master, a at a slave, b the head of a detached hot connect
             /// group.
             /// </summary>
-            public enum aqb
+            public enum LinkKind
             {
                 B,
                 a,
@@ -141,14 +141,14 @@ namespace App.Outline
             /// <summary>
             /// One link: the slave's address, its parent's address and port, and the kind of link.
             /// </summary>
-            public class aqc
+            public class TopologyLink
             {
                 private uint address;
                 private uint parentAddress;
                 private EcEniSlave.SlavePort.PortName parentPort;
-                private aqb kind;
+                private LinkKind kind;
 
-                public aqc(uint address, uint parentAddress, EcEniSlave.SlavePort.PortName parentPort, aqb kind)
+                public TopologyLink(uint address, uint parentAddress, EcEniSlave.SlavePort.PortName parentPort, LinkKind kind)
                 {
                     this.address = address;
                     this.parentAddress = parentAddress;
@@ -156,40 +156,40 @@ namespace App.Outline
                     this.kind = kind;
                 }
 
-                public uint A() { return address; }
+                public uint GetAddress() { return address; }
 
-                public uint a() { return parentAddress; }
+                public uint GetParentAddress() { return parentAddress; }
 
-                public EcEniSlave.SlavePort.PortName B() { return parentPort; }
+                public EcEniSlave.SlavePort.PortName GetParentPort() { return parentPort; }
 
-                public aqb b() { return kind; }
+                public LinkKind GetKind() { return kind; }
             }
 
-            private readonly List<aqc> links = new List<aqc>();
+            private readonly List<TopologyLink> links = new List<TopologyLink>();
 
-            public List<aqc> a() { return links; }
+            public List<TopologyLink> GetLinks() { return links; }
 
             /// <summary>
             /// The links of the slaves of handle in bus order.
             /// </summary>
-            public static aqa A(ConfigHandle handle)
+            public static TopologyLinkList Create(ConfigHandle handle)
             {
-                aqa result = new aqa();
+                TopologyLinkList result = new TopologyLinkList();
                 foreach (EcEniSlave slave in handle.Slaves)
                 {
                     EcEniSlave parent = slave.Parent;
                     if (slave.IsHeadOfFloatingHcGroup())
                     {
-                        result.links.Add(new aqc(slave.Address, 0, EcEniSlave.SlavePort.PortName.EPortUndef, aqb.b));
+                        result.links.Add(new TopologyLink(slave.Address, 0, EcEniSlave.SlavePort.PortName.EPortUndef, LinkKind.b));
                     }
                     else if (parent == null || parent.IsRootSlave)
                     {
-                        result.links.Add(new aqc(slave.Address, 0, EcEniSlave.SlavePort.PortName.EPortUndef, aqb.B));
+                        result.links.Add(new TopologyLink(slave.Address, 0, EcEniSlave.SlavePort.PortName.EPortUndef, LinkKind.B));
                     }
                     else
                     {
                         EcEniSlave.SlavePort port = parent.Ports.FirstOrDefault(p => p.ConnectedSlave == slave);
-                        result.links.Add(new aqc(slave.Address, parent.Address, port != null ? port.Name : EcEniSlave.SlavePort.PortName.EPortUndef, aqb.a));
+                        result.links.Add(new TopologyLink(slave.Address, parent.Address, port != null ? port.Name : EcEniSlave.SlavePort.PortName.EPortUndef, LinkKind.a));
                     }
                 }
 

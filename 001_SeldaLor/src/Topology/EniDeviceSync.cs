@@ -120,7 +120,7 @@ namespace Topology
                 if (!this.device.Emi.FeaturesGrp[00].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
                     ConfigHandle.apx settings = eniMaster.g();
-                    settings.A(settings.i() | ConfigHandle.apq.a);
+                    settings.A(settings.i() | ConfigHandle.DisabledProtocols.a);
                 }
             }
 
@@ -129,7 +129,7 @@ namespace Topology
                 if (!this.device.Emi.FeaturesGrp[01].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
                     ConfigHandle.apx settings = eniMaster.g();
-                    settings.A(settings.i() | ConfigHandle.apq.B);
+                    settings.A(settings.i() | ConfigHandle.DisabledProtocols.B);
                 }
             }
 
@@ -138,7 +138,7 @@ namespace Topology
                 if (!this.device.Emi.FeaturesGrp[02].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
                     ConfigHandle.apx settings = eniMaster.g();
-                    settings.A(settings.i() | ConfigHandle.apq.b);
+                    settings.A(settings.i() | ConfigHandle.DisabledProtocols.b);
                 }
             }
 
@@ -147,7 +147,7 @@ namespace Topology
                 if (!this.device.Emi.FeaturesGrp[03].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
                     ConfigHandle.apx settings = eniMaster.g();
-                    settings.A(settings.i() | ConfigHandle.apq.C);
+                    settings.A(settings.i() | ConfigHandle.DisabledProtocols.C);
                 }
             }
 
@@ -156,7 +156,7 @@ namespace Topology
                 if (!this.device.Emi.FeaturesGrp[04].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
                     ConfigHandle.apx settings = eniMaster.g();
-                    settings.A(settings.i() | ConfigHandle.apq.c);
+                    settings.A(settings.i() | ConfigHandle.DisabledProtocols.c);
                 }
             }
 
@@ -878,7 +878,7 @@ namespace Topology
                 bool updateFlag = eni.A().HideErrors;
 
                 // store current update count to restore later on
-                ConfigHandle.app updated = eni.l();
+                ConfigHandle.UpdateMode updated = eni.l();
 
                 // disable forced modification updates 
                 // prevents extremly slow behavior

@@ -200,7 +200,7 @@ namespace App.Outline
         /// <summary>
         /// DC mode of the master; same numbering as the device settings' DC mode.
         /// </summary>
-        public enum apm
+        public enum MasterDcMode
         {
             A = 0,
             a,
@@ -211,7 +211,7 @@ namespace App.Outline
         /// Protocols switched off for the whole network.
         /// </summary>
         [Flags]
-        public enum apq : uint
+        public enum DisabledProtocols : uint
         {
             None = 0,
             a = 0x01,
@@ -224,7 +224,7 @@ namespace App.Outline
         /// <summary>
         /// How the document updates its dependencies: A at once, a deferred.
         /// </summary>
-        public enum app
+        public enum UpdateMode
         {
             A = 0,
             a
@@ -293,7 +293,7 @@ namespace App.Outline
             private uint? cycleFrequency;
             private uint initCmdRetries;
             private string localEniFile;
-            private apm dcMode;
+            private MasterDcMode dcMode;
             private bool continuousRunTimeMeasuring;
             private bool syncWindowMonitoring;
             private bool systemTime64Bit;
@@ -304,7 +304,7 @@ namespace App.Outline
             private bool byteAlignProcessImage;
             private bool wordAlignFrames;
             private bool etherTypeUdp;
-            private apq disabledProtocols;
+            private DisabledProtocols disabledProtocols;
             private MasterOptions masterOptions;
             private DeviceOptions deviceOptions;
             private readonly List<apy> parameters = new List<apy>();
@@ -326,9 +326,9 @@ namespace App.Outline
 
             public void A(string value) { localEniFile = value; }
 
-            public apm c() { return dcMode; }
+            public MasterDcMode c() { return dcMode; }
 
-            public void A(apm value) { dcMode = value; }
+            public void A(MasterDcMode value) { dcMode = value; }
 
             public bool D() { return continuousRunTimeMeasuring; }
 
@@ -378,9 +378,9 @@ namespace App.Outline
 
             public bool g() { return etherTypeUdp; }
 
-            public apq i() { return disabledProtocols; }
+            public DisabledProtocols i() { return disabledProtocols; }
 
-            public void A(apq value) { disabledProtocols = value; }
+            public void A(DisabledProtocols value) { disabledProtocols = value; }
 
             public void A(MasterOptions value) { masterOptions = value; }
 
@@ -454,7 +454,7 @@ namespace App.Outline
 
             public EcEniSlave GetReferenceClock() { return ReferenceClock; }
 
-            public apm GetDcMode() { return c(); }
+            public MasterDcMode GetDcMode() { return c(); }
 
             public bool GetContinuousRunTimeMeasuring() { return D(); }
 
@@ -580,7 +580,7 @@ namespace App.Outline
         private bool locked;
         private bool hideErrors;
         private bool exportMode;
-        private app updateMode;
+        private UpdateMode updateMode;
         private readonly CopyLinkList copyLinks = new CopyLinkList();
         private readonly TraceList traceVariables = new TraceList();
 
@@ -964,9 +964,9 @@ namespace App.Outline
 
         internal SlaveConfigSync GetSlaveConfigSync() { return h(); }
 
-        public app l() { return updateMode; }
+        public UpdateMode l() { return updateMode; }
 
-        public void A(app value) { updateMode = value; }
+        public void A(UpdateMode value) { updateMode = value; }
 
         #endregion
 

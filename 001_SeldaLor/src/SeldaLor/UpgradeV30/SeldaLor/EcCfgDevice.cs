@@ -405,7 +405,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             masterSettings.A(converterSettings.LocalEniFile);
 
             // This cast depends on SettingsDcMode and the native enum sharing numeric values.
-            masterSettings.A((App.Outline.ConfigHandle.apm)converterSettings.DcMode);
+            masterSettings.A((App.Outline.ConfigHandle.MasterDcMode)converterSettings.DcMode);
             masterSettings.A(converterSettings.ContinuousRunTimeMeasuring);
             masterSettings.a(converterSettings.SyncWindowMonitoring);
 

@@ -965,10 +965,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             // The cache document is then reset and the attached ENI slaves are loaded back into it
             // in this order.
-            this.GetSlaveCache().GetConfigHandle().A(ConfigHandle.app.a);
+            this.GetSlaveCache().GetConfigHandle().A(ConfigHandle.UpdateMode.a);
             this.GetSlaveCache().GetConfigHandle().n();
             this.GetSlaveCache().GetConfigHandle().d(false);
-            this.GetSlaveCache().GetConfigHandle().A(ConfigHandle.app.A);
+            this.GetSlaveCache().GetConfigHandle().A(ConfigHandle.UpdateMode.A);
             this.GetSlaveCache().GetConfigHandle().A((IEnumerable<EcEniSlave>)this.GetSlaveCache().GetConfigHandle().j(), false);
             this.GetSlaveCache().GetConfigHandle().d(false);
         }

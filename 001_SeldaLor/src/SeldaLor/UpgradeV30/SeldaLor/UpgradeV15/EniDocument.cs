@@ -593,7 +593,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             eniSettings.A(settings.CycleTimeUs);
             eniSettings.a(settings.InitCmdsRetries);
             eniSettings.A(settings.LocalEniFile);
-            eniSettings.A((ConfigHandle.apm)settings.DcMode);
+            eniSettings.A((ConfigHandle.MasterDcMode)settings.DcMode);
             eniSettings.A(settings.ContinuousRunTimeMeasuring);
             eniSettings.a(settings.SyncWindowMonitoring);
             eniSettings.B(settings.SystemTime64Bit);

@@ -314,9 +314,9 @@ namespace Topology
                 // The DC-related value on the document is copied only when it differs, and the
                 // document is written without triggering an update before the DC settings are
                 // built.
-                if (eniSlave.GetEniDocument().g().A() != slave.GetEniSlave().GetEniDocument().g().A())
+                if (eniSlave.GetEniDocument().g().GetCycleTimeUs() != slave.GetEniSlave().GetEniDocument().g().GetCycleTimeUs())
                 {
-                    slave.GetEniSlave().GetEniDocument().g().A(eniSlave.GetEniDocument().g().A());
+                    slave.GetEniSlave().GetEniDocument().g().SetCycleTime(eniSlave.GetEniDocument().g().GetCycleTimeUs());
                     slave.GetEniSlave().GetEniDocument().A(slave.GetEniSlave().GetEniDocument().g(), false);
                     slave.GetEniSlave().GetEniDocument().d(false);
                 }

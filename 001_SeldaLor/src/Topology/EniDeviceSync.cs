@@ -83,35 +83,35 @@ namespace Topology
             // avoid overwriting unused properties (e.g. not supported)
             if (!string.IsNullOrEmpty(this.device.Emi.MasterGrp[00].Value))
             {
-                eniMaster.g().C(this.device.Emi.MasterGrp[00].GetAsBoolean(EcEmiProperty.EObject.EValue));
+                eniMaster.g().SetRedundancy(this.device.Emi.MasterGrp[00].GetAsBoolean(EcEmiProperty.EObject.EValue));
             }
 
             if (!string.IsNullOrEmpty(this.device.Emi.MasterGrp[01].Value))
             {
-                eniMaster.g().A((ConfigHandle.MasterOptions)this.device.Emi.MasterGrp[01].GetAsUint32(EcEmiProperty.EObject.EValue));
+                eniMaster.g().SetMasterOptions((ConfigHandle.MasterOptions)this.device.Emi.MasterGrp[01].GetAsUint32(EcEmiProperty.EObject.EValue));
             }
 
             if (!string.IsNullOrEmpty(this.device.Emi.MasterGrp[02].Value))
             {
-                eniMaster.g().A((ConfigHandle.DeviceOptions)this.device.Emi.MasterGrp[02].GetAsUint32(EcEmiProperty.EObject.EValue));
+                eniMaster.g().SetDeviceOptions((ConfigHandle.DeviceOptions)this.device.Emi.MasterGrp[02].GetAsUint32(EcEmiProperty.EObject.EValue));
             }
 
             if (!string.IsNullOrEmpty(this.device.Emi.MasterGrp[03].Value))
             {
-                eniMaster.g().c(this.device.Emi.MasterGrp[03].GetAsBoolean(EcEmiProperty.EObject.EValue));
+                eniMaster.g().SetByteAlignProcessImage(this.device.Emi.MasterGrp[03].GetAsBoolean(EcEmiProperty.EObject.EValue));
             }
 
             if (!string.IsNullOrEmpty(this.device.Emi.MasterGrp[04].Value))
             {
-                eniMaster.g().D(this.device.Emi.MasterGrp[04].GetAsBoolean(EcEmiProperty.EObject.EValue));
+                eniMaster.g().SetWordAlignFrames(this.device.Emi.MasterGrp[04].GetAsBoolean(EcEmiProperty.EObject.EValue));
             }
 
             if (!string.IsNullOrEmpty(this.device.Emi.MasterGrp[05].Value))
             {
-                eniMaster.g().d(this.device.Emi.MasterGrp[05].GetAsBoolean(EcEmiProperty.EObject.EValue));
+                eniMaster.g().SetEtherTypeUdp(this.device.Emi.MasterGrp[05].GetAsBoolean(EcEmiProperty.EObject.EValue));
             }
 
-            eniMaster.g().b(this.device.Emi.DcGrp.Visible);
+            eniMaster.g().SetDcSupported(this.device.Emi.DcGrp.Visible);
 
             // A feature that is set and turned off adds its flag to the master settings; a feature
             // turned on or not set leaves the flags as they are.
@@ -120,7 +120,7 @@ namespace Topology
                 if (!this.device.Emi.FeaturesGrp[00].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
                     ConfigHandle.apx settings = eniMaster.g();
-                    settings.A(settings.i() | ConfigHandle.DisabledProtocols.a);
+                    settings.SetDisabledProtocols(settings.GetDisabledProtocols() | ConfigHandle.DisabledProtocols.a);
                 }
             }
 
@@ -129,7 +129,7 @@ namespace Topology
                 if (!this.device.Emi.FeaturesGrp[01].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
                     ConfigHandle.apx settings = eniMaster.g();
-                    settings.A(settings.i() | ConfigHandle.DisabledProtocols.B);
+                    settings.SetDisabledProtocols(settings.GetDisabledProtocols() | ConfigHandle.DisabledProtocols.B);
                 }
             }
 
@@ -138,7 +138,7 @@ namespace Topology
                 if (!this.device.Emi.FeaturesGrp[02].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
                     ConfigHandle.apx settings = eniMaster.g();
-                    settings.A(settings.i() | ConfigHandle.DisabledProtocols.b);
+                    settings.SetDisabledProtocols(settings.GetDisabledProtocols() | ConfigHandle.DisabledProtocols.b);
                 }
             }
 
@@ -147,7 +147,7 @@ namespace Topology
                 if (!this.device.Emi.FeaturesGrp[03].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
                     ConfigHandle.apx settings = eniMaster.g();
-                    settings.A(settings.i() | ConfigHandle.DisabledProtocols.C);
+                    settings.SetDisabledProtocols(settings.GetDisabledProtocols() | ConfigHandle.DisabledProtocols.C);
                 }
             }
 
@@ -156,7 +156,7 @@ namespace Topology
                 if (!this.device.Emi.FeaturesGrp[04].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
                     ConfigHandle.apx settings = eniMaster.g();
-                    settings.A(settings.i() | ConfigHandle.DisabledProtocols.c);
+                    settings.SetDisabledProtocols(settings.GetDisabledProtocols() | ConfigHandle.DisabledProtocols.c);
                 }
             }
 

@@ -272,21 +272,21 @@ namespace App.Outline
                 private uint? cycleFrequency;
                 private string taskId;
 
-                public string A() { return comment; }
+                public string GetComment() { return comment; }
 
-                public void A(string value) { comment = value; }
+                public void SetComment(string value) { comment = value; }
 
-                public uint? a() { return cycleTime; }
+                public uint? GetCycleTime() { return cycleTime; }
 
-                public void A(uint? value) { cycleTime = value; }
+                public void SetCycleTime(uint? value) { cycleTime = value; }
 
-                public uint? B() { return cycleFrequency; }
+                public uint? GetCycleFrequency() { return cycleFrequency; }
 
-                public void a(uint? value) { cycleFrequency = value; }
+                public void SetCycleFrequency(uint? value) { cycleFrequency = value; }
 
-                public string b() { return taskId; }
+                public string GetTaskId() { return taskId; }
 
-                public void a(string value) { taskId = value; }
+                public void SetTaskId(string value) { taskId = value; }
             }
 
             private uint cycleTimeUs;
@@ -310,85 +310,81 @@ namespace App.Outline
             private readonly List<apy> parameters = new List<apy>();
             private readonly List<apz> cyclicTasks = new List<apz>();
 
-            public uint A() { return cycleTimeUs; }
+            public uint GetCycleTimeUs() { return cycleTimeUs; }
 
-            public void A(uint value) { cycleTimeUs = value; }
+            public uint? GetCycleFrequency() { return cycleFrequency; }
 
-            public uint? a() { return cycleFrequency; }
+            public uint GetInitCmdRetries() { return initCmdRetries; }
 
-            public void A(uint? value) { cycleFrequency = value; }
+            public void SetInitCmdRetries(uint value) { initCmdRetries = value; }
 
-            public uint B() { return initCmdRetries; }
+            public string GetLocalEniFile() { return localEniFile; }
 
-            public void a(uint value) { initCmdRetries = value; }
+            public void SetLocalEniFile(string value) { localEniFile = value; }
 
-            public string b() { return localEniFile; }
+            public MasterDcMode GetDcMode() { return dcMode; }
 
-            public void A(string value) { localEniFile = value; }
+            public void SetDcMode(MasterDcMode value) { dcMode = value; }
 
-            public MasterDcMode c() { return dcMode; }
+            public bool GetContinuousRunTimeMeasuring() { return continuousRunTimeMeasuring; }
 
-            public void A(MasterDcMode value) { dcMode = value; }
+            public void SetContinuousRunTimeMeasuring(bool value) { continuousRunTimeMeasuring = value; }
 
-            public bool D() { return continuousRunTimeMeasuring; }
+            public bool GetSyncWindowMonitoring() { return syncWindowMonitoring; }
 
-            public void A(bool value) { continuousRunTimeMeasuring = value; }
+            public void SetSyncWindowMonitoring(bool value) { syncWindowMonitoring = value; }
 
-            public bool d() { return syncWindowMonitoring; }
+            public bool GetSystemTime64Bit() { return systemTime64Bit; }
 
-            public void a(bool value) { syncWindowMonitoring = value; }
+            public void SetSystemTime64Bit(bool value) { systemTime64Bit = value; }
 
-            public bool E() { return systemTime64Bit; }
+            public uint GetExternalSyncSlaveAddress() { return externalSyncSlaveAddress; }
 
-            public void B(bool value) { systemTime64Bit = value; }
+            public void SetExternalSyncSlaveAddress(uint value) { externalSyncSlaveAddress = value; }
 
-            public uint F() { return externalSyncSlaveAddress; }
+            public byte[] GetSourceMacAddress() { return sourceMacAddress; }
 
-            public void B(uint value) { externalSyncSlaveAddress = value; }
-
-            public byte[] K() { return sourceMacAddress; }
-
-            public void A(byte[] value) { sourceMacAddress = value; }
+            public void SetSourceMacAddress(byte[] value) { sourceMacAddress = value; }
 
             public void SetCycleTime(uint value) { cycleTimeUs = value; }
 
             public void SetCycleFrequency(uint? value) { cycleFrequency = value; }
 
-            public List<apy> J() { return parameters; }
+            public List<apy> GetParameters() { return parameters; }
 
-            public List<apz> j() { return cyclicTasks; }
+            public List<apz> GetTasks() { return cyclicTasks; }
 
-            public bool? C() { return redundancy; }
+            public bool? GetRedundancy() { return redundancy; }
 
-            public void C(bool value) { redundancy = value; }
+            public void SetRedundancy(bool value) { redundancy = value; }
 
-            public void b(bool value) { dcSupported = value; }
+            public void SetDcSupported(bool value) { dcSupported = value; }
 
-            public bool e() { return dcSupported; }
+            public bool GetDcSupported() { return dcSupported; }
 
-            public void c(bool value) { byteAlignProcessImage = value; }
+            public void SetByteAlignProcessImage(bool value) { byteAlignProcessImage = value; }
 
-            public void D(bool value) { wordAlignFrames = value; }
+            public void SetWordAlignFrames(bool value) { wordAlignFrames = value; }
 
-            public void d(bool value) { etherTypeUdp = value; }
+            public void SetEtherTypeUdp(bool value) { etherTypeUdp = value; }
 
-            public bool f() { return byteAlignProcessImage; }
+            public bool GetByteAlignProcessImage() { return byteAlignProcessImage; }
 
-            public bool G() { return wordAlignFrames; }
+            public bool GetWordAlignFrames() { return wordAlignFrames; }
 
-            public bool g() { return etherTypeUdp; }
+            public bool GetEtherTypeUdp() { return etherTypeUdp; }
 
-            public DisabledProtocols i() { return disabledProtocols; }
+            public DisabledProtocols GetDisabledProtocols() { return disabledProtocols; }
 
-            public void A(DisabledProtocols value) { disabledProtocols = value; }
+            public void SetDisabledProtocols(DisabledProtocols value) { disabledProtocols = value; }
 
-            public void A(MasterOptions value) { masterOptions = value; }
+            public void SetMasterOptions(MasterOptions value) { masterOptions = value; }
 
-            public void A(DeviceOptions value) { deviceOptions = value; }
+            public void SetDeviceOptions(DeviceOptions value) { deviceOptions = value; }
 
-            public MasterOptions I() { return masterOptions; }
+            public MasterOptions GetMasterOptions() { return masterOptions; }
 
-            public DeviceOptions h() { return deviceOptions; }
+            public DeviceOptions GetDeviceOptions() { return deviceOptions; }
         }
 
         /// <summary>
@@ -416,18 +412,6 @@ namespace App.Outline
                 private uint outputPdoSize;
                 private uint ethernetSize;
 
-                public string GetComment() { return A(); }
-
-                public void SetComment(string value) { A(value); }
-
-                public uint? GetCycleTime() { return a(); }
-
-                public void SetCycleTime(uint? value) { A(value); }
-
-                public string GetTaskId() { return b(); }
-
-                public void SetTaskId(string value) { a(value); }
-
                 public uint GetInputPdoSize() { return inputPdoSize; }
 
                 public void SetInputPdoSize(uint value) { inputPdoSize = value; }
@@ -446,34 +430,16 @@ namespace App.Outline
             /// </summary>
             public EcEniSlave ReferenceClock { get; set; }
 
-            public uint GetCycleTimeUs() { return A(); }
-
-            public uint GetInitCmdRetries() { return B(); }
-
-            public string GetLocalEniFile() { return b(); }
-
             public EcEniSlave GetReferenceClock() { return ReferenceClock; }
-
-            public MasterDcMode GetDcMode() { return c(); }
-
-            public bool GetContinuousRunTimeMeasuring() { return D(); }
-
-            public bool GetSyncWindowMonitoring() { return d(); }
-
-            public bool GetSystemTime64Bit() { return E(); }
-
-            public uint GetExternalSyncSlaveAddress() { return F(); }
-
-            public byte[] GetSourceMacAddress() { return K(); }
 
             public List<EniMasterProp> GetMasterProperties()
             {
-                return J().Select(parameter => new EniMasterProp { Name = parameter.A, Value = parameter.a }).ToList();
+                return GetParameters().Select(parameter => new EniMasterProp { Name = parameter.A, Value = parameter.a }).ToList();
             }
 
             public List<EniCfgTask> GetCyclicTasks()
             {
-                return j().OfType<EniCfgTask>().ToList();
+                return GetTasks().OfType<EniCfgTask>().ToList();
             }
         }
 
@@ -1190,7 +1156,7 @@ namespace App.Outline
         /// </summary>
         public CycleTimeCalculator GetCycleTiming(EcEniSlave slave)
         {
-            return new CycleTimeCalculator(settings.A(), settings.a());
+            return new CycleTimeCalculator(settings.GetCycleTimeUs(), settings.GetCycleFrequency());
         }
 
         public apx GetCycleSettings() { return settings; }

@@ -397,37 +397,37 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 return;
             }
 
-            masterSettings.A(converterSettings.CycleTimeUs);
-            masterSettings.A(converterSettings.CycleFrequency);
+            masterSettings.SetCycleTime(converterSettings.CycleTimeUs);
+            masterSettings.SetCycleFrequency(converterSettings.CycleFrequency);
 
-            masterSettings.a(converterSettings.InitCmdsRetries);
+            masterSettings.SetInitCmdRetries(converterSettings.InitCmdsRetries);
 
-            masterSettings.A(converterSettings.LocalEniFile);
+            masterSettings.SetLocalEniFile(converterSettings.LocalEniFile);
 
             // This cast depends on SettingsDcMode and the native enum sharing numeric values.
-            masterSettings.A((App.Outline.ConfigHandle.MasterDcMode)converterSettings.DcMode);
-            masterSettings.A(converterSettings.ContinuousRunTimeMeasuring);
-            masterSettings.a(converterSettings.SyncWindowMonitoring);
+            masterSettings.SetDcMode((App.Outline.ConfigHandle.MasterDcMode)converterSettings.DcMode);
+            masterSettings.SetContinuousRunTimeMeasuring(converterSettings.ContinuousRunTimeMeasuring);
+            masterSettings.SetSyncWindowMonitoring(converterSettings.SyncWindowMonitoring);
 
-            masterSettings.B(converterSettings.SystemTime64Bit);
-            masterSettings.B(converterSettings.ExternalSyncSlaveAddress);
-            masterSettings.A(converterSettings.SourceMacAddress);
+            masterSettings.SetSystemTime64Bit(converterSettings.SystemTime64Bit);
+            masterSettings.SetExternalSyncSlaveAddress(converterSettings.ExternalSyncSlaveAddress);
+            masterSettings.SetSourceMacAddress(converterSettings.SourceMacAddress);
 
             // *PARAMETER
-            masterSettings.J().Clear();
+            masterSettings.GetParameters().Clear();
             foreach (MasterProperty param in converterSettings.MasterProperties)
             {
-                masterSettings.J().Add(new App.Outline.ConfigHandle.apx.apy
+                masterSettings.GetParameters().Add(new App.Outline.ConfigHandle.apx.apy
                 {
                     A = param.Name,
                     a = param.Value
                 });
             }
 
-            masterSettings.j().Clear();
+            masterSettings.GetTasks().Clear();
             foreach (CyclicTask job in converterSettings.CyclicTasks)
             {
-                masterSettings.j().Add(ToNativeCyclicTask(job));
+                masterSettings.GetTasks().Add(ToNativeCyclicTask(job));
             }
         }
 
@@ -447,26 +447,26 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 return;
             }
 
-            converterSettings.CycleTimeUs = masterSettings.A();
-            converterSettings.CycleFrequency = masterSettings.a();
+            converterSettings.CycleTimeUs = masterSettings.GetCycleTimeUs();
+            converterSettings.CycleFrequency = masterSettings.GetCycleFrequency();
 
-            converterSettings.InitCmdsRetries = masterSettings.B();
+            converterSettings.InitCmdsRetries = masterSettings.GetInitCmdRetries();
 
-            converterSettings.LocalEniFile = masterSettings.b();
+            converterSettings.LocalEniFile = masterSettings.GetLocalEniFile();
 
             // A native value outside 0 to 2 still casts without error and yields an unnamed
             // SettingsDcMode value.
-            converterSettings.DcMode = (SettingsDcMode)masterSettings.c();
-            converterSettings.ContinuousRunTimeMeasuring = masterSettings.D();
-            converterSettings.SyncWindowMonitoring = masterSettings.d();
+            converterSettings.DcMode = (SettingsDcMode)masterSettings.GetDcMode();
+            converterSettings.ContinuousRunTimeMeasuring = masterSettings.GetContinuousRunTimeMeasuring();
+            converterSettings.SyncWindowMonitoring = masterSettings.GetSyncWindowMonitoring();
 
-            converterSettings.SystemTime64Bit = masterSettings.E();
-            converterSettings.ExternalSyncSlaveAddress = masterSettings.F();
-            converterSettings.SourceMacAddress = masterSettings.K();
+            converterSettings.SystemTime64Bit = masterSettings.GetSystemTime64Bit();
+            converterSettings.ExternalSyncSlaveAddress = masterSettings.GetExternalSyncSlaveAddress();
+            converterSettings.SourceMacAddress = masterSettings.GetSourceMacAddress();
 
             // *PARAMETER
             converterSettings.MasterProperties.Clear();
-            foreach (App.Outline.ConfigHandle.apx.apy param in masterSettings.J())
+            foreach (App.Outline.ConfigHandle.apx.apy param in masterSettings.GetParameters())
             {
                 converterSettings.MasterProperties.Add(new MasterProperty
                 {
@@ -476,7 +476,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             }
 
             converterSettings.CyclicTasks.Clear();
-            foreach (App.Outline.ConfigHandle.apx.apz job in masterSettings.j())
+            foreach (App.Outline.ConfigHandle.apx.apz job in masterSettings.GetTasks())
             {
                 converterSettings.CyclicTasks.Add(ToCyclicTask(job));
             }
@@ -494,10 +494,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             return new CyclicTask
             {
-                Comment = masterSetting.A(),
-                CycleTime = masterSetting.a(),
-                CycleFrequency = masterSetting.B(),
-                TaskId = masterSetting.b()
+                Comment = masterSetting.GetComment(),
+                CycleTime = masterSetting.GetCycleTime(),
+                CycleFrequency = masterSetting.GetCycleFrequency(),
+                TaskId = masterSetting.GetTaskId()
             };
         }
 
@@ -514,10 +514,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             App.Outline.ConfigHandle.apx.apz masterSettings = new App.Outline.ConfigHandle.apx.apz();
 
-            masterSettings.A(cfg.Comment);
-            masterSettings.A(cfg.CycleTime);
-            masterSettings.a(cfg.CycleFrequency);
-            masterSettings.a(cfg.TaskId);
+            masterSettings.SetComment(cfg.Comment);
+            masterSettings.SetCycleTime(cfg.CycleTime);
+            masterSettings.SetCycleFrequency(cfg.CycleFrequency);
+            masterSettings.SetTaskId(cfg.TaskId);
 
             return masterSettings;
         }

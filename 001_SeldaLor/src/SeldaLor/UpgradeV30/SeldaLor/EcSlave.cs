@@ -678,8 +678,8 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // EtherCAT cycle time of master and slaves may be different.
             if (this.GetSlaveCache().GetConfigHandle().N() != Device.SettingsData.CycleTimeUs)
             {
-                this.GetSlaveCache().GetConfigHandle().g().A(Device.SettingsData.Settings.CycleTimeUs);
-                this.GetSlaveCache().GetConfigHandle().g().A(Device.SettingsData.Settings.CycleFrequency);
+                this.GetSlaveCache().GetConfigHandle().g().SetCycleTime(Device.SettingsData.Settings.CycleTimeUs);
+                this.GetSlaveCache().GetConfigHandle().g().SetCycleFrequency(Device.SettingsData.Settings.CycleFrequency);
                 this.GetSlaveCache().GetConfigHandle().A(this.GetSlaveCache().GetConfigHandle().g(), false);
                 this.GetSlaveCache().GetConfigHandle().d(false);
             }

@@ -590,20 +590,20 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         private void ApplySettings(EcDeviceCfgSettings.DeviceSettings settings)
         {
             ConfigHandle.EniSettings eniSettings = Network.GetSettings();
-            eniSettings.A(settings.CycleTimeUs);
-            eniSettings.a(settings.InitCmdsRetries);
-            eniSettings.A(settings.LocalEniFile);
-            eniSettings.A((ConfigHandle.MasterDcMode)settings.DcMode);
-            eniSettings.A(settings.ContinuousRunTimeMeasuring);
-            eniSettings.a(settings.SyncWindowMonitoring);
-            eniSettings.B(settings.SystemTime64Bit);
-            eniSettings.B(settings.ExternalSyncSlaveAddress);
-            eniSettings.A(settings.SourceMacAddress);
+            eniSettings.SetCycleTime(settings.CycleTimeUs);
+            eniSettings.SetInitCmdRetries(settings.InitCmdsRetries);
+            eniSettings.SetLocalEniFile(settings.LocalEniFile);
+            eniSettings.SetDcMode((ConfigHandle.MasterDcMode)settings.DcMode);
+            eniSettings.SetContinuousRunTimeMeasuring(settings.ContinuousRunTimeMeasuring);
+            eniSettings.SetSyncWindowMonitoring(settings.SyncWindowMonitoring);
+            eniSettings.SetSystemTime64Bit(settings.SystemTime64Bit);
+            eniSettings.SetExternalSyncSlaveAddress(settings.ExternalSyncSlaveAddress);
+            eniSettings.SetSourceMacAddress(settings.SourceMacAddress);
             eniSettings.ReferenceClock = settings.ReferenceClock == 0 ? null : FindSlaveByAddress(settings.ReferenceClock);
-            eniSettings.J().Clear();
-            eniSettings.J().AddRange(settings.MasterProperties.Select(property => new ConfigHandle.apx.apy { A = property.Name, a = property.Value }));
-            eniSettings.j().Clear();
-            eniSettings.j().AddRange(settings.CyclicTasks.Select(EcDeviceCfgSettings.ToEniTask));
+            eniSettings.GetParameters().Clear();
+            eniSettings.GetParameters().AddRange(settings.MasterProperties.Select(property => new ConfigHandle.apx.apy { A = property.Name, a = property.Value }));
+            eniSettings.GetTasks().Clear();
+            eniSettings.GetTasks().AddRange(settings.CyclicTasks.Select(EcDeviceCfgSettings.ToEniTask));
             Network.A(eniSettings, true);
         }
 

@@ -119,7 +119,7 @@ namespace Topology
             {
                 if (!this.device.Emi.FeaturesGrp[00].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
-                    ConfigHandle.apx settings = eniMaster.g();
+                    ConfigHandle.MasterSettings settings = eniMaster.g();
                     settings.SetDisabledProtocols(settings.GetDisabledProtocols() | ConfigHandle.DisabledProtocols.a);
                 }
             }
@@ -128,7 +128,7 @@ namespace Topology
             {
                 if (!this.device.Emi.FeaturesGrp[01].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
-                    ConfigHandle.apx settings = eniMaster.g();
+                    ConfigHandle.MasterSettings settings = eniMaster.g();
                     settings.SetDisabledProtocols(settings.GetDisabledProtocols() | ConfigHandle.DisabledProtocols.B);
                 }
             }
@@ -137,7 +137,7 @@ namespace Topology
             {
                 if (!this.device.Emi.FeaturesGrp[02].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
-                    ConfigHandle.apx settings = eniMaster.g();
+                    ConfigHandle.MasterSettings settings = eniMaster.g();
                     settings.SetDisabledProtocols(settings.GetDisabledProtocols() | ConfigHandle.DisabledProtocols.b);
                 }
             }
@@ -146,7 +146,7 @@ namespace Topology
             {
                 if (!this.device.Emi.FeaturesGrp[03].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
-                    ConfigHandle.apx settings = eniMaster.g();
+                    ConfigHandle.MasterSettings settings = eniMaster.g();
                     settings.SetDisabledProtocols(settings.GetDisabledProtocols() | ConfigHandle.DisabledProtocols.C);
                 }
             }
@@ -155,7 +155,7 @@ namespace Topology
             {
                 if (!this.device.Emi.FeaturesGrp[04].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
-                    ConfigHandle.apx settings = eniMaster.g();
+                    ConfigHandle.MasterSettings settings = eniMaster.g();
                     settings.SetDisabledProtocols(settings.GetDisabledProtocols() | ConfigHandle.DisabledProtocols.c);
                 }
             }

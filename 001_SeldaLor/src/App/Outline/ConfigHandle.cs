@@ -251,21 +251,21 @@ namespace App.Outline
         /// <summary>
         /// Settings of the master of the network.
         /// </summary>
-        public class apx
+        public class MasterSettings
         {
             /// <summary>
             /// A named master parameter.
             /// </summary>
-            public class apy
+            public class MasterParameter
             {
-                public string A;
-                public string a;
+                public string Name;
+                public string Value;
             }
 
             /// <summary>
             /// A cyclic task of the master.
             /// </summary>
-            public class apz
+            public class MasterCyclicTask
             {
                 private string comment;
                 private uint? cycleTime;
@@ -307,8 +307,8 @@ namespace App.Outline
             private DisabledProtocols disabledProtocols;
             private MasterOptions masterOptions;
             private DeviceOptions deviceOptions;
-            private readonly List<apy> parameters = new List<apy>();
-            private readonly List<apz> cyclicTasks = new List<apz>();
+            private readonly List<MasterParameter> parameters = new List<MasterParameter>();
+            private readonly List<MasterCyclicTask> cyclicTasks = new List<MasterCyclicTask>();
 
             public uint GetCycleTimeUs() { return cycleTimeUs; }
 
@@ -350,9 +350,9 @@ namespace App.Outline
 
             public void SetCycleFrequency(uint? value) { cycleFrequency = value; }
 
-            public List<apy> GetParameters() { return parameters; }
+            public List<MasterParameter> GetParameters() { return parameters; }
 
-            public List<apz> GetTasks() { return cyclicTasks; }
+            public List<MasterCyclicTask> GetTasks() { return cyclicTasks; }
 
             public bool? GetRedundancy() { return redundancy; }
 
@@ -391,7 +391,7 @@ namespace App.Outline
         /// The master settings with named access, as the device settings of older projects read
         /// and write them.
         /// </summary>
-        public class EniSettings : apx
+        public class EniSettings : MasterSettings
         {
             /// <summary>
             /// A named master parameter.
@@ -406,7 +406,7 @@ namespace App.Outline
             /// <summary>
             /// A cyclic task with the process data sizes it handles.
             /// </summary>
-            public class EniCfgTask : apz
+            public class EniCfgTask : MasterCyclicTask
             {
                 private uint inputPdoSize;
                 private uint outputPdoSize;
@@ -434,7 +434,7 @@ namespace App.Outline
 
             public List<EniMasterProp> GetMasterProperties()
             {
-                return GetParameters().Select(parameter => new EniMasterProp { Name = parameter.A, Value = parameter.a }).ToList();
+                return GetParameters().Select(parameter => new EniMasterProp { Name = parameter.Name, Value = parameter.Value }).ToList();
             }
 
             public List<EniCfgTask> GetCyclicTasks()
@@ -536,7 +536,7 @@ namespace App.Outline
         private readonly List<EniGroup> groups = new List<EniGroup>();
         private readonly Dictionary<EcEniSlave, uint> slaveIds = new Dictionary<EcEniSlave, uint>();
         private readonly DocumentOptions options = new DocumentOptions();
-        private apx settings = new EniSettings();
+        private MasterSettings settings = new EniSettings();
         private EcEniSlave rootSlave;
         private SlaveConfigSync slaveConfigSync;
         private string name;
@@ -901,14 +901,14 @@ namespace App.Outline
 
         #region Settings
 
-        public apx g() { return settings; }
+        public MasterSettings g() { return settings; }
 
         public EniSettings GetSettings() { return (EniSettings)settings; }
 
         /// <summary>
         /// Takes over the master settings.
         /// </summary>
-        public void A(apx value, bool skipUpdateDependencies)
+        public void A(MasterSettings value, bool skipUpdateDependencies)
         {
             settings = value;
             SetChanged();
@@ -1159,9 +1159,9 @@ namespace App.Outline
             return new CycleTimeCalculator(settings.GetCycleTimeUs(), settings.GetCycleFrequency());
         }
 
-        public apx GetCycleSettings() { return settings; }
+        public MasterSettings GetCycleSettings() { return settings; }
 
-        public void ApplyCycleSettings(apx value, bool skipUpdateDependencies) { A(value, skipUpdateDependencies); }
+        public void ApplyCycleSettings(MasterSettings value, bool skipUpdateDependencies) { A(value, skipUpdateDependencies); }
 
         #endregion
 

@@ -365,7 +365,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             // The native settings are fetched, filled, then passed back to the master. Filling
             // happens first so the master gets a complete set.
-            App.Outline.ConfigHandle.apx tmpSettings = master.g();
+            App.Outline.ConfigHandle.MasterSettings tmpSettings = master.g();
 
             WriteToNative(settings, tmpSettings);
 
@@ -385,7 +385,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         /// This copies scalar fields and replaces both native lists. Afterwards the native side
         /// mirrors the converter's lists, including their order and any duplicates.
         /// </summary>
-        internal static void WriteToNative(DeviceSettings converterSettings, App.Outline.ConfigHandle.apx masterSettings)
+        internal static void WriteToNative(DeviceSettings converterSettings, App.Outline.ConfigHandle.MasterSettings masterSettings)
         {
             if (EcResources.Logger.InternalError.AssertArgument(converterSettings != null, "converterSettings"))
             {
@@ -417,10 +417,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             masterSettings.GetParameters().Clear();
             foreach (MasterProperty param in converterSettings.MasterProperties)
             {
-                masterSettings.GetParameters().Add(new App.Outline.ConfigHandle.apx.apy
+                masterSettings.GetParameters().Add(new App.Outline.ConfigHandle.MasterSettings.MasterParameter
                 {
-                    A = param.Name,
-                    a = param.Value
+                    Name = param.Name,
+                    Value = param.Value
                 });
             }
 
@@ -435,7 +435,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         /// This is the reverse of WriteToNative. Converter lists are cleared and rebuilt, so
         /// entries that exist only on the converter side are dropped.
         /// </summary>
-        internal static void ReadFromNative(App.Outline.ConfigHandle.apx masterSettings, DeviceSettings converterSettings)
+        internal static void ReadFromNative(App.Outline.ConfigHandle.MasterSettings masterSettings, DeviceSettings converterSettings)
         {
             if (EcResources.Logger.InternalError.AssertArgument(masterSettings != null, "masterSettings"))
             {
@@ -466,17 +466,17 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             // *PARAMETER
             converterSettings.MasterProperties.Clear();
-            foreach (App.Outline.ConfigHandle.apx.apy param in masterSettings.GetParameters())
+            foreach (App.Outline.ConfigHandle.MasterSettings.MasterParameter param in masterSettings.GetParameters())
             {
                 converterSettings.MasterProperties.Add(new MasterProperty
                 {
-                    Name = param.A,
-                    Value = param.a
+                    Name = param.Name,
+                    Value = param.Value
                 });
             }
 
             converterSettings.CyclicTasks.Clear();
-            foreach (App.Outline.ConfigHandle.apx.apz job in masterSettings.GetTasks())
+            foreach (App.Outline.ConfigHandle.MasterSettings.MasterCyclicTask job in masterSettings.GetTasks())
             {
                 converterSettings.CyclicTasks.Add(ToCyclicTask(job));
             }
@@ -485,7 +485,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         /// <summary>
         /// Returns null when masterSetting is null, and that null is added to CyclicTasks as is.
         /// </summary>
-        internal static CyclicTask ToCyclicTask(App.Outline.ConfigHandle.apx.apz masterSetting)
+        internal static CyclicTask ToCyclicTask(App.Outline.ConfigHandle.MasterSettings.MasterCyclicTask masterSetting)
         {
             if (EcResources.Logger.InternalError.AssertArgument(masterSetting != null, "masterSetting"))
             {
@@ -505,14 +505,14 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         /// Nullable CycleTime and CycleFrequency pass through unchanged, so null stays null on the
         /// native side.
         /// </summary>
-        internal static App.Outline.ConfigHandle.apx.apz ToNativeCyclicTask(CyclicTask cfg)
+        internal static App.Outline.ConfigHandle.MasterSettings.MasterCyclicTask ToNativeCyclicTask(CyclicTask cfg)
         {
             if (EcResources.Logger.InternalError.AssertArgument(cfg != null, "cfg"))
             {
                 return null;
             }
 
-            App.Outline.ConfigHandle.apx.apz masterSettings = new App.Outline.ConfigHandle.apx.apz();
+            App.Outline.ConfigHandle.MasterSettings.MasterCyclicTask masterSettings = new App.Outline.ConfigHandle.MasterSettings.MasterCyclicTask();
 
             masterSettings.SetComment(cfg.Comment);
             masterSettings.SetCycleTime(cfg.CycleTime);

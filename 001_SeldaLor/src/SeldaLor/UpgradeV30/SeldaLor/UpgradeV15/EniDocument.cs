@@ -601,7 +601,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             eniSettings.SetSourceMacAddress(settings.SourceMacAddress);
             eniSettings.ReferenceClock = settings.ReferenceClock == 0 ? null : FindSlaveByAddress(settings.ReferenceClock);
             eniSettings.GetParameters().Clear();
-            eniSettings.GetParameters().AddRange(settings.MasterProperties.Select(property => new ConfigHandle.apx.apy { A = property.Name, a = property.Value }));
+            eniSettings.GetParameters().AddRange(settings.MasterProperties.Select(property => new ConfigHandle.MasterSettings.MasterParameter { Name = property.Name, Value = property.Value }));
             eniSettings.GetTasks().Clear();
             eniSettings.GetTasks().AddRange(settings.CyclicTasks.Select(EcDeviceCfgSettings.ToEniTask));
             Network.A(eniSettings, true);

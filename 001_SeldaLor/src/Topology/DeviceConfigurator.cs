@@ -262,10 +262,10 @@ namespace Topology
                 }
                 // Existing copy links are cleared only when the file has some. With none in the
                 // file, the current links are kept.
-                if (handle.I().a().Count > 0)
+                if (handle.I().GetOtherPins().Count > 0)
                 {
                     device.SlaveToSlaveData.CopyLinks.Clear();
-                    foreach (ProcessImageMapper.LinkRecord linkRecord in handle.I().a())
+                    foreach (ProcessImageMapper.LinkRecord linkRecord in handle.I().GetOtherPins())
                     {
                         EcEniEngine.EcEniSlave srcEni = handle.j().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == linkRecord.a().A());
                         EcEniEngine.EcEniSlave dstEni = handle.j().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == linkRecord.B().A());

@@ -758,10 +758,10 @@ namespace Topology
 
                 // Trace variables are cleared first so the list matches the device trace data
                 // exactly.
-                eni.i().b();
+                eni.i().Clear();
                 foreach (EcDeviceCfgTraceData.Variable traceVariable in this.device.TraceData.Variables)
                 {
-                    eni.i().fvh(EcDeviceCfgTraceData.ToNativeArg(traceVariable));
+                    eni.i().Add(EcDeviceCfgTraceData.ToNativeArg(traceVariable));
                 }
 
                 // create (default) master (root slave) 
@@ -934,7 +934,7 @@ namespace Topology
                 }
 
                 // delete all existing copy links
-                eni.I().b();
+                eni.I().Clear();
 
                 // save copy link
                 foreach (EcDeviceCfgSlaveToSlave.CopyLink scLink in this.device.SlaveToSlaveData.CopyLinks)
@@ -954,7 +954,7 @@ namespace Topology
                             // list; other links are dropped silently.
                             if (srcEni != null && dstEni != null)
                             {
-                                eni.I().a(srcEni, dstEni, scLink.Src.BitOffset, scLink.Dst.BitOffset, scLink.BitSize,
+                                eni.I().Add(srcEni, dstEni, scLink.Src.BitOffset, scLink.Dst.BitOffset, scLink.BitSize,
                                     scLink.IsReadOnly, false);
                             }
                         }

@@ -38,7 +38,7 @@ namespace App.Engine
             // Cleared first so a repeated call rebuilds the list from the devices instead of
             // appending to it.
             Entries.Clear();
-            foreach (Tracing.VariableRecord device in Project.i().a())
+            foreach (Tracing.VariableRecord device in Project.i().GetMonitorSubscriptions())
             {
                 List<VariableRecord> entries = Entries;
                 VariableRecord record = new VariableRecord();
@@ -53,7 +53,7 @@ namespace App.Engine
 
         public bool AddItem(VariableRecord record)
         {
-            List<Tracing.VariableRecord> items = Project.i().a();
+            List<Tracing.VariableRecord> items = Project.i().GetMonitorSubscriptions();
             Tracing.VariableRecord item = new Tracing.VariableRecord();
             item.Name = record.Name;
             item.BitSize = record.Size;
@@ -65,7 +65,7 @@ namespace App.Engine
 
         public bool RenameItem(int index, string name)
         {
-            Project.i().a()[index].Name = name;
+            Project.i().GetMonitorSubscriptions()[index].Name = name;
             Project.n();
             return true;
         }
@@ -78,21 +78,21 @@ namespace App.Engine
         {
             if (check_only)
             {
-                if ((index1 + index2 < 0) || (index1 + index2 >= Project.i().a().Count))
+                if ((index1 + index2 < 0) || (index1 + index2 >= Project.i().GetMonitorSubscriptions().Count))
                     return false;
                 return true;
             }
 
-            Tracing.VariableRecord x = Project.i().a()[index1];
-            Project.i().a()[index1] = Project.i().a()[index1 + index2];
-            Project.i().a()[index1 + index2] = x;
+            Tracing.VariableRecord x = Project.i().GetMonitorSubscriptions()[index1];
+            Project.i().GetMonitorSubscriptions()[index1] = Project.i().GetMonitorSubscriptions()[index1 + index2];
+            Project.i().GetMonitorSubscriptions()[index1 + index2] = x;
             Project.n();
             return true;
         }
 
         public bool RemoveItem(int index)
         {
-            Project.i().a().Remove(Project.i().a()[index]);
+            Project.i().GetMonitorSubscriptions().Remove(Project.i().GetMonitorSubscriptions()[index]);
             Project.n();
             return true;
         }
@@ -101,9 +101,9 @@ namespace App.Engine
         {
             // Project.n() runs only when something was removed, so clearing an empty list leaves
             // the project untouched.
-            if (Project.i().a().Count > 0)
+            if (Project.i().GetMonitorSubscriptions().Count > 0)
             {
-                Project.i().a().Clear();
+                Project.i().GetMonitorSubscriptions().Clear();
                 Project.n();
             }
             return true;

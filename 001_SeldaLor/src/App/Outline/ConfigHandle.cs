@@ -471,16 +471,14 @@ namespace App.Outline
         {
             private readonly List<ProcessImageMapper.LinkRecord> links = new List<ProcessImageMapper.LinkRecord>();
 
-            public List<ProcessImageMapper.LinkRecord> a() { return links; }
-
             public List<ProcessImageMapper.LinkRecord> GetOtherPins() { return links; }
 
-            public void b() { links.Clear(); }
+            public void Clear() { links.Clear(); }
 
             /// <summary>
             /// Adds a link copying bitSize bits from src to dst.
             /// </summary>
-            public void a(EcEniSlave src, EcEniSlave dst, uint srcBitOffset, uint dstBitOffset, uint bitSize, bool readOnly, bool skipUpdateDependencies)
+            public void Add(EcEniSlave src, EcEniSlave dst, uint srcBitOffset, uint dstBitOffset, uint bitSize, bool readOnly, bool skipUpdateDependencies)
             {
                 links.Add(new ProcessImageMapper.LinkRecord
                 {
@@ -499,11 +497,9 @@ namespace App.Outline
         {
             private readonly List<App.Engine.Tracing.VariableRecord> variables = new List<App.Engine.Tracing.VariableRecord>();
 
-            public List<App.Engine.Tracing.VariableRecord> a() { return variables; }
+            public void Clear() { variables.Clear(); }
 
-            public void b() { variables.Clear(); }
-
-            public void fvh(App.Engine.Tracing.VariableRecord variable) { variables.Add(variable); }
+            public void Add(App.Engine.Tracing.VariableRecord variable) { variables.Add(variable); }
 
             public List<App.Engine.Tracing.VariableRecord> GetMonitorSubscriptions() { return variables; }
 
@@ -1244,10 +1240,10 @@ namespace App.Outline
             nextUniqueId = loaded.nextUniqueId;
             groups.Clear();
             groups.AddRange(loaded.groups);
-            copyLinks.a().Clear();
-            copyLinks.a().AddRange(loaded.copyLinks.a());
-            traceVariables.a().Clear();
-            traceVariables.a().AddRange(loaded.traceVariables.a());
+            copyLinks.GetOtherPins().Clear();
+            copyLinks.GetOtherPins().AddRange(loaded.copyLinks.GetOtherPins());
+            traceVariables.GetMonitorSubscriptions().Clear();
+            traceVariables.GetMonitorSubscriptions().AddRange(loaded.traceVariables.GetMonitorSubscriptions());
             settings = loaded.settings;
             name = loaded.name;
             UpdateDependencies();

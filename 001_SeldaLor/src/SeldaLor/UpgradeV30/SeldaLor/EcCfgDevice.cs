@@ -827,7 +827,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             }
             // The condition fails for every input variable, so an input variable always yields
             // null. Otherwise the first native record with the same offset is returned.
-            return masterTarget.i().a().FirstOrDefault(x => x.BitOffset == toInternal.BitOffset && !toInternal.IsInput);
+            return masterTarget.i().GetMonitorSubscriptions().FirstOrDefault(x => x.BitOffset == toInternal.BitOffset && !toInternal.IsInput);
         }
 
         internal static App.Engine.Tracing.VariableRecord ToNativeArg(Variable cfgVariable)
@@ -1029,7 +1029,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             {
                 return 0;
             }
-            return masterTarget.i().a()[index].BitOffset;
+            return masterTarget.i().GetMonitorSubscriptions()[index].BitOffset;
         }
         #endregion
     }

@@ -617,7 +617,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             EcEniSlave dst = FindSlave((uint)values[1]);
             if (src != null && dst != null)
             {
-                Network.GetTopo().a(src, dst, (uint)values[2], (uint)values[3], (uint)values[4], (bool)values[5], true);
+                Network.GetTopo().Add(src, dst, (uint)values[2], (uint)values[3], (uint)values[4], (bool)values[5], true);
             }
         }
 

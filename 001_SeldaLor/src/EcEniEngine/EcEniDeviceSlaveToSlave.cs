@@ -82,7 +82,7 @@ namespace EcEniEngine
             foreach (var eniSlaveX in this.Device.Slaves)
             {
                 foreach (
-                    var eniSlaveVariableX in this.Device.Document.I().GetOtherPins().Where(d => d.Source.Index == eniSlaveX.Address))
+                    var eniSlaveVariableX in this.Device.Document.GetTopo().GetOtherPins().Where(d => d.Source.Index == eniSlaveX.Address))
                 {
                     // Find matches with variables at either side (offsets are relative to the
                     // slave's first input, as ApplyLinkWithAbsoluteOffsets stores them)
@@ -221,7 +221,7 @@ namespace EcEniEngine
         {
             // The link is stored in the device's network document and names both slaves only by
             // their addresses.
-            this.Device.Document.I().Add(srcSlave, dstSlave, srcBitOffs, dstBitOffs, bitSize, readOnly, skipUpdateDependencies);
+            this.Device.Document.GetTopo().Add(srcSlave, dstSlave, srcBitOffs, dstBitOffs, bitSize, readOnly, skipUpdateDependencies);
             // Skipping lets callers add several links and call UpdateDependencies once at the end.
             if (!skipUpdateDependencies)
             {
@@ -240,7 +240,7 @@ namespace EcEniEngine
             this.ApplyLinkWithRelativeOffsets(srcSlave, dstSlave, CalcRelativeBitOffset(srcSlave, srcPdoInfo, true),
                                               CalcRelativeBitOffset(dstSlave, dstPdoInfo, false), bitSize, readOnly, true);
 
-            ProcessImageMapper.LinkRecord link = this.Device.Document.I().GetOtherPins().Last();
+            ProcessImageMapper.LinkRecord link = this.Device.Document.GetTopo().GetOtherPins().Last();
             link.Source.PdoIndex = srcPdoInfo != null ? (uint?)srcPdoInfo.PdoIndex : null;
             link.Destination.PdoIndex = dstPdoInfo != null ? (uint?)dstPdoInfo.PdoIndex : null;
             this._PdoInfos[link] = new[] { srcPdoInfo, dstPdoInfo };
@@ -295,7 +295,7 @@ namespace EcEniEngine
 
             // Relies on the Link captured by Read. A CopyLink built elsewhere without Link removes
             // nothing.
-            this.Device.Document.I().GetOtherPins().Remove(copyLink.Link);
+            this.Device.Document.GetTopo().GetOtherPins().Remove(copyLink.Link);
             if (copyLink.Link != null) this._PdoInfos.Remove(copyLink.Link);
             this.Device.UpdateDependencies();
         }
@@ -306,7 +306,7 @@ namespace EcEniEngine
         public void ClearLinks()
         {
             // Links sourced at the master are cleared too.
-            this.Device.Document.I().Clear();
+            this.Device.Document.GetTopo().Clear();
             this._PdoInfos.Clear();
 
             this.Device.UpdateDependencies();

@@ -224,7 +224,7 @@ namespace EcEniEngine
                 }
 
                 mSlave.GetSlaveContext().EsiInfo.Script.Selected = opMode;
-                mSlave.GetEniDocument().n();
+                mSlave.GetEniDocument().SetChanged();
 
                 return true;
             }
@@ -256,7 +256,7 @@ namespace EcEniEngine
                 }
 
                 mSlave.GetSlaveContext().EsiInfo.Script.Selected = opMode;
-                mSlave.GetEniDocument().n();
+                mSlave.GetEniDocument().SetChanged();
 
                 return true;
             }
@@ -269,7 +269,7 @@ namespace EcEniEngine
                 return false;
             }
             mSlave.GetSlaveContext().EsiInfo.Script.Selected = opMode2;
-            mSlave.GetEniDocument().n();
+            mSlave.GetEniDocument().SetChanged();
             return true;
         }
 

@@ -162,7 +162,7 @@ namespace EcEniEngine
 
             // Runs after all fields are set, so the document change covers the full set of
             // updates.
-            _slave.GetEniDocument().n();
+            _slave.GetEniDocument().SetChanged();
 
             return true;
         }

@@ -230,7 +230,7 @@ namespace EcEniEngine {
 			// Pass true when queuing several patches in a row to refresh dependent commands only
 			// once, after the last one.
 			if (!skipUpdateDependencies) {
-				this.m_Slave.GetEniDocument().n();
+				this.m_Slave.GetEniDocument().SetChanged();
 			}
 		}
 	}

@@ -451,7 +451,7 @@ namespace EcEniEngine
             // Each successful change ends with n() on the ENI document. The early false returns
             // leave the document untouched.
             initCmdList.Add(newSoeInitCmd);
-            Slave.GetEniDocument().n();
+            Slave.GetEniDocument().SetChanged();
             return true;
         }
         public bool EditInitCmd(InitCmd initCmd)
@@ -468,7 +468,7 @@ namespace EcEniEngine
             // dropped. Fixed is not written back.
             oldSoeInitCmd.GetPages().Clear();
             foreach (EcEniSlaveInitCmd.ETransition trans in initCmd.Transition) { oldSoeInitCmd.GetPages().Add((BlockKind)trans); }
-            Slave.GetEniDocument().n();
+            Slave.GetEniDocument().SetChanged();
             return true;
         }
         public bool CanMoveInitCmd(InitCmd initCmd, int step)
@@ -504,7 +504,7 @@ namespace EcEniEngine
             // command trades places with its neighbour.
             initCmdList[srcIndex] = initCmdList[srcIndex + step];
             initCmdList[srcIndex + step] = tempSoeInitCmd;
-            Slave.GetEniDocument().n();
+            Slave.GetEniDocument().SetChanged();
             return true;
         }
         /// <summary>
@@ -518,7 +518,7 @@ namespace EcEniEngine
             List<InitCmdRecord> ordered = initCmds.Where(c => c != null && c.GetInfoCommand() != null && initCmdList.Contains(c.GetInfoCommand())).Select(c => c.GetInfoCommand()).ToList();
             initCmdList.Clear();
             initCmdList.AddRange(ordered);
-            Slave.GetEniDocument().n();
+            Slave.GetEniDocument().SetChanged();
             return true;
         }
         public bool RemoveInitCmd(InitCmd initCmd)
@@ -527,7 +527,7 @@ namespace EcEniEngine
             InitCmdRecord soeInitCmd = initCmd.GetInfoCommand();
             CommandQueue initCmdCollection = Slave.GetSlaveContext().Configuration;
             if (initCmdCollection == null) { return false; }
-            if (initCmdCollection.InitCommands.Remove(soeInitCmd)) { Slave.GetEniDocument().n(); return true; }
+            if (initCmdCollection.InitCommands.Remove(soeInitCmd)) { Slave.GetEniDocument().SetChanged(); return true; }
             return false;
         }
         #endregion Method InitCmds

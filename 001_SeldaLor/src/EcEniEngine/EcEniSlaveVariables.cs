@@ -159,12 +159,12 @@ namespace EcEniEngine {
             }
             EcEniSlave slave = variable.Parent.Slave;
             string info = AppStrings.ResourceStrings.pv();
-            List<SlaveConfigSync.SlaveEntry> entries = slave.GetEniDocument().h().GetEntries(false);
+            List<SlaveConfigSync.SlaveEntry> entries = slave.GetEniDocument().GetSlaveConfigSync().GetEntries(false);
             // Looks through the mappings for this slave address, and for the variable's position
             // when its PDO has one. It returns the first entry whose index matches the mapping's
             // bit offset; if there is none, it returns the text built from the first matching
             // mapping, or the default text.
-            foreach (SlaveConfigSync.SlaveMapping mapping in slave.GetEniDocument().h().GetMappings(false)) {
+            foreach (SlaveConfigSync.SlaveMapping mapping in slave.GetEniDocument().GetSlaveConfigSync().GetMappings(false)) {
                 if (slave.Address != mapping.SlaveAddress) {
                     continue;
                 }
@@ -364,7 +364,7 @@ namespace EcEniEngine {
 
             if (!skipUpdateDependencies)
             {
-                Slave.GetEniDocument().n();
+                Slave.GetEniDocument().SetChanged();
             }
 
             return true;
@@ -394,7 +394,7 @@ namespace EcEniEngine {
 
             if (!skipUpdateDependencies)
             {
-                Slave.GetEniDocument().n();
+                Slave.GetEniDocument().SetChanged();
             }
 
             return true;
@@ -421,7 +421,7 @@ namespace EcEniEngine {
 
             if (!skipUpdateDependencies)
             {
-                Slave.GetEniDocument().n();
+                Slave.GetEniDocument().SetChanged();
             }
 
             return true;
@@ -452,7 +452,7 @@ namespace EcEniEngine {
 
             if (!skipUpdateDependencies)
             {
-                Slave.GetEniDocument().n();
+                Slave.GetEniDocument().SetChanged();
             }
 
             return true;
@@ -479,7 +479,7 @@ namespace EcEniEngine {
 
             if (!skipUpdateDependencies)
             {
-                Slave.GetEniDocument().n();
+                Slave.GetEniDocument().SetChanged();
             }
 
             return true;
@@ -512,7 +512,7 @@ namespace EcEniEngine {
 
             if (!skipUpdateDependencies)
             {
-                Slave.GetEniDocument().n();
+                Slave.GetEniDocument().SetChanged();
             }
 
             return true;

@@ -77,10 +77,10 @@ namespace Topology
                 }
                 // The flag is set for the preparation and cleared before AddDevice or on the
                 // failure path below.
-                ecDev.GetEniEngine().GetConfigHandle().c(true);
+                ecDev.GetEniEngine().GetConfigHandle().SetLocked(true);
                 if (!ecDev.GetEniDocument().SetupEniCfgSlavePreparation(iDev, true))
                 {
-                    ecDev.GetEniEngine().GetConfigHandle().c(false);
+                    ecDev.GetEniEngine().GetConfigHandle().SetLocked(false);
                     return null;
                 }
 
@@ -210,7 +210,7 @@ namespace Topology
                 // only after the flag is cleared.
                 ecDev.UpdateDependencies(false);
 
-                ecDev.GetEniEngine().GetConfigHandle().c(false);
+                ecDev.GetEniEngine().GetConfigHandle().SetLocked(false);
                 ecCfg.AddDevice(ecDev);
             }
 
@@ -824,7 +824,7 @@ namespace Topology
                     EcDevice newDevice = EcDevice.CreateDevice(device.GetDeviceSource(), device.Emi);
                     newDevice.GetDeviceSource().SetContext(device.GetDeviceSource().GetContext());
                     rebuilt.Add(newDevice);
-                    newDevice.GetEniEngine().GetConfigHandle().c(true);
+                    newDevice.GetEniEngine().GetConfigHandle().SetLocked(true);
                     // The device's position in the list is passed as its index. On failure the
                     // saved state is reloaded and the devices rebuilt so far are discarded.
                     if (!EcSlave.CopySlavesInternal(newDevice.RootSlave, slaves[0].Device, slaves, index, false, copy, false, EcSlave.SlavePort.PortName.EPortUndef))
@@ -833,11 +833,11 @@ namespace Topology
                         {
                             bool ignored;
                             cfg.Load(stream, Localization.Messages.Empty(), out ignored, false, true);
-                            newDevice.GetEniEngine().GetConfigHandle().c(false);
+                            newDevice.GetEniEngine().GetConfigHandle().SetLocked(false);
                             return false;
                         }
                     }
-                    newDevice.GetEniEngine().GetConfigHandle().c(false);
+                    newDevice.GetEniEngine().GetConfigHandle().SetLocked(false);
                 }
             }
             // The list is replaced only after every device succeeded.
@@ -942,9 +942,9 @@ namespace Topology
             {
                 // Dependencies are brought up to date with the updating flag set, so the ENI
                 // generated next reflects the current state before anything is replayed.
-                device.GetEniEngine().GetConfigHandle().c(true);
+                device.GetEniEngine().GetConfigHandle().SetLocked(true);
                 device.UpdateDependencies(false);
-                device.GetEniEngine().GetConfigHandle().c(false);
+                device.GetEniEngine().GetConfigHandle().SetLocked(false);
                 byte[] eniBefore;
                 EcDevice.DeviceTree treeBefore;
                 List<SlaveSnapshot> after;
@@ -1772,13 +1772,13 @@ namespace Topology
                         foreach (EcSlave oldSlave in allSlaves)
                         {
                             V30.EcSlave newSlave = newDevice.CreateSlave(oldSlave.VendorId, oldSlave.ProductCode, oldSlave.RevisionNo);
-                            newSlave.GetSlaveCache().GetConfigHandle().c(true);
+                            newSlave.GetSlaveCache().GetConfigHandle().SetLocked(true);
                             EcEniSlave eniSlave = ResolveEniSlave(newSlave.GetSlaveCache(), oldSlave.GetEniSlave());
                             newSlave.ReplaceEniSlave(eniSlave.Copy());
                             CopySlave(oldSlave, newSlave);
                             slaveMap.Add(oldSlave, newSlave);
                             newSlave.UpdateSlaveDependencies(false);
-                            newSlave.GetSlaveCache().GetConfigHandle().c(false);
+                            newSlave.GetSlaveCache().GetConfigHandle().SetLocked(false);
                             newDevice.Children.Add(newSlave);
                         }
                         var disabledGroups = new List<V30.EcDevice.DisabledSlaveGroup>();

@@ -27,7 +27,7 @@ namespace Topology
         /// </summary>
         public bool ApplyConfiguration(string fileName, bool skipUpdate = false)
         {
-            if (!this.device.GetSlaveRepository().GetConfigHandle().b(fileName))
+            if (!this.device.GetSlaveRepository().GetConfigHandle().LoadEni(fileName))
             {
                 return false;
             }
@@ -76,13 +76,13 @@ namespace Topology
         {
             using (ProfileScope progress = ProfileScope.Begin(4))
             {
-                handle.d(true);
+                handle.SetDirty(true);
                 device.ClearAllSlaves();
                 // Temporary addresses start above the highest address in the file, so new slaves
                 // never clash with the real addresses given to them later. For example, with file
                 // addresses 1001 and 1005 the slaves get 1006 and 1007 at first.
                 uint nextAddress = 1;
-                foreach (EcEniEngine.EcEniSlave eniSlave in handle.j())
+                foreach (EcEniEngine.EcEniSlave eniSlave in handle.GetSlaves())
                 {
                     if (eniSlave.Address >= nextAddress)
                     {
@@ -90,7 +90,7 @@ namespace Topology
                     }
                 }
                 Dictionary<EcEniEngine.EcEniSlave, EcSlave> slaveMap = new Dictionary<EcEniEngine.EcEniSlave, EcSlave>();
-                foreach (EcEniEngine.EcEniSlave eniSlave in handle.j())
+                foreach (EcEniEngine.EcEniSlave eniSlave in handle.GetSlaves())
                 {
                     // An unknown vendor, product or revision ends the whole import with false.
                     EcSlave slave = EcSlave.CreateSlave(device, eniSlave.VendorId, eniSlave.ProductCode, eniSlave.RevisionNo);
@@ -112,7 +112,7 @@ namespace Topology
                 // Group MSU ids are numbered from 10, one per group that is created, in the order
                 // the file lists them.
                 ushort msuId = 10;
-                foreach (ConfigHandle.EniGroup group in handle.H())
+                foreach (ConfigHandle.EniGroup group in handle.GetGroups())
                 {
                     // The first entry in the list is the group's head, followed by the
                     // group's members. Members that have no created slave are dropped.
@@ -163,14 +163,14 @@ namespace Topology
                     {
                         // Lookups here use file addresses, since the slaves still carry their
                         // temporary addresses until the settings step.
-                        EcEniEngine.EcEniSlave parentEni = handle.j().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == link.GetParentAddress());
+                        EcEniEngine.EcEniSlave parentEni = handle.GetSlaves().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == link.GetParentAddress());
                         if (parentEni == null)
                         {
                             continue;
                         }
                         parentDevice = slaveMap[parentEni];
                     }
-                    EcEniEngine.EcEniSlave childEni = handle.j().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == link.GetAddress());
+                    EcEniEngine.EcEniSlave childEni = handle.GetSlaves().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == link.GetAddress());
                     if (childEni != null)
                     {
                         EcSlave childSlave = slaveMap[childEni];
@@ -246,7 +246,7 @@ namespace Topology
                 }
                 // Real names and addresses replace the temporary ones only after the wiring is
                 // done.
-                foreach (EcEniEngine.EcEniSlave eniSlave in handle.j())
+                foreach (EcEniEngine.EcEniSlave eniSlave in handle.GetSlaves())
                 {
                     EcSlave slave = slaveMap[eniSlave];
                     if (slave != null)
@@ -262,13 +262,13 @@ namespace Topology
                 }
                 // Existing copy links are cleared only when the file has some. With none in the
                 // file, the current links are kept.
-                if (handle.I().GetOtherPins().Count > 0)
+                if (handle.GetTopo().GetOtherPins().Count > 0)
                 {
                     device.SlaveToSlaveData.CopyLinks.Clear();
-                    foreach (ProcessImageMapper.LinkRecord linkRecord in handle.I().GetOtherPins())
+                    foreach (ProcessImageMapper.LinkRecord linkRecord in handle.GetTopo().GetOtherPins())
                     {
-                        EcEniEngine.EcEniSlave srcEni = handle.j().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == linkRecord.a().A());
-                        EcEniEngine.EcEniSlave dstEni = handle.j().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == linkRecord.B().A());
+                        EcEniEngine.EcEniSlave srcEni = handle.GetSlaves().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == linkRecord.a().A());
+                        EcEniEngine.EcEniSlave dstEni = handle.GetSlaves().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == linkRecord.B().A());
                         if (srcEni != null && dstEni != null)
                         {
                             // Slaves are matched by address now that the real addresses have been
@@ -314,11 +314,11 @@ namespace Topology
                 // The DC-related value on the document is copied only when it differs, and the
                 // document is written without triggering an update before the DC settings are
                 // built.
-                if (eniSlave.GetEniDocument().g().GetCycleTimeUs() != slave.GetEniSlave().GetEniDocument().g().GetCycleTimeUs())
+                if (eniSlave.GetEniDocument().GetMasterSettings().GetCycleTimeUs() != slave.GetEniSlave().GetEniDocument().GetMasterSettings().GetCycleTimeUs())
                 {
-                    slave.GetEniSlave().GetEniDocument().g().SetCycleTime(eniSlave.GetEniDocument().g().GetCycleTimeUs());
-                    slave.GetEniSlave().GetEniDocument().A(slave.GetEniSlave().GetEniDocument().g(), false);
-                    slave.GetEniSlave().GetEniDocument().d(false);
+                    slave.GetEniSlave().GetEniDocument().GetMasterSettings().SetCycleTime(eniSlave.GetEniDocument().GetMasterSettings().GetCycleTimeUs());
+                    slave.GetEniSlave().GetEniDocument().SetMasterSettings(slave.GetEniSlave().GetEniDocument().GetMasterSettings(), false);
+                    slave.GetEniSlave().GetEniDocument().SetDirty(false);
                 }
                 EcSlaveCfgDc.DcSettings2 dcSettings = EcSlaveCfgDc.BuildSettings2(eniSlave);
                 slave.DcData.Write2(dcSettings, false);

@@ -83,35 +83,35 @@ namespace Topology
             // avoid overwriting unused properties (e.g. not supported)
             if (!string.IsNullOrEmpty(this.device.Emi.MasterGrp[00].Value))
             {
-                eniMaster.g().SetRedundancy(this.device.Emi.MasterGrp[00].GetAsBoolean(EcEmiProperty.EObject.EValue));
+                eniMaster.GetMasterSettings().SetRedundancy(this.device.Emi.MasterGrp[00].GetAsBoolean(EcEmiProperty.EObject.EValue));
             }
 
             if (!string.IsNullOrEmpty(this.device.Emi.MasterGrp[01].Value))
             {
-                eniMaster.g().SetMasterOptions((ConfigHandle.MasterOptions)this.device.Emi.MasterGrp[01].GetAsUint32(EcEmiProperty.EObject.EValue));
+                eniMaster.GetMasterSettings().SetMasterOptions((ConfigHandle.MasterOptions)this.device.Emi.MasterGrp[01].GetAsUint32(EcEmiProperty.EObject.EValue));
             }
 
             if (!string.IsNullOrEmpty(this.device.Emi.MasterGrp[02].Value))
             {
-                eniMaster.g().SetDeviceOptions((ConfigHandle.DeviceOptions)this.device.Emi.MasterGrp[02].GetAsUint32(EcEmiProperty.EObject.EValue));
+                eniMaster.GetMasterSettings().SetDeviceOptions((ConfigHandle.DeviceOptions)this.device.Emi.MasterGrp[02].GetAsUint32(EcEmiProperty.EObject.EValue));
             }
 
             if (!string.IsNullOrEmpty(this.device.Emi.MasterGrp[03].Value))
             {
-                eniMaster.g().SetByteAlignProcessImage(this.device.Emi.MasterGrp[03].GetAsBoolean(EcEmiProperty.EObject.EValue));
+                eniMaster.GetMasterSettings().SetByteAlignProcessImage(this.device.Emi.MasterGrp[03].GetAsBoolean(EcEmiProperty.EObject.EValue));
             }
 
             if (!string.IsNullOrEmpty(this.device.Emi.MasterGrp[04].Value))
             {
-                eniMaster.g().SetWordAlignFrames(this.device.Emi.MasterGrp[04].GetAsBoolean(EcEmiProperty.EObject.EValue));
+                eniMaster.GetMasterSettings().SetWordAlignFrames(this.device.Emi.MasterGrp[04].GetAsBoolean(EcEmiProperty.EObject.EValue));
             }
 
             if (!string.IsNullOrEmpty(this.device.Emi.MasterGrp[05].Value))
             {
-                eniMaster.g().SetEtherTypeUdp(this.device.Emi.MasterGrp[05].GetAsBoolean(EcEmiProperty.EObject.EValue));
+                eniMaster.GetMasterSettings().SetEtherTypeUdp(this.device.Emi.MasterGrp[05].GetAsBoolean(EcEmiProperty.EObject.EValue));
             }
 
-            eniMaster.g().SetDcSupported(this.device.Emi.DcGrp.Visible);
+            eniMaster.GetMasterSettings().SetDcSupported(this.device.Emi.DcGrp.Visible);
 
             // A feature that is set and turned off adds its flag to the master settings; a feature
             // turned on or not set leaves the flags as they are.
@@ -119,7 +119,7 @@ namespace Topology
             {
                 if (!this.device.Emi.FeaturesGrp[00].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
-                    ConfigHandle.MasterSettings settings = eniMaster.g();
+                    ConfigHandle.MasterSettings settings = eniMaster.GetMasterSettings();
                     settings.SetDisabledProtocols(settings.GetDisabledProtocols() | ConfigHandle.DisabledProtocols.a);
                 }
             }
@@ -128,7 +128,7 @@ namespace Topology
             {
                 if (!this.device.Emi.FeaturesGrp[01].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
-                    ConfigHandle.MasterSettings settings = eniMaster.g();
+                    ConfigHandle.MasterSettings settings = eniMaster.GetMasterSettings();
                     settings.SetDisabledProtocols(settings.GetDisabledProtocols() | ConfigHandle.DisabledProtocols.B);
                 }
             }
@@ -137,7 +137,7 @@ namespace Topology
             {
                 if (!this.device.Emi.FeaturesGrp[02].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
-                    ConfigHandle.MasterSettings settings = eniMaster.g();
+                    ConfigHandle.MasterSettings settings = eniMaster.GetMasterSettings();
                     settings.SetDisabledProtocols(settings.GetDisabledProtocols() | ConfigHandle.DisabledProtocols.b);
                 }
             }
@@ -146,7 +146,7 @@ namespace Topology
             {
                 if (!this.device.Emi.FeaturesGrp[03].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
-                    ConfigHandle.MasterSettings settings = eniMaster.g();
+                    ConfigHandle.MasterSettings settings = eniMaster.GetMasterSettings();
                     settings.SetDisabledProtocols(settings.GetDisabledProtocols() | ConfigHandle.DisabledProtocols.C);
                 }
             }
@@ -155,13 +155,13 @@ namespace Topology
             {
                 if (!this.device.Emi.FeaturesGrp[04].GetAsBoolean(EcEmiProperty.EObject.EValue))
                 {
-                    ConfigHandle.MasterSettings settings = eniMaster.g();
+                    ConfigHandle.MasterSettings settings = eniMaster.GetMasterSettings();
                     settings.SetDisabledProtocols(settings.GetDisabledProtocols() | ConfigHandle.DisabledProtocols.c);
                 }
             }
 
             // forced update of eni master to avoid e.g. crashes because of missing slave index
-            eniMaster.A(eniMaster.g(), false);
+            eniMaster.SetMasterSettings(eniMaster.GetMasterSettings(), false);
         }
         #endregion
 
@@ -330,7 +330,7 @@ namespace Topology
             }
 
             // get appropriate eni object
-            return (from eniEntry in this.GetEni().j() where eniEntry.Address == foundSlave.Address select eniEntry).FirstOrDefault();
+            return (from eniEntry in this.GetEni().GetSlaves() where eniEntry.Address == foundSlave.Address select eniEntry).FirstOrDefault();
         }
 
         /// <summary>
@@ -357,11 +357,11 @@ namespace Topology
             // root slave can be found a little bit faster
             if (slave.IsRootSlave)
             {
-                return this.GetEni().c();
+                return this.GetEni().GetRootSlave();
             }
 
             // get appropriate eni object
-            return (from eniEntry in this.GetEni().j() where eniEntry.Address == slave.Address select eniEntry).FirstOrDefault();
+            return (from eniEntry in this.GetEni().GetSlaves() where eniEntry.Address == slave.Address select eniEntry).FirstOrDefault();
         }
 
         /// <summary>
@@ -380,7 +380,7 @@ namespace Topology
             List<EcSlave> result = new List<EcSlave>();
             // Slaves appear in ENI order; ENI slaves without a device slave at the same address
             // are skipped.
-            foreach (EcEniSlave eniSlave in this.GetEni().K())
+            foreach (EcEniSlave eniSlave in this.GetEni().GetAllSlaves())
             {
                 SeldaLor.UpgradeV30.SeldaLor.EcSlave slave = (from s in slaves where s.GetEniSlave().Address == eniSlave.Address select s).FirstOrDefault();
                 if (slave != null)
@@ -414,7 +414,7 @@ namespace Topology
 
             // Sort according to eni order
             entrys.Clear();
-            foreach (EcEniSlave eniSlave in this.GetEni().K())
+            foreach (EcEniSlave eniSlave in this.GetEni().GetAllSlaves())
             {
                 SeldaLor.UpgradeV30.SeldaLor.EcSlave slave = (from s in entryArrary where (s.GetEniSlave().Address == eniSlave.Address) select s).FirstOrDefault();
 
@@ -452,7 +452,7 @@ namespace Topology
             }
 
             // set cached esi dir as second priority, because esi folder option has first priority and "not set" by default
-            this.GetEni().A().CopyModulesCache(slave.GetEniSlave().GetEniDocument().A());
+            this.GetEni().GetSession().CopyModulesCache(slave.GetEniSlave().GetEniDocument().GetSession());
 
             // backup eni.Enabled because it will be temporarily set to false by eni.CreateSlave()
             ConfigHandle tempEni = slave.GetEniSlave().GetEniDocument();
@@ -553,7 +553,7 @@ namespace Topology
             this.UpdateDependencies(false);
 
             // save eni to stream
-            return this.GetEni().A(stream);
+            return this.GetEni().GenerateEni(stream);
         }
 
         /// <summary>
@@ -568,7 +568,7 @@ namespace Topology
                 return false;
             }
             // The modified flag is reset before the tree is rebuilt from the ENI's own settings.
-            this.GetEni().d(false);
+            this.GetEni().SetDirty(false);
 
             // get settings source
             ConfigHandle.TopologyLinkList settingsSource = ConfigHandle.TopologyLinkList.Create(this.GetEni());
@@ -688,10 +688,10 @@ namespace Topology
         private EcSlave CreateRootSlave(ConfigHandle eni)
         {
             // set default eni slave of device
-            this.device.SetDefaultEniSlave(eni.c());
+            this.device.SetDefaultEniSlave(eni.GetRootSlave());
 
             // create rootslave
-            EcSlave rootSlave = EcSlave.CreateFromEniSlave(this.device, eni.c());
+            EcSlave rootSlave = EcSlave.CreateFromEniSlave(this.device, eni.GetRootSlave());
             // The root slave always gets unique id 0 and the default port physics before init, and
             // takes the ENI master name as its display name.
             rootSlave.IsRootSlave = true;
@@ -704,7 +704,7 @@ namespace Topology
             rootSlave.Init();
 
             // set name to master name as display string
-            rootSlave.GetEniSlave().Name = eni.C();
+            rootSlave.GetEniSlave().Name = eni.GetName();
 
             return rootSlave;
         }
@@ -735,7 +735,7 @@ namespace Topology
             }
 
             // get (known) root slave
-            ConfigHandle eni = ConfigHandle.B(this.device.GetSlaveRepository());
+            ConfigHandle eni = ConfigHandle.CreateWithDevice(this.device.GetSlaveRepository());
             // Without an ENI object from the slave repository nothing is built and the previous
             // state stays untouched.
             if (eni == null)
@@ -750,24 +750,24 @@ namespace Topology
             try
             {
                 this.SetMasterData(eni); // fill eni master group
-                eni.A(this.device.Name); // set master name as display name
+                eni.SetName(this.device.Name); // set master name as display name
 
                 // initialize master with settings from ComponentInfo
-                EcDeviceCfgSettings.WriteToNative(this.device.SettingsData.Settings, eni.g());
-                eni.A(eni.g(), false); // update modifications now (only settings that changed)
+                EcDeviceCfgSettings.WriteToNative(this.device.SettingsData.Settings, eni.GetMasterSettings());
+                eni.SetMasterSettings(eni.GetMasterSettings(), false); // update modifications now (only settings that changed)
 
                 // Trace variables are cleared first so the list matches the device trace data
                 // exactly.
-                eni.i().Clear();
+                eni.GetTrace().Clear();
                 foreach (EcDeviceCfgTraceData.Variable traceVariable in this.device.TraceData.Variables)
                 {
-                    eni.i().Add(EcDeviceCfgTraceData.ToNativeArg(traceVariable));
+                    eni.GetTrace().Add(EcDeviceCfgTraceData.ToNativeArg(traceVariable));
                 }
 
                 // create (default) master (root slave) 
                 EcSlave rootSlave = this.CreateRootSlave(eni);
-                mapEcEmiSlaveToEniSlave.Add(rootSlave, eni.c());
-                mapEniSlaveToEcSlave.Add(eni.c(), rootSlave);
+                mapEcEmiSlaveToEniSlave.Add(rootSlave, eni.GetRootSlave());
+                mapEniSlaveToEcSlave.Add(eni.GetRootSlave(), rootSlave);
 
                 // create cache element for slave
                 Dictionary<EcSlave, EcEniSlave> cacheEcSlaveAndEniSlave = new Dictionary<EcSlave, EcEniSlave>();
@@ -782,9 +782,9 @@ namespace Topology
                     // further down.
                     if (slave != null && !this.device.Tree.IsSubTreeMember(child, EcTree.EntryType.EDisabled) && !this.device.Tree.IsSubTreeMember(child, EcTree.EntryType.EDisconnected))
                     {
-                        eni.A().CopyModulesCache(slave.GetEniSlave().GetEniDocument().A());
+                        eni.GetSession().CopyModulesCache(slave.GetEniSlave().GetEniDocument().GetSession());
 
-                        slave.GetEniSlave().GetEniDocument().d(false);
+                        slave.GetEniSlave().GetEniDocument().SetDirty(false);
 
                         // search cache for device
                         SlaveMapEntry cacheElement = this.GetCacheElement(slave);
@@ -842,8 +842,8 @@ namespace Topology
                             if (treeEntry.Dst == this.device && treeEntry.Type != EcTree.EntryType.EHcSlave)
                             {
                                 // add as master (plugged into the root slave)
-                                eni.c().AppendSlave(mapEcEmiSlaveToEniSlave[slave]);
-                                eni.A(mapEcEmiSlaveToEniSlave[slave], false);
+                                eni.GetRootSlave().AppendSlave(mapEcEmiSlaveToEniSlave[slave]);
+                                eni.AddSlave(mapEcEmiSlaveToEniSlave[slave], false);
                             }
                             else if (treeEntry.Dst == this.device && treeEntry.Type == EcTree.EntryType.EHcSlave)
                             {
@@ -875,15 +875,15 @@ namespace Topology
 
                 // flag must be stored locally
                 // w8 reason: append slave will do a modification and device will be set to dirty!
-                bool updateFlag = eni.A().HideErrors;
+                bool updateFlag = eni.GetSession().HideErrors;
 
                 // store current update count to restore later on
-                ConfigHandle.UpdateMode updated = eni.l();
+                ConfigHandle.UpdateMode updated = eni.GetUpdateMode();
 
                 // disable forced modification updates 
                 // prevents extremly slow behavior
-                eni.A().HideErrors = true;
-                eni.d(false);
+                eni.GetSession().HideErrors = true;
+                eni.SetDirty(false);
 
                 // copy all XML data from ec slaves to eni slave clones
                 foreach (KeyValuePair<EcSlave, EcEniSlave> kvp in cacheEcSlaveAndEniSlave)
@@ -892,13 +892,13 @@ namespace Topology
                 }
 
                 // now fill missing slave configuration
-                eni.d(false);
+                eni.SetDirty(false);
 
                 // reset update flag
-                eni.A().HideErrors = updateFlag;
+                eni.GetSession().HideErrors = updateFlag;
 
                 // restore modification count               
-                eni.A(updated);
+                eni.SetUpdateMode(updated);
 
                 // get ENI groups and check if any member list is available
                 // e.g. comes from project file and has been updated before dependencies created
@@ -929,12 +929,12 @@ namespace Topology
                         saveGroup.Name = group.Name;
                         saveGroup.MsuId = group.MsuId;
                         saveGroup.TaskId = group.TaskId;
-                        eni.A(saveGroup, false);
+                        eni.AddGroup(saveGroup, false);
                     }
                 }
 
                 // delete all existing copy links
-                eni.I().Clear();
+                eni.GetTopo().Clear();
 
                 // save copy link
                 foreach (EcDeviceCfgSlaveToSlave.CopyLink scLink in this.device.SlaveToSlaveData.CopyLinks)
@@ -946,15 +946,15 @@ namespace Topology
                         if (src != null && dst != null)
                         {
                             // get source and dest copy link. Warning: dstEni can be null
-                            EcEniSlave srcEni = (from eniEntry in eni.j() where eniEntry.Address == src.Address select eniEntry).FirstOrDefault();
-                            EcEniSlave dstEni = (from eniEntry in eni.j() where eniEntry.Address == dst.Address select eniEntry).FirstOrDefault();
+                            EcEniSlave srcEni = (from eniEntry in eni.GetSlaves() where eniEntry.Address == src.Address select eniEntry).FirstOrDefault();
+                            EcEniSlave dstEni = (from eniEntry in eni.GetSlaves() where eniEntry.Address == dst.Address select eniEntry).FirstOrDefault();
 
                             // A copy link is written only when both its source and destination
                             // slave exist on the device and both are present in the ENI slave
                             // list; other links are dropped silently.
                             if (srcEni != null && dstEni != null)
                             {
-                                eni.I().Add(srcEni, dstEni, scLink.Src.BitOffset, scLink.Dst.BitOffset, scLink.BitSize,
+                                eni.GetTopo().Add(srcEni, dstEni, scLink.Src.BitOffset, scLink.Dst.BitOffset, scLink.BitSize,
                                     scLink.IsReadOnly, false);
                             }
                         }
@@ -962,19 +962,19 @@ namespace Topology
                 }
 
                 // save cyclic cfg
-                eni.h().Entries.Clear();
+                eni.GetSlaveConfigSync().Entries.Clear();
                 foreach (EcDeviceCfgCyclicTasks.MasterSyncUnit msu in this.device.CyclicTasksData.MasterSyncUnits)
                 {
-                    eni.h().Entries.Add(EcDeviceCfgCyclicTasks.ConvertSyncUnitToEni(msu));
+                    eni.GetSlaveConfigSync().Entries.Add(EcDeviceCfgCyclicTasks.ConvertSyncUnitToEni(msu));
                 }
 
-                eni.h().Mappings.Clear();
+                eni.GetSlaveConfigSync().Mappings.Clear();
                 foreach (EcDeviceCfgCyclicTasks.SyncUnitPair sup in this.device.CyclicTasksData.SyncUnitPairs)
                 {
-                    eni.h().Mappings.Add(EcDeviceCfgCyclicTasks.ConvertSyncUnitPairToEni(sup));
+                    eni.GetSlaveConfigSync().Mappings.Add(EcDeviceCfgCyclicTasks.ConvertSyncUnitPairToEni(sup));
                 }
 
-                eni.h().ApplyToEngine(eni.h().Entries, eni.h().Mappings, false);
+                eni.GetSlaveConfigSync().ApplyToEngine(eni.GetSlaveConfigSync().Entries, eni.GetSlaveConfigSync().Mappings, false);
 
                 // Handle disabled slaves
                 this.device.DisabledSlaves.Clear();
@@ -1006,7 +1006,7 @@ namespace Topology
                     {
                         // The root slave is always in the map, so a count above one means at least
                         // one real slave was mapped.
-                        if (!kvp.Key.IsRootSlave && !kvp.Value.IsDisabled && !eni.j().Any(s => s == kvp.Key))
+                        if (!kvp.Key.IsRootSlave && !kvp.Value.IsDisabled && !eni.GetSlaves().Any(s => s == kvp.Key))
                         {
 
                             // add slave to unconnected device list
@@ -1057,16 +1057,16 @@ namespace Topology
             // we need to avoid device
             if (!this.device.Configuration.Loading)
             {
-                this.GetEni().c(true);
+                this.GetEni().SetLocked(true);
             }
 
             // restore modified flag after dependency creation and force update of groups
-            eni.d(false);
+            eni.SetDirty(false);
 
             // clear security flag
             if (!this.device.Configuration.Loading)
             {
-                this.GetEni().c(false);
+                this.GetEni().SetLocked(false);
             }
 
             // while the loading device by loading the version '?' and higher from xml files, 
@@ -1106,7 +1106,7 @@ namespace Topology
         private EcEniSlave CreateDefaultEniSlave(ConfigHandle eni, EcSlave slave)
         {
             //  search device and create new default eni element
-            EcEniSlave defaultEniSlave = slave.GetEniSlave().GetEniDocument().A().EsiSlaveCache.FindEsiSlave(slave.VendorId, slave.ProductCode, slave.RevisionNo, true, true);
+            EcEniSlave defaultEniSlave = slave.GetEniSlave().GetEniDocument().GetSession().EsiSlaveCache.FindEsiSlave(slave.VendorId, slave.ProductCode, slave.RevisionNo, true, true);
             ConfigHandle inputEni = defaultEniSlave.GetEniDocument();
 
             // set fault object as parent of this object
@@ -1139,7 +1139,7 @@ namespace Topology
             if (EcSlaveCfgSettings.SettingsChanged(slave.SettingsData.Settings, EcSlaveCfgSettings.CreateSettings(eniSlave)))
             {
                 eniSlave.SettingsData.Write(slave.GetEniSlave().SettingsData.Settings, false);
-                eniSlave.GetEniDocument().d(false);
+                eniSlave.GetEniDocument().SetDirty(false);
             }
 
             if (EcEniEngineDefaults.EnableXmlSlaveSupport)
@@ -1151,7 +1151,7 @@ namespace Topology
                     if (EcListHelper.StringDictionaryChanged(slave.GetXmlValues().GetSettings(), eniSlave.GetXmlSlaveSource().Settings))
                     {
                         EcListHelper.CopyStringDictionary(slave.GetXmlValues().GetSettings(), eniSlave.GetXmlSlaveSource().Settings);
-                        eniSlave.GetEniDocument().d(true);
+                        eniSlave.GetEniDocument().SetDirty(true);
                     }
                 }
             }
@@ -1162,7 +1162,7 @@ namespace Topology
                 if (EcSlaveCfgDc.SettingsChanged(slave.DcData.Settings2, EcSlaveCfgDc.BuildSettings2(eniSlave)))
                 {
                     eniSlave.DcData.Write2(slave.GetEniSlave().DcData.Settings2, false);
-                    eniSlave.GetEniDocument().d(false);
+                    eniSlave.GetEniDocument().SetDirty(false);
                 }
             }
 
@@ -1176,7 +1176,7 @@ namespace Topology
                 }
 
                 EcListHelper.Update(new EcSlaveCfgMdp.SlotModuleListModifier(slave, eniSlave), new EcSlaveCfgMdp.SlotModuleList(slave.MdpData.SlotModulePairs), new EcEniSlaveMdp.ItemListSlotModule(eniSlave.MdpData.SlotModulePairs));
-                eniSlave.GetEniDocument().d(false);
+                eniSlave.GetEniDocument().SetDirty(false);
             }
 
             bool requiresReconstruct;
@@ -1185,7 +1185,7 @@ namespace Topology
             if (EcListHelper.Update(AddEmiPdo, new EcSlaveCfgPdo.PdoItemList(slave.PdosData.Pdos), new EcEniSlavePdo.ItemListPdo(eniSlave.PdosData.Pdos),
                                     out requiresReconstruct))
             {
-                eniSlave.GetEniDocument().d(false);
+                eniSlave.GetEniDocument().SetDirty(false);
 
                 // a reconstruct pass is needed as not all elements are available in the first pass
                 // this is needed when working with PDO which are referenced in Aliasspaces
@@ -1195,22 +1195,22 @@ namespace Topology
                 }
             }
 
-            eniSlave.GetEniDocument().d(false);
+            eniSlave.GetEniDocument().SetDirty(false);
             EcListHelper.Update(new EcSlaveCfgPdo.SyncUnitListModifier(slave, eniSlave), new EcSlaveCfgPdo.SyncUnitItemList(slave.PdosData.SyncUnits), new EcEniSlavePdo.ItemListSyncUnit(eniSlave.PdosData.SyncUnits));
-            eniSlave.GetEniDocument().d(false);
+            eniSlave.GetEniDocument().SetDirty(false);
 
             // coe specific settings
             if (slave.SupportsFeature(EcEniSlave.EFeature.ECoe))
             {
                 EcListHelper.Update(new EcSlaveCfgCoe.CoeListModifier(slave, eniSlave), new EcSlaveCfgCoe.InitCmdListWrapper(slave.CoeData.InitCmds), new EcEniSlaveCoe.ItemListInitCmd(eniSlave.CoeData.InitCmds));
-                eniSlave.GetEniDocument().d(false);
+                eniSlave.GetEniDocument().SetDirty(false);
             }
 
             // soe specific settings
             if (slave.SupportsFeature(EcEniSlave.EFeature.ESoe))
             {
                 EcListHelper.Update(new EcSlaveCfgSoe.ListItemModifier(slave, eniSlave), new EcSlaveCfgSoe.InitCmdList(slave.SoeData.InitCmds), new EcEniSlaveSoe.ItemListInitCmd(eniSlave.SoeData.InitCmds));
-                eniSlave.GetEniDocument().d(false);
+                eniSlave.GetEniDocument().SetDirty(false);
             }
 
             // aoe specific settings
@@ -1223,7 +1223,7 @@ namespace Topology
                 }
 
                 EcListHelper.Update(new EcSlaveCfgAoe.InitCmdListModifier(slave, eniSlave), new EcSlaveCfgAoe.InitCmdList(slave.AoeData.InitCmds), new EcEniSlaveAoe.ItemListInitCmd(eniSlave.AoeData.InitCmds));
-                eniSlave.GetEniDocument().d(false);
+                eniSlave.GetEniDocument().SetDirty(false);
             }
 
             // eoe specific settings
@@ -1232,7 +1232,7 @@ namespace Topology
                 if (EcSlaveCfgEoe.SettingsChanged(slave.EoeData.Settings, EcSlaveCfgEoe.LoadSettings(slave, eniSlave)))
                 {
                     eniSlave.EoeData.Write(slave.GetEniSlave().EoeData.Settings);
-                    eniSlave.GetEniDocument().d(false);
+                    eniSlave.GetEniDocument().SetDirty(false);
                 }
             }
 

@@ -46,7 +46,7 @@ namespace App.Engine
             {
                 return null;
             }
-            CoreSession session = this.slave.GetEniDocument().A();
+            CoreSession session = this.slave.GetEniDocument().GetSession();
             DictionaryDefinition header = this.slave.GetSlaveContext().Configuration.CoeProfile.Body;
             ObjectDictionary dictionary = new ObjectDictionary(session, this.slave.GetSlaveContext().Configuration.Address, header);
             using (ProfileScope scope = ProfileScope.Begin(header.Objects.Count))

@@ -38,7 +38,7 @@ namespace App.Engine
             // Cleared first so a repeated call rebuilds the list from the devices instead of
             // appending to it.
             Entries.Clear();
-            foreach (Tracing.VariableRecord device in Project.i().GetMonitorSubscriptions())
+            foreach (Tracing.VariableRecord device in Project.GetTrace().GetMonitorSubscriptions())
             {
                 List<VariableRecord> entries = Entries;
                 VariableRecord record = new VariableRecord();
@@ -53,20 +53,20 @@ namespace App.Engine
 
         public bool AddItem(VariableRecord record)
         {
-            List<Tracing.VariableRecord> items = Project.i().GetMonitorSubscriptions();
+            List<Tracing.VariableRecord> items = Project.GetTrace().GetMonitorSubscriptions();
             Tracing.VariableRecord item = new Tracing.VariableRecord();
             item.Name = record.Name;
             item.BitSize = record.Size;
             item.DataType = record.Description;
             items.Add(item);
-            Project.n();
+            Project.SetChanged();
             return true;
         }
 
         public bool RenameItem(int index, string name)
         {
-            Project.i().GetMonitorSubscriptions()[index].Name = name;
-            Project.n();
+            Project.GetTrace().GetMonitorSubscriptions()[index].Name = name;
+            Project.SetChanged();
             return true;
         }
 
@@ -78,33 +78,33 @@ namespace App.Engine
         {
             if (check_only)
             {
-                if ((index1 + index2 < 0) || (index1 + index2 >= Project.i().GetMonitorSubscriptions().Count))
+                if ((index1 + index2 < 0) || (index1 + index2 >= Project.GetTrace().GetMonitorSubscriptions().Count))
                     return false;
                 return true;
             }
 
-            Tracing.VariableRecord x = Project.i().GetMonitorSubscriptions()[index1];
-            Project.i().GetMonitorSubscriptions()[index1] = Project.i().GetMonitorSubscriptions()[index1 + index2];
-            Project.i().GetMonitorSubscriptions()[index1 + index2] = x;
-            Project.n();
+            Tracing.VariableRecord x = Project.GetTrace().GetMonitorSubscriptions()[index1];
+            Project.GetTrace().GetMonitorSubscriptions()[index1] = Project.GetTrace().GetMonitorSubscriptions()[index1 + index2];
+            Project.GetTrace().GetMonitorSubscriptions()[index1 + index2] = x;
+            Project.SetChanged();
             return true;
         }
 
         public bool RemoveItem(int index)
         {
-            Project.i().GetMonitorSubscriptions().Remove(Project.i().GetMonitorSubscriptions()[index]);
-            Project.n();
+            Project.GetTrace().GetMonitorSubscriptions().Remove(Project.GetTrace().GetMonitorSubscriptions()[index]);
+            Project.SetChanged();
             return true;
         }
 
         public bool ClearItems()
         {
-            // Project.n() runs only when something was removed, so clearing an empty list leaves
+            // Project.SetChanged() runs only when something was removed, so clearing an empty list leaves
             // the project untouched.
-            if (Project.i().GetMonitorSubscriptions().Count > 0)
+            if (Project.GetTrace().GetMonitorSubscriptions().Count > 0)
             {
-                Project.i().GetMonitorSubscriptions().Clear();
-                Project.n();
+                Project.GetTrace().GetMonitorSubscriptions().Clear();
+                Project.SetChanged();
             }
             return true;
         }

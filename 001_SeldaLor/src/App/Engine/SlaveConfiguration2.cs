@@ -380,7 +380,7 @@ namespace App.Engine
             }
 
             this.Reload();
-            this.slave.GetEniDocument().n();
+            this.slave.GetEniDocument().SetChanged();
             return true;
         }
 

@@ -627,7 +627,7 @@ namespace App.Outline
         /// The network of a new engine device on the given session: it holds the root (master)
         /// slave and writes its ENI through that device.
         /// </summary>
-        internal static ConfigHandle B(CoreSession session)
+        internal static ConfigHandle CreateWithDevice(CoreSession session)
         {
             if (session == null)
             {
@@ -728,22 +728,14 @@ namespace App.Outline
 
         public void SetName(string value) { name = value; }
 
-        public string C() { return name; }
-
-        public void A(string value) { name = value; }
-
-        public EcEniSlave c() { return rootSlave; }
-
         public EcEniSlave GetRootEniSlave() { return rootSlave; }
 
         public List<EcEniSlave> GetSlaves() { return Slaves.ToList(); }
 
-        public List<EcEniSlave> j() { return Slaves.ToList(); }
-
         /// <summary>
         /// The root followed by all slaves.
         /// </summary>
-        public IEnumerable<EcEniSlave> K()
+        public IEnumerable<EcEniSlave> GetAllSlaves()
         {
             List<EcEniSlave> result = new List<EcEniSlave>();
             if (rootSlave != null)
@@ -761,9 +753,7 @@ namespace App.Outline
 
         public List<EniGroup> GetGroups() { return groups; }
 
-        internal CoreSession A() { return appInstance as CoreSession; }
-
-        internal CoreSession GetSession() { return A(); }
+        internal CoreSession GetSession() { return appInstance as CoreSession; }
 
         internal EcEniFile GetAppInstance() { return appInstance; }
 
@@ -787,7 +777,7 @@ namespace App.Outline
         /// <summary>
         /// Adds a slave to this network without plugging it in.
         /// </summary>
-        public void A(EcEniSlave slave, bool skipUpdateDependencies)
+        public void AddSlave(EcEniSlave slave, bool skipUpdateDependencies)
         {
             slave.SetEniDocument(this);
             Register(slave);
@@ -800,9 +790,9 @@ namespace App.Outline
         /// <summary>
         /// Plugs child into port of parent.
         /// </summary>
-        public bool A(EcEniSlave parent, EcEniSlave.SlavePort port, EcEniSlave child, bool skipUpdateDependencies)
+        public bool AttachSlave(EcEniSlave parent, EcEniSlave.SlavePort port, EcEniSlave child, bool skipUpdateDependencies)
         {
-            A(child, true);
+            AddSlave(child, true);
             bool result = parent.GetPhysicalNode().AppendSlave(child, EcEniSlave.SlavePort.ToPortId(port.Name));
             if (result && !skipUpdateDependencies)
             {
@@ -844,7 +834,7 @@ namespace App.Outline
         /// <summary>
         /// Adds a group; with skipUpdateDependencies unset the document is updated at once.
         /// </summary>
-        public void A(EniGroup group, bool skipUpdateDependencies)
+        public void AddGroup(EniGroup group, bool skipUpdateDependencies)
         {
             groups.Add(group);
             if (!skipUpdateDependencies)
@@ -890,21 +880,21 @@ namespace App.Outline
                 old.slaveIds.Remove(slave);
             }
 
-            document.A(slave, true);
+            document.AddSlave(slave, true);
         }
 
         #endregion
 
         #region Settings
 
-        public MasterSettings g() { return settings; }
+        public MasterSettings GetMasterSettings() { return settings; }
 
         public EniSettings GetSettings() { return (EniSettings)settings; }
 
         /// <summary>
         /// Takes over the master settings.
         /// </summary>
-        public void A(MasterSettings value, bool skipUpdateDependencies)
+        public void SetMasterSettings(MasterSettings value, bool skipUpdateDependencies)
         {
             settings = value;
             SetChanged();
@@ -914,7 +904,7 @@ namespace App.Outline
             }
         }
 
-        internal SlaveConfigSync h()
+        internal SlaveConfigSync GetSlaveConfigSync()
         {
             if (slaveConfigSync == null)
             {
@@ -924,11 +914,9 @@ namespace App.Outline
             return slaveConfigSync;
         }
 
-        internal SlaveConfigSync GetSlaveConfigSync() { return h(); }
+        public UpdateMode GetUpdateMode() { return updateMode; }
 
-        public UpdateMode l() { return updateMode; }
-
-        public void A(UpdateMode value) { updateMode = value; }
+        public void SetUpdateMode(UpdateMode value) { updateMode = value; }
 
         #endregion
 
@@ -941,8 +929,6 @@ namespace App.Outline
         {
             changed = true;
         }
-
-        public void n() { SetChanged(); }
 
         public void IdentificationChanged() { SetChanged(); }
 
@@ -978,7 +964,7 @@ namespace App.Outline
             }
 
             // Each slave re-reads its data and marks its parent links stale.
-            foreach (EcEniSlave slave in K())
+            foreach (EcEniSlave slave in GetAllSlaves())
             {
                 slave.UpdateDependency();
             }
@@ -989,8 +975,6 @@ namespace App.Outline
         /// <summary>
         /// Sets or clears the changed flag.
         /// </summary>
-        public void d(bool value) { changed = value; }
-
         public void SetDirty(bool value) { changed = value; }
 
         public bool IsUpdateNeeded() { return changed; }
@@ -998,7 +982,7 @@ namespace App.Outline
         /// <summary>
         /// Locks the network against updates while it is being built.
         /// </summary>
-        public void c(bool value) { locked = value; }
+        public void SetLocked(bool value) { locked = value; }
 
         public bool IsLocked() { return locked; }
 
@@ -1017,18 +1001,12 @@ namespace App.Outline
 
         public IEnumerable<EcEniSlave> AllSlaves
         {
-            get { return K(); }
+            get { return GetAllSlaves(); }
         }
 
         public EcEniSlave GetRootSlave() { return rootSlave; }
 
-        public List<EniGroup> H() { return groups; }
-
-        internal CopyLinkList I() { return copyLinks; }
-
         internal CopyLinkList GetTopo() { return copyLinks; }
-
-        internal TraceList i() { return traceVariables; }
 
         internal TraceList GetTrace() { return traceVariables; }
 
@@ -1040,11 +1018,11 @@ namespace App.Outline
         /// <summary>
         /// Adds the slaves without plugging them in.
         /// </summary>
-        public void A(IEnumerable<EcEniSlave> slaves, bool skipUpdateDependencies)
+        public void AddSlaves(IEnumerable<EcEniSlave> slaves, bool skipUpdateDependencies)
         {
             foreach (EcEniSlave slave in slaves.ToList())
             {
-                A(slave, true);
+                AddSlave(slave, true);
             }
 
             if (!skipUpdateDependencies)
@@ -1058,7 +1036,7 @@ namespace App.Outline
         /// </summary>
         public bool TryAttachSlave(EcEniSlave parent, EcEniSlave.SlavePort port, EcEniSlave child, bool skipUpdateDependencies)
         {
-            A(child, true);
+            AddSlave(child, true);
             App.Engine.ResultKind portId = port != null ? EcEniSlave.SlavePort.ToPortId(port.Name) : App.Engine.ResultKind.Result0;
             bool result = parent.GetPhysicalNode().AppendSlave(child, portId);
             if (result && !skipUpdateDependencies)
@@ -1086,9 +1064,9 @@ namespace App.Outline
         /// <summary>
         /// Plugs child into slot position of parent.
         /// </summary>
-        public void A(EcEniSlave parent, EcEniSlave child, int position)
+        public void AttachSlaveAt(EcEniSlave parent, EcEniSlave child, int position)
         {
-            A(child, true);
+            AddSlave(child, true);
             IPhysicalNode.MoveNode(child.GetPhysicalNode(), parent.GetPhysicalNode(), position);
         }
 
@@ -1127,15 +1105,10 @@ namespace App.Outline
             return childSlaves.Count > 0;
         }
 
-        public bool A(EcEniSlave slave, bool anyType, out List<EcEniSlave> childSlaves, out List<int> ports)
+        public bool GetProductAddons(EcEniSlave slave, bool anyType, out List<EcEniSlave> childSlaves, out List<int> ports)
         {
             List<int> parents;
             return IsValidParent(slave, anyType, out childSlaves, out parents, out ports);
-        }
-
-        public bool GetProductAddons(EcEniSlave slave, bool anyType, out List<EcEniSlave> addons, out List<int> ports)
-        {
-            return A(slave, anyType, out addons, out ports);
         }
 
         #endregion
@@ -1145,7 +1118,7 @@ namespace App.Outline
         /// <summary>
         /// The master cycle time in microseconds.
         /// </summary>
-        public uint N() { return GetCycleTiming(null).CycleTimeUs; }
+        public uint GetCycleTimeUs() { return GetCycleTiming(null).CycleTimeUs; }
 
         /// <summary>
         /// The cycle the master runs slave at.
@@ -1157,7 +1130,7 @@ namespace App.Outline
 
         public MasterSettings GetCycleSettings() { return settings; }
 
-        public void ApplyCycleSettings(MasterSettings value, bool skipUpdateDependencies) { A(value, skipUpdateDependencies); }
+        public void ApplyCycleSettings(MasterSettings value, bool skipUpdateDependencies) { SetMasterSettings(value, skipUpdateDependencies); }
 
         #endregion
 
@@ -1202,20 +1175,18 @@ namespace App.Outline
             return device.GenerateEni(stream);
         }
 
-        public bool A(Stream stream) { return GenerateEni(stream); }
-
         /// <summary>
         /// Replaces the network by the one in the ENI file; false when the file cannot be read or
         /// holds no network.
         /// </summary>
-        public bool b(string fileName)
+        public bool LoadEni(string fileName)
         {
             ConfigHandle loaded;
             try
             {
                 using (Stream stream = File.OpenRead(fileName))
                 {
-                    loaded = EniXmlSerializer.LoadNetwork(A(), stream);
+                    loaded = EniXmlSerializer.LoadNetwork(GetSession(), stream);
                 }
             }
             catch (Exception)

@@ -35,7 +35,7 @@ namespace App.Outline
             if (slave.GetSlaveContext().Configuration.CoeProfile == null) { return null; }
             if (slave.GetSlaveContext().Configuration.CoeProfile.Body == null) { return null; }
 
-            CoreSession session = slave.GetEniDocument().A();
+            CoreSession session = slave.GetEniDocument().GetSession();
             DictionaryDefinition dictionary = slave.GetSlaveContext().Configuration.CoeProfile.Body;
             Folder folder = new Folder(session, slave.GetSlaveContext().Configuration.Address, dictionary);
 

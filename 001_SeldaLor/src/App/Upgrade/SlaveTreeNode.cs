@@ -428,7 +428,7 @@ namespace App.Upgrade
         }
         static void RebuildChainsCore(List<EcEniSlave> slaves, SlaveSlotList serGrpSlave)
         {
-            var coeMode = serGrpSlave.Slave.GetEniDocument().A();
+            var coeMode = serGrpSlave.Slave.GetEniDocument().GetSession();
             var lookup = new Dictionary<uint, SlaveTreeNode>();
             // Synthetic addresses start at 65536. On duplicate addresses the first node keeps the
             // lookup entry.

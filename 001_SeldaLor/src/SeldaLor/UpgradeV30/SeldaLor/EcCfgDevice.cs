@@ -342,7 +342,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 return;
             }
 
-            ReadFromNative(m_Device.GetSlaveTopology().g(), Settings);
+            ReadFromNative(m_Device.GetSlaveTopology().GetMasterSettings(), Settings);
         }
 
         /// <summary>
@@ -365,11 +365,11 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             // The native settings are fetched, filled, then passed back to the master. Filling
             // happens first so the master gets a complete set.
-            App.Outline.ConfigHandle.MasterSettings tmpSettings = master.g();
+            App.Outline.ConfigHandle.MasterSettings tmpSettings = master.GetMasterSettings();
 
             WriteToNative(settings, tmpSettings);
 
-            master.A(tmpSettings, false);
+            master.SetMasterSettings(tmpSettings, false);
 
             // The notifications go out only after the native settings are pushed, so listeners
             // read the new state. Both tabs are notified because DC fields are written together
@@ -827,7 +827,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             }
             // The condition fails for every input variable, so an input variable always yields
             // null. Otherwise the first native record with the same offset is returned.
-            return masterTarget.i().GetMonitorSubscriptions().FirstOrDefault(x => x.BitOffset == toInternal.BitOffset && !toInternal.IsInput);
+            return masterTarget.GetTrace().GetMonitorSubscriptions().FirstOrDefault(x => x.BitOffset == toInternal.BitOffset && !toInternal.IsInput);
         }
 
         internal static App.Engine.Tracing.VariableRecord ToNativeArg(Variable cfgVariable)
@@ -1029,7 +1029,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             {
                 return 0;
             }
-            return masterTarget.i().GetMonitorSubscriptions()[index].BitOffset;
+            return masterTarget.GetTrace().GetMonitorSubscriptions()[index].BitOffset;
         }
         #endregion
     }

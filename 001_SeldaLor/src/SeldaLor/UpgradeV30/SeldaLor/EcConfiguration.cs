@@ -937,7 +937,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                         {
                             // This runs for every slave, whether or not XML slave support is
                             // enabled.
-                            ecSlave.GetEniSlave().GetEniDocument().A().EsiSlaveCache.ReloadEsiData(true);
+                            ecSlave.GetEniSlave().GetEniDocument().GetSession().EsiSlaveCache.ReloadEsiData(true);
                         }
                     }
 

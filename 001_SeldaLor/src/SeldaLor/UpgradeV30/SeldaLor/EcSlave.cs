@@ -669,19 +669,19 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 // A vendor id of zero marks a placeholder slave; it is not added to its ENI
                 // document.
                 if (eniSlave.VendorId != 0)
-                    eniSlave.GetEniDocument().A(eniSlave, false);
+                    eniSlave.GetEniDocument().AddSlave(eniSlave, false);
                 this.AttachEniSlave(eniSlave);
             }
             else
                 this.CreateEniSlave(config.VendorId, config.ProductCode, config.RevisionNo);
             
             // EtherCAT cycle time of master and slaves may be different.
-            if (this.GetSlaveCache().GetConfigHandle().N() != Device.SettingsData.CycleTimeUs)
+            if (this.GetSlaveCache().GetConfigHandle().GetCycleTimeUs() != Device.SettingsData.CycleTimeUs)
             {
-                this.GetSlaveCache().GetConfigHandle().g().SetCycleTime(Device.SettingsData.Settings.CycleTimeUs);
-                this.GetSlaveCache().GetConfigHandle().g().SetCycleFrequency(Device.SettingsData.Settings.CycleFrequency);
-                this.GetSlaveCache().GetConfigHandle().A(this.GetSlaveCache().GetConfigHandle().g(), false);
-                this.GetSlaveCache().GetConfigHandle().d(false);
+                this.GetSlaveCache().GetConfigHandle().GetMasterSettings().SetCycleTime(Device.SettingsData.Settings.CycleTimeUs);
+                this.GetSlaveCache().GetConfigHandle().GetMasterSettings().SetCycleFrequency(Device.SettingsData.Settings.CycleFrequency);
+                this.GetSlaveCache().GetConfigHandle().SetMasterSettings(this.GetSlaveCache().GetConfigHandle().GetMasterSettings(), false);
+                this.GetSlaveCache().GetConfigHandle().SetDirty(false);
             }
 
             // Name and Address go through their setters, which skip the write when the value is
@@ -942,7 +942,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 if (eniSlave == null)
                     eniSlave = this.GetSlaveCache().CreateEsiSlave(vendorId, productCode, (uint?)revisionNo);
 
-                eniSlave.GetEniDocument().A(eniSlave, false);
+                eniSlave.GetEniDocument().AddSlave(eniSlave, false);
             }
             else
                 eniSlave = Device.GetDefaultEniSlave();
@@ -965,12 +965,12 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             // The cache document is then reset and the attached ENI slaves are loaded back into it
             // in this order.
-            this.GetSlaveCache().GetConfigHandle().A(ConfigHandle.UpdateMode.a);
-            this.GetSlaveCache().GetConfigHandle().n();
-            this.GetSlaveCache().GetConfigHandle().d(false);
-            this.GetSlaveCache().GetConfigHandle().A(ConfigHandle.UpdateMode.A);
-            this.GetSlaveCache().GetConfigHandle().A((IEnumerable<EcEniSlave>)this.GetSlaveCache().GetConfigHandle().j(), false);
-            this.GetSlaveCache().GetConfigHandle().d(false);
+            this.GetSlaveCache().GetConfigHandle().SetUpdateMode(ConfigHandle.UpdateMode.a);
+            this.GetSlaveCache().GetConfigHandle().SetChanged();
+            this.GetSlaveCache().GetConfigHandle().SetDirty(false);
+            this.GetSlaveCache().GetConfigHandle().SetUpdateMode(ConfigHandle.UpdateMode.A);
+            this.GetSlaveCache().GetConfigHandle().AddSlaves(this.GetSlaveCache().GetConfigHandle().GetSlaves(), false);
+            this.GetSlaveCache().GetConfigHandle().SetDirty(false);
         }
 
         /// <summary>
@@ -981,15 +981,15 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         {
             // Slaves hanging below the first cached ENI slave are removed first, so the
             // replacement does not take them over.
-            if (this.GetSlaveCache().GetConfigHandle().j().Count > 0)
+            if (this.GetSlaveCache().GetConfigHandle().GetSlaves().Count > 0)
             {
-                this.GetSlaveCache().GetConfigHandle().j()[0].RemoveSlaves(false);
-                this.GetSlaveCache().GetConfigHandle().d(false);
+                this.GetSlaveCache().GetConfigHandle().GetSlaves()[0].RemoveSlaves(false);
+                this.GetSlaveCache().GetConfigHandle().SetDirty(false);
             }
             
-            this.GetSlaveCache().GetConfigHandle().A(emptySlave, false);
-            this.GetSlaveCache().GetConfigHandle().n();
-            this.GetSlaveCache().GetConfigHandle().d(false);
+            this.GetSlaveCache().GetConfigHandle().AddSlave(emptySlave, false);
+            this.GetSlaveCache().GetConfigHandle().SetChanged();
+            this.GetSlaveCache().GetConfigHandle().SetDirty(false);
 
             // The field is changed only after the cache is updated; UpdateEniSlave then runs Init
             // against the new slave.
@@ -1005,7 +1005,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         {
             // The source document is loaded into this slave's cache first, so the copy gets its
             // own document.
-            this.GetSlaveCache().CopyModulesCache(newEniSlave.GetEniDocument().A());
+            this.GetSlaveCache().CopyModulesCache(newEniSlave.GetEniDocument().GetSession());
 
             // The slave is copied within the cache document; its own document is restored afterwards.
             ConfigHandle eniDocument = newEniSlave.GetEniDocument();
@@ -1039,7 +1039,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // The source's whole ENI document is serialised and loaded into this cache; the
             // returned slave is looked up by identity and comes from this cache, not from the
             // source.
-            byte[] xmlData = slave.GetEniSlave().GetEniDocument().A().EsiSlaveCache.GetAsBytes(true);
+            byte[] xmlData = slave.GetEniSlave().GetEniDocument().GetSession().EsiSlaveCache.GetAsBytes(true);
             this.GetSlaveCache().EsiSlaveCache.SetAsBytes(xmlData);
             return this.GetSlaveCache().CreateEsiSlave(slave.VendorId, slave.ProductCode, (uint?)slave.RevisionNo);
         }
@@ -1335,7 +1335,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // A unique id of zero means this slave has no entry of its own, so the cut branch is
             // attached to the document directly.
             if (uniqueId == 0)
-                newSlave.GetEniDocument().A(newSlave, false);
+                newSlave.GetEniDocument().AddSlave(newSlave, false);
             else
             {
                 EcEniSlave thisSlave = this.Device.GetEniManager().FindEniSlaveByUniqueId(uniqueId);
@@ -1361,7 +1361,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                         return false;
                 }
 
-                newSlave.GetEniDocument().A(thisSlave, thisPort, newSlave, false);
+                newSlave.GetEniDocument().AttachSlave(thisSlave, thisPort, newSlave, false);
             }
 
             return this.Device.GetEniManager().BuildTreeFromConfig();
@@ -2294,7 +2294,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 List<int> containerPorts;
                 // Container devices bring their own children, each placed at the index given by
                 // the topology and each chained below the previous one.
-                if (Device.GetSlaveTopology().A(newSlave, false, out containerSlaves, out containerPorts))
+                if (Device.GetSlaveTopology().GetProductAddons(newSlave, false, out containerSlaves, out containerPorts))
                 {
                     for (int i = 0; i < containerSlaves.Count; ++i)
                     {
@@ -2537,8 +2537,8 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             // The new slave goes at the given child position, and the document is refreshed before
             // the tree is rebuilt.
-            oldParent.GetEniDocument().A(oldParent, newInputSlave, position);
-            oldParent.GetEniDocument().n();
+            oldParent.GetEniDocument().AttachSlaveAt(oldParent, newInputSlave, position);
+            oldParent.GetEniDocument().SetChanged();
             
             return Device.GetEniManager().BuildTreeFromConfig();
         }
@@ -2576,7 +2576,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                 
                 List<EcEniSlave> containerSlaves;
                 List<int> containerPorts;
-                if (Device.GetSlaveTopology().A(newSlave, true, out containerSlaves, out containerPorts))
+                if (Device.GetSlaveTopology().GetProductAddons(newSlave, true, out containerSlaves, out containerPorts))
                 {
                     EcSlave oldParent = newParent;
                     for (int j = 0; j < containerSlaves.Count; ++j)
@@ -2837,12 +2837,12 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // The slave is always marked and the document refreshed, even when the update itself
             // is skipped.
             Device.GetEniManager().MarkSlaveForUpdate(this);
-            this.GetEniSlave().GetEniDocument().n();
+            this.GetEniSlave().GetEniDocument().SetChanged();
 
             if (skipUpdateDependencies)
                 return true;
 
-            this.GetEniSlave().GetEniDocument().d(false);
+            this.GetEniSlave().GetEniDocument().SetDirty(false);
             
             this.OnUpdateDependency();
 
@@ -2888,7 +2888,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
         {
             // The configuration is walked backwards; from this slave's address onwards the first
             // slave with its own power supply is returned, which may be this slave itself.
-            IEnumerable<EcEniSlave> list = Device.GetEniManager().GetConfigSynced().K().Reverse();
+            IEnumerable<EcEniSlave> list = Device.GetEniManager().GetConfigSynced().GetAllSlaves().Reverse();
 
             // Gets the reference slave
             bool refDeviceFound = false;
@@ -2916,7 +2916,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
             // Starts at the first slave with the given address and keeps adding the following
             // slaves that support the feature and have no own power supply; the first one that
             // fails ends the chain.
-            foreach (EcEniSlave eniDeviceIterator in Device.GetEniManager().GetConfigSynced().K())
+            foreach (EcEniSlave eniDeviceIterator in Device.GetEniManager().GetConfigSynced().GetAllSlaves())
             {
                 if (eniDeviceIterator.Address == eniSlave.Address)
                     containers.Add(eniDeviceIterator);

@@ -264,7 +264,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 
             // The ENI document is updated after the move, before the config list is synced back
             // from the ENI, so the sync sees the new order.
-            m_Slave.GetEniSlave().GetEniDocument().d(false);
+            m_Slave.GetEniSlave().GetEniDocument().SetDirty(false);
                 
             bool changed;
             // Direction is ENI to config here, unlike WriteVariables, because the move was applied

@@ -1672,12 +1672,12 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             }
 
             // Batch mode is switched on here. Every return after this point switches it off again.
-            slave1.Device.GetEniSlaveLocator().c(true);
+            slave1.Device.GetEniSlaveLocator().SetLocked(true);
             if (
                 !EcSlave.CopySlave(slave1, slave2, toDeviceIndex, toSlaveId, 1, EcSlave.EOperation.ECopySingle, true,
                                    deviceData, EcSlave.SlavePort.PortName.EPortUndef))
             {
-                slave1.Device.GetEniSlaveLocator().c(false);
+                slave1.Device.GetEniSlaveLocator().SetLocked(false);
                 return false;
             }
 
@@ -1703,7 +1703,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             // remove the slave will do the entire update
             if (!RemoveSlave(slave1, false))
             {
-                slave1.Device.GetEniSlaveLocator().c(false);
+                slave1.Device.GetEniSlaveLocator().SetLocked(false);
                 return false;
             }
 
@@ -1724,7 +1724,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             }
             copiedSlave.Name = newName;
 
-            slave1.Device.GetEniSlaveLocator().c(false);
+            slave1.Device.GetEniSlaveLocator().SetLocked(false);
             // The final update is forced unless the caller asked to skip it.
             UpdateDependencies(!skipUpdateDependencies);
 

@@ -917,7 +917,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             bool updateDependenciesState = targetDevice.GetEniSlaveLocator().IsLocked();
             // The update lock is raised for the whole loop so the per-slave UpdateDependencies
             // calls run under it; the state held before is restored at the end.
-            targetDevice.GetEniSlaveLocator().c(true);
+            targetDevice.GetEniSlaveLocator().SetLocked(true);
 
             // parentId starts at the target slave and is only replaced by a mapped parent when a
             // child's own parent was copied earlier in this loop, so a chain keeps its shape in
@@ -1036,10 +1036,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
             // The lock is restored before the final update so that UpdateDependencies(true) can
             // take effect.
-            targetDevice.GetEniSlaveLocator().c(updateDependenciesState);
+            targetDevice.GetEniSlaveLocator().SetLocked(updateDependenciesState);
             targetDevice.UpdateDependencies(true);
 
-            targetDevice.GetEniSlaveLocator().c(updateDependenciesState);
+            targetDevice.GetEniSlaveLocator().SetLocked(updateDependenciesState);
             // Configuration entries added by AddOrGetId that no copy ended up using are dropped
             // before the commit.
             EcDevice.ConfigurationStore.CleanUnusedEntries(targetDevice);

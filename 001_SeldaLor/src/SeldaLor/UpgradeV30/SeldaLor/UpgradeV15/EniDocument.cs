@@ -221,7 +221,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
                 return null;
             }
 
-            Network.A(slave, true);
+            Network.AddSlave(slave, true);
             slaveIds[slave] = id;
             device.SyncUniqueSlaveIdCounter(id);
             return slave;
@@ -423,7 +423,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 
             EcEniSlave slave = source.Copy();
             slave.ResetCopySlave();
-            Network.A(slave, true);
+            Network.AddSlave(slave, true);
             slaveIds[slave] = (uint)values[2];
             device.SyncUniqueSlaveIdCounter((uint)values[2]);
             EcEniSlave.SlavePort.PortName port = values.Length > 6 ? ToPortName(values[6]) : EcEniSlave.SlavePort.PortName.EPortUndef;
@@ -578,7 +578,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             eniGroup.PdiOutOffset = group.PdiOutOffset;
             eniGroup.HcIdent = group.HcIdentificationValue;
             eniGroup.Name = group.HcGroupName;
-            Network.A(eniGroup, true);
+            Network.AddGroup(eniGroup, true);
         }
 
         private void RemoveGroup(EcDeviceCfgGroups.Group group)
@@ -604,7 +604,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             eniSettings.GetParameters().AddRange(settings.MasterProperties.Select(property => new ConfigHandle.MasterSettings.MasterParameter { Name = property.Name, Value = property.Value }));
             eniSettings.GetTasks().Clear();
             eniSettings.GetTasks().AddRange(settings.CyclicTasks.Select(EcDeviceCfgSettings.ToEniTask));
-            Network.A(eniSettings, true);
+            Network.SetMasterSettings(eniSettings, true);
         }
 
         /// <summary>

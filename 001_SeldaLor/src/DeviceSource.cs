@@ -1,10 +1,9 @@
 using System;
 using EcEniEngine;
 using System.IO;
-using SeldaLor.UpgradeV30.SeldaLor.UpgradeV15;
 using App.Engine;
 
-namespace n
+namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
 {
 /// <summary>
 /// Represents an instance of the core. Creating this class triggers the initialization of the core

@@ -21,7 +21,7 @@ namespace Topology
         /// <summary>
         /// Loads the devices without any validation.
         /// </summary>
-        public static List<EcDevice> ImportDevices(global::n.DeviceSource source, Stream stream, string defaultVersion, bool skipConfigExpansions)
+        public static List<EcDevice> ImportDevices(DeviceSource source, Stream stream, string defaultVersion, bool skipConfigExpansions)
         {
             // The filter is added before reading so its callbacks fill devicesByConfig during
             // Read.
@@ -1628,7 +1628,7 @@ namespace Topology
         /// </summary>
         public static List<V30.EcDevice> ImportFromStream(App.Ethercat.Configuration.EngineSession session, Stream stream, bool silent, string path)
         {
-            using (global::n.DeviceSource source = new global::n.DeviceSource(null, null))
+            using (DeviceSource source = new DeviceSource(null, null))
             {
                 if (!source.Configuration.Load(stream, path, false))
                 {

@@ -4,7 +4,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Xml;
-using n;
 using Topology;
 
 namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15

@@ -7,7 +7,6 @@ using System.Net.NetworkInformation;
 using App.Engine;
 using App.Outline;
 using EcEniEngine;
-using n;
 using Topology;
 
 namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15

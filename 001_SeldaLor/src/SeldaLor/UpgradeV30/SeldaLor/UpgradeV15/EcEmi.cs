@@ -365,7 +365,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             {
                 // Errors while creating or writing the stream are logged and swallowed, so a
                 // failed Save leaves no sign to the caller.
-                using (Stream s = n.DeviceSource.DataIo.CreateEmi(Name))
+                using (Stream s = DeviceSource.DataIo.CreateEmi(Name))
                 {
                     WriteToStream(s);
                 }
@@ -554,9 +554,9 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
             {
                 // ReleaseStream is skipped when Load throws, because the release is inside the try
                 // and not in a finally block.
-                Stream strm = n.DeviceSource.DataIo.GetReadEmiStream(emiName);
+                Stream strm = DeviceSource.DataIo.GetReadEmiStream(emiName);
                 Load(strm);
-                n.DeviceSource.DataIo.ReleaseStream(strm);
+                DeviceSource.DataIo.ReleaseStream(strm);
             }
             catch (Exception e)
             {

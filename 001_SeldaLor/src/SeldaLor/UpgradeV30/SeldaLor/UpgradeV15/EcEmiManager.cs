@@ -70,7 +70,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor.UpgradeV15
         {
             try
             {
-                HashSet<string> emiSet = n.DeviceSource.DataIo.GetEmiSet();
+                HashSet<string> emiSet = DeviceSource.DataIo.GetEmiSet();
                 if (emiSet == null)
                     return;
 

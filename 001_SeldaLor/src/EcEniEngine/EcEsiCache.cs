@@ -235,7 +235,7 @@ namespace EcEniEngine
                     esiFile.Parse(null, stream, true, out nextSchema);
                     return esiFile;
                 }
-                XmlSchemaSet[] schemaSets = global::B.b.A().A(global::B.b.ajl.A);
+                XmlSchemaSet[] schemaSets = EsiSchemaSets.GetInstance().GetSchemaSets(EsiSchemaSets.SchemaKind.A);
                 foreach (XmlSchemaSet schemaSet in schemaSets)
                 {
                     esiFile.Parse(schemaSet, stream, ReferenceEquals(schemaSet, schemaSets[schemaSets.Length - 1]), out nextSchema);

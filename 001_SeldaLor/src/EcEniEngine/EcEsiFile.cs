@@ -4,7 +4,6 @@ using System.IO;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.XPath;
-using B;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -488,7 +487,7 @@ namespace EcEniEngine
 			memStreamName = EcXmlUtility.FixPlatformPath(memStreamName);
 			this.OnEsiReferenceFound(memStreamName);
 			this.SchemaParser.Init();
-			XmlSchemaSet[] schemas = global::B.b.A().A(global::B.b.ajl.A);
+			XmlSchemaSet[] schemas = EsiSchemaSets.GetInstance().GetSchemaSets(EsiSchemaSets.SchemaKind.A);
 			XmlSchemaSet[] array = schemas;
 			for (int i = 0; i < array.Length; i++)
 			{

@@ -2,30 +2,29 @@ using System;
 using System.IO;
 using System.Xml;
 using System.Xml.Schema;
-using EcEniEngine;
 
-namespace B
+namespace EcEniEngine
 {
     /// <summary>
     /// Provides the schema sets that description files are validated against, read from the
     /// schema folder of the file access. Without schema files one empty set is given, so files are
     /// read without validation.
     /// </summary>
-    public class b
+    public class EsiSchemaSets
     {
-        public enum ajl
+        public enum SchemaKind
         {
             A
         }
 
-        private static readonly b Instance = new b();
+        private static readonly EsiSchemaSets Instance = new EsiSchemaSets();
 
-        public static b A()
+        public static EsiSchemaSets GetInstance()
         {
             return Instance;
         }
 
-        public XmlSchemaSet[] A(ajl kind)
+        public XmlSchemaSet[] GetSchemaSets(SchemaKind kind)
         {
             XmlSchemaSet set = new XmlSchemaSet();
             IEcDataIo io = EcEniFile.GlobalIoManager;

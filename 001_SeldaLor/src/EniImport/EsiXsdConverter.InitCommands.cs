@@ -41,11 +41,10 @@ namespace EniImport
 		}
 
 		/// <summary>
-		/// This overload converts sync managers back to the generated form. Overloads that share
-		/// this name are picked by parameter type, so changing a parameter type can silently switch
-		/// which conversion is called. A null list maps to null, matching SyncManagersToEsi.
+		/// Converts sync managers back to the generated form. A null list maps to null, matching
+		/// SyncManagersToEsi.
 		/// </summary>
-		private DeviceTypeDCOpModeSM[] AoeInitCommandsToXsd(List<Sm> dcOpMode)
+		private DeviceTypeDCOpModeSM[] SyncManagersToXsd(List<Sm> dcOpMode)
 		{
 			if ( dcOpMode == null )
 			{
@@ -57,7 +56,7 @@ namespace EniImport
 				DeviceTypeDCOpModeSM pdoSm = new DeviceTypeDCOpModeSM
 				{
 					No = sm.No,
-					Pdo = AoeInitCommandsToXsd(sm.Pdos)
+					Pdo = PdosToXsd(sm.Pdos)
 				};
 				sms.Add(pdoSm);
 			}
@@ -68,7 +67,7 @@ namespace EniImport
 		/// Converts each PDO to its generated form. A null list gives null, and an empty list gives
 		/// an empty array.
 		/// </summary>
-		private DeviceTypeDCOpModeSMPdo[] AoeInitCommandsToXsd(List<Sm.Pdo> pdos)
+		private DeviceTypeDCOpModeSMPdo[] PdosToXsd(List<Sm.Pdo> pdos)
 		{
 			if ( pdos == null )
 			{

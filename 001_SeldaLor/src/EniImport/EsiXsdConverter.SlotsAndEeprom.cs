@@ -506,7 +506,7 @@ namespace EniImport
                 {
                     Name = eniOpMode.Name,
                     Desc = eniOpMode.Desc,
-                    Sm = AoeInitCommandsToXsd(eniOpMode.SmList),
+                    Sm = SyncManagersToXsd(eniOpMode.SmList),
                     AssignActivate = EcXmlUtility.ToHexDec(((uint)eniOpMode.RegSyncControl << 8) | eniOpMode.RegLatch)
                 };
 

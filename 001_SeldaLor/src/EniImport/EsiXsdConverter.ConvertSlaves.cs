@@ -459,7 +459,7 @@ namespace EniImport
                                                      MAC = slave.Information.Mailbox.Eoe.VirtualMacAddressAssigned,
                                                      TimeStamp = slave.Information.Mailbox.Eoe.TimeStampSupported,
                                                      InitCmd =
-                                                         this.AoeInitCommandsToXsd(slave.Information.Mailbox.Eoe.EoEInitCommands),
+                                                         this.EoeInitCommandsToXsd(slave.Information.Mailbox.Eoe.EoEInitCommands),
                                                  };
                     }
 
@@ -536,7 +536,7 @@ namespace EniImport
                                                  {
                                                      ChannelCount = (int) slave.Information.Mailbox.Soe.ChannelCount,
                                                      InitCmd =
-                                                         this.AoeInitCommandsToXsd(slave.Information.Mailbox.Soe.SoEInitCommands),
+                                                         this.SoeInitCommandsToXsd(slave.Information.Mailbox.Soe.SoEInitCommands),
                                                  };
                     }
 

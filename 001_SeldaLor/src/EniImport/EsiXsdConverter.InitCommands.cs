@@ -125,7 +125,7 @@ namespace EniImport
 		/// follow one rule: a null list gives a null array, so the element is left out rather than
 		/// written empty.
 		/// </summary>
-		private DeviceTypeMailboxSoEInitCmd[] AoeInitCommandsToXsd(List<EcEsiInfoSoeInitCommand> initCmds)
+		private DeviceTypeMailboxSoEInitCmd[] SoeInitCommandsToXsd(List<EcEsiInfoSoeInitCommand> initCmds)
 		{
 			if ( initCmds == null )
 			{
@@ -167,7 +167,7 @@ namespace EniImport
 			return cmds.ToArray();
 		}
 
-		private DeviceTypeMailboxEoEInitCmd[] AoeInitCommandsToXsd(List<EcEsiInfoEoeInitCommand> initCmds)
+		private DeviceTypeMailboxEoEInitCmd[] EoeInitCommandsToXsd(List<EcEsiInfoEoeInitCommand> initCmds)
 		{
 			if ( initCmds == null )
 			{

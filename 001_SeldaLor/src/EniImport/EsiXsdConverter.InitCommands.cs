@@ -140,7 +140,7 @@ namespace EniImport
 					Data = initCmd.Data,
 					Chn = ( int )initCmd.Chn,
 					IDN = ( int )initCmd.Idn,
-					Transition = CoeInitCommandsToXsd(initCmd.Transition)
+					Transition = SoeTransitionsToXsd(initCmd.Transition)
 				};
 				cmds.Add(cmd);
 			}
@@ -181,7 +181,7 @@ namespace EniImport
 					Comment = initCmd.Comment,
 					Data = initCmd.Data,
 					Type = ( int )initCmd.EsiEoeFrameType,
-					Transition = AoeInitCommandsToXsd(initCmd.Transition)
+					Transition = EoeTransitionsToXsd(initCmd.Transition)
 				};
 				cmds.Add(cmd);
 			}
@@ -321,7 +321,7 @@ namespace EniImport
 		/// to the enum also needs a case here and in every sibling converter. Duplicates are kept
 		/// as given. A null list throws, because nothing checks for it before the loop.
 		/// </summary>
-		private DeviceTypeMailboxEoEInitCmdTransition[] AoeInitCommandsToXsd(List<EcEsiTransitionType> transition)
+		private DeviceTypeMailboxEoEInitCmdTransition[] EoeTransitionsToXsd(List<EcEsiTransitionType> transition)
 		{
 			List<DeviceTypeMailboxEoEInitCmdTransition> transitions = new List<DeviceTypeMailboxEoEInitCmdTransition>();
 			foreach ( EcEsiTransitionType type in transition )
@@ -351,7 +351,7 @@ namespace EniImport
 			return transitions.ToArray();
 		}
 
-		private DeviceTypeMailboxSoEInitCmdTransition[] CoeInitCommandsToXsd(List<EcEsiTransitionType> transition)
+		private DeviceTypeMailboxSoEInitCmdTransition[] SoeTransitionsToXsd(List<EcEsiTransitionType> transition)
 		{
 			List<DeviceTypeMailboxSoEInitCmdTransition> transitions = new List<DeviceTypeMailboxSoEInitCmdTransition>();
 			foreach ( EcEsiTransitionType type in transition )

@@ -580,8 +580,8 @@ namespace EniImport
                         DownloadModuleListTransition =
                             this.TransitionToString(slave.Information.Slots.DownloadModuleListTransition),
                         Slot = this.ExportSlots(slave.Information.Slots),
-                        SlotGroupData = this.AoeInitCommandsToXsd(slave.Information.Slots.SlotGroupDataList),
-                        ModulePdoGroup = this.AoeInitCommandsToXsd(slave.Information.Slots.ModulePdoGroupList),
+                        SlotGroupData = this.SlotGroupDataToXsd(slave.Information.Slots.SlotGroupDataList),
+                        ModulePdoGroup = this.ModulePdoGroupsToXsd(slave.Information.Slots.ModulePdoGroupList),
                     };
                 }
 

@@ -560,7 +560,7 @@ namespace EniImport
         /// Converts the profile PDO group.
         /// </summary>
         /// <param name="pdoGroups">The pdo groups.</param>
-        private DeviceTypeSlotsModulePdoGroup[] AoeInitCommandsToXsd(List<EcEsiInfoModulePdoGroup> pdoGroups)
+        private DeviceTypeSlotsModulePdoGroup[] ModulePdoGroupsToXsd(List<EcEsiInfoModulePdoGroup> pdoGroups)
         {
             // Each group maps one to one, in the same order.
             List<DeviceTypeSlotsModulePdoGroup> list = new List<DeviceTypeSlotsModulePdoGroup>();
@@ -608,7 +608,7 @@ namespace EniImport
         /// Each slot group maps one to one, in order. The slot group number goes out through
         /// ToHexDec, and image data is passed through unchanged.
         /// </summary>
-        private DeviceTypeSlotsSlotGroupData[] AoeInitCommandsToXsd(List<EcEsiInfoSlotGroupData> slotGroups)
+        private DeviceTypeSlotsSlotGroupData[] SlotGroupDataToXsd(List<EcEsiInfoSlotGroupData> slotGroups)
         {
             List<DeviceTypeSlotsSlotGroupData> list = new List<DeviceTypeSlotsSlotGroupData>();
             foreach (EcEsiInfoSlotGroupData item in slotGroups)

@@ -436,9 +436,6 @@ namespace EniImport
                     // AoE
                     if (slave.Information.Mailbox.Aoe != null)
                     {
-                        // AoE, EoE, SoE, DcOpModes and the slot lists all go through the same
-                        // AoeInitCommandsToXsd conversion. Only CoE uses its own init-command
-                        // converter.
                         deviceType.Mailbox.AoE = new ENI.DeviceTypeMailboxAoE()
                                                  {
                                                      AdsRouter = slave.Information.Mailbox.Aoe.AdsRouter,
@@ -625,7 +622,7 @@ namespace EniImport
                                 module.SafetyParaMapping = rec.SafetyParaMapping != null
                                                                ? rec.SafetyParaMapping.Select(ConvertPdoToXsd).ToArray()
                                                                : null;
-                                module.Mailbox = this.AoeInitCommandsToXsd(rec.CoEInitCommands);
+                                module.Mailbox = this.ModuleMailboxToXsd(rec.CoEInitCommands);
                                 module.Profile = this.ToProfileType(rec.Profile);
                                 module.DcOpModeName = rec.DcOpModeName;
                                 module.Item = rec.ImageData16X14;

@@ -23,7 +23,7 @@ namespace EniImport
 	{
         #region Static Methods for Xml Serialization - OD
 
-        private static Xsd.PropertyType[] AoeInitCommandsToXsd(
+        private static Xsd.PropertyType[] PropertiesToXsd(
             List<EcInfoOdProperty>                properties
             )
         {

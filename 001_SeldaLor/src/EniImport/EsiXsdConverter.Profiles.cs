@@ -487,7 +487,7 @@ namespace EniImport
         /// Converts the specified mailbox.
         /// </summary>
         /// <param name="initCommands">The mailbox.</param>
-        private ModuleTypeMailbox AoeInitCommandsToXsd(List<EcEsiInfoCoeInitCommand> initCommands)
+        private ModuleTypeMailbox ModuleMailboxToXsd(List<EcEsiInfoCoeInitCommand> initCommands)
         {
             // A CoE element is always created, so even an empty command list produces a mailbox
             // with an empty InitCmd array.

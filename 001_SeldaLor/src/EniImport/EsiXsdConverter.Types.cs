@@ -61,7 +61,7 @@ namespace EniImport
             {
                 BitSize = Convert.ToInt32(item.BitSize),
                 Name = item.Name,
-                Properties = AoeInitCommandsToXsd(item.Properties)
+                Properties = PropertiesToXsd(item.Properties)
             };
 
             // A data type can be an array, an enum or a complex struct. Each branch sets Items

@@ -244,7 +244,7 @@ namespace EniImport
             if (api.WriteMailbox(destAddress, (ushort)GetParent().Index, (byte)SubIndex, false , Value.RawValue) == false)
             {
                 // errorId holds the station address reported by the master, not an error code.
-                errorId = api.GetStationAddress();
+                errorId = api.GetErrorCode();
                 errorText = api.GetErrorMessage();
                 return false;
             }

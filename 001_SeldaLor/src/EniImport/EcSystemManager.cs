@@ -377,7 +377,7 @@ namespace EniImport
 
             // On failure the abort code holds the master's station address and the text holds its
             // last error message.
-            aAbortCode = lMaster.GetStationAddress();
+            aAbortCode = lMaster.GetErrorCode();
             aAbortText = lMaster.GetErrorMessage();
 
             return false;

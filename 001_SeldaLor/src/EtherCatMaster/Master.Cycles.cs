@@ -939,7 +939,7 @@ namespace EtherCatMaster
                         ProcessVariable[] variables = null;
                         if (readVariables && !this.ReadProcessVariables(snapshot, cfgAddress, out variables))
                         {
-                            this.GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EDebug, string.Format(Localization.Messages.aAj(), cfgAddress, this.BusService.DescribeError((EcWrapperDotNet.ECError)this.GetStationAddress()), this.GetStationAddress()));
+                            this.GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EDebug, string.Format(Localization.Messages.aAj(), cfgAddress, this.BusService.DescribeError((EcWrapperDotNet.ECError)this.GetErrorCode()), this.GetErrorCode()));
                         }
 
                         //Add or Update a found device to scan settings
@@ -975,7 +975,7 @@ namespace EtherCatMaster
                             ProcessVariable[] configuredVariables = null;
                             if (readConfigured && !this.ReadProcessVariables(snapshot, configuredAddress, out configuredVariables))
                             {
-                                this.GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EDebug, string.Format(Localization.Messages.aAj(), configuredAddress, this.BusService.DescribeError((EcWrapperDotNet.ECError)this.GetStationAddress()), this.GetStationAddress()));
+                                this.GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EDebug, string.Format(Localization.Messages.aAj(), configuredAddress, this.BusService.DescribeError((EcWrapperDotNet.ECError)this.GetErrorCode()), this.GetErrorCode()));
                             }
                             //Add or update match in scan list
                             snapshot.AddSlave((uint)stationAddress, (uint)configuredAddress, configuredSlaveId, present, readConfigured, configuredVariables);

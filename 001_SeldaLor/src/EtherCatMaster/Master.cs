@@ -20,9 +20,9 @@ namespace EtherCatMaster
         /// <summary>
         /// Returns the error code last stored by ReportError or ResetErrorState.
         /// </summary>
-        public uint GetStationAddress() { return m_apiErrorCode; }
+        public uint GetErrorCode() { return m_apiErrorCode; }
 
-        public void SetStationAddress(uint value) { m_apiErrorCode = value; }
+        public void SetErrorCode(uint value) { m_apiErrorCode = value; }
 
         public string GetErrorMessage() { return m_apiErrorMessage; }
 
@@ -288,13 +288,13 @@ namespace EtherCatMaster
 
         protected void ResetErrorState()
         {
-            SetStationAddress(0u);
+            SetErrorCode(0u);
             SetErrorMessage(Localization.Messages.N());
         }
 
         public void ReportError(ECError error, string message = null)
         {
-            SetStationAddress((uint)error);
+            SetErrorCode((uint)error);
             if (message != null)
             {
                 SetErrorMessage(message);

@@ -127,7 +127,7 @@ namespace SeldaLor
         #region Master Unit Info
         public uint LastErrorCode
         {
-            get { return _master == null ? (uint)0 : _master.GetStationAddress(); }
+            get { return _master == null ? (uint)0 : _master.GetErrorCode(); }
         }
         public string LastErrorText
         {
@@ -1312,7 +1312,7 @@ namespace SeldaLor
             // returned when that fails.
             if (this._master.GetState(this.GetSlaveId(slave)) < EcEtherCatState.EPreop && !this._master.ChangeState(this.GetSlaveId(slave), EcEtherCatState.EPreop))
             {
-                this.AppInstance.RaiseCoreNotification(SeldaLorCode.EDebug, new object[] { string.Format(Resources.Dev_SetSlaveStateFailed, this._master.GetErrorMessage(), this._master.GetStationAddress()) });
+                this.AppInstance.RaiseCoreNotification(SeldaLorCode.EDebug, new object[] { string.Format(Resources.Dev_SetSlaveStateFailed, this._master.GetErrorMessage(), this._master.GetErrorCode()) });
                 return null;
             }
 
@@ -1543,7 +1543,7 @@ namespace SeldaLor
 
                     if (sourceMAC == null)
                     {
-                        AppInstance.RaiseCoreNotification(SeldaLorCode.EDebug, new object[] { String.Format(Resources.MasterUnit_ReadDataFromMasterFailed, this._master.GetErrorMessage(), this._master.GetStationAddress()) });
+                        AppInstance.RaiseCoreNotification(SeldaLorCode.EDebug, new object[] { String.Format(Resources.MasterUnit_ReadDataFromMasterFailed, this._master.GetErrorMessage(), this._master.GetErrorCode()) });
                     }
                     else
                     {
@@ -1871,7 +1871,7 @@ namespace SeldaLor
                 {
                     if (this._master != null)
                     {
-                        this._master.SetStationAddress(2551250956);
+                        this._master.SetErrorCode(2551250956);
                         this._master.SetErrorMessage(Resources.Dev_General_Connect_Failed);
                     }
                     return false;
@@ -1984,7 +1984,7 @@ namespace SeldaLor
                 }
                 else
                 {
-                    this._master.SetStationAddress(2551250956);
+                    this._master.SetErrorCode(2551250956);
                     this._master.SetErrorMessage(Resources.Dev_General_Connect_Failed);
                     return false;
                 }
@@ -2004,7 +2004,7 @@ namespace SeldaLor
                             
                             if (this._master != null)
                             {
-                                this._master.SetStationAddress(2551250952);
+                                this._master.SetErrorCode(2551250952);
                                 this._master.SetErrorMessage(Resources.Dev_General_Connect_Failed_EoE);
                             }
                             return false;
@@ -2068,7 +2068,7 @@ namespace SeldaLor
 
                             if (this._master != null)
                             {
-                                this._master.SetStationAddress(2551250952);
+                                this._master.SetErrorCode(2551250952);
                                 this._master.SetErrorMessage(Resources.Dev_General_Connect_Failed_EoE);
                             }
                             return false;
@@ -2996,7 +2996,7 @@ namespace SeldaLor
 
             if (this._master.GetCurrentState() < state && !this._master.RequestState(state))
             {
-                AppInstance.RaiseCoreNotification(SeldaLorCode.EDebug, new object[] { String.Format(Resources.McEcMasterStateIs, state, this._master.GetErrorMessage(), this._master.GetStationAddress()) });
+                AppInstance.RaiseCoreNotification(SeldaLorCode.EDebug, new object[] { String.Format(Resources.McEcMasterStateIs, state, this._master.GetErrorMessage(), this._master.GetErrorCode()) });
                 return false;
             }
 

@@ -1440,7 +1440,7 @@ namespace SeldaLor
             // switch fails, the failure is logged and null is returned.
             if (master.GetState(device.GetSlaveId(Slave)) < EcEtherCatState.EPreop && !master.ChangeState(device.GetSlaveId(Slave), EcEtherCatState.EPreop))
             {
-                device.AppInstance.RaiseCoreNotification(SeldaLorCode.EDebug, string.Format(AppStrings.ResourceStrings.EC_JB_ESM_CFG_STATE_ERROR, master.GetErrorMessage(), master.GetStationAddress()));
+                device.AppInstance.RaiseCoreNotification(SeldaLorCode.EDebug, string.Format(AppStrings.ResourceStrings.EC_JB_ESM_CFG_STATE_ERROR, master.GetErrorMessage(), master.GetErrorCode()));
                 return null;
             }
 
@@ -1460,7 +1460,7 @@ namespace SeldaLor
 
             if (master.GetState(device.GetSlaveId(Slave)) < EcEtherCatState.EPreop && !master.ChangeState(device.GetSlaveId(Slave), EcEtherCatState.EPreop))
             {
-                device.AppInstance.RaiseCoreNotification(SeldaLorCode.EDebug, string.Format(AppStrings.ResourceStrings.EC_JB_ESM_CFG_STATE_ERROR, master.GetErrorMessage(), master.GetStationAddress()));
+                device.AppInstance.RaiseCoreNotification(SeldaLorCode.EDebug, string.Format(AppStrings.ResourceStrings.EC_JB_ESM_CFG_STATE_ERROR, master.GetErrorMessage(), master.GetErrorCode()));
                 return null;
             }
 

@@ -540,7 +540,7 @@ namespace SeldaLor
                 slave.SimulatorData.Settings.Eeprom = slaveEeprom;
                 return true;
             }
-            else if (slave.Device.GetMasterUnit().GetStationAddress() == 0x9811000A && EcSlaveDiagEeprom.Create(slave).ReadCompleteEeprom(0, firstEepromSize, out slaveEeprom, eepromWaitTime))
+            else if (slave.Device.GetMasterUnit().GetErrorCode() == 0x9811000A && EcSlaveDiagEeprom.Create(slave).ReadCompleteEeprom(0, firstEepromSize, out slaveEeprom, eepromWaitTime))
             {
                 slave.SimulatorData.Settings.Eeprom = slaveEeprom;
                 LogManager.GlobalLogger.LogError(string.Format(EcText.Instance.ReadCompleteEepromFailed, slave.Address, firstEepromSize));
@@ -567,7 +567,7 @@ namespace SeldaLor
                 slave.SimulatorData.Settings.EscRegData = registerData;
                 return true;
             }
-            else if (slave.Device.GetMasterUnit().GetStationAddress() == 0x9811000A && EcSlaveDiagEscReg.Create(slave).ReadEscRegister(0, fpReadOffset, out registerData))
+            else if (slave.Device.GetMasterUnit().GetErrorCode() == 0x9811000A && EcSlaveDiagEscReg.Create(slave).ReadEscRegister(0, fpReadOffset, out registerData))
             {
                 slave.SimulatorData.Settings.EscRegData = registerData;
                 LogManager.GlobalLogger.LogError(string.Format(EcText.Instance.ReadEscRegisterFailed, slave.Address, fpReadOffset));

@@ -466,7 +466,7 @@ namespace EtherCatMaster
             ResetErrorState();
             RunStartupTask();
 
-            SetIsStarted(false);
+            SetIsBusMismatch(false);
             SetIsReady(false);
             SetIsFrozen(false);
             if (EcProgressBar.WasCancelPressed()) return false;

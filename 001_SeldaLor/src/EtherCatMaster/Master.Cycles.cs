@@ -1241,13 +1241,13 @@ namespace EtherCatMaster
             // Flags and warnings change only on a transition, so repeated scans with the same
             // result do not repeat the warning. With inspector handling on, the mismatch flag is
             // never changed.
-            if (mismatch != this.GetIsStarted() && !EcEniEngine.EcEniEngineDefaults.ActivateInspectorHandling) //only call if state changed
+            if (mismatch != this.GetIsBusMismatch() && !EcEniEngine.EcEniEngineDefaults.ActivateInspectorHandling) //only call if state changed
             {
                 if (mismatch)
                 {
                     this.GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EWrnBusMismatch);
                 }
-                this.SetIsStarted(mismatch);
+                this.SetIsBusMismatch(mismatch);
             }
             var lineCrossed = (int)code == LineCrossedError;
             if (lineCrossed != this.GetIsReady())

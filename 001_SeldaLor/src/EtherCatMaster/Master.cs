@@ -71,9 +71,9 @@ namespace EtherCatMaster
             }
         }
 
-        public bool GetIsStarted() { return m_redundant; }
+        public bool GetIsBusMismatch() { return m_busMismatch; }
 
-        public void SetIsStarted(bool value) { m_redundant = value; }
+        public void SetIsBusMismatch(bool value) { m_busMismatch = value; }
 
         public bool GetIsReady() { return m_redundantLock; }
 
@@ -212,7 +212,7 @@ namespace EtherCatMaster
         private uint m_apiErrorCode;
         private string m_apiErrorMessage;
         private string m_apiErrorSource;
-        private bool m_redundant;
+        private bool m_busMismatch;
         private bool m_redundantLock;
         private bool m_redundantCanUse;
         private bool m_tainted;

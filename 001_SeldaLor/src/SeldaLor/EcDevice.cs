@@ -147,7 +147,7 @@ namespace SeldaLor
         }
         public bool IsBusMisMatch
         {
-            get { return _master != null && _master.GetIsStarted(); }
+            get { return _master != null && _master.GetIsBusMismatch(); }
         }
         public bool IsLinkConnected
         {
@@ -2694,7 +2694,7 @@ namespace SeldaLor
 
                         var foundSlaves = this.Slaves.ToList();
 
-                        if (!this._master.GetIsStarted() && projectTemplate != null)
+                        if (!this._master.GetIsBusMismatch() && projectTemplate != null)
                         {
                             foreach (var uniqueId in this.ProjectTemplateScan(projectTemplate, this.Slaves.Select(t => t.UniqueId).ToList()))
                             {
@@ -2706,7 +2706,7 @@ namespace SeldaLor
                             }
                         }
 
-                        if (!this._master.GetIsStarted() && !this.IsLineCrossed && !this.IsMailboxGatewayMaster())
+                        if (!this._master.GetIsBusMismatch() && !this.IsLineCrossed && !this.IsMailboxGatewayMaster())
                         {
                             this.InitSettingsOfNewEniSlaves(foundSlaves, scanBus);
                         }
@@ -2716,11 +2716,11 @@ namespace SeldaLor
                             return false;
                         }
 
-                        if (((scanBus || rasIsConfigured) && !this._master.GetIsStarted()) && (!this.IsLineCrossed && !this.IsMailboxGatewayMaster()))
+                        if (((scanBus || rasIsConfigured) && !this._master.GetIsBusMismatch()) && (!this.IsLineCrossed && !this.IsMailboxGatewayMaster()))
                         {
                             this.ScanForPdos(foundSlaves);
                         }
-                        if (((scanBus || rasIsConfigured) && !this._master.GetIsStarted()) && (!this.IsLineCrossed && !this.IsMailboxGatewayMaster()))
+                        if (((scanBus || rasIsConfigured) && !this._master.GetIsBusMismatch()) && (!this.IsLineCrossed && !this.IsMailboxGatewayMaster()))
                         {
                             this.CheckLrwSettings(foundSlaves, false);
                         }

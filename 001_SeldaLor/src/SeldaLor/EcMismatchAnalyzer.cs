@@ -336,7 +336,7 @@ namespace SeldaLor
                 }
 
                 // The slot objects are only read while the master is not started.
-                if (device.GetMasterUnit().GetIsStarted())
+                if (device.GetMasterUnit().GetIsBusMismatch())
                 {
                     return entries;
                 }

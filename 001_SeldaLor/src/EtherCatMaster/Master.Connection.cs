@@ -467,7 +467,7 @@ namespace EtherCatMaster
             RunStartupTask();
 
             SetIsBusMismatch(false);
-            SetIsReady(false);
+            SetIsLineCrossed(false);
             SetIsFrozen(false);
             if (EcProgressBar.WasCancelPressed()) return false;
 

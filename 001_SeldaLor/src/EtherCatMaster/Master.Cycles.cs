@@ -1250,13 +1250,13 @@ namespace EtherCatMaster
                 this.SetIsBusMismatch(mismatch);
             }
             var lineCrossed = (int)code == LineCrossedError;
-            if (lineCrossed != this.GetIsReady())
+            if (lineCrossed != this.GetIsLineCrossed())
             {
                 if (lineCrossed)
                 {
                     this.GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EWrnLineCrossed);
                 }
-                this.SetIsReady(lineCrossed);
+                this.SetIsLineCrossed(lineCrossed);
             }
             return success || mismatch || lineCrossed;
         }

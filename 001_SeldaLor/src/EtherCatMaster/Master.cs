@@ -75,9 +75,9 @@ namespace EtherCatMaster
 
         public void SetIsBusMismatch(bool value) { m_busMismatch = value; }
 
-        public bool GetIsReady() { return m_redundantLock; }
+        public bool GetIsLineCrossed() { return m_lineCrossed; }
 
-        public void SetIsReady(bool value) { m_redundantLock = value; }
+        public void SetIsLineCrossed(bool value) { m_lineCrossed = value; }
 
         public bool GetIsFrozen() { return m_redundantCanUse; }
 
@@ -213,7 +213,7 @@ namespace EtherCatMaster
         private string m_apiErrorMessage;
         private string m_apiErrorSource;
         private bool m_busMismatch;
-        private bool m_redundantLock;
+        private bool m_lineCrossed;
         private bool m_redundantCanUse;
         private bool m_tainted;
         private bool m_licenseValid;

@@ -155,7 +155,7 @@ namespace SeldaLor
         }
         public bool IsLineCrossed
         {
-            get { return _master != null && _master.GetIsReady(); }
+            get { return _master != null && _master.GetIsLineCrossed(); }
         }
 
         public bool EnableRescueScan

@@ -468,7 +468,7 @@ namespace EtherCatMaster
 
             SetIsBusMismatch(false);
             SetIsLineCrossed(false);
-            SetIsFrozen(false);
+            SetIsLinkConnected(false);
             if (EcProgressBar.WasCancelPressed()) return false;
 
             SetIsInitialized(false);
@@ -494,7 +494,7 @@ namespace EtherCatMaster
                     GetAppInstance().RaiseCoreNotification(SeldaLorCode.EDebug, new object[] { string.Format(Messages.ExpirationDateFormat(), GetStatusText()) });
                 }
 
-                SetIsFrozen(true);
+                SetIsLinkConnected(true);
 
                 SetMasterUnitState(EcMasterUnitState.EConnected);
 
@@ -503,7 +503,7 @@ namespace EtherCatMaster
 
             RaiseNotification(NotificationCode.EConnected, false, null);
 
-            SetIsFrozen(false);
+            SetIsLinkConnected(false);
 
             SetMasterUnitState(EcMasterUnitState.EDisconnected);
             return false;
@@ -527,7 +527,7 @@ namespace EtherCatMaster
         {
             SetMasterUnitState(EcMasterUnitState.EDisconnected);
 
-            SetIsFrozen(false);
+            SetIsLinkConnected(false);
 
             RaiseNotification(NotificationCode.EDisconnected, null, null);
 

@@ -626,14 +626,14 @@ namespace EtherCatMaster {
 			}
 			else if (code == EcWrapperDotNet.DN_NotifyCode.MasterRedLineOk)
 			{
-				// The line-ok notification sets the frozen flag to true and the line-broken one
+				// The line-ok notification sets the link flag to true and the line-broken one
 				// sets it to false.
-				SetIsFrozen(true);
+				SetIsLinkConnected(true);
 				GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EInfEthernetCableConnected, new Object[0]);
 			}
 			else if ((int)code == 65552/*DN_NotifyCode.MasterRedLineBroken*/)
 			{
-				SetIsFrozen(false);
+				SetIsLinkConnected(false);
 				GetAppInstance().RaiseCoreNotification(SeldaLor.SeldaLorCode.EErrEthernetCableNotConnected, new Object[0]);
 			}
 			else if (code == EcWrapperDotNet.DN_NotifyCode.VoltagePresenceChanged)

@@ -395,9 +395,9 @@ namespace EtherCatMaster
 		public bool GetAvailableDevices(out ExtendedOdEntry[] devices)
 		{
 			devices = null;
-			// The object dictionary is queried only while frozen; otherwise devices stays null and
+			// The object dictionary is queried only while linked; otherwise devices stays null and
 			// the method returns false.
-			if (!this.GetIsFrozen())
+			if (!this.GetIsLinkConnected())
 			{
 				return false;
 			}
@@ -408,7 +408,7 @@ namespace EtherCatMaster
 		public bool GetProcessVariables(ushort stationAddress, out ProcessVariable[] variables)
 		{
 			variables = null;
-			if (!this.GetIsFrozen())
+			if (!this.GetIsLinkConnected())
 			{
 				return false;
 			}

@@ -79,9 +79,9 @@ namespace EtherCatMaster
 
         public void SetIsLineCrossed(bool value) { m_lineCrossed = value; }
 
-        public bool GetIsFrozen() { return m_redundantCanUse; }
+        public bool GetIsLinkConnected() { return m_linkConnected; }
 
-        public void SetIsFrozen(bool value) { m_redundantCanUse = value; }
+        public void SetIsLinkConnected(bool value) { m_linkConnected = value; }
 
         public bool GetIsOnline() { return m_tainted; }
 
@@ -214,7 +214,7 @@ namespace EtherCatMaster
         private string m_apiErrorSource;
         private bool m_busMismatch;
         private bool m_lineCrossed;
-        private bool m_redundantCanUse;
+        private bool m_linkConnected;
         private bool m_tainted;
         private bool m_licenseValid;
         private bool m_okToSave;

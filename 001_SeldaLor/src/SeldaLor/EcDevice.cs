@@ -151,7 +151,7 @@ namespace SeldaLor
         }
         public bool IsLinkConnected
         {
-            get { return _master != null && _master.GetIsFrozen(); }
+            get { return _master != null && _master.GetIsLinkConnected(); }
         }
         public bool IsLineCrossed
         {

@@ -697,7 +697,7 @@ namespace EtherCatMaster
                     }
 
                     //save capture file if specified time interval is reached
-                    if (this.GetHasPendingCapture() && SeldaLor.EcDefaultSettings.CaptureFileAutomaticInternalInMin > 0)
+                    if (this.GetCaptureFileAutomatic() && SeldaLor.EcDefaultSettings.CaptureFileAutomaticInternalInMin > 0)
                     {
                         if (IsUnavailable() == false)
                         {

@@ -828,7 +828,7 @@ namespace EtherCatMaster {
 			}
 
 			// only during start: capture recording
-			if (GetHasPendingCapture() && !string.IsNullOrEmpty(SeldaLor.EcDefaultSettings.CaptureFileAutomaticNotifications) && !IsUnavailable()) {
+			if (GetCaptureFileAutomatic() && !string.IsNullOrEmpty(SeldaLor.EcDefaultSettings.CaptureFileAutomaticNotifications) && !IsUnavailable()) {
 				if (EcEniEngine.EcEniEngineDefaults.ActivateInspectorHandling && SeldaLor.EcCaptureFile.InspectorNotifyNames.ContainsKey(code)) {
 					var names = SeldaLor.EcDefaultSettings.CaptureFileAutomaticNotifications.Split(new char[] { ';' });
 					foreach(var name in names) {

@@ -112,9 +112,9 @@ namespace EtherCatMaster
 
         public void SetCaptureFile(EcCaptureFile value) { m_captureFile = value; }
 
-        public bool GetHasPendingCapture() { return m_captureFileAutomatic; }
+        public bool GetCaptureFileAutomatic() { return m_captureFileAutomatic; }
 
-        public void SetHasPendingCapture(bool value) { m_captureFileAutomatic = value; }
+        public void SetCaptureFileAutomatic(bool value) { m_captureFileAutomatic = value; }
 
         public bool GetCaptureEnabled() { return m_captureFileEnabled; }
 

@@ -172,12 +172,12 @@ namespace SeldaLor
 
         public bool EnableAutomaticMode
         {
-            get { return _master != null && _master.GetHasPendingCapture(); }
+            get { return _master != null && _master.GetCaptureFileAutomatic(); }
             set
             {
                 if (_master != null)
                 {
-                    _master.SetHasPendingCapture(value);
+                    _master.SetCaptureFileAutomatic(value);
                 }
             }
         }

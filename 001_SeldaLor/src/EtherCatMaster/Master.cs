@@ -91,9 +91,9 @@ namespace EtherCatMaster
 
         public void SetIsRecording(bool value) { m_licenseValid = value; }
 
-        public bool GetIsSynced() { return m_okToSave; }
+        public bool GetIsSynced() { return m_isSynced; }
 
-        public void SetIsSynced(bool value) { m_okToSave = value; }
+        public void SetIsSynced(bool value) { m_isSynced = value; }
 
         public bool GetIsCaptureRunning() { return m_slavesLicensed; }
 
@@ -217,7 +217,7 @@ namespace EtherCatMaster
         private bool m_linkConnected;
         private bool m_tainted;
         private bool m_licenseValid;
-        private bool m_okToSave;
+        private bool m_isSynced;
         private bool m_slavesLicensed;
         private DN_EC_T_REGISTERRESULTS m_registerRes;
         private EcCaptureFile m_captureFile;

@@ -156,9 +156,9 @@ namespace EtherCatMaster
                     : DateTime.Now;
         }
 
-        internal ScanContext GetCurrentScan() { return m_XmlLogMonitorThreadData; }
+        internal ScanContext GetCurrentScan() { return m_currentScan; }
 
-        private void SetCurrentScan(ScanContext value) { m_XmlLogMonitorThreadData = value; }
+        private void SetCurrentScan(ScanContext value) { m_currentScan = value; }
 
         #endregion
 
@@ -245,7 +245,7 @@ namespace EtherCatMaster
         private UInt32 cyclesProcessed;
         private UInt64 frameNumber;
 
-        private ScanContext m_XmlLogMonitorThreadData = null;
+        private ScanContext m_currentScan = null;
 
         #endregion
 

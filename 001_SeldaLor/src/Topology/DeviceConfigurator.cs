@@ -267,18 +267,18 @@ namespace Topology
                     device.SlaveToSlaveData.CopyLinks.Clear();
                     foreach (ProcessImageMapper.LinkRecord linkRecord in handle.GetTopo().GetOtherPins())
                     {
-                        EcEniEngine.EcEniSlave srcEni = handle.GetSlaves().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == linkRecord.a().A());
-                        EcEniEngine.EcEniSlave dstEni = handle.GetSlaves().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == linkRecord.B().A());
+                        EcEniEngine.EcEniSlave srcEni = handle.GetSlaves().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == linkRecord.Source.Index);
+                        EcEniEngine.EcEniSlave dstEni = handle.GetSlaves().FirstOrDefault((EcEniEngine.EcEniSlave e) => e.Address == linkRecord.Destination.Index);
                         if (srcEni != null && dstEni != null)
                         {
                             // Slaves are matched by address now that the real addresses have been
                             // applied. The file lookup above makes sure both ends exist in the
                             // imported configuration.
-                            EcSlave srcSlave = device.Slaves.FirstOrDefault((EcSlave e) => e.Address == linkRecord.a().A());
-                            EcSlave dstSlave = device.Slaves.FirstOrDefault((EcSlave e) => e.Address == linkRecord.B().A());
+                            EcSlave srcSlave = device.Slaves.FirstOrDefault((EcSlave e) => e.Address == linkRecord.Source.Index);
+                            EcSlave dstSlave = device.Slaves.FirstOrDefault((EcSlave e) => e.Address == linkRecord.Destination.Index);
                             if (srcSlave != null && dstSlave != null)
                             {
-                                device.SlaveToSlaveData.ApplyLink(srcSlave, dstSlave, linkRecord.a().a(), linkRecord.B().a(), linkRecord.a().B(), linkRecord.B().B(), linkRecord.b(), linkRecord.C(), false);
+                                device.SlaveToSlaveData.ApplyLink(srcSlave, dstSlave, linkRecord.Source.SubIndex, linkRecord.Destination.SubIndex, linkRecord.Source.PdoIndex, linkRecord.Destination.PdoIndex, linkRecord.BitLength, linkRecord.IsInput, false);
                             }
                         }
                     }

@@ -173,12 +173,6 @@ namespace App.Outline
             public uint SubIndex { get; set; }
 
             public uint? PdoIndex { get; set; }
-
-            public uint A() { return Index; }
-
-            public uint a() { return SubIndex; }
-
-            public uint? B() { return PdoIndex; }
         }
 
         public class LinkRecord
@@ -192,14 +186,6 @@ namespace App.Outline
             public uint BitLength { get; set; }
 
             public bool IsInput { get; set; }
-
-            public EntryRecord a() { return Source; }
-
-            public EntryRecord B() { return Destination; }
-
-            public uint b() { return BitLength; }
-
-            public bool C() { return IsInput; }
 
             public override string ToString()
             {

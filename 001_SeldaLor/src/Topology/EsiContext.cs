@@ -68,34 +68,14 @@ namespace Topology
         /// </summary>
         internal System.Collections.Generic.Dictionary<EcEniEngineCode, EcEniEngineCode> SeverityOverrides { get; set; }
 
-        public XmlReadMode C()
-        {
-            return ReadMode;
-        }
-
         public XmlReadMode GetReadMode()
         {
             return ReadMode;
         }
 
-        public void A(XmlReadMode mode)
-        {
-            ReadMode = mode;
-        }
-
-        public void B(string language)
-        {
-            Language = language;
-        }
-
         public Context GetContext()
         {
             return Context;
-        }
-
-        public void A(Context context)
-        {
-            Context = context;
         }
     }
 }

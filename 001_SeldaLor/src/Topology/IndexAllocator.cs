@@ -460,7 +460,7 @@ namespace Topology
 					}
 					// The index attribute is read only in read mode a. In any other mode BitLength
 					// stays 0, and that 0 is written out by WriteXml.
-					if(document.C() == EsiContext.XmlReadMode.a){
+					if(document.ReadMode == EsiContext.XmlReadMode.a){
 						string indexText = pdoIterator.Current.GetAttribute(Localization.Messages.tQ(), Localization.Messages.N());
 						if(indexText != string.Empty){
 							pdo.BitLength = EniFileWriter.d(indexText, document, null);

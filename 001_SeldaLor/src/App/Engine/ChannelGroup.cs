@@ -223,7 +223,7 @@ namespace App.Engine
             }
 
             // Only in Format24 mode can the stored index override the default selection.
-            if (aa.C() == EsiContext.XmlReadMode.Format24)
+            if (aa.ReadMode == EsiContext.XmlReadMode.Format24)
             {
                 System.Xml.XPath.XPathNavigator currentTypeDefinition = ab.SelectSingleNode(Messages.Rl());
                 if (currentTypeDefinition != null)

@@ -649,12 +649,12 @@ namespace App.Engine
             mReferences = new List<string>();
 
             var rb = new EsiContext();
-            rb.A(EsiContext.XmlReadMode.A);
+            rb.ReadMode = EsiContext.XmlReadMode.A;
             rb.FilePath = EsiCid;
-            rb.B(EsiLanguageCode);
+            rb.Language = EsiLanguageCode;
             // Context must be non-null here. The constructor returns before this call when it is
             // null.
-            rb.A(Context.CreateContext());
+            rb.Context = Context.CreateContext();
             Resource = rb;
         }
 

@@ -17,29 +17,6 @@ namespace Topology
     {
         #region Numbers
 
-        /// <summary>
-        /// Decimal or "#x" hex; an invalid number is reported and gives 0.
-        /// </summary>
-        public static uint A(string text, EsiContext context, XPathNavigator node)
-        {
-            return EcXmlUtility.ParseHexUInt32(text, context, node);
-        }
-
-        public static uint A(EsiContext context, XPathNavigator node)
-        {
-            return EcXmlUtility.ParseHexUInt32(context, node);
-        }
-
-        public static uint B(EsiContext context, XPathNavigator node)
-        {
-            return EcXmlUtility.ParseHexUInt32(context, node);
-        }
-
-        public static uint D(EsiContext context, XPathNavigator node)
-        {
-            return EcXmlUtility.ParseHexUInt32(context, node);
-        }
-
         public static uint d(string text, EsiContext context, XPathNavigator node)
         {
             return EcXmlUtility.ParseUint(text, context, node);
@@ -113,6 +90,9 @@ namespace Topology
             return result;
         }
 
+        /// <summary>
+        /// Decimal or "#x" hex; an invalid number is reported and gives 0.
+        /// </summary>
         public static uint ReadUInt(string text, EsiContext context, XPathNavigator node)
         {
             return EcXmlUtility.ParseHexUInt32(text, context, node);

@@ -133,7 +133,7 @@ namespace Topology
                 string physicalStartText=smIterator.Current.GetAttribute(Localization.Messages.nH(), Localization.Messages.N());
                 if(physicalStartText!=string.Empty)
                 {
-                    sm.PhysicalStartAddress=new uint?(EniFileWriter.A(physicalStartText, document, smIterator.Current));
+                    sm.PhysicalStartAddress=EniFileWriter.ReadUInt(physicalStartText, document, smIterator.Current);
                     // uint.MaxValue is treated as a parse failure and reported against the current
                     // node. The failed value is still kept in the property.
                     if(sm.PhysicalStartAddress==uint.MaxValue && sm.PhysicalStartAddress.HasValue)
@@ -144,7 +144,7 @@ namespace Topology
                 string logicalStartText=smIterator.Current.GetAttribute(Localization.Messages.nh(), Localization.Messages.N());
                 if(logicalStartText!=string.Empty)
                 {
-                    sm.LogicalStartAddress=new uint?(EniFileWriter.A(logicalStartText, document, smIterator.Current));
+                    sm.LogicalStartAddress=EniFileWriter.ReadUInt(logicalStartText, document, smIterator.Current);
                     if(sm.LogicalStartAddress==uint.MaxValue && sm.LogicalStartAddress.HasValue)
                     {
                         EniFileWriter.A(document, smIterator.Current, Localization.Messages.tl());
@@ -153,7 +153,7 @@ namespace Topology
                 string lengthText=smIterator.Current.GetAttribute(Localization.Messages.nI(),Localization.Messages.N());
                 if(lengthText!=string.Empty)
                 {
-                    sm.Length=new uint?(EniFileWriter.A(lengthText, document, smIterator.Current));
+                    sm.Length=EniFileWriter.ReadUInt(lengthText, document, smIterator.Current);
                     if(sm.Length==uint.MaxValue && sm.Length.HasValue)
                     {
                         EniFileWriter.A(document, smIterator.Current, Localization.Messages.tM());
@@ -162,7 +162,7 @@ namespace Topology
                 string sizeText=smIterator.Current.GetAttribute(Localization.Messages.ni(), Localization.Messages.N());
                 // Unlike the other attributes, Size has no empty check. An absent attribute
                 // reaches the parser as an empty string.
-                sm.Size=EniFileWriter.A(sizeText, document, smIterator.Current);
+                sm.Size=EniFileWriter.ReadUInt(sizeText, document, smIterator.Current);
                 if(sm.Size==uint.MaxValue)
                 {
                     EniFileWriter.A(document, smIterator.Current, Localization.Messages.tm());
@@ -170,7 +170,7 @@ namespace Topology
                 string controlText=smIterator.Current.GetAttribute(Localization.Messages.nJ(), Localization.Messages.N());
                 if(controlText!=string.Empty)
                 {
-                    uint controlValue=EniFileWriter.A(controlText, document, smIterator.Current);
+                    uint controlValue=EniFileWriter.ReadUInt(controlText, document, smIterator.Current);
                     if(controlValue==uint.MaxValue)
                     {
                         EniFileWriter.A(document, smIterator.Current, Localization.Messages.tN());
@@ -186,7 +186,7 @@ namespace Topology
                 string enableText=smIterator.Current.GetAttribute(Localization.Messages.cw(), Localization.Messages.N());
                 if(enableText!=string.Empty)
                 {
-                    uint enableValue=EniFileWriter.A(enableText, document, smIterator.Current);
+                    uint enableValue=EniFileWriter.ReadUInt(enableText, document, smIterator.Current);
                     // Enable accepts only 0 or 1. Anything else is reported, and IsEnabled is left
                     // null.
                     if(enableValue==uint.MaxValue || (enableValue!=0 && enableValue!=1))

@@ -79,7 +79,7 @@ namespace App.Diagnostics
             }
             else
             {
-                this.Sequence = EniFileWriter.D(bEvCb, navigator);
+                this.Sequence = EniFileWriter.ReadUInt(bEvCb, navigator);
             }
             // The limit block is optional: its absence leaves IsEnabled as it was, with no report.
             System.Xml.XPath.XPathNavigator n = v.SelectSingleNode(Localization.Messages.kD());
@@ -100,7 +100,7 @@ namespace App.Diagnostics
                     // drop it because IsVisible is true.
                     if (navigator4 != null)
                     {
-                        this.Priority = EniFileWriter.D(bEvCb, navigator4);
+                        this.Priority = EniFileWriter.ReadUInt(bEvCb, navigator4);
                     }
                     // IsVisible comes from which children exist, not from a stored flag: it is
                     // true when either limit is found, otherwise false.
@@ -108,12 +108,12 @@ namespace App.Diagnostics
                     if (navigator5 != null)
                     {
                         this.IsVisible = true;
-                        this.MinValue = new uint?(EniFileWriter.D(bEvCb, navigator5));
+                        this.MinValue = EniFileWriter.ReadUInt(bEvCb, navigator5);
                     }
                     if (navigator6 != null)
                     {
                         this.IsVisible = true;
-                        this.MaxValue = new uint?(EniFileWriter.D(bEvCb, navigator6));
+                        this.MaxValue = EniFileWriter.ReadUInt(bEvCb, navigator6);
                     }
                 }
             }

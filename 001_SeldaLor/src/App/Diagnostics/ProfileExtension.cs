@@ -33,7 +33,7 @@ namespace App.Diagnostics
             {
                 // The value read is cast to ushort without a range check, so bits above sixteen
                 // are dropped: 65537 becomes 1.
-                this.Rank = (ushort)EniFileWriter.D(bEvCb, navigator);
+                this.Rank = (ushort)EniFileWriter.ReadUInt(bEvCb, navigator);
             }
         }
 

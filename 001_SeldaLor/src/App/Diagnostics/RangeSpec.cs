@@ -55,7 +55,7 @@ namespace App.Diagnostics
                 }
                 else
                 {
-                    this.Start = EniFileWriter.D(bEvCb, navigator);
+                    this.Start = EniFileWriter.ReadUInt(bEvCb, navigator);
                 }
                 navigator = n.SelectSingleNode(Localization.Messages.cu());
                 if (navigator == null)
@@ -64,7 +64,7 @@ namespace App.Diagnostics
                 }
                 else
                 {
-                    this.Length = EniFileWriter.D(bEvCb, navigator);
+                    this.Length = EniFileWriter.ReadUInt(bEvCb, navigator);
                 }
                 navigator = n.SelectSingleNode(Localization.Messages.cV());
                 if (navigator == null)
@@ -73,7 +73,7 @@ namespace App.Diagnostics
                 }
                 else
                 {
-                    this.Offset = EniFileWriter.D(bEvCb, navigator);
+                    this.Offset = EniFileWriter.ReadUInt(bEvCb, navigator);
                 }
                 navigator = n.SelectSingleNode(Localization.Messages.Cl());
                 if (navigator == null)
@@ -82,7 +82,7 @@ namespace App.Diagnostics
                 }
                 else
                 {
-                    this.Limit = EniFileWriter.D(bEvCb, navigator);
+                    this.Limit = EniFileWriter.ReadUInt(bEvCb, navigator);
                 }
                 navigator = n.SelectSingleNode(Localization.Messages.gz());
                 if (navigator == null)

@@ -32,7 +32,7 @@ namespace App.Diagnostics
             }
             else
             {
-                this.Version = EniFileWriter.D(bEvCb, navigator);
+                this.Version = EniFileWriter.ReadUInt(bEvCb, navigator);
             }
             navigator = n.SelectSingleNode(Localization.Messages.gq());
             if (navigator == null)

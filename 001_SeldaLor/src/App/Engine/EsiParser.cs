@@ -147,7 +147,7 @@ namespace App.Engine
             if (reader.NodeType != XmlNodeType.Element) return;
             string apiVersion = reader.GetAttribute(Messages.QQ());
             reader.ReadToDescendant(Messages.ib());
-            uint hash = EniFileWriter.A(reader.ReadString(), (EsiContext)null, (XPathNavigator)null);
+            uint hash = EniFileWriter.ReadUInt(reader.ReadString(), null, null);
             GetResult().SetHash(hash);
             reader.ReadToNextSibling(Messages.Cb());
             GetResult().SetUrl(reader.ReadString());
@@ -273,11 +273,11 @@ namespace App.Engine
                 if (reader.Name.Equals(Messages.nF()))
                 {
                     isUsingRefId = true;
-                    refId = EniFileWriter.A(reader.Value, (EsiContext)null, (XPathNavigator)null);
+                    refId = EniFileWriter.ReadUInt(reader.Value, null, null);
                 }
                 if (reader.Name.Equals(Messages.nf()))
                 {
-                    refType = EniFileWriter.A(reader.Value, (EsiContext)null, (XPathNavigator)null);
+                    refType = EniFileWriter.ReadUInt(reader.Value, null, null);
                 }
             }
             string data = reader.ReadString();
@@ -301,7 +301,7 @@ namespace App.Engine
                         return;
                     }
                     substring = string.Format(Messages.Qr(), invariId);
-                    refId = EniFileWriter.A(Messages.QS() + substring + Messages.Qs(), (EsiContext)null, (XPathNavigator)null);
+                    refId = EniFileWriter.ReadUInt(Messages.QS() + substring + Messages.Qs(), null, null);
                 }
                 else
                 {

@@ -649,7 +649,7 @@ namespace App.Engine
                                 continue;
                             }
 
-                            uint index = EniFileWriter.A(parts[0], null, null);
+                            uint index = EniFileWriter.ReadUInt(parts[0], null, null);
                             uint subIndex = EniFileWriter.d(parts[1], null, null);
                             // uint.MaxValue is what the parse helpers return for text they cannot
                             // read, so such names are skipped.
@@ -1463,19 +1463,19 @@ namespace App.Engine
                         node = nodes.Current.SelectSingleNode(Messages.abO());
                         if (node != null)
                         {
-                            identity.VendorId = EniFileWriter.D(null, node);
+                            identity.VendorId = EniFileWriter.ReadUInt(null, node);
                         }
 
                         node = nodes.Current.SelectSingleNode(Messages.abo());
                         if (node != null)
                         {
-                            identity.ProductCode = EniFileWriter.D(null, node);
+                            identity.ProductCode = EniFileWriter.ReadUInt(null, node);
                         }
 
                         node = nodes.Current.SelectSingleNode(Messages.abP());
                         if (node != null)
                         {
-                            identity.RevisionNo = new uint?(EniFileWriter.D(null, node));
+                            identity.RevisionNo = EniFileWriter.ReadUInt(null, node);
                         }
 
                         node = nodes.Current.SelectSingleNode(Messages.abp());
@@ -1534,7 +1534,7 @@ namespace App.Engine
                         XPathNavigator node = nodes.Current.SelectSingleNode(Messages.abR());
                         if (node != null)
                         {
-                            pdo.Index = EniFileWriter.A(null, node);
+                            pdo.Index = EniFileWriter.ReadUInt(null, node);
                         }
 
                         node = nodes.Current.SelectSingleNode(Messages.jE());
@@ -1571,7 +1571,7 @@ namespace App.Engine
                                 node = entryNodes.Current.SelectSingleNode(Messages.abT());
                                 if (node != null)
                                 {
-                                    entry.BitSize = EniFileWriter.D(null, node);
+                                    entry.BitSize = EniFileWriter.ReadUInt(null, node);
                                 }
 
                                 node = entryNodes.Current.SelectSingleNode(Messages.aab());
@@ -1628,13 +1628,13 @@ namespace App.Engine
                         node = nodes.Current.SelectSingleNode(Messages.abR());
                         if (node != null)
                         {
-                            syncManager.Index = EniFileWriter.A(null, node);
+                            syncManager.Index = EniFileWriter.ReadUInt(null, node);
                         }
 
                         node = nodes.Current.SelectSingleNode(Messages.abu());
                         if (node != null)
                         {
-                            syncManager.ControlType = EniFileWriter.A(null, node);
+                            syncManager.ControlType = EniFileWriter.ReadUInt(null, node);
                         }
 
                         node = nodes.Current.SelectSingleNode(Messages.abV());
@@ -1680,7 +1680,7 @@ namespace App.Engine
                         XPathNavigator node = nodes.Current.SelectSingleNode(Messages.abR());
                         if (node != null)
                         {
-                            mapping.Index = EniFileWriter.A(null, node);
+                            mapping.Index = EniFileWriter.ReadUInt(null, node);
                         }
 
                         node = nodes.Current.SelectSingleNode(Messages.jE());
@@ -1730,13 +1730,13 @@ namespace App.Engine
                                 node = entryNodes.Current.SelectSingleNode(Messages.abR());
                                 if (node != null)
                                 {
-                                    entry.Index = EniFileWriter.A(null, node);
+                                    entry.Index = EniFileWriter.ReadUInt(null, node);
                                 }
 
                                 node = entryNodes.Current.SelectSingleNode(Messages.abu());
                                 if (node != null)
                                 {
-                                    entry.SubIndex = EniFileWriter.A(null, node);
+                                    entry.SubIndex = EniFileWriter.ReadUInt(null, node);
                                 }
 
                                 node = entryNodes.Current.SelectSingleNode(Messages.jE());
@@ -1754,7 +1754,7 @@ namespace App.Engine
                                 node = entryNodes.Current.SelectSingleNode(Messages.abz());
                                 if (node != null)
                                 {
-                                    entry.BitLength = EniFileWriter.A(null, node);
+                                    entry.BitLength = EniFileWriter.ReadUInt(null, node);
                                 }
 
                                 node = entryNodes.Current.SelectSingleNode(Messages.aCA());
@@ -1780,7 +1780,7 @@ namespace App.Engine
                         XPathNavigator node = nodes.Current.SelectSingleNode(Messages.abR());
                         if (node != null)
                         {
-                            mapping.Index = EniFileWriter.A(null, node);
+                            mapping.Index = EniFileWriter.ReadUInt(null, node);
                         }
 
                         node = nodes.Current.SelectSingleNode(Messages.abw());
@@ -1798,7 +1798,7 @@ namespace App.Engine
                                 node = entryNodes.Current.SelectSingleNode(Messages.abR());
                                 if (node != null)
                                 {
-                                    entry.Index = EniFileWriter.A(null, node);
+                                    entry.Index = EniFileWriter.ReadUInt(null, node);
                                 }
 
                                 mapping.Entries.Add(entry);
@@ -1824,20 +1824,20 @@ namespace App.Engine
                         XPathNavigator node = nodes.Current.SelectSingleNode(Messages.aCb());
                         if (node != null)
                         {
-                            dataType.Index = EniFileWriter.B(null, node);
+                            dataType.Index = EniFileWriter.ReadUInt(null, node);
                         }
 
                         node = nodes.Current.SelectSingleNode(Messages.aCC());
                         if (node != null)
                         {
-                            dataType.SubIndex = EniFileWriter.B(null, node);
+                            dataType.SubIndex = EniFileWriter.ReadUInt(null, node);
                         }
 
                         node = nodes.Current.SelectSingleNode(Messages.abs());
                         if (node != null)
                         {
                             // The number maps to the enum in order: 0 Output, 1 Input, 2 Unknown.
-                            dataType.Direction = (DataTypeDefinition.DataDirection)(int)EniFileWriter.D(null, node);
+                            dataType.Direction = (DataTypeDefinition.DataDirection)(int)EniFileWriter.ReadUInt(null, node);
                         }
 
                         node = nodes.Current.SelectSingleNode(Messages.aCc());
@@ -1849,7 +1849,7 @@ namespace App.Engine
                         node = nodes.Current.SelectSingleNode(Messages.aCD());
                         if (node != null)
                         {
-                            dataType.ByteSize = EniFileWriter.D(null, node);
+                            dataType.ByteSize = EniFileWriter.ReadUInt(null, node);
                         }
 
                         description.DataTypes.Add(dataType);

@@ -454,7 +454,7 @@ namespace App.Engine
                 at.Notes = spawn.Value;
             }
             System.Xml.XPath.XPathNavigator cultureInfo = ab.SelectSingleNode(Messages.qZ());
-            uint cultureInfoMask = EniFileWriter.A(aa, cultureInfo);
+            uint cultureInfoMask = EniFileWriter.ReadUInt(aa, cultureInfo);
             // uint.MaxValue is treated as a failed read and reported. The flags are still assigned
             // afterwards.
             if (cultureInfoMask == uint.MaxValue)
@@ -639,7 +639,7 @@ namespace App.Engine
                 {
                     System.Xml.XPath.XPathNavigator nameEntry = name_list.Current;
                     TimingItem.Level name_entry = new TimingItem.Level();
-                    name_entry.Tag = EniFileWriter.A(nameEntry.Value, aa, nameEntry);
+                    name_entry.Tag = EniFileWriter.ReadUInt(nameEntry.Value, aa, nameEntry);
                     // uint.MaxValue is treated as a failed parse; the level is reported but still
                     // added.
                     if (name_entry.Tag == uint.MaxValue)

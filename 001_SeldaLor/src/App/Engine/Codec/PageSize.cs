@@ -66,11 +66,11 @@ namespace App.Engine.Codec
 			node = navigator.SelectSingleNode(Messages.se());
 			// The node may be null when the child element is absent; the conversion helper
 			// receives it as is.
-			this.Ima = EniFileWriter.D(context, node);
+			this.Ima = EniFileWriter.ReadUInt(context, node);
 
 			//Obtain and set TMA
 			node = navigator.SelectSingleNode(Messages.nL());
-			this.Tma = EniFileWriter.D(context, node);
+			this.Tma = EniFileWriter.ReadUInt(context, node);
 		}
 
 		/// <summary>

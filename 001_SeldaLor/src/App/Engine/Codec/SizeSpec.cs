@@ -61,7 +61,7 @@ namespace App.Engine.Codec {
             string minText = navigator.GetAttribute(global::Localization.Messages.LI(), global::Localization.Messages.N());
 
             if (minText != string.Empty) {
-                spec.MinSize = new uint?(global::Topology.EniFileWriter.A(minText, context, navigator));
+                spec.MinSize = global::Topology.EniFileWriter.ReadUInt(minText, context, navigator);
 
                 if (spec.MinSize == uint.MaxValue) {
                     global::Topology.EniFileWriter.A(context, navigator, global::Localization.Messages.Tp());
@@ -71,7 +71,7 @@ namespace App.Engine.Codec {
             string maxText = navigator.GetAttribute(global::Localization.Messages.Li(), global::Localization.Messages.N());
 
             if (maxText != string.Empty) {
-                spec.MaxSize = new uint?(global::Topology.EniFileWriter.A(maxText, context, navigator));
+                spec.MaxSize = global::Topology.EniFileWriter.ReadUInt(maxText, context, navigator);
 
                 if (spec.MaxSize == uint.MaxValue) {
                     global::Topology.EniFileWriter.A(context, navigator, global::Localization.Messages.TQ());

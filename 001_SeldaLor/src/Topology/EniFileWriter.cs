@@ -17,11 +17,6 @@ namespace Topology
     {
         #region Numbers
 
-        public static uint d(string text, EsiContext context, XPathNavigator node)
-        {
-            return EcXmlUtility.ParseUint(text, context, node);
-        }
-
         /// <summary>
         /// A signed number, decimal or "#x" hex.
         /// </summary>

@@ -463,7 +463,7 @@ namespace Topology
 					if(document.ReadMode == EsiContext.XmlReadMode.a){
 						string indexText = pdoIterator.Current.GetAttribute(Localization.Messages.tQ(), Localization.Messages.N());
 						if(indexText != string.Empty){
-							pdo.BitLength = EniFileWriter.d(indexText, document, null);
+							pdo.BitLength = EcXmlUtility.ParseUint(indexText, document, null);
 						}
 					}
 					string mappedText = pdoIterator.Current.GetAttribute(Localization.Messages.tq(), Localization.Messages.N());

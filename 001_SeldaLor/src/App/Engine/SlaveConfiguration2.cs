@@ -650,7 +650,7 @@ namespace App.Engine
                             }
 
                             uint index = EniFileWriter.ReadUInt(parts[0], null, null);
-                            uint subIndex = EniFileWriter.d(parts[1], null, null);
+                            uint subIndex = EcEniEngine.EcXmlUtility.ParseUint(parts[1], null, null);
                             // uint.MaxValue is what the parse helpers return for text they cannot
                             // read, so such names are skipped.
                             if (index == uint.MaxValue || subIndex == uint.MaxValue)
@@ -1484,7 +1484,7 @@ namespace App.Engine
                             // Comma-separated list; parts that cannot be read are skipped.
                             foreach (string part in node.Value.Split(','))
                             {
-                                uint revision = EniFileWriter.d(part, null, null);
+                                uint revision = EcEniEngine.EcXmlUtility.ParseUint(part, null, null);
                                 if (revision != uint.MaxValue)
                                 {
                                     identity.ExcludedRevisions.Add(revision);

@@ -484,7 +484,7 @@ namespace App.Engine
                 }
                 // No context or node is passed here, so the failure is reported by the
                 // uint.MaxValue check below against size.
-                at.Weight = EniFileWriter.d(size.Value, (EsiContext)null, (System.Xml.XPath.XPathNavigator)null);
+                at.Weight = EcEniEngine.EcXmlUtility.ParseUint(size.Value, null, null);
                 if (at.Weight == uint.MaxValue)
                 {
                     EniFileWriter.A(aa, size, Messages.Rb());
@@ -527,7 +527,7 @@ namespace App.Engine
                         EniFileWriter.A(aa, booleanSignature, Messages.RE());
                     }
                 }
-                at.Lifetime = EniFileWriter.d(booleanSignature.Value, (EsiContext)null, (System.Xml.XPath.XPathNavigator)null);
+                at.Lifetime = EcEniEngine.EcXmlUtility.ParseUint(booleanSignature.Value, null, null);
                 if (at.Lifetime == uint.MaxValue)
                 {
                     EniFileWriter.A(aa, booleanSignature, Messages.Re());

@@ -49,7 +49,7 @@ namespace App.Engine.Codec {
             if (sizeText != string.Empty) {
                 // Size is parsed with d while the bounds use A, so the two paths may accept
                 // different text.
-                spec.Size = new uint?(global::Topology.EniFileWriter.d(sizeText, context, navigator));
+                spec.Size = global::EcEniEngine.EcXmlUtility.ParseUint(sizeText, context, navigator);
 
                 // uint.MaxValue comes back when the text cannot be parsed; the entry is reported
                 // but the value is still kept, so callers may see MaxValue.

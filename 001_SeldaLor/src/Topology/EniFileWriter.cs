@@ -17,14 +17,6 @@ namespace Topology
     {
         #region Numbers
 
-        /// <summary>
-        /// A signed number, decimal or "#x" hex.
-        /// </summary>
-        public static int E(string text, EsiContext context, XPathNavigator node)
-        {
-            return EcXmlUtility.ParseInt(text, context, node);
-        }
-
         public static uint ParseUInt(string text, EsiContext context, XPathNavigator node)
         {
             return EcXmlUtility.ParseHexUInt32(text, context, node);
@@ -60,6 +52,9 @@ namespace Topology
             return EcXmlUtility.ParseInt(text, context, node);
         }
 
+        /// <summary>
+        /// A signed number, decimal or "#x" hex.
+        /// </summary>
         public static int ParseInt(string text, EsiContext context, XPathNavigator node)
         {
             return EcXmlUtility.ParseInt(text, context, node);

@@ -474,7 +474,7 @@ namespace App.Engine
                 // LowLimit then stays null.
                 if (aaString != string.Empty)
                 {
-                    at.LowLimit = EniFileWriter.E(aaString, aa, size);
+                    at.LowLimit = EniFileWriter.ParseInt(aaString, aa, size);
                     // int.MaxValue counts as a failed parse. It is reported against this node but
                     // kept as the value.
                     if (at.LowLimit == int.MaxValue)
@@ -496,7 +496,7 @@ namespace App.Engine
                 string aaString = offset.GetAttribute(Messages.Ra(), Messages.N());
                 if (aaString != string.Empty)
                 {
-                    at.HighLimit = EniFileWriter.E(aaString, aa, offset);
+                    at.HighLimit = EniFileWriter.ParseInt(aaString, aa, offset);
                     if (at.HighLimit == int.MaxValue)
                     {
                         EniFileWriter.A(aa, offset, Messages.Rc());
@@ -509,7 +509,7 @@ namespace App.Engine
                 {
                     at.Enabled = EniFileWriter.a(aa, flexiblePadding);
                 }
-                at.Priority = EniFileWriter.E(offset.Value, aa, offset);
+                at.Priority = EniFileWriter.ParseInt(offset.Value, aa, offset);
                 if (at.Priority == int.MaxValue)
                 {
                     EniFileWriter.A(aa, offset, Messages.RD());
@@ -521,7 +521,7 @@ namespace App.Engine
                 string aaString = booleanSignature.GetAttribute(Messages.Ra(), Messages.N());
                 if (aaString != string.Empty)
                 {
-                    at.Cutoff = EniFileWriter.E(aaString, aa, booleanSignature);
+                    at.Cutoff = EniFileWriter.ParseInt(aaString, aa, booleanSignature);
                     if (at.Cutoff == int.MaxValue)
                     {
                         EniFileWriter.A(aa, booleanSignature, Messages.RE());
@@ -539,7 +539,7 @@ namespace App.Engine
                 string aaString = booleanOffset.GetAttribute(Messages.Ra(), Messages.N());
                 if (aaString != string.Empty)
                 {
-                    at.Ceiling = EniFileWriter.E(aaString, aa, booleanOffset);
+                    at.Ceiling = EniFileWriter.ParseInt(aaString, aa, booleanOffset);
                     if (at.Ceiling == int.MaxValue)
                     {
                         EniFileWriter.A(aa, booleanOffset, Messages.Rf());
@@ -550,7 +550,7 @@ namespace App.Engine
                 {
                     at.Active = EniFileWriter.a(aa, flexibleBoolPadding);
                 }
-                at.Rank = EniFileWriter.E(booleanOffset.Value, aa, booleanOffset);
+                at.Rank = EniFileWriter.ParseInt(booleanOffset.Value, aa, booleanOffset);
                 if (at.Rank == int.MaxValue)
                 {
                     EniFileWriter.A(aa, booleanOffset, Messages.RG());
@@ -627,7 +627,7 @@ namespace App.Engine
         {
             TimingItem ac = new TimingItem();
             string kx = ab.GetAttribute(Messages.RH(), Messages.N());
-            ac.Id = EniFileWriter.E(kx, aa, ab);
+            ac.Id = EniFileWriter.ParseInt(kx, aa, ab);
             if (ac.Id == int.MaxValue)
             {
                 EniFileWriter.A(aa, ab, Messages.Rh());
@@ -651,7 +651,7 @@ namespace App.Engine
                     // this level.
                     if (!string.IsNullOrEmpty(kmString))
                     {
-                        name_entry.Value = EniFileWriter.E(kmString, aa, name_list.Current);
+                        name_entry.Value = EniFileWriter.ParseInt(kmString, aa, name_list.Current);
                         if (name_entry.Value == int.MaxValue)
                         {
                             EniFileWriter.A(aa, name_list.Current, Messages.RJ());

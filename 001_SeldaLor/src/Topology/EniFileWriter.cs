@@ -192,16 +192,6 @@ namespace Topology
 
         #region Booleans
 
-        public static bool a(EsiContext context, string text)
-        {
-            return EcXmlUtility.ParseBoolean(context, text);
-        }
-
-        public static bool B(string text)
-        {
-            return EcXmlUtility.ParseBoolean(text);
-        }
-
         public static bool ParseBool(string text)
         {
             return EcXmlUtility.ParseBoolean(text);

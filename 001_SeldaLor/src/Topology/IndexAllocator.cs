@@ -201,12 +201,12 @@ namespace Topology
                 string fixedText=smIterator.Current.GetAttribute(Localization.Messages.mX(), Localization.Messages.N());
                 if(fixedText!=string.Empty)
                 {
-                    sm.IsFixed=new bool?(EniFileWriter.a(document, fixedText));
+                    sm.IsFixed=EniFileWriter.ParseBool(document, fixedText);
                 }
                 string defaultText=smIterator.Current.GetAttribute(Localization.Messages.tO(), Localization.Messages.N());
                 if(defaultText!=string.Empty)
                 {
-                    sm.IsDefault=EniFileWriter.a(document, defaultText);
+                    sm.IsDefault=EniFileWriter.ParseBool(document, defaultText);
                 }
                 // The element text selects the usage. This is checked after all attributes have
                 // been parsed and reported, and an unrecognised text drops the entry from the
@@ -452,11 +452,11 @@ namespace Topology
 					PdoEntry2 pdo = new PdoEntry2(esiObject);
 					string optionalText = pdoIterator.Current.GetAttribute(Localization.Messages.tP(), Localization.Messages.N());
 					if(optionalText != string.Empty){
-						pdo.IsOptional = new bool?(EniFileWriter.a(document, optionalText));
+						pdo.IsOptional = EniFileWriter.ParseBool(document, optionalText);
 					}
 					string lockedText = pdoIterator.Current.GetAttribute(Localization.Messages.tp(), Localization.Messages.N());
 					if(lockedText != string.Empty){
-						pdo.IsLocked = new bool?(EniFileWriter.a(document, lockedText));
+						pdo.IsLocked = EniFileWriter.ParseBool(document, lockedText);
 					}
 					// The index attribute is read only in read mode a. In any other mode BitLength
 					// stays 0, and that 0 is written out by WriteXml.
@@ -468,7 +468,7 @@ namespace Topology
 					}
 					string mappedText = pdoIterator.Current.GetAttribute(Localization.Messages.tq(), Localization.Messages.N());
 					if(mappedText != string.Empty){
-						pdo.IsMapped = EniFileWriter.a(document, mappedText);
+						pdo.IsMapped = EniFileWriter.ParseBool(document, mappedText);
 					}
 					pdo.Value = pdoIterator.Current.Value;
 					pdoList.Add(pdo);

@@ -124,7 +124,7 @@ namespace App.Diagnostics
             }
             else
             {
-                this.IsHidden = EniFileWriter.a(bEvCb, navigator.Value);
+                this.IsHidden = EniFileWriter.ParseBool(bEvCb, navigator.Value);
             }
             // A new extension replaces any earlier one only when the element exists; otherwise
             // Extension keeps its prior value.

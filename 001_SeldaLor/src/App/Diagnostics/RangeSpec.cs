@@ -91,7 +91,7 @@ namespace App.Diagnostics
                 }
                 else
                 {
-                    this.IsValid = EniFileWriter.a(bEvCb, navigator.Value);
+                    this.IsValid = EniFileWriter.ParseBool(bEvCb, navigator.Value);
                 }
             }
         }

@@ -185,27 +185,27 @@ namespace App.Engine
             // Each flag keeps its default (false or null) when its attribute is absent.
             if (baseType != string.Empty)
             {
-                at.IsEnabled = EniFileWriter.a(aa, baseType);
+                at.IsEnabled = EniFileWriter.ParseBool(aa, baseType);
             }
             string calculateMaxElementSize = ab.GetAttribute(Messages.RK(), Messages.N());
             if (calculateMaxElementSize != string.Empty)
             {
-                at.IsVisible = EniFileWriter.a(aa, calculateMaxElementSize);
+                at.IsVisible = EniFileWriter.ParseBool(aa, calculateMaxElementSize);
             }
             string iToUTwoVAR = ab.GetAttribute(Messages.Rk(), Messages.N());
             if (iToUTwoVAR != string.Empty)
             {
-                at.IsLocked = EniFileWriter.a(aa, iToUTwoVAR);
+                at.IsLocked = EniFileWriter.ParseBool(aa, iToUTwoVAR);
             }
             string usedAllocTruncation = ab.GetAttribute(Messages.RL(), Messages.N());
             if (usedAllocTruncation != string.Empty)
             {
-                at.Mode = new bool?(EniFileWriter.a(aa, usedAllocTruncation));
+                at.Mode = EniFileWriter.ParseBool(aa, usedAllocTruncation);
             }
             string fixedAllocCorrection = ab.GetAttribute(Messages.lh(), Messages.N());
             if (fixedAllocCorrection != string.Empty)
             {
-                at.Fallback = new bool?(EniFileWriter.a(aa, fixedAllocCorrection));
+                at.Fallback = EniFileWriter.ParseBool(aa, fixedAllocCorrection);
             }
 
             at.Channels = new List<SyncTimingEntry>();

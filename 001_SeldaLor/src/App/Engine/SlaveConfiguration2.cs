@@ -1505,13 +1505,13 @@ namespace App.Engine
                 XPathNavigator node = navigator.SelectSingleNode(Messages.abQ());
                 if (node != null)
                 {
-                    description.Flags.HasDefaultRx = EniFileWriter.B(node.Value);
+                    description.Flags.HasDefaultRx = EniFileWriter.ParseBool(node.Value);
                 }
 
                 node = navigator.SelectSingleNode(Messages.abq());
                 if (node != null)
                 {
-                    description.Flags.HasDefaultTx = EniFileWriter.B(node.Value);
+                    description.Flags.HasDefaultTx = EniFileWriter.ParseBool(node.Value);
                 }
             }
 
@@ -1546,7 +1546,7 @@ namespace App.Engine
                         node = nodes.Current.SelectSingleNode(Messages.abr());
                         if (node != null)
                         {
-                            pdo.IsMandatory = EniFileWriter.a(null, node.Value);
+                            pdo.IsMandatory = EniFileWriter.ParseBool(null, node.Value);
                         }
 
                         XPathNodeIterator entryNodes = nodes.Current.Select(Messages.abS());
@@ -1595,7 +1595,7 @@ namespace App.Engine
                                 node = entryNodes.Current.SelectSingleNode(Messages.abr());
                                 if (node != null)
                                 {
-                                    entry.IsEnabled = EniFileWriter.a(null, node.Value);
+                                    entry.IsEnabled = EniFileWriter.ParseBool(null, node.Value);
                                 }
 
                                 pdo.Entries.Add(entry);
@@ -1640,7 +1640,7 @@ namespace App.Engine
                         node = nodes.Current.SelectSingleNode(Messages.abV());
                         if (node != null)
                         {
-                            syncManager.IsEnabled = EniFileWriter.a(null, node.ToString());
+                            syncManager.IsEnabled = EniFileWriter.ParseBool(null, node.ToString());
                         }
                         else
                         {
@@ -1692,31 +1692,31 @@ namespace App.Engine
                         node = nodes.Current.SelectSingleNode(Messages.abw());
                         if (node != null)
                         {
-                            mapping.IsExcluded = EniFileWriter.a(null, node.Value);
+                            mapping.IsExcluded = EniFileWriter.ParseBool(null, node.Value);
                         }
 
                         node = nodes.Current.SelectSingleNode(Messages.abX());
                         if (node != null)
                         {
-                            mapping.IsDefault = EniFileWriter.a(null, node.Value);
+                            mapping.IsDefault = EniFileWriter.ParseBool(null, node.Value);
                         }
 
                         node = nodes.Current.SelectSingleNode(Messages.abx());
                         if (node != null)
                         {
-                            mapping.IsRequired = EniFileWriter.a(null, node.Value);
+                            mapping.IsRequired = EniFileWriter.ParseBool(null, node.Value);
                         }
 
                         node = nodes.Current.SelectSingleNode(Messages.abY());
                         if (node != null)
                         {
-                            mapping.IsChecked = EniFileWriter.a(null, node.Value);
+                            mapping.IsChecked = EniFileWriter.ParseBool(null, node.Value);
                         }
 
                         node = nodes.Current.SelectSingleNode(Messages.aby());
                         if (node != null)
                         {
-                            mapping.IsFixed = EniFileWriter.a(null, node.Value);
+                            mapping.IsFixed = EniFileWriter.ParseBool(null, node.Value);
                         }
 
                         // A mapping without the entries node makes SelectSingleNode return null
@@ -1760,7 +1760,7 @@ namespace App.Engine
                                 node = entryNodes.Current.SelectSingleNode(Messages.aCA());
                                 if (node != null)
                                 {
-                                    entry.IsEnabled = EniFileWriter.a(null, node.Value);
+                                    entry.IsEnabled = EniFileWriter.ParseBool(null, node.Value);
                                 }
 
                                 mapping.Entries.Add(entry);
@@ -1786,7 +1786,7 @@ namespace App.Engine
                         node = nodes.Current.SelectSingleNode(Messages.abw());
                         if (node != null)
                         {
-                            mapping.IsExcluded = EniFileWriter.a(null, node.Value);
+                            mapping.IsExcluded = EniFileWriter.ParseBool(null, node.Value);
                         }
 
                         XPathNodeIterator entryNodes = nodes.Current.SelectSingleNode(Messages.abZ()).Select(Messages.aaa());

@@ -507,7 +507,7 @@ namespace App.Engine
                 // false.
                 if (flexiblePadding != string.Empty)
                 {
-                    at.Enabled = EniFileWriter.a(aa, flexiblePadding);
+                    at.Enabled = EniFileWriter.ParseBool(aa, flexiblePadding);
                 }
                 at.Priority = EniFileWriter.ParseInt(offset.Value, aa, offset);
                 if (at.Priority == int.MaxValue)
@@ -548,7 +548,7 @@ namespace App.Engine
                 string flexibleBoolPadding = booleanOffset.GetAttribute(Messages.ce(), Messages.N());
                 if (flexibleBoolPadding != string.Empty)
                 {
-                    at.Active = EniFileWriter.a(aa, flexibleBoolPadding);
+                    at.Active = EniFileWriter.ParseBool(aa, flexibleBoolPadding);
                 }
                 at.Rank = EniFileWriter.ParseInt(booleanOffset.Value, aa, booleanOffset);
                 if (at.Rank == int.MaxValue)

@@ -314,7 +314,7 @@ namespace App.Ethercat.Configuration
                         }
                         if (reader.LocalName.Equals(Localization.Messages.Gv()))
                         {
-                            if (Topology.EniFileWriter.B(reader.GetAttribute(Localization.Messages.aHf())))
+                            if (Topology.EniFileWriter.ParseBool(reader.GetAttribute(Localization.Messages.aHf())))
                             {
                                 timeout = 35;
                             }

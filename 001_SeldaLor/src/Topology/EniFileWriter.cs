@@ -299,11 +299,6 @@ namespace Topology
         /// <summary>
         /// A number as "#x" hex text.
         /// </summary>
-        public static string A(uint value)
-        {
-            return EcXmlUtility.ToHexDec(value);
-        }
-
         public static string FormatIndex(uint value)
         {
             return EcXmlUtility.ToHexDec(value);

@@ -27,7 +27,7 @@ namespace App.Outline
         {
             // Write element
             writer.WriteStartElement(Messages.iD());
-            writer.WriteElementString(Messages.Cp(), EniFileWriter.A(Item.Index));
+            writer.WriteElementString(Messages.Cp(), EniFileWriter.FormatIndex(Item.Index));
             // A zero d() suppresses the CW, Cb and CM elements below; Cp, mT and a non-empty CI
             // are written for every record.
             if (Item.SubIndex.HasValue && (Item.Index != 0)) { writer.WriteElementString(Messages.CW(), Item.SubIndex.ToString()); }

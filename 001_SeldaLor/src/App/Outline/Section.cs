@@ -83,11 +83,11 @@ namespace App.Outline
 
             // Write limit and description
             if (Limit.HasValue) { writer.WriteAttributeString(Messages.mx(), Limit.ToString()); }
-            writer.WriteElementString(Messages.Cp(), EniFileWriter.A(Source.Sequence));
+            writer.WriteElementString(Messages.Cp(), EniFileWriter.FormatIndex(Source.Sequence));
             writer.WriteElementString(Messages.Cb(), Source.Text);
 
             // Write children
-            foreach (Point point in Source.Children) { writer.WriteElementString(Messages.mY(), EniFileWriter.A(point.Value)); }
+            foreach (Point point in Source.Children) { writer.WriteElementString(Messages.mY(), EniFileWriter.FormatIndex(point.Value)); }
 
             // Write items
             foreach (Record record in Export) { record.WriteXml(writer); }

@@ -314,14 +314,6 @@ namespace Topology
             return value.ToString(CultureInfo.InvariantCulture);
         }
 
-        /// <summary>
-        /// A path reference with the platform's directory separators.
-        /// </summary>
-        public static string C(string text)
-        {
-            return EcXmlUtility.FixPlatformPath(text);
-        }
-
         public static string RemoveWhitespace(string text)
         {
             return text == null ? null : new string(text.Where(c => !char.IsWhiteSpace(c)).ToArray());

@@ -426,11 +426,11 @@ namespace App.Engine
             string nodeName = reader.Name;
             if (nodeName == Messages.Qx())
             {
-                ReadEsiReference(EniFileWriter.C(reader.ReadString()));
+                ReadEsiReference(EcXmlUtility.FixPlatformPath(reader.ReadString()));
             }
             else if (nodeName == Messages.QY())
             {
-                ReadEsiReference(EniFileWriter.C(reader.ReadString()));
+                ReadEsiReference(EcXmlUtility.FixPlatformPath(reader.ReadString()));
             }
             else if (nodeName == Messages.Qy())
             {
@@ -442,7 +442,7 @@ namespace App.Engine
                 {
                     if (reader.Name.Equals(Messages.Qz()))
                     {
-                        ReadEsiReference(EniFileWriter.C(reader.Value));
+                        ReadEsiReference(EcXmlUtility.FixPlatformPath(reader.Value));
                         // Only the first matching attribute is read; the rest are left unread.
                         return;
                     }
@@ -493,7 +493,7 @@ namespace App.Engine
                     // before the payload is loaded.
                     if (name.Equals(Messages.QX()))
                     {
-                        data = EniFileWriter.C(data);
+                        data = EcXmlUtility.FixPlatformPath(data);
                         ReadEsiReference(data);
                     }
                     GetResult().SetContent(ReadSloFile(name, data, EsiCid));
@@ -505,7 +505,7 @@ namespace App.Engine
                         data = reader.ReadString();
                         if (name.Equals(Messages.QX()))
                         {
-                            data = EniFileWriter.C(data);
+                            data = EcXmlUtility.FixPlatformPath(data);
                             ReadEsiReference(data);
                         }
                         state.CurrentTag.SetData(ReadSloFile(name, data, EsiCid));
@@ -518,7 +518,7 @@ namespace App.Engine
                         data = reader.ReadString();
                         if (name.Equals(Messages.QX()))
                         {
-                            data = EniFileWriter.C(data);
+                            data = EcXmlUtility.FixPlatformPath(data);
                             ReadEsiReference(data);
                         }
                         state.CurrentResource.SetData(ReadSloFile(name, data, EsiCid));
@@ -554,7 +554,7 @@ namespace App.Engine
         {
             // Keep the current file name so the base reference is resolved relative to this file.
             string buffer = EsiCid;
-            reference = EniFileWriter.C(reference);
+            reference = EcXmlUtility.FixPlatformPath(reference);
             ReadEsiReference(reference);
             // Start each base-reference parse with an empty error log so that GetFirst reports an
             // error from this reference only.

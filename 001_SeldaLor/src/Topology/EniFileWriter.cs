@@ -323,11 +323,6 @@ namespace Topology
 
         #region Errors
 
-        public static void A(EsiContext context, XPathNavigator node, string message)
-        {
-            EcXmlUtility.ReportEsiError(context, node, message);
-        }
-
         public static void ReportError(EsiContext context, XPathNavigator node, string message)
         {
             EcXmlUtility.ReportEsiError(context, node, message);

@@ -138,7 +138,7 @@ namespace Topology
                     // node. The failed value is still kept in the property.
                     if(sm.PhysicalStartAddress==uint.MaxValue && sm.PhysicalStartAddress.HasValue)
                     {
-                        EniFileWriter.A(document, smIterator.Current, Localization.Messages.tL());
+                        EniFileWriter.ReportError(document, smIterator.Current, Localization.Messages.tL());
                     }
                 }
                 string logicalStartText=smIterator.Current.GetAttribute(Localization.Messages.nh(), Localization.Messages.N());
@@ -147,7 +147,7 @@ namespace Topology
                     sm.LogicalStartAddress=EniFileWriter.ReadUInt(logicalStartText, document, smIterator.Current);
                     if(sm.LogicalStartAddress==uint.MaxValue && sm.LogicalStartAddress.HasValue)
                     {
-                        EniFileWriter.A(document, smIterator.Current, Localization.Messages.tl());
+                        EniFileWriter.ReportError(document, smIterator.Current, Localization.Messages.tl());
                     }
                 }
                 string lengthText=smIterator.Current.GetAttribute(Localization.Messages.nI(),Localization.Messages.N());
@@ -156,7 +156,7 @@ namespace Topology
                     sm.Length=EniFileWriter.ReadUInt(lengthText, document, smIterator.Current);
                     if(sm.Length==uint.MaxValue && sm.Length.HasValue)
                     {
-                        EniFileWriter.A(document, smIterator.Current, Localization.Messages.tM());
+                        EniFileWriter.ReportError(document, smIterator.Current, Localization.Messages.tM());
                     }
                 }
                 string sizeText=smIterator.Current.GetAttribute(Localization.Messages.ni(), Localization.Messages.N());
@@ -165,7 +165,7 @@ namespace Topology
                 sm.Size=EniFileWriter.ReadUInt(sizeText, document, smIterator.Current);
                 if(sm.Size==uint.MaxValue)
                 {
-                    EniFileWriter.A(document, smIterator.Current, Localization.Messages.tm());
+                    EniFileWriter.ReportError(document, smIterator.Current, Localization.Messages.tm());
                 }
                 string controlText=smIterator.Current.GetAttribute(Localization.Messages.nJ(), Localization.Messages.N());
                 if(controlText!=string.Empty)
@@ -173,7 +173,7 @@ namespace Topology
                     uint controlValue=EniFileWriter.ReadUInt(controlText, document, smIterator.Current);
                     if(controlValue==uint.MaxValue)
                     {
-                        EniFileWriter.A(document, smIterator.Current, Localization.Messages.tN());
+                        EniFileWriter.ReportError(document, smIterator.Current, Localization.Messages.tN());
                     }
                     else
                     {
@@ -191,7 +191,7 @@ namespace Topology
                     // null.
                     if(enableValue==uint.MaxValue || (enableValue!=0 && enableValue!=1))
                     {
-                        EniFileWriter.A(document, smIterator.Current, Localization.Messages.tn());
+                        EniFileWriter.ReportError(document, smIterator.Current, Localization.Messages.tn());
                     }
                     else
                     {

@@ -75,7 +75,7 @@ namespace App.Diagnostics
             System.Xml.XPath.XPathNavigator navigator = v.SelectSingleNode(Localization.Messages.kc());
             if (navigator == null)
             {
-                EniFileWriter.A(bEvCb, v, Localization.Messages.kg());
+                EniFileWriter.ReportError(bEvCb, v, Localization.Messages.kg());
             }
             else
             {
@@ -89,7 +89,7 @@ namespace App.Diagnostics
                 System.Xml.XPath.XPathNavigator navigator3 = n.SelectSingleNode(Localization.Messages.kd());
                 if (navigator3 == null)
                 {
-                    EniFileWriter.A(bEvCb, n, Localization.Messages.kH());
+                    EniFileWriter.ReportError(bEvCb, n, Localization.Messages.kH());
                 }
                 else
                 {
@@ -120,7 +120,7 @@ namespace App.Diagnostics
             navigator = v.SelectSingleNode(Localization.Messages.kF());
             if (navigator == null)
             {
-                EniFileWriter.A(bEvCb, v, Localization.Messages.kh());
+                EniFileWriter.ReportError(bEvCb, v, Localization.Messages.kh());
             }
             else
             {

@@ -27,7 +27,7 @@ namespace App.Diagnostics
             XPathNavigator navigator = per_.SelectSingleNode(Localization.Messages.ki());
             if (navigator == null)
             {
-                EniFileWriter.A(bEvCb, per_, Localization.Messages.kJ());
+                EniFileWriter.ReportError(bEvCb, per_, Localization.Messages.kJ());
             }
             else
             {

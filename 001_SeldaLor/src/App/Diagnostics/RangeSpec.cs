@@ -51,7 +51,7 @@ namespace App.Diagnostics
                 XPathNavigator navigator = n.SelectSingleNode(Localization.Messages.kM());
                 if (navigator == null)
                 {
-                    EniFileWriter.A(bEvCb, n, Localization.Messages.kn());
+                    EniFileWriter.ReportError(bEvCb, n, Localization.Messages.kn());
                 }
                 else
                 {
@@ -60,7 +60,7 @@ namespace App.Diagnostics
                 navigator = n.SelectSingleNode(Localization.Messages.cu());
                 if (navigator == null)
                 {
-                    EniFileWriter.A(bEvCb, n, Localization.Messages.kO());
+                    EniFileWriter.ReportError(bEvCb, n, Localization.Messages.kO());
                 }
                 else
                 {
@@ -69,7 +69,7 @@ namespace App.Diagnostics
                 navigator = n.SelectSingleNode(Localization.Messages.cV());
                 if (navigator == null)
                 {
-                    EniFileWriter.A(bEvCb, n, Localization.Messages.ko());
+                    EniFileWriter.ReportError(bEvCb, n, Localization.Messages.ko());
                 }
                 else
                 {
@@ -78,7 +78,7 @@ namespace App.Diagnostics
                 navigator = n.SelectSingleNode(Localization.Messages.Cl());
                 if (navigator == null)
                 {
-                    EniFileWriter.A(bEvCb, n, Localization.Messages.kP());
+                    EniFileWriter.ReportError(bEvCb, n, Localization.Messages.kP());
                 }
                 else
                 {
@@ -87,7 +87,7 @@ namespace App.Diagnostics
                 navigator = n.SelectSingleNode(Localization.Messages.gz());
                 if (navigator == null)
                 {
-                    EniFileWriter.A(bEvCb, n, Localization.Messages.kp());
+                    EniFileWriter.ReportError(bEvCb, n, Localization.Messages.kp());
                 }
                 else
                 {

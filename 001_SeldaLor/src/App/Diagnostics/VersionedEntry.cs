@@ -28,7 +28,7 @@ namespace App.Diagnostics
             XPathNavigator navigator = n.SelectSingleNode(Localization.Messages.ka());
             if (navigator == null)
             {
-                EniFileWriter.A(bEvCb, n, Localization.Messages.kB());
+                EniFileWriter.ReportError(bEvCb, n, Localization.Messages.kB());
             }
             else
             {
@@ -37,7 +37,7 @@ namespace App.Diagnostics
             navigator = n.SelectSingleNode(Localization.Messages.gq());
             if (navigator == null)
             {
-                EniFileWriter.A(bEvCb, n, Localization.Messages.kb());
+                EniFileWriter.ReportError(bEvCb, n, Localization.Messages.kb());
             }
             else
             {

@@ -459,7 +459,7 @@ namespace App.Engine
             // afterwards.
             if (cultureInfoMask == uint.MaxValue)
             {
-                EniFileWriter.A(aa, cultureInfo, Messages.qz());
+                EniFileWriter.ReportError(aa, cultureInfo, Messages.qz());
             }
             // Splits the 16-bit flags value, and bits above 15 are dropped by the byte casts. For
             // example, 0x0312 gives OptionFlags 0x12 and ModeFlags 0x03. WriteXml joins them back
@@ -479,7 +479,7 @@ namespace App.Engine
                     // kept as the value.
                     if (at.LowLimit == int.MaxValue)
                     {
-                        EniFileWriter.A(aa, size, Messages.RB());
+                        EniFileWriter.ReportError(aa, size, Messages.RB());
                     }
                 }
                 // No context or node is passed here, so the failure is reported by the
@@ -487,7 +487,7 @@ namespace App.Engine
                 at.Weight = EcEniEngine.EcXmlUtility.ParseUint(size.Value, null, null);
                 if (at.Weight == uint.MaxValue)
                 {
-                    EniFileWriter.A(aa, size, Messages.Rb());
+                    EniFileWriter.ReportError(aa, size, Messages.Rb());
                 }
             }
             System.Xml.XPath.XPathNavigator offset = ab.SelectSingleNode(Messages.RC());
@@ -499,7 +499,7 @@ namespace App.Engine
                     at.HighLimit = EniFileWriter.ParseInt(aaString, aa, offset);
                     if (at.HighLimit == int.MaxValue)
                     {
-                        EniFileWriter.A(aa, offset, Messages.Rc());
+                        EniFileWriter.ReportError(aa, offset, Messages.Rc());
                     }
                 }
                 string flexiblePadding = offset.GetAttribute(Messages.ce(), Messages.N());
@@ -512,7 +512,7 @@ namespace App.Engine
                 at.Priority = EniFileWriter.ParseInt(offset.Value, aa, offset);
                 if (at.Priority == int.MaxValue)
                 {
-                    EniFileWriter.A(aa, offset, Messages.RD());
+                    EniFileWriter.ReportError(aa, offset, Messages.RD());
                 }
             }
             System.Xml.XPath.XPathNavigator booleanSignature = ab.SelectSingleNode(Messages.Rd());
@@ -524,13 +524,13 @@ namespace App.Engine
                     at.Cutoff = EniFileWriter.ParseInt(aaString, aa, booleanSignature);
                     if (at.Cutoff == int.MaxValue)
                     {
-                        EniFileWriter.A(aa, booleanSignature, Messages.RE());
+                        EniFileWriter.ReportError(aa, booleanSignature, Messages.RE());
                     }
                 }
                 at.Lifetime = EcEniEngine.EcXmlUtility.ParseUint(booleanSignature.Value, null, null);
                 if (at.Lifetime == uint.MaxValue)
                 {
-                    EniFileWriter.A(aa, booleanSignature, Messages.Re());
+                    EniFileWriter.ReportError(aa, booleanSignature, Messages.Re());
                 }
             }
             System.Xml.XPath.XPathNavigator booleanOffset = ab.SelectSingleNode(Messages.RF());
@@ -542,7 +542,7 @@ namespace App.Engine
                     at.Ceiling = EniFileWriter.ParseInt(aaString, aa, booleanOffset);
                     if (at.Ceiling == int.MaxValue)
                     {
-                        EniFileWriter.A(aa, booleanOffset, Messages.Rf());
+                        EniFileWriter.ReportError(aa, booleanOffset, Messages.Rf());
                     }
                 }
                 string flexibleBoolPadding = booleanOffset.GetAttribute(Messages.ce(), Messages.N());
@@ -553,7 +553,7 @@ namespace App.Engine
                 at.Rank = EniFileWriter.ParseInt(booleanOffset.Value, aa, booleanOffset);
                 if (at.Rank == int.MaxValue)
                 {
-                    EniFileWriter.A(aa, booleanOffset, Messages.RG());
+                    EniFileWriter.ReportError(aa, booleanOffset, Messages.RG());
                 }
             }
 
@@ -630,7 +630,7 @@ namespace App.Engine
             ac.Id = EniFileWriter.ParseInt(kx, aa, ab);
             if (ac.Id == int.MaxValue)
             {
-                EniFileWriter.A(aa, ab, Messages.Rh());
+                EniFileWriter.ReportError(aa, ab, Messages.Rh());
             }
             System.Xml.XPath.XPathNodeIterator name_list = ab.Select(Messages.CU());
             while (name_list.MoveNext())
@@ -644,7 +644,7 @@ namespace App.Engine
                     // added.
                     if (name_entry.Tag == uint.MaxValue)
                     {
-                        EniFileWriter.A(aa, name_list.Current, Messages.RI());
+                        EniFileWriter.ReportError(aa, name_list.Current, Messages.RI());
                     }
                     string kmString = nameEntry.GetAttribute(Messages.Ri(), Messages.N());
                     // An absent or empty attribute leaves Value null, and FindValue then skips
@@ -654,7 +654,7 @@ namespace App.Engine
                         name_entry.Value = EniFileWriter.ParseInt(kmString, aa, name_list.Current);
                         if (name_entry.Value == int.MaxValue)
                         {
-                            EniFileWriter.A(aa, name_list.Current, Messages.RJ());
+                            EniFileWriter.ReportError(aa, name_list.Current, Messages.RJ());
                         }
                     }
                     ac.Levels.Add(name_entry);

@@ -54,7 +54,7 @@ namespace App.Engine.Codec {
                 // uint.MaxValue comes back when the text cannot be parsed; the entry is reported
                 // but the value is still kept, so callers may see MaxValue.
                 if (spec.Size == uint.MaxValue) {
-                    global::Topology.EniFileWriter.A(context, navigator, global::Localization.Messages.TP());
+                    global::Topology.EniFileWriter.ReportError(context, navigator, global::Localization.Messages.TP());
                 }
             }
 
@@ -64,7 +64,7 @@ namespace App.Engine.Codec {
                 spec.MinSize = global::Topology.EniFileWriter.ReadUInt(minText, context, navigator);
 
                 if (spec.MinSize == uint.MaxValue) {
-                    global::Topology.EniFileWriter.A(context, navigator, global::Localization.Messages.Tp());
+                    global::Topology.EniFileWriter.ReportError(context, navigator, global::Localization.Messages.Tp());
                 }
             }
 
@@ -74,7 +74,7 @@ namespace App.Engine.Codec {
                 spec.MaxSize = global::Topology.EniFileWriter.ReadUInt(maxText, context, navigator);
 
                 if (spec.MaxSize == uint.MaxValue) {
-                    global::Topology.EniFileWriter.A(context, navigator, global::Localization.Messages.TQ());
+                    global::Topology.EniFileWriter.ReportError(context, navigator, global::Localization.Messages.TQ());
                 }
             }
 

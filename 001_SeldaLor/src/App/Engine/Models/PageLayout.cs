@@ -85,7 +85,7 @@ namespace App.Engine.Models
 			{
 				// The message includes the item name, so Name must already be set by the call
 				// above.
-				EniFileWriter.A(context, navigator, string.Format(Messages.aCK(), base.Name));
+				EniFileWriter.ReportError(context, navigator, string.Format(Messages.aCK(), base.Name));
 				return;
 			}
 			this.FamilyName = node.Value;

@@ -484,11 +484,6 @@ namespace Topology
 
         #region Streams
 
-        public static void A(Stream input, Stream output)
-        {
-            EcXmlUtility.CopyStream(input, output);
-        }
-
         public static void Copy(Stream input, Stream output)
         {
             EcXmlUtility.CopyStream(input, output);

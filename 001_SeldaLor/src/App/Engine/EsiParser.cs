@@ -234,7 +234,7 @@ namespace App.Engine
                     if (StreamStore.Contains(substring))
                     {
                         var targetMemoryStream = new MemoryStream();
-                        EniFileWriter.A(StreamStore[substring], targetMemoryStream);
+                        EniFileWriter.CopyStream(StreamStore[substring], targetMemoryStream);
                         return targetMemoryStream.ToArray();
                     }
                 }

@@ -133,7 +133,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                     // A missing file returns null without logging. Any other error is logged and
                     // also returns null.
                     inputStream = File.OpenRead(fileName);
-                    EniFileWriter.A(inputStream, ms);
+                    EniFileWriter.CopyStream(inputStream, ms);
                     return ms.ToArray();
                 }
             }
@@ -406,7 +406,7 @@ namespace SeldaLor.UpgradeV30.SeldaLor
                     // truncated to the written length, so a longer old file leaves no tail behind.
                     using (MemoryStream tempStream = new MemoryStream(memStream.ToArray()))
                     {
-                        EniFileWriter.A(tempStream, outStream);
+                        EniFileWriter.CopyStream(tempStream, outStream);
                         outStream.SetLength(tempStream.Position);
                         return true;
                     }

@@ -356,14 +356,6 @@ namespace Topology
         #region Writing
 
         /// <summary>
-        /// Writes the attribute only when the value is set.
-        /// </summary>
-        public static void A(XmlWriter writer, string name, bool? value, string ns = null)
-        {
-            EcXmlUtility.WriteOptionalBoolAttr(writer, name, value, ns);
-        }
-
-        /// <summary>
         /// Writes the attribute only when the value is set, as "#x" hex.
         /// </summary>
         public static void A(XmlWriter writer, string name, uint? value, string ns = null)
@@ -411,6 +403,9 @@ namespace Topology
             EcXmlUtility.WriteOptionalBoolAttr(writer, name, value);
         }
 
+        /// <summary>
+        /// Writes the attribute only when the value is set.
+        /// </summary>
         public static void WriteAttribute(XmlWriter writer, string name, bool? value, string ns = null)
         {
             EcXmlUtility.WriteOptionalBoolAttr(writer, name, value, ns);

@@ -251,8 +251,8 @@ namespace Topology
 			// Enable is written only when it is known. Size, ControlRegister and IsDefault are
 			// always written, even when they were absent on read.
 			if(this.IsEnabled.HasValue)document.WriteAttributeString(Localization.Messages.cw(), Localization.Messages.N(), this.IsEnabled.Value ? Localization.Messages.T() : Localization.Messages.S());
-			EniFileWriter.A(document, Localization.Messages.mX(), this.IsFixed, Localization.Messages.N());
-			EniFileWriter.A(document, Localization.Messages.tO(), new bool?(this.IsDefault), Localization.Messages.N());
+			EniFileWriter.WriteAttribute(document, Localization.Messages.mX(), this.IsFixed, Localization.Messages.N());
+			EniFileWriter.WriteAttribute(document, Localization.Messages.tO(), this.IsDefault, Localization.Messages.N());
 			// Any usage without a case below is written as the Source0 text, which reads back as
 			// Source0.
 			string smType=Localization.Messages.jY();
@@ -502,10 +502,10 @@ namespace Topology
 		internal void WriteXml(XmlWriter document)
 		{
 			document.WriteStartElement(Localization.Messages.mx());
-			EniFileWriter.A(document, Localization.Messages.tP(), this.IsOptional);
-			EniFileWriter.A(document, Localization.Messages.tp(), this.IsLocked);
+			EniFileWriter.WriteAttribute(document, Localization.Messages.tP(), this.IsOptional);
+			EniFileWriter.WriteAttribute(document, Localization.Messages.tp(), this.IsLocked);
 			EniFileWriter.A(document, Localization.Messages.tQ(), new uint?(BitLength));
-			EniFileWriter.A(document, Localization.Messages.tq(), new bool?(this.IsMapped));
+			EniFileWriter.WriteAttribute(document, Localization.Messages.tq(), this.IsMapped);
 			// Element text is written only when Value is non-null.
 			if(this.Value != null)
 				document.WriteValue(this.Value);

@@ -244,16 +244,16 @@ namespace App.Engine
             if (!this.Source.HasScriptEntries)
             {
                 aa.WriteStartElement(Messages.XPathScript());
-                EniFileWriter.A(aa, Messages.lh(), this.Fallback);
+                EniFileWriter.WriteAttribute(aa, Messages.lh(), this.Fallback);
                 aa.WriteEndElement();
             }
             else
             {
                 aa.WriteStartElement(Messages.XPathScript());
-                EniFileWriter.A(aa, Messages.Rj(), new bool?(this.IsEnabled));
-                EniFileWriter.A(aa, Messages.RK(), new bool?(this.IsVisible));
-                EniFileWriter.A(aa, Messages.Rk(), new bool?(this.IsLocked));
-                EniFileWriter.A(aa, Messages.lh(), this.Fallback);
+                EniFileWriter.WriteAttribute(aa, Messages.Rj(), this.IsEnabled);
+                EniFileWriter.WriteAttribute(aa, Messages.RK(), this.IsVisible);
+                EniFileWriter.WriteAttribute(aa, Messages.Rk(), this.IsLocked);
+                EniFileWriter.WriteAttribute(aa, Messages.lh(), this.Fallback);
                 EniFileWriter.a(aa, Messages.RL(), this.Mode);
                 // The selection is stored as its position in Channels, found by reference. For
                 // example, with Channels [a, b, c] and Selected b, "1" is written.

@@ -74,7 +74,7 @@ namespace App.Outline
 
             // Write start element
             writer.WriteStartElement(name);
-            EniFileWriter.A(writer, Messages.HH(), Source.IsEnabled);
+            EniFileWriter.WriteAttribute(writer, Messages.HH(), Source.IsEnabled);
 
             // Write flags
             if (Source.RequiredFlag.HasValue) { writer.WriteAttributeString(Messages.mw(), Source.RequiredFlag.Value ? Messages.T() : Messages.S()); }

@@ -27,7 +27,7 @@ namespace App.Diagnostics
                 xmlWriter.WriteElementString(Localization.Messages.cV(), this.Offset.ToString());
                 xmlWriter.WriteElementString(Localization.Messages.Cl(), this.Limit.ToString());
                 // IsValid is written with bool.ToString, giving "True" or "False", which
-                // EniFileWriter.a must accept on reading.
+                // EniFileWriter.ParseBool must accept on reading.
                 xmlWriter.WriteElementString(Localization.Messages.gz(), this.IsValid.ToString());
                 xmlWriter.WriteEndElement();
             }

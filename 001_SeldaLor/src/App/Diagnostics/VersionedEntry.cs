@@ -20,7 +20,7 @@ namespace App.Diagnostics
         }
 
         /// <summary>
-        /// A missing child is reported through EniFileWriter.A and the property keeps its prior
+        /// A missing child is reported through EniFileWriter.ReportError and the property keeps its prior
         /// value, so reading goes on after a gap.
         /// </summary>
         public void ReadXml(EsiContext bEvCb, XPathNavigator n)

@@ -358,7 +358,7 @@ namespace Topology
         /// <summary>
         /// Writes the attribute only when the value is set, as "#x" hex.
         /// </summary>
-        public static void A(XmlWriter writer, string name, uint? value, string ns = null)
+        public static void WriteHexAttribute(XmlWriter writer, string name, uint? value, string ns = null)
         {
             if (value.HasValue)
             {
@@ -418,7 +418,7 @@ namespace Topology
 
         public static void WriteAttribute(XmlWriter writer, string name, uint? value, string ns = null)
         {
-            A(writer, name, value, ns);
+            WriteHexAttribute(writer, name, value, ns);
         }
 
         /// <summary>

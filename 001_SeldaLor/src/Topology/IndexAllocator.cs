@@ -243,10 +243,10 @@ namespace Topology
 		internal void WriteXml(XmlWriter document)
 		{
 			document.WriteStartElement(Localization.Messages.mu());
-			EniFileWriter.A(document, Localization.Messages.nH(), this.PhysicalStartAddress, Localization.Messages.N());
-			EniFileWriter.A(document, Localization.Messages.nh(), this.LogicalStartAddress, Localization.Messages.N());
-			EniFileWriter.A(document, Localization.Messages.nI(), Length, Localization.Messages.N());
-			EniFileWriter.A(document, Localization.Messages.ni(), new uint?(this.Size), Localization.Messages.N());
+			EniFileWriter.WriteAttribute(document, Localization.Messages.nH(), this.PhysicalStartAddress, Localization.Messages.N());
+			EniFileWriter.WriteAttribute(document, Localization.Messages.nh(), this.LogicalStartAddress, Localization.Messages.N());
+			EniFileWriter.WriteAttribute(document, Localization.Messages.nI(), Length, Localization.Messages.N());
+			EniFileWriter.WriteAttribute(document, Localization.Messages.ni(), this.Size, Localization.Messages.N());
 			EniFileWriter.a(document, Localization.Messages.nJ(), new uint?(this.ControlRegister), Localization.Messages.N());
 			// Enable is written only when it is known. Size, ControlRegister and IsDefault are
 			// always written, even when they were absent on read.
@@ -504,7 +504,7 @@ namespace Topology
 			document.WriteStartElement(Localization.Messages.mx());
 			EniFileWriter.WriteAttribute(document, Localization.Messages.tP(), this.IsOptional);
 			EniFileWriter.WriteAttribute(document, Localization.Messages.tp(), this.IsLocked);
-			EniFileWriter.A(document, Localization.Messages.tQ(), new uint?(BitLength));
+			EniFileWriter.WriteAttribute(document, Localization.Messages.tQ(), BitLength);
 			EniFileWriter.WriteAttribute(document, Localization.Messages.tq(), this.IsMapped);
 			// Element text is written only when Value is non-null.
 			if(this.Value != null)

@@ -83,8 +83,8 @@ namespace App.Engine.Codec {
 
         public void Write(XmlWriter writer) {
             writer.WriteStartElement(global::Localization.Messages.Sb());
-            // Size is written with A but the bounds with a, so their output may differ.
-            global::Topology.EniFileWriter.A(writer, global::Localization.Messages.To(), this.Size);
+            // Size is written with WriteAttribute (hex) but the bounds with a, so their output may differ.
+            global::Topology.EniFileWriter.WriteAttribute(writer, global::Localization.Messages.To(), this.Size);
             global::Topology.EniFileWriter.a(writer, global::Localization.Messages.LI(), this.MinSize);
             global::Topology.EniFileWriter.a(writer, global::Localization.Messages.Li(), this.MaxSize);
             writer.WriteEndElement();

@@ -366,7 +366,7 @@ namespace Topology
             }
         }
 
-        public static void A(XmlWriter writer, string name, int? value, string ns = null)
+        public static void WriteDecimalAttribute(XmlWriter writer, string name, int? value, string ns = null)
         {
             if (value.HasValue)
             {
@@ -385,7 +385,7 @@ namespace Topology
         /// <summary>
         /// Writes the attribute only when the value is set, in decimal.
         /// </summary>
-        public static void a(XmlWriter writer, string name, uint? value, string ns = null)
+        public static void WriteDecimalAttribute(XmlWriter writer, string name, uint? value, string ns = null)
         {
             if (value.HasValue)
             {
@@ -426,7 +426,7 @@ namespace Topology
         /// </summary>
         public static void WriteAttribute(XmlWriter writer, string name, int? value, string ns = null)
         {
-            A(writer, name, value, ns);
+            WriteDecimalAttribute(writer, name, value, ns);
         }
 
         public static void WriteOptionalAttribute(XmlWriter writer, string name, bool? value, string ns = null)

@@ -247,7 +247,7 @@ namespace Topology
 			EniFileWriter.WriteAttribute(document, Localization.Messages.nh(), this.LogicalStartAddress, Localization.Messages.N());
 			EniFileWriter.WriteAttribute(document, Localization.Messages.nI(), Length, Localization.Messages.N());
 			EniFileWriter.WriteAttribute(document, Localization.Messages.ni(), this.Size, Localization.Messages.N());
-			EniFileWriter.a(document, Localization.Messages.nJ(), new uint?(this.ControlRegister), Localization.Messages.N());
+			EniFileWriter.WriteDecimalAttribute(document, Localization.Messages.nJ(), new uint?(this.ControlRegister), Localization.Messages.N());
 			// Enable is written only when it is known. Size, ControlRegister and IsDefault are
 			// always written, even when they were absent on read.
 			if(this.IsEnabled.HasValue)document.WriteAttributeString(Localization.Messages.cw(), Localization.Messages.N(), this.IsEnabled.Value ? Localization.Messages.T() : Localization.Messages.S());

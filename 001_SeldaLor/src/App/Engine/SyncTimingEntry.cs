@@ -587,11 +587,11 @@ namespace App.Engine
             aa.WriteStartElement(Messages.RA());
             // The nullable limit goes into the Messages.Ra() attribute, and the required value is
             // the element text, mirroring the read.
-            EniFileWriter.A(aa, Messages.Ra(), this.LowLimit);
+            EniFileWriter.WriteAttribute(aa, Messages.Ra(), this.LowLimit);
             aa.WriteValue(this.Weight);
             aa.WriteEndElement();
             aa.WriteStartElement(Messages.RC());
-            EniFileWriter.A(aa, Messages.Ra(), this.HighLimit);
+            EniFileWriter.WriteAttribute(aa, Messages.Ra(), this.HighLimit);
             if (this.Enabled)
             {
                 aa.WriteAttributeString(Messages.ce(), System.Xml.XmlConvert.ToString(this.Enabled));
@@ -599,11 +599,11 @@ namespace App.Engine
             aa.WriteValue(this.Priority);
             aa.WriteEndElement();
             aa.WriteStartElement(Messages.Rd());
-            EniFileWriter.A(aa, Messages.Ra(), this.Cutoff);
+            EniFileWriter.WriteAttribute(aa, Messages.Ra(), this.Cutoff);
             aa.WriteValue(this.Lifetime);
             aa.WriteEndElement();
             aa.WriteStartElement(Messages.RF());
-            EniFileWriter.A(aa, Messages.Ra(), this.Ceiling);
+            EniFileWriter.WriteAttribute(aa, Messages.Ra(), this.Ceiling);
             if (this.Active)
             {
                 aa.WriteAttributeString(Messages.ce(), System.Xml.XmlConvert.ToString(this.Active));
@@ -672,7 +672,7 @@ namespace App.Engine
                 aa.WriteStartElement(Messages.CU());
                 // The optional Value is written as an attribute before the Tag text, matching
                 // ReadTimingItem.
-                EniFileWriter.A(aa, Messages.Ri(), name_entry.Value);
+                EniFileWriter.WriteAttribute(aa, Messages.Ri(), name_entry.Value);
                 aa.WriteValue(name_entry.Tag.ToString());
                 aa.WriteEndElement();
             }

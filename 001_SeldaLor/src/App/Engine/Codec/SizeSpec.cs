@@ -83,10 +83,11 @@ namespace App.Engine.Codec {
 
         public void Write(XmlWriter writer) {
             writer.WriteStartElement(global::Localization.Messages.Sb());
-            // Size is written with WriteAttribute (hex) but the bounds with a, so their output may differ.
+            // Size is written with WriteAttribute (hex) but the bounds with
+            // WriteDecimalAttribute, so their output may differ.
             global::Topology.EniFileWriter.WriteAttribute(writer, global::Localization.Messages.To(), this.Size);
-            global::Topology.EniFileWriter.a(writer, global::Localization.Messages.LI(), this.MinSize);
-            global::Topology.EniFileWriter.a(writer, global::Localization.Messages.Li(), this.MaxSize);
+            global::Topology.EniFileWriter.WriteDecimalAttribute(writer, global::Localization.Messages.LI(), this.MinSize);
+            global::Topology.EniFileWriter.WriteDecimalAttribute(writer, global::Localization.Messages.Li(), this.MaxSize);
             writer.WriteEndElement();
         }
     }

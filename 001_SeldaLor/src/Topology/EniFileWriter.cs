@@ -374,7 +374,7 @@ namespace Topology
             }
         }
 
-        public static void A(XmlWriter writer, string name, string value)
+        public static void WriteTextAttribute(XmlWriter writer, string name, string value)
         {
             if (value != null)
             {
@@ -413,7 +413,7 @@ namespace Topology
 
         public static void WriteAttribute(XmlWriter writer, string name, string value)
         {
-            A(writer, name, value);
+            WriteTextAttribute(writer, name, value);
         }
 
         public static void WriteAttribute(XmlWriter writer, string name, uint? value, string ns = null)

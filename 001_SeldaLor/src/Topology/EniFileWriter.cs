@@ -393,11 +393,6 @@ namespace Topology
             }
         }
 
-        public static void a(XmlWriter writer, string name, bool? value)
-        {
-            EcXmlUtility.WriteOptionalBoolAttr(writer, name, value);
-        }
-
         public static void Write(XmlWriter writer, string name, bool? value)
         {
             EcXmlUtility.WriteOptionalBoolAttr(writer, name, value);

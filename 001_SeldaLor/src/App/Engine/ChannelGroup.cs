@@ -254,7 +254,7 @@ namespace App.Engine
                 EniFileWriter.WriteAttribute(aa, Messages.RK(), this.IsVisible);
                 EniFileWriter.WriteAttribute(aa, Messages.Rk(), this.IsLocked);
                 EniFileWriter.WriteAttribute(aa, Messages.lh(), this.Fallback);
-                EniFileWriter.a(aa, Messages.RL(), this.Mode);
+                EniFileWriter.WriteOptionalBoolean(aa, Messages.RL(), this.Mode);
                 // The selection is stored as its position in Channels, found by reference. For
                 // example, with Channels [a, b, c] and Selected b, "1" is written.
                 uint typeIndex = 0, aPos = 0;

@@ -359,10 +359,9 @@ namespace App.Ethercat.Configuration
 							{
 								currentCounterGroup = portGroup.Index;
 								sectionPosition = 0;
-								counterConfig = new ParsedConfig();
-								counterConfig.Load(portGroup.Children[0].PdoConfigs[0].Entries[8].Value);
+								counterConfig = null;
 							}
-							else if (counterConfig == null)
+							if (counterConfig == null)
 							{
 								counterConfig = new ParsedConfig();
 								counterConfig.Load(portGroup.Children[0].PdoConfigs[0].Entries[8].Value);

@@ -55,7 +55,8 @@ namespace EcResources
 
 
     /// <summary>
-    /// The installed file takes precedence; the embedded defaults are read only when it is missing.
+    /// The installed file takes precedence; the embedded defaults are read when it is missing or
+    /// cannot be opened.
     /// </summary>
     private void LoadInternal()
     {
@@ -73,9 +74,7 @@ namespace EcResources
         }
         catch (Exception)
         {
-          // A failure opening the installed file returns without falling back to the embedded
-          // defaults.
-          return;
+          // A failure opening the installed file falls back to the embedded defaults below.
         }
         finally
         {

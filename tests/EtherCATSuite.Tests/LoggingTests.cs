@@ -178,6 +178,34 @@ namespace EtherCATSuite.Tests
       }
     }
 
+    // An installed OEM file that cannot be opened (held locked) gives the embedded defaults.
+    [Fact]
+    public void OemDefaultsServeWhenTheInstalledFileCannotBeOpened()
+    {
+      string install = TestEnvironment.TempFile("oem");
+      string file = Path.Combine(install, "Oem", "Oem.xml");
+      Directory.CreateDirectory(Path.GetDirectoryName(file));
+      File.WriteAllText(file, "<Oem><Value id=\"WindowTitle\" text=\"{0} - Suite\"/></Oem>");
+      EcResFileIo.SetInstallDir(install + Path.DirectorySeparatorChar);
+      try
+      {
+        EcOemDataManager oem = EcOemDataManager.Instance;
+        oem.SetLanguage("1033");
+        Assert.Equal("{0} - Suite", oem.Get("WindowTitle"));
+
+        using (File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+        {
+          oem.SetLanguage("1031");
+        }
+        Assert.Equal("WindowTitle", oem.Get("WindowTitle"));
+      }
+      finally
+      {
+        EcResFileIo.SetInstallDir(null);
+        EcOemDataManager.Instance.SetLanguage("en");
+      }
+    }
+
     [Fact]
     public void RegisteredTranslatorGivesTheCoreItsText()
     {

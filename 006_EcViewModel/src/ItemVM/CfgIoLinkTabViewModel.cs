@@ -192,18 +192,14 @@ namespace EcViewModel.ItemVM
                     return;
                 string path = dlgVm.FileName;
 
-                // The port's mappings are cleared before the file is checked, so an invalid file
-                // still leaves the port with no process data, while its stored file stays in
-                // place.
-                ClearPdoEntries(portNr);
-
-                // An invalid file only shows a message; nothing is written to the object
-                // dictionary.
+                // An invalid file only shows a message; neither the port's mappings nor the object
+                // dictionary are changed.
                 if (EcIoddFile.IsValid(path) == false)
                 {
                     ds.ShowMessageBox(_svm.MainDialogVm, LangMan[6215].Text, EcDefaultSettings.ProductName, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
                     return;
                 }
+                ClearPdoEntries(portNr);
                 SetIoddPath(portNr, path);
             }
         }

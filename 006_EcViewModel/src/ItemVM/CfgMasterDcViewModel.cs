@@ -319,9 +319,8 @@ namespace EcViewModel.ItemVM
         {
             get
             {
-                // Reads the cached list, so ExternalClocks must have been evaluated before this,
-                // or _externalClocks is still null.
-                if (Device.SettingsData.Settings.DcMode == EcDeviceCfgSettings.SettingsDcMode.EDcModeExternalSync && _externalClocks.Count > 0)
+                // Evaluating ExternalClocks fills the cached list that is read below.
+                if (Device.SettingsData.Settings.DcMode == EcDeviceCfgSettings.SettingsDcMode.EDcModeExternalSync && ExternalClocks.Count > 0)
                 {
                     if (SelectedExternalClock == null)
                     {

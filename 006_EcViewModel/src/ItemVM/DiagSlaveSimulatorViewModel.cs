@@ -118,14 +118,12 @@ namespace EcViewModel.ItemVM
                         // With no tree entry the address becomes uint.MaxValue.
                         _previousAddr = uint.MaxValue;
                     }
-                    else if (preEntry.Type == SeldaLor.EcTree.EntryType.ESlave)
+                    else if (preEntry.Type == SeldaLor.EcTree.EntryType.ESlave && preEntry.TypeDataAsUintArray.Length == 2)
                     {
-                        // An EE entry without exactly two values leaves the field null, so the
-                        // Value read below throws in that case.
-                        if (preEntry.TypeDataAsUintArray.Length == 2)
-                        {
-                            _previousAddr = preEntry.TypeDataAsUintArray[1];
-                        }
+                        // An EE entry with two values holds the neighbour address in the second;
+                        // other entries take the address of their destination, as the port getter
+                        // above reads them.
+                        _previousAddr = preEntry.TypeDataAsUintArray[1];
                     }
                     else
                     {

@@ -185,6 +185,24 @@ namespace EtherCATSuite.Tests
       }
     }
 
+    // Simulator: CfgSlaveSimulatorCoeViewModel.WriteItemValue writes an edited top-level entry
+    // with sub index 0 and its type text
+    [Fact]
+    public void SimulatorCoeWriteStoresTrueOfABoolEntryAsOne()
+    {
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcSlave slave = TestEnvironment.AddMasterWithSlaves(app, 1).Slaves[0];
+        var entry = new EcEniSlaveCoe.CoeOdEntry { Index = 0x2000, Name = "Flag", BitSize = 1 };
+        entry.SubEntries.Add(new EcEniSlaveCoe.CoeOdSubEntry { Name = "Flag", TypeAsString = "BOOL", BitSize = 1 });
+        slave.EniSlave.CoeData.OdEntries.Add(entry);
+        Assert.NotNull(slave.SimulatorData.GenerateOfflineOd());
+
+        EcInfoOd od = slave.SimulatorData.WriteCoeEntryValue(entry.SubEntries[0], 0x2000, 0, true, "BOOL");
+        Assert.Equal(new byte[] { 1 }, od.Objects[0x2000].Info.DefaultData);
+      }
+    }
+
     // Hot connect: CfgHcViewModel.IsHotConnectGroup (the group the slave heads gets the slave's
     // identification value, then GroupsData.Update)
     [Fact]

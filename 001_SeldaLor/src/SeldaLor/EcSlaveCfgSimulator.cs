@@ -776,13 +776,12 @@ namespace SeldaLor
             if (valueType == EcText.Instance.BOOL ||
                 valueType == EcText.Instance.Bit1)
             {
-                // The bool bytes are written inverted: a true value gives false (0x00) and a false
-                // value gives true (0x01).
+                // A true value gives 0x01 and a false value gives 0x00.
                 if (Convert.ToBoolean(value))
                 {
-                    return BitConverter.GetBytes(false);
+                    return BitConverter.GetBytes(true);
                 }
-                return BitConverter.GetBytes(true);
+                return BitConverter.GetBytes(false);
             }            
             // Checked with StartsWith, so any type name that begins with the string type text is
             // written as UTF-8 with no terminator or padding.

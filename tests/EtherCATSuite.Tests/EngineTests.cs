@@ -112,6 +112,17 @@ namespace EtherCATSuite.Tests
       Assert.Empty(EcEniGatewayEl6731Base.GetPrmDataOfModule(gsdFile, catalog[1]));
     }
 
+    // SlaveSelectDialogViewModel lists the catalogue's devices with no port filters
+    [Fact]
+    public void DeviceSearchWithoutPortFiltersFindsTheEsiDevice()
+    {
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        app.EsiManager.BuildCache(app.EniFile.LanguageTag);
+        Assert.Contains(app.EsiManager.GetDevicesBySearchCriterion(V, false, null, null), d => d.ProductCode == P);
+      }
+    }
+
     [Fact]
     public void LicenceCheckRefuses()
     {

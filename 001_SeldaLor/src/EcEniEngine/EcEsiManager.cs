@@ -824,9 +824,8 @@ namespace EcEniEngine
 
 		private bool MatchesInFilter(PortPhysicsString deviceFilt, PhaseKind[] inFilter)
 		{
-            // A null input filter matches no device, unlike a null output filter, which matches
-            // every device.
-            return inFilter != null && inFilter.Any(deviceFilt.IsHead);
+            // A null input filter matches every device, as a null output filter does.
+            return inFilter == null || inFilter.Any(deviceFilt.IsHead);
 		}
 
 		private bool MatchesOutFilter(PortPhysicsString deviceFilt, PhaseKind[] outFilter)

@@ -1097,10 +1097,8 @@ namespace App.Engine
         // This function finds if any of the given ports is a head port of the physics
         bool ContainsHeadPort(PortPhysicsString physics, PhaseKind[] ports)
         {
-            // A null port list yields false here, while IsPortMatch and IsIOPortMatch treat null
-            // as "any". FitsNetAndIO therefore rejects every device when no network pattern is
-            // given.
-            return ports != null && ports.Any(physics.IsHead);
+            // A null port list means "any", as in IsPortMatch and IsIOPortMatch.
+            return ports == null || ports.Any(physics.IsHead);
         }
 
         bool IsPortMatch(PortPhysicsString physics, PhaseKind[] ports)
@@ -1256,8 +1254,8 @@ namespace App.Engine
         public DeviceQuery[] FindDevices(UInt32 inVendorIndex, bool inExactRevisionNo, EcEniSlave.SlavePort.PortType[] inPattern,
                                        EcEniSlave.SlavePort.PortType[] inIoPattern, String inDeviceKeyword = null)
         {
-            // Port types are converted to port kinds before filtering. A null pattern stays null,
-            // and a null network pattern makes every device fail FitsNetAndIO.
+            // Port types are converted to port kinds before filtering. A null pattern stays null
+            // and matches every device.
             var devices = FilterDevices(inVendorIndex, inExactRevisionNo,
                                         inPattern != null ? inPattern.Select(x => EcEniSlave.SlavePort.ToPortTypeKind(x)).ToArray() : null,
                                         inIoPattern != null ? inIoPattern.Select(x => EcEniSlave.SlavePort.ToPortTypeKind(x)).ToArray() : null,

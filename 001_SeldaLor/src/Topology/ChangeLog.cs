@@ -400,9 +400,9 @@ namespace Topology
                             var newGroup = new CommandGroup();
                             newGroup.GroupId = groupId;
                             group = newGroup;
-                            group.Commands.Add(record);
                             snapshot.Groups.Add(group);
                         }
+                        group.Commands.Add(record);
                     }
                 }
                 else

@@ -229,9 +229,11 @@ namespace Topology
                     List<EcTree.Entry> hcEntries = tree.Entries.Where((EcTree.Entry e) =>
                         e.Type == EcTree.EntryType.EHcSlave && e.Src is EcSlave)
                         .OrderBy(e => (e.Src as EcSlave).Address).ToList();
-                    // If there is no master entry, a null is inserted here and then passed to
-                    // Remove and Add.
-                    hcEntries.Insert(0, masterEntry);
+                    // The master entry, if any, goes first.
+                    if (masterEntry != null)
+                    {
+                        hcEntries.Insert(0, masterEntry);
+                    }
                     foreach (EcTree.Entry entry in hcEntries)
                     {
                         // Removing and re-adding each entry moves the master first and then the

@@ -172,6 +172,24 @@ namespace EtherCATSuite.Tests
       }
     }
 
+    // A dependency update with nothing pending sends a bare tree update; the suite's log unpacks
+    // each notification with EcNotifier.GetAllNotifications (EcSuiteMain.UpdateOnTimer)
+    [Fact]
+    public void BareTreeUpdateIsKeptWhenItsNotificationsAreUnpacked()
+    {
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 1);
+        var sent = new List<GenericNotificationEventArgs>();
+        device.GenericNotificationEvent += (s, e) => sent.Add(e);
+        device.UpdateDependencies();
+
+        GenericNotificationEventArgs update = Assert.Single(sent);
+        NotificationElem elem = Assert.Single(EcNotifier.GetAllNotifications(update.Code, update.Data));
+        Assert.Equal(NotificationCode.EOnUpdateTree, elem.Code);
+      }
+    }
+
     [Fact]
     public void GroupKeepsItsSlavesTogether()
     {

@@ -237,18 +237,18 @@ namespace Topology
         /// <summary>
         /// This is the inverse of the tree-refresh packing. It yields the tree code first, followed
         /// by the carried elements. For a tree refresh whose data is not a NotificationElem array,
-        /// the result is empty.
+        /// the result is the tree code alone.
         /// </summary>
         public static NotificationElem[] BuildElems(NotificationCode code, object obj)
         {
             var list = new List<NotificationElem>();
             if (code == NotificationCode.EOnUpdateTree) {
                 var array = obj as NotificationElem[];
+                list.Add(new NotificationElem {
+                                                  Code = code,
+                                                  Data = null
+                                              });
                 if (array != null) {
-                    list.Add(new NotificationElem {
-                                                      Code = code,
-                                                      Data = null
-                                                  });
                     list.AddRange(array);
                 }
             } else {

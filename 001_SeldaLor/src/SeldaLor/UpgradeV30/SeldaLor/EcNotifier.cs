@@ -318,11 +318,11 @@ namespace SeldaLor
             if (code == NotificationCode.EOnUpdateTree)
             {
                 // If the data of an EOnUpdateTree is null or not a NotificationElem array, the
-                // result is an empty array, not a bare tree update.
+                // result is the bare tree update.
                 var dataArray = data as NotificationElem[];
+                notifications.Add(new NotificationElem { Code = code, Data = null });
                 if (dataArray != null)
                 {
-                    notifications.Add(new NotificationElem { Code = code, Data = null });
                     notifications.AddRange(dataArray);
                 }
             }

@@ -86,6 +86,21 @@ namespace EtherCATSuite.Tests
       }
     }
 
+    // The ESI import (EsiXsdConverter.LoadBytes and BuildSlaves, as EcEsiToEeprom reads a slave's
+    // ESI file) keeps a slot that names no module class or ident.
+    [Fact]
+    public void EsiImportKeepsASlotWithoutModules()
+    {
+      string esi = TestEnvironment.EsiFile().Replace("</GroupType>\n", "</GroupType>\n<Slots><Slot><Name>Free</Name></Slot></Slots>\n");
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        object converter = Activator.CreateInstance(typeof(EcAppInstance).Assembly.GetType("EniImport.EsiXsdConverter"), true);
+        Assert.True((bool)converter.GetType().GetMethod("LoadBytes").Invoke(converter, new object[] { System.Text.Encoding.UTF8.GetBytes(esi), false }));
+        var slaves = (EcEniEngine.Xml.Esi.EcEsiConfigSlave[])converter.GetType().GetMethod("BuildSlaves").Invoke(converter, new object[] { app.EniFile.Device.EsiDevice });
+        Assert.Equal("Free", Assert.Single(Assert.Single(slaves).Information.Slots.Items).Name);
+      }
+    }
+
     // A PROFIBUS slave under the EL6731 gateway: EcGatewayEl6731BaseSlave.LoadCatalogData reads the
     // GSD file, makes the catalog modules and takes the slave's parameter data, each module its own
     [Fact]

@@ -49,9 +49,9 @@ namespace EniImport
 					{
                         slot.ModuleIdents = ImportModuleIdents(xmlSlot.Items);
 					}
-
-					slotsList.Add(slot);
 				}
+
+				slotsList.Add(slot);
 			}
 
 			return slotsList;

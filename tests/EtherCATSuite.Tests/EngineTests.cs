@@ -138,6 +138,23 @@ namespace EtherCATSuite.Tests
       }
     }
 
+    // DeviceViewModel's ENI import (EcDevice.ImportEni) of a network file whose slave has no
+    // identification: the slave is processed anyway (ProcessSlavesWithValidEsiInfo, on by default)
+    // and left out for its missing port physics, instead of failing the whole import
+    [Fact]
+    public void NetworkSlaveWithoutIdentificationDoesNotFailTheImport()
+    {
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 0);
+        string file = TestEnvironment.TempFile("network.xml");
+        File.WriteAllText(file, "<" + Localization.Messages.Qm() + "><" + Localization.Messages.LP() + "><" + Localization.Messages.HR() + "><" +
+          Localization.Messages.Lo() + "/></" + Localization.Messages.HR() + "></" + Localization.Messages.LP() + "></" + Localization.Messages.Qm() + ">");
+        Assert.True(device.ImportEni(file));
+        Assert.Empty(device.Slaves);
+      }
+    }
+
     [Fact]
     public void LicenceCheckRefuses()
     {

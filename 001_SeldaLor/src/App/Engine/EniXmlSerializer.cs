@@ -578,18 +578,18 @@ namespace App.Engine
 			esiContext.Master = topology.Master;
 			var slaveContext = Context.Parse(esiContext, identificationNavigator);
 			// A null context means the identification is invalid. The slave is skipped unless the
-			// flag allows processing it anyway.
+			// flag allows processing it anyway; then it is built from an empty context.
 			if (!EcEniEngineDefaults.ProcessSlavesWithValidEsiInfo && slaveContext == null)
 			{
 				return null;
 			}
 
 			var baggageNavigator = slaveNavigator.SelectSingleNode(Messages.Lo());
-			var slave = EcEniSlave.CreateFromContext(topology, slaveContext);
+			var slave = EcEniSlave.CreateFromContext(topology, slaveContext ?? new Context(topology.Master));
 			ReadSlaveBaggage(slave, baggageNavigator);
 
 			// update the ESI file path from the cache
-			if (!string.IsNullOrEmpty(slaveContext.File.Path))
+			if (slaveContext != null && !string.IsNullOrEmpty(slaveContext.File.Path))
 			{
 				var revision = slaveContext.EsiInfo.Limit;
 				var deviceRow = EcEniEngine.EcEsiCache.GetInstance().FindDevice(

@@ -159,7 +159,7 @@ namespace App.Engine
 			{
 				dictionary.Objects.Add((uint)index, definition);
 			}
-			if (kind == ItemKind.Nested || kind == ItemKind.Repeated)
+			if (kind == ItemKind.Nested || kind == ItemKind.Repeated || kind == ItemKind.Simple)
 			{
 				definition.DataType = this.RegisterDataType(dictionary, dataType);
 				definition.BitSize = FieldTypeExtensions.GetBitSize(dataType, 0);

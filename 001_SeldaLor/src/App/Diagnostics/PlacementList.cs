@@ -529,7 +529,7 @@ namespace App.Diagnostics
 
         internal void LoadPlacements(EsiContext context, XPathNodeIterator iterator)
         {
-            // The dictionary is rebuilt from the file; a duplicate id in the file makes Add throw.
+            // The dictionary is rebuilt from the file; placements sharing an id keep the last one read.
             this.dataById.Clear();
             while (iterator.MoveNext())
             {
@@ -541,7 +541,7 @@ namespace App.Diagnostics
                 }
 
                 this.Add(placement);
-                this.dataById.Add(placement.Id, placement.Data);
+                this.dataById[placement.Id] = placement.Data;
             }
         }
 

@@ -394,7 +394,9 @@ namespace App.Diagnostics
 
             var connectors = placement.Data.Device.Body.Objects;
             // Iterates a snapshot because each moved connector is removed and added again under
-            // its new address.
+            // its new address. All moved connectors are removed before any is added again, so a
+            // new address may equal the old address of a connector not yet moved.
+            var moved = new List<ObjectDefinition>();
             foreach (var pair in connectors.ToList())
             {
                 var axis = pair.Value.FollowsColumn ? LayoutOffset.Axis2.Horizontal : LayoutOffset.Axis2.Vertical;
@@ -405,8 +407,13 @@ namespace App.Diagnostics
                     pair.Value.Index = pair.Value.Index - from.Offset;
                     pair.Value.Index = pair.Value.Index + to.Offset;
                     connectors.Remove(pair.Key);
-                    connectors.Add(pair.Value.Index, pair.Value);
+                    moved.Add(pair.Value);
                 }
+            }
+
+            foreach (var connector in moved)
+            {
+                connectors.Add(connector.Index, connector);
             }
         }
 

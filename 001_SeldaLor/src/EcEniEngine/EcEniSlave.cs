@@ -1493,6 +1493,8 @@ namespace EcEniEngine
 		internal static EcEniSlave CreateFromContext(ConfigHandle document, Context context)
 		{
 			EcEniSlave ecEniSlave = new EcEniSlave(document, null, context);
+			// A null context (an identification that did not parse) is replaced by the slave's own.
+			context = ecEniSlave.GetSlaveContext();
 			// With no file path the given context is dropped and the device is rebuilt from the
 			// cache using the context's ids; a missing revision becomes 0.
 			if (string.IsNullOrEmpty(ecEniSlave.GetSlaveContext().File.Path))

@@ -585,7 +585,7 @@ namespace App.Engine
 			}
 
 			var baggageNavigator = slaveNavigator.SelectSingleNode(Messages.Lo());
-			var slave = EcEniSlave.CreateFromContext(topology, slaveContext ?? new Context(topology.Master));
+			var slave = EcEniSlave.CreateFromContext(topology, slaveContext);
 			ReadSlaveBaggage(slave, baggageNavigator);
 
 			// update the ESI file path from the cache

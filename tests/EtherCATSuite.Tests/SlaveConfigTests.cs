@@ -130,6 +130,27 @@ namespace EtherCATSuite.Tests
       });
     }
 
+    // DC: a sync unit edit of the user-defined mode (EcSlaveCfgDcV1.UpdateSyncUnit0: the mode
+    // converted, the unit changed, converted back into the slave's user-defined entry, the way
+    // CfgDcViewModel's sync unit setters take through ConvertOpMode)
+    [Fact]
+    public void DcSyncUnitEditOfTheUserDefinedModeIsTaken()
+    {
+      WithTestDevices(app =>
+      {
+        EcDevice device = app.Configuration.CreateDevice(null);
+        app.Configuration.AddDevice(device);
+        Assert.True(device.AppendSlave(device.CreateSlave(V, PDc, R), false));
+        EcSlave slave = device.Slaves[0];
+        EcSlaveCfgDc.OpModeEntry userDefined = slave.DcData.OpModes.Single(o => o.IsUserDefined);
+
+        EcSlaveCfgDcV1.UpdateSyncUnit0(slave, userDefined,
+          new EcSlaveCfgDcV1.SyncUnit { Mode = EcSlaveCfgDcV1.ECycleTime.EUserDef, CycleTime = 250, ShiftTime = 10 });
+        Assert.Equal(new object[] { true, 250000u, 10000 },
+          new object[] { userDefined.RegHelper.Sync0Enabled, userDefined.CycleTimeSync0, userDefined.ShiftTimeSync0 });
+      });
+    }
+
     // EoE: EoeViewModel's setters (SetDirty: EoeData.Write of the whole settings object)
     [Fact]
     public void EoeAddressesAreSavedWithTheProject()

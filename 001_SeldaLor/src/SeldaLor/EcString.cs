@@ -10,7 +10,7 @@ namespace SeldaLor
         /// <summary>
         /// Name of the user defined (unknown) DC operation mode.
         /// </summary>
-        public static string cUnknown => nameof(cUnknown);
+        public static string cUnknown => AppStrings.ResourceStrings.Cn();
     }
 
     /// <summary>

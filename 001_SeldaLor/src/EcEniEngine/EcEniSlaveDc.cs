@@ -405,7 +405,7 @@ namespace EcEniEngine
             {
                 // The user-defined entry is never taken from the cache, because its values can
                 // change between reads.
-                OpModeEntry cachedOpMode = OpModes.FirstOrDefault(o => (!o.IsUserDefined) && o.Name.Equals(opMode.Name));
+                OpModeEntry cachedOpMode = OpModes.FirstOrDefault(o => (!o.IsUserDefined) && o.Name.Equals(opMode.Name) && string.Equals(o.Description, opMode.Description));
                 if (cachedOpMode != null)
                 {
                     return cachedOpMode;

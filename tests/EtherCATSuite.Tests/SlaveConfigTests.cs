@@ -224,6 +224,23 @@ namespace EtherCATSuite.Tests
       }
     }
 
+    // Simulator: the same write of numbers keeps the byte size of the entry's type
+    [Fact]
+    public void SimulatorCoeWriteStoresANumberInTheSizeOfItsType()
+    {
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcSlave slave = TestEnvironment.AddMasterWithSlaves(app, 1).Slaves[0];
+        var word = new EcEniSlaveCoe.CoeOdEntry { Index = 0x2001, Name = "Word", BitSize = 16 };
+        word.SubEntries.Add(new EcEniSlaveCoe.CoeOdSubEntry { Name = "Word", TypeAsString = "UINT", BitSize = 16 });
+        slave.EniSlave.CoeData.OdEntries.Add(word);
+        Assert.NotNull(slave.SimulatorData.GenerateOfflineOd());
+
+        EcInfoOd od = slave.SimulatorData.WriteCoeEntryValue(word.SubEntries[0], 0x2001, 0, 300, "UINT");
+        Assert.Equal(new byte[] { 0x2C, 0x01 }, od.Objects[0x2001].Info.DefaultData);
+      }
+    }
+
     // Hot connect: CfgHcViewModel.IsHotConnectGroup (the group the slave heads gets the slave's
     // identification value, then GroupsData.Update)
     [Fact]

@@ -795,13 +795,14 @@ namespace SeldaLor
             {
                 return new byte[] { Convert.ToByte(value) };
             }
+            else if (valueType == EcText.Instance.UINT)
+            {
+                return BitConverter.GetBytes(Convert.ToUInt16(value));
+            }
             else if (
                      valueType == EcText.Instance.UDINT ||
-                     valueType == EcText.Instance.UINT ||
                      valueType == EcText.Instance.UINT32)
             {
-                // UINT is grouped with the 32-bit types here, so it always gives 4 bytes; 300
-                // gives 2C 01 00 00 on a little-endian host.
                 return BitConverter.GetBytes(Convert.ToUInt32(value));
             }
             else if (valueType == EcText.Instance.SINT)

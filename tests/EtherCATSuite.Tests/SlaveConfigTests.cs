@@ -234,10 +234,15 @@ namespace EtherCATSuite.Tests
         var word = new EcEniSlaveCoe.CoeOdEntry { Index = 0x2001, Name = "Word", BitSize = 16 };
         word.SubEntries.Add(new EcEniSlaveCoe.CoeOdSubEntry { Name = "Word", TypeAsString = "UINT", BitSize = 16 });
         slave.EniSlave.CoeData.OdEntries.Add(word);
+        var real = new EcEniSlaveCoe.CoeOdEntry { Index = 0x2002, Name = "Real", BitSize = 32 };
+        real.SubEntries.Add(new EcEniSlaveCoe.CoeOdSubEntry { Name = "Real", TypeAsString = "REAL32", BitSize = 32 });
+        slave.EniSlave.CoeData.OdEntries.Add(real);
         Assert.NotNull(slave.SimulatorData.GenerateOfflineOd());
 
         EcInfoOd od = slave.SimulatorData.WriteCoeEntryValue(word.SubEntries[0], 0x2001, 0, 300, "UINT");
         Assert.Equal(new byte[] { 0x2C, 0x01 }, od.Objects[0x2001].Info.DefaultData);
+        od = slave.SimulatorData.WriteCoeEntryValue(real.SubEntries[0], 0x2002, 0, 1.5, "REAL32");
+        Assert.Equal(BitConverter.GetBytes(1.5f), od.Objects[0x2002].Info.DefaultData);
       }
     }
 

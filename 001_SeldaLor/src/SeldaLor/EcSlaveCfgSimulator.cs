@@ -837,12 +837,12 @@ namespace SeldaLor
             }
             else if (valueType == EcText.Instance.REAL32)
             {
-                // Both REAL types are written as 8-byte doubles.
-                return BitConverter.GetBytes(Convert.ToDouble(value));
+                // Both REAL types are written as 4-byte floats.
+                return BitConverter.GetBytes(Convert.ToSingle(value));
             }
             else if (valueType == EcText.Instance.REAL)
             {
-                return BitConverter.GetBytes(Convert.ToDouble(value));
+                return BitConverter.GetBytes(Convert.ToSingle(value));
             }
             else
             {

@@ -695,11 +695,11 @@ namespace App.Engine
                                 {
                                     // BitConverter uses machine byte order; on a little-endian
                                     // host "300" gives 2C 01.
-                                    data = BitConverter.GetBytes(Convert.ToInt16(value));
+                                    data = BitConverter.GetBytes(Convert.ToUInt16(value));
                                 }
                                 else if (dataType == Messages.QD())
                                 {
-                                    data = BitConverter.GetBytes(Convert.ToInt32(value));
+                                    data = BitConverter.GetBytes(Convert.ToUInt32(value));
                                 }
                                 else
                                 {

@@ -1485,14 +1485,17 @@ namespace Topology
             // Internal numbers
             if (segment.Header.Kind() >= DataKind.C && segment.Header.Kind() <= DataKind.s)
             {
-                // Only FormatException gives null here. Convert raises OverflowException for
-                // numbers out of range, such as 300 for a one-byte kind, and that exception is not
-                // caught.
+                // Text that is no number and numbers out of range, such as 300 for a one-byte
+                // kind, give null here.
                 try
                 {
                     result = ComposeNumber(segment, input);
                 }
                 catch (System.FormatException)
+                {
+                    result = null;
+                }
+                catch (System.OverflowException)
                 {
                     result = null;
                 }
@@ -1542,13 +1545,16 @@ namespace Topology
             // Internal numbers
             if (entry.Value().DataType() >= RegisterKind.Register4 && entry.Value().DataType() <= RegisterKind.Register35)
             {
-                // Only FormatException gives null here. Convert raises OverflowException for
-                // numbers out of range, and that exception is not caught.
+                // Text that is no number and numbers out of range give null here.
                 try
                 {
                     result = ComposeNumber(entry, input);
                 }
                 catch (System.FormatException)
+                {
+                    result = null;
+                }
+                catch (System.OverflowException)
                 {
                     result = null;
                 }

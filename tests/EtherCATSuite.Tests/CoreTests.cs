@@ -220,6 +220,22 @@ namespace EtherCATSuite.Tests
       }
     }
 
+    [Fact]
+    public void RemovedGroupLeavesNoSyncUnitPairsInTheEni()
+    {
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        EcDevice device = TestEnvironment.AddMasterWithSlaves(app, 2);
+        var members = new List<EcSlave> { device.Slaves[0], device.Slaves[1] };
+        // As the tree's "create group" and "remove group" (SlaveViewModel.RemoveGroup).
+        Assert.True(device.GroupsData.Create(members, true, false));
+        Assert.NotEmpty(device.EniDevice.CyclicTasksData.SyncUnitPairs);
+
+        Assert.True(device.GroupsData.Remove(device.GroupsData.GetGroupBySlaves(members), true, false));
+        Assert.Empty(device.EniDevice.CyclicTasksData.SyncUnitPairs);
+      }
+    }
+
     private class ErrorHandler : EcAppInstance.IErrorHandler
     {
       private readonly List<KeyValuePair<SeldaLorCode, object[]>> _notes;

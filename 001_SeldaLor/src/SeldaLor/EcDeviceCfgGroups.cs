@@ -173,6 +173,7 @@ namespace SeldaLor
                  // Only pairs are removed here; the group's master sync unit id itself is left
                  // untouched.
                  RemoveMsuMapping(group);
+                 _device.CyclicTasksData.Write(_device.CyclicTasksData.MasterSyncUnits, _device.CyclicTasksData.SyncUnitPairs, true);
             }
 
             // Remove group from internal list

@@ -328,7 +328,10 @@ namespace SeldaLor.UpgradeV30.SeldaLor
 			if (CanRemove(group) == false) { return false; }
 
 			if (updateMsus == true)
-			{ RemoveCyclicTasks(group); }
+			{
+				RemoveCyclicTasks(group);
+				_device.CyclicTasksData.Write(_device.CyclicTasksData.MasterSyncUnits, _device.CyclicTasksData.SyncUnitPairs, true);
+			}
 
 			// Remove it.
 			Groups.Remove(group);

@@ -17,6 +17,23 @@ namespace EtherCATSuite.Tests
     private const uint R = TestEnvironment.RevisionNo;
 
     [Fact]
+    public void CompressedEniThatIsNotWellFormedGivesNoSlaves()
+    {
+      using (EcAppInstance app = TestEnvironment.CreateApp())
+      {
+        var compressed = new MemoryStream();
+        using (var zip = new System.IO.Compression.GZipStream(compressed, System.IO.Compression.CompressionMode.Compress))
+        {
+          byte[] xml = System.Text.Encoding.UTF8.GetBytes("<EtherCATConfig><Config>");
+          zip.Write(xml, 0, xml.Length);
+        }
+        System.Reflection.Assembly core = typeof(EcAppInstance).Assembly;
+        object session = Activator.CreateInstance(core.GetType("App.Engine.CoreSession"), new object[] { null, null });
+        Assert.Null(core.GetType("App.Engine.EniXmlSerializer").GetMethod("ReadSlavesFromBytes").Invoke(null, new[] { session, compressed.ToArray() }));
+      }
+    }
+
+    [Fact]
     public void EsiDeviceBecomesASlaveThatTheEniHolds()
     {
       using (EcAppInstance app = TestEnvironment.CreateApp())

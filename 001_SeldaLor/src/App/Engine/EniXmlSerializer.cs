@@ -56,7 +56,7 @@ namespace App.Engine
 		/// </summary>
 		/// <param name="eni">The reference to the active ENI.</param>
 		/// <param name="compressedXmlData">The gziped XML file data.</param>
-		/// <returns>A list of all contained EcEniSlaves.</returns>
+		/// <returns>A list of all contained EcEniSlaves, or null when the data cannot be read.</returns>
 		public static List<EcEniSlave> ReadSlavesFromBytes(CoreSession eni, byte[] compressedXmlData)
 		{
 			if (InternalError.Assert(eni != null, Messages.QK()))
@@ -79,9 +79,10 @@ namespace App.Engine
 
 			var parser = new EniXmlSerializer(eni);
 
+			bool loaded;
 			using (var gZipStream = new GZipStream(new MemoryStream(compressedXmlData), CompressionMode.Decompress))
 			{
-				parser.LoadFromStream(gZipStream);
+				loaded = parser.LoadFromStream(gZipStream);
 			}
 
 			parser.Project.Device.UpdateDependencies();
@@ -90,7 +91,7 @@ namespace App.Engine
 				eni.IsEditing = false;
 			}
 
-			return parser.Network.Slaves.ToList();
+			return loaded ? parser.Network.Slaves.ToList() : null;
 		}
 
 		/// <summary>

@@ -301,9 +301,9 @@ namespace EcViewModel.ItemVM
                 SelectedSlot = ListSelectionHelper.SelectedItem as CfgXmlSlotModSlaveViewModelSlotVm;
             }
 
-            // The module list is built only once; later changes to the available modules do not
-            // rebuild it.
-            if (Modules == null)
+            // The module list is rebuilt only when the names of the available module entries
+            // change, so an unchanged list keeps its tree state and selection.
+            if (Modules == null || !Modules.SelectMany(m => m.Entries).Select(e => e.Name).SequenceEqual(data.Modules.SelectMany(m => m.ModuleEntries).Select(e => e.Name)))
             {
                 var modules = new ObservableCollection<CfgXmlSlotModSlaveViewModelModuleVm>();
                 foreach (var module in data.Modules)

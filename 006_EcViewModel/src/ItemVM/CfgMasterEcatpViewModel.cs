@@ -6,6 +6,7 @@ using EcViewModel.TreeVM;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -68,8 +69,10 @@ namespace EcViewModel.ItemVM
                 // Rebuilt on every read from the current SelectedPowerSupply. The setter raises a
                 // change for it so the grid reloads.
                 _dependingSlaves = new ObservableCollection<CfgMasterEcatpViewModelItem>();
-                // SelectedPowerSupply falls back to the first supply, so this throws when the bus
-                // has no power supplies.
+                // SelectedPowerSupply falls back to the first supply; with no power supplies on
+                // the bus the list stays empty.
+                if (SelectedPowerSupply == null)
+                    return _dependingSlaves;
                 List<EcEniSlave> allSuppliedSlaves = SelectedPowerSupply.Slave.GetAllSuppliedSlaves(SelectedPowerSupply.Slave.EniSlave);
                 foreach (var slave in allSuppliedSlaves)
                 {
@@ -154,8 +157,8 @@ namespace EcViewModel.ItemVM
         public CfgMasterEcatpViewModelItem SelectedPowerSupply
         {
             // The first supply in bus order is chosen lazily when nothing is selected. The read
-            // throws if there are no supplies.
-            get { return _selectedPowerSupply ?? (_selectedPowerSupply = PowerSupplier[0]); }
+            // gives null if there are no supplies.
+            get { return _selectedPowerSupply ?? (_selectedPowerSupply = PowerSupplier.FirstOrDefault()); }
             set
             {
                 // Change events fire only on a real change, so assigning the same item does not

@@ -67,6 +67,14 @@ namespace EtherCATSuite.Tests
       }
     }
 
+    private static EcSlave SlaveOfNewDevice(EcAppInstance app, uint productCode)
+    {
+      EcDevice device = app.Configuration.CreateDevice(null);
+      app.Configuration.AddDevice(device);
+      Assert.True(device.AppendSlave(device.CreateSlave(V, productCode, R), false));
+      return device.Slaves[0];
+    }
+
     private static EcDevice SavedAndLoaded(EcAppInstance app)
     {
       string file = TestEnvironment.TempFile("project.ecc");
@@ -112,10 +120,7 @@ namespace EtherCATSuite.Tests
     {
       WithTestDevices(app =>
       {
-        EcDevice device = app.Configuration.CreateDevice(null);
-        app.Configuration.AddDevice(device);
-        Assert.True(device.AppendSlave(device.CreateSlave(V, PDc, R), false));
-        EcSlave slave = device.Slaves[0];
+        EcSlave slave = SlaveOfNewDevice(app, PDc);
         Assert.True(slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EDc));
         // The ESI's two modes and the one user-defined mode the engine adds.
         Assert.Equal(new[] { false, false, true }, slave.DcData.OpModes.Select(o => o.IsUserDefined));
@@ -138,10 +143,7 @@ namespace EtherCATSuite.Tests
     {
       WithTestDevices(app =>
       {
-        EcDevice device = app.Configuration.CreateDevice(null);
-        app.Configuration.AddDevice(device);
-        Assert.True(device.AppendSlave(device.CreateSlave(V, PDc, R), false));
-        EcSlave slave = device.Slaves[0];
+        EcSlave slave = SlaveOfNewDevice(app, PDc);
         EcSlaveCfgDc.OpModeEntry userDefined = slave.DcData.OpModes.Single(o => o.IsUserDefined);
 
         EcSlaveCfgDcV1.UpdateSyncUnit0(slave, userDefined,
@@ -157,10 +159,7 @@ namespace EtherCATSuite.Tests
     {
       WithTestDevices(app =>
       {
-        EcDevice device = app.Configuration.CreateDevice(null);
-        app.Configuration.AddDevice(device);
-        Assert.True(device.AppendSlave(device.CreateSlave(V, PEoe, R), false));
-        EcSlave slave = device.Slaves[0];
+        EcSlave slave = SlaveOfNewDevice(app, PEoe);
         Assert.True(slave.IsSupportedByEniSlave(EcEniSlave.EFeature.EEoe));
 
         EcSlaveCfgEoe.EoeSettings eoe = slave.EoeData.Settings;
